@@ -1,0 +1,126 @@
+using System;
+
+using calnera.Browser;
+using calnera.browser;
+using calnera.BrowserUI;
+
+using Vision.Host.Controls;
+using Vision.Wpf.Controls;
+
+using AITrainings.actions;
+
+
+namespace AITrainings {
+  /// <summary>
+  /// Backs the AI training home screen; each trainer command is enabled only when its action is
+  /// registered and the open document allows training.
+  /// </summary>
+  public class AITrainingViewModel : PropertyChangedModel {
+    private Action m_closeAction = null;
+    bool bn;
+    public required ViewerContext ViewerContext { get; init; }
+    public required string SourceID { get; init; }
+
+    public bool CanOpenAnyTrainer {
+      get { return bn; }
+      set {
+        // Recomputes every command's enabled state after each set, even when the value is
+        // unchanged.
+        SetProperty(ref bn, value);
+        UpdateCommandStates();
+      }
+    }    
+
+    /// <summary>
+    /// Set once in the constructor from whether the matching action is registered; never changes
+    /// afterwards.
+    /// </summary>
+    public bool CanOpenMLVoxelTrainer { get; }
+
+    public bool CanOpenMLObjectTrainer { get; }
+
+    public bool CanOpenDLTrainer { get; }
+
+    public Action CloseWindow {
+      get => m_closeAction;
+      set => m_closeAction = value;
+    }
+
+    public IRelayCommand CloseHomeScreenCommand { get; }
+    public IRelayCommand OpenAITrainingWindowCommand { get; }
+    public IRelayCommand OpenMLVoxelTrainerCommand { get; }
+    public IRelayCommand OpenMLObjectTrainerCommand { get; }
+    public IRelayCommand OpenDLSemanticLocalTrainerCommand { get; }
+    public IRelayCommand OpenDLSemanticCloudTrainerCommand { get; }
+    public IRelayCommand OpenDLInstanceTrainerCommand { get; }
+
+    /// <summary>
+    /// Combines the fixed availability flags with CanOpenAnyTrainer; the semantic local, semantic
+    /// cloud and instance commands all share CanOpenDLTrainer.
+    /// </summary>
+    private void UpdateCommandStates() {
+      OpenMLVoxelTrainerCommand.SetCanExecute(CanOpenMLVoxelTrainer && CanOpenAnyTrainer);
+      OpenMLObjectTrainerCommand.SetCanExecute(CanOpenMLObjectTrainer && CanOpenAnyTrainer);
+      OpenDLSemanticLocalTrainerCommand.SetCanExecute(CanOpenDLTrainer && CanOpenAnyTrainer);
+      OpenDLSemanticCloudTrainerCommand.SetCanExecute(CanOpenDLTrainer && CanOpenAnyTrainer);
+      OpenDLInstanceTrainerCommand.SetCanExecute(CanOpenDLTrainer && CanOpenAnyTrainer);
+    }
+
+    public AITrainingViewModel() {
+      CloseHomeScreenCommand = RelayCommand.Create (ExecuteCloseHomeScreenCommand);
+      OpenAITrainingWindowCommand = RelayCommand.Create (ExecuteOpenAIGuidance);
+      OpenMLVoxelTrainerCommand = RelayCommand.Create(ExecuteOpenMLVoxelTrainer);
+      OpenMLObjectTrainerCommand = RelayCommand.Create(ExecuteOpenMLObjectTrainer);
+      OpenDLSemanticLocalTrainerCommand = RelayCommand.Create(ExecuteOpenDLSemanticLocalTrainer);
+      OpenDLSemanticCloudTrainerCommand = RelayCommand.Create(ExecuteOpenDLSemanticCloudTrainer);
+      OpenDLInstanceTrainerCommand = RelayCommand.Create(ExecuteOpenDLInstanceTrainer);
+      // These action ids must match the ids used in the Execute methods, otherwise a button can be
+      // enabled for an action that is not found.
+      CanOpenMLObjectTrainer = ActionManager.getAction("ml.oc.actions.ShowTrainingPanel") != null;
+      CanOpenMLVoxelTrainer = ActionManager.getAction("machinelearning.actions.ShowTrainigPanel") != null;
+      CanOpenDLTrainer = ActionManager.getAction("deeplearning.actions.OpenTrainerPanel") != null;
+      // Starts from availability alone, since CanOpenAnyTrainer is still false until the first
+      // document change sets it.
+      OpenMLVoxelTrainerCommand.SetCanExecute(CanOpenMLVoxelTrainer);
+      OpenMLObjectTrainerCommand.SetCanExecute(CanOpenMLObjectTrainer);
+      OpenDLSemanticLocalTrainerCommand.SetCanExecute(CanOpenDLTrainer);
+      OpenDLSemanticCloudTrainerCommand.SetCanExecute(CanOpenDLTrainer);
+      OpenDLInstanceTrainerCommand.SetCanExecute(CanOpenDLTrainer);
+    }
+
+
+    private void ExecuteCloseHomeScreenCommand() {
+      m_closeAction?.Invoke();
+    }
+
+    private void ExecuteOpenAIGuidance() {
+      OpenAITrainingsAction.ShowAITrainingWindow(ViewerContext);
+    }
+
+    private void ExecuteOpenMLVoxelTrainer() {
+      // Each launcher closes the home screen after starting its trainer.
+      ActionManager.runActionWithLogging("machinelearning.actions.ShowTrainigPanel", ViewerContext, sourceId: SourceID);
+      m_closeAction?.Invoke();
+    }
+
+    private void ExecuteOpenMLObjectTrainer() {
+      ActionManager.runActionWithLogging("ml.oc.actions.ShowTrainingPanel", ViewerContext, sourceId: SourceID);
+      m_closeAction?.Invoke();
+    }
+
+    private void ExecuteOpenDLSemanticLocalTrainer() {
+      ActionManager.runActionWithLogging("deeplearning.actions.OpenTrainerPanel", ViewerContext, DLTrainingOption.SemanticLocal, sourceId: SourceID);
+      m_closeAction?.Invoke();
+    }
+
+    private void ExecuteOpenDLSemanticCloudTrainer() {
+      ActionManager.runActionWithLogging("deeplearning.actions.OpenTrainerPanel", ViewerContext, DLTrainingOption.SemanticCloud, sourceId: SourceID);
+      m_closeAction?.Invoke();
+    }
+
+    private void ExecuteOpenDLInstanceTrainer() {
+      ActionManager.runActionWithLogging("deeplearning.actions.OpenInstanceTrainerPanel", ViewerContext, sourceId: SourceID);
+      m_closeAction?.Invoke();
+    }
+  }
+}

@@ -1,0 +1,22 @@
+namespace AITrainings
+{
+    public enum FileUploadState
+    {
+        NotStarted,
+        CreatingFileReference,
+        UploadingFile,
+        Completed,
+        Failed
+    }
+
+    /// <summary>
+    /// The explicit values keep the meaning of each option fixed if it is stored or sent as an
+    /// integer.
+    /// </summary>
+    public enum DLTrainingOption
+    {
+        SemanticLocal = 0,
+        SemanticCloud = 1,
+        InstanceCloud = 2
+    }
+}

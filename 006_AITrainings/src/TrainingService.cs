@@ -1,0 +1,5 @@
+using AITrainings.actions;
+using calnera.IO.Sqlite;
+
+namespace AITrainings {
+}

@@ -1,0 +1,37 @@
+using System.ComponentModel;
+
+namespace calnera.data.transformation.geometry
+{
+    /// <summary>
+    /// The Description texts are the labels shown to users through the type converter.
+    /// </summary>
+    [TypeConverter(typeof(ShiftBoundaryHandlingEnumConverter))]
+    public enum ShiftBoundaryHandling
+    {
+        [Description("Expand Volume")]
+        EXPAND,
+        
+        [Description("Restrict to Intersection")]
+        INTERSECTION,
+        
+        [Description("Maintain Original Volume")]
+        MAINTAIN
+    }
+
+    public enum Axis
+    {
+        XAxis,
+        YAxis,
+        ZAxis,
+        TimeAxis
+    }
+    
+    // internal
+    enum RotationOperation
+    {
+        Move = 0,
+        Orientate = 1,
+        Rotate = 2,		
+        None = 3,		
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+
+namespace calnera.MediaHandler
+{
+    /// <summary>
+    /// The numbers are shared with native code, which receives them as Int32 pixel types; Keep sits
+    /// apart from the others at 100.
+    /// </summary>
+    public enum PixelType
+    {
+        Unknown = 0,
+        UInt8 = 1,
+        UInt16 = 2,
+        UInt32 = 3,
+        Float32 = 4,
+        BGR24 = 5,
+        BGR32 = 6,
+        BGR48 = 7,
+        BGR96 = 8,
+        Keep = 100
+    }
+}

@@ -1,0 +1,13 @@
+namespace calnera.browser.importexport
+{
+    /// <summary>
+    /// How channel settings are applied. It is used as the applychannelsettings attribute names it.
+    /// </summary>
+    public enum ApplyChannelSettingsMode 
+    {
+        None,
+        Local,
+        Global
+    };
+
+}

@@ -1,0 +1,47 @@
+using System;
+using System.ComponentModel;
+using System.Globalization;
+
+namespace calnera.browser.importexport
+{
+    /// <summary>
+    /// Lets TimeValue be read from and written to its "&lt;number&gt; s" string form. The culture
+    /// argument is ignored and the invariant format is always used.
+    /// </summary>
+    public class TimeValueConverter : TypeConverter
+    {
+        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+        {
+            if (sourceType == typeof(string))
+            {
+                return true;
+            }
+
+            return base.CanConvertFrom(context, sourceType);
+        }
+
+        public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
+        {
+            string stringValue = value as string;
+            if (stringValue != null)
+            {
+                return TimeValue.FromInvariantString(stringValue);
+            }
+
+            return base.ConvertFrom(context, culture, value);
+        }
+
+        public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
+        {
+            // The value must be a TimeValue, because it is cast before the destination type is
+            // checked.
+            var timeValue = (TimeValue) value;
+            if (destinationType == typeof(string))
+            {
+                return TimeValue.ToInvariantString(timeValue);
+            }
+
+            return base.ConvertTo(context, culture, value, destinationType);
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Effects;
+using System.Windows.Threading;
+
+namespace calnera.analysis.ui.wpf
+{
+    /// <summary>
+    /// Interaction logic for IntensityDifferenceRangePropertyControl.xaml
+    /// </summary>
+    public partial class IntensityDifferenceRangePropertyControl : System.Windows.Controls.UserControl
+    {
+        /// <summary>
+        /// The layout lives in the XAML. This constructor only loads that markup.
+        /// </summary>
+        public IntensityDifferenceRangePropertyControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using com.quararex.communications.client;
+
+namespace Zenlelio.PA.TWX.Shared
+{
+    public interface IClientConfiguratorProvider
+    {
+        ClientConfigurator getClientConfigurator();
+    }
+}

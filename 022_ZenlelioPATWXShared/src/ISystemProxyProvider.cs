@@ -1,0 +1,9 @@
+using System;
+
+namespace Zenlelio.PA.TWX.Shared
+{
+    public interface ISystemProxyProvider
+    {
+        Uri GetSystemProxy(Uri connectUri);
+    }
+}

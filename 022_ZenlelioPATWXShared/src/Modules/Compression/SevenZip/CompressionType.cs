@@ -1,0 +1,8 @@
+namespace Zenlelio.PA.TWX.Shared.Modules.Compression.SevenZip
+{ 
+    public enum CompressionType
+    {
+        Zip,
+        SevenZip,
+    }
+}

@@ -1,0 +1,11 @@
+namespace calnera.ImageAbstraction
+{
+	/// <summary>
+	/// Severity of a reported problem.
+	/// </summary>
+	public enum ErrorDescriptionType
+	{
+		Error,
+		Warning
+	}
+}

@@ -1,0 +1,73 @@
+namespace calnera.ImageAbstraction
+{
+	using System;
+
+	/// <summary>
+	/// Image container modifications.
+	/// </summary>
+	[Flags]
+	public enum Modifications : long
+	{
+		/// <summary>
+		/// No changes.
+		/// </summary>
+		None = 0L,
+		/// <summary>
+		/// The image data changed.
+		/// </summary>
+		ImageData = 1L << 0,
+		/// <summary>
+		/// The pixel size of one or more images or it's dimensions changed.
+		/// </summary>
+		PixelSize = 1L << 1,
+		/// <summary>
+		/// The channel settings changed.
+		/// </summary>
+		ChannelSettings = 1L << 2,
+		/// <summary>
+		/// The metadata has been changed.
+		/// </summary>
+		Metadata = 1L << 3,
+		/// <summary>
+		/// Objects changed.
+		/// </summary>
+		Objects = 1L << 4,
+		/// <summary>
+		/// C size changed.
+		/// </summary>
+		SizeC = 1L << 5,
+		/// <summary>
+		/// Z size changed.
+		/// </summary>
+		SizeZ = 1L << 6,
+		/// <summary>
+		/// T size changed.
+		/// </summary>
+		SizeT = 1L << 7,
+		/// <summary>
+		/// S size changed.
+		/// </summary>
+		SizeS = 1L << 8,
+		/// <summary>
+		/// Image structure changed (combines <see cref="SizeS"/>|<see cref="SizeC"/>|<see cref="SizeT"/>|<see cref="SizeZ"/>).
+		/// </summary>
+		Structure = 0x01e0,
+		/// <summary>
+		/// Times changed.
+		/// </summary>
+		Timestamps = 1L << 9,
+		/// <summary>
+		/// Audit trail entry has been added.
+		/// </summary>
+		AuditTrail = 1L << 10,
+		/// <summary>
+		/// The well plate.
+		/// </summary>
+		WellPlateSetup = 1L << 11,
+		/// <summary>
+		/// Image XY Offset changed
+		/// </summary>
+		OffsetXY = 1L << 12,
+
+	}
+}

@@ -1,0 +1,23 @@
+namespace calnera.ImageAbstraction
+{
+	/// <summary>
+	/// Pixel types.
+	/// </summary>
+	public enum PixelType
+	{
+		UInt8 = 0,
+		UInt16 = 1,
+		UInt32 = 2,
+		Float32 = 3,
+		Bgr24 = 4,
+		Bgr48 = 5,
+		Bgr96Float = 6,
+		Bgra32 = 7,
+		Gray64ComplexFloat = 8,
+		Bgr192ComplexFloat = 9,
+		/// <summary>
+		/// Marks a pixel type that is unknown or not supported.
+		/// </summary>
+		Invalid = -1
+	}
+}

@@ -1,0 +1,26 @@
+namespace calnera.ImageAbstraction
+{
+	/// <summary>
+	/// RGB modes when reading RGB from a gray C-image.
+	/// B=C2, G=C1, R=C0
+	/// </summary>
+	public enum RgbMode
+	{
+		/// <summary>
+		/// RGB from 3 gray channels (CH0=B,CH1=G,CH2=R).
+		/// </summary>
+		ARGB = 1,
+		/// <summary>
+		/// RGB/ARGB from 3 gray channels (CH0=B,CH1=G,CH2=R) but packed differently.
+		/// </summary>
+		BGRA = 1 << 1,
+		/// <summary>
+		/// RGB/ARGB from 3 gray channels (CH0=R,CH1=G,CH2=B) but packed differently.
+		/// </summary>
+		RGBA = 1 << 2,
+		/// <summary>
+		/// Maximum alpha/B/G/R from all 4 channels.
+		/// </summary>
+		ALPHA_MAX_INTENSITY = 1 << 10,
+	}
+}

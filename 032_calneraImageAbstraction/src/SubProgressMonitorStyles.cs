@@ -1,0 +1,22 @@
+namespace calnera.ImageAbstraction
+{
+	/// <summary>
+	/// Flags; the two bits are tested independently of each other.
+	/// </summary>
+	[System.Flags]
+	public enum SubProgressMonitorStyles
+	{
+		None = 0,
+
+		/// <summary>
+		/// Sets the parent's subtask to the this monitors task.
+		/// </summary>
+		SetParentSubTask = 1 << 0,
+
+		/// <summary>
+		/// Sets the parent's task to the this monitors task and parent's subtask the the sub monitor's subtask.
+		/// Note: This style is <b>not</b> using SetParentSubTask!
+		/// </summary>
+		OverwriteParentTasks = 1 << 1
+	}
+}

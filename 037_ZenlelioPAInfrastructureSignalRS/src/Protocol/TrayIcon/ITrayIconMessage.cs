@@ -1,0 +1,19 @@
+namespace Zenlelio.PA.Infrastructure.SignalR.Shared.Protocol.TrayIcon;
+
+/// <summary>
+/// Represents an outgoing tray icon message
+/// </summary>
+public interface ITrayIconMessage
+{
+    /// <summary>
+    /// Serializes this message for transfer
+    /// </summary>
+    /// <returns>Serialized message</returns>
+    byte[] Serialize();
+
+    /// <summary>
+    /// Serializes this message and converts it into an UTF-8 string for transfer
+    /// </summary>
+    /// <returns>Serialized UTF-8 string message</returns>
+    string SerializeToString();
+}

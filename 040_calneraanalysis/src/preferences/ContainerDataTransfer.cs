@@ -1,0 +1,10 @@
+namespace calnera.analysis.preferences;
+
+/// <summary>
+/// File is the default in AiModelPreferences.
+/// </summary>
+public enum ContainerDataTransfer
+{
+    File,
+    Streaming
+}

@@ -1,0 +1,13 @@
+namespace calnera.analysis.imageToImage.filters.threshold;
+
+/// <summary>
+/// Thinning 0.55 maps to a denoising factor of 0.1, with a minimum signal strength of 10.
+/// </summary>
+public class MeanVarianceLocalThresholdFilter :
+    MeanVarianceLocalThresholdFilterBase
+{
+    public MeanVarianceLocalThresholdFilter() :
+        base(0.55, 10)
+    {
+    }
+}

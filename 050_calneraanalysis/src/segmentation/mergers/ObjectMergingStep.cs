@@ -1,0 +1,24 @@
+using System.Collections.Concurrent;
+using ObjectStore;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using ObjectStore.RegionMask;
+using ObjectStore.Accessor;
+using Microsoft.Extensions.Logging;
+using calnera.analysis.core.operators;
+using calnera.analysis.core;
+using calnera.analysis.segmentation.mergers.overlapcalculators;
+using calnera.ImageAbstraction;
+using calnera.analysis.imageProcessing.filters;
+using calnera.analysis.transformer;
+using calnera.analysis.core.coordinateSystems;
+
+namespace calnera.analysis.segmentation.mergers
+{
+    /// <summary>
+    /// BlockWise has value 0 and PlaneWise has value 1, so an unset field selects BlockWise
+    /// merging.
+    /// </summary>
+    public enum ObjectMergingStep { BlockWise,PlaneWise }
+    
+}

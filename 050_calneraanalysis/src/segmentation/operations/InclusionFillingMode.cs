@@ -1,0 +1,16 @@
+using calnera.analysis.core;
+using calnera.analysis.core.operators;
+using calnera.analysis.imageProcessing.operations.gap;
+using calnera.ImageAbstraction;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using ObjectStore.RegionMask;
+
+namespace calnera.analysis.segmentation.operations
+{
+    /// <summary>
+    /// All is pinned to zero explicitly, and Below follows with value one.
+    /// </summary>
+    [System.Reflection.Obfuscation]
+    public enum InclusionFillingMode { All=0, Below }
+}

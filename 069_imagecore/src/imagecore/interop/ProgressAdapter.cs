@@ -1,0 +1,51 @@
+namespace imagecore.interop
+{
+    class ProgressAdapter
+    {
+        IProgressProvider m_progressProvider;
+        long m_totalSteps;
+
+        public ProgressAdapter(IProgressProvider progressProvider)
+        {
+            m_progressProvider = progressProvider;
+        }
+
+        internal void SetProgress(long totalSteps, long stepsDone)
+        {
+            // Exceptions from the provider are swallowed so they never propagate back into the
+            // native progress callback.
+            try
+            {
+                // m_totalSteps serves two purposes here: it tracks the total and also the last
+                // reported done count. This controls when setTotalSteps and setStepDone fire.
+                if (m_totalSteps != totalSteps)
+                {
+                    m_totalSteps = totalSteps;
+                    m_progressProvider.setTotalSteps((int)totalSteps);
+                }
+                if (m_totalSteps != stepsDone)
+                {
+                    m_totalSteps = stepsDone;
+                    m_progressProvider.setStepDone();
+                }
+            }
+            catch
+            {
+
+            }
+        }
+
+        internal bool IsCancellationRequested()
+        {
+            try
+            {
+                return m_progressProvider.isCancelled();
+            }
+            catch
+            {
+                // A failing provider counts as not cancelled, so the operation continues.
+                return false;
+            }
+        }
+    }
+}

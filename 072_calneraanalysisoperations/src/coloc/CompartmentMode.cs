@@ -1,0 +1,17 @@
+using System;
+
+namespace calnera.analysisoperations.coloc
+{
+	/// <summary>
+	/// Flags enum: values are powers of two so modes can be combined with bitwise OR; None means no
+	/// mode is set.
+	/// </summary>
+	[Flags]
+	public enum CompartmentMode
+	{
+		None = 0,
+		Inside = 1,
+		Intersecting = 2,
+		Close = 4,
+	}
+}

@@ -1,0 +1,15 @@
+namespace calnera.trackeditor;
+
+internal class FreeSpotComparer : IComparer<Section>
+{
+	public static FreeSpotComparer Instance = new FreeSpotComparer();
+
+	public int Compare(Section a, Section b)
+	{
+		 // Sections that are null or have no spots sort first; spot-bearing sections sort by their
+		 // first spot's frame, then id.
+		 return a == null || a.Spots == null || a.Spots.Length == 0 ? -1 : 
+				b == null || b.Spots == null || b.Spots.Length == 0 ? 1 : 
+				   Spot.CompareByFrameThenId(a.Spots[0], b.Spots[0]);
+	}
+}

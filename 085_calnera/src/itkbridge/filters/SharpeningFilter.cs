@@ -1,0 +1,28 @@
+using System.Text;
+using System.Runtime.InteropServices;
+
+using calnera.browser;
+using calnera.browser.filter;
+using calnera.ImageAbstraction.Enumerations;
+using calnera.itkbridge.core;
+
+namespace calnera.itkbridge.filters
+{
+  /// <summary>
+  /// Sharpening filter with no parameters; validation always succeeds.
+  /// </summary>
+  class SharpeningFilter : AbstractImageFilter
+  {
+    public SharpeningFilter()
+    {
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    public override bool validateParameters(StringBuilder errors)
+    {
+      bool valid = true;
+
+      return valid;
+    }
+  }
+}

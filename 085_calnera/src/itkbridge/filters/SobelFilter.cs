@@ -1,0 +1,28 @@
+using System.Text;
+using System.Runtime.InteropServices;
+
+using calnera.browser;
+using calnera.browser.filter;
+using calnera.ImageAbstraction.Enumerations;
+using calnera.itkbridge.core;
+
+namespace calnera.itkbridge.filters
+{
+  /// <summary>
+  /// Sobel filter with no parameters; validation always succeeds.
+  /// </summary>
+  class SobelFilter : AbstractImageFilter
+  {
+    public SobelFilter()
+    {
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    public override bool validateParameters(StringBuilder errors)
+    {
+      bool valid = true;
+
+      return valid;
+    }
+  }
+}

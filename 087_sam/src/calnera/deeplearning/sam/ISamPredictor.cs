@@ -1,0 +1,59 @@
+using System;
+using System.Threading; 
+using calnera.objectstore.regionmask;
+using Microsoft.ML.OnnxRuntime.Tensors;
+
+namespace calnera.deeplearning.sam
+{
+
+    /// <summary>
+    /// Utilize the SAM pretrained models to predict objects and return as RegionMask.
+    /// 
+    /// See Facebook SAM repository https://segment-anything.com/
+    /// </summary>
+    public interface ISamPredictor : IDisposable
+    {
+        /// <summary>
+        /// Indicates if the underlying provider uses GPU
+        /// </summary>
+        bool UsesGPU { get; }
+
+        /// <summary>
+        /// Returns the type of model it is using
+        /// </summary>
+        SamModelType UsesModel { get; }
+
+        /// <summary>
+        /// Predicts regionmask with given embeddings and user prompts
+        /// </summary>
+        RegionMask PredictRegionMask(Tensor<float> embeddings, ISamPrompt prompt, CancellationToken cancellationToken);
+        
+    }
+
+    /// <summary>
+    /// Provides interface for various SAM prompts
+    /// </summary>
+    public interface ISamPrompt
+    {
+        /// <summary>
+        /// Visiter method to obtain point coordinates and labels
+        /// </summary>
+        /// <param name="pointCoords"></param> 
+        /// <param name="pointLabels"></param>
+        /// <returns>Number of coordinates</returns>
+        int GetData(out float[] pointCoords, out float[] pointLabels);
+    }
+
+    /// <summary>
+    /// Member names are part of the model file names built by SamUtil, so they must match the files
+    /// on disk.
+    /// </summary>
+    public enum SamModelType
+    {
+        /// <summary>
+        /// The explicit values keep existing numeric uses stable if members are added or reordered.
+        /// </summary>
+        VIT_B = 0,
+        VIT_L = 1
+    }
+}

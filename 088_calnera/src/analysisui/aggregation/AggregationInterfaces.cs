@@ -1,0 +1,35 @@
+using calnera.objectstore.featurecalculation;
+using calnera.objectstore.view.UI;
+using calnera.shared.featurecalculation.workspace;
+using System;
+using System.Windows.Input;
+
+namespace calnera.analysisui.aggregation
+{
+    public interface IAggregationWindowCommands
+    {
+        ICommand ExportToFileCommand { get; }
+        ICommand ExportToHubCommand { get; }
+        ICommand ConfigureFeaturesCommand { get; }
+        ICommand EditGradientCommand { get; }
+        ICommand JumpToImageCommand { get; }
+        ICommand SelectColumnCommand { get; }
+    }
+
+    /// <summary>
+    /// A single Invoke method, so code that needs a dispatcher can accept any implementation of it.
+    /// </summary>
+    public interface IDispatcher
+    {
+        void Invoke(Action action);
+    }
+
+    public enum WellPlateLevel
+    {
+        /// <summary>
+        /// Well is zero, so an unset level is Well.
+        /// </summary>
+        Well,
+        Field,
+    }
+}

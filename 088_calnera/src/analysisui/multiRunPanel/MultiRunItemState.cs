@@ -1,0 +1,27 @@
+using calnera.analysis.core;
+using calnera.analysis.ui;
+using calnera.analysisui.documents;
+using calnera.objectstore.messages.types;
+using calnera.objectstore.samples;
+using calnera.objectstore.view.UI;
+using calnera.objectstore.view.UI.pipeline;
+using System.Windows.Forms;
+
+namespace calnera.analysisui.multiRunPanel
+{
+    public enum MultiRunItemState
+    {
+        /// <summary>
+        /// None is zero, the default before any state is assigned. PartiallyCompleted is separate
+        /// from both Completed and Failed.
+        /// </summary>
+        None,
+        Queued,
+        Running,
+        Completed,
+        Cancelling,
+        Failed,
+        PartiallyCompleted,
+        AggregationDataAlreadyPresent
+    }
+}

@@ -1,0 +1,30 @@
+namespace calnera.browser.MachineLearningPalette.tool
+{
+    /// <summary>
+    /// Active drawing tool for editing training regions.
+    /// </summary>
+    enum DrawToolMode
+    {
+        Select,
+        Brush,
+        Erase,
+        Ellipse,
+        Polygon,
+        Rect
+    }
+    enum FunctionStyle
+    {
+        None,
+        Create,
+        Edit
+    }
+    /// <summary>
+    /// Normal figures are user drawn; the others mark proposed or computed shapes.
+    /// </summary>
+    enum FigureType
+    {
+        Normal,
+        Proposal,
+        Calculated
+    }
+}

@@ -1,0 +1,7 @@
+using calnera.browser.runtime;
+
+
+class LandmarkRegistrationPluginExtensions
+{
+    public static readonly LandmarkRegistrationPluginExtensions Instance = new LandmarkRegistrationPluginExtensions();
+}

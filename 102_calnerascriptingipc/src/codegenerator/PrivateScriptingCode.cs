@@ -1,0 +1,15 @@
+namespace calnera.scripting.ipc.codegenerator
+{
+    [TeltaTec.Scripting.ScriptingTypeScope(TeltaTec.Scripting.ScriptingTypeScope.LibraryInternal)]
+    [TeltaTec.Scripting.ScriptingTypeScope(TeltaTec.Scripting.ScriptingTypeScope.LibraryPublic)]
+    class PrivateScriptingCode : TeltaTec.Scripting.IScriptingAssemblyDescriptor
+    {
+        public string LocationOfEmbeddedPyFiles => "calnera.scripting.ipc.codegenerator";
+
+        public TeltaTec.Scripting.MappedDotNetTypeToPythonDataClass[] Mappings => null;
+
+        public TeltaTec.Scripting.ScriptingTypeWhiteListEntry[] ObjectWhiteList => null;
+
+        public System.Type[] KnownAbstractTypes => null;
+    }
+}

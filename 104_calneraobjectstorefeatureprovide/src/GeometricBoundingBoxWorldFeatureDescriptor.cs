@@ -1,0 +1,56 @@
+using calnera.objectstore.features;
+using calnera.units;
+using System.Threading;
+
+namespace calnera.objectstore.featureprovider;
+
+public class GeometricBoundingBoxWorldFeatureDescriptor : FeatureDescriptor<BoundingBoxWorldFeature>
+{
+    public const string ID = "calnera.analysis.features.geometric-bounding-box-world";
+
+    public GeometricBoundingBoxWorldFeatureDescriptor()
+        : base(ID, "Geometric Bounding Box")
+    {
+        Categories = ["Advanced"];
+    }
+
+    public override BoundingBoxWorldFeature? CreateInstance(IFeatureContext context, long objectId, CancellationToken token)
+    {
+        var storageObject = context.GetObject(objectId);
+        if (storageObject == null)
+        {
+            return null;
+        }
+
+        var bounds = storageObject.Bounds;
+
+        // Only parent objects use the union of their geometries; all other objects keep their
+        // stored bounds.
+        if (storageObject is ParentObject)
+        {
+            bounds = GeometricBoundingBoxPixelFeatureDescriptor.GetGeometryBounds(storageObject);
+        }
+
+        var pixelSize = context.GetPixelSize(storageObject);
+        var spatialFactor_X = Length.Micrometers(pixelSize.X).Value;
+        var spatialFactor_Y = Length.Micrometers(pixelSize.Y).Value;
+        var spatialFactor_Z = Length.Micrometers(pixelSize.Z).Value;
+
+        return new BoundingBoxWorldFeature()
+        {
+            X1 = bounds.X1 * spatialFactor_X,
+            X2 = (bounds.X2 + 1) * spatialFactor_X, // using px coordinates need to convert to world units
+            Y1 = bounds.Y1 * spatialFactor_Y,
+            Y2 = (bounds.Y2 + 1) * spatialFactor_Y,
+            Z1 = bounds.Z1 * spatialFactor_Z,
+            Z2 = (bounds.Z2 + 1) * spatialFactor_Z,
+        };
+    }
+
+    public override ObjectParts GetRequiredParts()
+    {
+        return ObjectParts.Bounds
+            | ObjectParts.Geometries
+            | ObjectParts.ImageInformation;
+    }
+}

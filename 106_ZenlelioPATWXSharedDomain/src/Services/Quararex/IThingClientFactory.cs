@@ -1,0 +1,10 @@
+namespace Zenlelio.PA.TWX.Shared.Domain.Services.Quararex
+{
+    /// <summary>
+    /// Creates IThingClient instances.
+    /// </summary>
+    public interface IThingClientFactory
+    {
+        IThingClient Create();
+    }
+}

@@ -1,0 +1,38 @@
+using System.ComponentModel;
+using Zenlelio.PA.TWX.Shared.Domain.ZDTModels;
+using System.ComponentModel.Design;
+
+namespace Zenlelio.PA.TWX.Shared.Domain.Thing
+{
+    /// <summary>
+    /// The Description texts are the JSON form used by AssetTypeConverter, so renaming one breaks
+    /// files already written.
+    /// </summary>
+    public enum AssetType
+    {
+        [Description("XRM")] XRM,
+        [Description("AxioScan")] AxioScan,
+        [Description("Cell Discoverer")] CellDiscoverer,
+        /// <summary>
+        /// Never produced by AssetTypeHelper.FromString, which maps "LSM" to LSM800.
+        /// </summary>
+        [Description("LSM")] LSM,
+        [Description("LSM800")] LSM800,
+        [Description("LSM900")] LSM900,
+        [Description("LSM980")] LSM980,
+        [Description("Smartzoom 5")] Smartzoom5,
+        [Description("EVO")] EVO,
+        [Description("Crossbeam")] Crossbeam,
+        [Description("GeminiSEM")] GeminiSEM,
+        [Description("MERLIN")] MERLIN,
+        [Description("Sigma")] Sigma,
+        [Description("Axio Observer")] AxioObserver,
+        [Description("Axio Imager")] AxioImager,
+        [Description("Axio Examiner")] AxioExaminer,
+        [Description("Lattice Lightsheet")] LatticeLightsheet,
+        [Description("Visioner")] Visioner,
+        [Description("Software Only")] SoftwareOnly,
+        [Description("Provisioning")] Provisioning,
+        [Description("UNKNOWN")] UNKNOWN
+    }
+}

@@ -1,0 +1,14 @@
+namespace calnera.analysis.core
+{
+    /// <summary>
+    /// Kinds of object operation; Custom comes last, so appending before it shifts its ordinal
+    /// value.
+    /// </summary>
+    public enum ObjectOperationType
+    {
+        ObjectSource,
+        ObjectModification,
+        PythonScript,
+        Custom
+    };
+}

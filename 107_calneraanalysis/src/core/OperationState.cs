@@ -1,0 +1,16 @@
+namespace calnera.analysis.core
+{
+    /// <summary>
+    /// Lifecycle of an operation; Error sits between Configured and Running, so numeric ordering
+    /// does not follow execution order.
+    /// </summary>
+    public enum OperationState
+    {
+	    None = 0,
+	    Configuring = 1,
+	    Configured = 2,
+	    Error = 3,
+	    Running = 4,
+	    Finished = 5,
+    }
+}

@@ -1,0 +1,23 @@
+namespace calnera.objectstoreui.tools
+{
+    /// <summary>
+    /// Figure types used in objectstoreui domain
+    /// </summary>
+    public enum FigureType
+    {
+        /// <summary>
+        /// Normal editable drawing primitive
+        /// </summary>
+        Normal,
+
+        /// <summary>
+        /// Proposal on edit
+        /// </summary>
+        Proposal,
+
+        /// <summary>
+        /// Result, not editable
+        /// </summary>
+        Calculated
+    }
+}

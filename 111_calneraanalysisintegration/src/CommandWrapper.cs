@@ -1,0 +1,13 @@
+namespace calnera.analysis.integration
+{
+    using calnera.browser.commands;
+
+    /// <summary>
+    /// Adapts a history command to the analysis command interface.
+    /// </summary>
+    internal class CommandWrapper(Command command)
+        : IAnalysisCommand
+    {
+        public Command Command { get; } = command;
+    }
+}

@@ -1,0 +1,11 @@
+namespace vc.cppcli.modopts;
+
+/// <summary>
+/// Holds no state, and its constructor does nothing.
+/// </summary>
+internal class ThisPointer
+{
+    public ThisPointer()
+    {
+    }
+}

@@ -1,0 +1,45 @@
+using calnera.browser;
+using calnera.browser.runtime;
+using calnera.BrowserUI;
+using BrowserControls;
+using Colocalization.Properties;
+using System.Windows.Interop;
+using Colocalization.data;
+using calnera.browser.document;
+using ImageAbstract.Exceptions;
+using Colocalization.util;
+using Colocalization.wpf;
+
+namespace Colocalization
+{
+    [PluginFeature(PluginFeatureTypeID.ComponentEvaluation)]
+    public class ColocalizationPlugin : IPlugin, IActionProvider, IPaletteProvider
+    {
+        public object getExtensionObject(string extensionPointId)
+        {
+            // The same instance serves every extension point, since this class implements both the
+            // action and the palette provider.
+            return this;
+        }
+
+        void IActionProvider.registerActions(ActionManager actionManager)
+        {
+            actionManager.addAction(new ShowPaletteAction());
+        }
+
+        void IPaletteProvider.registerPalettes(PaletteManager paletteManager)
+        {
+            // This id must equal the string ShowPaletteAction opens, or the menu entry finds no
+            // palette.
+            var id = "colocalization.palette.coloc";
+            var panel = new PanelDescriptor(
+                id,
+                "Colocalization",
+                "Analysis",
+                () => new wpf.ColocPanelAdapter(id)
+            );
+            panel.image = Resources.coloc_icon;
+            paletteManager.RegisterPanel(panel);
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace calnera.objectstore;
+
+/// <summary>
+/// Stored as a byte; Undefined is zero so a default value means not set.
+/// </summary>
+public enum NodeType : Byte
+{
+    Undefined = 0x00,
+    Root,
+    Branch,
+    Leaf,
+    Support
+
+}

@@ -1,0 +1,20 @@
+namespace calnera.objectstore
+{
+    /// <summary>
+    /// Bit flags so several object parts can be requested together, for example Geometry | Tags
+    /// equals 0x06.
+    /// </summary>
+    [Flags]
+    public enum ObjectParts
+    {
+        None        = 0x00,
+        Scope       = 0x01,
+        Geometry    = 0x02,
+        Tags        = 0x04,
+        TrackLayout = 0x08,
+        Children    = 0x10,
+        Bounds      = 0x20,
+        Color       = 0x40,
+        Name        = 0x80,
+    }
+}

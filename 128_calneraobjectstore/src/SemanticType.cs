@@ -1,0 +1,17 @@
+namespace calnera.objectstore;
+
+/// <summary>
+/// Values from Soma on continue counting from 0x0a, so Axon is 0x0b; inserting a member shifts all
+/// later stored values.
+/// </summary>
+public enum SemanticType : byte
+{
+    None = 0x00,
+    Undefined = 0x01,
+
+    Soma = 0x0a,
+    Axon,
+    Dendrite,
+    ApicalDendrite,
+    Spine
+}

@@ -1,0 +1,12 @@
+namespace calnera.objectstore;
+
+/// <summary>
+/// Stored as a byte; Undefined is zero.
+/// </summary>
+public enum TraceType : byte
+{
+    Undefined = 0x00,
+    Neuron,
+    Skeleton,
+    Vessels
+}

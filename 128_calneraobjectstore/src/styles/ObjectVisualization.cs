@@ -1,0 +1,12 @@
+namespace calnera.objectstore.styles;
+
+/// <summary>
+/// How an object is drawn.
+/// </summary>
+public enum ObjectVisualization
+{
+    Undefined,
+    CentroidFixed,
+    CentroidApproximated,
+    Surface
+}

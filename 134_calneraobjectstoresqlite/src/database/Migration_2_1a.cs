@@ -1,0 +1,67 @@
+using System.Data.Common;
+using System.Linq;
+
+namespace calnera.objectstore.sqlite.database
+{
+    internal class Migration_2_1a : IMigrationStep
+    {
+        /// <summary>
+        /// Runs as one script. Each MAX over an empty table is NULL, and COALESCE turns the overall
+        /// result into 0. Every table listed must already exist, or the statement fails.
+        /// </summary>
+        const string c_useDbRevisions = @"
+-- create settings table
+CREATE TABLE IF NOT EXISTS [Settings](
+    [Key] TEXT PRIMARY KEY, 
+    [IntValue] INTEGER);
+
+-- store maximum used revision number in this settings table
+INSERT OR REPLACE INTO [Settings] ([Key], [IntValue]) VALUES (
+    'MaxUsedRevision', 
+    (SELECT COALESCE(MAX([Revision]), 0) FROM (
+        SELECT MAX([Revision]) AS [Revision] FROM [RestorePoint_Backup_Geometries] UNION ALL
+        SELECT MAX([Revision]) AS [Revision] FROM [RestorePoint_Backup_Meshes] UNION ALL
+        SELECT MAX([Revision]) AS [Revision] FROM [RestorePoint_Backup_Objects] UNION ALL
+        SELECT MAX([Revision]) AS [Revision] FROM [RestorePoint_Backup_ObjectStyles] UNION ALL
+        SELECT MAX([Revision]) AS [Revision] FROM [RestorePoint_Backup_StyleRules] UNION ALL
+        SELECT MAX([Revision]) AS [Revision] FROM [RestorePoint_Backup_Tags] UNION ALL
+        SELECT MAX([Revision]) AS [Revision] FROM [RestorePoint_Backup_TraceLayouts] UNION ALL
+        SELECT MAX([Revision]) AS [Revision] FROM [RestorePoint_Backup_TrackLayouts]
+    ))
+);
+";
+
+        public string Version => "2.1";
+        public bool Required => false;
+
+        public void Execute(DbConnection db) {
+            // 1.) Migrate to 2.1: setting MaxUsedRevision
+            if (HasTable(db, "RestorePoint_Backup_Objects") && !HasTable(db, "Settings")) {
+                db.ExecuteSqlCommand(c_useDbRevisions);
+            }
+
+            // 2.) Migrate to 2.1: 
+            // - remove backup triggers where the respective backup table does not exist
+            ValidateTriggers(db, "RestorePoint_Backup_Objects", new[] { "TR_Objects_UPDATE", "TR_Objects_DELETE" });
+            ValidateTriggers(db, "RestorePoint_Backup_TrackLayouts", new[] { "TR_TrackLayouts_UPDATE", "TR_TrackLayouts_DELETE" });
+        }
+
+        /// <summary>
+        /// Does nothing if targetTable exists; otherwise it drops all of the given triggers in one
+        /// command, and IF EXISTS makes this safe to repeat.
+        /// </summary>
+        static void ValidateTriggers(DbConnection db, string targetTable, params string[] triggers) {
+            if (HasTable(db, targetTable)) {
+                return;
+            }
+
+            var dropTriggers = string.Concat(triggers.Select(trigger => "DROP TRIGGER IF EXISTS " + trigger + ";"));
+            db.ExecuteSqlCommand(dropTriggers);
+        }
+
+        static bool HasTable(DbConnection db, string table) {
+            string sqlStatement = "SELECT count(1) FROM sqlite_master WHERE type='table' AND name=@p0;";
+            return db.SqlQueryInt(sqlStatement, table).Single() != 0;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Zenlelio.Micro.Graphics
+{
+	public enum GraphicOperationMode
+	{
+		DrawGraphics = 0,
+		EditGraphics = 1
+	}
+}

@@ -1,0 +1,11 @@
+namespace Zenlelio.Micro.Imaging
+{
+	/// <summary>
+	/// BestFit is zero and therefore the default.
+	/// </summary>
+	public enum AutoMappingMode
+	{
+		BestFit = 0,
+		MinMax = 1
+	}
+}

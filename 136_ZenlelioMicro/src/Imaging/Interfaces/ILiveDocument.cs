@@ -1,0 +1,24 @@
+namespace Zenlelio.Micro.Imaging.Interfaces {
+    public interface ILiveDocument
+    {
+        /// <summary>
+        /// These are the dictionary keys that the live connection methods look up. Changing a value
+        /// breaks any caller that passes the literal string.
+        /// </summary>
+        public const string StartLiveConnectionKeySharedMemoryName = "SharedMemoryObjectName";
+        public const string StartLiveConnectionKeyNumberOfChannels = "NumberOfChannels";
+
+        public const string UpdateLiveConnectionParametersKeyViewportZoom = "ViewportZoom";
+        public const string UpdateLiveConnectionParametersKeyViewportRect = "ViewportRect";
+        public const string UpdateLiveConnectionParametersKeyChannel = "Channel";
+
+        bool IsLiveConnectionActive { get; }
+        
+        /// <summary>
+        /// Parameters may be null for start and stop, but never for UpdateLiveConnectionParameters.
+        /// </summary>
+        void StartLiveConnection(IReadOnlyDictionary<string, object>? parameters);
+        void StopLiveConnection(IReadOnlyDictionary<string, object>? parameters);
+        void UpdateLiveConnectionParameters(IReadOnlyDictionary<string, object> parameters);
+    }
+}

@@ -1,0 +1,25 @@
+using Zenlelio.Micro.Reflection;
+
+namespace Zenlelio.Micro.Imaging
+{
+    /// <summary>
+    /// Controls subset comparison mode.
+    /// </summary>
+    public enum SubsetComparisonMode
+    {
+        /// <summary>
+        /// Default comparison mode.
+        /// </summary>
+        Default,
+
+        /// <summary>
+        /// Ignore m and compare other dimensions if m is present.
+        /// </summary>
+        IgnoreM,
+
+        /// <summary>
+        /// Ignore and exclude invalid dimensions.
+        /// </summary>
+        ExcludeInvalidDimensions,
+    }
+}

@@ -1,0 +1,18 @@
+using System.Buffers;
+using calnera.ImageAbstraction.file;
+using calnera.ImageAbstraction.imageProcessing;
+using calnera.Common;
+using calnera.ImageAbstraction;
+
+namespace calnera.analysis.binaryImageToImage.operations
+{
+    /// <summary>
+    /// Undefined is -1, so Correct is 0 and default(ChannelAction) is Correct, not Undefined.
+    /// </summary>
+    public enum ChannelAction { Undefined = -1, Correct, Keep, Skip }
+
+    /// <summary>
+    /// Undefined is explicitly 0, which makes it the default value.
+    /// </summary>
+    public enum BackgroundSubtractionOutputMode { Undefined = 0, NewFile, NewScope, ExistingScope, NewChannel, Inplace }
+}

@@ -1,0 +1,39 @@
+using System;
+using System.Windows.Forms;
+
+namespace calnera.analysis.imagefilter.ui.background
+{
+	/// <summary>
+	/// List row for one channel: the name, the action column and a third column that is blanked for
+	/// channels that are not corrected.
+	/// </summary>
+	class ChannelListViewItem : ListViewItem
+	{
+		private BackgroundSubtractionChannel m_model;
+
+		public ChannelListViewItem(string name, BackgroundSubtractionChannel channelModel) 
+			: base(name)
+		{
+			m_model = channelModel;
+			SubItems.Add(channelModel.Action.ToString());
+			SubItems.Add(string.Empty);
+		}
+
+
+		public BackgroundSubtractionChannel Model
+		{
+			get { return m_model; }
+		}
+
+		public void UpdateFromModel()
+		{
+			// The Correct action is shown to the user as "Subtract".
+			if (m_model.Action == calnera.analysis.binaryImageToImage.operations.ChannelAction.Correct)
+				SubItems[1].Text = "Subtract";
+			else
+				SubItems[1].Text = m_model.Action.ToString();
+			if (m_model.Action != calnera.analysis.binaryImageToImage.operations.ChannelAction.Correct)
+				SubItems[2].Text = string.Empty;
+		}
+	}
+}

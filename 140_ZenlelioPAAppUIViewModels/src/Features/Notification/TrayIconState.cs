@@ -1,0 +1,13 @@
+namespace Zenlelio.PA.App.UI.ViewModels.Features.Notification
+{
+    /// <summary>
+    /// Colours of the tray icon. The names are visual, not connection meanings.
+    /// </summary>
+    public enum TrayIconState
+    {
+        Green,
+        Blue,
+        Yellow,
+        Grey
+    }
+}
