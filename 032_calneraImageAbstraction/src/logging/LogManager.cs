@@ -1,0 +1,27 @@
+using System;
+
+namespace Microsoft.Extensions.Logging
+{
+    /// <summary>
+    /// Hands out the program's loggers by type or by name, all made by one logger factory.
+    /// </summary>
+    public static class LogManager
+    {
+        private static ILoggerFactory s_loggerFactory = new LoggerFactory();
+
+        public static ILogger GetLogger(Type type)
+        {
+            return s_loggerFactory.CreateLogger(type.FullName);
+        }
+
+        public static ILogger GetLogger(string name)
+        {
+            return s_loggerFactory.CreateLogger(name);
+        }
+
+        public static ILoggerFactory GetLoggerFactory()
+        {
+            return s_loggerFactory;
+        }
+    }
+}
