@@ -7,23 +7,21 @@ namespace DrameVo.Tests
 {
     public class UpdateManifestTests
     {
-        static string MakeUpdate(string manifest)
+        [Theory]
+        [InlineData("manifest.mf", "Application: calnera Pro\nVersion: 4.6.0\n", null)]
+        [InlineData("manifest.mf", "Application: Another Program\nVersion: 4.6.0\n", "'Application'")]
+        [InlineData("manifest.mf", "Application: calnera Pro\nVersion: 4.5.0\n", "'Version'")]
+        [InlineData("readme.txt", "Application: calnera Pro\nVersion: 4.6.0\n", "no 'manifest.mf'")]
+        public void OnlyAnUpdateForThisProgramAndVersionPasses(string entry, string manifest, string error)
         {
-            string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".update");
-            using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
-            using (var writer = new StreamWriter(zip.CreateEntry("manifest.mf").Open()))
-                writer.Write(manifest);
-            return path;
-        }
+            string file = Path.Combine(Packages.TempDir(), "pack.arivisupdate");
+            File.WriteAllBytes(file, Packages.Zip(entry, manifest));
 
-        [Fact]
-        public void UpdateForAnotherProgramIsRefused()
-        {
-            string file = MakeUpdate("Application: Another Program\nVersion: 4.6.0\n");
             var result = new CalneraUpdateManifest(file).Validate();
-            Assert.False(result.IsValid);
-            Assert.Contains("'Application'", result.Error);
-            File.Delete(file);
+
+            Assert.Equal(error == null, result.IsValid);
+            if (error != null)
+                Assert.Contains(error, result.Error);
         }
     }
 }

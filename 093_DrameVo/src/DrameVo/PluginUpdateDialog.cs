@@ -113,7 +113,6 @@ namespace DrameVo
 
     private void InitializeComponent()
     {
-      ComponentResourceManager resources = new ComponentResourceManager(typeof(PluginUpdateDialog));
       this.textbox = new TextBox();
       this.okButton = new Button();
       this.worker = new BackgroundWorker();
@@ -158,7 +157,6 @@ namespace DrameVo
       this.Controls.Add(this.okButton);
       this.Controls.Add(this.textbox);
       this.FormBorderStyle = FormBorderStyle.FixedDialog;
-      this.Icon = ((Icon)(resources.GetObject("$this.Icon")));
       this.MaximizeBox = false;
       this.Name = "PluginUpdateDialog";
       this.StartPosition = FormStartPosition.CenterScreen;

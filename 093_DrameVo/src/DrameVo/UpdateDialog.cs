@@ -174,7 +174,6 @@ namespace DrameVo
 
     private void InitializeComponent()
     {
-      ComponentResourceManager resources = new ComponentResourceManager(typeof(UpdateDialog));
       this.textbox = new TextBox();
       this.okButton = new Button();
       this.worker = new BackgroundWorker();
@@ -219,7 +218,6 @@ namespace DrameVo
       this.Controls.Add(this.okButton);
       this.Controls.Add(this.textbox);
       this.FormBorderStyle = FormBorderStyle.FixedDialog;
-      this.Icon = ((Icon)(resources.GetObject("$this.Icon")));
       this.MaximizeBox = false;
       this.Name = "UpdateDialog";
       this.Text = "drameVo";

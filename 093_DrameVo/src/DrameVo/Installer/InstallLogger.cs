@@ -11,9 +11,9 @@ namespace DrameVo.Installer
         {
             try
             {
-                // FileMode.OpenOrCreate does not truncate, so new lines overwrite an existing log
-                // from its start; a shorter run leaves older text after the last line written.
+                // An existing log is kept and each run's events go after it.
                 var stream = new FileStream(logfilename, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read);
+                stream.Seek(0, SeekOrigin.End);
                 m_writer = new StreamWriter(stream);
                 m_writer.AutoFlush = true;
             }

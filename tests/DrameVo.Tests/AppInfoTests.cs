@@ -1,0 +1,25 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace DrameVo.Tests
+{
+    public class AppInfoTests
+    {
+        [Fact]
+        public void DataFolderAndBrandingComeFromTheProgramsConfig()
+        {
+            string dir = Packages.TempDir();
+            File.WriteAllText(Path.Combine(dir, "calneraPro.dll"), "");
+            File.WriteAllText(Path.Combine(dir, "calneraPro.dll.config"),
+                "<configuration><appSettings><add key=\"NoAppData\" value=\"0\"/><add key=\"SingleUserMode\" value=\"1\"/>" +
+                "<add key=\"Branding\" value=\"LAB\"/></appSettings></configuration>");
+
+            string expected = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "calnera", "Vision4D x64");
+            Assert.Equal(expected, Vision4dAppInfo.GetAppData(dir));
+            var branding = Vision4dAppInfo.GetBrandingInfo(dir);
+            Assert.Equal("LAB", branding.Branding);
+            Assert.Equal(new Vision4dBrandingInfo().SupportMail, branding.SupportMail);
+        }
+    }
+}
