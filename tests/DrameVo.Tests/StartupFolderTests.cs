@@ -64,8 +64,8 @@ namespace DrameVo.Tests
         public void PatchIsUnpackedOverTheInstallFolderAndRemoved()
         {
             string patch = Path.Combine(Application.StartupPath, "browser.patch");
-            string patched = "patched-" + Guid.NewGuid().ToString("N") + ".txt";
-            File.WriteAllBytes(patch, Packages.Zip(patched, "new"));
+            string folder = "patched-" + Guid.NewGuid().ToString("N");
+            File.WriteAllBytes(patch, Packages.Zip(folder + "/", "", folder + "/new.txt", "new"));
 
             var dialog = new UpdateDialog();
             var timer = new Timer { Interval = 50 };
@@ -75,9 +75,9 @@ namespace DrameVo.Tests
             timer.Dispose();
 
             Assert.Equal(UpdateResult.Successful, dialog.UpdateResult);
-            Assert.Equal("new", File.ReadAllText(Path.Combine(Application.StartupPath, patched)));
+            Assert.Equal("new", File.ReadAllText(Path.Combine(Application.StartupPath, folder, "new.txt")));
             Assert.False(File.Exists(patch));
-            File.Delete(Path.Combine(Application.StartupPath, patched));
+            Directory.Delete(Path.Combine(Application.StartupPath, folder), true);
         }
     }
 }

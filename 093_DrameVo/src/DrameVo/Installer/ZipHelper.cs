@@ -86,6 +86,9 @@ namespace DrameVo.Installer
                         if (!destinationPath.StartsWith(baseDirectory, StringComparison.OrdinalIgnoreCase))
                             throw new IOException("Entry is outside the target directory: " + entry.FullName);
                         Directory.CreateDirectory(Path.GetDirectoryName(destinationPath));
+                        // A folder entry ("sub/") has no name of its own; its folder is made above.
+                        if (entry.Name.Length == 0)
+                            continue;
                         entry.ExtractToFile(destinationPath, overwrite: true);
 
                         OnCompletedFile(entry);
