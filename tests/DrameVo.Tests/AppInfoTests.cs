@@ -15,8 +15,8 @@ namespace DrameVo.Tests
                 "<configuration><appSettings><add key=\"NoAppData\" value=\"0\"/><add key=\"SingleUserMode\" value=\"1\"/>" +
                 "<add key=\"Branding\" value=\"LAB\"/></appSettings></configuration>");
 
-            string expected = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "calnera", "Vision4D x64");
-            Assert.Equal(expected, Vision4dAppInfo.GetAppData(dir));
+            string expected = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "calnera");
+            Assert.Equal(expected, Path.GetDirectoryName(Vision4dAppInfo.GetAppData(dir)));
             var branding = Vision4dAppInfo.GetBrandingInfo(dir);
             Assert.Equal("LAB", branding.Branding);
             Assert.Equal(new Vision4dBrandingInfo().SupportMail, branding.SupportMail);

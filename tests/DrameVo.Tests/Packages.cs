@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
@@ -29,6 +30,15 @@ namespace DrameVo.Tests
                     }
                 return buffer.ToArray();
             }
+        }
+
+        /// <summary>The file name of an update bundle: the installer's own search pattern with its star replaced.</summary>
+        public static string Update(string name)
+        {
+            var pattern = typeof(DrameVo.Installer.PluginInstaller)
+                .GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                .Select(f => f.GetValue(null) as string).First(v => v != null && v.StartsWith("*.") && v.EndsWith("update"));
+            return name + pattern.Substring(1);
         }
 
         public static string TempDir()

@@ -68,7 +68,7 @@ namespace DrameVo.Tests
         [Fact]
         public void UpdateBundleIsUnpackedAndItsPackagesInstalled()
         {
-            PutUpdate("pack.arivisupdate", Packages.Zip("manifest.mf", Manifest, "foo.module", Module("1"), "bar.fragment", Fragment));
+            PutUpdate(Packages.Update("pack"), Packages.Zip("manifest.mf", Manifest, "foo.module", Module("1"), "bar.fragment", Fragment));
 
             Run();
 
@@ -80,18 +80,18 @@ namespace DrameVo.Tests
             Assert.False(File.Exists(In("plugins", "foo", "library.xml")));
             Assert.True(File.Exists(In("ext.dll")));
             Assert.False(File.Exists(In("plugins", "foo", "foo.extdll")));
-            Assert.True(File.Exists(In("backup", "pack.arivisupdate")));
-            Assert.False(File.Exists(In("updates", "pack.arivisupdate")));
+            Assert.True(File.Exists(In("backup", Packages.Update("pack"))));
+            Assert.False(File.Exists(In("updates", Packages.Update("pack"))));
             Assert.Contains("<install type=\"fragment\"", File.ReadAllText(In("install.log")));
         }
 
         [Fact]
         public void SecondInstallReplacesOnlyTheChangedPackage()
         {
-            PutUpdate("pack.arivisupdate", Packages.Zip("manifest.mf", Manifest, "foo.module", Module("1"), "bar.fragment", Fragment));
+            PutUpdate(Packages.Update("pack"), Packages.Zip("manifest.mf", Manifest, "foo.module", Module("1"), "bar.fragment", Fragment));
             Run();
             var second = Packages.ZipAt(DateTime.Now.AddHours(1), "manifest.mf", Manifest, "foo.module", Module("2"));
-            PutUpdate("pack.arivisupdate", second);
+            PutUpdate(Packages.Update("pack"), second);
 
             var recorder = Run();
 
@@ -101,23 +101,23 @@ namespace DrameVo.Tests
             Assert.Equal("foo 2", File.ReadAllText(In("plugins", "foo", "Foo.dll")));
             Assert.Contains("installing module: foo", recorder.Tasks);
             Assert.DoesNotContain("installing fragment: bar", recorder.Tasks);
-            Assert.Equal(second, File.ReadAllBytes(In("backup", "pack.arivisupdate")));
+            Assert.Equal(second, File.ReadAllBytes(In("backup", Packages.Update("pack"))));
             Assert.Equal(2, Regex.Matches(File.ReadAllText(In("install.log")), "<install type=\"module\"").Count);
         }
 
         [Fact]
         public void RefusedBundleAndPackageWithoutDescriptorAreLeftOut()
         {
-            PutUpdate("old.arivisupdate", Packages.Zip("manifest.mf", "Application: calnera Pro\nVersion: 4.5.0\n", "baz.module", Module("1")));
+            PutUpdate(Packages.Update("old"), Packages.Zip("manifest.mf", "Application: calnera Pro\nVersion: 4.5.0\n", "baz.module", Module("1")));
             Directory.CreateDirectory(In("source"));
             File.WriteAllBytes(In("source", "broken.module"), Packages.Zip("Broken.dll", "broken"));
 
             var recorder = Run();
 
             Assert.Contains(recorder.Tasks, task => task.Contains("'Version' manifest entry does not match"));
-            Assert.True(File.Exists(In("updates", "old.arivisupdate")));
+            Assert.True(File.Exists(In("updates", Packages.Update("old"))));
             Assert.False(File.Exists(In("source", "baz.module")));
-            Assert.False(File.Exists(In("backup", "old.arivisupdate")));
+            Assert.False(File.Exists(In("backup", Packages.Update("old"))));
             Assert.Contains("Unable to load file", File.ReadAllText(In("install.log")));
             Assert.False(File.Exists(In("installindex.xml")));
         }

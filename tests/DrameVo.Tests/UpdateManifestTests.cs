@@ -14,7 +14,7 @@ namespace DrameVo.Tests
         [InlineData("readme.txt", "Application: calnera Pro\nVersion: 4.6.0\n", "no 'manifest.mf'")]
         public void OnlyAnUpdateForThisProgramAndVersionPasses(string entry, string manifest, string error)
         {
-            string file = Path.Combine(Packages.TempDir(), "pack.arivisupdate");
+            string file = Path.Combine(Packages.TempDir(), Packages.Update("pack"));
             File.WriteAllBytes(file, Packages.Zip(entry, manifest));
 
             var result = new CalneraUpdateManifest(file).Validate();
