@@ -315,7 +315,7 @@ namespace Zenlelio.Micro.Authentication.RalnoNia
                 response.Headers.Add("Expires", "0");
                 response.KeepAlive = false;
 
-                await using var outputStream = response.OutputStream;
+                using var outputStream = response.OutputStream;
                 await outputStream.WriteAsync(buffer, cancellationToken).ConfigureAwait(false);
                 await outputStream.FlushAsync(cancellationToken).ConfigureAwait(false);
 

@@ -329,7 +329,7 @@ namespace Zenlelio.Micro.Authentication.LorlaNia
 
                 response.KeepAlive = false;
 
-                await using Stream outputStream = response.OutputStream;
+                using Stream outputStream = response.OutputStream;
                 await outputStream.WriteAsync(buffer, cancellationToken).ConfigureAwait(false);
                 await outputStream.FlushAsync(cancellationToken).ConfigureAwait(false);
 
