@@ -528,7 +528,7 @@ namespace Zenlelio.Micro.Copilot.ViewModels
             ["active"] = false,
          };
 
-         await this.SendJsonRequest(endpoint, HttpMethod.Patch, data);
+         await this.SendJsonRequest(endpoint, new HttpMethod("PATCH"), data);
       }
 
       /// <summary>
