@@ -32,8 +32,6 @@ namespace Zenlelio.Services.StandIn
         /// <summary>Front end and back end base address (http://127.0.0.1:port).</summary>
         public string BaseAddress => server.BaseAddress;
 
-        public string ConfigurationUrl => BaseAddress + "/public/latest/config.json";
-
         public ConcurrentDictionary<string, JsonObject> ClientInfos { get; } = new();
 
         public ConcurrentDictionary<string, CopilotSession> Sessions { get; } = new();

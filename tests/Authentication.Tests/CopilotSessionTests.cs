@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text.Json.Nodes;
+using System.Threading;
 using System.Threading.Tasks;
 using calnera.CopilotIntegration;
 using Microsoft.Extensions.DependencyInjection;
@@ -37,9 +38,11 @@ namespace Authentication.Tests
             Assert.Equal("measure", (string?)Assert.Single(session.States)["tool"]);
             Assert.Equal(new Uri(stand.Backend.BaseAddress), viewModel.PageSource);
 
+            int ended = stand.Identity.EndedSessions;
             await viewModel.LogoutCommand.ExecuteAsync(null);
 
             Assert.False(session.Active);
+            Assert.Equal(ended + 1, stand.Identity.EndedSessions);
             Assert.False(stand.Identity.IsActive(session.Authorization));
             Assert.False(viewModel.IsUserAuthenticated);
             Assert.Equal(CopilotViewType.Start, viewModel.CopilotViewType);
@@ -63,11 +66,52 @@ namespace Authentication.Tests
             Assert.Equal(new[] { "SanctionsScreeningBlocked", "UserLoggedOut" }, usage.Actions);
         }
 
+        [Fact]
+        public async Task WithoutTheBackEndShowsNoInternetAndStartsNoSignIn()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            string closed = "http://127.0.0.1:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var usage = new UsageLog();
+            using var provider = Services(usage, closed);
+            var viewModel = ViewModel(provider);
+
+            await viewModel.InitializeSessionCommand.ExecuteAsync(null);
+
+            Assert.Equal(CopilotViewType.NoInternet, viewModel.CopilotViewType);
+            Assert.False(viewModel.IsUserAuthenticated);
+            Assert.Empty(usage.Actions);
+        }
+
+        [Fact]
+        public async Task ASilentBackEndIsTriedAgainThenGivesUp()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int attempts = 0;
+            var held = new List<System.Net.Sockets.TcpClient>();
+            _ = Task.Run(async () =>
+            {
+                while (true)
+                {
+                    held.Add(await listener.AcceptTcpClientAsync());
+                    Interlocked.Increment(ref attempts);
+                }
+            });
+            using var client = new HttpClient(new RetryTimeoutHandler { MaxRetries = 2, TimeoutSeconds = 1, RetryDelayMilliseconds = 10, InnerHandler = new HttpClientHandler() });
+
+            await Assert.ThrowsAsync<TimeoutException>(() => client.GetAsync("http://127.0.0.1:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port + "/api/ping"));
+
+            Assert.Equal(2, attempts);
+            listener.Stop();
+        }
+
         /// <summary>
         /// The copilot services as AddCopilotServices(true) and the CopilotIntegration plug-in register
         /// them (AddCopilotServices is left out until its window compiles), pointed at the stand-ins.
         /// </summary>
-        private ServiceProvider Services(UsageLog usage)
+        private ServiceProvider Services(UsageLog usage, string? backend = null)
         {
             var services = new ServiceCollection();
             services.AddLogging();
@@ -88,9 +132,9 @@ namespace Authentication.Tests
 
             services.AddTransient(_ => new CopilotOptions
             {
-                CopilotConfigurationUrl = stand.Backend.ConfigurationUrl,
-                CopilotFrontendUrl = stand.Backend.BaseAddress,
-                CopilotBackendUrl = stand.Backend.BaseAddress,
+                CopilotConfigurationUrl = (backend ?? stand.Backend.BaseAddress) + "/public/latest/config.json",
+                CopilotFrontendUrl = backend ?? stand.Backend.BaseAddress,
+                CopilotBackendUrl = backend ?? stand.Backend.BaseAddress,
                 CopilotEnvironment = "prod",
             });
             services.AddTransient(_ => stand.Options());
