@@ -17,7 +17,7 @@ internal record CopilotEnvironment
     {
         BaseUrl = "https://staging.copilot.example",
         ClientId = "<staging-client-id>",
-        Name = "Staging",
+        Name = "stage",
         OpenIdConfiguration = "https://stage.identity.example/auth/oauth2/realms/root/realms/customer/.well-known/openid-configuration",
         RedirectUriFormat = "http://127.0.0.1:{0}/",
         DefaultRedirectPort = 28817
@@ -27,7 +27,7 @@ internal record CopilotEnvironment
     {
         BaseUrl = "https://copilot.example/",
         ClientId = "<production-client-id>",
-        Name = "Production",
+        Name = "prod",
         OpenIdConfiguration = "https://identity.example/auth/oauth2/realms/root/realms/customer/.well-known/openid-configuration",
         RedirectUriFormat = "http://127.0.0.1:{0}/",
         DefaultRedirectPort = 28817
