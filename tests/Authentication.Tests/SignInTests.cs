@@ -42,7 +42,7 @@ namespace Authentication.Tests
             services.NewAccount("Ok");
             using var authentication = new AuthenticationFactory(NullLoggerFactory.Instance).CreateAuthentication(services.Options());
             string url = await authentication.CreateAuthorizationRequestAsync(CancellationToken.None);
-            string state = new Uri(url).Query.Split('&', '?') is var parts ? Array.Find(parts, p => p.StartsWith("state=")).Substring(6) : "";
+            string state = System.Text.RegularExpressions.Regex.Match(url, "[?&]state=([^&]+)").Groups[1].Value;
 
             var error = await Record.ExceptionAsync(() => authentication.CompleteAuthenticationAsync("http://127.0.0.1:28817/?" + query.Replace("{state}", state), CancellationToken.None));
 
