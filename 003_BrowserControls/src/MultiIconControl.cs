@@ -166,7 +166,7 @@ namespace BrowserControls
             catch (Exception ex)
             {
                 Log.GetLogger(typeof(MultiIconControl)).Error("Error while selecting.", ex);
-                MessageBox.Show(ParentForm, "Internal error. See log file for details.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                System.Windows.Forms.MessageBox.Show(ParentForm, "Internal error. See log file for details.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             finally
             {
@@ -209,7 +209,7 @@ namespace BrowserControls
             catch (Exception ex)
             {
                 Log.GetLogger(typeof(MultiIconControl)).Error("Error while selecting.", ex);
-                MessageBox.Show(ParentForm, "Internal error. See log file for details.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                System.Windows.Forms.MessageBox.Show(ParentForm, "Internal error. See log file for details.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             finally
             {

@@ -2828,9 +2828,9 @@ namespace BrowserControls {
 				// The bounds are compared as strings because a converter may produce labels whose
 				// order differs from the numeric order. The smaller string is shown first.
 				if (lower.CompareTo(upper) < 0)
-					MessageBox.Show("The entered value must be inside [" + lower + ", " + upper + "].", "Invalid Input");
+					System.Windows.Forms.MessageBox.Show("The entered value must be inside [" + lower + ", " + upper + "].", "Invalid Input");
 				else
-					MessageBox.Show("The entered value must be inside [" + upper + ", " + lower + "].", "Invalid Input");
+					System.Windows.Forms.MessageBox.Show("The entered value must be inside [" + upper + ", " + lower + "].", "Invalid Input");
 				return;
 			}
 
@@ -2861,7 +2861,7 @@ namespace BrowserControls {
 				this.AssignUserInput(m_editControl.TextBox.Text, m_editControl.Target);
 			}
 			catch (Exception) {
-				MessageBox.Show("The value you entered is not a valid number.", "Error");
+				System.Windows.Forms.MessageBox.Show("The value you entered is not a valid number.", "Error");
 			}
 			finally {
 				SetSelectedTracker(m_editControl.Target);

@@ -145,7 +145,7 @@ public class SliderDialogPart : LabelDialogPart
 
         // Keys typed with Control held pass through so clipboard shortcuts work; pasted text is
         // checked only on parse.
-        if ((ModifierKeys & Keys.Control) != 0) // paste
+        if ((Control.ModifierKeys & Keys.Control) != 0) // paste
             return;
 
         // Enter commits the text immediately, like losing focus does.
