@@ -92,7 +92,7 @@ public class CalneraDialogWindow : Window
 		var hwnd = new WindowInteropHelper(this).Handle;
 		// When the property changes before the handle exists, the call does nothing;
 		// OnSourceInitialized applies it later.
-		if (hwnd == nint.Zero)
+		if (hwnd == IntPtr.Zero)
 		{
 			return;
 		}
@@ -124,8 +124,8 @@ public class CalneraDialogWindow : Window
 		{
 			// The icons are cleared only when the frame style is first added, so later calls skip
 			// these messages.
-			NativeMethods.SendMessage(hwnd, WM_SETICON, new(ICON_BIG), nint.Zero);
-			NativeMethods.SendMessage(hwnd, WM_SETICON, nint.Zero, nint.Zero);
+			NativeMethods.SendMessage(hwnd, WM_SETICON, new(ICON_BIG), IntPtr.Zero);
+			NativeMethods.SendMessage(hwnd, WM_SETICON, IntPtr.Zero, IntPtr.Zero);
 			NativeMethods.SetWindowLong(hwnd, GWL_EXSTYLE, newStyleEx);
 		}
 	}

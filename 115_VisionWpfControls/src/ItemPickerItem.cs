@@ -110,7 +110,7 @@ namespace Vision.Wpf.Controls
                 if (!ItemGetIsSelectable(o))
                     return false;
 
-                ItemsControl parent = ItemsControlFromItemContainer(o);
+                ItemsControl parent = ItemsControl.ItemsControlFromItemContainer(o);
                 if (parent != null)
                 {
                     object item = parent.ItemContainerGenerator.ItemFromContainer(o);
@@ -127,7 +127,7 @@ namespace Vision.Wpf.Controls
         }
 
         internal ItemPicker ParentItemPicker => ParentSelector as ItemPicker;
-        internal Selector ParentSelector => ItemsControlFromItemContainer(this) as Selector;
+        internal Selector ParentSelector => ItemsControl.ItemsControlFromItemContainer(this) as Selector;
 
         /// <summary>
         /// Invoked when an unhandled <see cref="E:Vision.Wpf.Controls.ItemPickerItem.Selected"/> routed event reaches an element in its route that is derived from this class. Implement this method to add class handling for this event. 

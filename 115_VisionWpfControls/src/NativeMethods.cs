@@ -23,6 +23,7 @@ internal class NativeMethods
     /// 274 is 0x0112, the Win32 WM_SYSCOMMAND message.
     /// </summary>
     internal const int WM_SYSCOMMAND = 274;
+    internal const int WM_HELP = 0x0053;
     /// <summary>
     /// Negative indices select the style and extended-style words for GetWindowLong and
     /// SetWindowLong.

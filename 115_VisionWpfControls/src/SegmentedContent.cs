@@ -9,8 +9,8 @@ namespace Vision.Wpf.Controls
 	}
 	public enum ChannelBarThumb
 	{
-		Start,
-		End
+		Min,
+		Max
 	}
 	public enum ChannelPickerMode
 	{
