@@ -4,7 +4,6 @@ using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Windows.Forms;
 
-using calnera.shareui.cursors;
 
 namespace calnera.curvecontrol
 {

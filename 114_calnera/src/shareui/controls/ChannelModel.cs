@@ -22,15 +22,16 @@ namespace calnera.shareui.controls
         /// Gets the Scope
         /// </summary>
         IImage5D Scope { get; }
+    }
 
+    public static class ChannelModelExtensions
+    {
         /// <summary>
         /// Gets the owner of the channel; null by default.
         /// </summary>
-        object ChannelOwner
+        public static object ChannelOwner(this IChannelModel model)
         {
-            // A default interface member, so implementers only override it when a channel has an
-            // owner.
-            get { return null; }
+            return null;
         }
     }
 

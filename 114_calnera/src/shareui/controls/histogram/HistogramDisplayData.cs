@@ -1,8 +1,6 @@
-using ShareUICS.ImageManager;
 using calnera.browser;
 
 using calnera.ImageAbstraction;
-using calnera.ImageAbstraction.Extensions;
 using Microsoft.Extensions.Logging.Abstractions;
 
 namespace calnera.shareui.controls.histogram
