@@ -62,7 +62,7 @@ namespace calnera.shareui.dialogs
                 return;
             }
 
-            var model = new LicenseSelectionModel(UseWelcomeUI  ? LicenseSelectionMode.WelcomeDialog : LicenseSelectionMode.LoadLicenseDialog);
+            var model = new LicenseSelectionModel(UseWelcomeUI  ? LicenseSelectionMode.FirstStart : LicenseSelectionMode.NormalStart);
             if (model.IsUserActionRequired())
             {
                 // ensure STA-Thread
