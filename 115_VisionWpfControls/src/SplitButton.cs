@@ -260,7 +260,7 @@ namespace Vision.Wpf.Controls
         {
             // Before the template is applied there is no part to update, so the notification is
             // dropped.
-            if (GetTemplateChild(PART_Button) is not Border button)
+            if (GetTemplateChild(PART_Button) is not Button button)
             {
                 return;
             }
