@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 
 using calnera.ImageAbstraction;
-using static calnera.Units.DoubleExtensions;
 
 namespace calnera.shareui.controls
 {

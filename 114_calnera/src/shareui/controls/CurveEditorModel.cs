@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 
-using static calnera.Units.DoubleExtensions;
 using static imagecore.interop.ChannelSettingsExtensions;
 
 using PointF = System.Drawing.PointF;
