@@ -23,7 +23,7 @@ public static class OptionExtensions
     /// <returns>wrapped return value</returns>
     public static Option<TReturn> Map<TValue, TReturn>(this Option<TValue> @this, Func<TValue, TReturn> f)
     {
-        return @this.Match(v => Factories.Some(f(v)), () => Factories.None);
+        return @this.Match<Option<TReturn>>(v => Factories.Some(f(v)), () => Factories.None);
     }
 
     /// <summary>
@@ -61,7 +61,7 @@ public static class OptionExtensions
     /// <param name="this">some state.</param>
     /// <param name="f">Function for some.</param>
     /// <returns>return value</returns>
-    public static Option<TReturn> Bind<TValue, TReturn>(this Option<TValue>.Some @this,
+    public static Option<TReturn> Bind<TValue, TReturn>(this Option.Some<TValue> @this,
         Func<TValue, Option<TReturn>> f)
     {
         return Bind((Option<TValue>)@this, f);
@@ -79,13 +79,13 @@ public static class OptionExtensions
         return @this.Match(t =>
         {
             var b = bind(t);
-            return b.Match(r => Factories.Some(project(t, r)), () => Factories.None);
+            return b.Match<Option<TResult>>(r => Factories.Some(project(t, r)), () => Factories.None);
         }, () => Factories.None);
     }
 
     public static Option<T> Where<T>(this Option<T> @this, Predicate<T> p)
     {
-        return @this.Bind(v => p(v) ? Factories.Some(v) : Factories.None);
+        return @this.Bind<T, T>(v => p(v) ? Factories.Some(v) : Factories.None);
     }
 
     #endregion
@@ -167,7 +167,7 @@ public static class OptionExtensions
         // Starts from Some(empty); any None in the input makes the accumulator None from then on.
         // Example: [Some 1, Some 2] gives Some [1, 2], [Some 1, None] gives None, an empty input
         // gives Some of an empty sequence.
-        return input.Aggregate(Factories.Some(Enumerable.Empty<T>()),
+        return input.Aggregate((Option<IEnumerable<T>>)Factories.Some(Enumerable.Empty<T>()),
             (accumulate, current) =>
                 current.SelectMany(
                     some => accumulate,

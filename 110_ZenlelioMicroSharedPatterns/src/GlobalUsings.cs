@@ -1,0 +1,3 @@
+global using System.Diagnostics;
+global using System.Diagnostics.CodeAnalysis;
+global using System.Linq.Expressions;
