@@ -82,6 +82,12 @@ namespace Zenlelio.Micro.Metadata
         }
 
         /// <summary>A deep copy of this store.</summary>
+        public MetadataStore Clone()
+        {
+            return this.CloneCore();
+        }
+
+        /// <summary>A deep copy of this store: a new instance of the same type filled by <see cref="AddClonedItems"/>.</summary>
         public virtual MetadataStore CloneCore()
         {
             var clone = (MetadataStore)Activator.CreateInstance(this.GetType(), true);
@@ -130,8 +136,11 @@ namespace Zenlelio.Micro.Metadata
             return this.Storage.HasElement(key);
         }
 
-        /// <summary>The element names from the root of the metadata down to this store.</summary>
-        protected abstract string[] GetSchemaPath();
+        /// <summary>The element names from the root of the metadata down to this store; null where the store has no fixed place.</summary>
+        protected virtual string[] GetSchemaPath()
+        {
+            return null;
+        }
 
         /// <summary>Reads the attributes of the element and hands each child element to <see cref="LoadSingleElement"/>; the ones not consumed are kept in <see cref="Storage"/>.</summary>
         protected virtual void LoadFromXmlCore(IXStorage st)
