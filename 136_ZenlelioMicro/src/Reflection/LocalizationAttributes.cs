@@ -13,6 +13,16 @@ namespace Zenlelio.Micro.Reflection
     [AttributeUsage(AttributeTargets.Enum, AllowMultiple = false)]
     public sealed class LocalizedEnumAttribute : Attribute
     {
+        public LocalizedEnumAttribute()
+        {
+        }
+
+        /// <param name="resourcesType">The resource class that holds the texts.</param>
+        public LocalizedEnumAttribute(Type resourcesType)
+        {
+            this.ResourcesType = resourcesType;
+        }
+
         public string GroupKey { get; set; }
 
         public Type ResourcesType { get; set; }
