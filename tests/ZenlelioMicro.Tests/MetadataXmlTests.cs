@@ -1,0 +1,98 @@
+using System.Collections.Generic;
+using System.Xml.Linq;
+using Xunit;
+using Zenlelio.Micro;
+using Zenlelio.Micro.Metadata;
+
+namespace ZenlelioMicro.Tests
+{
+    public class MetadataXmlTests
+    {
+        // Job: metadata saved to XML and loaded back through the XML exchange format.
+        [Fact]
+        public void ChannelMetadataSurvivesSaveAndLoad()
+        {
+            var source = new ChannelLaserScanInfoMetadata { PixelTime = 1.25e-6, Averaging = 4, ScanningMode = "Frame" };
+            var st = new XStorage("LaserScanInfo");
+            source.SaveToXml(st);
+
+            var loaded = new ChannelLaserScanInfoMetadata();
+            loaded.LoadFromXml(XStorage.Parse(st.ToString()));
+
+            Assert.Equal(1.25e-6, loaded.PixelTime);
+            Assert.Equal(4, loaded.Averaging);
+            Assert.Equal("Frame", loaded.ScanningMode);
+            Assert.True(loaded.HasAveraging);
+            Assert.False(loaded.HasZoomX);
+            Assert.Equal(1.0, loaded.ZoomX);
+        }
+
+        // Elements the store has no field for are kept and written back; loading clears what was there before.
+        [Fact]
+        public void UnknownElementsAreKeptAndLoadReplacesOldValues()
+        {
+            var loaded = new ChannelLaserScanInfoMetadata { ZoomX = 3 };
+            loaded.LoadFromXml(XStorage.Parse("<LaserScanInfo><PixelTime>2</PixelTime><Vendor a=\"1\">x</Vendor></LaserScanInfo>"));
+
+            Assert.False(loaded.HasZoomX);
+            var st = new XStorage("LaserScanInfo");
+            loaded.SaveToXml(st);
+            var xml = (XElement)st.StorageElement;
+            Assert.Equal("x", (string)xml.Element("Vendor"));
+            Assert.Equal("1", (string)xml.Element("Vendor").Attribute("a"));
+            Assert.Equal(2.0, loaded.PixelTime);
+        }
+
+        [Fact]
+        public void CloneIsIndependent()
+        {
+            var source = new ChannelLaserScanInfoMetadata { ZoomX = 2 };
+            var clone = (ChannelLaserScanInfoMetadata)source.Clone();
+            clone.ZoomX = 5;
+
+            Assert.Equal(2, source.ZoomX);
+            Assert.Equal(5, clone.ZoomX);
+        }
+
+        [Fact]
+        public void ReferencesAndPositionsRoundTrip()
+        {
+            var refs = new ObjectReferenceCollection("DetectorRef") { new ObjectReference("Detector:1"), new ObjectReference("Detector:2") };
+            var positions = new PositionList();
+            positions.SetValues(new List<double> { 0.5, -1.25, 1e-7 });
+            var st = new XStorage("Root");
+            st.SaveElementData("Refs", refs);
+            st.SaveElementData("Positions", positions);
+
+            var back = XStorage.Parse(st.ToString());
+            var refsBack = new ObjectReferenceCollection("DetectorRef");
+            back.GetElement("Refs").LoadElementData(refsBack);
+            var positionsBack = new PositionList();
+            back.GetElement("Positions").LoadElementData(positionsBack);
+
+            Assert.Equal(new[] { "Detector:1", "Detector:2" }, new[] { refsBack[0].Id, refsBack[1].Id });
+            Assert.Equal(3, positionsBack.NumberOfValues);
+            Assert.Equal(1e-7, positionsBack.GetValue(2));
+            Assert.True(double.IsNaN(positionsBack.GetValue(3)));
+        }
+
+        // Values that are absent or do not convert give the default.
+        [Theory]
+        [InlineData("<A><V>abc</V></A>", 7)]
+        [InlineData("<A><V></V></A>", 7)]
+        [InlineData("<A/>", 7)]
+        [InlineData("<A><V> 12 </V></A>", 12)]
+        public void ElementValueFallsBackToDefault(string xml, int expected)
+        {
+            Assert.Equal(expected, XStorage.Parse(xml).GetElementValue("V", 7));
+        }
+
+        [Fact]
+        public void SavingNullRemovesTheElement()
+        {
+            var st = XStorage.Parse("<A><Refs><DetectorRef Id=\"x\"/></Refs></A>");
+            st.SaveElementDataOrRemoveElement("Refs", null);
+            Assert.False(st.HasElement("Refs"));
+        }
+    }
+}
