@@ -18,7 +18,7 @@ namespace Zenlelio.Micro.Native.Implementation
         public void SafeMemCpy(IntPtr source, IntPtr destination, IntPtr size)
         {
             // A zero size returns at once and never reaches the native copy.
-            if (size == 0)
+            if ((nint)size == 0)
             {
                 return;
             }

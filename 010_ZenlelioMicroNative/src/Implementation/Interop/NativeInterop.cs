@@ -1607,7 +1607,7 @@ namespace Zenlelio.Micro.Native.Implementation.Interop
             }
 
             // Negative sizes are rejected here, before the native call.
-            if (size < 0)
+            if ((nint)size < 0)
             {
                 throw new ArgumentOutOfRangeException(nameof(size));
             }
@@ -1635,7 +1635,7 @@ namespace Zenlelio.Micro.Native.Implementation.Interop
         public bool ProbeMemory(IntPtr address, IntPtr size, bool probeForReadAndWrite)
         {
             this.ThrowIfNotInitialized();
-            if (size < 0)
+            if ((nint)size < 0)
             {
                 throw new ArgumentOutOfRangeException(nameof(size));
             }
@@ -1696,8 +1696,8 @@ namespace Zenlelio.Micro.Native.Implementation.Interop
             CreateLibTiffWriterOptionsInterop options = default;
             // The file name and mode are marshalled as UTF-8 copies in COM task memory. The
             // finally block frees both copies whether or not the writer was created.
-            options.FileName = Marshal.StringToCoTaskMemUTF8(fileName);
-            options.Mode = Marshal.StringToCoTaskMemUTF8(mode);
+            options.FileName = MarshalUtf8.StringToCoTaskMemUTF8(fileName);
+            options.Mode = MarshalUtf8.StringToCoTaskMemUTF8(mode);
             try
             {
                 IntPtr handle = IntPtr.Zero;
@@ -1897,7 +1897,7 @@ namespace Zenlelio.Micro.Native.Implementation.Interop
             ArgumentNullException.ThrowIfNull(fileName);
             ZenlelioNativeErrorInformation errorInformation = default;
             CreateLibTiffReaderOptionsInterop options = default;
-            options.FileName = Marshal.StringToCoTaskMemUTF8(fileName);
+            options.FileName = MarshalUtf8.StringToCoTaskMemUTF8(fileName);
             try
             {
                 IntPtr handle = IntPtr.Zero;
@@ -2520,7 +2520,7 @@ namespace Zenlelio.Micro.Native.Implementation.Interop
                 ThrowIfError(this.lsmImportGetDisplaySettingsJson(handleLsmImporter, &utf8Json, &errorInformation), in errorInformation);
                 // The JSON is UTF-8 owned by native code. It is decoded and then freed in the
                 // finally block, and a null pointer returns an empty string.
-                return Marshal.PtrToStringUTF8(utf8Json) ?? string.Empty;
+                return MarshalUtf8.PtrToStringUTF8(utf8Json) ?? string.Empty;
             }
             finally
             {
@@ -2541,7 +2541,7 @@ namespace Zenlelio.Micro.Native.Implementation.Interop
                 ThrowIfError(this.lsmImportGetDocumentMetadataJson(handleLsmImporter, &utf8Json, &errorInformation), in errorInformation);
                 // Same ownership rule as the display settings: decode the UTF-8, then free it with
                 // ZenlelioNative_FreeMemory.
-                return Marshal.PtrToStringUTF8(utf8Json) ?? string.Empty;
+                return MarshalUtf8.PtrToStringUTF8(utf8Json) ?? string.Empty;
             }
             finally
             {
@@ -2651,7 +2651,7 @@ namespace Zenlelio.Micro.Native.Implementation.Interop
                 // exact bytes can pass byte[] instead.
                 case string stringValue:
                     dataVariant.dataType = TiffTagDataType.ZeroTerminatedAnsiString;
-                    dataVariant.zeroTerminatedAnsiString = Marshal.StringToCoTaskMemUTF8(stringValue);
+                    dataVariant.zeroTerminatedAnsiString = MarshalUtf8.StringToCoTaskMemUTF8(stringValue);
                     break;
                 // Raw bytes are copied unchanged and followed by one terminating zero. For
                 // example, a 3-byte array becomes a 4-byte block with 0 at offset 3. The native
