@@ -130,6 +130,32 @@ namespace Zenlelio.Micro.Metadata
             this.OnPropertyChanged(key);
         }
 
+        /// <summary>The kept child element of the given name, created when missing.</summary>
+        protected IXStorage OpenChildElement(string name)
+        {
+            return this.Storage.OpenElement(name);
+        }
+
+        /// <summary>A new object loaded from the kept child element of the given name (an empty object when there is none).</summary>
+        protected T GetObject<T>(string name) where T : IXPersistable, new()
+        {
+            var value = new T();
+            var element = this.Storage.GetElement(name);
+            if (element != null)
+            {
+                value.LoadFromXml(element);
+            }
+
+            return value;
+        }
+
+        /// <summary>Saves the object into the kept child element of the given name; null removes the element.</summary>
+        protected void SetObject(string name, IXPersistable value)
+        {
+            this.Storage.SaveElementDataOrRemoveElement(name, value);
+            this.OnPropertyChanged(name);
+        }
+
         /// <summary>True when a value is stored under the key.</summary>
         protected bool HasValue(string key)
         {

@@ -1,0 +1,207 @@
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Windows;
+using System.Windows.Media;
+
+namespace Zenlelio.Micro.Utilities
+{
+    /// <summary>
+    /// Converts property values to and from the invariant texts of the XML exchange format. A text that does
+    /// not convert gives the default passed in.
+    /// </summary>
+    public static class PropertyConverter
+    {
+        private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+
+        public static bool GetBooleanFromString(string value, bool defaultValue)
+        {
+            return XStorage.FromString(value, defaultValue);
+        }
+
+        public static string GetInvariantStringFromBoolean(bool value) => value ? "true" : "false";
+
+        public static double GetDoubleFromInvariantString(string value, double defaultValue)
+        {
+            return double.TryParse(value, NumberStyles.Float, Inv, out var result) ? result : defaultValue;
+        }
+
+        public static string GetInvariantStringFromDouble(double value) => value.ToString("R", Inv);
+
+        /// <summary>The numbers of a text separated by spaces, commas or semicolons; an empty array for none.</summary>
+        public static double[] GetDoubleArrayFromInvariantString(string value)
+        {
+            if (string.IsNullOrEmpty(value))
+            {
+                return new double[0];
+            }
+
+            return value.Split(new[] { ' ', ',', ';', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(v => double.Parse(v, NumberStyles.Float, Inv)).ToArray();
+        }
+
+        public static T GetEnumFromString<T>(string value, T defaultValue) where T : struct
+        {
+            return Enum.TryParse(value, true, out T result) && Enum.IsDefined(typeof(T), result) ? result : defaultValue;
+        }
+
+        public static string GetInvariantStringFromEnum<T>(T value) where T : struct => value.ToString();
+
+        public static Color GetColorFromInvariantString(string value, Color defaultValue)
+        {
+            if (string.IsNullOrEmpty(value))
+            {
+                return defaultValue;
+            }
+
+            try
+            {
+                return (Color)ColorConverter.ConvertFromString(value);
+            }
+            catch (FormatException)
+            {
+                return defaultValue;
+            }
+            catch (NotSupportedException)
+            {
+                return defaultValue;
+            }
+        }
+
+        public static Color GetColorFromString(string value, Color defaultValue) => GetColorFromInvariantString(value, defaultValue);
+
+        /// <summary>The colour as #AARRGGBB.</summary>
+        public static string GetInvariantStringFromColor(Color value) => value.ToString(Inv);
+
+        /// <summary>A solid brush from a colour text; the default for an empty or unknown text.</summary>
+        public static Brush GetBrushFromInvariantString(string value, Brush defaultValue)
+        {
+            if (string.IsNullOrEmpty(value))
+            {
+                return defaultValue;
+            }
+
+            var color = GetColorFromInvariantString(value, Colors.Transparent);
+            if (color == Colors.Transparent && !string.Equals(value, Colors.Transparent.ToString(Inv), StringComparison.OrdinalIgnoreCase) && !string.Equals(value, "Transparent", StringComparison.OrdinalIgnoreCase))
+            {
+                return defaultValue;
+            }
+
+            var brush = new SolidColorBrush(color);
+            brush.Freeze();
+            return brush;
+        }
+
+        /// <summary>The colour of a solid brush; an empty text for other brushes.</summary>
+        public static string GetInvariantStringFromBrush(Brush value)
+        {
+            return value is SolidColorBrush solid ? GetInvariantStringFromColor(solid.Color) : string.Empty;
+        }
+
+        public static Point GetPointFromString(string value, Point defaultValue)
+        {
+            try
+            {
+                return string.IsNullOrEmpty(value) ? defaultValue : Point.Parse(value);
+            }
+            catch (FormatException)
+            {
+                return defaultValue;
+            }
+            catch (InvalidOperationException)
+            {
+                return defaultValue;
+            }
+        }
+
+        public static string GetInvariantStringFromPoint(Point value) => value.ToString(Inv);
+
+        public static Size GetSizeFromString(string value, Size defaultValue)
+        {
+            try
+            {
+                return string.IsNullOrEmpty(value) ? defaultValue : Size.Parse(value);
+            }
+            catch (FormatException)
+            {
+                return defaultValue;
+            }
+            catch (InvalidOperationException)
+            {
+                return defaultValue;
+            }
+            catch (ArgumentException)
+            {
+                return defaultValue;
+            }
+        }
+
+        public static string GetInvariantStringFromSize(Size value) => value.ToString(Inv);
+
+        public static Rect GetRectFromString(string value, Rect defaultValue)
+        {
+            try
+            {
+                return string.IsNullOrEmpty(value) ? defaultValue : Rect.Parse(value);
+            }
+            catch (FormatException)
+            {
+                return defaultValue;
+            }
+            catch (InvalidOperationException)
+            {
+                return defaultValue;
+            }
+            catch (ArgumentException)
+            {
+                return defaultValue;
+            }
+        }
+
+        public static string GetInvariantStringFromRect(Rect value) => value.ToString(Inv);
+
+        /// <summary>Replaces the points of the collection by the points of the text ("x,y x,y ..."); a text that does not convert leaves the collection as it is.</summary>
+        public static void GetPointCollectionFromInvariantString(string value, ICollection<Point> points)
+        {
+            if (string.IsNullOrEmpty(value) || points == null)
+            {
+                return;
+            }
+
+            PointCollection parsed;
+            try
+            {
+                parsed = PointCollection.Parse(value);
+            }
+            catch (FormatException)
+            {
+                return;
+            }
+            catch (InvalidOperationException)
+            {
+                return;
+            }
+
+            points.Clear();
+            foreach (var point in parsed)
+            {
+                points.Add(point);
+            }
+        }
+
+        /// <summary>The points as "x,y x,y ...".</summary>
+        public static string GetInvariantStringFromPointCollection(IEnumerable<Point> points)
+        {
+            return points == null ? string.Empty : string.Join(" ", points.Select(p => p.ToString(Inv)));
+        }
+
+        public static Visibility GetVisibilityFromString(string value, Visibility defaultValue) => GetEnumFromString(value, defaultValue);
+
+        public static DateTime GetDateTimeFromRoundTripFormatString(string value, DateTime defaultValue)
+        {
+            return DateTime.TryParse(value, Inv, DateTimeStyles.RoundtripKind, out var result) ? result : defaultValue;
+        }
+
+        public static string GetRoundTripFormatStringFromDateTime(DateTime value) => value.ToString("o", Inv);
+    }
+}
