@@ -14,22 +14,22 @@ namespace Zenlelio.Micro.Utilities
     {
         private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
-        public static bool GetBooleanFromString(string value, bool defaultValue)
+        public static bool GetBooleanFromString(this string value, bool defaultValue)
         {
             return XStorage.FromString(value, defaultValue);
         }
 
-        public static string GetInvariantStringFromBoolean(bool value) => value ? "true" : "false";
+        public static string GetInvariantStringFromBoolean(this bool value) => value ? "true" : "false";
 
-        public static double GetDoubleFromInvariantString(string value, double defaultValue)
+        public static double GetDoubleFromInvariantString(this string value, double defaultValue)
         {
             return double.TryParse(value, NumberStyles.Float, Inv, out var result) ? result : defaultValue;
         }
 
-        public static string GetInvariantStringFromDouble(double value) => value.ToString("R", Inv);
+        public static string GetInvariantStringFromDouble(this double value) => value.ToString("R", Inv);
 
         /// <summary>The numbers of a text separated by spaces, commas or semicolons; an empty array for none.</summary>
-        public static double[] GetDoubleArrayFromInvariantString(string value)
+        public static double[] GetDoubleArrayFromInvariantString(this string value)
         {
             if (string.IsNullOrEmpty(value))
             {
@@ -40,14 +40,14 @@ namespace Zenlelio.Micro.Utilities
                 .Select(v => double.Parse(v, NumberStyles.Float, Inv)).ToArray();
         }
 
-        public static T GetEnumFromString<T>(string value, T defaultValue) where T : struct
+        public static T GetEnumFromString<T>(this string value, T defaultValue) where T : struct
         {
             return Enum.TryParse(value, true, out T result) && Enum.IsDefined(typeof(T), result) ? result : defaultValue;
         }
 
-        public static string GetInvariantStringFromEnum<T>(T value) where T : struct => value.ToString();
+        public static string GetInvariantStringFromEnum<T>(this T value) where T : struct => value.ToString();
 
-        public static Color GetColorFromInvariantString(string value, Color defaultValue)
+        public static Color GetColorFromInvariantString(this string value, Color defaultValue)
         {
             if (string.IsNullOrEmpty(value))
             {
@@ -68,13 +68,13 @@ namespace Zenlelio.Micro.Utilities
             }
         }
 
-        public static Color GetColorFromString(string value, Color defaultValue) => GetColorFromInvariantString(value, defaultValue);
+        public static Color GetColorFromString(this string value, Color defaultValue) => GetColorFromInvariantString(value, defaultValue);
 
         /// <summary>The colour as #AARRGGBB.</summary>
-        public static string GetInvariantStringFromColor(Color value) => value.ToString(Inv);
+        public static string GetInvariantStringFromColor(this Color value) => value.ToString(Inv);
 
         /// <summary>A solid brush from a colour text; the default for an empty or unknown text.</summary>
-        public static Brush GetBrushFromInvariantString(string value, Brush defaultValue)
+        public static Brush GetBrushFromInvariantString(this string value, Brush defaultValue)
         {
             if (string.IsNullOrEmpty(value))
             {
@@ -93,12 +93,12 @@ namespace Zenlelio.Micro.Utilities
         }
 
         /// <summary>The colour of a solid brush; an empty text for other brushes.</summary>
-        public static string GetInvariantStringFromBrush(Brush value)
+        public static string GetInvariantStringFromBrush(this Brush value)
         {
             return value is SolidColorBrush solid ? GetInvariantStringFromColor(solid.Color) : string.Empty;
         }
 
-        public static Point GetPointFromString(string value, Point defaultValue)
+        public static Point GetPointFromString(this string value, Point defaultValue)
         {
             try
             {
@@ -114,9 +114,9 @@ namespace Zenlelio.Micro.Utilities
             }
         }
 
-        public static string GetInvariantStringFromPoint(Point value) => value.ToString(Inv);
+        public static string GetInvariantStringFromPoint(this Point value) => value.ToString(Inv);
 
-        public static Size GetSizeFromString(string value, Size defaultValue)
+        public static Size GetSizeFromString(this string value, Size defaultValue)
         {
             try
             {
@@ -136,9 +136,9 @@ namespace Zenlelio.Micro.Utilities
             }
         }
 
-        public static string GetInvariantStringFromSize(Size value) => value.ToString(Inv);
+        public static string GetInvariantStringFromSize(this Size value) => value.ToString(Inv);
 
-        public static Rect GetRectFromString(string value, Rect defaultValue)
+        public static Rect GetRectFromString(this string value, Rect defaultValue)
         {
             try
             {
@@ -158,10 +158,10 @@ namespace Zenlelio.Micro.Utilities
             }
         }
 
-        public static string GetInvariantStringFromRect(Rect value) => value.ToString(Inv);
+        public static string GetInvariantStringFromRect(this Rect value) => value.ToString(Inv);
 
         /// <summary>Replaces the points of the collection by the points of the text ("x,y x,y ..."); a text that does not convert leaves the collection as it is.</summary>
-        public static void GetPointCollectionFromInvariantString(string value, ICollection<Point> points)
+        public static void GetPointCollectionFromInvariantString(this string value, ICollection<Point> points)
         {
             if (string.IsNullOrEmpty(value) || points == null)
             {
@@ -190,18 +190,18 @@ namespace Zenlelio.Micro.Utilities
         }
 
         /// <summary>The points as "x,y x,y ...".</summary>
-        public static string GetInvariantStringFromPointCollection(IEnumerable<Point> points)
+        public static string GetInvariantStringFromPointCollection(this IEnumerable<Point> points)
         {
             return points == null ? string.Empty : string.Join(" ", points.Select(p => p.ToString(Inv)));
         }
 
-        public static Visibility GetVisibilityFromString(string value, Visibility defaultValue) => GetEnumFromString(value, defaultValue);
+        public static Visibility GetVisibilityFromString(this string value, Visibility defaultValue) => GetEnumFromString(value, defaultValue);
 
-        public static DateTime GetDateTimeFromRoundTripFormatString(string value, DateTime defaultValue)
+        public static DateTime GetDateTimeFromRoundTripFormatString(this string value, DateTime defaultValue)
         {
             return DateTime.TryParse(value, Inv, DateTimeStyles.RoundtripKind, out var result) ? result : defaultValue;
         }
 
-        public static string GetRoundTripFormatStringFromDateTime(DateTime value) => value.ToString("o", Inv);
+        public static string GetRoundTripFormatStringFromDateTime(this DateTime value) => value.ToString("o", Inv);
     }
 }
