@@ -111,7 +111,7 @@ namespace Zenlelio.Micro.Metadata
         }
 
         /// <summary>Stores the value under the key (null removes it) and raises the change of the property of that name.</summary>
-        protected void SetValue<T>(string key, T value)
+        protected void SetValue(string key, object value)
         {
             if (value == null)
             {

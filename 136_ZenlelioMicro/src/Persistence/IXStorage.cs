@@ -72,6 +72,9 @@ namespace Zenlelio.Micro
         /// <summary>Loads the persistable object from this element.</summary>
         void LoadElementData(IXPersistable data);
 
+        /// <summary>Loads the persistable object from the child element of the given name; returns false (and leaves the object) when there is none.</summary>
+        bool LoadElementData(string name, IXPersistable data);
+
         /// <summary>Saves the persistable object into the child element of the given name (created when missing, emptied first).</summary>
         IXStorage SaveElementData(string name, IXPersistable data);
 

@@ -173,6 +173,18 @@ namespace Zenlelio.Micro
             data?.LoadFromXml(this);
         }
 
+        public bool LoadElementData(string name, IXPersistable data)
+        {
+            var child = this.GetElement(name);
+            if (child == null || data == null)
+            {
+                return false;
+            }
+
+            data.LoadFromXml(child);
+            return true;
+        }
+
         public IXStorage SaveElementData(string name, IXPersistable data)
         {
             var child = this.OpenElement(name);
