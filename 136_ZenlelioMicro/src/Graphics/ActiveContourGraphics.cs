@@ -1,7 +1,6 @@
 #region Using Declarations
 using System.Windows;
 using System.Windows.Media;
-using Zenlelio.Micro.CoreFoundation;
 using Zenlelio.Micro.Reflection;
 using Color = System.Windows.Media.Color;
 using System.Diagnostics.CodeAnalysis;

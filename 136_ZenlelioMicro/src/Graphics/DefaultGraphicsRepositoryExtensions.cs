@@ -3,7 +3,6 @@ using System.IO;
 using System.Xml;
 using Microsoft.Extensions.Logging;
 using Zenlelio.Micro.Diagnostics;
-using Zenlelio.Micro.IO;
 
 namespace Zenlelio.Micro.Graphics
 {

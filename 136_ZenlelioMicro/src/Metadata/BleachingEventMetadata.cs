@@ -4,7 +4,6 @@ namespace Zenlelio.Micro.Metadata
     using System.Linq;
     using System.Text;
     using System.Windows.Media;
-    using Zenlelio.Micro.Algorithm;
     using Zenlelio.Micro.Utilities;
 
     /// <summary>

@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using System.Text;
 using System.Windows;
-using Zenlelio.Micro.SharedPatterns.Internal;
 
 namespace Zenlelio.Micro.Metadata
 {

@@ -1,4 +1,3 @@
-using Zenlelio.Micro.SharedPatterns.Internal;
 
 namespace Zenlelio.Micro.Metadata
 {

@@ -1,5 +1,4 @@
 using System;
-using Zenlelio.Micro.SharedPatterns.Internal;
 
 namespace Zenlelio.Micro.Metadata
 {

@@ -1,5 +1,4 @@
 using Zenlelio.Micro.Imaging;
-using Zenlelio.Micro.SharedPatterns.Internal;
 
 namespace Zenlelio.Micro.Metadata
 {

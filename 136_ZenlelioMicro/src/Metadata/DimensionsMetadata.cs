@@ -1,6 +1,5 @@
 using System;
 using Zenlelio.Micro.Imaging;
-using Zenlelio.Micro.SharedPatterns.Internal;
 
 namespace Zenlelio.Micro.Metadata
 {

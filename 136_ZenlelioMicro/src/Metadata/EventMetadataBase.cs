@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Media;
 using Zenlelio.Micro.Imaging.Resources;
-using Zenlelio.Micro.Data;
 using Zenlelio.Micro.Localization;
 using Zenlelio.Micro.Metadata;
 

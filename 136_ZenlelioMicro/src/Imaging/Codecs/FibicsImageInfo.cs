@@ -4,7 +4,6 @@ using System.IO;
 using System.Windows;
 using System.Xml;
 using Zenlelio.Micro.Metadata;
-using Zenlelio.Micro.Storage;
 using Zenlelio.Micro.Utilities;
 using Rect = System.Windows.Rect;
 using Point = System.Windows.Point;

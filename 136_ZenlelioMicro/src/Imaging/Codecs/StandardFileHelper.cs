@@ -1,6 +1,5 @@
 using System;
 using Zenlelio.Micro.Imaging.Document;
-using Zenlelio.Micro.Logging;
 
 namespace Zenlelio.Micro.Imaging.Codecs
 {

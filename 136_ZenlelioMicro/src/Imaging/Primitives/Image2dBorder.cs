@@ -1,5 +1,4 @@
 using System;
-using Zenlelio.Micro.Imaging.Utilities;
 
 namespace Zenlelio.Micro.Imaging.Primitives
 {
