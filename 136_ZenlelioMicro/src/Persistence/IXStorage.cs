@@ -30,6 +30,8 @@ namespace Zenlelio.Micro
 
         void SetAttributeValue(string name, object value);
 
+        void SetConvertedAttributeValue<T>(string name, T value);
+
         bool HasElement(string name);
 
         IXStorage GetElement(string name);

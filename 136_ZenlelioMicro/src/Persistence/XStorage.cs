@@ -65,6 +65,8 @@ namespace Zenlelio.Micro
             this.element.SetAttributeValue(name, value == null ? null : ToString(value));
         }
 
+        public void SetConvertedAttributeValue<T>(string name, T value) => this.SetAttributeValue(name, value);
+
         public bool HasElement(string name) => this.element.Element(name) != null;
 
         public IXStorage GetElement(string name)

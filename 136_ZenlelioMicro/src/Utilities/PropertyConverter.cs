@@ -160,12 +160,12 @@ namespace Zenlelio.Micro.Utilities
 
         public static string GetInvariantStringFromRect(this Rect value) => value.ToString(Inv);
 
-        /// <summary>Replaces the points of the collection by the points of the text ("x,y x,y ..."); a text that does not convert leaves the collection as it is.</summary>
-        public static void GetPointCollectionFromInvariantString(this string value, ICollection<Point> points)
+        /// <summary>Replaces the points of the collection by the points of the text ("x,y x,y ...") and returns the collection; a text that does not convert leaves it as it is.</summary>
+        public static TCollection GetPointCollectionFromInvariantString<TCollection>(this string value, TCollection points) where TCollection : ICollection<Point>
         {
             if (string.IsNullOrEmpty(value) || points == null)
             {
-                return;
+                return points;
             }
 
             PointCollection parsed;
@@ -175,11 +175,11 @@ namespace Zenlelio.Micro.Utilities
             }
             catch (FormatException)
             {
-                return;
+                return points;
             }
             catch (InvalidOperationException)
             {
-                return;
+                return points;
             }
 
             points.Clear();
@@ -187,6 +187,8 @@ namespace Zenlelio.Micro.Utilities
             {
                 points.Add(point);
             }
+
+            return points;
         }
 
         /// <summary>The points as "x,y x,y ...".</summary>
