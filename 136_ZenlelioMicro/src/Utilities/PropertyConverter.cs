@@ -197,6 +197,12 @@ namespace Zenlelio.Micro.Utilities
             return points == null ? string.Empty : string.Join(" ", points.Select(p => p.ToString(Inv)));
         }
 
+        /// <summary>The points as "x,y x,y ..." with the coordinates rounded to the given decimals.</summary>
+        public static string GetInvariantStringFromPointCollection(this IEnumerable<Point> points, int decimals)
+        {
+            return points == null ? string.Empty : string.Join(" ", points.Select(p => new Point(Math.Round(p.X, decimals), Math.Round(p.Y, decimals)).ToString(Inv)));
+        }
+
         public static Visibility GetVisibilityFromString(this string value, Visibility defaultValue) => GetEnumFromString(value, defaultValue);
 
         public static DateTime GetDateTimeFromRoundTripFormatString(this string value, DateTime defaultValue)
