@@ -16,6 +16,13 @@ namespace calnera.ImageAbstraction
 		Gray64ComplexFloat = 8,
 		Bgr192ComplexFloat = 9,
 		/// <summary>
+		/// Names of the same types as the image core and older callers spell them.
+		/// </summary>
+		UnsignedInt8 = UInt8,
+		UnsignedInt16 = UInt16,
+		UnsignedInt32 = UInt32,
+		Float = Float32,
+		/// <summary>
 		/// Marks a pixel type that is unknown or not supported.
 		/// </summary>
 		Invalid = -1
