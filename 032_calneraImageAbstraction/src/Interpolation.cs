@@ -6,6 +6,7 @@ namespace calnera.ImageAbstraction
 	public enum Interpolation
 	{
 		Nearest = 0,
+		NearestNeighbor = Nearest,
 		Bilinear = 1,
 		Bicubic = 2,
 		Lanczos = 4,

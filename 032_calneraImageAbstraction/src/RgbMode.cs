@@ -15,6 +15,10 @@ namespace calnera.ImageAbstraction
 		/// </summary>
 		BGRA = 1 << 1,
 		/// <summary>
+		/// 32 bit RGB bitmaps, laid out as BGRA in memory.
+		/// </summary>
+		RGB = BGRA,
+		/// <summary>
 		/// RGB/ARGB from 3 gray channels (CH0=R,CH1=G,CH2=B) but packed differently.
 		/// </summary>
 		RGBA = 1 << 2,

@@ -4,6 +4,7 @@ using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Text;
+using ErrorSolution = imagecore.interop.ErrorSolution;
 
 namespace imagecore
 {
@@ -531,6 +532,23 @@ namespace imagecore
             public ref aic_scope_structure_t Native => ref m_native;
 
             private aic_scope_structure_t m_native;
+        }
+
+        /// <summary>
+        /// Runs func with the native form of the scope description; its id and name are pinned
+        /// UTF-8 strings for the length of the call.
+        /// </summary>
+        public static unsafe aic_rc_t UseScope(calnera.ImageAbstraction.ScopeDescription scope, System.Func<NativeScopeRef, aic_rc_t> func)
+        {
+            var scopeRef = new NativeScopeRef(scope);
+            byte[] id = scope.Id != null ? GetBytesZero(scope.Id) : null;
+            byte[] name = scope.Name != null ? GetBytesZero(scope.Name) : null;
+            fixed (byte* pId = id, pName = name)
+            {
+                scopeRef.Native.id = pId;
+                scopeRef.Native.name = pName;
+                return func(scopeRef);
+            }
         }
 
         [DllImport(DLL_NAME, CharSet = CharSet.Unicode)]
