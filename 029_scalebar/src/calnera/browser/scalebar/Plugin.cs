@@ -1,6 +1,4 @@
 using calnera.browser.runtime;
-using calnera.browser.scalebar.Properties;
-using com.calnera.browser.Binding;
 
 namespace calnera.browser.scalebar
 {

@@ -1,10 +1,8 @@
 using System.Drawing.Text;
 
-using calnera.ImageData;
 
 using calnera.units;
 
-using com.calnera.browser.Binding;
 
 using Microsoft.Extensions.Logging;
 

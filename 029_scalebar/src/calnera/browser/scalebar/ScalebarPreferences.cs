@@ -1,5 +1,5 @@
 using System;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser.preferences;
 using calnera.units;
 using System.Drawing;

@@ -1,5 +1,5 @@
 using System;
-using calnera.Browser;
+using static calnera.Browser;
 using System.Windows.Forms;
 
 namespace calnera.browser.scalebar

@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Extensions.Logging;
+
+namespace calnera.browser.runtime
+{
+    /// <summary>
+    /// One extension point: the objects the plug-ins contribute under its id.
+    /// </summary>
+    public interface IExtensionPoint
+    {
+        string Id { get; }
+
+        /// <summary>
+        /// Asks every plug-in, in plug-in order, for its extension object and returns those that
+        /// are not null.
+        /// </summary>
+        IList<object> getExtensions();
+    }
+
+    public interface IExtensionRegistry
+    {
+        IExtensionPoint getExtensionPoint(string extensionPointId);
+
+        /// <summary>The created plug-ins in the order they were created.</summary>
+        IList<IPlugin> Plugins { get; }
+    }
+
+    /// <summary>
+    /// Serves extension points from a fixed list of plug-ins.
+    /// </summary>
+    public class ExtensionRegistry : IExtensionRegistry
+    {
+        private static readonly ILogger Log = LogManager.GetLogger(typeof(ExtensionRegistry));
+
+        private readonly List<IPlugin> m_plugins;
+
+        public ExtensionRegistry(IEnumerable<IPlugin> plugins)
+        {
+            m_plugins = new List<IPlugin>(plugins);
+        }
+
+        public IList<IPlugin> Plugins => m_plugins.AsReadOnly();
+
+        public IExtensionPoint getExtensionPoint(string extensionPointId)
+        {
+            return new ExtensionPoint(this, extensionPointId);
+        }
+
+        private class ExtensionPoint : IExtensionPoint
+        {
+            private readonly ExtensionRegistry m_registry;
+
+            public ExtensionPoint(ExtensionRegistry registry, string id)
+            {
+                m_registry = registry;
+                Id = id;
+            }
+
+            public string Id { get; }
+
+            public IList<object> getExtensions()
+            {
+                List<object> result = new List<object>();
+                foreach (IPlugin plugin in m_registry.m_plugins)
+                {
+                    object extension;
+                    try
+                    {
+                        extension = plugin.getExtensionObject(Id);
+                    }
+                    catch (Exception ex)
+                    {
+                        // One failing plug-in does not keep the others out of the point.
+                        Log.Error("Plug-in " + plugin.GetType().FullName + " failed on extension point " + Id, ex);
+                        continue;
+                    }
+                    if (extension != null)
+                        result.Add(extension);
+                }
+                return result;
+            }
+        }
+    }
+}

@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Windows.Forms;
+using calnera;
+using calnera.browser;
+using calnera.browser.preferences;
+using calnera.browser.runtime;
+using calnera.ImageAbstraction;
+using calnera.vision.launcher;
+
+namespace calneraPro
+{
+    /// <summary>
+    /// Starts the program: the plug-in runtime, the UI contributions and the main window; stops
+    /// the runtime on shutdown.
+    /// </summary>
+    public class CalneraLauncher : ILauncher
+    {
+        private PluginHost m_host;
+
+        /// <summary>
+        /// The folders searched for plug-ins: the program's folder and the "plugins" folder beside
+        /// it.
+        /// </summary>
+        public static IEnumerable<string> PluginDirectories(string programDirectory)
+        {
+            yield return programDirectory;
+            yield return Path.Combine(programDirectory, "plugins");
+        }
+
+        /// <summary>
+        /// Starts the plug-in runtime and collects the UI contributions, without a window.
+        /// <see cref="StartupEventArgs.Settings"/> names the preferences file (default: under
+        /// the user's application data).
+        /// </summary>
+        public PluginHost StartHost(StartupEventArgs e, string programDirectory)
+        {
+            m_host = new PluginHost(new CalneraProduct(), string.IsNullOrEmpty(e.Settings) ? FilePreferencesService.DefaultFilePath : e.Settings);
+            if (e.EnabledPlugins != null)
+                m_host.EnabledPlugins = e.EnabledPlugins;
+            if (e.DisabledPlugins != null)
+                m_host.DisabledPlugins = e.DisabledPlugins;
+            m_host.Start(PluginDirectories(programDirectory), new NullProgressMonitor());
+            BrowserUI.InitContributions();
+            return m_host;
+        }
+
+        public void Startup(StartupEventArgs e)
+        {
+            if (!e.CanStart)
+                return;
+            StartHost(e, AppDomain.CurrentDomain.BaseDirectory);
+            using (BrowserWindow window = new BrowserWindow())
+            {
+                BrowserUI.SetMainWindow(window);
+                Application.Run(window);
+            }
+        }
+
+        public void Shutdown()
+        {
+            m_host?.Stop();
+            m_host = null;
+        }
+    }
+}
