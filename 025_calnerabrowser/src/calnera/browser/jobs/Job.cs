@@ -127,7 +127,15 @@ namespace calnera.browser.jobs
             SetState(JobState.Running, flags);
             try
             {
-                return run(monitor);
+                BeforeRun();
+                try
+                {
+                    return run(monitor);
+                }
+                finally
+                {
+                    AfterRun();
+                }
             }
             catch (Exception e)
             {
@@ -135,6 +143,16 @@ namespace calnera.browser.jobs
                 error = e;
                 return JobResult.Failed;
             }
+        }
+
+        /// <summary>Called on the job's thread right before run.</summary>
+        internal virtual void BeforeRun()
+        {
+        }
+
+        /// <summary>Called on the job's thread right after run, also when it threw.</summary>
+        internal virtual void AfterRun()
+        {
         }
 
         internal void Finish(JobResult result, JobSchedulingFlags flags)
