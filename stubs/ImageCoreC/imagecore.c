@@ -559,9 +559,8 @@ EXPORT rc_t ImageStack_RevertToRestorePoint(stack_t2 *st, int64_t id) {
 
 EXPORT rc_t Audittrail_Count(stack_t2 *st, int *count) { *count = st->auditCount; return RC_OK; }
 EXPORT rc_t Audittrail_Add(stack_t2 *st, const char *user, const char *time, const char *value, int64_t *id) {
-    size_t n = strlen(user ? user : "") + strlen(time ? time : "") + strlen(value ? value : "") + 3;
-    char *v = malloc(n);
-    snprintf(v, n, "%s\t%s\t%s", user ? user : "", time ? time : "", value ? value : "");
+    (void)user; (void)time; /* kept by the caller inside the value */
+    char *v = dupstr(value ? value : "");
     st->audit = realloc(st->audit, sizeof(audit_t) * (st->auditCount + 1));
     st->audit[st->auditCount].id = st->nextAuditId++; st->audit[st->auditCount].value = v;
     *id = st->audit[st->auditCount++].id; touch(st); return RC_OK;

@@ -1,0 +1,15 @@
+using calnera.browser;
+
+namespace calnera
+{
+    public static partial class Browser
+    {
+        private static readonly DocumentHandler s_documentHandler = new DocumentHandler();
+
+        /// <summary>Opens, creates and closes the program's documents.</summary>
+        public static DocumentHandler DocumentHandler => s_documentHandler;
+
+        /// <summary>The native image core instance.</summary>
+        public static DataCorePtr DataCore => imagecore.interop.ImageCore.DataCore;
+    }
+}

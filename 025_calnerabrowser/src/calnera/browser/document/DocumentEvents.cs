@@ -1,0 +1,293 @@
+using System;
+using calnera.ImageAbstraction;
+
+namespace calnera.browser
+{
+    public delegate void DocumentEventHandler(object sender, DocumentEventArgs e);
+    public delegate void DocumentClosingEventHandler(object sender, DocumentClosingEventArgs e);
+    public delegate void DocumentChangedEventHandler(object sender, DocumentChangedEventArgs e);
+    public delegate void DocumentStructureChangedEventHandler(object sender, DocumentStructureChangedEventArgs e);
+    public delegate void ScopeEventHandler(object sender, ScopeEventArgs e);
+    public delegate void FramePlaneEventHandler(object sender, FramePlaneEventArgs e);
+    public delegate void ViewPortChangedEventHandler(object sender, ViewPortChangedEventArgs e);
+    public delegate void ViewSelectionEventHandler(object sender, ViewSelectionEventArgs e);
+    public delegate void ObjectHandler(object sender, ObjectEventArgs e);
+    public delegate void RegionModifiedEventHandler(object sender, RegionModifiedEventArgs e);
+    public delegate void ColorSettingsHandler(object sender, ColorSettingsEventArgs e);
+    public delegate void ChannelVisibilityChangedEventHandler(object sender, ChannelVisibilityChangedEventArgs e);
+    public delegate void ChannelNameEventHandler(object sender, ChannelNameEventArgs e);
+    public delegate void ImageBoundsEventHandler(object sender, ImageBoundsEventArgs e);
+    public delegate void MetadataEventHandler(object sender, MetadataEventArgs e);
+    public delegate void DocumentLockEventHandler(object sender, DocumentLockEventArgs e);
+
+    /// <summary>A document was opened or is about to close.</summary>
+    public class DocumentEventArgs : EventArgs
+    {
+        public DocumentEventArgs(Document document)
+        {
+            Document = document;
+        }
+
+        public Document Document { get; }
+    }
+
+    /// <summary>A document is about to close; a handler may cancel the close.</summary>
+    public class DocumentClosingEventArgs : DocumentEventArgs
+    {
+        public DocumentClosingEventArgs(Document document, object sourceComponent = null) : base(document)
+        {
+            SourceComponent = sourceComponent;
+        }
+
+        public object SourceComponent { get; }
+
+        public bool Cancel { get; set; }
+    }
+
+    /// <summary>The document shown in a viewer changed.</summary>
+    public class DocumentChangedEventArgs : EventArgs
+    {
+        public DocumentChangedEventArgs(Document oldDocument, Document newDocument, object sourceComponent = null)
+        {
+            OldDocument = oldDocument;
+            NewDocument = newDocument;
+            SourceComponent = sourceComponent;
+        }
+
+        public Document OldDocument { get; }
+        public Document NewDocument { get; }
+        public object SourceComponent { get; }
+    }
+
+    /// <summary>The shown scope changed, or a scope was added to or removed from a document.</summary>
+    public class ScopeEventArgs : EventArgs
+    {
+        public ScopeEventArgs(IImage5D image)
+        {
+            Image = image;
+        }
+
+        public IImage5D Image { get; }
+    }
+
+    public enum DocumentStructureChangedType
+    {
+        ChannelsInserted,
+        ChannelsRemoved,
+        ChannelsDeleted = ChannelsRemoved,
+        PlanesInserted,
+        RemovedPlanes,
+        FramesInserted,
+        RemovedTimePoints
+    }
+
+    /// <summary>Channels, planes or frames of a scope were inserted or removed.</summary>
+    public class DocumentStructureChangedEventArgs : ScopeEventArgs
+    {
+        public DocumentStructureChangedEventArgs(IImage5D image, DocumentStructureChangedType change, int index, int count) : base(image)
+        {
+            Change = change;
+            Index = index;
+            Count = count;
+        }
+
+        public DocumentStructureChangedType Change { get; }
+        public int Index { get; }
+        public int Count { get; }
+
+        public bool IsChannelChange => Change == DocumentStructureChangedType.ChannelsInserted || Change == DocumentStructureChangedType.ChannelsRemoved;
+        public bool IsPlaneChange => Change == DocumentStructureChangedType.PlanesInserted || Change == DocumentStructureChangedType.RemovedPlanes;
+        public bool IsFrameChange => Change == DocumentStructureChangedType.FramesInserted || Change == DocumentStructureChangedType.RemovedTimePoints;
+    }
+
+    /// <summary>The shown frame or plane changed.</summary>
+    public class FramePlaneEventArgs : EventArgs
+    {
+        public FramePlaneEventArgs(int frame, int plane)
+        {
+            Frame = frame;
+            Plane = plane;
+        }
+
+        public int Frame { get; }
+        public int Plane { get; }
+    }
+
+    [Flags]
+    public enum ViewPortChange
+    {
+        ZoomFactor = 1,
+        Offset = 2,
+        Bounds = 4
+    }
+
+    /// <summary>Zoom, offset or bounds of a viewer changed.</summary>
+    public class ViewPortChangedEventArgs : EventArgs
+    {
+        public ViewPortChangedEventArgs(ViewPortChange change)
+        {
+            Change = change;
+        }
+
+        public ViewPortChange Change { get; }
+
+        public bool Contains(ViewPortChange change)
+        {
+            return (Change & change) == change;
+        }
+    }
+
+    /// <summary>A property of the view selection changed.</summary>
+    public class ViewSelectionEventArgs : EventArgs
+    {
+        public ViewSelectionEventArgs(string propertyName)
+        {
+            PropertyName = propertyName;
+        }
+
+        public string PropertyName { get; }
+    }
+
+    public enum ObjectChangeType
+    {
+        Created,
+        Added,
+        Modified,
+        Removed,
+        TAG
+    }
+
+    /// <summary>Objects of a document's object store changed.</summary>
+    public class ObjectEventArgs : EventArgs
+    {
+        public ObjectEventArgs(ObjectChangeType change, long[] objectIds, bool useAnalysis)
+        {
+            Change = change;
+            ObjectIds = objectIds ?? new long[0];
+            UseAnalysis = useAnalysis;
+        }
+
+        public ObjectChangeType Change { get; }
+        public ObjectChangeType Modification => Change;
+        public long[] ObjectIds { get; }
+        public bool UseAnalysis { get; }
+    }
+
+    /// <summary>Pixels of a scope were written: one plane of one frame, or everywhere (Global).</summary>
+    public class RegionModifiedEventArgs : ScopeEventArgs
+    {
+        public RegionModifiedEventArgs(IImage5D image, int frame, int plane) : base(image)
+        {
+            Frame = frame;
+            Plane = plane;
+        }
+
+        public RegionModifiedEventArgs(IImage5D image) : this(image, -1, -1)
+        {
+            Global = true;
+        }
+
+        public int Frame { get; }
+        public int Plane { get; }
+        public bool Global { get; }
+    }
+
+    /// <summary>The display settings of a channel (or all channels) changed.</summary>
+    public class ColorSettingsEventArgs : ScopeEventArgs
+    {
+        public const int ALL_CHANNELS = -1;
+
+        [Flags]
+        public enum ChangedSettings
+        {
+            Range = 1,
+            ChannelColor = 2,
+            Ctf = 4,
+            ChannelVisibility = 8,
+            All = Range | ChannelColor | Ctf | ChannelVisibility,
+            ALL = All
+        }
+
+        public ColorSettingsEventArgs(IImage5D image, int channel, ChangedSettings causes, bool isChannelChange) : base(image)
+        {
+            Channel = channel;
+            Causes = causes;
+            IsChannelChange = isChannelChange;
+        }
+
+        public int Channel { get; }
+        public ChangedSettings Causes { get; }
+        public bool IsChannelChange { get; }
+    }
+
+    /// <summary>Channels of a viewer were shown or hidden.</summary>
+    public class ChannelVisibilityChangedEventArgs : ScopeEventArgs
+    {
+        public ChannelVisibilityChangedEventArgs(IImage5D image, int[] visibleChannels) : base(image)
+        {
+            VisibleChannels = visibleChannels;
+        }
+
+        public int[] VisibleChannels { get; }
+    }
+
+    /// <summary>A channel was renamed.</summary>
+    public class ChannelNameEventArgs : ScopeEventArgs
+    {
+        public ChannelNameEventArgs(IImage5D image, int channel) : base(image)
+        {
+            Channel = channel;
+        }
+
+        public int Channel { get; }
+    }
+
+    /// <summary>The bounds (offset or size) of a scope changed.</summary>
+    public class ImageBoundsEventArgs : ScopeEventArgs
+    {
+        public ImageBoundsEventArgs(IImage5D image) : base(image)
+        {
+        }
+    }
+
+    /// <summary>A metadata entry of a document was added, changed or removed.</summary>
+    public class MetadataEventArgs : EventArgs
+    {
+        public enum ChangeType
+        {
+            Added,
+            Changed,
+            Removed,
+            Create = Added,
+            Created = Added,
+            Edit = Changed,
+            Modified = Changed,
+            Updated = Changed,
+            Replaced = Changed,
+            TagsChanged = Changed,
+            Delete = Removed,
+            Deleted = Removed
+        }
+
+        public MetadataEventArgs(long metadataId, ChangeType change)
+        {
+            MetadataId = metadataId;
+            Change = change;
+        }
+
+        public long MetadataId { get; }
+        public ChangeType Change { get; }
+    }
+
+    /// <summary>A document lock was acquired or released.</summary>
+    public class DocumentLockEventArgs : EventArgs
+    {
+        public DocumentLockEventArgs(DocumentLock documentLock)
+        {
+            DocumentLock = documentLock;
+        }
+
+        public DocumentLock DocumentLock { get; }
+        public Document Document => DocumentLock.Document;
+    }
+}

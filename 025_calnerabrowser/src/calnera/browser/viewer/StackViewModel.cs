@@ -1,0 +1,157 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using calnera.ImageAbstraction;
+
+namespace calnera.browser
+{
+    /// <summary>
+    /// The view of an image stack: the shown scope, frame (tick) and plane, the visible channels,
+    /// zoom and offset.
+    /// </summary>
+    public class StackViewModel : ViewModel
+    {
+        private IImage5D m_scope;
+        private uint m_tick;
+        private uint m_plane;
+        private int[] m_visibleChannels = new int[0];
+        private double m_zoomFactor = 1;
+        private Point m_viewOffset;
+
+        public StackViewModel(ViewerContext viewerContext) : base(viewerContext)
+        {
+        }
+
+        public IImage5D getScope()
+        {
+            return m_scope;
+        }
+
+        /// <summary>
+        /// Shows the scope from its first frame and plane with all channels visible.
+        /// </summary>
+        public void setScope(IImage5D scope)
+        {
+            if (ReferenceEquals(m_scope, scope))
+            {
+                return;
+            }
+            m_scope = scope;
+            m_tick = 0;
+            m_plane = 0;
+            m_visibleChannels = scope == null ? new int[0] : Enumerable.Range(0, scope.Bounds.SizeC).ToArray();
+            ViewerContext.fireScopeChanged(scope);
+        }
+
+        public uint getTick()
+        {
+            return m_tick;
+        }
+
+        public uint getTickCount()
+        {
+            return m_scope == null ? 0u : (uint)m_scope.Bounds.SizeT;
+        }
+
+        public uint getPlane()
+        {
+            return m_plane;
+        }
+
+        public uint getPlaneCount()
+        {
+            return m_scope == null ? 0u : (uint)m_scope.GetSizeZ((int)m_tick);
+        }
+
+        public int getChannelNumber()
+        {
+            return m_scope == null ? 0 : m_scope.Bounds.SizeC;
+        }
+
+        /// <summary>Shows the given frame; frames outside the scope are refused.</summary>
+        public void setTick(uint tick)
+        {
+            if (tick >= getTickCount())
+            {
+                throw new ArgumentOutOfRangeException(nameof(tick));
+            }
+            if (tick == m_tick)
+            {
+                return;
+            }
+            m_tick = tick;
+            ViewerContext.fireFrameChanged(tick);
+        }
+
+        /// <summary>Shows the given plane; planes outside the scope are refused.</summary>
+        public void setPlane(uint plane)
+        {
+            if (plane >= getPlaneCount())
+            {
+                throw new ArgumentOutOfRangeException(nameof(plane));
+            }
+            if (plane == m_plane)
+            {
+                return;
+            }
+            m_plane = plane;
+            ViewerContext.firePlaneChanged(plane);
+        }
+
+        public int[] getVisibleChannels()
+        {
+            return (int[])m_visibleChannels.Clone();
+        }
+
+        public void setVisibleChannels(int[] channels)
+        {
+            int count = getChannelNumber();
+            if (channels.Any(c => c < 0 || c >= count))
+            {
+                throw new ArgumentOutOfRangeException(nameof(channels));
+            }
+            m_visibleChannels = channels.Distinct().OrderBy(c => c).ToArray();
+            ViewerContext.fireChannelVisibilityChanged(m_scope, getVisibleChannels());
+        }
+
+        public double getZoomFactor()
+        {
+            return m_zoomFactor;
+        }
+
+        public void setZoomFactor(double zoomFactor)
+        {
+            if (!(zoomFactor > 0))
+            {
+                throw new ArgumentOutOfRangeException(nameof(zoomFactor));
+            }
+            if (zoomFactor == m_zoomFactor)
+            {
+                return;
+            }
+            m_zoomFactor = zoomFactor;
+            ViewerContext.fireViewPortChanged(new ViewPortChangedEventArgs(ViewPortChange.ZoomFactor));
+        }
+
+        public Point getViewOffset()
+        {
+            return m_viewOffset;
+        }
+
+        public void setViewOffset(Point offset)
+        {
+            if (offset == m_viewOffset)
+            {
+                return;
+            }
+            m_viewOffset = offset;
+            ViewerContext.fireViewPortChanged(new ViewPortChangedEventArgs(ViewPortChange.Offset));
+        }
+
+        /// <summary>The xy bounds of the shown scope.</summary>
+        public Rectangle getStackBounds()
+        {
+            return m_scope == null ? Rectangle.Empty : m_scope.Bounds.Bounds2D;
+        }
+    }
+}

@@ -1,0 +1,116 @@
+using System;
+using System.Drawing;
+using System.IO;
+using calnera;
+using calnera.browser;
+using calnera.ImageAbstraction;
+using imagecore.interop;
+using imagecore.license;
+using Xunit;
+
+namespace Host.Tests
+{
+    public class DocumentTests : IDisposable
+    {
+        private readonly string m_file = Path.Combine(Path.GetTempPath(), "doc-" + Guid.NewGuid().ToString("N") + ".sis");
+
+        public void Dispose()
+        {
+            foreach (var d in Browser.DocumentHandler.getOpenDocuments())
+            {
+                foreach (var l in Browser.DocumentHandler.getDocumentLocks(d))
+                {
+                    l.Release();
+                }
+                Browser.DocumentHandler.closeDocument(d);
+            }
+            File.Delete(m_file);
+        }
+
+        private static readonly ushort[] Pixels = { 1, 2, 3, 4, 500, 600, 700, 800, 65535, 0, 9, 10 };
+
+        /// <summary>Writes a 4x3, 2-channel 16 bit image to m_file and closes it.</summary>
+        private void MakeImage()
+        {
+            var scope = new ScopeDescription("scope1", 2, PixelType.UInt16, 1, 1, new Rectangle(0, 0, 4, 3));
+            Document created = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+            ScopeBasePtr s = created.TryGetImageStack().DefaultScope;
+            Assert.True(s.WriteChannelData(Pixels, new Rectangle(0, 0, 4, 3), 0, 0, 1));
+            s.SetChannelName(1, "GFP");
+            created.Save();
+            Assert.True(Browser.DocumentHandler.closeDocument(created));
+        }
+
+        [Fact]
+        public void OpenedImageShowsInViewerAndReadsBackItsPixels()
+        {
+            MakeImage();
+
+            Document document = Browser.DocumentHandler.getDocumentForFile(m_file, true);
+            var viewer = new ViewerContext();
+            viewer.setDocument(document);
+            Assert.Same(document, viewer.getDocument());
+            Assert.Same(document, Browser.DocumentHandler.getDocumentForFile(m_file, true));
+
+            ScopeBasePtr scope = viewer.getDocument().TryGetImageStack().DefaultScope;
+            Assert.Equal("GFP", scope.GetChannelName(1));
+            var read = new ushort[12];
+            Assert.True(scope.ReadChannelData(new Rectangle(0, 0, 4, 3), new Rectangle(0, 0, 4, 3), read, 0, 0, 1));
+            Assert.Equal(Pixels, read);
+
+            // Opened read-only: writing is refused.
+            Assert.Throws<InvalidOperationException>(() => scope.WriteChannelData(read, new Rectangle(0, 0, 4, 3), 0, 0, 0));
+        }
+
+        [Fact]
+        public void ViewerKeepsDocumentOpenUntilItLetsGo()
+        {
+            MakeImage();
+            Document document = Browser.DocumentHandler.getDocumentForFile(m_file, false);
+            var viewer = new ViewerContext();
+            viewer.setDocument(document);
+            bool cancel = true;
+            viewer.DocumentClosing += (s, e) => e.Cancel = cancel;
+
+            Assert.False(Browser.DocumentHandler.closeDocument(document));
+            Assert.True(Browser.DocumentHandler.isDocumentOpen(m_file));
+
+            // A job lock alone also keeps it open.
+            cancel = false;
+            var jobLock = new DocumentLock(document) { Label = "job" };
+            jobLock.Acquire();
+            Assert.False(Browser.DocumentHandler.closeDocument(document));
+            Assert.Null(viewer.getDocument());
+
+            jobLock.Release();
+            Assert.True(Browser.DocumentHandler.closeDocument(document));
+            Assert.False(Browser.DocumentHandler.isDocumentOpen(m_file));
+            Assert.Equal(ImageStackPtr.Zero, document.TryGetImageStack());
+        }
+
+        [Fact]
+        public void AuditTrailKeepsEntriesWithTheirProperties()
+        {
+            MakeImage();
+            Document document = Browser.DocumentHandler.getDocumentForFile(m_file, false);
+            var entry = new AuditTrailEntry { Operation = "Rename channel" };
+            entry.AddProperty("Note", "two\tparts\nand lines");
+            entry.AddChange("Name", "GFP", "RFP");
+            document.AddAuditTrailEntry(entry);
+
+            AuditTrailEntry back = Assert.Single(document.GetAuditTrail());
+            Assert.Equal("Rename channel", back.Operation);
+            Assert.Equal("two\tparts\nand lines", back.Properties[0].Value);
+            Assert.Equal("RFP", back.ChangedValues[0].NewValue);
+        }
+
+        [Fact]
+        public void LicensedFeaturesStayClosed()
+        {
+            LicenseHelper.UseLicenseId("any");
+            Assert.False(LicenseHelper.TryValidateFeature(FeatureCode.ObjectClassification));
+            Assert.Throws<LicenseException>(() => LicenseHelper.ValidateFeature(FeatureCode.ObjectClassification));
+            Assert.Throws<LicenseException>(() => LicenseHelper.CreateSessionKey("evecore"));
+        }
+    }
+}
