@@ -4,8 +4,9 @@
  * plane/frame names and times, revisions (undo/redo), snapshots and an audit trail. Save writes
  * the stack to its file in a plain format of this stand-in, open reads such a file back.
  * Rendering (ReadRgb, ChannelSettings_Apply) is plain: range-normalised intensity through the
- * channel gradient, channels merged by maximum. Metadata queries and multi-resolution pyramids
- * are not kept (queries find nothing; a scope is never multi-resolution).
+ * channel gradient, channels merged by maximum. Metadata entries, snapshots and the audit trail
+ * are kept while the stack is open (not in the file). Multi-resolution pyramids are not kept: a
+ * scope is never multi-resolution.
  */
 #include <stdint.h>
 #include <stdio.h>
@@ -284,7 +285,10 @@ static stack_t2 *stack_new(const char *filename, int readOnly, int codec) {
     return st;
 }
 
+static void md_store_drop(stack_t2 *st);
+
 static void stack_free(stack_t2 *st) {
+    md_store_drop(st);
     for (int i = 0; i < st->count; i++) scope_free(st->scopes[i]);
     free(st->scopes);
     for (int i = 0; i < st->historyCount; i++) state_free(&st->history[i]);
@@ -987,21 +991,170 @@ EXPORT rc_t Gradient_FromRGB(const uint8_t *red, const uint8_t *green, const uin
     return RC_OK;
 }
 
-/* ------------------------------------------------------------------ metadata (none kept) */
+/* ------------------------------------------------------------------ metadata */
 
-typedef struct { int count; } md_query_t;
-EXPORT rc_t Metadata_BeginQuery(stack_t2 *st, const void *request, md_query_t **q) { (void)st; (void)request; *q = calloc(1, sizeof(md_query_t)); return RC_OK; }
-EXPORT rc_t Metadata_FindById(stack_t2 *st, int64_t id, int fields, md_query_t **q) { (void)st; (void)id; (void)fields; *q = calloc(1, sizeof(md_query_t)); return RC_OK; }
-EXPORT rc_t Metadata_EndQuery(md_query_t *q) { free(q); return RC_OK; }
+enum { MD_ID = 1, MD_VALUE = 2, MD_TAGS = 4, MD_NAME = 8, MD_RECT = 16, MD_PLANE = 32, MD_TICK = 64, MD_SCOPE = 128, MD_CHANNEL = 256 };
+enum { RQ_NAME = 1, RQ_TAG = 2, RQ_SCOPE = 4, RQ_Z = 8, RQ_T = 16, RQ_CHANNEL = 32, RQ_BOUNDS = 64 };
+static const char *INTERNAL_TAG = "$$calnera.browser.internal";
+
+typedef struct {
+    int64_t id; char *scopeId; char *name; uint8_t *value; int valueSize; int tagCount;
+    int z1, z2, t1, t2, channel; rect_t bounds; int fields;
+} md_entry_t;
+
+typedef struct {
+    int64_t id; char *scopeId, *name; uint8_t *value; int valueSize;
+    int tagCount; char **tags;
+    int z1, z2, t1, t2, channel; rect_t bounds; int fields;
+} md_t;
+
+typedef struct {
+    char *name, *tag, *scopeid; int z1, z2, t1, t2, channel; rect_t bounds; int excludeInternal; int requestFields; int resultFields;
+} md_request_t;
+
+typedef struct { stack_t2 *stack; int count; md_t **items; int pos; int resultFields; } md_query_t;
+typedef struct { stack_t2 *stack; md_t entry; int64_t insertId; } md_update_t;
+
+/* metadata lives in a side table keyed by stack */
+typedef struct md_store { stack_t2 *stack; int count; md_t **items; int64_t nextId; struct md_store *next; } md_store_t;
+static md_store_t *g_stores;
+
+static md_store_t *md_store(stack_t2 *st) {
+    for (md_store_t *m = g_stores; m; m = m->next) if (m->stack == st) return m;
+    md_store_t *m = calloc(1, sizeof *m); m->stack = st; m->nextId = 1; m->next = g_stores; g_stores = m;
+    return m;
+}
+
+static void md_free(md_t *m) {
+    if (!m) return;
+    free(m->scopeId); free(m->name); free(m->value);
+    for (int i = 0; i < m->tagCount; i++) free(m->tags[i]);
+    free(m->tags); free(m);
+}
+
+static void md_store_drop(stack_t2 *st) {
+    for (md_store_t **p = &g_stores; *p; p = &(*p)->next) if ((*p)->stack == st) {
+        md_store_t *m = *p; *p = m->next;
+        for (int i = 0; i < m->count; i++) md_free(m->items[i]);
+        free(m->items); free(m);
+        return;
+    }
+}
+
+static int has_tag(const md_t *m, const char *tag) { for (int i = 0; i < m->tagCount; i++) if (m->tags[i] && strcmp(m->tags[i], tag) == 0) return 1; return 0; }
+
+static int md_matches(const md_t *m, const md_request_t *r) {
+    if (r->excludeInternal && has_tag(m, INTERNAL_TAG)) return 0;
+    int f = r->requestFields;
+    if ((f & RQ_NAME) && (!m->name || !r->name || strcmp(m->name, r->name) != 0)) return 0;
+    if ((f & RQ_TAG) && (!r->tag || !has_tag(m, r->tag))) return 0;
+    if ((f & RQ_SCOPE) && (!m->scopeId || !r->scopeid || strcmp(m->scopeId, r->scopeid) != 0)) return 0;
+    if ((f & RQ_Z) && (m->z2 < r->z1 || m->z1 > r->z2)) return 0;
+    if ((f & RQ_T) && (m->t2 < r->t1 || m->t1 > r->t2)) return 0;
+    if ((f & RQ_CHANNEL) && m->channel != r->channel) return 0;
+    if ((f & RQ_BOUNDS) && (m->bounds.x + m->bounds.width <= r->bounds.x || r->bounds.x + r->bounds.width <= m->bounds.x ||
+                            m->bounds.y + m->bounds.height <= r->bounds.y || r->bounds.y + r->bounds.height <= m->bounds.y)) return 0;
+    return 1;
+}
+
+static md_query_t *md_query_new(stack_t2 *st, int resultFields) { md_query_t *q = calloc(1, sizeof *q); q->stack = st; q->resultFields = resultFields; q->pos = -1; return q; }
+static void md_query_add(md_query_t *q, md_t *m) { q->items = realloc(q->items, sizeof(md_t *) * (q->count + 1)); q->items[q->count++] = m; }
+
+EXPORT rc_t Metadata_BeginQuery(stack_t2 *st, const md_request_t *request, md_query_t **out) {
+    md_store_t *ms = md_store(st);
+    md_query_t *q = md_query_new(st, request->resultFields);
+    for (int i = 0; i < ms->count; i++) if (md_matches(ms->items[i], request)) md_query_add(q, ms->items[i]);
+    *out = q; return RC_OK;
+}
+EXPORT rc_t Metadata_FindById(stack_t2 *st, int64_t id, int fields, md_query_t **out) {
+    md_store_t *ms = md_store(st);
+    md_query_t *q = md_query_new(st, fields);
+    for (int i = 0; i < ms->count; i++) if (ms->items[i]->id == id) md_query_add(q, ms->items[i]);
+    *out = q; return RC_OK;
+}
+EXPORT rc_t Metadata_EndQuery(md_query_t *q) { if (q) { free(q->items); free(q); } return RC_OK; }
 EXPORT rc_t MetadataQuery_GetCount(md_query_t *q, int *count) { *count = q->count; return RC_OK; }
-EXPORT rc_t MetadataQuery_GetFirstEntry(md_query_t *q, void *entry) { (void)q; (void)entry; return fail(RC_OUT_OF_BOUNDS, "No metadata entry"); }
-EXPORT rc_t MetadataQuery_GetNextEntry(md_query_t *q, void *entry) { (void)q; (void)entry; return fail(RC_OUT_OF_BOUNDS, "No metadata entry"); }
-EXPORT rc_t MetadataQuery_GetTagName(md_query_t *q, int tag, const char **name, int *size) { (void)q; (void)tag; outstr(NULL, name, size); return fail(RC_OUT_OF_BOUNDS, "No tag"); }
-EXPORT rc_t MetadataQuery_Remove(stack_t2 *st, int64_t id, int *result) { (void)st; (void)id; *result = 0; return RC_OK; }
-EXPORT rc_t MetadataQuery_RemoveRange(stack_t2 *st, const int64_t *ids, int count) { (void)st; (void)ids; (void)count; return RC_OK; }
-EXPORT rc_t Metadata_BeginUpdate(stack_t2 *st, const void *entry, int64_t insertId, void **h) { (void)st; (void)entry; (void)insertId; *h = NULL; return fail(RC_NOT_SUPPORTED, "Metadata is not kept by this image core"); }
-EXPORT rc_t MetadataUpdate_SetTag(void *h, int index, const char *tag) { (void)h; (void)index; (void)tag; return fail(RC_NOT_SUPPORTED, "Metadata is not kept by this image core"); }
-EXPORT rc_t Metadata_EndUpdate(void *h, int64_t *id) { (void)h; *id = 0; return fail(RC_NOT_SUPPORTED, "Metadata is not kept by this image core"); }
+
+static rc_t md_fill(md_query_t *q, md_entry_t *e) {
+    memset(e, 0, sizeof *e);
+    if (q->pos < 0 || q->pos >= q->count) return fail(RC_OUT_OF_BOUNDS, "No more metadata entries");
+    md_t *m = q->items[q->pos];
+    int f = q->resultFields | MD_ID;
+    e->id = m->id; e->fields = f;
+    if (f & MD_SCOPE) e->scopeId = m->scopeId;
+    if (f & MD_NAME) e->name = m->name;
+    if (f & MD_VALUE) { e->value = m->value; e->valueSize = m->valueSize; }
+    if (f & MD_TAGS) e->tagCount = m->tagCount;
+    if (f & MD_PLANE) { e->z1 = m->z1; e->z2 = m->z2; }
+    if (f & MD_TICK) { e->t1 = m->t1; e->t2 = m->t2; }
+    if (f & MD_CHANNEL) e->channel = m->channel;
+    if (f & MD_RECT) e->bounds = m->bounds;
+    e->fields = f & (m->fields | MD_ID | MD_NAME | MD_VALUE | MD_TAGS);
+    return RC_OK;
+}
+EXPORT rc_t MetadataQuery_GetFirstEntry(md_query_t *q, md_entry_t *e) { q->pos = 0; return md_fill(q, e); }
+EXPORT rc_t MetadataQuery_GetNextEntry(md_query_t *q, md_entry_t *e) { q->pos++; return md_fill(q, e); }
+EXPORT rc_t MetadataQuery_GetTagName(md_query_t *q, int tag, const char **name, int *size) {
+    if (q->pos < 0 || q->pos >= q->count) { outstr(NULL, name, size); return fail(RC_OUT_OF_BOUNDS, "No current metadata entry"); }
+    md_t *m = q->items[q->pos];
+    if (tag < 0 || tag >= m->tagCount) { outstr(NULL, name, size); return fail(RC_OUT_OF_BOUNDS, "Tag index out of range"); }
+    outstr(m->tags[tag], name, size); return RC_OK;
+}
+EXPORT rc_t MetadataQuery_Remove(stack_t2 *st, int64_t id, int *result) {
+    md_store_t *ms = md_store(st);
+    *result = 0;
+    for (int i = 0; i < ms->count; i++) if (ms->items[i]->id == id) {
+        md_free(ms->items[i]);
+        memmove(&ms->items[i], &ms->items[i + 1], sizeof(md_t *) * (ms->count - i - 1));
+        ms->count--; *result = 1; touch(st); break;
+    }
+    return RC_OK;
+}
+EXPORT rc_t MetadataQuery_RemoveRange(stack_t2 *st, const int64_t *ids, int count) {
+    int r;
+    for (int i = 0; i < count; i++) MetadataQuery_Remove(st, ids[i], &r);
+    return RC_OK;
+}
+
+/* BeginUpdate takes the entry's fields; tags follow with SetTag; EndUpdate stores it as a new
+   entry, or in place of entry.id when that id exists. */
+EXPORT rc_t Metadata_BeginUpdate(stack_t2 *st, const md_entry_t *e, int64_t insertId, md_update_t **out) {
+    *out = NULL;
+    if (st->readOnly || (st->writeMode & 4) != 4) return fail(RC_FORBIDDEN, "The image stack does not allow metadata changes");
+    md_update_t *u = calloc(1, sizeof *u);
+    u->stack = st; u->insertId = insertId;
+    u->entry.id = e->id; u->entry.scopeId = dupstr(e->scopeId); u->entry.name = dupstr(e->name);
+    if (e->value && e->valueSize > 0) { u->entry.value = malloc(e->valueSize); memcpy(u->entry.value, e->value, e->valueSize); u->entry.valueSize = e->valueSize; }
+    u->entry.tagCount = e->tagCount > 0 ? e->tagCount : 0;
+    u->entry.tags = calloc(u->entry.tagCount + 1, sizeof(char *));
+    u->entry.z1 = e->z1; u->entry.z2 = e->z2; u->entry.t1 = e->t1; u->entry.t2 = e->t2; u->entry.channel = e->channel;
+    u->entry.bounds = e->bounds; u->entry.fields = e->fields;
+    *out = u; return RC_OK;
+}
+EXPORT rc_t MetadataUpdate_SetTag(md_update_t *u, int index, const char *tag) {
+    if (!u || index < 0 || index >= u->entry.tagCount) return fail(RC_OUT_OF_BOUNDS, "Tag index out of range");
+    setstr(&u->entry.tags[index], tag); return RC_OK;
+}
+EXPORT rc_t Metadata_EndUpdate(md_update_t *u, int64_t *id) {
+    *id = 0;
+    if (!u) return fail(RC_INVALID, "No metadata update");
+    md_store_t *ms = md_store(u->stack);
+    md_t *m = malloc(sizeof *m); *m = u->entry;
+    int replaced = 0;
+    for (int i = 0; m->id > 0 && i < ms->count; i++) if (ms->items[i]->id == m->id) { md_free(ms->items[i]); ms->items[i] = m; replaced = 1; break; }
+    if (!replaced) {
+        m->id = ms->nextId++;
+        int at = ms->count;
+        for (int i = 0; u->insertId > 0 && i < ms->count; i++) if (ms->items[i]->id == u->insertId) { at = i; break; }
+        ms->items = realloc(ms->items, sizeof(md_t *) * (ms->count + 1));
+        memmove(&ms->items[at + 1], &ms->items[at], sizeof(md_t *) * (ms->count - at));
+        ms->items[at] = m; ms->count++;
+    }
+    *id = m->id;
+    touch(u->stack);
+    free(u);
+    return RC_OK;
+}
 
 /* ------------------------------------------------------------------ resize, multi-resolution */
 

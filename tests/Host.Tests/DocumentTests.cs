@@ -5,6 +5,7 @@ using calnera;
 using calnera.browser;
 using calnera.ImageAbstraction;
 using imagecore.interop;
+using imagecore.metadata;
 using imagecore.license;
 using Xunit;
 
@@ -102,6 +103,34 @@ namespace Host.Tests
             Assert.Equal("Rename channel", back.Operation);
             Assert.Equal("two\tparts\nand lines", back.Properties[0].Value);
             Assert.Equal("RFP", back.ChangedValues[0].NewValue);
+        }
+
+        [Fact]
+        public void MetadataIsFoundByTagAndUpdatedInPlace()
+        {
+            MakeImage();
+            Document document = Browser.DocumentHandler.getDocumentForFile(m_file, false);
+            using (var store = document.CreateMetadataStore())
+            {
+                var entry = new MetadataEntry { Name = "well", StringValue = "A1", Tags = new[] { "WellScope", MetadataTags.Internal }, Region = new MetadataRegion { ScopeId = "scope1" } };
+                entry.Region.SetTimepoints(0, 0);
+                store.AddMetadata(entry);
+                store.AddMetadata(new MetadataEntry { Name = "other", StringValue = "x", Tags = new[] { "Other" } });
+
+                MetadataEntry found = store.QueryFirst(new MetadataQuery { Tag = "WellScope", Parts = MetadataEntryParts.All });
+                Assert.Equal(entry.Id, found.Id);
+                Assert.Equal("A1", found.StringValue);
+                Assert.Equal("scope1", found.Region.ScopeId);
+                Assert.Empty(store.Query(new MetadataQuery { Tag = "WellScope", ExcludeInternal = true }));
+
+                found.StringValue = "B2";
+                store.UpdateMetadata(found);
+                Assert.Equal("B2", store.GetMetadataById(entry.Id, MetadataEntryParts.Value).StringValue);
+                Assert.Equal(2, store.Query(new MetadataQuery()).Length);
+
+                Assert.True(store.RemoveMetadata(entry.Id));
+                Assert.Null(store.QueryFirst(new MetadataQuery { Tag = "WellScope" }));
+            }
         }
 
         [Fact]

@@ -83,6 +83,12 @@ namespace calnera.browser
             return this as T ?? ImageContainer as T;
         }
 
+        /// <summary>Opens the document's metadata store; dispose it when done.</summary>
+        public imagecore.metadata.IMetadataStore CreateMetadataStore()
+        {
+            return TryGetImageStack().CreateMetadataStore();
+        }
+
         #region Audit trail
 
         /// <summary>Writes an entry to the document's audit trail.</summary>
