@@ -12,16 +12,16 @@ namespace calnera
     public static partial class Browser
     {
         /// <summary>Serves the extension points from the loaded plug-ins.</summary>
-        public static IExtensionRegistry ExtensionRegistry { get; internal set; }
+        public static IExtensionRegistry ExtensionRegistry { get; set; }
 
         /// <summary>The running product.</summary>
-        public static IProduct Product { get; internal set; }
+        public static IProduct Product { get; set; }
 
         /// <summary>The preferences of all modules.</summary>
-        public static IPreferencesService PreferencesService { get; internal set; }
+        public static IPreferencesService PreferencesService { get; set; }
 
         /// <summary>The service container built from the plug-ins' services.</summary>
-        public static IServiceProvider ServiceProvider { get; internal set; }
+        public static IServiceProvider ServiceProvider { get; set; }
 
         /// <summary>The service of the given type from the service container, or null.</summary>
         public static T GetApplicationService<T>()

@@ -1,0 +1,125 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using System.Windows.Forms.Integration;
+using calnera.browser.menus;
+using calnera.browser.ui;
+using Microsoft.Extensions.Logging;
+
+namespace calnera.browser
+{
+    public partial class BrowserWindow : IBrowserWindow
+    {
+        private static readonly ILogger Log = LogManager.GetLogger(typeof(BrowserWindow));
+
+        public Form GetForm() => this;
+
+        /// <summary>The main window's bars as the contributed entries see them.</summary>
+        private class Bar : IMenuToolBar
+        {
+            public Bar(string id, MenuToolBarKind kind, IBrowserWindow window)
+            {
+                Id = id;
+                Kind = kind;
+                Window = window;
+            }
+
+            public string Id { get; }
+            public ViewerContext ViewerContext => null;
+            public IBrowserWindow Window { get; }
+            public object Selection => null;
+            public MenuToolBarKind Kind { get; }
+            public Size IconSize => new Size(16, 16);
+        }
+
+        partial void BuildContributedMenus()
+        {
+            Bar menuBar = new Bar(BrowserUI.MainMenuId, MenuToolBarKind.Menu, this);
+            MenuToolbarManager mainMenu = BrowserUI.Menus.GetMenuToolbarManager(BrowserUI.MainMenuId);
+            ToolStripMenuItem file = (ToolStripMenuItem)m_menuStrip.Items[0];
+
+            foreach (IMenuToolbarEntry entry in mainMenu.Entries.ToList())
+            {
+                if (!(entry is GroupMenuManager menu))
+                {
+                    entry.FillMenubar(menuBar, m_menuStrip.Items);
+                    continue;
+                }
+                if (menu.Id == file.Text)
+                {
+                    menu.FillMenubar(menuBar, file.DropDownItems);
+                    continue;
+                }
+                ToolStripMenuItem item = new ToolStripMenuItem(menu.Id);
+                menu.FillMenubar(menuBar, item.DropDownItems);
+                // Refilled on each opening, so enablers see the state of that moment.
+                item.DropDownOpening += (s, e) =>
+                {
+                    item.DropDownItems.Clear();
+                    menu.FillMenubar(menuBar, item.DropDownItems);
+                };
+                m_menuStrip.Items.Add(item);
+            }
+
+            if (BrowserUI.PaletteManager.getPanels().Count > 0)
+            {
+                ToolStripMenuItem window = new ToolStripMenuItem("Window");
+                foreach (PanelDescriptor panel in BrowserUI.PaletteManager.getPanels().OrderBy(p => p.Category).ThenBy(p => p.label))
+                {
+                    PanelDescriptor shown = panel;
+                    window.DropDownItems.Add(new ToolStripMenuItem(panel.label ?? panel.id, panel.image, (s, e) => BrowserUI.PaletteManager.showPalette(shown.id)));
+                }
+                m_menuStrip.Items.Add(window);
+                BrowserUI.PaletteManager.PaletteRequested += OnPaletteRequested;
+            }
+
+            Bar toolBar = new Bar(BrowserUI.MainToolbarId, MenuToolBarKind.primary, this);
+            BrowserUI.Menus.GetMenuToolbarManager(BrowserUI.MainToolbarId).FillMenubar(toolBar, m_toolStrip.Items);
+            m_toolStrip.Visible = m_toolStrip.Items.Count > 0;
+        }
+
+        /// <summary>Shows the palette in a tool window beside the main window.</summary>
+        private void OnPaletteRequested(object sender, PanelDescriptor panel)
+        {
+            Form existing = OwnedForms.FirstOrDefault(f => (string)f.Tag == panel.id);
+            if (existing != null)
+            {
+                existing.Activate();
+                return;
+            }
+            PanelAdapter adapter = null;
+            try
+            {
+                adapter = panel.CreatePanelAdapter();
+                adapter.SetViewerContext(null);
+                ElementHost host = new ElementHost { Dock = DockStyle.Fill, Child = adapter.GetControl() };
+                Form palette = new Form
+                {
+                    Text = panel.label,
+                    Tag = panel.id,
+                    FormBorderStyle = panel.CanResize ? FormBorderStyle.SizableToolWindow : FormBorderStyle.FixedToolWindow,
+                    Size = new Size(320, 480),
+                    Owner = this,
+                    ShowInTaskbar = false,
+                };
+                palette.Controls.Add(host);
+                PanelAdapter opened = adapter;
+                palette.FormClosed += (s, e) => opened.Dispose();
+                palette.Show();
+            }
+            catch (Exception ex)
+            {
+                adapter?.Dispose();
+                Log.Error("Could not show palette " + panel.id, ex);
+                MessageBox.Show(this, "The palette \"" + panel.label + "\" could not be shown.", Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            BrowserUI.PaletteManager.PaletteRequested -= OnPaletteRequested;
+            base.OnFormClosed(e);
+        }
+    }
+}

@@ -1,0 +1,110 @@
+using System.Linq;
+using System.Windows.Forms;
+using calnera;
+using calnera.browser;
+using calnera.browser.menus;
+using calnera.browser.runtime;
+using Xunit;
+
+namespace Host.Tests
+{
+    /// <summary>An action plug-in as the plug-ins write them.</summary>
+    public class TestActionPlugin : IPlugin, IActionProvider, IMenuToolbarProvider
+    {
+        public object getExtensionObject(string extensionPointId) { return this; }
+
+        public void registerActions(ActionManager actionManager)
+        {
+            actionManager.addAction(new TestAction("test.second", "Second", "Data/Color"));
+            actionManager.addAction(new TestAction("test.first", "First", "Data/Color"), null, new NeverValid());
+            actionManager.addAction(new TestAction("test.third", "Third", null));
+            actionManager.addAction(new TestAction("test.alpha", "Alpha", "Data/Color"));
+            actionManager.addAction(new TestAction("test.other", "Other", "Data/Tools"), new NeverEnabled());
+        }
+
+        public void RegisterMenuToolbarManager(IMenuToolbarRegistry menuToolbarRegistry)
+        {
+        }
+
+        public void RegisterMenuToolbarEntries(IMenuToolbarRegistry menuToolbarRegistry)
+        {
+            menuToolbarRegistry.AddEntry(new MenuToolbarLocation(BrowserUI.MainMenuId, "Data", "Tools"), new GroupMenuManager("empty"));
+        }
+    }
+
+    public class TestAction : UIContributionInfo
+    {
+        public int Runs;
+
+        public TestAction(string id, string label, string menubarPath)
+        {
+            this.id = id;
+            this.label = label;
+            this.menubarPath = menubarPath;
+        }
+
+        public override void Run(ViewerContext viewerContext, object userData) { Runs++; }
+    }
+
+    public class NeverValid : UIContributionValidator
+    {
+        public override bool isValid(ViewerContext viewerContext) { return false; }
+    }
+
+    public class NeverEnabled : UIContributionEnabler
+    {
+        public override bool isEnabled(ViewerContext viewerContext) { return false; }
+    }
+
+    [Collection("Host")]
+    public class MenuModelTests
+    {
+        private class Bar : IMenuToolBar
+        {
+            public string Id => BrowserUI.MainMenuId;
+            public ViewerContext ViewerContext => null;
+            public calnera.browser.ui.IBrowserWindow Window => null;
+            public object Selection => null;
+            public MenuToolBarKind Kind => MenuToolBarKind.Menu;
+            public System.Drawing.Size IconSize => new System.Drawing.Size(16, 16);
+        }
+
+        [Fact]
+        public void MainMenuIsBuiltFromTheRegisteredProviders()
+        {
+            Browser.ExtensionRegistry = new ExtensionRegistry(new IPlugin[] { new TestActionPlugin() });
+            BrowserUI.InitContributions();
+
+            MenuToolbarManager data = BrowserUI.Menus.GetMenuToolbarManager(BrowserUI.MainMenuId).GetGroup("Data") as MenuToolbarManager;
+            Assert.NotNull(data);
+            using (ToolStripMenuItem menu = new ToolStripMenuItem("Data"))
+            {
+                data.FillMenubar(new Bar(), menu.DropDownItems);
+                var items = menu.DropDownItems.Cast<ToolStripItem>().ToList();
+
+                // Groups in order of registration, a separator between, sorted by label; the
+                // invalid action left out, the disabled one shown disabled; the empty group adds
+                // nothing.
+                Assert.Equal(new[] { "Alpha", "Second", "", "Other" }, items.Select(i => i is ToolStripSeparator ? "" : i.Text));
+                Assert.True(items[0].Enabled);
+                Assert.False(items[3].Enabled);
+            }
+        }
+
+        [Fact]
+        public void RunActionRunsOnlyValidAndEnabledActions()
+        {
+            ActionManager manager = new ActionManager();
+            TestAction valid = new TestAction("a", "A", null), invalid = new TestAction("b", "B", null), disabled = new TestAction("c", "C", null);
+            manager.addAction(valid);
+            manager.addAction(invalid, null, new NeverValid());
+            manager.addAction(disabled, new NeverEnabled());
+
+            Assert.True(manager.runActionWithLogging("a", null, null, "test"));
+            Assert.False(manager.runAction("b", null));
+            Assert.False(manager.runAction("c", null));
+            Assert.False(manager.runAction("missing", null));
+            Assert.Equal(new[] { 1, 0, 0 }, new[] { valid.Runs, invalid.Runs, disabled.Runs });
+        }
+    }
+}
