@@ -1,0 +1,10 @@
+namespace calnera.browser
+{
+    /// <summary>
+    /// Where a command works: a document, or a viewer showing one.
+    /// </summary>
+    public interface IContext
+    {
+        Document getDocument();
+    }
+}

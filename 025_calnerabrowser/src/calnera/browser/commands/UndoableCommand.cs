@@ -1,0 +1,52 @@
+namespace calnera.browser.commands
+{
+    /// <summary>
+    /// A command on a document that can be undone and redone.
+    /// </summary>
+    public abstract class UndoableCommand : Command
+    {
+        protected UndoableCommand(Document document)
+            : this(document, ChangeType.None)
+        {
+        }
+
+        protected UndoableCommand(Document document, ChangeType changeType)
+        {
+            Document = document;
+            ChangeType = changeType;
+            ExecutionContext = new DocumentContext(document);
+        }
+
+        public Document Document { get; }
+
+        public ChangeType ChangeType { get; set; }
+
+        public override bool IsModifying => (ChangeType & ChangeType.Modifying) != 0;
+
+        public override bool hasUndoSupport()
+        {
+            return true;
+        }
+
+        public override bool canUndo()
+        {
+            return true;
+        }
+    }
+
+    /// <summary>The document as the context of the commands on it.</summary>
+    internal class DocumentContext : IContext
+    {
+        private readonly Document m_document;
+
+        public DocumentContext(Document document)
+        {
+            m_document = document;
+        }
+
+        public Document getDocument()
+        {
+            return m_document;
+        }
+    }
+}
