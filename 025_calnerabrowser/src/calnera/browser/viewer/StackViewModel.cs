@@ -11,6 +11,18 @@ namespace calnera.browser
     /// </summary>
     public class StackViewModel : ViewModel
     {
+        /// <summary>What a viewer of the stack lets the user control.</summary>
+        [Flags]
+        public enum ViewModelFeatures
+        {
+            Empty = 0,
+            ControlFrames = 1,
+            ControlPlanes = 2,
+            ControlChannels = 4,
+            ControlZoom = 8,
+            All = ControlFrames | ControlPlanes | ControlChannels | ControlZoom
+        }
+
         private IImage5D m_scope;
         private uint m_tick;
         private uint m_plane;
@@ -18,9 +30,13 @@ namespace calnera.browser
         private double m_zoomFactor = 1;
         private Point m_viewOffset;
 
-        public StackViewModel(ViewerContext viewerContext) : base(viewerContext)
+        public StackViewModel(ViewModelEventHandler viewModelEventHandler) : base(viewModelEventHandler)
         {
         }
+
+        public ViewModelFeatures SupportedFeatures { get; set; } = ViewModelFeatures.All;
+
+        private StackViewModelEventHandler Events => ViewModelEventHandler as StackViewModelEventHandler;
 
         public IImage5D getScope()
         {
@@ -40,7 +56,7 @@ namespace calnera.browser
             m_tick = 0;
             m_plane = 0;
             m_visibleChannels = scope == null ? new int[0] : Enumerable.Range(0, scope.Bounds.SizeC).ToArray();
-            ViewerContext.fireScopeChanged(scope);
+            Events?.fireScopeChanged(scope);
         }
 
         public uint getTick()
@@ -80,7 +96,7 @@ namespace calnera.browser
                 return;
             }
             m_tick = tick;
-            ViewerContext.fireFrameChanged(tick);
+            Events?.fireFrameChanged(tick);
         }
 
         /// <summary>Shows the given plane; planes outside the scope are refused.</summary>
@@ -95,7 +111,7 @@ namespace calnera.browser
                 return;
             }
             m_plane = plane;
-            ViewerContext.firePlaneChanged(plane);
+            Events?.firePlaneChanged(plane);
         }
 
         public int[] getVisibleChannels()
@@ -111,7 +127,7 @@ namespace calnera.browser
                 throw new ArgumentOutOfRangeException(nameof(channels));
             }
             m_visibleChannels = channels.Distinct().OrderBy(c => c).ToArray();
-            ViewerContext.fireChannelVisibilityChanged(m_scope, getVisibleChannels());
+            Events?.fireChannelVisibilityChanged(getVisibleChannels());
         }
 
         public double getZoomFactor()
@@ -130,7 +146,7 @@ namespace calnera.browser
                 return;
             }
             m_zoomFactor = zoomFactor;
-            ViewerContext.fireViewPortChanged(new ViewPortChangedEventArgs(ViewPortChange.ZoomFactor));
+            ViewModelEventHandler.fireViewPortChanged(new ViewPortChangedEventArgs(ViewPortChange.ZoomFactor));
         }
 
         public Point getViewOffset()
@@ -145,7 +161,7 @@ namespace calnera.browser
                 return;
             }
             m_viewOffset = offset;
-            ViewerContext.fireViewPortChanged(new ViewPortChangedEventArgs(ViewPortChange.Offset));
+            ViewModelEventHandler.fireViewPortChanged(new ViewPortChangedEventArgs(ViewPortChange.Offset));
         }
 
         /// <summary>The xy bounds of the shown scope.</summary>

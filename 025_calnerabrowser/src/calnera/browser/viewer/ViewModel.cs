@@ -3,23 +3,24 @@ using System.Drawing;
 namespace calnera.browser
 {
     /// <summary>
-    /// What a viewer shows of its document: the view bounds and the selection.
+    /// What a viewer shows of its document: the view bounds and the selection. A viewer factory
+    /// makes it for a viewer context, which receives its events.
     /// </summary>
     public class ViewModel
     {
         private readonly ViewSelection m_viewSelection = new ViewSelection();
         private Rectangle m_viewBounds;
 
-        public ViewModel(ViewerContext viewerContext)
+        public ViewModel(ViewModelEventHandler viewModelEventHandler)
         {
-            ViewerContext = viewerContext;
+            ViewModelEventHandler = viewModelEventHandler;
         }
 
-        public ViewerContext ViewerContext { get; }
+        public ViewModelEventHandler ViewModelEventHandler { get; }
 
         public Document getDocument()
         {
-            return ViewerContext.getDocument();
+            return ViewModelEventHandler.getDocument();
         }
 
         public ViewSelection getViewSelection()
@@ -39,7 +40,15 @@ namespace calnera.browser
                 return;
             }
             m_viewBounds = bounds;
-            ViewerContext.fireViewPortChanged(new ViewPortChangedEventArgs(ViewPortChange.Bounds));
+            ViewModelEventHandler.fireViewPortChanged(new ViewPortChangedEventArgs(ViewPortChange.Bounds));
+        }
+
+        /// <summary>
+        /// Lets go of what the view model holds; called when its viewer goes away.
+        /// </summary>
+        public virtual void Free()
+        {
+            m_viewSelection.Clear();
         }
     }
 }

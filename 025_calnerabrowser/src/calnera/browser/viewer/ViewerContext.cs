@@ -9,18 +9,21 @@ namespace calnera.browser
     /// document and its stack view model, and the events of changes to them. A viewer holds a
     /// lock on the document it shows.
     /// </summary>
-    public class ViewerContext
+    public class ViewerContext : StackViewModelEventHandler
     {
-        private readonly StackViewModel m_stackViewModel;
-        private readonly string m_viewerFactoryId;
+        private ViewModel m_viewModel;
+        private ViewerFactory m_viewerFactory;
         private Document m_document;
         private ViewerDocumentLock m_documentLock;
         private Rectangle m_viewerBounds;
 
-        public ViewerContext(string viewerFactoryId = null)
+        /// <summary>
+        /// A viewer context showing no document, with a plain stack view model until a viewer
+        /// type is set.
+        /// </summary>
+        public ViewerContext()
         {
-            m_viewerFactoryId = viewerFactoryId;
-            m_stackViewModel = new StackViewModel(this);
+            m_viewModel = new StackViewModel(this);
         }
 
         public UserDataStore UserData { get; } = new UserDataStore();
@@ -32,6 +35,8 @@ namespace calnera.browser
         public event FramePlaneEventHandler PlaneChanged;
         public event ViewPortChangedEventHandler ViewPortChanged;
         public event ChannelVisibilityChangedEventHandler ChannelVisibilityChanged;
+        public event EventHandler ViewerTypeChanging;
+        public event EventHandler ViewerTypeChanged;
 
         public Document getDocument()
         {
@@ -45,17 +50,49 @@ namespace calnera.browser
 
         public ViewModel getViewModel()
         {
-            return m_stackViewModel;
+            return m_viewModel;
         }
 
+        /// <summary>The view model when the viewer shows a stack, else null.</summary>
         public StackViewModel getStackViewModel()
         {
-            return m_stackViewModel;
+            return m_viewModel as StackViewModel;
+        }
+
+        public ViewerFactory getViewerFactory()
+        {
+            return m_viewerFactory;
         }
 
         public string getViewerFactoryId()
         {
-            return m_viewerFactoryId;
+            return m_viewerFactory?.Id;
+        }
+
+        /// <summary>
+        /// Switches the viewer type: the old type's view model is disposed, the new type makes a
+        /// view model that shows the current document's default scope.
+        /// </summary>
+        public void setViewerFactory(ViewerFactory factory)
+        {
+            if (ReferenceEquals(factory, m_viewerFactory))
+            {
+                return;
+            }
+            ViewerTypeChanging?.Invoke(this, EventArgs.Empty);
+            ViewModel old = m_viewModel;
+            if (m_viewerFactory != null)
+            {
+                m_viewerFactory.disposeViewModel(old);
+            }
+            else
+            {
+                old.Free();
+            }
+            m_viewerFactory = factory;
+            m_viewModel = factory != null ? factory.createViewModel(this) : new StackViewModel(this);
+            getStackViewModel()?.setScope(m_document?.ImageContainer?.DefaultImage);
+            ViewerTypeChanged?.Invoke(this, EventArgs.Empty);
         }
 
         public Rectangle getViewerBounds()
@@ -94,8 +131,8 @@ namespace calnera.browser
                 document.ScopeRemoved += OnScopeRemoved;
                 Browser.DocumentHandler.DocumentAboutToClose += OnDocumentAboutToClose;
             }
-            m_stackViewModel.getViewSelection().Clear();
-            m_stackViewModel.setScope(document?.ImageContainer?.DefaultImage);
+            m_viewModel.getViewSelection().Clear();
+            getStackViewModel()?.setScope(document?.ImageContainer?.DefaultImage);
             DocumentChanged?.Invoke(this, new DocumentChangedEventArgs(oldDocument, document));
         }
 
@@ -126,12 +163,12 @@ namespace calnera.browser
 
         public void fireFrameChanged(uint frame)
         {
-            FrameChanged?.Invoke(this, new FramePlaneEventArgs((int)frame, (int)m_stackViewModel.getPlane()));
+            FrameChanged?.Invoke(this, new FramePlaneEventArgs((int)frame, (int)(getStackViewModel()?.getPlane() ?? 0)));
         }
 
         public void firePlaneChanged(uint plane)
         {
-            PlaneChanged?.Invoke(this, new FramePlaneEventArgs((int)m_stackViewModel.getTick(), (int)plane));
+            PlaneChanged?.Invoke(this, new FramePlaneEventArgs((int)(getStackViewModel()?.getTick() ?? 0), (int)plane));
         }
 
         public void fireViewPortChanged(ViewPortChangedEventArgs args)
@@ -139,16 +176,17 @@ namespace calnera.browser
             ViewPortChanged?.Invoke(this, args);
         }
 
-        public void fireChannelVisibilityChanged(IImage5D scope, int[] visibleChannels)
+        public void fireChannelVisibilityChanged(int[] visibleChannels)
         {
-            ChannelVisibilityChanged?.Invoke(this, new ChannelVisibilityChangedEventArgs(scope, visibleChannels));
+            ChannelVisibilityChanged?.Invoke(this, new ChannelVisibilityChangedEventArgs(getStackViewModel()?.getScope(), visibleChannels));
         }
 
         private void OnScopeRemoved(object sender, ScopeEventArgs e)
         {
-            if (ReferenceEquals(e.Image, m_stackViewModel.getScope()))
+            StackViewModel stackViewModel = getStackViewModel();
+            if (stackViewModel != null && ReferenceEquals(e.Image, stackViewModel.getScope()))
             {
-                m_stackViewModel.setScope(m_document?.ImageContainer?.DefaultImage);
+                stackViewModel.setScope(m_document?.ImageContainer?.DefaultImage);
             }
         }
 

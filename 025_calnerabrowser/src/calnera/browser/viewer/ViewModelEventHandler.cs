@@ -1,0 +1,26 @@
+namespace calnera.browser
+{
+    /// <summary>
+    /// What a view model reports its changes to; the viewer context of the view model.
+    /// </summary>
+    public interface ViewModelEventHandler
+    {
+        Document getDocument();
+
+        void fireViewPortChanged(ViewPortChangedEventArgs args);
+    }
+
+    /// <summary>
+    /// What a stack view model reports its changes to.
+    /// </summary>
+    public interface StackViewModelEventHandler : ViewModelEventHandler
+    {
+        void fireScopeChanged(calnera.ImageAbstraction.IImage5D scope);
+
+        void fireFrameChanged(uint frame);
+
+        void firePlaneChanged(uint plane);
+
+        void fireChannelVisibilityChanged(int[] visibleChannels);
+    }
+}
