@@ -57,7 +57,7 @@ namespace Host.Tests
             JobResult finished = JobResult.None;
             job.JobFinished += j => finished = j.Result;
 
-            new JobScheduler().schedule(job, JobSchedulingFlags.Wait);
+            Browser.JobManager.schedule(job, JobSchedulingFlags.Wait);
 
             Assert.Equal(JobResult.Success, finished);
             Assert.True(job.HeldLock);
@@ -93,7 +93,7 @@ namespace Host.Tests
         {
             var command = new RenameCommand(m_document);
 
-            Assert.True(CommandStack.Of(m_document).execute(command));
+            Assert.True(Browser.ExecuteCommand(command));
 
             Assert.Same(command, CommandStack.Of(m_document).getUndoCommand(0));
             Assert.Same(m_document, command.ExecutionContext.getDocument());
