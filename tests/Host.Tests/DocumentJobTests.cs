@@ -6,6 +6,7 @@ using calnera.browser;
 using calnera.browser.commands;
 using calnera.browser.jobs;
 using calnera.ImageAbstraction;
+using imagecore.metadata;
 using Xunit;
 
 namespace Host.Tests
@@ -98,6 +99,27 @@ namespace Host.Tests
             Assert.Same(command, CommandStack.Of(m_document).getUndoCommand(0));
             Assert.Same(m_document, command.ExecutionContext.getDocument());
             Assert.Equal("Rename scope", m_document.GetAuditTrail().Last().Operation);
+        }
+
+        [Fact]
+        public void MetadataCommand_IsUndoneAndRedoneInTheStore()
+        {
+            var add = new AddMetadataCommand(m_document, new MetadataEntry { Name = "note", StringValue = "a", Tags = new[] { "Note" } });
+            CommandStack stack = CommandStack.Of(m_document);
+            Func<MetadataEntry> stored = () =>
+            {
+                using (var store = m_document.CreateMetadataStore())
+                {
+                    return store.QueryFirst(new MetadataQuery { Tag = "Note", Parts = MetadataEntryParts.All });
+                }
+            };
+
+            Assert.True(Browser.ExecuteCommand(add));
+            Assert.Equal("a", stored().StringValue);
+            Assert.True(stack.undo());
+            Assert.Null(stored());
+            Assert.True(stack.redo());
+            Assert.Equal(add.CreatedId, stored().Id);
         }
 
         private class HistogramLikeJob : DocumentJob
