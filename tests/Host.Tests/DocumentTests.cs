@@ -125,6 +125,36 @@ namespace Host.Tests
             Assert.Equal(new[] { "a.viewer", "b.viewer" }, Array.ConvertAll(registry.getViewerFactories(), f => f.Id));
         }
 
+        private class RenameChannel : calnera.browser.commands.UndoableCommand
+        {
+            private readonly string m_name;
+            private string m_old;
+            public RenameChannel(Document document, string name) : base(document) { m_name = name; }
+            private ScopeBasePtr Scope => Document.TryGetImageStack().DefaultScope;
+            public override bool IsModifying => true;
+            public override bool execute() { m_old = Scope.GetChannelName(1); Scope.SetChannelName(1, m_name); return true; }
+            public override bool undo() { Scope.SetChannelName(1, m_old); return true; }
+            public override bool redo() { Scope.SetChannelName(1, m_name); return true; }
+            public override string getDescription() => "Rename channel";
+        }
+
+        [Fact]
+        public void DocumentCommandIsUndoneAndWrittenToTheAuditTrail()
+        {
+            MakeImage();
+            Document document = Browser.DocumentHandler.getDocumentForFile(m_file, false);
+            int changes = 0;
+            document.CommandStackChanged += (s, e) => changes++;
+
+            Assert.True(document.executeCommand(new RenameChannel(document, "RFP")));
+            Assert.Equal("RFP", document.TryGetImageStack().DefaultScope.GetChannelName(1));
+            Assert.Equal("Rename channel", Assert.Single(document.GetAuditTrail()).Operation);
+
+            Assert.True(document.getCommandStack().undo());
+            Assert.Equal("GFP", document.TryGetImageStack().DefaultScope.GetChannelName(1));
+            Assert.Equal(2, changes);
+        }
+
         [Fact]
         public void AuditTrailKeepsEntriesWithTheirProperties()
         {

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using calnera.browser.commands;
 using calnera.ImageAbstraction;
 using imagecore.interop;
 
@@ -82,6 +83,28 @@ namespace calnera.browser
         {
             return this as T ?? ImageContainer as T;
         }
+
+        #region Commands
+
+        /// <summary>The undo history of the document's commands.</summary>
+        public ICommandStack getCommandStack()
+        {
+            return CommandStack.Of(this);
+        }
+
+        /// <summary>Executes the command through the document's command stack.</summary>
+        public bool executeCommand(Command command)
+        {
+            return getCommandStack().execute(command);
+        }
+
+        public event EventHandler<CommandStackEventArgs> CommandStackChanged
+        {
+            add { CommandStack.Of(this).CommandStackChanged += value; }
+            remove { CommandStack.Of(this).CommandStackChanged -= value; }
+        }
+
+        #endregion
 
         /// <summary>Opens the document's metadata store; dispose it when done.</summary>
         public imagecore.metadata.IMetadataStore CreateMetadataStore()
