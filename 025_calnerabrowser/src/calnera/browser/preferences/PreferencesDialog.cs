@@ -41,9 +41,14 @@ namespace calnera.browser
             };
             Button cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
             Button apply = new Button { Text = "Apply" };
-            Button ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
+            Button ok = new Button { Text = "OK" };
             apply.Click += (s, e) => ApplyPages();
-            ok.Click += (s, e) => ApplyPages();
+            // Applied before the result is set: setting it closes the dialog, which closes the pages.
+            ok.Click += (s, e) =>
+            {
+                ApplyPages();
+                DialogResult = DialogResult.OK;
+            };
             buttons.Controls.Add(cancel);
             buttons.Controls.Add(apply);
             buttons.Controls.Add(ok);

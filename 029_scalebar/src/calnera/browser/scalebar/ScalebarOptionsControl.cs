@@ -31,7 +31,7 @@ namespace calnera.browser.scalebar
 
         public ScalebarOptionsControl()
         {
-            TableLayoutPanel table = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, AutoSize = true };
+            TableLayoutPanel table = new TableLayoutPanel { Dock = DockStyle.Top, ColumnCount = 2, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink };
             table.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
             table.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
 
@@ -69,10 +69,8 @@ namespace calnera.browser.scalebar
             AddRow(table, "Caption font", m_font);
             AddRow(table, "Zoom behaviour", m_dynamic);
             AddRow(table, "", m_fixed);
-            FlowLayoutPanel fixedLength = new FlowLayoutPanel { AutoSize = true };
-            fixedLength.Controls.Add(m_fixedValue);
-            fixedLength.Controls.Add(m_fixedSymbol);
-            AddRow(table, "Fixed length", fixedLength);
+            AddRow(table, "Fixed length", m_fixedValue);
+            AddRow(table, "Unit", m_fixedSymbol);
 
             Controls.Add(table);
         }
