@@ -133,6 +133,26 @@ namespace Host.Tests
             Assert.Same(job, provider.Monitor.Job);
         }
 
+        [Fact]
+        public void StatusBar_ShowsTheRunningJobUntilItEnds()
+        {
+            var scheduler = new JobScheduler();
+            var started = new ManualResetEventSlim();
+            var release = new ManualResetEventSlim();
+            var job = new TestJob(m => { m.BeginTask("work", 2); m.Worked(1); started.Set(); release.Wait(5000); return JobResult.OK; });
+            using (var status = new JobProgressStatus(scheduler))
+            {
+                scheduler.schedule(job);
+                Assert.True(started.Wait(5000));
+                Assert.Same(job, status.ShownJob);
+                Assert.Equal(50, status.ShownJob.ProgressMonitor.Percentage);
+
+                release.Set();
+                Assert.True(SpinWait.SpinUntil(() => status.ShownJob == null, 5000));
+                Assert.Equal(JobState.Completed, job.State);
+            }
+        }
+
         private class RecordingProvider : IJobProgressProvider
         {
             public List<string> Calls { get; } = new List<string>();
