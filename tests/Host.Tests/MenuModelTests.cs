@@ -106,5 +106,36 @@ namespace Host.Tests
             Assert.False(manager.runAction("missing", null));
             Assert.Equal(new[] { 1, 0, 0 }, new[] { valid.Runs, invalid.Runs, disabled.Runs });
         }
+    
+
+        private class RecordingTool : ToolInfo
+        {
+            public static readonly System.Collections.Generic.List<string> Log = new System.Collections.Generic.List<string>();
+            public bool Refuse;
+
+            public RecordingTool(string id) { this.id = id; }
+
+            public override bool onActivateTool(Tool tool, bool resume, object userState) { Log.Add(id + "+"); return !Refuse; }
+
+            public override bool onDeactivateTool(Tool tool, bool suspend) { Log.Add(id + "-"); return true; }
+        }
+
+        [Fact]
+        public void ActivatingAToolDeactivatesTheActiveOneUnlessItDoesNotApply()
+        {
+            ToolManager manager = new ToolManager();
+            RecordingTool a = new RecordingTool("a"), refusing = new RecordingTool("b") { Refuse = true }, invalid = new RecordingTool("c");
+            manager.addTool(a);
+            manager.addTool(refusing);
+            manager.addTool(invalid, new NeverValid());
+            RecordingTool.Log.Clear();
+
+            Assert.True(manager.activateTool(a, null, null));
+            Assert.False(manager.activateTool(invalid, null, null));
+            Assert.Same(a, manager.getActiveTool().Info);
+            Assert.False(manager.activateTool(refusing, null, null));
+            Assert.Null(manager.getActiveTool());
+            Assert.Equal(new[] { "a+", "a-", "b+" }, RecordingTool.Log);
+        }
     }
 }

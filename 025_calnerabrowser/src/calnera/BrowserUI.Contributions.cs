@@ -23,6 +23,9 @@ namespace calnera
         /// <summary>The palettes the plug-ins contribute.</summary>
         public static PaletteManager PaletteManager { get; private set; } = new PaletteManager();
 
+        /// <summary>The viewer tools the plug-ins contribute.</summary>
+        public static ToolManager ToolManager { get; private set; } = new ToolManager();
+
         /// <summary>The view panels the plug-ins contribute.</summary>
         public static ViewPanelRegistry ViewPanelRegistry { get; private set; } = new ViewPanelRegistry();
 
@@ -34,6 +37,9 @@ namespace calnera
             PaletteManager palettes = new PaletteManager();
             ExtensionHelper.InitExtensions<IPaletteProvider>(ExtensionPoints.Palettes, p => p.registerPalettes(palettes));
 
+            ToolManager tools = new ToolManager();
+            ExtensionHelper.InitExtensions<IToolProvider>(ExtensionPoints.Tools, p => p.registerTools(tools));
+
             ViewPanelRegistry viewPanels = new ViewPanelRegistry();
             ExtensionHelper.InitExtensions<IViewPanelProvider>(ExtensionPoints.ViewPanels, p => p.registerViewPanels(viewPanels));
 
@@ -41,11 +47,13 @@ namespace calnera
             // actions go in before the plug-ins' own entries.
             MenuToolbarRegistry menus = new MenuToolbarRegistry();
             ExtensionHelper.InitExtensions<IMenuToolbarProvider>(ExtensionPoints.Menus, p => p.RegisterMenuToolbarManager(menus));
-            AddActionEntries(menus, actions);
+            AddActionEntries(menus, actions.getAllActions().Select(a => new ActionMenuToolbarEntry(a, actions.getValidator(a), actions.getEnabler(a))));
+            AddActionEntries(menus, tools.getAllTools().Select(t => new ActionMenuToolbarEntry(t, tools.getValidator(t), tools.getEnabler(t))));
             ExtensionHelper.InitExtensions<IMenuToolbarProvider>(ExtensionPoints.Menus, p => p.RegisterMenuToolbarEntries(menus));
 
             ActionManager = actions;
             PaletteManager = palettes;
+            ToolManager = tools;
             ViewPanelRegistry = viewPanels;
             Menus = menus;
         }
@@ -54,13 +62,13 @@ namespace calnera
         /// Adds each action under its menu bar path ("Menu/Group") to the main menu and under its
         /// tool bar path ("Toolbar:Group") to the main tool bar, sorted by sort label or label.
         /// </summary>
-        private static void AddActionEntries(MenuToolbarRegistry menus, ActionManager actions)
+        private static void AddActionEntries(MenuToolbarRegistry menus, IEnumerable<ActionMenuToolbarEntry> entries)
         {
-            IEnumerable<UIContributionInfo> sorted = actions.getAllActions()
-                .OrderBy(a => a.sortLabel ?? a.label ?? a.id, System.StringComparer.OrdinalIgnoreCase);
-            foreach (UIContributionInfo info in sorted)
+            IEnumerable<ActionMenuToolbarEntry> sorted = entries
+                .OrderBy(e => e.Info.sortLabel ?? e.Info.label ?? e.Info.id, System.StringComparer.OrdinalIgnoreCase);
+            foreach (ActionMenuToolbarEntry entry in sorted)
             {
-                ActionMenuToolbarEntry entry = new ActionMenuToolbarEntry(info, actions.getValidator(info), actions.getEnabler(info));
+                UIContributionInfo info = entry.Info;
                 if (!string.IsNullOrEmpty(info.menubarPath))
                     menus.AddEntry(new MenuToolbarLocation(MainMenuId, info.menubarPath.Split(new[] { '/' }, System.StringSplitOptions.RemoveEmptyEntries)), entry);
                 if (!string.IsNullOrEmpty(info.toolbarPath))
