@@ -3,6 +3,7 @@ using System.Linq;
 using calnera.browser;
 using calnera.browser.menus;
 using calnera.browser.runtime;
+using Microsoft.Extensions.Logging;
 
 namespace calnera
 {
@@ -26,6 +27,9 @@ namespace calnera
         /// <summary>The viewer tools the plug-ins contribute.</summary>
         public static ToolManager ToolManager { get; private set; } = new ToolManager();
 
+        /// <summary>The exporters the plug-ins contribute.</summary>
+        public static ExporterRegistry ExporterRegistry { get; private set; } = new ExporterRegistry();
+
         /// <summary>The view panels the plug-ins contribute.</summary>
         public static ViewPanelRegistry ViewPanelRegistry { get; private set; } = new ViewPanelRegistry();
 
@@ -39,6 +43,10 @@ namespace calnera
 
             ToolManager tools = new ToolManager();
             ExtensionHelper.InitExtensions<IToolProvider>(ExtensionPoints.Tools, p => p.registerTools(tools));
+
+            ExporterRegistry exporters = new ExporterRegistry();
+            ExtensionHelper.InitExtensions<IExporterProvider>(ExtensionPoints.Exporters, p => p.registerExporter(exporters));
+            AddExportersWithoutProvider(exporters);
 
             ViewPanelRegistry viewPanels = new ViewPanelRegistry();
             ExtensionHelper.InitExtensions<IViewPanelProvider>(ExtensionPoints.ViewPanels, p => p.registerViewPanels(viewPanels));
@@ -54,8 +62,32 @@ namespace calnera
             ActionManager = actions;
             PaletteManager = palettes;
             ToolManager = tools;
+            ExporterRegistry = exporters;
             ViewPanelRegistry = viewPanels;
             Menus = menus;
+        }
+
+        /// <summary>
+        /// Exporters no provider registers are found by their class in the plug-in assemblies:
+        /// one instance of each concrete exporter class with a parameterless constructor whose
+        /// type is not registered yet.
+        /// </summary>
+        private static void AddExportersWithoutProvider(ExporterRegistry exporters)
+        {
+            if (!(Browser.ExtensionRegistry is ExtensionRegistry registry))
+                return;
+            HashSet<System.Type> registered = new HashSet<System.Type>(exporters.getExporters().Select(e => e.GetType()));
+            foreach (System.Type type in registry.PluginTypes(typeof(Exporter)).Where(t => !registered.Contains(t)))
+            {
+                try
+                {
+                    exporters.registerExporter((Exporter)System.Activator.CreateInstance(type, true));
+                }
+                catch (System.Exception ex)
+                {
+                    Log.Error("Could not create exporter " + type.FullName, ex);
+                }
+            }
         }
 
         /// <summary>

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using Microsoft.Extensions.Logging;
 
 namespace calnera.browser.runtime
@@ -35,9 +37,36 @@ namespace calnera.browser.runtime
 
         private readonly List<IPlugin> m_plugins;
 
-        public ExtensionRegistry(IEnumerable<IPlugin> plugins)
+        private readonly List<Assembly> m_assemblies;
+
+        public ExtensionRegistry(IEnumerable<IPlugin> plugins, IEnumerable<Assembly> assemblies = null)
         {
             m_plugins = new List<IPlugin>(plugins);
+            m_assemblies = assemblies == null ? new List<Assembly>() : new List<Assembly>(assemblies);
+        }
+
+        /// <summary>
+        /// The concrete classes of the plug-in assemblies that derive from the base type and have
+        /// a parameterless constructor.
+        /// </summary>
+        public IList<Type> PluginTypes(Type baseType)
+        {
+            List<Type> result = new List<Type>();
+            foreach (Assembly assembly in m_assemblies)
+            {
+                Type[] types;
+                try
+                {
+                    types = assembly.GetTypes();
+                }
+                catch (ReflectionTypeLoadException ex)
+                {
+                    types = ex.Types.Where(t => t != null).ToArray();
+                }
+                result.AddRange(types.Where(t => t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters && baseType.IsAssignableFrom(t)
+                    && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null));
+            }
+            return result;
         }
 
         public IList<IPlugin> Plugins => m_plugins.AsReadOnly();

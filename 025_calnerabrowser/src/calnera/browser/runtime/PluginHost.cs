@@ -52,7 +52,7 @@ namespace calnera.browser.runtime
 
             List<Assembly> assemblies = LoadAssemblies(pluginDirectories);
             Plugins = CreatePlugins(assemblies);
-            Browser.ExtensionRegistry = new ExtensionRegistry(Plugins.OfType<IPlugin>());
+            Browser.ExtensionRegistry = new ExtensionRegistry(Plugins.OfType<IPlugin>(), assemblies);
 
             ServiceCollection services = new ServiceCollection();
             services.AddSingleton<ILoggerFactory>(LogManager.GetLoggerFactory());

@@ -62,6 +62,19 @@ namespace calnera.browser
                 m_menuStrip.Items.Add(item);
             }
 
+            if (BrowserUI.ExporterRegistry.getExporters().Count > 0)
+            {
+                ToolStripMenuItem export = new ToolStripMenuItem("Export");
+                foreach (Exporter exporter in BrowserUI.ExporterRegistry.getExporters())
+                {
+                    Exporter chosen = exporter;
+                    export.DropDownItems.Add(new ToolStripMenuItem(exporter.ToString(), null, (s, e) => chosen.run(null)) { ToolTipText = exporter.Description });
+                }
+                if (file.DropDownItems.Count > 0)
+                    file.DropDownItems.Add(new ToolStripSeparator());
+                file.DropDownItems.Add(export);
+            }
+
             if (BrowserUI.PaletteManager.getPanels().Count > 0)
             {
                 ToolStripMenuItem window = new ToolStripMenuItem("Window");
