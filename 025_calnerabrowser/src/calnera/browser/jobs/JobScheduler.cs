@@ -49,7 +49,6 @@ namespace calnera.browser.jobs
                 throw new ArgumentNullException(nameof(job));
             }
 
-            Entry entry;
             var discarded = new List<Entry>();
             lock (m_lock)
             {
@@ -64,8 +63,23 @@ namespace calnera.browser.jobs
                     discarded.AddRange(m_queue.Where(e => e.Job.GetType() == job.GetType()));
                     m_queue.RemoveAll(discarded.Contains);
                 }
-                entry = new Entry(job, flags);
-                job.ManagerChanged = OnJobChanged;
+            }
+
+            foreach (Entry e in discarded)
+            {
+                Discard(e);
+            }
+            // The job is Queued before it can start, so its state changes come in order.
+            job.ManagerChanged = OnJobChanged;
+            job.SetState(JobState.Queued, flags);
+
+            var entry = new Entry(job, flags);
+            lock (m_lock)
+            {
+                if (Find(job) != null)
+                {
+                    return;
+                }
                 if ((flags & JobSchedulingFlags.HighPriority) != 0)
                 {
                     m_queue.Insert(0, entry);
@@ -75,12 +89,6 @@ namespace calnera.browser.jobs
                     m_queue.Add(entry);
                 }
             }
-
-            foreach (Entry e in discarded)
-            {
-                Discard(e);
-            }
-            job.SetState(JobState.Queued, flags);
             StartReadyJobs();
 
             if ((flags & JobSchedulingFlags.Wait) != 0)
