@@ -6,8 +6,8 @@ using System.Windows.Forms;
 namespace calnera.browser.jobs
 {
     /// <summary>
-    /// A status bar item that shows the progress of the newest running job of a job manager; it
-    /// hides while no job runs. It reads the jobs' monitors on the UI thread, a few times a second.
+    /// A status bar item that shows the progress of the newest running job of a job manager (system
+    /// jobs left out); it hides while no such job runs. It reads the jobs' monitors on the UI thread, a few times a second.
     /// </summary>
     public class JobProgressStatus : ToolStripProgressBar
     {
@@ -42,6 +42,10 @@ namespace calnera.browser.jobs
         {
             lock (m_running)
             {
+                if (args.Job is ISystemJob)
+                {
+                    return;
+                }
                 if (args.State == JobState.Running)
                 {
                     m_running.Add(args.Job);
