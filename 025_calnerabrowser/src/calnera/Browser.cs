@@ -20,6 +20,9 @@ namespace calnera
         /// <summary>The preferences of all modules.</summary>
         public static IPreferencesService PreferencesService { get; set; }
 
+        /// <summary>The program's folders and the folders last used.</summary>
+        public static ILocationService LocationService { get; set; }
+
         /// <summary>The service container built from the plug-ins' services.</summary>
         public static IServiceProvider ServiceProvider { get; set; }
 

@@ -49,6 +49,9 @@ namespace calnera.browser.runtime
         {
             Browser.Product = m_product;
             Browser.PreferencesService = new FilePreferencesService(m_preferencesFile);
+            Browser.LocationService = new UserLocationService(Browser.PreferencesService, AppDomain.CurrentDomain.BaseDirectory,
+                Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "calnera"),
+                Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "calnera"));
 
             List<Assembly> assemblies = LoadAssemblies(pluginDirectories);
             Plugins = CreatePlugins(assemblies);
@@ -60,6 +63,7 @@ namespace calnera.browser.runtime
             services.AddSingleton<IProduct>(m_product);
             services.AddSingleton<IPreferencesService>(Browser.PreferencesService);
             services.AddSingleton<IExtensionRegistry>(Browser.ExtensionRegistry);
+            services.AddSingleton<ILocationService>(Browser.LocationService);
             foreach (IServiceProviderPlugin plugin in Plugins.OfType<IServiceProviderPlugin>())
             {
                 try
