@@ -21,6 +21,9 @@ namespace calnera
         /// <summary>Raised once, when the main window is shown for the first time.</summary>
         public static event EventHandler MainWindowInitialized;
 
+        /// <summary>Opens dialogs and windows over the main window.</summary>
+        public static calnera.browser.ui.BrowserWindowManager WindowManager { get; } = new calnera.browser.ui.BrowserWindowManager();
+
         /// <summary>The preference pages the plug-ins contribute.</summary>
         public static PreferencePageRegistry PreferencePageRegistry { get; private set; } = new PreferencePageRegistry();
 

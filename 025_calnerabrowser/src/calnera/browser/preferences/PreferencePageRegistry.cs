@@ -48,7 +48,7 @@ namespace calnera.browser
         {
             using (PreferencesDialog dialog = new PreferencesDialog(getPreferencePages(), findPreferencePage(path)))
             {
-                return dialog.ShowDialog(BrowserUI.MainWindow);
+                return BrowserUI.WindowManager.showDialog(dialog);
             }
         }
     }
