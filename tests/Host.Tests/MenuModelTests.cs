@@ -106,7 +106,6 @@ namespace Host.Tests
             Assert.False(manager.runAction("missing", null));
             Assert.Equal(new[] { 1, 0, 0 }, new[] { valid.Runs, invalid.Runs, disabled.Runs });
         }
-    
 
         private class RecordingTool : ToolInfo
         {
