@@ -1,0 +1,201 @@
+using System;
+using System.Drawing;
+using calnera.ImageAbstraction;
+
+namespace calnera.browser
+{
+    /// <summary>
+    /// The state a viewer shares with the tools, palettes and actions working on it: the shown
+    /// document and its stack view model, and the events of changes to them. A viewer holds a
+    /// lock on the document it shows.
+    /// </summary>
+    public class ViewerContext : StackViewModelEventHandler
+    {
+        private ViewModel m_viewModel;
+        private ViewerFactory m_viewerFactory;
+        private Document m_document;
+        private ViewerDocumentLock m_documentLock;
+        private Rectangle m_viewerBounds;
+
+        /// <summary>
+        /// A viewer context showing no document, with a plain stack view model until a viewer
+        /// type is set.
+        /// </summary>
+        public ViewerContext()
+        {
+            m_viewModel = new StackViewModel(this);
+        }
+
+        public UserDataStore UserData { get; } = new UserDataStore();
+
+        public event DocumentChangedEventHandler DocumentChanged;
+        public event DocumentClosingEventHandler DocumentClosing;
+        public event ScopeEventHandler ScopeChanged;
+        public event FramePlaneEventHandler FrameChanged;
+        public event FramePlaneEventHandler PlaneChanged;
+        public event ViewPortChangedEventHandler ViewPortChanged;
+        public event ChannelVisibilityChangedEventHandler ChannelVisibilityChanged;
+        public event EventHandler ViewerTypeChanging;
+        public event EventHandler ViewerTypeChanged;
+
+        public Document getDocument()
+        {
+            return m_document;
+        }
+
+        public bool hasDocument()
+        {
+            return m_document != null;
+        }
+
+        public ViewModel getViewModel()
+        {
+            return m_viewModel;
+        }
+
+        /// <summary>The view model when the viewer shows a stack, else null.</summary>
+        public StackViewModel getStackViewModel()
+        {
+            return m_viewModel as StackViewModel;
+        }
+
+        public ViewerFactory getViewerFactory()
+        {
+            return m_viewerFactory;
+        }
+
+        public string getViewerFactoryId()
+        {
+            return m_viewerFactory?.Id;
+        }
+
+        /// <summary>
+        /// Switches the viewer type: the old type's view model is disposed, the new type makes a
+        /// view model that shows the current document's default scope.
+        /// </summary>
+        public void setViewerFactory(ViewerFactory factory)
+        {
+            if (ReferenceEquals(factory, m_viewerFactory))
+            {
+                return;
+            }
+            ViewerTypeChanging?.Invoke(this, EventArgs.Empty);
+            ViewModel old = m_viewModel;
+            if (m_viewerFactory != null)
+            {
+                m_viewerFactory.disposeViewModel(old);
+            }
+            else
+            {
+                old.Free();
+            }
+            m_viewerFactory = factory;
+            m_viewModel = factory != null ? factory.createViewModel(this) : new StackViewModel(this);
+            getStackViewModel()?.setScope(m_document?.ImageContainer?.DefaultImage);
+            ViewerTypeChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        public Rectangle getViewerBounds()
+        {
+            return m_viewerBounds;
+        }
+
+        public void setViewerBounds(Rectangle bounds)
+        {
+            m_viewerBounds = bounds;
+        }
+
+        /// <summary>
+        /// Shows the document (null shows none) with its default scope; the viewer's lock moves
+        /// from the old document to the new one.
+        /// </summary>
+        public void setDocument(Document document)
+        {
+            Document oldDocument = m_document;
+            if (ReferenceEquals(oldDocument, document))
+            {
+                return;
+            }
+            if (oldDocument != null)
+            {
+                oldDocument.ScopeRemoved -= OnScopeRemoved;
+                Browser.DocumentHandler.DocumentAboutToClose -= OnDocumentAboutToClose;
+                m_documentLock?.Release();
+                m_documentLock = null;
+            }
+            m_document = document;
+            if (document != null)
+            {
+                m_documentLock = new ViewerDocumentLock(this);
+                m_documentLock.Acquire();
+                document.ScopeRemoved += OnScopeRemoved;
+                Browser.DocumentHandler.DocumentAboutToClose += OnDocumentAboutToClose;
+            }
+            m_viewModel.getViewSelection().Clear();
+            getStackViewModel()?.setScope(document?.ImageContainer?.DefaultImage);
+            DocumentChanged?.Invoke(this, new DocumentChangedEventArgs(oldDocument, document));
+        }
+
+        /// <summary>
+        /// Asks the parts working on this viewer whether its document may close; when none
+        /// cancels, the viewer lets go of the document. Returns whether it did.
+        /// </summary>
+        public bool closeDocument()
+        {
+            if (m_document == null)
+            {
+                return true;
+            }
+            var args = new DocumentClosingEventArgs(m_document, this);
+            DocumentClosing?.Invoke(this, args);
+            if (args.Cancel)
+            {
+                return false;
+            }
+            setDocument(null);
+            return true;
+        }
+
+        public void fireScopeChanged(IImage5D scope)
+        {
+            ScopeChanged?.Invoke(this, new ScopeEventArgs(scope));
+        }
+
+        public void fireFrameChanged(uint frame)
+        {
+            FrameChanged?.Invoke(this, new FramePlaneEventArgs((int)frame, (int)(getStackViewModel()?.getPlane() ?? 0)));
+        }
+
+        public void firePlaneChanged(uint plane)
+        {
+            PlaneChanged?.Invoke(this, new FramePlaneEventArgs((int)(getStackViewModel()?.getTick() ?? 0), (int)plane));
+        }
+
+        public void fireViewPortChanged(ViewPortChangedEventArgs args)
+        {
+            ViewPortChanged?.Invoke(this, args);
+        }
+
+        public void fireChannelVisibilityChanged(int[] visibleChannels)
+        {
+            ChannelVisibilityChanged?.Invoke(this, new ChannelVisibilityChangedEventArgs(getStackViewModel()?.getScope(), visibleChannels));
+        }
+
+        private void OnScopeRemoved(object sender, ScopeEventArgs e)
+        {
+            StackViewModel stackViewModel = getStackViewModel();
+            if (stackViewModel != null && ReferenceEquals(e.Image, stackViewModel.getScope()))
+            {
+                stackViewModel.setScope(m_document?.ImageContainer?.DefaultImage);
+            }
+        }
+
+        private void OnDocumentAboutToClose(object sender, DocumentClosingEventArgs e)
+        {
+            if (ReferenceEquals(e.Document, m_document) && !closeDocument())
+            {
+                e.Cancel = true;
+            }
+        }
+    }
+}
