@@ -68,7 +68,7 @@ namespace calnera.objectstore
         /// property is not found (or cannot be casted to the requested type) exception will be
         /// hidden and the requested default value will be returned.
         /// </summary>
-        protected T GetValue<T>(string key, T defaultValue)
+        protected T GetValue<T>(string key, T defaultValue = default)
         {
             try
             {

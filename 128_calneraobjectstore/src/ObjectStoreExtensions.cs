@@ -4,7 +4,7 @@ namespace calnera.objectstore
 	{
 		public static int GetObjectCount(this IObjectStore self, Selection selection)
 		{
-			return self.AsQueryable().CountObjects(selection);
+			return self.AsQueryable().CountObjects(selection, false);
 		}
 		public static ObjectBounds GetBounds(this IObjectStore self, long id)
 		{

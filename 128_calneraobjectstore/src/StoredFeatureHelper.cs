@@ -120,16 +120,16 @@ public class StoredFeatureHelper
 
         switch (valueType)
         {
-            case (int)FeatureValueType.Int32:
+            case DbFeatureValueTypes.Int32:
                 RemoveFeatureValueInt32(valueIndex, objectIds);
                 break;
-            case (int)FeatureValueType.Int64:
+            case DbFeatureValueTypes.Int64:
                 RemoveFeatureValueInt64(valueIndex, objectIds);
                 break;
-            case (int)FeatureValueType.Double:
+            case DbFeatureValueTypes.Double:
                 RemoveFeatureValueDouble(valueIndex, objectIds);
                 break;
-            case (int)FeatureValueType.String:
+            case DbFeatureValueTypes.String:
                 RemoveFeatureValueString(valueIndex, objectIds);
                 break;
         }

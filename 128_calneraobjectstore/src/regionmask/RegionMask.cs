@@ -83,7 +83,7 @@ public class RegionMask : IEnumerable<Scanline>
         {
             // A range copy is made only when rows were dropped; otherwise the caller's array is
             // used directly.
-            scanlines = scanlines[minIdx..(maxIdx + 1)];
+            scanlines = scanlines.Skip(minIdx).Take(maxIdx - minIdx + 1).ToArray();
         }
 
         return new RegionMask(

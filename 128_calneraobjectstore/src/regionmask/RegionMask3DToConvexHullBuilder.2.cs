@@ -1,5 +1,6 @@
 using calnera.objectstore.geometry;
 using calnera.objectstore.math;
+using Point3D = calnera.objectstore.math.Point3D;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,7 @@
 using calnera.objectstore.geometry;
 using calnera.objectstore.math;
+using Point2D = calnera.objectstore.math.Point2D;
+using Point3D = calnera.objectstore.math.Point3D;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -141,7 +141,7 @@ namespace calnera.objectstore.regionmask
             bool repeat;
             do
             {
-                Trace.WriteLine($"Skeleton border candidates: {border.GetVoxelCount()}");
+                System.Diagnostics.Trace.WriteLine($"Skeleton border candidates: {border.GetVoxelCount()}");
                 var repeatVoxels = new RegionMask3D();
                 for (int j = 0; j < 6; j++)
                 {
@@ -180,7 +180,7 @@ namespace calnera.objectstore.regionmask
                     }
                     var currentVoxelResult = currentVoxelView.GetRegionMask();
                     deletedCount += currentVoxelResult.GetVoxelCount();
-                    Trace.WriteLine($"Skeleton deleted along {j}: {deletedCount} / {totalVoxelCount} ({100.0 * deletedCount / totalVoxelCount}%)");
+                    System.Diagnostics.Trace.WriteLine($"Skeleton deleted along {j}: {deletedCount} / {totalVoxelCount} ({100.0 * deletedCount / totalVoxelCount}%)");
                     if (token.IsCancellationRequested) { return new RegionMask3D(); }
                     input = RegionMaskOperations3D.Difference(input, currentVoxelResult);
                     if (token.IsCancellationRequested) { return new RegionMask3D(); }

@@ -169,7 +169,7 @@ namespace calnera.objectstore.regionmask
         /// <summary>
         /// Constructor.
         /// </summary>
-        public Scanline(ScanlineItem[] items)
+        public Scanline(params ScanlineItem[] items)
         {
             m_items = items;
         }

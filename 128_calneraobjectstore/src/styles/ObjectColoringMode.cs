@@ -17,5 +17,9 @@ public enum ObjectColoringMode
     TraceLevel,
     TraceDepth,
     TraceComponent,
-    TraceStructure
+    TraceStructure,
+    TrackDivisionLevel,
+    TrackLength,
+    TraceLength,
+    TraceType
 }

@@ -3,13 +3,13 @@ using System.Linq;
 
 namespace calnera.objectstore.trace
 {
-    public class ArrayUtils
+    public static class ArrayUtils
     {
         /// <summary>
         /// Returns one of the inputs itself when the other is null or empty, so the result may
         /// alias an argument and may be null.
         /// </summary>
-        public static T[] Add<T>(T[] array, params T[] toAdd)
+        public static T[] Add<T>(this T[] array, params T[] toAdd)
         {
             if (array == null || array.Length == 0)
                 return toAdd;
@@ -36,7 +36,7 @@ namespace calnera.objectstore.trace
         /// Null is returned only when both inputs are null; otherwise the result is always a new
         /// array.
         /// </summary>
-        public static T[] Add<T>(IEnumerable<T> first, IEnumerable<T> second)
+        public static T[] Add<T>(this IEnumerable<T> first, IEnumerable<T> second)
         {
             if (first == null)
             {
@@ -60,7 +60,7 @@ namespace calnera.objectstore.trace
         /// Except also removes duplicates from what remains, so { 1, 1, 2 } minus { 2 } gives { 1
         /// }.
         /// </summary>
-        public static T[] Remove<T>(T[] array, params T[] toRemove)
+        public static T[] Remove<T>(this T[] array, params T[] toRemove)
         {
             if (array == null || array.Length == 0 || toRemove == null || toRemove.Length == 0)
                 return array;

@@ -1,0 +1,20 @@
+namespace calnera.objectstore
+{
+    /// <summary>
+    /// The stored object types; the values are those of <see cref="ObjectTypes"/>.
+    /// </summary>
+    public enum ObjectType : byte
+    {
+        Object = ObjectTypes.Object,
+        Marker = ObjectTypes.Marker,
+        MultiMarker = ObjectTypes.MultiMarker,
+        Region = ObjectTypes.Region,
+        Segment = ObjectTypes.Segment,
+        Track = ObjectTypes.Track,
+        Trace = ObjectTypes.Trace,
+        Group = ObjectTypes.Group,
+        Surface = ObjectTypes.Surface,
+        Parent = ObjectTypes.Parent,
+        Line3DGeometry = ObjectTypes.Line3D,
+    }
+}
