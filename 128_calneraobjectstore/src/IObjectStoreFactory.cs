@@ -15,7 +15,16 @@ public enum CreateFactoryFlags
     NoMasterTransaction = 4,
     IsAnalysis = 8,
     NoPermaDelete = 16,
-    NoGCOnClose = 32
+    NoGCOnClose = 32,
+    ResetExisting = 64,
+    Versioning = 128,
+    // The names the SQLite store uses for the values above.
+    None = Default,
+    Create = Overwrite,
+    KeepUncommitted = NoMasterTransaction,
+    UseAnalysis = IsAnalysis,
+    DisableDeleteOptimization = NoPermaDelete,
+    DisableCleanup = NoGCOnClose
 }
 
 /// <summary>

@@ -7,5 +7,11 @@ public enum TagSelectionMode
 {
     AnyTag,
     AllTags,
-    ObjectsWithoutTag
+    ObjectsWithoutTag,
+    // The names the SQLite queries use for the values above.
+    OrTag = AnyTag,
+    OrTags = AnyTag,
+    AndTag = AllTags,
+    NoTag = ObjectsWithoutTag,
+    NoTags = ObjectsWithoutTag
 }

@@ -10,7 +10,6 @@ using Microsoft.Extensions.Logging;
 
 using calnera.objectstore.sqlite.database;
 
-using calnera.objectstore.connector;
 
 namespace calnera.objectstore.sqlite
 {
@@ -137,7 +136,7 @@ namespace calnera.objectstore.sqlite
         {
             // Segment meshes may only be written through the mesh service; this type check keeps
             // them from being written here. An unknown id reads as type 0 and passes.
-            if (GetObjectType(objectId) == (int) StorageObjectType.SegmentType)
+            if (GetObjectType(objectId) == ObjectTypes.Segment)
             {
                 throw new ArgumentException("Access Segment Meshes via the MeshService.", nameof(objectId));
             }
@@ -573,7 +572,7 @@ namespace calnera.objectstore.sqlite
         public Mesh GetSurfaceMesh(long objectId)
         {
             // The same segment guard as on insert: segment meshes are not read through this path.
-            if (GetObjectType(objectId) == (int)StorageObjectType.SegmentType)
+            if (GetObjectType(objectId) == ObjectTypes.Segment)
             {
                 throw new ArgumentException("Access Segment Meshes via the MeshService.", nameof(objectId));
             }

@@ -9,6 +9,11 @@ namespace calnera.objectstore.geometry
 
         public long Id { get; set; }
 
+        /// <summary>
+        /// The object the geometry belongs to; its id is stored with the geometry.
+        /// </summary>
+        public StorageObject Parent { get; set; }
+
         public abstract byte NumericTypeId { get; }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System.Data.Common;
 using System.Linq;
-using calnera.objectstore.sqlite.Properties;
 
 namespace calnera.objectstore.sqlite.database
 {

@@ -7,49 +7,49 @@ using System.Data.SQLite;
 
 namespace calnera.objectstore.sqlite.database
 {
-    internal class SQLiteRawSqlQuery
+    internal static class SQLiteRawSqlQuery
     {
-        public static IEnumerable<TraceLayout> SelectTraceLayout(DbCommand command)
+        public static IEnumerable<TraceLayout> SelectTraceLayout(this DbCommand command)
         {
             return SelectIterator(command, CreateTraceLayout);
         }
 
-        public static IEnumerable<Geometry> SelectGeometry(DbCommand command)
+        public static IEnumerable<Geometry> SelectGeometry(this DbCommand command)
         {
             return SelectNotNullIterator(command, CreateGeometry);
         }
 
-        public static IEnumerable<Mesh> SelectMesh(DbCommand command)
+        public static IEnumerable<Mesh> SelectMesh(this DbCommand command)
         {
             return SelectIterator(command, CreateMesh);
         }
 
-        public static IEnumerable<StorageObject> SelectObject(DbCommand command)
+        public static IEnumerable<StorageObject> SelectObject(this DbCommand command)
         {
             return SelectNotNullIterator(command, CreateObject);
         }
 
-        public static IEnumerable<StoredObjectStyle> SelectStyle(DbCommand command)
+        public static IEnumerable<StoredObjectStyle> SelectStyle(this DbCommand command)
         {
             return SelectNotNullIterator(command, CreateStyle);
         }
 
-        public static IEnumerable<StyleRule> SelectStyleRule(DbCommand command)
+        public static IEnumerable<StyleRule> SelectStyleRule(this DbCommand command)
         {
             return SelectNotNullIterator(command, CreateStyleRule);
         }
 
-        public static IEnumerable<ObjectTag> SelectTags(DbCommand command)
+        public static IEnumerable<ObjectTag> SelectTags(this DbCommand command)
         {
             return SelectIterator(command, CreateTag);
         }
 
-        public static IEnumerable<TrackLayout> SelectTrackLayout(DbCommand command)
+        public static IEnumerable<TrackLayout> SelectTrackLayout(this DbCommand command)
         {
             return SelectIterator(command, CreateTrackLayout);
         }
 
-        public static IEnumerable<long> SelectObjectId(DbCommand command)
+        public static IEnumerable<long> SelectObjectId(this DbCommand command)
         {
             return SelectIterator(command, record =>
             {
@@ -57,7 +57,7 @@ namespace calnera.objectstore.sqlite.database
             });
         }
 
-        public static IEnumerable<string?> SelectString(DbCommand command)
+        public static IEnumerable<string?> SelectString(this DbCommand command)
         {
             return SelectIterator(command, record =>
             {
@@ -65,12 +65,12 @@ namespace calnera.objectstore.sqlite.database
             });
         }
 
-        public static IEnumerable<DbFeature> SelectDbFeature(DbCommand command)
+        public static IEnumerable<DbFeature> SelectDbFeature(this DbCommand command)
         {
             return SelectIterator(command, CreateDbFeature);
         }
 
-        public static IEnumerable<DbFeatureValueInfo> SelectDbFeatureValueInfo(DbCommand command)
+        public static IEnumerable<DbFeatureValueInfo> SelectDbFeatureValueInfo(this DbCommand command)
         {
             return SelectIterator(command, CreateDbFeatureValueInfo);
         }
@@ -81,7 +81,7 @@ namespace calnera.objectstore.sqlite.database
         /// Lazy: the reader opens on first enumeration and stays open until enumeration ends or is
         /// disposed, so results must be consumed before the command is reused.
         /// </summary>
-        public static IEnumerable<TResult> SelectIterator<TResult>(DbCommand command, Func<IDataRecord, TResult> selector)
+        public static IEnumerable<TResult> SelectIterator<TResult>(this DbCommand command, Func<IDataRecord, TResult> selector)
         {
             using (var reader = command.ExecuteReader())
             {
@@ -97,7 +97,7 @@ namespace calnera.objectstore.sqlite.database
         /// Rows whose selector returns null, such as unknown object types, are skipped rather than
         /// returned.
         /// </summary>
-        public static IEnumerable<TResult> SelectNotNullIterator<TResult>(DbCommand command, Func<IDataRecord, TResult> selector)
+        public static IEnumerable<TResult> SelectNotNullIterator<TResult>(this DbCommand command, Func<IDataRecord, TResult> selector)
         {
             using (var reader = command.ExecuteReader())
             {
@@ -112,7 +112,7 @@ namespace calnera.objectstore.sqlite.database
             }
         }
 
-        public static TResult? SelectFirstOrDefault<TResult>(DbCommand command, Func<IDataRecord, TResult> selector)
+        public static TResult? SelectFirstOrDefault<TResult>(this DbCommand command, Func<IDataRecord, TResult> selector)
         {
             using (var reader = command.ExecuteReader())
             {

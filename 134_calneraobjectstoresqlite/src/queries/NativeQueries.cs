@@ -1,6 +1,5 @@
 using calnera.objectstore.sqlite.database;
-using calnera.objectstore.sqlite.v2.queries;
-using calnera.objectstore.v3.database;
+using Parts = calnera.objectstore.ObjectParts;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
@@ -696,51 +695,51 @@ namespace calnera.objectstore.sqlite.queries
         /// </summary>
         public IEnumerable<long> FindObjectIds( FindObjectIdSelection selection )
         {
-            var selectClause = new v3.database.SelectClause( new[] { "Id" } );
+            var selectClause = new SelectClause( new[] { "Id" } );
             var conditions = new List<IQueryPart>( capacity: 1 )
             {
-                new v3.database.NotDeletedCondition()
+                new NotDeletedCondition()
             };
 
             if( selection.ScopeId.HasValue )
             {
-                conditions.Add( new v3.database.ScopeCondition( selection.ScopeId.Value ) );
+                conditions.Add( new ScopeCondition( selection.ScopeId.Value ) );
             }
             if( selection.X1.HasValue && selection.X2.HasValue )
             {
-                conditions.Add( new v3.database.BoundsCondition( "X", selection.X1.Value, selection.X2.Value ) );
+                conditions.Add( new BoundsCondition( "X", selection.X1.Value, selection.X2.Value ) );
             }
             if( selection.Y1.HasValue && selection.Y2.HasValue )
             {
-                conditions.Add( new v3.database.BoundsCondition( "Y", selection.Y1.Value, selection.Y2.Value ) );
+                conditions.Add( new BoundsCondition( "Y", selection.Y1.Value, selection.Y2.Value ) );
             }
             if( selection.Z1.HasValue && selection.Z2.HasValue )
             {
-                conditions.Add( new v3.database.BoundsCondition( "Z", selection.Z1.Value, selection.Z2.Value ) );
+                conditions.Add( new BoundsCondition( "Z", selection.Z1.Value, selection.Z2.Value ) );
             }
             // A single time point is passed as both lower and upper bound.
             if( selection.T.HasValue )
             {
-                conditions.Add( new v3.database.BoundsCondition( "T", selection.T.Value, selection.T.Value ) );
+                conditions.Add( new BoundsCondition( "T", selection.T.Value, selection.T.Value ) );
             }
             if( null != selection.ObjectTypes )
             {
-                conditions.Add( new v3.database.ObjectTypeCondition( selection.ObjectTypes ) );
+                conditions.Add( new ObjectTypeCondition( selection.ObjectTypes ) );
             }
             if( null != selection.ParentIds )
             {
                 if( selection.ParentIds.Any() )
                 {
-                    conditions.Add( new v3.database.HasParentCondition( selection.ParentIds ) );
+                    conditions.Add( new HasParentCondition( selection.ParentIds ) );
                 }
                 else
                 {
-                    conditions.Add( new v3.database.HasNoParentsCondition() );
+                    conditions.Add( new HasNoParentsCondition() );
                 }
             }
             if( selection.RequireChildren )
             {
-                conditions.Add( new v3.database.HasChildrenCondition() );
+                conditions.Add( new HasChildrenCondition() );
             }
             if( null != selection.ScopeId )
             {
@@ -748,16 +747,16 @@ namespace calnera.objectstore.sqlite.queries
                 var tagMode = selection.TagMode;
                 CheckTags( ref tagMode, ref tagIds, selection.Tags, selection.ScopeId );
 
-                if( v3.database.TagIdsCondition.IsValid( tagMode, tagIds ) )
+                if( TagIdsCondition.IsValid( tagMode, tagIds ) )
                 {
-                    conditions.Add( new v3.database.TagIdsCondition( tagMode, tagIds ) );
+                    conditions.Add( new TagIdsCondition( tagMode, tagIds ) );
                 }
             }
             else
             {
-                if( v3.database.TagNamesCondition.IsValid( selection.TagMode, selection.Tags ) )
+                if( TagNamesCondition.IsValid( selection.TagMode, selection.Tags ) )
                 {
-                    conditions.Add( new v3.database.TagNamesCondition( selection.TagMode, selection.Tags ) );
+                    conditions.Add( new TagNamesCondition( selection.TagMode, selection.Tags ) );
                 }
             }
 
@@ -783,8 +782,8 @@ namespace calnera.objectstore.sqlite.queries
             var selectClause = new SelectClause( columns );
             var conditions = new List<IQueryPart>( capacity: 2 )
             {
-                new v3.database.NotDeletedCondition(),
-                new v3.database.NoTrackParentCondition(),
+                new NotDeletedCondition(),
+                new NoTrackParentCondition(),
             };
 
             if( selection.ScopeId.HasValue )
@@ -795,9 +794,9 @@ namespace calnera.objectstore.sqlite.queries
             {
                 conditions.Add( new ObjectTypeCondition( selection.ObjectTypes ) );
             }
-            if( v3.database.TagIdsCondition.IsValid( tagMode, tagIds ) )
+            if( TagIdsCondition.IsValid( tagMode, tagIds ) )
             {
-                conditions.Add( new v3.database.TagIdsCondition( tagMode, tagIds ) );
+                conditions.Add( new TagIdsCondition( tagMode, tagIds ) );
             }
 
             using var cmd = ObjectsQueryBuilder.Build( m_connection, selectClause, conditions );

@@ -12,7 +12,7 @@ namespace calnera.objectstore.sqlite.queries
     private string[] m_columns;
     private bool m_distinct;
 
-    public SelectClause(string[] columns, bool distinct)
+    public SelectClause(string[] columns, bool distinct = false)
     {
       m_columns = columns;
       m_distinct = distinct;
