@@ -6,14 +6,18 @@ namespace calnera.objectstore.styles
 {
     public interface IObjectStyleMap : IDictionary<long, ObjectStyle>
     {
-        public static IObjectStyleMap Empty()
-        {
-            return new ObjectStyleMap();
-        }
     }
 
     public static class ObjectStyleMapExtensions
     {
+        /// <summary>
+        /// An empty map (a static interface member does not compile for net48).
+        /// </summary>
+        public static IObjectStyleMap Empty()
+        {
+            return new ObjectStyleMap();
+        }
+
         /// <summary>
         /// Ids without a style give StyleColor.Invalid, so callers can tell "no style" apart from a
         /// real colour.
