@@ -62,6 +62,43 @@ namespace ObjectStore.Tests
             }
         }
 
+        public static IEnumerable<object[]> Shapes() => new[]
+        {
+            new object[] { new PolygonGeometry(new Polygon { Contour = new List<Point2D> { new Point2D(1, 1), new Point2D(8, 1), new Point2D(8, 6) }, Holes = new List<List<Point2D>>() }, 2) },
+            new object[] { new Line3DGeometry(new List<Point3D> { new Point3D(1, 2, 3), new Point3D(7, 5, 4) }) },
+            new object[] { new MultiMarkerGeometry(new List<Point3D> { new Point3D(4, 4, 0), new Point3D(9, 1, 2) }) },
+            new object[] { new EllipseGeometry { Bounds = new GeometryBounds { X1 = 0, X2 = 9, Y1 = 0, Y2 = 4 }, Rotation = 0.5 } },
+        };
+
+        [Theory]
+        [MemberData(nameof(Shapes))]
+        public void ShapesReadBackWithTheirTypeBoundsAndData(Geometry shape)
+        {
+            long objectId;
+            using (var factory = ObjectStoreFactory.FromSQLiteFile(m_file))
+            {
+                using (var commands = factory.CreateCommands())
+                {
+                    var owner = new SegmentObject { Bounds = new ObjectBounds() };
+                    objectId = owner.Id = commands.InsertObject(owner);
+                    shape.Parent = owner;
+                    commands.InsertGeometry(shape);
+                }
+                factory.Close(true);
+            }
+
+            using (var factory = ObjectStoreFactory.FromSQLiteFile(m_file))
+            using (var commands = factory.CreateCommands())
+            {
+                var read = commands.GetGeometry(objectId).Single();
+                Assert.IsType(shape.GetType(), read);
+                Assert.Equal(shape.NumericTypeId, read.NumericTypeId);
+                Assert.Equal(new[] { shape.Bounds.X1, shape.Bounds.X2, shape.Bounds.Y1, shape.Bounds.Y2, shape.Bounds.Z1, shape.Bounds.Z2 },
+                    new[] { read.Bounds.X1, read.Bounds.X2, read.Bounds.Y1, read.Bounds.Y2, read.Bounds.Z1, read.Bounds.Z2 });
+                Assert.Equal(shape.Data, read.Data);
+            }
+        }
+
         [Fact]
         public void StyleRuleOfATagReadsBackWithItsTagAfterReopen()
         {
