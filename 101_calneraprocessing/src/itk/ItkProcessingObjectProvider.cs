@@ -1,6 +1,6 @@
 using calnera.processing.data;
 using calnera.processing.itk;
-using calnera.processing.itk.data;
+using calnera.processing.data;
 using Microsoft.Extensions.Logging;
 using System;
 
