@@ -2,7 +2,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using calnera.ImageAbstraction;
 
-using AS = calnera.analysis.core.AnalysisCore;
+using AS = calnera.analysis.AnalysisCore;
 
 namespace calnera.analysis.core
 {

@@ -6,9 +6,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Xml;
-using calnera.analysis.store;
 using calnera.ImageAbstraction;
-using AnalysisCore;
 
 namespace calnera.analysis.core
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using calnera.analysis.design;
 using calnera.analysis.resources;
 using calnera.ImageAbstraction;
-using Units;
 
 namespace calnera.analysis.core
 {

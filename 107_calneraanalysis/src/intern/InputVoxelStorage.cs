@@ -6,7 +6,6 @@ using calnera.analysis.core;
 using calnera.analysis.impl;
 using calnera.ImageAbstraction;
 using calnera.analysis.runner;
-using calnera.analysis.resource;
 
 namespace calnera.analysis.intern
 {

@@ -1,3 +1,4 @@
+using calnera.analysis.runner;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using calnera.analysis.core;
 using calnera.analysis.extensions;
-using calnera.analysis.objects;
 using calnera.analysis.operations;
 using calnera.objectstore.features;
 

@@ -14,7 +14,6 @@ using calnera.analysis.impl;
 using calnera.analysis.resources;
 using calnera.analysis.xml.migrations;
 using calnera.objectstore.features;
-using calnera.imaging;
 
 
 namespace calnera.analysis.xml

@@ -1,3 +1,4 @@
+using calnera.analysis.core;
 using calnera.analysis.preferences;
 using Newtonsoft.Json.Linq;
 using System;

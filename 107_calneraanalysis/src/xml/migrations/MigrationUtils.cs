@@ -1,6 +1,6 @@
 using calnera.analysis.core;
 using calnera.ImageAbstraction;
-using calnera.Units;
+using calnera.units;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

@@ -8,7 +8,7 @@ using calnera.analysis.core;
 
 using calnera.objectstore.features;
 
-using calnera.Units;
+using calnera.units;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
