@@ -455,6 +455,13 @@ internal class ItkFilterSettings
         public CustomConnectivity connectivity;
     };
 
+    /// <summary>
+    /// Settings of the filters that take no parameters (Sobel, Invert).
+    /// </summary>
+    internal struct EmptySettings
+    {
+    };
+
     internal struct ThresholdSettings
     {
         public double minimum;

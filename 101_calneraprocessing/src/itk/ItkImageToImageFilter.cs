@@ -60,7 +60,7 @@ namespace calnera.processing.itk
                     info.ExtractComponent(input.Buffer, cInput.Buffer, info.GetComponent(c));
                     // The component index chooses Settings[c], so Settings needs at least
                     // ComponentCount entries or this call fails with an index error.
-                    ProcessBlock(cInput, cOutput, c, new SubProgressMonitor(monitor));
+                    ProcessBlock(cInput, cOutput, c, new SubProgressMonitor(monitor, 1.0));
                     info.SetComponent(output.Buffer, cOutput.Buffer, info.GetComponent(c));
                 }
             }
@@ -209,8 +209,9 @@ namespace calnera.processing.itk
 
                     NativeMethods.IntermediateBlock itkOutput;
                     itkOutput.bounds = TransformToITK(output.Bounds);
-                    itkOutput.bufferCount = output.Buffers.GetLength(0);
-                    itkOutput.buffer = outputPtr;
+                    itkOutput.layerCount = output.Buffers.GetLength(0);
+                    itkOutput.layerSize = output.Buffers.GetLength(1);
+                    itkOutput.data = outputPtr;
 
                     using (var progressCallback = new NativeMethods.ProgressCallback(monitor))
                     {

@@ -147,8 +147,9 @@ namespace calnera.processing.itk
 
                     NativeMethods.IntermediateBlock itkOutput;
                     itkOutput.bounds = TransformToITK(output.Bounds);
-                    itkOutput.bufferCount = output.Buffers.GetLength(0);
-                    itkOutput.buffer = outputPtr;
+                    itkOutput.layerCount = output.Buffers.GetLength(0);
+                    itkOutput.layerSize = output.Buffers.GetLength(1);
+                    itkOutput.data = outputPtr;
 
                     // count is a local because an out parameter cannot be captured by the lambda
                     // passed to Run.
