@@ -1,0 +1,817 @@
+/*
+ * Stand-in for the native ProcessingITK library (the product's own ITK build) that
+ * calnera.processing calls through [DllImport("ProcessingITK")]. It exports the same entry points
+ * with the same struct layouts and computes the filters in plain C on the voxel blocks it is
+ * handed: threshold, morphology (erosion, dilation, opening, closing), gaussian, mean, median,
+ * invert, scalar math, clamp, sigmoid, gradient magnitude / Sobel, threshold and label-image
+ * segmentation with connected-component labelling, seeded region growing, RGB threshold
+ * segmentation, signed Euclidean distance map, extrema / statistics / histogram / bounding box
+ * evaluations, channel math and subtraction, and the channel display mapping. Filters it does not
+ * compute (membrane enhancement, objectness, texture, anisotropic diffusion, watershed variants …)
+ * copy the input through (image filters) or label its connected non-zero voxels (segmenters), and
+ * say so once through the logger. The intermediate-steps entry points return an error.
+ */
+#include <stdlib.h>
+#include <string.h>
+#include <math.h>
+#include <stdio.h>
+#include <stdint.h>
+#include <unistd.h>
+
+#if defined(_WIN32)
+#define EXPORT __declspec(dllexport)
+#else
+#define EXPORT __attribute__((visibility("default")))
+#endif
+
+typedef struct { int x, y, z, sizeX, sizeY, sizeZ; double pixelSizeX, pixelSizeY, pixelSizeZ; int t; } BlockBounds;
+typedef struct { void *buffer; int pixelType; BlockBounds bounds; } ProcessingBlock;
+typedef struct { float *data; int layerCount; int layerSize; BlockBounds bounds; } IntermediateBlock;
+typedef struct { int X, Y, Z; } KernelSize;
+typedef struct {
+    double pixelSizeX, pixelSizeY, pixelSizeZ; int pixelType; KernelSize kernel;
+    int minimumResolutionForDimension, maximumVoxelSizeDuringProcessing, overallVoxelSizeDuringProcessing;
+} ProcessingProperties;
+typedef void (*progress_t)(double);
+typedef int (*cancel_t)(void);
+typedef void (*logger_t)(const char *);
+
+enum { UChar = 0, UShort = 1, ULong = 2, Float = 3 };
+
+/* settings structs (ItkFilterSettings) */
+typedef struct { double minimum, maximum; int binarize; } ThresholdBinarizerSettings;
+typedef struct { double minimum, maximum; int connectivity; } ThresholdSegmentationSettings;
+typedef struct { double minimum, maximum; } MinMaxSettings;
+typedef struct { double radius; int filter; int shape; } MorphologySettings;
+typedef struct { double diameter; int useLegacyMode; } DiameterLegacySettings;
+typedef struct { double diameter; } DiameterSettings;
+typedef struct { double diameter; double rank; } MedianDenoisingSettings;
+typedef struct { double scalar; } ScalarSettings;
+typedef struct { double mean, difference, minimum, maximum; } SigmoidSettings;
+typedef struct { int splitComponents; int connectivity; } LabelImageSegmentationSettings;
+typedef struct { double maximumDistance, threshold; int maskSeeds, lowContrastBorders, connectivity; } SeededWatershedSettings;
+typedef struct {
+    int isRedChannelEnabled, lowerThresholdRed, upperThresholdRed;
+    int isGreenChannelEnabled, lowerThresholdGreen, upperThresholdGreen;
+    int isBlueChannelEnabled, lowerThresholdBlue, upperThresholdBlue; int connectivity;
+} RGBThresholdSegmentationSettings;
+typedef struct { double minimum, maximum; int numberOfBins; } HistogramSettings;
+typedef struct {
+    double constant, rescaleOffset, rescaleFactor, rescaleMinimum, rescaleMaximum;
+    int calculationType, input2Type, rescaleType;
+} ChannelMathSettings;
+typedef struct { double constant, shift; int subtractionType, input2Type; } SubtractionSettings;
+
+/* evaluation results (ItkImageEvaluations) */
+typedef struct { double minimum, maximum; } Extrema;
+typedef struct { double minimum, maximum, threshold; } ExtremaAndThreshold;
+typedef struct { double minimum, maximum, mean, sum, standarddeviation, variance; } Statistics;
+typedef struct { double minimum, maximum; int64_t *bins; int binCount; } Histogram;
+typedef struct { double dataMinimum, dataMaximum, lOGMinimum, lOGMaximum; } AdvancedNormalizationExtrema;
+typedef struct { double originX, originY, originZ, lx, ly, lz, mx, my, mz, sx, sy, sz; } OrientedBoundingBox;
+
+static logger_t g_logger;
+static int g_defaultThreads = 1, g_maximumThreads = 1;
+
+static void log_msg(const char *fmt, int id)
+{
+    char text[256];
+    snprintf(text, sizeof text, fmt, id);
+    if (g_logger) g_logger(text);
+}
+
+static long volume(const BlockBounds *b) { return (long)b->sizeX * b->sizeY * b->sizeZ; }
+
+static double get(const ProcessingBlock *b, long i)
+{
+    switch (b->pixelType) {
+    case UChar: return ((const uint8_t *)b->buffer)[i];
+    case UShort: return ((const uint16_t *)b->buffer)[i];
+    case ULong: return ((const uint32_t *)b->buffer)[i];
+    default: return ((const float *)b->buffer)[i];
+    }
+}
+
+static double type_max(int type)
+{
+    switch (type) { case UChar: return 255.0; case UShort: return 65535.0; case ULong: return 4294967295.0; default: return 1.0; }
+}
+
+static void set(ProcessingBlock *b, long i, double v)
+{
+    if (b->pixelType != Float) {
+        double m = type_max(b->pixelType);
+        v = v < 0 ? 0 : (v > m ? m : v);
+        v = floor(v + 0.5);
+    }
+    switch (b->pixelType) {
+    case UChar: ((uint8_t *)b->buffer)[i] = (uint8_t)v; break;
+    case UShort: ((uint16_t *)b->buffer)[i] = (uint16_t)v; break;
+    case ULong: ((uint32_t *)b->buffer)[i] = (uint32_t)v; break;
+    default: ((float *)b->buffer)[i] = (float)v; break;
+    }
+}
+
+static double *to_double(const ProcessingBlock *b)
+{
+    long n = volume(&b->bounds);
+    double *d = malloc(sizeof(double) * (n ? n : 1));
+    for (long i = 0; i < n; i++) d[i] = get(b, i);
+    return d;
+}
+
+static void from_double(ProcessingBlock *b, const double *d)
+{
+    long n = volume(&b->bounds);
+    for (long i = 0; i < n; i++) set(b, i, d[i]);
+}
+
+static int pixels(double extent, double pixelSize)
+{
+    double p = pixelSize > 0 ? extent / pixelSize : extent;
+    return p < 0 ? 0 : (int)floor(p);
+}
+
+/* min (erode) or max (dilate) over a box or ball of the given radii */
+static void rank_extreme(const double *in, double *out, const BlockBounds *b, int rx, int ry, int rz, int ball, int dilate)
+{
+    int sx = b->sizeX, sy = b->sizeY, sz = b->sizeZ;
+    for (int z = 0; z < sz; z++) for (int y = 0; y < sy; y++) for (int x = 0; x < sx; x++) {
+        double best = dilate ? -INFINITY : INFINITY;
+        for (int dz = -rz; dz <= rz; dz++) for (int dy = -ry; dy <= ry; dy++) for (int dx = -rx; dx <= rx; dx++) {
+            if (ball) {
+                double q = (rx ? (double)dx * dx / ((double)rx * rx) : 0) + (ry ? (double)dy * dy / ((double)ry * ry) : 0) + (rz ? (double)dz * dz / ((double)rz * rz) : 0);
+                if (q > 1.0) continue;
+            }
+            int xx = x + dx, yy = y + dy, zz = z + dz;
+            if (xx < 0 || yy < 0 || zz < 0 || xx >= sx || yy >= sy || zz >= sz) continue;
+            double v = in[((long)zz * sy + yy) * sx + xx];
+            if (dilate ? v > best : v < best) best = v;
+        }
+        out[((long)z * sy + y) * sx + x] = best;
+    }
+}
+
+static void morphology(double *d, const BlockBounds *b, const MorphologySettings *s)
+{
+    int rx = pixels(s->radius, b->pixelSizeX), ry = pixels(s->radius, b->pixelSizeY), rz = b->sizeZ > 1 ? pixels(s->radius, b->pixelSizeZ) : 0;
+    int ball = s->shape == 0;
+    long n = volume(b);
+    double *t = malloc(sizeof(double) * (n ? n : 1));
+    switch (s->filter) {
+    case 0: rank_extreme(d, t, b, rx, ry, rz, ball, 0); memcpy(d, t, sizeof(double) * n); break;
+    case 1: rank_extreme(d, t, b, rx, ry, rz, ball, 1); memcpy(d, t, sizeof(double) * n); break;
+    case 2: rank_extreme(d, t, b, rx, ry, rz, ball, 0); rank_extreme(t, d, b, rx, ry, rz, ball, 1); break;
+    case 3: rank_extreme(d, t, b, rx, ry, rz, ball, 1); rank_extreme(t, d, b, rx, ry, rz, ball, 0); break;
+    default: log_msg("ProcessingITK stand-in: morphology filter %d is passed through", s->filter); break;
+    }
+    free(t);
+}
+
+/* separable 1D convolution along one axis with a normalised kernel */
+static void convolve_axis(double *d, const BlockBounds *b, int axis, const double *k, int r)
+{
+    int sx = b->sizeX, sy = b->sizeY, sz = b->sizeZ;
+    int len = axis == 0 ? sx : axis == 1 ? sy : sz;
+    long stride = axis == 0 ? 1 : axis == 1 ? sx : (long)sx * sy;
+    double *line = malloc(sizeof(double) * len);
+    for (int z = 0; z < (axis == 2 ? 1 : sz); z++) for (int y = 0; y < (axis == 1 ? 1 : sy); y++) for (int x = 0; x < (axis == 0 ? 1 : sx); x++) {
+        long base = ((long)z * sy + y) * sx + x;
+        for (int i = 0; i < len; i++) line[i] = d[base + i * stride];
+        for (int i = 0; i < len; i++) {
+            double acc = 0, w = 0;
+            for (int j = -r; j <= r; j++) {
+                int p = i + j;
+                if (p < 0 || p >= len) continue;
+                acc += k[j + r] * line[p]; w += k[j + r];
+            }
+            d[base + i * stride] = w > 0 ? acc / w : line[i];
+        }
+    }
+    free(line);
+}
+
+static void smooth(double *d, const BlockBounds *b, double diameter, int gaussian)
+{
+    double ps[3] = { b->pixelSizeX, b->pixelSizeY, b->pixelSizeZ };
+    for (int axis = 0; axis < 3; axis++) {
+        int len = axis == 0 ? b->sizeX : axis == 1 ? b->sizeY : b->sizeZ;
+        if (len < 2) continue;
+        double size = ps[axis] > 0 ? diameter / ps[axis] : diameter;
+        int r; double *k;
+        if (gaussian) {
+            /* the same size <-> sigma relation as KernelSize.SizeToSigma */
+            double sigma = size <= 1.0 ? 0.5 : 0.3 * ((size - 1.0) * 0.5 - 1.0) + 0.8;
+            r = (int)ceil(3 * sigma);
+            k = malloc(sizeof(double) * (2 * r + 1));
+            for (int j = -r; j <= r; j++) k[j + r] = exp(-(double)j * j / (2 * sigma * sigma));
+        } else {
+            r = (int)floor(size / 2);
+            k = malloc(sizeof(double) * (2 * r + 1));
+            for (int j = 0; j <= 2 * r; j++) k[j] = 1;
+        }
+        if (r > 0) convolve_axis(d, b, axis, k, r);
+        free(k);
+    }
+}
+
+static int cmp_double(const void *a, const void *b)
+{
+    double x = *(const double *)a, y = *(const double *)b;
+    return x < y ? -1 : x > y;
+}
+
+static void median(double *d, const BlockBounds *b, const MedianDenoisingSettings *s)
+{
+    int rx = pixels(s->diameter, b->pixelSizeX) / 2, ry = pixels(s->diameter, b->pixelSizeY) / 2, rz = b->sizeZ > 1 ? pixels(s->diameter, b->pixelSizeZ) / 2 : 0;
+    int sx = b->sizeX, sy = b->sizeY, sz = b->sizeZ;
+    long n = volume(b);
+    double *out = malloc(sizeof(double) * (n ? n : 1));
+    double *win = malloc(sizeof(double) * (2 * rx + 1) * (2 * ry + 1) * (2 * rz + 1));
+    double rank = s->rank > 0 && s->rank <= 1 ? s->rank : 0.5;
+    for (int z = 0; z < sz; z++) for (int y = 0; y < sy; y++) for (int x = 0; x < sx; x++) {
+        int c = 0;
+        for (int dz = -rz; dz <= rz; dz++) for (int dy = -ry; dy <= ry; dy++) for (int dx = -rx; dx <= rx; dx++) {
+            int xx = x + dx, yy = y + dy, zz = z + dz;
+            if (xx < 0 || yy < 0 || zz < 0 || xx >= sx || yy >= sy || zz >= sz) continue;
+            win[c++] = d[((long)zz * sy + yy) * sx + xx];
+        }
+        qsort(win, c, sizeof(double), cmp_double);
+        out[((long)z * sy + y) * sx + x] = win[(int)floor(rank * (c - 1) + 0.5)];
+    }
+    memcpy(d, out, sizeof(double) * n);
+    free(out); free(win);
+}
+
+static void gradient_magnitude(double *d, const BlockBounds *b, int physical)
+{
+    int sx = b->sizeX, sy = b->sizeY, sz = b->sizeZ;
+    long n = volume(b);
+    double *out = malloc(sizeof(double) * (n ? n : 1));
+    double ps[3] = { physical && b->pixelSizeX > 0 ? b->pixelSizeX : 1, physical && b->pixelSizeY > 0 ? b->pixelSizeY : 1, physical && b->pixelSizeZ > 0 ? b->pixelSizeZ : 1 };
+    for (int z = 0; z < sz; z++) for (int y = 0; y < sy; y++) for (int x = 0; x < sx; x++) {
+#define AT(X, Y, Z) d[((long)(Z) * sy + (Y)) * sx + (X)]
+        double gx = sx > 1 ? (AT(x < sx - 1 ? x + 1 : x, y, z) - AT(x > 0 ? x - 1 : x, y, z)) / (2 * ps[0]) : 0;
+        double gy = sy > 1 ? (AT(x, y < sy - 1 ? y + 1 : y, z) - AT(x, y > 0 ? y - 1 : y, z)) / (2 * ps[1]) : 0;
+        double gz = sz > 1 ? (AT(x, y, z < sz - 1 ? z + 1 : z) - AT(x, y, z > 0 ? z - 1 : z)) / (2 * ps[2]) : 0;
+#undef AT
+        out[((long)z * sy + y) * sx + x] = sqrt(gx * gx + gy * gy + gz * gz);
+    }
+    memcpy(d, out, sizeof(double) * n);
+    free(out);
+}
+
+/* connected components of the voxels where mask[i] != 0; labels 1..n written to out, returns n */
+static long label_components(const uint32_t *mask, uint32_t *out, const BlockBounds *b, int connectivity, int sameValue)
+{
+    int sx = b->sizeX, sy = b->sizeY, sz = b->sizeZ;
+    long n = volume(b), count = 0;
+    long *queue = malloc(sizeof(long) * (n ? n : 1));
+    memset(out, 0, sizeof(uint32_t) * n);
+    for (long start = 0; start < n; start++) {
+        if (!mask[start] || out[start]) continue;
+        long head = 0, tail = 0;
+        out[start] = (uint32_t)++count;
+        queue[tail++] = start;
+        while (head < tail) {
+            long i = queue[head++];
+            int x = (int)(i % sx), y = (int)((i / sx) % sy), z = (int)(i / ((long)sx * sy));
+            for (int dz = -1; dz <= 1; dz++) for (int dy = -1; dy <= 1; dy++) for (int dx = -1; dx <= 1; dx++) {
+                int manhattan = abs(dx) + abs(dy) + abs(dz);
+                if (manhattan == 0) continue;
+                if (connectivity == 0 && manhattan > 1) continue;          /* face */
+                if (connectivity == 1 && dz != 0 && manhattan > 1) continue; /* full in XY, face in Z */
+                int xx = x + dx, yy = y + dy, zz = z + dz;
+                if (xx < 0 || yy < 0 || zz < 0 || xx >= sx || yy >= sy || zz >= sz) continue;
+                long j = ((long)zz * sy + yy) * sx + xx;
+                if (!mask[j] || out[j]) continue;
+                if (sameValue && mask[j] != mask[i]) continue;
+                out[j] = (uint32_t)count;
+                queue[tail++] = j;
+            }
+        }
+    }
+    free(queue);
+    return count;
+}
+
+static uint32_t *mask_of(const ProcessingBlock *in, double lo, double hi)
+{
+    long n = volume(&in->bounds);
+    uint32_t *m = malloc(sizeof(uint32_t) * (n ? n : 1));
+    for (long i = 0; i < n; i++) { double v = get(in, i); m[i] = v >= lo && v <= hi; }
+    return m;
+}
+
+/* ---- entry points ---- */
+
+EXPORT int ITKInit(logger_t logger)
+{
+    long cpus = sysconf(_SC_NPROCESSORS_ONLN);
+    g_logger = logger;
+    g_defaultThreads = g_maximumThreads = cpus > 0 ? (int)cpus : 1;
+    if (g_logger) g_logger("ProcessingITK stand-in initialised");
+    return 0;
+}
+
+EXPORT int ITKGetGlobalDefaultNumberOfThreads(void) { return g_defaultThreads; }
+EXPORT int ITKGetGlobalMaximumNumberOfThreads(void) { return g_maximumThreads; }
+EXPORT void ITKSetNumberOfThreads(int globalDefault, int globalMaximum) { g_defaultThreads = globalDefault; g_maximumThreads = globalMaximum; }
+
+static int kernel_pixels(double extent, double pixelSize)
+{
+    double p = pixelSize > 0 ? extent / pixelSize : extent;
+    int k = (int)ceil(p);
+    return k < 1 ? 1 : (k > 511 ? 511 : k);
+}
+
+/* the border a filter needs around a block: diameter filters their diameter, morphology twice its radius */
+static int determine(int id, const void *settings, ProcessingProperties *p, int diameterIds, int radiusIds)
+{
+    double extent = 0;
+    if (settings && diameterIds) extent = *(const double *)settings;
+    if (settings && radiusIds) extent = 2 * *(const double *)settings + 1;
+    if (extent > 0) {
+        p->kernel.X = kernel_pixels(extent, p->pixelSizeX);
+        p->kernel.Y = kernel_pixels(extent, p->pixelSizeY);
+        p->kernel.Z = kernel_pixels(extent, p->pixelSizeZ);
+    } else {
+        p->kernel.X = p->kernel.Y = p->kernel.Z = 1;
+    }
+    if (p->minimumResolutionForDimension <= 0) p->minimumResolutionForDimension = 1;
+    return 0;
+}
+
+static int is_diameter_filter(int id)
+{
+    switch (id) { case 6: case 7: case 100: case 101: case 102: case 103: case 104: case 105: case 106: case 107: case 200: case 201: case 600: case 601: return 1; default: return 0; }
+}
+
+EXPORT int ITKDetermineImageToImageProperties(int id, void *settings, ProcessingProperties *p) { return determine(id, settings, p, is_diameter_filter(id), id == 4); }
+EXPORT int ITKDetermineBinaryImageToImageProperties(int id, void *settings, ProcessingProperties *p) { return determine(id, settings, p, 0, 0); }
+EXPORT int ITKDetermineImageToLabelProperties(int id, void *settings, ProcessingProperties *p) { return determine(id, settings, p, 0, 0); }
+EXPORT int ITKDetermineSeededImageToLabelProperties(int id, void *settings, ProcessingProperties *p) { return determine(id, settings, p, 0, 0); }
+EXPORT int ITKDetermineRGBImageToLabelProperties(int id, void *settings, ProcessingProperties *p) { return determine(id, settings, p, 0, 0); }
+EXPORT int ITKDetermineImageToDistanceMapProperties(int id, void *settings, ProcessingProperties *p) { return determine(id, settings, p, 1, 0); }
+EXPORT int ITKDetermineImageEvaluationProperties(int id, void *settings, ProcessingProperties *p) { return determine(id, settings, p, 0, 0); }
+EXPORT int ITKDetermineBinaryImageEvaluationProperties(int id, void *settings, ProcessingProperties *p) { return determine(id, settings, p, 0, 0); }
+
+EXPORT int ITKProcessImageToImage(int id, void *settings, ProcessingBlock *input, ProcessingBlock *output, progress_t progress, cancel_t cancel)
+{
+    if (cancel && cancel()) return 1;
+    const BlockBounds *b = &input->bounds;
+    long n = volume(b);
+    double *d = to_double(input);
+    double tmax = type_max(input->pixelType);
+    switch (id) {
+    case 5: { /* ThresholdFilter */
+        const ThresholdBinarizerSettings *s = settings;
+        for (long i = 0; i < n; i++) {
+            int inside = d[i] >= s->minimum && d[i] <= s->maximum;
+            d[i] = inside ? (s->binarize ? tmax : d[i]) : 0;
+        }
+        break;
+    }
+    case 4: morphology(d, b, settings); break;
+    case 103: smooth(d, b, ((const DiameterLegacySettings *)settings)->diameter, 1); break;
+    case 105: smooth(d, b, ((const DiameterSettings *)settings)->diameter, 0); break;
+    case 106: median(d, b, settings); break;
+    case 201: gradient_magnitude(d, b, 1); break;
+    case 202: gradient_magnitude(d, b, 0); break;
+    case 401: for (long i = 0; i < n; i++) d[i] += ((const ScalarSettings *)settings)->scalar; break;
+    case 410: for (long i = 0; i < n; i++) d[i] -= ((const ScalarSettings *)settings)->scalar; break;
+    case 406: for (long i = 0; i < n; i++) d[i] *= ((const ScalarSettings *)settings)->scalar; break;
+    case 404: { double s = ((const ScalarSettings *)settings)->scalar; for (long i = 0; i < n; i++) d[i] = s != 0 ? d[i] / s : 0; break; }
+    case 403: { const MinMaxSettings *s = settings; for (long i = 0; i < n; i++) d[i] = d[i] < s->minimum ? s->minimum : (d[i] > s->maximum ? s->maximum : d[i]); break; }
+    case 405: {
+        if (input->pixelType == Float) {
+            double lo = INFINITY, hi = -INFINITY;
+            for (long i = 0; i < n; i++) { if (d[i] < lo) lo = d[i]; if (d[i] > hi) hi = d[i]; }
+            for (long i = 0; i < n; i++) d[i] = lo + hi - d[i];
+        } else {
+            for (long i = 0; i < n; i++) d[i] = tmax - d[i];
+        }
+        break;
+    }
+    case 409: {
+        const SigmoidSettings *s = settings;
+        double diff = s->difference != 0 ? s->difference : 1;
+        for (long i = 0; i < n; i++) d[i] = (s->maximum - s->minimum) / (1 + exp(-(d[i] - s->mean) / diff)) + s->minimum;
+        break;
+    }
+    default: log_msg("ProcessingITK stand-in: image filter %d is not computed, the input is passed through", id); break;
+    }
+    from_double(output, d);
+    free(d);
+    if (progress) progress(1.0);
+    return 0;
+}
+
+EXPORT int ITKProcessImageToImageWithIntermediateSteps(int id, void *settings, ProcessingBlock *input, IntermediateBlock *output, progress_t progress, cancel_t cancel)
+{
+    log_msg("ProcessingITK stand-in: intermediate steps of filter %d are not computed", id);
+    return 1;
+}
+
+EXPORT int ITKProcessBinaryImageToImageWithIntermediateSteps(int id, void *settings, ProcessingBlock *input1, ProcessingBlock *input2, IntermediateBlock *output, progress_t progress, cancel_t cancel)
+{
+    log_msg("ProcessingITK stand-in: intermediate steps of binary filter %d are not computed", id);
+    return 1;
+}
+
+EXPORT int ITKProcessImageToLabelWithIntermediateSteps(int id, void *settings, ProcessingBlock *input, IntermediateBlock *output, int64_t *count, progress_t progress, cancel_t cancel)
+{
+    log_msg("ProcessingITK stand-in: intermediate steps of segmenter %d are not computed", id);
+    return 1;
+}
+
+EXPORT int ITKProcessSeededImageToLabelWithIntermediateSteps(int id, void *settings, ProcessingBlock *input, ProcessingBlock *seeds, IntermediateBlock *output, int64_t *count, progress_t progress, cancel_t cancel)
+{
+    log_msg("ProcessingITK stand-in: intermediate steps of seeded segmenter %d are not computed", id);
+    return 1;
+}
+
+EXPORT int ITKProcessImageToLabel(int id, void *settings, ProcessingBlock *input, ProcessingBlock *output, int64_t *count, progress_t progress, cancel_t cancel)
+{
+    if (cancel && cancel()) return 1;
+    const BlockBounds *b = &input->bounds;
+    long n = volume(b);
+    uint32_t *labels = output->buffer;
+    uint32_t *mask;
+    int connectivity = 0, sameValue = 0;
+    if (id == 2) {
+        const ThresholdSegmentationSettings *s = settings;
+        mask = mask_of(input, s->minimum, s->maximum);
+        connectivity = s->connectivity;
+    } else if (id == 1) {
+        const LabelImageSegmentationSettings *s = settings;
+        mask = malloc(sizeof(uint32_t) * (n ? n : 1));
+        for (long i = 0; i < n; i++) mask[i] = (uint32_t)get(input, i);
+        connectivity = s->connectivity;
+        if (!s->splitComponents) {
+            /* one object per label value, numbered in order of appearance */
+            uint32_t maxv = 0;
+            for (long i = 0; i < n; i++) if (mask[i] > maxv) maxv = mask[i];
+            uint32_t *map = calloc((size_t)maxv + 1, sizeof(uint32_t));
+            long c = 0;
+            for (long i = 0; i < n; i++) {
+                if (!mask[i]) { labels[i] = 0; continue; }
+                if (!map[mask[i]]) map[mask[i]] = (uint32_t)++c;
+                labels[i] = map[mask[i]];
+            }
+            free(map); free(mask);
+            *count = c;
+            if (progress) progress(1.0);
+            return 0;
+        }
+        sameValue = 1;
+    } else {
+        log_msg("ProcessingITK stand-in: segmenter %d labels the connected non-zero voxels", id);
+        mask = mask_of(input, 1e-30, INFINITY);
+    }
+    *count = label_components(mask, labels, b, connectivity, sameValue);
+    free(mask);
+    if (progress) progress(1.0);
+    return 0;
+}
+
+EXPORT int ITKProcessSeededImageToLabel(int id, void *settings, ProcessingBlock *input, ProcessingBlock *seeds, ProcessingBlock *output, int64_t *count, progress_t progress, cancel_t cancel)
+{
+    if (cancel && cancel()) return 1;
+    /* region growing from the seed labels into the voxels at or above the threshold */
+    const SeededWatershedSettings *s = settings;
+    const BlockBounds *b = &input->bounds;
+    int sx = b->sizeX, sy = b->sizeY, sz = b->sizeZ;
+    long n = volume(b), head = 0, tail = 0;
+    uint32_t *labels = output->buffer, maxLabel = 0;
+    long *queue = malloc(sizeof(long) * (n ? n : 1));
+    for (long i = 0; i < n; i++) {
+        labels[i] = (uint32_t)get(seeds, i);
+        if (labels[i]) { queue[tail++] = i; if (labels[i] > maxLabel) maxLabel = labels[i]; }
+    }
+    while (head < tail) {
+        long i = queue[head++];
+        int x = (int)(i % sx), y = (int)((i / sx) % sy), z = (int)(i / ((long)sx * sy));
+        for (int dz = -1; dz <= 1; dz++) for (int dy = -1; dy <= 1; dy++) for (int dx = -1; dx <= 1; dx++) {
+            int manhattan = abs(dx) + abs(dy) + abs(dz);
+            if (manhattan == 0 || (s->connectivity == 0 && manhattan > 1) || (s->connectivity == 1 && dz != 0 && manhattan > 1)) continue;
+            int xx = x + dx, yy = y + dy, zz = z + dz;
+            if (xx < 0 || yy < 0 || zz < 0 || xx >= sx || yy >= sy || zz >= sz) continue;
+            long j = ((long)zz * sy + yy) * sx + xx;
+            if (labels[j] || get(input, j) < s->threshold) continue;
+            labels[j] = labels[i];
+            queue[tail++] = j;
+        }
+    }
+    free(queue);
+    *count = maxLabel;
+    if (progress) progress(1.0);
+    return 0;
+}
+
+EXPORT int ITKProcessRGBImageToLabel(int id, void *settings, ProcessingBlock *input, ProcessingBlock *output, int64_t *count, progress_t progress, cancel_t cancel)
+{
+    if (cancel && cancel()) return 1;
+    const RGBThresholdSegmentationSettings *s = settings;
+    long n = volume(&input->bounds);
+    const uint32_t *rgb = input->buffer;
+    uint32_t *mask = malloc(sizeof(uint32_t) * (n ? n : 1));
+    for (long i = 0; i < n; i++) {
+        int bl = rgb[i] & 0xff, g = (rgb[i] >> 8) & 0xff, r = (rgb[i] >> 16) & 0xff;
+        int in = 1;
+        if (s->isRedChannelEnabled) in &= r >= s->lowerThresholdRed && r <= s->upperThresholdRed;
+        if (s->isGreenChannelEnabled) in &= g >= s->lowerThresholdGreen && g <= s->upperThresholdGreen;
+        if (s->isBlueChannelEnabled) in &= bl >= s->lowerThresholdBlue && bl <= s->upperThresholdBlue;
+        mask[i] = in;
+    }
+    *count = label_components(mask, output->buffer, &input->bounds, s->connectivity, 0);
+    free(mask);
+    if (progress) progress(1.0);
+    return 0;
+}
+
+/* squared distance transform of one line (Felzenszwalb-Huttenlocher), spacing h */
+static void edt_line(const double *f, double *dOut, int len, double h, int *v, double *zz)
+{
+    int k = 0;
+    v[0] = 0; zz[0] = -INFINITY; zz[1] = INFINITY;
+    for (int q = 1; q < len; q++) {
+        double s;
+        for (;;) {
+            int p = v[k];
+            s = ((f[q] + (q * h) * (q * h)) - (f[p] + (p * h) * (p * h))) / (2 * h * (q - p));
+            if (s <= zz[k] && k > 0) k--; else break;
+        }
+        if (s <= zz[k]) { v[0] = q; zz[0] = -INFINITY; zz[1] = INFINITY; k = 0; continue; }
+        k++; v[k] = q; zz[k] = s; zz[k + 1] = INFINITY;
+    }
+    k = 0;
+    for (int q = 0; q < len; q++) {
+        while (zz[k + 1] < q * h) k++;
+        double dd = (q - v[k]) * h;
+        dOut[q] = dd * dd + f[v[k]];
+    }
+}
+
+static void edt(double *f, const BlockBounds *b)
+{
+    int dims[3] = { b->sizeX, b->sizeY, b->sizeZ };
+    double hs[3] = { b->pixelSizeX > 0 ? b->pixelSizeX : 1, b->pixelSizeY > 0 ? b->pixelSizeY : 1, b->pixelSizeZ > 0 ? b->pixelSizeZ : 1 };
+    int maxLen = dims[0] > dims[1] ? dims[0] : dims[1]; if (dims[2] > maxLen) maxLen = dims[2];
+    double *line = malloc(sizeof(double) * maxLen), *out = malloc(sizeof(double) * maxLen), *zz = malloc(sizeof(double) * (maxLen + 1));
+    int *v = malloc(sizeof(int) * maxLen);
+    for (int axis = 0; axis < 3; axis++) {
+        int len = dims[axis];
+        if (len < 2) continue;
+        long stride = axis == 0 ? 1 : axis == 1 ? dims[0] : (long)dims[0] * dims[1];
+        for (int z = 0; z < (axis == 2 ? 1 : dims[2]); z++) for (int y = 0; y < (axis == 1 ? 1 : dims[1]); y++) for (int x = 0; x < (axis == 0 ? 1 : dims[0]); x++) {
+            long base = ((long)z * dims[1] + y) * dims[0] + x;
+            int any = 0;
+            for (int i = 0; i < len; i++) { line[i] = f[base + i * stride]; if (isfinite(line[i])) any = 1; }
+            if (!any) continue;
+            edt_line(line, out, len, hs[axis], v, zz);
+            for (int i = 0; i < len; i++) f[base + i * stride] = out[i];
+        }
+    }
+    free(line); free(out); free(zz); free(v);
+}
+
+EXPORT int ITKProcessImageToDistanceMap(int id, void *settings, ProcessingBlock *input, ProcessingBlock *output, progress_t progress, cancel_t cancel)
+{
+    if (cancel && cancel()) return 1;
+    /* signed distance to the object border: negative inside, positive outside */
+    long n = volume(&input->bounds);
+    double *toObject = malloc(sizeof(double) * (n ? n : 1)), *toBackground = malloc(sizeof(double) * (n ? n : 1));
+    for (long i = 0; i < n; i++) {
+        int inside = get(input, i) != 0;
+        toObject[i] = inside ? 0 : INFINITY;
+        toBackground[i] = inside ? INFINITY : 0;
+    }
+    edt(toObject, &input->bounds);
+    edt(toBackground, &input->bounds);
+    float *out = output->buffer;
+    for (long i = 0; i < n; i++) {
+        int inside = get(input, i) != 0;
+        double d = inside ? -sqrt(toBackground[i]) : sqrt(toObject[i]);
+        out[i] = (float)(isfinite(d) ? d : (inside ? -1e30 : 1e30));
+    }
+    free(toObject); free(toBackground);
+    if (progress) progress(1.0);
+    return 0;
+}
+
+/* iterates the voxels of region that lie in the block (and in the mask, if any) */
+#define FOR_REGION(in, region, mask, body) do { \
+    const BlockBounds *bb = &(in)->bounds; \
+    for (int z = (region).z; z < (region).z + (region).sizeZ; z++) for (int y = (region).y; y < (region).y + (region).sizeY; y++) for (int x = (region).x; x < (region).x + (region).sizeX; x++) { \
+        int lx = x - bb->x, ly = y - bb->y, lz = z - bb->z; \
+        if (lx < 0 || ly < 0 || lz < 0 || lx >= bb->sizeX || ly >= bb->sizeY || lz >= bb->sizeZ) continue; \
+        long i = ((long)lz * bb->sizeY + ly) * bb->sizeX + lx; \
+        if (mask) { const BlockBounds *mb = &(mask)->bounds; int mx = x - mb->x, my = y - mb->y, mz = z - mb->z; \
+            if (mx < 0 || my < 0 || mz < 0 || mx >= mb->sizeX || my >= mb->sizeY || mz >= mb->sizeZ) continue; \
+            if (get(mask, ((long)mz * mb->sizeY + my) * mb->sizeX + mx) == 0) continue; } \
+        double v = get(in, i); body; } } while (0)
+
+static int evaluate(int id, void *settings, ProcessingBlock *input, BlockBounds region, ProcessingBlock *mask, void *result)
+{
+    double lo = INFINITY, hi = -INFINITY, sum = 0, sq = 0; long cnt = 0;
+    FOR_REGION(input, region, mask, { if (v < lo) lo = v; if (v > hi) hi = v; sum += v; sq += v * v; cnt++; });
+    if (!cnt) lo = hi = 0;
+    switch (id) {
+    case 2: {
+        Statistics *s = result;
+        s->minimum = lo; s->maximum = hi; s->sum = sum; s->mean = cnt ? sum / cnt : 0;
+        double num = sq - (cnt ? sum * sum / cnt : 0);
+        s->variance = cnt > 1 && num > 0 ? num / (cnt - 1) : 0;
+        s->standarddeviation = sqrt(s->variance);
+        break;
+    }
+    case 3: case 4100: {
+        Histogram *h = result;
+        const HistogramSettings *s = id == 3 ? settings : NULL;
+        int bins = s && s->numberOfBins > 0 ? s->numberOfBins : 256;
+        double hmin = s ? s->minimum : lo, hmax = s ? s->maximum : hi;
+        if (hmax <= hmin) hmax = hmin + 1;
+        h->minimum = hmin; h->maximum = hmax; h->binCount = bins;
+        h->bins = calloc((size_t)bins, sizeof(int64_t));
+        FOR_REGION(input, region, mask, {
+            int k = (int)floor((v - hmin) / (hmax - hmin) * bins);
+            if (k < 0) k = 0; if (k >= bins) k = bins - 1;
+            h->bins[k]++; });
+        break;
+    }
+    case 100: {
+        OrientedBoundingBox *o = result;
+        double x0 = INFINITY, y0 = INFINITY, z0 = INFINITY, x1 = -INFINITY, y1 = -INFINITY, z1 = -INFINITY;
+        FOR_REGION(input, region, mask, { if (v != 0) {
+            if (x < x0) x0 = x; if (y < y0) y0 = y; if (z < z0) z0 = z;
+            if (x > x1) x1 = x; if (y > y1) y1 = y; if (z > z1) z1 = z; } });
+        memset(o, 0, sizeof *o);
+        if (x1 >= x0) {
+            double ex[3] = { x1 - x0 + 1, y1 - y0 + 1, z1 - z0 + 1 };
+            int order[3] = { 0, 1, 2 };
+            for (int a = 0; a < 3; a++) for (int c = a + 1; c < 3; c++) if (ex[order[c]] > ex[order[a]]) { int t = order[a]; order[a] = order[c]; order[c] = t; }
+            double *vecs[3] = { &o->lx, &o->mx, &o->sx };
+            o->originX = x0; o->originY = y0; o->originZ = z0;
+            for (int a = 0; a < 3; a++) vecs[a][order[a]] = ex[order[a]];
+        }
+        break;
+    }
+    case 2601: { AdvancedNormalizationExtrema *e = result; e->dataMinimum = e->lOGMinimum = lo; e->dataMaximum = e->lOGMaximum = hi; break; }
+    case 4005: { ExtremaAndThreshold *e = result; e->minimum = lo; e->maximum = hi; e->threshold = cnt ? sum / cnt : 0; break; }
+    case 101: case 2003:
+        log_msg("ProcessingITK stand-in: evaluation %d is not computed", id);
+        return 0;
+    default: { Extrema *e = result; e->minimum = lo; e->maximum = hi; break; }
+    }
+    return 0;
+}
+
+EXPORT int ITKProcessImageEvaluation(int id, void *settings, ProcessingBlock *input, BlockBounds region, void *result, progress_t progress, cancel_t cancel)
+{
+    if (cancel && cancel()) return 1;
+    int rc = evaluate(id, settings, input, region, NULL, result);
+    if (progress) progress(1.0);
+    return rc;
+}
+
+EXPORT int ITKMaskedProcessImageEvaluation(int id, void *settings, ProcessingBlock *input, BlockBounds region, ProcessingBlock *mask, void *result, progress_t progress, cancel_t cancel)
+{
+    if (cancel && cancel()) return 1;
+    int rc = evaluate(id, settings, input, region, mask, result);
+    if (progress) progress(1.0);
+    return rc;
+}
+
+EXPORT void ITKDeleteEvaluationHistogram(Histogram *histogram)
+{
+    free(histogram->bins);
+    histogram->bins = NULL;
+    histogram->binCount = 0;
+}
+
+static double channel_math(const ChannelMathSettings *s, double a, double b)
+{
+    if (s->input2Type == 1) b = s->constant;
+    switch (s->calculationType) {
+    case 0: return a + b;
+    case 1: return a - b;
+    case 2: return b != 0 ? a / b : 0;
+    case 3: return a * b;
+    case 4: return (a + b) / 2;
+    case 5: return a < b ? a : b;
+    case 6: return a > b ? a : b;
+    default: return fabs(a - b);
+    }
+}
+
+EXPORT int ITKProcessBinaryImageToImage(int id, void *settings, ProcessingBlock *input1, ProcessingBlock *input2, ProcessingBlock *output, progress_t progress, cancel_t cancel)
+{
+    if (cancel && cancel()) return 1;
+    long n = volume(&input1->bounds);
+    double *d = malloc(sizeof(double) * (n ? n : 1));
+    if (id == 1) {
+        const ChannelMathSettings *s = settings;
+        double lo = INFINITY, hi = -INFINITY;
+        for (long i = 0; i < n; i++) {
+            d[i] = channel_math(s, get(input1, i), input2->buffer ? get(input2, i) : 0);
+            if (d[i] < lo) lo = d[i]; if (d[i] > hi) hi = d[i];
+        }
+        if (s->rescaleType == 1) {
+            for (long i = 0; i < n; i++) d[i] = d[i] * s->rescaleFactor + s->rescaleOffset;
+        } else if (s->rescaleType == 2) {
+            double tlo = s->rescaleMinimum, thi = s->rescaleMaximum;
+            if (thi <= tlo) { tlo = 0; thi = type_max(output->pixelType); }
+            for (long i = 0; i < n; i++) d[i] = hi > lo ? tlo + (d[i] - lo) / (hi - lo) * (thi - tlo) : tlo;
+        }
+    } else if (id == 2) {
+        const SubtractionSettings *s = settings;
+        for (long i = 0; i < n; i++) {
+            double a = get(input1, i), b = s->input2Type == 1 || !input2->buffer ? s->constant : get(input2, i);
+            switch (s->subtractionType) {
+            case 1: d[i] = b - a + s->shift; break;                 /* preserve dark */
+            case 2: case 3: d[i] = fabs(a - b) + s->shift; break;   /* both */
+            case 4: d[i] = a - b + s->shift; if (d[i] < 0) d[i] += type_max(output->pixelType) + 1; break;
+            default: d[i] = a - b + s->shift; break;                 /* preserve bright */
+            }
+        }
+    } else {
+        log_msg("ProcessingITK stand-in: binary filter %d is not computed, the first input is passed through", id);
+        for (long i = 0; i < n; i++) d[i] = get(input1, i);
+    }
+    from_double(output, d);
+    free(d);
+    if (progress) progress(1.0);
+    return 0;
+}
+
+EXPORT int ITKProcessBinaryImageEvaluation(int id, void *settings, ProcessingBlock *input1, ProcessingBlock *input2, BlockBounds region, void *result, progress_t progress, cancel_t cancel)
+{
+    if (cancel && cancel()) return 1;
+    const ChannelMathSettings *s = settings;
+    Extrema *e = result;
+    double lo = INFINITY, hi = -INFINITY; long cnt = 0;
+    FOR_REGION(input1, region, (ProcessingBlock *)NULL, {
+        double r = channel_math(s, v, input2->buffer ? get(input2, i) : 0);
+        if (r < lo) lo = r; if (r > hi) hi = r; cnt++; });
+    e->minimum = cnt ? lo : 0; e->maximum = cnt ? hi : 0;
+    if (progress) progress(1.0);
+    return 0;
+}
+
+/* ---- channel display mapping (calnera.processing.rgb) ---- */
+typedef struct { int32_t argb; float position; } GradientPoint;
+typedef struct { float pos, value; } GammaCurvePoint;
+typedef struct {
+    float gamma, brightness, contrast; double rangeMin, rangeMax; int colorMode;
+    int nameLength; uint8_t *name; int gradientLength; GradientPoint *gradient; int gammaCurveLength; GammaCurvePoint *gammaCurve;
+} ChannelSettings;
+
+static double curve(const GammaCurvePoint *c, int n, double x)
+{
+    if (n <= 0) return x;
+    if (x <= c[0].pos) return c[0].value;
+    for (int i = 1; i < n; i++)
+        if (x <= c[i].pos) {
+            double w = c[i].pos > c[i - 1].pos ? (x - c[i - 1].pos) / (c[i].pos - c[i - 1].pos) : 1;
+            return c[i - 1].value + w * (c[i].value - c[i - 1].value);
+        }
+    return c[n - 1].value;
+}
+
+static uint32_t gradient_color(const GradientPoint *g, int n, double x)
+{
+    if (n <= 0) { uint32_t v = (uint32_t)(x * 255 + 0.5); return 0xff000000u | v << 16 | v << 8 | v; }
+    if (x <= g[0].position) return (uint32_t)g[0].argb;
+    for (int i = 1; i < n; i++)
+        if (x <= g[i].position) {
+            double w = g[i].position > g[i - 1].position ? (x - g[i - 1].position) / (g[i].position - g[i - 1].position) : 1;
+            uint32_t a = (uint32_t)g[i - 1].argb, b = (uint32_t)g[i].argb, out = 0;
+            for (int sh = 0; sh < 32; sh += 8) {
+                double ca = (a >> sh) & 0xff, cb = (b >> sh) & 0xff;
+                out |= (uint32_t)(ca + w * (cb - ca) + 0.5) << sh;
+            }
+            return out;
+        }
+    return (uint32_t)g[n - 1].argb;
+}
+
+EXPORT int ChannelSettings_Apply(ChannelSettings *s, void *source, int pixelType, int count, void *target, int rgbMode, float opacity)
+{
+    ProcessingBlock src = { source, pixelType };
+    uint32_t *out = target;
+    double range = s->rangeMax > s->rangeMin ? s->rangeMax - s->rangeMin : 1;
+    uint32_t alpha = (uint32_t)((opacity < 0 ? 0 : opacity > 1 ? 1 : opacity) * 255 + 0.5);
+    for (int i = 0; i < count; i++) {
+        double x = (get(&src, i) - s->rangeMin) / range;
+        x = x < 0 ? 0 : x > 1 ? 1 : x;
+        if (s->colorMode == 1) x = curve(s->gammaCurve, s->gammaCurveLength, x);
+        else {
+            if (s->gamma > 0) x = pow(x, 1.0 / s->gamma);
+            x = (x - 0.5) * (s->contrast > 0 ? s->contrast : 1) + 0.5 + s->brightness;
+            x = x < 0 ? 0 : x > 1 ? 1 : x;
+        }
+        out[i] = (gradient_color(s->gradient, s->gradientLength, x) & 0x00ffffffu) | alpha << 24;
+    }
+    return 0;
+}
