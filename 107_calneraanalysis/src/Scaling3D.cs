@@ -26,5 +26,5 @@ public sealed record Scaling3D(float X, float Y, float Z) : Tuple3D<float>(X, Y,
     /// <summary>
     /// A scale must be finite and nonzero.
     /// </summary>
-    private static bool IsValid(float value) => float.IsFinite(value) && !value.Equals(0);
+    private static bool IsValid(float value) => !float.IsNaN(value) && !float.IsInfinity(value) && !value.Equals(0);
 }

@@ -26,5 +26,5 @@ public sealed record Translation3D(float X, float Y, float Z) : Tuple3D<float>(X
     /// <summary>
     /// Unlike a scale, zero is a valid shift; only NaN and infinity are rejected.
     /// </summary>
-    private static bool IsValid(float value) => float.IsFinite(value);
+    private static bool IsValid(float value) => !float.IsNaN(value) && !float.IsInfinity(value);
 }

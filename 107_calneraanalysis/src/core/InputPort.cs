@@ -27,7 +27,7 @@ public class InputPort : Port
         {
             // Only the list matching the storage type counts, so tags set on a channel port are
             // ignored.
-            if (StorageType == StorageType.Channel)
+            if (StorageType == StorageType.Voxel)
                 return Channels != null && Channels.Any();
             else
                 return ObjectTags != null && ObjectTags.Any();

@@ -8,7 +8,7 @@ public static class InputPortExtensions
     {
         // The lookup goes by the port's storage type, so Channels and ObjectTags are never both
         // resolved.
-        if (inputPort.StorageType == StorageType.Channel)
+        if (inputPort.StorageType == StorageType.Voxel)
             return StorageFactory.ResolveChannelOutputPorts(inputPort, inputPort.Channels).Values;
         else
             return StorageFactory.ResolveObjectOutputPorts(inputPort, inputPort.ObjectTags).Values;
@@ -63,7 +63,7 @@ public static class InputPortExtensions
     {
         bool changed = false;
 
-        if (inputPort.StorageType == StorageType.Channel)
+        if (inputPort.StorageType == StorageType.Voxel)
         {
             // An equal list in the same order counts as no change, so nothing is notified and the
             // pipeline does not reconfigure.

@@ -165,7 +165,7 @@ public class ObjectTagIdentifierBuilder
     {
         switch (port.StorageType)
         {
-            case StorageType.Channel:
+            case StorageType.Voxel:
             {
                 if (port.Channels != null)
                 {

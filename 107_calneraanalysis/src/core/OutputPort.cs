@@ -73,7 +73,7 @@ namespace calnera.analysis.core
     {
       if (port == null)
         return;
-      if (port.StorageType == StorageType.Channel)
+      if (port.StorageType == StorageType.Voxel)
         port.Channels = ClearOutputs(port.Channels, secondaryOnly);
       else
         port.ObjectTags = ClearOutputs(port.ObjectTags, secondaryOnly);
@@ -115,7 +115,7 @@ namespace calnera.analysis.core
       if (port == null)
         return false;
 
-      var outputs = port.StorageType == StorageType.Channel ?
+      var outputs = port.StorageType == StorageType.Voxel ?
         (OutputIdentifier[])port.Channels :
         (OutputIdentifier[])port.ObjectTags;
       if (outputs == null)
@@ -132,7 +132,7 @@ namespace calnera.analysis.core
       if (port == null)
         return new OutputIdentifier[] { };
 
-      var outputs = port.StorageType == StorageType.Channel ?
+      var outputs = port.StorageType == StorageType.Voxel ?
         (OutputIdentifier[])port.Channels :
         (OutputIdentifier[])port.ObjectTags;
       if (outputs == null)

@@ -6,6 +6,7 @@ namespace calnera.analysis.core
     public enum VoxelOperationType
     {
         General,
-        Custom //Use this for operations with overloaded CreateStorage implementation
+        Custom, //Use this for operations with overloaded CreateStorage implementation
+        ChannelSelectingOnly //Outputs only channels selected from the input; their names must stay unique
     }
 }

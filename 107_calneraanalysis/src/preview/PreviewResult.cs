@@ -165,7 +165,7 @@ namespace calnera.analysis.preview
                     {
                         // Buffers are zeroed in place, so references handed out earlier see the
                         // cleared data; ids with no buffer are skipped.
-                        Array.Clear(data);
+                        Array.Clear(data, 0, data.Length);
                     }
                 }
             }
