@@ -1,0 +1,63 @@
+using System;
+using System.Linq;
+using System.Xml;
+using calnera.analysis.core;
+using calnera.analysis.xml.migrations;
+using calnera.ImageAbstraction;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Analysis.Tests
+{
+    public class PipelineMigrationTests
+    {
+        private const string Pipeline34 = @"<pipeline version='3.4'><operations>
+  <operation id='op1' name='Smooth' type-id='calnera.analysis.voxel.Denoising'><inputs/><settings channels='[&quot;DAPI&quot;]'/></operation>
+  <operation id='op2' name='Nuclei' type-id='calnera.analysis.segmentation.IntensityThreshold'><inputs/><settings color-mode='1' color='#FF0000'><labeler channel='[&quot;op1.DAPI&quot;]'/></settings></operation>
+  <operation id='op3' name='Big' type-id='calnera.analysis.volume.FeatureFilter'><inputs/><settings notOutputActive='true'><objects>op2.0.0</objects></settings></operation>
+  <operation id='op4' name='Orphan' type-id='calnera.analysis.voxel.Threshold'><inputs/><settings/></operation>
+</operations></pipeline>";
+
+        [Fact]
+        public void Version34PipelineGetsInputsAndOutputsOf35()
+        {
+            var document = new XmlDocument();
+            document.LoadXml(Pipeline34);
+            var context = new SerializationContext(SerializationContext.Version3_4, new RecordingErrorHandler());
+            var migration = new InputMigration_34_35();
+
+            Assert.True(migration.Matches(SerializationContext.Version3_4));
+            migration.Run(document, context, out Version newVersion);
+
+            Assert.Equal(SerializationContext.Version3_5, newVersion);
+            Assert.Equal("[{\"Channels\":[\"DAPI\"]}]", Inputs(document, "op1"));
+            Assert.Equal("[{\"Channels\":[\"op1.DAPI\"]}]", Inputs(document, "op2"));
+
+            var segmenterOutput = (JObject)Outputs(document, "op2")[0]["ObjectTags"][0];
+            Assert.Equal("op2.0.0", (string)segmenterOutput["id"]);
+            Assert.Equal(1, (int)segmenterOutput["cm"]);
+            Assert.Equal("#FF0000", (string)segmenterOutput["c"]);
+
+            var filterOutputs = (JArray)Outputs(document, "op3")[0]["ObjectTags"];
+            Assert.Equal(new[] { "op3.0.0", "op3.0.1" }, filterOutputs.Select(o => (string)o["id"]));
+            Assert.True((bool)filterOutputs[1]["a"]);
+
+            // An operation without its channels gets an empty input and an error under its id.
+            Assert.Equal("[{}]", Inputs(document, "op4"));
+            Assert.Equal(new[] { "Missing input." }, context.Errors["op4"]);
+            Assert.False(context.Errors.ContainsKey("op1"));
+        }
+
+        private static string Inputs(XmlDocument document, string id) =>
+            document.SelectSingleNode($"pipeline/operations/operation[@id='{id}']/inputs").InnerText;
+
+        private static JArray Outputs(XmlDocument document, string id) =>
+            JArray.Parse(document.SelectSingleNode($"pipeline/operations/operation[@id='{id}']/outputs").InnerText);
+
+        private sealed class RecordingErrorHandler : IErrorHandler
+        {
+            public void HandleWarning(string warning) { }
+            public ErrorSolution HandleError(ErrorDescription error) => null;
+        }
+    }
+}
