@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using calnera.analysis;
-using calnera.analysis.AnalysisCore;
 using calnera.analysis.core;
 using calnera.analysisoperations.distance.details;
 using calnera.ImageAbstraction;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using calnera.analysis.AnalysisCore;
+using calnera.analysis;
 using calnera.analysis.core;
 
 namespace calnera.analysisoperations.coloc

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml;
-using calnera.analysis.AnalysisCore;
+using calnera.analysis;
 using calnera.analysis.core;
 using calnera.analysis.design;
 using calnera.analysis.impl;

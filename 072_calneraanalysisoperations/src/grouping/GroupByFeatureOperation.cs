@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Linq;
 using System.Xml;
 using Newtonsoft.Json;
-using calnera.analysis.AnalysisCore;
+using calnera.analysis;
 using calnera.analysis.core;
 using calnera.analysis.design;
 using calnera.analysisoperations.store;

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Xml;
 using Newtonsoft.Json;
-using calnera.analysis.AnalysisCore;
+using calnera.analysis;
 using calnera.analysis.core;
 using calnera.analysis.design;
 using calnera.ImageAbstraction;

@@ -1,4 +1,4 @@
-using calnera.analysis.AnalysisCore;
+using calnera.analysis;
 using calnera.analysis.core;
 using calnera.ImageAbstraction;
 using calnera.objectstore;

@@ -9,7 +9,6 @@ using calnera.analysis.design;
 using calnera.analysis.operations;
 using calnera.objectstore;
 using calnera.objectstore.sqlite;
-using calnera.analysis.AnalysisCore;
 using calnera.ImageAbstraction;
 using calnera.analysis;
 using System.Drawing;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using calnera.analysis.core;
 using calnera.objectstore;
-using calnera.analysis.AnalysisCore;
+using calnera.analysis;
 using calnera.ImageAbstraction;
 
 namespace calnera.analysis.segmentation.publishers
