@@ -1,5 +1,6 @@
 namespace calnera.analysis.integration
 {
+    using calnera.analysis.core;
     using calnera.browser.commands;
 
     /// <summary>
