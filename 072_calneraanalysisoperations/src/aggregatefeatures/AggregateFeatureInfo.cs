@@ -1,3 +1,4 @@
+using calnera.objectstore.features;
 using calnera.objectstore.features.aggregation;
 
 namespace calnera.analysisoperations.aggregatefeatures {
