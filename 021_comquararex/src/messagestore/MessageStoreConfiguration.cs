@@ -8,7 +8,8 @@ namespace com.quararex.messagestore
 		public enum StoreType
 		{
 			ALL,
-			FOLD
+			FOLD,
+			QUEUE
 		}
 
 		private bool _isPersistent;

@@ -4,7 +4,7 @@ using System.Linq;
 using com.quararex.common.utils;
 using com.quararex.metadata.collections;
 using com.quararex.relationships;
-using com.quararex.relationships.RelationshipTypes;
+using static com.quararex.relationships.RelationshipTypes;
 using com.quararex.types;
 using com.quararex.types.constants;
 using System.Xml;

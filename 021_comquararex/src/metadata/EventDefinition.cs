@@ -2,7 +2,7 @@ using System;
 using System.Xml;
 using com.quararex.common.utils;
 using com.quararex.relationships;
-using com.quararex.relationships.RelationshipTypes;
+using static com.quararex.relationships.RelationshipTypes;
 using com.quararex.types;
 using com.quararex.types.collections;
 using com.quararex.types.constants;

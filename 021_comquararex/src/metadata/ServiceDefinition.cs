@@ -1,6 +1,6 @@
 using com.quararex.common.utils;
 using System.Xml;
-using com.quararex.relationships.RelationshipTypes;
+using static com.quararex.relationships.RelationshipTypes;
 using com.quararex.metadata.collections;
 using System;
 using com.quararex.types.constants;

@@ -2,7 +2,7 @@ using System;
 using com.quararex.common.utils;
 using System.Xml;
 using Newtonsoft.Json.Linq;
-using com.quararex.relationships.RelationshipTypes;
+using static com.quararex.relationships.RelationshipTypes;
 using com.quararex.metadata.collections;
 
 namespace com.quararex.metadata

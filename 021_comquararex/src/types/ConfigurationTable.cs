@@ -180,7 +180,7 @@ namespace com.quararex.types
 
                     foreach (FieldDefinition fd in configTable.getDataShape().getFields().Values)
                     {
-                        com.quararex.types.primitives.IPrimitiveType defaultValue = fd.getDefaultValue();
+                        com.quararex.types.IPrimitiveType defaultValue = fd.getDefaultValue();
                         // A declared default wins. Without one, a non-nullable field gets the base
                         // type's default, and a nullable field is left out of the row entirely.
                         if (defaultValue != null)

@@ -2,7 +2,6 @@ using com.quararex.metadata;
 using com.quararex.types;
 using com.quararex.types.collections;
 using com.quararex.types.primitives;
-using com.quararex.types.primitives.containers;
 
 namespace com.quararex.common.utils {
     /// <summary>

@@ -9,7 +9,6 @@ using com.quararex.metadata;
 using com.quararex.types;
 using com.quararex.types.collections;
 using com.quararex.types.primitives;
-using com.quararex.types.primitives.containers;
 using log4net;
 
 namespace com.quararex.common.utils {

@@ -5,7 +5,7 @@ using com.quararex.common.interfaces;
 using com.quararex.metadata;
 using com.quararex.metadata.collections;
 using com.quararex.relationships;
-using com.quararex.relationships.RelationshipTypes;
+using static com.quararex.relationships.RelationshipTypes;
 using com.quararex.types;
 using com.quararex.types.collections;
 using com.quararex.types.constants;

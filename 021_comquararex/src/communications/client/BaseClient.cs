@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using com.quararex.common.exceptions;
 using com.quararex.common.utils;
 using com.quararex.communications.common;
-using com.quararex.communications.tunneling;
 using com.quararex.metadata;
 using com.quararex.relationships;
 using com.quararex.types;

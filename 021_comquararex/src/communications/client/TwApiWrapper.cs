@@ -14,7 +14,6 @@ using com.quararex.types.primitives;
 using Environment = System.Environment;
 using System.Net.Sockets;
 using com.quararex.types.data.util;
-using com.quararex.common.configuration;
 using com.quararex.communications.client.things;
 using com.quararex.communications.client.things.filetransfer;
 
@@ -1019,7 +1018,7 @@ namespace com.quararex.communications.client
                         initResult = twApi_InitializeWithProxy(host, portNumber, resource, appKeyCallback, config.getName(), config.MessageChunkSize, config.MessageFrameSize, Convert.ToByte(config.AutoReconnect),
                                                                 currProxyInfo.Host, currProxyInfo.Port, userId, proxyPasswordCallback);
                     }
-                    if (initResult != (int)EnumValue.TW_OK)
+                    if (initResult != (int)TwApiStatus.TW_OK)
                     {
                         throw new TwApiException(initResult, "Error initializing the API.", LOG, "twApi_Initialize returned {0}.", initResult);
                     }
@@ -1071,7 +1070,7 @@ namespace com.quararex.communications.client
                                                       config.MaxMsgHandlerThreadCount,                              //unsigned int msgHandlerThreadCount
                                                       config.MaxApiTaskerThreadCount);                              //unsigned int apiTaskerThreadCount
 
-                    if (initResult != (int)EnumValue.TW_OK)
+                    if (initResult != (int)TwApiStatus.TW_OK)
                     {
                         throw new TwApiException(initResult, "Error configuring the API settings after initialization.", LOG, "twW_SetApiProperties returned {0}.", initResult);
                     }
@@ -1079,7 +1078,7 @@ namespace com.quararex.communications.client
                     // The callbacks are registered from the static fields, which keeps the
                     // delegates reachable after this call.
                     initResult = twW_SetApiCallbackFunctions(OnConnected, OnClosed, OnAuthenticated, OnPropertyRead, OnPropertyWrite, OnServiceRequest);
-                    if (initResult != (int)EnumValue.TW_OK)
+                    if (initResult != (int)TwApiStatus.TW_OK)
                     {
                         throw new TwApiException(initResult, "Error configuring API callback functions.", LOG, "twW_SetApiCallbackFunctions returned {0}.", initResult);
                     }
@@ -1164,7 +1163,7 @@ namespace com.quararex.communications.client
             }
 
             int ret = twApi_Connect(timeout, retries);
-            if (ret != (int)EnumValue.TW_OK)
+            if (ret != (int)TwApiStatus.TW_OK)
             {
                 throw new TwApiException(ret, "Error opening connecting to Platform.", LOG,
                     "twApi_Connect returned {0}.", ret);
@@ -1174,7 +1173,7 @@ namespace com.quararex.communications.client
         internal static void Disconnect(string reason)
         {
             var ret = twApi_Disconnect(reason);
-            if (ret != (int)EnumValue.TW_OK)
+            if (ret != (int)TwApiStatus.TW_OK)
             {
                 throw new TwApiException(ret, "Error disconnecting from Platform.", LOG, "twApi_Disconnect returned {0}.", ret);
             }
@@ -1208,7 +1207,7 @@ namespace com.quararex.communications.client
         /// </summary>
         internal static void SetProxyInfo(ProxyInfo proxyInfo)
         {
-            int ret = (int)EnumValue.TW_OK;
+            int ret = (int)TwApiStatus.TW_OK;
             if (proxyInfo != null)
             {
                 String userId = null;
@@ -1229,7 +1228,7 @@ namespace com.quararex.communications.client
                 }
                 ret = twApi_SetProxyInfo(proxyInfo.Host, proxyInfo.Port, userId, proxyPasswordCallback);
 
-                if (ret != (int) EnumValue.TW_OK)
+                if (ret != (int)TwApiStatus.TW_OK)
                 {
 
                     throw new TwApiException(ret, "Error setting proxy configuration.", LOG, "twApi_SetProxyInfo return {0}.", ret);
@@ -1239,7 +1238,7 @@ namespace com.quararex.communications.client
             {
                 ret = twApi_ClearProxyInfo();
 
-                if (ret != (int) EnumValue.TW_OK)
+                if (ret != (int)TwApiStatus.TW_OK)
                 {
                     throw new TwApiException(ret, "Error clearing proxy configuration.", LOG, "twApi_ClearProxyInfo return {0}.", ret);
                 }
@@ -1257,7 +1256,7 @@ namespace com.quararex.communications.client
 
             var ret = twApi_BindThingWithoutDefaultServices(entityName); //register properties, exclude default services
 
-            if (ret != (int)EnumValue.TW_OK)
+            if (ret != (int)TwApiStatus.TW_OK)
             {
                 throw new TwApiException(ret, "Error binding VirtualThing.", LOG, "twApi_BindThing returned {0}. ThingName: {1}", ret, entityName);
             }
@@ -1274,7 +1273,7 @@ namespace com.quararex.communications.client
 
             var ret = twWApi_BindThingsWithoutDefaultServices(things.ToArray(), things.Count); //register properties, exclude default services
 
-            if (ret != (int)EnumValue.TW_OK)
+            if (ret != (int)TwApiStatus.TW_OK)
             {
                 throw new TwApiException(ret, "Error binding VirtualThings.", LOG, "twApi_BindThings returned {0}.", ret);
             }
@@ -1612,7 +1611,7 @@ namespace com.quararex.communications.client
             bool isVerbose = LOG.IsDebugEnabled;
 
             int ret = twW_SetLoggerProperties(ConvertLog4NetLevelToTwApiLogLevel(LOG), Convert.ToByte(isVerbose), OnLog);
-            if (ret != (int)EnumValue.TW_OK)
+            if (ret != (int)TwApiStatus.TW_OK)
             {
                 throw new TwApiException(ret, "Error configuring API logger properties.", LOG, "twW_SetLoggerProperties returned {0}.", ret);
             }
@@ -1716,7 +1715,7 @@ namespace com.quararex.communications.client
 
         private static bool ShouldThrow(int code, bool throwOnOfflineSave)
         {
-            if (code == (int)EnumValue.TW_OK)
+            if (code == (int)TwApiStatus.TW_OK)
             {
                 return false;
             }

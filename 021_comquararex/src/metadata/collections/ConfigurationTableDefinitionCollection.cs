@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using com.quararex.common.utils;
-using com.quararex.relationships.RelationshipTypes;
+using static com.quararex.relationships.RelationshipTypes;
 using Newtonsoft.Json.Linq;
 
 namespace com.quararex.metadata.collections

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using com.quararex.common.utils;
-using com.quararex.relationships.RelationshipTypes;
+using static com.quararex.relationships.RelationshipTypes;
 using Newtonsoft.Json.Linq;
 using com.quararex.relationships;
 using com.quararex.types.collections;

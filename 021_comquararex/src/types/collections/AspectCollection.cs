@@ -4,7 +4,6 @@ using System.IO;
 using System.Text;
 using com.quararex.relationships;
 using com.quararex.common.utils;
-using com.quararex.common.constants;
 using com.quararex.metadata;
 using com.quararex.types.collections;
 using com.quararex.types.constants;

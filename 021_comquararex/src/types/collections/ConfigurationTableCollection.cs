@@ -4,7 +4,6 @@ using System.Xml;
 using com.quararex.metadata;
 using com.quararex.relationships;
 using com.quararex.common.utils;
-using com.quararex.common.constants;
 using com.quararex.types.primitives;
 using Newtonsoft.Json.Linq;
 

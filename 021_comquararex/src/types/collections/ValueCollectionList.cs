@@ -11,7 +11,6 @@ using com.quararex.types;
 using com.quararex.types.collections;
 using com.quararex.metadata;
 using com.quararex.metadata.collections;
-using com.quararex.utils.datetime.parser;
 
 using Newtonsoft.Json.Linq;
 

@@ -2,10 +2,8 @@ using System;
 using System.IO;
 using Newtonsoft.Json;
 using System.Xml;
-using com.quararex.common.data;
 using com.quararex.common.exceptions;
 using com.quararex.common.utils;
-using com.quararex.metadata.values;
 using Newtonsoft.Json.Linq;
 
 namespace com.quararex.types.primitives

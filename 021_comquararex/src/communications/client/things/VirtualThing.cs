@@ -2,7 +2,7 @@ using com.quararex.common;
 using com.quararex.common.exceptions;
 using com.quararex.common.interfaces;
 using com.quararex.common.processors;
-using com.quararex.common.RESTAPIConstants;
+using static com.quararex.common.RESTAPIConstants;
 using com.quararex.common.utils;
 using com.quararex.communications.client.things.collections;
 using com.quararex.communications.client.things.events;
@@ -642,7 +642,7 @@ namespace com.quararex.communications.client.things
                 // loadEventSubscriptions.
                 InfoTable response = _client.invokeService(RelationshipTypes.QuararexEntityTypes.Things, this.getBindingName(), "GetPropertySubscriptions", new ValueCollection(), 60000);
 
-                ValueCollection[] propertySubscriptions = response.getRows();
+                ValueCollection[] propertySubscriptions = response.getRows().ToArray();
                 foreach (ValueCollection row in propertySubscriptions)
                 {
                     string propertyName = row.getStringValue("edgeName");
@@ -673,7 +673,7 @@ namespace com.quararex.communications.client.things
                     InfoTable response = _client.invokeService(RelationshipTypes.QuararexEntityTypes.Things, this.getBindingName(), "GetEventSubscriptions", new ValueCollection(), 60000);
                     if (response != null)
                     {
-                        ValueCollection[] eventSubscriptions = response.getRows();
+                        ValueCollection[] eventSubscriptions = response.getRows().ToArray();
                         foreach (ValueCollection row in eventSubscriptions)
                         {
                             string eventName = row.getStringValue("edgeName");
