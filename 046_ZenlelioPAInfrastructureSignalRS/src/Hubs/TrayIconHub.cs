@@ -12,6 +12,7 @@ using Zenlelio.PA.Infrastructure.SignalR.Shared.Protocol.TrayIcon;
 using Zenlelio.PA.Infrastructure.SignalR.Shared.Protocol.TrayIcon.V1.Agent.Connection;
 using Zenlelio.PA.Infrastructure.SignalR.Shared.Protocol.TrayIcon.V1.Agent.RemoteSession;
 using Zenlelio.PA.Infrastructure.SignalR.Shared.Protocol.TrayIcon.V1.Agent.CurrentSettings;
+using Request = Zenlelio.PA.Infrastructure.SignalR.Shared.Protocol.TrayIcon.V1.Agent.CurrentSettings.Request;
 using Zenlelio.PA.Infrastructure.SignalR.Shared.Protocol.V1;
 using Zenlelio.PA.TWX.Shared.Domain.Configuration;
 using Zenlelio.PA.Toolkit.Common.Extensions;
@@ -59,7 +60,7 @@ namespace Zenlelio.PA.Infrastructure.SignalR.Server.Hubs
             // later.
             _storedLastPlatformStatus = status;
 
-            SendAll(MessageType.PlatformStatus, status);
+            SendAll(MessageType.STATUS_UPDATE, status);
         }
 
 
@@ -73,8 +74,8 @@ namespace Zenlelio.PA.Infrastructure.SignalR.Server.Hubs
             _whenRemoteSessionResponseArrived.OnNext(response);
 
 
-            bool timeout = response.Status == RemoteSessionState.Timeout;
-            bool accepted = response.Status == RemoteSessionState.Accepted;
+            bool timeout = response.Status == RemoteSessionState.TIMEOUT;
+            bool accepted = response.Status == RemoteSessionState.ACCEPTED;
             _trayHubIntegration.UpdateRemoteSessionRequest(Guid.Parse(response.Uuid), timeout, accepted);
         }
 
@@ -87,7 +88,7 @@ namespace Zenlelio.PA.Infrastructure.SignalR.Server.Hubs
 
             var proxySettings = new Request(_trayHubIntegration.GetProxySettings());
             // The reply goes to all connected tray icons, not only the caller.
-            SendAll(MessageType.PlatformSettings, proxySettings);
+            SendAll(MessageType.APPLICATION_CONFIGURATION_REQUEST, proxySettings);
         }
 
 
@@ -115,7 +116,7 @@ namespace Zenlelio.PA.Infrastructure.SignalR.Server.Hubs
 
             CustomerInformation customerInformation = await _trayHubIntegration.GetCustomerInformation();
             // Broadcast to all clients, so every tray icon learns the stored customer information.
-            SendAll(MessageType.CustomerInformation, new CustomerInformationRequest(customerInformation));
+            SendAll(MessageType.CustomerInformationRequest, new CustomerInformationRequest(customerInformation));
         }
 
         public async Task UpdateClientPermissions(LegalPermissions legalPermissions)
