@@ -235,7 +235,7 @@ namespace Zenlelio.PA.TWX.Shared
                     Log.Error("RevertToSelf failed!");
                 }
 
-                if (proxyType == ProxyType.SYSTEM)
+                if (proxyType == ProxyType.SYSTEMPROXY)
                 {
                     try
                     {
@@ -262,7 +262,7 @@ namespace Zenlelio.PA.TWX.Shared
                             }
                             else
                             {
-                                appSettings.ProxyType = ProxyType.NO_PROXY;
+                                appSettings.ProxyType = ProxyType.NOPROXY;
                                 Log.Warn("Could not detect a system proxy!");
                             }
 
@@ -278,7 +278,7 @@ namespace Zenlelio.PA.TWX.Shared
                         return proxy;
                     }
                 }
-                else if (proxyType == ProxyType.CUSTOM)
+                else if (proxyType == ProxyType.PROXY)
                 {
                     string configuredHost = appSettingsProxy.Host;
                     //support full proxy urls

@@ -1,9 +1,8 @@
 using System;
 using com.quararex.communications.client;
-using com.quararex.relationships.RelationshipTypes;
+using static com.quararex.relationships.RelationshipTypes;
 using com.quararex.types;
 using com.quararex.types.collections;
-using Zenlelio.PA.TWX.Shared.Domain.Core;
 
 namespace Zenlelio.PA.TWX.Shared
 {

@@ -7,7 +7,6 @@ using com.quararex.metadata.collections;
 using com.quararex.types;
 using com.quararex.types.collections;
 using com.quararex.types.primitives;
-using Zenlelio.PA.Toolkit.Common.Zen;
 
 namespace Zenlelio.PA.TWX.Shared
 {

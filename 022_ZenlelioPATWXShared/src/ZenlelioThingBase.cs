@@ -446,7 +446,7 @@ namespace Zenlelio.PA.TWX.Shared
 			LegalPermissions clientPermissions = new LegalPermissions();
 			using (IRegistrySession registry = GlobalHost.DependencyResolver.Resolve<IRegistrySession>())
 			{
-				clientPermissions.Permissions.Add(new LegalPermission(LegalPermissionKind.Connection.ToString(), registry.LegalPermissionConnection,
+				clientPermissions.Permissions.Add(new LegalPermission(LegalPermissionKind.ServiceConnection.ToString(), registry.LegalPermissionConnection,
 					registry.LegalPermissionConnectionDecisionTimestamp, registry.LegalPermissionConnectionDecisionUser));
 				clientPermissions.Permissions.Add(new LegalPermission(LegalPermissionKind.NeuralNetwork.ToString(), registry.LegalPermissionNeuralNetwork,
 					registry.LegalPermissionNeuralNetworkDecisionTimestamp, registry.LegalPermissionNeuralNetworkDecisionUser));
@@ -1374,7 +1374,7 @@ namespace Zenlelio.PA.TWX.Shared
 						var uploadSteps = new List<PostStep>() { PostStep.UPDATE_LOG, PostStep.DELETE };
 						var cleanupSteps = new List<PostStep>() { PostStep.DELETE };
 						ICensoredJob job = new CensoredJob(PS_REGULAR_UPLOAD, filePath, originalUncensoredFilePath, uploadtargetFilename,
-							uploadDate, TimeSpan.FromMilliseconds(300000), FASTATTEMPT_RETRYCOUNT, Priority.REGULAR, fileSizeBytes, DateTime.Now, uploadSteps, cleanupSteps);
+							uploadDate, TimeSpan.FromMilliseconds(300000), FASTATTEMPT_RETRYCOUNT, Priority.Normal, fileSizeBytes, DateTime.Now, uploadSteps, cleanupSteps);
 						queue.QueueFile(job);
 					}
 					catch (System.Exception e)
@@ -1528,7 +1528,7 @@ namespace Zenlelio.PA.TWX.Shared
 							cleanupSteps.Add(PostStep.DELETE);
 						}
 
-						ICensoredJob job = new CensoredJob(PS_REGULAR_UPLOAD, filePath, filePath, uploadtargetFilename, uploadDate, TimeSpan.FromMilliseconds(300000), FASTATTEMPT_RETRYCOUNT, Priority.REGULAR, 0, DateTime.Now, postSteps, cleanupSteps);
+						ICensoredJob job = new CensoredJob(PS_REGULAR_UPLOAD, filePath, filePath, uploadtargetFilename, uploadDate, TimeSpan.FromMilliseconds(300000), FASTATTEMPT_RETRYCOUNT, Priority.Normal, 0, DateTime.Now, postSteps, cleanupSteps);
 						queue.QueueFile(job);
 					}
 					catch (System.Exception e) {
@@ -1699,13 +1699,13 @@ namespace Zenlelio.PA.TWX.Shared
 
 			switch (e.Status)
 			{
-				case RemoteSessionState.Accepted:
+				case RemoteSessionState.ACCEPTED:
 					SendRemoteServiceResponse(uuid, true, false);
 					break;
-				case RemoteSessionState.Declined:
+				case RemoteSessionState.DECLINED:
 					SendRemoteServiceResponse(uuid, false, false);
 					break;
-				case RemoteSessionState.AcceptanceRequestTimeout:
+				case RemoteSessionState.TIMEOUT:
 					SendRemoteServiceResponse(uuid, false, true);
 					break;
 			}

@@ -1241,7 +1241,7 @@ namespace Zenlelio.PA.TWX.LM
                     List<PostStep> errorSteps = new List<PostStep>() { PostStep.DELETE };
                     List<PostStep> successSteps = new List<PostStep>() { PostStep.DELETE };
 
-                    ICensoredJob censoredJob = new CensoredJob("PREDICTIVE_SERVICE_ARCHIVED", censoredFile.FullName, originalUncensoredFilePath, identifier, validUntil, TimeSpan.FromMilliseconds(REMOTE_SERVICE_SEND_FILE_TIMEOUT), 10, Priority.Three, fileSize, DateTime.Now, successSteps, errorSteps);
+                    ICensoredJob censoredJob = new CensoredJob("PREDICTIVE_SERVICE_ARCHIVED", censoredFile.FullName, originalUncensoredFilePath, identifier, validUntil, TimeSpan.FromMilliseconds(REMOTE_SERVICE_SEND_FILE_TIMEOUT), 10, Priority.Low, fileSize, DateTime.Now, successSteps, errorSteps);
 
                     fileUploadQueue.QueueFile(censoredJob);
 

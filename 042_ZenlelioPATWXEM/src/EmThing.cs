@@ -634,7 +634,7 @@ namespace Zenlelio.PA.TWX.EM
 
                     // The job expires after validUntilPeriod, which is the scan interval for the
                     // watchers. Both the censored and uncensored files are deleted after upload.
-                    var job = new CensoredJob("PREDICTIVE_SERVICE_ARCHIVED", censoredFile.FullName, originalUncensoredFilePath, dest_file, expirationDateTime, TimeSpan.FromSeconds(300), 10, Priority.LOW, expirationSize, DateTime.Now, blobPostSteps, logPostSteps);
+                    var job = new CensoredJob("PREDICTIVE_SERVICE_ARCHIVED", censoredFile.FullName, originalUncensoredFilePath, dest_file, expirationDateTime, TimeSpan.FromSeconds(300), 10, Priority.Low, expirationSize, DateTime.Now, blobPostSteps, logPostSteps);
                     fileUploadQueue.QueueFile(job);
                 }
                 catch (Exception ex)

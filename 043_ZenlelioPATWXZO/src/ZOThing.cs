@@ -734,7 +734,7 @@ namespace Zenlelio.PA.TWX.ZO
 						validUntil: validUntil,
 						timeout: TimeSpan.FromMilliseconds(REMOTE_SERVICE_SEND_FILE_TIMEOUT),
 						maxRetries: 10,
-						priority: Priority.HIGH,
+						priority: Priority.High,
 						originalFileSize,
 						DateTime.Now,
 						requestList,

@@ -26,7 +26,7 @@ namespace Zenlelio.PA.App.Service
             // A failed tray status is only logged, so safe mode still starts.
             try
             {
-                TrayIconHelper.SendDisconnectedStatus(Infrastructure.SignalR.Shared.Protocol.DisconnectionReason.SAFEMODE);
+                TrayIconHelper.SendDisconnectedStatus(Infrastructure.SignalR.Shared.Protocol.DisconnectionReason.OFFLINE);
             }
             catch (Exception ex)
             {

@@ -360,7 +360,7 @@ namespace Zenlelio.PA.App.Service
 
                     // Reached when every certificate has failed, or on any other error. Setup
                     // failure is reported and the certificate list is refilled.
-                    TrayIconHelper.SendDisconnectedStatus(DisconnectionReason.SETUP_FAILED);
+                    TrayIconHelper.SendDisconnectedStatus(DisconnectionReason.OFFLINE);
                     client?.Dispose();
                     client = null;
 

@@ -9,7 +9,9 @@ namespace com.quararex.messagestore
 		{
 			ALL,
 			FOLD,
-			QUEUE
+			QUEUE,
+			VOLATILE,
+			StoreNone
 		}
 
 		private bool _isPersistent;

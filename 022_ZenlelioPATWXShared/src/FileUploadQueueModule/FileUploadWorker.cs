@@ -4,7 +4,6 @@ using System.IO;
 using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using com.quararex.common.constants;
 using com.quararex.communications.client;
 using com.quararex.communications.client.things.filetransfer;
 using com.quararex.relationships;

@@ -1,7 +1,6 @@
 using com.quararex.communications.client;
 using com.quararex.relationships;
 using com.quararex.types.collections;
-using com.quararex.types.definitions;
 using com.quararex.types.primitives;
 using Newtonsoft.Json.Linq;
 using System;

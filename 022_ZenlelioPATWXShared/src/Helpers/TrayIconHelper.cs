@@ -17,20 +17,20 @@ namespace Zenlelio.PA.TWX.Shared.Helpers
         /// The reason tells the tray icon why the platform went offline; the default marks a normal
         /// close.
         /// </summary>
-        public static void SendDisconnectedStatus(DisconnectionReason reason = DisconnectionReason.StandardClosure)
+        public static void SendDisconnectedStatus(DisconnectionReason reason = DisconnectionReason.OFFLINE)
         {
             TrayIconHub.PushPlatformStatus(
-                new Status(PlatformConnectionState.Offline, reason)
+                new Status(PlatformConnectionState.DISCONNECTED, reason)
             );
         }
 
         /// <summary>
         /// The reason parameter is not used; an online status always carries TryReconnect.
         /// </summary>
-        public static void SendConnectedStatus(DisconnectionReason reason = DisconnectionReason.StandardClosure)
+        public static void SendConnectedStatus(DisconnectionReason reason = DisconnectionReason.OFFLINE)
         {
             TrayIconHub.PushPlatformStatus(
-                new Status(PlatformConnectionState.Online, DisconnectionReason.TryReconnect)
+                new Status(PlatformConnectionState.CONNECTED, DisconnectionReason.NOT_SET)
             );
         }
 
@@ -47,12 +47,12 @@ namespace Zenlelio.PA.TWX.Shared.Helpers
                 job.timeout
             );
 
-            TrayIconHub.SendAll(MessageType.TRAY_ICON_REMOTE_REQUEST, message);
+            TrayIconHub.SendAll(MessageType.REMOTE_SESSION_REQUEST, message);
         }
 
         public static void SendTeamViewerResponse(Response response)
         {
-            TrayIconHub.SendAll(MessageType.TRAY_ICON_REMOTE_RESPONSE, response);
+            TrayIconHub.SendAll(MessageType.REMOTE_SESSION_RESPONSE, response);
         }
     }
 }

@@ -54,7 +54,7 @@ namespace Zenlelio.PA.TWX.Shared.Helpers
             {
                 if (UnitParser.Default.TryParse(targetUnit, typeof(PressureUnit), out Enum parsedUnit))
                 {
-                    return quantity.ToUnit(parsedUnit).Value;
+                    return (double)quantity.ToUnit(parsedUnit).Value;
                 }
                 else
                 {
@@ -67,7 +67,7 @@ namespace Zenlelio.PA.TWX.Shared.Helpers
             {
                 if (UnitParser.Default.TryParse(targetUnit, typeof(ElectricPotentialUnit), out Enum parsedUnit))
                 {
-                    return quantity.ToUnit(parsedUnit).Value;
+                    return (double)quantity.ToUnit(parsedUnit).Value;
                 }
                 else
                 {
@@ -78,7 +78,7 @@ namespace Zenlelio.PA.TWX.Shared.Helpers
             {
                 if (UnitParser.Default.TryParse(targetUnit, typeof(ElectricCurrentUnit), out Enum parsedUnit))
                 {
-                    return quantity.ToUnit(parsedUnit).Value;
+                    return (double)quantity.ToUnit(parsedUnit).Value;
                 }
                 else
                 {
@@ -89,7 +89,7 @@ namespace Zenlelio.PA.TWX.Shared.Helpers
             {
                 if (UnitParser.Default.TryParse(targetUnit, typeof(LengthUnit), out Enum parsedUnit))
                 {
-                    return quantity.ToUnit(parsedUnit).Value;
+                    return (double)quantity.ToUnit(parsedUnit).Value;
                 }
                 else
                 {

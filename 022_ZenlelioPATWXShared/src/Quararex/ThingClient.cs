@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
-using com.quararex.relationships.RelationshipTypes;
+using static com.quararex.relationships.RelationshipTypes;
+using com.quararex.types;
 using com.quararex.types.collections;
 using com.quararex.types.primitives;
 using Zenlelio.PA.TWX.Shared.Domain.Services.Quararex;
@@ -24,7 +25,7 @@ namespace Zenlelio.PA.TWX.Shared.Quararex
         {
             switch (type)
             {
-                case EntityType.Thing: return QuararexEntityTypes.Things;
+                case EntityType.Things: return QuararexEntityTypes.Things;
                 default:
                     throw new ArgumentOutOfRangeException("type", type, null);
             }

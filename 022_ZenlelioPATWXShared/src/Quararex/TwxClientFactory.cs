@@ -40,14 +40,14 @@ namespace Zenlelio.PA.TWX.Shared.Quararex
                 // a plain connection error.
                 if (twApiEx.Code == ERROR_CODE_WRONG_PROXY)
                 {
-                    if (ProxyAuthType.AUTHENTICATED.Equals(appSettings.ProxyAuthType))
-                        TrayIconHelper.SendDisconnectedStatus(DisconnectionReason.ConnectionError);
+                    if (!ProxyAuthType.NOAUTH.Equals(appSettings.ProxyAuthType))
+                        TrayIconHelper.SendDisconnectedStatus(DisconnectionReason.OFFLINE);
                     else
-                        TrayIconHelper.SendDisconnectedStatus(DisconnectionReason.ProxyConnectionError);
+                        TrayIconHelper.SendDisconnectedStatus(DisconnectionReason.WRONG_PROXY);
                 }
                 else
                 {
-                    TrayIconHelper.SendDisconnectedStatus(DisconnectionReason.CredentialsError);
+                    TrayIconHelper.SendDisconnectedStatus(DisconnectionReason.OFFLINE);
                 }
 
                 throw;

@@ -6,9 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using com.quararex.common.exceptions;
 using com.quararex.communications.client;
-using com.quararex.communications.client.connection;
 using com.quararex.communications.client.things;
-using com.quararex.things;
 using com.quararex.types;
 using com.quararex.types.collections;
 using NLog;
@@ -87,7 +85,7 @@ namespace Zenlelio.PA.TWX.Shared.Quararex
                         if (connectionAttempt >= 10)
                         {
                             Log.Warn("Client could not connect to platform after {0} attempts", connectionAttempt);
-                            TrayIconHelper.SendDisconnectedStatus(DisconnectionReason.ConnectionError);
+                            TrayIconHelper.SendDisconnectedStatus(DisconnectionReason.OFFLINE);
                             throw new ConnectionException();
                         }
                     }

@@ -33,6 +33,30 @@ namespace Zenlelio.PA.TWX.Shared.Domain.Thing
         [Description("Visioner")] Visioner,
         [Description("Software Only")] SoftwareOnly,
         [Description("Provisioning")] Provisioning,
-        [Description("UNKNOWN")] UNKNOWN
+        [Description("UNKNOWN")] UNKNOWN,
+        // Asset types of the agent's things (ThingFactory, settings); appended so the values above keep their numbers.
+        [Description("Windows")] Windows,
+        [Description("ZenlelioPS_Generic")] ZenlelioPS_Generic,
+        [Description("Undefined")] Undefined,
+        [Description("LM")] LM,
+        [Description("LMM")] LMM,
+        [Description("LM_OBS")] LM_OBS,
+        [Description("LM_HXC")] LM_HXC,
+        [Description("LM_ALB")] LM_ALB,
+        [Description("LM_LVC")] LM_LVC,
+        [Description("LM_XPLORE")] LM_XPLORE,
+        [Description("LM_OLS")] LM_OLS,
+        [Description("LM_SmartBrain")] LM_SmartBrain,
+        [Description("LM_SmartTube")] LM_SmartTube,
+        [Description("LM_SmartZoom")] LM_SmartZoom,
+        [Description("SmartZoom5")] SmartZoom5,
+        [Description("XRMCCC")] XRMCCC,
+        [Description("ZO")] ZO,
+        [Description("EM")] EM,
+        [Description("EMM")] EMM,
+        [Description("ETeds")] ETeds,
+        [Description("MINCS")] MINCS,
+        [Description("MetroTom")] MetroTom,
+        [Description("MetroText")] MetroText
     }
 }

@@ -17,10 +17,10 @@ namespace Zenlelio.PA.Toolkit.Common.Registry
         int LegalDocumentAcceptedVersion { get; set; }
         bool LegalPermissionConnection { get; set; }
         string LegalPermissionConnectionDecisionUser { get; set; }
-        DateTime? LegalPermissionConnectionDecisionTimestamp { get; set; }
+        DateTime LegalPermissionConnectionDecisionTimestamp { get; set; }
         bool LegalPermissionNeuralNetwork { get; set; }
         string LegalPermissionNeuralNetworkDecisionUser { get; set; }
-        DateTime? LegalPermissionNeuralNetworkDecisionTimestamp { get; set; }
+        DateTime LegalPermissionNeuralNetworkDecisionTimestamp { get; set; }
         string OTACVersion { get; set; }
         void Save();
     }
@@ -55,10 +55,10 @@ namespace Zenlelio.PA.Toolkit.Common.Registry
             LegalDocumentAcceptedVersion = _manager.GetInt(nameof(LegalDocumentAcceptedVersion), 0);
             LegalPermissionConnection = _manager.GetBool(nameof(LegalPermissionConnection), false);
             LegalPermissionConnectionDecisionUser = _manager.GetString(nameof(LegalPermissionConnectionDecisionUser));
-            LegalPermissionConnectionDecisionTimestamp = _manager.GetDate(nameof(LegalPermissionConnectionDecisionTimestamp));
+            LegalPermissionConnectionDecisionTimestamp = _manager.GetDate(nameof(LegalPermissionConnectionDecisionTimestamp)) ?? DateTime.MinValue;
             LegalPermissionNeuralNetwork = _manager.GetBool(nameof(LegalPermissionNeuralNetwork), false);
             LegalPermissionNeuralNetworkDecisionUser = _manager.GetString(nameof(LegalPermissionNeuralNetworkDecisionUser));
-            LegalPermissionNeuralNetworkDecisionTimestamp = _manager.GetDate(nameof(LegalPermissionNeuralNetworkDecisionTimestamp));
+            LegalPermissionNeuralNetworkDecisionTimestamp = _manager.GetDate(nameof(LegalPermissionNeuralNetworkDecisionTimestamp)) ?? DateTime.MinValue;
             OTACVersion = _manager.GetString(nameof(OTACVersion));
         }
 
@@ -77,10 +77,10 @@ namespace Zenlelio.PA.Toolkit.Common.Registry
         public int LegalDocumentAcceptedVersion { get; set; }
         public bool LegalPermissionConnection { get; set; }
         public string LegalPermissionConnectionDecisionUser { get; set; }
-        public DateTime? LegalPermissionConnectionDecisionTimestamp { get; set; }
+        public DateTime LegalPermissionConnectionDecisionTimestamp { get; set; }
         public bool LegalPermissionNeuralNetwork { get; set; }
         public string LegalPermissionNeuralNetworkDecisionUser { get; set; }
-        public DateTime? LegalPermissionNeuralNetworkDecisionTimestamp { get; set; }
+        public DateTime LegalPermissionNeuralNetworkDecisionTimestamp { get; set; }
         public string OTACVersion { get; set; }
 
         public void Save()

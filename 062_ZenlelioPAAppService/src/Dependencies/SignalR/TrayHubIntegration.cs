@@ -113,7 +113,7 @@ namespace Zenlelio.PA.App.Service.Dependencies.SignalR
             // The service takes a single infotable parameter named customerInformation holding one
             // row. The call is synchronous with a 10 second timeout, so the method's await happens
             // only while getting the client.
-            client.InvokeWithValueCollection(EntityType.THING,
+            client.InvokeWithValueCollection(EntityType.Things,
                 "UpdateCustomerInformation", TimeSpan.FromSeconds(10), entityCollection);
         }
 
@@ -154,7 +154,7 @@ namespace Zenlelio.PA.App.Service.Dependencies.SignalR
                 }
 
                 var entityCollection = new ValueCollection() { { "Permissions", new InfoTablePrimitive(infoTable) } };
-                client.InvokeWithValueCollection(EntityType.THING, "UpdateClientPermissions", 
+                client.InvokeWithValueCollection(EntityType.Things, "UpdateClientPermissions", 
                     TimeSpan.FromSeconds(10), entityCollection);
             }
             catch (Exception e)
@@ -182,7 +182,7 @@ namespace Zenlelio.PA.App.Service.Dependencies.SignalR
                     {"timeout", new BooleanPrimitive(timeout)}
                 };
 
-                thingClient.InvokeWithValueCollection(EntityType.THING,
+                thingClient.InvokeWithValueCollection(EntityType.Things,
                     "ResponseRemoteService", TimeSpan.FromSeconds(10), entityCollection);
                 Log.Debug($"ResponseRemoteService called.");
             }
@@ -198,7 +198,7 @@ namespace Zenlelio.PA.App.Service.Dependencies.SignalR
 
             try
             {
-                var result = client.InvokeWithValues(EntityType.THING, "GetCustomerInformation",
+                var result = client.InvokeWithValues(EntityType.Things, "GetCustomerInformation",
                     TimeSpan.FromSeconds(10));
                 if (result is null)
                 {

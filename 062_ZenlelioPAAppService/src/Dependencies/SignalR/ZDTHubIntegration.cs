@@ -23,7 +23,7 @@ namespace Zenlelio.PA.App.Service.Dependencies.SignalR
         /// </summary>
         public string GetSettings(string applicationID)
         {
-            JObject result = _thingClient.InvokeWithValues(EntityType.THING, "GetSettings", TimeSpan.FromSeconds(60),
+            JObject result = _thingClient.InvokeWithValues(EntityType.Things, "GetSettings", TimeSpan.FromSeconds(60),
                 new KeyValuePair<string, object>("applicationID", new StringPrimitive(applicationID)));
             JToken dataShape = result["rows"];
             string jsonresult = dataShape.First["result"].ToString();

@@ -226,30 +226,30 @@ namespace Zenlelio.PA.App.UI.ViewModels.Features.Notification
         {
             Log.Debug("The state transmitted a status - displaying {@Status}", status);
 
-            var icon = status.State == PlatformConnectionState.Connected
+            var icon = status.State == PlatformConnectionState.CONNECTED
                 ? TrayIconState.Normal
                 : TrayIconState.Error;
 
             //Do not change order/values of IAgentConnectionState.icon without checking TrayIcon.cs
             switch (status.Reason)
             {
-                case DisconnectionReason.NotRegistered:
+                case DisconnectionReason.WRONG_PROXY:
                     Log.Warn($"{status.Reason} state received.");
                     return new WrongProxyState(icon);
-                case DisconnectionReason.SelfServiceNodeUnknown:
+                case DisconnectionReason.UNKNONWN_SELF_SERVICE:
                     Log.Warn($"{status.Reason} state received.");
                     return new UnknownSelfServiceState(icon);
-                case DisconnectionReason.ZenlelioSupportKeyUnknown:
+                case DisconnectionReason.UNKNOWN_ZENLELIO_SUPPORT:
                     Log.Warn($"{status.Reason} state received.");
                     return new UnknownZenlelioSupportState(icon);
                 // An unknown reason is treated as offline whatever the reported connection state.
-                case DisconnectionReason.Unknown:
+                case DisconnectionReason.OFFLINE:
                     Log.Warn($"{status.Reason} state received.");
                     return new OfflineState();
-                case DisconnectionReason.NoDisconnect:
+                case DisconnectionReason.NOT_SET:
                 {
                     // NoDisconnect while not connected is shown as offline rather than stable.
-                    if (status.State != PlatformConnectionState.Connected)
+                    if (status.State != PlatformConnectionState.CONNECTED)
                     {
                         return new OfflineState();
                     }
