@@ -1746,7 +1746,8 @@ namespace Zenlelio.PA.TWX.Shared
 		{
 			String,
 			Float,
-			Integer
+			Integer,
+			Bool
 		}
 	}
 }

@@ -145,11 +145,11 @@ namespace Zenlelio.PA.TWX.LM
             dataTypes.Add("Stand_StatusBCB", DataTypes.String);
             dataTypes.Add("Stand_StatusBCBMessage", DataTypes.String);
             dataTypes.Add("Stand_OperatingHours", DataTypes.Bool);
-            dataTypes.Add("Stand_TravelAxisTableX", DataTypes.Int);
-            dataTypes.Add("Stand_TravelAxisTableY", DataTypes.Int);
-            dataTypes.Add("Stand_TravelAxisTableZ", DataTypes.Int);
-            dataTypes.Add("Stand_TravelAxisColumnZ", DataTypes.Int);
-            dataTypes.Add("Stand_Temperature", DataTypes.Int);
+            dataTypes.Add("Stand_TravelAxisTableX", DataTypes.Integer);
+            dataTypes.Add("Stand_TravelAxisTableY", DataTypes.Integer);
+            dataTypes.Add("Stand_TravelAxisTableZ", DataTypes.Integer);
+            dataTypes.Add("Stand_TravelAxisColumnZ", DataTypes.Integer);
+            dataTypes.Add("Stand_Temperature", DataTypes.Integer);
 
             //CONTROLLER
             dataTypes.Add("Controller_SerialNumber", DataTypes.String);
@@ -177,11 +177,11 @@ namespace Zenlelio.PA.TWX.LM
             dataTypes.Add("OpticalEngine_StatusMPBMessage", DataTypes.String);
             dataTypes.Add("OpticalEngine_OperatingHours", DataTypes.Bool);
             dataTypes.Add("OpticalEngine_OperatingHoursCoaxial", DataTypes.Bool);
-            dataTypes.Add("OpticalEngine_TravelZoom1", DataTypes.Int);
-            dataTypes.Add("OpticalEngine_TravelZoom2", DataTypes.Int);
-            dataTypes.Add("OpticalEngine_TravelZoomIris", DataTypes.Int);
-            dataTypes.Add("OpticalEngine_TravelZoomIllumination", DataTypes.Int);
-            dataTypes.Add("OpticalEngine_Temperature", DataTypes.Int);
+            dataTypes.Add("OpticalEngine_TravelZoom1", DataTypes.Integer);
+            dataTypes.Add("OpticalEngine_TravelZoom2", DataTypes.Integer);
+            dataTypes.Add("OpticalEngine_TravelZoomIris", DataTypes.Integer);
+            dataTypes.Add("OpticalEngine_TravelZoomIllumination", DataTypes.Integer);
+            dataTypes.Add("OpticalEngine_Temperature", DataTypes.Integer);
             dataTypes.Add("OpticalEngine_ErrorsConnection", DataTypes.Bool);
             dataTypes.Add("OpticalEngine_ErrorsEncoderZoom1", DataTypes.Bool);
             dataTypes.Add("OpticalEngine_ErrorsEncoderZoom2", DataTypes.Bool);
@@ -194,8 +194,8 @@ namespace Zenlelio.PA.TWX.LM
             dataTypes.Add("OpticalEngine_ErrorsFrame500ms", DataTypes.Bool);
             dataTypes.Add("OpticalEngine_ErrorsFrame150ms", DataTypes.Bool);
             dataTypes.Add("OpticalEngine_ErrorsFrame75ms", DataTypes.Bool);
-            dataTypes.Add("OpticalEngine_OnlineTime", DataTypes.Int);
-            dataTypes.Add("OpticalEngine_OfflineTime", DataTypes.Int);
+            dataTypes.Add("OpticalEngine_OnlineTime", DataTypes.Integer);
+            dataTypes.Add("OpticalEngine_OfflineTime", DataTypes.Integer);
         }
 
         protected override string GetXPathFromXMLNode(XmlNode node)
@@ -282,7 +282,7 @@ namespace Zenlelio.PA.TWX.LM
 
                             if (!string.IsNullOrEmpty(type))
                             {
-                                DataTypes dataType = DataTypes.Int;
+                                DataTypes dataType = DataTypes.Integer;
 
                                 if (string.Compare(type, "string", StringComparison.InvariantCultureIgnoreCase) == 0)
                                 {
@@ -364,7 +364,7 @@ namespace Zenlelio.PA.TWX.LM
 
             }
 
-            _baseThing.Subscribe(this);
+            _baseThing.Subscribe((IObserver<RemoteLogFilePackageJob>)this);
         }
 
         /// <summary>
@@ -1098,7 +1098,7 @@ namespace Zenlelio.PA.TWX.LM
                     ZenSession newSession = new ZenSession(xmlDocument);
                     if (currentZenSession != null)
                     {
-                        if (newSession.ProcessId == currentZenSession.ProcessId && newSession.Type == ZenSession.ZenSessionType.End)
+                        if (newSession.ProcessId == currentZenSession.ProcessId && newSession.Type == ZenSession.ZenSessionType.TWXUptimeInfo)
                         {
                             currentZenSession = null;
                             setProperty("ZenSessionDuration", new NumberPrimitive(newSession.Duration.Value), newSession.EndDateTime.Value, true);
@@ -1120,7 +1120,7 @@ namespace Zenlelio.PA.TWX.LM
                     }
                     else
                     {
-                        if (currentZenSession == null && newSession.Type == ZenSession.ZenSessionType.End)
+                        if (currentZenSession == null && newSession.Type == ZenSession.ZenSessionType.TWXUptimeInfo)
                         {
                             // An End with no open session is reported as a warning through the
                             // catch below.

@@ -45,6 +45,20 @@ namespace Zenlelio.PA.TWX.EM
         private List<FileSystemWatcher> watchers = new List<FileSystemWatcher>();
 
         /// <summary>
+        /// Scans the log directories of the asset type's description key ("EM" for EM), reads the
+        /// property definition file and registers for remote log package jobs.
+        /// </summary>
+        public EmThing(AssetType assetType, string name, string description, string identifier, string propertyDefinitionFile, com.quararex.communications.client.ConnectedThingClient client, Dictionary<string, string> virtualDirectories)
+            : base(assetType, name, description, identifier, client, virtualDirectories)
+        {
+            LogFileDirectories = GetLogFileDirectories(assetType == AssetType.EM ? "EM" : assetType.GetDescriptionValue());
+
+            ParsePropertyDefinitionFile(propertyDefinitionFile);
+
+            _baseThing.Subscribe((IObserver<RemoteLogFilePackageJob>)this);
+        }
+
+        /// <summary>
         /// Fills in the built-in firmware version patterns first, then adds to or overrides them
         /// from the file. If the file is missing or cannot be parsed, the built-in entries remain.
         /// Any Actions read before an exception are kept.
@@ -62,14 +76,14 @@ namespace Zenlelio.PA.TWX.EM
             moveStartAfterDefines["GIS_Channel_Firmware_Version"] = @"GIS Channel Firmware Version";
             moveStartAfterDefines["GIS_Board_Hardware_Version"] = @"GIS Board Hardware Version";
 
-            dataTypes["SW_Firmware_Version"] = DataTypes.STRING;
-            dataTypes["HW_Firmware_Version"] = DataTypes.STRING;
-            dataTypes["Capella_Firmware_Version"] = DataTypes.STRING;
-            dataTypes["Capella_Interface_Version"] = DataTypes.STRING;
-            dataTypes["Capella_Software_Version"] = DataTypes.STRING;
-            dataTypes["GIS_Main_Firmware_Version"] = DataTypes.STRING;
-            dataTypes["GIS_Channel_Firmware_Version"] = DataTypes.STRING;
-            dataTypes["GIS_Board_Hardware_Version"] = DataTypes.STRING;
+            dataTypes["SW_Firmware_Version"] = DataTypes.String;
+            dataTypes["HW_Firmware_Version"] = DataTypes.String;
+            dataTypes["Capella_Firmware_Version"] = DataTypes.String;
+            dataTypes["Capella_Interface_Version"] = DataTypes.String;
+            dataTypes["Capella_Software_Version"] = DataTypes.String;
+            dataTypes["GIS_Main_Firmware_Version"] = DataTypes.String;
+            dataTypes["GIS_Channel_Firmware_Version"] = DataTypes.String;
+            dataTypes["GIS_Board_Hardware_Version"] = DataTypes.String;
 
             try
             {
@@ -119,14 +133,14 @@ namespace Zenlelio.PA.TWX.EM
                     }
                     // A type other than "string" or "integer" (case-insensitive) becomes NUMBER.
                     // This includes a misspelled type.
-                    DataTypes dataType = DataTypes.NUMBER;
+                    DataTypes dataType = DataTypes.Float;
                     if (string.Compare(dataItemType, "string", StringComparison.InvariantCultureIgnoreCase) == 0)
                     {
-                        dataType = DataTypes.STRING;
+                        dataType = DataTypes.String;
                     }
                     else if (string.Compare(dataItemType, "integer", StringComparison.InvariantCultureIgnoreCase) == 0)
                     {
-                        dataType = DataTypes.INTEGER;
+                        dataType = DataTypes.Integer;
                     }
 
                     // The data type is stored before the patterns are checked. A property can
@@ -292,7 +306,7 @@ namespace Zenlelio.PA.TWX.EM
 
                     // New Zip file created:
                     // Just queue for upload
-                    if (((AssetType)ThingAssetType.DB).Equals(_baseThing.AssetType))
+                    if (AssetType.DB.Equals(_baseThing.AssetType))
                     {
                         FileSystemWatcher watcher_new_zip_files = new FileSystemWatcher(path: dir)
                         {
@@ -432,13 +446,13 @@ namespace Zenlelio.PA.TWX.EM
                             .Trim();
 
                         // set outcome as property value to the Quararex property
-                        if (convertToDatatype == DataTypes.STRING)
+                        if (convertToDatatype == DataTypes.String)
                         {
                             setProperty(kvp.Key, new StringPrimitive(value), timestamp);
                             _baseThing.updateSubscribedProperties(1000);
                         }
-                        else if(convertToDatatype == DataTypes.NUMBER 
-                                || convertToDatatype == DataTypes.INTEGER)
+                        else if(convertToDatatype == DataTypes.Float 
+                                || convertToDatatype == DataTypes.Integer)
                         {
                             double dOut;
                             if (!string.IsNullOrEmpty(converter))
@@ -470,12 +484,12 @@ namespace Zenlelio.PA.TWX.EM
                                     dOut *= 1.33322;
                             }
 
-                            if (convertToDatatype == DataTypes.NUMBER)
+                            if (convertToDatatype == DataTypes.Float)
                             {
                                 setProperty(kvp.Key, new NumberPrimitive(dOut), timestamp);
                                 _baseThing.updateSubscribedProperties(1000);
                             }
-                            else if (convertToDatatype == DataTypes.INTEGER)
+                            else if (convertToDatatype == DataTypes.Integer)
                             {
                                 // The cast truncates toward zero, so 3.9 becomes 3.
                                 setProperty(kvp.Key, new IntegerPrimitive((int)dOut), timestamp);
@@ -533,7 +547,7 @@ namespace Zenlelio.PA.TWX.EM
                             .Trim();
 
                         // set outcome as property value to the Quararex property
-                        if (convertToDatatype == DataTypes.STRING)
+                        if (convertToDatatype == DataTypes.String)
                         {
                             setProperty(kvp.Key, new StringPrimitive(value), timestamp);
                             _baseThing.updateSubscribedProperties(1000);
@@ -548,12 +562,12 @@ namespace Zenlelio.PA.TWX.EM
                             }
 
 
-                            if (convertToDatatype == DataTypes.NUMBER)
+                            if (convertToDatatype == DataTypes.Float)
                             {
                                 setProperty(kvp.Key, new NumberPrimitive(doubleValue), timestamp);
                                 _baseThing.updateSubscribedProperties(1000);
                             }
-                            else if (convertToDatatype == DataTypes.INTEGER)
+                            else if (convertToDatatype == DataTypes.Integer)
                             {
                                 setProperty(kvp.Key, new IntegerPrimitive((int)doubleValue), timestamp);
                                 _baseThing.updateSubscribedProperties(1000);
@@ -629,8 +643,8 @@ namespace Zenlelio.PA.TWX.EM
                 {
                     var expirationDateTime = DateTime.Now.Add(validUntilPeriod);
                     long expirationSize = uncensoredFile.Length; // we might edit the file itself(e.g.zipping), so don't look at the size at deletion time
-                    var blobPostSteps = new List<PostStep> { PostStep.Delete };
-                    var logPostSteps = new List<PostStep> { PostStep.Delete };
+                    var blobPostSteps = new List<PostStep> { PostStep.DELETE };
+                    var logPostSteps = new List<PostStep> { PostStep.DELETE };
 
                     // The job expires after validUntilPeriod, which is the scan interval for the
                     // watchers. Both the censored and uncensored files are deleted after upload.

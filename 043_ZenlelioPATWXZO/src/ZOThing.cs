@@ -11,7 +11,6 @@ using com.quararex.communications.client;
 using com.quararex.communications.client.things;
 using com.quararex.metadata;
 using com.quararex.metadata.collections;
-using com.quararex.metadata.constants;
 using com.quararex.types;
 using com.quararex.types.collections;
 using com.quararex.types.constants;
@@ -163,7 +162,7 @@ namespace Zenlelio.PA.TWX.ZO
 			ParsePropertyDefinitionFile(propertyDefinitionFile);
 
 			// Registers for remote log package jobs, which arrive through OnNext.
-			_baseThing.Subscribe(this);
+			_baseThing.Subscribe((IObserver<RemoteLogFilePackageJob>)this);
 		}
 
 		public override void InitializeThing()
@@ -581,7 +580,7 @@ namespace Zenlelio.PA.TWX.ZO
 					{
 						// An END with the same process id closes the session and reports its
 						// duration and table at the end time.
-						if ((entry.ProcessId == currentZenSession.ProcessId) && (entry.Type == ZenSession.ZenSessionType.END))
+						if ((entry.ProcessId == currentZenSession.ProcessId) && (entry.Type == ZenSession.ZenSessionType.TWXUptimeInfo))
 						{
 							//-- PROCESS closed --
 							currentZenSession = null;
@@ -611,7 +610,7 @@ namespace Zenlelio.PA.TWX.ZO
 					else
 					{
 						//-- No known Session -> Process started or Process got restarted without service --
-						if ((currentZenSession == null) && (entry.Type == ZenSession.ZenSessionType.END))
+						if ((currentZenSession == null) && (entry.Type == ZenSession.ZenSessionType.TWXUptimeInfo))
 						{
 							throw new ArgumentException("No ZenSession Start before End found");
 						}
@@ -723,17 +722,17 @@ namespace Zenlelio.PA.TWX.ZO
 					var validUntil = DateTime.Now.Add(validUntilPeriod);
 
 					var originalFileSize = originalUncensoredFile.Length;
-					var requestList = new List<PostStep>() { PostStep.Enqueue_To_LogCollector };
-					var requestCompletedList = new List<PostStep>() { PostStep.Enqueue_To_LogCollector };
+					var requestList = new List<PostStep>() { PostStep.DELETE };
+					var requestCompletedList = new List<PostStep>() { PostStep.DELETE };
 
 					var job = new CensoredJob(
-						methodName: "PREDICTIVE_SERVICE_ARCHIVED",
-						file: censoredFile.FullName,
+						applicationId: "PREDICTIVE_SERVICE_ARCHIVED",
+						filePath: censoredFile.FullName,
 						originalFile: originalUncensoredFilePath,
-						fileOriginUri: fileOriginUri,
+						targetFilePath: fileOriginUri,
 						validUntil: validUntil,
-						timeout: TimeSpan.FromMilliseconds(REMOTE_SERVICE_SEND_FILE_TIMEOUT),
-						maxRetries: 10,
+						uploadTimeout: TimeSpan.FromMilliseconds(REMOTE_SERVICE_SEND_FILE_TIMEOUT),
+						retryCount: 10,
 						priority: Priority.High,
 						originalFileSize,
 						DateTime.Now,

@@ -57,6 +57,8 @@ namespace Zenlelio.PA.TWX.Shared.Domain.Thing
         [Description("ETeds")] ETeds,
         [Description("MINCS")] MINCS,
         [Description("MetroTom")] MetroTom,
-        [Description("MetroText")] MetroText
+        [Description("MetroText")] MetroText,
+        [Description("ZDT")] ZDT,
+        [Description("DB")] DB
     }
 }
