@@ -15,5 +15,6 @@ namespace Zenlelio.PA.TWX.Shared
         bool isBound();
         Dictionary<string, string> GetLogFileDirectories();
         void AddLogFileDirectories(string name, string logFilesDirectory);
+        string AgentVersion { get; set; }
     }
 }

@@ -13,6 +13,8 @@ namespace Zenlelio.PA.TWX.Shared
     /// </summary>
     public class ProvisioningThing : IZenlelioThingBase
     {
+        public string AgentVersion { get; set; }
+
         private static readonly ILogger Log = LogManager.GetLogger(nameof(ProvisioningThing));
         private bool initialized = false;
         protected ProvisioningVirtualThing _baseThing;

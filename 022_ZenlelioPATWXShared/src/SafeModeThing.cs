@@ -19,10 +19,11 @@ namespace Zenlelio.PA.TWX.Shared
     /// </summary>
     public class SafeModeThing : IZenlelioThingBase
     {
+
         private static readonly ILogger Log = LogManager.GetLogger(nameof(SafeModeThing));
         private const int MILLISECONDS_IN_A_SECOND = 1000;
         private bool initialized = false;
-        public string AgentVersion;
+        public string AgentVersion { get; set; }
         protected TwxVirtualThing _baseThing;
         /// <summary>
         /// Also the name of the extra virtual directory, which points at this folder under the

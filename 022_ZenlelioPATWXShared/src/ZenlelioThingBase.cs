@@ -60,7 +60,7 @@ namespace Zenlelio.PA.TWX.Shared
 
 		private bool initialized = false;
 
-		public string AgentVersion;
+		public string AgentVersion { get; set; }
 
 #pragma warning disable 0169, 0414
 		protected const string PS_REGULAR_UPLOAD = "PREDICTIVE_SERVICE_REGULAR";

@@ -27,12 +27,9 @@ using Zenlelio.PA.Shared.Resources.Properties;
 using Zenlelio.PA.TWX.Shared;
 using Zenlelio.PA.TWX.Shared.Domain.Thing;
 using Zenlelio.PA.TWX.Shared.Helpers;
-using Zenlelio.PA.TWX.Shared.Security;
 using Zenlelio.PA.TWX.Shared.Quararex;
-using Zenlelio.PA.Extensions;
 using Zenlelio.PA.TWX.Shared.Domain.Configuration;
 using Zenlelio.PA.Toolkit.Common.Registry;
-using Zenlelio.PA.Toolkit.Common.Utility;
 using LogManager = NLog.LogManager;
 
 namespace Zenlelio.PA.App.Service

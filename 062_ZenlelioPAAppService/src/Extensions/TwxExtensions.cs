@@ -1,3 +1,4 @@
+using com.quararex.types;
 using com.quararex.types.primitives;
 
 namespace Zenlelio.PA.App.Service.Extensions

@@ -13,8 +13,13 @@ namespace com.quararex.types.collections
 	/// A name-to-primitive map used as a single row of values; names are case-sensitive and one
 	/// name holds at most one value.
 	/// </summary>
-	public class ValueCollection : ICloneable
+	public class ValueCollection : ICloneable, IEnumerable<KeyValuePair<String, IPrimitiveType>>
 	{
+        /// <summary>Enumerates the name/value pairs (and lets a collection initializer call Add).</summary>
+        public IEnumerator<KeyValuePair<String, IPrimitiveType>> GetEnumerator() => _col.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+
         private Dictionary<String, IPrimitiveType> _col = new Dictionary<String, IPrimitiveType>();
 
         public ValueCollection()

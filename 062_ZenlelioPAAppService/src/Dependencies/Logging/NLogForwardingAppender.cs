@@ -4,6 +4,7 @@ using log4net.Appender;
 using log4net.Core;
 
 using NLog;
+using ILogger = NLog.ILogger;
 
 namespace Zenlelio.PA.App.Service.Dependencies.Logging
 {
