@@ -40,13 +40,21 @@ namespace Zenlelio.PA.Toolkit.Common.Registry
     {
         public const string AgentKeyPath = @"Software\Carl Zenlelio\Predictive Service Agent";
 
-        private readonly RegistryKey _key;
-        private readonly RegistryKeyManager _manager;
+        // The key is opened only while values are read or written, one session at a time: an
+        // open handle shared across threads is not safe with every registry implementation.
+        private static readonly object KeyLock = new object();
 
         public RegistrySession()
         {
-            _key = GetLocalRegistryKey();
-            _manager = new RegistryKeyManager(_key);
+            lock (KeyLock)
+            using (var key = GetLocalRegistryKey())
+            {
+                Read(new RegistryKeyManager(key));
+            }
+        }
+
+        private void Read(RegistryKeyManager _manager)
+        {
             CurrentUdpPort = _manager.GetInt(nameof(CurrentUdpPort), 0);
             Activated = _manager.GetBool(nameof(Activated), false);
             ActivatedDoNotShowAgain = _manager.GetBool(nameof(ActivatedDoNotShowAgain), false);
@@ -85,6 +93,16 @@ namespace Zenlelio.PA.Toolkit.Common.Registry
 
         public void Save()
         {
+            lock (KeyLock)
+            using (var key = GetLocalRegistryKey())
+            {
+                Write(new RegistryKeyManager(key));
+                key.Flush();
+            }
+        }
+
+        private void Write(RegistryKeyManager _manager)
+        {
             _manager.SetValue(nameof(CurrentUdpPort), CurrentUdpPort);
             _manager.SetValue(nameof(Activated), Activated);
             _manager.SetValue(nameof(ActivatedDoNotShowAgain), ActivatedDoNotShowAgain);
@@ -98,9 +116,10 @@ namespace Zenlelio.PA.Toolkit.Common.Registry
             _manager.SetValue(nameof(LegalPermissionNeuralNetworkDecisionUser), LegalPermissionNeuralNetworkDecisionUser);
             _manager.SetValue(nameof(LegalPermissionNeuralNetworkDecisionTimestamp), LegalPermissionNeuralNetworkDecisionTimestamp);
             _manager.SetValue(nameof(OTACVersion), OTACVersion);
-            _key.Flush();
         }
 
-        public void Dispose() => _key.Dispose();
+        public void Dispose()
+        {
+        }
     }
 }
