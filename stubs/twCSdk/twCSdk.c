@@ -6,7 +6,7 @@
  * write, service call, event and file transfer the agent makes is accepted and written as a
  * line to the platform log (file named by TWX_PLATFORM_LOG, else stderr). Services return no
  * result table. On Linux it also stands in for the two kernel32 calls the SDK makes
- * (SetDllDirectory, RtlMoveMemory); com.quararex.dll.config maps them here.
+ * (SetDllDirectory, RtlMoveMemory/CopyMemory); com.quararex.dll.config maps them here.
  */
 #include <stdio.h>
 #include <stdlib.h>
@@ -53,6 +53,7 @@ static char *dup_str(const char *s) { char *r = malloc(strlen(s) + 1); strcpy(r,
 /* kernel32 calls of the SDK */
 int SetDllDirectory(const char *path) { return 1; }
 void RtlMoveMemory(void *dst, const void *src, unsigned int len) { memmove(dst, src, len); }
+void CopyMemory(void *dst, const void *src, unsigned int len) { memmove(dst, src, len); }
 
 /* API setup */
 int twApi_Initialize(const char *host, unsigned short port, const char *resource, tw_password_cb appKey, const char *gateway)
