@@ -15,11 +15,11 @@ namespace Zenlelio.PA.App.UI.ViewModels.Converters
         {
             switch (source)
             {
-                case ProxyAuthType.None:
+                case ProxyAuthType.NOAUTH:
                     return ProxyAuthenticationType.None;
-                case ProxyAuthType.Custom:
+                case ProxyAuthType.BASIC:
                     return ProxyAuthenticationType.Custom;
-                case ProxyAuthType.System:
+                case ProxyAuthType.NTLM:
                     return ProxyAuthenticationType.System;
                 default:
                     // Any value outside the three named members throws, including numbers cast
@@ -36,11 +36,11 @@ namespace Zenlelio.PA.App.UI.ViewModels.Converters
             switch (source)
             {
                 case ProxyAuthenticationType.None:
-                    return ProxyAuthType.None;
+                    return ProxyAuthType.NOAUTH;
                 case ProxyAuthenticationType.Custom:
-                    return ProxyAuthType.Custom;
+                    return ProxyAuthType.BASIC;
                 case ProxyAuthenticationType.System:
-                    return ProxyAuthType.System;
+                    return ProxyAuthType.NTLM;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(source), source, null);
             }

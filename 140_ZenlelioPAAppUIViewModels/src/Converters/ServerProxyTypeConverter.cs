@@ -15,11 +15,11 @@ namespace Zenlelio.PA.App.UI.ViewModels.Converters
         {
             switch (source)
             {
-                case ProxyType.None:
+                case ProxyType.NOPROXY:
                     return ServerProxyType.None;
-                case ProxyType.System:
+                case ProxyType.SYSTEMPROXY:
                     return ServerProxyType.System;
-                case ProxyType.Custom:
+                case ProxyType.PROXY:
                     return ServerProxyType.Custom;
                 default:
                     // Values outside the named members throw instead of falling back to None.
@@ -35,11 +35,11 @@ namespace Zenlelio.PA.App.UI.ViewModels.Converters
             switch (source)
             {
                 case ServerProxyType.None:
-                    return ProxyType.None;
+                    return ProxyType.NOPROXY;
                 case ServerProxyType.System:
-                    return ProxyType.System;
+                    return ProxyType.SYSTEMPROXY;
                 case ServerProxyType.Custom:
-                    return ProxyType.Custom;
+                    return ProxyType.PROXY;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(source), source, null);
             }

@@ -23,7 +23,7 @@ namespace Zenlelio.PA.App.UI.ViewModels.Shared
         /// Returns false without raising any notification when the new value equals the old one, so
         /// repeated sets of the same value are silent.
         /// </summary>
-        protected virtual bool SetValue<T>(ref T field, T value, string propertyName)
+        protected virtual bool SetValue<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
         {
             if (EqualityComparer<T>.Default.Equals(field, value))
             {
