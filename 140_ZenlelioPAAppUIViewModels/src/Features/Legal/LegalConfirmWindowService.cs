@@ -36,7 +36,7 @@ public class LegalConfirmWindowService : ILegalConfirmWindowService
 
         switch (kind)
         {
-            case LegalPermissionKind.ConnectionServer:
+            case LegalPermissionKind.ServiceConnection:
                 return await OpenLegalPdfAsync("General conditions Predictive Service", "LegalConnection.pdf", displayButtons);
             case LegalPermissionKind.NeuralNetwork:
                 return await OpenLegalPdfAsync("Overview image upload terms and conditions", "NeuralNetwork.pdf", displayButtons);

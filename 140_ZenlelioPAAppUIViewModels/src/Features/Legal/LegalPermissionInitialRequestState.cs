@@ -234,12 +234,12 @@ namespace Zenlelio.PA.App.UI.ViewModels.Features.Legal
                             { IsMandatory = true, AdditionalText = "I also accept that ZENLELIO may automatically update the Predictive Service software." });
             
             
-            permissions.Add(new LegalPermissionRequestStateItem(LegalPermissionKind.OverViewImageUpload,
+            permissions.Add(new LegalPermissionRequestStateItem(LegalPermissionKind.NeuralNetwork,
                 "Overview image upload",
                 async o =>
                 {
                     ((ISubject<IHideRequest>) _whenHideRequested).OnNext(this);
-                    var result = await _legalPermissionManager.RequestPermissionAsync(LegalPermissionKind.OverViewImageUpload);
+                    var result = await _legalPermissionManager.RequestPermissionAsync(LegalPermissionKind.NeuralNetwork);
                     ((ISubject<IVisionRequest>) _whenVisibleRequested).OnNext(this);
                     return result;
                 }));

@@ -54,14 +54,14 @@ namespace Zenlelio.PA.App.UI.ViewModels.Features.Legal
             {
                 switch (kind)
                 {
-                    case LegalPermissionKind.Undefined:
+                    case LegalPermissionKind.Unknown:
                         // Not needed
                         return Task.FromResult<bool?>(false);
 
                     case LegalPermissionKind.ServiceConnection:
                         return Task.FromResult<bool?>(registrySession.LegalPermissionConnection);
 
-                    case LegalPermissionKind.AlgorithmTraining:
+                    case LegalPermissionKind.NeuralNetwork:
                         return Task.FromResult<bool?>(registrySession.LegalPermissionNeuralNetwork);
 
                     default:
@@ -245,7 +245,7 @@ namespace Zenlelio.PA.App.UI.ViewModels.Features.Legal
                     switch (kind)
                     {
                         // Nothing is persisted, but it still counts as success.
-                        case LegalPermissionKind.Undefined:
+                        case LegalPermissionKind.Unknown:
                             // Not needed
                             return true;
 
@@ -256,7 +256,7 @@ namespace Zenlelio.PA.App.UI.ViewModels.Features.Legal
                             registrySession.Save();
                             break;
 
-                        case LegalPermissionKind.AlgorithmTraining:
+                        case LegalPermissionKind.NeuralNetwork:
                             registrySession.LegalPermissionNeuralNetwork = grant.GetValueOrDefault();
                             registrySession.LegalPermissionNeuralNetworkDecisionUser = WindowsIdentity.GetCurrent().Name;
                             registrySession.LegalPermissionNeuralNetworkDecisionTimestamp = DateTime.UtcNow;

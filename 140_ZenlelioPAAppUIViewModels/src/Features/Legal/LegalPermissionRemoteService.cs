@@ -30,7 +30,7 @@ namespace Zenlelio.PA.App.UI.ViewModels.Features.Legal
             try
             {
                 // Undefined is never sent and is reported as delivered.
-                if (kind == LegalPermissionKind.Undefined)
+                if (kind == LegalPermissionKind.Unknown)
                 {
                     return true;
                 }

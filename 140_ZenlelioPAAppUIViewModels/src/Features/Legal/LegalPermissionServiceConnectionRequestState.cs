@@ -67,7 +67,7 @@ namespace Zenlelio.PA.App.UI.ViewModels.Features.Legal
             // shown again afterwards.
             Hide();
 
-            await _legalConfirmWindowService.ConfirmAsync(LegalPermissionKind.ConnectionServer, false);
+            await _legalConfirmWindowService.ConfirmAsync(LegalPermissionKind.ServiceConnection, false);
 
             _whenVisibleRequested.OnNext(this);
         }
@@ -84,7 +84,7 @@ namespace Zenlelio.PA.App.UI.ViewModels.Features.Legal
                 // These saves run in this order: automatic updates, connection consent,
                 // document-v2 flag, then the accepted legal version.
                 _legalPermissionManager.TrySaveIsAutomaticSoftwareUpdateAllowed(true);
-                await _legalPermissionManager.SaveAsync(LegalPermissionKind.ConnectionServer, true);
+                await _legalPermissionManager.SaveAsync(LegalPermissionKind.ServiceConnection, true);
                 _legalPermissionManager.TrySaveLegalDocumentV2Accepted(true);
                 _legalPermissionManager.TrySaveLegalAcceptedVersion(Settings.Default.currentLegalVersion);
 
@@ -107,7 +107,7 @@ namespace Zenlelio.PA.App.UI.ViewModels.Features.Legal
             // The previous consent is read before anything changes, so a failed shutdown can
             // restore it. Null means it is unknown, and then nothing is restored.
             bool? serviceConnectionBefore =
-                await _legalPermissionManager.IsGrantedAsync(LegalPermissionKind.ConnectionServer);
+                await _legalPermissionManager.IsGrantedAsync(LegalPermissionKind.ServiceConnection);
 
             try
             {
@@ -137,7 +137,7 @@ namespace Zenlelio.PA.App.UI.ViewModels.Features.Legal
                 if (Interlocked.CompareExchange(ref _decisionMade, 1, 0) == 1)
                     return;
 
-                await _legalPermissionManager.SaveAsync(LegalPermissionKind.ConnectionServer, false);
+                await _legalPermissionManager.SaveAsync(LegalPermissionKind.ServiceConnection, false);
 
                 MinimumProgress = 0;
                 // 150 steps of 100 ms each, about 15 seconds, before shutdown. The loop runs until
@@ -179,7 +179,7 @@ namespace Zenlelio.PA.App.UI.ViewModels.Features.Legal
                 {
                     Log.Info("Reverting decision on platform.");
                     await _legalPermissionManager.SaveAsync(
-                        LegalPermissionKind.ConnectionServer,
+                        LegalPermissionKind.ServiceConnection,
                         serviceConnectionBefore.Value);
                 }
 

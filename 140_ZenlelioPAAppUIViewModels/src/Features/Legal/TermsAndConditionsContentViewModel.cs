@@ -70,7 +70,7 @@ namespace Zenlelio.PA.App.UI.ViewModels.Features.Legal
         }
         private async Task OpenNeuralNetworkTermsExecute(object arg)
         {
-            var result = await _legalPermissionManager.RequestPermissionAsync(LegalPermissionKind.OverViewImageUpload);
+            var result = await _legalPermissionManager.RequestPermissionAsync(LegalPermissionKind.NeuralNetwork);
             Log.Debug("Received result {Result} from PDF Window.", result);
 
                 // A null result means no decision was made, so the current value is kept.
@@ -128,7 +128,7 @@ namespace Zenlelio.PA.App.UI.ViewModels.Features.Legal
                 HasChanges = false;
                 IsServiceConnectionAllowed = (await _legalPermissionManager.IsGrantedAsync(LegalPermissionKind.ServiceConnection)).GetValueOrDefault();
 
-                IsNeuralNetworkUploadAllowed = (await _legalPermissionManager.IsGrantedAsync(LegalPermissionKind.OverViewImageUpload)).GetValueOrDefault();
+                IsNeuralNetworkUploadAllowed = (await _legalPermissionManager.IsGrantedAsync(LegalPermissionKind.NeuralNetwork)).GetValueOrDefault();
                 
                 return true;
             }
@@ -188,7 +188,7 @@ namespace Zenlelio.PA.App.UI.ViewModels.Features.Legal
                         await _legalPermissionManager.IsGrantedAsync(LegalPermissionKind.ServiceConnection);
 
                     var neuralNetworkBefore =
-                        await _legalPermissionManager.IsGrantedAsync(LegalPermissionKind.OverViewImageUpload);
+                        await _legalPermissionManager.IsGrantedAsync(LegalPermissionKind.NeuralNetwork);
 
                     // When the user declines, the tab asks for focus and the stored values are put
                     // back into the view. Nothing is saved.
@@ -212,7 +212,7 @@ namespace Zenlelio.PA.App.UI.ViewModels.Features.Legal
                     await _legalPermissionManager.SaveAsync(LegalPermissionKind.ServiceConnection,
                         IsServiceConnectionAllowed);
 
-                    await _legalPermissionManager.SaveAsync(LegalPermissionKind.OverViewImageUpload,
+                    await _legalPermissionManager.SaveAsync(LegalPermissionKind.NeuralNetwork,
                         IsNeuralNetworkUploadAllowed);
 
                     Log.Info("A shutdown was raised by the user.");
@@ -235,7 +235,7 @@ namespace Zenlelio.PA.App.UI.ViewModels.Features.Legal
 
                         if (neuralNetworkBefore.HasValue)
                         {
-                            await _legalPermissionManager.SaveAsync(LegalPermissionKind.OverViewImageUpload,
+                            await _legalPermissionManager.SaveAsync(LegalPermissionKind.NeuralNetwork,
                                 neuralNetworkBefore.Value);
 
                             IsNeuralNetworkUploadAllowed = neuralNetworkBefore.Value;
@@ -246,7 +246,7 @@ namespace Zenlelio.PA.App.UI.ViewModels.Features.Legal
                 {
                     await _legalPermissionManager.SaveAsync(LegalPermissionKind.ServiceConnection,
                         IsServiceConnectionAllowed);
-                    await _legalPermissionManager.SaveAsync(LegalPermissionKind.OverViewImageUpload,
+                    await _legalPermissionManager.SaveAsync(LegalPermissionKind.NeuralNetwork,
                         IsNeuralNetworkUploadAllowed);
                 }
 
