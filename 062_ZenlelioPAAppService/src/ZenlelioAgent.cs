@@ -27,12 +27,9 @@ using Zenlelio.PA.Shared.Resources.Properties;
 using Zenlelio.PA.TWX.Shared;
 using Zenlelio.PA.TWX.Shared.Domain.Thing;
 using Zenlelio.PA.TWX.Shared.Helpers;
-using Zenlelio.PA.TWX.Shared.Security;
 using Zenlelio.PA.TWX.Shared.Quararex;
-using Zenlelio.PA.Extensions;
 using Zenlelio.PA.TWX.Shared.Domain.Configuration;
 using Zenlelio.PA.Toolkit.Common.Registry;
-using Zenlelio.PA.Toolkit.Common.Utility;
 using LogManager = NLog.LogManager;
 
 namespace Zenlelio.PA.App.Service
@@ -360,7 +357,7 @@ namespace Zenlelio.PA.App.Service
 
                     // Reached when every certificate has failed, or on any other error. Setup
                     // failure is reported and the certificate list is refilled.
-                    TrayIconHelper.SendDisconnectedStatus(DisconnectionReason.SETUP_FAILED);
+                    TrayIconHelper.SendDisconnectedStatus(DisconnectionReason.OFFLINE);
                     client?.Dispose();
                     client = null;
 

@@ -8,7 +8,10 @@ namespace com.quararex.messagestore
 		public enum StoreType
 		{
 			ALL,
-			FOLD
+			FOLD,
+			QUEUE,
+			VOLATILE,
+			StoreNone
 		}
 
 		private bool _isPersistent;
