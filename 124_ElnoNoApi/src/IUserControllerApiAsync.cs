@@ -12,7 +12,7 @@ namespace ElnoNo.Api
     /// <summary>
     /// Represents a collection of functions to interact with the API endpoints
     /// </summary>
-    public interface IUserControllerApiAsync : IApiAccessor
+    public partial interface IUserControllerApiAsync : IApiAccessor
     {
         #region Asynchronous Operations
         /// <summary>

@@ -106,7 +106,7 @@ namespace ElnoNo.Api
     /// Declares no members beyond those of IApiAccessor, so user operations have only the blocking
     /// forms in IUserControllerApiSync.
     /// </summary>
-    public interface IUserControllerApiAsync : IApiAccessor
+    public partial interface IUserControllerApiAsync : IApiAccessor
     {
         
     }

@@ -1,0 +1,13 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace ElnoNo.Model
+{
+    /// <summary>
+    /// AnalysisJobFilter1
+    /// </summary>
+    [DataContract(Name = "AnalysisJobFilter1")]
+    public partial class AnalysisJobFilter1
+    {
+    }
+}

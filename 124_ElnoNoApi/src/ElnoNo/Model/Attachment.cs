@@ -1,0 +1,13 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace ElnoNo.Model
+{
+    /// <summary>
+    /// Attachment
+    /// </summary>
+    [DataContract(Name = "Attachment")]
+    public partial class Attachment
+    {
+    }
+}

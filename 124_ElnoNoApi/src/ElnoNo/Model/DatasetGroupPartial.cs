@@ -1,0 +1,13 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace ElnoNo.Model
+{
+    /// <summary>
+    /// DatasetGroupPartial
+    /// </summary>
+    [DataContract(Name = "DatasetGroupPartial")]
+    public partial class DatasetGroupPartial
+    {
+    }
+}

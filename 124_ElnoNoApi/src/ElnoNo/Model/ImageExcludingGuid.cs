@@ -1,0 +1,13 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace ElnoNo.Model
+{
+    /// <summary>
+    /// ImageExcludingGuid
+    /// </summary>
+    [DataContract(Name = "ImageExcludingGuid")]
+    public partial class ImageExcludingGuid
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace ElnoNo.Model
+{
+    /// <summary>
+    /// ImageWithRelations
+    /// </summary>
+    [DataContract(Name = "ImageWithRelations")]
+    public partial class ImageWithRelations
+    {
+    }
+}

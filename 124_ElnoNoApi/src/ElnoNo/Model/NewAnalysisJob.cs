@@ -1,0 +1,13 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace ElnoNo.Model
+{
+    /// <summary>
+    /// NewAnalysisJob
+    /// </summary>
+    [DataContract(Name = "NewAnalysisJob")]
+    public partial class NewAnalysisJob
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace ElnoNo.Model
+{
+    /// <summary>
+    /// PermissionPartial
+    /// </summary>
+    [DataContract(Name = "PermissionPartial")]
+    public partial class PermissionPartial
+    {
+    }
+}

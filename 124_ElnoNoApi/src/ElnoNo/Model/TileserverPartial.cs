@@ -1,0 +1,13 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace ElnoNo.Model
+{
+    /// <summary>
+    /// TileserverPartial
+    /// </summary>
+    [DataContract(Name = "TileserverPartial")]
+    public partial class TileserverPartial
+    {
+    }
+}

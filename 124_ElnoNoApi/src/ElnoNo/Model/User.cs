@@ -1,0 +1,13 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace ElnoNo.Model
+{
+    /// <summary>
+    /// User
+    /// </summary>
+    [DataContract(Name = "User")]
+    public partial class User
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace ElnoNo.Model
+{
+    /// <summary>
+    /// UserFilter
+    /// </summary>
+    [DataContract(Name = "UserFilter")]
+    public partial class UserFilter
+    {
+    }
+}

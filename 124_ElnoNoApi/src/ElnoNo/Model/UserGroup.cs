@@ -1,0 +1,13 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace ElnoNo.Model
+{
+    /// <summary>
+    /// UserGroup
+    /// </summary>
+    [DataContract(Name = "UserGroup")]
+    public partial class UserGroup
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace ElnoNo.Model
+{
+    /// <summary>
+    /// UserGroupFilter
+    /// </summary>
+    [DataContract(Name = "UserGroupFilter")]
+    public partial class UserGroupFilter
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace ElnoNo.Model
+{
+    /// <summary>
+    /// UserGroupWithRelations
+    /// </summary>
+    [DataContract(Name = "UserGroupWithRelations")]
+    public partial class UserGroupWithRelations
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace ElnoNo.Model
+{
+    /// <summary>
+    /// UserWithUserGroups
+    /// </summary>
+    [DataContract(Name = "UserWithUserGroups")]
+    public partial class UserWithUserGroups
+    {
+    }
+}

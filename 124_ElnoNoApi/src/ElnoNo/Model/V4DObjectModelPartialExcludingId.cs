@@ -1,0 +1,13 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace ElnoNo.Model
+{
+    /// <summary>
+    /// V4DObjectModelPartialExcludingId
+    /// </summary>
+    [DataContract(Name = "V4DObjectModelPartialExcludingId")]
+    public partial class V4DObjectModelPartialExcludingId
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace ElnoNo.Model
+{
+    /// <summary>
+    /// V4DObjectStylePartial
+    /// </summary>
+    [DataContract(Name = "V4DObjectStylePartial")]
+    public partial class V4DObjectStylePartial
+    {
+    }
+}

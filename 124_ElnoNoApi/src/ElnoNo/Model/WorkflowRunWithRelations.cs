@@ -1,0 +1,13 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace ElnoNo.Model
+{
+    /// <summary>
+    /// WorkflowRunWithRelations
+    /// </summary>
+    [DataContract(Name = "WorkflowRunWithRelations")]
+    public partial class WorkflowRunWithRelations
+    {
+    }
+}
