@@ -1,0 +1,114 @@
+// Stand-in: a small JSON-over-HTTP server on the loopback address (HttpListener), answering each
+// request through a handler. The port is free-chosen unless a prefix is given; callers read the
+// address from BaseAddress and hand it to the client as its base-path setting.
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace Remote.Servers.StandIn
+{
+    public sealed class StandInCall
+    {
+        public string Method { get; internal set; } = "";
+        public string Path { get; internal set; } = "";
+        public System.Collections.Specialized.NameValueCollection Query { get; internal set; }
+        public System.Collections.Specialized.NameValueCollection Headers { get; internal set; }
+        public string Body { get; internal set; } = "";
+
+        /// <summary>The bearer tokens of the Authorization headers.</summary>
+        public string[] Bearers()
+        {
+            var values = Headers.GetValues("Authorization") ?? new string[0];
+            var list = new System.Collections.Generic.List<string>();
+            foreach (var value in values)
+                foreach (var part in value.Split(','))
+                    if (part.Trim().StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase))
+                        list.Add(part.Trim().Substring(7).Trim());
+            return list.ToArray();
+        }
+    }
+
+    public sealed class StandInAnswer
+    {
+        public int Status { get; set; } = 200;
+        public string Json { get; set; } = "";
+
+        public static StandInAnswer Of(int status, string json) => new StandInAnswer { Status = status, Json = json };
+    }
+
+    public sealed class LoopbackJsonServer : IDisposable
+    {
+        private readonly HttpListener listener = new HttpListener();
+        private readonly Func<StandInCall, StandInAnswer> handler;
+
+        /// <param name="prefix">The address to serve (http://127.0.0.1:port/), or null for a free port on 127.0.0.1.</param>
+        public LoopbackJsonServer(Func<StandInCall, StandInAnswer> handler, string prefix = null)
+        {
+            this.handler = handler;
+            if (prefix == null)
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                prefix = $"http://127.0.0.1:{port}/";
+            }
+            if (!prefix.EndsWith("/")) prefix += "/";
+            listener.Prefixes.Add(prefix);
+            listener.Start();
+            BaseAddress = prefix.TrimEnd('/');
+            Task.Run(Loop);
+        }
+
+        /// <summary>The server's address, without a trailing slash.</summary>
+        public string BaseAddress { get; }
+
+        public void Dispose()
+        {
+            try { listener.Stop(); listener.Close(); } catch (ObjectDisposedException) { }
+        }
+
+        private async Task Loop()
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try { context = await listener.GetContextAsync().ConfigureAwait(false); }
+                catch (Exception) { return; }
+                _ = Task.Run(() => Serve(context));
+            }
+        }
+
+        private void Serve(HttpListenerContext context)
+        {
+            StandInAnswer answer;
+            try
+            {
+                string body;
+                using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+                    body = reader.ReadToEnd();
+                answer = handler(new StandInCall
+                {
+                    Method = context.Request.HttpMethod,
+                    Path = context.Request.Url.AbsolutePath,
+                    Query = context.Request.QueryString,
+                    Headers = context.Request.Headers,
+                    Body = body,
+                });
+            }
+            catch (Exception e)
+            {
+                answer = StandInAnswer.Of(500, Newtonsoft.Json.JsonConvert.SerializeObject(new { error = new { statusCode = 500, message = e.Message } }));
+            }
+            var bytes = Encoding.UTF8.GetBytes(answer.Json ?? "");
+            context.Response.StatusCode = answer.Status;
+            context.Response.ContentType = "application/json";
+            context.Response.ContentLength64 = bytes.Length;
+            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            context.Response.Close();
+        }
+    }
+}
