@@ -72,10 +72,10 @@ public static class HttpClientExtensions
 		if (monitor.TotalWork == 0)
 			monitor.BeginTask(taskName ?? $"Downloading {requestUri}", length ?? 1);
 
-		await using var contentStream = await response.Content.ReadAsStreamAsync(((ICancelMonitor)monitor).Token);
+		using var contentStream = await response.Content.ReadAsStreamAsync(((ICancelMonitor)monitor).Token);
 		// A 64 MiB buffer is allocated per call and also used as the file stream's buffer size.
 		var             buffer        = new byte[64 * 1024 * 1024];
-		await using var fileStream = new FileStream(destination, FileMode.Create, FileAccess.Write,
+		using var fileStream = new FileStream(destination, FileMode.Create, FileAccess.Write,
 		                                            FileShare.None, buffer.Length, true);
 		int bytesRead;
 
