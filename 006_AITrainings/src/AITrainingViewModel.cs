@@ -1,8 +1,8 @@
 using System;
 
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser;
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 
 using Vision.Host.Controls;
 using Vision.Wpf.Controls;

@@ -1,6 +1,6 @@
 using System.Linq;
 
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser.preferences;
 
 using calnera.ImageExport;

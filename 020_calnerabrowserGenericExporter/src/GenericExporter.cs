@@ -1,7 +1,7 @@
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser.jobs;
 using calnera.browser.preferences;
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 
 using calnera.ImageAbstraction;
 

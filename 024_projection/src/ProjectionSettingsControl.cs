@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.ComponentModel;
 
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser.jobs;
 using calnera.ImageAbstraction;
 using BrowserControls;

@@ -9,7 +9,7 @@ using calnera.browser.jobs;
 using calnera.objectstore.math;
 using calnera.objectstore.storage;
 using calnera.ImageAbstraction;
-using calnera.Browser;
+using static calnera.Browser;
 using projection.viewer;
 
 namespace projection

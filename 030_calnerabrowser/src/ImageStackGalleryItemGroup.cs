@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using calnera.browser.gallery;
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 using calnera.shareui.controls;
 
 namespace calnera.browser

@@ -1,6 +1,6 @@
 using System;
 using System.Drawing;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser.gallery;
 using calnera.browser.runtime;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser.gallery;
 using calnera.ImageAbstraction;
 

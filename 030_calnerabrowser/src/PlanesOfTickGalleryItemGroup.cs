@@ -1,6 +1,6 @@
 using System;
 using calnera.browser.gallery;
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 using calnera.shareui.controls;
 
 namespace calnera.browser

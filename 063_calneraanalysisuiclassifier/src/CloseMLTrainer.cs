@@ -1,5 +1,5 @@
 using calnera.browser;
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 
 namespace calnera.analysis.ui.classifier
 {

@@ -1,6 +1,6 @@
 using calnera.browser;
 using calnera.browser.image;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.eve;
 using calnera.eve.support;
 using calnera.ImageAbstraction;

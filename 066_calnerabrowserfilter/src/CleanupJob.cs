@@ -2,7 +2,7 @@
    using System.Drawing.Imaging;
    using System.Windows.Forms;
 
-   using calnera.Browser;
+   using static calnera.Browser;
    using calnera.browser.jobs;
 
    using calnera.ImageAbstraction;

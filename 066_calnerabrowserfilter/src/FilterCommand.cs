@@ -1,7 +1,7 @@
    using System;
    using System.Drawing;
 
-   using calnera.Browser;
+   using static calnera.Browser;
    using calnera.browser;
    using calnera.browser.commands;
    using calnera.browser.jobs;

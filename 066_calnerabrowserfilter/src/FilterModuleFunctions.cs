@@ -2,7 +2,7 @@
    using System.Drawing;
    using System.Drawing.Imaging;
 
-   using calnera.Browser;
+   using static calnera.Browser;
    using calnera.browser;
    using calnera.browser.filter;
    using calnera.browser.image;

@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using calnera.browser;
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 using BrowserControls;
 
 namespace calnera.browser.filter

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using calnera.ImageAbstraction;
 using calnera.browser.jobs;
 using calnera.browser.urns;
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 using calnera.browser.model;
 using System.Windows.Forms.Integration;
 using calnera.browser.MachineLearningPalette.palettes;

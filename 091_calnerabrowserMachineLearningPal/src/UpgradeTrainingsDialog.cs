@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Media;
 using System.Windows.Forms;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser.runtime;
 
 namespace calnera.browser.MachineLearningPalette

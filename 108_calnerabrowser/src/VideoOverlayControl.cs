@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using BrowserControls;
-using calnera.Browser;
+using static calnera.Browser;
 
 namespace calnera.browser
 {

@@ -4,7 +4,7 @@ namespace sisstackexporter
     using calnera.browser;
     using calnera.browser.commands;
     using calnera.browser.jobs;
-    using calnera.BrowserUI;
+    using static calnera.BrowserUI;
     using calnera.ImageAbstraction;
     using calnera.objectstore;
     using System;

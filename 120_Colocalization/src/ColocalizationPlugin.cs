@@ -1,6 +1,6 @@
 using calnera.browser;
 using calnera.browser.runtime;
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 using BrowserControls;
 using Colocalization.Properties;
 using System.Windows.Interop;

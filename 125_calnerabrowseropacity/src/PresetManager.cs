@@ -1,4 +1,4 @@
-using calnera.Browser;
+using static calnera.Browser;
 using BrowserControls;
 using System;
 using System.Windows.Forms;

@@ -3,7 +3,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.Drawing;
 
-using calnera.Browser;
+using static calnera.Browser;
 using BrowserControls;
 using importexportcore.util;
 

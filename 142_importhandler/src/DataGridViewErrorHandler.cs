@@ -4,7 +4,7 @@ using System.Drawing;
 
 using System.Windows.Forms;
 
-using calnera.Browser;
+using static calnera.Browser;
 using BrowserControls;
 
 namespace importhandler

@@ -11,7 +11,7 @@ using calnera.browser;
 using calnera.browser.importexport;
 using calnera.browser.runtime;
 
-using calnera.Browser;
+using static calnera.Browser;
 
 
 namespace importhandler

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 using importexportcore.util;
 using calnera.browser.importexport;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser;
 
 namespace importhandler

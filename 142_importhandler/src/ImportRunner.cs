@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 using MediaHandler;
 
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser;
 using calnera.browser.importexport;
 using calnera.browser.jobs;

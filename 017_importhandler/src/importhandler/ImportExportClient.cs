@@ -10,7 +10,7 @@ using importexportcore.util;
 using calnera.ImageAbstraction;
 using System.ComponentModel;
 using calnera.browser.jobs;
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 using calnera.browser;
 using importhandler.dialogs;
 

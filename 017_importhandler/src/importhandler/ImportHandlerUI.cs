@@ -1,5 +1,5 @@
 using System.Windows.Forms;
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 using calnera.ImageAbstraction;
 
 namespace importhandler

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Windows.Forms;
-using calnera.Browser;
+using static calnera.Browser;
 using BrowserControls.Dialogs;
 using BrowserControls;
 

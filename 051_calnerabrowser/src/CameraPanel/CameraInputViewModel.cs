@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Input;
 
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 
 namespace calnera.browser.CameraPanel;
 

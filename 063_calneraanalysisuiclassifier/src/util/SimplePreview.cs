@@ -14,7 +14,7 @@ using System.Drawing.Drawing2D;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using calnera.ImageAbstraction;
-using calnera.Browser;
+using static calnera.Browser;
 using Vision.Wpf.Controls;
 
 namespace calnera.analysis.ui.classifier.util

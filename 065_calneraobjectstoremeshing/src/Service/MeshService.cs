@@ -1,4 +1,4 @@
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.objectstore.features;
 using calnera.objectstore.meshing.Cache;
 using calnera.objectstore.meshing.preferences;

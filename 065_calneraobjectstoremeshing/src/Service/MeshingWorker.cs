@@ -2,7 +2,7 @@ using System.Collections.Concurrent;
 using calnera.ImageAbstraction;
 using calnera.objectstore.features;
 using calnera.objectstore.meshing.preferences;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser.util;
 using calnera.eve.meshing;
 using Microsoft.Extensions.Logging;

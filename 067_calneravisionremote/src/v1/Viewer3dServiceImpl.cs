@@ -1,8 +1,8 @@
 using calnera.browser;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser.commands;
 using calnera.browser.interop;
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 using calnera.vision.remote.v1;
 using Grpc.Core;
 using imagecore.interop;

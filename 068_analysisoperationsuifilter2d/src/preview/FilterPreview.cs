@@ -4,7 +4,7 @@ using System.Drawing.Imaging;
 using System.Text;
 using analysisoperations.filter2d;
 using calnera.analysis.core;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser;
 using calnera.browser.filter;
 using calnera.browser.image;

@@ -1,4 +1,4 @@
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser;
 using calnera.browser.jobs;
 using calnera.ImageAbstraction;

@@ -6,7 +6,7 @@ using System.Windows.Interop;
 using BrowserControls;
 using calnera.browser.GalraTra.Properties;
 using calnera.browser.GalraTra.Util;
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 using calnera.ImageAbstraction;
 using Microsoft.Extensions.Logging;
 using Vision.Wpf.Controls;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reflection;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser.preferences;
 using Microsoft.Extensions.Logging;
 using ElnoNo.Client;

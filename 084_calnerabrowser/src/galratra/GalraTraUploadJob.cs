@@ -1,6 +1,6 @@
 using System.Net.Http.Headers;
 using calnera.ImageAbstraction;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser.jobs;
 using Newtonsoft.Json.Linq;
 using ElnoNo.Api;

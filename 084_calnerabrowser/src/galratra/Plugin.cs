@@ -5,7 +5,7 @@ using calnera.browser;
 using calnera.browser.menus;
 using calnera.browser.runtime;
 using calnera.ImageAbstraction;
-using calnera.Browser;
+using static calnera.Browser;
 
 namespace calnera.browser.galratra
 {

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interop;
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 using calnera.visioncore;
 using assetio;
 using BrowserControls;

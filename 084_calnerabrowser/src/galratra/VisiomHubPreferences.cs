@@ -1,9 +1,9 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser.preferences;
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 
 namespace calnera.browser.galratra;
 /// <summary>

@@ -1,4 +1,4 @@
-using calnera.Browser;
+using static calnera.Browser;
 using ImageAbstractionCS;
 using Microsoft.Extensions.Logging;
 using Microsoft.Web.WebView2.Core;

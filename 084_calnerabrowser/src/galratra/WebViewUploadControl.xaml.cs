@@ -1,4 +1,4 @@
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.ElnoNo;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json.Linq;

@@ -1,6 +1,6 @@
 using System.Windows;
 using Vision.Wpf.Controls;
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 
 namespace calnera.browser.galratra
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using calnera.analysis.classifier;
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 using calnera.browser.MachineLearningPalette.model.saveInMetaData;
 using calnera.objectstore;
 using calnera.objectstore.customData;

@@ -10,7 +10,7 @@ using calnera.objectstore.features;
 using calnera.objectstore.xml;
 using calnera.objectstore.customData;
 using AnalysisClassifier;
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 using calnera.browser.commands;
 using calnera.browser.MachineLearningPalette.Resources;
 using calnera.browser.MachineLearningPalette.ui.LabelList;

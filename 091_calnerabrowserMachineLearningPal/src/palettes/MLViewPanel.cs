@@ -8,7 +8,7 @@ using calnera.browser.MachineLearningPalette.Resources;
 using calnera.browser.MachineLearningPalette.tool;
 using calnera.BrowserControls;
 using AnalysisOperations.MachineLearning;
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 
 namespace calnera.browser.MachineLearningPalette.palettes {
 	/// <summary>

@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 using calnera.browser.drawing;
 using calnera.objectstore.commands;
 using calnera.objectstore.geometry;

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 using calnera.browser.drawing;
 using calnera.ImageAbstraction;
 

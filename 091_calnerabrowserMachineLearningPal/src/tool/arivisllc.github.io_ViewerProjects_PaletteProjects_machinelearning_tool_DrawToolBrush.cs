@@ -14,7 +14,7 @@ using calnera.browser.MachineLearningPalette.Resources;
 using calnera.analysis.classifier.classifier.model;
 using calnera.browser.MachineLearningPalette.viewmodels;
 using calnera.browser.commands;
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 
 namespace calnera.browser.MachineLearningPalette.tool;
 

@@ -8,7 +8,7 @@ using analysisoperations.classifier;
 using analysisoperations.classifier.jobs;
 using analysisoperations.classifier.model;
 using calnera.analysis.classifier;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser.cudamanagement;
 using calnera.browser.jobs;
 using calnera.browser.MachineLearningPalette.model;

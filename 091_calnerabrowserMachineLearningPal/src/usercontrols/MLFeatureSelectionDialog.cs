@@ -8,7 +8,7 @@ using System.Timers;
 using calnera.analysis.classifier;
 using calnera.analysis.classifier.classifier.model;
 using calnera.analysis.core.model;
-using calnera.Browser;
+using static calnera.Browser;
 using analysisoperations.classifier;
 using analysisoperations.classifier.jobs;
 using analysisoperations.classifier.model;

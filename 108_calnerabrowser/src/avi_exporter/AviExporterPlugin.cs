@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using calnera.ImageAbstraction;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.objectstore.commands;
 using calnera.objectstore;
 using calnera.visionui;

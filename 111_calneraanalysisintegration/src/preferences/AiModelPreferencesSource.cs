@@ -3,7 +3,7 @@ namespace calnera.analysis.integration.preferences
     using System;
     using calnera.analysis.preferences;
     using calnera.browser.preferences;
-    using calnera.Browser;
+    using static calnera.Browser;
 
     /// <summary>
     /// Maps AI model preferences to a preferences node. Each property reads and writes the node

@@ -1,6 +1,6 @@
 using System;
 using calnera.browser;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.ImageAbstraction;
 using Colocalization.filter;
 using Vision.Wpf.Controls;

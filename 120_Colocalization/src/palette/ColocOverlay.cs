@@ -7,7 +7,7 @@ using calnera.ImageAbstraction;
 using calnera.browser;
 using calnera.browser.drawing;
 
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 
 using Colocalization.data;
 using Colocalization.filter;

@@ -1,4 +1,4 @@
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 using calnera.shareui.controls;
 using BrowserControls;
 using System.Xaml.Schema;

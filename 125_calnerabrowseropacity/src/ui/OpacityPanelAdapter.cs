@@ -1,4 +1,4 @@
-using calnera.Browser;
+using static calnera.Browser;
 using System.Windows;
 
 namespace calnera.browser.opacity.ui

@@ -1,4 +1,4 @@
-using calnera.Browser;
+using static calnera.Browser;
 using ShareUI.Contributions.Action;
 using System.Drawing;
 

@@ -9,7 +9,7 @@ using calnera.browser;
 using calnera.browser.importexport;
 using calnera.browser.labelprovider;
 using calnera.browser.runtime;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.ImageAbstraction;
 using calnera.MediaHandler;
 using BrowserControls;

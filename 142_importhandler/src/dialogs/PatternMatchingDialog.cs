@@ -7,7 +7,7 @@ using System.Data;
 using System.Drawing;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
-using calnera.Browser;
+using static calnera.Browser;
 using BrowserControls;
 
 #endregion

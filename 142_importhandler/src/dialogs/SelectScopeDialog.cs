@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using BrowserControls;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.MediaHandler;
 using calnera.browser.importexport;
 using calnera;

@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using BrowserControls;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.MediaHandler;
 using calnera.browser.importexport;
 using importexportcore.util;

@@ -6,7 +6,7 @@ namespace importhandler.actions
     using calnera.browser.menus;
     using System.IO;
     using System.Windows;
-    using calnera.Browser;
+    using static calnera.Browser;
     using BrowserControls;
     using Microsoft.Win32;
     using TeltaTec.Resources;

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using imagecore;
 using imagecore.metadata;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser.splitmerge;
 using calnera.ImageAbstraction;
 using calnera.browser.jobs;

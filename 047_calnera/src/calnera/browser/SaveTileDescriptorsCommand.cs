@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using calnera.ImageAbstraction;
-using calnera.Browser;
+using static calnera.Browser;
 using imagecore.metadata;
 using calnera.browser.commands;
 using calnera.browser.jobs;

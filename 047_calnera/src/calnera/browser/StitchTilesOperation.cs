@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Drawing.Design;
 using System.Windows.Forms;
 using imagecore.metadata;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.ImageAbstraction;
 using calnera.browser.importexport;
 using MSLogger = imagecore.msNative.Utils.MSLogger;

@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Xml;
 using calnera.alignment;
 using calnera.alignment.core;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser;
 using calnera.browser.importexport;
 using calnera.ImageAbstraction;

@@ -1,7 +1,7 @@
 using calnera.analysis.classifier;
 using calnera.analysis.classifier.classifier.model;
 using calnera.analysis.classifier.operation.scikit;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser.image;
 using calnera.browser.jobs;
 using calnera.browser.drawing;

@@ -3,7 +3,7 @@ using System.Drawing;
 
 using calnera.ImageAbstraction;
 using System.Linq;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser.image;
 using calnera.analysis.classifier.classifier.model;
 using calnera.analysis.classifier.operation.scikit;

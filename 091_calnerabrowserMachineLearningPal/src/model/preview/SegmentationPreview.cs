@@ -1,7 +1,7 @@
 using calnera.analysis.classifier;
 using calnera.analysis.classifier.classifier.model;
 using calnera.analysis.core;
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 using calnera.browser.drawing;
 using calnera.browser.image;
 using calnera.browser.jobs;

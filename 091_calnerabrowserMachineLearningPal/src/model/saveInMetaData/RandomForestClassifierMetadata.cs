@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser.commands;
 using calnera.ImageAbstraction;
 using calnera.browser.drawing;

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using calnera.browser.jobs;
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 
 namespace calnera.browser;
 

@@ -1,7 +1,7 @@
 using calnera.analysis.core;
 using calnera.analysis;
 using calnera.ImageAbstraction;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser.filter;
 
 using System;

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Security.AccessControl;
 using System.Windows.Forms;
-using calnera.Browser;
+using static calnera.Browser;
 using BrowserControls;
 using metadataviewer;
 

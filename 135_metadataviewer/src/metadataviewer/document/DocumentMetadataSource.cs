@@ -1,6 +1,6 @@
 using calnera.browser;
 using calnera.browser.labelprovider;
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 using calnera.ImageAbstraction.Sis;
 using metadataviewer.model;
 using System;

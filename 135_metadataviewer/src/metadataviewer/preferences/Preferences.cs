@@ -1,5 +1,5 @@
 using calnera.browser.preferences;
-using calnera.Browser;
+using static calnera.Browser;
 
 namespace metadataviewer.preferences
 {

@@ -8,7 +8,7 @@ using calnera.analysis.imageProcessing.utils;
 using calnera.analysis.operation.service.support;
 using calnera.analysis.operation.service.support.factory;
 using calnera.browser;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser.commands;
 using calnera.browser.jobs;
 using calnera.browser.labelprovider;

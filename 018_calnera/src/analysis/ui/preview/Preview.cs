@@ -3,7 +3,7 @@ using System.ComponentModel;
 using calnera.analysis.core;
 using calnera.analysis.impl;
 using calnera.analysis.preview;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser;
 using calnera.browser.drawing;
 using calnera.browser.jobs;

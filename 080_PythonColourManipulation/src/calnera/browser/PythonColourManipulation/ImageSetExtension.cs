@@ -3,7 +3,7 @@ using calnera.browser.jobs;
 using calnera.ImageAbstraction;
 using calnera.shareui.controls.histogram;
 using TeltaTec.Scripting;
-using calnera.Browser;
+using static calnera.Browser;
 using System;
 using System.Drawing;
 using System.Linq;

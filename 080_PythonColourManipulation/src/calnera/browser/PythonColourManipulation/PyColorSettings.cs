@@ -2,7 +2,7 @@ using calnera.browser.commands;
 using calnera.ImageAbstraction;
 using TeltaTec.Scripting;
 using System.Numerics;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser.image;
 using imagecore.interop;
 

@@ -6,7 +6,7 @@ using calnera.analysisui.documents;
 using calnera.analysisui.jobs;
 using calnera.analysisui.Resources;
 using calnera.browser;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser.jobs;
 using calnera.browser.labelprovider;
 using calnera.ImageAbstraction;

@@ -9,7 +9,7 @@ using System.Windows.Forms;
 using calnera.analysisui.dialogs;
 using calnera.analysisui.jobs;
 using calnera.analysis.core;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser.jobs;
 using calnera.ImageAbstraction;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.analysisui.documents;
 
 namespace calnera.analysis.ui.dialogs

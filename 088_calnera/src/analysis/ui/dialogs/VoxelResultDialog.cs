@@ -2,7 +2,7 @@ using calnera.analysis.core;
 using calnera.analysis.impl;
 using calnera.browser;
 using calnera.browser.labelprovider;
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 using calnera.ImageAbstraction;
 using BrowserControls;
 using BrowserControls.BasicControls;

@@ -48,7 +48,7 @@ using calnera.browser.colocalization;
 using calnera.browser.colormapping;
 using calnera.browser.containeroverview;
 using calnera.core;
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 using calnera.containerApps.aiModels;
 using calnera.objectstore.commands;
 using calnera.objectstore;

@@ -21,7 +21,7 @@ using calnera.Units;
 
 using calnera.ColumnControl;
 
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 
 using calnera.metadata;
 using calnera.ObjectStore;

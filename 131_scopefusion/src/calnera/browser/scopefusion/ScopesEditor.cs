@@ -1,5 +1,5 @@
 using calnera.alignment;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser.labelprovider;
 using calnera.ImageAbstraction;
 using BrowserControls;

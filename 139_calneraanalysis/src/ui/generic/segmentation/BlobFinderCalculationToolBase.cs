@@ -4,7 +4,7 @@ using calnera.analysis.ui;
 using calnera.analysis.ui.wpf.tools;
 using calnera.browser;
 using calnera.browser.jobs;
-using calnera.Browser;
+using static calnera.Browser;
 
 namespace calnera.analysis.ui.generic.segmentation
 {

@@ -1,4 +1,4 @@
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 using System;
 
 namespace calnera.analysis.ui.wpf.tools

@@ -4,7 +4,7 @@ using calnera.browser;
 using calnera.browser.drawing;
 using calnera.browser.interop;
 using calnera.browser.preview;
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 using calnera.ImageAbstraction;
 
 namespace calnera.analysis.ui.wpf.tools

@@ -1,4 +1,4 @@
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 using calnera.browser;
 using Microsoft.Extensions.Logging;
 using System;

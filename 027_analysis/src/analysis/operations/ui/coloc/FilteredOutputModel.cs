@@ -1,7 +1,7 @@
 using System.Windows.Input;
 using calnera.analysis.ui;
 using calnera.analysisoperations.coloc;
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 using calnera.objectstore.features.impl;
 using Vision.Wpf.Controls;
 

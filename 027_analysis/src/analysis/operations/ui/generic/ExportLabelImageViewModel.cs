@@ -7,7 +7,7 @@ using calnera.analysis.ui.wpf;
 using calnera.analysis.ui.wpf.adapters;
 using calnera.analysis.utils;
 using calnera.analysisoperations.labelimage;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser.runtime;
 using calnera.ImageExport;
 using calnera.ObjectLabelImageConversion;

@@ -4,7 +4,7 @@ using calnera.analysis.ui.wpf.adapters;
 using calnera.analysis.ui.wpf.tools;
 using calnera.analysis.utils;
 using calnera.analysisoperations.store;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.browser.runtime;
 using calnera.objectstore.features;
 using calnera.objectstoreui.features;

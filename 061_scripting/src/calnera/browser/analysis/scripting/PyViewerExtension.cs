@@ -1,4 +1,4 @@
-using calnera.BrowserUI;
+using static calnera.BrowserUI;
 using calnera.analysis.ui;
 using calnera.analysisui;
 using calnera.analysisui.actions;

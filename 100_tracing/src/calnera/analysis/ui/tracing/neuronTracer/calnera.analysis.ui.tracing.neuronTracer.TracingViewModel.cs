@@ -19,7 +19,7 @@ using calnera.browser.jobs;
 using Color = calnera.analysis.core.Color;
 using PixelType = calnera.ImageAbstraction.PixelType;
 
-using calnera.Browser;
+using static calnera.Browser;
 
 namespace calnera.analysis.ui.tracing.neuronTracer
 {
