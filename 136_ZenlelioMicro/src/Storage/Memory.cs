@@ -1,0 +1,376 @@
+using System;
+using System.IO;
+using System.IO.MemoryMappedFiles;
+using System.Runtime.InteropServices;
+
+namespace Zenlelio.Micro.Interfaces
+{
+    /// <summary>Marker of the pixel structures (Gray8Pixel, Bgr24Pixel, ...).</summary>
+    public interface IPixel
+    {
+    }
+
+    /// <summary>
+    /// Called for each chunk of a memory unit with the chunk's address and length.
+    /// </summary>
+    public delegate void MemoryOperation(object parameter, IntPtr buffer, int bufferSize);
+
+    [Flags]
+    public enum MemoryAccessFlags
+    {
+        None = 0,
+        Read = 1,
+        Write = 2,
+    }
+
+    [Flags]
+    public enum MemoryCreationModes
+    {
+        Default = 0,
+        Create = 1,
+        OpenExisting = 2,
+        Truncate = 4,
+        CreatePrivate = 8,
+        CreateShared = 16,
+        CreateUnnamed = 32,
+        /// <summary>The memory is cleared when it is handed out.</summary>
+        CleanOnRetrieval = 64,
+        MapGlobally = 128,
+        SharedReadWrite = 256,
+    }
+
+    /// <summary>Where the memory of a <see cref="Zenlelio.Micro.BinaryData"/> lives.</summary>
+    public enum MemoryKind
+    {
+        Default,
+        Heap,
+        Plain,
+        ArrayMemory,
+        GlobalMemory,
+        FileStreamMemory,
+        MemoryMappedFile,
+        SwappingMemory,
+        SharedMemory,
+    }
+
+    /// <summary>
+    /// A block of memory worked on chunk by chunk.
+    /// </summary>
+    public interface IMemoryUnit : IDisposable
+    {
+        long CurrentSize { get; }
+
+        long CurrentPhysicalSize { get; }
+
+        bool CanGrow { get; }
+
+        void Create(string name, long initialSize, int growthSize, string fileName, MemoryCreationModes modes);
+
+        /// <summary>
+        /// Calls <paramref name="op"/> for [offset, offset + count) in chunks of at most
+        /// <paramref name="chunkSize"/> bytes; true when it ran at least once.
+        /// </summary>
+        bool DoMemoryOperation(MemoryOperation op, object parameter, long offset, long count, int chunkSize, MemoryAccessFlags accessFlags);
+
+        void Flush();
+    }
+
+    /// <summary>
+    /// Memory whose address can be held while it is worked on.
+    /// </summary>
+    public unsafe interface ISupportsUnsafeAccess
+    {
+        ulong ByteLength { get; }
+
+        void AcquirePointer(ref byte* ptr);
+
+        void ReleasePointer();
+    }
+
+    /// <summary>
+    /// The store of swapped-out memory, when the application has one.
+    /// </summary>
+    public interface IMmfStorageManagerService
+    {
+        bool Initialized { get; }
+    }
+}
+
+namespace Zenlelio.Micro.Win32
+{
+    using Zenlelio.Micro.Interfaces;
+
+    /// <summary>
+    /// The chunk walk shared by the memory units over one contiguous address.
+    /// </summary>
+    public abstract unsafe class ContiguousMemoryUnit : IMemoryUnit, ISupportsUnsafeAccess
+    {
+        public abstract long CurrentSize { get; }
+
+        public virtual long CurrentPhysicalSize => CurrentSize;
+
+        public virtual bool CanGrow => false;
+
+        public ulong ByteLength => (ulong)CurrentSize;
+
+        public abstract void Create(string name, long initialSize, int growthSize, string fileName, MemoryCreationModes modes);
+
+        protected abstract IntPtr BeginPointer();
+
+        protected abstract void EndPointer();
+
+        public void AcquirePointer(ref byte* ptr)
+        {
+            ptr = (byte*)BeginPointer();
+        }
+
+        public void ReleasePointer() => EndPointer();
+
+        public bool DoMemoryOperation(MemoryOperation op, object parameter, long offset, long count, int chunkSize, MemoryAccessFlags accessFlags)
+        {
+            bool done = false;
+            IntPtr start = BeginPointer();
+            try
+            {
+                long end = Math.Min(CurrentSize, offset + count);
+                while (offset < end)
+                {
+                    int chunk = (int)Math.Min(chunkSize, end - offset);
+                    op(parameter, new IntPtr((byte*)start + offset), chunk);
+                    done = true;
+                    offset += chunk;
+                }
+            }
+            finally
+            {
+                EndPointer();
+            }
+
+            return done;
+        }
+
+        public virtual void Flush()
+        {
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Memory from the unmanaged process heap.
+    /// </summary>
+    public sealed class GlobalUnmanagedMemory : ContiguousMemoryUnit
+    {
+        private IntPtr buffer;
+        private long size;
+
+        public GlobalUnmanagedMemory()
+        {
+        }
+
+        public GlobalUnmanagedMemory(long size)
+        {
+            Create(null, size, 0, null, MemoryCreationModes.Default);
+        }
+
+        public override long CurrentSize => size;
+
+        public override void Create(string name, long initialSize, int growthSize, string fileName, MemoryCreationModes modes)
+        {
+            Free();
+            buffer = Marshal.AllocHGlobal(new IntPtr(Math.Max(initialSize, 1)));
+            size = initialSize;
+            unsafe
+            {
+                new Span<byte>((void*)buffer, (int)Math.Min(initialSize, int.MaxValue)).Clear();
+            }
+        }
+
+        protected override IntPtr BeginPointer() => buffer;
+
+        protected override void EndPointer()
+        {
+        }
+
+        private void Free()
+        {
+            if (buffer != IntPtr.Zero)
+            {
+                Marshal.FreeHGlobal(buffer);
+                buffer = IntPtr.Zero;
+                size = 0;
+            }
+        }
+
+        protected override void Dispose(bool disposing) => Free();
+
+        ~GlobalUnmanagedMemory()
+        {
+            Free();
+        }
+    }
+
+    /// <summary>
+    /// Memory of a managed array, pinned while it is worked on.
+    /// </summary>
+    public class ArrayBasedMemoryUnit : ContiguousMemoryUnit
+    {
+        private Array array;
+        private GCHandle handle;
+        private int pinCount;
+
+        public override long CurrentSize => array == null ? 0 : (long)Buffer.ByteLength(array);
+
+        public override void Create(string name, long initialSize, int growthSize, string fileName, MemoryCreationModes modes)
+        {
+            array = new byte[initialSize];
+        }
+
+        public void AttachTo(Array array)
+        {
+            this.array = array;
+        }
+
+        protected override IntPtr BeginPointer()
+        {
+            lock (this)
+            {
+                if (pinCount++ == 0)
+                {
+                    handle = GCHandle.Alloc(array, GCHandleType.Pinned);
+                }
+
+                return handle.AddrOfPinnedObject();
+            }
+        }
+
+        protected override void EndPointer()
+        {
+            lock (this)
+            {
+                if (--pinCount == 0)
+                {
+                    handle.Free();
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// A pinned byte array of a fixed size.
+    /// </summary>
+    public sealed class ArrayAccessor : ArrayBasedMemoryUnit
+    {
+        public ArrayAccessor(int size)
+        {
+            Create(null, size, 0, null, MemoryCreationModes.Default);
+        }
+    }
+
+    /// <summary>
+    /// Memory of a file mapped into the address space.
+    /// </summary>
+    public class MemoryMappedFile : ContiguousMemoryUnit
+    {
+        private System.IO.MemoryMappedFiles.MemoryMappedFile file;
+        private MemoryMappedViewAccessor view;
+        private string tempFileName;
+        private long size;
+
+        public override long CurrentSize => size;
+
+        public override void Create(string name, long initialSize, int growthSize, string fileName, MemoryCreationModes modes)
+        {
+            size = initialSize;
+            if (string.IsNullOrEmpty(fileName))
+            {
+                tempFileName = Path.GetTempFileName();
+                fileName = tempFileName;
+            }
+
+            FileMode mode = (modes & MemoryCreationModes.OpenExisting) != 0 ? FileMode.OpenOrCreate : FileMode.Create;
+            if ((modes & MemoryCreationModes.Truncate) != 0)
+            {
+                mode = FileMode.Create;
+            }
+
+            var stream = new FileStream(fileName, mode, FileAccess.ReadWrite, FileShare.ReadWrite | FileShare.Delete);
+            if (size <= 0)
+            {
+                size = stream.Length;
+            }
+
+            if (stream.Length < size)
+            {
+                stream.SetLength(size);
+            }
+
+            file = System.IO.MemoryMappedFiles.MemoryMappedFile.CreateFromFile(stream, null, size, MemoryMappedFileAccess.ReadWrite, HandleInheritability.None, false);
+        }
+
+        /// <summary>A stream over [offset, offset + size) of the mapping.</summary>
+        public Stream CreateStream(long offset, long size) => file.CreateViewStream(offset, size);
+
+        /// <summary>A read stream over the mapping from offset on.</summary>
+        public Stream CreateReadStreamOfUnknownLength(long offset, long size) => file.CreateViewStream(offset, size, MemoryMappedFileAccess.Read);
+
+        protected override unsafe IntPtr BeginPointer()
+        {
+            if (view == null)
+            {
+                view = file.CreateViewAccessor(0, size);
+            }
+
+            byte* ptr = null;
+            view.SafeMemoryMappedViewHandle.AcquirePointer(ref ptr);
+            return (IntPtr)(ptr + view.PointerOffset);
+        }
+
+        protected override void EndPointer() => view.SafeMemoryMappedViewHandle.ReleasePointer();
+
+        public override void Flush() => view?.Flush();
+
+        protected override void Dispose(bool disposing)
+        {
+            view?.Dispose();
+            view = null;
+            file?.Dispose();
+            file = null;
+            if (tempFileName != null)
+            {
+                File.Delete(tempFileName);
+                tempFileName = null;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Memory swapped out to a file of the swap store.
+    /// </summary>
+    public sealed class MmfServiceMemoryUnit : MemoryMappedFile
+    {
+    }
+
+    /// <summary>
+    /// Memory in a temporary file, read and written through a stream.
+    /// </summary>
+    public sealed class FileStreamMemoryUnit : MemoryMappedFile
+    {
+    }
+
+    public static class MemoryManager
+    {
+        /// <summary>Buffers from this size on go to a mapped file instead of the heap.</summary>
+        public static long MemoryMappedFileThreshold { get; set; } = 256L * 1024 * 1024;
+
+        public static bool ShouldUseMemoryMappedFile(long capacity) => capacity >= MemoryMappedFileThreshold;
+    }
+}
