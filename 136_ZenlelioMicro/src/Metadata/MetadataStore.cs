@@ -95,7 +95,9 @@ namespace Zenlelio.Micro.Metadata
             return clone;
         }
 
-        object IDeepCloneable.DeepClone() => this.CloneCore();
+        IDeepCloneable IDeepCloneable.DeepClone() => this.CloneCore();
+
+        IDeepCloneablePersistable IDeepCloneablePersistable.DeepClone() => this.CloneCore();
 
         public override string ToString()
         {

@@ -104,12 +104,13 @@ namespace Zenlelio.Micro
     /// <summary>An object that makes a deep copy of itself.</summary>
     public interface IDeepCloneable
     {
-        object DeepClone();
+        IDeepCloneable DeepClone();
     }
 
     /// <summary>A persistable object that makes a deep copy of itself.</summary>
     public interface IDeepCloneablePersistable : IDeepCloneable, IXPersistable
     {
+        new IDeepCloneablePersistable DeepClone();
     }
 
     /// <summary>Gives the guid under which an object is persisted.</summary>

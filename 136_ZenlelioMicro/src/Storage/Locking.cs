@@ -60,7 +60,7 @@ namespace Zenlelio.Micro
 
     public static class Lockable
     {
-        public static void PerformAction(ILockable lockable, Action action, Access access)
+        public static void PerformAction(this ILockable lockable, Action action, Access access)
         {
             lockable.Lock(access);
             try
@@ -73,7 +73,7 @@ namespace Zenlelio.Micro
             }
         }
 
-        public static T PerformAction<T>(ILockable lockable, Func<T> function, Access access)
+        public static T PerformAction<T>(this ILockable lockable, Func<T> function, Access access)
         {
             lockable.Lock(access);
             try
@@ -250,6 +250,29 @@ namespace Zenlelio.Micro
         }
 
         public void Dispose() => Release();
+    }
+
+    /// <summary>
+    /// An observable collection whose changes take its write lock, so readers that lock it
+    /// see a stable list.
+    /// </summary>
+    public class SynchronizedObservableCollection<T> : System.Collections.ObjectModel.ObservableCollection<T>, ILockable
+    {
+        private readonly LockableSupport lockable = new LockableSupport();
+
+        public void Lock(Access access) => lockable.Lock(access);
+
+        public void Unlock(Access access) => lockable.Unlock(access);
+
+        protected override void InsertItem(int index, T item) => this.PerformAction(() => base.InsertItem(index, item), Access.Write);
+
+        protected override void RemoveItem(int index) => this.PerformAction(() => base.RemoveItem(index), Access.Write);
+
+        protected override void SetItem(int index, T item) => this.PerformAction(() => base.SetItem(index, item), Access.Write);
+
+        protected override void ClearItems() => this.PerformAction(() => base.ClearItems(), Access.Write);
+
+        protected override void MoveItem(int oldIndex, int newIndex) => this.PerformAction(() => base.MoveItem(oldIndex, newIndex), Access.Write);
     }
 
     /// <summary>

@@ -3,10 +3,28 @@ using System.IO;
 using System.IO.MemoryMappedFiles;
 using System.Runtime.InteropServices;
 
+namespace Zenlelio.Micro
+{
+    /// <summary>Where the memory of a <see cref="Zenlelio.Micro.BinaryData"/> lives.</summary>
+    public enum MemoryKind
+    {
+        Default,
+        Heap,
+        Plain,
+        ArrayMemory,
+        GlobalMemory,
+        FileStreamMemory,
+        MemoryMappedFile,
+        SwappingMemory,
+        SharedMemory,
+    }
+
+}
+
 namespace Zenlelio.Micro.Interfaces
 {
     /// <summary>Marker of the pixel structures (Gray8Pixel, Bgr24Pixel, ...).</summary>
-    public interface IPixel
+    public interface IPixel : IDeepCloneable
     {
     }
 
@@ -37,20 +55,6 @@ namespace Zenlelio.Micro.Interfaces
         CleanOnRetrieval = 64,
         MapGlobally = 128,
         SharedReadWrite = 256,
-    }
-
-    /// <summary>Where the memory of a <see cref="Zenlelio.Micro.BinaryData"/> lives.</summary>
-    public enum MemoryKind
-    {
-        Default,
-        Heap,
-        Plain,
-        ArrayMemory,
-        GlobalMemory,
-        FileStreamMemory,
-        MemoryMappedFile,
-        SwappingMemory,
-        SharedMemory,
     }
 
     /// <summary>
@@ -88,9 +92,17 @@ namespace Zenlelio.Micro.Interfaces
     }
 
     /// <summary>
+    /// A memory unit kept in a file.
+    /// </summary>
+    public interface IDiskBasedMemoryUnit : IMemoryUnit
+    {
+        string FileName { get; }
+    }
+
+    /// <summary>
     /// The store of swapped-out memory, when the application has one.
     /// </summary>
-    public interface IMmfStorageManagerService
+    public interface IMmfStorageManagerService : IService
     {
         bool Initialized { get; }
     }
@@ -278,7 +290,7 @@ namespace Zenlelio.Micro.Win32
     /// <summary>
     /// Memory of a file mapped into the address space.
     /// </summary>
-    public class MemoryMappedFile : ContiguousMemoryUnit
+    public class MemoryMappedFile : ContiguousMemoryUnit, IDiskBasedMemoryUnit
     {
         private System.IO.MemoryMappedFiles.MemoryMappedFile file;
         private MemoryMappedViewAccessor view;
@@ -286,6 +298,8 @@ namespace Zenlelio.Micro.Win32
         private long size;
 
         public override long CurrentSize => size;
+
+        public string FileName { get; private set; }
 
         public override void Create(string name, long initialSize, int growthSize, string fileName, MemoryCreationModes modes)
         {
@@ -302,6 +316,7 @@ namespace Zenlelio.Micro.Win32
                 mode = FileMode.Create;
             }
 
+            FileName = fileName;
             var stream = new FileStream(fileName, mode, FileAccess.ReadWrite, FileShare.ReadWrite | FileShare.Delete);
             if (size <= 0)
             {
