@@ -499,7 +499,7 @@ namespace Zenlelio.Micro.Imaging
             }
             char cDim = trimmed[0];
             imgDim = ImageDimensionHelper.FromChar(cDim);
-            if (ImageDimension.UNDEFINED == imgDim)
+            if (ImageDimension.None == imgDim)
             {
                 return false;
             }

@@ -1,0 +1,323 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using Zenlelio.Micro.Storage;
+
+namespace Zenlelio.Micro.Document
+{
+    /// <summary>
+    /// Operations a document may refuse.
+    /// </summary>
+    public enum DocumentBaseOperation
+    {
+        ApplyOperators,
+        InsertOperator,
+        RemoveOperator,
+        Save,
+        SaveAs,
+        Close,
+    }
+
+    public class DocumentOpenEventArgs : EventArgs
+    {
+        public DocumentOpenEventArgs(IStorageItem storageItem, bool succeeded, bool isPreview)
+        {
+            StorageItem = storageItem;
+            Succeeded = succeeded;
+            IsPreview = isPreview;
+        }
+
+        public IStorageItem StorageItem { get; }
+
+        public bool Succeeded { get; }
+
+        public bool IsPreview { get; }
+    }
+
+    public class DocumentSaveEventArgs : EventArgs
+    {
+        public DocumentSaveEventArgs(IStorageItem oldStorageItem, IStorageItem newStorageItem, bool saveCopy)
+        {
+            OldStorageItem = oldStorageItem;
+            NewStorageItem = newStorageItem;
+            SaveCopy = saveCopy;
+        }
+
+        public IStorageItem OldStorageItem { get; }
+
+        public IStorageItem NewStorageItem { get; }
+
+        public bool SaveCopy { get; }
+    }
+
+    public class DocumentCloseEventArgs : EventArgs
+    {
+        public DocumentCloseEventArgs(DocumentBase document)
+        {
+            Document = document;
+        }
+
+        public DocumentBase Document { get; }
+    }
+
+    /// <summary>
+    /// How a document is saved in the background.
+    /// </summary>
+    public class DocumentSavingOptions
+    {
+        public bool ReportProgress { get; set; }
+    }
+
+    /// <summary>
+    /// The base of the documents: the storage item a document is opened from and saved to, its
+    /// name, its modified state, the open/save/close sequence and the change events. Derived
+    /// documents read and write their content in <see cref="OpenCore"/> and <see cref="SaveCore(IStorageItem, bool)"/>.
+    /// </summary>
+    public abstract class DocumentBase : BindableObject, IDisposable, ILockable
+    {
+        private readonly LockableSupport lockable = new LockableSupport();
+        private IStorageItem storageItem;
+        private string name;
+        private bool isModified;
+        private bool isReadOnly;
+        private bool dataChangedPending;
+
+        public event EventHandler DataChanged;
+
+        public event EventHandler<DocumentOpenEventArgs> Opened;
+
+        public event EventHandler<DocumentSaveEventArgs> Saved;
+
+        public event EventHandler<DocumentCloseEventArgs> Closed;
+
+        /// <summary>The storage item the document was opened from or last saved to; null for a new document.</summary>
+        public IStorageItem StorageItem
+        {
+            get => storageItem;
+            protected set
+            {
+                if (!Equals(storageItem, value))
+                {
+                    storageItem = value;
+                    OnPropertyChanged(nameof(StorageItem));
+                    OnPropertyChanged(nameof(FileName));
+                }
+            }
+        }
+
+        /// <summary>The local file of the document, or null.</summary>
+        public string FileName => storageItem?.LocalFileName;
+
+        /// <summary>The name shown for the document; the storage item's name unless one was set.</summary>
+        public string Name
+        {
+            get => name ?? storageItem?.Name;
+            set => SetProperty(ref name, value);
+        }
+
+        public bool IsModified
+        {
+            get => isModified;
+            set => SetProperty(ref isModified, value);
+        }
+
+        public bool IsReadOnly
+        {
+            get => isReadOnly;
+            protected set => SetProperty(ref isReadOnly, value);
+        }
+
+        public bool IsDisposed { get; private set; }
+
+        public void Lock(Access access) => lockable.Lock(access);
+
+        public void Unlock(Access access) => lockable.Unlock(access);
+
+        public virtual bool CanExecuteOperation(DocumentBaseOperation operation) => true;
+
+        public bool CanOpen(IStorageItem storageItem) => CanOpenCore(storageItem);
+
+        public bool CanSaveAs(IStorageItem storageItem) => CanSaveAsCore(storageItem);
+
+        public void Open(IStorageItem storageItem)
+        {
+            Open(storageItem, false);
+        }
+
+        public virtual void Open(IStorageItem storageItem, bool readOnly)
+        {
+            if (storageItem == null)
+            {
+                throw new ArgumentNullException(nameof(storageItem));
+            }
+
+            OpenCore(storageItem, readOnly, false);
+            IsReadOnly = readOnly;
+            InternalEndOpen(storageItem, EventArgs.Empty);
+        }
+
+        public void Save()
+        {
+            if (storageItem == null)
+            {
+                throw new InvalidOperationException("The document has no storage item yet; use SaveAs.");
+            }
+
+            SaveAs(storageItem);
+        }
+
+        public void SaveAs(IStorageItem target)
+        {
+            if (target == null)
+            {
+                throw new ArgumentNullException(nameof(target));
+            }
+
+            if (!CanSaveAsCore(target))
+            {
+                throw new NotSupportedException(string.Format("{0} cannot be saved as '{1}'.", GetType().Name, target.UserFriendlyUriString));
+            }
+
+            IStorageItem old = storageItem;
+            OnBeginSave(target);
+            SaveCore(target, false);
+            SetEndOpenState(target);
+            IsModified = false;
+            OnEndSave();
+            OnSaved(new DocumentSaveEventArgs(old, target, false));
+        }
+
+        public void SaveCopy(IStorageItem target)
+        {
+            if (target == null)
+            {
+                throw new ArgumentNullException(nameof(target));
+            }
+
+            OnBeginSave(target);
+            SaveCore(target, true);
+            OnEndSave();
+            OnSaved(new DocumentSaveEventArgs(storageItem, target, true));
+        }
+
+        public object GetThumbnail() => GetThumbnailCore();
+
+        public ProgressInfo GetProgressInfo() => GetProgressInfoCore();
+
+        /// <summary>Releases the files the document holds open.</summary>
+        public void CloseFiles() => CloseFilesCore();
+
+        public void Close()
+        {
+            CloseFiles();
+            Closed?.Invoke(this, new DocumentCloseEventArgs(this));
+            Dispose();
+        }
+
+        public void RaiseDataChanged()
+        {
+            RaiseDataChanged(GetDefaultDataChangedEventArgs());
+        }
+
+        protected void RaiseDataChanged(EventArgs e)
+        {
+            if (AreEventsFrozen)
+            {
+                dataChangedPending = true;
+                return;
+            }
+
+            RaiseDataChangedOverride(e ?? GetDefaultDataChangedEventArgs());
+        }
+
+        protected bool IsDataChangedNull() => DataChanged == null;
+
+        protected virtual EventArgs GetDefaultDataChangedEventArgs() => EventArgs.Empty;
+
+        protected virtual void RaiseDataChangedOverride(EventArgs e)
+        {
+            OnDataChanged(e);
+        }
+
+        protected virtual void OnDataChanged(EventArgs e)
+        {
+            DataChanged?.Invoke(this, e);
+        }
+
+        protected override void FreezeEventsCore(bool freeze)
+        {
+            base.FreezeEventsCore(freeze);
+            if (!freeze && !AreEventsFrozen && dataChangedPending)
+            {
+                dataChangedPending = false;
+                RaiseDataChangedOverride(GetDefaultDataChangedEventArgs());
+            }
+        }
+
+        /// <summary>Takes the storage item as the document's own after an open or save.</summary>
+        protected void SetEndOpenState(IStorageItem storageItem)
+        {
+            StorageItem = storageItem;
+        }
+
+        /// <summary>Ends an open: takes the storage item, clears the modified state and raises the events.</summary>
+        protected void InternalEndOpen(IStorageItem storageItem, EventArgs dataChangedEventArgs)
+        {
+            SetEndOpenState(storageItem);
+            IsModified = false;
+            OnEndOpen();
+            RaiseDataChanged(dataChangedEventArgs);
+            OnOpened(new DocumentOpenEventArgs(storageItem, true, false));
+        }
+
+        protected virtual void OnOpened(DocumentOpenEventArgs e) => Opened?.Invoke(this, e);
+
+        protected virtual void OnSaved(DocumentSaveEventArgs e) => Saved?.Invoke(this, e);
+
+        protected virtual void OnEndOpen()
+        {
+        }
+
+        protected virtual void OnBeginSave(IStorageItem storageItem)
+        {
+        }
+
+        protected virtual void OnEndSave()
+        {
+        }
+
+        protected virtual bool CanOpenCore(IStorageItem storageItem) => storageItem != null && storageItem.Exists();
+
+        protected virtual bool CanSaveAsCore(IStorageItem storageItem) => storageItem != null;
+
+        protected abstract void OpenCore(IStorageItem storageItem, bool readOnly, bool loadOnDemand);
+
+        protected abstract void SaveCore(IStorageItem storageItem, bool saveCopy);
+
+        protected virtual object GetThumbnailCore() => null;
+
+        protected virtual bool GetHasRatingCore() => false;
+
+        protected virtual bool CanSaveAsyncCore() => false;
+
+        protected virtual ProgressInfo GetProgressInfoCore() => ProgressInfo.Zero;
+
+        protected virtual void CloseFilesCore()
+        {
+        }
+
+        public void Dispose()
+        {
+            if (!IsDisposed)
+            {
+                Dispose(true);
+                IsDisposed = true;
+                GC.SuppressFinalize(this);
+            }
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+        }
+    }
+}
