@@ -113,15 +113,18 @@ namespace Zenlelio.Micro
         new IDeepCloneablePersistable DeepClone();
     }
 
-    /// <summary>Gives the guid under which an object is persisted.</summary>
-    public interface IGetPersistenceGuid
-    {
-        Guid GetGuid();
-    }
-
     /// <summary>An object that writes itself as one XML element.</summary>
     public interface IXmlSerializableElement
     {
         void WriteElement(System.Xml.XmlWriter writer);
+    }
+}
+
+namespace Zenlelio.Micro.Interfaces
+{
+    /// <summary>Gives the guid under which an object is persisted.</summary>
+    public interface IGetPersistenceGuid
+    {
+        System.Guid GetGuid();
     }
 }
