@@ -321,3 +321,14 @@ namespace Zenlelio.Micro.Document
         }
     }
 }
+
+namespace Zenlelio.Micro.Document
+{
+    /// <summary>
+    /// Marks a class as a document type of the application.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
+    public sealed class DocumentAttribute : Attribute
+    {
+    }
+}

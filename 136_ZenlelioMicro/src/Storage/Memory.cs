@@ -5,29 +5,6 @@ using System.Runtime.InteropServices;
 
 namespace Zenlelio.Micro
 {
-    /// <summary>Where the memory of a <see cref="Zenlelio.Micro.BinaryData"/> lives.</summary>
-    public enum MemoryKind
-    {
-        Default,
-        Heap,
-        Plain,
-        ArrayMemory,
-        GlobalMemory,
-        FileStreamMemory,
-        MemoryMappedFile,
-        SwappingMemory,
-        SharedMemory,
-    }
-
-}
-
-namespace Zenlelio.Micro.Interfaces
-{
-    /// <summary>Marker of the pixel structures (Gray8Pixel, Bgr24Pixel, ...).</summary>
-    public interface IPixel : IDeepCloneable
-    {
-    }
-
     /// <summary>
     /// Called for each chunk of a memory unit with the chunk's address and length.
     /// </summary>
@@ -97,6 +74,29 @@ namespace Zenlelio.Micro.Interfaces
     public interface IDiskBasedMemoryUnit : IMemoryUnit
     {
         string FileName { get; }
+    }
+
+    /// <summary>Where the memory of a <see cref="Zenlelio.Micro.BinaryData"/> lives.</summary>
+    public enum MemoryKind
+    {
+        Default,
+        Heap,
+        Plain,
+        ArrayMemory,
+        GlobalMemory,
+        FileStreamMemory,
+        MemoryMappedFile,
+        SwappingMemory,
+        SharedMemory,
+    }
+
+}
+
+namespace Zenlelio.Micro.Interfaces
+{
+    /// <summary>Marker of the pixel structures (Gray8Pixel, Bgr24Pixel, ...).</summary>
+    public interface IPixel : IDeepCloneable
+    {
     }
 
     /// <summary>
