@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.IO;
+using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Storage;
 
 namespace Zenlelio.Micro.Document
@@ -304,6 +305,46 @@ namespace Zenlelio.Micro.Document
 
         protected virtual void CloseFilesCore()
         {
+        }
+
+        /// <summary>The document-level metadata (title, author, ...).</summary>
+        public InformationDocumentMetadata DocumentMetadata
+        {
+            get => GetDocumentMetadataCore();
+            set => SetDocumentMetadataCore(value);
+        }
+
+        /// <summary>Deletes the document's file, to the recycle bin where asked and possible.</summary>
+        public void DeleteFile(bool shouldUseRecycleBin) => DeleteFileCore(shouldUseRecycleBin);
+
+        /// <summary>Moves the document's file to a new storage item.</summary>
+        public void RenameFile(IStorageItem newStorageItem) => RenameFileCore(newStorageItem);
+
+        protected virtual InformationDocumentMetadata GetDocumentMetadataCore() => null;
+
+        protected virtual void SetDocumentMetadataCore(InformationDocumentMetadata newDocumentMetadata)
+        {
+        }
+
+        /// <summary>The save done by the background worker of an asynchronous save.</summary>
+        protected virtual void AsyncSaveWorkerDoWorkCore(IStorageItem storage, bool saveCopy, DocumentSavingOptions options)
+        {
+            SaveCore(storage, saveCopy);
+        }
+
+        protected virtual void DeleteFileCore(bool shouldUseRecycleBin)
+        {
+            if (!shouldUseRecycleBin || !storageItem.TryDeleteRestorable())
+            {
+                storageItem.Delete();
+            }
+        }
+
+        protected virtual void RenameFileCore(IStorageItem newStorageItem)
+        {
+            CloseFiles();
+            File.Move(storageItem.GetLocalFileNameOrThrowNotSupported(this), newStorageItem.GetLocalFileNameOrThrowNotSupported(this));
+            SetEndOpenState(newStorageItem);
         }
 
         public void Dispose()

@@ -82,7 +82,7 @@ namespace Zenlelio.Micro.Document
     /// <summary>
     /// The file types known to the application.
     /// </summary>
-    public interface IFileTypeInfoPoolService
+    public interface IFileTypeInfoPoolService : Zenlelio.Micro.Interfaces.IService
     {
         void AddInfo(FileTypeInfo fileTypeInfo);
 

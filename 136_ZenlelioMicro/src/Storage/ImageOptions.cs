@@ -1,3 +1,4 @@
+using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Imaging.Codecs;
 
 namespace Zenlelio.Micro.Imaging
@@ -46,7 +47,7 @@ namespace Zenlelio.Micro.Imaging
     /// <summary>
     /// How an image document is saved.
     /// </summary>
-    public class ImageSavingOptions
+    public class ImageSavingOptions : DocumentSavingOptions
     {
         /// <summary>The codec to write with; null picks the codec registered for the extension.</summary>
         public ImageCodec Codec { get; set; }
@@ -61,8 +62,6 @@ namespace Zenlelio.Micro.Imaging
         public int Quality { get; set; } = 100;
 
         public bool AddXmlMetadata { get; set; }
-
-        public bool ReportProgress { get; set; }
 
         public bool TrySaveInplace { get; set; }
 
