@@ -83,7 +83,19 @@ namespace Zenlelio.Micro.Document
         private bool isReadOnly;
         private bool dataChangedPending;
 
+        /// <param name="documentType">The kind of document, such as "Image" or "Scaling".</param>
+        protected DocumentBase(string documentType)
+        {
+            DocumentType = documentType;
+        }
+
         public event EventHandler DataChanged;
+
+        /// <summary>The kind of document, such as "Image" or "Scaling".</summary>
+        public string DocumentType { get; }
+
+        /// <summary>The extension (with dot) a new file of this document gets.</summary>
+        public string DefaultExtension { get; set; }
 
         public event EventHandler<DocumentOpenEventArgs> Opened;
 
@@ -108,6 +120,15 @@ namespace Zenlelio.Micro.Document
 
         /// <summary>The local file of the document, or null.</summary>
         public string FileName => storageItem?.LocalFileName;
+
+        /// <summary>The local file of the document, or null when it has none.</summary>
+        public FileInfo FileInfo => string.IsNullOrEmpty(FileName) ? null : new FileInfo(FileName);
+
+        /// <summary>Marks the document as changed since it was opened or saved.</summary>
+        public void SetModified() => IsModified = true;
+
+        /// <summary>The document-level metadata (title, author, ...).</summary>
+        public InformationDocumentMetadata GetDocumentMetadata() => GetDocumentMetadataCore();
 
         /// <summary>The name shown for the document; the storage item's name unless one was set.</summary>
         public string Name
@@ -320,10 +341,13 @@ namespace Zenlelio.Micro.Document
         /// <summary>Moves the document's file to a new storage item.</summary>
         public void RenameFile(IStorageItem newStorageItem) => RenameFileCore(newStorageItem);
 
-        protected virtual InformationDocumentMetadata GetDocumentMetadataCore() => null;
+        private InformationDocumentMetadata documentMetadata;
+
+        protected virtual InformationDocumentMetadata GetDocumentMetadataCore() => documentMetadata ?? (documentMetadata = new InformationDocumentMetadata());
 
         protected virtual void SetDocumentMetadataCore(InformationDocumentMetadata newDocumentMetadata)
         {
+            documentMetadata = newDocumentMetadata;
         }
 
         /// <summary>The save done by the background worker of an asynchronous save.</summary>
