@@ -104,23 +104,27 @@ namespace Zenlelio.Micro
     /// <summary>An object that makes a deep copy of itself.</summary>
     public interface IDeepCloneable
     {
-        object DeepClone();
+        IDeepCloneable DeepClone();
     }
 
     /// <summary>A persistable object that makes a deep copy of itself.</summary>
     public interface IDeepCloneablePersistable : IDeepCloneable, IXPersistable
     {
-    }
-
-    /// <summary>Gives the guid under which an object is persisted.</summary>
-    public interface IGetPersistenceGuid
-    {
-        Guid GetGuid();
+        new IDeepCloneablePersistable DeepClone();
     }
 
     /// <summary>An object that writes itself as one XML element.</summary>
     public interface IXmlSerializableElement
     {
         void WriteElement(System.Xml.XmlWriter writer);
+    }
+}
+
+namespace Zenlelio.Micro.Interfaces
+{
+    /// <summary>Gives the guid under which an object is persisted.</summary>
+    public interface IGetPersistenceGuid
+    {
+        System.Guid GetGuid();
     }
 }
