@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using calnera.ImageAbstraction;
-using calnera.Browser;
+using static calnera.Browser;
 using calnera.Utilities;
 
 namespace calnera.browser
