@@ -135,7 +135,7 @@ namespace calnera.CopilotIntegration
         /// Catches the system-menu close (title bar button, Alt+F4) at message level and hides
         /// instead, so no close is started.
         /// </summary>
-        private nint WndProc(nint hwnd, int msg, nint wParam, nint lParam, ref bool handled)
+        private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
             if (msg == 0x0112 /*WM_SYSCOMMAND*/)
             {
@@ -149,7 +149,7 @@ namespace calnera.CopilotIntegration
             }
             // Zero is returned for every message; only the handled flag decides whether WPF keeps
             // processing it.
-            return nint.Zero;
+            return IntPtr.Zero;
         }
 
     }
