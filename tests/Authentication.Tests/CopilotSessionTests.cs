@@ -109,7 +109,8 @@ namespace Authentication.Tests
 
         /// <summary>
         /// The copilot services as AddCopilotServices(true) and the CopilotIntegration plug-in register
-        /// them (AddCopilotServices is left out until its window compiles), pointed at the stand-ins.
+        /// them, pointed at the stand-ins. AddCopilotServices itself registers the WPF CopilotWindow,
+        /// whose type Mono cannot load (no PresentationFramework), so its registrations are repeated here.
         /// </summary>
         private ServiceProvider Services(UsageLog usage, string? backend = null)
         {
