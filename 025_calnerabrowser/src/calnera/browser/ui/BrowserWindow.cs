@@ -29,6 +29,7 @@ namespace calnera.browser
             Controls.Add(m_menuStrip);
             Controls.Add(m_statusStrip);
             m_statusStrip.Items.Add(new ToolStripStatusLabel("Ready"));
+            m_statusStrip.Items.Add(new calnera.browser.jobs.JobProgressStatus(calnera.Browser.JobManager));
 
             BuildMenus();
         }
