@@ -1,6 +1,11 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using calnera.browser.jobs;
+using calnera.objectstoreui.data;
 using calnera;
 using calnera.browser;
 using calnera.ImageAbstraction;
@@ -87,6 +92,40 @@ namespace Host.Tests
             Assert.True(Browser.DocumentHandler.closeDocument(document));
             Assert.False(Browser.DocumentHandler.isDocumentOpen(m_file));
             Assert.Equal(ImageStackPtr.Zero, document.TryGetImageStack());
+        }
+
+        [Fact]
+        public void ObjectsLoaderJobReadsTheOpenDocument_ShowsInTheMainWindowsStatusBar_AndHandsOverItsResult()
+        {
+            MakeImage();
+            Document document = Browser.DocumentHandler.getDocumentForFile(m_file, true);
+            var release = new ManualResetEventSlim();
+            var finished = new ManualResetEventSlim();
+            ushort[] handedOver = null;
+            var job = new UIDocumentJob<ushort[]>(monitor =>
+            {
+                monitor.BeginTask("read", 2);
+                var read = new ushort[12];
+                document.TryGetImageStack().DefaultScope.ReadChannelData(new Rectangle(0, 0, 4, 3), new Rectangle(0, 0, 4, 3), read, 0, 0, 1);
+                monitor.Worked(1);
+                release.Wait(5000);
+                return read;
+            }, read => handedOver = read, document, this, new SelfConflictRule());
+            job.JobFinished += j => finished.Set();
+
+            using (var window = new BrowserWindow())
+            {
+                JobProgressStatus status = window.Controls.OfType<StatusStrip>().Single().Items.OfType<JobProgressStatus>().Single();
+                Browser.JobManager.schedule(job);
+                Assert.True(SpinWait.SpinUntil(() => status.ShownJob == job && job.ProgressMonitor.Percentage == 50, 5000));
+
+                release.Set();
+                Assert.True(finished.Wait(5000));
+                Assert.True(SpinWait.SpinUntil(() => status.ShownJob == null, 5000));
+            }
+            Assert.Equal(JobResult.SUCCESS, job.Result);
+            Assert.Equal(Pixels, handedOver);
+            Assert.Empty(Browser.DocumentHandler.getDocumentLocks(document));
         }
 
         private class CountingViewModel : StackViewModel
