@@ -73,6 +73,18 @@ namespace Vision.ProductUsage
         }
     }
 
+    /// <summary>Single usage events handed to a given log.</summary>
+    public static class ProductUsageLogExtensions
+    {
+        public static void LogEvent(this IProductUsageLog log, DateTime time, object context, string componentId, string eventName, string source, object data)
+        {
+            using (UsageLogEntry entry = new UsageLogEntry(log) { Time = time, ComponentId = componentId, EventName = eventName, EventSource = source })
+            {
+                entry.AddData(data);
+            }
+        }
+    }
+
     /// <summary>Static entry points for single usage events.</summary>
     public static class ProductUsage
     {

@@ -1,4 +1,5 @@
 using calnera.browser;
+using calnera.browser.cloud;
 using calnera.browser.runtime;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;

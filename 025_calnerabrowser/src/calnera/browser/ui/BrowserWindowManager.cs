@@ -60,6 +60,32 @@ namespace calnera.browser.ui
             window.Show();
         }
 
+        public void OpenToolWindow(System.Windows.Window window)
+        {
+            openToolWindow(window);
+        }
+
+        /// <summary>
+        /// Shows the WPF window as a tool window of the main window; forceClose is its close path,
+        /// called when the main window closes.
+        /// </summary>
+        public void OpenToolWindow(System.Windows.Window window, System.Action forceClose)
+        {
+            Form main = BrowserUI.MainWindow;
+            if (main != null && forceClose != null)
+            {
+                FormClosedEventHandler onMainClosed = null;
+                onMainClosed = (s, e) =>
+                {
+                    main.FormClosed -= onMainClosed;
+                    forceClose();
+                };
+                main.FormClosed += onMainClosed;
+                window.Closed += (s, e) => main.FormClosed -= onMainClosed;
+            }
+            openToolWindow(window);
+        }
+
         public void openWindow(Form form)
         {
             form.Show();
