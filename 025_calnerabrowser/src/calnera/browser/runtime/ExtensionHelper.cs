@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Extensions.Logging;
 
 namespace calnera.browser.runtime
@@ -15,7 +17,11 @@ namespace calnera.browser.runtime
             IExtensionRegistry registry = Browser.ExtensionRegistry;
             if (registry == null)
                 return;
-            foreach (object extension in registry.getExtensionPoint(extensionPointId).getExtensions())
+            IEnumerable<object> extensions = registry.getExtensionPoint(extensionPointId).getExtensions();
+            // Service provider plug-ins take part through the provider interfaces they implement.
+            if (registry is ExtensionRegistry own)
+                extensions = extensions.Concat(own.ServicePlugins);
+            foreach (object extension in extensions)
             {
                 if (!(extension is T typed))
                     continue;

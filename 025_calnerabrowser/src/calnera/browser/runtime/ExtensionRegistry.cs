@@ -29,7 +29,8 @@ namespace calnera.browser.runtime
     }
 
     /// <summary>
-    /// Serves extension points from a fixed list of plug-ins.
+    /// Serves extension points from a fixed list of plug-ins. Plug-ins that are no
+    /// <see cref="IPlugin"/> (service provider plug-ins) are kept as <see cref="ServicePlugins"/>.
     /// </summary>
     public class ExtensionRegistry : IExtensionRegistry
     {
@@ -37,11 +38,14 @@ namespace calnera.browser.runtime
 
         private readonly List<IPlugin> m_plugins;
 
+        private readonly List<object> m_servicePlugins;
+
         private readonly List<Assembly> m_assemblies;
 
-        public ExtensionRegistry(IEnumerable<IPlugin> plugins, IEnumerable<Assembly> assemblies = null)
+        public ExtensionRegistry(IEnumerable<object> plugins, IEnumerable<Assembly> assemblies = null)
         {
-            m_plugins = new List<IPlugin>(plugins);
+            m_plugins = plugins.OfType<IPlugin>().ToList();
+            m_servicePlugins = plugins.Where(p => !(p is IPlugin)).ToList();
             m_assemblies = assemblies == null ? new List<Assembly>() : new List<Assembly>(assemblies);
         }
 
@@ -70,6 +74,8 @@ namespace calnera.browser.runtime
         }
 
         public IList<IPlugin> Plugins => m_plugins.AsReadOnly();
+
+        public IList<object> ServicePlugins => m_servicePlugins.AsReadOnly();
 
         public IExtensionPoint getExtensionPoint(string extensionPointId)
         {

@@ -55,7 +55,7 @@ namespace calnera.browser.runtime
 
             List<Assembly> assemblies = LoadAssemblies(pluginDirectories);
             Plugins = CreatePlugins(assemblies);
-            Browser.ExtensionRegistry = new ExtensionRegistry(Plugins.OfType<IPlugin>(), assemblies);
+            Browser.ExtensionRegistry = new ExtensionRegistry(Plugins, assemblies);
 
             ServiceCollection services = new ServiceCollection();
             services.AddSingleton<ILoggerFactory>(LogManager.GetLoggerFactory());
