@@ -6,6 +6,9 @@ using System.Xml;
 using DrameVo.Installer;
 using Xunit;
 
+// The dialogs run a WinForms message loop, and several tests use the updater's one folder: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace DrameVo.Tests
 {
     /// <summary>
