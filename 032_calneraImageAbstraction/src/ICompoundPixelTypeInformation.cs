@@ -14,17 +14,6 @@ namespace calnera.ImageAbstraction
         int GetComponentIndex(IPixelTypeComponent component);
 
         /// <summary>
-        /// Allocates one component element per pixel. For example, a 100-pixel BGR24 array yields a
-        /// 100-element byte array. The allocation uses ComponentType, so that type must resolve to
-        /// a single-component pixel type.
-        /// </summary>
-        Array ExtractComponent(Array compoundData, IPixelTypeComponent component)
-        {
-            Array componentData = ComponentType.Info().CreateArray(compoundData.Length);
-            ExtractComponent(compoundData, componentData, component, 0);
-            return componentData;
-        }
-        /// <summary>
         /// offset is passed straight through to the accessor.
         /// </summary>
         void ExtractComponent(Array compoundData, Array componentData, IPixelTypeComponent component, int offset = 0);
@@ -32,5 +21,20 @@ namespace calnera.ImageAbstraction
 
         void SetComponent(Array compoundData, Array componentData, IPixelTypeComponent component);
         void SetComponent(IntPtr compoundData, IntPtr componentData, IPixelTypeComponent component, long length);
+    }
+
+    public static class CompoundPixelTypeInformationExtensions
+    {
+        /// <summary>
+        /// Allocates one component element per pixel. For example, a 100-pixel BGR24 array yields a
+        /// 100-element byte array. The allocation uses ComponentType, so that type must resolve to
+        /// a single-component pixel type.
+        /// </summary>
+        public static Array ExtractComponent(this ICompoundPixelTypeInformation info, Array compoundData, IPixelTypeComponent component)
+        {
+            Array componentData = info.ComponentType.Info().CreateArray(compoundData.Length);
+            info.ExtractComponent(compoundData, componentData, component, 0);
+            return componentData;
+        }
     }
 }

@@ -1,3 +1,7 @@
+using System;
+using System.Linq;
+using System.Reflection;
+
 namespace calnera.ImageAbstraction
 {
 
@@ -7,25 +11,25 @@ namespace calnera.ImageAbstraction
 	public interface IPixel<TSelf>
 		where TSelf : unmanaged, IPixel<TSelf>
 	{
-		/// <summary>
-		/// Pixel types implement these as static abstract members, so generic code can convert and
-		/// blend them without boxing.
-		/// </summary>
 		double AverageGrayValue { get; }
 
 		double MaxValue { get; }
+	}
 
-		static abstract explicit operator TSelf(double value);
+	/// <summary>
+	/// The explicit conversion from double that every pixel type declares as its own static
+	/// operator, reached from generic code.
+	/// </summary>
+	public static class PixelOperators<TSelf>
+		where TSelf : unmanaged, IPixel<TSelf>
+	{
+		public static readonly Func<double, TSelf> FromDouble = Conversion<double, TSelf>();
 
-		static abstract explicit operator double(TSelf value);
-
-		static abstract bool operator ==(TSelf pixel1, TSelf pixel2);
-
-		static abstract bool operator !=(TSelf pixel1, TSelf pixel2);
-
-		/// <summary>
-		/// Combines pixels, each with its own weight, for example during interpolation.
-		/// </summary>
-		static abstract TSelf WeightedSum((TSelf pixel, double weight)[] values);
+		private static Func<TIn, TOut> Conversion<TIn, TOut>()
+		{
+			MethodInfo op = typeof(TSelf).GetMethods(BindingFlags.Public | BindingFlags.Static)
+				.First(m => m.Name == "op_Explicit" && m.ReturnType == typeof(TOut) && m.GetParameters()[0].ParameterType == typeof(TIn));
+			return (Func<TIn, TOut>)Delegate.CreateDelegate(typeof(Func<TIn, TOut>), op);
+		}
 	}
 }

@@ -16,51 +16,8 @@ namespace calnera.ImageAbstraction;
 /// </summary>
 public interface IPixelTypeComponent
 {
-    /// <summary>
-    /// Lookup table for PixelTypeComponentSerializer.FromString, which matches on ShortName. A
-    /// component left out here cannot be parsed back from its short name.
-    /// </summary>
-    static ISet<IPixelTypeComponent> AllComponents { get; } =
-        new HashSet<IPixelTypeComponent>
-        {
-            PixelTypeComponent.None, 
-            PixelTypeComponent.Value,
-            PixelTypeComponent.Imaginary,
-            PixelTypeComponent.R,
-            PixelTypeComponent.G,
-            PixelTypeComponent.B,
-            PixelTypeComponent.A, // or Opacity
-
-            PixelTypeComponent.RImaginary,
-            PixelTypeComponent.GImaginary,
-            PixelTypeComponent.BImaginary,
-
-            PixelTypeComponent.H, // Hue
-            PixelTypeComponent.S, // Saturation
-            PixelTypeComponent.I, // Intensity
-
-            PixelTypeComponent.HImaginary,
-            PixelTypeComponent.SImaginary,
-            PixelTypeComponent.IImaginary,
-        };
-    
-    
-    /// <summary>
-    /// A null component counts as Value, so callers may pass null for single-channel pixel types.
-    /// </summary>
-    static bool IsValue(IPixelTypeComponent component) => component == null || component == PixelTypeComponent.Value;
-    
     string Name { get; }
     string ShortName { get; } // e.g. R, RI, G, B, V, A
-
-    /// <summary>
-    /// This maps each BGR component, and its imaginary counterpart, to the HSI component at the
-    /// same position: B to H, G to S, R to I.
-    /// </summary>
-    public static IDictionary<IPixelTypeComponent, IPixelTypeComponent> BGRToHSI =
-        new Dictionary<IPixelTypeComponent, IPixelTypeComponent> { { PixelTypeComponent.B, PixelTypeComponent.H }, { PixelTypeComponent.G, PixelTypeComponent.S }, { PixelTypeComponent.R, PixelTypeComponent.I },
-            { PixelTypeComponent.BImaginary, PixelTypeComponent.HImaginary }, { PixelTypeComponent.GImaginary, PixelTypeComponent.SImaginary }, { PixelTypeComponent.RImaginary, PixelTypeComponent.IImaginary }
-        };
 
     ColorGradient Gradient { get; }
 
@@ -143,6 +100,43 @@ public record PixelTypeComponent : IPixelTypeComponent
     public static readonly PixelTypeComponent SImaginary = new PixelTypeComponent("Saturation Imaginary", "SI", GrayWhiteGradient) { IsSaturation = true };
     public static readonly PixelTypeComponent IImaginary = new PixelTypeComponent("Intensity Imaginary", "IntI", BlackWhiteGradient) { IsIntensity = true };
 
+    /// <summary>
+    /// Lookup table for PixelTypeComponentSerializer.FromString, which matches on ShortName. A
+    /// component left out here cannot be parsed back from its short name.
+    /// </summary>
+    public static ISet<IPixelTypeComponent> AllComponents { get; } =
+        new HashSet<IPixelTypeComponent>
+        {
+            PixelTypeComponent.None, 
+            PixelTypeComponent.Value,
+            PixelTypeComponent.Imaginary,
+            PixelTypeComponent.R,
+            PixelTypeComponent.G,
+            PixelTypeComponent.B,
+            PixelTypeComponent.A, // or Opacity
+
+            PixelTypeComponent.RImaginary,
+            PixelTypeComponent.GImaginary,
+            PixelTypeComponent.BImaginary,
+
+            PixelTypeComponent.H, // Hue
+            PixelTypeComponent.S, // Saturation
+            PixelTypeComponent.I, // Intensity
+
+            PixelTypeComponent.HImaginary,
+            PixelTypeComponent.SImaginary,
+            PixelTypeComponent.IImaginary,
+        };
+
+    /// <summary>
+    /// This maps each BGR component, and its imaginary counterpart, to the HSI component at the
+    /// same position: B to H, G to S, R to I.
+    /// </summary>
+    public static readonly IDictionary<IPixelTypeComponent, IPixelTypeComponent> BGRToHSI =
+        new Dictionary<IPixelTypeComponent, IPixelTypeComponent> { { PixelTypeComponent.B, PixelTypeComponent.H }, { PixelTypeComponent.G, PixelTypeComponent.S }, { PixelTypeComponent.R, PixelTypeComponent.I },
+            { PixelTypeComponent.BImaginary, PixelTypeComponent.HImaginary }, { PixelTypeComponent.GImaginary, PixelTypeComponent.SImaginary }, { PixelTypeComponent.RImaginary, PixelTypeComponent.IImaginary }
+        };
+
     private readonly string name;
     private readonly string shortName;
     private readonly ColorGradient gradient;
@@ -161,4 +155,12 @@ public record PixelTypeComponent : IPixelTypeComponent
     public bool IsHue { get; init; }
     public bool IsSaturation { get; init; }
     public bool IsIntensity { get; init; }
+}
+
+public static class PixelTypeComponentExtensions
+{
+    /// <summary>
+    /// A null component counts as Value, so callers may pass null for single-channel pixel types.
+    /// </summary>
+    public static bool IsValue(this IPixelTypeComponent component) => component == null || component == PixelTypeComponent.Value;
 }

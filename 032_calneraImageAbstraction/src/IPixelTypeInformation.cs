@@ -45,13 +45,16 @@ namespace calnera.ImageAbstraction
 
         bool ReadArray(IPixelReader2D reader, System.Drawing.Rectangle scaledBounds, System.Drawing.Rectangle region, Array data, int dataIndex, int t, int z, int c, Interpolation interpolation = Interpolation.Nearest);
         bool WriteArray(IPixelWriter2D writer, System.Drawing.Rectangle region, Array data, int dataIndex, int t, int z, int c);
+    }
 
+    public static class PixelTypeInformationExtensions
+    {
         /// <summary>
         /// Closes the open generic baseType over this pixel's native struct type and constructs it
         /// with args. baseType must have exactly one generic parameter, and a constructor must
         /// match args.
         /// </summary>
-        TTypedOutput CreateNativeInstance<TTypedOutput>(Type baseType, params object[] args)
-            => (TTypedOutput)Activator.CreateInstance(baseType.MakeGenericType(NativePixelStructType), args);
+        public static TTypedOutput CreateNativeInstance<TTypedOutput>(this IPixelTypeInformation info, Type baseType, params object[] args)
+            => (TTypedOutput)Activator.CreateInstance(baseType.MakeGenericType(info.NativePixelStructType), args);
     }
 }

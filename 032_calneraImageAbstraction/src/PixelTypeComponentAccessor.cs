@@ -79,11 +79,11 @@ public class PixelTypeComponentAccessor
     /// Copies length values with stride componentCount from compoundData to componentData, starting
     /// at componentStartingIndex. Both buffers must hold the whole range; no bounds are checked.
     /// </summary>
-    public static unsafe void ExtractComponent<TComponentType>(nint compoundData, nint componentData, long length, 
+    public static unsafe void ExtractComponent<TComponentType>(IntPtr compoundData, IntPtr componentData, long length, 
         int componentStartingIndex, int componentCount, int component)
         where TComponentType : unmanaged
     {
-        if (compoundData == nint.Zero || componentData == nint.Zero)
+        if (compoundData == IntPtr.Zero || componentData == IntPtr.Zero)
             throw new ArgumentException("compoundData and componentData have to be not null.");
 
         ArgumentOutOfRangeException.ThrowIfLessThan(length, 1);
@@ -152,10 +152,10 @@ public class PixelTypeComponentAccessor
     /// componentCount values.
     /// </summary>
     public static unsafe void SetComponent<TComponentType>(
-        nint compoundData, nint componentData, long length, int componentCount, int component)
+        IntPtr compoundData, IntPtr componentData, long length, int componentCount, int component)
         where TComponentType : unmanaged
     {
-        if (compoundData == nint.Zero || componentData == nint.Zero)
+        if (compoundData == IntPtr.Zero || componentData == IntPtr.Zero)
             throw new ArgumentException("compoundData and componentData have to be not null.");
 
         ArgumentOutOfRangeException.ThrowIfLessThan(length, 1);
@@ -172,5 +172,41 @@ public class PixelTypeComponentAccessor
             compTypeOffset += componentCount;
         }
     }
-    
+
+    /// <summary>
+    /// Converts the B, G and R components of each compound pixel to hue, saturation and intensity,
+    /// written to the H, S and I components at the positions of B, G and R (BGRToHSI). Values are
+    /// divided by maxValue before the conversion and multiplied by it after; hue runs from 0 to
+    /// maxValue over the full circle. Integer components are rounded. bgr and hsi may be the same
+    /// array.
+    /// </summary>
+    public static void BGRtoHSI<TCompoundType, TComponentPixel>(TCompoundType[] bgr, TCompoundType[] hsi, double maxValue,
+        int componentCount, int blueIndex, int greenIndex, int redIndex)
+        where TCompoundType : unmanaged
+        where TComponentPixel : unmanaged, IPixel<TComponentPixel>
+    {
+        ArgumentNullException.ThrowIfNull(bgr);
+        ArgumentNullException.ThrowIfNull(hsi);
+
+        Span<TComponentPixel> source = MemoryMarshal.Cast<TCompoundType, TComponentPixel>(bgr.AsSpan());
+        Span<TComponentPixel> target = MemoryMarshal.Cast<TCompoundType, TComponentPixel>(hsi.AsSpan());
+        Func<double, TComponentPixel> fromDouble = PixelOperators<TComponentPixel>.FromDouble;
+        bool integer = maxValue > 1;
+
+        for (int i = 0; i < bgr.Length; i++)
+        {
+            int p = i * componentCount;
+            HSI192DoublePixel pixel = HSI192DoublePixel.FromRGB(
+                source[p + redIndex].AverageGrayValue / maxValue,
+                source[p + greenIndex].AverageGrayValue / maxValue,
+                source[p + blueIndex].AverageGrayValue / maxValue);
+
+            double h = pixel.H / 360.0 * maxValue;
+            double s = pixel.S * maxValue;
+            double v = pixel.I * maxValue;
+            target[p + blueIndex] = fromDouble(integer ? Math.Round(h) : h);
+            target[p + greenIndex] = fromDouble(integer ? Math.Round(s) : s);
+            target[p + redIndex] = fromDouble(integer ? Math.Round(v) : v);
+        }
+    }
 }

@@ -13,7 +13,7 @@ public class PixelTypeComponentSerializer
         if (string.IsNullOrEmpty(shortName))
             return null;
 
-        return IPixelTypeComponent.AllComponents.FirstOrDefault(c => c.ShortName == shortName);
+        return PixelTypeComponent.AllComponents.FirstOrDefault(c => c.ShortName == shortName);
     }
 
     public static string ToString(IPixelTypeComponent component)
