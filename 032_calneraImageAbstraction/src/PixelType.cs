@@ -22,9 +22,23 @@ namespace calnera.ImageAbstraction
 		UnsignedInt16 = UInt16,
 		UnsignedInt32 = UInt32,
 		Float = Float32,
+		Int8 = UInt8,
+		Uint8 = UInt8,
+		Gray8 = UInt8,
+		Int16 = UInt16,
+		Uint16 = UInt16,
+		Gray16 = UInt16,
+		Int32 = UInt32,
+		Uint32 = UInt32,
+		Gray32 = UInt32,
+		Real = Float32,
+		FGray32 = Float32,
+		Gray32Float = Float32,
 		/// <summary>
 		/// Marks a pixel type that is unknown or not supported.
 		/// </summary>
-		Invalid = -1
+		Invalid = -1,
+		Unknown = Invalid,
+		Undefined = Invalid
 	}
 }
