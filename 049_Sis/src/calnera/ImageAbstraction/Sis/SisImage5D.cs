@@ -122,7 +122,7 @@ namespace calnera.ImageAbstraction.Sis
         TimeSpan lastFrameTime = this.m_scope.GetRelativeFrameTime(frameCount);
         double frameIntervals = t - frameCount;
 
-        return lastFrameTime + frameIntervals * this.m_scope.FrameInterval;
+        return lastFrameTime + TimeSpan.FromTicks((long)(frameIntervals * this.m_scope.FrameInterval.Ticks));
       }
 
       return this.m_scope.GetRelativeFrameTime(t);

@@ -30,51 +30,51 @@ namespace calnera.ImageAbstraction.Sis
       this.m_imageStack = imageStack;
 
       OpenMode writeMode = this.m_imageStack.WriteMode;
-      Modifications modifications = Modifications.COMPRESSION; // always allowed even in read only mode
+      Modifications modifications = Modifications.None; // always allowed even in read only mode
 
-      if (writeMode.HasFlag(OpenMode.METADATA))
+      if (writeMode.HasFlag(OpenMode.ModifyMetaData))
       {
-        modifications |= Modifications.METADATA;
+        modifications |= Modifications.Metadata;
       }
 
-      if (writeMode.HasFlag(OpenMode.DATA))
+      if (writeMode.HasFlag(OpenMode.ModifyImageData))
       {
-        const Modifications dataModifications = Modifications.DATA_CHANNEL |
-                                                Modifications.DATA_FRAME |
-                                                Modifications.DATA_PIXEL_SIZE |
-                                                Modifications.DATA_POSITION |
-                                                Modifications.DATA_TIME |
-                                                Modifications.DATA_ZPLANE;
+        const Modifications dataModifications = Modifications.ChannelSettings |
+                                                Modifications.ImageData |
+                                                Modifications.PixelSize |
+                                                Modifications.OffsetXY |
+                                                Modifications.Timestamps |
+                                                Modifications.SizeZ;
 
         modifications |= dataModifications;
       }
 
       // Compression may only be set on append when the stack already uses a compression codec.
-      if (writeMode.HasFlag(OpenMode.APPEND))
+      if (writeMode.HasFlag(OpenMode.ModifyStructure))
       {
-        const Modifications metadataWriteModifications = Modifications.PROVENANCE_ADD |
-                                                         Modifications.PROJECTION_ADD |
-                                                         Modifications.IMAGE_ADD;
+        const Modifications metadataWriteModifications = Modifications.AuditTrail |
+                                                         Modifications.SizeS |
+                                                         Modifications.Structure;
         modifications |= metadataWriteModifications;
 
-        const Modifications compressionModifications = Modifications.COMPRESSION_SET;
-        if (imageStack.Compression != imagecore.interop.Compression.NO_COMPRESSION)
+        const Modifications compressionModifications = Modifications.None;
+        if (imageStack.Compression != imagecore.interop.Compression.None)
         {
           modifications |= compressionModifications;
         }
       }
 
       // Any write mode, including metadata-only, permits renaming images and setting provenance.
-      if (writeMode != OpenMode.READ_ONLY)
+      if (writeMode != OpenMode.ReadOnly)
       {
-        const Modifications imagesMetadataModifications = Modifications.IMAGE_NAME |
-                                                          Modifications.PROVENANCE_SET;
+        const Modifications imagesMetadataModifications = Modifications.Metadata |
+                                                          Modifications.AuditTrail;
 
         modifications |= imagesMetadataModifications;
       }
 
       this.Modifications = modifications;
-      this.IsReadOnly = writeMode == OpenMode.READ_ONLY;
+      this.IsReadOnly = writeMode == OpenMode.ReadOnly;
     }
 
     #endregion Construction
@@ -272,7 +272,7 @@ namespace calnera.ImageAbstraction.Sis
         MetadataQuery query = new MetadataQuery()
         {
           Tag = WellDescriptorSerializer.WELL_METADATA_TAG,
-          Parts = MetadataEntryParts.VALUE | MetadataEntryParts.REGION
+          Parts = MetadataEntryParts.Value | MetadataEntryParts.Region
         };
 
         foreach (MetadataEntry entry in metadataStore.Query(query))
@@ -299,7 +299,7 @@ namespace calnera.ImageAbstraction.Sis
       MetadataQuery query = new MetadataQuery
       {
         Name = WellDescriptorSerializer.WELL_PLATE_METADATA_TAG,
-        Parts = MetadataEntryParts.VALUE // only load value
+        Parts = MetadataEntryParts.Value // only load value
       };
 
       MetadataEntry entry = store.QueryFirst(query);

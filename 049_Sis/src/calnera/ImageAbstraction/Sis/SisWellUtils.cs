@@ -1,3 +1,4 @@
+using calnera.browser;
 using imagecore.metadata;
 using System.Linq;
 
@@ -18,7 +19,7 @@ namespace calnera.ImageAbstraction.Sis
       if (sis.ImageStack.IsNull)
         return false;
 
-      if (!sis.IsModificationAllowed(Modifications.METADATA))
+      if (!sis.IsModificationAllowed(Modifications.Metadata))
         return false;
 
       // Deletes the plate-size entry and then every well entry. Only ids are needed, hence FILTER.
@@ -27,7 +28,7 @@ namespace calnera.ImageAbstraction.Sis
         MetadataQuery wellPlateQuery = new()
         {
           Name = WellDescriptorSerializer.WELL_PLATE_METADATA_TAG,
-          Parts = MetadataEntryParts.FILTER
+          Parts = MetadataEntryParts.Basic
         };
 
         MetadataEntry wellPlateEntry = store.QueryFirst(wellPlateQuery);
@@ -40,7 +41,7 @@ namespace calnera.ImageAbstraction.Sis
         MetadataQuery wellQuery = new()
         {
           Tag = WellDescriptorSerializer.WELL_METADATA_TAG,
-          Parts = MetadataEntryParts.FILTER
+          Parts = MetadataEntryParts.Basic
         };
 
         foreach (MetadataEntry wellEntry in store.Query(wellQuery))
@@ -70,7 +71,7 @@ namespace calnera.ImageAbstraction.Sis
       if (sis.ImageStack.IsNull)
         return false;
 
-      if (!sis.IsModificationAllowed(Modifications.METADATA))
+      if (!sis.IsModificationAllowed(Modifications.Metadata))
         return false;
 
       using IMetadataStore store = sis.ImageStack.CreateMetadataStore();
@@ -106,7 +107,7 @@ namespace calnera.ImageAbstraction.Sis
       MetadataQuery query = new()
       {
         Name = WellDescriptorSerializer.WELL_PLATE_METADATA_TAG,
-        Parts = MetadataEntryParts.VALUE // only load value
+        Parts = MetadataEntryParts.Value // only load value
       };
 
       MetadataEntry entry = store.QueryFirst(query);
@@ -149,7 +150,7 @@ namespace calnera.ImageAbstraction.Sis
       {
         Tag = WellDescriptorSerializer.WELL_METADATA_TAG,
         ScopeId = well.ImageId,
-        Parts = MetadataEntryParts.VALUE | MetadataEntryParts.NAME | MetadataEntryParts.REGION
+        Parts = MetadataEntryParts.Value | MetadataEntryParts.Basic | MetadataEntryParts.Region
       };
 
       MetadataEntry entry = store.QueryFirst(query);
@@ -186,7 +187,7 @@ namespace calnera.ImageAbstraction.Sis
       MetadataQuery query = new MetadataQuery();
       query.Tag = WellDescriptorSerializer.WELL_METADATA_TAG;
       query.ScopeId = well.ImageId;
-      query.Parts = MetadataEntryParts.FILTER;
+      query.Parts = MetadataEntryParts.Basic;
 
       MetadataEntry entry = store.QueryFirst(query);
       if (entry != null)
