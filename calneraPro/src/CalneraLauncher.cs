@@ -7,6 +7,7 @@ using calnera.browser;
 using calnera.browser.preferences;
 using calnera.browser.runtime;
 using calnera.ImageAbstraction;
+using calnera.ImageAbstraction.Sis;
 using calnera.vision.launcher;
 
 namespace calneraPro
@@ -36,6 +37,8 @@ namespace calneraPro
         /// </summary>
         public PluginHost StartHost(StartupEventArgs e, string programDirectory)
         {
+            // Documents over image stacks get the container of the stack format.
+            Browser.DocumentHandler.ImageContainerFactory = stack => new SisImageContainer(stack);
             m_host = new PluginHost(new CalneraProduct(), string.IsNullOrEmpty(e.Settings) ? FilePreferencesService.DefaultFilePath : e.Settings);
             if (e.EnabledPlugins != null)
                 m_host.EnabledPlugins = e.EnabledPlugins;
