@@ -36,6 +36,12 @@ namespace calnera.alignment {
         private bool m_checkForInverseAlignment;
 
         private AlgorithmDescriptor descriptor;
+
+        protected AlignmentAlgorithm(AlgorithmDescriptor descriptor) {
+            this.descriptor = descriptor;
+            this.m_checkForInverseAlignment = true;
+        }
+
         public AlgorithmDescriptor Descriptor {
             get { return descriptor; }
         }

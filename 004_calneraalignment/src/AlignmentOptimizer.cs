@@ -10,6 +10,11 @@ namespace calnera.alignment
   {
     private OptimizerDescriptor m_descriptor;
     private Boolean m_processTiles;
+
+    protected AlignmentOptimizer(OptimizerDescriptor descriptor)
+    {
+      this.m_descriptor = descriptor;
+    }
     
     public OptimizerDescriptor Descriptor
     {
@@ -73,6 +78,8 @@ namespace calnera.alignment
 
   public abstract class MaxWeightAlignmentOptimizer : AlignmentOptimizerBase
   {
+    protected MaxWeightAlignmentOptimizer(OptimizerDescriptor descriptor) : base(descriptor) { }
+
     /// <summary>
     /// Takes the heaviest correction among all relations and their inverses. Ties keep the first
     /// one found. A weight must exceed that of a default correction to be chosen. A null tile or no

@@ -6,7 +6,7 @@ using browser = calnera.browser;
 
 namespace calnera.alignment {
 
-    internal static class Tileset {
+    internal static class Module1 {
 
         /// <summary>
         /// Reads an integer attribute and never throws: a null element or name, a missing or empty

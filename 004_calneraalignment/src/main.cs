@@ -6,7 +6,6 @@ using System.Diagnostics;
 using calnera.alignment;
 using calnera.alignment.core;
 
-using calnera.ImageContainer;
 using calnera.ImageAbstraction;
 using calnera.browser.jobs;
 using calnera.browser;

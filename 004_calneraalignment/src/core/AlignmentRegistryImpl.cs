@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Runtime.CompilerServices;
 using calnera.browser.runtime;
 using calnera.ImageAbstraction;
-using calnera.browser.util;
 
 namespace calnera.alignment.core
 {

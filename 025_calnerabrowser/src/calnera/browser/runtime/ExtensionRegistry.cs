@@ -18,6 +18,20 @@ namespace calnera.browser.runtime
         /// are not null.
         /// </summary>
         IList<object> getExtensions();
+
+        /// <summary>One extension per plug-in, in plug-in order; each asks its plug-in when read.</summary>
+        IList<IExtension> Extensions { get; }
+    }
+
+    /// <summary>
+    /// One plug-in's part in an extension point.
+    /// </summary>
+    public interface IExtension
+    {
+        IPlugin Plugin { get; }
+
+        /// <summary>The plug-in's extension object for the point; may be null.</summary>
+        object getExtensionObject();
     }
 
     public interface IExtensionRegistry
@@ -94,6 +108,11 @@ namespace calnera.browser.runtime
 
             public string Id { get; }
 
+            public IList<IExtension> Extensions
+            {
+                get { return m_registry.m_plugins.Select(p => (IExtension)new Extension(p, Id)).ToList(); }
+            }
+
             public IList<object> getExtensions()
             {
                 List<object> result = new List<object>();
@@ -114,6 +133,24 @@ namespace calnera.browser.runtime
                         result.Add(extension);
                 }
                 return result;
+            }
+        }
+
+        private class Extension : IExtension
+        {
+            private readonly string m_pointId;
+
+            public Extension(IPlugin plugin, string pointId)
+            {
+                Plugin = plugin;
+                m_pointId = pointId;
+            }
+
+            public IPlugin Plugin { get; }
+
+            public object getExtensionObject()
+            {
+                return Plugin.getExtensionObject(m_pointId);
             }
         }
     }
