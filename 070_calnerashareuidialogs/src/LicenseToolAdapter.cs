@@ -14,7 +14,7 @@ namespace calnera.shareui.dialogs
             OpenLicenseTool(null, null);
         }
 
-        public static void OpenLicenseTool(Action<Process>? onExit, string? arguments = null)
+        public static void OpenLicenseTool(Action<Process>? onExit = null, string? arguments = null)
         {
             // The process is started without waiting, so this call returns as soon as the tool has
             // been launched.
