@@ -30,7 +30,7 @@ namespace calnera.ImageAbstraction
 		/// <param name="parentWork">Fraction/amount of work of <paramref name="parent"/> that progress-monitoring of this 
 		/// instance covers.</param>
 		/// <param name="style">Progress monitoring styles.</param>
-		public SubProgressMonitor(IProgressMonitor parent, double parentWork, SubProgressMonitorStyles style) : base(parent?.Token ?? CancellationToken.None)
+		public SubProgressMonitor(IProgressMonitor parent, double parentWork, SubProgressMonitorStyles style) : base((style & SubProgressMonitorStyles.DisableCancel) == 0 ? parent?.Token ?? CancellationToken.None : CancellationToken.None)
 		{
 			Initialize(parent, parentWork, style);
 		}
@@ -38,7 +38,7 @@ namespace calnera.ImageAbstraction
 		/// <summary>
 		/// Cancellation follows the parent's state rather than this monitor's own token.
 		/// </summary>
-		public override bool IsCanceled => m_parent.IsCanceled;
+		public override bool IsCanceled => (m_style & SubProgressMonitorStyles.DisableCancel) == 0 && m_parent.IsCanceled;
 
 		/// <summary>
 		/// Gets the parent progress monitor.

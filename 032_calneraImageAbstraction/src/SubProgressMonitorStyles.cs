@@ -17,6 +17,11 @@ namespace calnera.ImageAbstraction
 		/// Sets the parent's task to the this monitors task and parent's subtask the the sub monitor's subtask.
 		/// Note: This style is <b>not</b> using SetParentSubTask!
 		/// </summary>
-		OverwriteParentTasks = 1 << 1
+		OverwriteParentTasks = 1 << 1,
+
+		/// <summary>
+		/// The sub operation runs to its end: the sub monitor never reports a cancel of the parent.
+		/// </summary>
+		DisableCancel = 1 << 2
 	}
 }

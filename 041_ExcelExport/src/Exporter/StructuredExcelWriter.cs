@@ -477,9 +477,9 @@ namespace ExcelExport.Exporter
                 int first = i / 26;
                 int second = i % 26;
                 c = (char)(65 + first);
-                var firstLetter = new ReadOnlySpan<char>(in c);
+                var firstLetter = new ReadOnlySpan<char>(new[] { c });
                 char secondChar = (char)(65 + second);
-                return string.Concat(firstLetter, new ReadOnlySpan<char>(in secondChar));
+                return string.Concat(firstLetter.ToString(), new ReadOnlySpan<char>(new[] { secondChar }).ToString());
             }
             if (i0 <= 18277 && i0 >= 702)
             {
@@ -490,12 +490,12 @@ namespace ExcelExport.Exporter
                 int second = rem / 26;
                 int third = rem % 26;
                 char firstChar = (char)(65 + first);
-                var firstLetter = new ReadOnlySpan<char>(in firstChar);
+                var firstLetter = new ReadOnlySpan<char>(new[] { firstChar });
                 char secondChar = (char)(65 + second);
-                var secondLetter = new ReadOnlySpan<char>(in secondChar);
+                var secondLetter = new ReadOnlySpan<char>(new[] { secondChar });
                 char thirdChar = (char)(65 + third);
-                var thirdLetter = new ReadOnlySpan<char>(in thirdChar);
-                return string.Concat(firstLetter, secondLetter, thirdLetter);
+                var thirdLetter = new ReadOnlySpan<char>(new[] { thirdChar });
+                return string.Concat(firstLetter.ToString(), secondLetter.ToString(), thirdLetter.ToString());
             }
 
             // Indices outside 0..18277, including negative ones, have no column id here.
