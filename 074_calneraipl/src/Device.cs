@@ -559,7 +559,7 @@ namespace calnera.ipl
                 // written.
                 var convolutionInfo = new Interop.IplConvolutionInfo
                 {
-                    Type = computeDirection ? Interop.IplConvolutionType.IPL_CONVOLUTION_TYPE_VESSELNESS_AND_DIRECTION : Interop.IplConvolutionType.IPL_CONVOLUTION_TYPE_VESSELNESS,
+                    Type = computeDirection ? Interop.IplConvolutionType.IPL_CONVOLUTION_TYPE_VESSELNESS_MEASURE_AND_DIRECTION : Interop.IplConvolutionType.IPL_CONVOLUTION_TYPE_VESSELNESS_MEASURE,
                     Flags = planeWise ? Interop.IplProcessingFlags.IPL_PROCESSING_FLAG_PLANE_WISE : Interop.IplProcessingFlags.IPL_PROCESSING_FLAG_NONE,
                     Alpha = alpha,
                     Beta = beta,

@@ -20,10 +20,12 @@ public class Image : NativeObject
     /// <param name="d">The depth of the image.</param>
     /// <param name="channels">The number of channels in the image.</param>
     /// <param name="staging">A flag indicating if it is a staging image.</param>
+    /// <param name="memoryOnly">A flag indicating that the image is kept in host memory (created as a staging image).</param>
+    /// <param name="fillZero">A flag indicating that every channel is set to zero after creation.</param>
     /// <exception cref="ArgumentNullException">Thrown when the device is null.</exception>
     /// <exception cref="ArgumentException">Thrown when the image dimensions are invalid.</exception>
     /// <exception cref="IplException">Thrown when there is an error creating the image.</exception>
-    public Image(Device device, PixelType pixelType, int w, int h, int d, int channels = 1, bool staging = false)
+    public Image(Device device, PixelType pixelType, int w, int h, int d, int channels = 1, bool staging = false, bool memoryOnly = false, bool fillZero = false)
     {
         // Every argument is validated before any native resource is requested. A bad argument
         // therefore throws without creating a native image that would then need releasing.
@@ -35,7 +37,7 @@ public class Image : NativeObject
         
         // UNKNOWN is rejected at construction. After this point, Stride and IsCompatibleType only
         // ever see a type the caller chose explicitly.
-        if (pixelType == PixelType.UNKNOWN)
+        if (pixelType == PixelType.Unknown)
             throw new ArgumentException("Invalid pixel type.");
 
         // The dimensions are kept on the managed side so that Read, Write and Stride can work out
@@ -44,6 +46,7 @@ public class Image : NativeObject
         this.Height = h;
         this.Depth = d;
         this.Channels = channels;
+        staging |= memoryOnly;
         this.IsStaging = staging;
         this.PixelType = pixelType;
         this.Device = device;
@@ -61,6 +64,9 @@ public class Image : NativeObject
         // NativePtr is never set to the out value.
         Interop.HandleResult(Interop.iplImageCreate(device.NativePtr, ref info, out IntPtr pimg));
         NativePtr = pimg;
+        if (fillZero)
+            for (int c = 0; c < channels; c++)
+                SetChannelToZero(c);
     }
 
     /// <summary>

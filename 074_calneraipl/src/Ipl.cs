@@ -45,7 +45,7 @@ namespace calnera.ipl
             // The first call passes no array and only asks how many entries are needed; zero
             // entries or an error both mean no CUDA device is reported.
             var result = Interop.iplGetCudaDeviceProperties(null, 0, out buffersize);
-            if (buffersize == 0 || result != Interop.IplError.Ok)
+            if (buffersize == 0 || result != Interop.IplError.IPL_SUCCESS)
             {
                 deviceProperties = null;
                 return false;
