@@ -6,14 +6,17 @@ namespace calnera.objectstore.features
     bool CanRename { get; }
     CustomFeatureParameter Parameter { get; }
     void Rename(string name);
+  }
 
+  public static class CustomFeatureDescriptorExtensions
+  {
     /// <summary>
-    /// Sealed default so equality checks by JSON, as in GetOrCreateFeatureDescriptor, use one
-    /// serialization.
+    /// One serialization for all descriptors, so equality checks by JSON, as in
+    /// GetOrCreateFeatureDescriptor, compare like with like.
     /// </summary>
-    public sealed string SerializeParameter()
+    public static string SerializeParameter<T>(this ICustomFeatureDescriptor<T> descriptor) where T : IFeature
     {
-      return Parameter.ToJSON();
+      return descriptor.Parameter.ToJSON();
     }
   }
 }

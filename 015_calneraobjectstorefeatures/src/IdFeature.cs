@@ -8,7 +8,7 @@ public record IdFeature : IFeature
 {
     public const string IdMemberName = nameof(Id);
 
-    [UnitlessFeatureMember(IdMemberName, Index = 0, RawType = ValueDataType.Id)]
+    [UnitlessFeatureMember(IdMemberName, 0, ValueDataType.Id)]
     public long Id { get; init; }
 
     public override string ToString() => Id.ToString();

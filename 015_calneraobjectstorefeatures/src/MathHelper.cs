@@ -68,9 +68,9 @@ public static class MathHelper
 
     private static Dictionary<string, ExpressionFunction> ObjectStoreBuiltInFunctions = new Dictionary<string, ExpressionFunction>()
     {
-        { AcoshName, o => SingleDoubleArgFunction(o, AcoshName, Math.Acosh) },
-        { AsinhName, o => SingleDoubleArgFunction(o, AsinhName, Math.Asinh) },
-        { AtanhName, o => SingleDoubleArgFunction(o, AtanhName, Math.Atanh) },
+        { AcoshName, o => SingleDoubleArgFunction(o, AcoshName, MathCalls.Acosh) },
+        { AsinhName, o => SingleDoubleArgFunction(o, AsinhName, MathCalls.Asinh) },
+        { AtanhName, o => SingleDoubleArgFunction(o, AtanhName, MathCalls.Atanh) },
         { CoshName, o => SingleDoubleArgFunction(o, CoshName, Math.Cosh) },
         { SinhName, o => SingleDoubleArgFunction(o, SinhName, Math.Sinh) },
         { TanhName, o => SingleDoubleArgFunction(o, TanhName, Math.Tanh) },
@@ -253,9 +253,9 @@ public static class MathHelper
             throw new NCalcEvaluationException($"{functionName}() takes exactly 1 argument");
         }
 
-        // Converts using the expression's culture, so a string argument like "1,5" is read
-        // according to that culture.
-        return func(Convert.ToDouble(args.Evaluate(0), args.Context.CultureInfo));
+        // Converts using the current culture, NCalc's default evaluation culture, so a string
+        // argument like "1,5" is read according to that culture.
+        return func(Convert.ToDouble(args.Evaluate(0), System.Globalization.CultureInfo.CurrentCulture));
     }
 
     /// <summary>

@@ -5,7 +5,7 @@ namespace calnera.objectstore.features;
 [GenerateIndexAccessor]
 public record NameFeature : IFeature
 {
-    [UnitlessFeatureMember(nameof(Name), Index = 0, RawType = ValueDataType.String)]
+    [UnitlessFeatureMember(nameof(Name), 0, ValueDataType.String)]
     public string Name { get; init; } = "";
 
 

@@ -55,7 +55,7 @@ public class ParallelStatisticsCalculator
             ) ];
         }
 
-        monitor.BeginTask( totalWorkAmount: objectIds.Length );
+        monitor.BeginTask( string.Empty, objectIds.Length );
         var parallelStatistics = new ConcurrentBag< FeatureStatistics[] >();
         Parallel.ForEach(
             source: objectIds,

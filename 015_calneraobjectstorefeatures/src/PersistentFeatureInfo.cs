@@ -60,7 +60,7 @@ public class PersistentFeatureInfo
                     }
                     else
                     {
-                        persistentFeature.SetValue( index, Convert.ToInt64( value ) );
+                        persistentFeature.SetValue( index, (long?)Convert.ToInt64( value ) );
                     }
 
                     break;

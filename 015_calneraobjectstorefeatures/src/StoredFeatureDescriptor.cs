@@ -71,16 +71,16 @@ namespace calnera.objectstore.features
 			// shared empty entry.
 			switch (valueInfo.FeatureValueType)
 			{
-				case DbValueType.Int32:
+				case DbFeatureValueTypes.Int32:
 					var i = commands.LoadFeatureInt32(objectId, valueId);
 					return new StoredFeatureDbValueInt32(i ?? 0);
-				case DbValueType.Int64:
+				case DbFeatureValueTypes.Int64:
 					var l = commands.LoadFeatureInt64(objectId, valueId);
 					return new StoredFeatureDbValueInt64(l ?? 0);
-				case DbValueType.Double:
+				case DbFeatureValueTypes.Double:
 					var d = commands.LoadFeatureDouble(objectId, valueId);
 					return new StoredFeatureDbValueDouble(d ?? double.NaN);
-				case DbValueType.String:
+				case DbFeatureValueTypes.String:
 					var s = commands.LoadFeatureString(objectId, valueId);
 					return new StoredFeatureDbValueString(s);
 				default:

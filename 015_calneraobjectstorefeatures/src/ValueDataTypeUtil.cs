@@ -6,7 +6,7 @@ public static class ValueDataTypeUtil
     /// Only Double, Integer and Int32 count as numeric. Boolean, DateTime and TimeSpan do not, even
     /// though they are stored as integers.
     /// </summary>
-    public static bool IsNumeric(ValueDataType type)
+    public static bool IsNumeric(this ValueDataType type)
     {
         return type == ValueDataType.Double
                || type == ValueDataType.Integer

@@ -16,5 +16,7 @@ namespace calnera.objectstore
         Bounds      = 0x20,
         Color       = 0x40,
         Name        = 0x80,
+        Attributes  = 0x100,
+        Features    = 0x200,
     }
 }

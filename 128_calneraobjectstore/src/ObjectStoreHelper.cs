@@ -95,7 +95,7 @@ public static class ObjectStoreHelper
     /// Returns only direct children; the tag filter runs before the type filter, so the types are
     /// read for the already shortened id list.
     /// </summary>
-    public static long[] GetChildren(IObjectStore store, long parentId, string? tagName, int? objectType)
+    public static long[] GetChildren(this IObjectStore store, long parentId, string? tagName, int? objectType)
     {
         using var commands = store.CreateCommands();
         var childrenIds = commands.GetChildrenIds(parentId).ToArray();
@@ -118,7 +118,7 @@ public static class ObjectStoreHelper
         return childrenIds;
     }
 
-    public static long[] ResolveChildren(IObjectStore store, long parentId, string? tagName, int? objectType)
+    public static long[] ResolveChildren(this IObjectStore store, long parentId, string? tagName, int? objectType)
     {
         using var commands = store.CreateCommands();
         return ResolveChildren(commands, parentId, tagName, objectType);

@@ -9,6 +9,7 @@ public enum TagSelectionMode
     AllTags,
     ObjectsWithoutTag,
     // The names the SQLite queries use for the values above.
+    Or = AnyTag,
     OrTag = AnyTag,
     OrTags = AnyTag,
     AndTag = AllTags,

@@ -6,6 +6,7 @@ using System.Text;
 using calnera.objectstore.features.aggregation.columnTypes;
 using calnera.units;
 using calnera.units.dimensions;
+using calnera.objectstore.aggregation;
 
 namespace calnera.objectstore.features.aggregation
 {

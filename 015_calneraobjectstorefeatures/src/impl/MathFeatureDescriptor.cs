@@ -52,7 +52,7 @@ namespace calnera.objectstore.features.impl
 
 		string[] IDependentFeatureDescriptor<DoubleValueFeature>.Dependencies => m_features.Select(f => f.Feature.Id).ToArray();
 
-        public IEnumerable<(IFeatureDescriptor<IFeature> Feature, string Member)> MemberDependencies => m_features.Select(f => (f.Feature, f.Feature.GetMemberName(f.Index)));
+        public IEnumerable<(IFeatureDescriptor<IFeature> dependency, string usage)> MemberDependencies => m_features.Select(f => (f.Feature, f.Feature.GetMemberName(f.Index)));
 
         bool IDependentFeatureDescriptor<DoubleValueFeature>.DependsOn(string featureId) => m_features.Any(f => f.Feature.Id == featureId);
         

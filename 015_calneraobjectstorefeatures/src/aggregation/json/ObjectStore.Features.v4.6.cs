@@ -11,118 +11,6 @@ using System.Runtime.Versioning;
 
 namespace calnera.objectstore.features.aggregation.json
 {
-    public class HcaSettingsConverter
-    {
-        public static string GetJsonSchema() { return calnera.objectstore.features.Properties.Resources.HCASettingsSchema; }
-        public static HcaSettings Parse(string json)
-        {
-            HcaSettings settings = null;
-            try
-            {
-                // Version starts as null so that JSON with no version property fails the check
-                // below rather than keeping a constructor default.
-                settings = new HcaSettings() { Version = null };
-                // PopulateObject only sets the properties that appear in the JSON; all others keep
-                // the values of the new instance.
-                JsonConvert.PopulateObject(json, settings);
-            }
-            catch (Exception e)
-            {
-                // Any JSON error is rethrown as InvalidOperationException with the original as
-                // inner exception, so callers catch a single type.
-                throw new InvalidOperationException("Failed to parse HCA settings from JSON.", e);
-            }
-            if (settings is null) throw new InvalidOperationException("Failed to parse HCA settings from JSON.");
-            // A distinct exception type lets callers tell well-formed settings with an unsupported
-            // version apart from unreadable JSON.
-            if (!IsValidVersion(settings.Version)) throw new NotSupportedException($"HCA settings version '{settings.Version}' is not supported.");
-            return settings;
-        }
-        /// <summary>
-        /// Never throws, and settings is never null on return. A failure yields a fresh default
-        /// instance, except on a version mismatch.
-        /// </summary>
-        public static bool TryParse(string json, out HcaSettings settings)
-        {
-            // DeserializeObject would throw on null input, so null is turned into a plain false
-            // result.
-            if (json is null)
-            {
-                settings = new HcaSettings();
-                return false;
-            }
-            HcaSettings result = null;
-            try
-            {
-                // Unlike Parse, Version is not cleared beforehand, so JSON without a version
-                // property keeps whatever HcaSettings' constructor assigns.
-                result = JsonConvert.DeserializeObject<HcaSettings>(json);
-            }
-            catch (Exception)
-            {
-                settings = new HcaSettings();
-                return false;
-            }
-            // The JSON literal "null" deserializes to null without throwing.
-            if (result is null)
-            {
-                settings = new HcaSettings();
-                return false;
-            }
-            if (!IsValidVersion(result.Version))
-            {
-                // The parsed object is still handed out so the caller can inspect or report the
-                // unsupported version.
-                settings = result;
-                return false;
-            }
-            settings = result;
-            return true;
-        }
-        public static string ToJson(HcaSettings settings)
-        {
-            return JsonConvert.SerializeObject(settings, Formatting.Indented);
-        }
-        /// <summary>
-        /// Only major version 1 is accepted: "1.0" and "1.4.2" pass, while "2.0" fails.
-        /// Version.TryParse needs at least major and minor, so "1" alone also fails, as do null and
-        /// empty.
-        /// </summary>
-        private static bool IsValidVersion(string versionString)
-        {
-            return Version.TryParse(versionString, out var version) && version.Major == 1;
-        }
-    }
-
-    /// <summary>
-    /// Writes a MeasureInfo as its Dimensions value only. Reading rebuilds it through
-    /// DynamicMeasureInfo.Create, so the concrete MeasureInfo type is not kept across a round trip.
-    /// </summary>
-    public class MeasureInfoJsonConverter : JsonConverter<MeasureInfo>
-    {
-        public override MeasureInfo ReadJson(JsonReader reader, Type objectType, MeasureInfo existingValue, bool hasExistingValue, JsonSerializer serializer)
-        {
-            var dimensions = serializer.Deserialize<Dimensions?>(reader);
-            if (dimensions.HasValue)
-            {
-                return DynamicMeasureInfo.Create(dimensions.Value);
-            }
-            // A JSON null, or anything that yields no Dimensions, reads back as a null
-            // MeasureInfo.
-            return null;
-        }
-        public override void WriteJson(JsonWriter writer, MeasureInfo value, JsonSerializer serializer)
-        {
-            if (value is null)
-            {
-                writer.WriteNull();
-            }
-            else
-            {
-                serializer.Serialize(writer, value.Dimensions);
-            }
-        }
-    }
 }
 
 namespace calnera.objectstore.features.aggregation.columnTypes
@@ -254,13 +142,13 @@ namespace calnera.objectstore.features.aggregation.columnTypes
         {
             // The order follows the current culture, so the same values can sort differently on
             // threads with different cultures.
-            return string.Compare(strA, strB, System.Globalization.CultureInfo.CurrentCulture, System.Globalization.CompareOptions.NumericOrdering);
+            return NumericOrderingComparer.Compare(strA, strB, System.Globalization.CultureInfo.CurrentCulture);
         }
         /// <summary>
         /// Each read builds a new comparer from the culture current at that moment. Hold on to the
         /// result when sorting many items.
         /// </summary>
-        public static StringComparer Comparer => StringComparer.Create(System.Globalization.CultureInfo.CurrentCulture, System.Globalization.CompareOptions.NumericOrdering);
+        public static StringComparer Comparer => new NumericOrderingComparer(System.Globalization.CultureInfo.CurrentCulture);
         #endregion Static API
     }
 
@@ -366,8 +254,12 @@ namespace calnera.objectstore.features
 
     public interface IChannelFeatureDescriptorFactory
     {
-        const int DefaultMaxChannel = 14;
         string GetFeatureName(int channel);
+    }
+
+    public static class ChannelFeatureDescriptorFactoryDefaults
+    {
+        public const int DefaultMaxChannel = 14;
     }
 
     public interface IChannelFeatureDescriptor<out T> : ICustomFeatureDescriptor<T>, IFeatureDescriptor<T> where T : IFeature
@@ -600,6 +492,10 @@ namespace calnera.objectstore.features
         Integer = 2,
         Int32 = 3,
         String = 4,
+        Int64 = 5,
+        UInt64 = 6,
+        XmlString = 7,
+        Symbol = 8,
         Id = 10,
         Color = 11,
         DateTime = 12,

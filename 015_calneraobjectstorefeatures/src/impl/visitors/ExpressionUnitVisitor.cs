@@ -173,7 +173,7 @@ public sealed class ExpressionUnitVisitor : ILogicalExpressionVisitor<Dimensions
 				return new Dimensions();
 			case NCalc.ValueType.TimeSpan:
 				// A time span literal counts as one unit of time.
-				return new Dimensions(time: 1);
+				return new Dimensions(0, 1);
 			case NCalc.ValueType.Boolean:
 			case NCalc.ValueType.String:
 			default:
@@ -193,7 +193,7 @@ public sealed class ExpressionUnitVisitor : ILogicalExpressionVisitor<Dimensions
 		
 		try
 		{
-			var evaluator = new EvaluationVisitor(new());
+			var evaluator = new EvaluationVisitor(new(), new ExpressionEvaluationOptions(), System.Globalization.CultureInfo.CurrentCulture);
 			// A null exponent result means the dimension cannot be derived.
 			if(right?.Accept(evaluator) is not { } evalObj)
 				return null;

@@ -488,8 +488,7 @@ public sealed class FeatureParameterTypeVisitor : ILogicalExpressionVisitor<Para
 
                 break;
 
-            // Null, date and time literals are never allowed in a formula.
-            case ValueType.Null:
+            // Date and time literals are never allowed in a formula.
             case ValueType.DateTime:
             case ValueType.TimeSpan:
                 throw new NCalcEvaluationException($"A {expected.ToString().ToLower()} parameter is required.");
