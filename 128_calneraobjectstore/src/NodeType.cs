@@ -11,6 +11,10 @@ public enum NodeType : Byte
     Root,
     Branch,
     Leaf,
-    Support
-
+    Support,
+    // The names the trace colour selectors use for the values above.
+    Start = Root,
+    Branching = Branch,
+    End = Leaf,
+    Normal = Support
 }

@@ -18,5 +18,8 @@ namespace calnera.objectstore
         Name        = 0x80,
         Attributes  = 0x100,
         Features    = 0x200,
+        // The names the style rules use for the parts above.
+        Mask        = Geometry,
+        Track       = TrackLayout,
     }
 }

@@ -13,5 +13,9 @@ public enum SemanticType : byte
     Axon,
     Dendrite,
     ApicalDendrite,
-    Spine
+    Spine,
+    ApicalTuft,
+    // The names the trace colour selectors use for the values above.
+    ApicalDendriticTrunk = ApicalDendrite,
+    BasalDendrite = Dendrite
 }

@@ -21,5 +21,18 @@ public enum ObjectColoringMode
     TrackDivisionLevel,
     TrackLength,
     TraceLength,
-    TraceType
+    TraceType,
+    TrackStartNodeColored,
+    TrackEndNodeColored,
+    // The names the style rules use for the values above.
+    FixedColor = Fixed,
+    ObjectId = Random,
+    ParentValue = Parent,
+    InterObjects = Parent,
+    FeatureValue = Feature,
+    Gradient = Feature,
+    TraceLevelBased = TraceLevel,
+    TraceDepthBased = TraceDepth,
+    TraceComponentBased = TraceComponent,
+    TraceStructureBased = TraceStructure
 }

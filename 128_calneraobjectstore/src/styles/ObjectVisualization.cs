@@ -8,5 +8,7 @@ public enum ObjectVisualization
     Undefined,
     CentroidFixed,
     CentroidApproximated,
-    Surface
+    Surface,
+    // The name the surface preview rule uses.
+    Volume = Surface
 }

@@ -15,5 +15,13 @@ public enum StyleColorKind
     TraceLevel,
     TraceDepth,
     TraceComponent,
-    TraceStrucutre
+    TraceStrucutre,
+    TrackStartNodeColored,
+    TrackEndNodeColored,
+    // The names the style rules and trace colour selectors use for the values above.
+    Fixed = Random,
+    TraceLevelBased = TraceLevel,
+    TraceDepthBased = TraceDepth,
+    TraceComponentBased = TraceComponent,
+    TraceStructureBased = TraceStrucutre
 }
