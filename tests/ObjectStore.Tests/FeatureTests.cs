@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using calnera.objectstore;
+using calnera.objectstore.features;
+using calnera.objectstore.sqlite;
+using Xunit;
+
+namespace ObjectStore.Tests
+{
+    public class FeatureTests : IDisposable
+    {
+        private static readonly Lazy<FeatureRegistry> s_registry = new Lazy<FeatureRegistry>(() =>
+        {
+            FeatureRegistry.UseConfiguration(builder => { });
+            return FeatureRegistry.Instance;
+        });
+        private readonly string m_file = Path.Combine(Path.GetTempPath(), "objfeat-" + Guid.NewGuid().ToString("N") + ".db");
+
+        internal static FeatureRegistry Registry() => s_registry.Value;
+
+        public void Dispose()
+        {
+            if (File.Exists(m_file))
+                File.Delete(m_file);
+        }
+
+        [Fact]
+        public void BuiltInFeaturesOfStoredObjectsAreComputedThroughTheRegistry()
+        {
+            var registry = Registry();
+            using (var factory = ObjectStoreFactory.FromSQLiteFile(m_file))
+            {
+                long cell, spot;
+                using (var commands = factory.CreateCommands())
+                {
+                    var scope = new ScopeID(1);
+                    cell = commands.InsertObject(new SegmentObject { Name = "cell", Bounds = new ObjectBounds(0, 4, 0, 4, 0, 0, 0, 0), ScopeID = scope });
+                    spot = commands.InsertObject(new MarkerObject { Name = "spot", Bounds = new ObjectBounds(2, 2, 2, 2, 0, 0, 0, 0), ScopeID = scope });
+                    commands.AddTag(new[] { cell }, commands.FindCreateTag("nuclei", scope).Id);
+                }
+
+                var descriptors = new[] { NameFeatureDescriptor.ID, ObjectTypeFeatureDescriptor.ID, TagsFeatureDescriptor.ID, IdFeatureDescriptor.ID }
+                    .Select(id => registry.GetFeatureDescriptor(id)).ToArray();
+                Assert.DoesNotContain(null, descriptors);
+
+                using (var context = FeatureContextFactory.Create(null, factory, null, descriptors))
+                {
+                    var cellFeatures = FeatureLoader.Load(context, cell, descriptors, CancellationToken.None);
+                    var spotFeatures = FeatureLoader.Load(context, spot, descriptors, CancellationToken.None);
+
+                    Assert.Equal("cell", cellFeatures[0].GetStringValue(0));
+                    Assert.Equal("spot", spotFeatures[0].GetStringValue(0));
+                    Assert.NotEqual(cellFeatures[1].GetStringValue(0), spotFeatures[1].GetStringValue(0));
+                    Assert.Equal("nuclei", cellFeatures[2].GetStringValue(0));
+                    Assert.Equal("", spotFeatures[2].GetStringValue(0));
+                    Assert.Equal(spot, spotFeatures[3].GetInt64Value(0));
+                }
+            }
+        }
+    }
+}
