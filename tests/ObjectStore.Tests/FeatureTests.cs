@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using calnera.ImageAbstraction;
 using calnera.objectstore;
 using calnera.objectstore.features;
 using calnera.objectstore.sqlite;
@@ -9,11 +10,26 @@ using Xunit;
 
 namespace ObjectStore.Tests
 {
+    /// <summary>A document of the tests: its objects live in one SQLite store.</summary>
+    internal class TestDocument : IDocument
+    {
+        public TestDocument(IObjectStoreFactory factory) { Factory = factory; }
+        public IObjectStoreFactory Factory { get; }
+        public IImageContainer ImageContainer => null;
+        public string FilePath => null;
+    }
+
+    internal class TestDocumentStorage : IStoreFactoryProvider
+    {
+        public IObjectStoreFactory GetObjectStoreFactory(IDocument document, bool useAnalysis) => (document as TestDocument)?.Factory;
+        public IFeatureStoreFactory GetFeatureStoreFactory(IDocument document, bool useAnalysis) => null;
+    }
+
     public class FeatureTests : IDisposable
     {
         private static readonly Lazy<FeatureRegistry> s_registry = new Lazy<FeatureRegistry>(() =>
         {
-            FeatureRegistry.UseConfiguration(builder => { });
+            FeatureRegistry.UseConfiguration(builder => builder.UseStorageProvider(new TestDocumentStorage()));
             return FeatureRegistry.Instance;
         });
         private readonly string m_file = Path.Combine(Path.GetTempPath(), "objfeat-" + Guid.NewGuid().ToString("N") + ".db");
