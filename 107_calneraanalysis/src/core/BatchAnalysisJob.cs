@@ -187,9 +187,9 @@ namespace calnera.analysis.core
                         {
                             // Rollback sits between Begin and EndObjectUpdate so the object store
                             // change is announced to the site as one update.
-                            m_site.BeginObjectUpdate(document, trackProgress: true);
-                            m_site.GetObjectStoreFactory(document, trackProgress: true).Rollback();
-                            m_site.EndObjectUpdate(document, trackProgress: true);
+                            m_site.BeginObjectUpdate(document, useAnalysis: true);
+                            m_site.GetObjectStoreFactory(document, useAnalysis: true).Rollback();
+                            m_site.EndObjectUpdate(document, useAnalysis: true);
                         }
                     }
 

@@ -14,7 +14,7 @@ namespace calnera.analysis.core
         /// reaches a channel with no parent. Returns null if the chain breaks before a root is
         /// found.
         /// </summary>
-        internal static ChannelIdentifier ResolveOriginalChannel(InputPort inputPort, ChannelIdentifier channel)
+        internal static ChannelIdentifier ResolveOriginalChannel(this InputPort inputPort, ChannelIdentifier channel)
         {
             string currentChannelId = channel.Id;
             Pipeline pipeline = inputPort.Owner.Pipeline;

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 
 using calnera.objectstore;
+using calnera.ImageAbstraction;
 
 namespace calnera.analysis.core
 {

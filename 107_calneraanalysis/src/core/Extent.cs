@@ -48,7 +48,7 @@ public class Extent : IReadOnlyExtent
         PixelSize = imageSet.PixelSize;
         // The channel indices run from 0 to SizeC - 1, so every channel of the image set is
         // listed.
-        Channels = ChannelIdentifierBuilder.FromImageSet(null, imageSet, Enumerable.Range(0, imageSetBounds.SizeC).ToArray(), useShortName: true);
+        Channels = ChannelIdentifierBuilder.FromImageSet(null, imageSet, Enumerable.Range(0, imageSetBounds.SizeC).ToArray());
         ObjectTags = Array.Empty<ObjectTagIdentifier>();
     }
 

@@ -51,13 +51,13 @@ namespace calnera.analysis.core
 
             if (inputTag == null)
             {
-                m_resultTag = builder.AddNew(Name, outputTypes, ModificationColorModes, ColorMode.ORIGINAL, Color.Cyan, hidden: false, keepNameOnCombination: true);
-                m_notResultTag = builder.AddNew(not, outputTypes, ModificationColorModes, ColorMode.ORIGINAL, Color.Cyan, hidden: true, keepNameOnCombination: false);
+                m_resultTag = builder.AddNew(Name, outputTypes, ModificationColorModes, ColorMode.ORIGINAL, Color.Cyan, isOptional: false, isActive: true);
+                m_notResultTag = builder.AddNew(not, outputTypes, ModificationColorModes, ColorMode.ORIGINAL, Color.Cyan, isOptional: true, isActive: false);
             }
             else
             {
-                m_resultTag = builder.AddNew(Name, outputTypes, inputTag, ModificationColorModes, ColorMode.ORIGINAL, Color.Cyan, hidden: false, keepNameOnCombination: true);
-                m_notResultTag = builder.AddNew(not, outputTypes, inputTag, ModificationColorModes, ColorMode.ORIGINAL, Color.Cyan, hidden: true, keepNameOnCombination: false);
+                m_resultTag = builder.AddNew(Name, outputTypes, inputTag, ModificationColorModes, ColorMode.ORIGINAL, Color.Cyan, isOptional: false, isActive: true);
+                m_notResultTag = builder.AddNew(not, outputTypes, inputTag, ModificationColorModes, ColorMode.ORIGINAL, Color.Cyan, isOptional: true, isActive: false);
             }
             OutputPorts[0].Extent.ObjectTags = builder.ToArray();
 

@@ -65,7 +65,7 @@ namespace calnera.analysis.core
         /// </summary>
         private static string CollectSettingsString(string serializedPipeline)
         {
-            var exportOperationIds = AnalysisExtensionRegistry.GetOperations(OperationCategory.ExportOperations)
+            var exportOperationIds = AnalysisCore.AnalysisExtensionRegistry.GetOperations(OperationCategory.ExportOperations)
                 .Select(desc => desc.Identifier)
                 .Except(["calnera.analysis.store.AggregateFeatures"])
                 .ToHashSet();

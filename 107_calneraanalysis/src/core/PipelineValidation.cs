@@ -55,10 +55,7 @@ namespace calnera.analysis.core
                 {
                     VoxelResultMode mode = vro.Mode;
 
-                    if (mode == VoxelResultMode.NewDocument
-                        || mode == VoxelResultMode.NewImageSetAndNewDocument
-                        || mode == VoxelResultMode.ReplaceChannelAndNewDocument
-                        || mode == VoxelResultMode.ReplacePlaneAndNewDocument)
+                    if (mode == VoxelResultMode.NewDocument)
                     {
                         validation.StoresVoxelResult = true;
                     }

@@ -125,10 +125,9 @@ namespace calnera.analysis.impl
 
         /// <summary>
         /// Outputs are cleared and the pipeline is notified only when the document or image set
-        /// differs. Other setting changes just raise PropertyChanged. A null value would throw when
-        /// its FilePath is read.
+        /// differs. Other setting changes just raise PropertyChanged.
         /// </summary>
-        public SelectionOperationSettings? Settings
+        public SelectionOperationSettings Settings
         {
             get { return m_settings; }
             set {

@@ -586,7 +586,7 @@ namespace calnera.analysis.impl
                 return 0;
             // A missing selection or document yields offset 0, so channel indices stay as the
             // builder produced them.
-            var document = Site.GetDocumentForFile(selection.FilePath, lockIt: true);
+            var document = Site.GetDocumentForFile(selection.FilePath, readOnly: true);
             if (document is null)
                 return 0;
             var imageSet = document.ImageContainer.GetImage(selection.ImageSetId);

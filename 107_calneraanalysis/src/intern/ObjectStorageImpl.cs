@@ -40,7 +40,7 @@ internal class ObjectStorageImpl : ObjectStorage, Storage
         if (acquireDocumentLock)
             m_documentLock = AnalysisCore.Site.AcquireDocumentLock(voxelStorage.Document, "Analysis Object Storage");
 
-        m_objectStoreFactory = AnalysisCore.Site.GetObjectStoreFactory(voxelStorage.Document, createIfNeeded: true);
+        m_objectStoreFactory = AnalysisCore.Site.GetObjectStoreFactory(voxelStorage.Document, useAnalysis: true);
 
         // The scope id is resolved once here and stamped on every inserted object and selection. A
         // storage therefore never mixes scopes.

@@ -31,6 +31,15 @@ namespace calnera.analysis.intern
         }
 
         /// <summary>
+        /// Initializes a new instance of a <see cref="SelectionVoxelStorage"/> on the given analysis site.
+        /// </summary>
+        public SelectionVoxelStorage(IAnalysisSite site, Extent extent)
+        {
+            Site = site;
+            Extent = extent;
+        }
+
+        /// <summary>
         /// Gets the analysis site of this voxel storage instance.
         /// </summary>
         public IAnalysisSite Site

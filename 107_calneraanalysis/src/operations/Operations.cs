@@ -458,7 +458,7 @@ namespace calnera.analysis.core
             return new Bounds4D(0, X2 - X1, 0, Y2 - Y1, 0, Z2 - Z1, 0, T2 - T1);
         }
 
-        public Bounds4D Offset(int x, int y, int z, int t)
+        public Bounds4D Offset(int x, int y, int z, int t = 0)
         {
             return new Bounds4D(X1 + x, X2 + x, Y1 + y, Y2 + y, Z1 + z, Z2 + z, T1 + t, T2 + t);
         }

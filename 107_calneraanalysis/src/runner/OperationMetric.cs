@@ -36,9 +36,9 @@ internal class OperationMetric(TimeProvider timeProvider) : IOperationMetric, IR
     // Start must run before Stop; if it never ran, the timestamp stays -1 and Stop reports a zero
     // duration.
     m_startTime = timeProvider.GetTimestamp();
-    // GC.GetTotalAllocatedBytes counts bytes allocated by the whole process, so work on other
-    // threads during the step is included.
-    m_allocBytesBefore = GC.GetTotalAllocatedBytes();
+    // The allocation count covers the whole application domain, so work on other threads during
+    // the step is included.
+    m_allocBytesBefore = TotalAllocatedBytes();
   }
 
   public void Stop()
@@ -47,7 +47,13 @@ internal class OperationMetric(TimeProvider timeProvider) : IOperationMetric, IR
       ? timeProvider.GetElapsedTime(m_startTime)
       : TimeSpan.Zero;
 
-    m_allocBytesAfter = GC.GetTotalAllocatedBytes();
+    m_allocBytesAfter = TotalAllocatedBytes();
+  }
+
+  private static long TotalAllocatedBytes()
+  {
+    AppDomain.MonitoringIsEnabled = true;
+    return AppDomain.CurrentDomain.MonitoringTotalAllocatedMemorySize;
   }
 
   public void Finish(OperationResultSeverity result, JObject eventData)

@@ -10,12 +10,12 @@ namespace calnera.analysis.segmentation
         /// 2D-full connectivities join pixels across a whole plane.
         /// </summary>
         public static bool IsFullInXY(this ConnectivityType connectivity) =>
-            connectivity == ConnectivityType.Full2D4 || connectivity == ConnectivityType.Full2D8
+            connectivity == ConnectivityType.FullXY || connectivity == ConnectivityType.Full
                                                      || connectivity == ConnectivityType.PlaneFull;
 
         public static bool IsFullInZ(this ConnectivityType connectivity) => connectivity == ConnectivityType.Full;
 
-        public static bool IsPlaneOnly(this ConnectivityType connectivity) => connectivity == ConnectivityType.Plane4 || connectivity == ConnectivityType.Plane8;
+        public static bool IsPlaneOnly(this ConnectivityType connectivity) => connectivity == ConnectivityType.PlaneFace || connectivity == ConnectivityType.PlaneFull;
     }
 
     public abstract class SegmentationOperationBase : ObjectSourceOperationBase, IPlaneWiseOperation

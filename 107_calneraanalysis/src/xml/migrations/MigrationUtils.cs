@@ -1,3 +1,4 @@
+using calnera.analysis.impl;
 using calnera.analysis.core;
 using calnera.ImageAbstraction;
 using calnera.units;
@@ -137,12 +138,12 @@ internal static class MigrationUtils
     /// </summary>
     public static string TranslateOutputMode(string mode) => mode switch
     {
-        "0" => nameof(EOutputMode.Undefined),
-        "2" => nameof(EOutputMode.NewImageSet),
-        "3" => nameof(EOutputMode.Replace),
-        "4" => nameof(EOutputMode.NewDocument),
-        "5" => nameof(EOutputMode.NewChannels),
-        _ => nameof(EOutputMode.TempDocument)
+        "0" => nameof(VoxelResultMode.Undefined),
+        "2" => nameof(VoxelResultMode.NewImageSet),
+        "3" => nameof(VoxelResultMode.Replace),
+        "4" => nameof(VoxelResultMode.NewDocument),
+        "5" => nameof(VoxelResultMode.NewChannels),
+        _ => nameof(VoxelResultMode.TempDocument)
     };
 
     public static bool ParseBool(string value, bool defaultValue) => bool.TryParse(value, out bool result) ? result : defaultValue;

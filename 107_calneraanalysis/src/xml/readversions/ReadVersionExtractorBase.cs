@@ -1,8 +1,5 @@
 using calnera.analysis.core;
 using calnera.objectstore.features;
-using calnera.objectstore.features.measurements.neuron;
-using calnera.objectstore.features.tracking;
-using calnera.objectstore.features.measurements;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -4,7 +4,6 @@ using System.Xml;
 using System.Linq;
 using calnera.analysis.core;
 using calnera.objectstore.features;
-using calnera.objectstore.features.measurements;
 using Newtonsoft.Json.Linq;
 
 namespace calnera.analysis.xml.readversions

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Xml;
 using calnera.analysis.core;
 using calnera.objectstore.features;
-using calnera.objectstore.features.measurements;
 using Newtonsoft.Json.Linq;
 
 namespace calnera.analysis.xml.readversions

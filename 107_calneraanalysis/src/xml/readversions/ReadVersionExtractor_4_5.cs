@@ -1,11 +1,6 @@
 using calnera.analysis.core;
-using calnera.analysis.filter;
 using calnera.analysis.segmentation;
-using calnera.analysis.selection;
-using calnera.analysis.store;
-using calnera.analysis.voxel;
 using calnera.objectstore.features;
-using calnera.objectstore.features.measurements;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;

@@ -4,15 +4,7 @@ using System.Xml;
 using calnera.analysis.core;
 using Newtonsoft.Json.Linq;
 using calnera.analysis.segmentation;
-using calnera.analysis.filter;
-using calnera.analysis.volume;
-using calnera.analysis.voxel;
-using calnera.analysis.measureFrame;
-using calnera.analysis.store;
 using calnera.objectstore.features;
-using calnera.analysis.selection;
-using calnera.objectstore.features.measurements.neuron;
-using calnera.objectstore.features.tracking;
 using calnera.ImageAbstraction;
 
 namespace calnera.analysis.xml.readversions
@@ -35,7 +27,7 @@ namespace calnera.analysis.xml.readversions
         public override Version GetVersion(Pipeline pipeline, XmlElement pipelineElement)
         {
             var selectionOperation = Compatibility.GetSelectionOperation(pipeline);
-            if (selectionOperation?.PixelType != null && selectionOperation.PixelType.Value.Info().IsCompound)
+            if (selectionOperation != null && selectionOperation.PixelType.Info().IsCompound)
             {
                 return SerializationContext.Version4_6;
             }
