@@ -97,7 +97,7 @@ public class Extent : IReadOnlyExtent
         CroppedBounds = CroppedBounds.Offset(x, y, z, t);
     }
 
-    public PixelType PixelType => (Channels != null && Channels.Length > 0) ? Channels[0].PixelType : PixelType.NOT_SET;
+    public PixelType PixelType => (Channels != null && Channels.Length > 0) ? Channels[0].PixelType : PixelType.Undefined;
 
     public bool IsZoomedInX => (Original.CompleteBounds.SizeX != CompleteBounds.SizeX);
     public bool IsZoomedInY => (Original.CompleteBounds.SizeY != CompleteBounds.SizeY);

@@ -308,7 +308,7 @@ public abstract class Operation : INotifyPropertyChanged
         }
         return compoundInfo.Components.Contains(c.Component);
       }
-      return IPixelTypeComponent.IsValue(c.Component);
+      return c.Component.IsValue();
     });
   }
 

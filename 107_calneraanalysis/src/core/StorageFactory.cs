@@ -1,3 +1,4 @@
+using calnera.ImageAbstraction;
 using System.Collections.Concurrent;
 using System.Linq;
 using calnera.analysis.intern;
@@ -318,7 +319,7 @@ namespace calnera.analysis.core
                     storage.UpdateZTCFromImageSet();
                 }
             } catch(System.Exception) {
-                result.Close(new calnera.ImageAbstraction.NullErrorHandler());
+                result.Close(new calnera.ImageAbstraction.NullErrorHandler(), true, false, new calnera.ImageAbstraction.NullProgressMonitor());
                 throw;
             }
 
@@ -407,13 +408,13 @@ namespace calnera.analysis.core
             }
             catch (System.Exception) {
                 // result is assigned before Open, so a storage whose Open throws is still closed
-                // with deleteData set and its partial data removed. Errors while closing are
+                // with its changes reverted. Errors while closing are
                 // swallowed so the original exception is the one rethrown.
                 if (result != null) {
                     try {
                         result.Close(
                             AnalysisCore.Site.ErrorHandler ?? new calnera.ImageAbstraction.NullErrorHandler(),
-                            deleteData: true);
+                            true, false, new calnera.ImageAbstraction.NullProgressMonitor());
                     }
                     catch(System.Exception) {}
                 }
@@ -663,7 +664,7 @@ namespace calnera.analysis.core
                 return new[] { CZI_FILE_FORMAT };
             }
 
-            if (extent.PixelType == calnera.ImageAbstraction.PixelType.Bit32Float) {
+            if (extent.PixelType == calnera.ImageAbstraction.PixelType.Float32) {
                 return new[] { SIS_FILE_FORMAT };
             }
 

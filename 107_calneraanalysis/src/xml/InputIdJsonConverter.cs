@@ -43,7 +43,7 @@ namespace calnera.analysis.xml {
 
                 // comp is written only when the component is not the plain value, so readers must
                 // cope with it being absent.
-                if (!IPixelTypeComponent.IsValue(id.Component)) {  // reduce clutter
+                if (!id.Component.IsValue()) {  // reduce clutter
                     writer.WriteString("comp", PixelTypeComponentSerializer.ToString(id.Component));
                 }
 
