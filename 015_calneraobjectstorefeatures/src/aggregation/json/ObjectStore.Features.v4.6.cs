@@ -492,16 +492,24 @@ namespace calnera.objectstore.features
         Integer = 2,
         Int32 = 3,
         String = 4,
-        Int64 = 5,
         UInt64 = 6,
         XmlString = 7,
         Symbol = 8,
+        Int16 = 9,
         Id = 10,
         Color = 11,
         DateTime = 12,
         TimeSpan = 13,
         Boolean = 14,
-        Other = 99
+        StringList = 15,
+        Other = 99,
+        // The names the feature and export code uses for the values above.
+        Int = Int32,
+        Integer32 = Int32,
+        Int64 = Integer,
+        Integer64 = Integer,
+        Float = Double,
+        Float64 = Double
     }
 
 }
