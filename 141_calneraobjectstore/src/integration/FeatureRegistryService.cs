@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using static calnera.Browser;
 using calnera.browser.runtime;
+using calnera.ImageAbstraction;
 using calnera.objectstore.features;
 using calnera.objectstore.integration.style;
 using calnera.objectstore.styles;
