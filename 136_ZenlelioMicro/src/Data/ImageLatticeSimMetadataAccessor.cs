@@ -6,7 +6,6 @@ using Zenlelio.Micro.Imaging;
 using Zenlelio.Micro.Imaging.Metadata;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Utilities;
-using Zenlelio.Micro.Visualization;
 
 namespace Zenlelio.Micro.Data {
   /// <summary>

@@ -2,7 +2,6 @@
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using Zenlelio.Micro.CoreFoundation;
 using Zenlelio.Micro.Reflection;
 using Color = System.Windows.Media.Color;
 using System.Diagnostics.CodeAnalysis;

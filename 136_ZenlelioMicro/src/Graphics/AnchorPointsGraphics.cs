@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using Zenlelio.Micro.CoreFoundation;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 using Color = System.Windows.Media.Color;

@@ -2,14 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
-using Zenlelio.IM.ZenHub.Media.Common.Win;
-using Zenlelio.Micro.AIM.Measuring;
-using Zenlelio.Micro.Client.Common.SharedPattern;
-using Zenlelio.Micro.Commons;
-using Zenlelio.Micro.DataStructures;
 using Zenlelio.Micro.IO;
-using Zenlelio.Micro.Logging;
-using Zenlelio.Micro.MathExtender;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 

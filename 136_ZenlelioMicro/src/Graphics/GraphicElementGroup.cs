@@ -3,8 +3,6 @@ using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Reflection;
 using System.ComponentModel;
 using Zenlelio.Micro.Graphics;
-using Zenlelio.Micro.MathematicsCommon.Decomposition;
-using Zenlelio.Micro.BilderzeugungCommon.Types;
 
 namespace Zenlelio.Micro.Graphics
 {

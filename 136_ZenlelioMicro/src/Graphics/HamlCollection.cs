@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Text;
 using System.Windows;
 using System.Windows.Media;
-using Zenlelio.Micro.Common;
 using Zenlelio.Micro.Graphics;
 using Zenlelio.Micro.Native;
 using Zenlelio.Micro.Utilities;

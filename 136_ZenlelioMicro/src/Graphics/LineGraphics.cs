@@ -7,7 +7,6 @@ using System.Windows.Media;
 
 using Nito.Comparers;
 
-using Zenlelio.Micro.Graphics.Primitives;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 

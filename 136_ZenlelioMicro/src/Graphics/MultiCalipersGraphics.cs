@@ -13,8 +13,6 @@ namespace Zenlelio.Micro.Graphics
     using System.ComponentModel;
     using System.Windows;
 
-    using Zenlelio.Micro.Core;
-    using Zenlelio.Micro.Matrix;
     using Zenlelio.Micro.Reflection;
     using Zenlelio.Micro.Utilities;
 

@@ -2,7 +2,6 @@ namespace Zenlelio.Micro.Graphics
 {
     using Zenlelio.Micro.Reflection;
     using Zenlelio.Micro.Utilities;
-    using Zenlelio.Micro.Xml;
 
     using System.Windows;
 

@@ -8,14 +8,11 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Xml.Linq;
 using Zenlelio.Micro.Imaging;
-using Zenlelio.Micro.Imaging.Properties;
 using Zenlelio.Micro.Imaging.Resources;
 using Zenlelio.Micro.Imaging.View;
 using Zenlelio.Micro.Localization;
 using Zenlelio.Micro.Metadata;
-using Zenlelio.Micro.Platform;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.ResourcePool;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Win32;
 

@@ -1,5 +1,4 @@
 using System.Windows;
-using Zenlelio.Micro.ComponentModel;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Resources;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Media;
-using Zenlelio.Micro.Imaging.Measure;
 using Zenlelio.Micro.Imaging.View;
 using Zenlelio.Micro.Reflection;
 using LineGeometry = System.Windows.Media.LineGeometry;

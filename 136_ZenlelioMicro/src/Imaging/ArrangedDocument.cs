@@ -1,6 +1,4 @@
 using System.IO;
-using Zenlelio.IQ.Import;
-using Zenlelio.Micro.Analysis;
 using Zenlelio.Micro.SharedPatterns;
 using Zenlelio.Micro.Utilities;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using Zenlelio.Micro.SharedPatterns.Collections;
-using Zenlelio.Micro.Systems;
 
 namespace Zenlelio.Micro.Imaging
 {

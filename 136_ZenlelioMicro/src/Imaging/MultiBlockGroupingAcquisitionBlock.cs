@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using Zenlelio.Micro.Calibration;
 
 namespace Zenlelio.Micro.Imaging
 {

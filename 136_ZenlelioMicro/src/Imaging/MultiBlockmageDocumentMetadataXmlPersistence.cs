@@ -3,7 +3,6 @@ using System.Text;
 using System.Linq;
 using System.Collections.Generic;
 using System.Xml;
-using Zenlelio.Micro.Shapes;
 
 
 namespace Zenlelio.Micro.Imaging

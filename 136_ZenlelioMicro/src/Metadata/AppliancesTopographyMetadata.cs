@@ -1,4 +1,3 @@
-using Zenlelio.Micro.Foundation.Extensions;
 
 namespace Zenlelio.Micro.Metadata;
 

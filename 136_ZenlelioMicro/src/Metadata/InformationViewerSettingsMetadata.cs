@@ -1,7 +1,4 @@
 using System.Runtime.Serialization;
-using Zenlelio.Micro.Imaging.Viewer.Smlm;
-using Zenlelio.Micro.Measure;
-using Zenlelio.Micro.SemiQuantitativeAnalysis;
 
 namespace Zenlelio.Micro.Metadata
 {

@@ -1,5 +1,4 @@
 using Nito.Comparers;
-using Zenlelio.Micro.Imaging.Numerics;
 using Zenlelio.Micro.SharedPatterns.Collections;
 
 namespace Zenlelio.Micro.Metadata;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Nito.Comparers;
 using Zenlelio.Micro.SharedPatterns.Collections;
-using Zenlelio.Micro.SharedPatterns.Extensions.Math;
-using Zenlelio.Micro.SharedPatterns.Proxy;
 using Range = Zenlelio.Micro.SharedPatterns.Range<double>;
 
 namespace Zenlelio.Micro.Metadata

@@ -1,5 +1,4 @@
 using System.Text.RegularExpressions;
-using Zenlelio.Micro.Foundation.Extensions;
 
 namespace Zenlelio.Micro.Metadata;
 

@@ -8,7 +8,6 @@ using Zenlelio.Micro.Imaging.View;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Imaging.Metadata;
 using Zenlelio.Micro.Imaging.Metadata.ShuttleAndFind;
-using Zenlelio.Micro.Imaging.Instrument;
 
 namespace Zenlelio.Micro.Metadata
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using Zenlelio.Micro.Imaging.Properties;
 using Zenlelio.Micro.Imaging.View;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Storage;

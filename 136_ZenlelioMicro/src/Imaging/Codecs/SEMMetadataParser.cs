@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Zenlelio.Micro.Imaging.Document;
-using Zenlelio.Micro.Imaging.ExceptionHelper;
 using Zenlelio.Micro.Imaging.Metadata.ShuttleAndFind;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Utilities;

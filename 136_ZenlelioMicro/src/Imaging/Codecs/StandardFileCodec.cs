@@ -4,13 +4,10 @@ using System.IO;
 using System.Windows.Media.Imaging;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
-using Zenlelio.Micro.Dynamics;
 using Zenlelio.Micro.Graphics;
 using Zenlelio.Micro.Imaging.Document;
-using Zenlelio.Micro.Imaging.ExceptionHelper;
 using Zenlelio.Micro.Imaging.Resources;
 using Zenlelio.Micro.Imaging.View;
-using Zenlelio.Micro.Logging;
 using Zenlelio.Micro.Metadata;
 
 namespace Zenlelio.Micro.Imaging.Codecs

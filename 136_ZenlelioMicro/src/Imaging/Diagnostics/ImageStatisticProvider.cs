@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Diagnostics;
 using System.Text.Json;
-using Zenlelio.Micro.Base.Collections;
 
 namespace Zenlelio.Micro.Imaging.Diagnostics
 {

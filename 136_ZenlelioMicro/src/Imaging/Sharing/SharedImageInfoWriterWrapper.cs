@@ -2,7 +2,6 @@
 using System;
 using Microsoft.Extensions.Logging;
 using Zenlelio.Micro.Diagnostics;
-using Zenlelio.Micro.TaskManagement;
 
 #pragma warning disable SA1512 // SA1512SingleLineCommentsMustNotBeFollowedByBlankLine
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
-using Zenlelio.Micro.Check;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Utilities;
 

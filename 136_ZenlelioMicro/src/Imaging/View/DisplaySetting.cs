@@ -9,7 +9,6 @@ namespace Zenlelio.Micro.Imaging.View
 
   using Zenlelio.Micro;
   using Zenlelio.Micro.Annotations;
-  using Zenlelio.Micro.Imaging.Native;
   using System.Runtime.CompilerServices;
   using Zenlelio.Micro.Utilities;
 

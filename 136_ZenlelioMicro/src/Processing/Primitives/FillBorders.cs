@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 using System.Windows;
-using Zenlelio.IRM.Analysis.HistogramData;
 using Zenlelio.Micro.Imaging;
 using Zenlelio.Micro.Imaging.Primitives;
 using Zenlelio.Micro.Utilities;

@@ -1,0 +1,138 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
+
+namespace Zenlelio.Micro
+{
+    /// <summary>
+    /// The bindable base of the view-side classes; the same as <see cref="BindableObject"/>.
+    /// </summary>
+    public abstract class BindableBase : BindableObject
+    {
+    }
+
+    /// <summary>
+    /// An observable collection whose change events can be held back: while frozen, no
+    /// collection or property change is raised; on thaw one Reset is raised if anything changed.
+    /// </summary>
+    public class FreezableObservableCollection<T> : ObservableCollection<T>
+    {
+        private int freezeCount;
+        private bool changedWhileFrozen;
+
+        public FreezableObservableCollection()
+        {
+        }
+
+        public FreezableObservableCollection(IEnumerable<T> items)
+            : base(items)
+        {
+        }
+
+        /// <summary>True while <see cref="FreezeEvents"/> holds the events back.</summary>
+        public bool IsFrozen => this.freezeCount > 0;
+
+        /// <summary>Holds the change events back (true) or releases them (false); calls nest.</summary>
+        public void FreezeEvents(bool freeze)
+        {
+            if (freeze)
+            {
+                this.freezeCount++;
+                return;
+            }
+
+            if (this.freezeCount == 0)
+            {
+                return;
+            }
+
+            this.freezeCount--;
+            if (this.freezeCount == 0 && this.changedWhileFrozen)
+            {
+                this.changedWhileFrozen = false;
+                this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(Count)));
+                this.OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
+                this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            }
+        }
+
+        public void AddRange(IEnumerable<T> items)
+        {
+            this.FreezeEvents(true);
+            try
+            {
+                foreach (T item in items)
+                {
+                    this.Add(item);
+                }
+            }
+            finally
+            {
+                this.FreezeEvents(false);
+            }
+        }
+
+        protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+        {
+            if (this.freezeCount > 0)
+            {
+                this.changedWhileFrozen = true;
+                return;
+            }
+
+            base.OnCollectionChanged(e);
+        }
+
+        protected override void OnPropertyChanged(PropertyChangedEventArgs e)
+        {
+            if (this.freezeCount > 0)
+            {
+                this.changedWhileFrozen = true;
+                return;
+            }
+
+            base.OnPropertyChanged(e);
+        }
+    }
+
+    /// <summary>A freezable observable collection whose listeners may also subscribe weakly.</summary>
+    public class WeakFreezableObservableCollection<T> : FreezableObservableCollection<T>
+    {
+        public WeakFreezableObservableCollection()
+        {
+        }
+
+        public WeakFreezableObservableCollection(IEnumerable<T> items)
+            : base(items)
+        {
+        }
+    }
+
+    /// <summary>A freezable collection of bindable objects.</summary>
+    public class FreezableBindableObjectCollection<T> : FreezableObservableCollection<T>
+    {
+        public FreezableBindableObjectCollection()
+        {
+        }
+
+        public FreezableBindableObjectCollection(IEnumerable<T> items)
+            : base(items)
+        {
+        }
+    }
+
+    /// <summary>An observable collection held by weakly subscribed listeners.</summary>
+    public class WeakObservableCollection<T> : ObservableCollection<T>
+    {
+    }
+
+    /// <summary>A read-only view on an observable collection.</summary>
+    public class WeakReadOnlyObservableCollection<T> : ReadOnlyObservableCollection<T>
+    {
+        public WeakReadOnlyObservableCollection(ObservableCollection<T> list)
+            : base(list)
+        {
+        }
+    }
+}
