@@ -96,9 +96,11 @@ namespace Zenlelio.Micro
         }
     }
 
-    /// <summary>A freezable observable collection whose listeners may also subscribe weakly.</summary>
-    public class WeakFreezableObservableCollection<T> : FreezableObservableCollection<T>
+    /// <summary>A freezable observable collection whose listeners may also subscribe weakly; it can be locked for reading or writing.</summary>
+    public class WeakFreezableObservableCollection<T> : FreezableObservableCollection<T>, ILockable
     {
+        private readonly LockableSupport lockSupport = new LockableSupport();
+
         public WeakFreezableObservableCollection()
         {
         }
@@ -106,6 +108,16 @@ namespace Zenlelio.Micro
         public WeakFreezableObservableCollection(IEnumerable<T> items)
             : base(items)
         {
+        }
+
+        public void Lock(Access access)
+        {
+            lockSupport.Lock(access);
+        }
+
+        public void Unlock(Access access)
+        {
+            lockSupport.Unlock(access);
         }
     }
 

@@ -128,8 +128,19 @@ namespace Zenlelio.Micro.Diagnostics
 
         public TimeSpan Elapsed => this.stopwatch.Elapsed;
 
+        /// <summary>Stops the measurement and writes it to the log.</summary>
+        public void Stop()
+        {
+            Dispose();
+        }
+
         public void Dispose()
         {
+            if (!this.stopwatch.IsRunning)
+            {
+                return;
+            }
+
             this.stopwatch.Stop();
             if (this.logger.IsTraceEnabled())
             {

@@ -120,12 +120,12 @@ namespace Zenlelio.Micro.Graphics
                     // The angle points from the second point towards the first, rotated by half a
                     // turn, so the ending faces outward along the curve.
                     double angle = Math.Atan2(beginPoint.Y - Points[1].Y, beginPoint.X - Points[1].X) + Math.PI;
-                    beginGeom = this.CreateLineEndingGeometry(beginPoint, angle, LineBeginStyle, out beginPoint, renderContext.Scale);
+                    beginGeom = this.CreateLineEndingGeometry(beginPoint, angle, LineBeginStyle, ref beginPoint, renderContext.Scale);
 
                     int pointCount = Points.Count;
                     Point endPoint = new Point(Points[pointCount - 1].X, Points[pointCount - 1].Y);
                     angle = Math.Atan2(endPoint.Y - Points[pointCount - 2].Y, endPoint.X - Points[pointCount - 2].X) + Math.PI;
-                    endGeom = this.CreateLineEndingGeometry(endPoint, angle, LineEndStyle, out endPoint, renderContext.Scale);
+                    endGeom = this.CreateLineEndingGeometry(endPoint, angle, LineEndStyle, ref endPoint, renderContext.Scale);
 
                     // The curve is built from a copy, so moving an end point to where its ending
                     // geometry attaches never changes the stored points.

@@ -277,7 +277,7 @@ public class FrequentAnnotationsGraphics : TextBoxGraphics, IHasSubsetBounds, IH
         const double MIN_SIZE = 10; // normalized device
         double line = 1.0;
 
-        if (LineDrawStyle != LineStyle.Solid)
+        if (LineDrawStyle != LineDrawStyle.Solid)
         {
             // Non-solid line styles need a wider margin, at least 2 or twice the stroke thickness,
             // so the dashes do not cover the text.

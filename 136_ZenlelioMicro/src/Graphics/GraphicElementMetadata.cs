@@ -339,7 +339,7 @@ namespace Zenlelio.Micro.Graphics
 			// The feature string and the feature list are independent: either one alone is enough
 			// to create ElementInfo, and a missing feature string sets FeaturesString to null even
 			// on an existing ElementInfo.
-			string featureString = st.GetElementValue(FeatureStringElementName, null);
+			string featureString = st.GetElementValue<string>(FeatureStringElementName, null);
 			IXStorage propertiesStorage = st.GetElement("Features");
 			if (propertiesStorage == null && featureString == null)
 				return;

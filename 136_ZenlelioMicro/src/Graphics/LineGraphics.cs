@@ -486,7 +486,7 @@ namespace Zenlelio.Micro.Graphics
 
                 // The widened geometry is still in unrotated element space. It is rotated into the
                 // space of the rect before the containment test.
-                Matrix rotTr = GetRotateTransform(false);
+                Transform rotTr = GetRotateTransform(false);
                 geW = GeometryHelper.GetTransformedGeometry(geW, rotTr);
                 IntersectionDetail id = rectGeometry.FillContainsWithDetail(geW);
 

@@ -460,13 +460,13 @@ namespace Zenlelio.Micro.Graphics
           // segment. For example, first (0, 0) and second (10, 0) give atan2(0, -10) + π = 2π,
           // pointing along +x.
           double nAngle = Math.Atan2((startPoint.Y) - PointsArray[1].Y, startPoint.X - PointsArray[1].X) + Math.PI;
-          // The out parameter gives back where the line should stop, so the stroke doesn't run
+          // The ref parameter gives back where the line should stop, so the stroke doesn't run
           // through the arrowhead.
-          var LineBeginGeometry = CreateLineEndingGeometry(startPoint, nAngle, LineBeginStyle, out startPoint, renderContext.Scale);
+          var LineBeginGeometry = CreateLineEndingGeometry(startPoint, nAngle, LineBeginStyle, ref startPoint, renderContext.Scale);
 
           System.Windows.Point endPoint = new System.Windows.Point(PointsArray[pointsLength - 1].X, PointsArray[pointsLength - 1].Y);
           nAngle = Math.Atan2((endPoint.Y) - PointsArray[pointsLength - 2].Y, endPoint.X - PointsArray[pointsLength - 2].X) + Math.PI;
-          var LineEndingGeometry = CreateLineEndingGeometry(endPoint, nAngle, LineEndStyle, out endPoint, renderContext.Scale);
+          var LineEndingGeometry = CreateLineEndingGeometry(endPoint, nAngle, LineEndStyle, ref endPoint, renderContext.Scale);
 
           if (LineBeginGeometry != null)
           {

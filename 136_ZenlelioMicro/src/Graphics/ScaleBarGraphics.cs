@@ -429,7 +429,7 @@ namespace Zenlelio.Micro.Graphics
                 var tuple = currentScaling[axis].GetFormattedDistanceUnitItem();
                 if (tuple.Value > double.Epsilon)
                 {
-                    unit = tuple.UnitText;
+                    unit = tuple.Unit;
                     physSizeInUnit = tuple.Value;
                 }
             }

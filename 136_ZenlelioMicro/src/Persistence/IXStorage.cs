@@ -32,12 +32,15 @@ namespace Zenlelio.Micro
 
         void SetConvertedAttributeValue<T>(string name, T value);
 
+        /// <summary>True when the element has child elements.</summary>
+        bool HasElements { get; }
+
         bool HasElement(string name);
 
         IXStorage GetElement(string name);
 
         /// <summary>The child elements of the given name; all child elements for null.</summary>
-        IXStorage[] GetElements(string name);
+        IXStorage[] GetElements(string name = null);
 
         /// <summary>The first child element of the given name, created when missing.</summary>
         IXStorage OpenElement(string name);

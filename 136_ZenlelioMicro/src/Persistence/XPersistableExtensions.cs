@@ -10,6 +10,31 @@ namespace Zenlelio.Micro
     /// </summary>
     public static class XPersistableExtensions
     {
+        /// <summary>Writes the object's XML (the attributes and child nodes of its element) into the writer.</summary>
+        public static void WriteXmlContent(this IXPersistable persistable, System.Xml.XmlWriter writer)
+        {
+            XStorage storage = new XStorage("Content");
+            persistable.SaveToXml(storage);
+            XElement element = (XElement)storage.StorageElement;
+            foreach (XAttribute attribute in element.Attributes())
+            {
+                writer.WriteAttributeString(attribute.Name.LocalName, attribute.Name.NamespaceName, attribute.Value);
+            }
+
+            foreach (XNode node in element.Nodes())
+            {
+                node.WriteTo(writer);
+            }
+        }
+
+        /// <summary>Reads the element the reader stands on and loads the object from it.</summary>
+        public static void ReadXmlContent(this IXPersistable persistable, System.Xml.XmlReader reader)
+        {
+            reader.MoveToContent();
+            XElement element = (XElement)XNode.ReadFrom(reader);
+            persistable.LoadFromXml(new XStorage(element));
+        }
+
         public static void LoadFromXmlFile(this IXPersistable persistable, IStorageItem storageItem)
         {
             LoadFromXmlFile(persistable.LoadFromXml, storageItem);

@@ -67,6 +67,8 @@ namespace Zenlelio.Micro
 
         public void SetConvertedAttributeValue<T>(string name, T value) => this.SetAttributeValue(name, value);
 
+        public bool HasElements => this.element.HasElements;
+
         public bool HasElement(string name) => this.element.Element(name) != null;
 
         public IXStorage GetElement(string name)

@@ -1,3 +1,4 @@
+using System;
 namespace Zenlelio.Micro.Reflection
 {
     /// <summary>Marks a class as a plug-in of the given contract; the plug-in provider finds it by this attribute.</summary>
@@ -20,6 +21,12 @@ namespace Zenlelio.Micro.Reflection
 
         /// <summary>The name the plug-in is registered under.</summary>
         public string Key { get; }
+
+        /// <summary>True when the plug-in is registered under the key (compared without case).</summary>
+        public bool IsOfKey(string key)
+        {
+            return string.Equals(Key, key, StringComparison.OrdinalIgnoreCase);
+        }
     }
 
     /// <summary>Marks a class as the implementation of a service; the service loader registers it under the given contract.</summary>

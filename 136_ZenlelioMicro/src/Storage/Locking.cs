@@ -60,7 +60,7 @@ namespace Zenlelio.Micro
 
     public static class Lockable
     {
-        public static void PerformAction(this ILockable lockable, Action action, Access access)
+        public static void PerformAction(this ILockable lockable, Action action, Access access = Access.Write)
         {
             lockable.Lock(access);
             try
@@ -73,7 +73,7 @@ namespace Zenlelio.Micro
             }
         }
 
-        public static T PerformAction<T>(this ILockable lockable, Func<T> function, Access access)
+        public static T PerformAction<T>(this ILockable lockable, Func<T> function, Access access = Access.Write)
         {
             lockable.Lock(access);
             try

@@ -86,9 +86,9 @@ public class KeyFrameDictionary : SortedDictionary<int, KeyFrameDataBase>, IXPer
 
     public void SaveToXml(IXStorage st)
     {
-        st.SetElementValue("AnimationDimension", animationDimension);
         // Old child nodes are cleared so removed keys are not left behind.
         st.RemoveNodes();
+        st.SetElementValue("AnimationDimension", animationDimension);
         foreach (KeyFrameDataBase data in Values)
         {
             st.SaveAddElementData("KeyFrameData", data);
