@@ -774,7 +774,7 @@ namespace Zenlelio.Micro.Graphics
 				TextCollection.CopyFrom(sourceElement.TextCollection);
 				if (sourceElement.Metadata.ElementInfo != null)
 				{
-					Metadata.ElementInfo = (ReflectionDataAttribute)sourceElement.Metadata.ElementInfo.Clone();
+					Metadata.ElementInfo = sourceElement.Metadata.ElementInfo.Clone();
 				}
 				// Values already present are dropped, so the copy matches the source exactly.
 				Metadata.AdditionalValues.Clear();

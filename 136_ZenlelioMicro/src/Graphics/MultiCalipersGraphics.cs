@@ -7,8 +7,8 @@ namespace Zenlelio.Micro.Graphics
     using System.Linq;
     using System.Windows.Media;
 
-    using IXPersistable = Zenlelio.Micro.Persistence.XmlExchange.IXPersistable;
-    using IXStorage = Zenlelio.Micro.Persistence.XmlExchange.IXStorage;
+    using IXPersistable = Zenlelio.Micro.IXPersistable;
+    using IXStorage = Zenlelio.Micro.IXStorage;
 
     using System.ComponentModel;
     using System.Windows;

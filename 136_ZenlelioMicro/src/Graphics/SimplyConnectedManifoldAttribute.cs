@@ -39,6 +39,15 @@ namespace Zenlelio.Micro.Graphics
         /// <exception cref="ArgumentOutOfRangeException">
         ///   <para><paramref name="dimension"/> is smaller than 1.</para>
         /// </exception>
+        /// <summary>
+        /// Initializes a new instance of the <see cref="SimplyConnectedManifoldAttribute"/> class
+        /// for a curve (dimension 1).
+        /// </summary>
+        public SimplyConnectedManifoldAttribute()
+            : this(1)
+        {
+        }
+
         public SimplyConnectedManifoldAttribute(int dimension)
         {
             // Dimension 1 is a curve, 2 a surface and 3 a volume. Values below 1 are rejected, but

@@ -4,6 +4,7 @@ namespace Zenlelio.Micro.Graphics
 
     using System;
     using Zenlelio.Micro.Reflection;
+    using Zenlelio.Micro.Utilities;
     using System.Windows;
     using System.Windows.Input;
     using System.Windows.Media;

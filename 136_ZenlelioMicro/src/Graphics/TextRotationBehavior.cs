@@ -6,6 +6,7 @@ namespace Zenlelio.Micro.Graphics
 	public enum TextRotationBehavior
 	{
 		ScreenAligned = 0,
-		ElementAligned = 1
+		ElementAligned = 1,
+		None = 2
 	}
 }

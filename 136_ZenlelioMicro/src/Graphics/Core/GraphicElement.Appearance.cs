@@ -536,6 +536,11 @@ namespace Zenlelio.Micro.Graphics
 
                 return textCollection;
             }
+
+            set
+            {
+                textCollection = value;
+            }
         }
 
         /// <summary>Where the texts sit relative to the element's bounds.</summary>
