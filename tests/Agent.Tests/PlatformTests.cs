@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using Zenlelio.PA.TWX.Shared;
-using Zenlelio.PA.TWX.Shared.Domain.Thing;
 using Zenlelio.PA.TWX.Shared.Quararex;
 using Xunit;
 
@@ -16,23 +15,20 @@ namespace Agent.Tests
             var log = Path.Combine(Path.GetTempPath(), "platform-" + Guid.NewGuid().ToString("N") + ".log");
             Environment.SetEnvironmentVariable("TWX_PLATFORM_LOG", log);
             Environment.SetEnvironmentVariable("TWX_CSDK_PATH", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tw", "x64"));
-            // The agent runs in its install folder, where the app key file lies.
+            // The agent runs in its install folder, where its settings and app key files lie.
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             File.WriteAllText("appkey.json", "{ \"AppKey\": \"local-test-key\", \"Identifier\": \"4711\" }");
-            var settings = new AppSettings
-            {
-                ServerName = "wss://127.0.0.1:8443/Quararex/WS",
-                AppKey = "local-test-key",
-                Identifier = "4711",
-                SystemType = AssetType.EM,
-                RootCAPath = @"Certificate\DigiCert_Root.cer",
-                ProxyInfo = new com.quararex.communications.client.ProxyInfo(),
-            };
+            File.WriteAllText("settings.json", "{ \"Settings\": { \"Server\": \"wss://127.0.0.1:8443/Quararex/WS\", \"Type\": \"EM\", " +
+                                               "\"Proxy\": { \"Type\": \"NOPROXY\" } } }");
 
+            // Read as the agent's CreateClient reads them, proxy settings included.
+            var settings = new AppSettingsIO().ReadAppSettings("settings.json");
+            settings.RootCAPath = @"Certificate\DigiCert_Root.cer";
             var client = new TwxClientFactory().InitializeClient("settings.json", settings);
             await client.startClientAsync();
 
             Assert.True(client.isConnected());
+            Assert.Equal("EM-4711", settings.ThingName);
             Assert.Contains("connected 127.0.0.1:8443", File.ReadAllText(log));
         }
     }
