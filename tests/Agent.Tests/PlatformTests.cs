@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Agent.Tests
 {
+    [Collection("agent folder")]
     public class PlatformTests
     {
         [Fact]

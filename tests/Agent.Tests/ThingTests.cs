@@ -1,0 +1,106 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using Autofac;
+using Autofac.Integration.SignalR;
+using com.quararex.metadata;
+using com.quararex.types;
+using Microsoft.AspNet.SignalR;
+using Zenlelio.PA.App.Service.Dependencies;
+using Zenlelio.PA.TWX.Shared;
+using Zenlelio.PA.TWX.Shared.FileUploadQueueModule;
+using Zenlelio.PA.TWX.Shared.Domain.Thing;
+using Zenlelio.PA.TWX.Shared.Quararex;
+using Xunit;
+
+namespace Agent.Tests
+{
+    /// <summary>Things of the agent, made by its ThingFactory, parse the instrument's log files.</summary>
+    [Collection("agent folder")]
+    public class ThingTests
+    {
+        private static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
+
+        private static async Task<ZenlelioClient> ConnectedClient()
+        {
+            Environment.SetEnvironmentVariable("TWX_PLATFORM_LOG", Path.Combine(Path.GetTempPath(), "platform-things.log"));
+            Environment.SetEnvironmentVariable("TWX_CSDK_PATH", Path.Combine(Bin, "tw", "x64"));
+            Directory.SetCurrentDirectory(Bin);
+            if (!(GlobalHost.DependencyResolver is AutofacDependencyResolver))
+            {
+                var builder = new ContainerBuilder();
+                builder.RegisterModule(new ServiceInjectionModule());
+                GlobalHost.DependencyResolver = new AutofacDependencyResolver(builder.Build());
+            }
+            File.WriteAllText("appkey.json", "{ \"AppKey\": \"local-test-key\", \"Identifier\": \"4711\" }");
+            var client = new TwxClientFactory().InitializeClient("settings.json", Settings(AssetType.EM));
+            await client.startClientAsync();
+            return client;
+        }
+
+        private static AppSettings Settings(AssetType type) => new AppSettings
+        {
+            ServerName = "wss://127.0.0.1:8443/Quararex/WS", AppKey = "local-test-key", Identifier = "4711",
+            SystemType = type, ThingName = type + "-4711", RootCAPath = @"Certificate\DigiCert_Root.cer",
+            ProxyInfo = new com.quararex.communications.client.ProxyInfo(), LogScanTimeInterval = 1440,
+        };
+
+        /// <summary>An instrument folder with one log directory, listed in the agent's LogFileHistory.json.</summary>
+        private static string InstrumentLog(string type, string logName, string content)
+        {
+            var install = Path.Combine(Path.GetTempPath(), "instrument-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(install, "log"));
+            var log = Path.Combine(install, "log", logName);
+            File.WriteAllText(log, content);
+            File.WriteAllText("LogFileHistory.json",
+                "{ \"LogFileSettings\": { \"" + type + "\": { \"InstallDirectory\": [ " + Newtonsoft.Json.JsonConvert.ToString(install) + " ], " +
+                "\"LogDirectories\": [ \"log\" ] } }, \"LogFileHistory\": { " + Newtonsoft.Json.JsonConvert.ToString(log) + ": 0 } }");
+            return log;
+        }
+
+        [Fact]
+        public async Task EmThingReadsFirmwareVersionsFromItsLogLines()
+        {
+            var client = await ConnectedClient();
+            InstrumentLog("EM", "stage.log",
+                "10:00:00 01-02-2024 L-REM Bios 2.1 Firmware 7.4.2\n" +
+                "10:00:05 01-02-2024 Stage Hardware Version: HW-12\n" +
+                "10:00:09 01-02-2024 Stage moved\n");
+
+            var thing = (ZenlelioThingBase)new ThingFactory().GetThing(AssetType.EM, client, Settings(AssetType.EM), "3.2.0.0");
+            // The platform defines the thing's remote properties.
+            thing.defineProperty(new PropertyDefinition("SW_Firmware_Version", "", BaseTypes.STRING));
+            thing.defineProperty(new PropertyDefinition("HW_Firmware_Version", "", BaseTypes.STRING));
+            // As InitializeThing does once the platform has bound the thing.
+            GlobalHost.DependencyResolver.Resolve<IFileUploadWorker>().SetUploadThing((ITwxVirtualThing)thing.GetBaseThing());
+            thing.scanDevice();
+
+            Assert.Equal("7.4.2", thing.getProperty("SW_Firmware_Version").getValue().getValue());
+            Assert.Equal("HW-12", thing.getProperty("HW_Firmware_Version").getValue().getValue());
+        }
+
+        [Theory]
+        [InlineData(AssetType.LM, "LM")]
+        [InlineData(AssetType.ZO, "ZO")]
+        public async Task XmlLogThingReadsStatusValuesByTheRulesOfItsDefinitionFile(AssetType type, string logType)
+        {
+            var client = await ConnectedClient();
+            // The definition file lies in "config" beside the agent's shared assembly.
+            var config = Path.Combine(Path.GetDirectoryName(typeof(ZenlelioThingBase).Assembly.Location), "config");
+            Directory.CreateDirectory(config);
+            File.WriteAllText(Path.Combine(config, "EDD_XML.xml"),
+                "<Configuration><ScanTasks><Action create-dataitem=\"Lamp_Hours\" dataitem-type=\"integer\">" +
+                "<Status><Lamp><Hours /></Lamp></Status></Action></ScanTasks></Configuration>");
+            InstrumentLog(logType, "status.xml",
+                "<log4j:event logger=\"Status\" level=\"INFO\" timestamp=\"1706781600000\"><log4j:message><![CDATA[" +
+                "<Status><Lamp><Hours>1234</Hours></Lamp></Status>]]></log4j:message></log4j:event>\n");
+
+            var thing = (ZenlelioThingBase)new ThingFactory().GetThing(type, client, Settings(type), "3.2.0.0");
+            thing.defineProperty(new PropertyDefinition("Lamp_Hours", "", BaseTypes.INTEGER));
+            GlobalHost.DependencyResolver.Resolve<IFileUploadWorker>().SetUploadThing((ITwxVirtualThing)thing.GetBaseThing());
+            thing.scanDevice();
+
+            Assert.Equal(1234, thing.getProperty("Lamp_Hours").getValue().getValue());
+        }
+    }
+}
