@@ -57,7 +57,7 @@ internal class PythonScriptItemFactory : IPythonScriptItemFactory
                 .Select(kv => new PythonScriptItem()
                 {
                     Name = kv.Key,
-                    ItemType = PythonScriptItemType.Function,
+                    ItemType = PythonScriptItemType.Method,
                     Deprecated = GetDeprecated(kv.Value.DeclaringType, kv.Key, kv.Value),
                     Description = GetDescription(kv.Value.DeclaringType, kv.Key, kv.Value),
                     Parameter = GetParametersFromDocAttribute(kv.Value),
@@ -80,7 +80,7 @@ internal class PythonScriptItemFactory : IPythonScriptItemFactory
                         PythonScriptItem itemFunc = new()
                         {
                             Name = foundModuleFunction.FunctionName,
-                            ItemType = PythonScriptItemType.Function,
+                            ItemType = PythonScriptItemType.Method,
                             Syntax = GetSyntax(foundModuleFunction.FunctionSignature)
                         };
                         parsedFromManualPythonCode.Add(itemFunc);
@@ -307,7 +307,7 @@ internal class PythonScriptItemFactory : IPythonScriptItemFactory
                 pythonType = pType.FullName;
                 return true;
             }
-            if (resolvedTypes!.PythonInstanceTypes.TryGetValue(dotNetParameterOrReturnTypeForPython, out PythonTypeName? pythonBuiltInInstanceType))
+            if (resolvedTypes!.PythonInstanceTypes.TryGetValue(dotNetParameterOrReturnTypeForPython, out PythonTypeName pythonBuiltInInstanceType))
             {
                 pythonType = pythonBuiltInInstanceType.FullName;
                 return true;
@@ -648,20 +648,20 @@ internal class PythonScriptItemFactory : IPythonScriptItemFactory
                 .Select(t => new PythonScriptItem()
                 {
                     Name = t.PythonType.TypeName,
-                    ItemType = PythonScriptItemType.Class,
+                    ItemType = PythonScriptItemType.Type,
                     Description = t.NetType.GetCustomAttribute<ScriptingDocAttribute>()?.Documentation,
                     Deprecated = t.NetType.GetCustomAttribute<ScriptingDeprecatedAttribute>()?.DeprecatedMessage
                 });
 
-            List<PythonScriptItem> fromManualCodeMappings = [.. resolvedTypes.AllTypes.DirectySerializableTypes
+            List<PythonScriptItem> fromManualCodeMappings = resolvedTypes.AllTypes.DirectySerializableTypes
                 .Where(t => t.Value.MapType == PythonNonScriptingTypeMapping.Map.ManualCode)
                 .Where(t => t.Value.PythonType.ModuleName == moduleName)
                 .Where(t => !t.Value.PythonType.TypeName.StartsWith("_"))
                 .Select(t => new PythonScriptItem()
                 {
                     Name = t.Value.PythonType.TypeName,
-                    ItemType = PythonScriptItemType.Class
-                })];
+                    ItemType = PythonScriptItemType.Type
+                }).ToList();
 
             // We don't do a precise parsing of the python code here, just to get the types and their description.
             List<PythonScriptItem> parsedFromManualPythonCode = [];
@@ -690,7 +690,7 @@ internal class PythonScriptItemFactory : IPythonScriptItemFactory
                             PythonScriptItem c = new()
                             {
                                 Name = foundClass,
-                                ItemType = PythonScriptItemType.Class
+                                ItemType = PythonScriptItemType.Type
                             };
                             parsedFromManualPythonCode.Add(c);
                             currentClass = c;
@@ -770,7 +770,7 @@ internal class PythonScriptItemFactory : IPythonScriptItemFactory
                 .Select(c => new PythonScriptItem()
                 {
                     Name = c.Name,
-                    ItemType = c.Value is string ? PythonScriptItemType.ConstString : PythonScriptItemType.ConstNum,
+                    ItemType = c.Value is string ? PythonScriptItemType.StringConstant : PythonScriptItemType.IntegerConstant,
                     Description = c.Doc?.Documentation,
                     Deprecated = c.Deprecated?.DeprecatedMessage
                 });
@@ -818,7 +818,7 @@ internal class PythonScriptItemFactory : IPythonScriptItemFactory
                         {
                             foundConst = new PythonScriptItem()
                             {
-                                ItemType = int.TryParse(foundConstInClass.Value, out int _) ? PythonScriptItemType.ConstNum : PythonScriptItemType.ConstString,
+                                ItemType = int.TryParse(foundConstInClass.Value, out int _) ? PythonScriptItemType.IntegerConstant : PythonScriptItemType.StringConstant,
                                 Name = foundConstInClass.ValueName,
                             };
                             fromManualCode ??= [];
@@ -861,7 +861,7 @@ internal class PythonScriptItemFactory : IPythonScriptItemFactory
 
                     return new PythonScriptItem()
                     {
-                        ItemType = PythonScriptItemType.Ctor,
+                        ItemType = PythonScriptItemType.Constructor,
                         Name = typeInfo.ConstructorFunctionName!,
                         Description = doc?.Documentation ?? "Creates a new instance.",
                         Syntax = "def __init__() -> None"
@@ -892,7 +892,7 @@ internal class PythonScriptItemFactory : IPythonScriptItemFactory
                         {
                             ctorInfo = new PythonScriptItem()
                             {
-                                ItemType = PythonScriptItemType.Ctor,
+                                ItemType = PythonScriptItemType.Constructor,
                                 Name = typeName,
                                 Syntax = GetSyntax(foundMethodInClass.MethodSignature),
                                 Description = "Creates a new instance."
@@ -961,7 +961,7 @@ internal class PythonScriptItemFactory : IPythonScriptItemFactory
                 .Select(memberOnType => new PythonScriptItem()
                 {
                     Name = memberOnType.member.Key,
-                    ItemType = PythonScriptItemType.Function,
+                    ItemType = PythonScriptItemType.Method,
                     Deprecated = GetDeprecated(memberOnType.type.NetType, memberOnType.member.Key, memberOnType.member.Value),
                     Description = GetDescription(memberOnType.type.NetType, memberOnType.member.Key, memberOnType.member.Value),
                     Syntax = GetSyntax(memberOnType.type.NetType, memberOnType.member.Key, memberOnType.member.Value),
@@ -1015,7 +1015,7 @@ internal class PythonScriptItemFactory : IPythonScriptItemFactory
                                 lastMethodInfo = new PythonScriptItem()
                                 {
                                     Name = foundMethodInClass.MethodName,
-                                    ItemType = PythonScriptItemType.Function,
+                                    ItemType = PythonScriptItemType.Method,
                                     Syntax = GetSyntax(foundMethodInClass.MethodSignature),
                                 };
                                 parsedFromManualPythonCode.Add(lastMethodInfo);

@@ -64,9 +64,9 @@ namespace calnera.scripting.ipc
         {
             switch (startType)
             {
-                case StartType.APIForImageOperation:
+                case StartType.FullAPIScript:
                     return _interactorForFullAPI;
-                case StartType.APIForImageOperationTransientVersion:
+                case StartType.OperationAPIScript:
                     return _interactorForOperationAPI;
                 default:
                     throw new System.ArgumentException();
@@ -83,11 +83,11 @@ namespace calnera.scripting.ipc
                 throw new System.ArgumentNullException();
             switch(startType)
             {
-                case StartType.APIForImageOperation:
+                case StartType.FullAPIScript:
                     if (Interlocked.CompareExchange(ref _interactorForFullAPI, editor, null) is not null)
                         Log.WarnFormat("RegisterInteractiveScriptingSupport - already one registered for {0}", startType);
                     break;
-                case StartType.APIForImageOperationTransientVersion:
+                case StartType.OperationAPIScript:
                     if (Interlocked.CompareExchange(ref _interactorForOperationAPI, editor, null) is not null)
                         Log.WarnFormat("RegisterInteractiveScriptingSupport - already one registered for {0}", startType);
                     break;
@@ -243,8 +243,8 @@ namespace calnera.scripting.ipc
                     var startThis = new IPCStartInfo(parent.IPCPythonEnvironment, Path.GetTempPath(), tmpFile, IPCPreferences.AdvancedExtendPythonPath);
                     // Subscribe before resolving types and starting, so that a failure in any
                     // later step can still report back to the editor through feedlivescript.
-                    SubscribeToScriptOutput(startThis, StartType.APIForImageOperation, startedFrom, tmpFile, out feedlivescript);
-                    var resolvedTypes = DiscoverTypesToRun.ResolverOrThrowWhenMissing(ScriptingTypeScope.ImageOperation);
+                    SubscribeToScriptOutput(startThis, StartType.FullAPIScript, startedFrom, tmpFile, out feedlivescript);
+                    var resolvedTypes = DiscoverTypesToRun.ResolverOrThrowWhenMissing(ScriptingTypeScope.FullAPI);
                     GenerateCodeLocallyForDevelopers();
                     StartInteractiveJob(resolvedTypes, startThis, tmpFile);
                     return true;
@@ -269,8 +269,8 @@ namespace calnera.scripting.ipc
                 try
                 {
                     var startThis = new IPCStartInfo(parent.IPCPythonEnvironment, Path.GetDirectoryName(fileName), Path.GetFileName(fileName), IPCPreferences.AdvancedExtendPythonPath);
-                    SubscribeToScriptOutput(startThis, StartType.APIForImageOperation, startedFrom, fileName, out feedlivescript);
-                    var resolvedTypes = DiscoverTypesToRun.ResolverOrThrowWhenMissing(ScriptingTypeScope.ImageOperation);
+                    SubscribeToScriptOutput(startThis, StartType.FullAPIScript, startedFrom, fileName, out feedlivescript);
+                    var resolvedTypes = DiscoverTypesToRun.ResolverOrThrowWhenMissing(ScriptingTypeScope.FullAPI);
                     GenerateCodeLocallyForDevelopers();
                     StartInteractiveJob(resolvedTypes, startThis);
                     return true;
@@ -296,7 +296,7 @@ namespace calnera.scripting.ipc
                 if (isDisposed)
                 {
                     Log.Warn("Disposed, cannot start script");
-                    return new ScriptRunResult(ScriptRunResult.RunResult.BadFinish, "Could not start script");
+                    return new ScriptRunResult(ScriptRunResult.RunResult.Failed, "Could not start script");
                 }
                 IRunningScriptOutput? feedlivescript = null;
                 try
@@ -314,7 +314,7 @@ namespace calnera.scripting.ipc
                     // The transient editor slot is used for this.
                     if (logToEditorForThisFilename != null)
                     {
-                        SubscribeToScriptOutput(startThis, StartType.APIForImageOperationTransientVersion, startedFrom, logToEditorForThisFilename, out feedlivescript);
+                        SubscribeToScriptOutput(startThis, StartType.OperationAPIScript, startedFrom, logToEditorForThisFilename, out feedlivescript);
                         if (feedlivescript != null && feedlivescript.DebugThisOperationRun != null)
                         {
                             startThis.EnableDebug(feedlivescript == null ? null : feedlivescript.DebugThisOperationRun);
@@ -336,7 +336,7 @@ namespace calnera.scripting.ipc
                 {
                     Log.Warn("Coulnd't start script", ex);
                     NotifyScriptStartFailed(feedlivescript);
-                    return new ScriptRunResult(ScriptRunResult.RunResult.BadFinish, "Couldn't start script");
+                    return new ScriptRunResult(ScriptRunResult.RunResult.Failed, "Couldn't start script");
                 }
             }
 
@@ -356,7 +356,7 @@ namespace calnera.scripting.ipc
                 try
                 {
                     var startThis = new IPCStartInfo(parent.IPCPythonEnvironment, Path.GetDirectoryName(fileName), Path.GetFileName(fileName), IPCPreferences.AdvancedExtendPythonPath);
-                    SubscribeToScriptOutput(startThis, StartType.APIForImageOperation, startedFrom, fileName, out feedlivescript);
+                    SubscribeToScriptOutput(startThis, StartType.FullAPIScript, startedFrom, fileName, out feedlivescript);
                     startThis.EnableDebug(sessionStarted);
                     var resolvedTypes = DiscoverTypesToRun.ResolverOrThrowWhenMissing(scope);
                     GenerateCodeLocallyForDevelopers();
@@ -500,7 +500,7 @@ namespace calnera.scripting.ipc
                 }
                 try
                 {
-                    scriptProgressFromEditor.ScriptStopped(new ScriptRunResult(ScriptRunResult.RunResult.BadFinish, "Could not start script"));
+                    scriptProgressFromEditor.ScriptStopped(new ScriptRunResult(ScriptRunResult.RunResult.Failed, "Could not start script"));
 
                 }
                 catch (Exception ex)

@@ -7,8 +7,8 @@ namespace calnera.scripting.ipc.api
 	/// <summary>
 	/// The descriptor is marked for both the application and the remote scope.
 	/// </summary>
-	[ScriptingTypeScope(ScriptingTypeScope.ApplicationOnly)]
-	[ScriptingTypeScope(ScriptingTypeScope.RemoteOnly)]
+	[ScriptingTypeScope(ScriptingTypeScope.FullAPI)]
+	[ScriptingTypeScope(ScriptingTypeScope.OperationAPI)]
 	internal class CalneraCoreAssemblyDescriptor : IScriptingAssemblyDescriptor
 	{
 		public string LocationOfEmbeddedPyFiles => "calnera.scripting.ipc.api";

@@ -1,7 +1,7 @@
 namespace calnera.scripting.ipc.codegenerator
 {
-    [TeltaTec.Scripting.ScriptingTypeScope(TeltaTec.Scripting.ScriptingTypeScope.LibraryInternal)]
-    [TeltaTec.Scripting.ScriptingTypeScope(TeltaTec.Scripting.ScriptingTypeScope.LibraryPublic)]
+    [TeltaTec.Scripting.ScriptingTypeScope(TeltaTec.Scripting.ScriptingTypeScope.FullAPI)]
+    [TeltaTec.Scripting.ScriptingTypeScope(TeltaTec.Scripting.ScriptingTypeScope.OperationAPI)]
     class PrivateScriptingCode : TeltaTec.Scripting.IScriptingAssemblyDescriptor
     {
         public string LocationOfEmbeddedPyFiles => "calnera.scripting.ipc.codegenerator";

@@ -1,8 +1,6 @@
 #pragma warning disable 1591 // no documentation 
 
-using calnera.IpcService.CodeGeneration;
 using calnera.scripting.ipc.start.callvision4d.fromreflection;
-using calnera.scripting.shared;
 using Microsoft.Extensions.Logging;
 using TeltaTec.Scripting;
 using System;

@@ -1,5 +1,3 @@
-using calnera.scripting.api;
-using calnera.scripting.shared;
 using System;
 using System.Linq;
 

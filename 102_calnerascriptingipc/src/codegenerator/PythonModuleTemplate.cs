@@ -1271,7 +1271,7 @@ this.Write(this.ToStringHelper.ToStringWithCulture(returnStatementSnippet));
                     return p.Name;
                 }
                 if (KnownNonscriptingTypeMappings.TryGetValue(elementType, out var elementTypeMapping)) {
-                    if (elementTypeMapping.MapType == PythonNonScriptingTypeMapping.Map.ToString) {
+                    if (elementTypeMapping.MapType == PythonNonScriptingTypeMapping.Map.BuiltIn) {
                         return p.Name;
                     }
                     if (elementTypeMapping.PropertyMapFromDotNetToPython == null)
@@ -1297,7 +1297,7 @@ this.Write(this.ToStringHelper.ToStringWithCulture(returnStatementSnippet));
                 }
             } else if (KnownNonscriptingTypeMappings.TryGetValue(t, out var typeMapping)) {
                 // .. elementary types only for now
-                if (typeMapping.MapType == PythonNonScriptingTypeMapping.Map.ToString)
+                if (typeMapping.MapType == PythonNonScriptingTypeMapping.Map.BuiltIn)
                     return p.Name;
                 if (typeMapping.PropertyMapFromDotNetToPython == null)
                     throw new ArgumentException($"type {t} needs property mapping");
@@ -1353,7 +1353,7 @@ this.Write(this.ToStringHelper.ToStringWithCulture(returnStatementSnippet));
             }
 
             if (KnownNonscriptingTypeMappings != null && KnownNonscriptingTypeMappings.TryGetValue(type, out var typeMapping)) {
-                if (typeMapping.MapType == PythonNonScriptingTypeMapping.Map.ToString) {
+                if (typeMapping.MapType == PythonNonScriptingTypeMapping.Map.BuiltIn) {
                     return typeMapping.PythonType.FullName;
                 }
                 if (context != TypeHintContext.IsInstanceCheck) {
@@ -1397,7 +1397,7 @@ this.Write(this.ToStringHelper.ToStringWithCulture(returnStatementSnippet));
                     return;
                 }
                 if (KnownNonscriptingTypeMappings.TryGetValue(elementType, out var elementTypeMapping)) {
-                    if (elementTypeMapping.MapType == PythonNonScriptingTypeMapping.Map.ToString) {
+                    if (elementTypeMapping.MapType == PythonNonScriptingTypeMapping.Map.BuiltIn) {
                         captureResult = "return ";
                         returnLine = string.Empty;
                         return;
@@ -1440,7 +1440,7 @@ this.Write(this.ToStringHelper.ToStringWithCulture(returnStatementSnippet));
             }
             // internal (non-scripting) types
             if (KnownNonscriptingTypeMappings.TryGetValue(netType, out var typeMapping)) {
-                if (typeMapping.MapType == PythonNonScriptingTypeMapping.Map.ToString) {
+                if (typeMapping.MapType == PythonNonScriptingTypeMapping.Map.BuiltIn) {
                     captureResult = "return ";
                     returnLine = string.Empty;
                     return;

@@ -15,7 +15,7 @@ namespace calnera.scripting.ipc.jobs
     /// <summary>
     /// Logger for this class
     /// </summary>
-    private static readonly ILogger TheLog = calnera.logging.LogManager.GetLogger(typeof(PythonPackageUninstallJob));
+    private static readonly ILogger TheLog = LogManager.GetLogger(typeof(PythonPackageUninstallJob));
 
     protected override ILogger Log => TheLog;
 

@@ -84,6 +84,6 @@ namespace calnera.scripting.ipc.jobs
       return JobResult.Successfull;
     }
 
-    private static readonly ILogger Log = calnera.logging.LogManager.GetLogger(typeof(RunIPCScriptJob));
+    private static readonly ILogger Log = LogManager.GetLogger(typeof(RunIPCScriptJob));
   }
 }

@@ -21,7 +21,7 @@ namespace calnera.scripting.ipc.jobs
     /// <summary>
     /// Logger for this class
     /// </summary>
-    private static readonly ILogger Log = calnera.logging.LogManager.GetLogger(typeof(VerifyPythonEnvironmentJob));
+    private static readonly ILogger Log = LogManager.GetLogger(typeof(VerifyPythonEnvironmentJob));
 
     private readonly IIPCEnvironment pythonEnvironment;
 

@@ -25,23 +25,23 @@ namespace calnera.scripting.ipc.logging
 			calnera.browser.ScriptFileLogLevel logLevel)
 		{
 			// does the user want any file logging at all?
-			if (logLevel == calnera.browser.ScriptFileLogLevel.No_File_Logging)
+			if (logLevel == calnera.browser.ScriptFileLogLevel.None)
 			{
 				// No session means callers must handle null and log nothing.
 				return null;
 			}
 			// is is only stderr and started from UI?
-			if (logLevel == calnera.browser.ScriptFileLogLevel.StdErrInNonUIMode)
+			if (logLevel == calnera.browser.ScriptFileLogLevel.StdErrOnlyForNonInteractiveScripts)
 			{
 				// In StdErrInNonUIMode only shell node and analysis job runs get a session.
 				switch (startedFrom)
 				{
-					case calnera.browser.ScriptStartedFrom.ShellNode:
-					case calnera.browser.ScriptStartedFrom.ImageAnalysisJob:
+					case calnera.browser.ScriptStartedFrom.CommandLine:
+					case calnera.browser.ScriptStartedFrom.AnalysisOperation:
 						// these "are the UI"
 						break;
-					case calnera.browser.ScriptStartedFrom.MenuEntry:
-					case calnera.browser.ScriptStartedFrom.ScriptApp:
+					case calnera.browser.ScriptStartedFrom.RunScriptMenu:
+					case calnera.browser.ScriptStartedFrom.ScriptEditor:
 						// in that case, there is no log
 						return null;
 					default:
@@ -53,7 +53,7 @@ namespace calnera.scripting.ipc.logging
 			int newSessionId = Interlocked.Increment(ref sessionId);
 			// Only StdOutInAllModes logs start, stdout and done lines; other levels log stderr
 			// only.
-			bool logStdOut = logLevel == calnera.browser.ScriptFileLogLevel.StdOutInAllModes;
+			bool logStdOut = logLevel == calnera.browser.ScriptFileLogLevel.StdOutAndStdErr;
 			if (logStdOut)
 			{
 				Log4NetCompatibility.InfoFormat(Log, "[{0}] Starting: {1}", newSessionId, fileName);
@@ -106,13 +106,13 @@ namespace calnera.scripting.ipc.logging
 		{
 			switch (level)
 			{
-				case calnera.browser.ScriptFileLogLevel.No_File_Logging:
+				case calnera.browser.ScriptFileLogLevel.None:
 					return "none";
-				case calnera.browser.ScriptFileLogLevel.StdErrInNonUIMode:
+				case calnera.browser.ScriptFileLogLevel.StdErrOnlyForNonInteractiveScripts:
 					return "stderr_nonui";
-				case calnera.browser.ScriptFileLogLevel.StdErrInAllModes:
+				case calnera.browser.ScriptFileLogLevel.StdErrOnly:
 					return "stderr";
-				case calnera.browser.ScriptFileLogLevel.StdOutInAllModes:
+				case calnera.browser.ScriptFileLogLevel.StdOutAndStdErr:
 					return "stdout";
 				default:
 					throw new ArgumentException("unknown level " + level.ToString());
@@ -128,13 +128,13 @@ namespace calnera.scripting.ipc.logging
 			switch (s)
 			{
 				case "none":
-					return calnera.browser.ScriptFileLogLevel.No_File_Logging;
+					return calnera.browser.ScriptFileLogLevel.None;
 				case "stderr_nonui":
-					return calnera.browser.ScriptFileLogLevel.StdErrInNonUIMode;
+					return calnera.browser.ScriptFileLogLevel.StdErrOnlyForNonInteractiveScripts;
 				case "stderr":
-					return calnera.browser.ScriptFileLogLevel.StdErrInAllModes;
+					return calnera.browser.ScriptFileLogLevel.StdErrOnly;
 				case "stdout":
-					return calnera.browser.ScriptFileLogLevel.StdOutInAllModes;
+					return calnera.browser.ScriptFileLogLevel.StdOutAndStdErr;
 				default:
 					return null;
 			}

@@ -69,7 +69,7 @@ namespace calnera.scripting.ipc.preferences
 			{
 				// A missing or unknown stored string falls back to StdErrInNonUIMode.
 				return ScriptFileLogLevelSerializer.FromString(PrefNode.getString(KeyFileLogLevelForScripts, null))
-					.GetValueOrDefault(calnera.browser.ScriptFileLogLevel.StdErrInNonUIMode);
+					.GetValueOrDefault(calnera.browser.ScriptFileLogLevel.StdErrOnlyForNonInteractiveScripts);
 			}
 			set
 			{

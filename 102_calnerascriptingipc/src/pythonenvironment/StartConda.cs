@@ -25,7 +25,7 @@ namespace calnera.scripting.ipc.pythonenvironment
 
         public bool Isolated { get; set; }
 
-        PythonEnvironmentType IPythonEnvironment.Type => PythonEnvironmentType.Conda;
+        PythonEnvironmentType IPythonEnvironment.Type => PythonEnvironmentType.CondaEnvironment;
 
         string IPythonEnvironment.PathLabel => "Conda";
 

@@ -16,7 +16,7 @@ namespace calnera.scripting.ipc.pythonenvironment
             Path = path ?? string.Empty;
         }
 
-        public PythonEnvironmentType Type => PythonEnvironmentType.External;
+        public PythonEnvironmentType Type => PythonEnvironmentType.ExternalPython;
 
         public string PathLabel => "External Python";
 

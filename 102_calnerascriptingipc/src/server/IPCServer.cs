@@ -53,7 +53,7 @@ namespace calnera.scripting.ipc.server
             this.createVision4dConnector = createVision4dConnector;
             // The factory receives the types on which the encoder must not apply type converters.
             // The session supplies that list at CONNECT time.
-            encodingFactories[(ushort)ConnectEncodingType.typeconverter] =
+            encodingFactories[(ushort)ConnectEncodingType.Json] =
                 (ignoreTypeConverterOnTheseTypes) =>
                     new protocolhelper.encoder.JsonEncoder(ignoreTypeConverterOnTheseTypes);
             serverName =
@@ -230,7 +230,7 @@ namespace calnera.scripting.ipc.server
                         request, cookie, commandId);
                     statRequests++;
                     break;
-                case MessageType.Notification:
+                case MessageType.NotificationFromClient:
                     if (0 != cookie)
                     {
                         Log.Warn($"invalid header: incorrect notification cookie, received {cookie}");
@@ -253,7 +253,7 @@ namespace calnera.scripting.ipc.server
         {
             switch ((CommandId) commandId)
             {
-                case CommandId.Disconnect:
+                case CommandId.DISCONNECT:
                     Log.Info("Client '" + clientName + "' will disconnect soon");
                     ushort disconnectCookie;
                     // The disconnect cookie from the payload is parsed but not used. The response
@@ -263,10 +263,10 @@ namespace calnera.scripting.ipc.server
                     connected = false;
                     disconnectReceivedBefore = true;
                     break;
-                case CommandId.StaticMethodCall:
+                case CommandId.STATIC_CALL:
                     HandleStaticCall(commands, clientName, vision4dConnector, encoder, request, commandId);
                     break;
-                case CommandId.ObjectCall:
+                case CommandId.OBJECT_CALL:
                     HandleObjectCall(commands, clientName, vision4dConnector, encoder, request, commandId);
                     break;
                 default:
@@ -274,7 +274,7 @@ namespace calnera.scripting.ipc.server
                     // HELLO and CONNECT are valid commands only during the handshake. Here they
                     // get InvalidCommandAtThisStage instead of UnknownCommand, and the connection
                     // stays open.
-                    if (commandId == (byte) CommandId.Connect || commandId == (byte) CommandId.Hello)
+                    if (commandId == (byte) CommandId.CONNECT || commandId == (byte) CommandId.HELLO)
                     {
                         Log.Info($"Client '{clientName}' sent command {commandId} which is not appropriate at this point");
                         error = ProtocolError.InvalidCommandAtThisStage;
@@ -298,7 +298,7 @@ namespace calnera.scripting.ipc.server
         {
             // Clients that connected below V2 may not send notifications, and any notification
             // from them closes the connection.
-            if (protolVersion < (ushort)ProtocolVersion.V2)
+            if (protolVersion < ServerMessages.ServerProtocolVersion_1_01)
             {
                 Log.Info($"Client '{clientName}' sent notification {commandId} which is unsupported in protolVersion={protolVersion}");
                 throw new ProtocolException($"invalid message type {messageType} received (not supported in protolVersion={protolVersion})");
@@ -306,7 +306,7 @@ namespace calnera.scripting.ipc.server
 
             switch ((CommandId)commandId)
             {
-                case CommandId.HandleIdsGo:
+                case CommandId.DROP_IDS:
                     HandleIdsGone(commands, clientName, vision4dConnector, request);
                     break;
                 default:
@@ -361,7 +361,7 @@ namespace calnera.scripting.ipc.server
                     blobOutParam = null;
                     result = CallResultCode.InvalidCallParameter;
                 }
-                if (result != CallResultCode.Okay)
+                if (result != CallResultCode.Success)
                 {
                     Log.InfoFormat("static call {0}->{1} resulted in {2}", scriptClassName, scriptMethodName, result);
                 }
@@ -429,7 +429,7 @@ namespace calnera.scripting.ipc.server
                     blobOutParam = null;
                     result = CallResultCode.InvalidCallParameter;
                 }
-                if (result != CallResultCode.Okay)
+                if (result != CallResultCode.Success)
                 {
                     Log.WarnFormat("object call {0}({2})->{1} resulted in {3}", scriptClassName, scriptMethodName, objectId, result);
                 }

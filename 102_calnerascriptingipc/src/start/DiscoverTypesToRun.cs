@@ -11,13 +11,13 @@ namespace calnera.scripting.ipc.start
         private static readonly ILogger Log = LogManager.GetLogger(typeof(DiscoverTypesToRun));
 
         /// Try to discover types necessary for scripting to run at this point for full API. May return null if for any reason there's a problem with the assembly scanning.
-        public static ScriptingTypeCallResolver? ResolverOrNull(ScriptingTypeScope? apiScope)
+        public static ScriptingTypeCallResolver? ResolverOrNull(ScriptingTypeScope? apiScope = null)
         {
             return GetLazyInstance(apiScope).Value;
         }
 
         /// Try to discover types necessary for scripting to run at this point for full API. If method returns there's for sure a value. However the calling side must catch any exception that may be send back from script side that derived from the called methods. 
-        public static ScriptingTypeCallResolver ResolverOrThrowWhenMissing(ScriptingTypeScope? apiScope)
+        public static ScriptingTypeCallResolver ResolverOrThrowWhenMissing(ScriptingTypeScope? apiScope = null)
         {
 #pragma warning disable CS8603 // Possible null reference return.
             // Throws only when discovery failed and the cached Lazy value is null.
@@ -52,7 +52,7 @@ namespace calnera.scripting.ipc.start
             {
                 case ScriptingTypeScope.FullAPI:
                     return ScriptingTypeCallResolverAcceptFullAPI;
-                case ScriptingTypeScope.OperatorAPI:
+                case ScriptingTypeScope.OperationAPI:
                     return ScriptingTypeCallResolverAcceptOperatorAPI;
                 default:
                     throw new ArgumentException("unsupported scope");

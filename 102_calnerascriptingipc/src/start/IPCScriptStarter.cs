@@ -53,7 +53,7 @@ namespace calnera.scripting.ipc.start
             catch (Exception ex)
             {
                 Log.Warn("Running the script failed", ex);
-                result = new ScriptRunResult(ScriptRunResult.RunResult.Error, "Error occured during script run.");
+                result = new ScriptRunResult(ScriptRunResult.RunResult.Failed, "Error occured during script run.");
             }
 
             try
@@ -100,7 +100,7 @@ namespace calnera.scripting.ipc.start
                     if (bailOut)
                     {
                         Log.Info("Could not prepare debug connection, not starting script.");
-                        return new ScriptRunResult(ScriptRunResult.RunResult.Error, "Could not start script with debugging");
+                        return new ScriptRunResult(ScriptRunResult.RunResult.Failed, "Could not start script with debugging");
                     }
                 }
 
@@ -246,7 +246,7 @@ namespace calnera.scripting.ipc.start
                 Log.Warn("Script execution failed, error detected in IPC communication", ex);
                 ipcStartInfo.HintForStdErr("Script execution failed.");
 
-                return new ScriptRunResult(ScriptRunResult.RunResult.Error, "Script execution failed");
+                return new ScriptRunResult(ScriptRunResult.RunResult.Failed, "Script execution failed");
             }
         }
 
@@ -371,7 +371,7 @@ namespace calnera.scripting.ipc.start
                 Log.Warn("Script start failed, shutting down...", ex);
                 ipcStartInfo.HintForStdErr("Script start failed.");
 
-                return new ScriptRunResult(ScriptRunResult.RunResult.Error, "Script start failed");
+                return new ScriptRunResult(ScriptRunResult.RunResult.Failed, "Script start failed");
             }
         }
 
@@ -404,7 +404,7 @@ namespace calnera.scripting.ipc.start
                     if (Environment.TickCount - startTick > timeoutInSec * 1000)
                     {
                         Log.WarnFormat("External client {0} did not connect within timeout ({1} ms).", externalClientWaiting, timeoutInSec * 1000);
-                        resultOrNullForNone = new ScriptRunResult(ScriptRunResult.RunResult.Error, "External client did not connect within timeout");
+                        resultOrNullForNone = new ScriptRunResult(ScriptRunResult.RunResult.Failed, "External client did not connect within timeout");
                         break;
                     }
                 }
@@ -412,7 +412,7 @@ namespace calnera.scripting.ipc.start
             else
             {
                 Log.WarnFormat("Failed to notify external client '{0} 'about the available connection.", externalClientWaiting);
-                resultOrNullForNone = new ScriptRunResult(ScriptRunResult.RunResult.Error, "Failed to notify external client");
+                resultOrNullForNone = new ScriptRunResult(ScriptRunResult.RunResult.Failed, "Failed to notify external client");
             }
 
             // Checked again after the loop because a connection can arrive just as the timeout
@@ -460,7 +460,7 @@ namespace calnera.scripting.ipc.start
                 ipcStartInfo.HintForStdOut("Script failed! A connection error was detected.");
                 ipcStartInfo.HintForStdErr("Script failed! A connection error was detected.");
                 Log.InfoFormat("Client script failed due to connection error.");
-                return new ScriptRunResult(ScriptRunResult.RunResult.Error, "Script failed, a connection error was detected");
+                return new ScriptRunResult(ScriptRunResult.RunResult.Failed, "Script failed, a connection error was detected");
             }
 
             ScriptRunResult result;
@@ -469,11 +469,11 @@ namespace calnera.scripting.ipc.start
                 if (exitCode == 0)
                     result = new ScriptRunResult(ScriptRunResult.RunResult.Success, "Script completed, process finished with exit code 0.", exitCode);
                 else
-                    result = new ScriptRunResult(ScriptRunResult.RunResult.Error, $"Script failed, process finished with exit code {exitCode}.", exitCode);
+                    result = new ScriptRunResult(ScriptRunResult.RunResult.Failed, $"Script failed, process finished with exit code {exitCode}.", exitCode);
             }
             else
             {
-                result = new ScriptRunResult(ScriptRunResult.RunResult.Error, "Script failed (no exit code).");
+                result = new ScriptRunResult(ScriptRunResult.RunResult.Failed, "Script failed (no exit code).");
             }
 
 
@@ -562,7 +562,7 @@ namespace calnera.scripting.ipc.start
 
             // in case the Python from graphical preferences is used:
             // unset variables that could interfere with built in python/venv resolution
-            if (ipcStartInfo.PythonEnvironmentToUse.Type == PythonEnvironment.PythonEnvironmentType.BuiltInVirtualEnvironment)
+            if (ipcStartInfo.PythonEnvironmentToUse.Type == TeltaTec.Scripting.PythonEnvironment.PythonEnvironmentType.BuiltIn)
             {
                 startInfo.EnvironmentVariables.Remove(PYTHONPATH);
                 startInfo.EnvironmentVariables.Remove("PYTHONHOME");

@@ -79,6 +79,13 @@ namespace calnera.scripting.ipc.start
             ScriptCompleted += log4netSession.ScriptDone;
         }
 
+        public void Subscribe(IRunningScriptOutput scriptOutput)
+        {
+            ReceivedOnStdOut += scriptOutput.AddStdOutText;
+            ReceivedOnStdErr += scriptOutput.AddStdErrText;
+            ScriptCompleted += scriptOutput.ScriptStopped;
+        }
+
         public void EnableDebug(Action<IDebugSession> sessionStarted)
         {
             if (DebugSessionStarted != null)

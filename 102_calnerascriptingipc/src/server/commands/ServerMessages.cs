@@ -161,7 +161,7 @@ namespace calnera.scripting.ipc.server.commands
         public void SendProtocolErrorResponse(ushort cookie, byte commandId, ProtocolError errorCode)
         {
             Codec.SendResponse(cookie,
-                (byte)MessageType.ProtocolError,
+                (byte)MessageType.ProtocolErrorResponse,
                 commandId,
                 BitConverter.GetBytes((uint)errorCode)
             );

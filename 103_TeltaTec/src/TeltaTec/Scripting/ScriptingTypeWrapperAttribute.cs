@@ -18,7 +18,7 @@ namespace TeltaTec.Scripting
         /// AllowMultiple is false, so a class links to exactly one wrapped type. The descriptor
         /// type may be null, as its name says.
         /// </summary>
-        public ScriptingTypeWrapperAttribute(Type wrappedType, Type optionalDescriptorType)
+        public ScriptingTypeWrapperAttribute(Type wrappedType, Type optionalDescriptorType = null)
         {
             this.WrappedType = wrappedType;
             this.OptionalDescriptorType = optionalDescriptorType;

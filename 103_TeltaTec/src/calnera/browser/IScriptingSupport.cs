@@ -461,7 +461,7 @@ namespace calnera.browser
         public PythonEnvironmentTestCompletedArgs(IPythonEnvironment subject,
                                                   bool overallSuccess,
                                                   string summary,
-                                                  string details, bool canStartPython)
+                                                  string details, bool canStartPython = false)
         {
             this.Subject = subject;
             this.OverallSuccess = overallSuccess;

@@ -28,7 +28,7 @@ namespace calnera.scripting.ipc.start.callvision4d.fromreflection
             if (!scopeAttributes.Any())
                 return FilterResult.Include;
 
-            return scopeAttributes.Any(s => s.TypeScope == ScriptingTypeScope.Api)
+            return scopeAttributes.Any(s => s.TypeScope == ScriptingTypeScope.FullAPI)
                 ? FilterResult.Include
                 : FilterResult.Exclude;
         }
@@ -41,7 +41,7 @@ namespace calnera.scripting.ipc.start.callvision4d.fromreflection
         {
             var scopeAttributes = GetScriptingTypeScopeAttributes(scriptingType);
 
-            return scopeAttributes.Any(s => s.TypeScope == ScriptingTypeScope.ProcessOperator)
+            return scopeAttributes.Any(s => s.TypeScope == ScriptingTypeScope.OperationAPI)
                 ? FilterResult.Include
                 : FilterResult.Exclude;
         }

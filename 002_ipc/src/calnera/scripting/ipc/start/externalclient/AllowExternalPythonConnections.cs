@@ -3,7 +3,6 @@ using System;
 using Microsoft.Extensions.Logging;
 
 using calnera.browser.jobs;
-using calnera.CommonTypes.Mvvm;
 using calnera.scripting.ipc.preferences;
 using calnera.scripting.ipc.start.callvision4d.fromreflection;
 using calnera.scripting.ipc.jobs;

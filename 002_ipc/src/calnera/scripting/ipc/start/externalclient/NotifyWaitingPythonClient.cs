@@ -120,7 +120,7 @@ namespace calnera.scripting.ipc.start.externalclient
                     sizeChars *= 2;
                 }
 
-                return new CopyData { dwData = dwData, lpData = isValue, cbData = sizeChars };
+                return new CopyData { dwData = (IntPtr)dwData, lpData = isValue, cbData = sizeChars };
             }
 
             public void Dispose()

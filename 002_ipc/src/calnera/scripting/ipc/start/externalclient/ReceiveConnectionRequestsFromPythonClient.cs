@@ -177,7 +177,7 @@ namespace calnera.scripting.ipc.start.externalclient
 
         private struct COPYDATASTRUCT
         {
-            public IntPtr dwData;
+            public nint dwData;
             public int cbData;
             public IntPtr lpData;
         }
