@@ -4,7 +4,7 @@ using TeltaTec.Scripting;
 
 namespace calnera.analysis.operations.python 
 {
-    [ScriptingTypeScope(ScriptingTypeScope.EXECUTING)]
+    [ScriptingTypeScope(ScriptingTypeScope.OperationAPI)]
     internal class ManualCodeForOperatorAPI : IScriptingAssemblyDescriptor
     {
         public string LocationOfEmbeddedPyFiles

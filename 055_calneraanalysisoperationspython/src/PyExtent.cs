@@ -10,7 +10,7 @@ namespace calnera.analysis.operations.python
 {
     [ScriptingTypeAttribute("calnera_operation.Extent")]
     [ScriptingDoc("TODO: describe this class")]
-    [ScriptingTypeScope(ScriptingTypeScope.EXECUTING)]
+    [ScriptingTypeScope(ScriptingTypeScope.OperationAPI)]
     [ScriptingTypeWrapper(typeof(calnera.analysis.core.Extent))]
     public class PyExtent : IScriptingTypeWrapper
     {

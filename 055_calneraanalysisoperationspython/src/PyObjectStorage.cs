@@ -14,7 +14,7 @@ namespace calnera.analysis.operations.python
 {
     [ScriptingTypeAttribute("calnera_operation.ObjectStorage")]
     [ScriptingDoc("This class represents an input or output object storage. It encapsulates an object storage providing methods such as get_objects, add_objects or get_ and set_feature descriptors.")]
-    [ScriptingTypeScope(ScriptingTypeScope.EXECUTING)]
+    [ScriptingTypeScope(ScriptingTypeScope.OperationAPI)]
     public class PyObjectStorage : ObjectStoreBase, IPyStorage
     {
         private readonly ObjectStorage m_storage;

@@ -9,7 +9,7 @@ namespace calnera.analysis.operations.python
     /// </summary>
     [ScriptingTypeAttribute("calnera_operation.Operation")]
     [ScriptingDoc("This class represents a scripting operation. It provides access to the current operation context.")]
-    [ScriptingTypeScope(ScriptingTypeScope.EXECUTING)]
+    [ScriptingTypeScope(ScriptingTypeScope.OperationAPI)]
     public class PyOperation
     {
 

@@ -11,7 +11,7 @@ namespace calnera.analysis.operations.python
     /// </summary>
     [ScriptingTypeAttribute("calnera_operation.OperationContext")]
     [ScriptingDoc("Acts as a repository for the operation data storages. It provides access to inputs and outputs.")]
-    [ScriptingTypeScope(ScriptingTypeScope.EXECUTING)]
+    [ScriptingTypeScope(ScriptingTypeScope.OperationAPI)]
     public class PyOperationContext
     {
         private IProgressMonitor m_monitor;

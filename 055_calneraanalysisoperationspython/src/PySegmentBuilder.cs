@@ -20,7 +20,7 @@ namespace calnera.analysis.operations.python
 {
     [ScriptingType("calnera_operation.SegmentBuilder")]
     [ScriptingDoc("This is a helper class provided by the calnera_operation module to create segments from binary or labeled images. ")]
-    [ScriptingTypeScope(ScriptingTypeScope.AllowNonStatic)]
+    [ScriptingTypeScope(ScriptingTypeScope.OperationAPI)]
     [ScriptingImport("typing")]
     [ScriptingImport("contextlib")]
     public class PySegmentBuilder

@@ -19,7 +19,7 @@ namespace calnera.analysis.operations.python
 {
     [ScriptingType("calnera_operation.VoxelStorage")]
     [ScriptingDoc("This class represents a voxel storage. It can be an operation's input or output. It encapsulates a voxel storage object in order to read and write image data.")]
-    [ScriptingTypeScope(ScriptingTypeScope.Local)]
+    [ScriptingTypeScope(ScriptingTypeScope.OperationAPI)]
     [ScriptingImport("typing")]
     [ScriptingImport("numpy")]
     [ScriptingImport("array")]

@@ -109,19 +109,19 @@ mod.main({arguments})
                 }
 
                 // realy fire up the scripting language with the user provided script
-                var result = ScriptingSupport.Instance.ScriptRunner.runScriptFile( pythonScriptRunner, TeltaTec.Scripting.ScriptingTypeScope.NoTypes, monitor, ScriptStartedFrom.IntergratedShellWithOutput, userScript, receivedOnStdOut => { }, receivedOnStErr => errorMesssages.AppendLine(RedirectCallStackOfTempScript.Run(userScript, receivedOnStErr)), pyContext );
+                var result = ScriptingSupport.Instance.ScriptRunner.runScriptFile( pythonScriptRunner, TeltaTec.Scripting.ScriptingTypeScope.OperationAPI, monitor, ScriptStartedFrom.AnalysisOperation, userScript, receivedOnStdOut => { }, receivedOnStErr => errorMesssages.AppendLine(RedirectCallStackOfTempScript.Run(userScript, receivedOnStErr)), pyContext );
 
 
                 switch ( result.Result )
                 {
-                    case ScriptRunResult.RunResult.errored:
+                    case ScriptRunResult.RunResult.Failed:
                         Log.LogError(AnalysisEventIds.OperationsPython_PythonOperationFailed, "Error: {error}, Details: {details}", result.Message, errorMesssages.ToString());
 						return OperationResult.Error( "Script reported error, see error log for more detail." );
 
-                    case ScriptRunResult.RunResult.cancelled:
+                    case ScriptRunResult.RunResult.Cancelled:
                         return OperationResult.Canceled();
 
-                    case ScriptRunResult.RunResult.finished:
+                    case ScriptRunResult.RunResult.Success:
 
 						// A script that was cancelled during execution will also return RunResult.finished. We don't know why this happens and 
 						// now scripts should be able to deal with the cancellation themselves, but returning cancel here seems more sensible.

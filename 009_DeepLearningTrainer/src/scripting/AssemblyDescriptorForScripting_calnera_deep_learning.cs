@@ -7,7 +7,7 @@ namespace DeepLearningTrainer.scripting
     /// <summary>
     /// Scripting support for the DeepLearningTrainer assembly.
     /// </summary>
-    [ScriptingTypeScope(ScriptingTypeScope.Local)]
+    [ScriptingTypeScope(ScriptingTypeScope.FullAPI)]
     internal class AssemblyDescriptorForScripting_calnera_deep_learning : IScriptingAssemblyDescriptor
     {
         /// <inheritdoc />

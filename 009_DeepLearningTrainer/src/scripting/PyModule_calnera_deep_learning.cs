@@ -7,7 +7,7 @@ namespace DeepLearningTrainer.scripting
     /// </summary>
     [ScriptingModule("calnera_deep_learning")]
     [ScriptingDoc("This module provides access to DL training setups created by the DL Training tool in calnera Pro.")]
-    [ScriptingTypeScope(ScriptingTypeScope.Local)]
+    [ScriptingTypeScope(ScriptingTypeScope.FullAPI)]
     internal class PyModule_calnera_deep_learning
     {
     }

@@ -35,7 +35,7 @@ namespace calnera.browser.analysis.scripting
         }
     }
 
-    [ScriptingTypeScope(ScriptingTypeScope.All)]
+    [ScriptingTypeScope(ScriptingTypeScope.FullAPI)]
     class AssemblyDescriptorForScripting : IScriptingAssemblyDescriptor
     {
         public string LocationOfEmbeddedPyFiles

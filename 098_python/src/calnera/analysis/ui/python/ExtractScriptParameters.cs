@@ -69,7 +69,7 @@ namespace calnera.analysis.ui.python
                 };
 
                 var progressHandler = new NullProgressMonitor();
-                ScriptRunResult res = ScriptingSupport.Instance.ScriptRunner.runScriptFile(extractParameterMain, ScriptingTypeScope.GenericOperationInScript, progressHandler, ScriptStartedFrom.OperationExtractParameters,
+                ScriptRunResult res = ScriptingSupport.Instance.ScriptRunner.runScriptFile(extractParameterMain, ScriptingTypeScope.OperationAPI, progressHandler, ScriptStartedFrom.AnalysisOperation,
                                                 null,
                                                 onStdOutRead,
                                                 receivedOnStErr => { errorMesssages.AppendLine(RedirectCallStackOfTempScript.Run(userScriptFilename, receivedOnStErr)); },
@@ -77,7 +77,7 @@ namespace calnera.analysis.ui.python
 
                 // File gets deleted in finally block
 
-                if (res.Result != ScriptRunResult.RunResult.Ok)
+                if (res.Result != ScriptRunResult.RunResult.Success)
                 {
                     // Stderr is passed through RedirectCallStackOfTempScript before being
                     // collected, so the error message points at the user's script rather than the
