@@ -1,7 +1,6 @@
 using System;
 using calnera.browser.runtime;
 using calnera.browser.ui;
-using calnera.Common;
 using calnera.ImageAbstraction;
 using calnera.vision.remote;
 using calnera.vision.remote.v1;
