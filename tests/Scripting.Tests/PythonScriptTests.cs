@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using calnera;
 using calnera.browser;
 using calnera.browser.preferences;
+using calnera.browser.runtime;
 using calnera.ImageAbstraction;
 using calnera.scripting.ipc;
 using calnera.scripting.ipc.preferences;
@@ -13,15 +15,53 @@ using Xunit;
 
 namespace Scripting.Tests
 {
+    [ScriptingModule("calnera_sample")]
+    public class PyModule_calnera_sample
+    {
+    }
+
+    [ScriptingType("calnera_sample.Calculator")]
+    public class SampleCalculator
+    {
+        public static int add(int a, int b) => a + b;
+    }
+
+    /// <summary>
+    /// A scripting plug-in as the program's plug-ins are: it hands the sample type and the
+    /// scripting types of calnera.scripting.ipc (its document wrapper is not built yet) to the
+    /// "scripting.net" extension point.
+    /// </summary>
+    public class SampleScriptingPlugin : IPlugin, IScriptingPlugin
+    {
+        public object getExtensionObject(string extensionPointId) => this;
+
+        public Type[] GetScriptingTypes() => new[]
+        {
+            typeof(PyModule_calnera_sample), typeof(SampleCalculator),
+            IpcType("api.PyModule_calnera_core"), typeof(calnera.scripting.ipc.api.ImageSet),
+            IpcType("api.CalneraCoreAssemblyDescriptor"), IpcType("codegenerator.PrivateScriptingCode"),
+        };
+
+        public Type[] GetScriptingExtensions() => null;
+
+        private static Type IpcType(string name) => typeof(ScriptingSupportForIPC).Assembly.GetType("calnera.scripting.ipc." + name, true);
+    }
+
     [Collection("Scripting")]
     public class PythonScriptTests
     {
+        private static readonly string Package = Path.Combine(Path.GetTempPath(), "calnera-python-" + Guid.NewGuid());
+
         static PythonScriptTests()
         {
-            // The program keeps the Python interpreter in its scripting preferences.
+            // The program keeps the Python interpreter and the path of its package in its
+            // scripting preferences.
             Browser.PreferencesService = new FilePreferencesService(Path.Combine(Path.GetTempPath(), "scripting-prefs-" + Guid.NewGuid() + ".xml"));
+            Browser.ExtensionRegistry = new ExtensionRegistry(new object[] { new SampleScriptingPlugin() });
             IPCPreferences.PythonEnvironmentType = "external";
             IPCPreferences.PythonExePath = "/usr/bin/python3";
+            IPCPreferences.AdvancedExtendPythonPath = Package;
+            ScriptingSupportForIPC.Create().GenerateCode(Package, true);
         }
 
         private static string WriteScript(string code)
@@ -32,17 +72,36 @@ namespace Scripting.Tests
         }
 
         [Fact]
-        public void ScriptRunsInPythonAndItsOutputComesBack()
+        public void GeneratedPackageImportsInPython()
+        {
+            var python = Process.Start(new ProcessStartInfo("/usr/bin/python3", "-c \"import calnera_sample, calnera_core; print(calnera_sample.Calculator.TYPENAME)\"")
+            {
+                WorkingDirectory = Package,
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            });
+            string output = python.StandardOutput.ReadToEnd();
+            string errors = python.StandardError.ReadToEnd();
+            python.WaitForExit();
+
+            Assert.True(python.ExitCode == 0, errors);
+            Assert.Equal("calnera_sample.Calculator", output.Trim());
+        }
+
+        [Fact]
+        public void ScriptCallsTheProgramAndItsOutputComesBack()
         {
             var scripting = ScriptingSupportForIPC.Create();
             var output = new List<string>();
-            string script = WriteScript("import os\nprint('connect', os.environ['VISION4D_IPC_TRANSPORTTYPE'])\nprint(6 * 7)\n");
+            var errors = new List<string>();
+            string script = WriteScript("from calnera_sample import Calculator\nprint(Calculator.add(40, 2))\n");
 
             ScriptRunResult result = scripting.ScriptRunner.runScriptFile(script, ScriptingTypeScope.FullAPI, new NullProgressMonitor(),
-                ScriptStartedFrom.ScriptEditor, null, output.Add);
+                ScriptStartedFrom.ScriptEditor, null, output.Add, errors.Add);
 
-            Assert.Equal(ScriptRunResult.RunResult.Success, result.Result);
-            Assert.Contains("42", output);
+            Assert.True(result.Result == ScriptRunResult.RunResult.Success, result.Message + "\n" + string.Join("\n", errors) + string.Join("\n", output));
+            Assert.Equal(new[] { "42" }, output);
         }
 
         [Fact]
