@@ -7,6 +7,7 @@ namespace calnera.ImageAbstraction
 	{
 		Nearest = 0,
 		NearestNeighbor = Nearest,
+		None = Nearest,
 		Bilinear = 1,
 		Bicubic = 2,
 		Lanczos = 4,

@@ -11,6 +11,10 @@ namespace calnera.ImageAbstraction
 		/// </summary>
 		ARGB = 1,
 		/// <summary>
+		/// The channels mapped onto the colour axes by their settings, written A, R, G, B.
+		/// </summary>
+		Xyz = ARGB,
+		/// <summary>
 		/// RGB/ARGB from 3 gray channels (CH0=B,CH1=G,CH2=R) but packed differently.
 		/// </summary>
 		BGRA = 1 << 1,

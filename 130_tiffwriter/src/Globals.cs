@@ -1,4 +1,4 @@
-internal class Globals {
+internal partial class Globals {
     /// <summary>
     /// These entry points use the Cdecl convention, and SuppressUnmanagedCodeSecurity skips the
     /// per-call security stack walk.

@@ -1,5 +1,5 @@
 namespace calnera.tiffwriter {
-    public class TiffWriter : System.IDisposable {
+    public partial class TiffWriter : System.IDisposable {
         private double m_resX;
         private double m_resY;
         /// <summary>

@@ -10,7 +10,11 @@ namespace calnera.ImageExport
         Skip,
         SkipAlways,
         Overwrite,
-        OverwriteAlways
+        OverwriteAlways,
+        SkipAll = SkipAlways,
+        OverwriteOnce = Overwrite,
+        ReplaceFile = Overwrite,
+        OverwriteAll = OverwriteAlways
     }
 
     /// <summary>
@@ -23,7 +27,9 @@ namespace calnera.ImageExport
         /// <summary>Multi-page data is ordered X, Y, Channel, Z, T.</summary>
         XYCZT,
         /// <summary>Multi-page data is ordered X, Y, Z, Channel, T.</summary>
-        XYZCT
+        XYZCT,
+        /// <summary>Channel fastest, then Z, then T: the order of XYCZT.</summary>
+        XYZTC = XYCZT
     }
 
     /// <summary>
@@ -47,5 +53,6 @@ namespace calnera.ImageExport
         /// Colour pixel data; TIFF targets then write one file without a channel suffix.
         /// </summary>
         RGB = 4,
+        RGB24 = RGB,
     }
 }
