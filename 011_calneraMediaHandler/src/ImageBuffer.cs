@@ -13,7 +13,7 @@ public struct PyramidLayer
 public class ImageBuffer : IDisposable
 {
     private PixelType m_pixelType;
-    private nint m_buffer;
+    private IntPtr m_buffer;
     /// <summary>
     /// Memory from Allocate is released with FreeHGlobal; the internal Reset can swap in a
     /// different release action for memory it did not allocate.
@@ -27,7 +27,7 @@ public class ImageBuffer : IDisposable
     public int SizeC { get; private set; } = 1;
     public int SamplesPerPixel { get; private set; } = 1;
 
-    public nint DataPtr
+    public IntPtr DataPtr
     {
         get => m_buffer;
     }
@@ -80,7 +80,7 @@ public class ImageBuffer : IDisposable
     /// </summary>
     public ImageBufferView CreateChannelView(int channel)
     {
-        if (m_buffer == nint.Zero)
+        if (m_buffer == IntPtr.Zero)
         {
             throw new InvalidOperationException("Cannot create a ImageBufferView. Buffer is not allocated.");
         }
@@ -100,7 +100,7 @@ public class ImageBuffer : IDisposable
     {
         // Does nothing when memory is already present, even if the size has changed since; call
         // Reset or Resize first, which free it.
-        if (m_buffer == nint.Zero)
+        if (m_buffer == IntPtr.Zero)
         {
             m_buffer = Marshal.AllocHGlobal(new IntPtr(BufferSize));
             m_disposeBuffer = Marshal.FreeHGlobal;
@@ -168,10 +168,10 @@ public class ImageBuffer : IDisposable
     protected virtual void Free()
     {
         // Clearing the pointer after release makes a second Free or Dispose a no-op.
-        if (m_buffer != nint.Zero)
+        if (m_buffer != IntPtr.Zero)
         {
             m_disposeBuffer(m_buffer);
-            m_buffer = nint.Zero;
+            m_buffer = IntPtr.Zero;
         }
     }
 
@@ -257,10 +257,10 @@ public class ImageBuffer : IDisposable
     /// </summary>
     public unsafe void Clear()
     {
-        if (m_buffer != nint.Zero)
+        if (m_buffer != IntPtr.Zero)
         {
             // Uses the current BufferSize, so it assumes the shape has not grown since allocation.
-            System.Runtime.InteropServices.NativeMemory.Clear((void*)m_buffer, (nuint)BufferSize);
+            System.Runtime.CompilerServices.Unsafe.InitBlockUnaligned((void*)m_buffer, 0, (uint)BufferSize);
         }
     }
 

@@ -38,7 +38,7 @@ namespace calnera.MediaHandler
 
         private string? m_folder;
 
-        public MediaHandlerRegistry(Callbacks.Log? logCallback, Callbacks.Progress? progressCallback, string? folder)
+        public MediaHandlerRegistry(Callbacks.Log? logCallback, Callbacks.Progress? progressCallback, string? folder = null)
         {
             // When no folder is given, the directory holding this assembly is passed to the native
             // registry; an empty string is passed if neither is available.
@@ -106,7 +106,7 @@ namespace calnera.MediaHandler
             if (!m_disposedValue)
             {
                 NativeMethods.MediaHandlerRegistry_Release(Handle);
-                Handle = nint.Zero;
+                Handle = IntPtr.Zero;
                 m_disposedValue = true;
             }
         }
@@ -128,7 +128,7 @@ namespace calnera.MediaHandler
             NativeMethods.Check(NativeMethods.MediaHandlerRegistry_GetMediaReaderFactoryById(Handle, id, out nint factory));
             // A zero factory with a good result code means no reader matched, reported as null
             // rather than an exception.
-            if (factory != nint.Zero)
+            if (factory != IntPtr.Zero)
             {
                 return new MediaReaderFactory(factory);
             }
@@ -139,7 +139,7 @@ namespace calnera.MediaHandler
         public IMediaReaderFactory? GetMediaReaderFactory(string fileName)
         {
             NativeMethods.Check(NativeMethods.MediaHandlerRegistry_GetMediaReaderFactory(Handle, fileName, out nint factory));
-            if (factory != nint.Zero)
+            if (factory != IntPtr.Zero)
             {
                 return new MediaReaderFactory(factory);
             }
@@ -163,8 +163,8 @@ namespace calnera.MediaHandler
                 // buffers and fills 2 fields.
                 for (int i = 0; i < properties.Count; i++)
                 {
-                    var k = Marshal.StringToCoTaskMemUTF8(properties.Keys.ElementAt(i));
-                    var v = Marshal.StringToCoTaskMemUTF8(properties.Values.ElementAt(i));
+                    var k = Utf8Strings.StringToCoTaskMemUTF8(properties.Keys.ElementAt(i));
+                    var v = Utf8Strings.StringToCoTaskMemUTF8(properties.Values.ElementAt(i));
                     fields[i].key = (char*)k;
                     fields[i].value = (char*)v;
                     allocations.Add(k);
@@ -200,7 +200,7 @@ namespace calnera.MediaHandler
 
             // Checked only after the buffers are freed, so an error result cannot leak them.
             NativeMethods.Check(result);
-            if (factory != nint.Zero)
+            if (factory != IntPtr.Zero)
             {
                 return new MediaReaderFactory(factory);
             }
@@ -213,7 +213,7 @@ namespace calnera.MediaHandler
             NativeMethods.Check(NativeMethods.MediaHandlerRegistry_GetMediaReaderFactory(Handle, fileName, out nint factory));
             // Result codes are checked first, so this returns false only when no factory matched,
             // not when the lookup failed.
-            return factory != nint.Zero;
+            return factory != IntPtr.Zero;
         }
 
         ///<inheritdoc/>
@@ -233,9 +233,9 @@ namespace calnera.MediaHandler
                     (
                         new ContentType
                         {
-                            Id = Marshal.PtrToStringUTF8(new nint(contentType.id)) ?? string.Empty,
-                            Name = Marshal.PtrToStringUTF8(new nint(contentType.name)) ?? string.Empty,
-                            Extensions = Marshal.PtrToStringUTF8(new nint(contentType.extensions)) ?? string.Empty,
+                            Id = Utf8Strings.PtrToStringUTF8(new IntPtr(contentType.id)) ?? string.Empty,
+                            Name = Utf8Strings.PtrToStringUTF8(new IntPtr(contentType.name)) ?? string.Empty,
+                            Extensions = Utf8Strings.PtrToStringUTF8(new IntPtr(contentType.extensions)) ?? string.Empty,
                             HasReader = contentType.hasReader
                         }
                     );
@@ -260,9 +260,9 @@ namespace calnera.MediaHandler
             if (contentType.id == null) return null;
             return new ContentType
             {
-                Id = Marshal.PtrToStringUTF8(new nint(contentType.id)) ?? string.Empty,
-                Name = Marshal.PtrToStringUTF8(new nint(contentType.name)) ?? string.Empty,
-                Extensions = Marshal.PtrToStringUTF8(new nint(contentType.extensions)) ?? string.Empty,
+                Id = Utf8Strings.PtrToStringUTF8(new IntPtr(contentType.id)) ?? string.Empty,
+                Name = Utf8Strings.PtrToStringUTF8(new IntPtr(contentType.name)) ?? string.Empty,
+                Extensions = Utf8Strings.PtrToStringUTF8(new IntPtr(contentType.extensions)) ?? string.Empty,
                 HasReader = contentType.hasReader
             };
         }
@@ -306,7 +306,7 @@ namespace calnera.MediaHandler
             {
                 // Factories that cannot be fetched are skipped silently rather than aborting the
                 // whole update.
-                if(NativeMethods.MediaHandlerRegistry_GetMediaReaderFactoryAt(Handle, i, out var factory) == NativeMethods.mh_rc_t.ok)
+                if(NativeMethods.MediaHandlerRegistry_GetMediaReaderFactoryAt(Handle, i, out var factory) == NativeMethods.mh_rc_t.Success)
                 {
                     MediaReaderFactory factoryWrapper = new(factory);
                     // List membership compares Ids case-sensitively through IList.Contains.
@@ -325,7 +325,7 @@ namespace calnera.MediaHandler
         {
             // A zero handle is rejected here, so callers must filter out "not found" results
             // before wrapping.
-            if (handle == nint.Zero)
+            if (handle == IntPtr.Zero)
             {
                 throw new ArgumentNullException(nameof(handle));
             }
@@ -340,7 +340,7 @@ namespace calnera.MediaHandler
             get
             {
                 NativeMethods.Check(NativeMethods.MediaReaderFactory_GetId(m_handle, out nint buffer));
-                return Marshal.PtrToStringUTF8(buffer) ?? string.Empty;
+                return Utf8Strings.PtrToStringUTF8(buffer) ?? string.Empty;
             }
         }
 
@@ -350,7 +350,7 @@ namespace calnera.MediaHandler
             get
             {
                 NativeMethods.Check(NativeMethods.MediaReaderFactory_GetName(m_handle, out nint buffer));
-                return Marshal.PtrToStringUTF8(buffer) ?? string.Empty;
+                return Utf8Strings.PtrToStringUTF8(buffer) ?? string.Empty;
             }
         }
 
@@ -406,8 +406,8 @@ namespace calnera.MediaHandler
                 NativeMethods.mh_field_t[] fields = new NativeMethods.mh_field_t[properties!.Count];
                 for (int i=0; i<properties.Count; i++)
                 {
-                    var k = Marshal.StringToCoTaskMemUTF8(properties.Keys.ElementAt(i));
-                    var v = Marshal.StringToCoTaskMemUTF8(properties.Values.ElementAt(i));
+                    var k = Utf8Strings.StringToCoTaskMemUTF8(properties.Keys.ElementAt(i));
+                    var v = Utf8Strings.StringToCoTaskMemUTF8(properties.Values.ElementAt(i));
                     fields[i].key = (char*)k;
                     fields[i].value = (char*)v;
                     allocations.Add(k);

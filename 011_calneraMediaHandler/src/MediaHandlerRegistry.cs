@@ -92,7 +92,7 @@ namespace calnera.MediaHandler
                 {
                     char* filenamePtr;
                     NativeMethods.Check(NativeMethods.ImageReader_GetMultiFile(Handle, i, out filenamePtr));
-                    string filename = System.Runtime.InteropServices.Marshal.PtrToStringUTF8((nint)filenamePtr);
+                    string filename = Utf8Strings.PtrToStringUTF8((nint)filenamePtr);
                     // Empty or null names are skipped, so the result can be shorter than the
                     // native count.
                     if(!string.IsNullOrEmpty(filename))
@@ -120,17 +120,17 @@ namespace calnera.MediaHandler
 
                 if ((nint)scopeInfo.name != 0)
                 {
-                    name = System.Runtime.InteropServices.Marshal.PtrToStringUTF8((nint)scopeInfo.name);
+                    name = Utf8Strings.PtrToStringUTF8((nint)scopeInfo.name);
                 }
 
                 if ((nint)scopeInfo.scopeId != 0)
                 {
-                    scopeId = System.Runtime.InteropServices.Marshal.PtrToStringUTF8((nint)scopeInfo.scopeId);
+                    scopeId = Utf8Strings.PtrToStringUTF8((nint)scopeInfo.scopeId);
                 }
 
                 // A missing or unparseable start time leaves timeStamp null; parsing assumes UTC
                 // when the text has no zone.
-                string startTimeString = System.Runtime.InteropServices.Marshal.PtrToStringUTF8((nint)scopeInfo.startTime);
+                string startTimeString = Utf8Strings.PtrToStringUTF8((nint)scopeInfo.startTime);
                 if (!string.IsNullOrEmpty(startTimeString))
                 {
                     // Invariant culture keeps parsing independent of the machine's locale.
@@ -189,8 +189,8 @@ namespace calnera.MediaHandler
             var did = new DimensionId();
             for(int i = 0; i < (int)scopeInfo.dimCount; ++i)
             {
-                string name = System.Runtime.InteropServices.Marshal.PtrToStringUTF8((nint)scopeInfo.dimensionIds[i].dimName);
-                string value = System.Runtime.InteropServices.Marshal.PtrToStringUTF8((nint)scopeInfo.dimensionIds[i].dimValue);
+                string name = Utf8Strings.PtrToStringUTF8((nint)scopeInfo.dimensionIds[i].dimName);
+                string value = Utf8Strings.PtrToStringUTF8((nint)scopeInfo.dimensionIds[i].dimValue);
                 // Entries with a missing name or value are dropped rather than added with a null
                 // part.
                 if(name != null && value != null)
@@ -268,7 +268,7 @@ namespace calnera.MediaHandler
         {
             NativeMethods.mh_channel_settings_t channelSettings = new NativeMethods.mh_channel_settings_t();
             var retVal = NativeMethods.ImageReader_GetChannelInfo(Handle, scope, channel, ref channelSettings);
-            if (retVal != NativeMethods.mh_rc_t.success)
+            if (retVal != NativeMethods.mh_rc_t.Success)
             {
                 return null;
             }
@@ -288,12 +288,12 @@ namespace calnera.MediaHandler
             }
             // A range is kept only when both ends are finite and differ; an empty range such as 0
             // to 0 would give no usable scaling.
-            if (double.IsFinite(channelSettings.rangeMin) && double.IsFinite(channelSettings.rangeMax) && channelSettings.rangeMin != channelSettings.rangeMax)
+            if (!double.IsNaN(channelSettings.rangeMin) && !double.IsInfinity(channelSettings.rangeMin) && !double.IsNaN(channelSettings.rangeMax) && !double.IsInfinity(channelSettings.rangeMax) && channelSettings.rangeMin != channelSettings.rangeMax)
             {
                 channelInfo.Minimum = channelSettings.rangeMin;
                 channelInfo.Maximum = channelSettings.rangeMax;
             }
-            channelInfo.ChannelName = System.Runtime.InteropServices.Marshal.PtrToStringUTF8((IntPtr)channelSettings.name);
+            channelInfo.ChannelName = Utf8Strings.PtrToStringUTF8((IntPtr)channelSettings.name);
 
             // The length applies either to gradient points or to three parallel colour tables;
             // gradient points win when both are present.
@@ -341,7 +341,7 @@ namespace calnera.MediaHandler
         {
             NativeMethods.mh_metadata_t metaDataFields = new NativeMethods.mh_metadata_t();
             var retVal = NativeMethods.ImageReader_GetMetaData(Handle, ref metaDataFields);
-            if (retVal != NativeMethods.mh_rc_t.success)
+            if (retVal != NativeMethods.mh_rc_t.Success)
             {
                 return null;
             }
@@ -357,8 +357,8 @@ namespace calnera.MediaHandler
                 NativeMethods.mh_field_t cm = System.Runtime.InteropServices.Marshal.PtrToStructure<NativeMethods.mh_field_t>(complexMetadata);
                 complexMetadata += System.Runtime.InteropServices.Marshal.SizeOf<NativeMethods.mh_field_t>();
                 
-                string key = System.Runtime.InteropServices.Marshal.PtrToStringUTF8((IntPtr)cm.key);
-                string value = System.Runtime.InteropServices.Marshal.PtrToStringUTF8((IntPtr)cm.value);
+                string key = Utf8Strings.PtrToStringUTF8((IntPtr)cm.key);
+                string value = Utf8Strings.PtrToStringUTF8((IntPtr)cm.value);
                 metadata.Complex[i] = new ComplexMetadata(key, value);
             }
 
@@ -368,8 +368,8 @@ namespace calnera.MediaHandler
                 NativeMethods.mh_field_t currentField = System.Runtime.InteropServices.Marshal.PtrToStructure<NativeMethods.mh_field_t>(fields);
                 fields += System.Runtime.InteropServices.Marshal.SizeOf<NativeMethods.mh_field_t>();
 
-                string key = System.Runtime.InteropServices.Marshal.PtrToStringUTF8((IntPtr)currentField.key);
-                string value = System.Runtime.InteropServices.Marshal.PtrToStringUTF8((IntPtr)currentField.value);
+                string key = Utf8Strings.PtrToStringUTF8((IntPtr)currentField.key);
+                string value = Utf8Strings.PtrToStringUTF8((IntPtr)currentField.value);
                 metadata.Fields[i] = new MetadataField(key, value);
             }
 
@@ -386,7 +386,7 @@ namespace calnera.MediaHandler
             // The scope is an input field of the same structure the native call fills.
             metaData.scope = scope;
             var retVal = NativeMethods.ImageReader_GetScopeMetaData(Handle, ref metaData);
-            if (retVal != NativeMethods.mh_rc_t.success)
+            if (retVal != NativeMethods.mh_rc_t.Success)
             {
                 return null;
             }
@@ -401,8 +401,8 @@ namespace calnera.MediaHandler
                 NativeMethods.mh_field_t currentField = System.Runtime.InteropServices.Marshal.PtrToStructure<NativeMethods.mh_field_t>(fields);
                 fields += System.Runtime.InteropServices.Marshal.SizeOf<NativeMethods.mh_field_t>();
 
-                string key = System.Runtime.InteropServices.Marshal.PtrToStringUTF8((IntPtr)currentField.key);
-                string value = System.Runtime.InteropServices.Marshal.PtrToStringUTF8((IntPtr)currentField.value);
+                string key = Utf8Strings.PtrToStringUTF8((IntPtr)currentField.key);
+                string value = Utf8Strings.PtrToStringUTF8((IntPtr)currentField.value);
                 scopeMetadata.Fields[i] = new MetadataField(key, value);
             }
 
@@ -412,7 +412,7 @@ namespace calnera.MediaHandler
                 NativeMethods.mh_channel_field_t currentChannelField = System.Runtime.InteropServices.Marshal.PtrToStructure<NativeMethods.mh_channel_field_t>(channelField);
                 channelField += System.Runtime.InteropServices.Marshal.SizeOf<NativeMethods.mh_channel_field_t>();
 
-                string value = System.Runtime.InteropServices.Marshal.PtrToStringUTF8((IntPtr)currentChannelField.value);
+                string value = Utf8Strings.PtrToStringUTF8((IntPtr)currentChannelField.value);
                 // Add throws on a repeated channel index, so the native list must hold each index
                 // at most once.
                 scopeMetadata.ChannelFields.Add(currentChannelField.idx, value);
@@ -536,7 +536,7 @@ namespace calnera.MediaHandler
             string json = null;
             char* jsonPtr;
             NativeMethods.Check(NativeMethods.ImageReader_GetWellPlateInfo(Handle, out jsonPtr));
-            json = System.Runtime.InteropServices.Marshal.PtrToStringUTF8((IntPtr)jsonPtr);
+            json = Utf8Strings.PtrToStringUTF8((IntPtr)jsonPtr);
             // A null native string gives null rather than a deserialized object.
             if (json != null)
             {
@@ -554,7 +554,7 @@ namespace calnera.MediaHandler
             string json = null;
             char* jsonPtr;
             NativeMethods.Check(NativeMethods.ImageReader_GetLocationOnPlate(Handle, scopeIndex, out jsonPtr));
-            json = System.Runtime.InteropServices.Marshal.PtrToStringUTF8((IntPtr)jsonPtr);
+            json = Utf8Strings.PtrToStringUTF8((IntPtr)jsonPtr);
             if (json != null)
             {
                 return Newtonsoft.Json.JsonConvert.DeserializeObject<WellLocation>(json);

@@ -222,7 +222,7 @@ namespace calnera.MediaHandler
 
             // The UTF-8 text is decoded with the explicit byte length, so no terminating zero is
             // needed.
-            return Marshal.PtrToStringUTF8(error, size);
+            return Utf8Strings.PtrToStringUTF8(error, size);
         }
 
         /// <summary>
