@@ -17,6 +17,13 @@ namespace calnera.MediaHandler
         BGR32 = 6,
         BGR48 = 7,
         BGR96 = 8,
-        Keep = 100
+        Keep = 100,
+        Auto = Keep,
+        Unsigned8Bit = UInt8,
+        GrayscaleUnsigned8Bit = UInt8,
+        GrayscaleUnsigned16Bit = UInt16,
+        GrayscaleUnsigned32Bit = UInt32,
+        Float = Float32,
+        GrayScaleFloat32Bit = Float32
     }
 }

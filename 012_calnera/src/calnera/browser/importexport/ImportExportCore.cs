@@ -5,7 +5,6 @@ using System.Linq;
 using calnera.ImageAbstraction;
 using calnera.browser.commands;
 using calnera.browser.image;
-using calnera.importexport;
 using calnera.MediaHandler;
 using calnera.MediaHandler.Callbacks;
 using Microsoft.Extensions.Logging;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using calnera.importexport;
 using calnera.ImageAbstraction;
 using calnera.MediaHandler;
 using calnera.objectstore;
