@@ -7,15 +7,6 @@ using imagecore.interop;
 namespace calnera.browser
 {
     /// <summary>
-    /// Which object storage of a document an operation uses.
-    /// </summary>
-    public enum DocumentStorageType
-    {
-        Objects,
-        Analysis
-    }
-
-    /// <summary>
     /// An open image document: its image stack and image container, the values other parts keep
     /// with it, and the events that tell viewers and tools what changed. Documents are opened and
     /// closed through the DocumentHandler.
