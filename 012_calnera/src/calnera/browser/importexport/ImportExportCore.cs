@@ -6,7 +6,7 @@ using calnera.ImageAbstraction;
 using calnera.browser.commands;
 using calnera.browser.image;
 using calnera.MediaHandler;
-using calnera.MediaHandler.Callbacks;
+using static calnera.MediaHandler.Callbacks;
 using Microsoft.Extensions.Logging;
 using LogLevel = calnera.MediaHandler.LogLevel;
 
