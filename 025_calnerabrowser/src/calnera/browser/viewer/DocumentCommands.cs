@@ -165,9 +165,49 @@ namespace calnera.browser
         }
     }
 
-    /// <summary>Makes the commands that open, create and save documents.</summary>
+    /// <summary>Switches the viewer to the registered viewer type of the id.</summary>
+    public class ChangeViewerTypeCommand : Command
+    {
+        private readonly string m_viewerTypeId;
+        private readonly ViewerContext m_viewerContext;
+
+        public ChangeViewerTypeCommand(string viewerTypeId, ViewerContext viewerContext)
+        {
+            m_viewerTypeId = viewerTypeId;
+            m_viewerContext = viewerContext;
+            PutIntoHistory = false;
+        }
+
+        public override bool canExecute()
+        {
+            return m_viewerContext != null && BrowserUI.ViewerManager.ViewerFactoryRegistry.getViewerFactory(m_viewerTypeId) != null;
+        }
+
+        public override bool execute()
+        {
+            ViewerFactory factory = BrowserUI.ViewerManager.ViewerFactoryRegistry.getViewerFactory(m_viewerTypeId);
+            if (factory == null)
+            {
+                return false;
+            }
+            m_viewerContext.setViewerFactory(factory);
+            return true;
+        }
+
+        public override string getDescription()
+        {
+            return "Show as " + m_viewerTypeId;
+        }
+    }
+
+    /// <summary>Makes the commands that open, create and save documents and switch viewers.</summary>
     public class DocumentCommandFactory
     {
+        public ChangeViewerTypeCommand getChangeViewerTypeCommand(string viewerTypeId, ViewerContext viewerContext)
+        {
+            return new ChangeViewerTypeCommand(viewerTypeId, viewerContext);
+        }
+
         public OpenFileCommand getOpenFileCommand(string filename, ViewerContextReference viewerContextReference, bool readOnly = false)
         {
             return new OpenFileCommand(filename, null, viewerContextReference, readOnly);
