@@ -80,6 +80,26 @@ namespace Image.Tests
         }
 
         [Fact]
+        public void DeleteScopeCommand_RemovesTheImageSet_AndUndoBringsItBack()
+        {
+            StartHost();
+            var stack = new StackDescription(new ScopeDescription("a", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 2, 2)));
+            stack.Scopes.Add(new ScopeDescription("b", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 2, 2)));
+            Document document = Browser.DocumentHandler.createDocument(m_file, stack);
+            IImage5D removed = document.ImageContainer.GetImage("b");
+            IImage5D removedEvent = null;
+            document.ScopeRemoved += (s, e) => removedEvent = e.Image;
+
+            Assert.True(Browser.ExecuteCommand(Browser.CommandFactory.getDeleteScopeCommand(document, removed)));
+            Assert.Equal(1, document.ImageContainer.ImageCount);
+            Assert.Same(removed, removedEvent);
+
+            Assert.True(document.getCommandStack().undo());
+            Assert.Equal(2, document.ImageContainer.ImageCount);
+            Assert.NotNull(document.ImageContainer.GetImage("b"));
+        }
+
+        [Fact]
         public void FileOpen_OfAMissingFile_OpensNoViewer()
         {
             StartHost();

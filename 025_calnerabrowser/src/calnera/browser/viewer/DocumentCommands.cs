@@ -165,6 +165,64 @@ namespace calnera.browser
         }
     }
 
+    /// <summary>
+    /// Removes an image set from its document. A restore point of the image stack taken before the
+    /// removal brings it back on undo.
+    /// </summary>
+    public class DeleteScopeCommand : UndoableCommand
+    {
+        private readonly IImage5D m_scope;
+        private RestorePoint m_restorePoint;
+
+        public DeleteScopeCommand(Document document, IImage5D scope)
+            : base(document, ChangeType.Data | ChangeType.Modifying)
+        {
+            m_scope = scope;
+        }
+
+        public override bool canExecute()
+        {
+            return Document != null && !Document.IsClosed && m_scope != null && Document.TryGetImageStack().GetScope(m_scope.Id).NotNull;
+        }
+
+        public override bool execute()
+        {
+            ImageStackPtr stack = Document.TryGetImageStack();
+            ScopeBasePtr scope = stack.GetScope(m_scope.Id);
+            if (scope.IsNull)
+            {
+                return false;
+            }
+            m_restorePoint = stack.CreateRestorePoint(getDescription(), m_scope.Id);
+            Document.fireScopeRemoving(m_scope);
+            stack.RemoveScope(scope);
+            Document.fireScopeRemoved(m_scope);
+            return true;
+        }
+
+        public override bool canUndo()
+        {
+            return m_restorePoint != null;
+        }
+
+        public override bool undo()
+        {
+            if (m_restorePoint == null)
+            {
+                return false;
+            }
+            Document.TryGetImageStack().RevertToRestorePoint(m_restorePoint.Id);
+            m_restorePoint = null;
+            Document.fireScopeAdded(Document.ImageContainer?.GetImage(m_scope.Id) ?? m_scope);
+            return true;
+        }
+
+        public override string getDescription()
+        {
+            return "Delete image set " + m_scope?.Name;
+        }
+    }
+
     /// <summary>Switches the viewer to the registered viewer type of the id.</summary>
     public class ChangeViewerTypeCommand : Command
     {
@@ -203,6 +261,11 @@ namespace calnera.browser
     /// <summary>Makes the commands that open, create and save documents and switch viewers.</summary>
     public class DocumentCommandFactory
     {
+        public DeleteScopeCommand getDeleteScopeCommand(Document document, IImage5D scope)
+        {
+            return new DeleteScopeCommand(document, scope);
+        }
+
         public ChangeViewerTypeCommand getChangeViewerTypeCommand(string viewerTypeId, ViewerContext viewerContext)
         {
             return new ChangeViewerTypeCommand(viewerTypeId, viewerContext);
