@@ -11,6 +11,7 @@ using Xunit;
 
 namespace Image.Tests
 {
+    [Collection("Host")]
     public class OpenImageTests : IDisposable
     {
         private readonly string m_file = Path.Combine(Path.GetTempPath(), "image-" + Guid.NewGuid().ToString("N") + ".sis");

@@ -62,8 +62,32 @@ namespace calnera.browser
         public event ViewerContextHandler ViewerContextDeactivated;
         public event ViewerContextHandler ViewerContextDisposing;
 
-        /// <summary>The viewer types the plug-ins contribute.</summary>
-        public ViewerFactoryRegistry ViewerFactoryRegistry { get; } = new ViewerFactoryRegistry();
+        /// <summary>The extension point of the plug-ins' viewer types (IViewerProvider).</summary>
+        public const string ViewersExtensionPoint = "calnera.browser.viewers";
+
+        /// <summary>The viewer type a document opens in: the 2D stack viewer.</summary>
+        public const string DefaultViewerId = "stackviewmodule.viewer.2D";
+
+        private readonly ViewerFactoryRegistry m_viewerFactoryRegistry = new ViewerFactoryRegistry();
+        private object m_loadedFrom;
+
+        /// <summary>
+        /// The viewer types the plug-ins contribute, asked from them once the plug-in runtime has
+        /// started (and again after it started anew).
+        /// </summary>
+        public ViewerFactoryRegistry ViewerFactoryRegistry
+        {
+            get
+            {
+                object extensions = Browser.ExtensionRegistry;
+                if (extensions != null && !ReferenceEquals(extensions, m_loadedFrom))
+                {
+                    m_loadedFrom = extensions;
+                    calnera.browser.runtime.ExtensionHelper.InitExtensions<IViewerProvider>(ViewersExtensionPoint, p => p.registerViewerFactories(m_viewerFactoryRegistry));
+                }
+                return m_viewerFactoryRegistry;
+            }
+        }
 
         public Viewer[] getViewers()
         {
@@ -92,13 +116,13 @@ namespace calnera.browser
         }
 
         /// <summary>
-        /// Opens a new viewer of the first registered viewer type on the document and makes it
-        /// the active viewer.
+        /// Opens a new viewer on the document, of the default viewer type when one is registered,
+        /// and makes it the active viewer.
         /// </summary>
         public ViewerContext openViewer(Document document)
         {
             ViewerContext viewerContext = new ViewerContext();
-            ViewerFactory factory = ViewerFactoryRegistry.getViewerFactories().FirstOrDefault();
+            ViewerFactory factory = ViewerFactoryRegistry.getViewerFactory(DefaultViewerId);
             if (factory != null)
             {
                 viewerContext.setViewerFactory(factory);
