@@ -172,28 +172,33 @@ namespace calnera.browser
     public class DeleteScopeCommand : UndoableCommand
     {
         private readonly IImage5D m_scope;
+        private readonly string m_scopeId;
+        private readonly string m_scopeName;
         private RestorePoint m_restorePoint;
 
+        /// <summary>Id and name are kept: the image set's native scope is gone once it is removed.</summary>
         public DeleteScopeCommand(Document document, IImage5D scope)
             : base(document, ChangeType.Data | ChangeType.Modifying)
         {
             m_scope = scope;
+            m_scopeId = scope?.Id;
+            m_scopeName = scope?.Name;
         }
 
         public override bool canExecute()
         {
-            return Document != null && !Document.IsClosed && m_scope != null && Document.TryGetImageStack().GetScope(m_scope.Id).NotNull;
+            return Document != null && !Document.IsClosed && m_scopeId != null && Document.TryGetImageStack().GetScope(m_scopeId).NotNull;
         }
 
         public override bool execute()
         {
             ImageStackPtr stack = Document.TryGetImageStack();
-            ScopeBasePtr scope = stack.GetScope(m_scope.Id);
+            ScopeBasePtr scope = stack.GetScope(m_scopeId);
             if (scope.IsNull)
             {
                 return false;
             }
-            m_restorePoint = stack.CreateRestorePoint(getDescription(), m_scope.Id);
+            m_restorePoint = stack.CreateRestorePoint(getDescription(), m_scopeId);
             Document.fireScopeRemoving(m_scope);
             stack.RemoveScope(scope);
             Document.fireScopeRemoved(m_scope);
@@ -213,13 +218,17 @@ namespace calnera.browser
             }
             Document.TryGetImageStack().RevertToRestorePoint(m_restorePoint.Id);
             m_restorePoint = null;
-            Document.fireScopeAdded(Document.ImageContainer?.GetImage(m_scope.Id) ?? m_scope);
+            IImage5D restored = Document.ImageContainer?.GetImage(m_scopeId);
+            if (restored != null)
+            {
+                Document.fireScopeAdded(restored);
+            }
             return true;
         }
 
         public override string getDescription()
         {
-            return "Delete image set " + m_scope?.Name;
+            return "Delete image set " + m_scopeName;
         }
     }
 
