@@ -12,7 +12,7 @@ namespace calnera.objectstore.features.generator
     /// member attribute ([UnitlessFeatureMember(name, i, …)], [LengthFeatureMember(name, i)] …)
     /// carries i. Integers read as all three, floating values as double and string, strings as
     /// string; any other index throws ArgumentOutOfRangeException. A member the type writes itself
-    /// is not generated.
+    /// is not generated. The type is declared an IFeature.
     /// </summary>
     [Generator]
     public class IndexAccessorGenerator : IIncrementalGenerator
@@ -26,11 +26,15 @@ namespace calnera.objectstore.features.generator
                 (node, _) => node is TypeDeclarationSyntax type && type.Modifiers.Any(m => m.ValueText == "partial"),
                 (ctx, _) => (INamedTypeSymbol)ctx.TargetSymbol);
 
-            context.RegisterSourceOutput(types, (spc, type) =>
+            // A type marked on several of its partial declarations is generated once.
+            context.RegisterSourceOutput(types.Collect(), (spc, all) =>
             {
-                string source = Generate(type);
-                if (source != null)
-                    spc.AddSource(type.ToDisplayString().Replace('<', '_').Replace('>', '_') + ".IndexAccessor.g.cs", source);
+                foreach (var type in all.Distinct<INamedTypeSymbol>(SymbolEqualityComparer.Default))
+                {
+                    string source = Generate(type);
+                    if (source != null)
+                        spc.AddSource(type.ToDisplayString().Replace('<', '_').Replace('>', '_') + ".IndexAccessor.g.cs", source);
+                }
             });
         }
 
@@ -43,7 +47,7 @@ namespace calnera.objectstore.features.generator
             {
                 var attribute = property.GetAttributes().FirstOrDefault(a =>
                     a.AttributeClass != null && a.AttributeClass.Name.EndsWith("FeatureMemberAttribute")
-                    && a.ConstructorArguments.Length >= 2 && a.ConstructorArguments[1].Value is int);
+                    && IndexOf(a) != null);
                 if (attribute == null)
                     continue;
                 ITypeSymbol valueType = property.Type;
@@ -53,7 +57,7 @@ namespace calnera.objectstore.features.generator
                     valueType = named.TypeArguments[0];
                     nullable = true;
                 }
-                members.Add(((int)attribute.ConstructorArguments[1].Value, property.Name, KindOf(valueType), nullable));
+                members.Add((IndexOf(attribute).Value, property.Name, KindOf(valueType), nullable));
             }
             members.Sort((a, b) => a.Index.CompareTo(b.Index));
 
@@ -64,7 +68,7 @@ namespace calnera.objectstore.features.generator
                 sb.Append("namespace ").Append(type.ContainingNamespace.ToDisplayString()).AppendLine();
             sb.AppendLine("{");
             sb.Append("    partial ").Append(type.IsRecord ? (type.IsValueType ? "record struct " : "record ") : (type.IsValueType ? "struct " : "class "))
-              .Append(type.Name).AppendLine();
+              .Append(type.Name).AppendLine(" : global::calnera.objectstore.features.IFeature");
             sb.AppendLine("    {");
 
             if (!Declares(type, "GetInt64Value"))
@@ -82,6 +86,20 @@ namespace calnera.objectstore.features.generator
             sb.AppendLine("    }");
             sb.AppendLine("}");
             return sb.ToString();
+        }
+
+        /// <summary>The value of the attribute constructor's "index" parameter.</summary>
+        private static int? IndexOf(AttributeData attribute)
+        {
+            var parameters = attribute.AttributeConstructor?.Parameters;
+            if (parameters == null)
+                return null;
+            for (int i = 0; i < parameters.Value.Length && i < attribute.ConstructorArguments.Length; i++)
+            {
+                if (parameters.Value[i].Name == "index" && attribute.ConstructorArguments[i].Value is int index)
+                    return index;
+            }
+            return null;
         }
 
         private static bool Declares(INamedTypeSymbol type, string name) =>

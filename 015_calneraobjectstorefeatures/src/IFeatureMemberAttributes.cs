@@ -99,6 +99,27 @@ public class UnitlessFeatureMemberAttribute : FeatureMemberAttribute
     public UnitlessFeatureMemberAttribute(string description, int index, ValueDataType valueDataType) : base(description, index, valueDataType, KnownMeasureInfos.Unitless)
     {
     }
+
+    /// <summary>
+    /// A unitless double value.
+    /// </summary>
+    public UnitlessFeatureMemberAttribute(string description, int index) : this(description, index, ValueDataType.Double)
+    {
+    }
+
+    /// <summary>
+    /// A value described by the name of its property.
+    /// </summary>
+    public UnitlessFeatureMemberAttribute(int index, ValueDataType valueDataType, [System.Runtime.CompilerServices.CallerMemberName] string description = null) : this(description, index, valueDataType)
+    {
+    }
+
+    /// <summary>
+    /// A value with the flag the neuron structure members pass; the flag is not kept.
+    /// </summary>
+    public UnitlessFeatureMemberAttribute(string description, int index, ValueDataType valueDataType, bool flag) : this(description, index, valueDataType)
+    {
+    }
 }
 #endregion
 

@@ -7,7 +7,7 @@ namespace calnera.objectstore.featureprovider;
 /// Holds the number of direct children returned by the store for one object.
 /// </summary>
 [GenerateIndexAccessor]
-public record ChildCountFeature : IFeature {
+public partial record ChildCountFeature : IFeature {
 	[UnitlessFeatureMember("# Children", 0)]
 	public int Count { get; init; }
 }

@@ -6,7 +6,7 @@ using System.Linq;
 namespace calnera.objectstore.featureprovider;
 
 [GenerateIndexAccessor]
-public record ChildrenNamesFeature : IFeature, IComparable {
+public partial record ChildrenNamesFeature : IFeature, IComparable {
 	public string[] ChildrenNamesValues { get; init; }
 
 	[UnitlessFeatureMember("Children Names", 0, ValueDataType.String)]

@@ -7,7 +7,7 @@ namespace calnera.objectstore.featureprovider;
 /// Compactness descriptor bound to a parameter naming the area and perimeter features and their
 /// value indices.
 /// </summary>
-public class CompactnessProjectionZFeatureDescriptor : FeatureDescriptor<CompactnessProjectionZFeature>, ICustomFeatureDescriptor<CompactnessProjectionZFeature>
+public class CompactnessProjectionZFeatureDescriptor : FeatureDescriptor<CompactnessProjectionZFeature>, ICustomFeatureDescriptor<CompactnessProjectionZFeature>, IDependentFeatureDescriptor<CompactnessProjectionZFeature>
 {
     /// <summary>
     /// Index of the convex perimeter value within the convex projected properties feature.
@@ -58,7 +58,7 @@ public class CompactnessProjectionZFeatureDescriptor : FeatureDescriptor<Compact
         ];
 
     /// <inheritdoc/>
-    IEnumerable<(IFeatureDescriptor, string)> IDependentFeatureDescriptor<CompactnessProjectionZFeature>.MemberDependencies
+    IEnumerable<(IFeatureDescriptor<IFeature>, string)> IDependentFeatureDescriptor<CompactnessProjectionZFeature>.MemberDependencies
     {
         // Dependencies that are not registered are skipped rather than reported.
         get

@@ -135,13 +135,13 @@ namespace calnera.objectstore.featureprovider
     [GenerateIndexAccessor]
     public record ConvexProjectionZFeature : IFeature
     {
-        [AreaFeatureMember("Area (Convex)")]
+        [AreaFeatureMember("Area (Convex)", 0)]
         public double Area { get; init; }
 
-        [LengthFeatureMember("Circumference (Convex)")]
+        [LengthFeatureMember("Circumference (Convex)", 1)]
         public double Perimeter { get; init; }
 
-        [UnitlessFeatureMember("Roundness (Convex)", ValueDataType.Double)]
+        [UnitlessFeatureMember("Roundness (Convex)", 2, ValueDataType.Double)]
         public double Roundness { get; init; }
 
         /// <summary>
@@ -276,13 +276,13 @@ namespace calnera.objectstore.featureprovider
     [GenerateIndexAccessor]
     public record ConvexProjectionZPixelFeature : IFeature
     {
-        [UnitlessFeatureMember("Area (Convex)", ValueDataType.Double)]
+        [UnitlessFeatureMember("Area (Convex)", 0, ValueDataType.Double)]
         public double Area { get; init; }
 
-        [UnitlessFeatureMember("Circumference (Convex)", ValueDataType.Double)]
+        [UnitlessFeatureMember("Circumference (Convex)", 1, ValueDataType.Double)]
         public double Perimeter { get; init; }
 
-        [UnitlessFeatureMember("Roundness (Convex)", ValueDataType.Double)]
+        [UnitlessFeatureMember("Roundness (Convex)", 2, ValueDataType.Double)]
         public double Roundness { get; init; }
 
         public long? GetInt64Value(int index)
@@ -370,13 +370,13 @@ namespace calnera.objectstore.featureprovider
     [GenerateIndexAccessor]
     public record ConvexFeature : IFeature
     {
-        [AreaFeatureMember("Surface Area (Convex)")]
+        [AreaFeatureMember("Surface Area (Convex)", 0)]
         public double Area { get; init; }
 
-        [VolumeFeatureMember("Volume (Convex)")]
+        [VolumeFeatureMember("Volume (Convex)", 1)]
         public double Volume { get; init; }
 
-        [UnitlessFeatureMember("Sphericity (Convex)", ValueDataType.Double)]
+        [UnitlessFeatureMember("Sphericity (Convex)", 2, ValueDataType.Double)]
         public double Sphericity => (Math.Pow(Math.PI, 1.0 / 3.0) * Math.Pow(6.0 * Volume, 2.0 / 3.0)) / Area;
 
         public long? GetInt64Value(int index)

@@ -14,16 +14,16 @@ namespace calnera.objectstore.featureprovider
     [GenerateIndexAccessor]
     public record CroftonFeature : IFeature
     {
-        [LengthFeatureMember("Circumference")]
+        [LengthFeatureMember("Circumference", 0)]
         public double Circumference { get; init; }
 
-        [UnitlessFeatureMember("Roundness", ValueDataType.Double)]
+        [UnitlessFeatureMember("Roundness", 1, ValueDataType.Double)]
         public double Roundness { get; init; }
 
-        [UnitlessFeatureMember("Circumference (Pixel)", ValueDataType.Double)]
+        [UnitlessFeatureMember("Circumference (Pixel)", 2, ValueDataType.Double)]
         public double CircumferencePixel { get; init; }
 
-        [UnitlessFeatureMember("RoundnessPixel", ValueDataType.Double)]
+        [UnitlessFeatureMember("RoundnessPixel", 3, ValueDataType.Double)]
         public double RoundnessPixel { get; init; }
 
         /// <summary>

@@ -4,7 +4,7 @@ namespace calnera.objectstore.featureprovider;
 /// Index order 0 to 3 of these members fixes their output order.
 /// </summary>
 [calnera.objectstore.features.GenerateIndexAccessor]
-public record CrossSectionAreaFeature : IFeature {
+public partial record CrossSectionAreaFeature : IFeature {
     [AreaFeatureMember("Area (Min)", 0)]
     public double AreaMin { get; init; }
 

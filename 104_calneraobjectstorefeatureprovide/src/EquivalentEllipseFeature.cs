@@ -4,7 +4,7 @@ namespace calnera.objectstore.featureprovider;
 /// Same member indices as the pixel record, so the two line up by position.
 /// </summary>
 [calnera.objectstore.features.GenerateIndexAccessor]
-public record EquivalentEllipseFeature : IFeature {
+public partial record EquivalentEllipseFeature : IFeature {
     [LengthFeatureMember("X", 0)]
     public double X { get; init; }
 
@@ -14,7 +14,7 @@ public record EquivalentEllipseFeature : IFeature {
     /// <summary>
     /// Angle is passed through unchanged from the pixel result.
     /// </summary>
-    [UnitlessFeatureMember("Angle", 2, Features.ValueDataType.Scalar)]
+    [UnitlessFeatureMember("Angle", 2, ValueDataType.Scalar)]
     public double Angle { get; init; }
 
     [LengthFeatureMember("Semi-Minor Axis", 3)]

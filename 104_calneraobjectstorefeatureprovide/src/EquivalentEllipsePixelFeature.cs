@@ -4,22 +4,22 @@ namespace calnera.objectstore.featureprovider;
 /// Values here come from CalculateFeature, which also feeds the micrometre record.
 /// </summary>
 [calnera.objectstore.features.GenerateIndexAccessor]
-public record EquivalentEllipsePixelFeature : IFeature {
-    [UnitlessFeatureMember("X", 0, Features.ValueDataType.Scalar)]
+public partial record EquivalentEllipsePixelFeature : IFeature {
+    [UnitlessFeatureMember("X", 0, ValueDataType.Scalar)]
     public double X { get; init; }
 
-    [UnitlessFeatureMember("Y", 1, Features.ValueDataType.Scalar)]
+    [UnitlessFeatureMember("Y", 1, ValueDataType.Scalar)]
     public double Y { get; init; }
 
-    [UnitlessFeatureMember("Angle", 2, Features.ValueDataType.Scalar)]
+    [UnitlessFeatureMember("Angle", 2, ValueDataType.Scalar)]
     public double Angle { get; init; }
 
     /// <summary>
     /// Index 3 is the minor axis and 4 the major, matching the micrometre record.
     /// </summary>
-    [UnitlessFeatureMember("Semi-Minor Axis", 3, Features.ValueDataType.Scalar)]
+    [UnitlessFeatureMember("Semi-Minor Axis", 3, ValueDataType.Scalar)]
     public double MinorAxis { get; init; }
 
-    [UnitlessFeatureMember("Semi-Major Axis", 4, Features.ValueDataType.Scalar)]
+    [UnitlessFeatureMember("Semi-Major Axis", 4, ValueDataType.Scalar)]
     public double MajorAxis { get; init; }
 }

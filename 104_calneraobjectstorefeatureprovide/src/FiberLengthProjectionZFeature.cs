@@ -11,7 +11,7 @@ namespace calnera.objectstore.featureprovider;
 /// This is a simple wrapping of the feature FiberLength
 /// </summary>
 [GenerateIndexAccessor]
-public record FiberLengthProjectionZFeature : IFeature
+public partial record FiberLengthProjectionZFeature : IFeature
 {
     /// <summary>
     /// Measured length of the fiber

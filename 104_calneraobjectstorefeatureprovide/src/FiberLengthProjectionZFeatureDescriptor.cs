@@ -16,7 +16,7 @@ namespace calnera.objectstore.featureprovider
     /// Fiber length and width of a segment, derived from one area value and one perimeter value
     /// taken from two other features chosen in the parameter.
     /// </summary>
-    public class FiberLengthProjectionZFeatureDescriptor : FeatureDescriptor<FiberLengthProjectionZFeature>, ICustomFeatureDescriptor<FiberLengthProjectionZFeature>
+    public class FiberLengthProjectionZFeatureDescriptor : FeatureDescriptor<FiberLengthProjectionZFeature>, ICustomFeatureDescriptor<FiberLengthProjectionZFeature>, IDependentFeatureDescriptor<FiberLengthProjectionZFeature>
     { 
         private FiberLengthProjectionZParameter m_parameter;
 

@@ -9,7 +9,7 @@ namespace calnera.objectstore.featureprovider;
 /// This is a simple wrapping of the feature FiberLength
 /// </summary>
 [GenerateIndexAccessor]
-public record FiberLengthProjectionZPixelFeature : IFeature
+public partial record FiberLengthProjectionZPixelFeature : IFeature
 {
     /// <summary>
     /// Measured length of the fiber
@@ -80,7 +80,7 @@ public class FiberLengthProjectionZPixelFeatureDescriptor : FeatureDescriptor<Fi
     /// </summary>
     string[] IDependentFeatureDescriptor<FiberLengthProjectionZPixelFeature>.Dependencies => new[] { m_parameter.FeatureArea, m_parameter.FeaturePerimeter };
 
-    IEnumerable<(IFeatureDescriptor<IFeature> Descriptor, string Member)> IDependentFeatureDescriptor<FiberLengthProjectionZPixelFeature>.MemberDependencies
+    IEnumerable<(IFeatureDescriptor<IFeature>, string)> IDependentFeatureDescriptor<FiberLengthProjectionZPixelFeature>.MemberDependencies
     {
         get
         {

@@ -7,7 +7,7 @@ namespace calnera.objectstore.featureprovider;
 /// T1 and T2 are one-based time points. Count is inclusive: T1 3 and T2 5 give 3.
 /// </summary>
 [GenerateIndexAccessor]
-public record FrameFeature : IFeature {
+public partial record FrameFeature : IFeature {
 	[UnitlessFeatureMember("First", 0)]
 	public int T1 { get; init; }
 

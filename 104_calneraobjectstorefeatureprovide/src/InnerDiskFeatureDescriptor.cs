@@ -3,6 +3,7 @@ using calnera.objectstore.features;
 using calnera.objectstore.featureprovider.utils;
 using calnera.objectstore.geometry;
 using calnera.objectstore.math;
+using Point2D = calnera.objectstore.math.Point2D;
 using calnera.objectstore.regionmask;
 using calnera.processing;
 using calnera.processing.data;

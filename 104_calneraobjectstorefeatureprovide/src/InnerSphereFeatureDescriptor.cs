@@ -6,6 +6,7 @@ using calnera.objectstore.features;
 using calnera.objectstore.featureprovider.utils;
 using calnera.objectstore.geometry;
 using calnera.objectstore.math;
+using Point3D = calnera.objectstore.math.Point3D;
 using calnera.objectstore.regionmask;
 using calnera.ImageAbstraction;
 using calnera.processing;

@@ -3,7 +3,7 @@ using calnera.objectstore.features;
 namespace calnera.objectstore.featureprovider
 {
     [GenerateIndexAccessor]
-    public record IntensitiesFeature
+    public partial record IntensitiesFeature
     {
         [UnitlessFeatureMember("Min", 0, ValueDataType.Double)]
         public double Min { get; init; }

@@ -12,10 +12,10 @@ namespace calnera.objectstore.featureprovider;
 public class IsFrameTouchedFeature : IFeature {
 	public bool IsFrameTouchedValue { get; init; }
 
-	[UnitlessFeatureMember(name: "Is Frame Touched", index: 0)]
+	[UnitlessFeatureMember("Is Frame Touched", 0)]
 	public int IsFrameTouched { get { return this.IsFrameTouchedValue ? 1 : 0; } }
 
-	[UnitlessFeatureMember(name: "Percentage of Frame", index: 1, type: ValueDataType.Double)]
+	[UnitlessFeatureMember("Percentage of Frame", 1, ValueDataType.Double)]
 	public double PercentageOfFrame { get; init; }
 
 	/// <summary>

@@ -5,7 +5,7 @@ namespace calnera.objectstore.featureprovider
     using System.Threading;
 
     [GenerateIndexAccessor]
-    public record NeuronComponentsFeature : IFeature
+    public partial record NeuronComponentsFeature : IFeature
     {
         /// <summary>
         /// The second argument is the member's position, 0 to 2; keep it unique and in order.

@@ -8,7 +8,7 @@ namespace calnera.objectstore.featureprovider
 	/// sides and the angle.
 	/// </summary>
 	[GenerateIndexAccessor]
-	public record Oriented2DBoundingBoxFeature : IFeature
+	public partial record Oriented2DBoundingBoxFeature : IFeature
 	{
 		[LengthFeatureMember("Short Side", 0)]
 		public double ShortSide { get; init; }

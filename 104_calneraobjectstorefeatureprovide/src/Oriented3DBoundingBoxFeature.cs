@@ -7,7 +7,7 @@ namespace calnera.objectstore.featureprovider
 	/// The numbers in the member attributes fix the output order, with Volume placed last.
 	/// </summary>
 	[GenerateIndexAccessor]
-	public record Oriented3DBoundingBoxFeature : IFeature
+	public partial record Oriented3DBoundingBoxFeature : IFeature
 	{
 		[LengthFeatureMember("Short Side", 0)]
 		public double ShortSide { get; init; }

@@ -2,6 +2,7 @@ using calnera.ImageAbstraction;
 using calnera.objectstore.features;
 using calnera.objectstore.geometry;
 using calnera.objectstore.math;
+using Point3D = calnera.objectstore.math.Point3D;
 using calnera.objectstore.regionmask;
 using calnera.processing;
 using calnera.processing.data;

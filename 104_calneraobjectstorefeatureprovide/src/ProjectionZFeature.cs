@@ -11,25 +11,25 @@ namespace calnera.objectstore.featureprovider;
 [GenerateIndexAccessor]
 public record ProjectionZFeature : IFeature
 {
-    [AreaFeatureMember(displayName: "Area (Voxel)", index: 0)]
+    [AreaFeatureMember("Area (Voxel)", 0)]
     public double VoxelArea { get; init; }
 
-    [LengthFeatureMember(displayName: "Circumference (Voxel)", index: 1)]
+    [LengthFeatureMember("Circumference (Voxel)", 1)]
     public double VoxelCircumference { get; init; }
 
-    [UnitlessFeatureMember(displayName: "Roundness (Voxel)", index: 2, valueType: ValueDataType.Double)]
+    [UnitlessFeatureMember("Roundness (Voxel)", 2, ValueDataType.Double)]
     public double VoxelRoundness { get; init; }
 
-    [AreaFeatureMember(displayName: "Area (Mesh)", index: 3)]
+    [AreaFeatureMember("Area (Mesh)", 3)]
     public double MeshArea { get; init; }
 
-    [LengthFeatureMember(displayName: "Circumference (Mesh)", index: 4)]
+    [LengthFeatureMember("Circumference (Mesh)", 4)]
     public double MeshCircumference { get; init; }
 
-    [UnitlessFeatureMember(displayName: "Roundness (Mesh)", index: 5, valueType: ValueDataType.Double)]
+    [UnitlessFeatureMember("Roundness (Mesh)", 5, ValueDataType.Double)]
     public double MeshRoundness { get; init; }
 
-    [UnitlessFeatureMember(displayName: "VoxelCount", index: 6, valueType: ValueDataType.Int64)]
+    [UnitlessFeatureMember("VoxelCount", 6, ValueDataType.Int64)]
     public long VoxelCount { get; init; }
 
     /// <summary>

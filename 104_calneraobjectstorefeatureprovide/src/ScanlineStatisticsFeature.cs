@@ -11,25 +11,25 @@ namespace calnera.objectstore.featureprovider;
 [GenerateIndexAccessor]
 public record ScanlineStatisticsFeature : IFeature
 {
-    [UnitlessFeatureMember(displayName: "First X", index: 0, valueType: ValueDataType.Int64)]
+    [UnitlessFeatureMember("First X", 0, ValueDataType.Int64)]
     public int FirstX { get; init; }
 
-    [UnitlessFeatureMember(displayName: "First Y", index: 1, valueType: ValueDataType.Int64)]
+    [UnitlessFeatureMember("First Y", 1, ValueDataType.Int64)]
     public int FirstY { get; init; }
 
-    [UnitlessFeatureMember(displayName: "First Z", index: 2, valueType: ValueDataType.Int64)]
+    [UnitlessFeatureMember("First Z", 2, ValueDataType.Int64)]
     public int FirstZ { get; init; }
 
-    [UnitlessFeatureMember(displayName: "Last X", index: 3, valueType: ValueDataType.Int64)]
+    [UnitlessFeatureMember("Last X", 3, ValueDataType.Int64)]
     public int LastX { get; init; }
 
-    [UnitlessFeatureMember(displayName: "Last Y", index: 4, valueType: ValueDataType.Int64)]
+    [UnitlessFeatureMember("Last Y", 4, ValueDataType.Int64)]
     public int LastY { get; init; }
 
-    [UnitlessFeatureMember(displayName: "Last Z", index: 5, valueType: ValueDataType.Int64)]
+    [UnitlessFeatureMember("Last Z", 5, ValueDataType.Int64)]
     public int LastZ { get; init; }
 
-    [UnitlessFeatureMember(displayName: "# Items", index: 6, valueType: ValueDataType.Int64)]
+    [UnitlessFeatureMember("# Items", 6, ValueDataType.Int64)]
     public long ItemCount { get; init; }
 
     /// <summary>

@@ -12,7 +12,7 @@ namespace calnera.objectstore.featureprovider
     [GenerateIndexAccessor]
     public record TrackCenterTypeFeature : IFeature
     {
-        [UnitlessFeatureMember("Center Type", 0, ValueDataType.tString)]
+        [UnitlessFeatureMember("Center Type", 0, ValueDataType.String)]
         public string CenterType { get; init; }
 
         public override string? ToString()

@@ -17,34 +17,34 @@ public record TrackedCellCycleFeature : IFeature
     /// Every member defaults to zero, so an instance built without a given value reports zero
     /// rather than a missing value.
     /// </summary>
-    [TimeFeatureMember("Time since First Division", order: 0)]
+    [TimeFeatureMember("Time since First Division", 0)]
     public double TimeSinceFirstDivision { get; init; } = 0.0;
 
-    [TimeFeatureMember("Time since Previous Division", order: 1)]
+    [TimeFeatureMember("Time since Previous Division", 1)]
     public double TimeSincePreviousDivision { get; init; } = 0.0;
 
-    [UnitlessFeatureMember("Time since Previous Division (normalized)", order: 2)]
+    [UnitlessFeatureMember("Time since Previous Division (normalized)", 2)]
     public double TimeSincePreviousDivisionNormalized { get; init; } = 0.0;
 
-    [TimeFeatureMember("Overall Time of Current Cycle", order: 3)]
+    [TimeFeatureMember("Overall Time of Current Cycle", 3)]
     public double TimeOfCurrentCycle { get; init; } = 0.0;
 
-    [LengthFeatureMember("X Displacement to First Division", order: 4)]
+    [LengthFeatureMember("X Displacement to First Division", 4)]
     public double FirstDisplacementX { get; init; } = 0.0;
-    [LengthFeatureMember("Y Displacement to First Division", order: 5)]
+    [LengthFeatureMember("Y Displacement to First Division", 5)]
     public double FirstDisplacementY { get; init; } = 0.0;
-    [LengthFeatureMember("Z Displacement to First Division", order: 6)]
+    [LengthFeatureMember("Z Displacement to First Division", 6)]
     public double FirstDisplacementZ { get; init; } = 0.0;
-    [LengthFeatureMember("Total Displacement to First Division", order: 7)]
+    [LengthFeatureMember("Total Displacement to First Division", 7)]
     public double FirstDisplacementTotal { get; init; } = 0.0;
 
-    [LengthFeatureMember("X Displacement to Previous Division", order: 8)]
+    [LengthFeatureMember("X Displacement to Previous Division", 8)]
     public double PreviousDisplacementX { get; init; } = 0.0;
-    [LengthFeatureMember("Y Displacement to Previous Division", order: 9)]
+    [LengthFeatureMember("Y Displacement to Previous Division", 9)]
     public double PreviousDisplacementY { get; init; } = 0.0;
-    [LengthFeatureMember("Z Displacement to Previous Division", order: 10)]
+    [LengthFeatureMember("Z Displacement to Previous Division", 10)]
     public double PreviousDisplacementZ { get; init; } = 0.0;
-    [LengthFeatureMember("Total Displacement to Previous Division", order: 11)]
+    [LengthFeatureMember("Total Displacement to Previous Division", 11)]
     public double PreviousDisplacementTotal { get; init; } = 0.0;
     
     /// <summary>

@@ -6,7 +6,7 @@ using System.Threading;
 namespace calnera.objectstore.featureprovider
 {
 	[GenerateIndexAccessor]
-	public record TrackedDisplacementAdvancedFeature : IFeature
+	public partial record TrackedDisplacementAdvancedFeature : IFeature
 	{
 		/// <summary>
 		/// The second attribute argument is the member's fixed slot; min, max, mean and SD each

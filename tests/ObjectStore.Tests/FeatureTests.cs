@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using calnera.ImageAbstraction;
 using calnera.objectstore;
+using calnera.objectstore.featureprovider;
 using calnera.objectstore.features;
 using calnera.objectstore.sqlite;
 using Xunit;
@@ -72,6 +73,39 @@ namespace ObjectStore.Tests
                     Assert.Equal("nuclei", cellFeatures[2].GetStringValue(0));
                     Assert.Equal("", spotFeatures[2].GetStringValue(0));
                     Assert.Equal(spot, spotFeatures[3].GetInt64Value(0));
+                }
+            }
+        }
+
+        [Fact]
+        public void ProviderFeaturesOfStoredObjectsReadThroughTheirMemberIndices()
+        {
+            Registry();
+            using (var factory = ObjectStoreFactory.FromSQLiteFile(m_file))
+            {
+                long cell, group;
+                using (var commands = factory.CreateCommands())
+                {
+                    var scope = new ScopeID(1);
+                    cell = commands.InsertObject(new SegmentObject { Name = "cell", Bounds = new ObjectBounds(2, 5, 10, 11, 0, 2, 0, 0), ScopeID = scope });
+                    long other = commands.InsertObject(new SegmentObject { Name = "other", Bounds = new ObjectBounds(0, 0, 0, 0, 0, 0, 0, 0), ScopeID = scope });
+                    group = commands.InsertObject(new GroupObject { Name = "group", Bounds = new ObjectBounds(0, 5, 0, 11, 0, 2, 0, 0), ScopeID = scope });
+                    commands.InsertGroupChildren(group, new[] { cell, other });
+                }
+
+                var boundingBox = new BoundingBoxPixelFeatureDescriptor();
+                var childCount = new ChildCountFeatureDescriptor();
+                using (var context = FeatureContextFactory.Create(null, factory, null, new IFeatureDescriptor<IFeature>[] { boundingBox, childCount }))
+                {
+                    var box = FeatureLoader.Load(context, new[] { cell }, boundingBox, CancellationToken.None).Single();
+                    Assert.Equal(4, box.GetInt64Value(6));      // SizeX
+                    Assert.Equal(3, box.GetInt64Value(8));      // SizeZ
+                    Assert.Equal(10.5, box.GetDoubleValue(10)); // CenterY
+                    Assert.Equal(24, box.GetInt64Value(13));    // Volume
+                    Assert.Equal("4", box.GetStringValue(6));
+
+                    var children = FeatureLoader.Load(context, new[] { group }, childCount, CancellationToken.None).Single();
+                    Assert.Equal(2, children.GetInt64Value(0));
                 }
             }
         }

@@ -509,7 +509,8 @@ namespace calnera.objectstore.features
         Int64 = Integer,
         Integer64 = Integer,
         Float = Double,
-        Float64 = Double
+        Float64 = Double,
+        Scalar = Double
     }
 
 }
