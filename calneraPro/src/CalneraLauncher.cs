@@ -51,6 +51,7 @@ namespace calneraPro
             if (!e.CanStart)
                 return;
             StartHost(e, AppDomain.CurrentDomain.BaseDirectory);
+            Browser.ErrorHandler = new MessageBoxErrorHandler();
             using (BrowserWindow window = new BrowserWindow())
             {
                 BrowserUI.SetMainWindow(window);

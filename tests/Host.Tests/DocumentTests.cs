@@ -195,6 +195,29 @@ namespace Host.Tests
         }
 
         [Fact]
+        public void AddedScopeIsTakenBackAndRestoredThroughTheStack()
+        {
+            MakeImage();
+            Document document = Browser.DocumentHandler.getDocumentForFile(m_file, false);
+            var added = new calnera.browser.commands.ScopeBasePtrReference();
+
+            // The id is taken: the new scope gets a unique one.
+            Assert.True(Browser.ExecuteCommand(new calnera.browser.commands.AddScopeCommand(document, added, "scope1", PixelType.UInt8, 3)));
+            Assert.Equal(2, document.TryGetImageStack().ScopeCount);
+            Assert.NotEqual("scope1", added.ScopeId);
+            Assert.Equal(3, added.ScopePtr.ChannelCount);
+
+            Assert.True(document.getCommandStack().undo());
+            Assert.Equal(1, document.TryGetImageStack().ScopeCount);
+            Assert.True(added.ScopePtr.IsNull);
+            Assert.Equal("GFP", document.TryGetImageStack().DefaultScope.GetChannelName(1));
+
+            Assert.True(document.getCommandStack().redo());
+            Assert.Equal(2, document.TryGetImageStack().ScopeCount);
+            Assert.Equal(4, added.ScopePtr.GetPlaneRectangle(0, 0).Width);
+        }
+
+        [Fact]
         public void AuditTrailKeepsEntriesWithTheirProperties()
         {
             MakeImage();

@@ -91,6 +91,30 @@ namespace calnera
             return method.DynamicInvoke(args);
         }
 
+        /// <summary>Runs the action with the argument on the UI thread and waits for it.</summary>
+        public static void RunUI<T>(Action<T> action, T arg)
+        {
+            RunUI(() => action(arg));
+        }
+
+        /// <summary>Runs the action with the arguments on the UI thread and waits for it.</summary>
+        public static void RunUI<T1, T2>(Action<T1, T2> action, T1 arg1, T2 arg2)
+        {
+            RunUI(() => action(arg1, arg2));
+        }
+
+        /// <summary>Runs the action with the argument on the UI thread without waiting.</summary>
+        public static Task RunAsync<T>(Action<T> action, T arg)
+        {
+            return RunAsync(() => action(arg));
+        }
+
+        /// <summary>Runs the action with the arguments on the UI thread without waiting.</summary>
+        public static Task RunAsync<T1, T2>(Action<T1, T2> action, T1 arg1, T2 arg2)
+        {
+            return RunAsync(() => action(arg1, arg2));
+        }
+
         /// <summary>Runs the action on the UI thread without waiting.</summary>
         public static Task RunAsync(Action action)
         {

@@ -13,6 +13,9 @@ namespace calnera.browser
         /// <summary>The cursor the tool shows in the viewer.</summary>
         public Cursor toolDefaultCursor;
 
+        /// <summary>Whether the tool may be suspended while another tool is active for a while.</summary>
+        public bool CanSuspend { get; set; }
+
         /// <summary>
         /// Called when the tool becomes active (resume: after a suspension); false refuses the
         /// activation.
@@ -47,9 +50,13 @@ namespace calnera.browser
             Info = info;
             m_viewerContext = viewerContext;
             m_cursor = info.toolDefaultCursor;
+            OptionsBar = new ToolOptionsBar();
         }
 
         public ToolInfo Info { get; }
+
+        /// <summary>The bar the tool puts its options into while it is active.</summary>
+        public ToolOptionsBar OptionsBar { get; }
 
         public ViewerContext getViewerContext()
         {
@@ -71,6 +78,41 @@ namespace calnera.browser
         {
             m_cursor = cursor;
         }
+    }
+
+    /// <summary>
+    /// The bar above the viewer that shows the options of the active tool.
+    /// </summary>
+    public class ToolOptionsBar
+    {
+        /// <summary>The control the tool adds its option controls to.</summary>
+        public Control Container { get; } = new Panel { Dock = DockStyle.Fill };
+    }
+
+    /// <summary>
+    /// A view model that takes mouse input for a tool itself (3D views): activating a tool gives
+    /// the adapter the tool listens to.
+    /// </summary>
+    public interface IToolAware
+    {
+        IToolAdapter ActivateTool(Tool tool);
+
+        void DeactivateTool(Tool tool);
+    }
+
+    /// <summary>Passes a view model's input on to an active tool.</summary>
+    public interface IToolAdapter
+    {
+    }
+
+    /// <summary>The mouse input of a 3D view for an active tool.</summary>
+    public interface IToolAdapter3d : IToolAdapter
+    {
+        event MouseEventHandler MouseMove;
+
+        event MouseEventHandler MouseDown;
+
+        event MouseEventHandler MouseUp;
     }
 
     /// <summary>
