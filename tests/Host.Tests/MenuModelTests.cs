@@ -91,6 +91,70 @@ namespace Host.Tests
             }
         }
 
+        /// <summary>An action that starts its work as a job, as the plug-ins' long actions do.</summary>
+        private class JobAction : UIContributionInfo
+        {
+            public readonly System.Threading.ManualResetEventSlim Release = new System.Threading.ManualResetEventSlim();
+            public calnera.browser.jobs.Job Started;
+
+            public JobAction() { id = "test.job"; label = "Long Work"; menubarPath = "Data/Work"; }
+
+            public override void Run(ViewerContext viewerContext, object userData)
+            {
+                Started = new WorkJob(Release);
+                Browser.JobManager.schedule(Started);
+            }
+        }
+
+        private class WorkJob : calnera.browser.jobs.Job
+        {
+            private readonly System.Threading.ManualResetEventSlim m_release;
+
+            public WorkJob(System.Threading.ManualResetEventSlim release) { m_release = release; Name = "Long work"; }
+
+            public override calnera.browser.jobs.JobResult run(calnera.ImageAbstraction.IProgressMonitor monitor)
+            {
+                monitor.BeginTask("work", 4);
+                monitor.Worked(1);
+                m_release.Wait(5000);
+                monitor.Worked(3);
+                monitor.Done();
+                return calnera.browser.jobs.JobResult.OK;
+            }
+        }
+
+        private class JobActionPlugin : IPlugin, IActionProvider
+        {
+            public readonly JobAction Action = new JobAction();
+
+            public object getExtensionObject(string extensionPointId) { return this; }
+
+            public void registerActions(ActionManager actionManager) { actionManager.addAction(Action); }
+        }
+
+        [Fact]
+        public void MenuItemStartsTheActionsJob_TheStatusBarShowsItUntilItFinishes()
+        {
+            JobActionPlugin plugin = new JobActionPlugin();
+            Browser.ExtensionRegistry = new ExtensionRegistry(new IPlugin[] { plugin });
+            BrowserUI.InitContributions();
+
+            using (ToolStripMenuItem menu = new ToolStripMenuItem("Data"))
+            using (var status = new calnera.browser.jobs.JobProgressStatus(Browser.JobManager))
+            {
+                BrowserUI.Menus.GetMenuToolbarManager(BrowserUI.MainMenuId).GetGroup("Data").FillMenubar(new Bar(), menu.DropDownItems);
+                ToolStripItem item = menu.DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == "Long Work");
+
+                item.PerformClick();
+
+                Assert.NotNull(plugin.Action.Started);
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => status.ShownJob == plugin.Action.Started && status.ShownJob.ProgressMonitor?.Percentage == 25, 5000));
+                plugin.Action.Release.Set();
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => status.ShownJob == null, 5000));
+                Assert.Equal(calnera.browser.jobs.JobState.Completed, plugin.Action.Started.State);
+            }
+        }
+
         [Fact]
         public void RunActionRunsOnlyValidAndEnabledActions()
         {
