@@ -217,6 +217,50 @@ namespace Host.Tests
             Assert.Equal(4, added.ScopePtr.GetPlaneRectangle(0, 0).Width);
         }
 
+        private class Panel : IViewPanel
+        {
+            public int Closes;
+            public void SubViewChanged(ViewerContext newSubViewer) { }
+            public bool Close(bool force) { Closes++; return true; }
+        }
+
+        private class PanelDescriptor : ViewPanelDescriptor
+        {
+            public override IViewPanel CreateViewPanel(ViewerContext viewerContext) => new Panel();
+        }
+
+        private class PanelPlugin : calnera.browser.runtime.IPlugin, IViewPanelProvider
+        {
+            public object getExtensionObject(string extensionPointId) => this;
+            public void registerViewPanels(ViewPanelRegistry registry) => registry.registerPanel(new PanelDescriptor { Id = "test.panel" });
+        }
+
+        [Fact]
+        public void OpenedFileBecomesTheActiveViewer_WithItsViewPanelUntilTheViewerCloses()
+        {
+            MakeImage();
+            Browser.ExtensionRegistry = new calnera.browser.runtime.ExtensionRegistry(new object[] { new PanelPlugin() });
+            BrowserUI.InitContributions();
+            var reference = new calnera.browser.commands.ViewerContextReference();
+            ViewerContext disposing = null;
+            BrowserUI.ViewerManager.ViewerContextDisposing += v => disposing = v;
+
+            Assert.True(Browser.ExecuteCommand(Browser.CommandFactory.getOpenFileCommand(m_file, reference)));
+            ViewerContext viewer = BrowserUI.ViewerManager.getActiveViewerContext();
+            Assert.Same(reference.ViewerContext, viewer);
+            Assert.Equal(Path.GetFullPath(m_file), viewer.getDocument().getFilePath());
+
+            var panel = (Panel)BrowserUI.ViewerManager.ShowViewPanel(viewer, "test.panel");
+            Assert.Same(panel, BrowserUI.ViewerManager.ShowViewPanel(viewer, "test.panel"));
+            Assert.Null(BrowserUI.ViewerManager.ShowViewPanel(viewer, "unknown"));
+
+            BrowserUI.ViewerManager.DisposeViewerContext(viewer);
+            Assert.Same(viewer, disposing);
+            Assert.Equal(1, panel.Closes);
+            Assert.Null(viewer.getDocument());
+            Assert.Null(BrowserUI.ViewerManager.getActiveViewerContext());
+        }
+
         [Fact]
         public void AuditTrailKeepsEntriesWithTheirProperties()
         {

@@ -30,6 +30,9 @@ namespace calnera
         /// <summary>The exporters the plug-ins contribute.</summary>
         public static ExporterRegistry ExporterRegistry { get; private set; } = new ExporterRegistry();
 
+        /// <summary>The open viewers, the active one and the view panels beside them.</summary>
+        public static calnera.browser.ui.ViewerContextManager ViewerManager { get; } = new calnera.browser.ui.ViewerContextManager();
+
         /// <summary>The view panels the plug-ins contribute.</summary>
         public static ViewPanelRegistry ViewPanelRegistry { get; private set; } = new ViewPanelRegistry();
 

@@ -94,7 +94,10 @@ namespace calnera.browser.commands
             if (m_reference != null)
             {
                 if (m_reference.ViewerContext == null)
+                {
                     m_reference.ViewerContext = new ViewerContext();
+                    BrowserUI.ViewerManager.AddViewerContext(m_reference.ViewerContext);
+                }
                 m_reference.ViewerContext.setDocument(Document);
             }
             return true;
@@ -137,7 +140,10 @@ namespace calnera.browser.commands
             if (m_viewerContextReference != null)
             {
                 if (m_viewerContextReference.ViewerContext == null)
+                {
                     m_viewerContextReference.ViewerContext = new ViewerContext();
+                    BrowserUI.ViewerManager.AddViewerContext(m_viewerContextReference.ViewerContext);
+                }
                 m_viewerContextReference.ViewerContext.setDocument(document);
             }
             return true;
