@@ -16,6 +16,7 @@ using Xunit;
 
 namespace Host.Tests
 {
+    [Collection("Host")]
     public class DocumentTests : IDisposable
     {
         private readonly string m_file = Path.Combine(Path.GetTempPath(), "doc-" + Guid.NewGuid().ToString("N") + ".sis");
