@@ -249,6 +249,7 @@ namespace Host.Tests
             Assert.True(Browser.ExecuteCommand(Browser.CommandFactory.getOpenFileCommand(m_file, reference)));
             ViewerContext viewer = BrowserUI.ViewerManager.getActiveViewerContext();
             Assert.Same(reference.ViewerContext, viewer);
+            Assert.Same(viewer, BrowserUI.ViewerManager.getActiveViewer().getViewerContext());
             Assert.Equal(Path.GetFullPath(m_file), viewer.getDocument().getFilePath());
 
             var panel = (Panel)BrowserUI.ViewerManager.ShowViewPanel(viewer, "test.panel");

@@ -33,6 +33,12 @@ namespace calnera
         /// <summary>The open viewers, the active one and the view panels beside them.</summary>
         public static calnera.browser.ui.ViewerContextManager ViewerManager { get; } = new calnera.browser.ui.ViewerContextManager();
 
+        /// <summary>The viewer types the plug-ins contribute.</summary>
+        public static calnera.browser.ui.UIExtensionRegistry ExtensionRegistry { get; private set; } = new calnera.browser.ui.UIExtensionRegistry(new ViewerFactoryRegistry());
+
+        /// <summary>The keys bound to the actions.</summary>
+        public static calnera.browser.ui.keys.KeyBindingService BindingService { get; } = new calnera.browser.ui.keys.KeyBindingService();
+
         /// <summary>The view panels the plug-ins contribute.</summary>
         public static ViewPanelRegistry ViewPanelRegistry { get; private set; } = new ViewPanelRegistry();
 
@@ -51,6 +57,9 @@ namespace calnera
             ExtensionHelper.InitExtensions<IExporterProvider>(ExtensionPoints.Exporters, p => p.registerExporter(exporters));
             AddExportersWithoutProvider(exporters);
 
+            ViewerFactoryRegistry viewers = new ViewerFactoryRegistry();
+            ExtensionHelper.InitExtensions<IViewerProvider>(ExtensionPoints.Viewers, p => p.registerViewerFactories(viewers));
+
             ViewPanelRegistry viewPanels = new ViewPanelRegistry();
             ExtensionHelper.InitExtensions<IViewPanelProvider>(ExtensionPoints.ViewPanels, p => p.registerViewPanels(viewPanels));
 
@@ -67,6 +76,7 @@ namespace calnera
             ToolManager = tools;
             ExporterRegistry = exporters;
             ViewPanelRegistry = viewPanels;
+            ExtensionRegistry = new calnera.browser.ui.UIExtensionRegistry(viewers);
             Menus = menus;
         }
 

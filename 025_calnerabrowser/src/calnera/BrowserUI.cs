@@ -66,6 +66,9 @@ namespace calnera
             }
         }
 
+        /// <summary>Whether the caller is off the UI thread (and must go through RunUI/RunAsync).</summary>
+        public static bool InvokeRequired => MustInvoke;
+
         /// <summary>Runs the action on the UI thread and waits for it.</summary>
         public static void RunUI(Action action)
         {

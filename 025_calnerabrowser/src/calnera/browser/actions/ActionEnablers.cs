@@ -1,7 +1,63 @@
 using System;
+using calnera.ImageAbstraction;
+using imagecore.interop;
 
 namespace calnera.browser
 {
+    /// <summary>Enabled while the viewer's document file allows the given modification.</summary>
+    public class WritableSisDocumentAvailableActionEnabler : UIContributionEnabler
+    {
+        private readonly OpenMode m_modification;
+
+        public WritableSisDocumentAvailableActionEnabler(OpenMode modification)
+        {
+            m_modification = modification;
+        }
+
+        public override bool isEnabled(ViewerContext viewerContext)
+        {
+            ImageStackPtr imageStack = viewerContext?.getDocument()?.TryGetImageStack() ?? ImageStackPtr.Zero;
+            return imageStack.NotNull && imageStack.IsModificationAllowed(m_modification);
+        }
+    }
+
+    /// <summary>
+    /// Enabled while the viewer shows an image of a document that allows the given modifications.
+    /// </summary>
+    public class WritableDocumentAndDataAvailableActionEnabler : DataAvailableActionEnabler
+    {
+        private readonly Modifications m_modifications;
+
+        public WritableDocumentAndDataAvailableActionEnabler(Modifications modifications)
+        {
+            m_modifications = modifications;
+        }
+
+        public override bool isEnabled(ViewerContext viewerContext)
+        {
+            if (!base.isEnabled(viewerContext))
+                return false;
+            Document document = viewerContext.getDocument();
+            if (document == null || document.IsReadOnly)
+                return false;
+            return document.ImageContainer == null || document.ImageContainer.IsModificationAllowed(m_modifications);
+        }
+    }
+
+    /// <summary>Enabled while the viewer shows a document whose objects may be changed.</summary>
+    public class WritableObjectsActionEnabler : UIContributionEnabler
+    {
+        public override bool isEnabled(ViewerContext viewerContext)
+        {
+            Document document = viewerContext?.getDocument();
+            if (document == null || document.IsReadOnly)
+                return false;
+            if (document.ImageContainer != null)
+                return document.ImageContainer.IsModificationAllowed(Modifications.Objects);
+            return document.TryGetImageStack().IsModificationAllowed(OpenMode.ModifyAnnotations);
+        }
+    }
+
     /// <summary>Enabled while the viewer shows a document with a selection.</summary>
     public class SelectionAvailableActionEnabler : UIContributionEnabler
     {

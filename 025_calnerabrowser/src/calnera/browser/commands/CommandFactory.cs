@@ -47,6 +47,11 @@ namespace calnera.browser.commands
             return new NewStackCommand(documentReference, viewerContextReference, filePath, stackDescription);
         }
 
+        public ChangeViewerTypeCommand getChangeViewerTypeCommand(string viewerFactoryId, ViewerContext viewerContext)
+        {
+            return new ChangeViewerTypeCommand(viewerFactoryId, viewerContext);
+        }
+
         public SaveFileCommand getSaveFileCommand(Document document)
         {
             return new SaveFileCommand(document);
@@ -152,6 +157,38 @@ namespace calnera.browser.commands
         public override string getDescription()
         {
             return "New " + System.IO.Path.GetFileName(m_filePath);
+        }
+    }
+
+    /// <summary>Switches a viewer to the registered viewer type with the id.</summary>
+    public class ChangeViewerTypeCommand : Command
+    {
+        private readonly string m_viewerFactoryId;
+        private readonly ViewerContext m_viewerContext;
+
+        public ChangeViewerTypeCommand(string viewerFactoryId, ViewerContext viewerContext)
+        {
+            m_viewerFactoryId = viewerFactoryId;
+            m_viewerContext = viewerContext;
+        }
+
+        public override bool canExecute()
+        {
+            return m_viewerContext != null && BrowserUI.ExtensionRegistry.ViewerFactories.getViewerFactory(m_viewerFactoryId) != null;
+        }
+
+        public override bool execute()
+        {
+            ViewerFactory factory = BrowserUI.ExtensionRegistry.ViewerFactories.getViewerFactory(m_viewerFactoryId);
+            if (factory == null || m_viewerContext == null)
+                return false;
+            m_viewerContext.setViewerFactory(factory);
+            return true;
+        }
+
+        public override string getDescription()
+        {
+            return "Change viewer type";
         }
     }
 

@@ -12,5 +12,6 @@ namespace calnera.browser.runtime
         public const string Tools = "calnera.browser.tools";
         public const string ViewPanels = "calnera.browser.viewpanels";
         public const string Exporters = "calnera.browser.exporters";
+        public const string Viewers = "calnera.browser.viewers";
     }
 }

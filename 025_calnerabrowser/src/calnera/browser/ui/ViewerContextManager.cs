@@ -5,6 +5,64 @@ using System.Linq;
 namespace calnera.browser
 {
     public delegate void ViewerContextEvent(ViewerContext viewerContext);
+
+    /// <summary>
+    /// An open viewer: its context and the control its viewer type made for it (none while the
+    /// context has no viewer type). A change of the viewer type makes a new control.
+    /// </summary>
+    public class Viewer : IDisposable
+    {
+        private readonly ViewerContext m_viewerContext;
+        private ViewerFactory m_factory;
+        private ViewerControl m_control;
+
+        public Viewer(ViewerContext viewerContext)
+        {
+            m_viewerContext = viewerContext;
+            m_viewerContext.ViewerTypeChanged += OnViewerTypeChanged;
+            CreateControl();
+        }
+
+        public ViewerContext getViewerContext()
+        {
+            return m_viewerContext;
+        }
+
+        public ViewerFactory getViewerFactory()
+        {
+            return m_viewerContext.getViewerFactory();
+        }
+
+        public ViewerControl getViewerControl()
+        {
+            return m_control;
+        }
+
+        private void CreateControl()
+        {
+            m_factory = m_viewerContext.getViewerFactory();
+            m_control = m_factory?.createViewerControl(m_viewerContext);
+        }
+
+        private void DisposeControl()
+        {
+            if (m_control != null)
+                m_factory.disposeViewerControl(m_control);
+            m_control = null;
+        }
+
+        private void OnViewerTypeChanged(object sender, EventArgs e)
+        {
+            DisposeControl();
+            CreateControl();
+        }
+
+        public void Dispose()
+        {
+            m_viewerContext.ViewerTypeChanged -= OnViewerTypeChanged;
+            DisposeControl();
+        }
+    }
 }
 
 namespace calnera.browser.ui
@@ -15,7 +73,7 @@ namespace calnera.browser.ui
     /// </summary>
     public class ViewerContextManager
     {
-        private readonly List<ViewerContext> m_viewerContexts = new List<ViewerContext>();
+        private readonly List<Viewer> m_viewers = new List<Viewer>();
         private readonly Dictionary<ViewerContext, Dictionary<string, IViewPanel>> m_viewPanels = new Dictionary<ViewerContext, Dictionary<string, IViewPanel>>();
         private ViewerContext m_active;
 
@@ -29,16 +87,36 @@ namespace calnera.browser.ui
             return m_active;
         }
 
+        private IEnumerable<ViewerContext> m_viewerContexts => m_viewers.Select(v => v.getViewerContext());
+
         public IList<ViewerContext> getViewerContexts()
         {
             return m_viewerContexts.ToList();
         }
 
+        /// <summary>The open viewers.</summary>
+        public Viewer[] getViewers()
+        {
+            return m_viewers.ToArray();
+        }
+
+        /// <summary>The viewer of the context; null when it is no open viewer.</summary>
+        public Viewer getViewer(ViewerContext viewerContext)
+        {
+            return m_viewers.FirstOrDefault(v => ReferenceEquals(v.getViewerContext(), viewerContext));
+        }
+
+        /// <summary>The viewer the user works in; null when none is open.</summary>
+        public Viewer getActiveViewer()
+        {
+            return getViewer(m_active);
+        }
+
         /// <summary>Adds an opened viewer and makes it the active one.</summary>
         public void AddViewerContext(ViewerContext viewerContext)
         {
-            if (!m_viewerContexts.Contains(viewerContext))
-                m_viewerContexts.Add(viewerContext);
+            if (getViewer(viewerContext) == null)
+                m_viewers.Add(new Viewer(viewerContext));
             ActivateViewerContext(viewerContext);
         }
 
@@ -61,7 +139,8 @@ namespace calnera.browser.ui
         /// </summary>
         public void DisposeViewerContext(ViewerContext viewerContext)
         {
-            if (!m_viewerContexts.Contains(viewerContext))
+            Viewer viewer = getViewer(viewerContext);
+            if (viewer == null)
                 return;
             if (m_viewPanels.TryGetValue(viewerContext, out Dictionary<string, IViewPanel> panels))
             {
@@ -71,7 +150,8 @@ namespace calnera.browser.ui
             }
             ViewerContextDisposing?.Invoke(viewerContext);
             viewerContext.setDocument(null);
-            m_viewerContexts.Remove(viewerContext);
+            viewer.Dispose();
+            m_viewers.Remove(viewer);
             if (ReferenceEquals(m_active, viewerContext))
                 ActivateViewerContext(m_viewerContexts.FirstOrDefault());
         }
