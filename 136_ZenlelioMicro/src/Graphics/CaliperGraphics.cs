@@ -2,14 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
-using Zenlelio.IM.ZenHub.Media.Common.Win;
-using Zenlelio.Micro.AIM.Measuring;
-using Zenlelio.Micro.Client.Common.SharedPattern;
-using Zenlelio.Micro.Commons;
-using Zenlelio.Micro.DataStructures;
 using Zenlelio.Micro.IO;
-using Zenlelio.Micro.Logging;
-using Zenlelio.Micro.MathExtender;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 
@@ -781,7 +774,7 @@ namespace Zenlelio.Micro.Graphics
 				TextCollection.CopyFrom(sourceElement.TextCollection);
 				if (sourceElement.Metadata.ElementInfo != null)
 				{
-					Metadata.ElementInfo = (ReflectionDataAttribute)sourceElement.Metadata.ElementInfo.Clone();
+					Metadata.ElementInfo = sourceElement.Metadata.ElementInfo.Clone();
 				}
 				// Values already present are dropped, so the copy matches the source exactly.
 				Metadata.AdditionalValues.Clear();
