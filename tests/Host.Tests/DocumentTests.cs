@@ -242,7 +242,7 @@ namespace Host.Tests
             MakeImage();
             Browser.ExtensionRegistry = new calnera.browser.runtime.ExtensionRegistry(new object[] { new PanelPlugin() });
             BrowserUI.InitContributions();
-            var reference = new calnera.browser.commands.ViewerContextReference();
+            var reference = new ViewerContextReference();
             ViewerContext disposing = null;
             BrowserUI.ViewerManager.ViewerContextDisposing += v => disposing = v;
 
@@ -256,7 +256,7 @@ namespace Host.Tests
             Assert.Same(panel, BrowserUI.ViewerManager.ShowViewPanel(viewer, "test.panel"));
             Assert.Null(BrowserUI.ViewerManager.ShowViewPanel(viewer, "unknown"));
 
-            BrowserUI.ViewerManager.DisposeViewerContext(viewer);
+            Assert.True(BrowserUI.ViewerManager.closeViewer(BrowserUI.ViewerManager.getViewer(viewer)));
             Assert.Same(viewer, disposing);
             Assert.Equal(1, panel.Closes);
             Assert.Null(viewer.getDocument());

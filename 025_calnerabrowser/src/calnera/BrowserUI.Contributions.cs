@@ -30,11 +30,8 @@ namespace calnera
         /// <summary>The exporters the plug-ins contribute.</summary>
         public static ExporterRegistry ExporterRegistry { get; private set; } = new ExporterRegistry();
 
-        /// <summary>The open viewers, the active one and the view panels beside them.</summary>
-        public static calnera.browser.ui.ViewerContextManager ViewerManager { get; } = new calnera.browser.ui.ViewerContextManager();
-
         /// <summary>The viewer types the plug-ins contribute.</summary>
-        public static calnera.browser.ui.UIExtensionRegistry ExtensionRegistry { get; private set; } = new calnera.browser.ui.UIExtensionRegistry(new ViewerFactoryRegistry());
+        public static calnera.browser.ui.UIExtensionRegistry ExtensionRegistry { get; } = new calnera.browser.ui.UIExtensionRegistry();
 
         /// <summary>The keys bound to the actions.</summary>
         public static calnera.browser.ui.keys.KeyBindingService BindingService { get; } = new calnera.browser.ui.keys.KeyBindingService();
@@ -57,8 +54,7 @@ namespace calnera
             ExtensionHelper.InitExtensions<IExporterProvider>(ExtensionPoints.Exporters, p => p.registerExporter(exporters));
             AddExportersWithoutProvider(exporters);
 
-            ViewerFactoryRegistry viewers = new ViewerFactoryRegistry();
-            ExtensionHelper.InitExtensions<IViewerProvider>(ExtensionPoints.Viewers, p => p.registerViewerFactories(viewers));
+            ExtensionHelper.InitExtensions<IViewerProvider>(ExtensionPoints.Viewers, p => p.registerViewerFactories(ViewerManager.ViewerFactoryRegistry));
 
             ViewPanelRegistry viewPanels = new ViewPanelRegistry();
             ExtensionHelper.InitExtensions<IViewPanelProvider>(ExtensionPoints.ViewPanels, p => p.registerViewPanels(viewPanels));
@@ -76,7 +72,6 @@ namespace calnera
             ToolManager = tools;
             ExporterRegistry = exporters;
             ViewPanelRegistry = viewPanels;
-            ExtensionRegistry = new calnera.browser.ui.UIExtensionRegistry(viewers);
             Menus = menus;
         }
 

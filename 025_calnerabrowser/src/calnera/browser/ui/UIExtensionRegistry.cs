@@ -1,15 +1,11 @@
 namespace calnera.browser.ui
 {
     /// <summary>
-    /// The contributions the user interface looks up by id: the viewer types.
+    /// The contributions the user interface looks up by id: the viewer types (those of the viewer
+    /// manager).
     /// </summary>
     public class UIExtensionRegistry
     {
-        public UIExtensionRegistry(ViewerFactoryRegistry viewerFactories)
-        {
-            ViewerFactories = viewerFactories;
-        }
-
-        public ViewerFactoryRegistry ViewerFactories { get; }
+        public ViewerFactoryRegistry ViewerFactories => BrowserUI.ViewerManager.ViewerFactoryRegistry;
     }
 }

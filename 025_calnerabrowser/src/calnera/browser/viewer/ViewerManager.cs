@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace calnera.browser
 {
-    public delegate void ViewerContextHandler(ViewerContext viewerContext);
+    public delegate void ViewerContextEvent(ViewerContext viewerContext);
 
     /// <summary>
     /// One open viewer: its context and the control its viewer type made for it.
@@ -58,9 +58,9 @@ namespace calnera.browser
         private readonly List<Viewer> m_viewers = new List<Viewer>();
         private Viewer m_activeViewer;
 
-        public event ViewerContextHandler ViewerContextActivated;
-        public event ViewerContextHandler ViewerContextDeactivated;
-        public event ViewerContextHandler ViewerContextDisposing;
+        public event ViewerContextEvent ViewerContextActivated;
+        public event ViewerContextEvent ViewerContextDeactivated;
+        public event ViewerContextEvent ViewerContextDisposing;
 
         /// <summary>The viewer types the plug-ins contribute.</summary>
         public ViewerFactoryRegistry ViewerFactoryRegistry { get; } = new ViewerFactoryRegistry();
