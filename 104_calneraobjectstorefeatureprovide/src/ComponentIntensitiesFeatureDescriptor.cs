@@ -279,7 +279,7 @@ namespace calnera.objectstore.featureprovider
                 m_processAction = new Action<int, int>[info.ComponentCount];
                 for (int i = 0; i < info.ComponentCount; i++)
                 {
-                    m_processors[i] = IProcessor.Create(image.PixelType, i);
+                    m_processors[i] = ProcessorFactory.Create(image.PixelType, i);
                     m_processAction[i] = m_processors[i].SumSquaredMinMax;
                 }
             }

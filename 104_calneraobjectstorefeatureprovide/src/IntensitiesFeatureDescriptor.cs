@@ -198,7 +198,7 @@ namespace calnera.objectstore.featureprovider
             {
                 m_image = image;
                 m_channel = channel;
-                m_processor = IProcessor.Create(image.PixelType);
+                m_processor = ProcessorFactory.Create(image.PixelType);
                 // The processor's delegate is stored once, and SetData must be called before each
                 // use to point it at the current buffer.
                 m_processAction = m_processor.SumSquaredMinMax;

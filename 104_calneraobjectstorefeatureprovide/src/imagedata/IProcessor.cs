@@ -20,7 +20,14 @@ namespace calnera.objectstore.featureprovider.imagedata
         void SumMinMaxTh(int first, int last);
 
         ProcessorResult GetResult();
+    }
 
+    /// <summary>
+    /// Creates the processor of a pixel type (the static members of IProcessor; net48 has no
+    /// static interface members).
+    /// </summary>
+    public static class ProcessorFactory
+    {
         public static IProcessor Create(PixelType pixelType)
         {
             var pixelTypeInfo = pixelType.Info();
