@@ -46,6 +46,7 @@ namespace calnera.objectstore
         ImageInformation = Scope,
         PixelSize        = Scope,
         Metadata         = Scope,
+        DocumentScope    = Scope,
         All              = Scope | Geometry | Tags | TrackLayout | Children | Bounds | Color | Name | Attributes | Features,
     }
 }

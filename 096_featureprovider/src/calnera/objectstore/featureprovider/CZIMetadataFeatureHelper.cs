@@ -1,3 +1,4 @@
+using Zenlelio.Micro;
 using Zenlelio.Micro.Data;
 using Zenlelio.Micro.Interfaces;
 

@@ -45,7 +45,7 @@ namespace calnera.objectstore.featureprovider.metadata
             metadataFeatureDescriptor.Id,
             centerFeatureDescriptor.Id
         };
-        public IEnumerable<(IFeatureDescriptor<IFeature> descriptor, string memberName)> MemberDependencies
+        public IEnumerable<(IFeatureDescriptor<IFeature> dependency, string usage)> MemberDependencies
         {
             get
             {

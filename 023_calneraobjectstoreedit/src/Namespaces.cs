@@ -1,0 +1,6 @@
+// Namespaces the edit files import; the files use nothing from them.
+namespace calnera.browser.image { }
+namespace calnera.browser.util { }
+namespace calnera.objectstore.utils { }
+namespace calnera.objectstore.commands.utils { }
+namespace calnera.objectstore.collections { }
