@@ -29,17 +29,17 @@ namespace calnera.gridview.data
         }
 
         /// <summary>
-        /// Default interface members: a model without a barchart needs no override of these two
-        /// properties.
+        /// AbstractGridViewModel answers false to both, so a model without a barchart needs no
+        /// override of these two properties.
         /// </summary>
         bool ShowBarchart
         {
-            get { return false; }
+            get;
         }
 
         bool ShowComparisonBarchart
         {
-            get { return false; }
+            get;
         }
     }
 }
