@@ -9,6 +9,9 @@ public enum ObjectVisualization
     CentroidFixed,
     CentroidApproximated,
     Surface,
-    // The name the surface preview rule uses.
-    Volume = Surface
+    Outline,
+    Filled,
+    // The names the surface preview rule and the style preferences use.
+    Volume = Surface,
+    Default = Undefined
 }

@@ -502,6 +502,7 @@ namespace calnera.objectstore.features
         TimeSpan = 13,
         Boolean = 14,
         StringList = 15,
+        UInt32 = 16,
         Other = 99,
         // The names the feature and export code uses for the values above.
         Int = Int32,

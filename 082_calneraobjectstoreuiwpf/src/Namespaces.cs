@@ -1,0 +1,2 @@
+// Namespaces the files import; the files use nothing from them.
+namespace BrowserUI { }
