@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using calnera.browser.filter;
 using calnera.data.transformation.geometry;
