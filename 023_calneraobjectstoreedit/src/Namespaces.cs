@@ -1,6 +1,4 @@
 // Namespaces the edit files import; the files use nothing from them.
-namespace calnera.browser.image { }
-namespace calnera.browser.util { }
 namespace calnera.objectstore.utils { }
 namespace calnera.objectstore.commands.utils { }
 namespace calnera.objectstore.collections { }
