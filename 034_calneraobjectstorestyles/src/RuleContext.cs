@@ -48,7 +48,7 @@ namespace calnera.objectstore.styles {
 
         internal ObjectStyleMap StyleCache { get; }
 
-        public RuleContext(IDocument document, bool useAnalysis, IEngineRule[] rules, string[] styleKeys) : this(document, useAnalysis, rules, styleKeys, null) { }
+        public RuleContext(IDocument document, bool useAnalysis, IEngineRule[] rules, string[] styleKeys = null) : this(document, useAnalysis, rules, styleKeys, null) { }
         internal RuleContext(IDocument document, bool useAnalysis, IEngineRule[] rules, string[] styleKeys, ObjectStyleMap styleCache) {
             Document = document;
             UseAnalysis = useAnalysis;
