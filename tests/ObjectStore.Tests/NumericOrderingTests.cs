@@ -16,6 +16,5 @@ namespace ObjectStore.Tests
         {
             Assert.Equal(sign, Math.Sign(NumericString.Compare(a, b)));
         }
-
     }
 }
