@@ -4,7 +4,6 @@ using System.Net;
 using System.Reflection;
 using System.Threading;
 using calnera.browser.preferences;
-using calnera.browser.GalraTra.Api;
 using calnera.ImageAbstraction;
 using Microsoft.Extensions.Logging;
 using ElnoNo.Api;
@@ -232,7 +231,7 @@ public class GalraTraConnector : IGalraTraConnector
 		return validBaseAddress && validApiBaseAddress;
 	}
 
-	public ConnectorState CheckConnectionState(CancellationToken token)
+	public ConnectorState CheckConnectionState(CancellationToken token = default)
 	{
 		if (!HasValidConfiguration())
 			return ConnectorState.ConfigurationRequired;
