@@ -9,6 +9,7 @@ using ContainerApps.Repository.Serialization.Json;
 using ContainerApps.Repository.Serialization;
 using System;
 using Zenrelio.AiModel.Models.V100;
+using AiModelVersion = ContainerApps.AiModels.Data.AiModelVersion;
 using System.IO.Abstractions;
 using System.Linq;
 

@@ -1,7 +1,6 @@
 namespace ContainerApps.Containers;
 
 using ContainerApps.Model;
-using ContainerApps.Utils.Extensions;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -106,7 +106,7 @@ public partial class Repository<T> : IRepository<T>, IDisposable where T : ICont
         if (containerApp != null)
         {
             // delete container image
-            _ = await imageManager.Value.DeleteImageAsync(containerApp.ImageName, containerApp.ImageTag, CancellationToken.None);
+            await imageManager.Value.DeleteImageAsync(containerApp.ImageName, containerApp.ImageTag, CancellationToken.None);
 
             // delete model json file itself
             persistenceService.DeleteById(containerAppId);

@@ -1,4 +1,5 @@
 using Zenrelio.AiModel.Models.V100;
+using AiModelVersion = ContainerApps.AiModels.Data.AiModelVersion;
 using Zenrelio.AiModel.Store;
 using Zenrelio.AiModel.Store.V100;
 using ContainerApps.AiModels.Zenrelio.Conversion;
@@ -90,7 +91,7 @@ namespace ContainerApps.AiModels.Zenrelio.Store
         {
             var settings = new RefitSettings
             {
-                AuthorizationHeaderValueGetter = (_, __) => Task.FromResult(getApiKey()),
+                AuthorizationHeaderValueGetter = (_, __) => new ValueTask<string>(getApiKey()),
             };
             return RestService.For<IAiModelStore>(modelStoreUrl, settings);
         }

@@ -3,7 +3,6 @@ namespace ContainerApps.Factories.Containers;
 using ContainerApps.Containers;
 using ContainerApps.Containers.Mappings.Directories;
 using ContainerApps.Model;
-using ContainerApps.Utils.Extensions;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using ContainerApps.Containers;
 using ContainerApps.Containers.Mappings;
 using ContainerApps.Containers.Mappings.Directories;
 using ContainerApps.Resources;
-using ContainerApps.Utils.Extensions;
 using System;
 using System.Collections.Generic;
 

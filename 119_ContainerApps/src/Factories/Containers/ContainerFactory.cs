@@ -67,7 +67,7 @@ public class ContainerFactory : IContainerFactory
             throw new InvalidOperationException(ResourceStrings.ImageNotAvailable);
         }
 
-        WindowsToUnixDirectoryMapping directoryMappings = new (creationArguments.DirectoriesToMap, fileSystem);
+        WindowsToUnixDirectoryMapping directoryMappings = new (creationArguments.DirectoriesToMap, fileSystem, fileSystem.DriveInfo.GetDrives);
         IEnumerable<ContainerPortMapping> portMappings = GetPortMappings(containerApp);
         IDictionary<string, string> envVariables = creationArguments.EnvironmentVariables;
         // This writes into the caller's dictionary; Add throws on a duplicate key, so reusing the

@@ -1,5 +1,6 @@
 using ContainerApps.AiModels.Execution.InstanceSegmentation.API.V100;
 using ContainerApps.AiModels.Execution.InstanceSegmentation.API.V110;
+using InstanceSegmentationPayload = ContainerApps.AiModels.Execution.InstanceSegmentation.API.V110.InstanceSegmentationPayload;
 using ContainerApps.AiModels.Execution.InstanceSegmentation.Runner.V100;
 using ContainerApps.Containers;
 using System;
