@@ -10,6 +10,7 @@ using ContainerApps.Repository.Serialization;
 using System;
 using Zenrelio.AiModel.Models.V100;
 using AiModelVersion = ContainerApps.AiModels.Data.AiModelVersion;
+using AiModel = Zenrelio.AiModel.Models.V100.AiModel;
 using System.IO.Abstractions;
 using System.Linq;
 

@@ -1,7 +1,6 @@
 using ContainerApps.AiModels.Data;
 using ContainerApps.Containers;
 using ContainerApps.Repository;
-using ContainerApps.Repository.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;

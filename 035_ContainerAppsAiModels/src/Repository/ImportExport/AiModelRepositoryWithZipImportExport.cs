@@ -14,6 +14,8 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Zenrelio.AiModel.Models.V100;
+using AiModel = Zenrelio.AiModel.Models.V100.AiModel;
+using AiModelVersion = ContainerApps.AiModels.Data.AiModelVersion;
 
 namespace ContainerApps.AiModels.Repository.ImportExport
 {
