@@ -6,6 +6,7 @@ using DockerUtils = ContainerApps.Docker.Utils.DockerUtils;
 using ContainerApps.Docker.Checkers;
 using ContainerApps.Docker.Checkers.LocalWindows;
 using Docker.DotNet.Models;
+using Version = System.Version;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

@@ -21,7 +21,7 @@ namespace ContainerApps.Docker.Checkers.LocalWindows
                 return CheckerResult.Good;
 
             return new CheckerResult(
-                passedCheck: false,
+                isGood: false,
                 ResourceStrings.WindowsVersionTooLowToMountGPU);
         }
 
