@@ -105,6 +105,19 @@ namespace Scripting.Tests
         }
 
         [Fact]
+        public void CallOfAMemberTheProgramDoesNotHaveFailsTheScript()
+        {
+            var errors = new List<string>();
+            string script = WriteScript("from calnera.private import CallRemote\nCallRemote.call_static('calnera_sample.Calculator', 'subtract', [1, 2])\n");
+
+            ScriptRunResult result = ScriptingSupportForIPC.Create().ScriptRunner.runScriptFile(script, ScriptingTypeScope.FullAPI, new NullProgressMonitor(),
+                ScriptStartedFrom.ScriptEditor, null, null, errors.Add);
+
+            Assert.Equal(ScriptRunResult.RunResult.Failed, result.Result);
+            Assert.Contains(errors, line => line.Contains("MemberNotFound"));
+        }
+
+        [Fact]
         public void CancelStopsTheRunningScript()
         {
             var runner = ScriptingSupportForIPC.Create().ScriptRunner;
