@@ -1,5 +1,4 @@
 using calnera.analysis.core;
-using calnera.analysis.seededsegmentation.publishers;
 using calnera.analysis.segmentation;
 using calnera.ImageAbstraction;
 using calnera.processing.settings;

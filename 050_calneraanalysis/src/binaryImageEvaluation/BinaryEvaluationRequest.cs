@@ -1,7 +1,6 @@
 using calnera.analysis.core;
 using calnera.analysis.imageEvaluation;
 using calnera.analysis.imageProcessing.utils;
-using calnera.analysis.imageProcessing.preparer;
 using calnera.analysis.imageProcessing.processing;
 using calnera.analysis.imageProcessing.strategies;
 using calnera.analysis.imageProcessing.filters;

@@ -4,13 +4,9 @@ using calnera.analysis.imageProcessing.filters;
 using calnera.analysis.core;
 using calnera.analysis.imageToImage.processing;
 using calnera.analysis.imageToImage.operations;
-using calnera.analysis.core.coordinateSystems;
-using calnera.Units;
-using calnera.analysis.core.operators;
 using calnera.ImageAbstraction;
 using ObjectStore.RegionMask;
 using calnera.analysis.imageToImage.filters;
-using calnera.analysis.core.operators.SignalProcessing.filters;
 
 namespace calnera.analysis.imageEvaluation
 {

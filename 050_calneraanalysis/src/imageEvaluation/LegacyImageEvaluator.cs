@@ -11,8 +11,6 @@ using calnera.processing.data;
 using calnera.processing.execution;
 using calnera.processing.settings;
 using calnera.ImageAbstraction;
-using calnera.ImageAbstraction.ProgressAndCancel;
-using calnera.ImageAbstraction.Storage;
 using ImageEvaluationStorage = calnera.analysis.core.Storage;
 
 namespace calnera.analysis.imageEvaluation

@@ -2,7 +2,6 @@ using calnera.analysis.core;
 using calnera.analysis.imageProcessing.filters;
 using calnera.analysis.imageProcessing.processing;
 using calnera.analysis.preview;
-using calnera.analysis.transformer;
 using calnera.ImageAbstraction;
 using System;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Xml;
 using calnera.analysis.core;
 using calnera.analysis.design;
-using calnera.analysis.visualization;
 using calnera.objectstore;
 using calnera.objectstore.features;
 using calnera.objectstore.featureprovider.coloc;

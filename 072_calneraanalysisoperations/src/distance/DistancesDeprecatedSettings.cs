@@ -1,6 +1,5 @@
 using calnera.analysisoperations.filter;
 using calnera.objectstore.math;
-using calnera.objectstore.transfer;
 using calnera.units;
 using Newtonsoft.Json;
 using System.Reflection;

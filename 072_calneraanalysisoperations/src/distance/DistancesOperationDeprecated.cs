@@ -10,7 +10,6 @@ using ImageAbstraction;
 
 using calnera.analysis;
 using calnera.analysis.core;
-using calnera.analysis.core.design;
 using calnera.analysis.design;
 
 using calnera.analysis.impl;

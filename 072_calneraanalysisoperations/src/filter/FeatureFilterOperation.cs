@@ -10,7 +10,6 @@ using calnera.analysis.core;
 using calnera.analysis.design;
 using calnera.analysis.impl;
 using calnera.analysis.preferences;
-using calnera.analysis.utility;
 using calnera.objectstore;
 using calnera.objectstore.features;
 using calnera.ImageAbstraction;

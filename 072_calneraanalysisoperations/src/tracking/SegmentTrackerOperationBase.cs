@@ -3,7 +3,6 @@ using calnera.analysis.core;
 using calnera.analysis.design;
 using calnera.analysis.impl;
 using calnera.analysis.util;
-using calnera.analysisoperations.objects;
 using calnera.analysisoperations.tracking.matchings;
 using calnera.analysisoperations.tracking.model;
 using calnera.analysisoperations.tracking.objectIO;
@@ -19,7 +18,6 @@ using calnera.units;
 using Newtonsoft.Json;
 using System.Xml;
 using System.Drawing;
-using calnera.objectstore.features.AtomicSynchronized;
 
 namespace calnera.analysisoperations.tracking
 {

@@ -6,7 +6,6 @@ using calnera.objectstore;
 using calnera.objectstore.features;
 using calnera.ImageAbstraction;
 using calnera.analysis;
-using calnera.objectstore.utils;
 
 namespace calnera.analysisoperations.util
 {

@@ -13,7 +13,7 @@ public class DistanceMapProcessingBlock
 
     public static implicit operator ProcessingBlock(DistanceMapProcessingBlock block)
     {
-        return new ProcessingBlock() { Bounds = block.Bounds, Buffer = block.Buffer, Type = PixelType.SignedReal32BIT };
+        return new ProcessingBlock() { Bounds = block.Bounds, Buffer = block.Buffer, Type = PixelType.Float32 };
     }
 
     public float this[int index] => Buffer[index];

@@ -20,7 +20,7 @@ namespace calnera.processing.data
             {
                 Bounds = block.Bounds,
                 Buffer = block.Buffer,
-                Type = PixelType.GRAY8,
+                Type = PixelType.UInt8,
             };
         }
     }

@@ -29,23 +29,23 @@ namespace calnera.processing.data
             // A pixel type not listed here leaves the buffer unchanged.
             switch (block.Type)
             {
-                case PixelType.GRAY8:
+                case PixelType.UInt8:
                     FillBlockCore(
                         (block.Buffer as byte[])!,
                         (byte)Math.Max(0, Math.Min(byte.MaxValue, value)));
                     break;
-                case PixelType.GRAY16_UNSIGNED:
+                case PixelType.UInt16:
                     FillBlockCore(
                         (block.Buffer as ushort[])!,
                         (ushort)Math.Max(0, Math.Min(ushort.MaxValue, value)));
                     break;
-                case PixelType.GRAY32:
+                case PixelType.UInt32:
                     FillBlockCore(
                         (block.Buffer as uint[])!,
                         (uint)Math.Max(0, Math.Min(uint.MaxValue, value)));
                     break;
                 // Float buffers take the value as it is, without clamping.
-                case PixelType.GRAYFLOAT:
+                case PixelType.Float32:
                     FillBlockCore(
                         (block.Buffer as float[])!,
                         (float)value);
@@ -66,7 +66,7 @@ namespace calnera.processing.data
         /// </summary>
         public static ProcessingBlock ToFloatBlock(this ProcessingBlock block)
         {
-            if (block.Type == PixelType.GRAYFLOAT)
+            if (block.Type == PixelType.Float32)
             {
                 // Returns the same instance, not a copy, so changes to the result also change the
                 // input.
@@ -75,20 +75,20 @@ namespace calnera.processing.data
             ProcessingBlock floatBlock = new ProcessingBlock
             {
                 Bounds = block.Bounds,
-                Type = PixelType.GRAYFLOAT,
+                Type = PixelType.Float32,
                 Buffer = new float[block.Buffer.Length]
             };
             var floatBuffer = floatBlock.Buffer as float[];
             switch (block.Type)
             {
-                case PixelType.GRAY8:
+                case PixelType.UInt8:
                     var byteBuffer = block.Buffer as byte[];
                     for (int i = 0; i < block.Buffer.Length; ++i)
                     {
                         floatBuffer![i] = byteBuffer![i];
                     }
                     break;
-                case PixelType.GRAY16_UNSIGNED:
+                case PixelType.UInt16:
                     var ushortBuffer = block.Buffer as ushort[];
                     for (int i = 0; i < block.Buffer.Length; ++i)
                     {
@@ -97,7 +97,7 @@ namespace calnera.processing.data
                     break;
                 // A float holds integers exactly only up to 2^24, so larger labels can round:
                 // 16777217 becomes 16777216.
-                case PixelType.GRAY32:
+                case PixelType.UInt32:
                     var uintBuffer = block.Buffer as uint[];
                     for (int i = 0; i < block.Buffer.Length; ++i)
                     {

@@ -22,7 +22,7 @@ namespace calnera.processing.data
             {
                 Bounds = block.Bounds,
                 Buffer = block.Buffer,
-                Type = PixelType.GRAY32,
+                Type = PixelType.UInt32,
             };
         }
     }

@@ -184,7 +184,7 @@ namespace calnera.processing.execution
             try
             {
                 // The pixel type is fixed to RGB8 here rather than read from the input block.
-                imageToLabelFilter.Initialize(new PixelSize(input.Bounds.PixelSizeX, input.Bounds.PixelSizeY, input.Bounds.PixelSizeZ), PixelType.RGB8);
+                imageToLabelFilter.Initialize(new PixelSize(input.Bounds.PixelSizeX, input.Bounds.PixelSizeY, input.Bounds.PixelSizeZ), PixelType.Bgr24);
                 imageToLabelFilter.ProcessBlock(input, output, out objectCount, monitor);
                 imageToLabelFilter.Finish();
             }

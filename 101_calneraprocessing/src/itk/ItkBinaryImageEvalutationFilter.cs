@@ -82,11 +82,11 @@ namespace calnera.processing.itk
 		{
 			switch (input1.Type)
 			{
-				case PixelType.UnsignedInteger8:
+				case PixelType.UInt8:
 					return ProcessBlock<byte>(input1, input2, regionToEvaluate, componentIndex, monitor);
-				case PixelType.UnsignedInteger16:
+				case PixelType.UInt16:
 					return ProcessBlock<ushort>(input1, input2, regionToEvaluate, componentIndex, monitor);
-				case PixelType.UnsignedInteger32:
+				case PixelType.UInt32:
 					return ProcessBlock<uint>(input1, input2, regionToEvaluate, componentIndex, monitor);
 				case PixelType.Float:
 					return ProcessBlock<float>(input1, input2, regionToEvaluate, componentIndex, monitor);

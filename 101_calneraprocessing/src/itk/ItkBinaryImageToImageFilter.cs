@@ -94,13 +94,13 @@ namespace calnera.processing.itk
 		{
 			switch (input1.Type)
 			{
-				case PixelType.UnsignedInteger8:
+				case PixelType.UInt8:
 					ProcessBlock<byte>(input1, input2, output, componentIndex, monitor);
 					break;
-				case PixelType.UnsignedInteger16:
+				case PixelType.UInt16:
 					ProcessBlock<ushort>(input1, input2, output, componentIndex, monitor);
 					break;
-				case PixelType.UnsignedInteger32:
+				case PixelType.UInt32:
 					ProcessBlock<uint>(input1, input2, output, componentIndex, monitor);
 					break;
 				case PixelType.Float:
@@ -176,13 +176,13 @@ namespace calnera.processing.itk
 			}
 			switch (input1.Type)
 			{
-				case PixelType.UnsignedInteger8:
+				case PixelType.UInt8:
 					ProcessBlockWithIntermediateSteps<byte>(input1, input2, output, monitor);
 					break;
-				case PixelType.UnsignedInteger16:
+				case PixelType.UInt16:
 					ProcessBlockWithIntermediateSteps<ushort>(input1, input2, output, monitor);
 					break;
-				case PixelType.UnsignedInteger32:
+				case PixelType.UInt32:
 					ProcessBlockWithIntermediateSteps<uint>(input1, input2, output, monitor);
 					break;
 				case PixelType.Float:

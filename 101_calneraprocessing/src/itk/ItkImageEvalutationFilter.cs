@@ -55,11 +55,11 @@ namespace calnera.processing.itk
 		{
 			switch (input.Type)
 			{
-				case PixelType.UnsignedInteger8:
+				case PixelType.UInt8:
 					return ProcessBlock<byte>(input, regionToEvaluate, componentIndex, monitor);
-				case PixelType.UnsignedInteger16:
+				case PixelType.UInt16:
 					return ProcessBlock<ushort>(input, regionToEvaluate, componentIndex, monitor);
-				case PixelType.UnsignedInteger32:
+				case PixelType.UInt32:
 					return ProcessBlock<uint>(input, regionToEvaluate, componentIndex, monitor);
 				case PixelType.Float:
 					return ProcessBlock<float>(input, regionToEvaluate, componentIndex, monitor);
@@ -128,11 +128,11 @@ namespace calnera.processing.itk
 		{
 			switch (input.Type)
 			{
-				case PixelType.UnsignedInteger8:
+				case PixelType.UInt8:
 					return ProcessBlock<byte>(input, regionToEvaluate, mask, componentIndex, monitor);
-				case PixelType.UnsignedInteger16:
+				case PixelType.UInt16:
 					return ProcessBlock<ushort>(input, regionToEvaluate, mask, componentIndex, monitor);
-				case PixelType.UnsignedInteger32:
+				case PixelType.UInt32:
 					return ProcessBlock<uint>(input, regionToEvaluate, mask, componentIndex, monitor);
 				case PixelType.Float:
 					return ProcessBlock<float>(input, regionToEvaluate, mask, componentIndex, monitor);

@@ -42,13 +42,13 @@ namespace calnera.processing.itk
 
 			switch (input.Type)
 			{
-				case PixelType.UnsignedInteger8:
+				case PixelType.UInt8:
 					ProcessBlock<byte>(input, output, monitor);
 					break;
-				case PixelType.UnsignedInteger16:
+				case PixelType.UInt16:
 					ProcessBlock<ushort>(input, output, monitor);
 					break;
-				case PixelType.UnsignedInteger32:
+				case PixelType.UInt32:
 					ProcessBlock<uint>(input, output, monitor);
 					break;
 				case PixelType.Float:

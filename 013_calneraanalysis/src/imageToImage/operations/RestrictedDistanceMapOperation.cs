@@ -9,7 +9,6 @@ using calnera.analysis.design;
 using calnera.analysis.imageProcessing.filters;
 using calnera.analysis.imageProcessing.operations;
 using calnera.analysis.utils;
-using calnera.analysis.voxelProcessing;
 using calnera.ImageAbstraction;
 using calnera.processing;
 using calnera.processing.settings;

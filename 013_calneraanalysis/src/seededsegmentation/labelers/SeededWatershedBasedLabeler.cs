@@ -1,9 +1,6 @@
 using System;
 using calnera.analysis.core;
-using calnera.analysis.imageProcessing.helper;
 using calnera.analysis.imageProcessing.processing;
-using calnera.analysis.imageProcessing.processing.segmentation;
-using calnera.analysis.imageProcessing.processing.segmentation.border;
 using calnera.analysis.preview;
 using calnera.analysis.segmentation;
 using calnera.analysis.segmentation.labelers;

@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using calnera.analysis.core;
 using calnera.analysis.design;
 using calnera.analysis.utils;
-using calnera.analysis.ConvolutionFilter;
 using calnera.analysis.preview;
 using calnera.analysis.regiongrowing;
 using calnera.analysis.seededsegmentation.regiongrowing;

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using calnera.analysis.core;
-using calnera.analysis.imageProcessing.helper;
 using calnera.analysis.imageProcessing.processing;
-using calnera.analysis.imageProcessing.processing.segmentation;
 using calnera.analysis.preview;
 using calnera.analysis.seededsegmentation.labelers;
 using calnera.analysis.segmentation;
@@ -12,7 +10,6 @@ using calnera.analysis.segmentation.filters;
 using calnera.analysis.segmentation.labelers;
 using calnera.analysis.segmentation.mergers;
 using calnera.analysis.segmentation.mergers.overlapcalculators;
-using calnera.analysis.segmentation.mergers.sizeproviders;
 using calnera.analysis.segmentation.mergers.strategies;
 using calnera.analysis.segmentation.publishers;
 using calnera.analysis.segmentation.strategies;

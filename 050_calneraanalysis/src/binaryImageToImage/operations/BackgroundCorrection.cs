@@ -1,17 +1,12 @@
 using calnera.analysis.core;
-using calnera.analysis.imageToImage.operation;
 using calnera.analysis.imageProcessing.processing;
 using calnera.analysis.imageProcessing.utils;
-using calnera.analysis.imageProcessing.filters.segments;
 using calnera.analysis.imageToImage.processing;
 using calnera.analysis.imageToImage.operations;
-using calnera.analysis.core.operators;
 using calnera.ImageAbstraction;
 using calnera.analysis.imageProcessing.operations;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using calnera.analysis.transformer;
-using calnera.analysis.core.coordinateSystems;
 
 namespace calnera.analysis.binaryImageToImage.operations
 {

@@ -1,7 +1,6 @@
 using calnera.analysis.core;
 using calnera.analysis.design;
 using calnera.analysis.runner;
-using calnera.utils.help;
 
 namespace calnera.analysis.binaryImageToImage.operations
 {

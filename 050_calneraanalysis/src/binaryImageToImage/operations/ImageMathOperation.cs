@@ -9,13 +9,11 @@ using calnera.ImageAbstraction;
 using calnera.analysis.binaryImageToImage.filters;
 using calnera.analysis.binaryImageToImage.processing;
 using calnera.processing.settings;
-using calnera.analysis.core.stack;
 using System.Runtime.CompilerServices;
 using System.Xml;
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using calnera.ImageAbstraction.channels;
 using Newtonsoft.Json;
 
 namespace calnera.analysis.binaryImageToImage.operations

@@ -1,10 +1,8 @@
 using calnera.analysis.imageProcessing.utils;
 using calnera.analysis.core;
-using calnera.analysis.imageToImage.operation;
 using calnera.analysis.imageProcessing.processing;
 using calnera.analysis.imageToImage.processing;
 using calnera.analysis.imageToImage.operations;
-using calnera.analysis.core.operators;
 using calnera.ImageAbstraction;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using calnera.analysis.binaryImageToImage.demos.operations;
 using calnera.analysis.binaryImageToImage.operations;
 using calnera.analysis.core;
 using calnera.analysis.imageEvaluation;

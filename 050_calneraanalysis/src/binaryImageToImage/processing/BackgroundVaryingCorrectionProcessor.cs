@@ -6,7 +6,6 @@ using calnera.analysis.imageProcessing.utils;
 using calnera.analysis.preview;
 using calnera.analysis.utils;
 using calnera.ImageAbstraction;
-using calnera.ImageAbstraction.regions;
 using calnera.objectstore.geometry;
 using calnera.processing.data;
 using calnera.processing.execution;

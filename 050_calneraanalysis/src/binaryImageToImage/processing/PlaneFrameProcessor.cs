@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using calnera.Ai.Segmentation;
 using calnera.analysis.binaryImageToImage.filters;
 using calnera.analysis.core;
 using calnera.analysis.imageEvaluation;

@@ -1,7 +1,6 @@
 using calnera.analysis.core;
 using calnera.analysis.imageProcessing.utils;
 using calnera.ImageAbstraction;
-using calnera.Units;
 
 namespace calnera.analysis.imageProcessing.processing
 {

@@ -1,6 +1,5 @@
 using calnera.analysis.core;
 using calnera.analysis.imageProcessing.utils;
-using calnera.Units;
 using calnera.ImageAbstraction;
 
 namespace calnera.analysis.imageProcessing.processing

@@ -4,8 +4,6 @@ using calnera.analysis.core;
 using calnera.analysis.imageProcessing.utils;
 using calnera.ImageAbstraction;
 using calnera.processing.execution;
-using calnera.Units;
-using Campari.mirror;
 
 namespace calnera.analysis.imageProcessing.processing
 {

@@ -2,7 +2,6 @@ using calnera.analysis.imageProcessing.processing;
 using calnera.analysis.imageProcessing.utils;
 using calnera.analysis.core;
 using calnera.processing.data;
-using calnera.processing.tasks;
 
 namespace calnera.analysis.imageProcessing.strategies;
 

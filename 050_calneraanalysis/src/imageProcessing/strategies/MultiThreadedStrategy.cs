@@ -4,7 +4,6 @@ using calnera.analysis.core;
 using calnera.analysis.imageProcessing.processing;
 using calnera.analysis.imageProcessing.utils;
 using calnera.analysis.utils;
-using calnera.processing.tasks;
 using calnera.ImageAbstraction;
 
 namespace calnera.analysis.imageProcessing.strategies;

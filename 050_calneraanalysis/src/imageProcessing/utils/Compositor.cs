@@ -1,7 +1,6 @@
 using calnera.processing;
 using calnera.processing.data;
 using calnera.ImageAbstraction;
-using calnera.ObjectStore;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using calnera.processing.data;
 using calnera.ImageAbstraction;
-using calnera.ObjectStore;
-using calnera.processing.imageEvaluation;
 using calnera.analysis.core;
 
 namespace calnera.analysis.imageProcessing.utils

@@ -1,4 +1,3 @@
-using calnera.Analysis.Core;
 using calnera.analysis.core;
 using calnera.analysis.utils;
 using calnera.ImageAbstraction;

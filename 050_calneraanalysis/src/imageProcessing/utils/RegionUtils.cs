@@ -1,5 +1,4 @@
 using System.Drawing;
-using calnera.Analysis.Core;
 using calnera.analysis.core;
 using calnera.analysis.imageProcessing.processing;
 using calnera.ImageAbstraction;

@@ -1,8 +1,6 @@
 using calnera.analysis.core;
 using calnera.analysis.design;
 using calnera.analysis.imageProcessing.operations;
-using calnera.analysis.imageToImage.filters.configuration;
-using calnera.analysis.imageToImage.filters.membraneEnhancement;
 using calnera.analysis.imageToImage.processing;
 using calnera.analysis.preferences;
 using calnera.analysis.utils;

@@ -1,6 +1,5 @@
 using calnera.analysis.core;
 using calnera.analysis.imageToImage.filters;
-using calnera.analysis.imageToImage.processing.filters.Texture2D;
 using calnera.analysis.preferences;
 using calnera.analysis.utils;
 using calnera.analysis.design;

@@ -3,15 +3,12 @@ using calnera.analysis.design;
 using calnera.analysis.imageProcessing.processing;
 using calnera.analysis.preferences;
 using calnera.analysis.utils;
-using calnera.analysis.imageToImage.utils;
 using calnera.units;
-using calnera.analysis.imageToImage.segmentation.filters.RangeSegmentation;
 using calnera.processing.data;
 using calnera.ImageAbstraction;
 using calnera.processing.settings;
 using Newtonsoft.Json.Converters;
 using System.Reflection;
-using calnera.ImageAbstraction.FileAccess.Writer;
 using Newtonsoft.Json;
 
 namespace calnera.analysis.imageToImage.operations

@@ -2,7 +2,6 @@ using System.Linq;
 using calnera.analysis.core;
 using calnera.analysis.imageProcessing.processing;
 using calnera.analysis.imageProcessing.utils;
-using calnera.analysis.transformer;
 using calnera.ImageAbstraction;
 
 namespace calnera.analysis.imageToImage.processing

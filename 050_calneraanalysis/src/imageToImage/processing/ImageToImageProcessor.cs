@@ -2,7 +2,6 @@ using calnera.analysis.core;
 using calnera.analysis.imageProcessing.processing;
 using calnera.analysis.imageProcessing.utils;
 using calnera.analysis.preview;
-using calnera.analysis.preview.utils;
 using calnera.analysis.runner;
 using calnera.analysis.utils;
 

@@ -1,9 +1,6 @@
 using calnera.analysis.imageProcessing.processing;
 using calnera.analysis.imageProcessing.utils;
-using calnera.analysis.imagetoImage.processing.imageSegmentation.labeler;
 using calnera.processing.execution;
-using calnera.processing.node;
-using Campari.mirror;
 
 namespace calnera.analysis.segmentation.creators
 {

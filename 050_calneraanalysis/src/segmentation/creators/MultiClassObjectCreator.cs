@@ -2,7 +2,6 @@ using calnera.analysis.core;
 using calnera.analysis.imageProcessing.processing;
 using calnera.analysis.utils;
 using calnera.ImageAbstraction;
-using calnera.ImageAbstraction.DLL;
 using calnera.objectstore;
 using calnera.objectstore.regionmask;
 using System;
@@ -11,8 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
-using calnera.analysis.orchestation;
-using calnera.analysis.regiontable;
 
 namespace calnera.analysis.segmentation.creators
 {

@@ -1,6 +1,5 @@
 using calnera.analysis.core;
 using calnera.analysis.imageProcessing.processing;
-using calnera.analysis.orchestation;
 using calnera.analysis.preferences;
 using calnera.analysis.utils;
 using calnera.ImageAbstraction;

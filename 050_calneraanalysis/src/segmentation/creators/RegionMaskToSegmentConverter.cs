@@ -4,7 +4,6 @@ using calnera.ImageAbstraction;
 using calnera.objectstore;
 using calnera.objectstore.geometry;
 using calnera.objectstore.regionmask;
-using calnera.objectstore.regiontable;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -11,7 +11,6 @@ using calnera.objectstore;
 using calnera.objectstore.geometry;
 using calnera.objectstore.regionmask;
 using calnera.analysis.segmentation.utils;
-using calnera.analysis.segmentation.utils.gvf;
 using calnera.analysis.segmentation.creators.thresholding;
 
 namespace calnera.analysis.segmentation.creators

@@ -8,7 +8,6 @@ using calnera.analysis.utils;
 using calnera.ImageAbstraction;
 using calnera.processing;
 using calnera.processing.data;
-using calnera.processing.exceptions;
 using calnera.processing.settings;
 using ImageAbstraction;
 using System;

@@ -4,7 +4,6 @@ using calnera.analysis.imageProcessing.utils;
 using calnera.analysis.preview;
 using calnera.analysis.utils;
 using calnera.ImageAbstraction;
-using calnera.ImageProcessing;
 using calnera.processing;
 using calnera.processing.data;
 using calnera.processing.execution;

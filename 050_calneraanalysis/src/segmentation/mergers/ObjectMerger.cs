@@ -5,8 +5,6 @@ using calnera.analysis.segmentation.mergers.strategies;
 using calnera.analysis.segmentation.mergers.validators;
 using calnera.analysis.segmentation.strategies;
 using calnera.ImageAbstraction;
-using calnera.ImageAbstraction.Abstraction;
-using calnera.ImageAbstraction.Data;
 using calnera.objectstore.regionmask;
 using System.Linq;
 using System.Threading;

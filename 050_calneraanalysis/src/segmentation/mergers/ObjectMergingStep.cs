@@ -5,13 +5,10 @@ using Newtonsoft.Json.Converters;
 using ObjectStore.RegionMask;
 using ObjectStore.Accessor;
 using Microsoft.Extensions.Logging;
-using calnera.analysis.core.operators;
 using calnera.analysis.core;
 using calnera.analysis.segmentation.mergers.overlapcalculators;
 using calnera.ImageAbstraction;
 using calnera.analysis.imageProcessing.filters;
-using calnera.analysis.transformer;
-using calnera.analysis.core.coordinateSystems;
 
 namespace calnera.analysis.segmentation.mergers
 {

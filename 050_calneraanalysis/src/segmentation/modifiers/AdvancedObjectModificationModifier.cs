@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using calnera.analysis.core;
-using calnera.analysis.imageProcessing.features;
 using calnera.analysis.utils;
 using calnera.ImageAbstraction;
 using calnera.objectstore.regionmask;

@@ -1,6 +1,4 @@
 using calnera.analysis.core;
-using calnera.analysis.core.operators;
-using calnera.analysis.imageProcessing.operations.gap;
 using calnera.ImageAbstraction;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

@@ -1,4 +1,3 @@
-using calnera.analysis.AnalysisOperations.preview;
 using calnera.analysis.core;
 using calnera.analysis.design;
 using calnera.analysis.imageProcessing.processing;

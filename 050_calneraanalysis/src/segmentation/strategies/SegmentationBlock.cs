@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
 using calnera.analysis.segmentation.labelers;
-using calnera.analysis.segmentation.merger;
 using calnera.analysis.segmentation.creators;
-using calnera.analysis.segmentation.publisher;
 using calnera.analysis.core;
 using calnera.ImageAbstraction;
 using calnera.objectstore.regionmask;
 using calnera.analysis.imageProcessing.processing;
-using calnera.analysis.core.io;
 
 namespace calnera.analysis.segmentation.strategies
 {

@@ -11,7 +11,6 @@ using calnera.analysis.segmentation.strategies.restrictors;
 
 using calnera.analysis.utils;
 using calnera.ImageAbstraction;
-using calnera.ImageAbstraction.Extensions;
 using calnera.objectstore;
 using calnera.objectstore.regionmask;
 using calnera.processing.execution;

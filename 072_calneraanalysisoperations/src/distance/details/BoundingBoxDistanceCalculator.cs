@@ -3,8 +3,6 @@ using System.Linq;
 
 using calnera.analysisoperations.distance.details;
 using calnera.objectstore.math;
-using calnera.objectstore.features.spatial;
-using calnera.objectstore.features.spatial.details;
 using calnera.units;
 
 namespace calnera.analysisoperations.distance.details;

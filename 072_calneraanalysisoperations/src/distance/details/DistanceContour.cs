@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using calnera.objectstore.features.spatial;
 using calnera.objectstore.math;
 
 namespace calnera.analysisoperations.distance.details;

@@ -1,5 +1,4 @@
 using calnera.analysisoperations.distance.details;
-using calnera.analysisoperations.objects.details.coloc;
 using calnera.ImageAbstraction;
 using calnera.objectstore;
 using calnera.objectstore.regionmask;

@@ -1,6 +1,5 @@
 using calnera.analysis.imageEvaluation;
 using calnera.analysis.segmentation.mergers;
-using calnera.analysis.transformer;
 using calnera.processing.data;
 using Microsoft.Extensions.Logging;
 using ObjectStore;

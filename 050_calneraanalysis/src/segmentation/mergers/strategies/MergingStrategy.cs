@@ -7,7 +7,6 @@ using calnera.ImageAbstraction;
 using calnera.objectstore.geometry;
 using calnera.objectstore.math;
 using calnera.objectstore.regionmask;
-using calnera.objectstore.regionmask.unmanagedInterfaces;
 using System.Collections.Generic;
 using System.Linq;
 

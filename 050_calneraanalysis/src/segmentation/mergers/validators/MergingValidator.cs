@@ -1,6 +1,5 @@
 using calnera.analysis.core;
 using calnera.analysis.imageProcessing.processing;
-using calnera.ImageAbstraction.Data;
 using calnera.objectstore.regionmask;
 
 

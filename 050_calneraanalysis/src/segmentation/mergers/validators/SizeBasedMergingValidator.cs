@@ -1,7 +1,6 @@
 using calnera.analysis.core;
 using calnera.analysis.utils;
 using calnera.ImageAbstraction;
-using calnera.ImageAbstraction.Data;
 using calnera.objectstore.regionmask;
 using System;
 using System.Collections.Generic;

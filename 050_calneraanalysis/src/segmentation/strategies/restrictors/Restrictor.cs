@@ -1,7 +1,6 @@
 using calnera.analysis.core;
 using calnera.analysis.imageProcessing.processing;
 using calnera.ImageAbstraction;
-using calnera.ImageAbstraction.Extensions;
 using calnera.objectstore.regionmask;
 
 
