@@ -62,7 +62,7 @@ namespace calnera.cudaManagement
         {
             // A CPU device is created per wrapper and needs no reservation or reference counting.
             if (!options.UseGPU || options.CudaDeviceID == null)
-                return new IplDeviceWrapper(new Device(DeviceType.DEVICE_TYPE_CPU), false, null);
+                return new IplDeviceWrapper(new Device(DeviceType.Default), false, null);
 
             (bool useGpu, Device? device) = GetCreateDevice(options);
 
@@ -81,7 +81,7 @@ namespace calnera.cudaManagement
         internal IplDeviceWrapper CreateIplDeviceWrapper(DeviceType deviceType, IplDeviceWrapperOptions options)
         {
             // we have a generic creation method for GPU devices only
-            if (deviceType == DeviceType.DEVICE_TYPE_GPU_CUDA)
+            if (deviceType == DeviceType.Cuda)
                 return CreateIplDeviceWrapper(options);
 
             // fall through for all othet device types
@@ -167,7 +167,7 @@ namespace calnera.cudaManagement
             {
                 try
                 {
-                    device = new Device(DeviceType.DEVICE_TYPE_CPU);
+                    device = new Device(DeviceType.Default);
                 }
                 catch (Exception ex)
                 {
@@ -202,7 +202,7 @@ namespace calnera.cudaManagement
             {
                 try
                 {
-                    device = new Device(DeviceType.DEVICE_TYPE_GPU_CUDA, deviceId);
+                    device = new Device(DeviceType.Cuda, deviceId);
 
                     if (device != null)
                     {
@@ -231,7 +231,7 @@ namespace calnera.cudaManagement
             {
                 try
                 {
-                    device = new Device(DeviceType.DEVICE_TYPE_CPU);
+                    device = new Device(DeviceType.Default);
                 }
                 catch (Exception ex)
                 {
