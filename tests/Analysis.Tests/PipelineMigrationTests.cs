@@ -48,6 +48,39 @@ namespace Analysis.Tests
             Assert.False(context.Errors.ContainsKey("op1"));
         }
 
+        private const string Pipeline35 = @"<pipeline version='3.5'><operations>
+  <operation id='op1' name='Smooth' type-id='calnera.analysis.voxel.Denoising'><inputs/><settings CustomNames='{&quot;op1.0&quot;:&quot;DAPI smooth&quot;}'/></operation>
+  <operation id='op2' name='Spots' type-id='calnera.analysis.segmentation.SpotDetection'><inputs/><settings preparation='true'>
+    <labeler preparation='true'>{&quot;Connectivity&quot;:0,&quot;Diameter&quot;:2.5,&quot;Level&quot;:0.4,&quot;Threshold&quot;:0.1,&quot;UseLegacyMode&quot;:true}</labeler>
+    <creator useholes='false'/><strategy planewise='true'/></settings></operation>
+</operations></pipeline>";
+
+        [Fact]
+        public void Version35PipelineGetsNamedChannelOutputsAndTheDeprecatedBlobFinderOf36()
+        {
+            var document = new XmlDocument();
+            document.LoadXml(Pipeline35);
+            var context = new SerializationContext(SerializationContext.Version3_5, new RecordingErrorHandler());
+            var migration = new OutputMigration_35_36();
+
+            Assert.True(migration.Matches(SerializationContext.Version3_5));
+            migration.Run(document, context, out Version newVersion);
+
+            Assert.Equal(SerializationContext.Version3_6, newVersion);
+            var channel = (JObject)Outputs(document, "op1")[0]["Channels"][0];
+            Assert.Equal("op1.0", (string)channel["p"]);
+            Assert.Equal("DAPI smooth", (string)channel["n"]);
+
+            var spots = (XmlElement)document.SelectSingleNode("pipeline/operations/operation[@id='op2']");
+            Assert.Equal("calnera.analysis.segmentation.BlobFinderDeprecated", spots.GetAttribute("type-id"));
+            var settings = JObject.Parse(spots.SelectSingleNode("settings").InnerText);
+            Assert.Equal("Face", (string)settings["Connectivity"]);
+            Assert.Equal("FirstTimePointLocal", (string)settings["Normalization"]);
+            Assert.Equal("$t #$I ($o)", (string)settings["ObjectNamePattern"]);
+            // Legacy blob detection is migrated with a warning under the operation's name.
+            Assert.Single(context.Warnings["Spots"]);
+        }
+
         private static string Inputs(XmlDocument document, string id) =>
             document.SelectSingleNode($"pipeline/operations/operation[@id='{id}']/inputs").InnerText;
 
