@@ -7,14 +7,12 @@ namespace Zenlelio.Micro.Graphics
     using System.Linq;
     using System.Windows.Media;
 
-    using IXPersistable = Zenlelio.Micro.Persistence.XmlExchange.IXPersistable;
-    using IXStorage = Zenlelio.Micro.Persistence.XmlExchange.IXStorage;
+    using IXPersistable = Zenlelio.Micro.IXPersistable;
+    using IXStorage = Zenlelio.Micro.IXStorage;
 
     using System.ComponentModel;
     using System.Windows;
 
-    using Zenlelio.Micro.Core;
-    using Zenlelio.Micro.Matrix;
     using Zenlelio.Micro.Reflection;
     using Zenlelio.Micro.Utilities;
 
