@@ -16,6 +16,9 @@ namespace BrowserControls
 			None,
 			Single,
 			Double,
+			// The names the dialogs use: a line along the top edge, and the panel's default.
+			Top = Single,
+			Default = Double,
 		}
 
 		private DialogButtonPanelLayoutEngine layoutEngine = new DialogButtonPanelLayoutEngine();

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using calnera.ImageAbstraction;
-using calnera.Utilities;
 using imagecore.interop;
 
 namespace calnera.browser

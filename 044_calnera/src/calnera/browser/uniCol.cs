@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using ShareUI;
 
 namespace calnera.browser
 {
@@ -200,14 +199,17 @@ namespace calnera.browser
         }
 
         /// <summary>
-        /// Read-only and set only by the constructor to Keys.None, so a descriptor never carries a
-        /// shortcut unless a subclass changes the field.
+        /// Keys.None from the constructor until an action sets its shortcut.
         /// </summary>
         public Keys Shortcut
         {
             get
             {
                 return shortcut;
+            }
+            set
+            {
+                shortcut = value;
             }
         }
 
