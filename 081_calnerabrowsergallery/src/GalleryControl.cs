@@ -42,7 +42,7 @@ namespace calnera.browser.gallery
         private Dictionary<GalleryItemReference, CacheItem> m_itemCache;
         private int m_itemCacheSize;   // initial cache size
         private int m_usefulCacheSize; // currently useful size: depends on number of visible items
-        private CacheItemLruList m_itemCacheLruList;
+        private LruCache m_itemCacheLruList;
 
         private VisibleGalleryItemCollection m_visibleItems = null;
         private Point m_topLeftLayoutPos;
@@ -2354,7 +2354,7 @@ namespace calnera.browser.gallery
                 m_itemCache = new Dictionary<GalleryItemReference, CacheItem>(cacheSize);
 
                 if (m_itemCacheLruList == null)
-                    m_itemCacheLruList = new CacheItemLruList();
+                    m_itemCacheLruList = new LruCache();
 
                 m_itemCacheLruList.Clear();
             }

@@ -23,7 +23,7 @@ namespace calnera.browser.gallery
         /// <summary>
         /// Implementations receive indexes in 0 to ItemCount-1 from the references made here.
         /// </summary>
-        protected abstract GalleryItem getItem(int idx);
+        public abstract GalleryItem getItem(int idx);
 
         public virtual void dispose()
         {
