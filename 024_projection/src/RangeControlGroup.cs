@@ -39,7 +39,7 @@ namespace projection
         {
             get
             {
-                var ret = m_slider.Type == SliderControl.SliderType.ST_SINGLE;
+                var ret = m_slider.Type == SliderControl.SliderType.Single;
                 GC.KeepAlive(this);
                 return ret;
             }
@@ -61,7 +61,7 @@ namespace projection
                     // LeftValue; the old left thumb becomes the single value.
                     var left = m_slider.LeftValue;
 
-                    m_slider.Type = SliderControl.SliderType.ST_SINGLE;
+                    m_slider.Type = SliderControl.SliderType.Single;
                     // In single mode the range spans the full scale so the one thumb can move
                     // anywhere.
                     m_slider.LeftValue = m_slider.Minimum;
@@ -84,7 +84,7 @@ namespace projection
                 }
                 else
                 {
-                    m_slider.Type = SliderControl.SliderType.ST_RANGE;
+                    m_slider.Type = SliderControl.SliderType.Range;
 
                     var left = m_slider.LeftValue;
                     m_leftValue.Text = left.ToString();
