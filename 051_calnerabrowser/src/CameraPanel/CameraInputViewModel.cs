@@ -3,6 +3,7 @@ using System.Numerics;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Input;
+using Vision.Wpf.Controls;
 
 using static calnera.BrowserUI;
 

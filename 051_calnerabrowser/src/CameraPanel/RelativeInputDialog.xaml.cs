@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
+using Vision.Wpf.Controls;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
