@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using calnera.browser;
 using static calnera.BrowserUI;
 using BrowserControls;
+using MessageBox = System.Windows.Forms.MessageBox;
 
 namespace calnera.browser.filter
 {
