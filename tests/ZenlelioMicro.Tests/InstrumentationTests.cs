@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Xunit;
 using Zenlelio.Micro.Instrumentation.PerformanceCounters;
-using Zenlelio.Micro.Services;
+using Zenlelio.Micro;
 
 namespace ZenlelioMicro.Tests
 {

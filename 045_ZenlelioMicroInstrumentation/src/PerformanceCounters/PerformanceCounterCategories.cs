@@ -18,5 +18,13 @@ namespace Zenlelio.Micro.Instrumentation.PerformanceCounters
         /// Category with single instance
         /// </summary>
         SingleInstanceCategory = 2,
+        /// <summary>
+        /// Category of the counters of the display pipeline (scanning through an image)
+        /// </summary>
+        Scanning = 3,
+        /// <summary>
+        /// Category of the counters of image computations on the CPU
+        /// </summary>
+        CPUImageComputation = 4,
     }
 }

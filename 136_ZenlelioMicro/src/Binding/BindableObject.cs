@@ -60,6 +60,19 @@ namespace Zenlelio.Micro
             }
         }
 
+        /// <summary>True once <see cref="SetModified"/> was called.</summary>
+        public bool IsModified { get; private set; }
+
+        /// <summary>Marks the object as changed.</summary>
+        public void SetModified()
+        {
+            if (!IsModified)
+            {
+                IsModified = true;
+                OnPropertyChanged(nameof(IsModified));
+            }
+        }
+
         /// <summary>True while <see cref="FreezeEvents"/> holds the events back.</summary>
         public bool AreEventsFrozen => this.freezeCount > 0;
 

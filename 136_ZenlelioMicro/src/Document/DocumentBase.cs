@@ -1,3 +1,4 @@
+using System.Globalization;
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -125,7 +126,7 @@ namespace Zenlelio.Micro.Document
         public FileInfo FileInfo => string.IsNullOrEmpty(FileName) ? null : new FileInfo(FileName);
 
         /// <summary>Marks the document as changed since it was opened or saved.</summary>
-        public void SetModified() => IsModified = true;
+        public new void SetModified() => IsModified = true;
 
         /// <summary>The document-level metadata (title, author, ...).</summary>
         public InformationDocumentMetadata GetDocumentMetadata() => GetDocumentMetadataCore();
@@ -137,7 +138,7 @@ namespace Zenlelio.Micro.Document
             set => SetProperty(ref name, value);
         }
 
-        public bool IsModified
+        public new bool IsModified
         {
             get => isModified;
             set => SetProperty(ref isModified, value);
@@ -369,6 +370,187 @@ namespace Zenlelio.Micro.Document
             CloseFiles();
             File.Move(storageItem.GetLocalFileNameOrThrowNotSupported(this), newStorageItem.GetLocalFileNameOrThrowNotSupported(this));
             SetEndOpenState(newStorageItem);
+        }
+
+        private bool isDataModified;
+        private bool isMetadataModified;
+        private long size;
+
+        /// <summary>True while no change events are raised (set through a suppression scope of the document).</summary>
+        protected bool SuppressAllEvents { get; set; }
+
+        /// <summary>True when the pixel data changed since the document was opened or saved.</summary>
+        public bool IsDataModified
+        {
+            get => isDataModified;
+            set
+            {
+                if (SetProperty(ref isDataModified, value) && value)
+                {
+                    IsModified = true;
+                }
+            }
+        }
+
+        /// <summary>True when the metadata changed since the document was opened or saved.</summary>
+        public bool IsMetadataModified
+        {
+            get => isMetadataModified;
+            set
+            {
+                if (SetProperty(ref isMetadataModified, value) && value)
+                {
+                    IsModified = true;
+                }
+            }
+        }
+
+        /// <summary>True for a document whose file is a temporary one (not yet saved by the user).</summary>
+        public bool IsTempFile { get; set; }
+
+        /// <summary>True when the document must be opened again from its file before further use.</summary>
+        public bool IsReOpenRequired { get; private set; }
+
+        /// <summary>The size of the document's data in bytes.</summary>
+        public long Size => size;
+
+        /// <summary>Raised before the document is opened again from its file.</summary>
+        public event EventHandler BeforeReOpenDocument;
+
+        /// <summary>Raised when a save ends, with its error if it failed.</summary>
+        public event EventHandler<AsyncCompletedEventArgs> SaveCompleted;
+
+        protected void SetSize(long newSize)
+        {
+            if (size != newSize)
+            {
+                size = newSize;
+                OnPropertyChanged(nameof(Size));
+            }
+        }
+
+        protected void SetReOpenRequired(bool required)
+        {
+            IsReOpenRequired = required;
+        }
+
+        protected void RaiseBeforeReOpenDocument(EventArgs e)
+        {
+            BeforeReOpenDocument?.Invoke(this, e);
+        }
+
+        /// <summary>Gives the document the default name of its type ("Image", "Image 2", ... are left to the name provider).</summary>
+        protected void SetDefaultName()
+        {
+            Name = DocumentType;
+        }
+
+        /// <summary>The storage item of a URI or file name.</summary>
+        protected IStorageItem ResolveUri(string uriString)
+        {
+            if (string.IsNullOrEmpty(uriString))
+            {
+                throw new ArgumentException("No file name given.", nameof(uriString));
+            }
+
+            var resolver = ApplicationServiceProvider.Instance?.TryGetService<IUriResolverService>();
+            if (resolver != null)
+            {
+                return resolver.Resolve(uriString);
+            }
+
+            return new FileStorageItem(uriString.StartsWith("file:", StringComparison.OrdinalIgnoreCase) ? new Uri(uriString).LocalPath : uriString);
+        }
+
+        /// <summary>Throws the error of a file name the document cannot be opened or saved with.</summary>
+        protected static void ThrowInvalidFileNameException(string fileName)
+        {
+            throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, "The file '{0}' has no known image format.", fileName), nameof(fileName));
+        }
+
+        /// <summary>Starts an open: takes the read-only state; an incremental open keeps the current content.</summary>
+        protected void InternalStartOpen(IStorageItem storageItem, bool readOnly, bool isIncrementalOpen)
+        {
+            IsReadOnly = readOnly;
+            if (!isIncrementalOpen)
+            {
+                IsReOpenRequired = false;
+            }
+        }
+
+        /// <summary>Starts a save; false when the document cannot be saved to the target (then nothing is done).</summary>
+        protected bool InternalStartSave(IStorageItem target)
+        {
+            IStorageItem effectiveTarget = target ?? storageItem;
+            if (effectiveTarget == null || !CanSaveAsCore(effectiveTarget))
+            {
+                return false;
+            }
+
+            OnBeginSave(effectiveTarget);
+            return true;
+        }
+
+        /// <summary>
+        /// Ends a save: on success the target becomes the document's storage item (unless a copy
+        /// was saved) and the modified state is cleared; the completion is raised in both cases,
+        /// and a failure is thrown again.
+        /// </summary>
+        protected void InternalEndSave(IStorageItem target, bool saveCopy, Exception error)
+        {
+            IStorageItem effectiveTarget = target ?? storageItem;
+            OnEndSave();
+            if (error == null)
+            {
+                IStorageItem old = storageItem;
+                if (!saveCopy)
+                {
+                    SetEndOpenState(effectiveTarget);
+                    IsDataModified = false;
+                    IsMetadataModified = false;
+                    IsModified = false;
+                    IsTempFile = false;
+                }
+
+                OnSaved(new DocumentSaveEventArgs(old, effectiveTarget, saveCopy));
+            }
+
+            SaveCompleted?.Invoke(this, new AsyncCompletedEventArgs(error, false, effectiveTarget));
+            if (error != null)
+            {
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
+            }
+        }
+
+        /// <summary>Saves in the background; <see cref="SaveCompleted"/> tells the outcome.</summary>
+        protected void InternalBeginSave(IStorageItem target, bool saveCopy, DocumentSavingOptions options)
+        {
+            if (!InternalStartSave(target))
+            {
+                return;
+            }
+
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                Exception error = null;
+                try
+                {
+                    AsyncSaveWorkerDoWorkCore(target ?? storageItem, saveCopy, options);
+                }
+                catch (Exception ex)
+                {
+                    error = ex;
+                }
+
+                try
+                {
+                    InternalEndSave(target, saveCopy, error);
+                }
+                catch (Exception)
+                {
+                    // The failure was handed to SaveCompleted.
+                }
+            });
         }
 
         public void Dispose()

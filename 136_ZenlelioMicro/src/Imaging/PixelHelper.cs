@@ -13,7 +13,7 @@ namespace Zenlelio.Micro.Imaging
         /// imaginary float per channel, so Gray64ComplexFloat is 2 × 4 and Bgr192ComplexFloat is 6
         /// × 4. Unknown types fall back to one byte.
         /// </summary>
-        public static int GetBytesPerPixel(PixelType pixelType)
+        public static int GetBytesPerPixel(this PixelType pixelType)
         {
             switch (pixelType)
             {

@@ -10,7 +10,7 @@ namespace Zenlelio.Micro.Metadata
     /// </summary>
     public class ProcessingDFTMetadata : MetadataStore
     {
-        private const Zenlelio.Micro.Processing.ProcessingDimensions DefaultIPProcessingDimension = Zenlelio.Micro.Processing.ProcessingDimensions.Dim2;
+        private const Zenlelio.Micro.Processing.ProcessingDimensions DefaultIPProcessingDimension = Zenlelio.Micro.Processing.ProcessingDimensions.XY;
 
         private const Zenlelio.Micro.Processing.ThirdProcessingDimension DefaultThirdProcessingDimension = Zenlelio.Micro.Processing.ThirdProcessingDimension.None;
 
@@ -40,7 +40,7 @@ namespace Zenlelio.Micro.Metadata
                 }
                 // Dim2 is used only when the element exists but cannot be converted. An absent
                 // element already returned null.
-                return base.Storage.GetConvertedElementValue<Zenlelio.Micro.Processing.ProcessingDimensions>("ProcessingDimension", Zenlelio.Micro.Processing.ProcessingDimensions.Dim2);
+                return base.Storage.GetConvertedElementValue<Zenlelio.Micro.Processing.ProcessingDimensions>("ProcessingDimension", Zenlelio.Micro.Processing.ProcessingDimensions.XY);
             }
             set
             {

@@ -81,7 +81,7 @@ namespace Zenlelio.Micro
     }
 }
 
-namespace Zenlelio.Micro.Services
+namespace Zenlelio.Micro
 {
     using Zenlelio.Micro.Interfaces;
 

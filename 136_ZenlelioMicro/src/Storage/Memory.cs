@@ -212,6 +212,9 @@ namespace Zenlelio.Micro.Win32
         {
         }
 
+        /// <summary>The address of the memory; it stays valid until the memory is disposed.</summary>
+        public IntPtr GetPtr() => buffer;
+
         private void Free()
         {
             if (buffer != IntPtr.Zero)

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading;
+using System.Windows.Threading;
 
 namespace Zenlelio.Micro.Imaging
 {
@@ -14,6 +15,46 @@ namespace Zenlelio.Micro.Imaging
         private static long nextOrder;
         private readonly ReaderWriterLockSlim accessLock = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
         private readonly long order = Interlocked.Increment(ref nextOrder);
+
+        /// <summary>The thread the work is handed to; null runs it on the calling thread.</summary>
+        public Dispatcher Dispatcher { get; set; }
+
+        /// <summary>Runs the action under the lock, on the dispatcher's thread when there is a dispatcher and the caller is on another thread.</summary>
+        public void PerformAction(Action action, bool readOnly)
+        {
+            Dispatcher dispatcher = Dispatcher;
+            if (dispatcher != null && !dispatcher.CheckAccess())
+            {
+                dispatcher.Invoke(() => PerformAction(new[] { this }, action, readOnly));
+                return;
+            }
+
+            PerformAction(new[] { this }, action, readOnly);
+        }
+
+        /// <summary>Runs the action under the write lock on the calling thread.</summary>
+        public void PerformActionWithoutDispatch(Action action)
+        {
+            PerformAction(new[] { this }, action, false);
+        }
+
+        /// <summary>Takes the lock; false when it is not free within the time.</summary>
+        public bool TryLock(Access access, int millisecondsTimeout)
+        {
+            return access == Access.Read ? accessLock.TryEnterReadLock(millisecondsTimeout) : accessLock.TryEnterWriteLock(millisecondsTimeout);
+        }
+
+        public void Unlock(Access access)
+        {
+            if (access == Access.Read)
+            {
+                accessLock.ExitReadLock();
+            }
+            else
+            {
+                accessLock.ExitWriteLock();
+            }
+        }
 
         public static void PerformAction(Sequencer[] sequencers, Action action, bool readOnly)
         {

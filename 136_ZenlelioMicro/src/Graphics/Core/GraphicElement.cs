@@ -141,7 +141,7 @@ namespace Zenlelio.Micro.Graphics
             }
         }
 
-        public bool IsModified
+        public new bool IsModified
         {
             get
             {
@@ -234,7 +234,7 @@ namespace Zenlelio.Micro.Graphics
             OnPropertyChanged(propertyName);
         }
 
-        public void SetModified()
+        public new void SetModified()
         {
             isModified = true;
             SetModifiedCore();
