@@ -104,11 +104,12 @@ namespace Zenlelio.Micro.Diagnostics
     }
 
     /// <summary>Measures the time of a section of code and writes it to the log of the given class at trace level when disposed.</summary>
-    public sealed class TimingSection : IDisposable
+    public sealed partial class TimingSection : IDisposable
     {
         private readonly ILogger logger;
         private readonly string section;
         private readonly string category;
+        private string stoppedText;
         private readonly System.Diagnostics.Stopwatch stopwatch = System.Diagnostics.Stopwatch.StartNew();
 
         public TimingSection(Type type, int id, string section, string category)
@@ -144,7 +145,7 @@ namespace Zenlelio.Micro.Diagnostics
             this.stopwatch.Stop();
             if (this.logger.IsTraceEnabled())
             {
-                this.logger.TraceFormat("[{0}] {1} #{2}: {3:F3} ms", this.category, this.section, this.Id, this.stopwatch.Elapsed.TotalMilliseconds);
+                this.logger.TraceFormat("[{0}] {1} #{2}: {3:F3} ms", this.category, this.stoppedText ?? this.section, this.Id, this.stopwatch.Elapsed.TotalMilliseconds);
             }
         }
     }

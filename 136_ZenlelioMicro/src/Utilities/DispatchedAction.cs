@@ -8,7 +8,7 @@ namespace Zenlelio.Micro.Utilities
     /// Runs an action on the thread of the WPF application, or at once on the calling thread when
     /// there is no application or the caller is already on its thread.
     /// </summary>
-    public static class DispatchedAction
+    public static partial class DispatchedAction
     {
         /// <summary>Queues the action on the application's thread; runs it at once where that is the calling thread or there is none.</summary>
         public static void InvokeAsync(Action action)
