@@ -27,6 +27,34 @@ namespace Zenlelio.Micro.Native.Interfaces
       }
     }
 
+    /// <summary>Extension to <see cref="IZstdDecompressBasic"/>: decompresses a whole Zstd frame.</summary>
+    /// <returns>The decompressed bytes.</returns>
+    public static byte[] Decompress(this IZstdDecompressBasic zstdDecompress, byte[] data)
+    {
+      return Decompress(zstdDecompress, data, 0);
+    }
+
+    /// <summary>Extension to <see cref="IZstdDecompressBasic"/>: decompresses the Zstd frame that starts at the offset.</summary>
+    /// <returns>The decompressed bytes.</returns>
+    public static byte[] Decompress(this IZstdDecompressBasic zstdDecompress, byte[] data, int offset)
+    {
+      ReadOnlySpan<byte> frame = new ReadOnlySpan<byte>(data, offset, data.Length - offset);
+      ulong size = zstdDecompress.GetUncompressedSize(frame);
+      if (size > int.MaxValue)
+      {
+        throw new System.IO.InvalidDataException("The Zstd frame has no known decompressed size.");
+      }
+
+      byte[] output = new byte[size];
+      nuint written = zstdDecompress.Decompress(frame, output);
+      if (written != (nuint)output.Length)
+      {
+        throw new System.IO.InvalidDataException("The Zstd frame could not be decompressed.");
+      }
+
+      return output;
+    }
+
     /// <summary>Extension to <see cref="IZstdDecompressBasic"/>.</summary>
     /// <returns>The decopressed size of the frame pointed to by <paramref name="data"/>.</returns>
     public static unsafe ulong GetUncompressedSize(this IZstdDecompressBasic zstdDecompress, ReadOnlySpan<byte> data)

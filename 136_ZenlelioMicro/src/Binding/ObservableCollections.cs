@@ -148,3 +148,75 @@ namespace Zenlelio.Micro
         }
     }
 }
+
+namespace Zenlelio.Micro
+{
+    using System.Collections.Generic;
+    using System.Collections.ObjectModel;
+    using System.Collections.Specialized;
+    using System.ComponentModel;
+
+    /// <summary>A keyed collection that raises collection and count changes.</summary>
+    public abstract class ObservableKeyedCollection<TKey, TItem> : KeyedCollection<TKey, TItem>, INotifyCollectionChanged, INotifyPropertyChanged
+    {
+        protected ObservableKeyedCollection()
+        {
+        }
+
+        protected ObservableKeyedCollection(IEqualityComparer<TKey> comparer)
+            : base(comparer)
+        {
+        }
+
+        public event NotifyCollectionChangedEventHandler CollectionChanged;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected override void InsertItem(int index, TItem item)
+        {
+            base.InsertItem(index, item);
+            OnChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index));
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            TItem item = this[index];
+            base.RemoveItem(index);
+            OnChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
+        }
+
+        protected override void SetItem(int index, TItem item)
+        {
+            TItem old = this[index];
+            base.SetItem(index, item);
+            OnChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item, old, index));
+        }
+
+        protected override void ClearItems()
+        {
+            base.ClearItems();
+            OnChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+        }
+
+        protected virtual void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+        {
+            CollectionChanged?.Invoke(this, e);
+        }
+
+        private void OnChanged(NotifyCollectionChangedEventArgs e)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Count)));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Item[]"));
+            OnCollectionChanged(e);
+        }
+    }
+
+    /// <summary>An observable keyed collection whose string keys compare without case.</summary>
+    public abstract class CaseInsensitiveObservableKeyedCollection<TItem> : ObservableKeyedCollection<string, TItem>
+    {
+        protected CaseInsensitiveObservableKeyedCollection()
+            : base(System.StringComparer.OrdinalIgnoreCase)
+        {
+        }
+    }
+}

@@ -1493,7 +1493,7 @@ namespace Zenlelio.Micro.Imaging
                         boundingBounds.Union(b.Bounds, false);
                         // Only full-resolution or unscaled tiles define the true extent. The
                         // bounding box of all tiles is clipped to it.
-                        if ((b.PyramidType == ImageSubBlockPyramidType.Pyramid0) || !b.IsScaled)
+                        if ((b.PyramidType == PyramidType.None) || !b.IsScaled)
                         {
                             minBounds.Union(b.Bounds, false);
                         }

@@ -6,6 +6,8 @@ namespace Zenlelio.Micro.Imaging
 	public enum ImageSubsetSplitMode
 	{
 		ByDimensionality = 0,
-		BySubBlocks = 1
+		BySubBlocks = 1,
+		/// <summary>Split into 2D planes (another name of <see cref="ByDimensionality"/>).</summary>
+		Split2d = ByDimensionality
 	}
 }

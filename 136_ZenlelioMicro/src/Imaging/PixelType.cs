@@ -18,6 +18,8 @@ namespace Zenlelio.Micro.Imaging
         /// <summary>
         /// 8 bit unsigned monochrome
         /// </summary>
+        /// <summary>No valid pixel type.</summary>
+        Invalid = -1,
         Gray8 = 0,
 
         /// <summary>
@@ -39,6 +41,12 @@ namespace Zenlelio.Micro.Imaging
         /// 3 * 16 bit unsigned BGR
         /// </summary>
         Bgr48 = 4,
+        /// <summary>Reserved value.</summary>
+        Reserved0 = 5,
+        /// <summary>Reserved value.</summary>
+        Reserved1 = 6,
+        /// <summary>Reserved value.</summary>
+        Reserved2 = 7,
 
         /// <summary>
         /// 3 * 32 bit float BGR

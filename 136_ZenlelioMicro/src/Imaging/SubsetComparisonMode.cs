@@ -21,5 +21,13 @@ namespace Zenlelio.Micro.Imaging
         /// Ignore and exclude invalid dimensions.
         /// </summary>
         ExcludeInvalidDimensions,
+        /// <summary>
+        /// The default comparison (another name of <see cref="Default"/>).
+        /// </summary>
+        None = Default,
+        /// <summary>
+        /// M is left out of the comparison (another name of <see cref="IgnoreM"/>).
+        /// </summary>
+        ExcludeM = IgnoreM,
     }
 }

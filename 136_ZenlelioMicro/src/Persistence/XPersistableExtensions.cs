@@ -10,6 +10,39 @@ namespace Zenlelio.Micro
     /// </summary>
     public static class XPersistableExtensions
     {
+        /// <summary>The object saved under an element of the given name, as indented XML text.</summary>
+        public static string GetXmlString(this IXPersistable persistable, string rootName)
+        {
+            XStorage storage = new XStorage(rootName);
+            persistable.SaveToXml(storage);
+            return ((XElement)storage.StorageElement).ToString(SaveOptions.None);
+        }
+
+        /// <summary>The object saved under an element of the given name, as XML text without indentation.</summary>
+        public static string GetUnformattedXmlString(this IXPersistable persistable, string rootName)
+        {
+            XStorage storage = new XStorage(rootName);
+            persistable.SaveToXml(storage);
+            return ((XElement)storage.StorageElement).ToString(SaveOptions.DisableFormatting);
+        }
+
+        /// <summary>Loads the object from XML text; empty text leaves it as it is.</summary>
+        public static void LoadFromXmlString<T>(this T persistable, string xml) where T : IXPersistable
+        {
+            if (string.IsNullOrEmpty(xml))
+            {
+                return;
+            }
+
+            persistable.LoadFromXml(new XStorage(XElement.Parse(xml)));
+        }
+
+        /// <summary>Sets the element's value from the object, converted as element values are.</summary>
+        public static void SetValue(this IXStorage storage, object value)
+        {
+            storage.Value = value == null ? string.Empty : XStorage.ToString(value);
+        }
+
         /// <summary>Writes the object's XML (the attributes and child nodes of its element) into the writer.</summary>
         public static void WriteXmlContent(this IXPersistable persistable, System.Xml.XmlWriter writer)
         {

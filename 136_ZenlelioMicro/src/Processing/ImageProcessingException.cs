@@ -44,7 +44,7 @@ namespace Zenlelio.Micro.Processing
          function = functionOrPrimitive;
       }
 
-      [Obsolete("Legacy serialization support APIs are obsolete", DiagnosticId = "SYSLIB0051")]
+      [Obsolete("Legacy serialization support APIs are obsolete")]
       protected ImageProcessingException(
          SerializationInfo info,
          StreamingContext context) : base(info, context)

@@ -43,3 +43,19 @@ namespace Zenlelio.Micro.Reflection
         IEnumerable<TPlugIn> ResolvePlugIns<TPlugIn>();
     }
 }
+
+namespace Zenlelio.Micro.Reflection
+{
+    using System;
+    using System.Linq;
+
+    public static class PlugInProviderExtensions
+    {
+        /// <summary>An instance of the plug-in of the contract registered under the key; null when there is none (or no provider).</summary>
+        public static T InstanceFromPlugInKey<T>(this IPlugInProvider provider, Type contractType, string key) where T : class
+        {
+            TypeInformation typeInfo = provider?.GetPlugInTypes(contractType).FirstOrDefault(t => t.Attribute != null && t.Attribute.IsOfKey(key));
+            return typeInfo == null ? null : provider.CreatePlugInInstance<T>(typeInfo);
+        }
+    }
+}

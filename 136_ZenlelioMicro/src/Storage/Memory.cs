@@ -293,12 +293,126 @@ namespace Zenlelio.Micro.Win32
     /// <summary>
     /// Memory of a file mapped into the address space.
     /// </summary>
+    /// <summary>A range of a mapped file used as the memory of data (for example the pixels of a sub-block in a CZI file).</summary>
+    public class FileMappingMemoryUnit : ContiguousMemoryUnit
+    {
+        private readonly System.IO.MemoryMappedFiles.MemoryMappedFile file;
+        private readonly long offset;
+        private readonly long size;
+        private MemoryMappedViewAccessor view;
+        private int pointerCount;
+
+        public FileMappingMemoryUnit(System.IO.MemoryMappedFiles.MemoryMappedFile file, long offset, long size)
+        {
+            this.file = file ?? throw new ArgumentNullException(nameof(file));
+            this.offset = offset;
+            this.size = size;
+        }
+
+        public override long CurrentSize => size;
+
+        public override void Create(string name, long initialSize, int growthSize, string fileName, MemoryCreationModes modes)
+        {
+            throw new NotSupportedException("A file mapping range has the size of the range.");
+        }
+
+        protected override unsafe IntPtr BeginPointer()
+        {
+            lock (this)
+            {
+                if (view == null)
+                {
+                    view = file.CreateViewAccessor(offset, size);
+                }
+
+                byte* ptr = null;
+                view.SafeMemoryMappedViewHandle.AcquirePointer(ref ptr);
+                pointerCount++;
+                return (IntPtr)(ptr + view.PointerOffset);
+            }
+        }
+
+        protected override void EndPointer()
+        {
+            lock (this)
+            {
+                view.SafeMemoryMappedViewHandle.ReleasePointer();
+                pointerCount--;
+            }
+        }
+
+        public override void Flush() => view?.Flush();
+
+        protected override void Dispose(bool disposing)
+        {
+            view?.Dispose();
+            view = null;
+        }
+    }
+
+    /// <summary>A range of a <see cref="MemoryMappedFile"/> used as the memory of data.</summary>
+    public sealed class MemoryMappedFileSection : FileMappingMemoryUnit
+    {
+        public MemoryMappedFileSection(MemoryMappedFile mappedFile, long offset, long size)
+            : base(mappedFile.MappedFile, offset, size)
+        {
+        }
+    }
+
+    /// <summary>Unmanaged memory held through a <see cref="SafeBuffer"/>.</summary>
+    public sealed class GlobalUnmanagedMemorySafeBuffer : ContiguousMemoryUnit
+    {
+        private readonly GlobalUnmanagedMemory memory;
+
+        public GlobalUnmanagedMemorySafeBuffer(long size)
+        {
+            memory = new GlobalUnmanagedMemory(size);
+        }
+
+        public override long CurrentSize => memory.CurrentSize;
+
+        public override void Create(string name, long initialSize, int growthSize, string fileName, MemoryCreationModes modes)
+        {
+            memory.Create(name, initialSize, growthSize, fileName, modes);
+        }
+
+        protected override IntPtr BeginPointer() => memory.GetPtr();
+
+        protected override void EndPointer()
+        {
+        }
+
+        protected override void Dispose(bool disposing) => memory.Dispose();
+    }
+
     public class MemoryMappedFile : ContiguousMemoryUnit, IDiskBasedMemoryUnit
     {
         private System.IO.MemoryMappedFiles.MemoryMappedFile file;
         private MemoryMappedViewAccessor view;
         private string tempFileName;
         private long size;
+        private FileStream stream;
+
+        /// <summary>The handle of the mapped file.</summary>
+        public Microsoft.Win32.SafeHandles.SafeFileHandle FileHandle => stream?.SafeFileHandle;
+
+        /// <summary>The mapping the views are made from.</summary>
+        public System.IO.MemoryMappedFiles.MemoryMappedFile MappedFile => file;
+
+        /// <summary>Maps the file again when it grew beyond the mapped size (another writer appended to it).</summary>
+        public void Adjust()
+        {
+            if (stream == null || stream.Length <= size)
+            {
+                return;
+            }
+
+            view?.Dispose();
+            view = null;
+            file?.Dispose();
+            size = stream.Length;
+            file = System.IO.MemoryMappedFiles.MemoryMappedFile.CreateFromFile(stream, null, size, MemoryMappedFileAccess.ReadWrite, HandleInheritability.None, true);
+        }
 
         public override long CurrentSize => size;
 
@@ -320,7 +434,7 @@ namespace Zenlelio.Micro.Win32
             }
 
             FileName = fileName;
-            var stream = new FileStream(fileName, mode, FileAccess.ReadWrite, FileShare.ReadWrite | FileShare.Delete);
+            stream = new FileStream(fileName, mode, FileAccess.ReadWrite, FileShare.ReadWrite | FileShare.Delete);
             if (size <= 0)
             {
                 size = stream.Length;
@@ -331,7 +445,7 @@ namespace Zenlelio.Micro.Win32
                 stream.SetLength(size);
             }
 
-            file = System.IO.MemoryMappedFiles.MemoryMappedFile.CreateFromFile(stream, null, size, MemoryMappedFileAccess.ReadWrite, HandleInheritability.None, false);
+            file = System.IO.MemoryMappedFiles.MemoryMappedFile.CreateFromFile(stream, null, size, MemoryMappedFileAccess.ReadWrite, HandleInheritability.None, true);
         }
 
         /// <summary>A stream over [offset, offset + size) of the mapping.</summary>
@@ -362,6 +476,8 @@ namespace Zenlelio.Micro.Win32
             view = null;
             file?.Dispose();
             file = null;
+            stream?.Dispose();
+            stream = null;
             if (tempFileName != null)
             {
                 File.Delete(tempFileName);

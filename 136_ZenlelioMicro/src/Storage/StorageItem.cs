@@ -56,6 +56,19 @@ namespace Zenlelio.Micro
 
     public static class StorageItemExtensions
     {
+        /// <summary>Moves the file of the item onto the target item; both must be local files.</summary>
+        public static void Move(this IStorageItem storageItem, IStorageItem target)
+        {
+            string source = storageItem.GetLocalFileNameOrThrowNotSupported(storageItem);
+            string destination = target.GetLocalFileNameOrThrowNotSupported(target);
+            if (File.Exists(destination))
+            {
+                File.Delete(destination);
+            }
+
+            File.Move(source, destination);
+        }
+
         public static bool HasExtension(this IStorageItem storageItem, string extension)
         {
             if (storageItem == null || string.IsNullOrEmpty(extension))

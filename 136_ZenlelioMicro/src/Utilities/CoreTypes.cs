@@ -198,6 +198,16 @@ namespace Zenlelio.Micro.Imaging
         }
     }
 
+    /// <summary>Extensions of <see cref="Rectangle"/>.</summary>
+    public static class RectangleExtensions
+    {
+        /// <summary>The area in pixels.</summary>
+        public static long Area(this Rectangle rectangle)
+        {
+            return (long)rectangle.Width * rectangle.Height;
+        }
+    }
+
     /// <summary>
     /// The area of a union of rectangles, used to find how much of a tile the tiles taken so
     /// far already cover. The union is kept as disjoint rectangles.
@@ -236,6 +246,18 @@ namespace Zenlelio.Micro.Imaging
         public void AddRectangleWhichIsKnownToCoverALotOfExistingSplitters(Rectangle rectangle)
         {
             AddRectangle(rectangle);
+        }
+
+        /// <summary>The covered area in pixels.</summary>
+        public long CalcArea()
+        {
+            long area = 0;
+            foreach (Rectangle piece in pieces)
+            {
+                area += (long)piece.Width * piece.Height;
+            }
+
+            return area;
         }
 
         /// <summary>The fraction (0..1) of the rectangle that is covered.</summary>

@@ -64,25 +64,6 @@ namespace Zenlelio.Micro.Utilities
         }
     }
 
-    /// <summary>Extensions of <see cref="Int32Rect"/>.</summary>
-    public static class Int32RectExtensions
-    {
-        /// <summary>The common part of the two rectangles; an empty rectangle when they do not overlap.</summary>
-        public static Int32Rect Intersect(this Int32Rect rect, Int32Rect other)
-        {
-            int left = Math.Max(rect.X, other.X);
-            int top = Math.Max(rect.Y, other.Y);
-            int right = Math.Min(rect.X + rect.Width, other.X + other.Width);
-            int bottom = Math.Min(rect.Y + rect.Height, other.Y + other.Height);
-            if (right <= left || bottom <= top)
-            {
-                return Int32Rect.Empty;
-            }
-
-            return new Int32Rect(left, top, right - left, bottom - top);
-        }
-    }
-
     /// <summary>The physical memory of the machine.</summary>
     public static class MemoryInfo
     {
@@ -132,6 +113,25 @@ namespace Zenlelio.Micro.Utilities
 
 namespace Zenlelio.Micro
 {
+    /// <summary>Extensions of <see cref="Int32Rect"/>.</summary>
+    public static class Int32RectExtensions
+    {
+        /// <summary>The common part of the two rectangles; an empty rectangle when they do not overlap.</summary>
+        public static Int32Rect Intersect(this Int32Rect rect, Int32Rect other)
+        {
+            int left = Math.Max(rect.X, other.X);
+            int top = Math.Max(rect.Y, other.Y);
+            int right = Math.Min(rect.X + rect.Width, other.X + other.Width);
+            int bottom = Math.Min(rect.Y + rect.Height, other.Y + other.Height);
+            if (right <= left || bottom <= top)
+            {
+                return Int32Rect.Empty;
+            }
+
+            return new Int32Rect(left, top, right - left, bottom - top);
+        }
+    }
+
     /// <summary>An error meant for the user: its message is shown as it is.</summary>
     [Serializable]
     public class UserException : Exception

@@ -8,6 +8,29 @@ namespace Zenlelio.Micro
     /// </summary>
     internal static class NativeMethods
     {
+        private const uint FsctlDisableLocalBuffering = 0x000902B8;
+
+        /// <summary>Turns off the local caching of a file on a network drive, so that what other machines write becomes visible; false where the system cannot.</summary>
+        internal static bool DisableLocalBuffering(IntPtr fileHandle)
+        {
+            try
+            {
+                return DeviceIoControl(fileHandle, FsctlDisableLocalBuffering, IntPtr.Zero, 0, IntPtr.Zero, 0, out uint _, IntPtr.Zero);
+            }
+            catch (DllNotFoundException)
+            {
+                return false;
+            }
+            catch (EntryPointNotFoundException)
+            {
+                return false;
+            }
+        }
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        private static extern bool DeviceIoControl(IntPtr device, uint controlCode, IntPtr inBuffer, uint inBufferSize, IntPtr outBuffer, uint outBufferSize, out uint bytesReturned, IntPtr overlapped);
+
         /// <summary>Releases the threads waiting on a manual-reset event and leaves it reset.</summary>
         [DllImport("kernel32.dll", SetLastError = true)]
         [return: MarshalAs(UnmanagedType.Bool)]

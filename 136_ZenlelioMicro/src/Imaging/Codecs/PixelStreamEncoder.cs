@@ -188,8 +188,8 @@ namespace Zenlelio.Micro.Imaging.Codecs
                     {
                         compressedData = compressor!.Compress(buffer, (UIntPtr)bufferSize, reserveBytesAtStart, compressorOptions);
                     },
-                    parameter: null, offsetInData: 0, lengthInBytes: dataOriginalSizeInBytesAsInt,
-                    changeableBufferSizeToAtLeast: dataOriginalSizeInBytesAsInt, memAccessType: MemoryAccessFlags.Read);
+                    null, 0, dataOriginalSizeInBytesAsInt,
+                    dataOriginalSizeInBytesAsInt, MemoryAccessFlags.Read);
                 if (modifyData is not null)
                 {
                     modifyData(compressedData!);
@@ -205,8 +205,8 @@ namespace Zenlelio.Micro.Imaging.Codecs
                 {
                         zResult = compressor!.CompressToBufferWithOutNativeHeapAlloc(buffer, (UIntPtr)bufferSize, reserveBytesAtStart, compressorOptions);
                     },
-                    parameter: null, offsetInData: 0, lengthInBytes: dataOriginalSizeInBytesAsInt,
-                    changeableBufferSizeToAtLeast: dataOriginalSizeInBytesAsInt, memAccessType: MemoryAccessFlags.Read);
+                    null, 0, dataOriginalSizeInBytesAsInt,
+                    dataOriginalSizeInBytesAsInt, MemoryAccessFlags.Read);
                 if (modifyData is not null)
                 {
                     // this may overwrite the reserved bytes

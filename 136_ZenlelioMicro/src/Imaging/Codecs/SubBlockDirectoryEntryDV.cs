@@ -274,7 +274,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
         {
             // The buffer size must match GetBinarySize, so the offsets handed to each
             // DimensionEntryDV stay inside it.
-            byte[] buffer = new byte[FixedSizePart + dimensionEntries.Count * DimensionEntryDV.FixedSizePart];
+            byte[] buffer = new byte[FixedSizePart + dimensionEntries.Count * DimensionEntryDV.FixedSize];
             using(BinaryWriter writer = new BinaryWriter(new MemoryStream(buffer)))
             {
                 writer.Write('D');
@@ -306,7 +306,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
                 {
                     subEntry.Write(writer, offset);
 
-                    offset += DimensionEntryDV.FixedSizePart;
+                    offset += DimensionEntryDV.FixedSize;
                 }
             }
 
@@ -332,7 +332,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
             // Rejects a negative count or one larger than the remaining bytes can hold, before
             // anything is allocated. For example, 256 bytes at offset 0 allow at most (256 - 32) /
             // 32 = 7 entries.
-            if(dimensionEntryCount < 0 || dimensionEntryCount > (bytes.Length - curOffset) / DimensionEntryDV.FixedSizePart)
+            if(dimensionEntryCount < 0 || dimensionEntryCount > (bytes.Length - curOffset) / DimensionEntryDV.FixedSize)
             {
                 throw new InvalidDataException("The dimension entry count does not match the available data.");
             }
@@ -350,7 +350,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
             {
                 DimensionEntryDV subEntry = DimensionEntryDV.Create(bytes, curOffset);
                 dimensionEntries.Add(subEntry);
-                curOffset += DimensionEntryDV.FixedSizePart;
+                curOffset += DimensionEntryDV.FixedSize;
             }
         }
 
@@ -362,7 +362,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
         {
             // Before initialization the size is just the header, which keeps size sums over mixed
             // entries from throwing.
-            int entrySize = dimensionEntries == null ? 0 : dimensionEntries.Count * DimensionEntryDV.FixedSizePart;
+            int entrySize = dimensionEntries == null ? 0 : dimensionEntries.Count * DimensionEntryDV.FixedSize;
 
             return FixedSizePart + entrySize;
         }

@@ -66,8 +66,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
             100000,
             100000,
             100000,
-            DefaultFixedMappingSize,
-            ZisRawFileOptions.None);
+            DefaultFixedMappingSize);
 
         private MemoryMappedFile? mappedFile;
         private bool useTempDelayAfterCloseIfPageFileUsed;
@@ -370,7 +369,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
             // This re-runs Create on the current stream with the original flags and options. The
             // directories are re-read from the file, and unflushed in-memory changes are
             // discarded.
-            this.Create(this.stream, this.creationFlags, Options);
+            this.Create(this.stream, this.creationFlags, this.options);
         }
 
         /// <summary>
@@ -464,8 +463,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
                subBlockDirectoryAllocationSize,
                attachmentDirectoryAllocationSize,
                metadataAllocationSize,
-               fixedMappingSize,
-               ZisRawFileOptions.None));
+               fixedMappingSize));
         }
 
         /// <summary>

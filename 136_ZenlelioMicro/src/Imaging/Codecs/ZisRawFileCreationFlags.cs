@@ -68,10 +68,20 @@ namespace Zenlelio.Micro.Imaging.Codecs
         /// The file is opened in incremental reopen mode. Any raw file segments other than the certain sequence are ignored and will be deleted with final file closing!
         /// </summary>
         IsIncrementalReopenMode = (1 << 10),
+
+        /// <summary>
+        /// The file is mapped under a name every process finds (only with the system page file).
+        /// </summary>
+        MapGlobally = (1 << 11),
         
         /// <summary>
         /// Use ring buffer technique.
         /// </summary>
-        ExperimentalUseUnbufferedRingBufferWriter = (1 << 12)
+        ExperimentalUseUnbufferedRingBufferWriter = (1 << 12),
+
+        /// <summary>
+        /// A file part is mapped as a whole (only with the system page file).
+        /// </summary>
+        MapWholeFilePart = (1 << 13)
 	}
 }

@@ -58,5 +58,15 @@ public enum BorderMode
     /// <summary>
     /// Complete image will be pushed into frequency domain and removed mean after transformation, extrapolation zero, no window function (Fourier BordeMode only)
     /// </summary>
-    CosineMean
+    CosineMean,
+
+    /// <summary>
+    /// Constant extrapolation (another name of <see cref="None"/>).
+    /// </summary>
+    Constant = None,
+
+    /// <summary>
+    /// No border mode given.
+    /// </summary>
+    Undefined = -1
 }
