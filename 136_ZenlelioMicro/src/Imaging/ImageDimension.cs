@@ -13,8 +13,6 @@ namespace Zenlelio.Micro.Imaging
 	[global::Zenlelio.Micro.Reflection.LocalizedEnumAttribute()]
 	public enum ImageDimension
 	{
-		/// <summary>No valid dimension.</summary>
-		Invalid = -1,
 		None = 0,
 		X = 88,
 		Y = 89,
