@@ -8,7 +8,7 @@ namespace Zenlelio.Micro
     /// <summary>
     /// Two values taken together.
     /// </summary>
-    public struct Pair<TFirst, TSecond>
+    public class Pair<TFirst, TSecond>
     {
         public Pair(TFirst first, TSecond second)
         {

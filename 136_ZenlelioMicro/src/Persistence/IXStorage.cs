@@ -35,6 +35,9 @@ namespace Zenlelio.Micro
         /// <summary>True when the element has child elements.</summary>
         bool HasElements { get; }
 
+        /// <summary>True when the element has no child elements, attributes or value.</summary>
+        bool IsEmpty { get; }
+
         bool HasElement(string name);
 
         IXStorage GetElement(string name);
