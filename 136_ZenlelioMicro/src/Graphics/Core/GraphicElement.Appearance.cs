@@ -848,6 +848,12 @@ namespace Zenlelio.Micro.Graphics
             return ring[(((index - steps) % 4) + 4) % 4];
         }
 
+        /// <summary>The cursor shown over a rotation handle.</summary>
+        public Cursor GetRotationHoverCursor()
+        {
+            return Cursors.Hand;
+        }
+
         /// <summary>The geometry of a handle at the point: a square for the corners and sides, a circle for points and the centre.</summary>
         public Geometry CreateHandleGeometry(Point point, GeometryOrientation orientation)
         {

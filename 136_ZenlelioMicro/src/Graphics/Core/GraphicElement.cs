@@ -45,6 +45,50 @@ namespace Zenlelio.Micro.Graphics
             BottomRight,
         }
 
+        /// <summary>
+        /// The handle contexts of the elements. Line handles: 0 the move band, 1 the start, 2 the
+        /// end (see LineGraphics.GetLineHandles); the box handles of round elements run from the
+        /// top left corner row by row, so the centre is 4.
+        /// </summary>
+        public enum HandleType
+        {
+            MoveHandle = 0,
+            Handle0 = 1,
+            StartHandle = Handle0,
+            Handle1 = 2,
+            TopLeft = 0,
+            Top = 1,
+            TopRight = 2,
+            Left = 3,
+            Center = 4,
+            Right = 5,
+            BottomLeft = 6,
+            Bottom = 7,
+            BottomRight = 8,
+            Label = 9,
+            EditPoints = 10,
+            Resize = 11,
+            ControlPointHandle = 12,
+            GroupMoveHandle = 13,
+            RotateHandle = 14,
+        }
+
+        /// <summary>What dragging a handle of a box element does.</summary>
+        protected enum OperationType
+        {
+            Move,
+            Rotate,
+            Center,
+            ScaleLeftTop,
+            ScaleTop,
+            ScaleRightTop,
+            ScaleLeft,
+            ScaleRight,
+            ScaleLeftBottom,
+            ScaleBottom,
+            ScaleRightBottom,
+        }
+
         /// <summary>The handle ids of the rectangular elements.</summary>
         public enum HandleId
         {

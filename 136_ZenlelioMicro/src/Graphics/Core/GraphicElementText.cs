@@ -198,6 +198,14 @@ namespace Zenlelio.Micro.Graphics
             renderedPosition = new Point(anchor.X + offsetX, anchor.Y + offsetY);
         }
 
+        /// <summary>Places the text at a fixed position of the view, turned by the angle.</summary>
+        public void SetAbsoluteTextPosition(double x, double y, double rotation)
+        {
+            PositionType = TextPositionType.AbsoluteViewPosition;
+            renderedPosition = new Point(x, y);
+            TextRotation = rotation;
+        }
+
         /// <summary>Moves the rendered text by the given distance.</summary>
         public void MoveRenderedTextPosition(double dx, double dy)
         {

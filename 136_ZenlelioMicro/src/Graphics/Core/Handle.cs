@@ -113,6 +113,12 @@ namespace Zenlelio.Micro.Graphics
             return handle;
         }
 
+        /// <summary>A copy of the handle for the same owner with another context and cursor.</summary>
+        public Handle CreateHandle(object context, Cursor cursor)
+        {
+            return CreateHandle(Owner, context, cursor);
+        }
+
         public virtual object Clone()
         {
             return new Handle(this);
