@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using NLog;
 using Zenlelio.PA.App.UI.Resources;
+using Zenlelio.PA.App.UI.ViewModels.Resources;
 using Zenlelio.PA.App.UI.ViewModels.Features.Notification;
 using Zenlelio.PA.App.UI.ViewModels.Helpers;
 using Zenlelio.PA.App.UI.ViewModels.Shared;
@@ -42,7 +43,7 @@ namespace Zenlelio.PA.App.UI.Dependencies
         /// closed any other way. For example, with commands Save, Discard and Cancel, clicking
         /// Discard yields 1.
         /// </summary>
-        public async Task<int> DisplayCustomAsync(string title, string message, TrayIconState state, System.Collections.Generic.IEnumerable<MessageBoxCommand> commands)
+        public async Task<int> DisplayCustomAsync(string title, string message, TrayIconState state, params MessageBoxCommand[] commands)
         {
             await UIHelper.Thread;
 

@@ -8,7 +8,7 @@ using Zenlelio.PA.App.UI.ViewModels.Shared.Injection;
 
 namespace Zenlelio.PA.App.UI.Dependencies
 {
-    [RegisterAs(InjectionType.SingleInstance, typeof(ITrayImageSourceProvider))]
+    [RegisterAs(InjectionType.Singleton, typeof(ITrayImageSourceProvider))]
     public class TrayImageSourceProvider : ITrayImageSourceProvider
     {
         private static readonly global::NLog.ILogger Log = LogManager.GetLogger("TrayImageSourceProvider");

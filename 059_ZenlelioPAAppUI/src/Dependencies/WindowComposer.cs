@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using NLog;
+using Zenlelio.PA.App.UI.ViewModels;
 using Zenlelio.PA.App.UI.ViewModels.Properties;
 using Zenlelio.PA.App.UI.ViewModels.Shared.Navigation;
 

@@ -5,7 +5,7 @@ using Zenlelio.PA.App.UI.ViewModels.Features.Legal;
 using Zenlelio.PA.App.UI.ViewModels.Features.Notification;
 using Zenlelio.PA.App.UI.ViewModels.Features.Notification.States;
 using Zenlelio.PA.App.UI.ViewModels.Shared;
-using Zenlelio.PA.App.UI.ViewModels.Shared.Delegate;
+using Zenlelio.PA.App.UI.ViewModels.Utility;
 using Zenlelio.PA.App.UI.ViewModels.Utility;
 using Zenlelio.PA.Infrastructure.SignalR.Client.Abstraction;
 using Zenlelio.PA.Infrastructure.SignalR.Shared.Protocol.TrayIcon.V1.Agent.RemoteSession;

@@ -16,6 +16,9 @@ namespace Zenlelio.PA.App.UI.ViewModels.Shared
 
         public abstract Task<bool> LoadAsync(bool firstTime);
 
+        /// <summary>Closes the window that hosts this content.</summary>
+        public void Close() => Window?.Close();
+
         public bool Loaded
         {
             get => _loaded;

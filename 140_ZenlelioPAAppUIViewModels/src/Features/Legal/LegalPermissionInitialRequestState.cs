@@ -24,7 +24,7 @@ namespace Zenlelio.PA.App.UI.ViewModels.Features.Legal
     /// Tray state shown when the legal consents must be accepted. On a successful save it hides
     /// itself, reports completion and opens the settings window.
     /// </summary>
-    public class LegalPermissionInitialRequestState : InteractiveConnectionTextState, ILegalNotificationState
+    public class LegalPermissionInitialRequestState : InteractiveConnectionTextState, ILegalNotificationState, IVisionRequest
     {
         private static readonly NLog.ILogger Log = NLog.LogManager.GetLogger(nameof(LegalPermissionInitialRequestState));
 

@@ -5,7 +5,7 @@ namespace Zenlelio.PA.App.UI.ViewModels.Features.Legal
 
     using Shared;
     using Shared.Injection;
-    using Shared.Utility;
+    using Zenlelio.PA.App.UI.ViewModels.Utility;
 
     using Toolkit.Common.Utility;
 

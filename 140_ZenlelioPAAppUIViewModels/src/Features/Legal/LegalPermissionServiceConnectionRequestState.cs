@@ -86,11 +86,11 @@ namespace Zenlelio.PA.App.UI.ViewModels.Features.Legal
                 _legalPermissionManager.TrySaveIsAutomaticSoftwareUpdateAllowed(true);
                 await _legalPermissionManager.SaveAsync(LegalPermissionKind.ServiceConnection, true);
                 _legalPermissionManager.TrySaveLegalDocumentV2Accepted(true);
-                _legalPermissionManager.TrySaveLegalAcceptedVersion(Settings.Default.currentLegalVersion);
+                _legalPermissionManager.TrySaveLegalAcceptedVersion(Zenlelio.PA.Shared.Resources.Properties.Settings.Default.currentLegalVersion);
 
                 Log.Info("User decided to accept the terms.");
 
-                await _windowSpawner.OpenSettingsAsync();
+                await _windowSpawner.OpenSettingsAsync(false);
                 _whenCompleted.OnNext(this);
             }
             catch (Exception ex)
@@ -165,7 +165,7 @@ namespace Zenlelio.PA.App.UI.ViewModels.Features.Legal
                         session.IsLegalDocumentV2Accepted = true;
                         session.LegalPermissionConnection = false;
                         session.LegalPermissionNeuralNetwork = false;
-                        session.LegalDocumentAcceptedVersion = Settings.Default.currentLegalVersion;
+                        session.LegalDocumentAcceptedVersion = Zenlelio.PA.Shared.Resources.Properties.Settings.Default.currentLegalVersion;
                         session.Save();
 
                         Log.Info("User decided to decline the terms and disable the service.");

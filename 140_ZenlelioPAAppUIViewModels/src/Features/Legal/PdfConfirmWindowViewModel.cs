@@ -5,11 +5,10 @@ namespace Zenlelio.PA.App.UI.ViewModels.Features.Legal
     using System.Reactive.Subjects;
     using System.Threading.Tasks;
     using System.Windows.Input;
-    using NotNull = Shared.Injection.NotNullAttribute;
     using NLog;
     using Shared;
     using Shared.Navigation;
-    using Shared.Utility;
+    using Zenlelio.PA.App.UI.ViewModels.Utility;
     using Utility;
     using IAsyncCommand = Zenlelio.PA.Toolkit.Common.Utility.IAsyncCommand<object>;
 

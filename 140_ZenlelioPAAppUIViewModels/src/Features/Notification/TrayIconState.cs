@@ -8,6 +8,14 @@ namespace Zenlelio.PA.App.UI.ViewModels.Features.Notification
         Green,
         Blue,
         Yellow,
-        Grey
+        Grey,
+
+        // The same colours under the names of what they show.
+        Default = Green,
+        Normal = Green,
+        Information = Blue,
+        Warning = Yellow,
+        Error = Yellow,
+        Offline = Grey
     }
 }

@@ -10,7 +10,7 @@ using Zenlelio.PA.App.UI.ViewModels.Converters;
 using Zenlelio.PA.App.UI.ViewModels.Helpers;
 using Zenlelio.PA.App.UI.ViewModels.Resources;
 using Zenlelio.PA.App.UI.ViewModels.Shared;
-using Zenlelio.PA.App.UI.ViewModels.Shared.Commands;
+using Zenlelio.PA.App.UI.ViewModels.Utility;
 using Zenlelio.PA.App.UI.ViewModels.Shared.Injection;
 using Zenlelio.PA.App.UI.ViewModels.Shared.Navigation;
 using Zenlelio.PA.Infrastructure.SignalR.Shared;

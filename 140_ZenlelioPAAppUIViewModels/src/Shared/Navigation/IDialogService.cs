@@ -12,7 +12,7 @@ namespace Zenlelio.PA.App.UI.ViewModels.Shared.Navigation
         /// Returns an int that identifies the command the user picked. The state sets the dialog's
         /// colour theme.
         /// </summary>
-        Task<int> DisplayCustomAsync(string title, string message, TrayIconState state, IEnumerable<MessageBoxCommand> commands);
+        Task<int> DisplayCustomAsync(string title, string message, TrayIconState state, params MessageBoxCommand[] commands);
 
         Task DisplayInformationAsync(string title, string message);
 

@@ -6,8 +6,8 @@ namespace Zenlelio.PA.App.UI.ViewModels.Shared.Navigation
     public interface IViewModelMappingProvider
     {
         /// <summary>
-        /// Pairs each view type with its view model type.
+        /// Pairs each view model type with its view type.
         /// </summary>
-        IEnumerable<(Type view, Type viewModel)> GetMappings();
+        IEnumerable<(Type viewModelType, Type viewType)> GetMappings();
     }
 }

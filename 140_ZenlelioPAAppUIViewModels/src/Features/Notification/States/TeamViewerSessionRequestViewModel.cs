@@ -76,7 +76,7 @@ public class TeamViewerSessionRequestViewModel : InteractiveConnectionTextState,
                     new Response(
                         _request.Uuid,
                         Infrastructure.SignalR.Shared.Protocol.TrayIcon.V1.Agent.RemoteSession.RemoteSessionState
-                            .Timeout));
+                            .TIMEOUT));
             }
         }
         catch (Exception ex)
@@ -128,7 +128,7 @@ public class TeamViewerSessionRequestViewModel : InteractiveConnectionTextState,
                     new Response(
                         _request.Uuid,
                         Infrastructure.SignalR.Shared.Protocol.TrayIcon.V1.Agent.RemoteSession.RemoteSessionState
-                            .Decline));
+                            .DECLINED));
             }
         }
         catch (Exception ex)
@@ -163,7 +163,7 @@ public class TeamViewerSessionRequestViewModel : InteractiveConnectionTextState,
                     new Response(
                         _request.Uuid,
                         Infrastructure.SignalR.Shared.Protocol.TrayIcon.V1.Agent.RemoteSession.RemoteSessionState
-                            .Accepted));
+                            .ACCEPTED));
             }
         }
         catch (Exception ex)
