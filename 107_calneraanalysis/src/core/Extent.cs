@@ -48,7 +48,7 @@ public class Extent : IReadOnlyExtent
         PixelSize = imageSet.PixelSize;
         // The channel indices run from 0 to SizeC - 1, so every channel of the image set is
         // listed.
-        Channels = ChannelIdentifierBuilder.FromImageSet(null, imageSet, Enumerable.Range(0, imageSetBounds.SizeC).ToArray(), useShortName: true);
+        Channels = ChannelIdentifierBuilder.FromImageSet(null, imageSet, Enumerable.Range(0, imageSetBounds.SizeC).ToArray());
         ObjectTags = Array.Empty<ObjectTagIdentifier>();
     }
 
@@ -97,7 +97,7 @@ public class Extent : IReadOnlyExtent
         CroppedBounds = CroppedBounds.Offset(x, y, z, t);
     }
 
-    public PixelType PixelType => (Channels != null && Channels.Length > 0) ? Channels[0].PixelType : PixelType.NOT_SET;
+    public PixelType PixelType => (Channels != null && Channels.Length > 0) ? Channels[0].PixelType : PixelType.Undefined;
 
     public bool IsZoomedInX => (Original.CompleteBounds.SizeX != CompleteBounds.SizeX);
     public bool IsZoomedInY => (Original.CompleteBounds.SizeY != CompleteBounds.SizeY);
