@@ -1,0 +1,7 @@
+namespace calnera.eve
+{
+    /// <summary>One instance of the render engine: the scene model it draws and the renderer that draws it.</summary>
+    public class EveCore
+    {
+    }
+}
