@@ -1,0 +1,458 @@
+// Types of the EVE render engine stand-in (see EveCoreControl.cs).
+using System;
+
+namespace calnera.eve
+{
+    public class GeometryInstance
+    {
+    }
+
+    public class UIImage
+    {
+    }
+
+    public class Interactor
+    {
+    }
+
+    public class Track3D
+    {
+    }
+
+    public class GeometricObject
+    {
+    }
+
+    public class CameraProperties
+    {
+    }
+
+    public class DataSlice
+    {
+    }
+
+    public class PickingResult
+    {
+    }
+
+    public class ClippingProperties
+    {
+    }
+
+    public class OpacityGradation
+    {
+    }
+
+    public class IsoSurfaceProperties
+    {
+    }
+
+    public class VolumeInstance
+    {
+    }
+
+    public class ProgressChangedEventArgs : EventArgs
+    {
+    }
+
+    public class OfflineEveController
+    {
+    }
+
+    public class Label
+    {
+    }
+
+    public class Texture
+    {
+    }
+
+    public class TrackSection
+    {
+    }
+
+    public class RenderSettings
+    {
+    }
+
+    public class ChannelSettings
+    {
+    }
+
+    public class Light
+    {
+    }
+
+    public class ObjectFilterSettings
+    {
+    }
+
+    public class TrackColor
+    {
+    }
+
+    public class CtfMapping
+    {
+    }
+
+    public static class GeometryProvider
+    {
+    }
+
+    public class VolumeProperties
+    {
+    }
+
+    public class ExtendedPickingSample
+    {
+    }
+
+    public static class DataSettings
+    {
+    }
+
+    public class DataLocationService
+    {
+    }
+
+    public class LegendDescriptor
+    {
+    }
+
+    public class CachedGeometry
+    {
+    }
+
+    public class ObjectImportSettings
+    {
+    }
+
+    public class MeshEventArgs : EventArgs
+    {
+    }
+
+    public class Material
+    {
+    }
+
+    public class ObjectViewSettings
+    {
+    }
+
+    public class SceneGeometry
+    {
+    }
+
+    public class ProjectionProperties
+    {
+    }
+
+    public class VolumeSourceBase
+    {
+    }
+
+    public class ImageDataCoordinates
+    {
+    }
+
+    public class DataPosition
+    {
+    }
+
+    public class ObjectRef
+    {
+    }
+
+    public class PerformanceSettings
+    {
+    }
+
+    public class SceneBuffer
+    {
+    }
+
+    public class VoxelCacheClientInfo
+    {
+    }
+
+    public class GpuProperties
+    {
+    }
+
+    public class EveCamera
+    {
+    }
+
+    public class EveController
+    {
+    }
+
+    public class SceneProperties
+    {
+    }
+
+    public class UISettings
+    {
+    }
+
+    public class ClippingService
+    {
+    }
+
+    public class DataService
+    {
+    }
+
+    public class ImageStackLocation
+    {
+    }
+
+    public class SliceInteractionState
+    {
+    }
+
+    public class ViewModelInfo
+    {
+    }
+
+    public interface IViewModel3d
+    {
+    }
+
+    public interface IFeedbackMarker
+    {
+    }
+
+    public interface IToolAdapter
+    {
+    }
+
+    public interface IViewerObjectSupport
+    {
+    }
+
+    public interface ISliceInteractionHandler
+    {
+    }
+
+    public interface IMoviePlayerAware
+    {
+    }
+
+    public interface IToolAware
+    {
+    }
+
+    public interface IOfflineRenderProgress
+    {
+    }
+
+    public interface ICancelationSource
+    {
+    }
+
+    public interface ISliceAwareInteractor
+    {
+    }
+
+    public interface IMemento
+    {
+    }
+
+    public interface IMementoAware
+    {
+    }
+
+    public interface IViewerCoordinateTransformer
+    {
+    }
+
+    public interface IToolAdapter3d
+    {
+    }
+
+}
+
+namespace calnera.eve.model
+{
+    public class EveModel
+    {
+    }
+
+    public class EveModelChangedEventArgs : EventArgs
+    {
+    }
+
+    public class OpacityCurve
+    {
+    }
+
+    public class OpacityCurveChangedEventArgs : EventArgs
+    {
+    }
+
+}
+
+namespace calnera.eve.support
+{
+    public static class Utilities
+    {
+    }
+
+    public interface IProfiler
+    {
+    }
+
+    public interface IProfilingStep
+    {
+    }
+
+}
+
+namespace calnera.eve.Rendering
+{
+    public class PickingSample
+    {
+    }
+
+    public class EngineNotificationEventArgs : EventArgs
+    {
+    }
+
+    public class LinkStateChangedEventArgs : EventArgs
+    {
+    }
+
+}
+
+namespace calnera.eve.Rendering.Geometry
+{
+    public class Vertex
+    {
+    }
+
+    public class GeometryRenderStyle
+    {
+    }
+
+}
+
+namespace calnera.eve.Rendering.Interfacing
+{
+    public static class GpuPropertiesCollector
+    {
+    }
+
+}
+
+namespace calnera.eve.Rendering.SceneObjects
+{
+    public class HandleInteractionEventArgs : EventArgs
+    {
+    }
+
+    public class BoxedScreenSizeHandle
+    {
+    }
+
+}
+
+namespace calnera.eve.Overlays
+{
+    public class ImageOverlayShape
+    {
+    }
+
+    public class PathOverlayShape
+    {
+    }
+
+    public class SimpleOverlayShape
+    {
+    }
+
+}
+
+namespace calnera.eve.Interaction
+{
+    public class TrackballInteractor
+    {
+    }
+
+    public class ZoomInteractor
+    {
+    }
+
+    public class PanningInteractor
+    {
+    }
+
+    public class FPSInteractor
+    {
+    }
+
+}
+
+namespace calnera.eve.data
+{
+    public class BlockSize
+    {
+    }
+
+    public class ValueToLabelConverter
+    {
+    }
+
+}
+
+namespace calnera.eve.PerformanceEvaluation
+{
+    public class PerformanceTestResult
+    {
+    }
+
+    public static class PerformanceEvaluator
+    {
+    }
+
+}
+
+namespace calnera.eve.ImageDataService.Rendering
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace calnera.eve.session
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace calnera.eve.interaction
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace calnera.eve.CollisionDetection
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace EveCore3
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace EveCore3.Desktop
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace EveCore3.Render
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace EveCore3.Scene
+{
+    internal static class NamespaceMarker { }
+}
