@@ -8,6 +8,6 @@ namespace calnera
         /// <summary>
         /// Reports errors and warnings of background work to the user; the host sets it at start.
         /// </summary>
-        public static IErrorHandler ErrorHandler { get; set; } = new LogErrorHandler();
+        public static IErrorHandler ErrorHandler { get; set; } = new calnera.browser.runtime.LogErrorHandler();
     }
 }
