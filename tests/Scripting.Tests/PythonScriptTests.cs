@@ -27,24 +27,16 @@ namespace Scripting.Tests
     }
 
     /// <summary>
-    /// A scripting plug-in as the program's plug-ins are: it hands the sample type and the
-    /// scripting types of calnera.scripting.ipc (its document wrapper is not built yet) to the
-    /// "scripting.net" extension point.
+    /// A scripting plug-in as the program's plug-ins are: it hands the sample module and type to
+    /// the "scripting.net" extension point.
     /// </summary>
     public class SampleScriptingPlugin : IPlugin, IScriptingPlugin
     {
         public object getExtensionObject(string extensionPointId) => this;
 
-        public Type[] GetScriptingTypes() => new[]
-        {
-            typeof(PyModule_calnera_sample), typeof(SampleCalculator),
-            IpcType("api.PyModule_calnera_core"), typeof(calnera.scripting.ipc.api.ImageSet),
-            IpcType("api.CalneraCoreAssemblyDescriptor"), IpcType("codegenerator.PrivateScriptingCode"),
-        };
+        public Type[] GetScriptingTypes() => new[] { typeof(PyModule_calnera_sample), typeof(SampleCalculator) };
 
         public Type[] GetScriptingExtensions() => null;
-
-        private static Type IpcType(string name) => typeof(ScriptingSupportForIPC).Assembly.GetType("calnera.scripting.ipc." + name, true);
     }
 
     [Collection("Scripting")]
@@ -57,7 +49,7 @@ namespace Scripting.Tests
             // The program keeps the Python interpreter and the path of its package in its
             // scripting preferences.
             Browser.PreferencesService = new FilePreferencesService(Path.Combine(Path.GetTempPath(), "scripting-prefs-" + Guid.NewGuid() + ".xml"));
-            Browser.ExtensionRegistry = new ExtensionRegistry(new object[] { new SampleScriptingPlugin() });
+            Browser.ExtensionRegistry = new ExtensionRegistry(new object[] { new ScriptingIPCPlugin(), new SampleScriptingPlugin() });
             IPCPreferences.PythonEnvironmentType = "external";
             IPCPreferences.PythonExePath = "/usr/bin/python3";
             IPCPreferences.AdvancedExtendPythonPath = Package;
