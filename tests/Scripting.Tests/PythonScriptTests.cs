@@ -44,16 +44,23 @@ namespace Scripting.Tests
     {
         private static readonly string Package = Path.Combine(Path.GetTempPath(), "calnera-python-" + Guid.NewGuid());
 
+        private static readonly IScriptingSupport Support;
+
         static PythonScriptTests()
         {
-            // The program keeps the Python interpreter and the path of its package in its
-            // scripting preferences.
-            Browser.PreferencesService = new FilePreferencesService(Path.Combine(Path.GetTempPath(), "scripting-prefs-" + Guid.NewGuid() + ".xml"));
-            Browser.ExtensionRegistry = new ExtensionRegistry(new object[] { new ScriptingIPCPlugin(), new SampleScriptingPlugin() });
+            // The program's plug-in host creates the scripting plug-in, which registers the
+            // scripting support as a service; the Python interpreter and the path of the program's
+            // Python package are scripting preferences.
+            var host = new PluginHost(new calneraPro.CalneraProduct(), Path.Combine(Path.GetTempPath(), "scripting-prefs-" + Guid.NewGuid() + ".xml"))
+            {
+                EnabledPlugins = new[] { nameof(ScriptingIPCPlugin), nameof(SampleScriptingPlugin) },
+            };
+            host.Start(new[] { AppDomain.CurrentDomain.BaseDirectory }, new NullProgressMonitor());
+            Support = Browser.GetApplicationService<IScriptingSupport>();
             IPCPreferences.PythonEnvironmentType = "external";
             IPCPreferences.PythonExePath = "/usr/bin/python3";
             IPCPreferences.AdvancedExtendPythonPath = Package;
-            ScriptingSupportForIPC.Create().GenerateCode(Package, true);
+            Support.GenerateCode(Package, true);
         }
 
         private static string WriteScript(string code)
@@ -84,12 +91,11 @@ namespace Scripting.Tests
         [Fact]
         public void ScriptCallsTheProgramAndItsOutputComesBack()
         {
-            var scripting = ScriptingSupportForIPC.Create();
-            var output = new List<string>();
+                        var output = new List<string>();
             var errors = new List<string>();
             string script = WriteScript("from calnera_sample import Calculator\nprint(Calculator.add(40, 2))\n");
 
-            ScriptRunResult result = scripting.ScriptRunner.runScriptFile(script, ScriptingTypeScope.FullAPI, new NullProgressMonitor(),
+            ScriptRunResult result = Support.ScriptRunner.runScriptFile(script, ScriptingTypeScope.FullAPI, new NullProgressMonitor(),
                 ScriptStartedFrom.ScriptEditor, null, output.Add, errors.Add);
 
             Assert.True(result.Result == ScriptRunResult.RunResult.Success, result.Message + "\n" + string.Join("\n", errors) + string.Join("\n", output));
@@ -102,7 +108,7 @@ namespace Scripting.Tests
             var errors = new List<string>();
             string script = WriteScript("from calnera.private import CallRemote\nCallRemote.call_static('calnera_sample.Calculator', 'subtract', [1, 2])\n");
 
-            ScriptRunResult result = ScriptingSupportForIPC.Create().ScriptRunner.runScriptFile(script, ScriptingTypeScope.FullAPI, new NullProgressMonitor(),
+            ScriptRunResult result = Support.ScriptRunner.runScriptFile(script, ScriptingTypeScope.FullAPI, new NullProgressMonitor(),
                 ScriptStartedFrom.ScriptEditor, null, null, errors.Add);
 
             Assert.Equal(ScriptRunResult.RunResult.Failed, result.Result);
@@ -112,7 +118,7 @@ namespace Scripting.Tests
         [Fact]
         public void CancelStopsTheRunningScript()
         {
-            var runner = ScriptingSupportForIPC.Create().ScriptRunner;
+            var runner = Support.ScriptRunner;
             var finished = new ManualResetEventSlim();
             runner.ScriptFinished += e => finished.Set();
             string script = WriteScript("import time\ntime.sleep(60)\n");
