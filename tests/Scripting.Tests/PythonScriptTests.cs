@@ -27,24 +27,16 @@ namespace Scripting.Tests
     }
 
     /// <summary>
-    /// A scripting plug-in as the program's plug-ins are: it hands the sample type and the
-    /// scripting types of calnera.scripting.ipc (its document wrapper is not built yet) to the
-    /// "scripting.net" extension point.
+    /// A scripting plug-in as the program's plug-ins are: it hands the sample module and type to
+    /// the "scripting.net" extension point.
     /// </summary>
     public class SampleScriptingPlugin : IPlugin, IScriptingPlugin
     {
         public object getExtensionObject(string extensionPointId) => this;
 
-        public Type[] GetScriptingTypes() => new[]
-        {
-            typeof(PyModule_calnera_sample), typeof(SampleCalculator),
-            IpcType("api.PyModule_calnera_core"), typeof(calnera.scripting.ipc.api.ImageSet),
-            IpcType("api.CalneraCoreAssemblyDescriptor"), IpcType("codegenerator.PrivateScriptingCode"),
-        };
+        public Type[] GetScriptingTypes() => new[] { typeof(PyModule_calnera_sample), typeof(SampleCalculator) };
 
         public Type[] GetScriptingExtensions() => null;
-
-        private static Type IpcType(string name) => typeof(ScriptingSupportForIPC).Assembly.GetType("calnera.scripting.ipc." + name, true);
     }
 
     [Collection("Scripting")]
@@ -52,16 +44,23 @@ namespace Scripting.Tests
     {
         private static readonly string Package = Path.Combine(Path.GetTempPath(), "calnera-python-" + Guid.NewGuid());
 
+        private static readonly IScriptingSupport Support;
+
         static PythonScriptTests()
         {
-            // The program keeps the Python interpreter and the path of its package in its
-            // scripting preferences.
-            Browser.PreferencesService = new FilePreferencesService(Path.Combine(Path.GetTempPath(), "scripting-prefs-" + Guid.NewGuid() + ".xml"));
-            Browser.ExtensionRegistry = new ExtensionRegistry(new object[] { new SampleScriptingPlugin() });
+            // The program's plug-in host creates the scripting plug-in, which registers the
+            // scripting support as a service; the Python interpreter and the path of the program's
+            // Python package are scripting preferences.
+            var host = new PluginHost(new calneraPro.CalneraProduct(), Path.Combine(Path.GetTempPath(), "scripting-prefs-" + Guid.NewGuid() + ".xml"))
+            {
+                EnabledPlugins = new[] { nameof(ScriptingIPCPlugin), nameof(SampleScriptingPlugin) },
+            };
+            host.Start(new[] { AppDomain.CurrentDomain.BaseDirectory }, new NullProgressMonitor());
+            Support = Browser.GetApplicationService<IScriptingSupport>();
             IPCPreferences.PythonEnvironmentType = "external";
             IPCPreferences.PythonExePath = "/usr/bin/python3";
             IPCPreferences.AdvancedExtendPythonPath = Package;
-            ScriptingSupportForIPC.Create().GenerateCode(Package, true);
+            Support.GenerateCode(Package, true);
         }
 
         private static string WriteScript(string code)
@@ -92,12 +91,11 @@ namespace Scripting.Tests
         [Fact]
         public void ScriptCallsTheProgramAndItsOutputComesBack()
         {
-            var scripting = ScriptingSupportForIPC.Create();
-            var output = new List<string>();
+                        var output = new List<string>();
             var errors = new List<string>();
             string script = WriteScript("from calnera_sample import Calculator\nprint(Calculator.add(40, 2))\n");
 
-            ScriptRunResult result = scripting.ScriptRunner.runScriptFile(script, ScriptingTypeScope.FullAPI, new NullProgressMonitor(),
+            ScriptRunResult result = Support.ScriptRunner.runScriptFile(script, ScriptingTypeScope.FullAPI, new NullProgressMonitor(),
                 ScriptStartedFrom.ScriptEditor, null, output.Add, errors.Add);
 
             Assert.True(result.Result == ScriptRunResult.RunResult.Success, result.Message + "\n" + string.Join("\n", errors) + string.Join("\n", output));
@@ -105,9 +103,22 @@ namespace Scripting.Tests
         }
 
         [Fact]
+        public void CallOfAMemberTheProgramDoesNotHaveFailsTheScript()
+        {
+            var errors = new List<string>();
+            string script = WriteScript("from calnera.private import CallRemote\nCallRemote.call_static('calnera_sample.Calculator', 'subtract', [1, 2])\n");
+
+            ScriptRunResult result = Support.ScriptRunner.runScriptFile(script, ScriptingTypeScope.FullAPI, new NullProgressMonitor(),
+                ScriptStartedFrom.ScriptEditor, null, null, errors.Add);
+
+            Assert.Equal(ScriptRunResult.RunResult.Failed, result.Result);
+            Assert.Contains(errors, line => line.Contains("MemberNotFound"));
+        }
+
+        [Fact]
         public void CancelStopsTheRunningScript()
         {
-            var runner = ScriptingSupportForIPC.Create().ScriptRunner;
+            var runner = Support.ScriptRunner;
             var finished = new ManualResetEventSlim();
             runner.ScriptFinished += e => finished.Set();
             string script = WriteScript("import time\ntime.sleep(60)\n");
