@@ -23,6 +23,9 @@ namespace calnera
         /// <summary>The program's folders and the folders last used.</summary>
         public static ILocationService LocationService { get; set; }
 
+        /// <summary>The plug-in runtime that loaded the plug-ins.</summary>
+        public static PluginHost PluginHandler { get; set; }
+
         /// <summary>The service container built from the plug-ins' services.</summary>
         public static IServiceProvider ServiceProvider { get; set; }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 
 namespace calnera.browser.runtime
@@ -11,6 +12,12 @@ namespace calnera.browser.runtime
     public static class ExtensionHelper
     {
         private static readonly ILogger Log = LogManager.GetLogger(typeof(ExtensionHelper));
+        private static readonly IServiceProvider s_noServices = new ServiceCollection().BuildServiceProvider();
+
+        /// <summary>
+        /// The services the host's plug-ins registered (empty before the plug-ins are started).
+        /// </summary>
+        public static IServiceProvider HostExtensionProvider => Browser.ServiceProvider ?? s_noServices;
 
         public static void InitExtensions<T>(string extensionPointId, Action<T> init)
         {

@@ -15,7 +15,7 @@ namespace calnera.browser.runtime
     /// builds one service container from the service-provider plug-ins, starts the startup
     /// services and serves the extension points through <see cref="Browser.ExtensionRegistry"/>.
     /// </summary>
-    public class PluginHost
+    public class PluginHost : ILicenseFileProvider
     {
         private static readonly ILogger Log = LogManager.GetLogger(typeof(PluginHost));
 
@@ -23,6 +23,7 @@ namespace calnera.browser.runtime
         private readonly string m_preferencesFile;
         private ServiceProvider m_serviceProvider;
         private List<IStartupService> m_startedServices = new List<IStartupService>();
+        private List<string> m_pluginDirectories = new List<string>();
 
         public PluginHost(IProduct product, string preferencesFile)
         {
@@ -48,12 +49,14 @@ namespace calnera.browser.runtime
         public void Start(IEnumerable<string> pluginDirectories, IProgressMonitor monitor)
         {
             Browser.Product = m_product;
+            Browser.PluginHandler = this;
+            m_pluginDirectories = pluginDirectories.ToList();
             Browser.PreferencesService = new FilePreferencesService(m_preferencesFile);
             Browser.LocationService = new UserLocationService(Browser.PreferencesService, AppDomain.CurrentDomain.BaseDirectory,
                 Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "calnera"),
                 Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "calnera"));
 
-            List<Assembly> assemblies = LoadAssemblies(pluginDirectories);
+            List<Assembly> assemblies = LoadAssemblies(m_pluginDirectories);
             Plugins = CreatePlugins(assemblies);
             Browser.ExtensionRegistry = new ExtensionRegistry(Plugins, assemblies);
 
@@ -114,6 +117,22 @@ namespace calnera.browser.runtime
             m_serviceProvider?.Dispose();
             m_serviceProvider = null;
             Browser.ServiceProvider = null;
+        }
+
+        /// <summary>
+        /// The legal-notes files of the plug-in folders: each "&lt;name&gt; LegalNotes.rtf" or ".txt"
+        /// file is listed under its name.
+        /// </summary>
+        public IEnumerable<LicenseFile> GetLicenseFiles()
+        {
+            const string suffix = " LegalNotes";
+            return m_pluginDirectories.Where(Directory.Exists)
+                .SelectMany(directory => Directory.GetFiles(directory, "*" + suffix + ".*"))
+                .Where(file => Path.GetExtension(file).Equals(".rtf", StringComparison.OrdinalIgnoreCase) || Path.GetExtension(file).Equals(".txt", StringComparison.OrdinalIgnoreCase))
+                .Distinct(StringComparer.OrdinalIgnoreCase)
+                .OrderBy(file => file, StringComparer.OrdinalIgnoreCase)
+                .Select(file => new LicenseFile(Path.GetFileNameWithoutExtension(file).Substring(0, Path.GetFileNameWithoutExtension(file).Length - suffix.Length), file))
+                .ToList();
         }
 
         /// <summary>
