@@ -3,6 +3,7 @@ using System.Linq;
 using System.Drawing;
 using calnera.ImageAbstraction;
 using calnera.browser.filter;
+using Range = calnera.browser.filter.Range;
 using calnera.browser.image;
 using calnera.data.transformation.geometry;
 using calnera.data.transformation.util;

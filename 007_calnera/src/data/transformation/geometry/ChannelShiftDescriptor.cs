@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows.Forms;
 using calnera.browser;
 using calnera.browser.filter;
+using Range = calnera.browser.filter.Range;
 using calnera.data.transformation.control.interaction;
 using calnera.data.transformation.geometry;
 

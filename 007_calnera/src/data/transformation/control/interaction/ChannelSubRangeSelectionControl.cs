@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using calnera.browser.filter;
+using Range = calnera.browser.filter.Range;
 
 namespace calnera.data.transformation.control.interaction
 {
