@@ -50,13 +50,13 @@ namespace calnera.browser
             Info = info;
             m_viewerContext = viewerContext;
             m_cursor = info.toolDefaultCursor;
-            OptionsBar = new ToolOptionsBar();
+            OptionsBar = new OptionsBar();
         }
 
         public ToolInfo Info { get; }
 
         /// <summary>The bar the tool puts its options into while it is active.</summary>
-        public ToolOptionsBar OptionsBar { get; }
+        public OptionsBar OptionsBar { get; }
 
         public ViewerContext getViewerContext()
         {
@@ -83,7 +83,7 @@ namespace calnera.browser
     /// <summary>
     /// The bar above the viewer that shows the options of the active tool.
     /// </summary>
-    public class ToolOptionsBar
+    public class OptionsBar
     {
         /// <summary>The control the tool adds its option controls to.</summary>
         public Control Container { get; } = new Panel { Dock = DockStyle.Fill };

@@ -1,5 +1,6 @@
 using System.Runtime.CompilerServices;
 using calnera.browser;
+using calnera.ImageAbstraction;
 
 namespace calnera.shareui.tools.actions
 {
@@ -22,9 +23,9 @@ namespace calnera.shareui.tools.actions
 
     /// <summary>
     /// The tool the actions of its tool bar and context menu work on: the viewer it works in and
-    /// the edits the actions make.
+    /// the edits the actions make. Actions reach the tool and its model through its adapters.
     /// </summary>
-    public interface IActionContext
+    public interface IActionContext : IAdaptable
     {
         ViewerContext ViewerContext { get; }
 
