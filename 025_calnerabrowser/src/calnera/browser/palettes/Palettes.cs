@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
+using calnera.browser.runtime;
 
 namespace calnera.browser
 {
@@ -58,43 +59,6 @@ namespace calnera.browser
         void registerPalettes(PaletteManager paletteManager);
     }
 
-    /// <summary>
-    /// The palettes the plug-ins registered; shows one on request through the window that hosts
-    /// palettes.
-    /// </summary>
-    public class PaletteManager
-    {
-        private readonly List<PanelDescriptor> m_panels = new List<PanelDescriptor>();
-
-        public void RegisterPanel(PanelDescriptor panel)
-        {
-            m_panels.RemoveAll(p => p.id == panel.id);
-            m_panels.Add(panel);
-        }
-
-        public IList<PanelDescriptor> getPanels()
-        {
-            return m_panels.ToList();
-        }
-
-        public PanelDescriptor getPanel(string id)
-        {
-            return m_panels.FirstOrDefault(p => p.id == id);
-        }
-
-        /// <summary>Raised by <see cref="showPalette"/> with the palette to show.</summary>
-        public event EventHandler<PanelDescriptor> PaletteRequested;
-
-        /// <summary>Shows the palette with the id; returns false when none is registered.</summary>
-        public bool showPalette(string id)
-        {
-            PanelDescriptor panel = getPanel(id);
-            if (panel == null)
-                return false;
-            PaletteRequested?.Invoke(this, panel);
-            return true;
-        }
-    }
 
     /// <summary>
     /// A panel shown beside a viewer, following its sub-viewer.
@@ -143,6 +107,47 @@ namespace calnera.browser
         public IList<ViewPanelDescriptor> getPanels()
         {
             return m_panels.ToList();
+        }
+    }
+}
+
+namespace calnera.browser.runtime
+{
+    /// <summary>
+    /// The palettes the plug-ins registered; shows one on request through the window that hosts
+    /// palettes.
+    /// </summary>
+    public class PaletteManager
+    {
+        private readonly List<PanelDescriptor> m_panels = new List<PanelDescriptor>();
+
+        public void RegisterPanel(PanelDescriptor panel)
+        {
+            m_panels.RemoveAll(p => p.id == panel.id);
+            m_panels.Add(panel);
+        }
+
+        public IList<PanelDescriptor> getPanels()
+        {
+            return m_panels.ToList();
+        }
+
+        public PanelDescriptor getPanel(string id)
+        {
+            return m_panels.FirstOrDefault(p => p.id == id);
+        }
+
+        /// <summary>Raised by <see cref="showPalette"/> with the palette to show.</summary>
+        public event EventHandler<PanelDescriptor> PaletteRequested;
+
+        /// <summary>Shows the palette with the id; returns false when none is registered.</summary>
+        public bool showPalette(string id)
+        {
+            PanelDescriptor panel = getPanel(id);
+            if (panel == null)
+                return false;
+            PaletteRequested?.Invoke(this, panel);
+            return true;
         }
     }
 }
