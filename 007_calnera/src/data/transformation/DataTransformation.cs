@@ -2,7 +2,6 @@ using calnera.browser;
 using calnera.ImageAbstraction;
 
 using calnera.data.transformation.geometry;
-using ObjectStore;
 using System.Text;
 
 namespace calnera.data.transformation

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using Microsoft.Extensions.Logging;
 using calnera.data.transformation.resources;
 using calnera.data.transformation.control;
-using ObjectStore;
 using BrowserControls;
 
 namespace calnera.datatransformationui.bleachcorrection
