@@ -1,5 +1,5 @@
+using System;
 using calnera.ImageAbstraction;
-using calnera.data.transformation.interfaces;
 using calnera.units;
 using calnera.units.dimensions;
 
