@@ -1,5 +1,4 @@
 using calnera.browser.opacity;
-using ImageCore.Interop;
 
 using System;
 using System.Collections.Generic;

@@ -2,6 +2,7 @@ using static calnera.Browser;
 using BrowserControls;
 using System;
 using System.Windows.Forms;
+using MessageBox = System.Windows.Forms.MessageBox;
 
 namespace calnera.browser.opacity
 {
