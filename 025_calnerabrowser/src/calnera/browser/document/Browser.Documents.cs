@@ -9,6 +9,12 @@ namespace calnera
         /// <summary>Opens, creates and closes the program's documents.</summary>
         public static DocumentHandler DocumentHandler => s_documentHandler;
 
+        /// <summary>
+        /// Reports the errors of document work to the user; null until the program sets one, and
+        /// callers then use their own.
+        /// </summary>
+        public static calnera.ImageAbstraction.IErrorHandler ErrorHandler { get; set; }
+
         /// <summary>The native image core instance.</summary>
         public static DataCorePtr DataCore => imagecore.interop.ImageCore.DataCore;
     }
