@@ -1336,7 +1336,7 @@ namespace Zenlelio.Micro.Data
                 return scaling["X"].FormattedValue;
             }
 
-            return Resources.ResourceStrings.DataSourceAccessor_1pixel;
+            return Imaging.Resources.ResourceStrings.DataSourceAccessor_1pixel;
         }
 
         private static object? GetScalingY(ImageDocument? document)
@@ -1347,7 +1347,7 @@ namespace Zenlelio.Micro.Data
                 return scaling["Y"].FormattedValue;
             }
 
-            return Resources.ResourceStrings.DataSourceAccessor_1pixel;
+            return Imaging.Resources.ResourceStrings.DataSourceAccessor_1pixel;
         }
 
         private static string GetChannelInfo(ImageDocument? document)
@@ -1373,7 +1373,7 @@ namespace Zenlelio.Micro.Data
             string retString;
             if (document.Bounds.SizeT > 1)
             {
-                string frames = Resources.ResourceStrings.DataSourceAccessor_Frames;
+                string frames = Imaging.Resources.ResourceStrings.DataSourceAccessor_Frames;
                 retString = document.Bounds.SizeT.ToString(CultureInfo.CurrentCulture) + " " + frames;
 
                 //Check if time interval is available:
@@ -1418,7 +1418,7 @@ namespace Zenlelio.Micro.Data
             }
             else
             {
-                string frame = Resources.ResourceStrings.DataSourceAccessor_Frame;
+                string frame = Imaging.Resources.ResourceStrings.DataSourceAccessor_Frame;
                 retString = "1 " + frame;
             }
             return retString;
@@ -1508,7 +1508,7 @@ namespace Zenlelio.Micro.Data
             string retString;
             if (document.Bounds.SizeZ > 1)
             {
-                string slices = Resources.ResourceStrings.DataSourceAccessor_Slices;
+                string slices = Imaging.Resources.ResourceStrings.DataSourceAccessor_Slices;
                 retString = document.Bounds.SizeZ.ToString(CultureInfo.CurrentCulture) + " " + slices;
 
                 //Check if z step is available:
@@ -1552,7 +1552,7 @@ namespace Zenlelio.Micro.Data
             }
             else
             {
-                string slice = Resources.ResourceStrings.DataSourceAccessor_Slice;
+                string slice = Imaging.Resources.ResourceStrings.DataSourceAccessor_Slice;
                 retString = "1 " + slice;
             }
             return retString;
@@ -1629,8 +1629,8 @@ namespace Zenlelio.Micro.Data
                 return string.Empty;
             }
 
-            string tiles = Resources.ResourceStrings.DataSourceAccessor_Tiles;
-            string scenes = Resources.ResourceStrings.DataSourceAccessor_Scenes;
+            string tiles = Imaging.Resources.ResourceStrings.DataSourceAccessor_Tiles;
+            string scenes = Imaging.Resources.ResourceStrings.DataSourceAccessor_Scenes;
 
             int count = GetTilesCount(document);
 
@@ -1715,7 +1715,7 @@ namespace Zenlelio.Micro.Data
                     // The bit depth is the sum over components. For example, 8 bits × 3 components
                     // gives "24 bit".
                     var bitSum = bitCount * pixelType.GetComponentCount();
-                    return bitSum.ToString(CultureInfo.CurrentCulture) + " " + Resources.ResourceStrings.DataSourceAccessor_Bit;
+                    return bitSum.ToString(CultureInfo.CurrentCulture) + " " + Imaging.Resources.ResourceStrings.DataSourceAccessor_Bit;
                 }
             }
             return string.Empty;
@@ -2144,7 +2144,7 @@ namespace Zenlelio.Micro.Data
                     {
                         // The scan direction is used as a resource key suffix. Values without a
                         // resource are shown as stored.
-                        return Localization.StringPool.GetString("DataSourceAccessor_" + scanDirection, scanDirection, Resources.ResourceStrings.ResourceManager);
+                        return Localization.StringPool.GetString("DataSourceAccessor_" + scanDirection, scanDirection, Imaging.Resources.ResourceStrings.ResourceManager);
                     }
                 }
                 // old version
@@ -2153,7 +2153,7 @@ namespace Zenlelio.Micro.Data
                     string scanDirection = channel.LaserScanInfo.ScanDirection;
                     if (!string.IsNullOrEmpty(scanDirection))
                     {
-                        return Localization.StringPool.GetString("DataSourceAccessor_" + scanDirection, scanDirection, Resources.ResourceStrings.ResourceManager);
+                        return Localization.StringPool.GetString("DataSourceAccessor_" + scanDirection, scanDirection, Imaging.Resources.ResourceStrings.ResourceManager);
                     }
                 }
             }
@@ -2246,7 +2246,7 @@ namespace Zenlelio.Micro.Data
                     string averagingType = track.GetAveragingMethod(imageAccessor.Metadata.Information.Image.Dimensions);
                     if (!string.IsNullOrEmpty(averagingType))
                     {
-                        return Localization.StringPool.GetString("LsmDeviceControl_" + averagingType + "Intensity", averagingType, Resources.ResourceStrings.ResourceManager);
+                        return Localization.StringPool.GetString("LsmDeviceControl_" + averagingType + "Intensity", averagingType, Imaging.Resources.ResourceStrings.ResourceManager);
                     }
                 }
                 // old version
@@ -2258,7 +2258,7 @@ namespace Zenlelio.Micro.Data
                     {
                         string averagingType = channel.LaserScanInfo.AveragingMethod;
                         if (!string.IsNullOrEmpty(averagingType))
-                            return Localization.StringPool.GetString("LsmDeviceControl_" + averagingType + "Intensity", averagingType, Resources.ResourceStrings.ResourceManager);
+                            return Localization.StringPool.GetString("LsmDeviceControl_" + averagingType + "Intensity", averagingType, Imaging.Resources.ResourceStrings.ResourceManager);
                     }
                 }
             }
@@ -2277,7 +2277,7 @@ namespace Zenlelio.Micro.Data
                     string averagingMethod = track.GetAveragingMode(imageAccessor.Metadata.Information.Image.Dimensions);
                     if (!string.IsNullOrEmpty(averagingMethod))
                     {
-                        return Localization.StringPool.GetString("LsmDeviceControl_" + averagingMethod, averagingMethod, Resources.ResourceStrings.ResourceManager);
+                        return Localization.StringPool.GetString("LsmDeviceControl_" + averagingMethod, averagingMethod, Imaging.Resources.ResourceStrings.ResourceManager);
                     }
                 }
                 // old version
@@ -2289,7 +2289,7 @@ namespace Zenlelio.Micro.Data
                     {
                         string averagingMethod = channel.LaserScanInfo.AveragingMode;
                         if (!string.IsNullOrEmpty(averagingMethod))
-                            return Localization.StringPool.GetString("LsmDeviceControl_" + averagingMethod, averagingMethod, Resources.ResourceStrings.ResourceManager);
+                            return Localization.StringPool.GetString("LsmDeviceControl_" + averagingMethod, averagingMethod, Imaging.Resources.ResourceStrings.ResourceManager);
                     }
                 }
             }
@@ -2308,7 +2308,7 @@ namespace Zenlelio.Micro.Data
                     string attenuatorState = track.GetLaserAttenuatorState(imageAccessor.Metadata.Information.Image.Dimensions);
                     if (!string.IsNullOrEmpty(attenuatorState))
                     {
-                        return Localization.StringPool.GetString("LaserAttenuatorState_" + attenuatorState, attenuatorState, Resources.ResourceStrings.ResourceManager);
+                        return Localization.StringPool.GetString("LaserAttenuatorState_" + attenuatorState, attenuatorState, Imaging.Resources.ResourceStrings.ResourceManager);
                     }
                 }
                 if (channel.HasLaserScanInfo)
@@ -2317,7 +2317,7 @@ namespace Zenlelio.Micro.Data
                     {
                         string attenuatorState = channel.LaserScanInfo.LaserAttenuatorState;
                         if (!string.IsNullOrEmpty(attenuatorState))
-                            return Localization.StringPool.GetString("LaserAttenuatorState_" + attenuatorState, attenuatorState, Resources.ResourceStrings.ResourceManager);
+                            return Localization.StringPool.GetString("LaserAttenuatorState_" + attenuatorState, attenuatorState, Imaging.Resources.ResourceStrings.ResourceManager);
                     }
                 }
             }
@@ -2659,11 +2659,11 @@ namespace Zenlelio.Micro.Data
                     laserBlanking = channel.LaserScanInfo.LaserBlanking;
                     if (laserBlanking)
                     {
-                        return Resources.ResourceStrings.DataSourceAccessor_LaserBlankingEnabled;
+                        return Imaging.Resources.ResourceStrings.DataSourceAccessor_LaserBlankingEnabled;
                     }
                     else
                     {
-                        return Resources.ResourceStrings.DataSourceAccessor_LaserBlankingDisabled;
+                        return Imaging.Resources.ResourceStrings.DataSourceAccessor_LaserBlankingDisabled;
                     }
                 }
             }
@@ -3005,20 +3005,20 @@ namespace Zenlelio.Micro.Data
                     if (hpdbl != null)
                     {
                         string mode = hpdbl.Mode;
-                        string hdrProcCmnGenInfo = Resources.ResourceStrings.DataSourceAccessor_HdrProcessingMode + "=" + Localization.StringPool.GetString("DataSourceAccessor_" + mode, mode, Resources.ResourceStrings.ResourceManager) + "; ";
+                        string hdrProcCmnGenInfo = Imaging.Resources.ResourceStrings.DataSourceAccessor_HdrProcessingMode + "=" + Localization.StringPool.GetString("DataSourceAccessor_" + mode, mode, Imaging.Resources.ResourceStrings.ResourceManager) + "; ";
 
                         // The mode name is compared case-sensitively. Other modes show only the
                         // mode entry.
                         if (string.Equals(mode, "Sampling"))
                         {
                             hdrProcCmnGenInfo +=
-                                Resources.ResourceStrings.DataSourceAccessor_HdrProcessingNumber + "=" + hpdbl.Number + "; " +
-                                Resources.ResourceStrings.DataSourceAccessor_HdrProcessingIntensity + "=" + hpdbl.Intensity + ";";
+                                Imaging.Resources.ResourceStrings.DataSourceAccessor_HdrProcessingNumber + "=" + hpdbl.Number + "; " +
+                                Imaging.Resources.ResourceStrings.DataSourceAccessor_HdrProcessingIntensity + "=" + hpdbl.Intensity + ";";
                         }
                         else if (string.Equals(mode, "Illumination"))
                         {
                             hdrProcCmnGenInfo +=
-                                Resources.ResourceStrings.DataSourceAccessor_HdrProcessingRelBrightness + "=" +
+                                Imaging.Resources.ResourceStrings.DataSourceAccessor_HdrProcessingRelBrightness + "=" +
                                 Math.Round(phdb.RelativeBrightness[0], 2) + "; " +
                                 Math.Round(phdb.RelativeBrightness[1], 2) + "; " +
                                 Math.Round(phdb.RelativeBrightness[2], 2) + "; ";
@@ -3934,7 +3934,7 @@ namespace Zenlelio.Micro.Data
                 {
                     return string.Empty;
                 }
-                return Localization.StringPool.GetString("DataSourceAccessor_" + v, v, Resources.ResourceStrings.ResourceManager);
+                return Localization.StringPool.GetString("DataSourceAccessor_" + v, v, Imaging.Resources.ResourceStrings.ResourceManager);
             }
             return string.Empty;
         }
@@ -3948,9 +3948,9 @@ namespace Zenlelio.Micro.Data
                 string s = airyScanChannelMetadata.GetElementValue("ParameterEstimationType", "Manual");
                 if (!string.Equals(s, "Manual"))
                 {
-                    return Resources.ResourceStrings.DataSourceAccessor_AutoWiener;
+                    return Imaging.Resources.ResourceStrings.DataSourceAccessor_AutoWiener;
                 }
-                return Resources.ResourceStrings.DataSourceAccessor_ManualWiener;
+                return Imaging.Resources.ResourceStrings.DataSourceAccessor_ManualWiener;
             }
             return string.Empty;
         }
@@ -3991,7 +3991,7 @@ namespace Zenlelio.Micro.Data
                 if (channel.HasAiryScanSettings)
                 {
                     string airyScanMode = channel.AiryScanSettings.AiryScanMode;
-                    airyScanInformation = Localization.StringPool.GetString("DataSourceAccessor_" + airyScanMode, channel.AiryScanSettings.AiryScanMode, Resources.ResourceStrings.ResourceManager);
+                    airyScanInformation = Localization.StringPool.GetString("DataSourceAccessor_" + airyScanMode, channel.AiryScanSettings.AiryScanMode, Imaging.Resources.ResourceStrings.ResourceManager);
                     if (airyScanModes.Contains(airyScanMode))
                     {
                         // Add sampling mode option
@@ -4042,7 +4042,7 @@ namespace Zenlelio.Micro.Data
                 var lsmPlusChannel = lsmPlusChannels.FindElementById(channelId);
                 if (lsmPlusChannel != null)
                 {
-                    cwfInformation = $"{Resources.ResourceStrings.DataSourceAccessor_ConfocalWienerFilter}: {GetAiryScanProcessingLogWiener(lsmPlusChannel)} ({GetAiryScanProcessingDeconvolutionType(lsmPlusChannel)}, {GetAiryScanProcessingWiener(lsmPlusChannel)})";
+                    cwfInformation = $"{Imaging.Resources.ResourceStrings.DataSourceAccessor_ConfocalWienerFilter}: {GetAiryScanProcessingLogWiener(lsmPlusChannel)} ({GetAiryScanProcessingDeconvolutionType(lsmPlusChannel)}, {GetAiryScanProcessingWiener(lsmPlusChannel)})";
                 }
             }
 
@@ -4060,16 +4060,16 @@ namespace Zenlelio.Micro.Data
                 var cdMeta = meta.Channels.FindById(channelId);
                 if (cdMeta != null)
                 {
-                    information = $"{Resources.ResourceStrings.DataSourceAccessor_NumberOfjDcvIterations}: {cdMeta.NumberOfIterations}";
+                    information = $"{Imaging.Resources.ResourceStrings.DataSourceAccessor_NumberOfjDcvIterations}: {cdMeta.NumberOfIterations}";
                     if (cdMeta.QualityThreshold != null)
                     {
-                        information += "\n" + Resources.ResourceStrings.DataSourceAccessor_QualityThresholdjDcv + ": " +
+                        information += "\n" + Imaging.Resources.ResourceStrings.DataSourceAccessor_QualityThresholdjDcv + ": " +
                                        cdMeta.QualityThreshold.Value.ToString("N3", CultureInfo.CurrentCulture);
                     }
                     if (cdMeta.PixelUpsampling != null)
                     {
                         information +=
-                            $"\n{Resources.ResourceStrings.DataSourceAccessor_PixelUpsamplingjDcv}: {cdMeta.PixelUpsampling.Value}";
+                            $"\n{Imaging.Resources.ResourceStrings.DataSourceAccessor_PixelUpsamplingjDcv}: {cdMeta.PixelUpsampling.Value}";
                     }
                 }
             }
@@ -4095,14 +4095,14 @@ namespace Zenlelio.Micro.Data
                 return information;
             }
 
-            information = $"{Resources.ResourceStrings.DataSourceAccessor_NumberOfjDcvIterations}: {cdMeta.NumberOfIterations}";
+            information = $"{Imaging.Resources.ResourceStrings.DataSourceAccessor_NumberOfjDcvIterations}: {cdMeta.NumberOfIterations}";
             if (cdMeta.QualityThreshold != null)
             {
-                information += "\n" + Resources.ResourceStrings.DataSourceAccessor_QualityThresholdjDcv + ": " + cdMeta.QualityThreshold.Value.ToString("N3", CultureInfo.CurrentCulture);
+                information += "\n" + Imaging.Resources.ResourceStrings.DataSourceAccessor_QualityThresholdjDcv + ": " + cdMeta.QualityThreshold.Value.ToString("N3", CultureInfo.CurrentCulture);
             }
             if (cdMeta.PixelUpsampling != null)
             {
-                information += $"\n{Resources.ResourceStrings.DataSourceAccessor_PixelUpsamplingjDcv}: {cdMeta.PixelUpsampling.Value}";
+                information += $"\n{Imaging.Resources.ResourceStrings.DataSourceAccessor_PixelUpsamplingjDcv}: {cdMeta.PixelUpsampling.Value}";
             }
 
             return information;
@@ -4128,9 +4128,9 @@ namespace Zenlelio.Micro.Data
                     switch (modifier)
                     {
                         case "Attenuated":
-                            return Resources.ResourceStrings.MuSpim_BeamModifier_Attenuated;
+                            return Imaging.Resources.ResourceStrings.MuSpim_BeamModifier_Attenuated;
                         case "Corrected":
-                            return Resources.ResourceStrings.MuSpim_BeamModifier_Corrected;
+                            return Imaging.Resources.ResourceStrings.MuSpim_BeamModifier_Corrected;
                         default:
                             return modifier;
                     }
