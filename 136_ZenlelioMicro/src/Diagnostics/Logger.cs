@@ -129,6 +129,9 @@ namespace Zenlelio.Micro.Diagnostics
 
         public TimeSpan Elapsed => this.stopwatch.Elapsed;
 
+        /// <summary>The stopwatch measuring the section.</summary>
+        public System.Diagnostics.Stopwatch Stopwatch => this.stopwatch;
+
         /// <summary>Stops the measurement and writes it to the log.</summary>
         public void Stop()
         {

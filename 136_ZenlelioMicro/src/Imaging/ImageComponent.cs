@@ -8,6 +8,7 @@ namespace Zenlelio.Micro.Imaging
 		Blue = 0,
 		Green = 1,
 		Red = 2,
-		Gray = 3
+		Gray = 3,
+		Firered = 4
 	}
 }

@@ -13,6 +13,7 @@ namespace Zenlelio.Micro.Imaging
 	[global::Zenlelio.Micro.Reflection.LocalizedEnumAttribute()]
 	public enum ImageDimension
 	{
+		Invalid = -1,
 		None = 0,
 		X = 88,
 		Y = 89,

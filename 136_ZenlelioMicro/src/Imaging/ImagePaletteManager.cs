@@ -6,6 +6,7 @@ using System.Windows;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Imaging.View;
 using Zenlelio.Micro.SharedPatterns.Collections;
+using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.Imaging
 {
@@ -62,6 +63,50 @@ namespace Zenlelio.Micro.Imaging
             sw.Stop();
 
             return result;
+        }
+
+        /// <summary>
+        /// The palette of the name: an opened one, else one loaded from the palette file of that name
+        /// among this library's resources or on disk; null when there is none. Names that were not
+        /// found are remembered and not looked up again.
+        /// </summary>
+        public ImagePalette TryOpen(string name)
+        {
+            if (string.IsNullOrEmpty(name))
+            {
+                return null;
+            }
+
+            lock (this.openItems)
+            {
+                if (this.openItems.Contains(name))
+                {
+                    return this.openItems[name];
+                }
+
+                if (this.noResource != null && this.noResource.Contains(name, StringComparer.OrdinalIgnoreCase))
+                {
+                    return null;
+                }
+
+                var assembly = typeof(ImagePaletteManager).Assembly;
+                var stream = ResourceHelper.TryGetResourceStream(assembly, name + ".lut") ?? ResourceHelper.TryGetResourceStream(assembly, name);
+                if (stream == null && System.IO.File.Exists(name))
+                {
+                    stream = System.IO.File.OpenRead(name);
+                }
+
+                if (stream == null)
+                {
+                    (this.noResource ??= new List<string>()).Add(name);
+                    return null;
+                }
+
+                var palette = new ImagePalette { Name = name };
+                palette.Load(stream);
+                this.openItems.Add(palette);
+                return palette;
+            }
         }
 
         public ImagePalette[] GetRecentlyUsedItems()

@@ -75,7 +75,7 @@ namespace Zenlelio.Micro.Imaging
         /// Highest value a component can hold, taken from the component's storage type. Unknown
         /// types fall back to the 8-bit maximum.
         /// </summary>
-        public static double GetMaxValue(PixelType pixelType)
+        public static double GetMaxValue(this PixelType pixelType)
         {
             switch (pixelType)
             {
@@ -231,7 +231,7 @@ namespace Zenlelio.Micro.Imaging
             }
         }
 
-        public static bool GetIsColor(PixelType pixelType)
+        public static bool GetIsColor(this PixelType pixelType)
         {
             switch (pixelType)
             {
@@ -315,7 +315,7 @@ namespace Zenlelio.Micro.Imaging
         /// Number of stored values per pixel. Each complex channel counts twice, for its real and
         /// imaginary parts, and alpha counts as one channel.
         /// </summary>
-        public static int GetComponentCount(PixelType pixelType)
+        public static int GetComponentCount(this PixelType pixelType)
         {
             switch (pixelType)
             {
@@ -392,7 +392,7 @@ namespace Zenlelio.Micro.Imaging
             }
         }
 
-        public static int GetComponentBitCount(PixelType pixelType)
+        public static int GetComponentBitCount(this PixelType pixelType)
         {
             switch (pixelType)
             {

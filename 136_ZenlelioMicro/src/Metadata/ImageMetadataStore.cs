@@ -19,6 +19,7 @@ namespace Zenlelio.Micro.Metadata
 		private ImageMetadataNodeCollection metadataNodes;
 		private ViewMetadataCollection views;
 		private AttachmentInfoMetadataCollection attachmentInfos;
+		private CustomAttributeElementCollection customAttributes;
 
 		// Constructors ==========================================================================
 		#region --- Constructors ----
@@ -82,6 +83,26 @@ namespace Zenlelio.Micro.Metadata
 			get { return attachmentInfos != null && attachmentInfos.Count > 0; }
 		}
 
+		/// <summary>
+		/// Named texts stored with the image (saved as "CustomAttributes").
+		/// </summary>
+		public CustomAttributeElementCollection CustomAttributes
+		{
+			get
+			{
+				if (customAttributes == null)
+				{
+					customAttributes = new CustomAttributeElementCollection();
+				}
+				return customAttributes;
+			}
+		}
+
+		public bool HasCustomAttributes
+		{
+			get { return customAttributes != null && customAttributes.Count > 0; }
+		}
+
 		#endregion
 
 		/// <summary>
@@ -142,6 +163,10 @@ namespace Zenlelio.Micro.Metadata
 				{
 					newMetadata.attachmentInfos = this.attachmentInfos.Clone();
 				}
+				if (this.HasCustomAttributes)
+				{
+					newMetadata.customAttributes = this.customAttributes.Clone();
+				}
 			}
 		}
 
@@ -187,6 +212,9 @@ namespace Zenlelio.Micro.Metadata
 			case "AttachmentInfos":
 				if (AttachmentInfos != null) st1.LoadElementData(AttachmentInfos);
 				break;
+			case "CustomAttributes":
+				st1.LoadElementData(CustomAttributes);
+				break;
 			default:
 				processed = false;
 				break;
@@ -205,6 +233,7 @@ namespace Zenlelio.Micro.Metadata
 			st.SaveElementDataOrRemoveElement("MetadataNodes", metadataNodes, HasMetadataNodes);
 			st.SaveElementDataOrRemoveElement("Views", views, HasViews);
 			st.SaveElementDataOrRemoveElement("AttachmentInfos", attachmentInfos, HasAttachmentInfos);
+			st.SaveElementDataOrRemoveElement("CustomAttributes", customAttributes, HasCustomAttributes);
 		}
 
 

@@ -159,9 +159,15 @@ namespace Zenlelio.Micro.Metadata
         }
 
         /// <summary>True when a value is stored under the key.</summary>
-        protected bool HasValue(string key)
+        public bool HasValue(string key)
         {
             return this.Storage.HasElement(key);
+        }
+
+        /// <summary>The kept child element stored under the key (an <see cref="IXStorage"/>), or null.</summary>
+        public object GetData(string key)
+        {
+            return this.Storage.GetElement(key);
         }
 
         /// <summary>The element names from the root of the metadata down to this store; null where the store has no fixed place.</summary>

@@ -10,5 +10,6 @@ public enum LightSheetType
 	Gaussian,
 	Sinc3,
 	Mathieu,
-	CoherentBessel
+	CoherentBessel,
+	LightSheet
 }

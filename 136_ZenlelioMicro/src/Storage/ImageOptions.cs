@@ -42,6 +42,9 @@ namespace Zenlelio.Micro.Imaging
         public bool UseAdditionalPreviewFile { get; set; }
 
         public bool DisableFileNameParsing { get; set; }
+
+        /// <summary>Reopens the document when its file changes on disk.</summary>
+        public bool EnableAutoReopen { get; set; }
     }
 
     /// <summary>
@@ -60,6 +63,9 @@ namespace Zenlelio.Micro.Imaging
 
         /// <summary>Quality 0..100 of lossy compressions; 100 is lossless.</summary>
         public int Quality { get; set; } = 100;
+
+        /// <summary>Whether sub-blocks are written as they are stored or with <see cref="CompressionMethod"/>.</summary>
+        public SaveCompressionMode CompressionMode { get; set; }
 
         public bool AddXmlMetadata { get; set; }
 

@@ -193,7 +193,22 @@ namespace Zenlelio.Micro.Win32
             Create(null, size, 0, null, MemoryCreationModes.Default);
         }
 
+        /// <summary>New memory of the size; it is zeroed in either case.</summary>
+        public GlobalUnmanagedMemory(long size, bool clear)
+            : this(size)
+        {
+        }
+
         public override long CurrentSize => size;
+
+        /// <summary>The size in bytes.</summary>
+        public long Size => size;
+
+        /// <summary>Sets every byte to the value.</summary>
+        public unsafe void Fill(byte value)
+        {
+            new Span<byte>((void*)buffer, (int)Math.Min(size, int.MaxValue)).Fill(value);
+        }
 
         public override void Create(string name, long initialSize, int growthSize, string fileName, MemoryCreationModes modes)
         {

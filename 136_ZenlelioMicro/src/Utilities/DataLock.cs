@@ -9,21 +9,17 @@ namespace Zenlelio.Micro.Utilities
     /// </summary>
     public unsafe class DataLock : IDisposable
     {
-        private readonly ISupportsUnsafeAccess[] owners;
-        private readonly IntPtr[] pointers;
+        private readonly List<ISupportsUnsafeAccess> owners = new List<ISupportsUnsafeAccess>();
+        private readonly List<IntPtr> pointers = new List<IntPtr>();
         private int acquired;
 
         public DataLock(params ISupportsUnsafeAccess[] owners)
         {
-            this.owners = owners ?? Array.Empty<ISupportsUnsafeAccess>();
-            pointers = new IntPtr[this.owners.Length];
             try
             {
-                for (; acquired < this.owners.Length; acquired++)
+                foreach (var owner in owners ?? Array.Empty<ISupportsUnsafeAccess>())
                 {
-                    byte* ptr = null;
-                    this.owners[acquired]?.AcquirePointer(ref ptr);
-                    pointers[acquired] = (IntPtr)ptr;
+                    Add(owner);
                 }
             }
             catch
@@ -31,6 +27,17 @@ namespace Zenlelio.Micro.Utilities
                 Dispose();
                 throw;
             }
+        }
+
+        /// <summary>Acquires the data pointer of one more owner; it is released with the others on dispose.</summary>
+        public IntPtr Add(ISupportsUnsafeAccess owner)
+        {
+            byte* ptr = null;
+            owner?.AcquirePointer(ref ptr);
+            owners.Add(owner);
+            pointers.Add((IntPtr)ptr);
+            acquired++;
+            return (IntPtr)ptr;
         }
 
         /// <summary>The data pointer of the owner at <paramref name="index"/>.</summary>

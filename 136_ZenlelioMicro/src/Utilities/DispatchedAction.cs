@@ -32,5 +32,11 @@ namespace Zenlelio.Micro.Utilities
         {
             return !DoubleUtility.IsZero(value);
         }
+
+        /// <summary>True when the value is zero (within the rounding of doubles).</summary>
+        public static bool IsZero(this double value)
+        {
+            return DoubleUtility.IsZero(value);
+        }
     }
 }

@@ -26,6 +26,28 @@ namespace Zenlelio.Micro.Utilities
             return double.TryParse(value, NumberStyles.Float, Inv, out var result) ? result : defaultValue;
         }
 
+        public static int GetInt32FromString(this string value, int defaultValue)
+        {
+            return int.TryParse(value, NumberStyles.Integer, Inv, out var result) ? result : defaultValue;
+        }
+
+        public static long GetInt64FromString(this string value, long defaultValue)
+        {
+            return long.TryParse(value, NumberStyles.Integer, Inv, out var result) ? result : defaultValue;
+        }
+
+        /// <summary>The integers of a text separated by spaces, commas or semicolons; an empty array for none.</summary>
+        public static int[] GetInt32ArrayFromInvariantString(this string value)
+        {
+            if (string.IsNullOrEmpty(value))
+            {
+                return new int[0];
+            }
+
+            return value.Split(new[] { ' ', ',', ';', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(v => int.Parse(v, NumberStyles.Integer, Inv)).ToArray();
+        }
+
         public static string GetInvariantStringFromDouble(this double value) => value.ToString("R", Inv);
 
         /// <summary>The numbers of a text separated by spaces, commas or semicolons; an empty array for none.</summary>

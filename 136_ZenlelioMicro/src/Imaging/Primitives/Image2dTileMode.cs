@@ -33,5 +33,6 @@ public enum Image2dTileMode
     /// <summary>
     /// Image2d objects are composed to an image without change 
     /// </summary>
-    TileAsIs
+    TileAsIs,
+    Single
 };

@@ -38,5 +38,6 @@ public enum Image3dTileMode
     /// <summary>
     /// Planes of Image8u3d objects adjusted in a square of planes of images, depthwise
     /// </summary>
-    DepthWiseSquare
+    DepthWiseSquare,
+    Mono
 };

@@ -10,6 +10,8 @@ public enum ChannelColorModes
     Dye = 8,
     Custom = 16,
     Depth = 32,
+    Grayscale = 64,
+    MolecularPalette = 128,
     /// <summary>
     /// Monochrome is 2|8|16 = 26, and All adds 1, 4 and 32, giving 63.
     /// </summary>

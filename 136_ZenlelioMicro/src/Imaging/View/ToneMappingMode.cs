@@ -6,6 +6,7 @@ namespace Zenlelio.Micro.Imaging.View {
         /// </summary>
         None,
         HistogramEqualize,
-        EnhanceLocalContrast
+        EnhanceLocalContrast,
+        Enhance = EnhanceLocalContrast
     }
 }
