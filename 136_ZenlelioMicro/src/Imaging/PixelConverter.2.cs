@@ -1676,13 +1676,13 @@ public partial class PixelConverter
 
             // The width is clamped to 0 for a clip that does not overlap, so the logged size is
             // never negative.
-            int destRectWidth = (int)(int.Max (
+            int destRectWidth = (int)(Math.Max (
                 0,
                 maxDstX - minDstX));
 
             // minDstY and maxDstY are relative at this point, but their difference is still the
             // clipped row count.
-            int destRectHeight = (int)(int.Max (
+            int destRectHeight = (int)(Math.Max (
                 0,
                 maxDstY - minDstY));
 
