@@ -94,5 +94,29 @@ namespace Zenlelio.Micro.Metadata
         public const string Zoom = "Zoom";
 
         public const string ZoomSettings = "ZoomSettings";
+
+        public const string Brightness = "Brightness";
+
+        public const string InnerNA = "InnerNA";
+
+        public const string Magnification = "Magnification";
+
+        public const string Mode = "Mode";
+
+        public const string NumericalAperture = "NumericalAperture";
+
+        public const string Pattern = "Pattern";
+
+        public const string PatternAngle = "PatternAngle";
+
+        public const string TransformationXX = "TransformationXX";
+
+        public const string TransformationXY = "TransformationXY";
+
+        public const string TransformationYX = "TransformationYX";
+
+        public const string TransformationYY = "TransformationYY";
+
+        public const string VirtualPinholeSize = "VirtualPinholeSize";
     }
 }
