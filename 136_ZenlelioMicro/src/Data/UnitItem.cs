@@ -40,6 +40,9 @@ namespace Zenlelio.Micro
 
         public string Unit { get; }
 
+        /// <summary>The unit of the number, such as "µm".</summary>
+        public string UnitText => Unit;
+
         /// <summary>The number and the unit, such as "0.25 µm".</summary>
         public string Text => string.IsNullOrEmpty(Unit) ? Number : Number + " " + Unit;
 
@@ -78,6 +81,9 @@ namespace Zenlelio.Micro
         /// <summary>The unit that shows the value best: the default one, else one fitting its size.</summary>
         public virtual string SuggestedUnitFormat => DefaultUnitFormat ?? Unit;
 
+        /// <summary>The value in the suggested unit with two decimals, with its unit.</summary>
+        public string Text => FormattedValue.Text;
+
         /// <summary>The value in the suggested unit with two decimals.</summary>
         public FormattedValue FormattedValue => GetFormattedValue(SuggestedUnitFormat, "N2", CultureInfo.CurrentCulture);
 
@@ -107,6 +113,12 @@ namespace Zenlelio.Micro
             Value = 1;
         }
 
+        /// <summary>A value of <paramref name="pixels"/> pixels.</summary>
+        public PixelUnitItem(double pixels)
+        {
+            Value = pixels;
+        }
+
         public override string Unit => "px";
 
         internal override string XmlName => "Pixel";
@@ -131,6 +143,12 @@ namespace Zenlelio.Micro
 
         public DistanceUnitItem()
         {
+        }
+
+        /// <summary>A distance of <paramref name="meters"/>.</summary>
+        public DistanceUnitItem(double meters)
+        {
+            Value = meters;
         }
 
         /// <summary>A distance of <paramref name="picometers"/>, or its reciprocal.</summary>

@@ -98,6 +98,22 @@ namespace Zenlelio.Micro.Metadata
 			}
 		}
 
+		/// <summary>
+		/// The bit count of one component and the pixel type of the image; null when the image
+		/// information holds no pixel type.
+		/// </summary>
+		public Tuple<int, Zenlelio.Micro.Imaging.PixelType> GetComponentBitCountAndPixelType()
+		{
+			if (!HasInformation || !Information.HasImage || !Information.Image.HasPixelType)
+			{
+				return null;
+			}
+
+			var pixelType = Information.Image.PixelType;
+			var bitCount = Information.Image.HasComponentBitCount ? Information.Image.ComponentBitCount : Zenlelio.Micro.Imaging.PixelHelper.GetComponentBitCount(pixelType);
+			return Tuple.Create(bitCount, pixelType);
+		}
+
 		public bool HasCustomAttributes
 		{
 			get { return customAttributes != null && customAttributes.Count > 0; }

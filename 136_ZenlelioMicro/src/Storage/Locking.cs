@@ -14,6 +14,8 @@ namespace Zenlelio.Micro
         Read,
         Write,
         ReadWrite,
+        /// <summary>Adding new values: taken as a write lock.</summary>
+        Insert,
     }
 
     /// <summary>

@@ -44,6 +44,9 @@ namespace Zenlelio.Micro
         /// <summary>The local file path, or null when the item is not a local file.</summary>
         string LocalFileName { get; }
 
+        /// <summary>The size of the item in bytes; 0 when it does not exist.</summary>
+        long Length { get; }
+
         Stream OpenStream(Storage.StreamOpenMode mode);
 
         bool Exists();
@@ -143,6 +146,8 @@ namespace Zenlelio.Micro.Storage
         public string Extension => Path.GetExtension(fileName);
 
         public string LocalFileName => fileName;
+
+        public long Length => File.Exists(fileName) ? new FileInfo(fileName).Length : 0;
 
         public IStorageContainer Container => new FolderStorageContainer(Path.GetDirectoryName(fileName));
 

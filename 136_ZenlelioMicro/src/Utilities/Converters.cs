@@ -51,6 +51,23 @@ namespace Zenlelio.Micro
         }
 
         /// <summary>The value as a text with the invariant culture; empty for null.</summary>
+        /// <summary>A byte count as text in the unit that fits it, such as "512 Bytes", "1.5 KB" or "3.25 MB".</summary>
+        public static string ObjectToBytesString(object value)
+        {
+            double bytes = ObjectToDouble(value, true);
+            string[] units = { "Bytes", "KB", "MB", "GB", "TB" };
+            int unit = 0;
+            while (Math.Abs(bytes) >= 1024 && unit < units.Length - 1)
+            {
+                bytes /= 1024;
+                unit++;
+            }
+
+            return unit == 0
+                ? bytes.ToString("0", System.Globalization.CultureInfo.CurrentCulture) + " " + units[unit]
+                : bytes.ToString("0.##", System.Globalization.CultureInfo.CurrentCulture) + " " + units[unit];
+        }
+
         public static string ObjectToString(object value)
         {
             return value == null ? string.Empty : Convert.ToString(value, CultureInfo.InvariantCulture);

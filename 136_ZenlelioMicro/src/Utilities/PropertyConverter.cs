@@ -26,6 +26,12 @@ namespace Zenlelio.Micro.Utilities
             return double.TryParse(value, NumberStyles.Float, Inv, out var result) ? result : defaultValue;
         }
 
+        /// <summary>The number of an invariant text; 0 when it does not parse.</summary>
+        public static double GetDoubleFromInvariantString(this string value)
+        {
+            return GetDoubleFromInvariantString(value, 0.0);
+        }
+
         public static int GetInt32FromString(this string value, int defaultValue)
         {
             return int.TryParse(value, NumberStyles.Integer, Inv, out var result) ? result : defaultValue;

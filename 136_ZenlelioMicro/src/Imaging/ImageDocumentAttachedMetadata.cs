@@ -1,0 +1,11 @@
+namespace Zenlelio.Micro.Imaging
+{
+    public partial class ImageDocument
+    {
+        /// <summary>
+        /// Values attached to the image by id while the program works on it (such as analysis
+        /// results); they are not saved with the document. Metadata texts read them by id.
+        /// </summary>
+        public Dictionary<string, object> AttachedMetadata { get; } = new Dictionary<string, object>();
+    }
+}
