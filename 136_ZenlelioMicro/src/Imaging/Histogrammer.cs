@@ -22,7 +22,7 @@ namespace Zenlelio.Micro.Imaging
         }
 
         //Lut versions uses lut instead of static comparison to data map, because this is faster.
-        public static unsafe void HistogramGray8(System.IntPtr buffer, ulong[] histogram, int size, DataMapping map)
+        public static unsafe void HistogramGray8(System.IntPtr buffer, ulong[] histogram, int size, DataMapping map = null)
         {
             int rest = 0;
             // The main loop reads 8 uints, which is 32 bytes or 32 gray pixels, per pass. For
@@ -239,7 +239,7 @@ namespace Zenlelio.Micro.Imaging
         }
 
         //Lut versions uses lut instead of static comparison to data map, because this is faster.
-        public static unsafe void HistogramBgr24(System.IntPtr buffer, ulong[][] histogram, int size, DataMapping map)
+        public static unsafe void HistogramBgr24(System.IntPtr buffer, ulong[][] histogram, int size, DataMapping map = null)
         {
             if (histogram.Length < 3)
             {
@@ -387,7 +387,7 @@ namespace Zenlelio.Micro.Imaging
         }
 
         //Lut versions uses lut instead of static comparison to data map, because this is faster.
-        public static unsafe void HistogramBgra32(System.IntPtr buffer, ulong[][] histogram, int size, DataMapping map)
+        public static unsafe void HistogramBgra32(System.IntPtr buffer, ulong[][] histogram, int size, DataMapping map = null)
         {
             if (histogram.Length < 4)
             {

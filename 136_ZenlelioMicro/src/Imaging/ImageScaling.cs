@@ -18,7 +18,7 @@ namespace Zenlelio.Micro.Imaging
         /// be parsed.
         /// </summary>
         public static readonly Size IllegalPixelSize = new Size(0d, 0d);
-        private readonly static ILogger log = new Diagnostics.Logger(typeof(ImageScaling));
+        private readonly static ILogger log = new Zenlelio.Micro.Diagnostics.Logger(typeof(ImageScaling));
 
         private double totalMagnification;
         private bool validTotalMagnification;

@@ -234,12 +234,12 @@ namespace Zenlelio.Micro.Metadata
 		/// <summary>
 		/// Returns all instances of event metadata data of the type contained in this instance.
 		/// </summary>
-		/// <returns>An <see cref="IEnumerable{EventMetadataBase}"/> containing all instances of event metadata data of the type contained in this instance.</returns>
-		public IEnumerable<EventMetadataBase> GetAllEventData()
+		/// <returns>A list of all instances of event metadata data of the type contained in this instance.</returns>
+		public List<EventMetadataBase> GetAllEventData()
 		{
 			// Holds only event types that were read through their properties or loaded, in the
 			// dictionary's own order.
-			return eventDataDictionary.Values;
+			return eventDataDictionary.Values.ToList();
 		}
 
 

@@ -158,6 +158,12 @@ namespace Zenlelio.Micro.Metadata
             this.OnPropertyChanged(name);
         }
 
+        /// <summary>Saves the object into the kept child element of the given name, as <see cref="SetObject"/> does.</summary>
+        protected void SaveObject(string name, IXPersistable value)
+        {
+            this.SetObject(name, value);
+        }
+
         /// <summary>True when a value is stored under the key.</summary>
         public bool HasValue(string key)
         {

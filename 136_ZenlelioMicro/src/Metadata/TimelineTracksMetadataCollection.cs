@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Zenlelio.Micro;
+using Zenlelio.Micro.Data;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Imaging;
 

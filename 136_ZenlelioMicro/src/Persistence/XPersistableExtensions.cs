@@ -11,6 +11,29 @@ namespace Zenlelio.Micro
     public static class XPersistableExtensions
     {
         /// <summary>The object saved under an element of the given name, as indented XML text.</summary>
+        /// <summary>Copies the object into the target by saving it to XML and loading the target from that.</summary>
+        public static void CopyViaXml(this IXPersistable source, IXPersistable target)
+        {
+            var storage = new XStorage("Copy");
+            source.SaveToXml(storage);
+            target.LoadFromXml(storage);
+        }
+
+        /// <summary>Appends a copy of the element as a child; returns the copy.</summary>
+        public static IXStorage AddElement(this IXStorage storage, IXStorage element)
+        {
+            var copy = new System.Xml.Linq.XElement((System.Xml.Linq.XElement)element.StorageElement);
+            ((System.Xml.Linq.XElement)storage.StorageElement).Add(copy);
+            return new XStorage(copy);
+        }
+
+        /// <summary>Saves the object into this element; returns the element.</summary>
+        public static IXStorage SaveElementData(this IXStorage storage, IXPersistable data)
+        {
+            data.SaveToXml(storage);
+            return storage;
+        }
+
         public static string GetXmlString(this IXPersistable persistable, string rootName)
         {
             XStorage storage = new XStorage(rootName);

@@ -202,7 +202,7 @@ namespace Zenlelio.Micro.Win32
         public override long CurrentSize => size;
 
         /// <summary>The size in bytes.</summary>
-        public long Size => size;
+        public int Size => (int)size;
 
         /// <summary>Sets every byte to the value.</summary>
         public unsafe void Fill(byte value)

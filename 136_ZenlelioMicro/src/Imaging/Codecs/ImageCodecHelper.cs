@@ -137,7 +137,7 @@ public static class ImageCodecHelper
                     // an exception as it tries to set a quantized parameter. That's why we explicilty
                     // set the lossless flag.
                     Lossless = options.Quality > 99,
-                    QualityLevel = options.Quality
+                    QualityLevel = (byte)options.Quality
                 };
 
                 encoder = wmpEncoder;

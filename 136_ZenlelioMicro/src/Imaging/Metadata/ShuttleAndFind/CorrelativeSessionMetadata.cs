@@ -10,7 +10,7 @@ namespace Zenlelio.Micro.Imaging.Metadata.ShuttleAndFind
     /// </summary>
     public class CorrelativeSessionMetadata : MetadataStore
     {
-        private static readonly Microsoft.Extensions.Logging.ILogger Logger = new Diagnostics.Logger(typeof(CorrelativeSessionMetadata));
+        private static readonly Microsoft.Extensions.Logging.ILogger Logger = new Zenlelio.Micro.Diagnostics.Logger(typeof(CorrelativeSessionMetadata));
 
         /// <summary>
         /// ID for the acquisition that this document is linked to
