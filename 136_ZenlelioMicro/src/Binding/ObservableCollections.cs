@@ -121,7 +121,7 @@ namespace Zenlelio.Micro
         }
     }
 
-    /// <summary>A freezable collection of bindable objects.</summary>
+    /// <summary>A freezable collection of bindable objects; the property changes of its items are passed on.</summary>
     public class FreezableBindableObjectCollection<T> : FreezableObservableCollection<T>
     {
         public FreezableBindableObjectCollection()
@@ -131,6 +131,63 @@ namespace Zenlelio.Micro
         public FreezableBindableObjectCollection(IEnumerable<T> items)
             : base(items)
         {
+            foreach (T item in this)
+            {
+                this.Attach(item);
+            }
+        }
+
+        /// <summary>Raised when a property of an item changes; the sender is the item.</summary>
+        public event PropertyChangedEventHandler CollectionItemPropertyChanged;
+
+        protected override void InsertItem(int index, T item)
+        {
+            base.InsertItem(index, item);
+            this.Attach(item);
+        }
+
+        protected override void SetItem(int index, T item)
+        {
+            this.Detach(this[index]);
+            base.SetItem(index, item);
+            this.Attach(item);
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            this.Detach(this[index]);
+            base.RemoveItem(index);
+        }
+
+        protected override void ClearItems()
+        {
+            foreach (T item in this)
+            {
+                this.Detach(item);
+            }
+
+            base.ClearItems();
+        }
+
+        private void Attach(T item)
+        {
+            if (item is INotifyPropertyChanged notifying)
+            {
+                notifying.PropertyChanged += this.OnItemPropertyChanged;
+            }
+        }
+
+        private void Detach(T item)
+        {
+            if (item is INotifyPropertyChanged notifying)
+            {
+                notifying.PropertyChanged -= this.OnItemPropertyChanged;
+            }
+        }
+
+        private void OnItemPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            this.CollectionItemPropertyChanged?.Invoke(sender, e);
         }
     }
 

@@ -189,6 +189,12 @@ namespace Zenlelio.Micro.Document
             SaveAs(storageItem);
         }
 
+        /// <summary>Saves the document into the file of the given name.</summary>
+        public void SaveAs(string fileName)
+        {
+            SaveAs(new FileStorageItem(fileName));
+        }
+
         public void SaveAs(IStorageItem target)
         {
             if (target == null)

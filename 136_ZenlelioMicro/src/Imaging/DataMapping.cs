@@ -1451,6 +1451,9 @@ namespace Zenlelio.Micro.Imaging
             this.SetHistogramRange(rangeLow, rangeHigh, false, false);
         }
 
+        /// <summary>The value range the histogram covers; its changes are announced under this name.</summary>
+        public (double Low, double High) HistogramRange => (this.histogramRangeLow, this.histogramRangeHigh);
+
         /// <summary>
         /// Resets valid range of pixel values applying to the histogram,
         /// and updates the histogram only if componentLowValue, componentHighValue changed.

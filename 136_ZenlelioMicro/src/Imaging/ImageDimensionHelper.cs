@@ -24,5 +24,11 @@ namespace Zenlelio.Micro.Imaging
         {
             return (int)dimension;
         }
+
+        /// <summary>The localized name of the dimension (see <see cref="Zenlelio.Micro.Utilities.EnumLocalizationExtensions"/>).</summary>
+        public static string ToLocalizedString(this ImageDimension dimension)
+        {
+            return Zenlelio.Micro.Utilities.EnumLocalizationExtensions.ToLocalizedString(dimension);
+        }
     }
 }

@@ -50,6 +50,12 @@ namespace Zenlelio.Micro
             return dispatcher.InvokeAsync(action).Task;
         }
 
+        /// <summary>Queues the action on the default background thread.</summary>
+        public static Task Run(Action action)
+        {
+            return Default.Start(action);
+        }
+
         /// <summary>Runs the action on the default background thread and waits for it.</summary>
         public static void Invoke(Action action)
         {

@@ -57,6 +57,21 @@ namespace Zenlelio.Micro.Utilities
             Dispatcher.Invoke(action);
         }
 
+        /// <summary>
+        /// Runs the action on the thread of the object (directly when the caller has access or the
+        /// object is frozen) and waits at most <paramref name="timeout"/> for it.
+        /// </summary>
+        public static void Invoke(DispatcherObject owner, Action action, TimeSpan timeout)
+        {
+            if (owner == null || owner.Dispatcher == null || owner.CheckAccess())
+            {
+                action();
+                return;
+            }
+
+            owner.Dispatcher.Invoke(action, timeout);
+        }
+
         /// <summary>Runs the action with the argument on the application's thread and waits for it.</summary>
         public static void Invoke<T>(Action<T> action, T argument)
         {
@@ -154,6 +169,12 @@ namespace Zenlelio.Micro
     public static class ArrayHelper
     {
         /// <summary>Pins the array and calls the operation with the address of the element at the byte offset and the bytes from there to its end.</summary>
+        /// <summary>Runs the operation on at most <paramref name="size"/> bytes of the pinned array from the offset on.</summary>
+        public static void DoPinnedOperation(Array array, long offset, MemoryOperation operation, object parameter, int size)
+        {
+            DoPinnedOperation(array, offset, (p, buffer, bufferSize) => operation(p, buffer, Math.Min(bufferSize, size)), parameter);
+        }
+
         public static void DoPinnedOperation(Array array, long offset, MemoryOperation operation, object parameter)
         {
             GCHandle handle = GCHandle.Alloc(array, GCHandleType.Pinned);

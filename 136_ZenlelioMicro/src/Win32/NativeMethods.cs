@@ -10,6 +10,12 @@ namespace Zenlelio.Micro
     {
         private const uint FsctlDisableLocalBuffering = 0x000902B8;
 
+        /// <summary>Copies <paramref name="count"/> bytes from <paramref name="source"/> to <paramref name="destination"/>; the ranges must not overlap.</summary>
+        internal static unsafe void memcpy(IntPtr destination, IntPtr source, long count)
+        {
+            Buffer.MemoryCopy((void*)source, (void*)destination, count, count);
+        }
+
         /// <summary>Turns off the local caching of a file on a network drive, so that what other machines write becomes visible; false where the system cannot.</summary>
         internal static bool DisableLocalBuffering(IntPtr fileHandle)
         {

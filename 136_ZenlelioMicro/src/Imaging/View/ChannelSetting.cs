@@ -937,7 +937,7 @@ public class ChannelSetting : DataMapping, IChannelDisplayInfo, INotifyWeakPrope
     /// <param name="mergeSelectionState">
     /// Optionally merge the selection states of any of the <see cref="ChannelSetting" />s.
     /// </param>
-    public void Merge(ChannelSetting other, bool mergeColorSetting, bool mergeSelectionState)
+    public void Merge(ChannelSetting other, bool mergeColorSetting, bool mergeSelectionState = false)
     {
         this.Low = other.Low;
         this.High = other.High;

@@ -17,7 +17,7 @@ public interface IDisplayPixelCreator
     /// </summary>
     WriteableBitmap? CreateBitmap(ImageAccessor imageAccessor, SubsetBounds bounds, double scale, DisplaySetting displaySetting, CancellationToken cancellationToken);
     Int32Rect GetRequiredBitmapRect(SubsetBounds bounds, double scale);
-    bool UpdateBitmapPixels(IImage imageDocument, SubsetBounds activeBounds, Rect viewport, double preScale, WriteableBitmap bitmap, Int32Rect bitmapRect, SubsetBounds updateBounds, DisplaySetting displaySetting, Stopwatch updateTimer, Task taskToWaitFor, CancellationToken cancellationToken);
+    bool UpdateBitmapPixels(IImage imageDocument, SubsetBounds activeBounds, Rect viewport, double preScale, WriteableBitmap bitmap, Int32Rect bitmapRect, SubsetBounds updateBounds, DisplaySetting displaySetting, Stopwatch updateTimer = null, Task taskToWaitFor = null, CancellationToken cancellationToken = default);
     /// <summary>
     /// Writes straight into a raw buffer, which must stay valid and cover bitmapRect at
     /// bitmapPixelsStride for the whole call.

@@ -7,5 +7,8 @@ namespace Zenlelio.Micro.Imaging
         /// results); they are not saved with the document. Metadata texts read them by id.
         /// </summary>
         public Dictionary<string, object> AttachedMetadata { get; } = new Dictionary<string, object>();
+
+        /// <summary>True while the document reads its file.</summary>
+        public bool IsLoading => isLoading;
     }
 }
