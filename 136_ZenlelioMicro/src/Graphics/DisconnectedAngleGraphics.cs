@@ -34,7 +34,7 @@ public class DisconnectedAngleGraphics : AngleGraphics
     public DisconnectedAngleGraphics()
         : base(nameof(DisconnectedAngleGraphics))
     {
-        this.AngleType = AngleGraphics.ConnectionType.Disconnected;
+        this.AngleType = ConnectionType.Disconnected;
 
         // The first vertex is the midpoint of the two lines' first points, because no intersection
         // is computed yet; it is replaced once the line coordinates change.
@@ -221,7 +221,7 @@ public class DisconnectedAngleGraphics : AngleGraphics
     {
         // Only endpoint coordinate changes move the intersection; other property changes skip the
         // recalculation.
-        if (e.PropertyName is nameof(Line.X1) or nameof(Line.Y1) or nameof(Line.X2) or nameof(Line.Y2))
+        if (e.PropertyName is nameof(LineGraphics.X1) or nameof(LineGraphics.Y1) or nameof(LineGraphics.X2) or nameof(LineGraphics.Y2))
         {
             // FirstLine and SecondLine may be null when this method is called
             // during base class initialization, before subclass properties are set.
@@ -280,7 +280,7 @@ public class DisconnectedAngleGraphics : AngleGraphics
         }
 
         // AngleType is set again after loading, so stored data cannot change the connection type.
-        this.AngleType = AngleGraphics.ConnectionType.Disconnected;
+        this.AngleType = ConnectionType.Disconnected;
     }
 
     /// <inheritdoc/>

@@ -200,6 +200,16 @@ namespace Zenlelio.Micro.Graphics
             }
         }
 
+        /// <summary>The owner contexts of the marker's handles.</summary>
+        public enum HandleContext
+        {
+            /// <summary>The marker position (handle 0).</summary>
+            Center = 0,
+
+            /// <summary>The size of the marker.</summary>
+            Radius = 1,
+        }
+
         protected override HandleCollection GetHandlesCore()
         {
             HandleCollection handles = new HandleCollection();

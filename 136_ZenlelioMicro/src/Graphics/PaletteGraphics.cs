@@ -129,7 +129,7 @@ namespace Zenlelio.Micro.Graphics
 			}
 
 			// Redraw the graphics
-			OnVisualPropertyChanged(nameof(Graphic.ModificationId));
+			OnVisualPropertyChanged(nameof(RenderPanel.ModificationId));
 		}
 
 		/// <summary>
@@ -154,7 +154,7 @@ namespace Zenlelio.Micro.Graphics
 			if (this.CheckMetadata(metadata))
 			{
 				// Redraw the graphics
-				OnVisualPropertyChanged(nameof(Graphic.ModificationId));
+				OnVisualPropertyChanged(nameof(RenderPanel.ModificationId));
 			}
 		}
 

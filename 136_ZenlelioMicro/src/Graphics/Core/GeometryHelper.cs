@@ -57,6 +57,31 @@ namespace Zenlelio.Micro.Graphics
             foot = start + (line * t);
         }
 
+        /// <summary>The foot of the perpendicular from the point onto the (infinite) line through start and end.</summary>
+        public static Point GetOrthogonalProjectionPointOnLine(Point start, Point end, Point point)
+        {
+            NormalPoint(start, end, point, out Point foot);
+            return foot;
+        }
+
+        /// <summary>
+        /// The normal of the line start–end at its end: it runs from end for the given length,
+        /// turned a quarter turn from the direction start to end.
+        /// </summary>
+        public static void NormalLine(Point start, Point end, double length, out Point normalStart, out Point normalEnd)
+        {
+            Vector direction = end - start;
+            normalStart = end;
+            if (direction.LengthSquared == 0)
+            {
+                normalEnd = end;
+                return;
+            }
+
+            direction.Normalize();
+            normalEnd = end + (new Vector(-direction.Y, direction.X) * length);
+        }
+
         /// <summary>The line parallel to start–end through the point, with the ends opposite start and end.</summary>
         public static void ParallelLinePoint(Point start, Point end, Point point, out Point parallelStart, out Point parallelEnd)
         {

@@ -417,6 +417,41 @@ namespace Zenlelio.Micro.Graphics
         /// the angle (radians). The line end is moved back to where an arrow's body starts, so
         /// the line does not run through it.
         /// </summary>
+        /// <summary>The line ending of the given thickness at the position; the line end is moved to where the line meets the ending.</summary>
+        public Geometry CreateLineEndingGeometry(Point position, double thickness, double angle, LineEndingsStyle style, ref Point lineEnd, double scale)
+        {
+            return CreateLineEndingGeometry(position, thickness, angle, style, true, scale, ref lineEnd);
+        }
+
+        /// <summary>
+        /// A brush for dashed bounds: stripes of the color and of its contrast (black or white)
+        /// along the line, each four strokes long, so the line stays visible on any image.
+        /// </summary>
+        protected static Brush CreateDashedBrush(Color color, double thickness)
+        {
+            double dash = Math.Max(thickness, 0.01) * 4;
+            Color contrast = (0.299 * color.R) + (0.587 * color.G) + (0.114 * color.B) > 127 ? Colors.Black : Colors.White;
+            var drawing = new DrawingGroup();
+            drawing.Children.Add(new GeometryDrawing(new SolidColorBrush(color), null, new RectangleGeometry(new Rect(0, 0, dash, dash))));
+            drawing.Children.Add(new GeometryDrawing(new SolidColorBrush(contrast), null, new RectangleGeometry(new Rect(dash, 0, dash, dash))));
+            drawing.Children.Add(new GeometryDrawing(new SolidColorBrush(contrast), null, new RectangleGeometry(new Rect(0, dash, dash, dash))));
+            drawing.Children.Add(new GeometryDrawing(new SolidColorBrush(color), null, new RectangleGeometry(new Rect(dash, dash, dash, dash))));
+            var brush = new DrawingBrush(drawing)
+            {
+                TileMode = TileMode.Tile,
+                Viewport = new Rect(0, 0, 2 * dash, 2 * dash),
+                ViewportUnits = BrushMappingMode.Absolute,
+            };
+            brush.Freeze();
+            return brush;
+        }
+
+        /// <summary>Names the element after its category, in the language of the program where a text for it exists.</summary>
+        protected void CreateLocalizedName()
+        {
+            Name = Zenlelio.Micro.Localization.StringPool.GetString(Category, Category, Zenlelio.Micro.Imaging.Resources.ResourceStrings.ResourceManager);
+        }
+
         public Geometry CreateLineEndingGeometry(Point position, double angle, LineEndingsStyle style, ref Point lineEnd, double scale)
         {
             return CreateLineEndingGeometry(position, GetScaledStrokeThickness(scale) * (scale > 0 ? scale : 1.0), angle, style, true, scale, ref lineEnd);
@@ -517,6 +552,86 @@ namespace Zenlelio.Micro.Graphics
         public FontWeight FontWeight { get; set; } = FontWeights.Normal;
 
         public FontStretch FontStretch { get; set; } = FontStretches.Normal;
+
+        private bool isFontUppercase = false;
+
+        /// <summary>Whether the text is shown in capitals.</summary>
+        public bool IsFontUppercase
+        {
+            get => isFontUppercase;
+            set
+            {
+                if (isFontUppercase != value)
+                {
+                    isFontUppercase = value;
+                    OnVisualPropertyChanged(nameof(IsFontUppercase));
+                }
+            }
+        }
+
+        private bool isFontSmallCaps = false;
+
+        /// <summary>Whether the text is shown in small capitals.</summary>
+        public bool IsFontSmallCaps
+        {
+            get => isFontSmallCaps;
+            set
+            {
+                if (isFontSmallCaps != value)
+                {
+                    isFontSmallCaps = value;
+                    OnVisualPropertyChanged(nameof(IsFontSmallCaps));
+                }
+            }
+        }
+
+        private bool isFontStrikethrough = false;
+
+        /// <summary>Whether the text is struck through.</summary>
+        public bool IsFontStrikethrough
+        {
+            get => isFontStrikethrough;
+            set
+            {
+                if (isFontStrikethrough != value)
+                {
+                    isFontStrikethrough = value;
+                    OnVisualPropertyChanged(nameof(IsFontStrikethrough));
+                }
+            }
+        }
+
+        private bool isFontUnderline = false;
+
+        /// <summary>Whether the text is underlined.</summary>
+        public bool IsFontUnderline
+        {
+            get => isFontUnderline;
+            set
+            {
+                if (isFontUnderline != value)
+                {
+                    isFontUnderline = value;
+                    OnVisualPropertyChanged(nameof(IsFontUnderline));
+                }
+            }
+        }
+
+        private bool isTextScalable = true;
+
+        /// <summary>Whether the text zooms with the image when the element does; false keeps its size on the screen.</summary>
+        public bool IsTextScalable
+        {
+            get => isTextScalable;
+            set
+            {
+                if (isTextScalable != value)
+                {
+                    isTextScalable = value;
+                    OnVisualPropertyChanged(nameof(IsTextScalable));
+                }
+            }
+        }
 
         /// <summary>Sets the font size (in image pixels).</summary>
         public void SetFontSize(double size)
