@@ -1,0 +1,50 @@
+using System;
+using Xunit;
+using Zenlelio.Micro;
+using Zenlelio.Micro.Data;
+using Zenlelio.Micro.Imaging;
+using Zenlelio.Micro.Metadata;
+
+namespace ZenlelioMicro.Tests
+{
+    public class ImagingCoreTests
+    {
+        // Pixel fill of Bgr48 buffers: whole pixels only, channels in blue, green, red order.
+        [Fact]
+        public void FillBgr48WritesWholePixelsOnly()
+        {
+            var buffer = new byte[14];
+            PixelConverter.Fill(buffer, 0, buffer.Length, PixelType.Bgr48, 0x0302, 0x0201, 0x0100);
+
+            Assert.Equal(new byte[] { 0x00, 0x01, 0x01, 0x02, 0x02, 0x03, 0x00, 0x01, 0x01, 0x02, 0x02, 0x03, 0, 0 }, buffer);
+        }
+
+        // Job: metadata read and write by path (the accessor on an XML storage root).
+        [Fact]
+        public void AccessorWritesAndReadsStoragePaths()
+        {
+            var storage = new XStorage("Metadata");
+
+            Assert.True(ImageMetadataAccessor.SetData(storage, "Information/Image/SizeX", "2"));
+            Assert.Equal("2", ImageMetadataAccessor.GetDataRecursively(storage, "Information/Image/SizeX"));
+            Assert.Null(storage.FindPath("Information/Image/SizeY"));
+        }
+
+        // Job: metadata lookups of the instrument part a channel refers to.
+        [Fact]
+        public void DetectorOfAChannelIsFoundByItsReference()
+        {
+            var information = new InformationMetadata();
+            var detector = new InstrumentDetectorMetadata { Id = "Detector:1", Name = "Camera" };
+            information.Instrument.Detectors.Add(detector);
+            var channel = new DimensionChannelMetadata();
+            channel.DetectorSettings.DetectorRef = new ObjectReference("Detector:1");
+            var unrelated = new DimensionChannelMetadata();
+            unrelated.DetectorSettings.DetectorRef = new ObjectReference("Detector:2");
+
+            Assert.Same(detector, MetadataUtility.GetDetector(channel, information));
+            Assert.Equal("Camera", MetadataUtility.GetDetectorName(channel, information));
+            Assert.Equal(string.Empty, MetadataUtility.GetDetectorName(unrelated, information));
+        }
+    }
+}
