@@ -81,7 +81,7 @@ internal class SubBlockCache : ISubBlockCache
     {
         foreach (var kvp in m_cache.ToArray())
         {
-            if (m_cache.TryRemove(kvp))
+            if (((ICollection<KeyValuePair<ImageSubBlock, long>>)m_cache).Remove(kvp))
             {
                 // Clear frees every block's memory, whatever the limit.
                 kvp.Key.MakeSpace();

@@ -38,7 +38,7 @@ internal static class CziPixelSizeInfo
     private static void CheckPixelSize(double d)
     {
         // Rejects zero, negative, NaN and infinite sizes.
-        if (d <= 0.0 || !double.IsFinite(d))
+        if (d <= 0.0 || double.IsNaN(d) || double.IsInfinity(d))
         {
             throw new ArgumentException("Not a valid pixel size:" + d);
         }

@@ -2,6 +2,7 @@ namespace calnera.ImageAbstraction.Czi;
 
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Zenlelio.Micro.Imaging;
 
 /// <summary>

@@ -25,6 +25,9 @@ namespace Zenlelio.Micro.Imaging
         /// <summary>
         /// Force compressed
         /// </summary>
-        ForceCompressed
+        ForceCompressed,
+
+        /// <summary>Compressed without loss of information.</summary>
+        Lossless
     }
 }

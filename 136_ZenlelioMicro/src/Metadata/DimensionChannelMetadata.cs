@@ -90,6 +90,7 @@ namespace Zenlelio.Micro.Metadata
 			Readback = 31,
 			SingleMoleculeLocalisation = 32,
 			LatticeLightsheetSmlm = 33,
+			TransmittedBrightField = 34,
 		}
 
 		public class Keys
