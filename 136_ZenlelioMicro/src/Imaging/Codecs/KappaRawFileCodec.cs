@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Zenlelio.Micro.Document;
+using Zenlelio.Micro.Imaging.Properties;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Storage;
 using Rect = System.Windows.Rect;

@@ -1,17 +1,20 @@
 namespace Zenlelio.Micro.Imaging.Interfaces {
-    public interface ILiveDocument
+    /// <summary>
+    /// These are the dictionary keys that the live connection methods of <see cref="ILiveDocument"/>
+    /// look up. Changing a value breaks any caller that passes the literal string.
+    /// </summary>
+    public static class LiveDocumentKeys
     {
-        /// <summary>
-        /// These are the dictionary keys that the live connection methods look up. Changing a value
-        /// breaks any caller that passes the literal string.
-        /// </summary>
         public const string StartLiveConnectionKeySharedMemoryName = "SharedMemoryObjectName";
         public const string StartLiveConnectionKeyNumberOfChannels = "NumberOfChannels";
 
         public const string UpdateLiveConnectionParametersKeyViewportZoom = "ViewportZoom";
         public const string UpdateLiveConnectionParametersKeyViewportRect = "ViewportRect";
         public const string UpdateLiveConnectionParametersKeyChannel = "Channel";
+    }
 
+    public interface ILiveDocument
+    {
         bool IsLiveConnectionActive { get; }
         
         /// <summary>

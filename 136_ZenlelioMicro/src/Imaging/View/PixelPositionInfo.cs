@@ -180,7 +180,7 @@ namespace Zenlelio.Micro.Imaging.View
         /// Gets the scaling properties of the viewed image.
         /// </summary>
         /// <value> The scaling properties of the viewed image. </value>
-        public Document.Scaling Scaling
+        public Zenlelio.Micro.Document.Scaling Scaling
         {
             get
             {
@@ -368,7 +368,7 @@ namespace Zenlelio.Micro.Imaging.View
             this.bounds = new SubsetBounds();
             this.bounds.LoadFromXml(st.GetElement("Bounds"));
 
-            this.scaling = new Document.Scaling();
+            this.scaling = new Zenlelio.Micro.Document.Scaling();
             this.scaling.LoadFromXml(st.GetElement("Scaling"));
 
             // Pixel always loads as a string, so a PixelInfoGroup saved before comes back only as
@@ -451,7 +451,7 @@ namespace Zenlelio.Micro.Imaging.View
         /// <summary>
         /// Scaling properties of the viewed image.
         /// </summary>
-        private Document.Scaling scaling;
+        private Zenlelio.Micro.Document.Scaling scaling;
 
         /// <summary>
         /// Label information of the pointed at pixel, for example:
