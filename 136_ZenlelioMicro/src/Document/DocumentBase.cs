@@ -123,7 +123,11 @@ namespace Zenlelio.Micro.Document
         public string FileName => storageItem?.LocalFileName;
 
         /// <summary>The local file of the document, or null when it has none.</summary>
-        public FileInfo FileInfo => string.IsNullOrEmpty(FileName) ? null : new FileInfo(FileName);
+        public FileInfo FileInfo
+        {
+            get => string.IsNullOrEmpty(FileName) ? null : new FileInfo(FileName);
+            set => StorageItem = value == null ? null : new FileStorageItem(value.FullName);
+        }
 
         /// <summary>Marks the document as changed since it was opened or saved.</summary>
         public new void SetModified() => IsModified = true;

@@ -10,5 +10,8 @@ namespace Zenlelio.Micro.Imaging
 
         /// <summary>True while the document reads its file.</summary>
         public bool IsLoading => isLoading;
+
+        /// <summary>True while the document is locked for reading or writing.</summary>
+        public bool IsLocked => sequencer.IsLocked;
     }
 }

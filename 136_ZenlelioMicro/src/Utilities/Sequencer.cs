@@ -19,6 +19,27 @@ namespace Zenlelio.Micro.Imaging
         /// <summary>The thread the work is handed to; null runs it on the calling thread.</summary>
         public Dispatcher Dispatcher { get; set; }
 
+        /// <summary>True while any thread holds a read or write lock.</summary>
+        public bool IsLocked
+        {
+            get
+            {
+                if (accessLock.IsReadLockHeld || accessLock.IsWriteLockHeld || accessLock.IsUpgradeableReadLockHeld)
+                {
+                    return true;
+                }
+
+                // Another thread holds a lock when the write lock cannot be taken at once.
+                if (!accessLock.TryEnterWriteLock(0))
+                {
+                    return true;
+                }
+
+                accessLock.ExitWriteLock();
+                return false;
+            }
+        }
+
         /// <summary>Runs the action under the lock, on the dispatcher's thread when there is a dispatcher and the caller is on another thread.</summary>
         public void PerformAction(Action action, bool readOnly)
         {
