@@ -825,6 +825,17 @@ namespace Zenlelio.Micro.Graphics
             return clone;
         }
 
+        /// <summary>
+        /// Takes over what all elements have in common (name, features and look) from the source
+        /// element; the geometry is left to the caller.
+        /// </summary>
+        protected void CloneCoreCommon(GraphicElement sourceElement)
+        {
+            name = sourceElement.name;
+            metadata = sourceElement.metadata;
+            CopyRenderPropertiesFromCore(sourceElement);
+        }
+
         /// <summary>Takes over the state of the source element.</summary>
         protected virtual void CloneCore(GraphicElement sourceElement)
         {
