@@ -104,6 +104,38 @@ namespace Zenlelio.Micro.Document
 
         public event EventHandler<DocumentCloseEventArgs> Closed;
 
+        private readonly List<(WeakReference Target, System.Reflection.MethodInfo Method)> weakClosedHandlers = new List<(WeakReference, System.Reflection.MethodInfo)>();
+
+        /// <summary>Raised with <see cref="Closed"/>; holds its handlers through weak references, so it does not keep the subscribers alive.</summary>
+        public event EventHandler<DocumentCloseEventArgs> WeakClosed
+        {
+            add
+            {
+                lock (weakClosedHandlers)
+                {
+                    foreach (EventHandler<DocumentCloseEventArgs> single in value.GetInvocationList())
+                    {
+                        weakClosedHandlers.Add((single.Target == null ? null : new WeakReference(single.Target), single.Method));
+                    }
+                }
+            }
+
+            remove
+            {
+                lock (weakClosedHandlers)
+                {
+                    foreach (EventHandler<DocumentCloseEventArgs> single in value.GetInvocationList())
+                    {
+                        int index = weakClosedHandlers.FindIndex(h => h.Method == single.Method && (h.Target == null ? single.Target == null : ReferenceEquals(h.Target.Target, single.Target)));
+                        if (index >= 0)
+                        {
+                            weakClosedHandlers.RemoveAt(index);
+                        }
+                    }
+                }
+            }
+        }
+
         /// <summary>The storage item the document was opened from or last saved to; null for a new document.</summary>
         public IStorageItem StorageItem
         {
@@ -243,8 +275,29 @@ namespace Zenlelio.Micro.Document
         public void Close()
         {
             CloseFiles();
-            Closed?.Invoke(this, new DocumentCloseEventArgs(this));
+            var closeArgs = new DocumentCloseEventArgs(this);
+            Closed?.Invoke(this, closeArgs);
+            RaiseWeakClosed(closeArgs);
             Dispose();
+        }
+
+        private void RaiseWeakClosed(DocumentCloseEventArgs e)
+        {
+            (WeakReference Target, System.Reflection.MethodInfo Method)[] handlers;
+            lock (weakClosedHandlers)
+            {
+                weakClosedHandlers.RemoveAll(h => h.Target != null && !h.Target.IsAlive);
+                handlers = weakClosedHandlers.ToArray();
+            }
+
+            foreach (var (target, method) in handlers)
+            {
+                object instance = target?.Target;
+                if (target == null || instance != null)
+                {
+                    method.Invoke(instance, new object[] { this, e });
+                }
+            }
         }
 
         public void RaiseDataChanged()

@@ -2,7 +2,6 @@ using System.IO;
 using Zenlelio.Micro.SharedPatterns;
 using Zenlelio.Micro.Utilities;
 
-using static Zenlelio.Micro.Imaging.ExportFormat;
 using PropertyConverter = Zenlelio.Micro.Utilities.PropertyConverter;
 
 namespace Zenlelio.Micro.Imaging

@@ -8,6 +8,12 @@ namespace Zenlelio.Micro.Imaging
         /// </summary>
         public Dictionary<string, object> AttachedMetadata { get; } = new Dictionary<string, object>();
 
+        /// <summary>Opens the document from the file or URI with the default options.</summary>
+        public void Open(string uriString)
+        {
+            Open(uriString, new ImageOpeningOptions());
+        }
+
         /// <summary>True while the document reads its file.</summary>
         public bool IsLoading => isLoading;
 

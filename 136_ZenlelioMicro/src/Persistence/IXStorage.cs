@@ -35,6 +35,8 @@ namespace Zenlelio.Micro
         /// <summary>True when the element has child elements.</summary>
         bool HasElements { get; }
 
+        bool HasAttributes { get; }
+
         /// <summary>True when the element has no child elements, attributes or value.</summary>
         bool IsEmpty { get; }
 

@@ -69,6 +69,8 @@ namespace Zenlelio.Micro
 
         public bool HasElements => this.element.HasElements;
 
+        public bool HasAttributes => this.element.HasAttributes;
+
         public bool IsEmpty => !this.element.HasElements && !this.element.HasAttributes && string.IsNullOrEmpty(this.element.Value);
 
         public bool HasElement(string name) => this.element.Element(name) != null;

@@ -32,6 +32,8 @@ namespace Zenlelio.Micro.Utilities
             return GetDoubleFromInvariantString(value, 0.0);
         }
 
+        public static string GetInvariantStringFromInt32(this int value) => value.ToString(Inv);
+
         public static int GetInt32FromString(this string value, int defaultValue)
         {
             return int.TryParse(value, NumberStyles.Integer, Inv, out var result) ? result : defaultValue;
