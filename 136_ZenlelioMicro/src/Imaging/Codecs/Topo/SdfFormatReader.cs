@@ -647,7 +647,7 @@ namespace Zenlelio.Micro.Imaging.Codecs.Topo
             // Zero is allowed, which gives an empty image.
             ThrowInvalidFormatIfFalse(sdfInfo.NumPointsX >= 0 && sdfInfo.NumPointsY >= 0);
             long points = (long)sdfInfo.NumPointsX * sdfInfo.NumPointsY;
-            ThrowInvalidFormatIfFalse(points <= Array.MaxLength);
+            ThrowInvalidFormatIfFalse(points <= 0x7FFFFFC7 /* the largest array length (Array.MaxLength of .NET 6) */);
             // dataLength / minBytesPerPoint is integer division, so the comparison cannot
             // overflow. For example, 10 bytes at 4 per point allow at most 2 points.
             ThrowInvalidFormatIfFalse(dataLength >= 0 && points <= dataLength / minBytesPerPoint);
