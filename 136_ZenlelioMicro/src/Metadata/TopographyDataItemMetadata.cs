@@ -158,10 +158,69 @@ public class TopographyTextureMetadata : TopographySubsetMetadata
     protected override string[] GetSchemaPath() => ["TopographyData", "Items", "Item", "Textures", "Texture"];
 }
 
-/// <summary>A height map of a topography data item.</summary>
+/// <summary>A height map of a topography data item, with the scaling of its height values.</summary>
 public class TopographyHeightMapMetadata : TopographySubsetMetadata
 {
+    private TopographyHeightMapScalingMetadata? scaling;
+
+    public TopographyHeightMapScalingMetadata Scaling
+    {
+        get => scaling ??= new TopographyHeightMapScalingMetadata();
+        set => scaling = value;
+    }
+
+    protected override void AddClonedItems(MetadataStore store)
+    {
+        base.AddClonedItems(store);
+        if (store is TopographyHeightMapMetadata storeTyped)
+        {
+            storeTyped.scaling = (TopographyHeightMapScalingMetadata?)scaling?.Clone();
+        }
+    }
+
+    protected override bool LoadSingleElement(IXStorage st1)
+    {
+        if (st1.Name == nameof(Scaling))
+        {
+            st1.LoadElementData(Scaling);
+            return true;
+        }
+
+        return base.LoadSingleElement(st1);
+    }
+
+    protected override void SaveToXmlCore(IXStorage st)
+    {
+        base.SaveToXmlCore(st);
+        st.SaveElementDataOrRemoveElement(nameof(Scaling), scaling, scaling != null);
+    }
+
+    protected override void ClearCore()
+    {
+        base.ClearCore();
+        scaling = null;
+    }
+
     protected override string[] GetSchemaPath() => ["TopographyData", "Items", "Item", "HeightMaps", "HeightMap"];
+}
+
+/// <summary>The scaling of height values: a stored value times the factor gives the height in the unit.</summary>
+public class TopographyHeightMapScalingMetadata : MetadataStore
+{
+    public double Factor
+    {
+        get => GetValue(nameof(Factor), 1.0);
+        set => SetValue(nameof(Factor), value);
+    }
+
+    /// <summary>The unit of the heights, such as "µm"; empty when none is stored.</summary>
+    public string Unit
+    {
+        get => GetValue(nameof(Unit), string.Empty);
+        set => SetValue(nameof(Unit), value);
+    }
+
+    protected override string[] GetSchemaPath() => ["TopographyData", "Items", "Item", "HeightMaps", "HeightMap", "Scaling"];
 }
 
 /// <summary>

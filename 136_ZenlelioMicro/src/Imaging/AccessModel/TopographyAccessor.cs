@@ -225,7 +225,7 @@ public class TopographyAccessor
         // creation is skipped.
         if (imageReference.Target is ImageDocument image)
         {
-            _ = image.SubBlocks.Add(new ImageSubBlock(pixelType, bounds));
+            image.SubBlocks.Add(new ImageSubBlock(pixelType, bounds));
 
             // Bounds are recalculated after each added sub-block so the new block falls within the
             // document extent.
@@ -250,7 +250,7 @@ public class TopographyAccessor
 
         if (imageReference.Target is ImageDocument image)
         {
-            _ = image.SubBlocks.Add(new ImageSubBlock(pixelType, bounds));
+            image.SubBlocks.Add(new ImageSubBlock(pixelType, bounds));
 
             image.RecalculateBounds();
         }
@@ -357,7 +357,7 @@ public class TopographyAccessor
 
         if (imageReference.Target is ImageDocument image)
         {
-            _ = image.SubBlocks.Add(subBlock);
+            image.SubBlocks.Add(subBlock);
 
             image.RecalculateBounds();
         }
@@ -383,7 +383,7 @@ public class TopographyAccessor
 
         if (imageReference.Target is ImageDocument image)
         {
-            _ = image.SubBlocks.Add(subBlock);
+            image.SubBlocks.Add(subBlock);
 
             image.RecalculateBounds();
         }
@@ -553,10 +553,10 @@ public class TopographyAccessor
             var topographicMetadata = new ApplianceData();
             // Stores the current metadata field, which can be null here if Metadata was never
             // read.
-            _ = topographicMetadata.SetApplianceData("TopographyData", metadata);
+            topographicMetadata.SetApplianceData("TopographyData", metadata);
             var applianceData = new Appliance { Id = "Topography:1", Data = topographicMetadata };
 
-            _ = image.Metadata.Appliances.Add(applianceData);
+            image.Metadata.Appliances.Add(applianceData);
         }
 
         foreach (var itemMetadata in Metadata.Items)
