@@ -14,6 +14,12 @@ namespace Zenlelio.Micro.Imaging
             Open(uriString, new ImageOpeningOptions());
         }
 
+        /// <summary>True for a live image: a document fed through a live connection (<see cref="Interfaces.ILiveDocument"/>).</summary>
+        public bool IsDocumentTypeLiveImage()
+        {
+            return this is Interfaces.ILiveDocument;
+        }
+
         /// <summary>True while the document reads its file.</summary>
         public bool IsLoading => isLoading;
 
