@@ -104,6 +104,38 @@ namespace Zenlelio.Micro.Document
 
         public event EventHandler<DocumentCloseEventArgs> Closed;
 
+        private readonly List<(WeakReference Target, System.Reflection.MethodInfo Method)> weakClosedHandlers = new List<(WeakReference, System.Reflection.MethodInfo)>();
+
+        /// <summary>Raised with <see cref="Closed"/>; holds its handlers through weak references, so it does not keep the subscribers alive.</summary>
+        public event EventHandler<DocumentCloseEventArgs> WeakClosed
+        {
+            add
+            {
+                lock (weakClosedHandlers)
+                {
+                    foreach (EventHandler<DocumentCloseEventArgs> single in value.GetInvocationList())
+                    {
+                        weakClosedHandlers.Add((single.Target == null ? null : new WeakReference(single.Target), single.Method));
+                    }
+                }
+            }
+
+            remove
+            {
+                lock (weakClosedHandlers)
+                {
+                    foreach (EventHandler<DocumentCloseEventArgs> single in value.GetInvocationList())
+                    {
+                        int index = weakClosedHandlers.FindIndex(h => h.Method == single.Method && (h.Target == null ? single.Target == null : ReferenceEquals(h.Target.Target, single.Target)));
+                        if (index >= 0)
+                        {
+                            weakClosedHandlers.RemoveAt(index);
+                        }
+                    }
+                }
+            }
+        }
+
         /// <summary>The storage item the document was opened from or last saved to; null for a new document.</summary>
         public IStorageItem StorageItem
         {
@@ -123,7 +155,11 @@ namespace Zenlelio.Micro.Document
         public string FileName => storageItem?.LocalFileName;
 
         /// <summary>The local file of the document, or null when it has none.</summary>
-        public FileInfo FileInfo => string.IsNullOrEmpty(FileName) ? null : new FileInfo(FileName);
+        public FileInfo FileInfo
+        {
+            get => string.IsNullOrEmpty(FileName) ? null : new FileInfo(FileName);
+            set => StorageItem = value == null ? null : new FileStorageItem(value.FullName);
+        }
 
         /// <summary>Marks the document as changed since it was opened or saved.</summary>
         public new void SetModified() => IsModified = true;
@@ -189,6 +225,12 @@ namespace Zenlelio.Micro.Document
             SaveAs(storageItem);
         }
 
+        /// <summary>Saves the document into the file of the given name.</summary>
+        public void SaveAs(string fileName)
+        {
+            SaveAs(new FileStorageItem(fileName));
+        }
+
         public void SaveAs(IStorageItem target)
         {
             if (target == null)
@@ -233,8 +275,29 @@ namespace Zenlelio.Micro.Document
         public void Close()
         {
             CloseFiles();
-            Closed?.Invoke(this, new DocumentCloseEventArgs(this));
+            var closeArgs = new DocumentCloseEventArgs(this);
+            Closed?.Invoke(this, closeArgs);
+            RaiseWeakClosed(closeArgs);
             Dispose();
+        }
+
+        private void RaiseWeakClosed(DocumentCloseEventArgs e)
+        {
+            (WeakReference Target, System.Reflection.MethodInfo Method)[] handlers;
+            lock (weakClosedHandlers)
+            {
+                weakClosedHandlers.RemoveAll(h => h.Target != null && !h.Target.IsAlive);
+                handlers = weakClosedHandlers.ToArray();
+            }
+
+            foreach (var (target, method) in handlers)
+            {
+                object instance = target?.Target;
+                if (target == null || instance != null)
+                {
+                    method.Invoke(instance, new object[] { this, e });
+                }
+            }
         }
 
         public void RaiseDataChanged()

@@ -19,6 +19,7 @@ namespace Zenlelio.Micro.Metadata
 		private ImageMetadataNodeCollection metadataNodes;
 		private ViewMetadataCollection views;
 		private AttachmentInfoMetadataCollection attachmentInfos;
+		private CustomAttributeElementCollection customAttributes;
 
 		// Constructors ==========================================================================
 		#region --- Constructors ----
@@ -82,6 +83,42 @@ namespace Zenlelio.Micro.Metadata
 			get { return attachmentInfos != null && attachmentInfos.Count > 0; }
 		}
 
+		/// <summary>
+		/// Named texts stored with the image (saved as "CustomAttributes").
+		/// </summary>
+		public CustomAttributeElementCollection CustomAttributes
+		{
+			get
+			{
+				if (customAttributes == null)
+				{
+					customAttributes = new CustomAttributeElementCollection();
+				}
+				return customAttributes;
+			}
+		}
+
+		/// <summary>
+		/// The bit count of one component and the pixel type of the image; null when the image
+		/// information holds no pixel type.
+		/// </summary>
+		public Tuple<int, Zenlelio.Micro.Imaging.PixelType> GetComponentBitCountAndPixelType()
+		{
+			if (!HasInformation || !Information.HasImage || !Information.Image.HasPixelType)
+			{
+				return null;
+			}
+
+			var pixelType = Information.Image.PixelType;
+			var bitCount = Information.Image.HasComponentBitCount ? Information.Image.ComponentBitCount : Zenlelio.Micro.Imaging.PixelHelper.GetComponentBitCount(pixelType);
+			return Tuple.Create(bitCount, pixelType);
+		}
+
+		public bool HasCustomAttributes
+		{
+			get { return customAttributes != null && customAttributes.Count > 0; }
+		}
+
 		#endregion
 
 		/// <summary>
@@ -142,6 +179,10 @@ namespace Zenlelio.Micro.Metadata
 				{
 					newMetadata.attachmentInfos = this.attachmentInfos.Clone();
 				}
+				if (this.HasCustomAttributes)
+				{
+					newMetadata.customAttributes = this.customAttributes.Clone();
+				}
 			}
 		}
 
@@ -187,6 +228,9 @@ namespace Zenlelio.Micro.Metadata
 			case "AttachmentInfos":
 				if (AttachmentInfos != null) st1.LoadElementData(AttachmentInfos);
 				break;
+			case "CustomAttributes":
+				st1.LoadElementData(CustomAttributes);
+				break;
 			default:
 				processed = false;
 				break;
@@ -205,6 +249,7 @@ namespace Zenlelio.Micro.Metadata
 			st.SaveElementDataOrRemoveElement("MetadataNodes", metadataNodes, HasMetadataNodes);
 			st.SaveElementDataOrRemoveElement("Views", views, HasViews);
 			st.SaveElementDataOrRemoveElement("AttachmentInfos", attachmentInfos, HasAttachmentInfos);
+			st.SaveElementDataOrRemoveElement("CustomAttributes", customAttributes, HasCustomAttributes);
 		}
 
 

@@ -158,10 +158,22 @@ namespace Zenlelio.Micro.Metadata
             this.OnPropertyChanged(name);
         }
 
+        /// <summary>Saves the object into the kept child element of the given name, as <see cref="SetObject"/> does.</summary>
+        protected void SaveObject(string name, IXPersistable value)
+        {
+            this.SetObject(name, value);
+        }
+
         /// <summary>True when a value is stored under the key.</summary>
-        protected bool HasValue(string key)
+        public bool HasValue(string key)
         {
             return this.Storage.HasElement(key);
+        }
+
+        /// <summary>The kept child element stored under the key (an <see cref="IXStorage"/>), or null.</summary>
+        public object GetData(string key)
+        {
+            return this.Storage.GetElement(key);
         }
 
         /// <summary>The element names from the root of the metadata down to this store; null where the store has no fixed place.</summary>
