@@ -8,7 +8,7 @@ using calnera.ImageAbstraction;
 using calnera.browser;
 using Units;
 using BrowserControls;
-using BrowserUI;
+using static calnera.BrowserUI;
 using calnera.exportlist;
 using calnera.exportlist.listtypes;
 using calnera.objectstore.output;

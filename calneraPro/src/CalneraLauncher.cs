@@ -55,9 +55,14 @@ namespace calneraPro
                 return;
             StartHost(e, AppDomain.CurrentDomain.BaseDirectory);
             Browser.ErrorHandler = new MessageBoxErrorHandler();
+            // The scripting support of the plug-ins (none when no plug-in serves it) runs while the
+            // main window is shown.
+            ScriptingSupport.Init(Browser.GetApplicationService<IScriptingSupport>());
             using (BrowserWindow window = new BrowserWindow())
             {
                 BrowserUI.SetMainWindow(window);
+                window.Shown += (sender, args) => ScriptingSupport.StartInstance();
+                window.FormClosed += (sender, args) => ScriptingSupport.StopInstance();
                 Application.Run(window);
             }
         }

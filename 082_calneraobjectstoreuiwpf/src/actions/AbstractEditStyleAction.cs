@@ -1,7 +1,7 @@
 using calnera.objectstoreui.wpf.dialogs;
 using calnera.browser;
 using calnera.browser.ui;
-using BrowserUI;
+using static calnera.BrowserUI;
 using System;
 using System.Linq;
 using System.Windows;

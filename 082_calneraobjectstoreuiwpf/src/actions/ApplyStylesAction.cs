@@ -4,7 +4,7 @@ using calnera.objectstoreui.wpf.dialogs;
 using calnera.objectstore.styles.commands;
 using calnera.browser;
 using calnera.browser.jobs;
-using BrowserUI;
+using static calnera.BrowserUI;
 using System.Windows;
 
 namespace calnera.objectstoreui.wpf.actions

@@ -1,7 +1,7 @@
 using calnera.objectstore.commands;
 using calnera.objectstoreui.wpf.dialogs;
 using calnera.browser;
-using BrowserUI;
+using static calnera.BrowserUI;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;

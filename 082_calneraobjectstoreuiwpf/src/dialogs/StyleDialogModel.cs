@@ -1,6 +1,6 @@
 using calnera.objectstore;
 using calnera.objectstore.styles;
-using BrowserUI;
+using static calnera.BrowserUI;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

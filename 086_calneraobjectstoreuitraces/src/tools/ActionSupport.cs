@@ -3,7 +3,7 @@ using calnera.objectstore;
 using calnera.objectstore.commands;
 using calnera.objectstore.edit.trace;
 using calnera.objectstoreui.traces.preferences;
-using BrowserUI;
+using static calnera.BrowserUI;
 using BrowserControls;
 using System;
 using System.Collections.Generic;

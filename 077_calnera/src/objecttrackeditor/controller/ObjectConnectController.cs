@@ -7,7 +7,7 @@ using calnera.objecttrackeditor.util;
 using calnera.trackeditor;
 using calnera.trackeditor.controller;
 using BrowserControls;
-using BrowserUI;
+using static calnera.BrowserUI;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;

@@ -3,7 +3,7 @@ using calnera.analysisui.multiRunPanel;
 using calnera.analysisui.Resources;
 using calnera.browser;
 using System.Windows.Forms;
-using static calnera.browser.Browser;
+using static calnera.Browser;
 
 namespace calnera.analysisui.actions;
 

@@ -8,7 +8,7 @@ using calnera.objectstore.features;
 using calnera.objectstore.features.aggregation;
 using calnera.objectstore.features.aggregation.columnTypes;
 using BrowserControls;
-using BrowserUI;
+using static calnera.BrowserUI;
 using CoreManagerUI;
 using Microsoft.Xaml.Behaviors.Core;
 using Newtonsoft.Json;

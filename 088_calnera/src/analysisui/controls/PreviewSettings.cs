@@ -5,7 +5,7 @@ using calnera.analysisui.settings;
 using calnera.objectstore;
 using calnera.objectstore.styles;
 using BrowserControls;
-using BrowserUI;
+using static calnera.BrowserUI;
 using System;
 using System.Linq;
 using System.Windows.Forms;

@@ -4,7 +4,7 @@ using calnera.analysis.core;
 using System.ComponentModel;
 using System.Drawing;
 using BrowserControls;
-using BrowserUI;
+using static calnera.BrowserUI;
 using System.Linq;
 using calnera.ImageAbstraction;
 using calnera.objectstore;

@@ -15,7 +15,7 @@ using calnera.analysisui.documents;
 using calnera.analysisui.jobs;
 using calnera.analysisui.preferences;
 
-using BrowserUI;
+using static calnera.BrowserUI;
 
 using TeltaTec.Resources;
 

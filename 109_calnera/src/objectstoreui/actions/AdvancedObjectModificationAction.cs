@@ -8,7 +8,7 @@ using calnera.objectstore.features;
 using calnera.objectstore.regionmask;
 using calnera.objectstoreui.ui;
 using calnera.visionui;
-using BrowserUI;
+using static calnera.BrowserUI;
 using calnera.browser;
 using calnera.browser.jobs;
 using calnera.browser.menus;

@@ -4,7 +4,7 @@ using calnera.browser.menus;
 using calnera.objectstore;
 using calnera.objectstore.commands;
 using calnera.objectstore.features;
-using BrowserUI;
+using static calnera.BrowserUI;
 using System.Windows.Forms;
 
 namespace calnera.objectstoreui.actions

@@ -6,7 +6,7 @@ using calnera.objectstore;
 using calnera.objectstore.commands;
 using calnera.objectstore.features;
 using calnera.objectstoreui.tools;
-using BrowserUI;
+using static calnera.BrowserUI;
 using System;
 using System.Drawing;
 using System.Windows.Forms;

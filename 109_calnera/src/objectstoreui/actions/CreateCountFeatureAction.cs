@@ -7,7 +7,7 @@ using calnera.objectstore.features.impl;
 using calnera.objectstoreui.dialog;
 using calnera.objectstoreui.featureeditors;
 using calnera.objectstoreui.features;
-using BrowserUI;
+using static calnera.BrowserUI;
 
 namespace calnera.objectstoreui.actions
 {

@@ -1,5 +1,5 @@
 using calnera.browser;
-using BrowserUI;
+using static calnera.BrowserUI;
 
 namespace calnera.objectstoreui.actions
 {

@@ -5,7 +5,7 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 using System.Linq;
-using BrowserUI;
+using static calnera.BrowserUI;
 using calnera.objectstoreui.image.segmentation;
 using calnera.objectstore.styles;
 

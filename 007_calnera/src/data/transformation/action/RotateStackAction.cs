@@ -9,7 +9,7 @@ using calnera.browser.overlay;
 using calnera.browser.rendering;
 using calnera.browser.spotting;
 using ObjectStore;
-using BrowserUI;
+using static calnera.BrowserUI;
 using Microsoft.Extensions.Logging;
 
 namespace calnera.data.transformation.action

@@ -5,7 +5,7 @@ using calnera.datatransformationui.bleachcorrection;
 using System;
 using System.Windows.Forms;
 using Microsoft.Extensions.Logging;
-using BrowserUI;
+using static calnera.BrowserUI;
 
 namespace calnera.data.transformation.action
 {

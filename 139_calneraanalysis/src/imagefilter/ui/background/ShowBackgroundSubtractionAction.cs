@@ -1,5 +1,5 @@
 using System.Windows.Forms;
-using BrowserUI;
+using static calnera.BrowserUI;
 using calnera.browser;
 using calnera.browser.commands;
 using calnera.Common.ViewBase;

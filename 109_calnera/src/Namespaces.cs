@@ -1,2 +1,0 @@
-// Namespaces the files import; the files use nothing from them.
-namespace BrowserUI { }
