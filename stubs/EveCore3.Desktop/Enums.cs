@@ -69,11 +69,6 @@ namespace calnera.eve
         Off, On
     }
 
-    public enum Interpolation
-    {
-        NearestNeighbor, Linear, Bicubic
-    }
-
     public enum EvePixelType
     {
         UInt8, UInt16, UInt32, I16, I32, F0, F32, Float, Float32, Rgb

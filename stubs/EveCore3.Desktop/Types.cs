@@ -59,10 +59,6 @@ namespace calnera.eve
     {
     }
 
-    public class Label
-    {
-    }
-
     public class Texture
     {
     }
@@ -140,10 +136,6 @@ namespace calnera.eve
     }
 
     public class SceneGeometry
-    {
-    }
-
-    public class ProjectionProperties
     {
     }
 
