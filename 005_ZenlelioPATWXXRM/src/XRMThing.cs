@@ -94,6 +94,12 @@ namespace Zenlelio.PA.TWX.XRM
             return updates;
         }
 
+        /// <summary>The parameter database records local times; the platform gets them in UTC.</summary>
+        protected override DateTime GetDateTime(DateTime dateTime)
+        {
+            return dateTime.ToUniversalTime();
+        }
+
         protected override bool CleanLogFile(string inputFile, string outputFile)
         {
             return LogFileCleaner.Clean(inputFile, outputFile);

@@ -102,5 +102,30 @@ namespace Agent.Tests
 
             Assert.Equal(1234, thing.getProperty("Lamp_Hours").getValue().getValue());
         }
+
+        [Fact]
+        public async Task XrmThingPublishesTheNewRowsOfItsParameterDatabase()
+        {
+            var client = await ConnectedClient();
+            var log = InstrumentLog("XRM", "xrm.log", "started\n");
+            var db = Path.Combine(Path.GetDirectoryName(log), "parameters.db");
+            using (var connection = new System.Data.SQLite.SQLiteConnection("Data Source=" + db + ";Version=3;"))
+            {
+                connection.Open();
+                using (var command = connection.CreateCommand())
+                {
+                    command.CommandText = "CREATE TABLE parameters (id INTEGER PRIMARY KEY, name TEXT, value TEXT, time TEXT, read TEXT);" +
+                                          "INSERT INTO parameters (name, value, time, read) VALUES ('Tube_Voltage', '80', '2024-02-01 10:00:00', 'false');";
+                    command.ExecuteNonQuery();
+                }
+            }
+
+            var thing = (ZenlelioThingBase)new ThingFactory().GetThing(AssetType.XRM, client, Settings(AssetType.XRM), "3.2.0.0");
+            thing.defineProperty(new PropertyDefinition("Tube_Voltage", "", BaseTypes.STRING));
+            GlobalHost.DependencyResolver.Resolve<IFileUploadWorker>().SetUploadThing((ITwxVirtualThing)thing.GetBaseThing());
+            thing.scanDevice();
+
+            Assert.Equal("80", thing.getProperty("Tube_Voltage").getValue().getValue());
+        }
     }
 }
