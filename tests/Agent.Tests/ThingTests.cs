@@ -76,6 +76,8 @@ namespace Agent.Tests
             thing.scanDevice();
 
             Assert.Equal("7.4.2", thing.getProperty("SW_Firmware_Version").getValue().getValue());
+            // The platform got the thing's virtual directories by their names (C strings).
+            Assert.Contains("*4711/AgentLog -> ", File.ReadAllText(Path.Combine(Path.GetTempPath(), "platform-things.log")));
             Assert.Equal("HW-12", thing.getProperty("HW_Firmware_Version").getValue().getValue());
         }
 

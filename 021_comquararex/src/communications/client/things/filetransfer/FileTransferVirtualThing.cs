@@ -258,8 +258,8 @@ namespace com.quararex.communications.client.things.filetransfer
                 LOG.WarnFormat("Invalid Path for virtual directory [{0}]. Path does not exist [{1}]", dirName, path);
             }
 
-            // Names and paths are passed as UTF-8 bytes converted from the UTF-16 string bytes.
-            int retval = TwApiWrapper.twFileManager_AddVirtualDir(getBindingName(), Encoding.Convert(Encoding.Unicode, Encoding.UTF8, Encoding.Unicode.GetBytes(dirName)), Encoding.Convert(Encoding.Unicode, Encoding.UTF8, Encoding.Unicode.GetBytes(path)));
+            // Names and paths are passed as NUL-terminated UTF-8 bytes converted from the UTF-16 string bytes.
+            int retval = TwApiWrapper.twFileManager_AddVirtualDir(getBindingName(), Encoding.Convert(Encoding.Unicode, Encoding.UTF8, Encoding.Unicode.GetBytes(dirName + "\0")), Encoding.Convert(Encoding.Unicode, Encoding.UTF8, Encoding.Unicode.GetBytes(path + "\0")));
             if (retval != (int)TwApiStatus.TW_OK)
             {
                 throw new TwApiException(retval, "Error registering virtual directory with the FileManager.", LOG, "twFileManager_AddVirtualDir returned {0}. ThingName: {1} DirName: {2} Path: {3}", retval, getBindingName(), dirName, path);
