@@ -30,6 +30,9 @@ namespace Agent.Tests
             {
                 var builder = new ContainerBuilder();
                 builder.RegisterModule(new ServiceInjectionModule());
+                // The upload queue keeps its jobs in a folder of the test run instead of ProgramData.
+                var queueFolder = Path.Combine(Path.GetTempPath(), "agent-queue-" + Guid.NewGuid().ToString("N"));
+                builder.Register(c => new FileUploadQueue(queueFolder)).As<IFileUploadQueue>().SingleInstance();
                 GlobalHost.DependencyResolver = new AutofacDependencyResolver(builder.Build());
             }
             File.WriteAllText("appkey.json", "{ \"AppKey\": \"local-test-key\", \"Identifier\": \"4711\" }");
