@@ -1073,7 +1073,7 @@ namespace Zenlelio.PA.TWX.Shared
 			var previousFileStates = new Dictionary<string, LastFileState>();
 			try
 			{
-				dynamic history = logHistoryManager.GetLogFileHistoryJson()["LogFileHistory"];
+				var history = (JObject)logHistoryManager.GetLogFileHistoryJson()["LogFileHistory"];
 
 				if (history.HasValues)
 				{

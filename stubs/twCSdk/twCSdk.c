@@ -4,9 +4,10 @@
  * (com.quararex TwApiWrapper) calls. The "platform" is in this process: connecting succeeds
  * and raises the onConnect callback, binding raises the bind callbacks, and every property
  * write, service call, event and file transfer the agent makes is accepted and written as a
- * line to the platform log (file named by TWX_PLATFORM_LOG, else stderr). Services return no
- * result table. On Linux it also stands in for the two kernel32 calls the SDK makes
- * (SetDllDirectory, RtlMoveMemory/CopyMemory); com.quararex.dll.config maps them here.
+ * line to the platform log (file named by TWX_PLATFORM_LOG, else stderr). The services the
+ * agent calls on its thing are answered from the platform's thing model (see below); other
+ * services return no result table. On Linux it also stands in for the two kernel32 calls the
+ * SDK makes (SetDllDirectory, RtlMoveMemory/CopyMemory); com.quararex.dll.config maps them here.
  */
 #include <stdio.h>
 #include <stdlib.h>
@@ -149,10 +150,192 @@ int twWApi_WriteProperty(int type, const char *entity, const char *property)
     platform_log("property %s.%s", entity, property);
     return TW_OK;
 }
+/*
+ * The platform's thing model: the things it knows and their remote properties, read from the
+ * file named by TWX_PLATFORM_THINGS, one entry a line:
+ *   thing <identifier> <name>
+ *   property <thing name> <property> <STRING|NUMBER|INTEGER|BOOLEAN> <value>
+ * Service answers are info tables in the SDK's binary form (big-endian, length-prefixed UTF-8).
+ */
+typedef struct { char ident[128], name[128]; } thing_t;
+typedef struct { char thing[128], name[128], type[16], value[256]; } prop_t;
+static thing_t g_things[32];
+static prop_t g_props[256];
+static int g_nthings, g_nprops, g_modelLoaded;
+
+static void load_model(void)
+{
+    if (g_modelLoaded) return;
+    g_modelLoaded = 1;
+    const char *path = getenv("TWX_PLATFORM_THINGS");
+    FILE *f = path ? fopen(path, "r") : NULL;
+    if (!f) return;
+    char line[1024];
+    while (fgets(line, sizeof line, f))
+    {
+        if (g_nthings < 32 && sscanf(line, "thing %127s %127s", g_things[g_nthings].ident, g_things[g_nthings].name) == 2)
+            g_nthings++;
+        else if (g_nprops < 256 && sscanf(line, "property %127s %127s %15s %255s", g_props[g_nprops].thing, g_props[g_nprops].name,
+                                          g_props[g_nprops].type, g_props[g_nprops].value) == 4)
+            g_nprops++;
+    }
+    fclose(f);
+}
+
+enum { BT_STRING = 0, BT_NUMBER = 1, BT_BOOLEAN = 2, BT_INTEGER = 22 };
+
+static int base_type(const char *name)
+{
+    if (strcmp(name, "NUMBER") == 0) return BT_NUMBER;
+    if (strcmp(name, "BOOLEAN") == 0) return BT_BOOLEAN;
+    if (strcmp(name, "INTEGER") == 0) return BT_INTEGER;
+    return BT_STRING;
+}
+
+typedef struct { unsigned char *p; size_t n, cap; } buf_t;
+
+static void put(buf_t *b, const void *d, size_t n)
+{
+    if (b->n + n > b->cap) { b->cap = (b->n + n) * 2 + 64; b->p = realloc(b->p, b->cap); }
+    memcpy(b->p + b->n, d, n);
+    b->n += n;
+}
+static void put_u8(buf_t *b, unsigned v) { unsigned char c = (unsigned char)v; put(b, &c, 1); }
+static void put_be(buf_t *b, unsigned long long v, int bytes) { for (int i = bytes - 1; i >= 0; i--) put_u8(b, (unsigned)(v >> (8 * i)) & 0xff); }
+static void put_str(buf_t *b, const char *s)
+{
+    size_t n = strlen(s);
+    if (n < 127) put_u8(b, (unsigned)n); else put_be(b, (unsigned long long)n | 0x80000000ULL, 4);
+    put(b, s, n);
+}
+static void put_value(buf_t *b, int type, const char *value)
+{
+    put_u8(b, (unsigned)type);
+    if (type == BT_BOOLEAN) put_u8(b, strcmp(value, "true") == 0);
+    else if (type == BT_INTEGER) put_be(b, (unsigned long long)(unsigned)atoi(value), 4);
+    else if (type == BT_NUMBER) { double d = atof(value); unsigned long long u; memcpy(&u, &d, 8); put_be(b, u, 8); }
+    else put_str(b, value);
+}
+/* a field definition without aspects */
+static void put_field(buf_t *b, const char *name, int type)
+{
+    put_u8(b, 1); put_str(b, name); put_str(b, ""); put_u8(b, (unsigned)type); put_be(b, 0, 2);
+}
+
+/* the native data block: IsPrimitive, Length, BytesPtr */
+typedef struct { unsigned char isPrimitive; int length; void *bytes; } data_block_t;
+
+static void *table_block(buf_t *b)
+{
+    data_block_t *block = malloc(sizeof *block);
+    block->isPrimitive = 0;
+    block->length = (int)b->n;
+    block->bytes = b->p;
+    return block;
+}
+
+static size_t get_len(const unsigned char *p, size_t *at)
+{
+    if (!(p[*at] & 0x80)) return p[(*at)++];
+    size_t n = ((size_t)(p[*at] & 0x7f) << 24) | ((size_t)p[*at + 1] << 16) | ((size_t)p[*at + 2] << 8) | p[*at + 3];
+    *at += 4;
+    return n;
+}
+
+/* the string value of a parameter in the first row of the parameter table, or "" */
+static void param_string(void *params, const char *wanted, char *out, size_t size)
+{
+    out[0] = 0;
+    data_block_t *block = params;
+    if (!block || !block->bytes || block->length <= 0) return;
+    const unsigned char *p = block->bytes;
+    size_t at = 0, len;
+    char names[16][128];
+    int types[16], nfields = 0;
+    while (p[at] == 1 && nfields < 16)
+    {
+        at++;
+        len = get_len(p, &at);
+        snprintf(names[nfields], sizeof names[0], "%.*s", (int)len, (const char *)p + at);
+        at += len;
+        len = get_len(p, &at); at += len;          /* description */
+        types[nfields] = p[at++];
+        if (p[at] || p[at + 1]) return;           /* aspects are not read */
+        at += 2;
+        nfields++;
+    }
+    at++;                                         /* end of fields */
+    if (p[at++] != 1) return;                     /* first row */
+    int count = (p[at] << 8) | p[at + 1];
+    at += 2;
+    for (int i = 0; i < count && i < nfields; i++)
+    {
+        int type = p[at++];
+        if (type != BT_STRING) return;
+        len = get_len(p, &at);
+        if (strcmp(names[i], wanted) == 0) { snprintf(out, size, "%.*s", (int)len, (const char *)p + at); return; }
+        at += len;
+        (void)types;
+    }
+}
+
 int twWApi_InvokeService(int type, const char *entity, const char *service, void *params, void **result)
 {
     *result = NULL;
     platform_log("service %s.%s", entity, service);
+    load_model();
+    buf_t b = { 0 };
+    char arg[256];
+    if (strcmp(service, "GetThingNameForIdentifier") == 0)
+    {
+        param_string(params, "identifier", arg, sizeof arg);
+        for (int i = 0; i < g_nthings; i++)
+            if (strcmp(g_things[i].ident, arg) == 0)
+            {
+                put_field(&b, "result", BT_STRING); put_u8(&b, 0);
+                put_u8(&b, 1); put_be(&b, 1, 2); put_value(&b, BT_STRING, g_things[i].name);
+                put_u8(&b, 0);
+                *result = table_block(&b);
+                platform_log("  %s is %s", arg, g_things[i].name);
+            }
+    }
+    else if (strcmp(service, "GetRemoteProperties") == 0)
+    {
+        put_field(&b, "name", BT_STRING); put_field(&b, "description", BT_STRING); put_field(&b, "baseType", BT_STRING); put_u8(&b, 0);
+        for (int i = 0; i < g_nprops; i++)
+            if (strcmp(g_props[i].thing, entity) == 0)
+            {
+                put_u8(&b, 1); put_be(&b, 3, 2);
+                put_value(&b, BT_STRING, g_props[i].name); put_value(&b, BT_STRING, ""); put_value(&b, BT_STRING, g_props[i].type);
+            }
+        put_u8(&b, 0);
+        *result = table_block(&b);
+    }
+    else if (strcmp(service, "GetPropertyValues") == 0)
+    {
+        int n = 0;
+        for (int i = 0; i < g_nprops; i++)
+            if (strcmp(g_props[i].thing, entity) == 0) { put_field(&b, g_props[i].name, base_type(g_props[i].type)); n++; }
+        put_u8(&b, 0);
+        put_u8(&b, 1); put_be(&b, (unsigned)n, 2);
+        for (int i = 0; i < g_nprops; i++)
+            if (strcmp(g_props[i].thing, entity) == 0) put_value(&b, base_type(g_props[i].type), g_props[i].value);
+        put_u8(&b, 0);
+        *result = table_block(&b);
+    }
+    else if (strcmp(service, "GetBooleanPropertyValue") == 0 || strcmp(service, "GetStringPropertyValue") == 0)
+    {
+        int type = strcmp(service, "GetBooleanPropertyValue") == 0 ? BT_BOOLEAN : BT_STRING;
+        param_string(params, "propertyName", arg, sizeof arg);
+        for (int i = 0; i < g_nprops; i++)
+            if (strcmp(g_props[i].thing, entity) == 0 && strcmp(g_props[i].name, arg) == 0)
+            {
+                put_field(&b, "result", type); put_u8(&b, 0);
+                put_u8(&b, 1); put_be(&b, 1, 2); put_value(&b, type, g_props[i].value);
+                put_u8(&b, 0);
+                *result = table_block(&b);
+            }
+    }
     return TW_OK;
 }
 int twWApi_FireEvent(int type, const char *entity, const char *event)

@@ -25,6 +25,13 @@ namespace Agent.Tests
         {
             Environment.SetEnvironmentVariable("TWX_PLATFORM_LOG", Path.Combine(Path.GetTempPath(), "platform-things.log"));
             Environment.SetEnvironmentVariable("TWX_CSDK_PATH", Path.Combine(Bin, "tw", "x64"));
+            // The platform knows the EM thing of identifier 4711 and its remote properties.
+            var model = Path.Combine(Path.GetTempPath(), "platform-things.txt");
+            File.WriteAllText(model, "thing 4711 EM-4711\n" +
+                                     "property EM-4711 SW_Firmware_Version STRING 7.0.0\n" +
+                                     "property EM-4711 SendPropertyValuesInUTC0 BOOLEAN true\n" +
+                                     "property EM-4711 LogFileRepository STRING SystemRepository\n");
+            Environment.SetEnvironmentVariable("TWX_PLATFORM_THINGS", model);
             Directory.SetCurrentDirectory(Bin);
             if (!(GlobalHost.DependencyResolver is AutofacDependencyResolver))
             {
@@ -131,6 +138,19 @@ namespace Agent.Tests
             thing.scanDevice();
 
             Assert.Equal("80", thing.getProperty("Tube_Voltage").getValue().getValue());
+        }
+
+        [Fact]
+        public async Task ThingTakesItsNameAndPropertiesFromThePlatform()
+        {
+            var client = await ConnectedClient();
+            InstrumentLog("EM", "stage.log", "started\n");
+
+            var thing = (ZenlelioThingBase)new ThingFactory().GetThing(AssetType.EM, client, Settings(AssetType.EM), "3.2.0.0");
+            thing.InitializeThing();
+
+            Assert.True(thing.isInitialized());
+            Assert.Equal("7.0.0", thing.getProperty("SW_Firmware_Version").getValue().getValue());
         }
     }
 }
