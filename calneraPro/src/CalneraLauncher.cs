@@ -54,6 +54,7 @@ namespace calneraPro
             if (!e.CanStart)
                 return;
             StartHost(e, AppDomain.CurrentDomain.BaseDirectory);
+            Browser.ErrorHandler = new MessageBoxErrorHandler();
             using (BrowserWindow window = new BrowserWindow())
             {
                 BrowserUI.SetMainWindow(window);

@@ -30,6 +30,12 @@ namespace calnera
         /// <summary>The exporters the plug-ins contribute.</summary>
         public static ExporterRegistry ExporterRegistry { get; private set; } = new ExporterRegistry();
 
+        /// <summary>The viewer types the plug-ins contribute.</summary>
+        public static calnera.browser.ui.UIExtensionRegistry ExtensionRegistry { get; } = new calnera.browser.ui.UIExtensionRegistry();
+
+        /// <summary>The keys bound to the actions.</summary>
+        public static calnera.browser.ui.keys.KeyBindingService BindingService { get; } = new calnera.browser.ui.keys.KeyBindingService();
+
         /// <summary>The view panels the plug-ins contribute.</summary>
         public static ViewPanelRegistry ViewPanelRegistry { get; private set; } = new ViewPanelRegistry();
 
@@ -47,6 +53,8 @@ namespace calnera
             ExporterRegistry exporters = new ExporterRegistry();
             ExtensionHelper.InitExtensions<IExporterProvider>(ExtensionPoints.Exporters, p => p.registerExporter(exporters));
             AddExportersWithoutProvider(exporters);
+
+            ExtensionHelper.InitExtensions<IViewerProvider>(ExtensionPoints.Viewers, p => p.registerViewerFactories(ViewerManager.ViewerFactoryRegistry));
 
             ViewPanelRegistry viewPanels = new ViewPanelRegistry();
             ExtensionHelper.InitExtensions<IViewPanelProvider>(ExtensionPoints.ViewPanels, p => p.registerViewPanels(viewPanels));

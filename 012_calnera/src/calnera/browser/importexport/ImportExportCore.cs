@@ -5,9 +5,8 @@ using System.Linq;
 using calnera.ImageAbstraction;
 using calnera.browser.commands;
 using calnera.browser.image;
-using calnera.importexport;
 using calnera.MediaHandler;
-using calnera.MediaHandler.Callbacks;
+using static calnera.MediaHandler.Callbacks;
 using Microsoft.Extensions.Logging;
 using LogLevel = calnera.MediaHandler.LogLevel;
 
