@@ -35,18 +35,6 @@ namespace calnera.eve
     {
     }
 
-    public class ClippingProperties
-    {
-    }
-
-    public class OpacityGradation
-    {
-    }
-
-    public class IsoSurfaceProperties
-    {
-    }
-
     public class VolumeInstance
     {
     }
@@ -151,10 +139,6 @@ namespace calnera.eve
     {
     }
 
-    public class ObjectRef
-    {
-    }
-
     public class PerformanceSettings
     {
     }
@@ -176,10 +160,6 @@ namespace calnera.eve
     }
 
     public class EveController
-    {
-    }
-
-    public class SceneProperties
     {
     }
 
@@ -207,18 +187,6 @@ namespace calnera.eve
     {
     }
 
-    public interface IViewModel3d
-    {
-    }
-
-    public interface IFeedbackMarker
-    {
-    }
-
-    public interface IToolAdapter
-    {
-    }
-
     public interface IViewerObjectSupport
     {
     }
@@ -228,10 +196,6 @@ namespace calnera.eve
     }
 
     public interface IMoviePlayerAware
-    {
-    }
-
-    public interface IToolAware
     {
     }
 
@@ -256,10 +220,6 @@ namespace calnera.eve
     }
 
     public interface IViewerCoordinateTransformer
-    {
-    }
-
-    public interface IToolAdapter3d
     {
     }
 
