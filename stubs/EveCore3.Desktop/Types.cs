@@ -11,7 +11,7 @@ namespace calnera.eve
     {
     }
 
-    public class Interactor
+    public interface Interactor
     {
     }
 
@@ -87,10 +87,6 @@ namespace calnera.eve
     {
     }
 
-    public class ExtendedPickingSample
-    {
-    }
-
     public static class DataSettings
     {
     }
@@ -100,26 +96,6 @@ namespace calnera.eve
     }
 
     public class LegendDescriptor
-    {
-    }
-
-    public class CachedGeometry
-    {
-    }
-
-    public class ObjectImportSettings
-    {
-    }
-
-    public class MeshEventArgs : EventArgs
-    {
-    }
-
-    public class Material
-    {
-    }
-
-    public class ObjectViewSettings
     {
     }
 
@@ -235,14 +211,6 @@ namespace calnera.eve.model
     {
     }
 
-    public class OpacityCurve
-    {
-    }
-
-    public class OpacityCurveChangedEventArgs : EventArgs
-    {
-    }
-
 }
 
 namespace calnera.eve.support
@@ -263,7 +231,7 @@ namespace calnera.eve.support
 
 namespace calnera.eve.Rendering
 {
-    public class PickingSample
+    public struct PickingSample
     {
     }
 
