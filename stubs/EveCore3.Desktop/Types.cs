@@ -103,8 +103,24 @@ namespace calnera.eve
     {
     }
 
-    public class VolumeSourceBase
+    /// <summary>
+    /// A volume the engine reads plane by plane: the program's reader supplies the values.
+    /// </summary>
+    public abstract class VolumeSourceBase
     {
+        public abstract double GetGlobalMaxIntensityValue(int eveChannel);
+
+        public abstract double GetGlobalMinIntensityValue(int eveChannel);
+
+        public abstract EvePixelType GetPixelType();
+
+        public abstract void ReadUInt8(System.Drawing.Rectangle scaledBounds, System.Drawing.Rectangle region, int frame, int plane, int eveChannel, byte[] targetBuffer);
+
+        public abstract void ReadUInt16(System.Drawing.Rectangle scaledBounds, System.Drawing.Rectangle region, int frame, int plane, int eveChannel, ushort[] targetBuffer);
+
+        public abstract void ReadUInt32(System.Drawing.Rectangle scaledBounds, System.Drawing.Rectangle region, int frame, int plane, int eveChannel, uint[] targetBuffer);
+
+        public abstract void ReadSingle(System.Drawing.Rectangle scaledBounds, System.Drawing.Rectangle region, int frame, int plane, int eveChannel, float[] targetBuffer);
     }
 
     public class ImageDataCoordinates
