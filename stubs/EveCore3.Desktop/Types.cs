@@ -23,8 +23,29 @@ namespace calnera.eve
     {
     }
 
+    /// <summary>
+    /// A camera state as the engine takes and gives it: view vectors, the model's centre, rotation,
+    /// scale and upper limit, and the projection factor.
+    /// </summary>
     public class CameraProperties
     {
+        public SharpDX.Vector3 Front { get; set; }
+
+        public SharpDX.Vector3 Position { get; set; }
+
+        public SharpDX.Vector3 Right { get; set; }
+
+        public SharpDX.Vector3 Up { get; set; }
+
+        public SharpDX.Vector3 ModelCenter { get; set; }
+
+        public SharpDX.Matrix ModelRotation { get; set; }
+
+        public float ModelScale { get; set; }
+
+        public SharpDX.Vector3 ModelLimitUpper { get; set; }
+
+        public float ProjectionFactor { get; set; }
     }
 
     public class DataSlice
@@ -77,6 +98,27 @@ namespace calnera.eve
 
     public class CtfMapping
     {
+    }
+
+    /// <summary>
+    /// The engine's matrix helpers, on SharpDX's matrices (translation in the fourth row).
+    /// </summary>
+    public static class MatrixGenerator
+    {
+        public static SharpDX.Matrix GenerateTranslationMatrix(SharpDX.Vector3 translation)
+        {
+            return SharpDX.Matrix.Translation(translation);
+        }
+
+        public static SharpDX.Matrix GenerateTranslationMatrix(float x, float y, float z)
+        {
+            return SharpDX.Matrix.Translation(x, y, z);
+        }
+
+        public static SharpDX.Matrix Transpose(SharpDX.Matrix matrix)
+        {
+            return SharpDX.Matrix.Transpose(matrix);
+        }
     }
 
     public static class GeometryProvider
