@@ -1,5 +1,6 @@
 // Types of the EVE render engine stand-in (see EveCoreControl.cs).
 using System;
+using System.Collections.Generic;
 
 namespace calnera.eve
 {
@@ -337,15 +338,70 @@ namespace calnera.eve.Rendering.SceneObjects
 
 namespace calnera.eve.Overlays
 {
-    public class ImageOverlayShape
+    /// <summary>
+    /// A 2D shape the engine draws over the rendered scene; shapes are shown until hidden.
+    /// </summary>
+    public abstract class OverlayShape
+    {
+        public bool IsVisible { get; set; } = true;
+    }
+
+    /// <summary>
+    /// Keeps the overlay shapes of one engine instance in the order they were added.
+    /// </summary>
+    public class OverlayManager
+    {
+        private readonly List<OverlayShape> m_shapes = new List<OverlayShape>();
+
+        public IReadOnlyList<OverlayShape> Shapes => m_shapes;
+
+        public void AddShape(OverlayShape shape)
+        {
+            if (!m_shapes.Contains(shape))
+                m_shapes.Add(shape);
+        }
+
+        public void RemoveShape(OverlayShape shape)
+        {
+            m_shapes.Remove(shape);
+        }
+    }
+
+    /// <summary>
+    /// An image of width x height pixels (4 bytes each) placed at X, Y of the viewer.
+    /// </summary>
+    public class ImageOverlayShape : OverlayShape
+    {
+        public ImageOverlayShape(byte[] pixelData, int width, int height, int x, int y)
+        {
+            PixelData = pixelData;
+            Width = width;
+            Height = height;
+            X = x;
+            Y = y;
+        }
+
+        public byte[] PixelData { get; private set; }
+
+        public int Width { get; }
+
+        public int Height { get; }
+
+        public int X { get; set; }
+
+        public int Y { get; set; }
+
+        public void SetPixelData(byte[] pixelData)
+        {
+            PixelData = pixelData;
+        }
+    }
+
+    public class PathOverlayShape : OverlayShape
     {
     }
 
-    public class PathOverlayShape
-    {
-    }
-
-    public class SimpleOverlayShape
+    public class SimpleOverlayShape : OverlayShape
     {
     }
 
