@@ -1,5 +1,6 @@
 // Types of the EVE render engine stand-in (see EveCoreControl.cs).
 using System;
+using System.Collections.Generic;
 
 namespace calnera.eve
 {
@@ -11,7 +12,7 @@ namespace calnera.eve
     {
     }
 
-    public class Interactor
+    public interface Interactor
     {
     }
 
@@ -23,8 +24,29 @@ namespace calnera.eve
     {
     }
 
+    /// <summary>
+    /// A camera state as the engine takes and gives it: view vectors, the model's centre, rotation,
+    /// scale and upper limit, and the projection factor.
+    /// </summary>
     public class CameraProperties
     {
+        public SharpDX.Vector3 Front { get; set; }
+
+        public SharpDX.Vector3 Position { get; set; }
+
+        public SharpDX.Vector3 Right { get; set; }
+
+        public SharpDX.Vector3 Up { get; set; }
+
+        public SharpDX.Vector3 ModelCenter { get; set; }
+
+        public SharpDX.Matrix ModelRotation { get; set; }
+
+        public float ModelScale { get; set; }
+
+        public SharpDX.Vector3 ModelLimitUpper { get; set; }
+
+        public float ProjectionFactor { get; set; }
     }
 
     public class DataSlice
@@ -32,18 +54,6 @@ namespace calnera.eve
     }
 
     public class PickingResult
-    {
-    }
-
-    public class ClippingProperties
-    {
-    }
-
-    public class OpacityGradation
-    {
-    }
-
-    public class IsoSurfaceProperties
     {
     }
 
@@ -56,10 +66,6 @@ namespace calnera.eve
     }
 
     public class OfflineEveController
-    {
-    }
-
-    public class Label
     {
     }
 
@@ -95,15 +101,32 @@ namespace calnera.eve
     {
     }
 
+    /// <summary>
+    /// The engine's matrix helpers, on SharpDX's matrices (translation in the fourth row).
+    /// </summary>
+    public static class MatrixGenerator
+    {
+        public static SharpDX.Matrix GenerateTranslationMatrix(SharpDX.Vector3 translation)
+        {
+            return SharpDX.Matrix.Translation(translation);
+        }
+
+        public static SharpDX.Matrix GenerateTranslationMatrix(float x, float y, float z)
+        {
+            return SharpDX.Matrix.Translation(x, y, z);
+        }
+
+        public static SharpDX.Matrix Transpose(SharpDX.Matrix matrix)
+        {
+            return SharpDX.Matrix.Transpose(matrix);
+        }
+    }
+
     public static class GeometryProvider
     {
     }
 
     public class VolumeProperties
-    {
-    }
-
-    public class ExtendedPickingSample
     {
     }
 
@@ -119,36 +142,28 @@ namespace calnera.eve
     {
     }
 
-    public class CachedGeometry
-    {
-    }
-
-    public class ObjectImportSettings
-    {
-    }
-
-    public class MeshEventArgs : EventArgs
-    {
-    }
-
-    public class Material
-    {
-    }
-
-    public class ObjectViewSettings
-    {
-    }
-
     public class SceneGeometry
     {
     }
 
-    public class ProjectionProperties
+    /// <summary>
+    /// A volume the engine reads plane by plane: the program's reader supplies the values.
+    /// </summary>
+    public abstract class VolumeSourceBase
     {
-    }
+        public abstract double GetGlobalMaxIntensityValue(int eveChannel);
 
-    public class VolumeSourceBase
-    {
+        public abstract double GetGlobalMinIntensityValue(int eveChannel);
+
+        public abstract EvePixelType GetPixelType();
+
+        public abstract void ReadUInt8(System.Drawing.Rectangle scaledBounds, System.Drawing.Rectangle region, int frame, int plane, int eveChannel, byte[] targetBuffer);
+
+        public abstract void ReadUInt16(System.Drawing.Rectangle scaledBounds, System.Drawing.Rectangle region, int frame, int plane, int eveChannel, ushort[] targetBuffer);
+
+        public abstract void ReadUInt32(System.Drawing.Rectangle scaledBounds, System.Drawing.Rectangle region, int frame, int plane, int eveChannel, uint[] targetBuffer);
+
+        public abstract void ReadSingle(System.Drawing.Rectangle scaledBounds, System.Drawing.Rectangle region, int frame, int plane, int eveChannel, float[] targetBuffer);
     }
 
     public class ImageDataCoordinates
@@ -156,10 +171,6 @@ namespace calnera.eve
     }
 
     public class DataPosition
-    {
-    }
-
-    public class ObjectRef
     {
     }
 
@@ -187,10 +198,6 @@ namespace calnera.eve
     {
     }
 
-    public class SceneProperties
-    {
-    }
-
     public class UISettings
     {
     }
@@ -215,18 +222,6 @@ namespace calnera.eve
     {
     }
 
-    public interface IViewModel3d
-    {
-    }
-
-    public interface IFeedbackMarker
-    {
-    }
-
-    public interface IToolAdapter
-    {
-    }
-
     public interface IViewerObjectSupport
     {
     }
@@ -236,10 +231,6 @@ namespace calnera.eve
     }
 
     public interface IMoviePlayerAware
-    {
-    }
-
-    public interface IToolAware
     {
     }
 
@@ -267,10 +258,6 @@ namespace calnera.eve
     {
     }
 
-    public interface IToolAdapter3d
-    {
-    }
-
 }
 
 namespace calnera.eve.model
@@ -280,14 +267,6 @@ namespace calnera.eve.model
     }
 
     public class EveModelChangedEventArgs : EventArgs
-    {
-    }
-
-    public class OpacityCurve
-    {
-    }
-
-    public class OpacityCurveChangedEventArgs : EventArgs
     {
     }
 
@@ -311,7 +290,7 @@ namespace calnera.eve.support
 
 namespace calnera.eve.Rendering
 {
-    public class PickingSample
+    public struct PickingSample
     {
     }
 
@@ -359,15 +338,70 @@ namespace calnera.eve.Rendering.SceneObjects
 
 namespace calnera.eve.Overlays
 {
-    public class ImageOverlayShape
+    /// <summary>
+    /// A 2D shape the engine draws over the rendered scene; shapes are shown until hidden.
+    /// </summary>
+    public abstract class OverlayShape
+    {
+        public bool IsVisible { get; set; } = true;
+    }
+
+    /// <summary>
+    /// Keeps the overlay shapes of one engine instance in the order they were added.
+    /// </summary>
+    public class OverlayManager
+    {
+        private readonly List<OverlayShape> m_shapes = new List<OverlayShape>();
+
+        public IReadOnlyList<OverlayShape> Shapes => m_shapes;
+
+        public void AddShape(OverlayShape shape)
+        {
+            if (!m_shapes.Contains(shape))
+                m_shapes.Add(shape);
+        }
+
+        public void RemoveShape(OverlayShape shape)
+        {
+            m_shapes.Remove(shape);
+        }
+    }
+
+    /// <summary>
+    /// An image of width x height pixels (4 bytes each) placed at X, Y of the viewer.
+    /// </summary>
+    public class ImageOverlayShape : OverlayShape
+    {
+        public ImageOverlayShape(byte[] pixelData, int width, int height, int x, int y)
+        {
+            PixelData = pixelData;
+            Width = width;
+            Height = height;
+            X = x;
+            Y = y;
+        }
+
+        public byte[] PixelData { get; private set; }
+
+        public int Width { get; }
+
+        public int Height { get; }
+
+        public int X { get; set; }
+
+        public int Y { get; set; }
+
+        public void SetPixelData(byte[] pixelData)
+        {
+            PixelData = pixelData;
+        }
+    }
+
+    public class PathOverlayShape : OverlayShape
     {
     }
 
-    public class PathOverlayShape
-    {
-    }
-
-    public class SimpleOverlayShape
+    public class SimpleOverlayShape : OverlayShape
     {
     }
 

@@ -25,11 +25,21 @@ namespace Agent.Tests
         {
             Environment.SetEnvironmentVariable("TWX_PLATFORM_LOG", Path.Combine(Path.GetTempPath(), "platform-things.log"));
             Environment.SetEnvironmentVariable("TWX_CSDK_PATH", Path.Combine(Bin, "tw", "x64"));
+            // The platform knows the EM thing of identifier 4711 and its remote properties.
+            var model = Path.Combine(Path.GetTempPath(), "platform-things.txt");
+            File.WriteAllText(model, "thing 4711 EM-4711\n" +
+                                     "property EM-4711 SW_Firmware_Version STRING 7.0.0\n" +
+                                     "property EM-4711 SendPropertyValuesInUTC0 BOOLEAN true\n" +
+                                     "property EM-4711 LogFileRepository STRING SystemRepository\n");
+            Environment.SetEnvironmentVariable("TWX_PLATFORM_THINGS", model);
             Directory.SetCurrentDirectory(Bin);
             if (!(GlobalHost.DependencyResolver is AutofacDependencyResolver))
             {
                 var builder = new ContainerBuilder();
                 builder.RegisterModule(new ServiceInjectionModule());
+                // The upload queue keeps its jobs in a folder of the test run instead of ProgramData.
+                var queueFolder = Path.Combine(Path.GetTempPath(), "agent-queue-" + Guid.NewGuid().ToString("N"));
+                builder.Register(c => new FileUploadQueue(queueFolder)).As<IFileUploadQueue>().SingleInstance();
                 GlobalHost.DependencyResolver = new AutofacDependencyResolver(builder.Build());
             }
             File.WriteAllText("appkey.json", "{ \"AppKey\": \"local-test-key\", \"Identifier\": \"4711\" }");
@@ -76,6 +86,8 @@ namespace Agent.Tests
             thing.scanDevice();
 
             Assert.Equal("7.4.2", thing.getProperty("SW_Firmware_Version").getValue().getValue());
+            // The platform got the thing's virtual directories by their names (C strings).
+            Assert.Contains("*4711/AgentLog -> ", File.ReadAllText(Path.Combine(Path.GetTempPath(), "platform-things.log")));
             Assert.Equal("HW-12", thing.getProperty("HW_Firmware_Version").getValue().getValue());
         }
 
@@ -101,6 +113,44 @@ namespace Agent.Tests
             thing.scanDevice();
 
             Assert.Equal(1234, thing.getProperty("Lamp_Hours").getValue().getValue());
+        }
+
+        [Fact]
+        public async Task XrmThingPublishesTheNewRowsOfItsParameterDatabase()
+        {
+            var client = await ConnectedClient();
+            var log = InstrumentLog("XRM", "xrm.log", "started\n");
+            var db = Path.Combine(Path.GetDirectoryName(log), "parameters.db");
+            using (var connection = new System.Data.SQLite.SQLiteConnection("Data Source=" + db + ";Version=3;"))
+            {
+                connection.Open();
+                using (var command = connection.CreateCommand())
+                {
+                    command.CommandText = "CREATE TABLE parameters (id INTEGER PRIMARY KEY, name TEXT, value TEXT, time TEXT, read TEXT);" +
+                                          "INSERT INTO parameters (name, value, time, read) VALUES ('Tube_Voltage', '80', '2024-02-01 10:00:00', 'false');";
+                    command.ExecuteNonQuery();
+                }
+            }
+
+            var thing = (ZenlelioThingBase)new ThingFactory().GetThing(AssetType.XRM, client, Settings(AssetType.XRM), "3.2.0.0");
+            thing.defineProperty(new PropertyDefinition("Tube_Voltage", "", BaseTypes.STRING));
+            GlobalHost.DependencyResolver.Resolve<IFileUploadWorker>().SetUploadThing((ITwxVirtualThing)thing.GetBaseThing());
+            thing.scanDevice();
+
+            Assert.Equal("80", thing.getProperty("Tube_Voltage").getValue().getValue());
+        }
+
+        [Fact]
+        public async Task ThingTakesItsNameAndPropertiesFromThePlatform()
+        {
+            var client = await ConnectedClient();
+            InstrumentLog("EM", "stage.log", "started\n");
+
+            var thing = (ZenlelioThingBase)new ThingFactory().GetThing(AssetType.EM, client, Settings(AssetType.EM), "3.2.0.0");
+            thing.InitializeThing();
+
+            Assert.True(thing.isInitialized());
+            Assert.Equal("7.0.0", thing.getProperty("SW_Firmware_Version").getValue().getValue());
         }
     }
 }

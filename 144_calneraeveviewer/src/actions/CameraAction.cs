@@ -5,7 +5,7 @@ using calnera.eveviewer;
 using BrowserControls;
 using System.Drawing;
 using calnera.eveviewer.viewer;
-using Browser = calnera.browser.Browser;
+using Browser = calnera.Browser;
 
 namespace calnera.eveviewer.actions
 {

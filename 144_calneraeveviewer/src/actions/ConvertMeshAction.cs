@@ -2,7 +2,7 @@ using calnera.browser;
 using calnera.browser.image;
 using calnera.eveviewer;
 using System;
-using Browser = calnera.browser.Browser;
+using Browser = calnera.Browser;
 using calnera.objectstore.meshing.Mesh_Objecting;
 
 namespace calnera.eveviewer.actions

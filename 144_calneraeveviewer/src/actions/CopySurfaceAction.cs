@@ -1,6 +1,6 @@
 using calnera.browser;
 using calnera.eveviewer;
-using Browser = calnera.browser.Browser;
+using Browser = calnera.Browser;
 
 namespace calnera.eveviewer.actions
 {

@@ -2,7 +2,7 @@ using calnera.browser;
 using calnera.eveviewer;
 using calnera.eveviewer.geometry;
 using System.Windows.Forms;
-using Browser = calnera.browser.Browser;
+using Browser = calnera.Browser;
 
 namespace calnera.eveviewer.actions
 {
