@@ -213,7 +213,7 @@ namespace calnera.analysis.binaryImageEvaluation
                         break;
                 }
             }
-            using (IManagedPixelDataAccessor pixelAccessor = IManagedPixelDataAccessor.CreateAccessor(block.Type, PixelDataAccess.MaxComponent, 0))
+            using (IManagedPixelDataAccessor pixelAccessor = ManagedPixelDataAccessor.CreateAccessor(block.Type, PixelDataAccess.MaxComponent, 0))
             {
                 return ImageEvaluatorUtil.GetBlockVariance(block, pixelAccessor) > intensityThreshold;
             }

@@ -83,7 +83,7 @@ namespace calnera.analysis.imageEvaluation {
                 return EvaluationIntensityMode.None;
 
             double threshold = 5.0;
-            using (var accessor = IManagedPixelDataAccessor.CreateAccessor(block.Type, PixelDataAccess.MaxComponent, 0)) {
+            using (var accessor = ManagedPixelDataAccessor.CreateAccessor(block.Type, PixelDataAccess.MaxComponent, 0)) {
                 double variance = GetBlockVariance(block, accessor);
                 switch (block.Type.Info().ComponentType) {
                     case PixelType.Uint8:

@@ -5,7 +5,6 @@ using calnera.analysis.core;
 using calnera.analysis.imageToImage.processing;
 using calnera.analysis.imageToImage.operations;
 using calnera.ImageAbstraction;
-using ObjectStore.RegionMask;
 using calnera.analysis.imageToImage.filters;
 
 namespace calnera.analysis.imageEvaluation

@@ -6,7 +6,7 @@ using System.Xml;
 using calnera.analysisoperations.coloc;
 using calnera.units;
 
-using ImageAbstraction;
+using calnera.ImageAbstraction;
 
 using calnera.analysis;
 using calnera.analysis.core;

@@ -3,6 +3,6 @@ namespace calnera.processing.data;
 /// <summary>
 /// Base of the results an image evaluation filter returns (extrema, statistics, histogram …).
 /// </summary>
-public abstract class ImageEvaluation
+public interface ImageEvaluation
 {
 }

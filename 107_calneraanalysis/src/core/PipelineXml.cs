@@ -606,9 +606,9 @@ namespace calnera.analysis.core
             {
                 ErrorSolution okSolution = new ErrorSolution("OK");
                 ErrorDescription desc = new ErrorDescription("", okSolution);
-				// With errors present the report is an InvalidOperation; with warnings alone it is
-				// Information.
-				desc.ErrorType = context.Errors.Count > 0 ? ErrorDescriptionType.InvalidOperation : ErrorDescriptionType.Information;
+				// With errors present the report is an error; with warnings alone it is a
+				// warning.
+				desc.ErrorType = context.Errors.Count > 0 ? ErrorDescriptionType.Error : ErrorDescriptionType.Warning;
 
                 desc.MainInstruction = instruction;
 				if (context.Errors.Count > 0)

@@ -38,7 +38,7 @@ namespace calnera.analysis.binaryImageToImage.filters
         public double[] Shift { get; set; }
 
         // pre-smoothing
-        private processing.ImageToImageFilter m_preSmoothingProcessor;
+        private calnera.processing.ImageToImageFilter m_preSmoothingProcessor;
         /// <summary>
         /// The Gaussian smoother is looked up in the constructor and created by
         /// InitializePreSmoothing; the filter throws there if the lookup fails.

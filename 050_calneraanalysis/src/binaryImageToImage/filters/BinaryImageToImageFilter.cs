@@ -18,7 +18,7 @@ namespace calnera.analysis.binaryImageToImage.filters
     {
         protected ProcessingObjectDescriptor m_processorHandler;
         protected IProcessingSettings m_settings;
-        protected processing.BinaryImageToImageFilter m_processor;
+        protected calnera.processing.BinaryImageToImageFilter m_processor;
         protected ThreadLimit m_processorThreadLimit = ThreadLimit.None;
 
         public abstract bool NeedsSecondInput { get; }
@@ -35,7 +35,7 @@ namespace calnera.analysis.binaryImageToImage.filters
         public virtual bool CanPerformIn3D => true;
         public override PreviewLayerDescription[] PreviewLayerDescriptions => ProcessingPreviewUtils.ToAnalysisDescriptions(this.m_processorHandler.IntermediateLayers);
 
-        protected override processing.execution.ProcessingProperties ProcessingPropertiesCore(ImageAbstraction.PixelSize pixelSize,
+        protected override calnera.processing.execution.ProcessingProperties ProcessingPropertiesCore(ImageAbstraction.PixelSize pixelSize,
             ImageAbstraction.PixelType pixelType)
         {
 
@@ -100,7 +100,7 @@ namespace calnera.analysis.binaryImageToImage.filters
             if (!RequiresBlockWiseInitialization)
             {
                 this.m_processor = this.m_processorHandler.CreateInstance(this.GetProcessingSettings(pixelSize, pixelType))
-                                                                 as processing.BinaryImageToImageFilter;
+                                                                 as calnera.processing.BinaryImageToImageFilter;
                 if (this.m_processor == null) { throw new System.Exception("Necessary processor could not be loaded"); }
                 this.m_processor.Initialize(
                     pixelSize,
@@ -112,10 +112,10 @@ namespace calnera.analysis.binaryImageToImage.filters
         /// <summary>
         /// The caller owns the returned processor and must pass it to BlockWiseRelease.
         /// </summary>
-        protected processing.BinaryImageToImageFilter BlockWiseInitialization(ProcessingBlock block1, ProcessingBlock block2)
+        protected calnera.processing.BinaryImageToImageFilter BlockWiseInitialization(ProcessingBlock block1, ProcessingBlock block2)
         {
             var processor = this.m_processorHandler.CreateInstance(this.GetBlockProcessingSettings(block1, block2))
-                                                   as processing.BinaryImageToImageFilter;
+                                                   as calnera.processing.BinaryImageToImageFilter;
             if (processor == null) { throw new System.Exception("Necessary processor could not be loaded"); }
             processor.Initialize(
                   block1.Bounds.PixelSize(),
@@ -173,7 +173,7 @@ namespace calnera.analysis.binaryImageToImage.filters
             return OperationResult.Ok();
         }
 
-        protected void BlockWiseRelease(processing.BinaryImageToImageFilter processor)
+        protected void BlockWiseRelease(calnera.processing.BinaryImageToImageFilter processor)
         {
             if (processor != null)
             {

@@ -5,14 +5,12 @@ namespace calnera.analysis.binaryImageToImage.operations
     using System.Reflection;
     using System.Xml;
 
-    using AnalysisCore;
 
     using calnera.analysis.binaryImageToImage.filters;
     using calnera.analysis.binaryImageToImage.processing;
     using calnera.analysis.core;
     using calnera.analysis.design;
     using calnera.analysis.imageProcessing.filters;
-    using calnera.analysis.imageProcessing.imageProcessingAdapter;
     using calnera.analysis.imageProcessing.operations;
     using calnera.analysis.imageProcessing.processing;
     using calnera.analysis.imageProcessing.utils;

@@ -5,12 +5,18 @@ namespace calnera.analysis.imageProcessing.utils;
 public interface IManagedPixelDataAccessor : IPixelDataAccessor, IDisposable
 {
     public void Init(Array data);
-    
+}
+
+/// <summary>
+/// Creates the IManagedPixelDataAccessor for a pixel type and access.
+/// </summary>
+public static class ManagedPixelDataAccessor
+{
     /// <summary>
     /// Compound types get an accessor for average gray, maximum component or one component; simple
     /// types get a plain numeric cast accessor.
     /// </summary>
-    public static new IManagedPixelDataAccessor CreateAccessor(PixelType pixelType, 
+    public static IManagedPixelDataAccessor CreateAccessor(PixelType pixelType, 
                                                                PixelDataAccess access, 
                                                                int componentIndex = 0)
     {
@@ -116,6 +122,18 @@ internal class ManagedPixelDataComponentAccessor<TCompound, TComponent> : IManag
         this.data = data as TCompound[];
     }
 
+    public unsafe double GetValue(long index)
+    {
+        fixed (TCompound* pixel = &data![index])
+            return ((TComponent*)pixel)[componentIndex].AverageGrayValue;
+    }
+
+    public unsafe void SetValue(long index, double value)
+    {
+        fixed (TCompound* pixel = &data![index])
+            ((TComponent*)pixel)[componentIndex] = PixelOperators<TComponent>.FromDouble(value);
+    }
+
     public void Dispose()
     {
         data = null!;
@@ -137,6 +155,14 @@ internal class ManagedPixelDataAverageGrayValueAccessor<T> : IManagedPixelDataAc
         return data![index].AverageGrayValue;
     }
 
+    /// <summary>
+    /// A value derived from all components cannot be written back.
+    /// </summary>
+    public void SetValue(long index, double value)
+    {
+        throw new NotSupportedException("The value is derived from the pixel's components and cannot be set.");
+    }
+
     public void Dispose()
     {
         data = null!;
@@ -156,6 +182,14 @@ internal class ManagedPixelDataMaxAccessor<T> : IManagedPixelDataAccessor
     public double GetValue(long index)
     {
         return data![index].MaxValue;
+    }
+
+    /// <summary>
+    /// A value derived from all components cannot be written back.
+    /// </summary>
+    public void SetValue(long index, double value)
+    {
+        throw new NotSupportedException("The value is derived from the pixel's components and cannot be set.");
     }
 
     public void Dispose()

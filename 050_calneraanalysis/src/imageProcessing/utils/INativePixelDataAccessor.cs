@@ -5,11 +5,17 @@ namespace calnera.analysis.imageProcessing.utils;
 public interface INativePixelDataAccessor : IPixelDataAccessor, IDisposable
 {
     public void Init(nint data);
-    
+}
+
+/// <summary>
+/// Creates the INativePixelDataAccessor for a pixel type and access.
+/// </summary>
+public static class NativePixelDataAccessor
+{
     /// <summary>
     /// Same selection as the managed accessor, but over a raw pointer to native pixel memory.
     /// </summary>
-    public static new INativePixelDataAccessor CreateAccessor(PixelType pixelType, 
+    public static INativePixelDataAccessor CreateAccessor(PixelType pixelType, 
                                                               PixelDataAccess access, 
                                                               int componentIndex = 0)
     {
@@ -60,6 +66,19 @@ internal unsafe class NativePixelDataAverageGrayValueAccessor<T> : INativePixelD
         this.data = (T*)data.ToPointer();
     }
 
+    public double GetValue(long index)
+    {
+        return data[index].AverageGrayValue;
+    }
+
+    /// <summary>
+    /// A value derived from all components cannot be written back.
+    /// </summary>
+    public void SetValue(long index, double value)
+    {
+        throw new NotSupportedException("The value is derived from the pixel's components and cannot be set.");
+    }
+
     public void Dispose()
     {
         data = null!;
@@ -84,6 +103,16 @@ internal unsafe class NativePixelDataComponentAccessor<TComponent> : INativePixe
         this.data = (TComponent*)data.ToPointer();
     }
 
+    public double GetValue(long index)
+    {
+        return data[index * componentCount + componentIndex].AverageGrayValue;
+    }
+
+    public void SetValue(long index, double value)
+    {
+        data[index * componentCount + componentIndex] = PixelOperators<TComponent>.FromDouble(value);
+    }
+
     public void Dispose()
     {
         data = null!;
@@ -100,6 +129,16 @@ internal unsafe class NativePixelDataCastAccessor<T> : INativePixelDataAccessor
         this.data = (T*)data.ToPointer();
     }
 
+    public double GetValue(long index)
+    {
+        return data[index].AverageGrayValue;
+    }
+
+    public void SetValue(long index, double value)
+    {
+        data[index] = PixelOperators<T>.FromDouble(value);
+    }
+
     public void Dispose()
     {
         data = null!;
@@ -114,6 +153,19 @@ internal unsafe class NativePixelDataMaxAccessor<T> : INativePixelDataAccessor
     public void Init(nint data)
     {
         this.data = (T*)data.ToPointer();
+    }
+
+    public double GetValue(long index)
+    {
+        return data[index].MaxValue;
+    }
+
+    /// <summary>
+    /// A value derived from all components cannot be written back.
+    /// </summary>
+    public void SetValue(long index, double value)
+    {
+        throw new NotSupportedException("The value is derived from the pixel's components and cannot be set.");
     }
 
     public void Dispose()

@@ -93,7 +93,7 @@ namespace calnera.analysis.imageProcessing.utils
 
             // Pixels are read as their average gray value, converted to float, and stored in the
             // preview layer.
-            using (var accessor = IManagedPixelDataAccessor.CreateAccessor(source.Type, PixelDataAccess.AverageGrayValue))
+            using (var accessor = ManagedPixelDataAccessor.CreateAccessor(source.Type, PixelDataAccess.AverageGrayValue))
             {
                 accessor.Init(source.Buffer);
                 for (int z = Math.Max(result.Extent.CroppedBounds.Z1, source.Bounds.Z1), zo = z - result.Extent.CroppedBounds.Z1;

@@ -10,7 +10,6 @@ namespace calnera.analysis.imageToImage.operations
     using calnera.analysis.utils;
     using calnera.ImageAbstraction;
     using calnera.processing.data;
-    using calnera.processing.filters;
     using Newtonsoft.Json;
     using calnera.analysis.imageProcessing.processing;
     using calnera.processing;

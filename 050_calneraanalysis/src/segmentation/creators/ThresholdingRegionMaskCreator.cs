@@ -99,13 +99,13 @@ namespace calnera.analysis.segmentation.creators
 					if (useHSI && IPixelTypeComponent.BGRToHSI.TryGetValue(c, out var hsiComponent))
 						component = hsiComponent;
 					var predicate = PredicateFromExtrema(pixelType, component, extrema.LowerThreshold?[component], extrema.UpperThreshold?[component]);
-					return new Thresholder(IManagedPixelDataAccessor.CreateAccessor(pixelType, PixelDataAccess.Component, compoundInfo.GetComponentIndex(c)), predicate);
+					return new Thresholder(ManagedPixelDataAccessor.CreateAccessor(pixelType, PixelDataAccess.Component, compoundInfo.GetComponentIndex(c)), predicate);
 				}).ToArray());
 				return;
 			}
 			// Single-channel pixels are thresholded on the average gray value.
 			var predicate2 = PredicateFromExtrema(pixelType, PixelTypeComponent.Value, extrema.LowerThreshold?.Value, extrema.UpperThreshold?.Value);
-			this.m_thresholder = new Thresholder(IManagedPixelDataAccessor.CreateAccessor(pixelType, PixelDataAccess.AverageGrayValue, 0), predicate2);
+			this.m_thresholder = new Thresholder(ManagedPixelDataAccessor.CreateAccessor(pixelType, PixelDataAccess.AverageGrayValue, 0), predicate2);
 			return;
 
 			Func<double, bool> PredicateFromExtrema(PixelType pixelType, IPixelTypeComponent component, double? lower, double? upper)

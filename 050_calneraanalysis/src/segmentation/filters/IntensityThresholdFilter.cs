@@ -72,7 +72,7 @@ namespace calnera.analysis.segmentation.filters
 
             // The accessor reads the largest component of each pixel, so for multi-component
             // pixels the brightest component is compared.
-            using (IManagedPixelDataAccessor componentAccessor = IManagedPixelDataAccessor.CreateAccessor(request.InputChannel.Channel.PixelType, PixelDataAccess.MaxComponent))
+            using (IManagedPixelDataAccessor componentAccessor = ManagedPixelDataAccessor.CreateAccessor(request.InputChannel.Channel.PixelType, PixelDataAccess.MaxComponent))
             {
                 output = [];
                 filteredOutput = [];

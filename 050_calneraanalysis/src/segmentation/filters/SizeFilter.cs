@@ -8,7 +8,6 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EventMgr = calnera.analysis.core.EventMgr;
 
 namespace calnera.analysis.segmentation.filters
 {

@@ -9,7 +9,6 @@ using calnera.ImageAbstraction;
 using calnera.processing;
 using calnera.processing.data;
 using calnera.processing.settings;
-using ImageAbstraction;
 using System;
 using System.Linq;
 

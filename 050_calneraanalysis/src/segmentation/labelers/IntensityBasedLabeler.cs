@@ -8,7 +8,6 @@ using calnera.processing;
 using calnera.processing.data;
 using calnera.processing.execution;
 using calnera.processing.settings;
-using ImageAbstraction;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Linq;

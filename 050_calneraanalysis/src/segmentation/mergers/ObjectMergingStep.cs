@@ -1,9 +1,6 @@
 using System.Collections.Concurrent;
-using ObjectStore;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using ObjectStore.RegionMask;
-using ObjectStore.Accessor;
 using Microsoft.Extensions.Logging;
 using calnera.analysis.core;
 using calnera.analysis.segmentation.mergers.overlapcalculators;

@@ -2,7 +2,6 @@ using calnera.analysis.core;
 using calnera.ImageAbstraction;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using ObjectStore.RegionMask;
 
 namespace calnera.analysis.segmentation.operations
 {

@@ -14,6 +14,7 @@ using calnera.ImageAbstraction;
 using calnera.objectstore.regionmask;
 using calnera.processing;
 using calnera.processing.settings;
+using ImageToImageFilter = calnera.analysis.imageToImage.ImageToImageFilter;
 
 namespace calnera.analysis.segmentation.operations {
     internal class IntensityThresholdSegmentationProcessorFactory {

@@ -1,7 +1,6 @@
 using calnera.ImageAbstraction;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using ObjectStore.RegionMask;
 
 namespace calnera.analysis.segmentation.operations
 {

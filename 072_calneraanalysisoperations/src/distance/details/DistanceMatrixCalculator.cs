@@ -5,11 +5,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using analysis;
-using ImageAbstraction;
-using objectstore.geometry;
-using objectstore;
-using objectstore.math;
-using units;
+using calnera.ImageAbstraction;
+using calnera.objectstore.geometry;
+using calnera.objectstore;
+using calnera.objectstore.math;
+using calnera.units;
 
 using Point = objectstore.math.Point3D;
 

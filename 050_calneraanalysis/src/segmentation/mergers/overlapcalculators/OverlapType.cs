@@ -2,8 +2,6 @@ using calnera.analysis.imageEvaluation;
 using calnera.analysis.segmentation.mergers;
 using calnera.processing.data;
 using Microsoft.Extensions.Logging;
-using ObjectStore;
-using ObjectStore.Accessor;
 
 namespace calnera.analysis.segmentation.mergers.overlapcalculators
 {
