@@ -1,4 +1,3 @@
-using analysis;
 using calnera.analysis.preferences;
 using calnera.browser.runtime;
 using calnera.cudaManagement;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Threading;
-using analysis;
-using calnera.analysis.commands;
 using calnera.analysis.core;
 using calnera.analysis.preferences;
 using calnera.browser;
@@ -14,8 +12,8 @@ using calnera.ImageAbstraction;
 using calnera.objectstore;
 using calnera.objectstore.commands;
 using calnera.objectstore.features;
-using calnera.visioncore.commands;
 using imagecore.interop;
+using IErrorHandler = calnera.ImageAbstraction.IErrorHandler;
 using Microsoft.Extensions.Logging;
 
 namespace calnera.analysis.integration
