@@ -2,7 +2,6 @@ using static calnera.Browser;
 
 using calnera.analysis.preferences;
 
-using AnalysisCore;
 
 using ContainerApps.AiModels.Data;
 using ContainerApps.AiModels;
