@@ -295,12 +295,12 @@ namespace calnera.analysisoperations.aggregatefeatures {
         }
         private IAggregationStorage CreateAggregationStorage(ObjectStorage inputStorage) {
             if (!string.IsNullOrEmpty(m_settings.RestURL)) {
-                return IAggregationStorage.ForRestAPI(m_settings.RestURL);
+                return AggregationStorages.ForRestAPI(m_settings.RestURL);
             }
             if (!string.IsNullOrEmpty(m_settings.ExternalFile)) {
-                return IAggregationStorage.ForFile(m_settings.ExternalFile);
+                return AggregationStorages.ForFile(m_settings.ExternalFile);
             }
-            return IAggregationStorage.ForDocument(inputStorage.Document);
+            return AggregationStorages.ForDocument(inputStorage.Document);
         }
         public IEnumerable<FeatureMemberReference> GetFeatureMemberReferences() {
             AggregateFeatureInfo[] features = Features;
