@@ -21,16 +21,16 @@ internal static class VoxelStorageReader
         switch (voxelStorage.GetPixelType())
         {
             case PixelType.UInt8:
-                InternReadBGRA<byte>(voxelStorage, buffer, index, channels, pixelsPerChannel, (data, channel) => voxelStorage.ReadChannel(region, data, 0, t, z, channel, BorderHandlingMode.ZeroValue, null));
+                InternReadBGRA<byte>(voxelStorage, buffer, index, channels, pixelsPerChannel, (data, channel) => voxelStorage.ReadChannel(region, data, 0, t, z, channel, BorderHandlingMode.Zero, null));
                 break;
             case PixelType.UInt16:
-                InternReadBGRA<ushort>(voxelStorage, buffer, index, channels, pixelsPerChannel, (data, channel) => voxelStorage.ReadChannel(region, data, 0, t, z, channel, BorderHandlingMode.ZeroValue, null));
+                InternReadBGRA<ushort>(voxelStorage, buffer, index, channels, pixelsPerChannel, (data, channel) => voxelStorage.ReadChannel(region, data, 0, t, z, channel, BorderHandlingMode.Zero, null));
                 break;
             case PixelType.UInt32:
-                InternReadBGRA<uint>(voxelStorage, buffer, index, channels, pixelsPerChannel, (data, channel) => voxelStorage.ReadChannel(region, data, 0, t, z, channel, BorderHandlingMode.ZeroValue, null));
+                InternReadBGRA<uint>(voxelStorage, buffer, index, channels, pixelsPerChannel, (data, channel) => voxelStorage.ReadChannel(region, data, 0, t, z, channel, BorderHandlingMode.Zero, null));
                 break;
             case PixelType.Float:
-                InternReadBGRA<float>(voxelStorage, buffer, index, channels, pixelsPerChannel, (data, channel) => voxelStorage.ReadChannel(region, data, 0, t, z, channel, BorderHandlingMode.ZeroValue, null));
+                InternReadBGRA<float>(voxelStorage, buffer, index, channels, pixelsPerChannel, (data, channel) => voxelStorage.ReadChannel(region, data, 0, t, z, channel, BorderHandlingMode.Zero, null));
                 break;
         }
     }
@@ -45,16 +45,16 @@ internal static class VoxelStorageReader
         switch (voxelStorage.GetPixelType())
         {
             case PixelType.UInt8:
-                InternReadBGRA<byte>(voxelStorage, buffer, index, channels, pixelsPerChannel, (data, channel) => voxelStorage.ReadZoomedChannel(scaledBounds, region, data, 0, t, z, channel, BorderHandlingMode.ZeroValue, null));
+                InternReadBGRA<byte>(voxelStorage, buffer, index, channels, pixelsPerChannel, (data, channel) => voxelStorage.ReadZoomedChannel(scaledBounds, region, data, 0, t, z, channel, BorderHandlingMode.Zero, null));
                 break;
             case PixelType.UInt16:
-                InternReadBGRA<ushort>(voxelStorage, buffer, index, channels, pixelsPerChannel, (data, channel) => voxelStorage.ReadZoomedChannel(scaledBounds, region, data, 0, t, z, channel, BorderHandlingMode.ZeroValue, null));
+                InternReadBGRA<ushort>(voxelStorage, buffer, index, channels, pixelsPerChannel, (data, channel) => voxelStorage.ReadZoomedChannel(scaledBounds, region, data, 0, t, z, channel, BorderHandlingMode.Zero, null));
                 break;
             case PixelType.UInt32:
-                InternReadBGRA<uint>(voxelStorage, buffer, index, channels, pixelsPerChannel, (data, channel) => voxelStorage.ReadZoomedChannel(scaledBounds, region, data, 0, t, z, channel, BorderHandlingMode.ZeroValue, null));
+                InternReadBGRA<uint>(voxelStorage, buffer, index, channels, pixelsPerChannel, (data, channel) => voxelStorage.ReadZoomedChannel(scaledBounds, region, data, 0, t, z, channel, BorderHandlingMode.Zero, null));
                 break;
             case PixelType.Float:
-                InternReadBGRA<float>(voxelStorage, buffer, index, channels, pixelsPerChannel, (data, channel) => voxelStorage.ReadZoomedChannel(scaledBounds, region, data, 0, t, z, channel, BorderHandlingMode.ZeroValue, null));
+                InternReadBGRA<float>(voxelStorage, buffer, index, channels, pixelsPerChannel, (data, channel) => voxelStorage.ReadZoomedChannel(scaledBounds, region, data, 0, t, z, channel, BorderHandlingMode.Zero, null));
                 break;
         }
     }

@@ -63,7 +63,7 @@ internal unsafe class NativePixelDataAverageGrayValueAccessor<T> : INativePixelD
     /// </summary>
     public void Init(nint data)
     {
-        this.data = (T*)data.ToPointer();
+        this.data = (T*)data;
     }
 
     public double GetValue(long index)
@@ -100,7 +100,7 @@ internal unsafe class NativePixelDataComponentAccessor<TComponent> : INativePixe
 
     public void Init(nint data)
     {
-        this.data = (TComponent*)data.ToPointer();
+        this.data = (TComponent*)data;
     }
 
     public double GetValue(long index)
@@ -126,7 +126,7 @@ internal unsafe class NativePixelDataCastAccessor<T> : INativePixelDataAccessor
 
     public void Init(nint data)
     {
-        this.data = (T*)data.ToPointer();
+        this.data = (T*)data;
     }
 
     public double GetValue(long index)
@@ -152,7 +152,7 @@ internal unsafe class NativePixelDataMaxAccessor<T> : INativePixelDataAccessor
 
     public void Init(nint data)
     {
-        this.data = (T*)data.ToPointer();
+        this.data = (T*)data;
     }
 
     public double GetValue(long index)

@@ -131,7 +131,7 @@ namespace calnera.analysis.segmentation.filters
                 throw new Exception("Missing channel");
             }
             // Pixels outside the image read as zero, so they never meet a positive threshold.
-            request.InputVoxelStorage.ReadChannel(pixelBounds, pixels, 0, frame, plane, channelAccessor.Channel, BorderHandlingMode.InsertZero);
+            request.InputVoxelStorage.ReadChannel(pixelBounds, pixels, 0, frame, plane, channelAccessor.Channel, BorderHandlingMode.Zero);
 
             int lineOffset = 0;
             for (int iLine = bounds.Y1; iLine <= bounds.Y2; iLine++)
