@@ -16,6 +16,7 @@ using Xunit;
 
 namespace Host.Tests
 {
+    [Collection("Host")]
     public class DocumentTests : IDisposable
     {
         private readonly string m_file = Path.Combine(Path.GetTempPath(), "doc-" + Guid.NewGuid().ToString("N") + ".sis");
@@ -192,6 +193,74 @@ namespace Host.Tests
             Assert.True(document.getCommandStack().undo());
             Assert.Equal("GFP", document.TryGetImageStack().DefaultScope.GetChannelName(1));
             Assert.Equal(2, changes);
+        }
+
+        [Fact]
+        public void AddedScopeIsTakenBackAndRestoredThroughTheStack()
+        {
+            MakeImage();
+            Document document = Browser.DocumentHandler.getDocumentForFile(m_file, false);
+            var added = new calnera.browser.commands.ScopeBasePtrReference();
+
+            // The id is taken: the new scope gets a unique one.
+            Assert.True(Browser.ExecuteCommand(new calnera.browser.commands.AddScopeCommand(document, added, "scope1", PixelType.UInt8, 3)));
+            Assert.Equal(2, document.TryGetImageStack().ScopeCount);
+            Assert.NotEqual("scope1", added.ScopeId);
+            Assert.Equal(3, added.ScopePtr.ChannelCount);
+
+            Assert.True(document.getCommandStack().undo());
+            Assert.Equal(1, document.TryGetImageStack().ScopeCount);
+            Assert.True(added.ScopePtr.IsNull);
+            Assert.Equal("GFP", document.TryGetImageStack().DefaultScope.GetChannelName(1));
+
+            Assert.True(document.getCommandStack().redo());
+            Assert.Equal(2, document.TryGetImageStack().ScopeCount);
+            Assert.Equal(4, added.ScopePtr.GetPlaneRectangle(0, 0).Width);
+        }
+
+        private class Panel : IViewPanel
+        {
+            public int Closes;
+            public void SubViewChanged(ViewerContext newSubViewer) { }
+            public bool Close(bool force) { Closes++; return true; }
+        }
+
+        private class PanelDescriptor : ViewPanelDescriptor
+        {
+            public override IViewPanel CreateViewPanel(ViewerContext viewerContext) => new Panel();
+        }
+
+        private class PanelPlugin : calnera.browser.runtime.IPlugin, IViewPanelProvider
+        {
+            public object getExtensionObject(string extensionPointId) => this;
+            public void registerViewPanels(ViewPanelRegistry registry) => registry.registerPanel(new PanelDescriptor { Id = "test.panel" });
+        }
+
+        [Fact]
+        public void OpenedFileBecomesTheActiveViewer_WithItsViewPanelUntilTheViewerCloses()
+        {
+            MakeImage();
+            Browser.ExtensionRegistry = new calnera.browser.runtime.ExtensionRegistry(new object[] { new PanelPlugin() });
+            BrowserUI.InitContributions();
+            var reference = new ViewerContextReference();
+            ViewerContext disposing = null;
+            BrowserUI.ViewerManager.ViewerContextDisposing += v => disposing = v;
+
+            Assert.True(Browser.ExecuteCommand(Browser.CommandFactory.getOpenFileCommand(m_file, reference)));
+            ViewerContext viewer = BrowserUI.ViewerManager.getActiveViewerContext();
+            Assert.Same(reference.ViewerContext, viewer);
+            Assert.Same(viewer, BrowserUI.ViewerManager.getActiveViewer().getViewerContext());
+            Assert.Equal(Path.GetFullPath(m_file), viewer.getDocument().getFilePath());
+
+            var panel = (Panel)BrowserUI.ViewerManager.ShowViewPanel(viewer, "test.panel");
+            Assert.Same(panel, BrowserUI.ViewerManager.ShowViewPanel(viewer, "test.panel"));
+            Assert.Null(BrowserUI.ViewerManager.ShowViewPanel(viewer, "unknown"));
+
+            Assert.True(BrowserUI.ViewerManager.closeViewer(BrowserUI.ViewerManager.getViewer(viewer)));
+            Assert.Same(viewer, disposing);
+            Assert.Equal(1, panel.Closes);
+            Assert.Null(viewer.getDocument());
+            Assert.Null(BrowserUI.ViewerManager.getActiveViewerContext());
         }
 
         [Fact]

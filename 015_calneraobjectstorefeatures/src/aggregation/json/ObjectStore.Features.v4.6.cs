@@ -502,6 +502,7 @@ namespace calnera.objectstore.features
         TimeSpan = 13,
         Boolean = 14,
         StringList = 15,
+        UInt32 = 16,
         Other = 99,
         // The names the feature and export code uses for the values above.
         Int = Int32,
@@ -509,7 +510,8 @@ namespace calnera.objectstore.features
         Int64 = Integer,
         Integer64 = Integer,
         Float = Double,
-        Float64 = Double
+        Float64 = Double,
+        Scalar = Double
     }
 
 }
