@@ -68,6 +68,22 @@ namespace calnera.ImageAbstraction
 		/// Image XY Offset changed
 		/// </summary>
 		OffsetXY = 1L << 12,
+		/// <summary>
+		/// The pixel data of an image is written.
+		/// </summary>
+		Pixel = ImageData,
+		/// <summary>
+		/// The pixels of the source channels are replaced.
+		/// </summary>
+		ModifySourceChannels = ImageData,
+		/// <summary>
+		/// Channels are added to the source images.
+		/// </summary>
+		ModifySourceImages = SizeC,
+		/// <summary>
+		/// An image set (scene) is added.
+		/// </summary>
+		AddImageSet = SizeS,
 
 	}
 }

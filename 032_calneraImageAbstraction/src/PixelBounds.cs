@@ -25,6 +25,10 @@ namespace calnera.ImageAbstraction
 		/// </summary>
 		public Rectangle Bounds2D => new Rectangle(X, Y, SizeX, SizeY);
 
+		public int MaxX => X + SizeX - 1;
+
+		public int MaxY => Y + SizeY - 1;
+
 		public int MaxZ => Z + SizeZ - 1;
 
 		public int MaxT => T + SizeT - 1;

@@ -92,6 +92,11 @@ public struct PixelSize : IEquatable<PixelSize>
     public double Z { get; init; }
 
     /// <summary>
+    /// The smallest edge; a 2D size (Z of zero) takes the smaller of X and Y.
+    /// </summary>
+    public double Minimum => Z > 0 ? Math.Min(Math.Min(X, Y), Z) : Math.Min(X, Y);
+
+    /// <summary>
     /// Gets the unit - simply litstens enum types in
     /// calnera.ImageAbstraction.PixelDescription (ACH! - move to this file???)
     /// </summary>

@@ -35,6 +35,14 @@ namespace calnera.ImageAbstraction
 		FGray32 = Float32,
 		Gray32Float = Float32,
 		/// <summary>
+		/// The component types of the pixel types (see IPixelTypeInformation.ComponentType); the
+		/// floating-point component is the one of Float32 and Bgr96Float.
+		/// </summary>
+		ComponentUint8 = UInt8,
+		ComponentUint16 = UInt16,
+		ComponentUint32 = UInt32,
+		ComponentFloat64 = Float32,
+		/// <summary>
 		/// Marks a pixel type that is unknown or not supported.
 		/// </summary>
 		Invalid = -1,

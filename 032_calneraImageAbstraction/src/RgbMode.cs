@@ -27,6 +27,10 @@ namespace calnera.ImageAbstraction
 		/// </summary>
 		RGBA = 1 << 2,
 		/// <summary>
+		/// The channels mixed as hue, saturation and lightness.
+		/// </summary>
+		Hsl = 1 << 3,
+		/// <summary>
 		/// Maximum alpha/B/G/R from all 4 channels.
 		/// </summary>
 		ALPHA_MAX_INTENSITY = 1 << 10,

@@ -23,6 +23,14 @@ namespace calnera.ImageAbstraction
 		}
 
 		/// <summary>
+		/// Constructs a new sub progress monitor instance that covers one unit of work of the parent.
+		/// </summary>
+		/// <param name="parent">A long-running operation progress monitor.</param>
+		public SubProgressMonitor(IProgressMonitor parent) : this(parent, 1.0)
+		{
+		}
+
+		/// <summary>
 		/// Constructs a new sub progress monitor instance for the given parent progress monitor with progress-monitoring
 		/// <paramref name="style">style</paramref>.
 		/// </summary>
@@ -60,7 +68,7 @@ namespace calnera.ImageAbstraction
 
 			// Both styles may be set together; OverwriteParentTasks then writes the task name into
 			// the parent's Task as well.
-			if ((m_style & SubProgressMonitorStyles.SetParentSubTask) == SubProgressMonitorStyles.SetParentSubTask)
+			if ((m_style & (SubProgressMonitorStyles.SetParentSubTask | SubProgressMonitorStyles.SetPercent)) != 0)
 			{
 				m_parent.SubTask = task;
 			}
@@ -84,7 +92,7 @@ namespace calnera.ImageAbstraction
 				return false;
 			}
 
-			if ((m_style & SubProgressMonitorStyles.OverwriteParentTasks) == SubProgressMonitorStyles.OverwriteParentTasks)
+			if ((m_style & (SubProgressMonitorStyles.OverwriteParentTasks | SubProgressMonitorStyles.SuppressSubTaskLabel)) == SubProgressMonitorStyles.OverwriteParentTasks)
 			{
 				m_parent.SubTask = subtask;
 			}

@@ -22,6 +22,16 @@ namespace calnera.ImageAbstraction
 		/// <summary>
 		/// The sub operation runs to its end: the sub monitor never reports a cancel of the parent.
 		/// </summary>
-		DisableCancel = 1 << 2
+		DisableCancel = 1 << 2,
+
+		/// <summary>
+		/// Sets the parent's subtask to this monitor's task, which carries its progress in percent.
+		/// </summary>
+		SetPercent = 1 << 3,
+
+		/// <summary>
+		/// The sub monitor's subtask is never passed on to the parent.
+		/// </summary>
+		SuppressSubTaskLabel = 1 << 4
 	}
 }

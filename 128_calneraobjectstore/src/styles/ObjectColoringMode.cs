@@ -29,6 +29,8 @@ public enum ObjectColoringMode
     ObjectId = Random,
     ParentValue = Parent,
     InterObjects = Parent,
+    ParentLabels = Parent,
+    ByComponent = TraceComponent,
     FeatureValue = Feature,
     Gradient = Feature,
     TraceLevelBased = TraceLevel,

@@ -226,7 +226,7 @@ namespace calnera.analysis.ui.preview
 
                 // Only a component that is not a plain value needs to be mapped to an index in the
                 // image's compound pixel type. Otherwise component 0 is used.
-                if (!IPixelTypeComponent.IsValue(channelId.Component))
+                if (!channelId.Component.IsValue())
                 {
                     // Need to calculate the component index of the calling pipeline's pixel type
                     var compoundPixelTypeInformation = imageSetHistogram.Scope.PixelType.Info() as ICompoundPixelTypeInformation;

@@ -75,7 +75,7 @@ namespace calnera.analysis.ui.preview
             component ??= channel.Component;
             // Components that are not plain values supply their own gradient, so the channel's
             // colour settings are ignored.
-            if (!IPixelTypeComponent.IsValue(component))
+            if (!component.IsValue())
             {
                 return component.Gradient;
             }

@@ -1024,7 +1024,7 @@ namespace calnera.analysis.ui.generic.segmentation
 
             if (info is ICompoundPixelTypeInformation compound)
                 m_colorComponent.AvailableTypedOptions = compound.Components
-                    .Select(c => Operation.UseHSI && IPixelTypeComponent.BGRToHSI.TryGetValue(c, out var hsi) ? hsi : c)
+                    .Select(c => Operation.UseHSI && PixelTypeComponent.BGRToHSI.TryGetValue(c, out var hsi) ? hsi : c)
                     .Select(c => new OptionItem<IPixelTypeComponent>() { Name = c.Name, Value = c })
                     .ToArray();
             else
@@ -1171,7 +1171,7 @@ namespace calnera.analysis.ui.generic.segmentation
                 foreach (var component in compound.Components)
                 {
                     thresholds[component] = value;
-                    if (IPixelTypeComponent.BGRToHSI.TryGetValue(component, out var hsi))
+                    if (PixelTypeComponent.BGRToHSI.TryGetValue(component, out var hsi))
                     {
                         // For example, with quantile 0.5 hue becomes 180 and saturation becomes
                         // 0.5.
