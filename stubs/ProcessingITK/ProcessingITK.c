@@ -310,7 +310,6 @@ EXPORT int ITKInit(logger_t logger)
     long cpus = sysconf(_SC_NPROCESSORS_ONLN);
     g_logger = logger;
     g_defaultThreads = g_maximumThreads = cpus > 0 ? (int)cpus : 1;
-    if (g_logger) g_logger("ProcessingITK stand-in initialised");
     return 0;
 }
 
