@@ -4,11 +4,22 @@ using calnera.ImageAbstraction;
 namespace calnera.analysis.core
 {
     /// <summary>
-    /// Tells voxel storage from object storage.
+    /// Tells voxel storage from object storage; the other names are those the operations give
+    /// their ports.
     /// </summary>
     public enum StorageType
     {
-        Voxel, Object
+        Voxel, Object,
+        Memory = Voxel,
+        Objects = Object,
+        ObjectStorage = Object,
+        Segmentation = Object,
+        Mask = Object,
+        Multiple = Object,
+        /// <summary>
+        /// A port whose storage is not set.
+        /// </summary>
+        Undefined = -1
     }
 
     /// <summary>

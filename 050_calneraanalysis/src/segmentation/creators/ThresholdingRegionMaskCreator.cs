@@ -96,7 +96,7 @@ namespace calnera.analysis.segmentation.creators
 				this.m_thresholder = new AndThresholder(compoundInfo.Components.Select(c =>
 				{
 					IPixelTypeComponent component = c;
-					if (useHSI && IPixelTypeComponent.BGRToHSI.TryGetValue(c, out var hsiComponent))
+					if (useHSI && PixelTypeComponent.BGRToHSI.TryGetValue(c, out var hsiComponent))
 						component = hsiComponent;
 					var predicate = PredicateFromExtrema(pixelType, component, extrema.LowerThreshold?[component], extrema.UpperThreshold?[component]);
 					return new Thresholder(ManagedPixelDataAccessor.CreateAccessor(pixelType, PixelDataAccess.Component, compoundInfo.GetComponentIndex(c)), predicate);

@@ -20,7 +20,7 @@ namespace calnera.analysis.segmentation.operations
         public static IntensityThreshold One()
         {
             var v = new IntensityThreshold();
-            foreach (var c in IPixelTypeComponent.AllComponents)
+            foreach (var c in PixelTypeComponent.AllComponents)
             {
                 v[c] = 1;
             }

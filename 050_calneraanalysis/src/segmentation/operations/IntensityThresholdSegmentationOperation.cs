@@ -1068,7 +1068,7 @@ public class IntensityThresholdSegmentationOperation
         // With HSI on, each BGR component that has an HSI counterpart is looked up under that
         // counterpart. The threshold keys must then use the HSI components. Components without a
         // mapping are checked as they are.
-        foreach (var component in compoundIn.Components.Select(c => UseHSI && IPixelTypeComponent.BGRToHSI.TryGetValue(c, out var value) ? value : c))
+        foreach (var component in compoundIn.Components.Select(c => UseHSI && PixelTypeComponent.BGRToHSI.TryGetValue(c, out var value) ? value : c))
         {
           if (!Threshold.ContainsKey(component))
           {
@@ -1080,7 +1080,7 @@ public class IntensityThresholdSegmentationOperation
     case "Range":
       if (compoundInInfo is ICompoundPixelTypeInformation compoundDarkIn)
       {
-        foreach (var component in compoundDarkIn.Components.Select(c => UseHSI && IPixelTypeComponent.BGRToHSI.TryGetValue(c, out var value) ? value : c))
+        foreach (var component in compoundDarkIn.Components.Select(c => UseHSI && PixelTypeComponent.BGRToHSI.TryGetValue(c, out var value) ? value : c))
         {
           // Both bounds must exist for every component before they are compared. Otherwise the
           // indexers below would be read with a missing key.
