@@ -41,7 +41,7 @@ namespace calnera.analysis.segmentation
         // Preview parameters
         public bool CalculatePreview = false;
         public bool StorePreviewVoxelData = false;
-        public preview.PreviewRequest PreviewRequest = null;
+        public preview.PreviewRequest PreviewRequest;
         public preview.PreviewResult PreviewResult = null;
     }
 

@@ -39,13 +39,13 @@ namespace calnera.analysis.segmentation.labelers
         {
             // Settings without connectivity fall back to the preference value, and the setter then
             // does nothing.
-            get { return (m_settings as IConnectedSegmentationSettings)?.Connectivity ?? AnalysisPreferences.Get().Connectivity; }
+            get { return (ConnectivityType?)(m_settings as IConnectedSegmentationSettings)?.Connectivity ?? AnalysisPreferences.Get().Connectivity; }
             set
             {
                 if (!(m_settings is IConnectedSegmentationSettings settings))
                     return;
 
-                ConnectivityType newconnectivity = value;
+                var newconnectivity = (calnera.processing.settings.ConnectivityType)value;
                 if (settings.Connectivity != newconnectivity)
                 {
                     settings.Connectivity = newconnectivity;
