@@ -5,11 +5,17 @@ namespace calnera.analysis.imageProcessing.utils;
 public interface INativePixelDataAccessor : IPixelDataAccessor, IDisposable
 {
     public void Init(nint data);
-    
+}
+
+/// <summary>
+/// Creates the INativePixelDataAccessor for a pixel type and access.
+/// </summary>
+public static class NativePixelDataAccessor
+{
     /// <summary>
     /// Same selection as the managed accessor, but over a raw pointer to native pixel memory.
     /// </summary>
-    public static new INativePixelDataAccessor CreateAccessor(PixelType pixelType, 
+    public static INativePixelDataAccessor CreateAccessor(PixelType pixelType, 
                                                               PixelDataAccess access, 
                                                               int componentIndex = 0)
     {
@@ -57,7 +63,20 @@ internal unsafe class NativePixelDataAverageGrayValueAccessor<T> : INativePixelD
     /// </summary>
     public void Init(nint data)
     {
-        this.data = (T*)data.ToPointer();
+        this.data = (T*)data;
+    }
+
+    public double GetValue(long index)
+    {
+        return data[index].AverageGrayValue;
+    }
+
+    /// <summary>
+    /// A value derived from all components cannot be written back.
+    /// </summary>
+    public void SetValue(long index, double value)
+    {
+        throw new NotSupportedException("The value is derived from the pixel's components and cannot be set.");
     }
 
     public void Dispose()
@@ -81,7 +100,17 @@ internal unsafe class NativePixelDataComponentAccessor<TComponent> : INativePixe
 
     public void Init(nint data)
     {
-        this.data = (TComponent*)data.ToPointer();
+        this.data = (TComponent*)data;
+    }
+
+    public double GetValue(long index)
+    {
+        return data[index * componentCount + componentIndex].AverageGrayValue;
+    }
+
+    public void SetValue(long index, double value)
+    {
+        data[index * componentCount + componentIndex] = PixelOperators<TComponent>.FromDouble(value);
     }
 
     public void Dispose()
@@ -97,7 +126,17 @@ internal unsafe class NativePixelDataCastAccessor<T> : INativePixelDataAccessor
 
     public void Init(nint data)
     {
-        this.data = (T*)data.ToPointer();
+        this.data = (T*)data;
+    }
+
+    public double GetValue(long index)
+    {
+        return data[index].AverageGrayValue;
+    }
+
+    public void SetValue(long index, double value)
+    {
+        data[index] = PixelOperators<T>.FromDouble(value);
     }
 
     public void Dispose()
@@ -113,7 +152,20 @@ internal unsafe class NativePixelDataMaxAccessor<T> : INativePixelDataAccessor
 
     public void Init(nint data)
     {
-        this.data = (T*)data.ToPointer();
+        this.data = (T*)data;
+    }
+
+    public double GetValue(long index)
+    {
+        return data[index].MaxValue;
+    }
+
+    /// <summary>
+    /// A value derived from all components cannot be written back.
+    /// </summary>
+    public void SetValue(long index, double value)
+    {
+        throw new NotSupportedException("The value is derived from the pixel's components and cannot be set.");
     }
 
     public void Dispose()

@@ -72,7 +72,7 @@ namespace calnera.analysis.segmentation.filters
 
             // The accessor reads the largest component of each pixel, so for multi-component
             // pixels the brightest component is compared.
-            using (IManagedPixelDataAccessor componentAccessor = IManagedPixelDataAccessor.CreateAccessor(request.InputChannel.Channel.PixelType, PixelDataAccess.MaxComponent))
+            using (IManagedPixelDataAccessor componentAccessor = ManagedPixelDataAccessor.CreateAccessor(request.InputChannel.Channel.PixelType, PixelDataAccess.MaxComponent))
             {
                 output = [];
                 filteredOutput = [];
@@ -131,7 +131,7 @@ namespace calnera.analysis.segmentation.filters
                 throw new Exception("Missing channel");
             }
             // Pixels outside the image read as zero, so they never meet a positive threshold.
-            request.InputVoxelStorage.ReadChannel(pixelBounds, pixels, 0, frame, plane, channelAccessor.Channel, BorderHandlingMode.InsertZero);
+            request.InputVoxelStorage.ReadChannel(pixelBounds, pixels, 0, frame, plane, channelAccessor.Channel, BorderHandlingMode.Zero);
 
             int lineOffset = 0;
             for (int iLine = bounds.Y1; iLine <= bounds.Y2; iLine++)
