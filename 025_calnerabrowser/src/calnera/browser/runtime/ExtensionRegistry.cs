@@ -40,6 +40,9 @@ namespace calnera.browser.runtime
 
         /// <summary>The created plug-ins in the order they were created.</summary>
         IList<IPlugin> Plugins { get; }
+
+        /// <summary>The filters the plug-ins contribute.</summary>
+        calnera.browser.filter.IFilterRegistry Filter { get; }
     }
 
     /// <summary>
@@ -88,6 +91,10 @@ namespace calnera.browser.runtime
         }
 
         public IList<IPlugin> Plugins => m_plugins.AsReadOnly();
+
+        private calnera.browser.filter.IFilterRegistry m_filter;
+
+        public calnera.browser.filter.IFilterRegistry Filter => m_filter ?? (m_filter = new calnera.browser.filter.FilterRegistry(this));
 
         public IList<object> ServicePlugins => m_servicePlugins.AsReadOnly();
 

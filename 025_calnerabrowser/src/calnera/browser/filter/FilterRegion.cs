@@ -1,0 +1,42 @@
+using System.Drawing;
+using calnera.ImageAbstraction;
+
+namespace calnera.browser.filter
+{
+    /// <summary>
+    /// The part of one plane (frame, plane, bounds and channels) a filter reads or writes, and the
+    /// source that holds its pixels.
+    /// </summary>
+    public class FilterRegion
+    {
+        public FilterRegion(Document document, IImage5D scope, int plane, int frame, Rectangle bounds, Range channels)
+            : this(new ScopeFilterRegionSource(document, scope), plane, frame, bounds, channels)
+        {
+        }
+
+        public FilterRegion(IFilterRegionSource source, int plane, int frame, Rectangle bounds, Range channels)
+        {
+            Source = source;
+            Plane = plane;
+            Frame = frame;
+            Bounds = bounds;
+            Channels = channels;
+        }
+
+        public IFilterRegionSource Source { get; }
+
+        public int Plane { get; set; }
+
+        public int Frame { get; set; }
+
+        public Rectangle Bounds { get; set; }
+
+        /// <summary>The top left corner of the bounds in the source.</summary>
+        public Point Location
+        {
+            get { return Bounds.Location; }
+        }
+
+        public Range Channels { get; }
+    }
+}
