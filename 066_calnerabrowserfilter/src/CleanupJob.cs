@@ -45,7 +45,7 @@
         public override JobResult run(IProgressMonitor monitor)
          {
             Document tempDoc = m_tempDoc;
-            DocumentHandler.releaseTemporaryDocument(tempDoc);
+            Browser.DocumentHandler.releaseTemporaryDocument(tempDoc);
             GC.KeepAlive(this);
         return JobResult.OK;
          }

@@ -37,6 +37,14 @@
          private uint m_revisionAfter;
 
          #endregion
+
+         public FilterCommand(FilterJob job, FilterRange filterRange) : base(filterRange.Document)
+         {
+            m_job = job;
+            m_filterRange = filterRange;
+            m_document = filterRange.Document;
+         }
+
          #region AsynchronousCommand Members
 
 
@@ -190,7 +198,7 @@
             String ChannelRange, TimeRange, PlaneRange;
 
             String imageInfo = ScopeLabelProvider.GetLabelUndecorated(m_filterRange.Scope);
-            ret.AddProperty(@"Image Set", ((Object)(imageInfo)));
+            ret.AddProperty(@"Image Set", imageInfo);
 
             if (m_filterRange.ChannelCount == 1)
             {
@@ -205,7 +213,7 @@
                ChannelRange = String.Format(RANGE_STRING_FORMAT, channelStart, channelStop);
                ch = @"Channels";
             }
-            ret.AddProperty(ch, ((Object)(ChannelRange)));
+            ret.AddProperty(ch, ChannelRange);
 
             if (m_filterRange.FrameCount == 1)
             {
@@ -221,7 +229,7 @@
 
                s = @"Time Points";
             }
-            ret.AddProperty(s, ((Object)(TimeRange)));
+            ret.AddProperty(s, TimeRange);
 
             if (m_filterRange.PlaneCount == 1)
             {
@@ -237,7 +245,7 @@
 
                p = @"Planes";
             }
-            ret.AddProperty(p, ((Object)(PlaneRange)));
+            ret.AddProperty(p, PlaneRange);
             GC.KeepAlive(this);
         return ret;
          }

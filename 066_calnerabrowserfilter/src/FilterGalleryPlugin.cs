@@ -23,7 +23,7 @@ class FilterGalleryPluginExtensions : IActionProvider {
 	public void registerActions(ActionManager actionManager) {
 		var showImageFilterGalleryAction = new calnera.browser.filter.ShowFilterGalleryAction();
 		// The gallery action is enabled only while a document is open for writing.
-		calnera.browser.UIContributionEnabler enabler = new calnera.browser.WritableSisDocumentAvailableActionEnabler(imagecore.interop.OpenMode.WRITE);
+		calnera.browser.UIContributionEnabler enabler = new calnera.browser.WritableSisDocumentAvailableActionEnabler(imagecore.interop.OpenMode.ModifyImageData);
 		
 		actionManager.addAction(showImageFilterGalleryAction, enabler);
 	}	

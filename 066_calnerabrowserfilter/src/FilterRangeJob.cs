@@ -10,6 +10,11 @@ namespace calnera.browser.filter
 	{
 		private FilterRange m_filterRange = null;
 
+		public FilterRangeJob(Filter filter, FilterRange filterRange) : base(filter, filterRange.Document)
+		{
+			m_filterRange = filterRange;
+		}
+
 		/// <summary>
 		/// Applies the filter plane by plane across the frame range, clamping the range to the
 		/// scope first.

@@ -34,7 +34,10 @@ namespace calnera.browser.filter
             return monitor.IsCanceled ? JobResult.Canceled : JobResult.OK;
         }
 
-        /// <summary>Sets the filter's regions and runs it, reporting progress to the monitor.</summary>
-        protected abstract void runFilter(IProgressMonitor monitor);
+        /// <summary>Runs the filter on the regions it was given, reporting progress to the monitor.</summary>
+        protected virtual void runFilter(IProgressMonitor monitor)
+        {
+            m_filter.run(monitor);
+        }
     }
 }
