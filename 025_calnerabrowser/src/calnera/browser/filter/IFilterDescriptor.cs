@@ -21,7 +21,7 @@ namespace calnera.browser.filter
 
         public PixelTypeSupportLevel Float32 { get; set; }
 
-        /// <summary>The level for a pixel type; types that are no gray type are unsupported.</summary>
+        /// <summary>The level for a pixel type; types that are no gray type are unsupported (and not set).</summary>
         public PixelTypeSupportLevel this[PixelType pixelType]
         {
             get
@@ -33,6 +33,16 @@ namespace calnera.browser.filter
                     case PixelType.UInt32: return Int32;
                     case PixelType.Float32: return Float32;
                     default: return PixelTypeSupportLevel.Unsupported;
+                }
+            }
+            set
+            {
+                switch (pixelType)
+                {
+                    case PixelType.UInt8: Int8 = value; break;
+                    case PixelType.UInt16: Int16 = value; break;
+                    case PixelType.UInt32: Int32 = value; break;
+                    case PixelType.Float32: Float32 = value; break;
                 }
             }
         }
