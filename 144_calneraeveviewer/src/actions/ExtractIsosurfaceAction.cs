@@ -4,7 +4,7 @@ using calnera.eveviewer.geometry;
 using calnera.eveviewer.geometry.objects;
 using System;
 using System.Windows.Forms;
-using Browser = calnera.browser.Browser;
+using Browser = calnera.Browser;
 using calnera.eveviewer.palettes;
 using calnera.browser.export;
 using calnera.videoexport;

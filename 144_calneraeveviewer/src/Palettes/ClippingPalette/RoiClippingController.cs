@@ -2,7 +2,7 @@ using calnera.browser;
 using calnera.eve;
 using calnera.eve.model;
 using calnera.eveviewer.core;
-using BrowserUI;
+using static calnera.BrowserUI;
 using SharpDX;
 using System;
 using Vision.Wpf.Controls;
