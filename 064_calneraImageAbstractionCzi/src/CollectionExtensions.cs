@@ -232,12 +232,12 @@ namespace calnera.ImageAbstraction.Czi
                 PixelType.Gray16 => Zenlelio.Micro.Imaging.PixelType.Gray16,
                 PixelType.Gray32Float => Zenlelio.Micro.Imaging.PixelType.Gray32Float,
 
-                PixelType.GrayUInt8x3 => Zenlelio.Micro.Imaging.PixelType.Bgr24,
-                PixelType.GrayUInt16x3 => Zenlelio.Micro.Imaging.PixelType.Bgr48,
-                PixelType.GrayFloat32x3 => Zenlelio.Micro.Imaging.PixelType.Bgr96Float,
-                PixelType.GrayUInt8x4 => Zenlelio.Micro.Imaging.PixelType.Bgra32,
-                PixelType.GrayComplexFloat64 => Zenlelio.Micro.Imaging.PixelType.Gray64ComplexFloat,
-                PixelType.GrayComplexFloat64x3 => Zenlelio.Micro.Imaging.PixelType.Bgr192ComplexFloat,
+                PixelType.Bgr24 => Zenlelio.Micro.Imaging.PixelType.Bgr24,
+                PixelType.Bgr48 => Zenlelio.Micro.Imaging.PixelType.Bgr48,
+                PixelType.Bgr96Float => Zenlelio.Micro.Imaging.PixelType.Bgr96Float,
+                PixelType.Bgra32 => Zenlelio.Micro.Imaging.PixelType.Bgra32,
+                PixelType.Gray64ComplexFloat => Zenlelio.Micro.Imaging.PixelType.Gray64ComplexFloat,
+                PixelType.Bgr192ComplexFloat => Zenlelio.Micro.Imaging.PixelType.Bgr192ComplexFloat,
 
                 PixelType.Invalid => throw UnsupportedPixelType(pixelType),
                 _ => throw UnsupportedPixelType(pixelType),
@@ -252,12 +252,12 @@ namespace calnera.ImageAbstraction.Czi
 
             return pixelType switch
             {
-                Zenlelio.Micro.Imaging.PixelType.Bgr24 => PixelType.GrayUInt8x3,
-                Zenlelio.Micro.Imaging.PixelType.Bgr48 => PixelType.GrayUInt16x3,
-                Zenlelio.Micro.Imaging.PixelType.Bgr96Float => PixelType.GrayFloat32x3,
-                Zenlelio.Micro.Imaging.PixelType.Bgra32 => PixelType.GrayUInt8x4,
-                Zenlelio.Micro.Imaging.PixelType.Gray64ComplexFloat => PixelType.GrayComplexFloat64,
-                Zenlelio.Micro.Imaging.PixelType.Bgr192ComplexFloat => PixelType.GrayComplexFloat64x3,
+                Zenlelio.Micro.Imaging.PixelType.Bgr24 => PixelType.Bgr24,
+                Zenlelio.Micro.Imaging.PixelType.Bgr48 => PixelType.Bgr48,
+                Zenlelio.Micro.Imaging.PixelType.Bgr96Float => PixelType.Bgr96Float,
+                Zenlelio.Micro.Imaging.PixelType.Bgra32 => PixelType.Bgra32,
+                Zenlelio.Micro.Imaging.PixelType.Gray64ComplexFloat => PixelType.Gray64ComplexFloat,
+                Zenlelio.Micro.Imaging.PixelType.Bgr192ComplexFloat => PixelType.Bgr192ComplexFloat,
                 _ => default,
             };
         }
