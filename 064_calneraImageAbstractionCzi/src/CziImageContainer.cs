@@ -177,7 +177,7 @@ namespace calnera.ImageAbstraction.Czi {
         }
 
         /// <summary>See <see cref="IImageContainer.TryGetPixelSize(out PixelSize)"/></summary>
-        public bool TryGetPixelSize([NotNullWhen(true)] out PixelSize? pixelSize) =>
+        public bool TryGetPixelSize([NotNullWhen(true)] out PixelSize pixelSize) =>
             CziPixelSizeInfo.TryGetPixelSize(ImageDocument.Metadata, out pixelSize);
 
         /// <summary>See <see cref="IImageContainer.SetPixelSize(PixelSize)"/></summary>

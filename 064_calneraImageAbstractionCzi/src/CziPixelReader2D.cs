@@ -9,7 +9,7 @@ namespace calnera.ImageAbstraction.Czi;
 /// Reads one channel at a time of a plane as rows of bytes, scaling from document resolution to the
 /// requested scaled bounds.
 /// </summary>
-internal class CziPixelReader2D : IPixelReader2D, IPixelAccessor, IPixelReaderRGB
+internal partial class CziPixelReader2D : IPixelReader2D, IPixelAccessor, IPixelReaderRGB
 {
     private readonly Zenlelio.Micro.Imaging.ImageAccessor m_accessor;
     private readonly ISubBlockCache cache;
@@ -69,7 +69,7 @@ internal class CziPixelReader2D : IPixelReader2D, IPixelAccessor, IPixelReaderRG
         }
 
         // The whole buffer is zeroed first, so areas without sub-blocks read back as zero.
-        System.Runtime.InteropServices.NativeMemory.Clear(data.ToPointer(), (nuint)dataSize);
+        System.Runtime.CompilerServices.Unsafe.InitBlockUnaligned((void*)data, 0, checked((uint)dataSize));
 
         using var accessor = m_accessor.CreateAccessor(subsetBounds);
         try
@@ -98,16 +98,16 @@ internal class CziPixelReader2D : IPixelReader2D, IPixelAccessor, IPixelReaderRG
                 rowSubsetBounds.SizeY = (int)Math.Round(jEnd) - rowSubsetBounds.StartY;
 
                 result &= accessor.CopyPixelsToBuffer(
-                    sourceRegion: rowSubsetBounds,
-                    sourceEdge: Int32Rect.Empty,
-                    destination: rowBuffer,
-                    destinationSize: (int)rowLength,
-                    destinationStride: region.Width * bytesPerPixel,
-                    destinationPixelType: pixelType,
-                    destinationRegion: rowRegion,
-                    destinationEdge: Int32Rect.Empty,
-                    mapping: null,
-                    boundsOrigin: default);
+                    rowSubsetBounds,
+                    Int32Rect.Empty,
+                    rowBuffer,
+                    (int)rowLength,
+                    region.Width * bytesPerPixel,
+                    pixelType,
+                    rowRegion,
+                    Int32Rect.Empty,
+                    null,
+                    default);
 
                 rowBuffer += rowLength;
             }

@@ -97,15 +97,15 @@ internal partial class CziPixelWriter2D : IPixelWriter2D, IPixelAccessor
                 rowSubsetBounds.SizeY = jEnd - rowSubsetBounds.StartY;
 
                 result &= accessor.CopyPixelsFromBuffer(
-                    sourceRegion: rowSubsetBounds,
-                    sourceEdge: Int32Rect.Empty,
-                    source: rowBuffer,
-                    sourceSize: (int)rowLength,
-                    sourceStride: region.Width * bytesPerPixel,
-                    pixelType: pixelType,
-                    destinationRegion: rowRegion,
-                    destinationEdge: Int32Rect.Empty,
-                    boundsOrigin: default);
+                    rowSubsetBounds,
+                    Int32Rect.Empty,
+                    rowBuffer,
+                    (int)rowLength,
+                    region.Width * bytesPerPixel,
+                    pixelType,
+                    rowRegion,
+                    Int32Rect.Empty,
+                    default);
 
                 rowBuffer += rowLength;
             }

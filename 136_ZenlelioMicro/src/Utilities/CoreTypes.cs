@@ -206,6 +206,24 @@ namespace Zenlelio.Micro.Imaging
         {
             return (long)rectangle.Width * rectangle.Height;
         }
+
+        /// <summary>The smallest rectangle that holds both; an empty one adds nothing.</summary>
+        public static System.Windows.Int32Rect Union(this System.Windows.Int32Rect rect, System.Windows.Int32Rect other)
+        {
+            if (!other.HasArea)
+            {
+                return rect;
+            }
+            if (!rect.HasArea)
+            {
+                return other;
+            }
+            int x = Math.Min(rect.X, other.X);
+            int y = Math.Min(rect.Y, other.Y);
+            return new System.Windows.Int32Rect(x, y,
+                Math.Max(rect.X + rect.Width, other.X + other.Width) - x,
+                Math.Max(rect.Y + rect.Height, other.Y + other.Height) - y);
+        }
     }
 
     /// <summary>
