@@ -12,6 +12,7 @@ namespace Zenlelio.Micro.Imaging
     {
         private static readonly string[] CodecTypeNames =
         {
+            "Zenlelio.Micro.Imaging.Codecs.ZisRawImageCodec",
             "Zenlelio.Micro.Imaging.Codecs.StandardFileCodec",
             "Zenlelio.Micro.Imaging.Codecs.OmeTiffImageCodec",
             "Zenlelio.Micro.Imaging.Codecs.LsmImageCodec",
