@@ -1,4 +1,4 @@
-namespace Zenlelio.Micro.Localization
+namespace Zenlelio.Micro.Reflection
 {
     /// <summary>Lists the localization keys, within a group, whose texts a class uses.</summary>
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Enum, AllowMultiple = true)]
