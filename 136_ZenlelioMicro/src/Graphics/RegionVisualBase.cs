@@ -6,6 +6,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Imaging;
+using HiliteInformation2 = Zenlelio.Micro.Graphics.Interfaces.HiliteInformation2;
 
 namespace Zenlelio.Micro.Graphics;
 
