@@ -56,10 +56,19 @@ public class CziImage5D : IImage5D, IPixelAccessorFactory
 
     /// <summary>
     /// The document grew (a writer added sub-blocks): the accessor is made again over the same
-    /// sub-block group with the new extent in X and Y.
+    /// sub-blocks with the new extent, as the container makes it.
     /// </summary>
     internal void UpdateAccessorBounds()
     {
+        ImageSubBlockCollection subBlocks = Accessor.GetAllSubBlocks();
+        if (!ReferenceEquals(subBlocks, Document.SubBlocks))
+        {
+            var accessor = new ImageAccessor(subBlocks, subBlocks.Bounds);
+            accessor.SetContainerImageReference(Document);
+            Accessor = accessor;
+            return;
+        }
+
         SubsetBounds bounds = Accessor.Bounds.Clone();
         SubsetBounds documentBounds = Document.Bounds;
         bounds.StartX = documentBounds.StartX;
