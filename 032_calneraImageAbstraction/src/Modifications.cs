@@ -68,6 +68,10 @@ namespace calnera.ImageAbstraction
 		/// Image XY Offset changed
 		/// </summary>
 		OffsetXY = 1L << 12,
+		Resolution = 1L << 13,
+		Element = 1L << 14,
+		ImplementationDetails = 1L << 15,
+		UsePlanesReader = 1L << 16,
 		/// <summary>
 		/// The pixel data of an image is written.
 		/// </summary>
