@@ -224,12 +224,8 @@ namespace Zenlelio.PA.TWX.Shared
             {
                 var proxyType = appSettingsProxy.Type;
                 // Drops any impersonation on the thread so the following impersonation starts from
-                // the service's own identity. Only a Windows thread carries such a token.
-                if (Environment.OSVersion.Platform != PlatformID.Win32NT)
-                {
-                    Log.Debug("No Windows thread token to revert on {Platform}", Environment.OSVersion.Platform);
-                }
-                else if (ImpersonateHelper.RevertToSelf())
+                // the service's own identity.
+                if (ImpersonateHelper.RevertToSelf())
                 {
                     Log.Debug("Before impersonation {UserName}",
                         System.Security.Principal.WindowsIdentity.GetCurrent().Name);
