@@ -203,7 +203,7 @@ namespace calnera.browser.filter
         private void handleBoundsModified(object? sender, EventArgs e)
         {
             Rectangle bounds = default(Rectangle);
-            if (global::Module1.FilterRangeEditor_ParseRectangle(m_bounds.Text, ref bounds))
+            if (global::FilterModuleFunctions.FilterRangeEditor_ParseRectangle(m_bounds.Text, ref bounds))
             {
                 ((Control)m_bounds).ResetBackColor();
                 FilterRange.Bounds = bounds;
@@ -220,7 +220,7 @@ namespace calnera.browser.filter
         {
             int num = 0;
             int num2 = 0;
-            if (global::Module1.FilterRangeEditor_ParseRange(m_planes.Text, ref num2, ref num))
+            if (global::FilterModuleFunctions.FilterRangeEditor_ParseRange(m_planes.Text, ref num2, ref num))
             {
                 ((Control)m_planes).ResetBackColor();
                 FilterRange.FirstPlane = checked(num2 - 1);
@@ -238,7 +238,7 @@ namespace calnera.browser.filter
         {
             int num = 0;
             int num2 = 0;
-            if (global::Module1.FilterRangeEditor_ParseRange(m_frames.Text, ref num2, ref num))
+            if (global::FilterModuleFunctions.FilterRangeEditor_ParseRange(m_frames.Text, ref num2, ref num))
             {
                 ((Control)m_frames).ResetBackColor();
                 FilterRange.FirstFrame = checked(num2 - 1);
@@ -256,7 +256,7 @@ namespace calnera.browser.filter
         {
             int num = 0;
             int num2 = 0;
-            if (global::Module1.FilterRangeEditor_ParseRange(m_channels.Text, ref num2, ref num))
+            if (global::FilterModuleFunctions.FilterRangeEditor_ParseRange(m_channels.Text, ref num2, ref num))
             {
                 ((Control)m_channels).ResetBackColor();
                 FilterRange.FirstChannel = checked(num2 - 1);

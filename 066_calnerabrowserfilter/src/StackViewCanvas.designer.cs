@@ -164,17 +164,17 @@ namespace calnera.browser.filter
             switch (ViewMode)
             {
                 case ImageViewMode.Original:
-                    global::Module1.DrawImage(args.Graphics, OrginalImage, ref rectangle9);
+                    global::FilterModuleFunctions.DrawImageOrBlack(args.Graphics, OrginalImage, ref rectangle9);
                     break;
                 case ImageViewMode.Cache:
-                    global::Module1.DrawImage(args.Graphics, m_backBuffer, ref rectangle9);
+                    global::FilterModuleFunctions.DrawImageOrBlack(args.Graphics, m_backBuffer, ref rectangle9);
                     break;
                 case ImageViewMode.Split_Horizontal:
                     {
                         Rectangle upper = new Rectangle(rectangle9.Left, rectangle9.Top, rectangle9.Width, SplitAxisY);
                         Rectangle lower = new Rectangle(rectangle9.Left, SplitAxisY + rectangle9.Top, rectangle9.Width, SplitAxisY);
-                        global::Module1.DrawImage(args.Graphics, m_backBuffer, ref upper);
-                        global::Module1.DrawImage(args.Graphics, OrginalImage, ref lower);
+                        global::FilterModuleFunctions.DrawImageOrBlack(args.Graphics, m_backBuffer, ref upper);
+                        global::FilterModuleFunctions.DrawImageOrBlack(args.Graphics, OrginalImage, ref lower);
                         args.Graphics.DrawLine(Pens.White, rectangle9.Left, SplitAxisY - 1, rectangle9.Right, SplitAxisY - 1);
                         args.Graphics.DrawLine(Pens.LightGray, rectangle9.Left, SplitAxisY, rectangle9.Right, SplitAxisY);
                         args.Graphics.DrawLine(Pens.DarkGray, rectangle9.Left, SplitAxisY + 1, rectangle9.Right, SplitAxisY + 1);
@@ -184,8 +184,8 @@ namespace calnera.browser.filter
                     {
                         Rectangle left = new Rectangle(rectangle9.Left, rectangle9.Top, SplitAxisX, rectangle9.Height);
                         Rectangle right = new Rectangle(SplitAxisX + rectangle9.Left, rectangle9.Top, SplitAxisX, rectangle9.Height);
-                        global::Module1.DrawImage(args.Graphics, m_backBuffer, ref left);
-                        global::Module1.DrawImage(args.Graphics, OrginalImage, ref right);
+                        global::FilterModuleFunctions.DrawImageOrBlack(args.Graphics, m_backBuffer, ref left);
+                        global::FilterModuleFunctions.DrawImageOrBlack(args.Graphics, OrginalImage, ref right);
                         args.Graphics.DrawLine(Pens.White, SplitAxisX - 1, rectangle9.Top, SplitAxisX - 1, rectangle9.Bottom);
                         args.Graphics.DrawLine(Pens.LightGray, SplitAxisX, rectangle9.Top, SplitAxisX, rectangle9.Bottom);
                         args.Graphics.DrawLine(Pens.DarkGray, SplitAxisX + 1, rectangle9.Top, SplitAxisX + 1, rectangle9.Bottom);

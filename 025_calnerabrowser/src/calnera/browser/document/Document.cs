@@ -182,6 +182,18 @@ namespace calnera.browser
             fireStructureChanged(new DocumentStructureChangedEventArgs(image, DocumentStructureChangedType.PlanesInserted, index, count));
         }
 
+        /// <summary>Planes were inserted at index into one frame of the image.</summary>
+        public void firePlanesInserted(IImage5D image, int frame, int index, int count)
+        {
+            fireStructureChanged(new DocumentStructureChangedEventArgs(image, DocumentStructureChangedType.PlanesInserted, index, count));
+        }
+
+        /// <summary>Planes are removed at index from one frame of the image.</summary>
+        public void firePlanesRemoved(IImage5D image, int frame, int index, int count)
+        {
+            fireStructureChanged(new DocumentStructureChangedEventArgs(image, DocumentStructureChangedType.RemovedPlanes, index, count));
+        }
+
         public void fireFramesRemoved(IImage5D image, int index, int count)
         {
             fireStructureChanged(new DocumentStructureChangedEventArgs(image, DocumentStructureChangedType.RemovedTimePoints, index, count));
@@ -190,6 +202,14 @@ namespace calnera.browser
         public void fireRegionModified(IImage5D image, int frame, int plane)
         {
             RegionModified?.Invoke(this, new RegionModifiedEventArgs(image, frame, plane));
+        }
+
+        /// <summary>
+        /// The region of one plane of one frame was written; listeners reload the plane.
+        /// </summary>
+        public void fireRegionModified(IImage5D image, int frame, int plane, System.Drawing.Rectangle region)
+        {
+            fireRegionModified(image, frame, plane);
         }
 
         public void fireGlobalRegionModified(IImage5D image)

@@ -79,6 +79,24 @@ namespace calnera.browser
             return m_scope == null ? 0u : (uint)m_scope.GetSizeZ((int)m_tick);
         }
 
+        /// <summary>The last frame; wraps to uint.MaxValue when there are no frames.</summary>
+        public virtual uint getTickMax()
+        {
+            return getTickCount() - 1;
+        }
+
+        /// <summary>The last plane of the shown frame; wraps to uint.MaxValue when there are no planes.</summary>
+        public virtual uint getPlaneMax()
+        {
+            return getPlaneCount() - 1;
+        }
+
+        /// <summary>The last plane of the given frame; wraps to uint.MaxValue when there are no planes.</summary>
+        public virtual uint getPlaneMax(uint tick)
+        {
+            return m_scope == null ? uint.MaxValue : (uint)m_scope.GetSizeZ((int)tick) - 1;
+        }
+
         public int getChannelNumber()
         {
             return m_scope == null ? 0 : m_scope.Bounds.SizeC;
