@@ -154,7 +154,43 @@ namespace calnera.browser
         Added,
         Modified,
         Removed,
-        TAG
+        TAG,
+        Changed = Modified
+    }
+
+    /// <summary>What of the objects changed, when the change is a modification.</summary>
+    [Flags]
+    public enum ObjectModification
+    {
+        None = 0,
+        Name = 1 << 0,
+        Type = 1 << 1,
+        Points = 1 << 2,
+        TAGS = 1 << 3,
+        Region = 1 << 4,
+        Shape = 1 << 5,
+        Geometry = 1 << 6,
+        Position = 1 << 7,
+        COLORS = 1 << 8,
+        Style = 1 << 9,
+        Details = 1 << 10,
+        Features = 1 << 11,
+        Selection = 1 << 12,
+        Appearance = 1 << 13,
+        Visibility = 1 << 14,
+        ClassOnly = 1 << 15,
+        ClassAndTags = 1 << 16,
+        ObjectColorCodingRule = 1 << 17,
+        ObjectAdded = 1 << 18,
+        Deleted = 1 << 19,
+        Updated = 1 << 20,
+        All = (1 << 21) - 1,
+        Tags = TAGS,
+        Tag = TAGS,
+        TagsChanged = TAGS,
+        InstanceTags = TAGS,
+        Color = COLORS,
+        StyleChange = Style
     }
 
     /// <summary>Objects of a document's object store changed.</summary>
@@ -163,12 +199,36 @@ namespace calnera.browser
         public ObjectEventArgs(ObjectChangeType change, long[] objectIds, bool useAnalysis)
         {
             Change = change;
+            Modification = ObjectModification.All;
             ObjectIds = objectIds ?? new long[0];
             UseAnalysis = useAnalysis;
         }
 
+        public ObjectEventArgs(ObjectChangeType change, long objectId, bool useAnalysis)
+            : this(change, new[] { objectId }, useAnalysis)
+        {
+        }
+
+        /// <summary>The objects were modified in what the modification names.</summary>
+        public ObjectEventArgs(ObjectModification modification, long[] objectIds, bool useAnalysis)
+            : this(ObjectChangeType.Modified, objectIds, useAnalysis)
+        {
+            Modification = modification;
+        }
+
+        /// <summary>Any object may have changed: the id list is empty.</summary>
+        public static ObjectEventArgs Reset(ObjectModification modification, bool useAnalysis)
+        {
+            return new ObjectEventArgs(modification, null, useAnalysis);
+        }
+
+        public static ObjectEventArgs Reset(bool useAnalysis)
+        {
+            return Reset(ObjectModification.All, useAnalysis);
+        }
+
         public ObjectChangeType Change { get; }
-        public ObjectChangeType Modification => Change;
+        public ObjectModification Modification { get; }
         public long[] ObjectIds { get; }
         public bool UseAnalysis { get; }
     }
