@@ -39,7 +39,7 @@ namespace calnera.objectstore.commands
 			{
 				return true;
 			}
-			return ExecutionContext.getDocument().ImageContainer.IsModificationAllowed(Modifications.OBJECTS);
+			return ExecutionContext.getDocument().ImageContainer.IsModificationAllowed(Modifications.Objects);
 		}
 
 		/// <summary>

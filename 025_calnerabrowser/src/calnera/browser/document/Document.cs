@@ -135,6 +135,7 @@ namespace calnera.browser
         public event ImageBoundsEventHandler ImageBoundsChanged;
         public event MetadataEventHandler MetadataChanged;
         public event ObjectHandler ObjectChanged;
+        public event ObjectTagHandler ObjectTagChanged;
         public event EventHandler WellPlateChanged;
 
         public void fireScopeAdded(IImage5D image)
@@ -220,6 +221,11 @@ namespace calnera.browser
         public void RaiseObjectChanged(ObjectEventArgs args)
         {
             ObjectChanged?.Invoke(this, args);
+        }
+
+        public void RaiseObjectTagChanged(ObjectTagArgs args)
+        {
+            ObjectTagChanged?.Invoke(this, args);
         }
 
         public void RaiseWellPlateChanged()

@@ -12,6 +12,7 @@ namespace calnera.browser
     public delegate void ViewPortChangedEventHandler(object sender, ViewPortChangedEventArgs e);
     public delegate void ViewSelectionEventHandler(object sender, ViewSelectionEventArgs e);
     public delegate void ObjectHandler(object sender, ObjectEventArgs e);
+    public delegate void ObjectTagHandler(object sender, ObjectTagArgs e);
     public delegate void RegionModifiedEventHandler(object sender, RegionModifiedEventArgs e);
     public delegate void ColorSettingsHandler(object sender, ColorSettingsEventArgs e);
     public delegate void ChannelVisibilityChangedEventHandler(object sender, ChannelVisibilityChangedEventArgs e);
@@ -230,6 +231,17 @@ namespace calnera.browser
         public ObjectChangeType Change { get; }
         public ObjectModification Modification { get; }
         public long[] ObjectIds { get; }
+        public bool UseAnalysis { get; }
+    }
+
+    /// <summary>The tags of a document's object store (or of its analysis store) changed.</summary>
+    public class ObjectTagArgs : EventArgs
+    {
+        public ObjectTagArgs(bool useAnalysis)
+        {
+            UseAnalysis = useAnalysis;
+        }
+
         public bool UseAnalysis { get; }
     }
 
