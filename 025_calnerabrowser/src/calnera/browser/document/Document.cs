@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using calnera.browser.commands;
 using calnera.ImageAbstraction;
@@ -15,6 +16,7 @@ namespace calnera.browser
     {
         private readonly ImageStackPtr m_imageStack;
         private readonly string m_filePath;
+        private readonly List<IDocumentPart> m_parts = new List<IDocumentPart>();
 
         public Document(string filePath, ImageStackPtr imageStack, IImageContainer imageContainer, bool isTemporary = false)
         {
@@ -68,7 +70,39 @@ namespace calnera.browser
             {
                 ImageCore.DataCore.Save(m_imageStack);
             }
+            foreach (IDocumentPart part in GetDocumentParts())
+            {
+                part.OnSave(this);
+            }
         }
+
+        #region Document parts
+
+        public void AddDocumentPart(IDocumentPart part)
+        {
+            lock (m_parts)
+            {
+                m_parts.Add(part);
+            }
+        }
+
+        public void RemoveDocumentPart(IDocumentPart part)
+        {
+            lock (m_parts)
+            {
+                m_parts.Remove(part);
+            }
+        }
+
+        public IDocumentPart[] GetDocumentParts()
+        {
+            lock (m_parts)
+            {
+                return m_parts.ToArray();
+            }
+        }
+
+        #endregion
 
         public T GetAdapter<T>() where T : class
         {

@@ -127,6 +127,10 @@ namespace calnera.browser
             }
             DocumentClose?.Invoke(this, new DocumentEventArgs(document));
 
+            foreach (IDocumentPart part in document.GetDocumentParts())
+            {
+                part.OnClose(document, document.IsTemporary, null);
+            }
             ImageStackPtr stack = document.TryGetImageStack();
             document.IsClosed = true;
             if (document.ImageContainer != null)
