@@ -33,11 +33,6 @@ namespace calnera.eve
         AddSlice, Changed, MouseMove, SliceHovered, SliceHoverEnded
     }
 
-    public enum MarkerType
-    {
-        Box, Line, Object, Sphere
-    }
-
     public enum ProjectionMode
     {
         Perspective, Perspective3D, AnaglyphRedCyan, SideBySide, Superimposed
