@@ -38,6 +38,12 @@ namespace BrowserControls.Dialogs
       m_comboBox.Enabled = value;
     }
 
+    public string Text
+    {
+      get { return m_comboBox.Text; }
+      set { m_comboBox.Text = value; }
+    }
+
     public ComboBox ComboBox { get { return m_comboBox; } }
 
     private ComboBox m_comboBox;
