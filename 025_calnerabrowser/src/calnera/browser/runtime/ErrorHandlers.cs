@@ -5,31 +5,17 @@ using Microsoft.Extensions.Logging;
 namespace calnera.browser.runtime
 {
     /// <summary>
-    /// Logs warnings and errors and answers each error with its default solution.
-    /// </summary>
-    public class LogErrorHandler : IErrorHandler
-    {
-        private static readonly ILogger Log = LogManager.GetLogger(typeof(LogErrorHandler));
-
-        public void HandleWarning(string warning)
-        {
-            Log.Warn(warning);
-        }
-
-        public ErrorSolution HandleError(ErrorDescription error)
-        {
-            Log.Error(error.Message + (error.Details != null ? "\n" + error.Details : ""), error.Exception);
-            return error.DefaultSolution;
-        }
-    }
-
-    /// <summary>
     /// Shows warnings and errors in a message box over the main window (on the UI thread). An
     /// error with solutions asks the user for one: the first solution is "OK"/"Yes", the second
     /// "No", and cancelling gives the default solution.
     /// </summary>
     public class MessageBoxErrorHandler : LogErrorHandler, IErrorHandler
     {
+        public MessageBoxErrorHandler()
+            : base(LogManager.GetLogger(typeof(MessageBoxErrorHandler)))
+        {
+        }
+
         void IErrorHandler.HandleWarning(string warning)
         {
             HandleWarning(warning);
