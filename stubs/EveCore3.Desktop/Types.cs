@@ -210,10 +210,6 @@ namespace calnera.eve
     {
     }
 
-    public class ImageStackLocation
-    {
-    }
-
     public class SliceInteractionState
     {
     }

@@ -10,10 +10,19 @@ namespace calnera.browser
     {
         private readonly ViewSelection m_viewSelection = new ViewSelection();
         private Rectangle m_viewBounds;
+        private Document m_document;
 
         public ViewModel(ViewModelEventHandler viewModelEventHandler)
         {
             ViewModelEventHandler = viewModelEventHandler;
+            m_document = viewModelEventHandler?.getDocument();
+        }
+
+        /// <summary>Whether the viewer of the view model is drawing.</summary>
+        public enum RenderState
+        {
+            Idle,
+            Rendering
         }
 
         public ViewModelEventHandler ViewModelEventHandler { get; }
@@ -23,17 +32,51 @@ namespace calnera.browser
             return ViewModelEventHandler.getDocument();
         }
 
+        /// <summary>
+        /// Tells the view model the document its viewer shows now; the viewer context calls it
+        /// before it sets the scope of the new document.
+        /// </summary>
+        public virtual void setDocument(Document document)
+        {
+            if (ReferenceEquals(m_document, document))
+            {
+                return;
+            }
+            Document oldDocument = m_document;
+            m_document = document;
+            OnDocumentChanged(oldDocument, document);
+        }
+
+        /// <summary>The viewer shows another document (either may be null).</summary>
+        protected virtual void OnDocumentChanged(Document oldDocument, Document newDocument)
+        {
+            m_viewSelection.Clear();
+        }
+
+        /// <summary>
+        /// Takes over what another view model of the same viewer shows, e.g. when the viewer type
+        /// changes.
+        /// </summary>
+        public virtual void copyState(ViewModel anotherViewModel)
+        {
+            if (anotherViewModel == null)
+            {
+                return;
+            }
+            m_viewSelection.SetRange(anotherViewModel.getViewSelection().ToArray());
+        }
+
         public ViewSelection getViewSelection()
         {
             return m_viewSelection;
         }
 
-        public Rectangle getViewBounds()
+        public virtual Rectangle getViewBounds()
         {
             return m_viewBounds;
         }
 
-        public void setViewBounds(Rectangle bounds)
+        public virtual void setViewBounds(Rectangle bounds)
         {
             if (m_viewBounds == bounds)
             {

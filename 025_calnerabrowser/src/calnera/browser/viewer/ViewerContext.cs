@@ -131,7 +131,7 @@ namespace calnera.browser
                 document.ScopeRemoved += OnScopeRemoved;
                 Browser.DocumentHandler.DocumentAboutToClose += OnDocumentAboutToClose;
             }
-            m_viewModel.getViewSelection().Clear();
+            m_viewModel.setDocument(document);
             getStackViewModel()?.setScope(document?.ImageContainer?.DefaultImage);
             DocumentChanged?.Invoke(this, new DocumentChangedEventArgs(oldDocument, document));
         }
