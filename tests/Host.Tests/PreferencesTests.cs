@@ -38,6 +38,27 @@ namespace Host.Tests
             Assert.Equal(new[] { "d", "list", "text" }, heard);
         }
 
+        [Fact]
+        public void ChildNodesOfOneNameArePersistedInOrderAndRemovedWithTheirValues()
+        {
+            IPreferencesNode root = new FilePreferencesService(m_file).getPreferencesRootNode("hub");
+            root.AddChild("Server").setString("Guid", "1");
+            root.AddChild("Server").setString("Guid", "2");
+            root.AddChild("Other");
+
+            IPreferencesNode reread = new FilePreferencesService(m_file).getPreferencesRootNode("hub");
+            Assert.Equal(new[] { "1", "2" }, reread.GetChildren("Server").Select(n => n.getString("Guid")));
+            Assert.Equal("1", reread.GetFirstChild("Server").getString("Guid"));
+            Assert.Null(reread.GetFirstChild("Missing"));
+            Assert.Null(reread.GetFirstChild("Other").getString("Guid"));
+
+            reread.RemoveChild(reread.GetChildren("Server").Single(n => n.getString("Guid") == "1"));
+            IPreferencesNode after = new FilePreferencesService(m_file).getPreferencesRootNode("hub");
+            Assert.Equal(new[] { "2" }, after.GetChildren("Server").Select(n => n.getString("Guid")));
+            // A node of another parent is not this node's child.
+            Assert.Throws<ArgumentException>(() => after.GetFirstChild("Other").RemoveChild(after.GetFirstChild("Server")));
+        }
+
         private class RecordingPage : PreferencePage
         {
             public readonly List<string> Calls = new List<string>();

@@ -205,6 +205,7 @@ namespace calnera.browser.preferences
             private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
             public string getString(string key, string defaultValue) => Get(key) ?? defaultValue;
+            public string getString(string key) => Get(key);
             public void setString(string key, string value) => Set(key, value);
 
             public bool getBoolean(string key, bool defaultValue) => Get(key, defaultValue, bool.Parse);
@@ -301,6 +302,47 @@ namespace calnera.browser.preferences
             public IPreferencesNode getPreferencesNode(string path)
             {
                 return new Node(m_service, m_service.Child(m_element, path));
+            }
+
+            public IEnumerable<IPreferencesNode> GetChildren(string name)
+            {
+                List<XElement> children;
+                lock (m_service.m_sync)
+                {
+                    children = m_element.Elements("node").Where(e => (string)e.Attribute("name") == name).ToList();
+                }
+                return children.Select(e => (IPreferencesNode)new Node(m_service, e)).ToList();
+            }
+
+            public IPreferencesNode GetFirstChild(string name)
+            {
+                return GetChildren(name).FirstOrDefault();
+            }
+
+            public IPreferencesNode AddChild(string name)
+            {
+                XElement child = new XElement("node", new XAttribute("name", name));
+                lock (m_service.m_sync)
+                {
+                    m_element.Add(child);
+                    m_service.Save();
+                }
+                return new Node(m_service, child);
+            }
+
+            public void RemoveChild(IPreferencesNode child)
+            {
+                if (!(child is Node node) || node.m_service != m_service)
+                    throw new ArgumentException("Not a node of these preferences.", nameof(child));
+                lock (m_service.m_sync)
+                {
+                    if (node.m_element.Parent != m_element)
+                        throw new ArgumentException("Not a child of this node.", nameof(child));
+                    node.m_element.Remove();
+                    foreach (XElement removed in node.m_element.DescendantsAndSelf())
+                        m_service.m_listeners.Remove(removed);
+                    m_service.Save();
+                }
             }
         }
     }
