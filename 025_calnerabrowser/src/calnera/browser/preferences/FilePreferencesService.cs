@@ -4,8 +4,6 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using System.Xml.Linq;
 using Microsoft.Extensions.Logging;
 
@@ -265,28 +263,14 @@ namespace calnera.browser.preferences
             public string getDecryptedString(string key, string defaultValue)
             {
                 string text = Get(key);
-                if (text == null)
-                    return defaultValue;
-                try
-                {
-                    byte[] data = ProtectedData.Unprotect(Convert.FromBase64String(text), null, DataProtectionScope.CurrentUser);
-                    return Encoding.UTF8.GetString(data);
-                }
-                catch (Exception ex) when (ex is FormatException || ex is CryptographicException)
-                {
-                    return defaultValue;
-                }
+                return text == null ? defaultValue : Protection.DecryptString(text) ?? defaultValue;
             }
+
+            public string getDecryptedString(string key) => getDecryptedString(key, null);
 
             public void setEncryptedString(string key, string value)
             {
-                if (value == null)
-                {
-                    Set(key, null);
-                    return;
-                }
-                byte[] data = ProtectedData.Protect(Encoding.UTF8.GetBytes(value), null, DataProtectionScope.CurrentUser);
-                Set(key, Convert.ToBase64String(data));
+                Set(key, Protection.EncryptString(value));
             }
 
             public void removeValue(string key) => Set(key, null);

@@ -53,6 +53,9 @@ namespace calnera.browser.preferences
         /// <summary>Reads a value stored by <see cref="setEncryptedString"/>.</summary>
         string getDecryptedString(string key, string defaultValue);
 
+        /// <summary>Reads a value stored by <see cref="setEncryptedString"/>; null when absent.</summary>
+        string getDecryptedString(string key);
+
         /// <summary>Stores the value encrypted for the current user.</summary>
         void setEncryptedString(string key, string value);
 
