@@ -67,6 +67,7 @@ namespace calnera.browser.runtime
             services.AddSingleton<IPreferencesService>(Browser.PreferencesService);
             services.AddSingleton<IExtensionRegistry>(Browser.ExtensionRegistry);
             services.AddSingleton<ILocationService>(Browser.LocationService);
+            services.AddSingleton<IFeatureToggleService>(new PreferencesFeatureToggleService(Browser.PreferencesService));
             foreach (IServiceProviderPlugin plugin in Plugins.OfType<IServiceProviderPlugin>())
             {
                 try
