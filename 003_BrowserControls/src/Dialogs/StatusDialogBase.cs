@@ -53,6 +53,14 @@ namespace BrowserControls.Dialogs
     /// Rescales a size designed at other scale dimensions, e.g. 100x50 at (6,13) becomes 200x100 at
     /// (12,26); an empty AutoScaleDimensions returns it unchanged.
     /// </summary>
+    /// <summary>
+    /// Rescales a size designed at the default scale dimensions (6,13).
+    /// </summary>
+    public Size ApplyAutoScaleDimensions( Size size )
+    {
+      return ApplyAutoScaleDimensions( size, new SizeF( 6F, 13F ) );
+    }
+
     public Size ApplyAutoScaleDimensions( Size size, SizeF sizeScaleDimensions )
     {
       SizeF currentScaleDim = AutoScaleDimensions;
