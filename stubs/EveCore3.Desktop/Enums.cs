@@ -54,11 +54,6 @@ namespace calnera.eve
         Normal = 0, Opaque = 1L << 0, Transparent = 1L << 1, Dynamic = 1L << 2, DynamicDraw = 1L << 3, StaticDraw = 1L << 4, Instancing = 1L << 5, Sphere = 1L << 6, Combine = 1L << 7, All = 1L << 8
     }
 
-    public enum ObjectFilterMode
-    {
-        Selection, Tag, Merge
-    }
-
     public enum ScissoringMode
     {
         Off, On

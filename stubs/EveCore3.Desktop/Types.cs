@@ -89,10 +89,6 @@ namespace calnera.eve
     {
     }
 
-    public class ObjectFilterSettings
-    {
-    }
-
     public class TrackColor
     {
     }

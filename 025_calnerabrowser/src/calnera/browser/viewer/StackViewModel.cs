@@ -43,6 +43,23 @@ namespace calnera.browser
 
         public ViewModelFeatures SupportedFeatures { get; set; } = ViewModelFeatures.All;
 
+        private calnera.visionui.ObjectViewSettings m_objectSettings;
+
+        /// <summary>Which objects the view shows and how they are filtered; a change is told to the viewer context.</summary>
+        public calnera.visionui.ObjectViewSettings ObjectSettings
+        {
+            get => m_objectSettings;
+            set
+            {
+                if (m_objectSettings == value)
+                {
+                    return;
+                }
+                m_objectSettings = value;
+                Events?.fireObjectSettingsChanged();
+            }
+        }
+
         private StackViewModelEventHandler Events => ViewModelEventHandler as StackViewModelEventHandler;
 
         public IImage5D getScope()
@@ -404,6 +421,7 @@ namespace calnera.browser
             }
             setZoomFactor(other.getZoomFactor());
             setViewOffset(other.getViewOffset());
+            ObjectSettings = other.ObjectSettings;
         }
 
         protected override void OnDocumentChanged(Document oldDocument, Document newDocument)

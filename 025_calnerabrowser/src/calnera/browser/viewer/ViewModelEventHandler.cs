@@ -22,5 +22,12 @@ namespace calnera.browser
         void firePlaneChanged(uint plane);
 
         void fireChannelVisibilityChanged(int[] visibleChannels);
+
+        /// <summary>The object view settings of the stack view changed.</summary>
+        event System.EventHandler ObjectSettingsChanged;
+
+        void fireObjectSettingsChanged();
+
+        StackViewModel getStackViewModel();
     }
 }
