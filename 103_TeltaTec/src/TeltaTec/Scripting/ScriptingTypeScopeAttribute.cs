@@ -8,7 +8,22 @@ namespace TeltaTec.Scripting
     public enum ScriptingTypeScope
     {
         FullAPI,
-        OperationAPI
+        OperationAPI,
+        // Scopes the object store, tracing and 4D viewer scripting types are tagged with; the
+        // scripting host selects types by FullAPI and OperationAPI only.
+        Framework,
+        Extension,
+        Touchlens,
+        Global,
+        Result,
+        Scripting,
+        NoData,
+        UI,
+        Rendering,
+        TypeInfo,
+        NormalScript,
+        MainProcess,
+        PluginProcess
     }
 
     /// <summary>
@@ -21,7 +36,19 @@ namespace TeltaTec.Scripting
         public ScriptingTypeScopeAttribute(ScriptingTypeScope typeScope)
         {
             this.TypeScope = typeScope;
+            this.TypeScopes = new[] { typeScope };
         }
+
+        /// <summary>
+        /// Tags a class with several scopes at once; TypeScope is the first of them.
+        /// </summary>
+        public ScriptingTypeScopeAttribute(params ScriptingTypeScope[] typeScopes)
+        {
+            this.TypeScope = typeScopes[0];
+            this.TypeScopes = typeScopes;
+        }
+
+        public ScriptingTypeScope[] TypeScopes { get; }
         public ScriptingTypeScope TypeScope { get; }
     }
 }
