@@ -41,6 +41,9 @@ namespace calnera.scripting.ipc
                 typeof(api.ImageSet),
                 typeof(api.CalneraCoreAssemblyDescriptor),
                 typeof(codegenerator.PrivateScriptingCode),
+                typeof(calnera.browser.scripting.PyModule_calnera),
+                typeof(calnera.browser.scripting.PyApp),
+                typeof(calnera.browser.scripting.PyViewer),
             };
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Threading;
 using calnera;
@@ -8,6 +9,7 @@ using calnera.browser;
 using calnera.browser.preferences;
 using calnera.browser.runtime;
 using calnera.ImageAbstraction;
+using calnera.ImageAbstraction.Sis;
 using calnera.scripting.ipc;
 using calnera.scripting.ipc.preferences;
 using TeltaTec.Scripting;
@@ -57,6 +59,8 @@ namespace Scripting.Tests
             };
             host.Start(new[] { AppDomain.CurrentDomain.BaseDirectory }, new NullProgressMonitor());
             Support = Browser.GetApplicationService<IScriptingSupport>();
+            // Documents hold their image sets as the program's start makes them.
+            Browser.DocumentHandler.ImageContainerFactory = stack => new SisImageContainer(stack);
             IPCPreferences.PythonEnvironmentType = "external";
             IPCPreferences.PythonExePath = "/usr/bin/python3";
             IPCPreferences.AdvancedExtendPythonPath = Package;
@@ -113,6 +117,36 @@ namespace Scripting.Tests
 
             Assert.Equal(ScriptRunResult.RunResult.Failed, result.Result);
             Assert.Contains(errors, line => line.Contains("MemberNotFound"));
+        }
+
+        [Fact]
+        public void ScriptReadsTheImageSizeOfTheDocumentInTheActiveViewer()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "scripted-" + Guid.NewGuid().ToString("N") + ".sis");
+            var scope = new ScopeDescription("scope1", 2, PixelType.UInt16, 3, 1, new Rectangle(0, 0, 7, 5));
+            Document created = Browser.DocumentHandler.createDocument(file, new StackDescription(scope));
+            created.Save();
+            Browser.DocumentHandler.closeDocument(created);
+            ViewerContext viewer = BrowserUI.ViewerManager.openViewer(Browser.DocumentHandler.getDocumentForFile(file, true));
+            try
+            {
+                var output = new List<string>();
+                var errors = new List<string>();
+                string script = WriteScript("import calnera\n" +
+                    "image = calnera.App.get_active_viewer().get_document().get_default_imageset()\n" +
+                    "print(image.get_size_x(), image.get_size_y(), image.get_size_z(), image.get_size_t(), image.get_size_c())\n");
+
+                ScriptRunResult result = Support.ScriptRunner.runScriptFile(script, ScriptingTypeScope.FullAPI, new NullProgressMonitor(),
+                    ScriptStartedFrom.ScriptEditor, null, output.Add, errors.Add);
+
+                Assert.True(result.Result == ScriptRunResult.RunResult.Success, result.Message + "\n" + string.Join("\n", errors));
+                Assert.Equal(new[] { "7 5 1 3 2" }, output);
+            }
+            finally
+            {
+                BrowserUI.ViewerManager.closeViewer(BrowserUI.ViewerManager.getViewer(viewer));
+                File.Delete(file);
+            }
         }
 
         [Fact]

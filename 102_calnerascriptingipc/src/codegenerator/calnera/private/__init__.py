@@ -2,6 +2,7 @@
 # server the program started for this script and calls .NET members by type and member name.
 # The generated calnera modules import this module and call CallRemote for every member.
 import atexit
+import importlib
 import json
 import os
 import socket
@@ -10,7 +11,7 @@ import tempfile
 import threading
 import time
 
-__all__ = ["CallRemote", "report_instance_gone", "RemoteCallError"]
+__all__ = ["CallRemote", "report_instance_gone", "RemoteCallError", "create_instance_for"]
 
 _MSG_REQUEST = 10
 _MSG_RESPONSE = 11
@@ -134,11 +135,14 @@ def _connected():
 
 
 def _disconnect():
-    # The program counts a client that goes without saying so as a lost connection.
+    # The program counts a client that goes without saying so as a lost connection; objects
+    # that go after it are not reported any more.
+    global _connection
     try:
         _connection.close()
     except Exception:
         pass
+    _connection = None
 
 
 def _checked(value, check_return_type):
@@ -164,3 +168,13 @@ def report_instance_gone(instance_id):
             _connection.drop([instance_id])
         except Exception:
             pass
+
+
+def create_instance_for(reference):
+    # The program answers an object as [python type name, instance id]; id 0 is None.
+    if reference is None or reference[1] == 0:
+        return None
+    type_name, instance_id = reference
+    module_name, _, class_name = type_name.rpartition(".")
+    module = importlib.import_module(module_name)
+    return getattr(module, class_name)(instance_id)
