@@ -22,6 +22,7 @@ namespace imagecore.interop
 		Contrast = Modifier,
 		Color = Gradient,
 		Intensities = Range,
+		ColorRange = Range,
 		AllCurve = Range | ColorMode | GradationCurve
 	}
 }

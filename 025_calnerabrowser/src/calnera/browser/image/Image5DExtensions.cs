@@ -8,7 +8,7 @@ namespace calnera.browser.image
     /// Ties an image of an open document to the document's image stack: its native scope and the
     /// bounds of its frames.
     /// </summary>
-    public static class Image5DExtensions
+    public static partial class Image5DExtensions
     {
         /// <summary>
         /// The native scope of the image in the image stack of the open document that holds its
