@@ -3,8 +3,11 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using calnera;
+using calnera.analysis.core;
+using calnera.analysis.operations.python;
 using calnera.browser;
 using calnera.browser.preferences;
 using calnera.browser.runtime;
@@ -65,6 +68,8 @@ namespace Scripting.Tests
             IPCPreferences.PythonExePath = "/usr/bin/python3";
             IPCPreferences.AdvancedExtendPythonPath = Package;
             Support.GenerateCode(Package, true);
+            // As the program's start does: the parts reach the scripting support through ScriptingSupport.
+            ScriptingSupport.Init(Support);
         }
 
         private static string WriteScript(string code)
@@ -147,6 +152,54 @@ namespace Scripting.Tests
                 BrowserUI.ViewerManager.closeViewer(BrowserUI.ViewerManager.getViewer(viewer));
                 File.Delete(file);
             }
+        }
+
+        [Fact]
+        public void OperationUIReadsTheParametersAScriptDeclares()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "operation-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string script = Path.Combine(folder, "threshold_filter.py");
+            File.WriteAllText(script, "from calnera_parameter import add_calnera_parameters\n" +
+                "\n" +
+                "@add_calnera_parameters(name='level', type='int', default_value=128, min=0, max=255)\n" +
+                "@add_calnera_parameters(name='invert', type='bool', default_value=False)\n" +
+                "def main(level, invert):\n" +
+                "    raise RuntimeError('main must not run while parameters are read')\n");
+
+            // The Python operation's settings panel checks the script and reads its parameters
+            // (ValidateScriptForUIGeneration, internal to the operation UI plug-in).
+            var validate = System.Reflection.Assembly.Load("calnera.analysis.ui.python")
+                .GetType("calnera.analysis.ui.python.ValidateScriptForUIGeneration").GetMethod("Run");
+            var arguments = new object[] { script, new List<ParameterDefinition>(), null, null };
+            var result = (OperationResult)validate.Invoke(null, arguments);
+
+            Assert.True(result.Severity == OperationResultSeverity.OK, result.Message);
+            var parameters = (List<ParameterDefinition>)arguments[2];
+            Assert.Equal(new[] { "invert", "level" }, parameters.Select(p => p.Name).OrderBy(n => n));
+            ParameterDefinition level = parameters.Single(p => p.Name == "level");
+            Assert.Equal(ParameterDefinition.IntegerParam, level.Type);
+            Assert.Equal("128", level.Value);
+            Assert.Equal(255, level.Max);
+            Assert.True((bool)arguments[3]);
+        }
+
+        [Fact]
+        public void OperationUIRefusesParametersBesideTopLevelCode()
+        {
+            string script = WriteScript("from calnera_parameter import add_calnera_parameters\n" +
+                "print('runs on import')\n" +
+                "@add_calnera_parameters(name='level', type='int', default_value=1)\n" +
+                "def main(level):\n" +
+                "    pass\n");
+
+            var validate = System.Reflection.Assembly.Load("calnera.analysis.ui.python")
+                .GetType("calnera.analysis.ui.python.ValidateScriptForUIGeneration").GetMethod("Run");
+            var arguments = new object[] { script, null, null, null };
+            var result = (OperationResult)validate.Invoke(null, arguments);
+
+            Assert.Equal(OperationResultSeverity.Warning, result.Severity);
+            Assert.Null(arguments[2]);
         }
 
         [Fact]

@@ -205,7 +205,7 @@ namespace calnera.browser.runtime
                     Log.Warn("Some types of " + assembly.GetName().Name + " could not be loaded", ex.LoaderExceptions.FirstOrDefault());
                     found = ex.Types.Where(t => t != null).ToArray();
                 }
-                types.AddRange(found.Where(IsPluginType).Where(IsWanted));
+                types.AddRange(found.Where(IsWanted).Where(IsPluginType));
             }
 
             List<object> plugins = new List<object>();
