@@ -16,6 +16,7 @@ using calnera.ImageAbstraction.Sis;
 using calnera.scripting.ipc;
 using calnera.scripting.ipc.preferences;
 using TeltaTec.Scripting;
+using TeltaTec.Scripting.PythonEnvironment;
 using Xunit;
 
 namespace Scripting.Tests
@@ -200,6 +201,28 @@ namespace Scripting.Tests
 
             Assert.Equal(OperationResultSeverity.Warning, result.Severity);
             Assert.Null(arguments[2]);
+        }
+
+        [Fact]
+        public void CompatibilityTestOfAnExternalPythonReportsEachStep()
+        {
+            IPythonEnvironment python = Support.PythonEnvironmentFactory.ForExternalPython("/usr/bin/python3");
+            // External Python clients ask for a connection by window messages (Windows only), so
+            // the debug connection step is left out.
+            IPCPreferences.AllowExternalConnections = false;
+
+            PythonEnvironmentTestCompletedArgs result = Support.ScriptRunner.TestEnvironment(python, new NullProgressMonitor());
+
+            // Python starts, has the version and connects to the program; pywin32 is a Windows
+            // package, so the required packages are missing here.
+            Assert.True(result.CanStartPython, result.Summary + "\n" + result.Details);
+            Assert.Contains("Success: Python interpreter start 2/2", result.Details);
+            Assert.Contains("Detected Python version: 3.", result.Details);
+            Assert.Contains("Package pywin32: missing", result.Details);
+            Assert.Contains("Package calnera: found, versions match", result.Details);
+            Assert.Contains("Success: Connect to calnera Pro with strict version check", result.Details);
+            Assert.False(result.OverallSuccess);
+            Assert.Equal("Failed: Required packages. Required packages missing.", result.Summary);
         }
 
         [Fact]

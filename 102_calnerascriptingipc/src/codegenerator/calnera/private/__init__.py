@@ -26,6 +26,7 @@ _CMD_OBJECT_CALL = 21
 _CMD_DROP_IDS = 50
 
 _PROTOCOL_VERSION = 101
+VERSION = "%%%IPCINFO_VERSION%%%"
 _ENCODING_JSON = 2
 
 _CALL_RESULTS = ["Success", "UnspecifiedError", "PayloadDecodingError", "InternalError", "TypeNotFound",
@@ -64,6 +65,7 @@ class _Connection:
         self._cookie = 0
         hello = self._request(_CMD_HELLO, b"VISION4D_IPC_CLIENT")
         low, high = struct.unpack_from("<HH", hello)
+        self.server_protocol_max = high
         if not low <= _PROTOCOL_VERSION <= high:
             raise RemoteCallError("server speaks protocol %d..%d" % (low, high))
         accepted = self._request(_CMD_CONNECT, struct.pack("<HH", _PROTOCOL_VERSION, _ENCODING_JSON) + b"python")
