@@ -156,6 +156,19 @@ namespace Scripting.Tests
         }
 
         [Fact]
+        public void ScriptGetsNoViewerWhileNoneIsOpen()
+        {
+            var output = new List<string>();
+            string script = WriteScript("import calnera\nprint(calnera.App.get_active_viewer() is None)\n");
+
+            ScriptRunResult result = Support.ScriptRunner.runScriptFile(script, ScriptingTypeScope.FullAPI, new NullProgressMonitor(),
+                ScriptStartedFrom.ScriptEditor, null, output.Add, null);
+
+            Assert.Equal(ScriptRunResult.RunResult.Success, result.Result);
+            Assert.Equal(new[] { "True" }, output);
+        }
+
+        [Fact]
         public void OperationUIReadsTheParametersAScriptDeclares()
         {
             string folder = Path.Combine(Path.GetTempPath(), "operation-" + Guid.NewGuid().ToString("N"));
