@@ -1,11 +1,11 @@
-using calnera.BrowserControls;
+using BrowserControls;
 using System;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Data;
 using ExcelExportUI;
 
-using calnera.BrowserControls.Dialogs;
+using BrowserControls.Dialogs;
 using calnera.browser.ui;
 
 namespace calnera.IntensityProfiler

@@ -1,7 +1,7 @@
 using System;
 
 using calnera.browser;
-using calnera.BrowserControls;
+using BrowserControls;
 
 namespace calnera.IntensityProfiler
 {

@@ -6,23 +6,12 @@ using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 using calnera.browser;
 using calnera.ImageAbstraction;
-using calnera.logging;
 using calnera.objectstore.geometry;
-using calnera.PropertyGridPlugins;
-using calnera.TeltaTec;
-using calnera.ShareUI;
-using calnera.ShareUI.Controls;
 using calnera.shareui.controls;
-using calnera.ShareUI.Drawing;
 using calnera.units;
 using calnera.visionui;
 using BrowserControls;
 using ExcelExportUI;
-using ObjectStore;
-using ImageAbstraction;
-using ShareDefines;
-using ShareUI.Drawing;
-using calnera.exceltools;
 
 namespace calnera.IntensityProfiler
 {

@@ -6,12 +6,9 @@ using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 using calnera.ImageAbstraction;
 using calnera.browser;
-using Units;
+using calnera.units;
 using BrowserControls;
 using static calnera.BrowserUI;
-using calnera.exportlist;
-using calnera.exportlist.listtypes;
-using calnera.objectstore.output;
 
 namespace calnera.IntensityProfiler
 {

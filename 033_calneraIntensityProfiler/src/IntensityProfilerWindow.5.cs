@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 using calnera.browser;
-using calnera.ExcelExportUI;
+using ExcelExportUI;
 using calnera.ImageAbstraction;
 using calnera.objectstore.geometry;
 using calnera.shareui.controls;

@@ -321,7 +321,7 @@ namespace calnera.IntensityProfiler
             }
         }
 
-        private void OnSelectionChanged(object sender, EventArgs e)
+        private void OnSelectionChanged(object sender, ViewSelectionEventArgs e)
         {
             
             // Any change in the view selection reloads the profile for the channels that are

@@ -10,22 +10,6 @@ namespace calnera.IntensityProfiler
 {
     internal partial class IntensityProfilerWindow : Form
     {
-        private static IntensityProfilerWindow m_instance;
-
-        internal bool m_legendShowing;
-        private IContainer components;
-        internal Chart m_profileChart;
-        private ComboBox m_sampleComboBox;
-        private ToolStripButton m_zoomOutButton;
-        private ToolStripButton m_measureToolButton;
-        private ToolStripButton m_showLegend;
-        private ToolStripButton m_showColoringWindow;
-        private ToolStripButton m_excelExport;
-
-        internal List<List<Geometry>> m_CurrentlyDisplayedGeometry;
-
-        private Size m_oldWindowSize;
-
         private void AdaptToSize()
         {
             if (m_instance != null)

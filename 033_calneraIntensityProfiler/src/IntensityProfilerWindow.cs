@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Globalization;
 using System.Windows.Forms;
-using calnera.common;
 using calnera.browser;
 using calnera.ImageAbstraction;
 using System.Windows.Forms.DataVisualization.Charting;

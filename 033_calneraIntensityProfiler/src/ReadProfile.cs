@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
-using Utility;
 using Math = System.Math;
 
 namespace calnera.IntensityProfiler;

@@ -1,4 +1,3 @@
-using ImageCore;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using calnera.ImageAbstraction;
 using static calnera.Browser;
-using calnera.Utilities;
 
 namespace calnera.browser
 {
@@ -38,7 +37,7 @@ namespace calnera.browser
         /// </summary>
         private List<ViewerContext> GetViewerContexts(Document document)
         {
-            List<DocumentLock> locks = DocumentHandler.getDocumentLocks(document);
+            List<DocumentLock> locks = new List<DocumentLock>(Browser.DocumentHandler.getDocumentLocks(document));
             List<ViewerContext> list = new List<ViewerContext>();
             foreach (DocumentLock item in locks)
             {

@@ -29,7 +29,7 @@ namespace calnera.browser
             {
                 monitor.BeginTask(string.Empty, 3.0);
                 DocumentViewerHelper documentViewerHelper = new DocumentViewerHelper();
-                IProgressMonitor monitor2 = new SubProgressMonitor(monitor, 1.0, SubProgressMonitorStyles.SUPPRESS_INITIAL_BEGIN_END_TASK);
+                IProgressMonitor monitor2 = new SubProgressMonitor(monitor, 1.0, SubProgressMonitorStyles.None);
                 if (!documentViewerHelper.CloseInViewers(base.Document, monitor2))
                 {
                     // A viewer refused to give up the stack, so nothing is restored.
@@ -37,7 +37,7 @@ namespace calnera.browser
                 }
                 try
                 {
-                    IProgressMonitor progressMonitor = new SubProgressMonitor(monitor, 1.0, SubProgressMonitorStyles.SUPPRESS_INITIAL_BEGIN_END_TASK);
+                    IProgressMonitor progressMonitor = new SubProgressMonitor(monitor, 1.0, SubProgressMonitorStyles.None);
                     progressMonitor.BeginTask("Restoring restore point", 1.0);
                     base.Document.RestorePointManager.Restore((long)m_snapshotId);
                     // Reached only after the restore returned, so a later failure is reported as
@@ -50,7 +50,7 @@ namespace calnera.browser
                 {
                     // Viewers are reattached even when the restore throws, so they do not stay
                     // detached.
-                    IProgressMonitor monitor3 = new SubProgressMonitor(monitor, 1.0, SubProgressMonitorStyles.SUPPRESS_INITIAL_BEGIN_END_TASK);
+                    IProgressMonitor monitor3 = new SubProgressMonitor(monitor, 1.0, SubProgressMonitorStyles.None);
                     documentViewerHelper.OpenInViewers(base.Document, monitor3);
                 }
                 monitor.Done();

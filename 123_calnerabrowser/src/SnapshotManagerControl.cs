@@ -102,19 +102,23 @@ namespace calnera.browser {
             // The handler events are on a shared document handler. They are attached and detached
             // together with the window handle, so a destroyed control receives no lock
             // notifications.
-            calnera.Browser.DocumentHandler.DocumentLockAdded -= new DocumentLockEventHandler(this.onLockAdded);
-            calnera.Browser.DocumentHandler.DocumentLockRemoved -= new DocumentLockEventHandler(this.onLockRemoved);
+            calnera.Browser.DocumentHandler.DocumentLockAdded -= this.onLockAddedEvent;
+            calnera.Browser.DocumentHandler.DocumentLockRemoved -= this.onLockRemovedEvent;
             GC.KeepAlive(this);
         }
         
         protected override void OnHandleCreated(System.EventArgs args) {
             // Attached here and not in the constructor, so the subscription is always paired with
             // the detach in OnHandleDestroyed.
-            calnera.Browser.DocumentHandler.DocumentLockAdded += new DocumentLockEventHandler(this.onLockAdded);
-            calnera.Browser.DocumentHandler.DocumentLockRemoved += new DocumentLockEventHandler(this.onLockRemoved);
+            calnera.Browser.DocumentHandler.DocumentLockAdded += this.onLockAddedEvent;
+            calnera.Browser.DocumentHandler.DocumentLockRemoved += this.onLockRemovedEvent;
             GC.KeepAlive(this);
         }
         
+        private void onLockAddedEvent(object sender, DocumentLockEventArgs e) => this.onLockAdded(e.DocumentLock);
+
+        private void onLockRemovedEvent(object sender, DocumentLockEventArgs e) => this.onLockRemoved(e.DocumentLock);
+
         protected void onLockAdded(DocumentLock lock_) {
             Document type = this.m_document;
             System.Type type_ = typeof(JobDocumentLock);

@@ -9,7 +9,7 @@ namespace calnera.browser
     /// document and its stack view model, and the events of changes to them. A viewer holds a
     /// lock on the document it shows.
     /// </summary>
-    public class ViewerContext : StackViewModelEventHandler, IContext
+    public partial class ViewerContext : StackViewModelEventHandler, IContext
     {
         private ViewModel m_viewModel;
         private ViewerFactory m_viewerFactory;
