@@ -36,7 +36,8 @@ namespace BrowserControls
         Message,
         Info,
         Warning,
-        Error
+        Error,
+        Normal = None
     }
 
     /// <summary>

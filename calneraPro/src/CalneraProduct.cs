@@ -24,5 +24,7 @@ namespace calneraPro
         public bool IsVR => false;
 
         public bool IsSisConverter => false;
+
+        public string SupportMail => "support@imaging-vendor.example";
     }
 }

@@ -7,7 +7,7 @@ namespace calnera.browser
 	/// <summary>
 	/// Handle of the native image core instance: opens, creates, saves and closes image stacks.
 	/// </summary>
-	public struct DataCorePtr : IEquatable<DataCorePtr>
+	public partial struct DataCorePtr : IEquatable<DataCorePtr>
 	{
 		public static readonly DataCorePtr Zero = default(DataCorePtr);
 

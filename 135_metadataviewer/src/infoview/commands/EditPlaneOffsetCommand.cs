@@ -54,7 +54,7 @@ namespace infoview.commands
 
         protected override AuditTrailEntry CreateAuditTrailEntry()
         {
-            var entry = new AuditTrailEntry() { Description = this.getDescription() };
+            var entry = new AuditTrailEntry() { Operation = this.getDescription() };
             entry.AddProperty("Image set", this.m_scopeLabel);
             // Shows the offset captured by the last execute or redo; before any run it reads
             // (0,0).

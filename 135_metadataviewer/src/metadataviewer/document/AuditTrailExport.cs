@@ -15,6 +15,8 @@ using Microsoft.Extensions.Logging;
 using NPOI.XWPF.UserModel;
 using Vision.Wpf.Controls;
 using ParagraphAlignment = NPOI.XWPF.UserModel.ParagraphAlignment;
+using Document = calnera.browser.Document;
+using AuditTrailExportDialog = calnera.browser.AuditTrailExportDialog;
 
 namespace metadataviewer.document
 {
@@ -236,7 +238,7 @@ namespace metadataviewer.document
         {
             // The negative left indentation pulls the entry title out past the left margin so it
             // stands apart from its details.
-            WriteParagraph(entry.Description, docx, bold: true, spaceAfter: 1).IndentationLeft = -250;
+            WriteParagraph(entry.Operation, docx, bold: true, spaceAfter: 1).IndentationLeft = -250;
 
             var timeString = string.Empty;
             if (settings.ExportUserName)
@@ -247,7 +249,7 @@ namespace metadataviewer.document
             {
                 // The comma separator is added only when a user name precedes, giving "User name:
                 // x, Modification time: ..." or either part alone.
-                timeString += $"{(settings.ExportUserName ? ", " : "")}Modification time: {GetOutputDate(entry.ModificationTime)}";
+                timeString += $"{(settings.ExportUserName ? ", " : "")}Modification time: {GetOutputDate(entry.Time)}";
             }
 
             // With both user and time switched off, no line is written at all instead of an empty
@@ -270,7 +272,7 @@ namespace metadataviewer.document
                     foreach (var property in entry.Properties)
                     {
                         var row = table.Rows[rowIdx++];
-                        WriteParagraph(row.GetCell(0).Paragraphs[0], property.Name, bold: false, spaceAfter: 1);
+                        WriteParagraph(row.GetCell(0).Paragraphs[0], property.Key, bold: false, spaceAfter: 1);
                         WriteParagraph(row.GetCell(1).Paragraphs[0], property.Value, bold: false, spaceAfter: 1);
                     }
                     WriteParagraph("", docx, bold: false, spaceAfter: 1);

@@ -66,12 +66,12 @@ namespace metadataviewer.document
             AuditTrailEntry entry = m_handler.getEntryById(m_ids[index]);
             var viewItem = new AuditTrailViewItem
             {
-                Title = string.IsNullOrEmpty(entry.Description) ? "unknown" : entry.Description,
-                Timestamp = entry.ModificationTime.ToString(),
+                Title = string.IsNullOrEmpty(entry.Operation) ? "unknown" : entry.Operation,
+                Timestamp = entry.Time.ToString(),
                 User = entry.User,
             };
 
-            viewItem.Properties.AddRange(entry.Properties.Select(x => new AuditTrailProperty() { Name = x.Name, Value = x.Value }));
+            viewItem.Properties.AddRange(entry.Properties.Select(x => new AuditTrailProperty() { Name = x.Key, Value = x.Value }));
             viewItem.ChangedProperties.AddRange(entry.ChangedValues.Select(x => new AuditTrailCangedProperty() { Name = x.Name, NewValue = x.NewValue, OldValue = x.OldValue }));
             return viewItem;
         }

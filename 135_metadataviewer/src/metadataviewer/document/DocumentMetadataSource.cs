@@ -200,7 +200,7 @@ namespace metadataviewer.document
             // removes them.
             m_document.ScopeAdded += new ScopeEventHandler(this.OnScopeAddedRemoved);
             m_document.ScopeRemoved += new ScopeEventHandler(this.OnScopeAddedRemoved);
-            m_document.DefaultScopeChanged += new EventHandler(this.OnDefaultScopeChanged);
+            m_document.DefaultScopeChanged += this.OnDefaultScopeChanged;
             m_document.ScopeRenamed += new ScopeEventHandler(this.OneScopeRenamed);
         }
 
@@ -212,7 +212,7 @@ namespace metadataviewer.document
                 // and method, so the same handlers registered above are detached.
                 m_document.ScopeAdded -= new ScopeEventHandler(this.OnScopeAddedRemoved);
                 m_document.ScopeRemoved -= new ScopeEventHandler(this.OnScopeAddedRemoved);
-                m_document.DefaultScopeChanged -= new EventHandler(this.OnDefaultScopeChanged);
+                m_document.DefaultScopeChanged -= this.OnDefaultScopeChanged;
                 m_document.ScopeRenamed -= new ScopeEventHandler(this.OneScopeRenamed);
             }
         }

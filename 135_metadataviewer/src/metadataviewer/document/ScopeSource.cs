@@ -43,16 +43,16 @@ namespace metadataviewer.document
             m_document.ColorSettingsChanged += OnColorSettingsChanged;
             m_document.ImageBoundsChanged += OnImageBoundsChanged;
 
-            m_name = this.NewInlineEditItem("Name", ApplyScopeName, calnera.ImageAbstraction.Modifications.Renaming);
+            m_name = this.NewInlineEditItem("Name", ApplyScopeName, calnera.ImageAbstraction.Modifications.Metadata);
             // Renaming is offered only when the container allows it; this is checked once, at
             // construction.
-            m_name.IsReadOnly = !document.ImageContainer.IsModificationAllowed(calnera.ImageAbstraction.Modifications.Renaming);
+            m_name.IsReadOnly = !document.ImageContainer.IsModificationAllowed(calnera.ImageAbstraction.Modifications.Metadata);
 
             m_pixelType = this.NewItem("Pixel Type");
             m_imageSize = this.NewItem("Image Size (Pixel)");
             m_imageSizeScaled = this.NewItem("Image Size (Scaled)");
-            m_offset = this.NewEditItem("X/Y Offset (Pixel)", EditOffset, calnera.ImageAbstraction.Modifications.SetOffsetXY);
-            m_pixelSize = this.NewEditItem("Pixel Size", EditPixelSize, calnera.ImageAbstraction.Modifications.SetPixelSize);
+            m_offset = this.NewEditItem("X/Y Offset (Pixel)", EditOffset, calnera.ImageAbstraction.Modifications.OffsetXY);
+            m_pixelSize = this.NewEditItem("Pixel Size", EditPixelSize, calnera.ImageAbstraction.Modifications.PixelSize);
             m_sizeZ = this.NewItem("Planes");
             m_sizeT = this.NewItem("Time points");
             m_channels = new metadataviewer.model.ChannelViewItem { Category = Name, Name = "Channels" };

@@ -5,7 +5,7 @@ namespace calnera.browser.runtime
     /// <summary>
     /// The product the program runs as: its name, icon, build and edition.
     /// </summary>
-    public interface IProduct
+    public partial interface IProduct
     {
         string GetApplicationName();
 
