@@ -4,8 +4,6 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using System.Xml.Linq;
 using Microsoft.Extensions.Logging;
 
@@ -205,6 +203,7 @@ namespace calnera.browser.preferences
             private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
             public string getString(string key, string defaultValue) => Get(key) ?? defaultValue;
+            public string getString(string key) => Get(key);
             public void setString(string key, string value) => Set(key, value);
 
             public bool getBoolean(string key, bool defaultValue) => Get(key, defaultValue, bool.Parse);
@@ -264,28 +263,14 @@ namespace calnera.browser.preferences
             public string getDecryptedString(string key, string defaultValue)
             {
                 string text = Get(key);
-                if (text == null)
-                    return defaultValue;
-                try
-                {
-                    byte[] data = ProtectedData.Unprotect(Convert.FromBase64String(text), null, DataProtectionScope.CurrentUser);
-                    return Encoding.UTF8.GetString(data);
-                }
-                catch (Exception ex) when (ex is FormatException || ex is CryptographicException)
-                {
-                    return defaultValue;
-                }
+                return text == null ? defaultValue : Protection.DecryptString(text) ?? defaultValue;
             }
+
+            public string getDecryptedString(string key) => getDecryptedString(key, null);
 
             public void setEncryptedString(string key, string value)
             {
-                if (value == null)
-                {
-                    Set(key, null);
-                    return;
-                }
-                byte[] data = ProtectedData.Protect(Encoding.UTF8.GetBytes(value), null, DataProtectionScope.CurrentUser);
-                Set(key, Convert.ToBase64String(data));
+                Set(key, Protection.EncryptString(value));
             }
 
             public void removeValue(string key) => Set(key, null);
@@ -301,6 +286,47 @@ namespace calnera.browser.preferences
             public IPreferencesNode getPreferencesNode(string path)
             {
                 return new Node(m_service, m_service.Child(m_element, path));
+            }
+
+            public IEnumerable<IPreferencesNode> GetChildren(string name)
+            {
+                List<XElement> children;
+                lock (m_service.m_sync)
+                {
+                    children = m_element.Elements("node").Where(e => (string)e.Attribute("name") == name).ToList();
+                }
+                return children.Select(e => (IPreferencesNode)new Node(m_service, e)).ToList();
+            }
+
+            public IPreferencesNode GetFirstChild(string name)
+            {
+                return GetChildren(name).FirstOrDefault();
+            }
+
+            public IPreferencesNode AddChild(string name)
+            {
+                XElement child = new XElement("node", new XAttribute("name", name));
+                lock (m_service.m_sync)
+                {
+                    m_element.Add(child);
+                    m_service.Save();
+                }
+                return new Node(m_service, child);
+            }
+
+            public void RemoveChild(IPreferencesNode child)
+            {
+                if (!(child is Node node) || node.m_service != m_service)
+                    throw new ArgumentException("Not a node of these preferences.", nameof(child));
+                lock (m_service.m_sync)
+                {
+                    if (node.m_element.Parent != m_element)
+                        throw new ArgumentException("Not a child of this node.", nameof(child));
+                    node.m_element.Remove();
+                    foreach (XElement removed in node.m_element.DescendantsAndSelf())
+                        m_service.m_listeners.Remove(removed);
+                    m_service.Save();
+                }
             }
         }
     }
