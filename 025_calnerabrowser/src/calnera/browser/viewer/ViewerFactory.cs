@@ -6,7 +6,7 @@ namespace calnera.browser
     /// <summary>
     /// The control of a viewer.
     /// </summary>
-    public interface ViewerControl
+    public partial interface ViewerControl
     {
         System.Windows.Forms.Control getControl();
 

@@ -52,7 +52,7 @@ namespace calnera.browser
     /// The open viewers of the program and the active one. A document opened from the File menu
     /// or by a command is shown in a viewer of its own, which becomes the active viewer.
     /// </summary>
-    public class ViewerManager
+    public partial class ViewerManager
     {
         private readonly object m_sync = new object();
         private readonly List<Viewer> m_viewers = new List<Viewer>();
