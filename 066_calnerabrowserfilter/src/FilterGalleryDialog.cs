@@ -256,7 +256,7 @@ namespace calnera.browser.filter
 
                 // The preview uses the viewer's current plane and tick, so the preview follows
                 // what the user is looking at.
-                var stackViewModel = m_viewerContext.getViewModel()!;
+                var stackViewModel = m_viewerContext.getStackViewModel()!;
                 var scope = stackViewModel.getScope()!;
                 var pixelType = scope.PixelType;
                 var sizeC = scope.Bounds.SizeC;
@@ -651,7 +651,7 @@ namespace calnera.browser.filter
                     SetProcessingBounds(region);
                     // The original image is read at the processing bounds and scaled to the canvas
                     // size.
-                    m_stackViewCanvas.OrginalImage = global::Module1.ReadOrginalImage(region, m_stackViewCanvas.Width, m_stackViewCanvas.Height);
+                    m_stackViewCanvas.OrginalImage = global::FilterModuleFunctions.ReadOrginalImage(region, m_stackViewCanvas.Width, m_stackViewCanvas.Height);
                     GC.KeepAlive(this);
                     return;
                 }
@@ -738,7 +738,7 @@ namespace calnera.browser.filter
                 if (region.Bounds.Width != 0 &&
                     region.Bounds.Height != 0)
                 {
-                    m_stackViewCanvas.OrginalImage = global::Module1.ReadOrginalImage(region, m_stackViewCanvas.Width, m_stackViewCanvas.Height);
+                    m_stackViewCanvas.OrginalImage = global::FilterModuleFunctions.ReadOrginalImage(region, m_stackViewCanvas.Width, m_stackViewCanvas.Height);
                     // The output region takes the input's size and channels, keeping the 1:1
                     // source-to-output shape that initFilterList requires.
                     outputRegion.Size = region.Size;

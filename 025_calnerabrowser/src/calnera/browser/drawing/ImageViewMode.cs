@@ -1,4 +1,4 @@
-namespace calnera.browser.drawing
+namespace calnera.browser
 {
     /// <summary>
     /// What an image view shows: the original image, the cached (processed) one, or both, split

@@ -7,8 +7,14 @@ namespace calnera.browser.filter
     /// The part of one plane (frame, plane, bounds and channels) a filter reads or writes, and the
     /// source that holds its pixels.
     /// </summary>
-    public class FilterRegion
+    public class FilterRegion : System.IDisposable
     {
+        /// <summary>A region over all channels of the scope.</summary>
+        public FilterRegion(Document document, IImage5D scope, int plane, int frame, Rectangle bounds)
+            : this(document, scope, plane, frame, bounds, new Range(0, scope.Bounds.SizeC - 1))
+        {
+        }
+
         public FilterRegion(Document document, IImage5D scope, int plane, int frame, Rectangle bounds, Range channels)
             : this(new ScopeFilterRegionSource(document, scope), plane, frame, bounds, channels)
         {
@@ -37,6 +43,23 @@ namespace calnera.browser.filter
             get { return Bounds.Location; }
         }
 
-        public Range Channels { get; }
+        public Size Size
+        {
+            get { return Bounds.Size; }
+            set { Bounds = new Rectangle(Bounds.Location, value); }
+        }
+
+        public Range Channels { get; set; }
+
+        /// <summary>A region of the same source with its own plane, frame, bounds and channels.</summary>
+        public FilterRegion createCopy()
+        {
+            return new FilterRegion(Source, Plane, Frame, Bounds, new Range(Channels));
+        }
+
+        /// <summary>The region holds no resources of its own; the source belongs to its document.</summary>
+        public void Dispose()
+        {
+        }
     }
 }

@@ -9,7 +9,7 @@ namespace calnera.browser
     /// The view of an image stack: the shown scope, frame (tick) and plane, the visible channels,
     /// zoom and offset.
     /// </summary>
-    public class StackViewModel : ViewModel
+    public partial class StackViewModel : ViewModel
     {
         /// <summary>What a viewer of the stack lets the user control.</summary>
         [Flags]

@@ -6,7 +6,7 @@ namespace calnera.browser
     /// What a viewer shows of its document: the view bounds and the selection. A viewer factory
     /// makes it for a viewer context, which receives its events.
     /// </summary>
-    public class ViewModel
+    public partial class ViewModel
     {
         private readonly ViewSelection m_viewSelection = new ViewSelection();
         private Rectangle m_viewBounds;
@@ -20,7 +20,7 @@ namespace calnera.browser
 
         public Document getDocument()
         {
-            return ViewModelEventHandler.getDocument();
+            return ViewModelEventHandler != null ? ViewModelEventHandler.getDocument() : m_document;
         }
 
         public ViewSelection getViewSelection()
