@@ -228,16 +228,21 @@ static int scope_index(stack_t2 *st, scope_t *s) { for (int i = 0; i < st->count
 
 static revision_t state_capture(stack_t2 *st);
 
-/* The state of the current revision is recorded before its first change, so Undo can go back to it. */
-static void before_change(stack_t2 *st) {
-    for (int i = 0; i < st->historyCount; i++) if (st->history[i].revision == st->revision) return;
+/* The state of the current revision is recorded as it is when the revision is left (a new revision
+   is made, or Undo/Redo goes to another): Undo(rev) and Redo(rev) go back to the state at the end
+   of rev, with the changes of later revisions taken out. */
+static void record_revision(stack_t2 *st) {
+    for (int i = 0; i < st->historyCount; i++) if (st->history[i].revision == st->revision) {
+        state_free(&st->history[i]);
+        st->history[i] = state_capture(st);
+        return;
+    }
     st->history = realloc(st->history, sizeof(revision_t) * (st->historyCount + 1));
     st->history[st->historyCount++] = state_capture(st);
 }
 
 static rc_t check_write(stack_t2 *st, int flag) {
     if (st->readOnly || (st->writeMode & flag) != flag) return fail(RC_FORBIDDEN, "The image stack does not allow this modification");
-    before_change(st);
     return RC_OK;
 }
 
@@ -481,9 +486,9 @@ EXPORT rc_t ImageStack_RemoveScope(stack_t2 *st, scope_t *s) {
 }
 
 /* A revision is a state of all scopes. Changes made after CreateNewRevision belong to the new
-   revision; Undo/Redo go back to the recorded state of a revision. */
+   revision; Undo/Redo go back to the state a revision had when it was left. */
 EXPORT rc_t ImageStack_CreateNewRevision(stack_t2 *st, uint32_t *rev) {
-    before_change(st);
+    record_revision(st);
     st->revision = st->nextRevision++;
     *rev = st->revision; return RC_OK;
 }
@@ -491,7 +496,7 @@ EXPORT rc_t ImageStack_GetCurrentRevision(stack_t2 *st, uint32_t *rev) { *rev = 
 static rc_t goto_revision(stack_t2 *st, uint32_t rev) {
     if (rev == st->revision) return RC_OK;
     for (int i = 0; i < st->historyCount; i++) if (st->history[i].revision == rev) {
-        before_change(st);
+        record_revision(st);
         state_restore(st, &st->history[i]);
         return RC_OK;
     }

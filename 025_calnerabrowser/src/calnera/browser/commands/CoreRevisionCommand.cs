@@ -5,8 +5,8 @@ namespace calnera.browser.commands
 {
     /// <summary>
     /// A command that changes the structure or data of a document's image stack. The change is
-    /// made in a revision of its own: undo goes back to the state at that revision's start, redo
-    /// to the state at the start of the revision after it.
+    /// made in a revision of its own: undo goes back to the revision before it, redo to the
+    /// revision after it (a revision's state is the one it had when it was left).
     /// </summary>
     public abstract class CoreRevisionCommand : UndoableCommand
     {
@@ -35,7 +35,8 @@ namespace calnera.browser.commands
             ImageStackPtr imageStack = Document.TryGetImageStack();
             if (imageStack.IsNull)
                 return false;
-            m_revision = imageStack.CreateNewRevision();
+            m_revision = imageStack.GetCurrentRevision();
+            imageStack.CreateNewRevision();
             bool changed = executeCore(imageStack);
             m_revisionAfter = imageStack.CreateNewRevision();
             if (!changed)
