@@ -250,7 +250,7 @@ public class HistogramDisplayDataRow
     {
       // With no reduction needed the array is returned uncopied, so callers share it with the raw
       // data.
-      return start == 0 && end == histogram.Length ? histogram : histogram[range];
+      return start == 0 && end == histogram.Length ? histogram : histogram.AsSpan(start, count).ToArray();
     }
 
     var resampled = new ulong[maxBinCount];
