@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
 using System.Runtime.InteropServices;
@@ -10,6 +13,7 @@ using Zenlelio.Micro;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Imaging;
 using Zenlelio.Micro.Imaging.Codecs;
+using Zenlelio.Micro.Imaging.View;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Storage;
 using ImageDimension = Zenlelio.Micro.Imaging.ImageDimension;
@@ -25,7 +29,7 @@ namespace calnera.ImageExport
     public class CziExportTarget : BasicExportTarget
     {
         //Pixel type as required by CZI format
-        PixelType m_pixelType = PixelType.Type_0x0000_Gray8;
+        PixelType m_pixelType = PixelType.Gray8;
 
         //Bytes per pixel according to pixel type
         int m_bytesPerPixel;
@@ -96,12 +100,12 @@ namespace calnera.ImageExport
             AddChannelSettings(metadata, targetDescription);
 
             // The metadata buffer is sized at twice the serialized metadata XML length.
-            var filehandleOptions = new ZisRawFileSetOptions(4 * 1024 * 1024, 16 * 1024 * 1024, 50000, 500, 2 * metadata.Xml.Length, 100000000, 0);
+            var filehandleOptions = new ZisRawFileSetOptions(4 * 1024 * 1024, 16 * 1024 * 1024, 50000, 500, 2 * MetadataXml(metadata).Length, 100000000, 0);
 
             var storageItem = new FileStorageItem(FileName);
             m_zenlelioFileHandle = new ZisRawFile();
             //Always create as ome.czi in order to permit windowless segment export
-            m_zenlelioFileHandle.Create(storageItem, ZisRawFileCreationFlags.Filehandles_CreateOmeFile, filehandleOptions);
+            m_zenlelioFileHandle.Create(storageItem, ZisRawFileCreationFlags.Truncate, filehandleOptions);
             m_zenlelioFileHandle.WriteMetadata(metadata);
 
             if (timeStampsBinary != null)
@@ -221,8 +225,16 @@ namespace calnera.ImageExport
             var image = new ImageSubBlock(m_pixelType, writeBounds);
             // The source stride is the tile width times bytes per pixel, so srcBuffer must be
             // tightly packed with no row padding.
-            image.CopyPixelsFromArray(writeBounds, Int32Rect.Empty, srcBuffer, region.Width * m_bytesPerPixel, 0, m_pixelType, new Int32Rect(0, 0, region.Width, region.Height), Int32Rect.Empty, BoundsOrigin.BoundsZeroOffset);
-            m_zenlelioFileHandle.AppendSubBlock(image, 0, ZisRawCompression.Uncompressed, overwriteCurrentSubBlock: false);
+            image.CopyPixelsFromArray(writeBounds, Int32Rect.Empty, srcBuffer, region.Width * m_bytesPerPixel, 0, m_pixelType, new Int32Rect(0, 0, region.Width, region.Height), Int32Rect.Empty, BoundsOrigin.Relative);
+            m_zenlelioFileHandle.AppendSubBlock(image, 0, ZisRawCompression.Uncompressed);
+        }
+
+        // The metadata XML as ZisRawFile.WriteMetadata serializes it.
+        private static string MetadataXml(ImageMetadataStore metadata)
+        {
+            var storage = new Zenlelio.Micro.XStorage("ImageDocument");
+            storage.SaveElementData("Metadata", metadata);
+            return storage.ToString();
         }
 
         private PixelType GetPixelType(ExportPixelType sisPixelType)
@@ -230,16 +242,16 @@ namespace calnera.ImageExport
             switch (sisPixelType)
             {
                 case ExportPixelType.UInt8:
-                    return PixelType.Type_0x0000_Gray8;
+                    return PixelType.Gray8;
 
                 case ExportPixelType.UInt16:
-                    return PixelType.Type_0x0001_Gray16;
+                    return PixelType.Gray16;
 
                 case ExportPixelType.UInt32:
                     throw new ArgumentException("Incompatible pixel type. Export of 32-bit integer image data to CZI is currently not supported.");
 
                 case ExportPixelType.Float32:
-                    return PixelType.Type_0x0002_Gray32Float;
+                    return PixelType.Gray32Float;
 
                 default:
                     throw new ArgumentException("Unknown pixel type");
