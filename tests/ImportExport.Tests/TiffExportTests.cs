@@ -82,6 +82,54 @@ namespace ImportExport.Tests
             }
         }
 
+        private ExportSettings Settings(FileFormat format, string target)
+        {
+            return new ExportSettings
+            {
+                FileFormat = format,
+                TargetFileName = target,
+                Document = m_document,
+                ImageId = m_document.ImageContainer.DefaultImage.Id,
+                SourceRegion = new calnera.ImageExport.Region { X1 = 0, X2 = 2, Y1 = 0, Y2 = 1, Z1 = 0, Z2 = 0, T1 = 0, T2 = 0 },
+            };
+        }
+
+        [Fact]
+        public void ExportJob_WritesTheImageAsOmeTiff()
+        {
+            var job = new ExportJob(Settings(FileFormat.OME_TIFF, m_target));
+
+            Assert.Equal(calnera.browser.jobs.JobResult.Success, calnera.browser.jobs.JobRunner.RunSafe(job));
+
+            using (Tiff tiff = Tiff.Open(m_target, "r"))
+            {
+                Assert.Equal(2, tiff.NumberOfDirectories());
+                Assert.Contains("SizeC=\"2\"", tiff.GetField(TiffTag.IMAGEDESCRIPTION)[0].ToString());
+                tiff.SetDirectory(1);
+                var row = new byte[6];
+                tiff.ReadScanline(row, 1);
+                Assert.Equal(65535, BitConverter.ToUInt16(row, 4));
+            }
+        }
+
+        [Fact]
+        public void ExportJob_WithoutTargetFileName_FailsBeforeWriting()
+        {
+            var job = new ExportJob(Settings(FileFormat.TIFF, null)) { ErrorHandler = new NullErrorHandler() };
+
+            Assert.Equal(calnera.browser.jobs.JobResult.Failure, calnera.browser.jobs.JobRunner.RunSafe(job));
+        }
+
+        [Fact]
+        public void ExportJob_OfAnUnknownImage_Fails()
+        {
+            ExportSettings settings = Settings(FileFormat.OME_TIFF, m_target);
+            settings.ImageId = "no such image";
+
+            Assert.Equal(calnera.browser.jobs.JobResult.Failure, calnera.browser.jobs.JobRunner.RunSafe(new ExportJob(settings) { ErrorHandler = new NullErrorHandler() }));
+            Assert.False(File.Exists(m_target));
+        }
+
         [Fact]
         public void OmeTiffTarget_RefusesEmptyTargetBounds()
         {
