@@ -151,7 +151,7 @@ public class ExportJob : Job
         {
             Name = "object-export",
             SizeC = m_tags.Count,
-            PixelType = ConversionMode == ConversionMode.MaskImage ? ExportPixelType.Byte : ExportPixelType.UInt32,
+            PixelType = ConversionMode == ConversionMode.MaskImage ? ExportPixelType.UInt8 : ExportPixelType.UInt32,
             StartZ = bounds.Z1,
             StartT = bounds.T1,
             SizeT = bounds.SizeT,
@@ -161,7 +161,7 @@ public class ExportJob : Job
             ChannelSettings = [],
         };
 
-        Region region = new()
+        calnera.ImageExport.Region region = new()
         {
             X1 = bounds.X1,
             Y1 = bounds.Y1,
@@ -196,7 +196,7 @@ public class ExportJob : Job
         };
 
         // Rectangle mode exports the full region of interest, even planes with no objects.
-        if (RegionExportMode == RegionExportMode.Rectangle)
+        if (RegionExportMode == RegionExportMode.Everything)
         {
             return calculatedBounds;
         }

@@ -41,7 +41,7 @@ public class ObjectStorageExportSource : IExportSource
         {
             // Regions and tags are needed to draw objects and filter them by tag; bounds are set
             // so later code can read them without null checks.
-            selection.SetParts(selection.Parts | ObjectParts.Regions | ObjectParts.Tags);
+            selection.SetParts(selection.Parts | ObjectParts.Geometry | ObjectParts.Tags);
             if (selection.Bounds == null)
             {
                 selection.SetBounds(new SelectionBounds());
@@ -119,7 +119,7 @@ public class ObjectStorageExportSource : IExportSource
     /// <returns>ObjectInfos.</returns>
     public IEnumerable<StorageObject> LoadObjectsWithoutTag(int t, int z, Bounds2D bounds)
     {
-        return LoadObjects(t, z, bounds, (selection) => selection.TagMode = TagSelectionMode.NO);
+        return LoadObjects(t, z, bounds, (selection) => selection.TagMode = TagSelectionMode.ObjectsWithoutTag);
     }
 
     /// <summary>

@@ -32,7 +32,7 @@ namespace calnera.browser.jobs
     /// A piece of long work. Subclasses do the work in run, on a background thread of the job
     /// manager; the monitor passed in reports progress and tells of cancellation.
     /// </summary>
-    public abstract class Job
+    public abstract partial class Job
     {
         private CancellationTokenSource m_cancellation = new CancellationTokenSource();
 
