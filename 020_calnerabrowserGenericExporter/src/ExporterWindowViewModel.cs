@@ -402,7 +402,7 @@ namespace calnera.browser.GenericExporter
 
             switch (m_regionMode)
             {
-                case ExportRegionMode.FullRange:
+                case ExportRegionMode.ImageSet:
                 case ExportRegionMode.CurrentPlane:
                     // CurrentPlane also takes the full region here; the exporter reduces it to the
                     // current tick and plane afterwards.
