@@ -24,6 +24,16 @@ namespace calnera.MediaHandler
         GrayscaleUnsigned16Bit = UInt16,
         GrayscaleUnsigned32Bit = UInt32,
         Float = Float32,
-        GrayScaleFloat32Bit = Float32
+        GrayScaleFloat32Bit = Float32,
+        // The names the import engine (012) and its dialogs (142) use for the values above;
+        // custom is "no pixel type chosen" (the target takes the sources' largest).
+        custom = Unknown,
+        Uint16 = UInt16,
+        _8Bit = UInt8,
+        _16Bit = UInt16,
+        PixelType_8Bit = UInt8,
+        PixelType_16Bit = UInt16,
+        PixelType_32Bit = UInt32,
+        PixelType_32BitReal = Float32
     }
 }

@@ -133,7 +133,7 @@ internal partial class ImageBufferConverter {
 }
 
 namespace importcore.interop {
-    public class ImageBufferUtil
+    public partial class ImageBufferUtil
     {
         /// <summary>
         /// Public entry point for the internal converter; it shares the silent no-op for
