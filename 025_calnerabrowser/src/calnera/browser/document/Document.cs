@@ -12,7 +12,7 @@ namespace calnera.browser
     /// with it, and the events that tell viewers and tools what changed. Documents are opened and
     /// closed through the DocumentHandler.
     /// </summary>
-    public class Document : IDocument, IAdaptable
+    public partial class Document : IDocument, IAdaptable
     {
         private readonly ImageStackPtr m_imageStack;
         private readonly string m_filePath;

@@ -12,6 +12,7 @@ namespace calnera.browser.image
         ObjectStoreAnalysis = Analysis,
         AnalysisDocument = Analysis,
         AnalysisStorage = Analysis,
-        AnalysisStore = Analysis
+        AnalysisStore = Analysis,
+        SpatialStore = Objects
     }
 }

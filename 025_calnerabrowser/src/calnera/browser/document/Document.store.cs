@@ -1,0 +1,76 @@
+using System;
+using System.Linq;
+using calnera.browser.image;
+using calnera.objectstore;
+
+namespace calnera.browser
+{
+    public delegate void ObjectStyleRuleHandler(object sender, ObjectStyleRuleArgs e);
+
+    /// <summary>The style rules of a document's object store (or of its analysis store) changed.</summary>
+    public class ObjectStyleRuleArgs : EventArgs
+    {
+        public ObjectStyleRuleArgs(bool useAnalysis)
+        {
+            UseAnalysis = useAnalysis;
+        }
+
+        /// <summary>Any rule of the store may have changed.</summary>
+        public static ObjectStyleRuleArgs Reset(bool useAnalysis)
+        {
+            return new ObjectStyleRuleArgs(useAnalysis);
+        }
+
+        public bool UseAnalysis { get; }
+    }
+
+    /// <summary>
+    /// The object stores of a document: its objects (kept in a file beside the image) and the
+    /// objects of its analysis (kept for the session). Each is made on first use and kept as a
+    /// document part, so it is saved and closed with the document.
+    /// </summary>
+    public partial class Document
+    {
+        private readonly object m_storeSync = new object();
+
+        /// <summary>How the document's image is kept on disk; names its auxiliary files.</summary>
+        public virtual IImageFormat ImageFormat => ImageFileFormat.Default;
+
+        public event ObjectStyleRuleHandler ObjectStyleRuleChanged;
+
+        public void RaiseObjectStyleRuleChanged(ObjectStyleRuleArgs args)
+        {
+            ObjectStyleRuleChanged?.Invoke(this, args);
+        }
+
+        public IObjectStoreFactory GetObjectStoreFactory(DocumentStorageType storageType)
+        {
+            return GetObjectStoreDocumentPart(storageType)?.Factory;
+        }
+
+        public IObjectStoreFactory GetObjectStoreFactory(bool useAnalysis)
+        {
+            return GetObjectStoreFactory(useAnalysis ? DocumentStorageType.AnalysisStore : DocumentStorageType.SpatialStore);
+        }
+
+        public IObjectStoreFactory GetObjectStoreFactory()
+        {
+            return GetObjectStoreFactory(DocumentStorageType.SpatialStore);
+        }
+
+        /// <summary>The part holding the store of that type; made on first use, null once the document is closed.</summary>
+        public IObjectStoreDocumentPart GetObjectStoreDocumentPart(DocumentStorageType storageType)
+        {
+            lock (m_storeSync)
+            {
+                IObjectStoreDocumentPart part = GetDocumentParts().OfType<IObjectStoreDocumentPart>().FirstOrDefault(p => p.StorageType == storageType);
+                if (part == null && !IsClosed)
+                {
+                    part = new ObjectStoreDocumentPart(this, storageType);
+                    AddDocumentPart(part);
+                }
+                return part;
+            }
+        }
+    }
+}
