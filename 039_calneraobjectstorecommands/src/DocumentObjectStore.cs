@@ -33,7 +33,7 @@ namespace calnera.objectstore.commands
             if (document == null)
                 return;
             // may be null
-            IDocumentPart doc = document.GetObjectStoreDocumentPart(storageType);
+            IObjectStoreDocumentPart doc = document.GetObjectStoreDocumentPart(storageType);
             doc?.SetDirty();
         }
     }
