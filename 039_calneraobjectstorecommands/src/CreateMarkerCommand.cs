@@ -44,6 +44,20 @@ namespace calnera.objectstore.commands
         {
             return "New marker object";
         }
+
+        protected override StorageObject CreateObject(IObjectStoreCommands commands)
+        {
+            // As CreatePreciseMarkerCommand, with the voxel as the geometry.
+            var obj = new MarkerObject
+            {
+                Name = Name,
+                Color = Color,
+                Geometries = new List<Geometry>(new Geometry[] { new PointGeometry(m_point) })
+            };
+            obj.Bounds.T1 = m_t;
+            obj.Bounds.T2 = m_t;
+            return obj;
+        }
     }
 
     /// <summary>
