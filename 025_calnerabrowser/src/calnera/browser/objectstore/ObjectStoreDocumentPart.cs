@@ -24,7 +24,7 @@ namespace calnera.browser
             if (storageType == DocumentStorageType.SpatialStore)
             {
                 m_fileName = document.ImageFormat.GetAuxiliaryFileName(document.getFilePath(), FileExtension);
-                Factory = ObjectStoreFactory.FromSQLiteFile(m_fileName, document.IsReadOnly ? CreateFactoryFlags.ReadOnly : CreateFactoryFlags.None);
+                Factory = ObjectStoreFactory.FromSQLiteFile(m_fileName);
             }
             else
             {

@@ -30,7 +30,7 @@ namespace calnera.ImageAbstraction.Sis
       this.m_imageStack = imageStack;
 
       OpenMode writeMode = this.m_imageStack.WriteMode;
-      Modifications modifications = Modifications.None; // always allowed even in read only mode
+      Modifications modifications = Modifications.Objects; // always allowed even in read only mode
 
       if (writeMode.HasFlag(OpenMode.ModifyMetaData))
       {
