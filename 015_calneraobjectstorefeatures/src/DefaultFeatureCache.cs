@@ -30,9 +30,9 @@ public class DefaultFeatureCache : IFeatureCache
     #endregion
 
     #region construction
-    public DefaultFeatureCache(bool isEnabled = true)
+    public DefaultFeatureCache(bool cacheValues = true)
     {
-        Enabled = isEnabled;
+        Enabled = cacheValues;
     }
     #endregion
 

@@ -41,6 +41,8 @@ namespace calnera.objectstore.styles
 		/// Combines both triggers (value 3), so a rule with this flag matches either check.
 		/// </summary>
 		OtherObjects = PixelSize | ImageData,
+		Scale = PixelSize,
+		Content = ImageData,
 	}
 
 

@@ -14,6 +14,8 @@ namespace Microsoft.Extensions.Logging
             return s_loggerFactory.CreateLogger(type.FullName);
         }
 
+        public static ILogger GetLogger<T>() => GetLogger(typeof(T));
+
         public static ILogger GetLogger(string name)
         {
             return s_loggerFactory.CreateLogger(name);

@@ -12,12 +12,12 @@ namespace calnera.objectstore.integration
 		public IGradientDescriptor GetDefaultGradient()
 		{
 			// Null when no statistics gradient is registered.
-			return GradientRegistry.GetGradients(UsageType.Statistics).FirstOrDefault();
+			return Browser.GradientRegistry.GetGradients(UsageType.Statistics).FirstOrDefault();
 		}
 
 		public IGradientDescriptor GetGradientDescriptor(Guid id)
 		{
-			return GradientRegistry.GetGradient(id);
+			return Browser.GradientRegistry.GetGradient(id);
 		}
 	}
 }

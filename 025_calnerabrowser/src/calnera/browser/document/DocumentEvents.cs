@@ -156,7 +156,14 @@ namespace calnera.browser
         Modified,
         Removed,
         TAG,
-        Changed = Modified
+        /// <summary>Objects were merged into one.</summary>
+        Merged,
+        /// <summary>The colour coding of the objects changed.</summary>
+        ObjectColorCoding,
+        Changed = Modified,
+        Edited = Modified,
+        PropertyChange = Modified,
+        ObjectMerge = Merged
     }
 
     /// <summary>What of the objects changed, when the change is a modification.</summary>

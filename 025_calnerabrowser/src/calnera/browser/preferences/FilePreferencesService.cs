@@ -15,7 +15,7 @@ namespace calnera.browser.preferences
     /// Keeps all preferences in one XML settings file (by default under the user's application
     /// data). Each module's id is a top node; the file is written after every change.
     /// </summary>
-    public class FilePreferencesService : IPreferencesService
+    public partial class FilePreferencesService : IPreferencesService
     {
         private static readonly ILogger Log = LogManager.GetLogger(typeof(FilePreferencesService));
 
@@ -120,7 +120,7 @@ namespace calnera.browser.preferences
             public IPreferencesNode getPreferencesNode(string path) => m_root.getPreferencesNode(path);
         }
 
-        private class Node : IPreferencesNode
+        private partial class Node : IPreferencesNode
         {
             private readonly FilePreferencesService m_service;
             private readonly XElement m_element;

@@ -19,7 +19,7 @@ namespace calnera.browser.preferences
     /// A node of stored values. A get returns the default when the key is absent or its stored
     /// text does not parse; a set stores at once and raises <see cref="Changed"/>.
     /// </summary>
-    public interface IPreferencesNode
+    public partial interface IPreferencesNode
     {
         event EventHandler<PreferencesNodeChangedEventArgs> Changed;
 
