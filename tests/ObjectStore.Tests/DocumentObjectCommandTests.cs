@@ -64,5 +64,59 @@ namespace ObjectStore.Tests
             Assert.Equal(new[] { ObjectChangeType.Added, ObjectChangeType.Removed, ObjectChangeType.Added }, m_events.Select(e => e.Change).ToArray());
             Assert.All(m_events, e => Assert.Equal(new[] { id }, e.ObjectIds));
         }
+
+        [Fact]
+        public void EditedAndDeletedObjectsComeBackOnUndo()
+        {
+            var create = new CreateRegionCommand(m_document, new Rectangle(2, 3, 4, 5), 0, 0);
+            Assert.True(m_document.executeCommand(create));
+            long id = create.CreatedObjectId;
+            ObjectBounds before = ObjectOf(id).Bounds;
+
+            var rename = new RenameObjectsCommand(m_document) { ObjectName = "nucleus" };
+            rename.SetObjectId(id);
+            Assert.True(m_document.executeCommand(rename));
+            var bounds = new ObjectBounds(0, 9, 0, 9, 0, 0, 0, 0);
+            Assert.True(m_document.executeCommand(new EditRegionCommand(m_document, id, bounds)));
+            var delete = new DeleteObjectsCommand(m_document);
+            delete.SetObjectId(id);
+            Assert.True(m_document.executeCommand(delete));
+            Assert.Empty(Ids(m_document));
+
+            Assert.True(m_document.getCommandStack().undo());
+            Assert.Equal("nucleus", ObjectOf(id).Name);
+            Assert.Equal(bounds, ObjectOf(id).Bounds);
+            Assert.True(m_document.getCommandStack().undo(2));
+            Assert.Equal(before, ObjectOf(id).Bounds);
+            Assert.NotEqual("nucleus", ObjectOf(id).Name);
+        }
+
+        [Fact]
+        public void SavedObjectsAreThereWhenTheDocumentOpensAgainAndUnsavedOnesAreNot()
+        {
+            var saved = new CreateRegionCommand(m_document, new Rectangle(2, 3, 4, 5), 0, 0);
+            Assert.True(m_document.executeCommand(saved));
+            m_document.Save();
+            Assert.True(File.Exists(Path.ChangeExtension(m_file, ".objects")));
+            Assert.True(m_document.executeCommand(new CreateMarkerCommand(m_document, 1, 1, 0, 0)));
+            Assert.Equal(2, Ids(m_document).Length);
+            Assert.True(Browser.DocumentHandler.closeDocument(m_document));
+
+            Document reopened = Browser.DocumentHandler.getDocumentForFile(m_file, false);
+            Assert.NotSame(m_document, reopened);
+            Assert.Equal(new[] { saved.CreatedObjectId }, Ids(reopened));
+            Assert.IsType<RegionObject>(ObjectOf(reopened, saved.CreatedObjectId));
+        }
+
+        private StorageObject ObjectOf(long id)
+        {
+            return ObjectOf(m_document, id);
+        }
+
+        private static StorageObject ObjectOf(Document document, long id)
+        {
+            using (var commands = document.GetObjectStoreFactory(false).CreateCommands())
+                return commands.GetObject(id);
+        }
     }
 }

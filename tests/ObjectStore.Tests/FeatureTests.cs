@@ -28,14 +28,22 @@ namespace ObjectStore.Tests
 
     public class FeatureTests : IDisposable
     {
-        private static readonly Lazy<FeatureRegistry> s_registry = new Lazy<FeatureRegistry>(() =>
-        {
-            FeatureRegistry.UseConfiguration(builder => builder.UseStorageProvider(new TestDocumentStorage()));
-            return FeatureRegistry.Instance;
-        });
+        private static readonly object s_sync = new object();
         private readonly string m_file = Path.Combine(Path.GetTempPath(), "objfeat-" + Guid.NewGuid().ToString("N") + ".db");
 
-        internal static FeatureRegistry Registry() => s_registry.Value;
+        /// <summary>
+        /// The registry with the tests' storage; made anew on each call, because the tests of the
+        /// program's start configure the process-wide registry through the integration plug-in.
+        /// </summary>
+        internal static FeatureRegistry Registry()
+        {
+            lock (s_sync)
+            {
+                FeatureRegistry.Stop();
+                FeatureRegistry.UseConfiguration(builder => builder.UseStorageProvider(new TestDocumentStorage()));
+                return FeatureRegistry.Instance;
+            }
+        }
 
         public void Dispose()
         {
