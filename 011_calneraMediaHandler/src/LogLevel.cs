@@ -9,6 +9,12 @@ namespace calnera.MediaHandler
         info = 2,
         warn = 3,
         error = 4,
-        fatal = 5
+        fatal = 5,
+        // The names the import engine (012) uses for the values above.
+        LEVEL_TRACE = debug,
+        LEVEL_INFO = info,
+        LEVEL_WARNING = warn,
+        LEVEL_ERROR = error,
+        LEVEL_FAILURE = fatal
     }
 }

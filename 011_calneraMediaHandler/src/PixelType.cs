@@ -29,6 +29,7 @@ namespace calnera.MediaHandler
         // custom is "no pixel type chosen" (the target takes the sources' largest).
         custom = Unknown,
         Uint16 = UInt16,
+        Int16 = UInt16,
         _8Bit = UInt8,
         _16Bit = UInt16,
         PixelType_8Bit = UInt8,

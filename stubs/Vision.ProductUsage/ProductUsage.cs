@@ -104,6 +104,12 @@ namespace Vision.ProductUsage
             }
         }
 
+        /// <summary>A file was opened (imported) into a document, by the reader named, between the two times.</summary>
+        public static void LogFileOpen(object document, DateTime startTime, DateTime endTime, string extension, string reader)
+        {
+            LogEvent(startTime, document, "file", "file_open", reader, new { extension, seconds = (endTime - startTime).TotalSeconds });
+        }
+
         public static void LogEvent(DateTime time, object context, string componentId, string eventName, string source, object data)
         {
             using (UsageLogEntry entry = new UsageLogEntry(Log) { Time = time, ComponentId = componentId, EventName = eventName, EventSource = source })

@@ -56,7 +56,7 @@ namespace importcore.intern
         // When any writer does work in Close, the total becomes two units: one for writing and one
         // for closing the writers in FinishRun.
         monitor.BeginTask(m_needsProgressForFinish ? 2.0 : 1.0);
-        RunGroup(m_ied.Root, (IProgressMonitor) new SubProgressMonitor(monitor, 1.0, SubProgressMonitorStyles.SuppressBeginDone));
+        RunGroup(m_ied.Root, (IProgressMonitor) new SubProgressMonitor(monitor, 1.0, SubProgressMonitorStyles.None));
       }
       catch (AbortImportExportException)
       {
@@ -73,7 +73,7 @@ namespace importcore.intern
       {
         // This always runs, even after a failure in PrepareRun, so any writer that was already set
         // up gets closed.
-        FinishRun(m_ied, m_needsProgressForFinish ? (IProgressMonitor) new SubProgressMonitor(monitor, 1.0, SubProgressMonitorStyles.SuppressBeginDone) : monitor);
+        FinishRun(m_ied, m_needsProgressForFinish ? (IProgressMonitor) new SubProgressMonitor(monitor, 1.0, SubProgressMonitorStyles.None) : monitor);
       }
     }
 
@@ -206,7 +206,7 @@ namespace importcore.intern
           // remaining outputs from closing.
           try
           {
-            runnerOut.Locator.CloseWriter((IProgressMonitor) new SubProgressMonitor(monitor, 1.0, SubProgressMonitorStyles.SuppressBeginDone));
+            runnerOut.Locator.CloseWriter((IProgressMonitor) new SubProgressMonitor(monitor, 1.0, SubProgressMonitorStyles.None));
           }
           catch (Exception)
           {
@@ -251,11 +251,11 @@ namespace importcore.intern
       {
         foreach (IOperator op in group.Operators)
         {
-          IProgressMonitor monitor1 = (IProgressMonitor) new SubProgressMonitor(monitor, 1.0, SubProgressMonitorStyles.SuppressBeginDone);
+          IProgressMonitor monitor1 = (IProgressMonitor) new SubProgressMonitor(monitor, 1.0, SubProgressMonitorStyles.None);
           op.run(group.Mappings, monitor1);
         }
       }
-      this.m_writeOperator.run(group.Mappings, (IProgressMonitor) new SubProgressMonitor(monitor, (double) group.Mappings.Count, SubProgressMonitorStyles.SuppressBeginDone));
+      this.m_writeOperator.run(group.Mappings, (IProgressMonitor) new SubProgressMonitor(monitor, (double) group.Mappings.Count, SubProgressMonitorStyles.None));
       return true;
     }
 

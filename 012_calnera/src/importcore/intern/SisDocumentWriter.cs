@@ -4,16 +4,17 @@ using calnera.browser.image;
 using calnera.browser.importexport;
 using calnera.ImageAbstraction;
 using calnera.MediaHandler;
+using ImageBuffer = calnera.MediaHandler.ImageBuffer;
 using drawing = System.Drawing;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Browser = calnera.Browser;
 using static calnera.Browser;
-using calnera.BrowserExtensions.calneraTypes;
+// using calnera.BrowserExtensions.calneraTypes; (absent namespace; nothing of it is used here)
 using imagecore.interop;
 using Newtonsoft.Json;
-using imagecore.interop.generic;
+// using imagecore.interop.generic; (absent namespace; nothing of it is used here)
 using importcore.interop;
 using System.IO;
 using imagecore.metadata;
@@ -51,7 +52,7 @@ namespace importcore.intern
             {
                 m_documentLock.Document.ColorSettingsChanged -= HandleColorSettingsChanged;
             }
-            DocumentHandler.Release(m_documentLock);
+            Browser.DocumentHandler.Release(m_documentLock);
             m_documentLock = null;
         }
 
@@ -262,7 +263,7 @@ namespace importcore.intern
         
         protected virtual void ClipToScopeBounds(WriteRegionParams writeParams, Document document, out drawing.Rectangle intersectionRect, out ImageBuffer intersectionBuffer)
         {
-            drawing.Rectangle planeRect = document.ImageContainer.GetImageAt(GetScopeSISIndexToIEDIndex(writeParams.scope)).GetPlaneRectangle(writeParams.tick, writeParams.plane);
+            drawing.Rectangle planeRect = document.ImageContainer.GetImageAt(GetScopeSISIndexToIEDIndex(writeParams.scope)).TryGetScope().GetPlaneRectangle(writeParams.tick, writeParams.plane);
             drawing.Rectangle sourceRect = new drawing.Rectangle(writeParams.region.X, writeParams.region.Y,
                                     writeParams.dataBuffer.SizeX, writeParams.dataBuffer.SizeY);
             // The incoming tile may extend past the plane; only the overlap is written.
@@ -342,9 +343,9 @@ namespace importcore.intern
             InitScopeMapping(m_documentLock.Document.ImageContainer);
         }
         
-        protected void OpenDocument(string filename, Modifications modifications = Modifications.Acquire | Modifications.Analyze | Modifications.Manipulate)
+        protected void OpenDocument(string filename, Modifications modifications = Modifications.ImageData | Modifications.Structure | Modifications.Objects) // acquire, manipulate, analyze
         {
-            Document doc = DocumentHandler.getDocumentForFile(filename, false);
+            Document doc = Browser.DocumentHandler.getDocumentForFile(filename, false);
             if (doc == null)
                 throw new Exception("Unable to open document: " + filename);
             // Opening fails when the container forbids any of the requested modification kinds.
@@ -373,7 +374,7 @@ namespace importcore.intern
             // A save lock keeps the document held for the whole import until Close releases it.
             m_documentLock.LockType = DocumentLockType.SAVE;
             m_documentLock.Label = "Importing to document.";
-            DocumentHandler.Acquire(m_documentLock);
+            Browser.DocumentHandler.Acquire(m_documentLock);
         }
 
         private void PrepareAppendStack(string filename, StackDescription stackDescription)
@@ -513,10 +514,10 @@ namespace importcore.intern
             uint depth;
             switch (image.PixelType)
             {
-                case PixelType._8Bit:
+                case calnera.ImageAbstraction.PixelType.UInt8: // 8 bit
                     depth = 0x100;
                     break;
-                case PixelType._16Bit:
+                case calnera.ImageAbstraction.PixelType.UInt16: // 16 bit
                     depth = 0x10000;
                     break;
                 default:

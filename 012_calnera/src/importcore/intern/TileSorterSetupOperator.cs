@@ -1,4 +1,4 @@
-using calnera.BrowserExtensions.calneraTypes;
+// using calnera.BrowserExtensions.calneraTypes; (absent namespace; nothing of it is used here)
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,8 +1,10 @@
 using calnera.browser;
 using calnera.browser.importexport;
 using calnera.ImageAbstraction;
-using calnera.ImageAbstraction.Imaging;
+// using calnera.ImageAbstraction.Imaging; (absent namespace; nothing of it is used here)
 using calnera.MediaHandler;
+using PixelType = calnera.MediaHandler.PixelType;
+using ImageBuffer = calnera.MediaHandler.ImageBuffer;
 using importcore.interop;
 using importcore.interop.transform;
 using Microsoft.Extensions.Logging;

@@ -1,6 +1,7 @@
 using calnera.ImageAbstraction;
 using calnera.MediaHandler;
-using importexportcore.store;
+using PixelType = calnera.MediaHandler.PixelType;
+// using importexportcore.store; (absent namespace; nothing of it is used here)
 using System;
 using System.Collections.Generic;
 using System.IO;

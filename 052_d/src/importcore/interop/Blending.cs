@@ -201,3 +201,22 @@ namespace importcore.interop.transform
         }
     }
 }
+
+namespace importcore.interop
+{
+    public static class PixelTypeExtensions
+    {
+        /// <summary>The image core's pixel type of a reader pixel type (grey types only; others throw).</summary>
+        public static calnera.ImageAbstraction.PixelType ToNative(this MHPixelType pixelType)
+        {
+            switch (pixelType)
+            {
+                case MHPixelType.UInt8: return calnera.ImageAbstraction.PixelType.UInt8;
+                case MHPixelType.UInt16: return calnera.ImageAbstraction.PixelType.UInt16;
+                case MHPixelType.UInt32: return calnera.ImageAbstraction.PixelType.UInt32;
+                case MHPixelType.Float32: return calnera.ImageAbstraction.PixelType.Float32;
+                default: throw new NotSupportedException("No image core pixel type for " + pixelType + ".");
+            }
+        }
+    }
+}

@@ -7,7 +7,9 @@ namespace calnera.browser.importexport
     {
         None,
         Local,
-        Global
+        Global,
+        // The mode a mapping has unless its definition names one.
+        Default = None
     };
 
 }

@@ -112,7 +112,7 @@ namespace calnera.browser.importexport
             sisReader.SetOpenCallback((string filename, bool readOnly) =>
             {
                 var doc = Browser.DocumentHandler.getDocumentForFile(filename, readOnly);
-                var stack = doc.ImageContainer.TryGetImageStack();
+                var stack = doc.TryGetImageStack();
 
                 DocumentLock docLock = new DocumentLock(doc);
                 docLock.Acquire();
