@@ -288,30 +288,9 @@ namespace calnera.browser.preferences
                 return new Node(m_service, m_service.Child(m_element, path));
             }
 
-            public IEnumerable<IPreferencesNode> GetChildren(string name)
-            {
-                List<XElement> children;
-                lock (m_service.m_sync)
-                {
-                    children = m_element.Elements("node").Where(e => (string)e.Attribute("name") == name).ToList();
-                }
-                return children.Select(e => (IPreferencesNode)new Node(m_service, e)).ToList();
-            }
-
             public IPreferencesNode GetFirstChild(string name)
             {
                 return GetChildren(name).FirstOrDefault();
-            }
-
-            public IPreferencesNode AddChild(string name)
-            {
-                XElement child = new XElement("node", new XAttribute("name", name));
-                lock (m_service.m_sync)
-                {
-                    m_element.Add(child);
-                    m_service.Save();
-                }
-                return new Node(m_service, child);
             }
 
             public void RemoveChild(IPreferencesNode child)

@@ -66,17 +66,8 @@ namespace calnera.browser.preferences
         /// <summary>The child node at the given path ("a/b"); created when absent.</summary>
         IPreferencesNode getPreferencesNode(string path);
 
-        /// <summary>
-        /// The child nodes of the given name, in the order they were added (a node may hold a
-        /// list of children of one name, e.g. one per server).
-        /// </summary>
-        IEnumerable<IPreferencesNode> GetChildren(string name);
-
         /// <summary>The first child node of the given name, or null when there is none.</summary>
         IPreferencesNode GetFirstChild(string name);
-
-        /// <summary>Adds a new, empty child node of the given name after the existing ones.</summary>
-        IPreferencesNode AddChild(string name);
 
         /// <summary>Removes a child node of this node with all its values and children.</summary>
         void RemoveChild(IPreferencesNode child);
