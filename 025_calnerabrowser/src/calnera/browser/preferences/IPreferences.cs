@@ -19,11 +19,14 @@ namespace calnera.browser.preferences
     /// A node of stored values. A get returns the default when the key is absent or its stored
     /// text does not parse; a set stores at once and raises <see cref="Changed"/>.
     /// </summary>
-    public interface IPreferencesNode
+    public partial interface IPreferencesNode
     {
         event EventHandler<PreferencesNodeChangedEventArgs> Changed;
 
         string getString(string key, string defaultValue);
+
+        /// <summary>The stored text of the key, or null when absent.</summary>
+        string getString(string key);
         void setString(string key, string value);
 
         bool getBoolean(string key, bool defaultValue);
@@ -50,6 +53,9 @@ namespace calnera.browser.preferences
         /// <summary>Reads a value stored by <see cref="setEncryptedString"/>.</summary>
         string getDecryptedString(string key, string defaultValue);
 
+        /// <summary>Reads a value stored by <see cref="setEncryptedString"/>; null when absent.</summary>
+        string getDecryptedString(string key);
+
         /// <summary>Stores the value encrypted for the current user.</summary>
         void setEncryptedString(string key, string value);
 
@@ -59,6 +65,12 @@ namespace calnera.browser.preferences
 
         /// <summary>The child node at the given path ("a/b"); created when absent.</summary>
         IPreferencesNode getPreferencesNode(string path);
+
+        /// <summary>The first child node of the given name, or null when there is none.</summary>
+        IPreferencesNode GetFirstChild(string name);
+
+        /// <summary>Removes a child node of this node with all its values and children.</summary>
+        void RemoveChild(IPreferencesNode child);
     }
 
     public class PreferencesNodeChangedEventArgs : EventArgs
