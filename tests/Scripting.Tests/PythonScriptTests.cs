@@ -156,6 +156,52 @@ namespace Scripting.Tests
         }
 
         [Fact]
+        public void DocumentClosedUnderARunningScriptRefusesItsCalls()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "closed-" + Guid.NewGuid().ToString("N") + ".sis");
+            string go = file + ".go";
+            Document created = Browser.DocumentHandler.createDocument(file, new StackDescription(new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 4, 4))));
+            created.Save();
+            Browser.DocumentHandler.closeDocument(created);
+            ViewerContext viewer = BrowserUI.ViewerManager.openViewer(Browser.DocumentHandler.getDocumentForFile(file, true));
+            try
+            {
+                var errors = new List<string>();
+                string script = WriteScript("import os, sys, time\nimport calnera\n" +
+                    "document = calnera.App.get_active_viewer().get_document()\n" +
+                    "print('holding', flush=True)\n" +
+                    "while not os.path.exists(" + ToPython(go) + "):\n    time.sleep(0.05)\n" +
+                    "document.get_default_imageset()\n");
+
+                // When the script holds the document, its viewer and then the document close.
+                ScriptRunResult result = Support.ScriptRunner.runScriptFile(script, ScriptingTypeScope.FullAPI, new NullProgressMonitor(),
+                    ScriptStartedFrom.ScriptEditor, null, line =>
+                    {
+                        if (line == "holding")
+                        {
+                            Document document = viewer.getDocument();
+                            BrowserUI.ViewerManager.closeViewer(BrowserUI.ViewerManager.getViewer(viewer));
+                            Browser.DocumentHandler.closeDocument(document);
+                            File.WriteAllText(go, "");
+                        }
+                    }, errors.Add);
+
+                Assert.Equal(ScriptRunResult.RunResult.Failed, result.Result);
+                Assert.Contains(errors, line => line.Contains("has already been closed"));
+            }
+            finally
+            {
+                Viewer open = BrowserUI.ViewerManager.getViewer(viewer);
+                if (open != null)
+                    BrowserUI.ViewerManager.closeViewer(open);
+                File.Delete(go);
+                File.Delete(file);
+            }
+        }
+
+        private static string ToPython(string path) => "'" + path.Replace("\\", "/") + "'";
+
+        [Fact]
         public void ScriptGetsNoViewerWhileNoneIsOpen()
         {
             var output = new List<string>();
