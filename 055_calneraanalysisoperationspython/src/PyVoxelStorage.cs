@@ -14,6 +14,8 @@ using ObjectStore.Scripting;
 using TeltaTec.CS;
 using Newtonsoft.Json.Linq;
 using calnera.core;
+using Bounds4D = TeltaTec.Scripting.Bounds4D;
+using PixelTypeInfo = calnera.ImageAbstraction.IPixelTypeInformation;
 
 namespace calnera.analysis.operations.python
 {

@@ -8,7 +8,7 @@ using calnera.analysis.dotnetpython.interop;
 using calnera.broker.python.api.standard.pythonnet3;
 using calnera.ImageAbstraction;
 using Newtonsoft.Json;
-using ParameterDefinition = calnera.analysis.core.ParameterDefinition;
+using ParameterDefinition = calnera.analysis.operations.python.ParameterDefinition;
 
 
 namespace calnera.analysis.operations.python
