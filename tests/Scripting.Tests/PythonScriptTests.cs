@@ -1,16 +1,22 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using calnera;
+using calnera.analysis.core;
+using calnera.analysis.operations.python;
 using calnera.browser;
 using calnera.browser.preferences;
 using calnera.browser.runtime;
 using calnera.ImageAbstraction;
+using calnera.ImageAbstraction.Sis;
 using calnera.scripting.ipc;
 using calnera.scripting.ipc.preferences;
 using TeltaTec.Scripting;
+using TeltaTec.Scripting.PythonEnvironment;
 using Xunit;
 
 namespace Scripting.Tests
@@ -57,10 +63,14 @@ namespace Scripting.Tests
             };
             host.Start(new[] { AppDomain.CurrentDomain.BaseDirectory }, new NullProgressMonitor());
             Support = Browser.GetApplicationService<IScriptingSupport>();
+            // Documents hold their image sets as the program's start makes them.
+            Browser.DocumentHandler.ImageContainerFactory = stack => new SisImageContainer(stack);
             IPCPreferences.PythonEnvironmentType = "external";
             IPCPreferences.PythonExePath = "/usr/bin/python3";
             IPCPreferences.AdvancedExtendPythonPath = Package;
             Support.GenerateCode(Package, true);
+            // As the program's start does: the parts reach the scripting support through ScriptingSupport.
+            ScriptingSupport.Init(Support);
         }
 
         private static string WriteScript(string code)
@@ -113,6 +123,165 @@ namespace Scripting.Tests
 
             Assert.Equal(ScriptRunResult.RunResult.Failed, result.Result);
             Assert.Contains(errors, line => line.Contains("MemberNotFound"));
+        }
+
+        [Fact]
+        public void ScriptReadsTheImageSizeOfTheDocumentInTheActiveViewer()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "scripted-" + Guid.NewGuid().ToString("N") + ".sis");
+            var scope = new ScopeDescription("scope1", 2, PixelType.UInt16, 3, 1, new Rectangle(0, 0, 7, 5));
+            Document created = Browser.DocumentHandler.createDocument(file, new StackDescription(scope));
+            created.Save();
+            Browser.DocumentHandler.closeDocument(created);
+            ViewerContext viewer = BrowserUI.ViewerManager.openViewer(Browser.DocumentHandler.getDocumentForFile(file, true));
+            try
+            {
+                var output = new List<string>();
+                var errors = new List<string>();
+                string script = WriteScript("import calnera\n" +
+                    "image = calnera.App.get_active_viewer().get_document().get_default_imageset()\n" +
+                    "print(image.get_size_x(), image.get_size_y(), image.get_size_z(), image.get_size_t(), image.get_size_c())\n");
+
+                ScriptRunResult result = Support.ScriptRunner.runScriptFile(script, ScriptingTypeScope.FullAPI, new NullProgressMonitor(),
+                    ScriptStartedFrom.ScriptEditor, null, output.Add, errors.Add);
+
+                Assert.True(result.Result == ScriptRunResult.RunResult.Success, result.Message + "\n" + string.Join("\n", errors));
+                Assert.Equal(new[] { "7 5 1 3 2" }, output);
+            }
+            finally
+            {
+                BrowserUI.ViewerManager.closeViewer(BrowserUI.ViewerManager.getViewer(viewer));
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void DocumentClosedUnderARunningScriptRefusesItsCalls()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "closed-" + Guid.NewGuid().ToString("N") + ".sis");
+            string go = file + ".go";
+            Document created = Browser.DocumentHandler.createDocument(file, new StackDescription(new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 4, 4))));
+            created.Save();
+            Browser.DocumentHandler.closeDocument(created);
+            ViewerContext viewer = BrowserUI.ViewerManager.openViewer(Browser.DocumentHandler.getDocumentForFile(file, true));
+            try
+            {
+                var errors = new List<string>();
+                string script = WriteScript("import os, sys, time\nimport calnera\n" +
+                    "document = calnera.App.get_active_viewer().get_document()\n" +
+                    "print('holding', flush=True)\n" +
+                    "while not os.path.exists(" + ToPython(go) + "):\n    time.sleep(0.05)\n" +
+                    "document.get_default_imageset()\n");
+
+                // When the script holds the document, its viewer and then the document close.
+                ScriptRunResult result = Support.ScriptRunner.runScriptFile(script, ScriptingTypeScope.FullAPI, new NullProgressMonitor(),
+                    ScriptStartedFrom.ScriptEditor, null, line =>
+                    {
+                        if (line == "holding")
+                        {
+                            Document document = viewer.getDocument();
+                            BrowserUI.ViewerManager.closeViewer(BrowserUI.ViewerManager.getViewer(viewer));
+                            Browser.DocumentHandler.closeDocument(document);
+                            File.WriteAllText(go, "");
+                        }
+                    }, errors.Add);
+
+                Assert.Equal(ScriptRunResult.RunResult.Failed, result.Result);
+                Assert.Contains(errors, line => line.Contains("has already been closed"));
+            }
+            finally
+            {
+                Viewer open = BrowserUI.ViewerManager.getViewer(viewer);
+                if (open != null)
+                    BrowserUI.ViewerManager.closeViewer(open);
+                File.Delete(go);
+                File.Delete(file);
+            }
+        }
+
+        private static string ToPython(string path) => "'" + path.Replace("\\", "/") + "'";
+
+        [Fact]
+        public void ScriptGetsNoViewerWhileNoneIsOpen()
+        {
+            var output = new List<string>();
+            string script = WriteScript("import calnera\nprint(calnera.App.get_active_viewer() is None)\n");
+
+            ScriptRunResult result = Support.ScriptRunner.runScriptFile(script, ScriptingTypeScope.FullAPI, new NullProgressMonitor(),
+                ScriptStartedFrom.ScriptEditor, null, output.Add, null);
+
+            Assert.Equal(ScriptRunResult.RunResult.Success, result.Result);
+            Assert.Equal(new[] { "True" }, output);
+        }
+
+        [Fact]
+        public void OperationUIReadsTheParametersAScriptDeclares()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "operation-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string script = Path.Combine(folder, "threshold_filter.py");
+            File.WriteAllText(script, "from calnera_parameter import add_calnera_parameters\n" +
+                "\n" +
+                "@add_calnera_parameters(name='level', type='int', default_value=128, min=0, max=255)\n" +
+                "@add_calnera_parameters(name='invert', type='bool', default_value=False)\n" +
+                "def main(level, invert):\n" +
+                "    raise RuntimeError('main must not run while parameters are read')\n");
+
+            // The Python operation's settings panel checks the script and reads its parameters
+            // (ValidateScriptForUIGeneration, internal to the operation UI plug-in).
+            var validate = System.Reflection.Assembly.Load("calnera.analysis.ui.python")
+                .GetType("calnera.analysis.ui.python.ValidateScriptForUIGeneration").GetMethod("Run");
+            var arguments = new object[] { script, new List<ParameterDefinition>(), null, null };
+            var result = (OperationResult)validate.Invoke(null, arguments);
+
+            Assert.True(result.Severity == OperationResultSeverity.OK, result.Message);
+            var parameters = (List<ParameterDefinition>)arguments[2];
+            Assert.Equal(new[] { "invert", "level" }, parameters.Select(p => p.Name).OrderBy(n => n));
+            ParameterDefinition level = parameters.Single(p => p.Name == "level");
+            Assert.Equal(ParameterDefinition.IntegerParam, level.Type);
+            Assert.Equal("128", level.Value);
+            Assert.Equal(255, level.Max);
+            Assert.True((bool)arguments[3]);
+        }
+
+        [Fact]
+        public void OperationUIRefusesParametersBesideTopLevelCode()
+        {
+            string script = WriteScript("from calnera_parameter import add_calnera_parameters\n" +
+                "print('runs on import')\n" +
+                "@add_calnera_parameters(name='level', type='int', default_value=1)\n" +
+                "def main(level):\n" +
+                "    pass\n");
+
+            var validate = System.Reflection.Assembly.Load("calnera.analysis.ui.python")
+                .GetType("calnera.analysis.ui.python.ValidateScriptForUIGeneration").GetMethod("Run");
+            var arguments = new object[] { script, null, null, null };
+            var result = (OperationResult)validate.Invoke(null, arguments);
+
+            Assert.Equal(OperationResultSeverity.Warning, result.Severity);
+            Assert.Null(arguments[2]);
+        }
+
+        [Fact]
+        public void CompatibilityTestOfAnExternalPythonReportsEachStep()
+        {
+            IPythonEnvironment python = Support.PythonEnvironmentFactory.ForExternalPython("/usr/bin/python3");
+            // External Python clients ask for a connection by window messages (Windows only), so
+            // the debug connection step is left out.
+            IPCPreferences.AllowExternalConnections = false;
+
+            PythonEnvironmentTestCompletedArgs result = Support.ScriptRunner.TestEnvironment(python, new NullProgressMonitor());
+
+            // Python starts, has the version and connects to the program; pywin32 is a Windows
+            // package, so the required packages are missing here.
+            Assert.True(result.CanStartPython, result.Summary + "\n" + result.Details);
+            Assert.Contains("Success: Python interpreter start 2/2", result.Details);
+            Assert.Contains("Detected Python version: 3.", result.Details);
+            Assert.Contains("Package pywin32: missing", result.Details);
+            Assert.Contains("Package calnera: found, versions match", result.Details);
+            Assert.Contains("Success: Connect to calnera Pro with strict version check", result.Details);
+            Assert.False(result.OverallSuccess);
+            Assert.Equal("Failed: Required packages. Required packages missing.", result.Summary);
         }
 
         [Fact]
