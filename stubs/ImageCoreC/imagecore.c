@@ -712,8 +712,8 @@ static rc_t rebuild(scope_t *s, int nz, int nt, int nc, int zPos, int zCnt, int 
 
 EXPORT rc_t Scope_RemovePlanes(scope_t *s, int t, int z, int count) {
     rc_t rc = check_write(s->stack, 0x10); if (rc) return rc;
-    (void)t; /* planes are kept equal in every frame */
-    if (z < 0 || count <= 0 || z + count > s->sizeZ || count >= s->sizeZ) return fail(RC_OUT_OF_BOUNDS, "Planes out of range");
+    (void)t; /* planes are kept equal in every frame; all may go, as before new ones are put in */
+    if (z < 0 || count <= 0 || z + count > s->sizeZ) return fail(RC_OUT_OF_BOUNDS, "Planes out of range");
     return rebuild(s, s->sizeZ - count, s->sizeT, s->sizeC, z, count, 0, 0, 0, 0, 0, 0, 0, -1);
 }
 EXPORT rc_t Scope_InsertPlanes(scope_t *s, int t, int z, int count, const rect_t *rect) {

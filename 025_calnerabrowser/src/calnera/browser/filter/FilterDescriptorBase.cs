@@ -30,7 +30,7 @@ namespace calnera.browser.filter
 
         public virtual bool IsUserFilter
         {
-            get { return false; }
+            get { return true; }
         }
 
         protected void SetSupportLevel(PixelType pixelType, PixelTypeSupportLevel level)

@@ -66,7 +66,7 @@ namespace calnera.browser.filter
 
         PixelTypeSupport getPixelTypeSupport();
 
-        /// <summary>Whether the filter is one the user made (not listed in the gallery).</summary>
+        /// <summary>Whether the filter is offered to the user (listed in the filter gallery).</summary>
         bool IsUserFilter { get; }
 
         Filter createFilter();

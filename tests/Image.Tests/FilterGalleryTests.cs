@@ -1,0 +1,162 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using calnera;
+using calnera.browser;
+using calnera.browser.filter;
+using calnera.browser.runtime;
+using calnera.ImageAbstraction;
+using calnera.vision.launcher;
+using calneraPro;
+using imagecore.interop;
+using Xunit;
+
+namespace Image.Tests
+{
+    /// <summary>A plug-in of this test assembly that contributes one filter: 16 bit inversion.</summary>
+    public class TestFilterPlugin : IPlugin
+    {
+        public object getExtensionObject(string extensionPointId) => extensionPointId == FilterRegistry.ExtensionPointId ? new InvertFilterDescriptor() : null;
+
+        public class InvertFilterDescriptor : FilterDescriptorBase
+        {
+            public InvertFilterDescriptor()
+            {
+                Id = "test.invert";
+                Name = "Invert";
+                Category = "Test";
+                SetSupportLevel(PixelType.UInt16, PixelTypeSupportLevel.KNOWN_AND_TESTED);
+            }
+
+            public override Filter createFilter() => new InvertFilter();
+        }
+
+        /// <summary>Writes 65535 - value of each source pixel to the output.</summary>
+        private class InvertFilter : Filter
+        {
+            public override void run(IProgressMonitor monitor)
+            {
+                FilterRegion source = m_sources[0], output = m_outputs[0];
+                var buffer = new ushort[source.Bounds.Width * source.Bounds.Height];
+                GCHandle pin = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+                try
+                {
+                    foreach (int channel in source.Channels)
+                    {
+                        source.Source.Read(source.Bounds, source.Bounds, pin.AddrOfPinnedObject(), buffer.Length * 2, source.Frame, source.Plane, channel);
+                        for (int i = 0; i < buffer.Length; i++)
+                            buffer[i] = (ushort)(65535 - buffer[i]);
+                        output.Source.Write(pin.AddrOfPinnedObject(), buffer.Length * 2, output.Bounds, output.Frame, output.Plane, channel);
+                    }
+                }
+                finally
+                {
+                    pin.Free();
+                }
+                output.Source.RegionModified(output.Bounds, output.Frame, output.Plane);
+            }
+        }
+    }
+
+    [Collection("Host")]
+    public class FilterGalleryTests : IDisposable
+    {
+        private static readonly ushort[] Pixels = { 1, 2, 3, 4, 500, 600, 700, 800, 65535, 0, 9, 10 };
+
+        private readonly string m_file = Path.Combine(Path.GetTempPath(), "filter-" + Guid.NewGuid().ToString("N") + ".sis");
+        private readonly string m_preferencesFile = Path.Combine(Path.GetTempPath(), "filter-tests-" + Guid.NewGuid() + ".xml");
+        private readonly CalneraLauncher m_launcher = new CalneraLauncher();
+
+        public void Dispose()
+        {
+            foreach (Viewer viewer in BrowserUI.ViewerManager.getViewers())
+                BrowserUI.ViewerManager.closeViewer(viewer);
+            foreach (Document document in Browser.DocumentHandler.getOpenDocuments())
+                Browser.DocumentHandler.closeDocument(document);
+            m_launcher.Shutdown();
+            File.Delete(m_file);
+            File.Delete(m_preferencesFile);
+        }
+
+        private static ushort[] Read(Document document)
+        {
+            var read = new ushort[12];
+            Rectangle all = new Rectangle(0, 0, 4, 3);
+            Assert.True(document.TryGetImageStack().DefaultScope.ReadChannelData(all, all, read, 0, 0, 0));
+            return read;
+        }
+
+        private static T Find<T>(Control parent, Func<T, bool> match) where T : Control
+        {
+            foreach (Control child in parent.Controls)
+            {
+                if (child is T found && match(found))
+                    return found;
+                T inner = Find(child, match);
+                if (inner != null)
+                    return inner;
+            }
+            return null;
+        }
+
+        [Fact]
+        public void FilterGallery_AppliesTheChosenFilterToTheOpenImage_AndUndoTakesItBack()
+        {
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt16, 1, 1, new Rectangle(0, 0, 4, 3));
+            Document created = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+            Assert.True(created.TryGetImageStack().DefaultScope.WriteChannelData(Pixels, new Rectangle(0, 0, 4, 3), 0, 0, 0));
+            created.Save();
+            Assert.True(Browser.DocumentHandler.closeDocument(created));
+            Assert.True(BrowserUI.ActionManager.runAction(OpenFileAction.ID, null, m_file));
+            ViewerContext viewerContext = BrowserUI.ViewerManager.getActiveViewerContext();
+            Document document = viewerContext.getDocument();
+
+            // The user picks the filter in the gallery, waits for its preview and applies it.
+            string listed = null;
+            var timer = new Timer { Interval = 100 };
+            int ticks = 0;
+            timer.Tick += (s, e) =>
+            {
+                FilterGalleryDialog dialog = Application.OpenForms.OfType<FilterGalleryDialog>().FirstOrDefault();
+                if (dialog == null || !dialog.Visible)
+                    return;
+                ListView filters = Find<ListView>(dialog, l => true);
+                Button ok = (Button)dialog.AcceptButton;
+                if (filters.SelectedItems.Count == 0)
+                {
+                    listed = string.Join(",", filters.Items.Cast<ListViewItem>().Select(i => i.Text));
+                    if (filters.Items.Count > 0)
+                        filters.Items[0].Selected = true;
+                    else
+                        dialog.Close();
+                }
+                else if (ok.Enabled)
+                {
+                    timer.Stop();
+                    ok.PerformClick();
+                }
+                else if (++ticks > 100)
+                {
+                    timer.Stop();
+                    dialog.Close();
+                }
+            };
+            timer.Start();
+            Assert.True(BrowserUI.ActionManager.runAction("filtermodule.showFilterGallery", viewerContext, null));
+            timer.Dispose();
+
+            Assert.Equal("Invert", listed);
+            Assert.Equal(Array.ConvertAll(Pixels, p => (ushort)(65535 - p)), Read(document));
+            Assert.Equal("Invert", document.getCommandStack().getUndoCommand(0).getDescription());
+
+            Assert.True(document.getCommandStack().undo());
+            Assert.Equal(Pixels, Read(document));
+            Assert.True(document.getCommandStack().redo());
+            Assert.Equal(Array.ConvertAll(Pixels, p => (ushort)(65535 - p)), Read(document));
+        }
+    }
+}
