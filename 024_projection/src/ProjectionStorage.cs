@@ -6,6 +6,8 @@ using calnera.ImageAbstraction;
 using calnera.ImageAbstraction.Sis;
 using System;
 using System.ComponentModel;
+using ProgressChangedEventArgs = System.ComponentModel.ProgressChangedEventArgs;
+using ProgressChangedEventHandler = System.ComponentModel.ProgressChangedEventHandler;
 using System.Drawing;
 using System.Runtime.CompilerServices;
 
