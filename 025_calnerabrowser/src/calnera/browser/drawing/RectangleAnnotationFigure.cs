@@ -4,15 +4,12 @@ using System.Drawing;
 namespace calnera.browser.drawing
 {
     /// <summary>
-    /// A rectangle drawn on a layer: outlined in the foreground colour, filled with the background
-    /// colour when Fill is set. Its edges and corners are grips for resizing.
+    /// A rectangle drawn on a layer. Its edges and corners are grips for resizing.
     /// </summary>
-    public class RectangleAnnotationFigure : Figure
+    public class RectangleAnnotationFigure : Shape
     {
         /// <summary>How far (in pixels) from an edge the mouse still grips it.</summary>
         public const int GripTolerance = 3;
-
-        private bool m_fill;
 
         public RectangleAnnotationFigure(long id)
         {
@@ -20,16 +17,6 @@ namespace calnera.browser.drawing
         }
 
         public long Id { get; }
-
-        public bool Fill
-        {
-            get { return m_fill; }
-            set
-            {
-                m_fill = value;
-                Invalidate();
-            }
-        }
 
         public Rectangle RectangleRegion
         {
@@ -63,18 +50,24 @@ namespace calnera.browser.drawing
             return ObjectMouseCursor.OMC_INSIDE;
         }
 
-        protected override void paintFigure(Graphics graphics, Rectangle clipRectangle)
+        protected override void fillShape(Graphics graphics, Rectangle clipRectangle)
         {
             Rectangle r = Bounds;
-            if (r.Width <= 0 || r.Height <= 0)
-                return;
-            if (m_fill)
+            if (r.Width > 0 && r.Height > 0)
             {
-                using (SolidBrush brush = new SolidBrush(BackgroundColor))
+                using (Brush brush = createBrush())
                     graphics.FillRectangle(brush, r);
             }
-            using (Pen pen = new Pen(ForegroundColor))
-                graphics.DrawRectangle(pen, r.X, r.Y, r.Width - 1, r.Height - 1);
+        }
+
+        protected override void outlineShape(Graphics graphics, Rectangle clipRectangle)
+        {
+            Rectangle r = Bounds;
+            if (r.Width > 0 && r.Height > 0)
+            {
+                using (Pen pen = createPen())
+                    graphics.DrawRectangle(pen, r.X, r.Y, r.Width - 1, r.Height - 1);
+            }
         }
     }
 }
