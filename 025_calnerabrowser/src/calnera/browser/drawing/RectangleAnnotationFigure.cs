@@ -30,15 +30,23 @@ namespace calnera.browser.drawing
         /// </summary>
         public virtual ObjectMouseCursor getMouseCursor(Point location)
         {
-            Rectangle r = Bounds;
+            return GetMouseCursor(Bounds, location, GripTolerance);
+        }
+
+        /// <summary>
+        /// The place of the location on the rectangle: a corner or an edge when within the
+        /// tolerance of it, inside, or outside.
+        /// </summary>
+        public static ObjectMouseCursor GetMouseCursor(Rectangle r, Point location, int tolerance)
+        {
             Rectangle grip = r;
-            grip.Inflate(GripTolerance, GripTolerance);
+            grip.Inflate(tolerance, tolerance);
             if (r.Width <= 0 || r.Height <= 0 || !grip.Contains(location))
                 return ObjectMouseCursor.OMC_OUTSIDE;
-            bool left = Math.Abs(location.X - r.Left) <= GripTolerance;
-            bool right = Math.Abs(location.X - r.Right) <= GripTolerance;
-            bool top = Math.Abs(location.Y - r.Top) <= GripTolerance;
-            bool bottom = Math.Abs(location.Y - r.Bottom) <= GripTolerance;
+            bool left = Math.Abs(location.X - r.Left) <= tolerance;
+            bool right = Math.Abs(location.X - r.Right) <= tolerance;
+            bool top = Math.Abs(location.Y - r.Top) <= tolerance;
+            bool bottom = Math.Abs(location.Y - r.Bottom) <= tolerance;
             if (top && left) return ObjectMouseCursor.OMC_TOP_LEFT;
             if (top && right) return ObjectMouseCursor.OMC_TOP_RIGHT;
             if (bottom && left) return ObjectMouseCursor.OMC_BOTTOM_LEFT;
