@@ -26,7 +26,7 @@ namespace calnera.browser
             }
 
             public string Id { get; }
-            public ViewerContext ViewerContext => null;
+            public ViewerContext ViewerContext => BrowserUI.ViewerManager.getActiveViewerContext();
             public IBrowserWindow Window { get; }
             public object Selection => null;
             public MenuToolBarKind Kind { get; }
