@@ -943,6 +943,8 @@ EXPORT rc_t Scope_ReadRgb(scope_t *s, const rect_t *zoomed, const rect_t *region
     size_t n = (size_t)region->width * region->height;
     uint8_t *plane = malloc(n * ss + 1);
     memset(buffer, 0, n * 4);
+    /* No channel list (count -1): all channels are drawn. */
+    if (!channels && channelCount < 0) channelCount = s->sizeC;
     for (int k = 0; k < channelCount; k++) {
         int c = channels ? channels[k] : k;
         if (read_plane(s, zoomed, region, plane, t, z, c) < 0) { free(plane); return fail(RC_OUT_OF_BOUNDS, "Plane or channel out of range"); }
