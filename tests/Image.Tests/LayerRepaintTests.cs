@@ -51,5 +51,21 @@ namespace Image.Tests
             progress.PercentComplete = 80;
             Assert.Empty(repaints);
         }
+
+        [Fact]
+        public void RectangleFigure_GripsCornersAndEdgesWithinThreePixels_InsideMoves_FurtherOutDoesNothing()
+        {
+            var figure = new RectangleAnnotationFigure(0L) { RectangleRegion = new Rectangle(100, 100, 50, 40) };
+
+            Assert.Equal(ObjectMouseCursor.OMC_TOP_LEFT, figure.getMouseCursor(new Point(98, 102)));
+            Assert.Equal(ObjectMouseCursor.OMC_RIGHT_BOTTOM, figure.getMouseCursor(new Point(153, 140)));
+            Assert.Equal(ObjectMouseCursor.OMC_RIGHT, figure.getMouseCursor(new Point(150, 120)));
+            Assert.Equal(ObjectMouseCursor.OMC_DOWN, figure.getMouseCursor(new Point(125, 138)));
+            Assert.Equal(ObjectMouseCursor.OMC_INSIDE, figure.getMouseCursor(new Point(125, 120)));
+            Assert.Equal(ObjectMouseCursor.OMC_OUTSIDE, figure.getMouseCursor(new Point(96, 120)));
+
+            figure.RectangleRegion = Rectangle.Empty;
+            Assert.Equal(ObjectMouseCursor.OMC_OUTSIDE, figure.getMouseCursor(new Point(0, 0)));
+        }
     }
 }

@@ -39,9 +39,9 @@ namespace calnera.browser.drawing
         /// </summary>
         public static ObjectMouseCursor GetMouseCursor(Rectangle r, Point location, int tolerance)
         {
-            Rectangle grip = r;
-            grip.Inflate(tolerance, tolerance);
-            if (r.Width <= 0 || r.Height <= 0 || !grip.Contains(location))
+            if (r.Width <= 0 || r.Height <= 0
+                || location.X < r.Left - tolerance || location.X > r.Right + tolerance
+                || location.Y < r.Top - tolerance || location.Y > r.Bottom + tolerance)
                 return ObjectMouseCursor.OMC_OUTSIDE;
             bool left = Math.Abs(location.X - r.Left) <= tolerance;
             bool right = Math.Abs(location.X - r.Right) <= tolerance;
