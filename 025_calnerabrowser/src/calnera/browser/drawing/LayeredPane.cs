@@ -6,20 +6,22 @@ using System.Windows.Forms;
 namespace calnera.browser.drawing
 {
     /// <summary>
-    /// The layers of a viewer, painted over what its control shows: the preview layer first, the
-    /// feedback layer (tools' feedback) on top. A layer's repaint invalidates that area of the
+    /// The layers of a viewer, painted over what its control shows: the objects' layer first, then
+    /// the preview layer, the feedback layer (tools' feedback) on top. A layer's repaint invalidates that area of the
     /// control; the control's paint draws the layers after the control's own painting.
     /// </summary>
     public class LayeredPane
     {
         private readonly Control m_control;
         private readonly List<Layer> m_layers = new List<Layer>();
+        private readonly ObjectLayer m_objectLayer = new ObjectLayer();
         private readonly Layer m_previewLayer = new Layer();
         private readonly Layer m_feedbackLayer = new Layer();
 
         public LayeredPane(Control control)
         {
             m_control = control;
+            addLayer(m_objectLayer);
             addLayer(m_previewLayer);
             addLayer(m_feedbackLayer);
             if (m_control != null)
@@ -29,6 +31,11 @@ namespace calnera.browser.drawing
         public Control getControl()
         {
             return m_control;
+        }
+
+        public ObjectLayer getObjectLayer()
+        {
+            return m_objectLayer;
         }
 
         public Layer getPreviewLayer()
