@@ -154,11 +154,11 @@ static mh_rc_t find_factory(registry *r, const char *fileName, factory **out)
     if (!r || !fileName) return fail(RC_INVALID_ARGUMENT, "No registry or file name.", NULL);
     for (int i = 0; i < 2; i++)
         if (has_extension(fileName, r->factories[i].extensions)) {
-            if (!r->factories[i].enabled) return fail(RC_ERROR, "The reader for '%s' is disabled.", fileName);
+            if (!r->factories[i].enabled) continue; /* a disabled reader is not offered */
             *out = &r->factories[i];
             return RC_SUCCESS;
         }
-    return fail(RC_ERROR, "No reader supports the file '%s'.", fileName);
+    return RC_SUCCESS; /* no reader for the file: no factory, not an error */
 }
 
 EXPORT mh_rc_t MediaHandlerRegistry_GetMediaReaderFactory(registry *r, const char *fileName, factory **out)

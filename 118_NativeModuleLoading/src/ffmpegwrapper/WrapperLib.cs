@@ -596,7 +596,7 @@ public partial class FMWrapper
 /// Sends each frame to PNG files, to Media Foundation or to the helper, chosen by codec id. Dispose
 /// and finalizeRendering both release everything.
 /// </summary>
-public class VideoRenderer : IDisposable
+public partial class VideoRenderer : IDisposable
 {
     private static byte[] SphericalVideoUuid;
 
@@ -644,7 +644,7 @@ public class VideoRenderer : IDisposable
             // first frame gets postfix "0".
             m_currentFrame++;
             // With "C:\out\clip.mp4" and postfix "7", the file is "C:\out\clip_7.png".
-            string text = Path.GetDirectoryName(m_settings.Filename) + "\\" + Path.GetFileNameWithoutExtension(settings.Filename) + "_" + postfix + ".png";
+            string text = Path.Combine(Path.GetDirectoryName(m_settings.Filename), Path.GetFileNameWithoutExtension(settings.Filename) + "_" + postfix + ".png");
             if (flipY)
             {
                 bitmap.RotateFlip(RotateFlipType.RotateNoneFlipY);

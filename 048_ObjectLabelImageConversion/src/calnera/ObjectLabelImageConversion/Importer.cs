@@ -170,7 +170,7 @@ namespace calnera.ObjectLabelImageConversion
       {
         m_regionMaskCache.Clear(new SubProgressMonitor(monitor,
                                                       monitor.TotalWork / 2,
-                                                      SubProgressMonitorStyles.IgnoreBeginTaskCall));
+                                                      SubProgressMonitorStyles.None));
       }
 
       // Set the newly created object IDs. They are normalized below, but if the monitor cacncels we at least have the created ones
@@ -182,7 +182,7 @@ namespace calnera.ObjectLabelImageConversion
       {
         CreatedObjectIds = NormalizeSegments(new SubProgressMonitor(monitor,
                                                                     monitor.TotalWork / 2,
-                                                                    SubProgressMonitorStyles.IgnoreBeginTaskCall),
+                                                                    SubProgressMonitorStyles.None),
                                               m_regionMaskCache.ObjectIds);
       }
 
@@ -229,7 +229,7 @@ namespace calnera.ObjectLabelImageConversion
                           obj.Tags = commands.GetTags(id).ToList();
                           // Split components are computed before the cancel check, so a cancel
                           // here never leaves an object half replaced.
-                          var components = obj.GetRegionMask().ExtractConnectedComponents(true, monitor.Token);
+                          var components = RegionMaskOperations3D.ExtractConnectedComponents(obj.GetRegionMask(), true, monitor.Token);
 
                           // Normalize one component only if it really consists of more than one component.
                           monitor.Worked();
@@ -267,7 +267,7 @@ namespace calnera.ObjectLabelImageConversion
                               long newId = commands.InsertObject(obj);
                               newObjectIds.Add(newId);
 
-                              commands.BulkInsertGeometry(newId, obj.Geometries);
+                              commands.BulkInsertGeometry(newId, obj.Geometries, false);
 
                               // Tags
                               foreach (var tag in obj.Tags)
@@ -394,7 +394,7 @@ namespace calnera.ObjectLabelImageConversion
         newEntry = existingEntry.Value;
         // The merged entry is moved to the front so it is flushed last.
         m_cache.Remove(existingEntry);
-        newEntry.RegionMask = newEntry.RegionMask.Union(regionMaskBuilder.GetRegionMask());
+        newEntry.RegionMask = RegionMaskOperations.Union(newEntry.RegionMask, regionMaskBuilder.GetRegionMask());
       }
 
       AddEntry(newEntry);
@@ -512,7 +512,7 @@ namespace calnera.ObjectLabelImageConversion
               if (geom != null)
               {
                 geometries.Remove(geom);
-                regionMask = geom.GetRegionMask().Union(e.RegionMask);
+                regionMask = RegionMaskOperations.Union(geom.GetRegionMask(), e.RegionMask);
               }
               geometries.Add(new RegionMaskGeometry(regionMask, e.Plane));
             }
