@@ -84,10 +84,23 @@ namespace calnera.browser.runtime
                 {
                     types = ex.Types.Where(t => t != null).ToArray();
                 }
-                result.AddRange(types.Where(t => t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters && baseType.IsAssignableFrom(t)
+                result.AddRange(types.Where(t => t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters && IsAssignable(baseType, t)
                     && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null));
             }
             return result;
+        }
+
+        /// <summary>False also for a type whose base class can't load here (a WPF window under Mono).</summary>
+        private static bool IsAssignable(Type baseType, Type type)
+        {
+            try
+            {
+                return baseType.IsAssignableFrom(type);
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
         }
 
         public IList<IPlugin> Plugins => m_plugins.AsReadOnly();
