@@ -7,6 +7,7 @@ using imagecore.interop;
 using metadataviewer.viewer;
 using System.Windows;
 using System.Windows.Forms.Integration;
+using Viewer = metadataviewer.viewer.Viewer;
 
 namespace metadataviewer
 {

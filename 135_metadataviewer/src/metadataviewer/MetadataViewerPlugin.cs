@@ -25,7 +25,7 @@ namespace metadataviewer
         void IActionProvider.registerActions(ActionManager actionManager)
         {
             // Audit trail is enabled only when the data allows Record modifications.
-            actionManager.addAction(new ShowAuditTrailDialog(), new DataAvailableActionEnabler(calnera.ImageAbstraction.Modifications.Record));
+            actionManager.addAction(new ShowAuditTrailDialog(), new DataAvailableActionEnabler(calnera.ImageAbstraction.Modifications.AuditTrail));
             actionManager.addAction(new ShowEditStructureDialogAction(), new DocumentAvailableActionEnabler());
 
             // Defragmentation needs Structure modifications on the data.

@@ -16,6 +16,7 @@ using System.Windows.Input;
 using metadataviewer.model;
 using calnera.browser.labelprovider;
 using Vision.Wpf.Controls;
+using ScopeDescriptor = calnera.browser.labelprovider.ScopeDescriptor;
 namespace metadataviewer.dialogs
 {
 /// <summary>
@@ -121,14 +122,14 @@ class DocumentViewModel : PropertyChangedSource
 
   protected bool CanModifyOffset(object parameter)
   {
-    return SelectedImageset != null && IsModificationAllowed(Modifications.ScopeOffset);
+    return SelectedImageset != null && IsModificationAllowed(Modifications.OffsetXY);
   }
 
   private bool CanModifyStructure(object parameter)
   {
     // The flags are combined, so whether any one of them suffices depends on how
     // IsModificationAllowed treats a mask.
-    return SelectedImageset != null && IsModificationAllowed(Modifications.AddScope | Modifications.RemoveScope | Modifications.RenameScope | Modifications.Structure);
+    return SelectedImageset != null && IsModificationAllowed(Modifications.AddImageSet | Modifications.SizeS | Modifications.Metadata | Modifications.SizeZ | Modifications.SizeT);
   }
 
   private void RenameScope(object parameter)

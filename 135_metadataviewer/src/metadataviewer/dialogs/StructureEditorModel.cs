@@ -3,7 +3,7 @@ using calnera.browser;
 using calnera.browser.commands;
 using calnera.browser.labelprovider;
 using calnera.ImageAbstraction;
-using calnera.Units;
+using calnera.units;
 using infoview.commands;
 using metadataviewer.actions;
 using metadataviewer.dialogs;
@@ -378,7 +378,7 @@ namespace metadataviewer.dialogs
         /// Ignores events for other image sets. The refresh is posted to the UI thread because the
         /// event may be raised elsewhere.
         /// </summary>
-        void HandleFrameTimeChanged(object sender, FrameTimeEventArgs e)
+        void HandleFrameTimeChanged(object sender, ScopeEventArgs e)
         {
             if (e.Image == null || m_selectedScope == null || e.Image.Id != m_selectedScope.ScopeId)
                 return;

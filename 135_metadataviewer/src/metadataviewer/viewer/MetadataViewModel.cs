@@ -159,7 +159,7 @@ namespace metadataviewer.viewer
             UpdateImagesetSources();
         }
 
-        private void ViewerContext_DocumentChanged(ViewModel sender, DocumentChangedEventArgs args)
+        private void ViewerContext_DocumentChanged(object sender, DocumentChangedEventArgs args)
         {
             // Context events may arrive off the UI thread, so the update is marshalled to it.
             BrowserUI.RunUI<Document>(SetDocument, args.NewDocument);
@@ -214,7 +214,7 @@ namespace metadataviewer.viewer
                 var query = new MetadataQuery();
                 query.ScopeId = imageset.Id;
                 query.Tag = "ImportMetadata";
-                query.Parts = MetadataEntryParts.Tags | MetadataEntryParts.StringValue;
+                query.Parts = MetadataEntryParts.Tags | MetadataEntryParts.Value;
                 using var store = m_document.CreateMetadataStore();
                 // -1 is passed as the limit, so every matching entry is read.
                 foreach (var entry in store.Query(query, -1))

@@ -104,11 +104,11 @@ namespace calnera.browser
     }
 
     /// <summary>Enabled while the viewer context shows a scope with image data.</summary>
-    public class DataAvailableActionEnabler : UIContributionEnabler
+    public partial class DataAvailableActionEnabler : UIContributionEnabler
     {
         public override bool isEnabled(ViewerContext viewerContext)
         {
-            return viewerContext?.getStackViewModel()?.getScope() != null;
+            return viewerContext?.getStackViewModel()?.getScope() != null && AllowsModifications(viewerContext);
         }
     }
 

@@ -4,7 +4,7 @@ namespace calnera.browser.ui
     /// The contributions the user interface looks up by id: the viewer types (those of the viewer
     /// manager).
     /// </summary>
-    public class UIExtensionRegistry
+    public partial class UIExtensionRegistry
     {
         public ViewerFactoryRegistry ViewerFactories => BrowserUI.ViewerManager.ViewerFactoryRegistry;
     }

@@ -20,7 +20,7 @@ namespace calnera.browser
     /// <summary>
     /// Makes the view model and the control of one viewer type.
     /// </summary>
-    public abstract class ViewerFactory
+    public abstract partial class ViewerFactory
     {
         public string Id { get; protected set; }
         public string Label { get; protected set; }
