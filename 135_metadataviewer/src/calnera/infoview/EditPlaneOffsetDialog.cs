@@ -3,6 +3,7 @@ using calnera.browser;
 using calnera.ImageAbstraction;
 using calnera.objectstore;
 using calnera.objectstore.features;
+using BrowserControls;
 using BrowserControls.Dialogs;
 using System;
 using System.Linq;

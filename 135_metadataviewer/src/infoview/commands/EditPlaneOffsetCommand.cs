@@ -82,7 +82,7 @@ namespace infoview.commands
             }
             // The command refuses to run unless the stack allows full modification, so read-only
             // documents are left unchanged.
-            if (!imageStack.IsModificationAllowed(OpenMode.AllowAll))
+            if (!imageStack.IsModificationAllowed(OpenMode.ModifyAllEvenLossy))
             {
                 return false;
             }
@@ -93,7 +93,7 @@ namespace infoview.commands
             oldOffset = new Point(image.Scope.BoundingRectangle.Location.X, image.Scope.BoundingRectangle.Location.Y);            
             image.Scope.SetPlaneOffset(offset.X, offset.Y);
             // Listeners are told about the new bounds right after the offset changes.
-            document.fireImageBoundsChanged(image, image.Scope.BoundingRectangle);
+            document.fireImageBoundsChanged(image);
             return true;
         }
     }

@@ -30,7 +30,7 @@ namespace infoview.commands
             // is held between undo and redo.
             using (var store = document.CreateMetadataStore())
             {
-                store.RemoveMetadata(this.m_entries);
+                store.RemoveMetadata(this.m_entries.Select(entry => entry.Id));
                 document.fireMetadataChanged(0L, MetadataEventArgs.ChangeType.Changed);
                 return true;
             }
@@ -41,7 +41,7 @@ namespace infoview.commands
             var document = this.Document;
             using (var store = document.CreateMetadataStore())
             {
-                store.RemoveMetadata(this.m_entries);
+                store.RemoveMetadata(this.m_entries.Select(entry => entry.Id));
                 document.fireMetadataChanged(0L, MetadataEventArgs.ChangeType.Changed);
                 return true;
             }

@@ -298,7 +298,7 @@ namespace metadataviewer.document
 
         private void EditImageSets(ViewerContext viewerContext, ViewItem viewItem)
         {
-            BrowserUI.ActionManager.runActionWithLogging("infoview.dialogs.editstructure", viewerContext, null, "viewer_Info");
+            calnera.BrowserUI.ActionManager.runActionWithLogging("infoview.dialogs.editstructure", viewerContext, null, "viewer_Info");
         }
     }
 }
