@@ -66,7 +66,7 @@ namespace calnera.IntensityProfiler
             m_sampleRateBox.Enabled = false;
             m_sampleRateBox.Text = currentSampleRate.ToString();
 
-            m_filePart.ExportFormat = ExcelExport.ExportFormatTypes.Excel;
+            m_filePart.ExportFormat = ExcelExport.ExportFormatTypes.ExcelXml;
 
             AddPart(m_selectionDistanceValues);
             AddPart(m_selectionChannel);
@@ -105,7 +105,7 @@ namespace calnera.IntensityProfiler
             bool b = long.TryParse(m_sampleRateBox.Text, out long rate);
             if ( b && rate > 1 && rate <= 16383)
             {
-                m_sampleRateBox.UpdateStatus();
+                m_sampleRateBox.UpdateStatus(null);
 
                 // Invalid input leaves the previously accepted rate in place, so rejected text
                 // never reaches the export job.
@@ -135,7 +135,7 @@ namespace calnera.IntensityProfiler
             else
             {
                 m_sampleRateBox.TextBox.ForeColor = System.Drawing.Color.Black;
-                m_sampleRateBox.UpdateStatus();
+                m_sampleRateBox.UpdateStatus(null);
             }
 
         }

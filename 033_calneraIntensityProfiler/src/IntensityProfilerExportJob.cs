@@ -9,6 +9,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms.DataVisualization.Charting;
 
+using Point3D = calnera.objectstore.geometry.Point3D;
 namespace calnera.IntensityProfiler
 {
     /// <summary>

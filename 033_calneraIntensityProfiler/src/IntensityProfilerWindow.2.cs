@@ -13,6 +13,7 @@ using calnera.visionui;
 using BrowserControls;
 using ExcelExportUI;
 
+using Point3D = calnera.objectstore.geometry.Point3D;
 namespace calnera.IntensityProfiler
 {
     internal partial class IntensityProfilerWindow : Form
@@ -50,7 +51,7 @@ namespace calnera.IntensityProfiler
                 m_profileChart.Series.Clear();
                 Series newProfile = new Series();
 
-                if (!model.getViewSelection().IsEmpty())
+                if (!model.getViewSelection().IsEmpty)
                 {
                     // Unsubscribe before replacing the selection, so the handler is never attached
                     // twice to the same selection.

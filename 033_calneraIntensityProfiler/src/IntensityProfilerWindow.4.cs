@@ -41,14 +41,14 @@ namespace calnera.IntensityProfiler
             MeasureTool.m_savedMeasures.Clear();
             m_deleteButton.Enabled = false;
             // Intensity Profile only for StackView
-            StackViewModel stackViewModel = ((StackViewModelEventHandler)m_ViewerContext)?.getStackViewModel();
+            StackViewModel stackViewModel = m_ViewerContext?.getStackViewModel();
             if (stackViewModel == null)
                 return;
             IImage5D img = stackViewModel.getScope();
             m_profileChart.Series.Clear();
             Series serie = new Series();
 
-            if (!stackViewModel.getViewSelection().IsEmpty())
+            if (!stackViewModel.getViewSelection().IsEmpty)
             {
                 // Move the handler to the current selection object, detaching it from the previous
                 // one first so it never fires twice.
@@ -321,7 +321,7 @@ namespace calnera.IntensityProfiler
 
                 this.m_profileChart.Series.Clear();
 
-                StackViewModel stackViewModel = ((StackViewModelEventHandler)m_ViewerContext)?.getStackViewModel();
+                StackViewModel stackViewModel = m_ViewerContext?.getStackViewModel();
                 if (stackViewModel == null)
                     return;
                 IImage5D img = stackViewModel.getScope();
@@ -457,7 +457,7 @@ namespace calnera.IntensityProfiler
         {
             m_colorCount = 0;
 
-            StackViewModel stackViewModel = this != null ? ((StackViewModelEventHandler)m_ViewerContext)?.getStackViewModel() : null;
+            StackViewModel stackViewModel = this != null ? m_ViewerContext?.getStackViewModel() : null;
             if (stackViewModel == null)
                 return;
             IImage5D img = stackViewModel.getScope();

@@ -10,6 +10,7 @@ using calnera.ImageAbstraction;
 using calnera.objectstore.geometry;
 using calnera.shareui.controls;
 
+using Point3D = calnera.objectstore.geometry.Point3D;
 namespace calnera.IntensityProfiler;
 
 internal partial class IntensityProfilerWindow : Form
@@ -210,17 +211,17 @@ internal partial class IntensityProfilerWindow : Form
         profile.YAxisType = AxisType.Primary;
         switch (image.PixelType)
         {
-            case PixelType.Unsigned8Bit:
+            case PixelType.UInt8:
                 profile.YValueType = ChartValueType.UInt32;
                 // Integer pixel types show whole values with up to two decimals; float images use
                 // four significant digits.
                 m_profileChart.ChartAreas[0].AxisY.LabelStyle.Format = "#####0.##";
                 break;
-            case PixelType.Unsigned16Bit:
+            case PixelType.UInt16:
                 profile.YValueType = ChartValueType.UInt32;
                 m_profileChart.ChartAreas[0].AxisY.LabelStyle.Format = "#####0.##";
                 break;
-            case PixelType.Unsigned32Bit:
+            case PixelType.UInt32:
                 profile.YValueType = ChartValueType.UInt32;
                 m_profileChart.ChartAreas[0].AxisY.LabelStyle.Format = "#####0.##";
                 break;
@@ -330,7 +331,7 @@ internal partial class IntensityProfilerWindow : Form
 
     private void UpdateColorSelectionControl()
     {
-        StackViewModel stackViewModel = ((StackViewModelEventHandler)m_ViewerContext)?.getStackViewModel();
+        StackViewModel stackViewModel = m_ViewerContext?.getStackViewModel();
         if (stackViewModel == null)
         {
             return;

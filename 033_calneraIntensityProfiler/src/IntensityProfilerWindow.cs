@@ -124,7 +124,7 @@ namespace calnera.IntensityProfiler
             m_iconProvider.ShowOnlyVisibleChannels = true;
             // Only channels visible in the stack view are offered. The uint indices are cast to
             // int for the provider.
-            m_iconProvider.VisibleChannels = stackViewModel.getVisibleChannels().Select((uint x) => (int)x).AsEnumerable();
+            m_iconProvider.VisibleChannels = stackViewModel.getVisibleChannels().Select(x => (int)x).AsEnumerable();
             m_iconProvider.SelectionChanged += new EventHandler(OnSelectionChanged);
             // The window starts with the first item selected.
             m_iconProvider.SelectedIndices = Enumerable.Repeat(0, 1);
@@ -282,7 +282,7 @@ namespace calnera.IntensityProfiler
                     {
                         // Cursors are turned back on only in cursor-tool mode, so zooming out
                         // never enables the cursor while another measure tool is active.
-                        if (m_toolMode == MeasureToolModes.CURSORTOOL)
+                        if (m_toolMode == MeasureToolModes.None)
                         {
                             // situation where CursorY/Y were disabled before ,but ar no longer too small
                             m_profileChart.ChartAreas[0].CursorX.IsUserEnabled = true;
@@ -613,7 +613,7 @@ namespace calnera.IntensityProfiler
                     m_iconProvider.ShowAllChannelsItem = true;
                     m_iconProvider.EnableContextMenu = false;
                     m_iconProvider.ShowOnlyVisibleChannels = true;
-                    m_iconProvider.VisibleChannels = stackViewModel.getVisibleChannels().Select((uint x) => (int)x).AsEnumerable();
+                    m_iconProvider.VisibleChannels = stackViewModel.getVisibleChannels().Select(x => (int)x).AsEnumerable();
                     m_iconProvider.SelectionChanged += new EventHandler(OnSelectionChanged);
                     m_iconProvider.SelectedIndices = Enumerable.Repeat(0, 1);
                     m_channelSelector.ItemProvider = m_iconProvider;

@@ -167,7 +167,7 @@ internal static class ReadProfile
                         {
                             var tileRect = Rectangle.FromLTRB(regionBounds.X + k_x * tilesize, regionBounds.Y + k_y * tilesize, regionBounds.X + (k_x + 1) * tilesize, regionBounds.Y + (k_y + 1) * tilesize);
                             var buffer = new PixelType[tilesize * tilesize];
-                            reader.ReadArray<PixelType>(ScoopeRectangle, tileRect, buffer, frame, plane, channel, Interpolation.NearestNeighbor);
+                            reader.ReadArray(ScoopeRectangle, tileRect, buffer, frame, plane, channel, Interpolation.NearestNeighbor);
 
                             for (int i = 0; i < CurPoints.Count; i++)
                             {
@@ -188,7 +188,7 @@ internal static class ReadProfile
             else
             {
                 var buffer = new PixelType[regionBounds.Width * regionBounds.Height];
-                PixelAccessor.Get2D(image).ReadArray<PixelType>(ScoopeRectangle, regionBounds, buffer, frame, plane, channel, Interpolation.NearestNeighbor);
+                PixelAccessor.Get2D(image).ReadArray(ScoopeRectangle, regionBounds, buffer, frame, plane, channel, Interpolation.NearestNeighbor);
                 for (int i = 0; i < CurPoints.Count; i++)
                 {
                     int X = (int)(equidistantPoints3d[CurPoints[i]].X / factor) - regionBounds.X;
@@ -225,8 +225,8 @@ internal static class ReadProfile
         }
 
         var step = length / (count - 1);
-        var oldpixel = Point3D.Empty;
-        var newpixel = Point3D.Empty;
+        var oldpixel = new Point3D();
+        var newpixel = new Point3D();
         double partialDistance = 0;
         double distance;
         var index = 0;

@@ -36,14 +36,14 @@ namespace ExcelExportUI
 			var format = ExportFormatTypes.ExcelXml;
 			switch (FilterIndex)
 			{
-				case FilterIndex.ExcelXml:
+				case ExcelExportUI.FilterIndex.ExcelXml:
 					format = ExportFormatTypes.ExcelXml;
 					break;
-				case FilterIndex.CSV:
-					format = ExportFormatTypes.CommaSeparatedValues;
+				case ExcelExportUI.FilterIndex.CSV:
+					format = ExportFormatTypes.CSV;
 					break;
-				case FilterIndex.TextTab:
-					format = ExportFormatTypes.TextTabDelimited;
+				case ExcelExportUI.FilterIndex.TextTab:
+					format = ExportFormatTypes.TextTab;
 					break;
 			}
 			// Setting the format may write FilterIndex back. This stops after one step because the
@@ -68,13 +68,13 @@ namespace ExcelExportUI
 				switch (value)
 				{
 					case ExportFormatTypes.ExcelXml:
-						FilterIndex = FilterIndex.ExcelXml;
+						FilterIndex = ExcelExportUI.FilterIndex.ExcelXml;
 						break;
-					case ExportFormatTypes.CommaSeparatedValues:
-						FilterIndex = FilterIndex.CSV;
+					case ExportFormatTypes.CSV:
+						FilterIndex = ExcelExportUI.FilterIndex.CSV;
 						break;
-					case ExportFormatTypes.TextTabDelimited:
-						FilterIndex = FilterIndex.TextTab;
+					case ExportFormatTypes.TextTab:
+						FilterIndex = ExcelExportUI.FilterIndex.TextTab;
 						break;
 				}
 				ExportFormatChanged?.Invoke (this, EventArgs.Empty);
@@ -114,14 +114,14 @@ namespace ExcelExportUI
 			settings.DataSource = dataSource;
 			switch (dlg.FilterIndex)
 			{
-				case FilterIndex.ExcelXml:
+				case ExcelExportUI.FilterIndex.ExcelXml:
 					settings.Format = ExportFormatTypes.ExcelXml;
 					break;
-				case FilterIndex.CSV:
-					settings.Format = ExportFormatTypes.CommaSeparatedValues;
+				case ExcelExportUI.FilterIndex.CSV:
+					settings.Format = ExportFormatTypes.CSV;
 					break;
-				case FilterIndex.TextTab:
-					settings.Format = ExportFormatTypes.TextTabDelimited;
+				case ExcelExportUI.FilterIndex.TextTab:
+					settings.Format = ExportFormatTypes.TextTab;
 					break;
 				default:
 					break;
@@ -145,7 +145,7 @@ namespace ExcelExportUI
 
 				if (doNotFitInExcel)
 				{
-					var result = MessageBox.Show (
+					var result = System.Windows.Forms.MessageBox.Show (
 						"The excel file will not contain all data elements, because the number of elements to write is too large.\n\n" + 
 						"Save as excel anyway?",
 						"Save as Excel", MessageBoxButtons.OKCancel, MessageBoxIcon.Question);
@@ -166,7 +166,7 @@ namespace ExcelExportUI
 				"Comma-separated values (*.csv)|*.csv" + "|" + 
 				"Text (tab-separated) (*.txt)|*.txt";
 
-			fileDialog.FilterIndex = FilterIndex.ExcelXml;
+			fileDialog.FilterIndex = ExcelExportUI.FilterIndex.ExcelXml;
 			fileDialog.SupportMultiDottedExtensions = true;
 			fileDialog.AddExtension = true;
 			fileDialog.AutoUpgradeEnabled = true;
@@ -184,24 +184,24 @@ namespace ExcelExportUI
 				var ext = Path.GetExtension (filename).ToLower ();
 				if (ext == ExcelXmlExporter.Extension)
 				{
-					fileDialog.FilterIndex = FilterIndex.ExcelXml;
+					fileDialog.FilterIndex = ExcelExportUI.FilterIndex.ExcelXml;
 				}
 				else if (ext == ".csv")
 				{
-					fileDialog.FilterIndex = FilterIndex.CSV;
+					fileDialog.FilterIndex = ExcelExportUI.FilterIndex.CSV;
 				}
 				else if (ext == ".txt")
 				{
-					fileDialog.FilterIndex = FilterIndex.TextTab;
+					fileDialog.FilterIndex = ExcelExportUI.FilterIndex.TextTab;
 				}
 				else
 				{
-					fileDialog.FilterIndex = FilterIndex.ExcelXml;
+					fileDialog.FilterIndex = ExcelExportUI.FilterIndex.ExcelXml;
 				}
 			}
 			catch
 			{
-				fileDialog.FilterIndex = FilterIndex.ExcelXml;
+				fileDialog.FilterIndex = ExcelExportUI.FilterIndex.ExcelXml;
 			}
 		}			
 
@@ -221,11 +221,11 @@ namespace ExcelExportUI
 				}
 				else if (ext == ".csv")
 				{
-					return ExportFormatTypes.CommaSeparatedValues;
+					return ExportFormatTypes.CSV;
 				}
 				else if (ext == ".txt")
 				{
-					return ExportFormatTypes.TextTabDelimited;
+					return ExportFormatTypes.TextTab;
 				}
 				else
 				{
@@ -257,9 +257,9 @@ namespace ExcelExportUI
 			{
 				case ExportFormatTypes.ExcelXml:
 					return ExcelXml;
-				case ExportFormatTypes.CommaSeparatedValues:
+				case ExportFormatTypes.CSV:
 					return CSV;
-				case ExportFormatTypes.TextTabDelimited:
+				case ExportFormatTypes.TextTab:
 					return TextTab;			
 			}
 			// Any unknown format maps to the Excel filter.

@@ -7,6 +7,14 @@ namespace calnera.browser
             BrowserUI.ViewerManager.ViewerContextDisposing += viewerContext => viewerContext.IsDisposed = true;
         }
 
+        /// <summary>Raised when the viewer's colour bar is shown, hidden or changed.</summary>
+        public event System.EventHandler ColorBarStateChanged;
+
+        public void fireColorBarStateChanged()
+        {
+            ColorBarStateChanged?.Invoke(this, System.EventArgs.Empty);
+        }
+
         /// <summary>Whether the viewer of this context has been closed.</summary>
         public bool IsDisposed { get; private set; }
 
