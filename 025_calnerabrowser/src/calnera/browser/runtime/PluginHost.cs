@@ -226,9 +226,19 @@ namespace calnera.browser.runtime
 
         private static bool IsPluginType(Type type)
         {
-            return type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters
-                && (typeof(IPlugin).IsAssignableFrom(type) || typeof(IServiceProviderPlugin).IsAssignableFrom(type))
-                && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
+            try
+            {
+                return type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters
+                    && (typeof(IPlugin).IsAssignableFrom(type) || typeof(IServiceProviderPlugin).IsAssignableFrom(type))
+                    && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
+            }
+            catch (TypeLoadException ex)
+            {
+                // A type whose fields need an assembly the runtime lacks (WPF under Mono) is no
+                // plug-in that can run here.
+                Log.Warn("Type " + type.FullName + " could not be loaded", ex);
+                return false;
+            }
         }
 
         private bool IsWanted(Type type)
