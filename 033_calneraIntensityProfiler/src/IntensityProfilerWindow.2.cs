@@ -6,24 +6,14 @@ using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 using calnera.browser;
 using calnera.ImageAbstraction;
-using calnera.logging;
 using calnera.objectstore.geometry;
-using calnera.PropertyGridPlugins;
-using calnera.TeltaTec;
-using calnera.ShareUI;
-using calnera.ShareUI.Controls;
 using calnera.shareui.controls;
-using calnera.ShareUI.Drawing;
 using calnera.units;
 using calnera.visionui;
 using BrowserControls;
 using ExcelExportUI;
-using ObjectStore;
-using ImageAbstraction;
-using ShareDefines;
-using ShareUI.Drawing;
-using calnera.exceltools;
 
+using Point3D = calnera.objectstore.geometry.Point3D;
 namespace calnera.IntensityProfiler
 {
     internal partial class IntensityProfilerWindow : Form
@@ -61,7 +51,7 @@ namespace calnera.IntensityProfiler
                 m_profileChart.Series.Clear();
                 Series newProfile = new Series();
 
-                if (!model.getViewSelection().IsEmpty())
+                if (!model.getViewSelection().IsEmpty)
                 {
                     // Unsubscribe before replacing the selection, so the handler is never attached
                     // twice to the same selection.

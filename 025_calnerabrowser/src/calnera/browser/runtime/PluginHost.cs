@@ -67,6 +67,7 @@ namespace calnera.browser.runtime
             services.AddSingleton<IPreferencesService>(Browser.PreferencesService);
             services.AddSingleton<IExtensionRegistry>(Browser.ExtensionRegistry);
             services.AddSingleton<ILocationService>(Browser.LocationService);
+            services.AddSingleton<IFeatureToggleService>(new PreferencesFeatureToggleService(Browser.PreferencesService));
             foreach (IServiceProviderPlugin plugin in Plugins.OfType<IServiceProviderPlugin>())
             {
                 try
@@ -231,9 +232,11 @@ namespace calnera.browser.runtime
                     && (typeof(IPlugin).IsAssignableFrom(type) || typeof(IServiceProviderPlugin).IsAssignableFrom(type))
                     && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
             }
-            catch (TypeLoadException)
+            catch (TypeLoadException ex)
             {
-                // a type whose base class can't load here (a WPF window under Mono) is no plug-in
+                // A type whose fields need an assembly the runtime lacks (WPF under Mono) is no
+                // plug-in that can run here.
+                Log.Warn("Type " + type.FullName + " could not be loaded", ex);
                 return false;
             }
         }
