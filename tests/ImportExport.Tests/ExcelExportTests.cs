@@ -74,6 +74,13 @@ namespace ImportExport.Tests
         }
 
         [Fact]
+        public void ExportDialog_OfAnEmptyTable_AsksNothingAndExportsNothing()
+        {
+            Assert.Null(ExcelExportUI.ExcelExportDialog.ShowExportDialog(new DataSource(), "objects"));
+            Assert.Null(ExcelExportUI.ExcelExportDialog.ShowExportDialog(null, "objects"));
+        }
+
+        [Fact]
         public void ExportJob_OfAnUnknownFormat_FailsAndReportsTheError()
         {
             var handler = new RecordingErrorHandler();

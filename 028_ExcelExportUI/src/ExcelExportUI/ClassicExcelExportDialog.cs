@@ -48,10 +48,10 @@ namespace ExcelExportUI
 					settings.Format = ExportFormatTypes.ExcelXml;
 					break;
 				case FilterIndex.CSV:
-					settings.Format = ExportFormatTypes.CommaSeparatedValues;
+					settings.Format = ExportFormatTypes.CSV;
 					break;
 				case FilterIndex.TextTab:
-					settings.Format = ExportFormatTypes.TextTabDelimited;
+					settings.Format = ExportFormatTypes.TextTab;
 					break;
 				default:
 					break;
@@ -76,7 +76,7 @@ namespace ExcelExportUI
 
 				if (doNotFitInExcel)
 				{
-					var result = MessageBox.Show (
+					var result = System.Windows.Forms.MessageBox.Show (
 						"The excel file will not contain all data elements, because the number of elements to write is too large.\n\n" +
 						"Save as excel anyway?",
 						"Save as Excel", MessageBoxButtons.OKCancel, MessageBoxIcon.Question);
@@ -153,11 +153,11 @@ namespace ExcelExportUI
 				}
 				else if (ext == ".csv")
 				{
-					return ExportFormatTypes.CommaSeparatedValues;
+					return ExportFormatTypes.CSV;
 				}
 				else if (ext == ".txt")
 				{
-					return ExportFormatTypes.TextTabDelimited;
+					return ExportFormatTypes.TextTab;
 				}
 				else
 				{
@@ -191,10 +191,10 @@ namespace ExcelExportUI
 					case ExportFormatTypes.ExcelXml:
 						FileDialog.FilterIndex = FilterIndex.ExcelXml;
 						break;
-					case ExportFormatTypes.CommaSeparatedValues:
+					case ExportFormatTypes.CSV:
 						FileDialog.FilterIndex = FilterIndex.CSV;
 						break;
-					case ExportFormatTypes.TextTabDelimited:
+					case ExportFormatTypes.TextTab:
 						FileDialog.FilterIndex = FilterIndex.TextTab;
 						break;
 				}
