@@ -119,7 +119,7 @@ namespace importhandler
 		private void ShowMessageBox(IWin32Window parent, string message)
 		{
 			try {
-				MessageBox.Show(parent, message);
+				System.Windows.Forms.MessageBox.Show(parent, message);
 			} catch {
 			}
 		}

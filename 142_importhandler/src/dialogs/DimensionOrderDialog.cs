@@ -391,12 +391,12 @@ namespace importhandler.dialogs {
 
 		private bool createPositions(out List<Position> positions, out Dimension[] dimensions) {
 			dimensions = new Dimension[m_items.Count];
-			Range[] ranges = new Range[m_items.Count];
+			importhandler.Range[] ranges = new importhandler.Range[m_items.Count];
 			for (int i = 0; i < m_items.Count; i++) {
 				DimensionItem entry = m_items[i];
 				dimensions[i] = entry.Dimension;
 
-				Range r;
+				importhandler.Range r;
 				r.Min = 0;
 				// Each dimension counts from 0 up to its typed extent in steps of 1. Tile
 				// dimensions step by the tile width or height instead: extent 3 with width 512

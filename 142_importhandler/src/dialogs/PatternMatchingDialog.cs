@@ -125,7 +125,7 @@ namespace importhandler.dialogs {
                 regEx = PatternMatching.CreateRegex(m_patternText.Text, matches);
             } catch (Exception ex) {
                 string messageText = "Invalid pattern:\r\n" + ex.Message;
-                MessageBox.Show(this, messageText, Product.GetApplicationName());
+                System.Windows.Forms.MessageBox.Show(this, messageText, Product.GetApplicationName());
             }
 
             // BeginUpdate/EndUpdate are used to reduce flickering
