@@ -82,6 +82,17 @@ namespace ImportExport.Tests
             }
         }
 
+        private class RecordingErrorHandler : NullErrorHandler
+        {
+            public ErrorDescription Error;
+
+            public override ErrorSolution HandleError(ErrorDescription error)
+            {
+                Error = error;
+                return base.HandleError(error);
+            }
+        }
+
         private ExportSettings Settings(FileFormat format, string target)
         {
             return new ExportSettings
@@ -109,6 +120,36 @@ namespace ImportExport.Tests
                 var row = new byte[6];
                 tiff.ReadScanline(row, 1);
                 Assert.Equal(65535, BitConverter.ToUInt16(row, 4));
+            }
+        }
+
+        [Fact]
+        public void ExportJob_WritesOneTiffFilePerChannel()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "tiffs-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                var errors = new RecordingErrorHandler();
+                var job = new ExportJob(Settings(FileFormat.TIFF, Path.Combine(folder, "image.tif"))) { ErrorHandler = errors };
+
+                calnera.browser.jobs.JobResult result = calnera.browser.jobs.JobRunner.RunSafe(job);
+                Assert.True(errors.Error == null, errors.Error?.Message);
+                Assert.Equal(calnera.browser.jobs.JobResult.Success, result);
+
+                string[] files = Directory.GetFiles(folder).OrderBy(f => f).ToArray();
+                Assert.Equal(2, files.Length);
+                using (Tiff tiff = Tiff.Open(files[1], "r"))
+                {
+                    Assert.Equal(3, tiff.GetField(TiffTag.IMAGEWIDTH)[0].ToInt());
+                    var row = new byte[6];
+                    tiff.ReadScanline(row, 0);
+                    Assert.Equal(600, BitConverter.ToUInt16(row, 0));
+                }
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
             }
         }
 

@@ -292,6 +292,7 @@ public class ExportJob : DocumentJob
         switch (dimOrder)
         {
             // For each (T, Z) plane, all channels are emitted before moving to the next plane.
+            case ExportDimensionOrder.None: // the order does not matter to the writer (one file per plane): any will do
             case ExportDimensionOrder.XYZTC:
                 // XYZTC: OME-TIFF, CZI - vary C fastest, then T
                 var mappedPlanesOrderedByYZ = from m in mappings
