@@ -48,7 +48,7 @@ public abstract class ProcessingObjectDescriptor
     /// <summary>
     /// Create processing object instance
     /// </summary>
-    public abstract ProcessingObject? CreateInstance(IProcessingSettings[] settings);
+    public abstract ProcessingObject? CreateInstance(params IProcessingSettings[] settings);
 
     #region DefaultProcessinObjectDescriptorProperites
 

@@ -100,14 +100,14 @@ namespace calnera.analysis.imageEvaluation {
             long maximum = 0;
             double proportion = 0;
             switch (evaluationAmount) {
-                case EvaluationScenario.Normal:
+                case EvaluationScenario.Medium:
                     minimum = 8 * 1024 * 1024;
                     maximum = 128 * 1024 * 1024;
                     proportion = 0.05;
                     tileWidth = 256;
                     mode = EvaluationIntensityMode.Normal;
                     break;
-                case EvaluationScenario.LowMemory:
+                case EvaluationScenario.Complete:
                     minimum = 32 * 1024 * 1024;
                     maximum = 1024 * 1024 * 1024;
                     proportion = 0.33;

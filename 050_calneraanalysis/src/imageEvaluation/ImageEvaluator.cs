@@ -165,13 +165,13 @@ namespace calnera.analysis.imageEvaluation
             Double range = (maxValue - minValue);
             switch (pixelType)
             {
-                case PixelType.UnsignedInteger8bit:
+                case PixelType.UInt8:
                     m_frequencies = new Int64[(Int32)(range) + 1];
                     break;
-                case PixelType.UnsignedInteger16bit:
+                case PixelType.UInt16:
                     m_frequencies = new Int64[(Int32)(range) + 1];
                     break;
-                case PixelType.UnsignedInteger32bit:
+                case PixelType.UInt32:
                     if (range < 65535)
                     {
                         m_frequencies = new Int64[(Int32)(range) + 1];
@@ -194,13 +194,13 @@ namespace calnera.analysis.imageEvaluation
         {
             switch (block.Type)
             {
-                case PixelType.UnsignedInteger8bit:
+                case PixelType.UInt8:
                     AddPixels<Byte>(block.Buffer as Byte[]);
                     break;
-                case PixelType.UnsignedInteger16bit:
+                case PixelType.UInt16:
                     AddPixels<UInt16>(block.Buffer as UInt16[]);
                     break;
-                case PixelType.UnsignedInteger32bit:
+                case PixelType.UInt32:
                     AddPixels<UInt32>(block.Buffer as UInt32[]);
                     break;
                 case PixelType.Real:

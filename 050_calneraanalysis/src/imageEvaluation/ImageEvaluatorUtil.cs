@@ -1,4 +1,5 @@
 using calnera.analysis.core;
+using calnera.analysis.preferences;
 using calnera.analysis.imageProcessing.processing;
 using calnera.analysis.imageProcessing.strategies;
 using calnera.analysis.imageProcessing.utils;
@@ -65,9 +66,9 @@ namespace calnera.analysis.imageEvaluation {
             strategy.MaxTileWidth = tileWidth;
 
             // points to agregate for suitable evaluation mode detection
-            EvaluationRequest.DetermineEvaluationSettings(request.Extent, EvaluationScenario.Normal, out voxelCount, out _, out _);
+            EvaluationRequest.DetermineEvaluationSettings(request.Extent, EvaluationScenario.Medium, out voxelCount, out _, out _);
             evaluator.RequiredNormalVolume = voxelCount;
-            EvaluationRequest.DetermineEvaluationSettings(request.Extent, EvaluationScenario.LowMemory, out voxelCount, out _, out _);
+            EvaluationRequest.DetermineEvaluationSettings(request.Extent, EvaluationScenario.Complete, out voxelCount, out _, out _);
             evaluator.RequiredLowVolume = voxelCount;
             strategy.Run(evaluator, request.Extent, request.EvaluationFlags, monitor);
             monitor.Done();

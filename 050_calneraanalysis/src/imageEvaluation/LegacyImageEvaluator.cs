@@ -234,7 +234,7 @@ namespace calnera.analysis.imageEvaluation
                 // repeat the nearest edge plane.
                 int clampedZ = Math.Max(usableBounds.Z1, Math.Min(usableBounds.Z2, z));
 
-                request.Storage.ReadChannel(planeRectangle, processingBlock.Buffer, planeOutput, request.Frame, clampedZ, request.Channel, BorderHandlingMode.MirrorEdge);
+                request.Storage.ReadChannel(planeRectangle, processingBlock.Buffer, planeOutput, request.Frame, clampedZ, request.Channel, BorderHandlingMode.Nearest);
 
                 planeOutput += planeVoxelCount;
 
@@ -255,9 +255,9 @@ namespace calnera.analysis.imageEvaluation
         {
             switch (block.Type)
             {
-                case PixelType.UnsignedInteger8:    return IsGoodBlock<Byte>(block, PixelTypeConverter.GetConverter<Byte>(), 5);
-                case PixelType.UnsignedInteger16:   return IsGoodBlock<UInt16>(block, PixelTypeConverter.GetConverter<UInt16>(), 50);
-                case PixelType.UnsignedInteger32:   return IsGoodBlock<UInt32>(block, PixelTypeConverter.GetConverter<UInt32>(), 500);
+                case PixelType.UInt8:    return IsGoodBlock<Byte>(block, PixelTypeConverter.GetConverter<Byte>(), 5);
+                case PixelType.UInt16:   return IsGoodBlock<UInt16>(block, PixelTypeConverter.GetConverter<UInt16>(), 50);
+                case PixelType.UInt32:   return IsGoodBlock<UInt32>(block, PixelTypeConverter.GetConverter<UInt32>(), 500);
                 case PixelType.Float32:             return IsGoodBlock<float>(block, PixelTypeConverter.GetConverter<float>(), double.Epsilon);
                 default:                            return false;
             }
@@ -312,13 +312,13 @@ namespace calnera.analysis.imageEvaluation
 
             switch (request.Storage.Extent.PixelType)
             {
-                case PixelType.UnsignedInteger8:
+                case PixelType.UInt8:
                     buffer = new byte[voxelCount];
                     break;
-                case PixelType.UnsignedInteger16:
+                case PixelType.UInt16:
                     buffer = new ushort[voxelCount];
                     break;
-                case PixelType.UnsignedInteger32:
+                case PixelType.UInt32:
                     buffer = new uint[voxelCount];
                     break;
                 case PixelType.Float32:
@@ -419,13 +419,13 @@ namespace calnera.analysis.imageEvaluation
             Extrema extrema;
             switch (type)
             {
-                case PixelType.UnsignedInteger8:
+                case PixelType.UInt8:
                     extrema = new Extrema {Minimum = 0, Maximum = 255};
                     break;
-                case PixelType.UnsignedInteger16:
+                case PixelType.UInt16:
                     extrema = new Extrema {Minimum = 0, Maximum = 0xffff};
                     break;
-                case PixelType.UnsignedInteger32:
+                case PixelType.UInt32:
                     // 0xffffffff is the uint maximum, so every possible 32-bit value falls inside
                     // the range.
                     extrema = new Extrema {Minimum = 0, Maximum = 0xffffffff};
@@ -693,7 +693,7 @@ namespace calnera.analysis.imageEvaluation
             ProcessingBlock processingBlock = InitPlane(request, bounds, frame, plane, zoom);
 
             request.Storage.ReadZoomedChannel(scopeBounds, bounds, processingBlock.Buffer, 0, 
-                frame, plane, request.Channel, BorderHandlingMode.MirrorEdge);
+                frame, plane, request.Channel, BorderHandlingMode.Nearest);
 
             return processingBlock;
         }
@@ -705,13 +705,13 @@ namespace calnera.analysis.imageEvaluation
 
             switch (request.Storage.Extent.PixelType)
             {
-                case PixelType.UnsignedInteger8:
+                case PixelType.UInt8:
                     buffer = new byte[voxelCount];
                     break;
-                case PixelType.UnsignedInteger16:
+                case PixelType.UInt16:
                     buffer = new ushort[voxelCount];
                     break;
-                case PixelType.UnsignedInteger32:
+                case PixelType.UInt32:
                     buffer = new uint[voxelCount];
                     break;
                 case PixelType.Float32:

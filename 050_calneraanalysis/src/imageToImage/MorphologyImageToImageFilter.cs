@@ -11,8 +11,8 @@ namespace calnera.analysis.imageToImage {
       public MorphologyImageToImageFilter() : base(ImageToImageIdentifiers.MorphologyFiltedId) {
          m_settings = new MorphologySettings {
             Radius = 4,
-            Filter = MorphologyFilter.ERODE,
-            Shape = StructuringElement.FLAT_DISK
+            Filter = MorphologyFilter.Erosion,
+            Shape = StructuringElement.Sphere
          };
       }
 

@@ -27,7 +27,7 @@ public class PreviewResultObjectPublisher
     public static AnalysisMeshOptions PreviewMeshingSettings { get; } = new AnalysisMeshOptions
     {
         SmoothingIterations = 0,
-        SurfaceQuality = AnalysisMeshQuality.Normal,
+        SurfaceQuality = AnalysisMeshQuality.Medium,
         UseMeshSimplification = true
     };
 
@@ -216,8 +216,8 @@ public class PreviewResultObjectPublisher
         if (marker.Geometries == null || marker.Geometries.OfType<PointFGeometry>().Count() == 0) return;
 
         var geom = marker.Geometries.OfType<PointFGeometry>().First();
-        Point3D lowPart;
-        Point3DF floatPart;
+        Point3D lowPart = default;
+        calnera.objectstore.geometry.Point3DF floatPart = default;
         // The point location is relative to the marker's box, so the bounds after the box scaling
         // above are added before zooming.
         var x = (marker.Bounds.X1 + geom.Location.X - m_source.CroppedBounds.X1) * m_zoom.X + m_target.CroppedBounds.X1;
@@ -225,7 +225,7 @@ public class PreviewResultObjectPublisher
         var z = (marker.Bounds.Z1 + geom.Location.Z - m_source.CroppedBounds.Z1) * m_zoom.Z + m_target.CroppedBounds.Z1;
         // Splits the position into an integer voxel, stored in both sets of bounds, and a
         // fractional location kept on the geometry.
-        PointFGeometry.SplitMarkerLocation(x, y, z, out lowPart, out floatPart);
+        PointFGeometry.SplitMarkerLocation(x, y, z, ref lowPart, ref floatPart);
         marker.Bounds.X1 = marker.Bounds.X2 = lowPart.X;
         marker.Bounds.Y1 = marker.Bounds.Y2 = lowPart.Y;
         marker.Bounds.Z1 = marker.Bounds.Z2 = lowPart.Z;
@@ -271,7 +271,7 @@ public class PreviewResultObjectPublisher
                 var startZ = RegionMaskOperations.Zoom(geom.Z, m_source.CroppedBounds.Z1, m_target.CroppedBounds.Z1, m_zoom.Z, true);
                 var endZ = RegionMaskOperations.Zoom(geom.Z, m_source.CroppedBounds.Z1, m_target.CroppedBounds.Z1, m_zoom.Z, false);
                 return Enumerable.Range(startZ, endZ - startZ + 1).Select(z => new RegionMaskGeometry(zoomedMask, z));
-            }).ToList();
+            }).ToList<Geometry>();
         segment.UpdateBounds();
     }
 

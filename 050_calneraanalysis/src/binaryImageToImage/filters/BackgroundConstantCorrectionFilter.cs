@@ -41,8 +41,8 @@ namespace calnera.analysis.binaryImageToImage.filters
         public override ColorRangeAdaptationMode ColorRangeAdaptation => MaintainColorRange ? ColorRangeAdaptationMode.None : ColorRangeAdaptationMode.Custom;
 
         public override analysis.preview.PreviewLayerDescription[] PreviewLayerDescriptions => new analysis.preview.PreviewLayerDescription[]
-        { new analysis.preview.PreviewLayerDescription() { Id = "Background", Type = MaintainColorRange ? analysis.preview.PreviewLayerType.Segmentation : analysis.preview.PreviewLayerType.Data, Description = "shows parts that will be subtracted from the image.", Name = "Background" } ,
-          new analysis.preview.PreviewLayerDescription() { Id = "Result", Type = MaintainColorRange ? analysis.preview.PreviewLayerType.Segmentation : analysis.preview.PreviewLayerType.Data, Description = "shows the image with the Background subtracted.", Name = "Result" }
+        { new analysis.preview.PreviewLayerDescription() { Id = "Background", Type = MaintainColorRange ? analysis.preview.PreviewLayerType.Z : analysis.preview.PreviewLayerType.Contrast, Description = "shows parts that will be subtracted from the image.", Name = "Background" } ,
+          new analysis.preview.PreviewLayerDescription() { Id = "Result", Type = MaintainColorRange ? analysis.preview.PreviewLayerType.Z : analysis.preview.PreviewLayerType.Contrast, Description = "shows the image with the Background subtracted.", Name = "Result" }
         };
 
         public override bool CanPerformIn3D => false;
@@ -53,7 +53,7 @@ namespace calnera.analysis.binaryImageToImage.filters
         {
             m_settings = new SubtractionSettings()
             {
-                SubtractionType = SubtractionType.Absolute,
+                SubtractionType = SubtractionType.PreserveBright,
                 Input2Type = InputType.Constant,
                 Constant = 0,
                 Shift = 0

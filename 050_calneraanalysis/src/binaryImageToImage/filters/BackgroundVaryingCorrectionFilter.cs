@@ -79,8 +79,8 @@ namespace calnera.analysis.binaryImageToImage.filters
         public override ColorRangeAdaptationMode ColorRangeAdaptation => MaintainColorRange ? ColorRangeAdaptationMode.None : ColorRangeAdaptationMode.Custom;
 
         public override analysis.preview.PreviewLayerDescription[] PreviewLayerDescriptions => new analysis.preview.PreviewLayerDescription[]
-        { new analysis.preview.PreviewLayerDescription() { Id = "Background", Type = MaintainColorRange ? analysis.preview.PreviewLayerType.Segmentation : analysis.preview.PreviewLayerType.Data, Description = "shows parts that will be subtracted from the image.", Name = "Background" } ,
-          new analysis.preview.PreviewLayerDescription() { Id = "Result", Type = MaintainColorRange ? analysis.preview.PreviewLayerType.Segmentation : analysis.preview.PreviewLayerType.Data, Description = "shows the image with the Background subtracted.", Name = "Result" }
+        { new analysis.preview.PreviewLayerDescription() { Id = "Background", Type = MaintainColorRange ? analysis.preview.PreviewLayerType.Z : analysis.preview.PreviewLayerType.Contrast, Description = "shows parts that will be subtracted from the image.", Name = "Background" } ,
+          new analysis.preview.PreviewLayerDescription() { Id = "Result", Type = MaintainColorRange ? analysis.preview.PreviewLayerType.Z : analysis.preview.PreviewLayerType.Contrast, Description = "shows the image with the Background subtracted.", Name = "Result" }
         };
 
         public override bool NeedsSecondInput => false;
@@ -94,8 +94,8 @@ namespace calnera.analysis.binaryImageToImage.filters
             // smoothed copy can serve as the background.
             m_settings = new SubtractionSettings()
             {
-                SubtractionType = SubtractionType.Absolute,
-                Input2Type = InputType.First,
+                SubtractionType = SubtractionType.PreserveBright,
+                Input2Type = InputType.Data,
                 Constant = 0,
                 Shift = 0
             };

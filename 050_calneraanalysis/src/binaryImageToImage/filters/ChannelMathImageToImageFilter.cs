@@ -20,9 +20,9 @@ namespace calnera.analysis.binaryImageToImage.filters
             // not used. The rescale range 0–255 holds until PrepareFrame sets real extrema.
             m_settings = new ChannelMathSettings() 
             {
-                Input2Type = InputType.First,
+                Input2Type = InputType.Data,
                 Constant = 1,
-                CalculationType = CalculationType.Add,
+                CalculationType = CalculationType.Sum,
                 RescaleType = RescaleType.None,
                 RescaleOffset = 0,
                 RescaleFactor = 1,
@@ -92,7 +92,7 @@ namespace calnera.analysis.binaryImageToImage.filters
         /// custom range.
         /// </summary>
         public override ColorRangeAdaptationMode ColorRangeAdaptation => MaintainColorRange ? ColorRangeAdaptationMode.None :
-            (RescaleType == RescaleType.MinMax) ? ColorRangeAdaptationMode.Maximized : ColorRangeAdaptationMode.Custom;
+            (RescaleType == RescaleType.Automatically) ? ColorRangeAdaptationMode.Maximized : ColorRangeAdaptationMode.Custom;
 
         public override analysis.preview.PreviewLayerDescription[] PreviewLayerDescriptions
         {
@@ -101,7 +101,7 @@ namespace calnera.analysis.binaryImageToImage.filters
                 // Assumes the base array is not empty and that its last entry is the result layer.
                 // If the base hands out a shared array, this change persists.
                 var descriptors = base.PreviewLayerDescriptions;
-                descriptors.Last().Type = MaintainColorRange ? analysis.preview.PreviewLayerType.Segmentation : analysis.preview.PreviewLayerType.Data;
+                descriptors.Last().Type = MaintainColorRange ? analysis.preview.PreviewLayerType.Z : analysis.preview.PreviewLayerType.Contrast;
                 return descriptors;
             }
         }
@@ -135,7 +135,7 @@ namespace calnera.analysis.binaryImageToImage.filters
         /// <summary>
         /// Only a second-channel operand needs a second input; a constant does not.
         /// </summary>
-        public override bool NeedsSecondInput => Input2Type == InputType.First;
+        public override bool NeedsSecondInput => Input2Type == InputType.Data;
 
         private Extrema[] m_extrema;
 
@@ -144,7 +144,7 @@ namespace calnera.analysis.binaryImageToImage.filters
             var settings = m_settings as ChannelMathSettings;
             // Step 2 is the extrema pass, which runs only for MinMax on images that are not
             // binary.
-            if (step == 2 && settings.RescaleType == RescaleType.MinMax && extent.PixelType != ImageAbstraction.PixelType.Bit)
+            if (step == 2 && settings.RescaleType == RescaleType.Automatically && extent.PixelType != ImageAbstraction.PixelType.UInt8)
             {
                 return SeedLoadingComplexity;
             }
@@ -162,7 +162,7 @@ namespace calnera.analysis.binaryImageToImage.filters
             var settings = m_settings as ChannelMathSettings;
             // Binary images and rescale types other than MinMax need no extrema, so the frame is
             // not prepared.
-            if (settings.RescaleType != RescaleType.MinMax || extent.PixelType == ImageAbstraction.PixelType.Bit)
+            if (settings.RescaleType != RescaleType.Automatically || extent.PixelType == ImageAbstraction.PixelType.UInt8)
             {
                 return OperationResult.Ok();
             }

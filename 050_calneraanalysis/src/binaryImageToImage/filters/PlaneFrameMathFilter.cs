@@ -53,8 +53,8 @@ namespace calnera.analysis.binaryImageToImage.filters
             {
                 Input2Type = InputType.Constant,
                 Constant = 1.0,
-                CalculationType = CalculationType.Plus,
-                RescaleType = RescaleType.Fit,
+                CalculationType = CalculationType.Sum,
+                RescaleType = RescaleType.Automatically,
                 RescaleOffset = 0.0,
                 RescaleFactor = 1.0,
                 RescaleMinimum = 0,
@@ -152,7 +152,7 @@ namespace calnera.analysis.binaryImageToImage.filters
                 {
                     return ColorRangeAdaptationMode.None;
                 }
-                else if (RescaleType == RescaleType.Maximized)
+                else if (RescaleType == RescaleType.Automatically)
                 {
                     return ColorRangeAdaptationMode.Maximized;
                 }
@@ -166,7 +166,7 @@ namespace calnera.analysis.binaryImageToImage.filters
                 new PreviewLayerDescription()
                 {
                     Id = "Result",
-                    Type = MaintainColorRange ? PreviewLayerType.Grayscale : PreviewLayerType.Rgb,
+                    Type = MaintainColorRange ? PreviewLayerType.Z : PreviewLayerType.Contrast,
                     Description = "shows the image after calculation.",
                     Name = "Result"
                 },
@@ -252,9 +252,9 @@ namespace calnera.analysis.binaryImageToImage.filters
         /// </summary>
         private double FillValue(PixelType pixelType) => RescaleType switch
         {
-            RescaleType.Fit => CalculationType != CalculationType.Divide ? RescaleOffset : 1 + RescaleOffset,
-            RescaleType.Scale => CalculationType != CalculationType.Divide ? RescaleFactor * RescaleOffset : (1 + RescaleOffset) * RescaleFactor,
-            RescaleType.Maximized => pixelType == PixelType.Float32 ? RescaleOffset : ((CalculationType == CalculationType.Divide ? 1 + RescaleOffset : RescaleOffset) - m_settings.RescaleMinimum) / (m_settings.RescaleMaximum - m_settings.RescaleMinimum) * pixelType switch
+            RescaleType.Automatically => CalculationType != CalculationType.Divide ? RescaleOffset : 1 + RescaleOffset,
+            RescaleType.ByFactor => CalculationType != CalculationType.Divide ? RescaleFactor * RescaleOffset : (1 + RescaleOffset) * RescaleFactor,
+            RescaleType.Automatically => pixelType == PixelType.Float32 ? RescaleOffset : ((CalculationType == CalculationType.Divide ? 1 + RescaleOffset : RescaleOffset) - m_settings.RescaleMinimum) / (m_settings.RescaleMaximum - m_settings.RescaleMinimum) * pixelType switch
             {
                 PixelType.Gray8 => 255,
                 PixelType.Gray16 => 65535,

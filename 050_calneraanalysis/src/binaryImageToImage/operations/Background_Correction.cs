@@ -395,7 +395,7 @@ namespace calnera.analysis.binaryImageToImage.operations
                 if (UseSphereAsShape == value)
                     return;
 
-                m_settings.MorphologyShape = value ? StructuringElement.Sphere : StructuringElement.Cube;
+                m_settings.MorphologyShape = value ? StructuringElement.Sphere : StructuringElement.Box;
                 OnPropertyChanged("UseSphereAsShape");
             }
         }
@@ -877,7 +877,7 @@ namespace calnera.analysis.binaryImageToImage.operations
 
             // The preview result takes its layers from the filter just created and its extent from
             // the input storage.
-            previewResult = new PreviewResult(filter.PreviewLayerDescriptions, inputStorage.Extent, PreviewType.Image, true);
+            previewResult = new PreviewResult(filter.PreviewLayerDescriptions, inputStorage.Extent, PreviewType.ImageToImage, true);
 
             InternalCreateProcessor(settings, useLegacyMode, documentName, inputStorage, outputStorage, previewResult, filter, out processor, out minMaxGatherer);
         }
@@ -1056,8 +1056,8 @@ namespace calnera.analysis.binaryImageToImage.operations
                 ThresholdType = Thresholder.Mean,
                 Threshold = 128,
                 BlurDiameter = 150,
-                SubtractionMethod = SubtractionType.DifferenceFromBackground,
-                MorphologyMethod = MorphologyFilter.BottomHatFilterBrightBackground,
+                SubtractionMethod = SubtractionType.PreserveBright,
+                MorphologyMethod = MorphologyFilter.Opening,
                 MorphologyRadius = 4,
                 MorphologyShape = StructuringElement.Sphere,
                 AdvancedNormalization = false,
@@ -1066,7 +1066,7 @@ namespace calnera.analysis.binaryImageToImage.operations
                 NormalizationDiameter = 5,
                 PreparationRange = PreparationRange.TimePoint,
                 MaintainColorRange = AnalysisPreferences.Get().VoxelOperationsMaintainColorRange,
-                OutputMode = VoxelOperationOutputMode.CreateNewFileFromInputFile,
+                OutputMode = VoxelOperationOutputMode.NewDocument,
                 OutputFilePath = String.Empty,
                 CreateNewChannels = false,
             };

@@ -46,15 +46,15 @@ namespace calnera.analysis.binaryImageToImage.operations
             return new CalculationsSettings
             {
                 CalculationMode = CalculationMode.Channel,
-                CalculationType = CalculationType.Add,
+                CalculationType = CalculationType.Sum,
                 Constant = 1,
                 Reference = ReferenceType.Relative,
                 ReferenceOffset = 1,
                 MaintainColorRange = AnalysisPreferences.Get().VoxelOperationsMaintainColorRange,
-                RescaleType = RescaleType.Off,
+                RescaleType = RescaleType.None,
                 RescaleOffset = 0,
                 RescaleFactor = 10,
-                OutputMode = VoxelOperationOutputMode.Channel,
+                OutputMode = VoxelOperationOutputMode.TempDocument,
                 OutputFilePath = string.Empty,
                 CreateNewChannels = true
             };

@@ -355,7 +355,7 @@ namespace calnera.analysis.binaryImageToImage.operations
 					filter.Constant = m_settings.Constant;
 					// The same filter serves both modes; Input2Type chooses whether the second
 					// operand is a channel or the constant.
-					filter.Input2Type = CalculationMode == CalculationMode.Channel ? InputType.Channel : InputType.Constant;
+					filter.Input2Type = CalculationMode == CalculationMode.Channel ? InputType.Data : InputType.Constant;
 					filter.RescaleType = m_settings.RescaleType;
 					filter.RescaleFactor = m_settings.RescaleFactor;
 					filter.RescaleOffset = m_settings.RescaleOffset;
@@ -415,7 +415,7 @@ namespace calnera.analysis.binaryImageToImage.operations
 				return OperationResult.Error("Missing input");
 			}
 
-			if (RescaleType == RescaleType.ScaledAndOffset && RescaleFactor == 0.0)
+			if (RescaleType == RescaleType.ByFactor && RescaleFactor == 0.0)
 			{
 				return OperationResult.Warning("Rescaling with a factor of 0 will lead to an empty output.");
 			}
@@ -436,7 +436,7 @@ namespace calnera.analysis.binaryImageToImage.operations
 							return OperationResult.Warning("Subtracting 0 will not change the data.");
 						}
 						break;
-					case CalculationType.Add:
+					case CalculationType.Sum:
 						if (Constant == 0.0)
 						{
 							return OperationResult.Warning("Adding 0 will not change the data.");
@@ -450,7 +450,7 @@ namespace calnera.analysis.binaryImageToImage.operations
 						break;
 					case CalculationType.Minimum:
 						// Four-channel float images are left out of this warning.
-						if (Constant == 0.0 && extent.PixelType != PixelType.Channels4Float32)
+						if (Constant == 0.0 && extent.PixelType != PixelType.Bgr96Float)
 						{
 							return OperationResult.Warning("A minimum with 0 will lead to an empty output.");
 						}
@@ -578,7 +578,7 @@ namespace calnera.analysis.binaryImageToImage.operations
 		/// </summary>
 		protected OperationResult CheckDivisionScaling(OperationResult fallbackResult)
 		{
-			if (GetPrimaryInputPort().Extent.PixelType == PixelType.Channels4Float32)
+			if (GetPrimaryInputPort().Extent.PixelType == PixelType.Bgr96Float)
 			{
 				return fallbackResult;
 			}
@@ -639,7 +639,7 @@ namespace calnera.analysis.binaryImageToImage.operations
 					};
 					// Min and max are gathered only when the output display range has to be
 					// derived from the data afterwards.
-					if (!MaintainColorRange && RescaleType != RescaleType.FullRange)
+					if (!MaintainColorRange && RescaleType != RescaleType.Automatically)
 					{
 						binaryProcessor.MinMaxGatherer = m_minMaxGatherer = new MinMaxGatherer(inputStorage.Extent);
 					}
@@ -660,7 +660,7 @@ namespace calnera.analysis.binaryImageToImage.operations
 						InputStorage = inputStorage,
 						OutputStorage = outputStorage,
 					};
-					if (!MaintainColorRange && RescaleType != RescaleType.FullRange)
+					if (!MaintainColorRange && RescaleType != RescaleType.Automatically)
 					{
 						planeFrameProcessor.MinMaxGatherer = m_minMaxGatherer = new MinMaxGatherer(inputStorage.Extent);
 					}

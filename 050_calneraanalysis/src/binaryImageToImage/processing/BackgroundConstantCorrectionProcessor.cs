@@ -96,7 +96,7 @@ namespace calnera.analysis.binaryImageToImage.processing
                     // Step 1 costs one unit per frame whenever there is computed work in Prepare:
                     // histogram thresholds, the shift, or both. With a manual threshold and no
                     // shift it costs nothing.
-                    if (!m_manualMethod || Filter.SubtractionType == SubtractionType.Shift)
+                    if (!m_manualMethod || Filter.SubtractionType == SubtractionType.PreserveDarkAndBright)
                     {
                         result = extent.CroppedBounds.SizeT;
                     }
@@ -125,11 +125,11 @@ namespace calnera.analysis.binaryImageToImage.processing
             // each gets 1. With a shift only, the shift gets 2. With thresholds only, the
             // histogram gets 2.
             int histogramRatio = m_manualMethod ? 0 : 1;
-            int shiftValueRatio = Filter.SubtractionType == SubtractionType.Shift ? 2 - histogramRatio : 0;
+            int shiftValueRatio = Filter.SubtractionType == SubtractionType.PreserveDarkAndBright ? 2 - histogramRatio : 0;
             int averageValueRatio = 2 - shiftValueRatio;
             var shiftValueMonitor = new SubProgressMonitor(monitor, shiftValueRatio);
             var histogramMonitor = new SubProgressMonitor(monitor, averageValueRatio);
-            if (Filter.SubtractionType == SubtractionType.Shift)
+            if (Filter.SubtractionType == SubtractionType.PreserveDarkAndBright)
             {
                 var frameShift = ComputeShiftValue(extent, shiftValueMonitor);
                 for (int frame = 0; frame < frameCount; ++frame)
@@ -148,7 +148,7 @@ namespace calnera.analysis.binaryImageToImage.processing
                         {
                             var request = new EvaluationRequest(InputStorage, InputChannel, frame + m_frameOffset, false)
                             {
-                                EvaluationAmount = CalculatePreview ? EvaluationScenario.PreviewCalculation : EvaluationScenario.Segmentation
+                                EvaluationAmount = CalculatePreview ? EvaluationScenario.Fast : EvaluationScenario.Medium
                             };
                             // This mode evaluates the whole frame once, and the result is copied
                             // to every plane of that frame.
@@ -188,7 +188,7 @@ namespace calnera.analysis.binaryImageToImage.processing
                                 // back.
                                 var request = new EvaluationRequest(InputStorage, InputChannel, frame + m_frameOffset, plane + m_planeOffset, false)
                                 {
-                                    EvaluationAmount = CalculatePreview ? EvaluationScenario.PreviewCalculation : EvaluationScenario.Segmentation
+                                    EvaluationAmount = CalculatePreview ? EvaluationScenario.Fast : EvaluationScenario.Medium
                                 };
                                 var thresholds = GetThresholdValue(ThresholderMethod, request, new NullProgressMonitor(histogramMonitor));
 
@@ -215,7 +215,7 @@ namespace calnera.analysis.binaryImageToImage.processing
                             var extentPlane = new Extent(extent) { CroppedBounds = extent.CompleteBounds.SetZ(plane + m_planeOffset) };
                             var request = new EvaluationRequest(InputStorage, InputChannel, extentPlane, ProcessingFlags.SinglePlane, false)
                             {
-                                EvaluationAmount = CalculatePreview ? EvaluationScenario.PreviewCalculation : EvaluationScenario.Segmentation
+                                EvaluationAmount = CalculatePreview ? EvaluationScenario.Fast : EvaluationScenario.Medium
                             };
                             var thresholds = GetThresholdValue(ThresholderMethod, request, new NullProgressMonitor(histogramMonitor));
 
@@ -242,7 +242,7 @@ namespace calnera.analysis.binaryImageToImage.processing
 
                         var requestAll = new EvaluationRequest(InputStorage, InputChannel, extent, ProcessingFlags, false)
                         {
-                            EvaluationAmount = CalculatePreview ? EvaluationScenario.PreviewCalculation : EvaluationScenario.Segmentation
+                            EvaluationAmount = CalculatePreview ? EvaluationScenario.Fast : EvaluationScenario.Medium
                         };
                         var thresholdsAll = GetThresholdValue(ThresholderMethod, requestAll, new NullProgressMonitor(monitor));
 

@@ -121,7 +121,7 @@ namespace calnera.analysis.binaryImageToImage.processing
             {
                 EvaluationRequest request = new EvaluationRequest(InputStorage, InputChannel, frame + frameOffset, true)
                 {
-                    EvaluationAmount = CalculatePreview ? EvaluationScenario.PreviewCalculation : EvaluationScenario.Segmentation,
+                    EvaluationAmount = CalculatePreview ? EvaluationScenario.Fast : EvaluationScenario.Medium,
                     EvaluatorId = ImageEvaluationIdentifiers.StatisticsEvaluatorID,
                     Settings = new IProcessingSettings[] { ProcessingSettings.Empty }
                 };
@@ -160,7 +160,7 @@ namespace calnera.analysis.binaryImageToImage.processing
         {
             switch (thresholder)
             {
-                case Thresholder.MeanPlaneWise:
+                case Thresholder.Mean:
                     request.EvaluatorId = ImageEvaluationIdentifiers.StatisticsEvaluatorID;
                     request.Settings = new IProcessingSettings[] { ProcessingSettings.Empty };
                     // MeanPlaneWise skips the histogram and uses the mean of each component

@@ -54,7 +54,7 @@ namespace calnera.analysis.binaryImageToImage.processing
             m_shifts = new double[n][];
             // Only global subtraction computes a shift here. The one value is shared by every
             // frame in the cropped range.
-            if (Filter.SubtractionType == SubtractionType.Global)
+            if (Filter.SubtractionType == SubtractionType.PreserveBrightAndDark)
             {
                 var submonitor = new SubProgressMonitor(monitor, 1.0);
                 var shift = ComputeShiftValue(extent, submonitor);
@@ -127,7 +127,7 @@ namespace calnera.analysis.binaryImageToImage.processing
             {
                 case 1: 
                     // Step 1 reports work only when Prepare will run the global shift computation.
-                    return Filter.SubtractionType == SubtractionType.Global ? 1d : 0d;
+                    return Filter.SubtractionType == SubtractionType.PreserveBrightAndDark ? 1d : 0d;
                 case 4: return 1.0;
                 default: return 0.0;
             }

@@ -98,7 +98,7 @@ namespace calnera.analysis.binaryImageToImage.processing
 
         public override OperationResult Prepare(Extent extent, IProgressMonitor monitor) // Optional
         {
-            monitor.BeginTask("Calculate Thresholds", 1 + (Filter.SubtractionType == calnera.processing.settings.SubtractionType.LocalMinimum ? 1 : 0));
+            monitor.BeginTask("Calculate Thresholds", 1 + (Filter.SubtractionType == calnera.processing.settings.SubtractionType.PreserveDark ? 1 : 0));
 
             // Default smoothing region is a single plane; in modes that do not average over planes
             // it is widened below to all usable planes.
@@ -142,7 +142,7 @@ namespace calnera.analysis.binaryImageToImage.processing
 
                 m_shifts = new double[frameCount][];
 
-                if (Filter.SubtractionType == calnera.processing.settings.SubtractionType.LocalMinimum)
+                if (Filter.SubtractionType == calnera.processing.settings.SubtractionType.PreserveDark)
                 {
                     // The LocalMinimum shift is computed once and shared by every frame.
                     var tmp = ComputeShiftValue(extent, new SubProgressMonitor(monitor, 1));
@@ -248,7 +248,7 @@ namespace calnera.analysis.binaryImageToImage.processing
                 // calculate tresholds
                 case 1:
                     // Step 1 work: one unit per frame plus one for the LocalMinimum shift.
-                    return extent.CroppedBounds.SizeT + (Filter.SubtractionType == calnera.processing.settings.SubtractionType.LocalMinimum ? 1 : 0);
+                    return extent.CroppedBounds.SizeT + (Filter.SubtractionType == calnera.processing.settings.SubtractionType.PreserveDark ? 1 : 0);
 
                 // write results
                 case 4:

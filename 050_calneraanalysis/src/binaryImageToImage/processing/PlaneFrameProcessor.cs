@@ -120,7 +120,7 @@ namespace calnera.analysis.binaryImageToImage.processing
             // Step 2 only loads seeds when a fixed custom range has to be evaluated first on
             // non-float data, so its cost is the seed loading cost and not the filter's.
             if (step == 2 &&
-                Filter.RescaleType == RescaleType.CustomFixedRange &&
+                Filter.RescaleType == RescaleType.ByFactor &&
                 extent.PixelType != PixelType.Float32)
             {
                 return SeedLoadingComplexity;
@@ -141,7 +141,7 @@ namespace calnera.analysis.binaryImageToImage.processing
 
             // A value range is needed only for a custom fixed rescale of integer output. Float32
             // output is written without rescaling.
-            if (Filter.RescaleType != RescaleType.CustomFixedRange ||
+            if (Filter.RescaleType != RescaleType.ByFactor ||
                 extent.PixelType == PixelType.Float32)
             {
                 return OperationResult.Ok();
@@ -163,7 +163,7 @@ namespace calnera.analysis.binaryImageToImage.processing
             processor.Filter = new PlaneFrameMathFilter()
             {
                 CalculationType = Filter.CalculationType,
-                RescaleType = RescaleType.Off
+                RescaleType = RescaleType.None
             };
 
             var request = new EvaluationRequest(InputStorage, InputChannel, frame, false);
@@ -383,13 +383,13 @@ namespace calnera.analysis.binaryImageToImage.processing
                         Array referenceData;
                         switch (referenceBlocks[0].Type)
                         {
-                            case PixelType.Sgl8:
+                            case PixelType.UInt8:
                                 referenceData = new byte[referenceBlocks[0].Volume];
                                 break;
-                            case PixelType.Sgl16:
+                            case PixelType.UInt16:
                                 referenceData = new ushort[referenceBlocks[0].Volume];
                                 break;
-                            case PixelType.Sgl32:
+                            case PixelType.UInt32:
                                 referenceData = new UInt32[referenceBlocks[0].Volume];
                                 break;
                             case PixelType.Float32:
@@ -705,7 +705,7 @@ namespace calnera.analysis.binaryImageToImage.processing
 
             // The thumbnail scenario supplies the minimum volume used to decide whether
             // low-intensity samples are enough.
-            EvaluationRequest.DetermineEvaluationSettings(request.Extent, EvaluationScenario.Thumbnail, out var minimumVolume, out _, out var maxLowIntensityMode);
+            EvaluationRequest.DetermineEvaluationSettings(request.Extent, EvaluationScenario.Fast, out var minimumVolume, out _, out var maxLowIntensityMode);
 
             var mode = processor.LowIntensityMode;
             // Falls back to lower intensity classes step by step when too few normal voxels were

@@ -307,7 +307,7 @@ namespace calnera.analysis.imageProcessing.operations {
         /// instead gives a MissingChannelInput result.
         /// </summary>
         public virtual PreviewResult GetPreview(PreviewRequest previewRequest, IProgressMonitor monitor) {
-            if (Adapter == null || Adapter.State > OperationState.Configure)
+            if (Adapter == null || Adapter.State > OperationState.Configured)
                 return null;
 
             if (Pipeline == null || !InputPorts[0].IsConnected)
@@ -349,7 +349,7 @@ namespace calnera.analysis.imageProcessing.operations {
                 // on are in proxy coordinates.
                 PreviewUtils.CreateZoomedPreviewInput(inputStorage, previewRequest, out ZoomedVoxelStorage proxyStorage, out Extent previewExtent);
 
-                PreviewResult previewResult = new PreviewResult(Filter.PreviewLayerDescriptions, previewExtent, PreviewType.RgbScalar, !previewRequest.Provide3DPreview);
+                PreviewResult previewResult = new PreviewResult(Filter.PreviewLayerDescriptions, previewExtent, PreviewType.ImageToImage, !previewRequest.Provide3DPreview);
                 IProcessor processor = CreatePreviewImageProcessor(proxyStorage, previewResult);
 
                 // For a 2D preview, only the shown planes plus the kernel's Z reach are processed.
@@ -388,7 +388,7 @@ namespace calnera.analysis.imageProcessing.operations {
                             Bounds4D calculationBounds = PreviewUtils.GetBoundsToPreview(proxyStorage, new[] { channel });
                             // A channel is skipped when its previewable bounds miss the working
                             // bounds or PreviewUtils finds the area too large to compute.
-                            if (Bounds4D.Intersects(calculationBounds, workingBounds, ref previewBounds) && PreviewUtils.SafeToCalculate(previewBounds, previewResult)) {
+                            if (Bounds4D.Intersects(calculationBounds, workingBounds, out previewBounds) && PreviewUtils.SafeToCalculate(previewBounds, previewResult)) {
                                 Extent ex = previewExtent.Clone();
                                 ex.CroppedBounds = previewBounds;
                                 result += Strategy.Run(processor, ex, ProcessingFlags.Preview, new SubProgressMonitor(monitor, 1.0));

@@ -103,7 +103,7 @@ public class MultiThreadedStrategy : Strategy
 
                              var block = blocks[x, y, z];
                              var res = processor.ProcessBlock(block,
-                                 new MultiThreadedSubProgressMonitor(lockObject, monitor, state));
+                                 new MultiThreadedSubProgressMonitor(lockObject, monitor, state, 1));
                              
                              // Once stopped, a late result is dropped so the first failure
                              // recorded is kept.

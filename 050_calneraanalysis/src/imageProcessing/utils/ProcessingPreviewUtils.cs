@@ -10,7 +10,7 @@ namespace calnera.analysis.imageProcessing.utils
 {
     public static class ProcessingPreviewUtils
     {
-        public static PreviewLayerDescription[] ToAnalysisDescriptions(IntermediateLayerDescription[] descriptions)
+        public static PreviewLayerDescription[] ToAnalysisDescriptions(this IntermediateLayerDescription[] descriptions)
         {
             // A null input gives null rather than an empty array.
             if (descriptions is null)
@@ -34,18 +34,18 @@ namespace calnera.analysis.imageProcessing.utils
         {
             switch (type)
             {
-                case IntermediateLayerType.Grey:
-                    return PreviewLayerType.PixelValue;
+                case IntermediateLayerType.Intensity:
+                    return PreviewLayerType.Z;
                 case IntermediateLayerType.Binary:
-                    return PreviewLayerType.BitMask;
+                    return PreviewLayerType.Thresholded;
                 case IntermediateLayerType.Distance:
-                    return PreviewLayerType.Distance;
+                    return PreviewLayerType.Contrast;
                 case IntermediateLayerType.Label:
-                    return PreviewLayerType.RandomLabel;
-                case IntermediateLayerType.SignedDistance:
-                    return PreviewLayerType.SignedDistance;
-                case IntermediateLayerType.Probability:
-                    return PreviewLayerType.Probability;
+                    return PreviewLayerType.Segments;
+                case IntermediateLayerType.ConvertedDistance:
+                    return PreviewLayerType.Contrast;
+                case IntermediateLayerType.NewIntensity:
+                    return PreviewLayerType.Contrast;
                 default:
                     // Layer types without a preview mapping throw, rather than falling back to a
                     // default.

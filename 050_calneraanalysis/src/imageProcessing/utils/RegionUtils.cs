@@ -196,16 +196,16 @@ namespace calnera.analysis.imageProcessing.utils
     }
 
     #region GetBounds
-    public static BlockBounds GetBounds(ImageRegion region, int frame, ChannelIdentifier channel, Extent extent)
+    public static BlockBounds GetBounds(this ImageRegion region, int frame, ChannelIdentifier channel, Extent extent)
     {
       return GetBounds(region, frame, channel, extent.PixelSize);
     }
-    public static BlockBounds GetBounds(ImageRegion region, int frame, ChannelIdentifier channel, VoxelStorage storage)
+    public static BlockBounds GetBounds(this ImageRegion region, int frame, ChannelIdentifier channel, VoxelStorage storage)
     {
       return GetBounds(region, frame, channel, storage.Extent.PixelSize);
     }
 
-    public static BlockBounds GetBounds(ImageRegion region, int frame, ChannelIdentifier channel,
+    public static BlockBounds GetBounds(this ImageRegion region, int frame, ChannelIdentifier channel,
       ImageAbstraction.PixelSize pixelSize)
     {
       return new BlockBounds

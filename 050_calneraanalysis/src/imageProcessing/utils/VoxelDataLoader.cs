@@ -150,7 +150,7 @@ public static class VoxelDataLoader
                                 inputBlock.Bounds.T, 
                                 zc,
                                 channel,
-                                BorderHandlingMode.Default);
+                                BorderHandlingMode.None);
             offset += volume;
 
             // Cancellation is checked after each plane, so at most one more plane is read after a
@@ -247,7 +247,7 @@ public static class VoxelDataLoader
                                 inputBlock.Bounds.T, 
                                 zc,
                                 channel,
-                                BorderHandlingMode.Default);
+                                BorderHandlingMode.None);
             pixelTypeInfo.ExtractComponent(pixelBuffer, inputBlock.Buffer, component, offset);
             offset += volume;
 

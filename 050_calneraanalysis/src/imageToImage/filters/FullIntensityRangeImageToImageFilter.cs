@@ -29,7 +29,7 @@ namespace calnera.analysis.imageToImage.filters
                 var descriptions = base.PreviewLayerDescriptions;
                 // Changes the array returned by the base class in place. The last entry describes
                 // this filter's output layer.
-                descriptions.Last().Type = (MaintainColorRange) ? PreviewLayerType.Maximized : PreviewLayerType.Raw;
+                descriptions.Last().Type = (MaintainColorRange) ? PreviewLayerType.Contrast : PreviewLayerType.Z;
                 return descriptions;
             }
         }
@@ -64,7 +64,7 @@ namespace calnera.analysis.imageToImage.filters
             get
             {
                 var descriptions = base.PreviewLayerDescriptions;
-                descriptions.Last().Type = (MaintainColorRange) ? PreviewLayerType.Maximized : PreviewLayerType.Raw;
+                descriptions.Last().Type = (MaintainColorRange) ? PreviewLayerType.Contrast : PreviewLayerType.Z;
                 return descriptions;
             }
         }

@@ -19,7 +19,7 @@ public class Texture2DFilter :
         m_settings = new Texture2DSettings
         {
             Diameter = 5,
-            Feature = Texture2DFeatureType.Contrast,
+            Feature = Texture2DFeatureType.Edge,
             Normalize = true
         };
     }

@@ -44,7 +44,7 @@ namespace calnera.analysis.imageToImage.operations {
             Strength = 1,
             Rank = 0.5,
             StrengthPercentage = 1.0,
-            OutputMode = VoxelOperationOutputMode.Overlay,
+            OutputMode = VoxelOperationOutputMode.TempDocument,
             OutputFilePath = String.Empty,
             CreateNewChannels = false
          };

@@ -60,7 +60,7 @@ namespace calnera.analysis.imageToImage.operations
                 LowerThreshold = 10f,
                 UpperThreshold = 20f,
                 MaintainColorRange = AnalysisPreferences.Get().VoxelOperationsMaintainColorRange,
-                OutputMode = VoxelOperationOutputMode.AsNewFile_OpenAfterExecute,
+                OutputMode = VoxelOperationOutputMode.NewDocument,
                 OutputFilePath = string.Empty,
                 CreateNewChannels = false
             };

@@ -51,7 +51,7 @@ namespace calnera.analysis.imageToImage.operations
             {
                 PerformPlaneWise = false,
                 MaintainColorRange = AnalysisPreferences.Get().VoxelOperationsMaintainColorRange,
-                OutputMode = VoxelOperationOutputMode.AsNewFile_OpenAfterExecute,
+                OutputMode = VoxelOperationOutputMode.NewDocument,
                 OutputFilePath = string.Empty,
                 CreateNewChannels = false
             };

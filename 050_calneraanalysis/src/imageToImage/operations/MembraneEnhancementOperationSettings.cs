@@ -44,7 +44,7 @@ namespace calnera.analysis.imageToImage.operations
                 MaxGapSize = 1.0,
                 MembraneWidth = 1.0,
                 MaintainColorRange = AnalysisPreferences.Get().VoxelOperationsMaintainColorRange,
-                OutputMode = VoxelOperationOutputMode.AsNewFile_OpenAfterExecute,
+                OutputMode = VoxelOperationOutputMode.NewDocument,
                 OutputFilePath = string.Empty,
                 CreateNewChannels = false
             };

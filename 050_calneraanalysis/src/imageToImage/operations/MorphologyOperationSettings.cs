@@ -33,12 +33,12 @@ namespace calnera.analysis.imageToImage.operations
         {
             return new MorphologyOperationSettings()
             {
-                Method = MorphologyFilter.OPENING,
-                Shape = StructuringElement.DISC,
+                Method = MorphologyFilter.Opening,
+                Shape = StructuringElement.Sphere,
                 Radius = 4,
                 PerformPlaneWise = false,
 
-                OutputMode = VoxelOperationOutputMode.CreateInMemory,
+                OutputMode = VoxelOperationOutputMode.TempDocument,
                 OutputFilePath = String.Empty,
                 CreateNewChannels = false
             };

@@ -61,7 +61,7 @@ namespace calnera.analysis.imageToImage.operations
                 PreparationRange = PreparationRange.TimePoint,
                 MaintainColorRange = calnera.analysis.preferences.AnalysisPreferences.Get().VoxelOperationsMaintainColorRange,
 
-                OutputMode = VoxelOperationOutputMode.CreateInMemory,
+                OutputMode = VoxelOperationOutputMode.TempDocument,
                 OutputFilePath = String.Empty,
                 CreateNewChannels = false
             };

@@ -42,7 +42,7 @@ namespace calnera.analysis.imageToImage.operations
         MaskInput = false,
         MaskThreshold = 0.1,
         MaintainColorRange = AnalysisPreferences.Get().VoxelOperationsMaintainColorRange,
-        OutputMode = VoxelOperationOutputMode.NewChannels,
+        OutputMode = VoxelOperationOutputMode.TempDocument,
         OutputFilePath = string.Empty,
         CreateNewChannels = false
       };

@@ -29,12 +29,12 @@ namespace calnera.analysis.imageToImage.operations
       return new Texture2DSettings
       {
         PerformPlaneWise = true,
-        Feature = Texture2DFeatureType.Range,
+        Feature = Texture2DFeatureType.Ridge,
         Diameter = 5,
         Threshold = 1e-5,
         Normalize = true,
         MaintainColorRange = AnalysisPreferences.Get().VoxelOperationsMaintainColorRange,
-        OutputMode = VoxelOperationOutputMode.NewChannels,
+        OutputMode = VoxelOperationOutputMode.TempDocument,
         OutputFilePath = string.Empty,
         CreateNewChannels = false
       };

@@ -25,7 +25,7 @@ namespace calnera.analysis.imageToImage.operations
             {
                 Method = "Simple",
                 PerformPlaneWise = false,
-                ThresholdType = HistogramThresholdType.HistogramShape,
+                ThresholdType = HistogramThresholdType.Triangle,
                 Binarize = false,
                 BrightObjects = true,
                 Thinning = 0.5,
@@ -38,7 +38,7 @@ namespace calnera.analysis.imageToImage.operations
                 LowerThreshold = 127,
                 UpperThreshold = 255,
                 PreparationRange = PreparationRange.TimePoint,
-                OutputMode = VoxelOperationOutputMode.NewChannels,
+                OutputMode = VoxelOperationOutputMode.TempDocument,
                 OutputFilePath = string.Empty,
                 CreateNewChannels = false
             };

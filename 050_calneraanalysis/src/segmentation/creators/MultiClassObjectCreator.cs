@@ -25,7 +25,7 @@ namespace calnera.analysis.segmentation.creators
     /// </summary>
     public class MultiClassObjectCreator : ObjectCreator
     {
-        public ConnectivityType Connectivity { get; set; } = ConnectivityType.ConnectedFull3D;
+        public ConnectivityType Connectivity { get; set; } = ConnectivityType.Full;
         public ObjectTagIdentifier[][] Classes { get; set; }
 
         public override bool AllowHoles

@@ -73,7 +73,7 @@ namespace calnera.analysis.segmentation.creators
                 var sourceOffset = new Point3D(inputExtent.CroppedBounds.X1, inputExtent.CroppedBounds.Y1, inputExtent.CroppedBounds.Z1);
                 var targetOffset = new Point3D(outputExtent.CroppedBounds.X1, outputExtent.CroppedBounds.Y1, outputExtent.CroppedBounds.Z1);
                 // The scale per axis is the ratio of complete sizes, e.g. 1024 over 512 gives 2.
-                var zoom = new Point3DF(
+                var zoom = new core.Point3DF(
                     (double)outputExtent.CompleteBounds.SizeX / inputExtent.CompleteBounds.SizeX,
                     (double)outputExtent.CompleteBounds.SizeY / inputExtent.CompleteBounds.SizeY,
                     (double)outputExtent.CompleteBounds.SizeZ / inputExtent.CompleteBounds.SizeZ);

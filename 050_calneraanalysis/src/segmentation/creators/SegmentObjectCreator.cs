@@ -257,7 +257,7 @@ namespace calnera.analysis.segmentation.creators
                     {
                         // FillInclusions builds a new mask, so the Tag has to be copied over by
                         // hand to keep the object's identity.
-                        regionMasks[index] = inputMasks[index].FillInclusions(true, monitor.Token);
+                        regionMasks[index] = RegionMaskOperations3D.FillInclusions(inputMasks[index], true, monitor.Token);
                         regionMasks[index].Tag = inputMasks[index].Tag;
                         if (monitor.IsCanceled)
                             loopstate.Stop();
@@ -294,7 +294,7 @@ namespace calnera.analysis.segmentation.creators
 
                 // The zoom is based on the full bounds, while the offsets use the cropped bounds.
                 // For example, input width 512 and output width 1024 give zoom.X = 2.0.
-                var zoom = new Point3DF(
+                var zoom = new core.Point3DF(
                     (double)outputExtent.CompleteBounds.SizeX / (double)inputExtent.CompleteBounds.SizeX,
                     (double)outputExtent.CompleteBounds.SizeY / (double)inputExtent.CompleteBounds.SizeY,
                     (double)outputExtent.CompleteBounds.SizeZ / (double)inputExtent.CompleteBounds.SizeZ);
@@ -305,12 +305,12 @@ namespace calnera.analysis.segmentation.creators
                     (index, loopstate) =>
                     {
                         if (UseNearestNeighborZoom)
-                            masks[index] = inputMasks[index].NearestNeighborZoom(
+                            masks[index] = RegionMaskOperations3D.NearestNeighborZoom(inputMasks[index],
                                 sourceOffset.X, sourceOffset.Y, sourceOffset.Z,
                                 targetOffset.X, targetOffset.Y, targetOffset.Z,
                                 zoom.X, zoom.Y, zoom.Z);
                         else
-                            masks[index] = inputMasks[index].Zoom(
+                            masks[index] = RegionMaskOperations3D.Zoom(inputMasks[index],
                                 sourceOffset.X, sourceOffset.Y, sourceOffset.Z,
                                 targetOffset.X, targetOffset.Y, targetOffset.Z,
                                 zoom.X, zoom.Y, zoom.Z);

@@ -201,7 +201,7 @@ namespace calnera.analysis.segmentation.filters
                 }
             }
 
-            var block = new ProcessingBlock { Type = PixelType.Bit };
+            var block = new ProcessingBlock { Type = PixelType.UInt8 };
             var blockBounds = new BlockBounds
             {
                 PixelSizeX = pixelSizeX,

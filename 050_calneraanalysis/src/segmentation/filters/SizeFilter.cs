@@ -16,8 +16,8 @@ namespace calnera.analysis.segmentation.filters
     {
         class SizeFilterSettings
         {
-            public UnitSetting MinimumObjectSize = new UnitSetting() { Type = UnitType.PixelCount, Value = 0 };
-            public UnitSetting MaximumObjectSize = new UnitSetting() { Type = UnitType.PixelCount, Value = 1 };
+            public UnitSetting MinimumObjectSize = new UnitSetting() { Type = UnitType.Area, Value = 0 };
+            public UnitSetting MaximumObjectSize = new UnitSetting() { Type = UnitType.Area, Value = 1 };
         }
 
         private readonly SizeFilterSettings m_settings = new SizeFilterSettings();

@@ -231,7 +231,7 @@ namespace calnera.analysis.segmentation.labelers
                      Threshold = 0.2,
                      LOGMinimum = double.NaN,
                      LOGMaximum = double.NaN,
-                     Connectivity = AnalysisPreferences.Get().Connectivity,
+                     Connectivity = (calnera.processing.settings.ConnectivityType)AnalysisPreferences.Get().Connectivity,
                      UseExponentialNormalization = true
                    };
 

@@ -28,7 +28,7 @@ namespace calnera.analysis.segmentation.labelers
         {
             m_settings = new LabelImageSegmentationSettings
             {
-                Connectivity = AnalysisPreferences.Get().Connectivity,
+                Connectivity = (calnera.processing.settings.ConnectivityType)AnalysisPreferences.Get().Connectivity,
                 SplitComponents = true
             };
         }

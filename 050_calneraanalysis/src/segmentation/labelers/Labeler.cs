@@ -65,7 +65,7 @@ namespace calnera.analysis.segmentation.labelers
                         Id = "Result",
                         Name = "Result",
                         Description = "shows the segments that are going to be created.",
-                        Type = PreviewLayerType.Objects
+                        Type = PreviewLayerType.Segments
                     }
                 };
             }

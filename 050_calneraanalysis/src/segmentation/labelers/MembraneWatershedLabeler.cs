@@ -29,7 +29,7 @@ namespace calnera.analysis.segmentation.labelers
         private static long MaxPreparePlaneSize = 1048576; // 512*512*2*2
         private static long MaxPrepareBlockSize = 128 * MaxPreparePlaneSize;
 
-        public UnitSetting MinimumClosingObjectSize { get; set; } = new UnitSetting { Type = UnitType.Pixel, Value = 1 };
+        public UnitSetting MinimumClosingObjectSize { get; set; } = new UnitSetting { Type = UnitType.Diameter, Value = 1 };
 
         public bool ClosingActive { get; set; } = true;
 
@@ -70,7 +70,7 @@ namespace calnera.analysis.segmentation.labelers
                 MaximumDistance = 16,
                 Threshold = 128,
                 Level = DefaultLevel,
-                Connectivity = AnalysisPreferences.Get().Connectivity,
+                Connectivity = (calnera.processing.settings.ConnectivityType)AnalysisPreferences.Get().Connectivity,
             };
         }
 
@@ -204,16 +204,16 @@ namespace calnera.analysis.segmentation.labelers
                 switch (block.Type.Info().ComponentType)
                 {
                     case PixelType.UInt8:
-                        RegionMaskOperations3D.FillInBuffer<byte>(ClosingRegionMask, block.Bounds.ToGeometryBounds(), block.Buffer as byte[], 0, byte.MaxValue);
+                        RegionMaskOperations3D.FillInBuffer<byte>(ClosingRegionMask, block.Bounds.ToGeometryBounds(), block.Buffer as byte[], 0, byte.MaxValue, default);
                         break;
                     case PixelType.UInt16:
-                        RegionMaskOperations3D.FillInBuffer<ushort>(ClosingRegionMask, block.Bounds.ToGeometryBounds(), block.Buffer as ushort[], 0, ushort.MaxValue);
+                        RegionMaskOperations3D.FillInBuffer<ushort>(ClosingRegionMask, block.Bounds.ToGeometryBounds(), block.Buffer as ushort[], 0, ushort.MaxValue, default);
                         break;
                     case PixelType.UInt32:
-                        RegionMaskOperations3D.FillInBuffer<uint>(ClosingRegionMask, block.Bounds.ToGeometryBounds(), block.Buffer as uint[], 0, uint.MaxValue);
+                        RegionMaskOperations3D.FillInBuffer<uint>(ClosingRegionMask, block.Bounds.ToGeometryBounds(), block.Buffer as uint[], 0, uint.MaxValue, default);
                         break;
                     case PixelType.Float32:
-                        RegionMaskOperations3D.FillInBuffer<float>(ClosingRegionMask, block.Bounds.ToGeometryBounds(), block.Buffer as float[], 0, float.MaxValue);
+                        RegionMaskOperations3D.FillInBuffer<float>(ClosingRegionMask, block.Bounds.ToGeometryBounds(), block.Buffer as float[], 0, float.MaxValue, default);
                         break;
                     default:
                         // Only these four component types can take the fill; any other type stops

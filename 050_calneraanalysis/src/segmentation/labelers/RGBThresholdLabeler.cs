@@ -17,7 +17,7 @@ namespace calnera.analysis.segmentation.labelers
             // labeler keeps values from 128 to 255 in every channel.
             m_settings = new RGBThresholdSegmentationSettings
             {
-                Connectivity = AnalysisPreferences.Get().Connectivity,
+                Connectivity = (calnera.processing.settings.ConnectivityType)AnalysisPreferences.Get().Connectivity,
 
                 IsRedChannelEnabled = true,
                 LowerThresholdRed = 128,

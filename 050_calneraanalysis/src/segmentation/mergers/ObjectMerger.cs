@@ -242,7 +242,7 @@ namespace calnera.analysis.segmentation.mergers
             ImageRegion intersection = default;
             // Blocks that do not intersect are merged with the touching calculator, so its thread
             // safety is what counts then.
-            if (!block1.Region.Intersects(block2.Region, ref intersection) && TouchingCalculator != null)
+            if (!block1.Region.Intersects(block2.Region, out intersection) && TouchingCalculator != null)
             {
                 calculator = TouchingCalculator;
             }
@@ -295,7 +295,7 @@ namespace calnera.analysis.segmentation.mergers
             var calculator = OverlapCalculator;
             // Blocks that share voxels are handled as overlapping; otherwise a two-voxel-thick
             // strip at the shared face is used as the contact region.
-            if (block1.Region.Intersects(block2.Region, ref intersectionRegion))
+            if (block1.Region.Intersects(block2.Region, out intersectionRegion))
             {
                 possibleType = possibleType switch
                 {

@@ -26,7 +26,7 @@ namespace calnera.analysis.segmentation.modifiers
 
          switch (Settings.Modification)
          {
-            case AdvancedObjectModification.Inclusions:
+            case AdvancedObjectModification.FillInclusions:
                step = (mask) => RegionMaskOperations3D.FillInclusions(mask, Settings.MinimumInclusionSize, Settings.MaximumInclusionSize, Settings.PerformPlaneWise, monitor.Token);
                break;
             // For the step-based operations, PerformPlaneWise passes zero Z steps, so each plane

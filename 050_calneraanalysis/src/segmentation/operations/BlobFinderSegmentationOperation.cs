@@ -438,7 +438,7 @@ namespace calnera.analysis.segmentation.operations
             // the input is not a volume.
             bool is2D = PerformPlaneWise || !processingProperties.Supports3D || !workingExtent.IsVolume;
             var properties = new ProcessingProperties(processingProperties);
-            int minimalOverlap = request.Merger.GetMinimalOverlap(workingExtent);
+            int minimalOverlap = request.Merger.GetMinimalOverlap(workingExtent, request.Input.InputVoxelStorage);
             // The kernel grows by the merge overlap on both sides, e.g. a 20 kernel with overlap 3
             // becomes 26.
             properties.Kernel = new KernelSize(properties.Kernel.SizeX + 2*minimalOverlap,

@@ -129,7 +129,7 @@ public class IntensityThresholdSegmentationOperation
   {
     return
     [
-      new PreviewLayerDescription("Result", "Result", string.Empty, PreviewLayerType.Result),
+      new PreviewLayerDescription("Result", "Result", string.Empty, PreviewLayerType.Segments),
     ];
   }
 
@@ -1019,7 +1019,7 @@ public class IntensityThresholdSegmentationOperation
   public ChannelIdentifierWithComponent[] GetNecessaryChannels()
   {
     // Only the first channel of the primary port is used. Null yields an empty array, never null.
-    var channel = GetPrimaryInputPort().GetChannelIdentifier(Channel);
+    var channel = StorageFactory.GetChannelIdentifier(GetPrimaryInputPort(), Channel);
 
     if (channel is null)
     {
@@ -1276,7 +1276,7 @@ public class IntensityThresholdSegmentationOperation
     // No preview is produced while the operation state is past Ready, without a pipeline, or with
     // no connected input. Null means no preview.
     if (Adapter is null ||
-      (int)Adapter.State > (int)OperationState.Ready
+      (int)Adapter.State > (int)OperationState.Configured
       || Pipeline is null
       || !InputPorts[0].IsConnected)
     {
@@ -1301,7 +1301,7 @@ public class IntensityThresholdSegmentationOperation
       // input rather than logged.
       try
       {
-        srcStorage = InputPorts[0].GetOrCreatePreviewVoxelStorage(channels);
+        srcStorage = StorageFactory.GetOrCreatePreviewVoxelStorage(InputPorts[0], channels);
 
         result = CheckInputStorage(srcStorage);
 
@@ -1331,7 +1331,7 @@ public class IntensityThresholdSegmentationOperation
       var result3D = new PreviewResult(
           PreviewLayers(),
           previewExtent,
-          PreviewType.SegmentationResult,
+          PreviewType.ImageToObject,
           !previewRequest.Provide3DPreview);
 
       // The preview is restricted to its accuracy using the Z kernel size the current settings
@@ -1351,7 +1351,7 @@ public class IntensityThresholdSegmentationOperation
       if (Bounds4D.Intersects(
           PreviewUtils.GetBoundsToPreview(zoomedInputVoxelStorage, channels),
           previewExtent.CroppedBounds,
-          ref intersectionBounds) &&
+          out intersectionBounds) &&
         PreviewUtils.SafeToCalculate(intersectionBounds, result3D))
       {
         // make sure we go not beyond the backed region extent

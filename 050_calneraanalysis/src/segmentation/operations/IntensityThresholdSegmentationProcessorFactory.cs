@@ -56,7 +56,7 @@ namespace calnera.analysis.segmentation.operations {
                 case "Auto":
                     // Preparing over the whole data set needs all planes together, so these
                     // methods fall back to plane-wise processing.
-                    if (settings.PreparationRange == PreparationRange.WholeData) {
+                    if (settings.PreparationRange == PreparationRange.ImageSet) {
                         return false;
                     }
                     break;
@@ -226,7 +226,7 @@ namespace calnera.analysis.segmentation.operations {
                 steps.Add(new AdvancedObjectModificationModifier {
                     Settings = new AdvancedObjectModificationSettings {
                         PerformPlaneWise = !settings.InclusionIn3D,
-                        Modification = AdvancedObjectModification.HolesFilling,
+                        Modification = AdvancedObjectModification.FillInclusions,
                         MaximumInclusionSize = settings.InclusionFilling == InclusionFillingMode.All
                             ? null
                             : (long)Math.Ceiling(settings.InclusionSize / voxelArea),

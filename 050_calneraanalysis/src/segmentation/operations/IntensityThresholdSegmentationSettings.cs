@@ -84,7 +84,7 @@ namespace calnera.analysis.segmentation.operations {
         public double CoreThreshold;
         public bool SizeFilterActive;
         public UnitRangeSetting SizeFilter = new UnitRangeSetting {
-            Type = UnitType.ObjectSize,
+            Type = UnitType.Area,
             LowerValue = 0.0d,
             UpperValue = 1.0d,
         };
@@ -109,7 +109,7 @@ namespace calnera.analysis.segmentation.operations {
                 ObjectNamePattern = pref.ObjectNamePattern,
 
                 Method = "Simple",
-                ThresholdType = HistogramThresholdType.BrightObjects,
+                ThresholdType = HistogramThresholdType.Otsu,
                 BrightObjects = true,
                 Thinning = 0.5,
                 Diameter = 3.0d,
@@ -133,7 +133,7 @@ namespace calnera.analysis.segmentation.operations {
                 PreMorphology = new MorphologySettings {
                     Active = false,
                     Type = ThresholdMorphologyType.Closing,
-                    Shape = StructuringElement.Rectangle,
+                    Shape = StructuringElement.Box,
                     Radius = 1.0d,
                     DefinedInVoxels = false,
                     In3D = false
@@ -147,7 +147,7 @@ namespace calnera.analysis.segmentation.operations {
                 PostMorphology = new MorphologySettings {
                     Active = false,
                     Type = ThresholdMorphologyType.Opening,
-                    Shape = StructuringElement.Rectangle,
+                    Shape = StructuringElement.Box,
                     Radius = 1.0d,
                     DefinedInVoxels = false,
                     In3D = false
@@ -161,7 +161,7 @@ namespace calnera.analysis.segmentation.operations {
                 SizeFilterActive = false,
 
                 SizeFilter = new UnitRangeSetting {
-                    Type = UnitType.ObjectSize,
+                    Type = UnitType.Area,
                     LowerValue = 0.0d,
                     UpperValue = 1.0d,
                 },

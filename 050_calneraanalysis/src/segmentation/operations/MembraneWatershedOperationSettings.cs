@@ -70,7 +70,7 @@ namespace calnera.analysis.segmentation.operations
                
                 Threshold = 128,
                 Level = 0.24807436041781425, 
-                MaximumObjectSize = new UnitSetting { Type = UnitType.Micron, Value = 1 },
+                MaximumObjectSize = new UnitSetting { Type = UnitType.Area, Value = 1 },
             };
 
             // A new instance is returned on each call, so callers may change it without affecting

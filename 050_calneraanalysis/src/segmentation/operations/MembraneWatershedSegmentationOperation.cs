@@ -181,8 +181,8 @@ namespace calnera.analysis.segmentation.operations
         {
             // The minimum size is reset to zero so only the maximum limits objects after this
             // call.
-            var min = new UnitSetting { Type = UnitType.Micron, Value = 0.0};
-            var max = new UnitSetting { Type = UnitType.Micron, Value = maximumAreaInMicroMeter  };
+            var min = new UnitSetting { Type = UnitType.Area, Value = 0.0};
+            var max = new UnitSetting { Type = UnitType.Area, Value = maximumAreaInMicroMeter  };
 
             (Labeler as MembraneWatershedLabeler).Threshold = threshold;
 

@@ -221,7 +221,7 @@ namespace calnera.analysis.segmentation.operations
             {
                 // Errors while closing are ignored so they cannot hide the result or an exception
                 // from the run.
-                input.InputVoxelStorage?.Close(new NullErrorHandler());
+                input.InputVoxelStorage?.Close(new NullErrorHandler(), false, false, new NullProgressMonitor());
             }
         }
 
@@ -258,7 +258,7 @@ namespace calnera.analysis.segmentation.operations
         {
             // No preview once the adapter is past Configured, or without a pipeline or a connected
             // first input.
-            if (Adapter == null || Adapter.State > ProgramOperatorState.Configured || Pipeline == null || !InputPorts[0].IsConnected)
+            if (Adapter == null || Adapter.State > OperationState.Configured || Pipeline == null || !InputPorts[0].IsConnected)
             {
                 return null;
             }
@@ -304,7 +304,7 @@ namespace calnera.analysis.segmentation.operations
 
                 PreviewUtils.CreateZoomedPreviewInput(inputVoxelStorage, previewRequest, out zoomedInputVoxelStorage, out previewExtent);
 
-                var previewResult = new PreviewResult(PreviewLayers(), previewExtent, PreviewType.Mask, !previewRequest.Provide3DPreview);
+                var previewResult = new PreviewResult(PreviewLayers(), previewExtent, PreviewType.ImageToObject, !previewRequest.Provide3DPreview);
 
                 outputObjectStorage = StorageFactory.CreateObjectStorage(zoomedInputVoxelStorage, zoomedInputVoxelStorage.Extent);
 
@@ -332,7 +332,7 @@ namespace calnera.analysis.segmentation.operations
 
                 // Segmentation runs only where the previewable data meets the cropped view and
                 // SafeToCalculate agrees; otherwise the empty preview result is returned.
-                if (Bounds4D.Intersects(PreviewUtils.GetBoundsToPreview(zoomedInputVoxelStorage, bufferChannels), previewExtent.CroppedBounds, ref intersect) && PreviewUtils.SafeToCalculate(intersect, previewResult))
+                if (Bounds4D.Intersects(PreviewUtils.GetBoundsToPreview(zoomedInputVoxelStorage, bufferChannels), previewExtent.CroppedBounds, out intersect) && PreviewUtils.SafeToCalculate(intersect, previewResult))
                 {
                     var extent = previewExtent
                     .Clone() as Extent;
@@ -385,8 +385,8 @@ namespace calnera.analysis.segmentation.operations
             {
                 // Both storages are closed on every path, including the early returns inside the
                 // try.
-                inputVoxelStorage?.Close(new NullErrorHandler());
-                outputObjectStorage?.Close(new NullErrorHandler());
+                inputVoxelStorage?.Close(new NullErrorHandler(), false, false, new NullProgressMonitor());
+                outputObjectStorage?.Close(new NullErrorHandler(), false, false, new NullProgressMonitor());
             }
         }
 

@@ -13,9 +13,9 @@ namespace calnera.analysis.imageToImage.filters.denoising
         public const int MaxKernelSize = 255;
 
         public BilateralDenoisingFilter()
-            : base(processing.ImageToImageIdentifiers.BilateralDenoisingFilterID)
+            : base(calnera.processing.ImageToImageIdentifiers.BilateralDenoisingFilterID)
         {
-            m_settings = new processing.settings.BilateralDenoisingSettings
+            m_settings = new calnera.processing.settings.BilateralDenoisingSettings
             {
                 Diameter = 5,
                 IntensityRange = 10
@@ -24,12 +24,12 @@ namespace calnera.analysis.imageToImage.filters.denoising
 
         public double Diameter
         {
-            get => (m_settings as processing.settings.BilateralDenoisingSettings).Diameter;
+            get => (m_settings as calnera.processing.settings.BilateralDenoisingSettings).Diameter;
             set
             {
                 if (Diameter != value)
                 {
-                    (m_settings as processing.settings.BilateralDenoisingSettings).Diameter = value;
+                    (m_settings as calnera.processing.settings.BilateralDenoisingSettings).Diameter = value;
                     CleanProcessingPropertiesBuffer();
                 }
             }
@@ -37,12 +37,12 @@ namespace calnera.analysis.imageToImage.filters.denoising
 
         public double IntensityRange
         {
-            get => (m_settings as processing.settings.BilateralDenoisingSettings).IntensityRange;
+            get => (m_settings as calnera.processing.settings.BilateralDenoisingSettings).IntensityRange;
             set
             {
                 if (IntensityRange != value)
                 {
-                    (m_settings as processing.settings.BilateralDenoisingSettings).IntensityRange = value;
+                    (m_settings as calnera.processing.settings.BilateralDenoisingSettings).IntensityRange = value;
                     CleanProcessingPropertiesBuffer();
                 }
             }

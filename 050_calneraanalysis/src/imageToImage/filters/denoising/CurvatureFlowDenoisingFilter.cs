@@ -12,9 +12,9 @@ namespace calnera.analysis.imageToImage.filters.denoising
         public const int MaxKernelSize = 511;
 
         public CurvatureFlowDenoisingFilter()
-            : base(processing.ImageToImageIdentifiers.CurvatureFlowDiffusionDenoisingFilterID)
+            : base(calnera.processing.ImageToImageIdentifiers.CurvatureFlowDiffusionDenoisingFilterID)
         {
-            m_settings = new processing.settings.CurvatureFlowDenoisingSettings
+            m_settings = new calnera.processing.settings.CurvatureFlowDenoisingSettings
             {
                 Diameter = 5,
                 TimeStep = 1
@@ -23,12 +23,12 @@ namespace calnera.analysis.imageToImage.filters.denoising
 
         public double Diameter
         {
-            get => (m_settings as processing.settings.CurvatureFlowDenoisingSettings).Diameter;
+            get => (m_settings as calnera.processing.settings.CurvatureFlowDenoisingSettings).Diameter;
             set
             {
                 if (Diameter != value)
                 {
-                    (m_settings as processing.settings.CurvatureFlowDenoisingSettings).Diameter = value;
+                    (m_settings as calnera.processing.settings.CurvatureFlowDenoisingSettings).Diameter = value;
                     CleanProcessingPropertiesBuffer();
                 }
             }
@@ -41,12 +41,12 @@ namespace calnera.analysis.imageToImage.filters.denoising
         /// </summary>
         public double StrengthPercentage
         {
-            get => (m_settings as processing.settings.CurvatureFlowDenoisingSettings).TimeStep;
+            get => (m_settings as calnera.processing.settings.CurvatureFlowDenoisingSettings).TimeStep;
             set
             {
                 if (StrengthPercentage != value)
                 {
-                    (m_settings as processing.settings.CurvatureFlowDenoisingSettings).TimeStep = value;
+                    (m_settings as calnera.processing.settings.CurvatureFlowDenoisingSettings).TimeStep = value;
                     CleanProcessingPropertiesBuffer();
                 }
             }

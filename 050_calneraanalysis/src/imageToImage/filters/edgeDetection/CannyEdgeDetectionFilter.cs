@@ -25,7 +25,7 @@ namespace calnera.analysis.imageToImage.filters.edgeDetection
         public const int MaxKernelSize = 511;
 
         public CannyEdgeDetectionFilter()
-            : base(processing.ImageToImageIdentifiers.CannyEdgeDetectionID)
+            : base(calnera.processing.ImageToImageIdentifiers.CannyEdgeDetectionID)
         {
             m_settings = new CannyEdgeDetectionSettings
             {

@@ -23,7 +23,7 @@ namespace calnera.analysis.imageToImage.filters.edgeDetection
         public const int MaxKernelSize = 255;
 
         public GradientMagnitudeEdgeDetectionFilter()
-            : base(processing.ImageToImageIdentifiers.GradientMagnitudeEdgeDetectionID)
+            : base(calnera.processing.ImageToImageIdentifiers.GradientMagnitudeEdgeDetectionID)
         {
             m_settings = new DiameterMinMaxProcessingSettings
             {

@@ -6,9 +6,9 @@ namespace calnera.analysis.imageToImage.filters.edgeDetection
     public class SobelEdgeDetectionFilter : FullIntensityRangeImageToImageFilter
     {
         public SobelEdgeDetectionFilter()
-            : base(processing.ImageToImageIdentifiers.SobelEdgeDetectionID)
+            : base(calnera.processing.ImageToImageIdentifiers.SobelEdgeDetectionID)
         {
-            m_settings = processing.settings.ProcessingSettings.Empty;
+            m_settings = calnera.processing.settings.ProcessingSettings.Empty;
         }
     }
 }

@@ -22,9 +22,9 @@ namespace calnera.analysis.imageToImage.filters.intensity
         }
 
         public InvertIntensityFilter()
-            : base(processing.ImageToImageIdentifiers.InvertFilterID)
+            : base(calnera.processing.ImageToImageIdentifiers.InvertFilterID)
         {
-            m_settings = processing.settings.ProcessingSettings.Empty;
+            m_settings = calnera.processing.settings.ProcessingSettings.Empty;
         }
     }
 }

@@ -18,6 +18,9 @@ namespace calnera.analysis.imageToImage.filters.threshold;
 public class AutoThresholdFilter :
     PreparationImageToImageFilter<Threshold>
 {
+    /// <summary>Method id of this filter in the threshold operation settings.</summary>
+    public const string FilterID = "Auto";
+
     public AutoThresholdFilter() :
         base(ImageToImageIdentifiers.ThresholdFilterID)
     {

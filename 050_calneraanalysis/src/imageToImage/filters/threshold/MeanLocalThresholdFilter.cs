@@ -7,6 +7,9 @@ namespace calnera.analysis.imageToImage.filters.threshold;
 public class MeanLocalThresholdFilter :
     MeanVarianceLocalThresholdFilterBase
 {
+    /// <summary>Method id of this filter in the threshold operation settings.</summary>
+    public const string FilterID = "MeanLocal";
+
     public MeanLocalThresholdFilter() :
         base(0.5, 0)
     {

@@ -6,6 +6,9 @@ namespace calnera.analysis.imageToImage.filters.threshold;
 public class MeanVarianceLocalThresholdFilter :
     MeanVarianceLocalThresholdFilterBase
 {
+    /// <summary>Method id of this filter in the threshold operation settings.</summary>
+    public const string FilterID = "MeanVarianceLocal";
+
     public MeanVarianceLocalThresholdFilter() :
         base(0.55, 10)
     {

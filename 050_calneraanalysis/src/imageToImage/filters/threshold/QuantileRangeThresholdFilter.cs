@@ -18,6 +18,9 @@ namespace calnera.analysis.imageToImage.filters.threshold;
 public class QuantileRangeThresholdFilter :
     PreparationImageToImageFilter<Extrema>
 {
+    /// <summary>Method id of this filter in the threshold operation settings.</summary>
+    public const string FilterID = "QuantileRange";
+
     public QuantileRangeThresholdFilter() :
         base(ImageToImageIdentifiers.ThresholdFilterID)
     {

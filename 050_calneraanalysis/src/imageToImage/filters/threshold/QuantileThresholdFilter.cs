@@ -1,3 +1,4 @@
+using calnera.processing;
 using calnera.processing.settings;
 namespace calnera.analysis.imageToImage.filters.threshold;
 
@@ -6,6 +7,9 @@ namespace calnera.analysis.imageToImage.filters.threshold;
 /// </summary>
 public class QuantileThresholdFilter : PreparationImageToImageFilter<Threshold>
 {
+    /// <summary>Method id of this filter in the threshold operation settings.</summary>
+    public const string FilterID = "Quantile";
+
     /// <summary>
     /// Create a new quantile threshold filter.
     /// </summary>

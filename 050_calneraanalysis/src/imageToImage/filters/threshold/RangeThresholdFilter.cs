@@ -1,3 +1,4 @@
+using calnera.processing;
 namespace calnera.analysis.imageToImage.filters.threshold;
 
 /// <summary>
@@ -5,6 +6,9 @@ namespace calnera.analysis.imageToImage.filters.threshold;
 /// </summary>
 public class RangeThresholdFilter : ImageToImageFilter
 {
+    /// <summary>Method id of this filter in the threshold operation settings.</summary>
+    public const string FilterID = "Range";
+
     /// <summary>
     /// Create a new range threshold filter.
     /// </summary>

@@ -1,3 +1,4 @@
+using calnera.processing;
 using calnera.processing.settings;
 namespace calnera.analysis.imageToImage.filters.threshold;
 
@@ -6,6 +7,9 @@ namespace calnera.analysis.imageToImage.filters.threshold;
 /// </summary>
 public class SimpleThresholdFilter : ImageToImageFilter
 {
+    /// <summary>Method id of this filter in the threshold operation settings.</summary>
+    public const string FilterID = "Simple";
+
     /// <summary>
     /// Create a new simple threshold filter.
     /// </summary>

@@ -91,7 +91,7 @@ namespace calnera.analysis.segmentation.mergers.validators
 
         private class SizeBasedMergingSettings
         {
-            public UnitSetting MaximumObjectSize = new() { Type = UnitType.um, Value = 1.0 };
+            public UnitSetting MaximumObjectSize = new() { Type = UnitType.Area, Value = 1.0 };
         }
     }
 }
