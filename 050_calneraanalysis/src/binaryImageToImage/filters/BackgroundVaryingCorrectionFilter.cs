@@ -139,7 +139,7 @@ namespace calnera.analysis.binaryImageToImage.filters
         {
             m_preSmoothingThreadLimit = m_preSmoothingProcessorHandler.LimitNumberOfThreads(2);
             m_preSmoothingProcessor = m_preSmoothingProcessorHandler.CreateInstance(new IProcessingSettings[] { m_smoothingSettings })
-                                                                    as processing.ImageToImageFilter;
+                                                                    as calnera.processing.ImageToImageFilter;
             if (m_preSmoothingProcessor == null) { throw new Exception("Necessary processor could not be loaded"); }
             m_preSmoothingProcessor.Initialize(
                 pixelSize,

@@ -24,7 +24,7 @@ namespace calnera.analysis.binaryImageToImage.filters
         protected ProcessingObjectDescriptor m_calculationProcessorHandler;
         protected ProcessingObjectDescriptor m_avgProcessorHandler;
 
-        protected BinaryImageToImageFilter m_calculationProcessor = null;
+        protected calnera.processing.BinaryImageToImageFilter m_calculationProcessor = null;
         protected MultaryImageToImageFilter m_avgProcessor = null;
 
         protected ChannelMathSettings m_settings;
@@ -220,7 +220,7 @@ namespace calnera.analysis.binaryImageToImage.filters
                 }).ToArray();
             }
 
-            m_calculationProcessor = m_calculationProcessorHandler.CreateInstance(settings) as BinaryImageToImageFilter;
+            m_calculationProcessor = m_calculationProcessorHandler.CreateInstance(settings) as calnera.processing.BinaryImageToImageFilter;
             if (m_calculationProcessor == null)
             {
                 throw new Exception("Necessary processor could not be loaded");
@@ -252,7 +252,7 @@ namespace calnera.analysis.binaryImageToImage.filters
         /// </summary>
         private double FillValue(PixelType pixelType) => RescaleType switch
         {
-            RescaleType.Automatically => CalculationType != CalculationType.Divide ? RescaleOffset : 1 + RescaleOffset,
+            RescaleType.None => CalculationType != CalculationType.Divide ? RescaleOffset : 1 + RescaleOffset,
             RescaleType.ByFactor => CalculationType != CalculationType.Divide ? RescaleFactor * RescaleOffset : (1 + RescaleOffset) * RescaleFactor,
             RescaleType.Automatically => pixelType == PixelType.Float32 ? RescaleOffset : ((CalculationType == CalculationType.Divide ? 1 + RescaleOffset : RescaleOffset) - m_settings.RescaleMinimum) / (m_settings.RescaleMaximum - m_settings.RescaleMinimum) * pixelType switch
             {

@@ -19,7 +19,7 @@ namespace calnera.analysis.binaryImageToImage.operations
         {
             // Adds the second port, so InputPorts[1] is valid for every instance; channels with
             // several components are accepted there.
-            CreateInputPort("Image2").SupportsMultiComponentChannels = true;
+            CreateInputPort("Image2", StorageType.Voxel).SupportsMultiComponentChannels = true;
         }
 
         #region ParameterProperties

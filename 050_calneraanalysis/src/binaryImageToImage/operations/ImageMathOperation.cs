@@ -363,7 +363,7 @@ namespace calnera.analysis.binaryImageToImage.operations
 					filter.MaintainColorRange = m_settings.MaintainColorRange;
 					break;
 				case CalculationMode.TimePoint:
-				case CalculationMode.MultiPlane:
+				case CalculationMode.Plane:
 					var planeFrameFilter = Filter as PlaneFrameMathFilter;
 					if (planeFrameFilter == null) Filter = planeFrameFilter = new PlaneFrameMathFilter();
 
@@ -617,7 +617,7 @@ namespace calnera.analysis.binaryImageToImage.operations
 				return StorageFactory.GetChannelIdentifiers(this.InputPorts[0], Channels.Union(new[] { SecondaryChannel })).ToArray();
 			}
 			// Channels outside the selected set are not loaded.
-			return this.StorageFactory.GetChannelIdentifiers(InputPorts[0], Channels).ToArray();
+			return StorageFactory.GetChannelIdentifiers(InputPorts[0], Channels).ToArray();
 		}
 
 		/// <summary>
@@ -645,7 +645,7 @@ namespace calnera.analysis.binaryImageToImage.operations
 					}
 					return binaryProcessor;
 				case CalculationMode.TimePoint:
-				case CalculationMode.MultiPlane:
+				case CalculationMode.Plane:
 					var extent = inputStorage.Extent;
 					var mathOverTime = CalculationMode == CalculationMode.TimePoint;
 					var planeFrameProcessor = new PlaneFrameProcessor()
@@ -685,7 +685,7 @@ namespace calnera.analysis.binaryImageToImage.operations
 						PreviewResult = previewResult,
 					};
 				case CalculationMode.TimePoint:
-				case CalculationMode.MultiPlane:
+				case CalculationMode.Plane:
 					var extent = previewResult.Extent;
 					var mathOverTime = CalculationMode == CalculationMode.TimePoint;
 					return new PlaneFrameProcessor()
@@ -715,7 +715,7 @@ namespace calnera.analysis.binaryImageToImage.operations
 					return inputStorage.Extent;
 
 				case CalculationMode.TimePoint:
-				case CalculationMode.MultiPlane:
+				case CalculationMode.Plane:
 					// The extent is cloned so that collapsing T or Z to one entry leaves the input
 					// extent untouched.
 					var extent = inputStorage.Extent.Clone();
@@ -753,7 +753,7 @@ namespace calnera.analysis.binaryImageToImage.operations
 					return true;
 
 				case CalculationMode.TimePoint:
-				case CalculationMode.MultiPlane:
+				case CalculationMode.Plane:
 					var toProcessChannels = Channels.Select(chRef => inputStorage.Extent.Channels.FirstOrDefault(ch=> ch.Id == chRef.Id)).ToArray();
 					if (!Bounds4D.Intersects(inputStorage.GetUsableDataBoundsForChannels(toProcessChannels), previewExtent.CroppedBounds, out workingBounds))
 					{
@@ -786,7 +786,7 @@ namespace calnera.analysis.binaryImageToImage.operations
 					(processor as BinaryImageToImageProcessor).OutputChannel = outputChannel;
 					break;
 				case CalculationMode.TimePoint:
-				case CalculationMode.MultiPlane:
+				case CalculationMode.Plane:
 					(processor as PlaneFrameProcessor).InputChannel = inputChannel;
 					(processor as PlaneFrameProcessor).OutputChannel = outputChannel;
 					break;

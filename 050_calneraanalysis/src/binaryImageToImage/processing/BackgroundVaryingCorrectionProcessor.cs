@@ -552,8 +552,8 @@ namespace calnera.analysis.binaryImageToImage.processing
                     if (CalculatePreview && plane % stepsize != 0)
                         return;
 
-                    Block block = new Block(new ImageRegion(region.Left, region.Top, plane, region.Width, region.Height, 1), frame + usableBounds.T1);
-                    Block blockT = new Block(new ImageRegion(region.Left, region.Top, plane, region.Width, region.Height, 1), frame);
+                    Block block = new Block(new ImageRegion(region.Left, region.Top, plane, region.Width, region.Height, 1), frame + usableBounds.T1, true);
+                    Block blockT = new Block(new ImageRegion(region.Left, region.Top, plane, region.Width, region.Height, 1), frame, true);
                     ProcessingBlock input = ReadBlock(InputStorage.GetUsableDataBoundsForChannel(InputChannel), block, properties, new NullProgressMonitor());
                     ProcessingBlock output = VoxelDataLoader.InitOutputBlock(TempVoxelStorage, blockT, InputChannel);
 
@@ -588,7 +588,7 @@ namespace calnera.analysis.binaryImageToImage.processing
                     return;
                 }
 
-                Block blockT2 = new Block(new ImageRegion(region.Left, region.Top, 0, region.Width, region.Height, 1), frame);
+                Block blockT2 = new Block(new ImageRegion(region.Left, region.Top, 0, region.Width, region.Height, 1), frame, true);
 
                 ProcessingBlock output2 = VoxelDataLoader.InitOutputBlock(TempVoxelStorage, blockT2, InputChannel);
 
@@ -724,7 +724,7 @@ namespace calnera.analysis.binaryImageToImage.processing
                     int frame = work % usableBounds.SizeT;
                     int z = work / usableBounds.SizeT;
 
-                    Block block = new Block(new ImageRegion(region.Left, region.Top, z + usableBounds.Z1, region.Width, region.Height, 1), frame + usableBounds.T1);
+                    Block block = new Block(new ImageRegion(region.Left, region.Top, z + usableBounds.Z1, region.Width, region.Height, 1), frame + usableBounds.T1, true);
                     ProcessingBlock input = ReadBlock(InputStorage.GetUsableDataBoundsForChannel(InputChannel), block, properties, new NullProgressMonitor(monitor));
 
                     // Every plane and frame writes to the same plane-0, frame-0 output so they all

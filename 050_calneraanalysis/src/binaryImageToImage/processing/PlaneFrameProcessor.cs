@@ -580,7 +580,7 @@ namespace calnera.analysis.binaryImageToImage.processing
                 inputPlaneBlock = new Block(new ImageRegion(block.Region.Left, block.Region.Top, d, block.Region.Width, block.Region.Height, 1), block.Frame, block.PerformPlaneWise);
             }
 
-            return InputStorage.ReadBlock(new Bounds4D?(availableBounds), inputPlaneBlock, InputChannel, ProcessingProperties, monitor);
+            return VoxelDataLoader.ReadBlock(InputStorage, new Bounds4D?(availableBounds), inputPlaneBlock, InputChannel, ProcessingProperties, monitor);
         }
 
         protected ProcessingBlock InitOutputBlock(Block block, int d)
@@ -598,7 +598,7 @@ namespace calnera.analysis.binaryImageToImage.processing
             }
 
             // With no separate output storage, results are written into the input storage.
-            return (OutputStorage ?? InputStorage).InitOutputBlock(inputPlaneBlock, OutputChannel);
+            return VoxelDataLoader.InitOutputBlock(OutputStorage ?? InputStorage, inputPlaneBlock, OutputChannel);
         }
 
         protected IntermediateBlock InitPreviewBlock(Block block, int d, int previewLayerCount)
@@ -615,7 +615,7 @@ namespace calnera.analysis.binaryImageToImage.processing
                 inputPlaneBlock = new Block(new ImageRegion(block.Region.Left, block.Region.Top, d, block.Region.Width, block.Region.Height, 1), block.Frame, block.PerformPlaneWise);
             }
 
-            return InputStorage.InitPreviewBlock(inputPlaneBlock, OutputChannel, previewLayerCount);
+            return VoxelDataLoader.InitPreviewBlock(InputStorage, inputPlaneBlock, OutputChannel, previewLayerCount);
         }
 
         protected void WriteBlock(VoxelStorage inputStorage, VoxelStorage outputStorage, ProcessingBlock block, IProgressMonitor monitor)

@@ -249,7 +249,7 @@ public class ObjectnessMeasureFilter :
                 storage,
                 channel,
                 frame,
-                evaluate3D: false)
+                useCroppedBounds: false)
             {
                 EvaluatorId = ImageEvaluationIdentifiers.ObjectnessMeasureEvaluatorId,
                 Settings = [m_settings],

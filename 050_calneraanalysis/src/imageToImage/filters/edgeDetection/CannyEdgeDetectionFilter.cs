@@ -83,11 +83,11 @@ namespace calnera.analysis.imageToImage.filters.edgeDetection
         {
             switch (step)
             {
-                case OperationStep.LoadSeed:
+                case 2:
                     {
                         return SeedLoadingComplexity;
                     }
-                case OperationStep.Calculate:
+                case 4:
                     {
                         // The extrema are measured during calculation, so that step counts one
                         // unit of work.
@@ -147,7 +147,7 @@ namespace calnera.analysis.imageToImage.filters.edgeDetection
                 return OperationResult.Ok();
             }
 
-            var request = new EvaluationRequest(storage, channel, frame, useTiles: false)
+            var request = new EvaluationRequest(storage, channel, frame, useCroppedBounds: false)
             {
                 EvaluatorId = ImageEvaluationIdentifiers.CannyEdgeDetectionEvaluatorID,
                 Settings = new IProcessingSettings[] { m_settings },

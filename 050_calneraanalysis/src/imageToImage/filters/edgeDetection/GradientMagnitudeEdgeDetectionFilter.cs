@@ -79,11 +79,11 @@ namespace calnera.analysis.imageToImage.filters.edgeDetection
         {
             switch (step)
             {
-                case OperationStep.LoadSeed:
+                case 2:
                     {
                         return SeedLoadingComplexity;
                     }
-                case OperationStep.Calculate:
+                case 4:
                     {
                         return 1; // min max calculation is done in here
                     }
@@ -104,7 +104,7 @@ namespace calnera.analysis.imageToImage.filters.edgeDetection
                 monitor.Done();
                 return OperationResult.Ok();
             }
-            var request = new EvaluationRequest(storage, channel, frame, useTiles: false)
+            var request = new EvaluationRequest(storage, channel, frame, useCroppedBounds: false)
             {
                 EvaluatorId = ImageEvaluationIdentifiers.GradientMagnitudeEvaluatorID,
                 Settings = new IProcessingSettings[] { m_settings },

@@ -1,3 +1,4 @@
+using calnera.units;
 using calnera.processing;
 using calnera.processing.settings;
 namespace calnera.analysis.imageToImage.filters.normalization;

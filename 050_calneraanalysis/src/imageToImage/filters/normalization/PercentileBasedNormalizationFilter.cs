@@ -100,7 +100,7 @@ namespace calnera.analysis.imageToImage.filters.normalization
             monitor.BeginTask(2);
 
             // calculate histogram
-            var request = new EvaluationRequest(storage, channel, extent, processingFlags, useTiles: false);
+            var request = new EvaluationRequest(storage, channel, extent, processingFlags, useCroppedBounds: false);
             // One histogram per channel; the histogram pass takes one of the two progress units
             // started above.
             var histograms = ImageEvaluatorUtil.CalculateHistogram(request, new SubProgressMonitor(monitor, 1));

@@ -74,7 +74,7 @@ namespace calnera.analysis.imageToImage.filters.normalization
             // integer types use 0 up to the type maximum without reading voxels.
             if (extent.PixelType.Info().IsFloatingPoint)
             {
-                var request = new EvaluationRequest(storage, channel, extent, processingFlags, useTiles: false)
+                var request = new EvaluationRequest(storage, channel, extent, processingFlags, useCroppedBounds: false)
                 {
                     EvaluatorId = ImageEvaluationIdentifiers.ExtremaEvaluatorID,
                     Settings = new IProcessingSettings[] { m_settings }

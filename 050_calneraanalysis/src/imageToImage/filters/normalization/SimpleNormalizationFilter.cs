@@ -30,7 +30,7 @@ namespace calnera.analysis.imageToImage.filters.normalization
             evaluation = null;
 
             // calculate extrema
-            var request = new EvaluationRequest(storage, channel, extent, processingFlags, useTiles: false)
+            var request = new EvaluationRequest(storage, channel, extent, processingFlags, useCroppedBounds: false)
 
             {
                 EvaluatorId = ImageEvaluationIdentifiers.ExtremaEvaluatorID,

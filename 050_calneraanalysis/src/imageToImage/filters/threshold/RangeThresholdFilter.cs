@@ -1,4 +1,5 @@
 using calnera.processing;
+using calnera.processing.settings;
 namespace calnera.analysis.imageToImage.filters.threshold;
 
 /// <summary>
