@@ -1,3 +1,4 @@
+using calnera.analysis.core;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,9 +5,9 @@ namespace calnera.analysisoperations.store {
     using calnera.analysis;
     using calnera.analysis.core;
     using System.Collections.Generic;
-    using calnera.Common.Base;
+    // using calnera.Common.Base; (no such namespace; nothing of it is used)
     using System.Linq;
-    using calnera.analysis.utilities;
+    // using calnera.analysis.utilities; (no such namespace; nothing of it is used)
     using System.Xml;
     using calnera.ImageAbstraction;
     using calnera.analysis.preferences;

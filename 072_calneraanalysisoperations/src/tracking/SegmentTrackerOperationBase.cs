@@ -2,7 +2,7 @@ using calnera.analysis;
 using calnera.analysis.core;
 using calnera.analysis.design;
 using calnera.analysis.impl;
-using calnera.analysis.util;
+// using calnera.analysis.util; (no such namespace; nothing of it is used)
 using calnera.analysisoperations.tracking.matchings;
 using calnera.analysisoperations.tracking.model;
 using calnera.analysisoperations.tracking.objectIO;

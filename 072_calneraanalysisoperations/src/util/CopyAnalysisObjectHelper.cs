@@ -7,6 +7,8 @@ using calnera.objectstore.features;
 using calnera.ImageAbstraction;
 using calnera.analysis;
 
+using IObjectTransform = calnera.analysis.core.IObjectTransform;
+
 namespace calnera.analysisoperations.util
 {
   /// <summary>

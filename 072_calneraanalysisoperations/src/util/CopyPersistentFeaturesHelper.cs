@@ -34,6 +34,14 @@ namespace calnera.analysisoperations.util
 
     public override bool HasFeatures => valuesByte.Count > 0;
 
+    public override void CopyFeatures(IDictionary<long, long> objectIds, IProgressMonitor monitor)
+    {
+      // The task reads with the key and writes with the definition's id: re-keyed by the source
+      // id, with the target id in the definition.
+      var features = valuesByte.ToDictionary(pair => pair.Value.Id, pair => pair.Value with { Id = pair.Key });
+      CopyFeatures(objectIds, [new PersistentFeatureCopyTask(features, persistentFeatureSourceCommands.GetPersistentValue, persistentFeatureTargetCommands.SavePersistentValue, value => value != null)], monitor);
+    }
+
     private void FindPersistentFeatures()
     {
       foreach (var value in persistentFeatureSourceCommands.GetPersistentFeatureDefinitions())

@@ -90,6 +90,20 @@ namespace calnera.analysisoperations.util
 
     public override bool HasFeatures => m_valuesInt32.Count > 0 || m_valuesInt64.Count > 0 || m_valuesDouble.Count > 0 || m_valuesString.Count > 0 || m_valuesId.Count > 0;
 
+    public override void CopyFeatures(IDictionary<long, long> objectIds, IProgressMonitor monitor)
+    {
+      CopyFeatures(objectIds, new CopyTask[]
+      {
+        new StoredFeatureCopyTask<int?, int>(m_valuesInt32, SourceCommands.LoadFeatureInt32, TargetCommands.SetFeatureInt32, value => value.HasValue, value => value!.Value),
+        new StoredFeatureCopyTask<long?, long>(m_valuesInt64, SourceCommands.LoadFeatureInt64, TargetCommands.SetFeatureInt64, value => value.HasValue, value => value!.Value),
+        new StoredFeatureCopyTask<double?, double>(m_valuesDouble, SourceCommands.LoadFeatureDouble, TargetCommands.SetFeatureDouble, value => value.HasValue, value => value!.Value),
+        new StoredFeatureCopyTask<string?, string?>(m_valuesString, SourceCommands.LoadFeatureString, TargetCommands.SetFeatureString, value => value != null, value => value),
+        // ID values name other objects: they point at the copies, and are dropped where the named
+        // object was not copied.
+        new StoredFeatureCopyTask<long?, long>(m_valuesId, SourceCommands.LoadFeatureInt64, TargetCommands.SetFeatureInt64, value => value.HasValue && objectIds.ContainsKey(value.Value), value => objectIds[value!.Value]),
+      }, monitor);
+    }
+
     /// <summary>
     /// Lazily yields; the commands stay open until enumeration finishes, so callers should
     /// enumerate fully.

@@ -3,7 +3,7 @@ using calnera.ImageAbstraction;
 using calnera.objectstore;
 using calnera.objectstore.regionmask;
 using calnera.units;
-using Distance = calnera.units.Distance;
+// using Distance = calnera.units.Distance; (calnera.units has no Distance; the alias is not used)
 
 namespace calnera.analysisoperations.distance.details;
 
