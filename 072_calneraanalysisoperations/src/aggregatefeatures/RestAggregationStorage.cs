@@ -32,12 +32,12 @@ class RestAggregationStorage
             RegionId = s.Region.Id,
             FeatureId = s.Feature.Id,
             Tag = s.Tag,
-            Min = double.IsFinite(s.Min) ? s.Min : null,
-            Max = double.IsFinite(s.Max) ? s.Max : null,
-            Mean = double.IsFinite(s.Mean) ? s.Mean : null,
-            Sum = double.IsFinite(s.Sum) ? s.Sum : 0,
+            Min = !(double.IsNaN(s.Min) || double.IsInfinity(s.Min)) ? s.Min : null,
+            Max = !(double.IsNaN(s.Max) || double.IsInfinity(s.Max)) ? s.Max : null,
+            Mean = !(double.IsNaN(s.Mean) || double.IsInfinity(s.Mean)) ? s.Mean : null,
+            Sum = !(double.IsNaN(s.Sum) || double.IsInfinity(s.Sum)) ? s.Sum : 0,
             Count = double.IsFinite((double)s.Count) ? s.Count : 0,
-            VarianceNumerator = double.IsFinite(s.VarianceNumerator) ? s.VarianceNumerator : 0,
+            VarianceNumerator = !(double.IsNaN(s.VarianceNumerator) || double.IsInfinity(s.VarianceNumerator)) ? s.VarianceNumerator : 0,
         };
 
         UpsertStatisticsRequest requestt = new()

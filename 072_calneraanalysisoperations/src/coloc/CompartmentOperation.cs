@@ -209,7 +209,7 @@ namespace calnera.analysisoperations.coloc
 
       // The first tag is the operation's own combined output. Each child node then adds its main
       // tag and its filtered-for-parent tag.
-      resultBuilder.AddNew(Adapter.Name, allowedObjectTypes, ModificationColorModes, ColorMode.Gradient1, Color.Cyan, false, true);
+      resultBuilder.AddNew(Adapter.Name, allowedObjectTypes, ModificationColorModes, ColorMode.CUSTOM, Color.Cyan, false, true);
 
       var allNodes = m_rootNode.ToFlatList();
 
@@ -225,8 +225,8 @@ namespace calnera.analysisoperations.coloc
           return OperationResult.Error("Compartment settings missing.");
         }
         
-        compartmentNode.OutputTag = resultBuilder.AddNew(compartmentNode.Settings.OutputName, allowedObjectTypes, NoneColorModes, ColorMode.None, Color.Cyan, true, compartmentNode.Settings.ProvideAsOutput);
-        compartmentNode.FilteredOutputForParentTag = resultBuilder.AddNew(compartmentNode.Settings.FilteredOutputForParentName, allowedObjectTypes, NoneColorModes, ColorMode.None, Color.Cyan, true, compartmentNode.Settings.ProvideAsFilteredOutputForParent);
+        compartmentNode.OutputTag = resultBuilder.AddNew(compartmentNode.Settings.OutputName, allowedObjectTypes, NoneColorModes, ColorMode.NONE, Color.Cyan, true, compartmentNode.Settings.ProvideAsOutput);
+        compartmentNode.FilteredOutputForParentTag = resultBuilder.AddNew(compartmentNode.Settings.FilteredOutputForParentName, allowedObjectTypes, NoneColorModes, ColorMode.NONE, Color.Cyan, true, compartmentNode.Settings.ProvideAsFilteredOutputForParent);
       }
 
       OutputPorts[0].Extent.ObjectTags = resultBuilder.ToArray();
@@ -285,7 +285,7 @@ namespace calnera.analysisoperations.coloc
       base.Reset(revertChanges, saveChanges, monitor);
     }
 
-    protected override ObjectOperationType OperationType => ObjectOperationType.Create;
+    protected override ObjectOperationType OperationType => ObjectOperationType.ObjectSource;
 
     public override bool SupportsObjectNamePattern() => false;
 

@@ -13,6 +13,7 @@ using calnera.objectstore.math;
 using calnera.objectstore.regionmask;
 
 using Length = calnera.units.Length;
+using static calnera.analysis.AnalysisCore;
 
 namespace calnera.analysisoperations.coloc
 {

@@ -19,6 +19,7 @@ using calnera.objectstore.features;
 using calnera.objectstore.math;
 using calnera.units;
 using Newtonsoft.Json;
+using static calnera.analysis.AnalysisCore;
 
 #pragma warning disable 108
 
@@ -405,7 +406,7 @@ namespace calnera.analysisoperations.distance
 
         protected override ObjectOperationType OperationType
         {
-            get { return ObjectOperationType.PerEntity; }
+            get { return ObjectOperationType.Custom; }
         }
 
         public override void CreateOutputStorages()
@@ -865,7 +866,7 @@ namespace calnera.analysisoperations.distance
                 var requiredRefParts = calculator.ReferenceGeometryLoader.RequiredObjectParts;
                 if (withNames)
                 {
-                    requiredRefParts |= ObjectParts.Names;
+                    requiredRefParts |= ObjectParts.Name;
                 }
                 // When the sources are not loaded separately, the target objects also serve as
                 // sources, so they must carry the parts the source geometry needs.
@@ -873,7 +874,7 @@ namespace calnera.analysisoperations.distance
                 {
                     requiredRefParts |= calculator.SubjectGeometryLoader.RequiredObjectParts;
                 }
-                query.SetParts(requiredRefParts | ObjectParts.Ids);
+                query.SetParts(requiredRefParts | ObjectParts.None);
                 query.SetScope(referenceStorage.ScopeID);
                 query.SetTags(referenceTags);
 
@@ -904,8 +905,8 @@ namespace calnera.analysisoperations.distance
             {
                 var subjectFactory = Site.GetObjectStoreFactory(subjectStorage.Document, true);
 
-                var optionalSubjectParts = withNames ? ObjectParts.Names | calculator.SubjectGeometryLoader.RequiredObjectParts : calculator.SubjectGeometryLoader.RequiredObjectParts;
-                query.SetParts(optionalSubjectParts | ObjectParts.Ids);
+                var optionalSubjectParts = withNames ? ObjectParts.Name | calculator.SubjectGeometryLoader.RequiredObjectParts : calculator.SubjectGeometryLoader.RequiredObjectParts;
+                query.SetParts(optionalSubjectParts | ObjectParts.None);
                 query.SetScope(subjectStorage.ScopeID);
                 query.SetTags(subjectTags);
 
@@ -1103,8 +1104,8 @@ namespace calnera.analysisoperations.distance
                 }
             }
 
-            const SparseMatrixCreationProperties properties = SparseMatrixCreationProperties.Transposed
-                                                              | SparseMatrixCreationProperties.StoreRowwiseByReference;
+            const SparseMatrixCreationProperties properties = SparseMatrixCreationProperties.ManyReferencesToOneSubject
+                                                              | SparseMatrixCreationProperties.OneReferenceToManySubjects;
             var newMatrix = SparseMatrixCreator.CreateMatrix<string, string, Length>(referenceNames, subjectNames, properties);
             
             rowIndex = 0;

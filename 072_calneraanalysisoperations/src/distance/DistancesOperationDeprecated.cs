@@ -354,7 +354,7 @@ namespace calnera.analysisoperations.distance
 			return false;
 		}
 
-		protected override ObjectOperationType OperationType => ObjectOperationType.Filter;
+		protected override ObjectOperationType OperationType => ObjectOperationType.Custom;
 
 		public override void CreateOutputStorages()
 		{
@@ -719,7 +719,7 @@ namespace calnera.analysisoperations.distance
 			using (IObjectStoreCommands objectStoreCommands = objectStoreFactory.CreateCommands())
 			{
 				ObjectParts objectParts = (withNames ? (ObjectParts.Name | calculator.ReferenceGeometryLoader.RequiredObjectParts) : calculator.ReferenceGeometryLoader.RequiredObjectParts);
-				selection.SetParts(objectParts | ObjectParts.Core);
+				selection.SetParts(objectParts | ObjectParts.Bounds);
 				selection.SetScope(referenceStorage.ScopeID);
 				selection.SetTags(referenceTags);
 				IEnumerable<ObjectInfo> objects = ObjectStoreHelper.LoadObjects(objectStoreCommands.Store, selection);
@@ -753,7 +753,7 @@ namespace calnera.analysisoperations.distance
 			if (loadSubjects)
 			{
 				ObjectParts objectParts2 = (withNames ? (ObjectParts.Name | calculator.SubjectGeometryLoader.RequiredObjectParts) : calculator.SubjectGeometryLoader.RequiredObjectParts);
-				selection.SetParts(objectParts2 | ObjectParts.Core);
+				selection.SetParts(objectParts2 | ObjectParts.Bounds);
 				selection.SetScope(subjectStorage.ScopeID);
 				selection.SetTags(subjectTags);
 				IObjectStoreFactory objectStoreFactory2 = AnalysisCore.Site.GetObjectStoreFactory(subjectStorage.Document, useAnalysisStore: true);
@@ -937,7 +937,7 @@ namespace calnera.analysisoperations.distance
 		{
 			List<ReferenceObject> list = colocMatrix.References.ToList();
 			List<DistanceObject> list2 = colocMatrix.Subjects.ToList();
-			SparseMatrixCreationProperties properties = SparseMatrixCreationProperties.HorizontalLink | SparseMatrixCreationProperties.VerticalLink;
+			SparseMatrixCreationProperties properties = SparseMatrixCreationProperties.OneReferenceToManySubjects | SparseMatrixCreationProperties.ManyReferencesToOneSubject;
 			ISparseMatrix<ReferenceObject, DistanceObject, DistanceInRange> sparseMatrix = SparseMatrixCreator.CreateMatrix(list, list2, properties);
 			int count = list2.Count;
 			for (int i = 0; i < count; i++)
@@ -994,7 +994,7 @@ namespace calnera.analysisoperations.distance
 					dictionary[i] = num++;
 				}
 			}
-			SparseMatrixCreationProperties properties = SparseMatrixCreationProperties.HorizontalLink | SparseMatrixCreationProperties.VerticalLink;
+			SparseMatrixCreationProperties properties = SparseMatrixCreationProperties.OneReferenceToManySubjects | SparseMatrixCreationProperties.ManyReferencesToOneSubject;
 			ISparseMatrix<string, string, Length> sparseMatrix = SparseMatrixCreator.CreateMatrix(rows, list, properties);
 			num = 0;
 			// num counts only references that have values, so it follows the compacted row order

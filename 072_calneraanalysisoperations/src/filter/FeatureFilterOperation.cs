@@ -38,7 +38,7 @@ namespace calnera.analysisoperations.filter
             CreateInputPort("Objects", StorageType.Object);
             CreateOutputPort("Objects", StorageType.Object);
 
-            InputPorts[0].SupportedObjectTypes = new int[] { ObjectType.Spot, ObjectType.Object4D, ObjectType.Track, ObjectType.Object3D, ObjectType.Object2D };
+            InputPorts[0].SupportedObjectTypes = new int[] { ObjectTypes.Marker, ObjectTypes.Region, ObjectTypes.Track, ObjectTypes.Segment, ObjectTypes.Object };
 
             // Default setup: part 0 selects an object type, with 0 meaning all types. Part 1 is an
             // empty single-feature part. Other methods assume index 0 holds the Type part.
@@ -766,13 +766,35 @@ namespace calnera.analysisoperations.filter
         public ObjectStoragePagedHelper ValidPagedHelper { get; }
         public ObjectStoragePagedHelper InvalidPagedHelper { get; }
 
+        public FeatureFilterRunner(FeatureFilterOperation operation, ObjectTagIdentifier resultTag, ObjectTagIdentifier notResultTag, IProgressMonitor monitor)
+        {
+            m_operation = operation;
+            m_inputStorage = operation.GetInputStorage<ObjectStorage>(0);
+            m_outputStorage = operation.GetOutputStorage<ObjectStorage>(0);
+            m_monitor = monitor;
+            m_nullProgressMonitor = new NullProgressMonitor(monitor);
+
+            // One comparator per part that CreateFeatureHelper keeps, in the same order.
+            m_comparators = operation.FilterParts
+                .Where(part => part.Mode != FeatureFilterMode.Type || (int)part.CompareValue1 != FeatureFilterPart.AllObjectsType)
+                .Select(part => FeatureComparator.GetComparator(part.CompareValue1, part.CompareValue2, part.Comparison))
+                .ToImmutableArray();
+            m_requiredParts = operation.GetFeatures().Where(descriptor => descriptor != null)
+                .Aggregate(ObjectParts.None, (parts, descriptor) => parts | descriptor.GetRequiredParts());
+            m_workedCount = Math.Max(1, m_inputStorage.Count / 100);
+
+            // Passing objects get the result tag, the others the optional "not" tag.
+            ValidPagedHelper = resultTag == null ? null : new ObjectStoragePagedHelper(m_outputStorage.Update, resultTag) { Monitor = m_nullProgressMonitor };
+            InvalidPagedHelper = notResultTag == null ? null : new ObjectStoragePagedHelper(m_outputStorage.Update, notResultTag) { Monitor = m_nullProgressMonitor };
+        }
+
         public async Task LoadObjects(System.Threading.Channels.ChannelWriter<StorageObject> writer, ProducerConsumerState state)
         {
             //prepare input objects
             Selection inputObjects = new Selection();
             // Relations and annotations are always loaded in addition to the parts the comparators
             // need.
-            inputObjects.SetParts(m_requiredParts | ObjectParts.RelationMask | ObjectParts.AnnotationsMask);
+            inputObjects.SetParts(m_requiredParts | ObjectParts.Children | ObjectParts.Tags);
             inputObjects.SetTags(m_operation.GetPrimaryInputPort().GetObjectTags());
             inputObjects.SetScope(m_inputStorage.ScopeID);
 
@@ -798,8 +820,8 @@ namespace calnera.analysisoperations.filter
                         // load geometry
                         switch (obj.NumericTypeId)
                         {
-                            case ObjectType.Object2D:
-                            case ObjectType.Object3D:
+                            case ObjectTypes.Object:
+                            case ObjectTypes.Segment:
                                 if (obj.Geometries == null)
                                 {
                                     // Geometry is fetched separately only for 2D and 3D objects

@@ -232,7 +232,7 @@ namespace calnera.analysisoperations.filter
 			try
 			{
 				var selection = new Selection();
-				selection.SetParts(ObjectParts.StorageObject);
+				selection.SetParts(ObjectParts.All);
 				selection.SetTags(InputPorts[0].GetObjectTags());
 				ObjectStorageFilter filter = helper.IsOnBorder;
 				// A null tag gives a null action, so objects in that group are not written to the

@@ -11,6 +11,7 @@ using calnera.analysisoperations.store;
 using calnera.ImageAbstraction;
 using calnera.objectstore;
 using calnera.objectstore.features;
+using static calnera.analysis.AnalysisCore;
 
 namespace calnera.analysisoperations.grouping {
 	/// <summary>
@@ -182,8 +183,8 @@ namespace calnera.analysisoperations.grouping {
 		{
 			get {
 				return Settings.AssignGroupTags
-					? ObjectOperationType.ObjectTaggingObjectCreation
-					: ObjectOperationType.ObjectCreation;
+					? ObjectOperationType.ObjectModification
+					: ObjectOperationType.ObjectSource;
 			}
 		}
 
@@ -244,7 +245,7 @@ namespace calnera.analysisoperations.grouping {
 			if (Settings.AssignGroupTags) {
 				foreach (var group in Settings.GroupingDefinitions) {
 					var newTag = idBuilder.AddNew(group.GroupName, outputObjectTypes, NoneColorModes,
-						ColorMode.DontChange, Color.Cyan, false, true);
+						ColorMode.ORIGINAL, Color.Cyan, false, true);
 					group.GroupTag = newTag.Name;
 				}
 			}

@@ -98,7 +98,7 @@ namespace calnera.analysisoperations.grouping {
 		/// Only tagging is declared here, although the output consists of group objects.
 		/// </summary>
 		protected override ObjectOperationType OperationType {
-			get { return ObjectOperationType.ObjectTagging; }
+			get { return ObjectOperationType.ObjectModification; }
 		}
 
 		private GroupingSettings Settings { get; set; }

@@ -4,6 +4,7 @@ using calnera.ImageAbstraction;
 using calnera.objectstore;
 using calnera.objectstore.features;
 using System.Drawing;
+using static calnera.analysis.AnalysisCore;
 
 namespace calnera.analysisoperations.grouping
 {

@@ -14,6 +14,7 @@ using calnera.analysis;
 using System.Drawing;
 using calnera.analysis.extensions;
 using calnera.analysisoperations.util;
+using static calnera.analysis.AnalysisCore;
 
 namespace calnera.analysisoperations.import {
     public abstract class ImportObjectOperationBase : ObjectSourceOperationBase, IImportObjectsOperation, IExternalObjectsOperation {
@@ -26,7 +27,7 @@ namespace calnera.analysisoperations.import {
             return false;
         }
 
-        protected override ObjectOperationType OperationType => ObjectOperationType.Import;
+        protected override ObjectOperationType OperationType => ObjectOperationType.ObjectSource;
 
         [Scriptable (Name = "Tags")]
         public string TagsForInputAsString {
@@ -150,7 +151,7 @@ namespace calnera.analysisoperations.import {
             builder = new ObjectTagIdentifierBuilder (OutputPorts [0], true);
             // The first identifier is the catch-all output named after the operation. Code
             // elsewhere relies on it being first, via Skip(1) and First().
-            builder.AddNew (Adapter.Name, outputObjectTypes, ModificationColorModes, ColorMode.ByName, Color.Cyan, false, true);
+            builder.AddNew (Adapter.Name, outputObjectTypes, ModificationColorModes, ColorMode.ORIGINAL, Color.Cyan, false, true);
             if (!UseLegacy) {
                 var tagsForOutput = TagsForOutput ?? Array.Empty<string>();
 
@@ -161,7 +162,7 @@ namespace calnera.analysisoperations.import {
                         // yields two outputs. The second-to-last argument is true here and false
                         // for the TagsForOutput outputs.
                         if (!string.IsNullOrEmpty(tag) && tag != "0" && !ObjectStoreRegexHelper.ContainsPattern(tag) && !tagsForOutput.Contains(tag)) {
-                            createdOutputs[tag] = builder.AddSource(tag + ImportTagSuffix, outputObjectTypes, NoneColorModes, ColorMode.ByTag, Color.Cyan, true, true, tag);
+                            createdOutputs[tag] = builder.AddSource(tag + ImportTagSuffix, outputObjectTypes, NoneColorModes, ColorMode.ORIGINAL, Color.Cyan, true, true, tag);
                         }
                     }
                 }
@@ -171,7 +172,7 @@ namespace calnera.analysisoperations.import {
                     // The same key in createdOutputs is overwritten, so the last entry for a tag
                     // wins.
                     foreach (string tag in tagsForOutput.Where(t =>  t != "0").Distinct()) {
-                        createdOutputs[tag] = builder.AddSource(tag + ImportTagSuffix, outputObjectTypes, NoneColorModes, ColorMode.ByTag, Color.Cyan, false, true, tag);
+                        createdOutputs[tag] = builder.AddSource(tag + ImportTagSuffix, outputObjectTypes, NoneColorModes, ColorMode.ORIGINAL, Color.Cyan, false, true, tag);
                     }
                 }
             }

@@ -55,7 +55,7 @@ namespace calnera.analysisoperations.measureFrame {
 			CreateOutputPort("Measure Frames", StorageType.Object);
 		}
 
-		protected override ObjectOperationType OperationType => ObjectOperationType.Segmentation;
+		protected override ObjectOperationType OperationType => ObjectOperationType.ObjectSource;
 
 		protected ObjectStorage ObjectStorage { get; set; }
 

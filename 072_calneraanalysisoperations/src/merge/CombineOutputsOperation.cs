@@ -28,7 +28,7 @@ namespace calnera.analysisoperations.merge {
 			return false;
 		}
 
-		protected override ObjectOperationType OperationType => ObjectOperationType.Volume;
+		protected override ObjectOperationType OperationType => ObjectOperationType.ObjectSource;
 
 		/// <summary>
 		/// Get or set the inputs (object ids)

@@ -301,19 +301,19 @@ namespace calnera.analysisoperations.store
             switch (mode)
             {
                 case ObjectExportMode.MasterDetails:
-                    return ReportTypes.ObjectMasterDetailTablePerFeature;
+                    return ReportTypes.MasterDetails;
                 case ObjectExportMode.MasterSingleDetails:
-                    return ReportTypes.ObjectMasterDetailSingleTable;
+                    return ReportTypes.MasterSingleDetails;
                 case ObjectExportMode.Tracks:
-                    return ReportTypes.ObjectMasterDetailTable;
+                    return ReportTypes.Track;
                 case ObjectExportMode.TracksInSeconds:
-                    return ReportTypes.ObjectMasterDetailTableInSeconds;
+                    return ReportTypes.TrackInSeconds;
                 case ObjectExportMode.SingleTable:
-                    return ReportTypes.ObjectSingleTable;
+                    return ReportTypes.Simple;
                 case ObjectExportMode.SingleTableWidthSummary:
-                    return ReportTypes.ObjectSingleTableWithBasicSummary;
+                    return ReportTypes.SimpleWithSummary;
                 case ObjectExportMode.SummaryOnly:
-                    return ReportTypes.ObjectSummaryTable;
+                    return ReportTypes.SummaryOnly;
             }
 
             // An unlisted mode falls back to the default report type instead of throwing.

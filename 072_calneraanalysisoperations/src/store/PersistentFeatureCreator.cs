@@ -168,15 +168,15 @@ namespace calnera.analysisoperations.store
                     case ValueDataType.Double:
                         featureValues.Add(feature.GetDoubleValue(info.Index));
                         break;
-                    case ValueDataType.UInt8:
-                    case ValueDataType.UInt16:
-                    case ValueDataType.UInt16Array:
+                    case ValueDataType.Int16:
+                    case ValueDataType.Int32:
+                    case ValueDataType.Id:
                     case ValueDataType.UInt32:
                     case ValueDataType.UInt64:
                     case ValueDataType.Int64:
                         featureValues.Add(feature.GetInt64Value(info.Index));
                         break;
-                    case ValueDataType.Unknown:
+                    case ValueDataType.Undefined:
                     case ValueDataType.String:
                     default:
                         featureValues.Add(feature.GetStringValue(info.Index));

@@ -459,7 +459,7 @@ namespace calnera.analysisoperations.store {
                             var createdIds = objectCopyHelper.GetCreatedIds();
                             // Meshing goes into targetDocument, which is null when storing to a
                             // file.
-                            m_meshing.Publish(targetDocument, false, createdIds, AnalysisMeshQuality.Normal, new SubProgressMonitor(monitor, 1.9));
+                            m_meshing.Publish(targetDocument, false, createdIds, AnalysisMeshQuality.Medium, new SubProgressMonitor(monitor, 1.9));
                         }
 
                         // Read inside the using blocks because the copy helper is disposed right

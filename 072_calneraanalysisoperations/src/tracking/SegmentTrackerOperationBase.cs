@@ -221,7 +221,7 @@ namespace calnera.analysisoperations.tracking
 		{
 			get
 			{
-				return ObjectOperationType.Analysis;
+				return ObjectOperationType.Custom;
 			}
 		}
 
@@ -397,21 +397,21 @@ namespace calnera.analysisoperations.tracking
 			// Tags are rebuilt on every Configure, so tag fields left over from an earlier setting
 			// are reset to null first.
 			var tags = new ObjectTagIdentifierBuilder(this.OutputPorts[0], true);
-			tags.AddNew(this.Adapter.Name, new int[] { 40 }, SourceColorModes, ColorMode.Pseudocolor, Color.Cyan, false, true);
+			tags.AddNew(this.Adapter.Name, new int[] { 40 }, SourceColorModes, ColorMode.RANDOM, Color.Cyan, false, true);
 			this.OutputPorts[0].Extent.ObjectTags = tags.ToArray();
 
 			tags = new ObjectTagIdentifierBuilder(this.OutputPorts[1], true);
 
 			int[] previousObjTypes = this.GetOutputObjectTypes(1);
 
-			this.m_trackedObjectsTag = tags.AddNew(this.TrackedObjectsName(this.Adapter.Name), previousObjTypes, TrackingColorModes, ColorMode.Track, Color.Cyan, true, true);
+			this.m_trackedObjectsTag = tags.AddNew(this.TrackedObjectsName(this.Adapter.Name), previousObjTypes, TrackingColorModes, ColorMode.TRACK, Color.Cyan, true, true);
 			this.m_notTrackedObjectsTag = tags.AddNew(this.NotTrackedObjectsName(this.Adapter.Name), previousObjTypes, ModificationColorModes, default(ColorMode), Color.Cyan, true, false);
 			// Clones only arise from many-to-many matching, so the clone tag exists only when both
 			// fusions and divisions are allowed. Otherwise it stays null and no clone tag is
 			// passed to the matching.
 			if (this.m_settings.AllowFusions && this.m_settings.AllowDivisions)
 			{
-				this.m_cloneObjectsTag = tags.AddNew(this.ClonedObjectsName(this.Adapter.Name), previousObjTypes, TrackingColorModes, ColorMode.Track, Color.Cyan, false, true);
+				this.m_cloneObjectsTag = tags.AddNew(this.ClonedObjectsName(this.Adapter.Name), previousObjTypes, TrackingColorModes, ColorMode.TRACK, Color.Cyan, false, true);
 			}
 
 			// The segment port copies the track port's extent and then gets its own tags. This
@@ -816,7 +816,7 @@ namespace calnera.analysisoperations.tracking
 					{
 						foreach (var track in tracks)
 						{
-							track.Layout.CenterType = TrackCenterType.Transform;
+							track.Layout.CenterType = TrackCenterType.CenterOfGeometry;
 							track.Layout.CenterChannel = 0;
 
 							foreach (var section in track.Layout.Sections)
@@ -945,7 +945,7 @@ namespace calnera.analysisoperations.tracking
 			// to resume.
 			if (loadTracks)
 			{
-				selection.SetParts(selection.Parts | ObjectParts.Relations | ObjectParts.Attributes);
+				selection.SetParts(selection.Parts | ObjectParts.Children | ObjectParts.Attributes);
 			}
 
 			using (var helper = new GatherTrackEntryHelper())

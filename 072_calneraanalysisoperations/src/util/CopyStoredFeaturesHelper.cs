@@ -44,7 +44,7 @@ namespace calnera.analysisoperations.util
         {
           for (int i = 0; i < currentDescriptor.ValueCount; i++)
           {
-            if (currentDescriptor.GetValueType(i) == ValueDataType.ID)
+            if (currentDescriptor.GetValueType(i) == ValueDataType.Id)
             {
               idValues.Add(StoredFeatureParameter.GetValueIdentifier(name, i));
             }

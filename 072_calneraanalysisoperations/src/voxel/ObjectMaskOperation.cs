@@ -348,7 +348,7 @@ namespace calnera.analysisoperations.voxel
                 Tags = new[] { "*" },
                 ObjectFilePath = null,
                 ObjectScopeId = null,
-                OutputMode = VoxelOperationOutputMode.CreateNewFile,
+                OutputMode = VoxelOperationOutputMode.NewDocument,
                 OutputFilePath = string.Empty,
                 CreateNewChannels = false,
             };

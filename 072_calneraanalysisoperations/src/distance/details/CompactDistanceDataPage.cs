@@ -72,7 +72,7 @@ class CompactDistanceDataPage : IDataPage
 
     public ExportDataTypes GetColumnDataType(int column)
     {
-        return ExportDataTypes.FLOAT;
+        return ExportDataTypes.Float;
     }
 
     public string GetStringValue(int column, int row)

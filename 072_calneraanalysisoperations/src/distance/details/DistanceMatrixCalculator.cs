@@ -64,16 +64,16 @@ internal class DistanceMatrixCalculator
 
     public void Initialize(IList<ReferenceObject> references, IList<DistanceObject> subjects)
     {
-        SparseMatrixCreationProperties properties = SparseMatrixCreationProperties.StorePositiveOnlyOnDiagonal |
-                                                    SparseMatrixCreationProperties.IndicesSortedByPosition |
-                                                    SparseMatrixCreationProperties.IndicesSortedByDescendingSize;
+        SparseMatrixCreationProperties properties = SparseMatrixCreationProperties.SkipOpposites |
+                                                    SparseMatrixCreationProperties.IndexBased |
+                                                    SparseMatrixCreationProperties.SubjectBased;
 
         // In closest-only mode each subject holds at most one reference, so the matrix is stored
         // as a single row per subject and transposed.
         if (LimitToClosestTarget)
-            properties |= SparseMatrixCreationProperties.MultiSubjectSingleRow | SparseMatrixCreationProperties.Transpose;
+            properties |= SparseMatrixCreationProperties.OneReferenceToManySubjects | SparseMatrixCreationProperties.ManyReferencesToOneSubject;
         if (!BackupForReferences)
-            properties |= SparseMatrixCreationProperties.NoSubjectLookup;
+            properties |= SparseMatrixCreationProperties.IndividualValues;
 
         m_colocMatrix = SparseMatrixCreator.CreateMatrix<ReferenceObject, DistanceObject, DistanceInRange>(references, subjects, properties);
     }
