@@ -2,7 +2,7 @@ using calnera.analysis.utils;
 using System;
 using System.Collections.Frozen;
 using System.Diagnostics.CodeAnalysis;
-using System.Runtime.Loader;
+// using System.Runtime.Loader; (nothing of it is used; net48 has no such namespace)
 using System.Collections.Concurrent;
 
 namespace calnera.analysis;

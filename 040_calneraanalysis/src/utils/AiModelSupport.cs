@@ -9,6 +9,7 @@ using ContainerApps.AiModels.Factories;
 using ContainerApps.AiModels.Repository;
 using ContainerApps.Checkers;
 using ContainerApps.Containers;
+using IContainer = ContainerApps.Containers.IContainer;
 using ContainerApps.Containers.Mappings.Directories;
 using ContainerApps.Docker;
 using ContainerApps.Docker.Factories;
@@ -766,7 +767,7 @@ namespace calnera.analysis.utils
 
                 var fileSystem = new FileSystem();
 
-                var containerToolClient = await DockerClientFactory.CreateAsync(containerToolConfiguration, UseGPU);
+                var containerToolClient = await DockerClientFactory.CreateAsync(containerToolConfiguration, UseGPU, default);
 
                 var shmSizePreference = AiModelPreferences.SharedMemorySizeDefault;
                 // The preference is in MiB and is converted to bytes here; the default of 1024
@@ -774,7 +775,7 @@ namespace calnera.analysis.utils
                 // multiplication so large values do not overflow int.
                 var containerSharedMemory = (long)shmSizePreference * 1024 * 1024;
 
-                m_containerFactory = new ContainerFactory(containerToolClient, containerNamePrefix, fileSystem, getContainerPort, UseGPU, containerSharedMemory: containerSharedMemory);
+                m_containerFactory = new ContainerFactory(containerToolClient, containerNamePrefix, fileSystem, getContainerPort, UseGPU, sharedMemorySizeBytes: containerSharedMemory);
                 m_imageManager = containerToolClient.ImageManager;
 
                 var targetDirectory = fileSystem.DirectoryInfo.New(m_targetDirectory);

@@ -204,7 +204,7 @@ namespace calnera.analysis.integration.preferences
         {
             get
             {
-                return IntermediateFileFormat.Hdf5;
+                return IntermediateFileFormat.SIS;
             }
         }
 

@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using ContainerApps.Containers.Mappings.Ports;
 using static ContainerApps.Resources.ResourceStrings;
 using DockerUtils = ContainerApps.Docker.Utils.DockerUtils;
+using ContainerState = ContainerApps.Containers.ContainerState;
 
 namespace ContainerApps.Docker.Containers
 {

@@ -26,7 +26,7 @@ namespace ContainerApps.Docker.Checkers.LocalWindows
                 new DoesDockerEngineSupportGpuMountingChecker(getDockerEngineVersion),
             };
 
-            IChecker checker = CheckerFactory.Create(checkers);
+            IChecker checker = CheckerFactory.Create(System.Linq.Enumerable.ToArray(checkers));
             // Wrapping in CachingChecker lets repeated Check calls reuse a stored result rather
             // than reading the registry and engine version again.
             compositeChecker = new CachingChecker(checker);
