@@ -70,6 +70,16 @@ namespace calnera.analysis.objectmodification.publishers
 			m_outputStorage = outputStorage;
 		}
 
+		public void Initialize()
+		{
+			// Added and updated objects go to the output's tag, within one object update that Finish
+			// ends.
+			var tag = m_outputStorage.Extent.ObjectTags.First();
+			m_addPageHelper = new ObjectStoragePagedHelper(m_outputStorage.Add, tag);
+			m_updatePageHelper = new ObjectStoragePagedHelper(m_outputStorage.Update, tag);
+			AnalysisCore.Site.BeginObjectUpdate(m_outputStorage.Document, true);
+		}
+
 		public void RegisterOriginalObject(StorageObject segment, RegionMask3D mask)
 		{
 			m_originalObjectStorage.Register(mask.X1, mask.Y1, mask.Z1, mask.GetVoxelCount(), segment.Id);
@@ -107,7 +117,7 @@ namespace calnera.analysis.objectmodification.publishers
 				m_updatePageHelper.Finish();
 			}
 			// Ends the object update on the output document even when nothing was added.
-			AnalysisCore.Site.EndObjectUpdate(m_outputStorage.Document);
+			AnalysisCore.Site.EndObjectUpdate(m_outputStorage.Document, true);
 		}
 	}
 }

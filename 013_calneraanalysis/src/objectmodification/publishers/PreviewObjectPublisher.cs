@@ -1,3 +1,4 @@
+using calnera.analysis.core;
 using calnera.analysis.preview;
 using calnera.objectstore;
 using calnera.objectstore.regionmask;

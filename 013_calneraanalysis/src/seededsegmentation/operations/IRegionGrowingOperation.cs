@@ -22,6 +22,6 @@ namespace calnera.analysis.seededsegmentation.operations
         /// Assumes the implementer is an Operation whose second input port feeds the region
         /// growing.
         /// </summary>
-        public InputPort RGInputPort => (this as Operation).InputPorts[1];
+        InputPort RGInputPort { get; }
     }
 }

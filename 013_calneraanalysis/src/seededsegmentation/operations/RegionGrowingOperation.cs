@@ -48,6 +48,9 @@ namespace calnera.analysis.seededsegmentation.operations
         }
 
         [Scriptable]
+        /// <summary>The second input port feeds the region growing.</summary>
+        public InputPort RGInputPort => InputPorts[1];
+
         public InputId RGChannel
         {
             // Returns null when the port has no channels.

@@ -116,6 +116,9 @@ public class SeededSegmentationOperation : SegmentationOperationBase, IPreviewAw
 		}
 	}
 
+	/// <summary>The second input port feeds the region growing.</summary>
+	public InputPort RGInputPort => InputPorts[1];
+
 	[Scriptable] public InputId RGChannel
 	{
 		get => InputPorts[1].Channels?.FirstOrDefault();
