@@ -171,7 +171,7 @@ namespace calnera.analysis.integration
         public IImage5D AddScope(IDocument document, string name, PixelBounds bounds, PixelType pixelType, out IAnalysisCommand command)
         {
             var descr = new ScopeDescription();
-            descr.Id = document.ImageContainer.CreateUniqueScopeID();
+            descr.Id = ((Document)document).TryGetImageStack().CreateUniqueScopeID(name);
             descr.Name = name;
             descr.Channels = bounds.SizeC;
             descr.Frames = bounds.SizeT;
@@ -293,13 +293,13 @@ namespace calnera.analysis.integration
 
             switch (preferences.DocumentFolder)
             {
-                case DocumentFolders.Temp:
+                case DocumentFolders.TemporaryDirectory:
                     return Path.GetTempPath();
-                case DocumentFolders.Workdir:
+                case DocumentFolders.SourceDocument:
                     return sourceDocument is null
                         ? Browser.LocationService.WorkingPath
                         : Path.GetDirectoryName(sourceDocument.FilePath);
-                case DocumentFolders.UserDefined:
+                case DocumentFolders.Custom:
                     return preferences.CustomPath;
             }
 
@@ -330,28 +330,28 @@ namespace calnera.analysis.integration
         /// </summary>
         public void RaiseChannelSettingsChanged(IDocument document, IImage5D image, int sourceChannelIndex)
         {
-            ((Document)document).fireChannelNameChanged(image, sourceChannelIndex, null);
-            ((Document)document).fireColorSettingsChanged(image, sourceChannelIndex, calnera.browser.ColorSettingsEventArgs.ChangedSettings.CS_ALL, true);
+            ((Document)document).fireChannelNameChanged(image, sourceChannelIndex);
+            ((Document)document).fireColorSettingsChanged(image, sourceChannelIndex, calnera.browser.ColorSettingsEventArgs.ChangedSettings.All, true);
         }
 
         public void RaiseObjectsAdded(IDocument document, long[] objectIds, bool useAnalysis)
         {
-            ((Document)document).RaiseObjectChanged(new calnera.browser.ObjectEventArgs(calnera.browser.ObjectChangeType.ADDED, objectIds, useAnalysis));
+            ((Document)document).RaiseObjectChanged(new calnera.browser.ObjectEventArgs(calnera.browser.ObjectChangeType.Added, objectIds, useAnalysis));
         }
 
         public void RaiseObjectsAdded(IDocument document, long[] objectIds, bool useAnalysis, int t)
         {
-            ((Document)document).RaiseObjectChanged(new calnera.browser.ObjectEventArgs(calnera.browser.ObjectChangeType.ADDED, objectIds, useAnalysis, t));
+            ((Document)document).RaiseObjectChanged(new calnera.browser.ObjectEventArgs(calnera.browser.ObjectChangeType.Added, objectIds, useAnalysis, t));
         }
 
         public void RaiseObjectsChanged(IDocument document, long[] objectIds, bool useAnalysis)
         {
-            ((Document)document).RaiseObjectChanged(new calnera.browser.ObjectEventArgs(calnera.browser.ObjectChangeType.CHANGED, objectIds, useAnalysis));
+            ((Document)document).RaiseObjectChanged(new calnera.browser.ObjectEventArgs(calnera.browser.ObjectChangeType.Changed, objectIds, useAnalysis));
         }
 
         public void RaiseObjectsDeleted(IDocument document, long[] objectIds, bool useAnalysis)
         {
-            ((Document)document).RaiseObjectChanged(new calnera.browser.ObjectEventArgs(calnera.browser.ObjectChangeType.REMOVED, objectIds, useAnalysis));
+            ((Document)document).RaiseObjectChanged(new calnera.browser.ObjectEventArgs(calnera.browser.ObjectChangeType.Removed, objectIds, useAnalysis));
         }
 
         public void RaiseObjectsReset(IDocument document, bool useAnalysis)

@@ -332,7 +332,7 @@ namespace calnera.analysis.integration.preferences
                 if (DockerMode == DockerMode.Remote)
                 {
                     // For remote usage forcing SendAndReceive
-                    return ContainerDataTransfer.SendAndReceive;
+                    return ContainerDataTransfer.Streaming;
                 }
                 ContainerDataTransfer parsedContainerDataTransfer;
                 if (Enum.TryParse(
@@ -356,7 +356,7 @@ namespace calnera.analysis.integration.preferences
         {
             get
             {
-                return ContainerDataTransfer.SharedFolder;
+                return ContainerDataTransfer.File;
             }
         }
 

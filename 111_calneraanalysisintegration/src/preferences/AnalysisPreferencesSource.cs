@@ -281,12 +281,12 @@ namespace calnera.analysis.integration.preferences
 		/// </summary>
 		private DocumentFolders CheckDocumentFolders(DocumentFolders value)
 		{
-			if (value >= DocumentFolders.SaveFolder && value <= DocumentFolders.ImageDocumentFolder)
+			if (value >= DocumentFolders.WorkingDirectory && value <= DocumentFolders.Custom)
 			{
 				return value;
 			}
 
-			return DocumentFolders.SaveFolder;
+			return DocumentFolders.WorkingDirectory;
 		}
 
 		/// <summary>
@@ -294,12 +294,12 @@ namespace calnera.analysis.integration.preferences
 		/// </summary>
 		private DocumentSaveModes CheckDocumentSaveModes(DocumentSaveModes value)
 		{
-			if (value >= DocumentSaveModes.AlwaysOverwrite && value <= DocumentSaveModes.AllowEditing)
+			if (value >= DocumentSaveModes.Never && value <= DocumentSaveModes.Ask)
 			{
 				return value;
 			}
 
-			return DocumentSaveModes.AlwaysOverwrite;
+			return DocumentSaveModes.Always;
 		}
 		#endregion
 	}

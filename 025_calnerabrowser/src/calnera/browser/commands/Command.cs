@@ -7,7 +7,7 @@ namespace calnera.browser.commands
     /// An action on a document or viewer. A command executed through a document's command stack
     /// goes into its history when it supports undo.
     /// </summary>
-    public abstract class Command : IDisposable
+    public abstract partial class Command : IDisposable
     {
         /// <summary>The document or viewer the command works in.</summary>
         public IContext ExecutionContext { get; set; }

@@ -202,7 +202,7 @@ namespace calnera.browser
     }
 
     /// <summary>Objects of a document's object store changed.</summary>
-    public class ObjectEventArgs : EventArgs
+    public partial class ObjectEventArgs : EventArgs
     {
         public ObjectEventArgs(ObjectChangeType change, long[] objectIds, bool useAnalysis)
         {
