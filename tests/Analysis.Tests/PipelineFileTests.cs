@@ -5,18 +5,28 @@ using System.Linq;
 using System.Xml;
 using calnera.analysis;
 using calnera.analysis.core;
+using calnera.analysis.integration;
 using calnera.analysis.integration.operations.segmentation;
+using calnera.analysis.integration.preferences;
+using calnera;
+using calnera.browser;
+using calneraPro;
+using Microsoft.Extensions.Logging.Abstractions;
 using calnera.analysis.segmentation.operations;
 using calnera.ImageAbstraction;
 using Xunit;
 
 namespace Analysis.Tests
 {
-    // The operations come from the providers the program registers: the core plug-in of the
-    // analysis and the segmentation plug-in of the integration.
+    // The analysis core set up as the integration's start service sets it up (host site,
+    // preferences, the providers of the core and segmentation plug-ins; meshing waits on the mesh
+    // service), on the program's host started with the object store plug-in.
     [Collection("AnalysisCore")]
     public class PipelineFileTests : IDisposable
     {
+        private readonly string m_preferencesFile = Path.Combine(Path.GetTempPath(), "anahost-" + Guid.NewGuid().ToString("N") + ".xml");
+        private readonly CalneraLauncher m_launcher = new CalneraLauncher();
+        private readonly PreferencesProvider m_preferences;
         private const string InputId = "calnera.analysis.selection";
         private const string SegmenterId = "calnera.analysis.segmentation.IntensityThreshold";
 
@@ -24,14 +34,28 @@ namespace Analysis.Tests
 
         public PipelineFileTests()
         {
+            m_launcher.StartHost(new calnera.vision.launcher.StartupEventArgs { CanStart = true, Settings = m_preferencesFile, EnabledPlugins = new[] { "calnera.objectstore.integration" } },
+                AppDomain.CurrentDomain.BaseDirectory);
+            m_preferences = new PreferencesProvider();
             AnalysisCore.Reset();
-            AnalysisCore.UseConfiguration(builder => builder.UseOperationProviders(new AnalysisExtensionProvider[]
+            AnalysisCore.UseConfiguration(builder =>
             {
-                new AnalysisCorePlugin(), new AnalysisSegmentationOperationsPlugin()
-            }));
+                builder.UseAnalysisHost(new AnalysisSiteImpl(new Vision.ProductUsage.DefaultProductUsageLog()));
+                builder.UseOperationProviders(new AnalysisExtensionProvider[] { new AnalysisCorePlugin(), new AnalysisSegmentationOperationsPlugin() });
+                builder.UseLoggerFactory(NullLoggerFactory.Instance);
+                builder.UsePreferences(m_preferences);
+            });
         }
 
-        public void Dispose() => AnalysisCore.Reset();
+        public void Dispose()
+        {
+            AnalysisCore.Reset();
+            m_preferences.ApplyChanges();
+            foreach (var d in Browser.DocumentHandler.getOpenDocuments())
+                Browser.DocumentHandler.closeDocument(d);
+            m_launcher.Shutdown();
+            File.Delete(m_preferencesFile);
+        }
 
         [Fact]
         public void ThresholdSegmenterPipelineIsSavedToItsFileAndLoadedBack()
