@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Drawing;
 using System.Xml;
+using calnera.analysis.impl;
 using calnera.analysis;
 using calnera.analysis.core;
 using calnera.analysis.integration;
@@ -27,6 +29,7 @@ namespace Analysis.Tests
         private readonly string m_preferencesFile = Path.Combine(Path.GetTempPath(), "anahost-" + Guid.NewGuid().ToString("N") + ".xml");
         private readonly CalneraLauncher m_launcher = new CalneraLauncher();
         private readonly PreferencesProvider m_preferences;
+        private readonly List<string> m_files = new List<string>();
         private const string InputId = "calnera.analysis.selection";
         private const string SegmenterId = "calnera.analysis.segmentation.IntensityThreshold";
 
@@ -55,6 +58,9 @@ namespace Analysis.Tests
                 Browser.DocumentHandler.closeDocument(d);
             m_launcher.Shutdown();
             File.Delete(m_preferencesFile);
+            foreach (var file in m_files)
+                foreach (var part in new[] { file, Path.ChangeExtension(file, ".objects"), Path.ChangeExtension(file, ".cache") })
+                    File.Delete(part);
         }
 
         [Fact]
@@ -98,6 +104,96 @@ namespace Analysis.Tests
 
             Assert.Equal(AnalysisJobResult.Failed, result);
             Assert.Single(m_errors.Errors);
+        }
+
+        [Fact]
+        public void ThresholdPipelineFileRunsOnADocumentAndStoresItsObjects()
+        {
+            var image = CreateDocumentWithTwoBlobs();
+            var pipeline = ThresholdPipeline(image, channel: 0, threshold: 100);
+            var file = Save(pipeline);
+            try
+            {
+                var job = new AnalysisPipelineFileJob { PipelineFile = file, DocumentFile = image.FilePath, ReconfigureSelection = true, ErrorHandler = m_errors };
+
+                Assert.Equal(AnalysisJobResult.Successful, job.Run(new NullProgressMonitor()));
+
+                Assert.Empty(m_errors.Errors);
+                using (var commands = image.GetObjectStoreFactory(true).CreateCommands())
+                {
+                    var objects = commands.GetObjects().ToList();
+                    Assert.Equal(2, objects.Count);
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void RunnerStopsWhenTheInputNamesAChannelTheImageLacks()
+        {
+            var image = CreateDocumentWithTwoBlobs();
+            var pipeline = ThresholdPipeline(image, channel: 0, threshold: 100);
+            var selection = (SelectionOperation)pipeline[0].Operation;
+            var settings = selection.Settings;
+            settings.Channels = new[] { 3 };
+            selection.Settings = settings;
+
+            var result = new PipelineRunner { ErrorHandler = m_errors }.RunPipeline(pipeline, new NullProgressMonitor());
+
+            Assert.Equal(AnalysisJobResult.Failed, result);
+            Assert.Contains(m_errors.Errors, e => e.Contains("invalid channel"));
+        }
+
+        // A one-channel 8-bit image (the input region must be larger than 16 pixels a side) with two
+        // bright squares on a dark ground.
+        private Document CreateDocumentWithTwoBlobs()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "anaimg-" + Guid.NewGuid().ToString("N") + ".sis");
+            m_files.Add(file);
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 32, 32));
+            var document = Browser.DocumentHandler.createDocument(file, new StackDescription(scope));
+            var pixels = new byte[32 * 32];
+            foreach (var square in new[] { new Rectangle(4, 4, 6, 6), new Rectangle(18, 16, 8, 7) })
+                for (int y = square.Top; y < square.Bottom; y++)
+                    for (int x = square.Left; x < square.Right; x++)
+                        pixels[y * 32 + x] = 200;
+            Assert.True(document.TryGetImageStack().DefaultScope.WriteChannelData(pixels, new Rectangle(0, 0, 32, 32), 0, 0, 0));
+            return document;
+        }
+
+        // Input ROI on the document's image, then the threshold segmenter on its first channel,
+        // set up as the pipeline file job sets up the input of a document.
+        private Pipeline ThresholdPipeline(Document document, int channel, double threshold)
+        {
+            var pipeline = new Pipeline(m_errors);
+            var input = Add(pipeline, InputId);
+            var selection = (SelectionOperation)input.Operation;
+            var image = document.ImageContainer.DefaultImage;
+            var settings = SelectionOperationSettings.CreateDefault();
+            settings.FilePath = document.FilePath;
+            settings.ImageSetId = image.Id;
+            settings.Channels = new[] { channel };
+            settings.UpdateFromScope(image);
+            selection.Settings = settings;
+            var configured = input.Configure();
+            Assert.False(configured.IsError, configured.Message);
+
+            var segmenter = (IntensityThresholdSegmentationOperation)Add(pipeline, SegmenterId).Operation;
+            segmenter.Channel = selection.OutputChannels[0];
+            segmenter.ThresholdValue = threshold;
+            return pipeline;
+        }
+
+        private string Save(Pipeline pipeline)
+        {
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pipeline.xml");
+            var xml = new XmlDocument();
+            new PipelineXml().Save(pipeline, xml, m_errors);
+            xml.Save(file);
+            return file;
         }
 
         private static OperationAdapter Add(Pipeline pipeline, string operationId)
