@@ -14,6 +14,8 @@ namespace calnera.analysis.core
 	    IsModifyingExtent = 8,
 	    IsCategorySingleton = 16,
 	    IsExperimentalOperation = 32,
-	    IsDeprecated = 64
+	    IsDeprecated = 64,
+	    /// <summary>The operation can run on the levels of a multi-resolution image.</summary>
+	    HierarchicalImageProcessing = 128
     }
 }

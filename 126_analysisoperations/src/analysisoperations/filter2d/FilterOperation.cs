@@ -70,7 +70,7 @@ namespace analysisoperations.filter2d
 
         private FilterAdapter m_filterAdapter;
         private List<FilterAdapter> m_compatibleAdapters;
-        private VoxelOperationOutputMode m_outputMode = VoxelOperationOutputMode.OutputFile;
+        private VoxelOperationOutputMode m_outputMode = VoxelOperationOutputMode.NewDocument;
         private string m_outputFilePath;
         private bool m_createNewChannels = false;
 

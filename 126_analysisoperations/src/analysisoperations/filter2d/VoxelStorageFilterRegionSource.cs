@@ -65,7 +65,7 @@ namespace analysisoperations.filter2d
         {
             m_voxelStorage.ReadZoomedChannel(scaledBounds, data, bufferSize, region,
                 t, z, m_channels[c],
-                BorderHandlingMode.Dynamic,
+                BorderHandlingMode.Nearest,
                 null);
         }
 
