@@ -82,7 +82,7 @@ namespace calnera.analysis.imageToImage
                 var descriptions = base.PreviewLayerDescriptions;
                 // The base is expected to return at least two layers: the first is the thresholded
                 // input, the second the distance output.
-                descriptions[0].Type = PreviewLayerType.LabelsWithColorRange;
+                descriptions[0].Type = PreviewLayerType.Contrast;
                 descriptions[0].AdditionalInformation = new ThresholdInformation { LowerThreshold = (float)Threshold };
                 descriptions[1].AdditionalInformation = new DistanceInformation { InsideIsPositive = InsideIsPositive };
 
@@ -92,7 +92,7 @@ namespace calnera.analysis.imageToImage
 
         public override ColorRangeAdaptationMode ColorRangeAdaptation
         {
-            get { return ColorRangeAdaptationMode.NotSupported; }
+            get { return ColorRangeAdaptationMode.None; }
         }
 
         public override double RequiredWorkAmount(Extent extent, int filterStep)

@@ -42,7 +42,7 @@ namespace calnera.analysis.imageToImage.operations
                 MaxDistance = 127,
                 Threshold = 128,
                 InsideIsPositive = false,
-                OutputMode = VoxelOperationOutputMode.WriteToMemory,
+                OutputMode = VoxelOperationOutputMode.TempDocument,
                 OutputFilePath = string.Empty,
                 CreateNewChannels = false
             };
@@ -260,7 +260,7 @@ namespace calnera.analysis.imageToImage.operations
         protected override void SetColorRangeToCustom(ChannelIdentifier[] channels)
         {
             var filter = Filter as RestrictedDistanceMapFilter;
-            var outputStorage = GetOutputStorage<VoxelStorage>(OutputPortId.Mapped);
+            var outputStorage = GetOutputStorage<VoxelStorage>(0);
             var pixelInformation = outputStorage.Extent.PixelType.Info();
             // Float output is signed, so the range is symmetric around zero. Integer output runs
             // from 0 to the type maximum.
@@ -281,14 +281,14 @@ namespace calnera.analysis.imageToImage.operations
             Color foregroundColor;
             // A greyscale channel colour gives no hue to contrast with, so fixed colours are used
             // instead.
-            if (lastColor.IsGrayScaleColor())
+            if (utils.ColorUtils.IsGrayScaleColor(lastColor))
             {
                 backgroundColor = Color.Magenta;
                 foregroundColor = Color.Green;
             }
             else
             {
-                backgroundColor = lastColor.GetInvertColor();
+                backgroundColor = utils.ColorUtils.GetInvertColor(lastColor);
                 foregroundColor = lastColor;
             }
             var invert = (Filter as RestrictedDistanceMapFilter).InsideIsPositive;

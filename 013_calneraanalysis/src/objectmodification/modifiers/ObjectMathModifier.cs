@@ -121,7 +121,7 @@ public class ObjectMathModifier : ObjectModifier
         }
 
         Selection sel = new ();
-        sel.SetParts(calnera.objectstore.ObjectParts.Primary | calnera.objectstore.ObjectParts.FeatureProfiles);
+        sel.SetParts(calnera.objectstore.ObjectParts.Primary | calnera.objectstore.ObjectParts.Features);
         sel.ObjectTypes = [(int)calnera.objectstore.ObjectType.Segment];
         sel.SetScope(objStore.ScopeID);
         sel.SetTags(m_inputPort2.GetObjectTags());

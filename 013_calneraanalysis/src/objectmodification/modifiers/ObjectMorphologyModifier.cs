@@ -127,14 +127,14 @@ public class ObjectMorphologyModifier : ObjectModifier
 
         switch (Settings.Method)
         {
-            case AdvancedObjectModification.Dilatation:
-            case AdvancedObjectModification.Skeletonization:
-            case AdvancedObjectModification.Thinning:
+            case AdvancedObjectModification.Dilation:
+            case AdvancedObjectModification.Skeleton:
+            case AdvancedObjectModification.Closing:
                 // These methods reshape the object rather than cut it into parts, so a single
                 // result keeps the plain source name.
                 text = string.Empty;
                 break;
-            case AdvancedObjectModification.LargestInclusionSize:
+            case AdvancedObjectModification.ExtractInclusions:
                 text = " Inclusion";
                 name = "Inclusions";
                 break;

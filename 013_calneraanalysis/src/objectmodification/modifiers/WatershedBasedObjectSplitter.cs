@@ -113,7 +113,7 @@ namespace calnera.analysis.objectmodification.modifiers
                 LimitToMaxKernelRadius = false,
                 Threshold = 128.0,
                 Level = m_level,
-                Connectivity = ConnectivityType.EightOrEighteenConnectivity
+                Connectivity = ConnectivityType.Full
             };
             m_processor = m_processorHandler.CreateInstance(settings) as ImageToLabelFilter;
             if (m_processor == null)
@@ -185,7 +185,7 @@ namespace calnera.analysis.objectmodification.modifiers
                     zoomX = zoomY = zoomZ = zoom;
                 }
 
-                resultMask = resultMask.Zoom(0, 0, 0, 0, 0, 0, zoomX, zoomY, zoomZ);
+                resultMask = RegionMaskOperations3D.Zoom(resultMask, 0, 0, 0, 0, 0, 0, zoomX, zoomY, zoomZ);
                 // Count and bounds must follow the shrunk mask, because the buffers below are
                 // sized and filled from them.
                 count = (long) resultMask.SizeX * resultMask.SizeY * resultMask.SizeZ;
@@ -225,7 +225,7 @@ namespace calnera.analysis.objectmodification.modifiers
             };
 
             // render segment into channel
-            originalMask.FillInBuffer(bounds3D, (byte[])block.Buffer, 0, 255, m_cancellationToken);
+            RegionMaskOperations3D.FillInBuffer(originalMask, bounds3D, (byte[])block.Buffer, 0, (byte)255, m_cancellationToken);
             if (m_cancellationToken.IsCancellationRequested)
                 return;
 
@@ -247,7 +247,7 @@ namespace calnera.analysis.objectmodification.modifiers
             {
                 // The parts are scaled back up and clipped to the original mask. Because rounding
                 // can fragment a part, each is then split again into connected components.
-                masks = masks.SelectMany(comp => comp.Zoom(0, 0, 0, 0, 0, 0, 1/zoomX, 1/zoomY, 1/zoomZ).Intersection(originalMask).ExtractConnectedComponents(true, m_cancellationToken)).ToArray();
+                masks = masks.SelectMany(comp => RegionMaskOperations3D.ExtractConnectedComponents(RegionMaskOperations3D.Intersection(RegionMaskOperations3D.Zoom(comp, 0, 0, 0, 0, 0, 0, 1/zoomX, 1/zoomY, 1/zoomZ), originalMask), true, m_cancellationToken)).ToArray();
             }
 
             var part = 1;
@@ -286,7 +286,7 @@ namespace calnera.analysis.objectmodification.modifiers
             var masks = new RegionMask3DBuilderConcurrent[numberOfObjects];
             for (var i = 0; i < numberOfObjects; i++)
             {
-                masks[i] = new RegionMask3DBuilderConcurrent();
+                masks[i] = new RegionMask3DBuilderConcurrent(false);
             }
 
             for (var z = 0; z < block.Bounds.SizeZ; z++)

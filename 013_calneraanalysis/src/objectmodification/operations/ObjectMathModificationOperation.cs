@@ -105,7 +105,7 @@ public class ObjectMathModificationOperation : ObjectModificationOperation<Objec
         }
     }
 
-    protected override ObjectOperationType OperationType => ObjectOperationType.Container;
+    protected override ObjectOperationType OperationType => ObjectOperationType.ObjectModification;
 
     protected override string TaskDescription => "ObjectMath";
 
@@ -120,7 +120,7 @@ public class ObjectMathModificationOperation : ObjectModificationOperation<Objec
         // This port is created after the base constructor's "Volumes" port, so it becomes
         // InputPorts[1], the second operand.
         var segmentsInput = CreateInputPort("segments", StorageType.Objects);
-        segmentsInput.SupportedObjectTypes = [(int) ObjectType.Volume];
+        segmentsInput.SupportedObjectTypes = [(int) ObjectType.Segment];
         
         Modifier = new ObjectMathModifier( segmentsInput);
         ObjectNamePattern = "$n ($o)";

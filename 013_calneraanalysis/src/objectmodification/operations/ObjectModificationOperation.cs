@@ -48,13 +48,13 @@ public abstract class ObjectModificationOperation<ModifierType> : ObjectSourceOp
         CreateInputPort("Volumes", StorageType.Objects);
         CreateOutputPort(OutputPortName, StorageType.Objects);
         
-        InputPorts[0].SupportedObjectTypes = [(int) ObjectType.Volume];
+        InputPorts[0].SupportedObjectTypes = [(int) ObjectType.Segment];
     }
 
     protected override OperationResult RunCore(IProgressMonitor monitor)
     {
-        var input = GetInputStorage<ObjectStorage>();
-        var output = GetOutputStorage<ObjectStorage>();
+        var input = GetInputStorage<ObjectStorage>(0);
+        var output = GetOutputStorage<ObjectStorage>(0);
         var extent = GetPrimaryInputPort().Extent;
             
         if (output is null)
@@ -79,7 +79,7 @@ public abstract class ObjectModificationOperation<ModifierType> : ObjectSourceOp
         }
     }
 
-    protected override int[] GetOutputObjectTypes(int index = 0) => [(int)ObjectType.Volume];
+    protected override int[] GetOutputObjectTypes(int index = 0) => [(int)ObjectType.Segment];
 
     public PreviewLayerDescription[] PreviewLayers() => [
         new PreviewLayerDescription
@@ -87,7 +87,7 @@ public abstract class ObjectModificationOperation<ModifierType> : ObjectSourceOp
             Id = "result",
             Name = "Result",
             Description = "shows the segments that are going to be created.",
-            Type = PreviewLayerType.Geometry
+            Type = PreviewLayerType.Segments
         }
     ];
 
@@ -96,13 +96,13 @@ public abstract class ObjectModificationOperation<ModifierType> : ObjectSourceOp
         var extent = GetPrimaryInputPort().Extent;
 
         var result = new PreviewResult(PreviewLayers(), previewRequest.ObjectBounds, 
-            PreviewType.Mesh, !previewRequest.Provide3DPreview);
+            PreviewType.ObjectToObject, !previewRequest.Provide3DPreview);
 
-        var input = GetInputStorage<ObjectStorage>();
+        var input = GetInputStorage<ObjectStorage>(0);
         if (input is null)
             return result;
 
-        monitor.BeginTask();
+        monitor.BeginTask(1);
         OperationResult operationResult = OperationResult.Canceled();
 
         var outputPort = GetPrimaryOutputPort().Extent;
@@ -131,10 +131,10 @@ public abstract class ObjectModificationOperation<ModifierType> : ObjectSourceOp
 
     protected virtual OperationResult RunCore(ObjectPublisher publisher, SelectionBounds bounds, int t1, int t2, bool is3DPreview, IProgressMonitor monitor)
     {
-        var input = GetInputStorage<ObjectStorage>();
+        var input = GetInputStorage<ObjectStorage>(0);
         var selection = new Selection();
-        selection.SetParts(ObjectParts.Geometry | ObjectParts.Translation | ObjectParts.Parameters);
-        selection.ObjectTypes = [(int)ObjectType.Volume];
+        selection.SetParts(ObjectParts.Geometry | ObjectParts.Bounds | ObjectParts.Attributes);
+        selection.ObjectTypes = [(int)ObjectType.Segment];
         selection.SetScope(input.ScopeID);
         
         // Only objects carrying the primary input's tags are loaded.
@@ -147,7 +147,7 @@ public abstract class ObjectModificationOperation<ModifierType> : ObjectSourceOp
         
     protected virtual OperationResult RunCoreBase(ObjectPublisher publisher, Selection selection, int t1, int t2, bool is3DPreview, IProgressMonitor monitor)
     {    
-        var input = GetInputStorage<ObjectStorage>();
+        var input = GetInputStorage<ObjectStorage>(0);
         
         if (input is null)
         {
@@ -216,9 +216,9 @@ public abstract class ObjectModificationOperation<ModifierType> : ObjectSourceOp
 
     protected virtual void LoadObjects(Selection selection, BlockingCollection<StorageObject> outputCollection, IProgressMonitor monitor)
     {
-        var input = GetInputStorage<ObjectStorage>();
+        var input = GetInputStorage<ObjectStorage>(0);
         
-        using var store = AnalysisCore.Site.GetObjectStoreFactory(input.Document).CreateStore();
+        using var store = AnalysisCore.Site.GetObjectStoreFactory(input.Document, true).CreateStore();
         var token = monitor.Token;
         
         foreach (var osObject in ObjectStoreHelper.LoadObjects(store, selection))

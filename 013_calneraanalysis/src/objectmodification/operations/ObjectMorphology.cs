@@ -23,14 +23,14 @@ class ObjectMorphologySettings
     /// </summary>
     public static ObjectMorphologySettings CreateDefault() => new ObjectMorphologySettings
     {
-        Method = AdvancedObjectModification.Erode,
-        Shape = StructuringElement.Sphere,
+        Method = AdvancedObjectModification.Erosion,
+        Shape = StructuringElement.Ball,
         PerformPlaneWise = true,
         Steps = 1,
         MergeOverlappingObjects = false,
         InclusionSizeFilter = InclusionSizeFilter.All,
         InclusionSize = 100.0,
-        SkeletonType = SkeletonLUT.B3x3x3,
+        SkeletonType = SkeletonLUT.Simple,
         CreateGroups = false,
         ObjectNamePattern = "$n ($o)"
     };
@@ -196,7 +196,7 @@ public class ObjectMorphologyOperation : ObjectModificationOperation<ObjectMorph
         }
     }
 
-    protected override ObjectOperationType OperationType => ObjectOperationType.Container;
+    protected override ObjectOperationType OperationType => ObjectOperationType.ObjectModification;
 
     protected override string TaskDescription => "Modifying";
 
@@ -236,10 +236,10 @@ public class ObjectMorphologyOperation : ObjectModificationOperation<ObjectMorph
         
         var method = Method;
         // Only these four methods use Steps; the others accept zero or negative values.
-        if ((method == AdvancedObjectModification.Erode ||
-             method == AdvancedObjectModification.Dilate ||
-             method == AdvancedObjectModification.Open ||
-             method == AdvancedObjectModification.Close) &&
+        if ((method == AdvancedObjectModification.Erosion ||
+             method == AdvancedObjectModification.Dilation ||
+             method == AdvancedObjectModification.Opening ||
+             method == AdvancedObjectModification.Closing) &&
             Steps <= 0)
         {
             return OperationResult.Error("Steps have to be larger than 0.");

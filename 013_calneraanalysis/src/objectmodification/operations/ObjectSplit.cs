@@ -31,7 +31,7 @@ class ObjectSplitSettings
 public class ObjectSplitOperation : ObjectModificationOperation<WatershedBasedObjectSplitter>
 {
     public const string ObjectSplitOperationID = "calnera.analysis.volume.ObjectSplit";
-    protected override ObjectOperationType OperationType => ObjectOperationType.Container;
+    protected override ObjectOperationType OperationType => ObjectOperationType.ObjectModification;
 
     protected override string TaskDescription => "Splitting";
 

@@ -112,8 +112,8 @@ namespace calnera.analysis.objectmodification.publishers
 				Selection selection = new Selection();
 				selection.SetIdRange(m_originalObjectsToUpdate.Keys.ToArray());
 				// Updates load only the chain code and features.
-				selection.SetParts(ObjectParts.ChainCode | ObjectParts.Features);
-				m_inputStorage.PerformActionOnObjects(new ImageAbstraction.NullProgressMonitor(), selection, new System.Action<StorageObject>(m_updatePageHelper.Add), string.Empty);
+				selection.SetParts(ObjectParts.Geometry | ObjectParts.Features);
+				m_inputStorage.PerformActionOnObjects(new ImageAbstraction.NullProgressMonitor(), selection, new System.Action<StorageObject>(m_updatePageHelper.Add), string.Empty, -1);
 				m_updatePageHelper.Finish();
 			}
 			// Ends the object update on the output document even when nothing was added.

@@ -196,7 +196,7 @@ namespace calnera.analysis.seededsegmentation.labelers
                     // The tag only goes up for seeds that touch the block, so labels stay in
                     // sequence without gaps. Example: with three seeds where only the first and
                     // third touch the block, they get tags 1 and 2.
-                    bool intersects = seed.FillInBuffer(shiftedBounds, seedsBlock.Buffer, 0, tag, token);
+                    bool intersects = RegionMaskOperations3D.FillInBuffer(seed, shiftedBounds, seedsBlock.Buffer, 0, tag, token);
                     if (token.IsCancellationRequested)
                         return null;
                     

@@ -93,7 +93,7 @@ namespace calnera.analysis.seededsegmentation.labelers
                 PreviewLayerDescription[] descriptionsBase = base.PreviewLayerDescriptions;
                 // The first base preview layer is changed in place to show the threshold as its
                 // lower bound.
-                descriptionsBase[0].Type = PreviewLayerType.QuadrupleThreshold;
+                descriptionsBase[0].Type = PreviewLayerType.Thresholded;
                 descriptionsBase[0].AdditionalInformation = new ThresholdInformation() { LowerThreshold = (float)Threshold };
                 return descriptionsBase;
             }

@@ -437,7 +437,7 @@ namespace calnera.analysis.seededsegmentation.operations
         {
             // Preview is given only while the adapter is at most configured and the image port is
             // connected; otherwise null means no preview.
-            if (Adapter == null || Adapter.State > AnalysisAdapterState.Configured || Pipeline == null ||
+            if (Adapter == null || Adapter.State > OperationState.Configured || Pipeline == null ||
                 !InputPorts[1].IsConnected)
                 return null;
             var channelsToSegment = GetNecessaryChannels()?.ToArray();
@@ -484,7 +484,7 @@ namespace calnera.analysis.seededsegmentation.operations
                 var results = new[]
                 {
                     new PreviewResult(PreviewLayerDescription.ChangeLastLayerToSegmentation(regionGrowing.PreviewLayers),
-                    zoomedExtent, PreviewType.Segmentation28D, !previewRequest.Provide3DPreview)
+                    zoomedExtent, PreviewType.ImageToObject, !previewRequest.Provide3DPreview)
                 };
 
                 var boundsSeeding = zoomedExtent.CroppedBounds;
@@ -530,11 +530,11 @@ namespace calnera.analysis.seededsegmentation.operations
                 // must intersect the previewable area and pass the size check, otherwise the empty
                 // result is returned.
                 if (Bounds4D.Intersects(PreviewUtils.GetBoundsToPreview(zoomedVoxelStorage, channelsToSegment),
-                        boundsSeeding, ref seedingCalculateBounds) &&
+                        boundsSeeding, out seedingCalculateBounds) &&
                     PreviewUtils.SafeToCalculate(seedingCalculateBounds, results[0]))
                 {
                     if (Bounds4D.Intersects(PreviewUtils.GetBoundsToPreview(zoomedVoxelStorage, channelsToSegment),
-                            zoomedExtent.CroppedBounds, ref transformCalculateBounds) &&
+                            zoomedExtent.CroppedBounds, out transformCalculateBounds) &&
                         PreviewUtils.SafeToCalculate(transformCalculateBounds, results[0]))
                     {
                         Extent zoomedExtentCalculate = zoomedExtent.Clone();
@@ -550,7 +550,7 @@ namespace calnera.analysis.seededsegmentation.operations
                             // StorePreviewVoxelData - used to switch off voxel storing in 3D preview
                             StorePreviewVoxelData = !previewRequest.Provide3DPreview,
                             PreviewResult = new PreviewResult(PreviewLayers(), zoomedExtent,
-                                PreviewType.Segmentation28D, !previewRequest.Provide3DPreview)
+                                PreviewType.ImageToObject, !previewRequest.Provide3DPreview)
                         };
 
                         monitor.BeginTask("Calculating Preview", 1.0);

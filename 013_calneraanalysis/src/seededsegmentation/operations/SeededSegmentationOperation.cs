@@ -222,7 +222,7 @@ public class SeededSegmentationOperation : SegmentationOperationBase, IPreviewAw
 
 	#endregion
 
-	protected override ObjectOperationType OperationType => ObjectOperationType.Segmentation;
+	protected override ObjectOperationType OperationType => ObjectOperationType.ObjectSource;
 
 	#region Events
 	public event EventHandler SupportsPreviewAccuracyChanged;
@@ -276,8 +276,8 @@ public class SeededSegmentationOperation : SegmentationOperationBase, IPreviewAw
 		var outputType = GetOutputObjectTypes();
 
 		var builder = new ObjectTagIdentifierBuilder(OutputPorts[0], true);
-		m_resultTag = builder.AddNew(Adapter.Name, outputType, SourceColorModes, ColorMode.Random, Color.Cyan, false, true);
-		m_seedTag = builder.AddNew(Adapter.Name + " Seeds", outputType, SourceColorModes, ColorMode.Random, Color.Cyan, true, false);
+		m_resultTag = builder.AddNew(Adapter.Name, outputType, SourceColorModes, ColorMode.RANDOM, Color.Cyan, false, true);
+		m_seedTag = builder.AddNew(Adapter.Name + " Seeds", outputType, SourceColorModes, ColorMode.RANDOM, Color.Cyan, true, false);
 		outputExtent.ObjectTags = builder.ToArray();
 
 		var port = InputPorts[0];
@@ -501,7 +501,7 @@ public class SeededSegmentationOperation : SegmentationOperationBase, IPreviewAw
 		var logger = Microsoft.Extensions.Logging.LoggerFactoryExtensions.CreateLogger(AnalysisCore.LoggerFactory, GetType());
 		// No preview is produced before the pipeline is validated, or once the operation is past
 		// that state, or while the seeding input is unconnected.
-		if (Adapter == null || Adapter.State > OperationState.Validated || Pipeline == null || !InputPorts[0].IsConnected)
+		if (Adapter == null || Adapter.State > OperationState.Configured || Pipeline == null || !InputPorts[0].IsConnected)
 		{
 			return null;
 		}
@@ -542,8 +542,8 @@ public class SeededSegmentationOperation : SegmentationOperationBase, IPreviewAw
 			outputStorage = StorageFactory.CreateObjectStorage((VoxelStorage)zoomedStorage, zoomedStorage.Extent);
 
 			var previewResults = new[] {
-				new PreviewResult(PreviewLayerDescription.ChangeLastLayerToSegmentation(seeding.PreviewLayers), zoomedExtent, PreviewType.Preview2D, !previewRequest.Provide3DPreview),
-				new PreviewResult(PreviewLayerDescription.ChangeLastLayerToSegmentation(regionGrowing.PreviewLayers), zoomedExtent, PreviewType.Preview2D, !previewRequest.Provide3DPreview) };
+				new PreviewResult(PreviewLayerDescription.ChangeLastLayerToSegmentation(seeding.PreviewLayers), zoomedExtent, PreviewType.ImageToObject, !previewRequest.Provide3DPreview),
+				new PreviewResult(PreviewLayerDescription.ChangeLastLayerToSegmentation(regionGrowing.PreviewLayers), zoomedExtent, PreviewType.ImageToObject, !previewRequest.Provide3DPreview) };
 
 			var initialStorageBounds = zoomedExtent.CroppedBounds;
 
@@ -585,8 +585,8 @@ public class SeededSegmentationOperation : SegmentationOperationBase, IPreviewAw
 
 			// Both stages must intersect the previewable data and be small enough to calculate;
 			// otherwise the empty preview layers are still returned.
-			if (Bounds4D.Intersects(bounds, initialStorageBounds, ref seedingBoundsToProcess) && PreviewUtils.SafeToCalculate(seedingBoundsToProcess, previewResults[0]) &&
-			    Bounds4D.Intersects(bounds, zoomedExtent.CroppedBounds, ref regionGrowingBoundsToProcess) &&
+			if (Bounds4D.Intersects(bounds, initialStorageBounds, out seedingBoundsToProcess) && PreviewUtils.SafeToCalculate(seedingBoundsToProcess, previewResults[0]) &&
+			    Bounds4D.Intersects(bounds, zoomedExtent.CroppedBounds, out regionGrowingBoundsToProcess) &&
 			    PreviewUtils.SafeToCalculate(regionGrowingBoundsToProcess, previewResults[1]))
 			{
 				var previewOutputExtent = zoomedExtent.Clone();

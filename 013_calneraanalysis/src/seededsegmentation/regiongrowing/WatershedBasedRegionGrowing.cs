@@ -72,7 +72,7 @@ namespace calnera.analysis.seededsegmentation.regiongrowing
             ObjectMerger.TouchingCalculator = overlapCalculator;
             // An infinite size limit means the overlap calculator never caps objects by size when
             // merging.
-            overlapCalculator.MaximumObjectSize = new UnitSetting(){Type = UnitType.MICRON, Value = double.PositiveInfinity};
+            overlapCalculator.MaximumObjectSize = new UnitSetting(){Type = UnitType.Area, Value = double.PositiveInfinity};
 
             // The membrane variant always leaves seeds unmasked and uses neither threshold nor low
             // contrast borders from the settings.

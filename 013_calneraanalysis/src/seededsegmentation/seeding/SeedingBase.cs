@@ -117,7 +117,7 @@ namespace calnera.analysis.seededsegmentation.seeding
             
             // An infinite percentage limit means the object size never restricts the overlap
             // calculation.
-            calculator.MaximumObjectSize = new UnitSetting { Type = UnitType.Percentage, Value = double.PositiveInfinity };
+            calculator.MaximumObjectSize = new UnitSetting { Type = UnitType.Area, Value = double.PositiveInfinity };
         }
 
         /// <inheritdoc/>
@@ -149,7 +149,7 @@ namespace calnera.analysis.seededsegmentation.seeding
             };
             
             // Intermediate preview layers are only produced when a preview is being calculated.
-            OperationResult result = Strategy.Run(request, (input.CalculatePreview) ? ProcessingFlags.IntermediatePreview : ProcessingFlags.None, monitor);
+            OperationResult result = Strategy.Run(request, (input.CalculatePreview) ? ProcessingFlags.Preview : ProcessingFlags.None, monitor);
 
             // part of the region mask seeds were filtered, store these as well
             if (ObjectPublisher is RegionMasksObjectPublisher publisher)

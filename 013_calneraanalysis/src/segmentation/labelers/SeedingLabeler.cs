@@ -39,7 +39,7 @@ namespace calnera.analysis.segmentation.labelers
 			{
 				BrightObj = bright,
 				SeedDetection = SplitSensitivityConverter.ToLevel(0.5, 100.0),
-				Connectivity = AnalysisPreferences.Get().Connectivity
+				Connectivity = (calnera.processing.settings.ConnectivityType)AnalysisPreferences.Get().Connectivity
 			};
 		}
 

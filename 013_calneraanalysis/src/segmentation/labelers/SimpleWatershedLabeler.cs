@@ -152,7 +152,7 @@ namespace calnera.analysis.segmentation.labelers
 				LimitToMaxKernelRadius = true,
 				Threshold = 128.0,
 				Level = SplitSensitivityConverter.ToLevel(0.5, 25.0),
-				Connectivity = AnalysisPreferences.Get().Connectivity
+				Connectivity = (calnera.processing.settings.ConnectivityType)AnalysisPreferences.Get().Connectivity
 			};
 		}
 
