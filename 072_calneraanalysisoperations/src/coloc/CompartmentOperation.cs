@@ -331,8 +331,8 @@ namespace calnera.analysisoperations.coloc
             // Both the integrated and the maximum metric are removed for each feature, the same
             // pair for distance and overlap.
             var helper = new StoredFeatureHelper(commands, item.Key.Id);
-            helper.RemoveFeatureValue(MetricType.Integrated, item.Value);
-            helper.RemoveFeatureValue(MetricType.Maximum, item.Value);
+            helper.RemoveFeatureValue(DistanceFeature.ValueIndex_Distance, item.Value);
+            helper.RemoveFeatureValue(DistanceFeature.ValueIndex_Id, item.Value);
           }
         }
 
@@ -341,8 +341,8 @@ namespace calnera.analysisoperations.coloc
           foreach (var item in m_undoInfo.StoredOverlapValues)
           {
             var helper = new StoredFeatureHelper(commands, item.Key.Id);
-            helper.RemoveFeatureValue(MetricType.Integrated, item.Value);
-            helper.RemoveFeatureValue(MetricType.Maximum, item.Value);
+            helper.RemoveFeatureValue(OverlapFeature.ValueIndex_Overlap, item.Value);
+            helper.RemoveFeatureValue(OverlapFeature.ValueIndex_Id, item.Value);
           }
         }
       }

@@ -90,7 +90,7 @@ namespace calnera.analysisoperations.coloc
                 // own.
                 foreach (var item in parentItems.Reverse()) // need to reverse to pop the boxes into the right order
                 {
-                    var ancestorIds = m_outputUpdater.Commands.GetAncestorIds(item.ReferenceObject);
+                    var ancestorIds = ObjectStoreHelper.GetAncestorIds(m_outputUpdater.Commands, item.ReferenceObject);
                     var existingChildIds = m_outputUpdater.Commands.GetChildrenIds(item.ReferenceObject);
 
                     // Ancestors are left out so an object never becomes its own descendant, and

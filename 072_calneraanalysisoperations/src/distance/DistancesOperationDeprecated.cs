@@ -1022,7 +1022,7 @@ namespace calnera.analysisoperations.distance
 				return ObjectTypes.GetAll();
 			}
 
-			int[] array = InputPorts[0].GetObjectTagIdentifiers(InputPorts[0].ObjectTags).Where((ObjectTagIdentifier objTag) => objTag != null)
+			int[] array = StorageFactory.GetObjectTagIdentifiers(InputPorts[0], InputPorts[0].ObjectTags).Where((ObjectTagIdentifier objTag) => objTag != null)
                 .SelectMany((ObjectTagIdentifier objTag) => objTag.ObjectTypes).Distinct().ToArray();
 			// When grouping is on, the output can hold group objects in addition to the subject
 			// types.

@@ -240,7 +240,7 @@ namespace calnera.analysisoperations.filter
 				ObjectStorageAction action0 = m_notResultTag == null ? null : resHelper.Add;
 				ObjectStorageAction action1 = m_resultTag == null ? null : resHelper1.Add;
 				const string operationName = "filtering edges";
-				inputObjects.Filter(new SubProgressMonitor(monitor, inputObjects.Count), selection, filter, action0, action1, operationName);
+				inputObjects.Filter(new SubProgressMonitor(monitor, inputObjects.Count), selection, filter, action0, action1, operationName, -1);
 				// Finish sends objects still held in each paged helper; these calls must follow
 				// Filter, or the last objects would be lost.
 				resHelper.Finish();

@@ -412,7 +412,7 @@ namespace calnera.analysisoperations.grouping {
 				return ObjectTypes.GetAll();
 			}
 
-			var res = InputPorts[index].GetObjectTagIdentifiers(InputPorts[index].ObjectTags)
+			var res = StorageFactory.GetObjectTagIdentifiers(InputPorts[index], InputPorts[index].ObjectTags)
 					.Where(objTag => objTag != null)
 					.SelectMany(objTag => objTag.ObjectTypes)
 					.Distinct()

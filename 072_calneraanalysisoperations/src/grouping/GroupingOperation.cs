@@ -118,7 +118,7 @@ namespace calnera.analysisoperations.grouping {
 			}
 
 			// An input id that no longer resolves to a tag identifier is reported as missing.
-			if (GetPrimaryInputPort().GetObjectTagIdentifiers(Inputs).Any(input => input == null)) {
+			if (StorageFactory.GetObjectTagIdentifiers(GetPrimaryInputPort(), Inputs).Any(input => input == null)) {
 				return OperationResult.Error("Missing input.");
 			}
 
@@ -129,7 +129,7 @@ namespace calnera.analysisoperations.grouping {
 		{
 			// The runner is disposed even when Run throws; the exception is not caught here and
 			// goes up to the caller.
-			using (var gop = new GroupingRunner(GetPrimaryInputPort().GetObjectTagIdentifiers(Inputs).ToArray(), this)) {
+			using (var gop = new GroupingRunner(StorageFactory.GetObjectTagIdentifiers(GetPrimaryInputPort(), Inputs).ToArray(), this)) {
 				gop.Run(monitor);
 			}
 

@@ -364,7 +364,7 @@ namespace calnera.analysisoperations.import {
 
                 monitor.Done ();
                 if (createdIds.Length > 0) {
-                    targetStorage.AddOwned (createdIds);
+                    targetStorage.AddOwned (createdIds, true);
                 }
             }
         }

@@ -191,7 +191,7 @@ namespace calnera.analysisoperations.import
             var regionMask = storageObject.GetRegionMask();
             // The mask is resampled into the target space first, then rebuilt one plane per z
             // between the mask's Z1 and Z2 inclusive.
-            regionMask = regionMask.Zoom(SourceX, SourceY, SourceZ, TargetX, TargetY, TargetZ, ZoomX, ZoomY, ZoomZ);
+            regionMask = RegionMaskOperations3D.Zoom(regionMask, SourceX, SourceY, SourceZ, TargetX, TargetY, TargetZ, ZoomX, ZoomY, ZoomZ);
 
             storageObject.Geometries.Clear();
 
@@ -261,11 +261,11 @@ namespace calnera.analysisoperations.import
             newLocationY = (newLocationY - SourceY) * ZoomY + TargetY;
             newLocationZ = (newLocationZ - SourceZ) * ZoomZ + TargetZ;
 
-            Point3D intLocation;
-            Point3DF floatLocation;
+            Point3D intLocation = default;
+            calnera.objectstore.geometry.Point3DF floatLocation = default;
             // The scaled position is split back into an integer cell and a float offset from it.
             // The object bounds and point bounds shrink to that single cell.
-            PointFGeometry.SplitMarkerLocation(newLocationX, newLocationY, newLocationZ, out intLocation, out floatLocation);
+            PointFGeometry.SplitMarkerLocation(newLocationX, newLocationY, newLocationZ, ref intLocation, ref floatLocation);
 
             storageObject.Bounds.X1 = storageObject.Bounds.X2 = intLocation.X;
             storageObject.Bounds.Y1 = storageObject.Bounds.Y2 = intLocation.Y;

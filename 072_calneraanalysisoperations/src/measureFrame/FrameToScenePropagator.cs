@@ -49,9 +49,7 @@ namespace calnera.analysisoperations.measureFrame
         {
             // The polygon is copied before moving so the caller's relative frame stays unchanged
             // and can be placed on another scene.
-            var result = item.DeepCopy();
-            result.Move(delta.X, delta.Y);
-            return result;
+            return Polygon.WithOffset(item, delta.X, delta.Y);
         }
     }
 }

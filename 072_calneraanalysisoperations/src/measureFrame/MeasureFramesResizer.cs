@@ -109,7 +109,7 @@ namespace calnera.analysisoperations.measureFrame
                 var newY = (p.Y - prevCenterY) * scale - 0.5;
                 // Centre plus offset equals the image centre, so each point becomes image centre
                 // plus the scaled distance from the old centre.
-                newPoly.Contour.Add(new Point(Math.Round(prevCenterX + dx + newX), Math.Round(prevCenterY + dy + newY)));
+                newPoly.Contour.Add(new Point((int)Math.Round(prevCenterX + dx + newX), (int)Math.Round(prevCenterY + dy + newY)));
             }
 
             return newPoly;
@@ -135,8 +135,7 @@ namespace calnera.analysisoperations.measureFrame
             var polyBounds = newPoly.GetBounds().Value;
             var (dx, dy) = FrameElementHelper.ComputeCenterDistanceVector(polyBounds, imageBounds);
 
-            newPoly.Move((int) dx, (int) dy);
-            return newPoly;
+            return Polygon.WithOffset(newPoly, (int) dx, (int) dy);
         }
 
         private static double ComputeScaleFactor(Bounds2D geometryBounds, Rectangle imageBounds)

@@ -44,7 +44,7 @@ namespace calnera.analysisoperations.merge {
 				if (InputId.AreEqualIgnoreOrder(value, Inputs)) {
 					return;
 				}
-				GetPrimaryInputPort().SetConnection(value, clear: true);
+				GetPrimaryInputPort().SetConnection(value, notify: true);
 			}
 		}
 
@@ -94,7 +94,7 @@ namespace calnera.analysisoperations.merge {
 			}
 
 			// A null identifier means an input id no longer resolves to an object tag on the port.
-			if (this.GetPrimaryInputPort().GetObjectTagIdentifiers(Inputs)
+			if (this.StorageFactory.GetObjectTagIdentifiers(GetPrimaryInputPort(), Inputs)
 				.Any(input => input == null)) {
 				return OperationResult.Error("Missing input.");
 			}
@@ -124,7 +124,7 @@ namespace calnera.analysisoperations.merge {
 				return ObjectTypes.GetAll();
 			}
 
-			else return InputPorts[index].GetObjectTagIdentifiers(InputPorts[index].ObjectTags!)
+			else return StorageFactory.GetObjectTagIdentifiers(InputPorts[index], InputPorts[index].ObjectTags!)
 				.Where(objTag => objTag is not null)
 				.SelectMany(objTag => objTag.ObjectTypes).Distinct().ToArray();
 		}

@@ -74,7 +74,7 @@ namespace calnera.analysisoperations.store
 
             // The feature context is opened read-only. It is used only to compute source values,
             // and all writes go through featureCommands.
-            using (var featureContext = FeatureContextFactory.ForDocument(inputStorage.Document, featureRegistry.StorageProvider, readOnly: true, featureDescriptors))
+            using (var featureContext = FeatureContextFactory.ForDocument(inputStorage.Document, featureRegistry.StorageProvider, useAnalysis: true, featureDescriptors))
             {
                 // The per-source name lists are rekeyed from descriptor ID to descriptor object,
                 // because the index mapping is built from the descriptors themselves.

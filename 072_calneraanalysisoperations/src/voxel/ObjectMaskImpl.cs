@@ -200,7 +200,7 @@ namespace calnera.analysisoperations.voxel
                         objectLoader.UseChildren = useChildren;
                         Action<StorageObject> action = objectLoader.LoadObject;
                         ObjectStorageHelper.PerformActionOnObjects(
-                            new SubProgressMonitor(monitor), objectStoreFactory, -1, selection, action);
+                            new SubProgressMonitor(monitor), objectStoreFactory, -1, selection, action, string.Empty, -1);
                         regionMask3D = objectLoader.GetRegionMask();
                     }
                 }

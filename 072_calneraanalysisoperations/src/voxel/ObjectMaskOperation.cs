@@ -247,7 +247,7 @@ namespace calnera.analysisoperations.voxel
                 return error;
             }
 
-            VoxelStorage outputStorage = GetOutputStorage<VoxelStorage>();
+            VoxelStorage outputStorage = GetOutputStorage<VoxelStorage>(0);
             error = AnalysisValidation.CheckOutputStorage(outputStorage);
             if (error.IsError)
             {
