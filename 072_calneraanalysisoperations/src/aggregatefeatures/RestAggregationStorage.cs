@@ -36,7 +36,7 @@ class RestAggregationStorage
             Max = !(double.IsNaN(s.Max) || double.IsInfinity(s.Max)) ? s.Max : null,
             Mean = !(double.IsNaN(s.Mean) || double.IsInfinity(s.Mean)) ? s.Mean : null,
             Sum = !(double.IsNaN(s.Sum) || double.IsInfinity(s.Sum)) ? s.Sum : 0,
-            Count = double.IsFinite((double)s.Count) ? s.Count : 0,
+            Count = !(double.IsNaN((double)s.Count) || double.IsInfinity((double)s.Count)) ? s.Count : 0,
             VarianceNumerator = !(double.IsNaN(s.VarianceNumerator) || double.IsInfinity(s.VarianceNumerator)) ? s.VarianceNumerator : 0,
         };
 
