@@ -232,7 +232,7 @@ namespace calnera.analysisoperations.filter
 			try
 			{
 				var selection = new Selection();
-				selection.SetParts(ObjectParts.StorageObject);
+				selection.SetParts(ObjectParts.All);
 				selection.SetTags(InputPorts[0].GetObjectTags());
 				ObjectStorageFilter filter = helper.IsOnBorder;
 				// A null tag gives a null action, so objects in that group are not written to the
@@ -240,7 +240,7 @@ namespace calnera.analysisoperations.filter
 				ObjectStorageAction action0 = m_notResultTag == null ? null : resHelper.Add;
 				ObjectStorageAction action1 = m_resultTag == null ? null : resHelper1.Add;
 				const string operationName = "filtering edges";
-				inputObjects.Filter(new SubProgressMonitor(monitor, inputObjects.Count), selection, filter, action0, action1, operationName);
+				inputObjects.Filter(new SubProgressMonitor(monitor, inputObjects.Count), selection, filter, action0, action1, operationName, -1);
 				// Finish sends objects still held in each paged helper; these calls must follow
 				// Filter, or the last objects would be lost.
 				resHelper.Finish();

@@ -1,3 +1,5 @@
+using calnera.units;
+using calnera.processing;
 using calnera.processing.settings;
 namespace calnera.analysis.imageToImage.filters.normalization;
 

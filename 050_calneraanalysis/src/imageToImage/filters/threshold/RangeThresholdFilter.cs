@@ -1,3 +1,5 @@
+using calnera.processing;
+using calnera.processing.settings;
 namespace calnera.analysis.imageToImage.filters.threshold;
 
 /// <summary>
@@ -5,6 +7,9 @@ namespace calnera.analysis.imageToImage.filters.threshold;
 /// </summary>
 public class RangeThresholdFilter : ImageToImageFilter
 {
+    /// <summary>Method id of this filter in the threshold operation settings.</summary>
+    public const string FilterID = "Range";
+
     /// <summary>
     /// Create a new range threshold filter.
     /// </summary>
