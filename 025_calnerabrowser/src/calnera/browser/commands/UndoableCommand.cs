@@ -3,7 +3,7 @@ namespace calnera.browser.commands
     /// <summary>
     /// A command on a document that can be undone and redone.
     /// </summary>
-    public abstract class UndoableCommand : Command
+    public abstract partial class UndoableCommand : Command
     {
         protected UndoableCommand(Document document)
             : this(document, ChangeType.None)

@@ -284,7 +284,8 @@ namespace calnera.browser
             Ctf = 4,
             ChannelVisibility = 8,
             All = Range | ChannelColor | Ctf | ChannelVisibility,
-            ALL = All
+            ALL = All,
+            RANGES_CHANGED = Range
         }
 
         public ColorSettingsEventArgs(IImage5D image, int channel, ChangedSettings causes, bool isChannelChange) : base(image)

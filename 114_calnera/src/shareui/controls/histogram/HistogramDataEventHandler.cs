@@ -13,6 +13,8 @@ namespace calnera.shareui.controls.histogram
         BeginOperation,
         EndOperation,
         Invalidate,
+        /// <summary>The rows (channels) may have changed: raised as the Reset that ends an update.</summary>
+        Rows = Reset,
     }
 
 
