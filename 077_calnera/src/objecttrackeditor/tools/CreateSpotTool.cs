@@ -312,7 +312,7 @@ namespace calnera.objecttrackeditor.tools
         /// Markers can be removed outside the tool, so stale references are dropped to keep them
         /// from being reused or removed twice.
         /// </summary>
-        private void OnFeedbackMarker3dRemoved(calnera.browser.interop.IToolAdapter3d sender, calnera.browser.interop.FeedbackMarkerEventArgs e)
+        private void OnFeedbackMarker3dRemoved(calnera.browser.IToolAdapter3d sender, calnera.browser.interop.FeedbackMarkerEventArgs e)
         {
             // track 3d markers in case they are removed by user interaction
             if (e.Markers.Contains(m_selectedSpot3DMarker))
