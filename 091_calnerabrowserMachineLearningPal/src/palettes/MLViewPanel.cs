@@ -6,7 +6,7 @@ using System.Windows.Forms.Integration;
 using calnera.browser.MachineLearningPalette.model;
 using calnera.browser.MachineLearningPalette.Resources;
 using calnera.browser.MachineLearningPalette.tool;
-using calnera.BrowserControls;
+using BrowserControls;
 using AnalysisOperations.MachineLearning;
 using static calnera.BrowserUI;
 

@@ -2,8 +2,8 @@ using System;
 using System.Windows.Forms;
 using System.ComponentModel;
 
-using calnera.BrowserControls;
-using calnera.BrowserControls.Dialogs;
+using BrowserControls;
+using BrowserControls.Dialogs;
 
 namespace calnera.browser
 {   

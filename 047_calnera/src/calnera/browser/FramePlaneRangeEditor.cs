@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using System.Drawing;
 
-using calnera.BrowserControls;
+using BrowserControls;
 
 namespace calnera.browser
 {

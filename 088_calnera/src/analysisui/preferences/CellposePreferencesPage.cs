@@ -1,5 +1,5 @@
 using calnera.browser;
-using calnera.BrowserControls;
+using BrowserControls;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Windows.Forms;
