@@ -41,7 +41,9 @@ namespace calnera.ImageAbstraction
 		Progress = 4,
 		Done = 8,
 		Canceled = 16,
-		Property = 32
+		Property = 32,
+		/// <summary>The task text changed (as the splash screen names it).</summary>
+		Text = Task
 	}
 
 	public delegate void ProgressChangedEventHandler(IProgressMonitor sender, ProgressChangedEventArgs e);

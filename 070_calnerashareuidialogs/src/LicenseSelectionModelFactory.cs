@@ -1,4 +1,4 @@
-using Browser;
+using static calnera.Browser;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json.Linq;
 using System;

@@ -26,5 +26,7 @@ namespace calneraPro
         public bool IsSisConverter => false;
 
         public string SupportMail => "support@imaging-vendor.example";
+
+        public string ProductUrl => "https://www.imaging-vendor.example/calnera";
     }
 }
