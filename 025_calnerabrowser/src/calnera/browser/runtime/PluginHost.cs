@@ -226,9 +226,17 @@ namespace calnera.browser.runtime
 
         private static bool IsPluginType(Type type)
         {
-            return type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters
-                && (typeof(IPlugin).IsAssignableFrom(type) || typeof(IServiceProviderPlugin).IsAssignableFrom(type))
-                && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
+            try
+            {
+                return type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters
+                    && (typeof(IPlugin).IsAssignableFrom(type) || typeof(IServiceProviderPlugin).IsAssignableFrom(type))
+                    && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
+            }
+            catch (TypeLoadException)
+            {
+                // A type whose base class can't load (e.g. a WPF window under Mono) is no plug-in.
+                return false;
+            }
         }
 
         private bool IsWanted(Type type)
