@@ -116,4 +116,24 @@ internal partial class CoreRunner<T> : ICoreRunner where T : unmanaged, IPixel<T
   {
     UpdateMinMax = updateMinMax;
   }
+
+  /// <summary>
+  /// Finds the smallest and largest value of the buffer's first elementCount pixels and reports
+  /// them for the channel.
+  /// </summary>
+  public void Run(NativeImageBuffer buffer, int elementCount, int channel, object syncObject)
+  {
+    if (elementCount <= 0)
+      return;
+    Span<T> values = buffer.AsSpan<T>(elementCount);
+    double min = double.MaxValue;
+    double max = double.MinValue;
+    foreach (T value in values)
+    {
+      double v = value.AverageGrayValue;
+      if (v < min) min = v;
+      if (v > max) max = v;
+    }
+    UpdateMinMax(min, max, channel, syncObject);
+  }
 }

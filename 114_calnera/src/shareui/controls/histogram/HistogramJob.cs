@@ -513,7 +513,7 @@ namespace calnera.shareui.controls.histogram
   /// MaxValue is the bin count for 8-bit and 16-bit component types. For other component types it
   /// is NaN, which signals that bins must be computed.
   /// </summary>
-  internal class HistogramJobDataHandler<TComponentType> : IHistogramJobDataHandler where TComponentType : unmanaged, IPixel<TComponentType>
+  internal partial class HistogramJobDataHandler<TComponentType> : IHistogramJobDataHandler where TComponentType : unmanaged, IPixel<TComponentType>
   {
     public required IImage5D Image { get; init; }
 
