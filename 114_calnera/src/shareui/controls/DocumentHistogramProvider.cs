@@ -54,6 +54,8 @@ namespace calnera.shareui.controls
         /// Once no locks remain on the document, or only reader locks, the provider stops for good:
         /// the handler unsubscribes and no further jobs are scheduled.
         /// </summary>
+        private void HandleDocumentLockRemoved(object sender, DocumentLockEventArgs e) => HandleDocumentLockRemoved(e.DocumentLock);
+
         private void HandleDocumentLockRemoved(DocumentLock docLock)
         {
             if (docLock.Document == m_document)

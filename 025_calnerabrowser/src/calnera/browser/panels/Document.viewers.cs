@@ -15,7 +15,7 @@ namespace calnera.browser
     /// point keeps the stack as it was when it was made; restoring it brings that state back.
     /// The document's parts are told of each.
     /// </summary>
-    public class RestorePointManager
+    public partial class RestorePointManager
     {
         private readonly Document m_document;
 
@@ -41,6 +41,7 @@ namespace calnera.browser
 
         public void Restore(long id)
         {
+            SnapshotRestoring?.Invoke(this, new SnapshotEventArgs(m_document, id));
             m_document.TryGetImageStack().RevertToRestorePoint(id);
             foreach (IDocumentPart part in m_document.GetDocumentParts())
             {

@@ -1,0 +1,24 @@
+using System;
+
+namespace calnera.browser
+{
+    /// <summary>A restore point (snapshot) of a document is being restored.</summary>
+    public class SnapshotEventArgs : EventArgs
+    {
+        public SnapshotEventArgs(Document document, long restorePointId)
+        {
+            Document = document;
+            RestorePointId = restorePointId;
+        }
+
+        public Document Document { get; }
+
+        public long RestorePointId { get; }
+    }
+
+    public partial class RestorePointManager
+    {
+        /// <summary>Raised before the document's stack goes back to a restore point.</summary>
+        public event EventHandler<SnapshotEventArgs> SnapshotRestoring;
+    }
+}
