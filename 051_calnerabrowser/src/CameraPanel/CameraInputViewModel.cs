@@ -524,8 +524,8 @@ public class CameraInputViewModel : INotifyPropertyChanged
     /// </summary>
     internal void ResetView()
     {
-        ViewerContext viewerContext = ViewerManager.getActiveViewerContext();
-        ActionManager.runActionWithLogging("eveviewer.camera_top", viewerContext, null, "panel");
+        ViewerContext viewerContext = BrowserUI.ViewerManager.getActiveViewerContext();
+        BrowserUI.ActionManager.runActionWithLogging("eveviewer.camera_top", viewerContext, null, "panel");
     }
 
     /// <summary>
@@ -533,8 +533,8 @@ public class CameraInputViewModel : INotifyPropertyChanged
     /// </summary>
     public void ResetToHomeView()
     {
-        ViewerContext viewerContext = ViewerManager.getActiveViewerContext();
-        ActionManager.runActionWithLogging("eveviewer.camera_home", viewerContext, null, "panel");
+        ViewerContext viewerContext = BrowserUI.ViewerManager.getActiveViewerContext();
+        BrowserUI.ActionManager.runActionWithLogging("eveviewer.camera_home", viewerContext, null, "panel");
     }
 
     /// <summary>
