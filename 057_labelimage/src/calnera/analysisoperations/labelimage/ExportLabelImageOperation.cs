@@ -182,10 +182,10 @@ namespace calnera.analysisoperations.labelimage
                 {
                     target.FileName = FilePath;
 
-                    var job = new ExportJob(source, target) { ConversionMode = m_settings.ConversionMode };
+                    var job = new calnera.ObjectLabelImageConversion.ExportJob(source, target) { ConversionMode = m_settings.ConversionMode };
                     // With SkipEmptyPlanes set, planes holding no object content are left out of
                     // the file instead of written as all-zero planes.
-                    job.RegionExportMode = m_settings.SkipEmptyPlanes ? RegionExportMode.SkipZeroContent : RegionExportMode.All;
+                    job.RegionExportMode = m_settings.SkipEmptyPlanes ? RegionExportMode.SkipEmptyPlanes : RegionExportMode.Everything;
                     JobRunner.RunJob(job, monitor);
 
                     // Any result other than canceled or error, including one not listed, is

@@ -1,10 +1,5 @@
 using System.Windows;
 
-using calnera.browser.core;
-using calnera.browser.ui.framework;
-using calnera.browser.ui.framework.views;
-using calnera.browser.ui.framework.controls;
-using calnera.browser.ui.controlsbase;
 using calnera.browser.runtime;
 
 using calnera.analysis;
