@@ -89,10 +89,6 @@ namespace calnera.eve
     {
     }
 
-    public class ObjectFilterSettings
-    {
-    }
-
     public class TrackColor
     {
     }
@@ -207,10 +203,6 @@ namespace calnera.eve
     }
 
     public class DataService
-    {
-    }
-
-    public class ImageStackLocation
     {
     }
 
