@@ -148,7 +148,7 @@ namespace WellPicker.ViewModel
                 calnera.browser.commands.StackViewModelCommands.SetScope(m_viewerContext, img);
             }
         }
-        private void ViewerContext_DocumentChanged(calnera.browser.ViewModel sender, calnera.browser.DocumentChangedEventArgs args)
+        private void ViewerContext_DocumentChanged(object sender, calnera.browser.DocumentChangedEventArgs args)
         {
             SetDocument(args.NewDocument);
         }
