@@ -162,11 +162,11 @@ namespace WellPlateEditor.dialog
             };
 
             // handle global events that may require to close this dialog
-            ViewerManager.ViewerContextDisposing += HandleViewerContextDisposing;
+            calnera.BrowserUI.ViewerManager.ViewerContextDisposing += HandleViewerContextDisposing;
             // Activating another viewer on the same document moves the dialog to that viewer's
             // scope events.
-            ViewerManager.ViewerContextActivated += HandleViewerContextActivated;
-            DocumentHandler.DocumentAboutToClose += HandleDocumentAboutToClose;
+            calnera.BrowserUI.ViewerManager.ViewerContextActivated += HandleViewerContextActivated;
+            calnera.Browser.DocumentHandler.DocumentAboutToClose += HandleDocumentAboutToClose;
             SetViewerContext(viewerContext);
 
             Dialog.Closed += (sender, e) =>
@@ -175,10 +175,10 @@ namespace WellPlateEditor.dialog
                 // longer receives events, and m_instance is cleared so Open builds a new one.
                 m_document.WellPlateChanged -= Document_WellPlateChanged;
 
-                DocumentHandler.DocumentAboutToClose -= HandleDocumentAboutToClose;
+                calnera.Browser.DocumentHandler.DocumentAboutToClose -= HandleDocumentAboutToClose;
 
-                ViewerManager.ViewerContextActivated -= HandleViewerContextActivated;
-                ViewerManager.ViewerContextDisposing -= HandleViewerContextDisposing;
+                calnera.BrowserUI.ViewerManager.ViewerContextActivated -= HandleViewerContextActivated;
+                calnera.BrowserUI.ViewerManager.ViewerContextDisposing -= HandleViewerContextDisposing;
 
                 SetViewerContext(null);
                 m_instance = null;

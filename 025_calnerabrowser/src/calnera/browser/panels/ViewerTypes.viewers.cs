@@ -60,3 +60,28 @@ namespace calnera.browser.ui
         }
     }
 }
+
+namespace calnera.browser
+{
+    /// <summary>
+    /// Enabled while the viewer shows a document that may be written and whose image container
+    /// allows the given modifications.
+    /// </summary>
+    public class WritableDocumentAvailableActionEnabler : UIContributionEnabler
+    {
+        private readonly Modifications m_modifications;
+
+        public WritableDocumentAvailableActionEnabler(Modifications modifications)
+        {
+            m_modifications = modifications;
+        }
+
+        public override bool isEnabled(ViewerContext viewerContext)
+        {
+            Document document = viewerContext?.getDocument();
+            if (document == null || document.IsReadOnly)
+                return false;
+            return document.ImageContainer == null || document.ImageContainer.IsModificationAllowed(m_modifications);
+        }
+    }
+}

@@ -113,7 +113,7 @@ namespace calnera.vision.ui.wellplate
         {
             // The menu action is enabled only while a writable document is available for well
             // plate changes.
-            var documentAvailable = new calnera.browser.WritableDocumentAvailableActionEnabler(Modifications.MD_WELLPLATE);
+            var documentAvailable = new calnera.browser.WritableDocumentAvailableActionEnabler(Modifications.WellPlateSetup);
             actionManager.addAction(new EditWellplateAction(), documentAvailable);
             Browser.GlobalCommandFactory.registerFactory(OpenWellplateEditorCommand.ID, new WellplateEditorCommandFactory());
         }
