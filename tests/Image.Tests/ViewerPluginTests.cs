@@ -123,6 +123,13 @@ namespace Image.Tests
                 string proposed = dialog.Settings.TargetFileName;
                 Assert.StartsWith(Path.GetFileNameWithoutExtension(m_file) + " - Audit Trail ", Path.GetFileName(proposed));
                 Assert.EndsWith(".docx", proposed);
+
+                // A file in a folder that does not exist cannot be exported to; one in an existing folder can.
+                TextBox fileName = AllControls(dialog).OfType<TextBox>().Single();
+                fileName.Text = Path.Combine(Path.GetTempPath(), "no-such-folder-" + Guid.NewGuid().ToString("N"), "trail.docx");
+                Assert.False(((Control)dialog.AcceptButton).Enabled);
+                fileName.Text = Path.Combine(Path.GetTempPath(), "trail-" + Guid.NewGuid().ToString("N"));
+                Assert.True(((Control)dialog.AcceptButton).Enabled);
             }
         }
 
@@ -164,6 +171,37 @@ namespace Image.Tests
             Assert.True(PixelType.UInt16.Info().ReadArray(((IPixelAccessorFactory)restored).GetReader(), new Rectangle(0, 0, 16, 2), new Rectangle(0, 0, 16, 2), read, 0, 0, 0, 0));
             Assert.Equal(1500, read[15]);
             Assert.Contains(document.RestorePointManager.GetRestorePoints(), p => p.Id == before.Id);
+        }
+
+        [Fact]
+        public void SnapshotManager_RestoresOnlyASingleSelection_AndShowsItsDescription()
+        {
+            ViewerContext viewerContext = OpenImage();
+            Document document = viewerContext.getDocument();
+            document.RestorePointManager.Create("first", "one");
+            document.RestorePointManager.Create("second", "two");
+
+            using (var form = new Form())
+            using (var manager = new SnapshotManagerControl(document) { Dock = DockStyle.Fill })
+            {
+                form.Controls.Add(manager);
+                form.Show();
+                ListView list = AllControls(manager).OfType<ListView>().Single();
+                Button restore = AllControls(manager).OfType<Button>().Single(b => b.Text.StartsWith("Restore"));
+                Button delete = AllControls(manager).OfType<Button>().Single(b => b.Text.StartsWith("Delete"));
+                TextBox description = AllControls(manager).OfType<TextBox>().Single();
+                Assert.Equal(2, list.Items.Count);
+
+                list.Items.Cast<ListViewItem>().Single(i => i.Text == "second").Selected = true;
+                Assert.True(restore.Enabled);
+                Assert.Equal("two", description.Text);
+
+                foreach (ListViewItem item in list.Items)
+                    item.Selected = true;
+                Assert.False(restore.Enabled);
+                Assert.True(delete.Enabled);
+                Assert.Equal(string.Empty, description.Text);
+            }
         }
 
         [Fact]
