@@ -322,7 +322,7 @@ namespace calnera.browser
 					// handled only if that handler returns true.
 					if (act.Descriptor.Shortcut == e.KeyCode)
 					{
-						e.Handled = this.handleAction(act, null);
+						e.Handled = this.handleAction(act, (object)null);
 						break;
 					}
 				}
@@ -770,7 +770,7 @@ namespace calnera.browser
 			{
 				action = item.Tag as ItemAction;
 			}
-			this.handleAction(action, null);
+			this.handleAction(action, (object)null);
 		}
 		#endregion
 
