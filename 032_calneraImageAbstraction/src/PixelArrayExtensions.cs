@@ -14,7 +14,7 @@ namespace calnera.ImageAbstraction
 			return reader.PixelType.Info().ReadArray(reader, scaledBounds, region, data, 0, t, z, c, interpolation);
 		}
 
-		public static bool ReadArray(this IPixelReader2D reader, Rectangle scaledBounds, Rectangle region, Array data, int dataIndex, int t, int z, int c, Interpolation interpolation)
+		public static bool ReadArray(this IPixelReader2D reader, Rectangle scaledBounds, Rectangle region, Array data, int dataIndex, int t, int z, int c, Interpolation interpolation = Interpolation.Nearest)
 		{
 			return reader.PixelType.Info().ReadArray(reader, scaledBounds, region, data, dataIndex, t, z, c, interpolation);
 		}

@@ -6,6 +6,7 @@ using SharpDX;
 using calnera.ImageAbstraction;
 using calnera.browser;
 using calnera.objectstore.geometry;
+using Rectangle = System.Drawing.Rectangle;
 
 namespace calnera.objectstore.edit.utils
 {

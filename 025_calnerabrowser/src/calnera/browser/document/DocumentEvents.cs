@@ -163,7 +163,16 @@ namespace calnera.browser
         Changed = Modified,
         Edited = Modified,
         PropertyChange = Modified,
-        ObjectMerge = Merged
+        ObjectMerge = Merged,
+        ADD = Added,
+        ADDED = Added,
+        INSERT = Added,
+        CHANGED = Modified,
+        Updated = Modified,
+        REMOVED = Removed,
+        Delete = Removed,
+        Deleted = Removed,
+        ObjectDeleted = Removed
     }
 
     /// <summary>What of the objects changed, when the change is a modification.</summary>
