@@ -108,6 +108,28 @@ namespace ObjectStore.Tests
             Assert.IsType<RegionObject>(ObjectOf(reopened, saved.CreatedObjectId));
         }
 
+        [Fact]
+        public void ObjectChangesOfABatchArriveAsOneResetAtItsEnd()
+        {
+            m_document.BeginObjectUpdate(false);
+            m_document.BeginObjectUpdate(false);
+            Assert.True(m_document.executeCommand(new CreateRegionCommand(m_document, new Rectangle(2, 3, 4, 5), 0, 0)));
+            Assert.True(m_document.executeCommand(new CreateMarkerCommand(m_document, 1, 1, 0, 0)));
+            m_document.EndObjectUpdate(false);
+            Assert.Empty(m_events);
+
+            m_document.EndObjectUpdate(false);
+            var reset = Assert.Single(m_events);
+            Assert.Empty(reset.ObjectIds);
+            Assert.False(reset.UseAnalysis);
+
+            // Outside a batch every change arrives, and an end without a begin raises nothing.
+            m_document.EndObjectUpdate(false);
+            Assert.True(m_document.getCommandStack().undo());
+            Assert.Equal(ObjectChangeType.Removed, m_events.Last().Change);
+            Assert.Equal(2, m_events.Count);
+        }
+
         private StorageObject ObjectOf(long id)
         {
             return ObjectOf(m_document, id);

@@ -23,5 +23,6 @@ public enum StyleColorKind
     TraceLevelBased = TraceLevel,
     TraceDepthBased = TraceDepth,
     TraceComponentBased = TraceComponent,
-    TraceStructureBased = TraceStrucutre
+    TraceStructureBased = TraceStrucutre,
+    Absolute = Simple
 }

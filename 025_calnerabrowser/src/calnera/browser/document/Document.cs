@@ -274,6 +274,8 @@ namespace calnera.browser
 
         public void RaiseObjectChanged(ObjectEventArgs args)
         {
+            if (HoldObjectChange(args))
+                return;
             ObjectChanged?.Invoke(this, args);
         }
 

@@ -33,6 +33,48 @@ namespace calnera.browser
     {
         private readonly object m_storeSync = new object();
 
+        // Per store (objects, analysis): how many object updates are open, and whether a change
+        // was held back while they were.
+        private readonly int[] m_objectUpdates = new int[2];
+        private readonly bool[] m_heldObjectChanges = new bool[2];
+
+        /// <summary>
+        /// Starts a batch of object changes in one store: until the matching
+        /// <see cref="EndObjectUpdate"/>, its object change events are held back; the end raises
+        /// one reset event for them. Batches nest.
+        /// </summary>
+        public void BeginObjectUpdate(bool useAnalysis)
+        {
+            lock (m_storeSync)
+            {
+                m_objectUpdates[useAnalysis ? 1 : 0]++;
+            }
+        }
+
+        public void EndObjectUpdate(bool useAnalysis)
+        {
+            int store = useAnalysis ? 1 : 0;
+            lock (m_storeSync)
+            {
+                if (m_objectUpdates[store] == 0 || --m_objectUpdates[store] > 0 || !m_heldObjectChanges[store])
+                    return;
+                m_heldObjectChanges[store] = false;
+            }
+            ObjectChanged?.Invoke(this, ObjectEventArgs.Reset(useAnalysis));
+        }
+
+        private bool HoldObjectChange(ObjectEventArgs args)
+        {
+            int store = args.UseAnalysis ? 1 : 0;
+            lock (m_storeSync)
+            {
+                if (m_objectUpdates[store] == 0)
+                    return false;
+                m_heldObjectChanges[store] = true;
+                return true;
+            }
+        }
+
         /// <summary>How the document's image is kept on disk; names its auxiliary files.</summary>
         public virtual IImageFormat ImageFormat => ImageFileFormat.Default;
 
