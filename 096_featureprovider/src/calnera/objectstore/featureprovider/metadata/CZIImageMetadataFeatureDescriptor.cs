@@ -72,7 +72,7 @@ namespace calnera.objectstore.featureprovider.metadata
             // The position is read at the first pixel of the bounds, not the centre. The
             // image-centre values come from separate metadata keys. If the lookup fails, both
             // values stay 0.0 rather than being absent.
-            if (accessor.GetStagePosition(ref point, bounds.StartX, bounds.StartY))
+            if (accessor.GetStagePosition(out point, bounds.StartX, bounds.StartY))
             {
                 stagePositionX = point.X;
                 stagePositionY = point.Y;
