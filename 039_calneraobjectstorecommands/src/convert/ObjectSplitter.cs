@@ -6,6 +6,8 @@ using calnera.ImageAbstraction;
 using calnera.objectstore.geometry;
 using calnera.objectstore.regionmask;
 using calnera.objectstore.math;
+using Point3D = calnera.objectstore.math.Point3D;
+using Point2D = calnera.objectstore.math.Point2D;
 using System.Threading;
 using calnera.browser;
 
@@ -239,7 +241,7 @@ namespace calnera.objectstore.commands.convert
       // until merging picks a side.
       foreach (var undecidedMask in RegionMaskOperations.ExtractConnectedComponents(undecidedRegionMask, true))
       {
-        RegionMaskOperations.Split(undecidedMask, projectedSplitLine, ref leftRegionMask, ref rightRegionMask);
+        RegionMaskOperations.Split(undecidedMask, projectedSplitLine, out leftRegionMask, out rightRegionMask);
 
         undecidedMasks.Add(new UndecidedRegionMask() { LeftMask = leftRegionMask, RightMask = rightRegionMask }, z);
 

@@ -1,7 +1,6 @@
 using Microsoft.Extensions.Logging;
 using calnera.browser;
 using calnera.objectstore.commands.intern;
-using TeltaTec.Base;
 using calnera.objectstore.features;
 using calnera.browser.commands;
 using calnera.objectstore.styles;

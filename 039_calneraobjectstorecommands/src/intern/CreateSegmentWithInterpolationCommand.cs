@@ -1,7 +1,4 @@
 using Microsoft.Extensions.Logging;
-using TeltaTec.Base;
-using TeltaTec.DataBase.sqlite;
-using TeltaTec;
 using calnera.browser;
 using calnera.objectstore.geometry;
 using calnera.objectstore.commands.intern;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
 using calnera.browser;
-using TeltaTec.Base;
 using calnera.browser.jobs;
 using calnera.ImageAbstraction;
 using calnera.objectstore.styles;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using calnera.browser;
 using calnera.browser.jobs;
 using calnera.ImageAbstraction;
-using TeltaTec.Base;
 using calnera.objectstore.commands.convert;
 using calnera.browser.commands;
 

@@ -1,7 +1,6 @@
 using calnera.browser;
 using calnera.browser.jobs;
 using calnera.ImageAbstraction;
-using TeltaTec.Base;
 using calnera.objectstore.commands.convert;
 using calnera.browser.commands;
 

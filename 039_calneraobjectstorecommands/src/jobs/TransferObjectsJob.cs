@@ -1,8 +1,6 @@
 using calnera.browser;
 using calnera.browser.jobs;
 using calnera.ImageAbstraction;
-using TeltaTec.Base;
-using TeltaTec.DataBase.sqlite;
 using calnera.objectstore.features;
 using calnera.objectstore.commands.intern;
 using calnera.browser.commands;

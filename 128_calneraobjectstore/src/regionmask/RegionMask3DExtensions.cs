@@ -33,7 +33,7 @@ namespace calnera.objectstore.regionmask
 			return GetRegionMaskCore(objectInfo.Bounds, objectInfo.Geometries, z1, z2);
 		}
 
-		public static RegionMask3D GetRegionMask(ObjectBounds bounds, IEnumerable<calnera.objectstore.geometry.Geometry> geometries)
+		public static RegionMask3D GetRegionMask(this ObjectBounds bounds, IEnumerable<calnera.objectstore.geometry.Geometry> geometries)
 		{
 			return GetRegionMaskCore(bounds, geometries, bounds.Z1, bounds.Z2);
 		}
