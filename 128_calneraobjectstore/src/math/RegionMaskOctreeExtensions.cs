@@ -17,7 +17,7 @@ namespace calnera.objectstore.math
 		/// <summary>
 		/// A 2D mask becomes a flat box at the given z, so it can be queried against 3D trees.
 		/// </summary>
-		public static OctreeNodeBounds GetBounds(RegionMask mask, int z = 0)
+		public static OctreeNodeBounds GetBounds(this RegionMask mask, int z = 0)
 		{
 			return new OctreeNodeBounds { X1 = mask.Bounds.X1, X2 = mask.Bounds.X2, Y1 = mask.Bounds.Y1, Y2 = mask.Bounds.Y2, Z1=z, Z2=z };
 		}
@@ -28,7 +28,7 @@ namespace calnera.objectstore.math
 			return octree.GetNodesInRange(GetBounds(mask), maxDistance, sortByDistance);
 		}
 
-		public static OctreeNodeBounds GetBounds(RegionMask3D mask)
+		public static OctreeNodeBounds GetBounds(this RegionMask3D mask)
 		{
 			return new OctreeNodeBounds { X1 = mask.X1, X2 = mask.X2, Y1 = mask.Y1, Y2 = mask.Y2, Z1 = mask.Z1, Z2 = mask.Z2 };
 		}

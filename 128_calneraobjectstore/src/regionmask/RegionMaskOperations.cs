@@ -8,7 +8,7 @@ using System.Runtime.CompilerServices;
 
 namespace calnera.objectstore.regionmask
 {
-	public class RegionMaskOperations
+	public static class RegionMaskOperations
 	{
 		public static bool AreEqualInBounds(RegionMask mask1, RegionMask mask2)
 		{
@@ -399,7 +399,7 @@ namespace calnera.objectstore.regionmask
 			return new Scanline(list.ToArray());
 		}
 
-		public static bool Intersect(RegionMask maskA, RegionMask maskB)
+		public static bool Intersect(this RegionMask maskA, RegionMask maskB)
 		{
 			return Overlap(maskA, maskB, false);
 		}

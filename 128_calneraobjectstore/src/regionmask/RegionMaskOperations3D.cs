@@ -182,7 +182,7 @@ namespace calnera.objectstore.regionmask
         /// <param name="maskA">first 3D mask</param>
         /// <param name="maskB">second 3D mask</param>
         /// <returns>union of masks</returns>
-        public static RegionMask3D Union(RegionMask3D maskA, RegionMask3D maskB)
+        public static RegionMask3D Union(this RegionMask3D maskA, RegionMask3D maskB)
         {
             if (maskA.IsEmpty)
             {
@@ -230,7 +230,7 @@ namespace calnera.objectstore.regionmask
         /// Modifies mask3D in place by OR-ing a 2D mask into plane z. Callers use it to add planes
         /// outside the current z range as well.
         /// </summary>
-        public static void Union(RegionMask3D mask3D, RegionMask mask, int z)
+        public static void Union(this RegionMask3D mask3D, RegionMask mask, int z)
         {
             mask3D.Set(RegionMaskOperations.Union(mask3D.GetRegionMask(z), mask), z);
         }
@@ -830,7 +830,7 @@ namespace calnera.objectstore.regionmask
         /// <param name="mask">mask to be procesed</param>
         /// <param name="cancellation">some mechanism for cancelling in the middle of operation</param>
         /// <returns>array of connected components</returns>
-        public static RegionMask3D[] ExtractConnectedComponents(RegionMask3D mask, bool useFullConnectivity, System.Threading.CancellationToken cancellation)
+        public static RegionMask3D[] ExtractConnectedComponents(this RegionMask3D mask, bool useFullConnectivity, System.Threading.CancellationToken cancellation)
         {
             return ExtractConnectedComponents(mask, useFullConnectivity, 1, cancellation);
         }
