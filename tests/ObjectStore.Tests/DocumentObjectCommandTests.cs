@@ -130,6 +130,20 @@ namespace ObjectStore.Tests
             Assert.Equal(2, m_events.Count);
         }
 
+        [Fact]
+        public void AnalysisObjectsStayOutOfTheDocumentsObjectsAndDoNotModifyIt()
+        {
+            var create = new CreateRegionCommand(m_document, new Rectangle(2, 3, 4, 5), 0, 0) { UseAnalysisStore = true };
+            Assert.False(create.IsModifying);
+            Assert.True(m_document.executeCommand(create));
+
+            Assert.Empty(Ids(m_document));
+            using (var commands = m_document.GetObjectStoreFactory(true).CreateCommands())
+                Assert.Equal(new[] { create.CreatedObjectId }, commands.GetObjects().Select(o => o.Id).ToArray());
+            Assert.True(Assert.Single(m_events).UseAnalysis);
+            Assert.True(new CreateRegionCommand(m_document, new Rectangle(0, 0, 1, 1), 0, 0).IsModifying);
+        }
+
         private StorageObject ObjectOf(long id)
         {
             return ObjectOf(m_document, id);
