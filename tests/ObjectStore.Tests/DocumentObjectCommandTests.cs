@@ -10,6 +10,12 @@ using calnera.ImageAbstraction;
 using calnera.ImageAbstraction.Sis;
 using calnera.objectstore;
 using calnera.objectstore.commands;
+using calnera.objectstore.commands.convert;
+using calnera.objectstore.commands.jobs;
+using calnera.objectstore.features;
+using calnera.objectstore.geometry;
+using calnera.objectstore.regionmask;
+using calnera.browser.jobs;
 using imagecore.metadata;
 using Xunit;
 
@@ -142,6 +148,34 @@ namespace ObjectStore.Tests
                 Assert.Equal(new[] { create.CreatedObjectId }, commands.GetObjects().Select(o => o.Id).ToArray());
             Assert.True(Assert.Single(m_events).UseAnalysis);
             Assert.True(new CreateRegionCommand(m_document, new Rectangle(0, 0, 1, 1), 0, 0).IsModifying);
+        }
+
+        [Fact]
+        public void TouchingSegmentsMergeIntoOneThatIsUndoneAsOneStep()
+        {
+            long Segment(int x1, int x2)
+            {
+                var mask = new RegionMaskGeometry(RegionMask.Full(new Bounds2D(x1, 0, x2, 3)), 0);
+                var create = new CreateSegmentCommand(m_document, new List<Geometry> { mask }, 0);
+                Assert.True(m_document.executeCommand(create));
+                return create.CreatedObjectId;
+            }
+            long left = Segment(0, 3), right = Segment(4, 7), apart = Segment(10, 12);
+
+            var analyzer = new ObjectModificationAnalyzer(2);
+            analyzer.Analyze(m_document, false, new[] { left, right }, new NullProgressMonitor());
+            var merger = new ObjectMerger { Document = m_document, ScopeId = m_document.GetObjectStoreFactory(false).GetScopeID(m_document.ImageContainer.DefaultImage) };
+            var job = new MergeObjectsJob(analyzer, merger, true);
+            Assert.Equal(JobResult.Success, job.run(new NullProgressMonitor()));
+
+            long merged = Assert.Single(job.CreatedIds);
+            Assert.Equal(new[] { apart, merged }, Ids(m_document).OrderBy(id => id).ToArray());
+            Assert.Equal(new ObjectBounds(0, 7, 0, 3, 0, 0, 0, 0), ObjectOf(merged).Bounds);
+
+            Assert.True(m_document.getCommandStack().undo());
+            Assert.Contains(left, Ids(m_document));
+            Assert.Contains(right, Ids(m_document));
+            Assert.DoesNotContain(merged, Ids(m_document));
         }
 
         private StorageObject ObjectOf(long id)
