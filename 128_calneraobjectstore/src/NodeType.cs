@@ -16,5 +16,7 @@ public enum NodeType : Byte
     Start = Root,
     Branching = Branch,
     End = Leaf,
-    Normal = Support
+    Normal = Support,
+    NORMAL = Support,
+    Unknown = Undefined
 }

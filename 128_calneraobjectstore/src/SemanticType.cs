@@ -17,5 +17,8 @@ public enum SemanticType : byte
     ApicalTuft,
     // The names the trace colour selectors use for the values above.
     ApicalDendriticTrunk = ApicalDendrite,
-    BasalDendrite = Dendrite
+    BasalDendrite = Dendrite,
+    // The name a new trace component gets its type by.
+    DEFAULT = Undefined,
+    Default = Undefined
 }

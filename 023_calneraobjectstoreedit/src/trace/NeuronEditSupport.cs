@@ -1,15 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using calnera.objectstore.common.typemap;
-using calnera.objectstore.commands.inference;
 using calnera.objectstore.commands.trace;
 using calnera.objectstore.commands.utils;
 using calnera.objectstore.geometry;
 using calnera.objectstore.regionmask;
-using calnera.ObjectStore.FeatureProvider.teltaTec.ExchangeObjects;
-using calnera.ObjectStore.FeatureProvider.teltaTec.Wrapper;
-using calnera.teltatec.exchange.research.trace;
 
 namespace calnera.objectstore.edit.trace
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using calnera.objectstore.edit.intern;
 using calnera.objectstore.edit.trace;
-using ImageCore.Color;
 
 namespace calnera.objectstore.edit.trace
 {

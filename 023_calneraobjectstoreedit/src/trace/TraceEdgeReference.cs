@@ -1,7 +1,6 @@
 using calnera.browser.util;
 using calnera.objectstore.commands;
 using calnera.objectstore.trace;
-using calnera.util.extensions;
 using System;
 using System.Linq;
 

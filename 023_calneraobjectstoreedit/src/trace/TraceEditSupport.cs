@@ -1,15 +1,12 @@
 using calnera.browser.commands;
 using calnera.browser.image;
-using calnera.browser.image.commands;
 using calnera.ImageAbstraction;
 using calnera.objectstore;
 using calnera.objectstore.commands;
 using calnera.objectstore.commands.utils;
-using calnera.objectstore.edit.trace.actions;
 using calnera.objectstore.featureprovider;
 using calnera.objectstore.features;
 using calnera.objectstore.geometry;
-using calnera.objectstore.geometry.vectors;
 using calnera.objectstore.regionmask;
 using calnera.objectstore.trace;
 using SharpDX;
