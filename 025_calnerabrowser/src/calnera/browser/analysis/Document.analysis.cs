@@ -4,53 +4,13 @@ using System.Collections.Generic;
 namespace calnera.browser
 {
     /// <summary>
-    /// What the analysis tells a document: object updates it brackets while a pipeline writes
-    /// objects, and changes of the aggregation store.
+    /// What the analysis tells a document: changes of the aggregation store (the object updates it
+    /// brackets while a pipeline writes objects are the document's object batches).
     /// </summary>
     public partial class Document
     {
-        private readonly Dictionary<bool, int> m_objectUpdates = new Dictionary<bool, int>();
-
         /// <summary>An aggregation run of the analysis stored new values.</summary>
         public event EventHandler<AggregationStoreEventArgs> AggregationStoreChanged;
-
-        /// <summary>True while an analysis writes objects into the (analysis) store.</summary>
-        public bool IsUpdatingObjects(bool useAnalysis)
-        {
-            lock (m_objectUpdates)
-            {
-                return m_objectUpdates.TryGetValue(useAnalysis, out int count) && count > 0;
-            }
-        }
-
-        /// <summary>Starts an object update; updates nest.</summary>
-        public void BeginObjectUpdate(bool useAnalysis)
-        {
-            lock (m_objectUpdates)
-            {
-                m_objectUpdates.TryGetValue(useAnalysis, out int count);
-                m_objectUpdates[useAnalysis] = count + 1;
-            }
-        }
-
-        /// <summary>
-        /// Ends an object update. When the outermost update ends, the store's objects are reported
-        /// as changed (all of them: the id list is empty).
-        /// </summary>
-        public void EndObjectUpdate(bool useAnalysis)
-        {
-            int count;
-            lock (m_objectUpdates)
-            {
-                m_objectUpdates.TryGetValue(useAnalysis, out count);
-                count = Math.Max(0, count - 1);
-                m_objectUpdates[useAnalysis] = count;
-            }
-            if (count == 0)
-            {
-                RaiseObjectChanged(ObjectEventArgs.Reset(useAnalysis));
-            }
-        }
 
         public void RaiseAggregationStoreChanged(AggregationStoreEventArgs args)
         {
