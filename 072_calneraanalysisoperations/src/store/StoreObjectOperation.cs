@@ -5,9 +5,9 @@ namespace calnera.analysisoperations.store {
     using calnera.analysis;
     using calnera.analysis.core;
     using System.Collections.Generic;
-    using calnera.Common.Base;
+    // using calnera.Common.Base; (no such namespace; nothing of it is used)
     using System.Linq;
-    using calnera.analysis.utilities;
+    // using calnera.analysis.utilities; (no such namespace; nothing of it is used)
     using System.Xml;
     using calnera.ImageAbstraction;
     using calnera.analysis.preferences;
@@ -459,7 +459,7 @@ namespace calnera.analysisoperations.store {
                             var createdIds = objectCopyHelper.GetCreatedIds();
                             // Meshing goes into targetDocument, which is null when storing to a
                             // file.
-                            m_meshing.Publish(targetDocument, false, createdIds, AnalysisMeshQuality.Normal, new SubProgressMonitor(monitor, 1.9));
+                            m_meshing.Publish(targetDocument, false, createdIds, AnalysisMeshQuality.Medium, new SubProgressMonitor(monitor, 1.9));
                         }
 
                         // Read inside the using blocks because the copy helper is disposed right

@@ -156,7 +156,14 @@ namespace calnera.browser
         Modified,
         Removed,
         TAG,
-        Changed = Modified
+        /// <summary>Objects were merged into one.</summary>
+        Merged,
+        /// <summary>The colour coding of the objects changed.</summary>
+        ObjectColorCoding,
+        Changed = Modified,
+        Edited = Modified,
+        PropertyChange = Modified,
+        ObjectMerge = Merged
     }
 
     /// <summary>What of the objects changed, when the change is a modification.</summary>
@@ -195,7 +202,7 @@ namespace calnera.browser
     }
 
     /// <summary>Objects of a document's object store changed.</summary>
-    public class ObjectEventArgs : EventArgs
+    public partial class ObjectEventArgs : EventArgs
     {
         public ObjectEventArgs(ObjectChangeType change, long[] objectIds, bool useAnalysis)
         {
