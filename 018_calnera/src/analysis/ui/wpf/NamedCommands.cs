@@ -1,3 +1,4 @@
+using calnera.browser.commands;
 namespace calnera.analysis.ui.wpf
 {
     /// <summary>

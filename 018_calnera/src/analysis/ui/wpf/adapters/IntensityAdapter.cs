@@ -1,3 +1,4 @@
+using calnera.browser.commands;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,4 @@
+using calnera.browser.commands;
 using calnera.analysis.ui.wpf;
 using BrowserControls;
 using System;
