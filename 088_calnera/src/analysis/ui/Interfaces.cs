@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using calnera.analysis.core;
 using calnera.analysisui.documents;
-using calnera.analysis.ui.scripting;
+// using calnera.analysis.ui.scripting; (no such namespace; nothing of it is used here)
 
 namespace calnera.analysis.ui
 {
