@@ -1,0 +1,15 @@
+using System;
+
+namespace calnera.browser
+{
+    /// <summary>
+    /// The restore points (snapshots) of a document. Listeners learn when the document is about to
+    /// be, and has been, set back to a restore point.
+    /// </summary>
+    public interface IRestorePointManager
+    {
+        event EventHandler<SnapshotEventArgs> SnapshotRestoring;
+
+        event EventHandler<SnapshotEventArgs> SnapshotRestored;
+    }
+}
