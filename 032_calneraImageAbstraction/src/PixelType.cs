@@ -34,6 +34,7 @@ namespace calnera.ImageAbstraction
 		Real = Float32,
 		FGray32 = Float32,
 		Gray32Float = Float32,
+		BGRA = Bgra32,
 		/// <summary>
 		/// The component types of the pixel types (see IPixelTypeInformation.ComponentType); the
 		/// floating-point component is the one of Float32 and Bgr96Float.

@@ -7,7 +7,7 @@ namespace calnera.cudaManagement
     /// <summary>
     /// Whether CUDA can be used on this machine: the NVIDIA driver answers and has a device.
     /// </summary>
-    public static class CudaSupport
+    public static partial class CudaSupport
     {
         public enum VerificationResult
         {
