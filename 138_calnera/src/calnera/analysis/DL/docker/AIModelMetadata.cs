@@ -1,9 +1,9 @@
 using ContainerApps;
 using ContainerApps.AiModels;
 using ContainerApps.AiModels.Data;
-using ContainerApps.AiModels.Requests;
-using ContainerApps.AiModels.Responses;
-using TeltaTec.CS.Ontology;
+// using ContainerApps.AiModels.Requests;
+// using ContainerApps.AiModels.Responses;
+// using TeltaTec.CS.Ontology;
 
 namespace calnera.analysis.DL.docker;
 

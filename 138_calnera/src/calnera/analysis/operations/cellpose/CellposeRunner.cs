@@ -9,7 +9,7 @@ using System.Drawing;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
-using calnera.analysis.algorithms;
+// using calnera.analysis.algorithms;
 using calnera.analysis.core;
 using calnera.analysis.imageProcessing.utils;
 using calnera.analysis.operations.cellpose;

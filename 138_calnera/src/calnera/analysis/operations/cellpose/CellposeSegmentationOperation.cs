@@ -13,10 +13,10 @@ using calnera.analysis.impl;
 using calnera.analysis.operations.dl;
 using AnalysisOperations.DL.Cellpose;
 using calnera.processing.execution;
-using calnera.processing.framework.pipelines.execution;
+// using calnera.processing.framework.pipelines.execution;
 using calnera.ImageAbstraction;
-using calnera.ImageAbstraction.impl;
-using calnera.personalization.api.dockerzip;
+// using calnera.ImageAbstraction.impl;
+// using calnera.personalization.api.dockerzip;
 using Microsoft.Extensions.Logging;
 
 using calnera.analysis.imageProcessing.utils;
@@ -26,8 +26,8 @@ using calnera.units;
 
 using Newtonsoft.Json;
 using calnera.analysis.preview;
-using calnera.analysis.operations.OperationOnErrorHandling;
-using calnera.analysis.imageProcessing.mesh;
+// using calnera.analysis.operations.OperationOnErrorHandling;
+// using calnera.analysis.imageProcessing.mesh;
 using calnera.analysis.segmentation;
 using calnera.analysis.segmentation.publishers;
 

@@ -3,13 +3,13 @@ using System.Xml;
 
 using AnalysisOperations.DL.docker;
 
-using calnera.analysis.contracts.model;
+// using calnera.analysis.contracts.model;
 using calnera.analysis.core;
 using calnera.analysis.design;
 using calnera.analysis.DL.docker;
 using calnera.analysis.imageProcessing.processing;
-using calnera.analysis.objectfeaturesdefinition.algorithms;
-using calnera.analysis.operations.docker;
+// using calnera.analysis.objectfeaturesdefinition.algorithms;
+// using calnera.analysis.operations.docker;
 using calnera.analysis.operations.dl;
 using calnera.analysis.preferences;
 using calnera.analysis.preview;
@@ -19,23 +19,23 @@ using calnera.analysis.segmentation.filters;
 using calnera.analysis.segmentation.mergers;
 using calnera.analysis.segmentation.mergers.validators;
 using calnera.analysis.segmentation.publishers;
-using calnera.analysis.simulator.metadata;
+// using calnera.analysis.simulator.metadata;
 using calnera.ImageAbstraction;
-using calnera.ImageAbstraction.Bio;
+// using calnera.ImageAbstraction.Bio;
 using calnera.objectstore;
-using calnera.Processing;
+// using calnera.Processing;
 using calnera.processing.settings;
 
 using ContainerApps.AiModels;
 using ContainerApps.AiModels.Data;
 
-using IntegratedAnalysisServices.Crowd.Contracts;
+// using IntegratedAnalysisServices.Crowd.Contracts;
 
 using Microsoft.Extensions.Logging;
 
 using Newtonsoft.Json;
 
-using objectstore.Interface.Utilities;
+// using objectstore.Interface.Utilities;
 
 using Color = System.Drawing.Color;
 

@@ -4,14 +4,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using calnera.analysis.core;
-using calnera.analysis.imageProcessing.dataStructures;
+// using calnera.analysis.imageProcessing.dataStructures;
 using calnera.analysis.imageProcessing.processing;
 using calnera.analysis.imageProcessing.utils;
 using calnera.analysis.segmentation;
 using calnera.analysis.segmentation.creators;
 using calnera.analysis.segmentation.labelers;
 using calnera.analysis.segmentation.strategies;
-using calnera.analysis.segmentation.strategies.requests;
+// using calnera.analysis.segmentation.strategies.requests;
 using calnera.ImageAbstraction;
 using calnera.processing.settings;
 

@@ -1,5 +1,5 @@
 using calnera.analysis.core;
-using calnera.analysis.dl.models;
+// using calnera.analysis.dl.models;
 
 namespace calnera.analysis.operations.dl
 {
