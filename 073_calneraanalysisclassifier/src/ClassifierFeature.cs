@@ -1,6 +1,6 @@
 using System;
 using calnera.ImageAbstraction;
-using calnera.machinelearning.classifier;
+// using calnera.machinelearning.classifier;
 using calnera.analysis.classifier.operation;
 using calnera.ipl;
 using calnera.processing.settings;

@@ -5,7 +5,7 @@ using calnera.analysis.classifier.operation;
 using calnera.analysis.classifier.runner;
 using calnera.analysis.classifier.operation.scikit;
 using calnera.analysis.core;
-using calnera.analysis.featurebasedclassifier.preview;
+// using calnera.analysis.featurebasedclassifier.preview;
 using calnera.analysis.classifier.classifier.runner;
 using calnera.processing.settings;
 

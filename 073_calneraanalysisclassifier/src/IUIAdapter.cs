@@ -1,7 +1,7 @@
 using calnera.analysis.classifier.classifier.design;
-using calnera.analysis.classifier.model.vigra;
+// using calnera.analysis.classifier.model.vigra;
 using calnera.machinelearning.core;
-using calnera.machinelearning.vigra;
+// using calnera.machinelearning.vigra;
 
 namespace calnera.analysis.classifier
 {

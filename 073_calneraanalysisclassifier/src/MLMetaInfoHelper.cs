@@ -1,12 +1,12 @@
 using calnera.analysis.classifier.classifier.design;
 using calnera.analysis.classifier.classifier.model;
 using calnera.analysis.classifier.model;
-using calnera.analysis.classifier.model.il;
-using calnera.analysis.classifier.model.vigra;
+// using calnera.analysis.classifier.model.il;
+// using calnera.analysis.classifier.model.vigra;
 using calnera.browser;
 using calnera.machinelearning.core;
 using calnera.machinelearning.core.oc;
-using calnera.machinelearning.vigra;
+// using calnera.machinelearning.vigra;
 using imagecore.metadata;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-using AnalysisCore;
+// using AnalysisCore;
 using calnera.analysis.core;
 using calnera.machinelearning.core.oc;
 using calnera.objectstore;

@@ -1,4 +1,4 @@
-using calnera.analysis.operation;
+// using calnera.analysis.operation;
 using calnera.ipl;
 using calnera.analysis.classifier.model;
 

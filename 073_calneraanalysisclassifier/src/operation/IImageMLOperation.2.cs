@@ -1,11 +1,11 @@
 using calnera.analysis.classifier.operation.vigra;
 using calnera.analysis.classifier.operation.scikit;
 using calnera.analysis.core;
-using calnera.analysis.operation;
+// using calnera.analysis.operation;
 using calnera.analysis.preview;
 using calnera.ipl;
-using calnera.machinelearning.core.model;
-using ImageCore;
+// using calnera.machinelearning.core.model;
+// using ImageCore;
 
 namespace calnera.analysis.classifier.operation
 {

@@ -6,19 +6,19 @@ using System.Linq;
 
 using calnera.units;
 using calnera.units.text;
-using calnera.Common;
+// using calnera.Common;
 using calnera.ImageAbstraction;
 using calnera.machinelearning.core;
 using System.Text.Json;
 using System.Drawing;
-using calnera.Framework;
+// using calnera.Framework;
 
-using calnera.analysis.classifier.classifier.strategy;
-using calnera.ImageCore.Interop;
-using calnera.analysis.classifier.classifier.vigra;
-using calnera.analysis.segmentations.core;
+// using calnera.analysis.classifier.classifier.strategy;
+// using calnera.ImageCore.Interop;
+// using calnera.analysis.classifier.classifier.vigra;
+// using calnera.analysis.segmentations.core;
 using calnera.analysis.classifier.model;
-using static calnera.Browser;
+// using static calnera.Browser;
 
 
 namespace calnera.analysis.classifier.classifier.model

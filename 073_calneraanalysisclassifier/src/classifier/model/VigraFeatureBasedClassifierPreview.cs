@@ -1,8 +1,8 @@
 using System;
 using System.Drawing;
-using AnalysisOperations.Classifier.ClassifierPreviewSegment;
+// using AnalysisOperations.Classifier.ClassifierPreviewSegment;
 using calnera.processing.settings;
-using AnalysisOperations.ClassifierCS.classifier.model;
+// using AnalysisOperations.ClassifierCS.classifier.model;
 using calnera.analysis.classifier.classifier.runner;
 using calnera.analysis.classifier.classifier.model;
 using calnera.analysis.classifier.classifier.model._deprecated;

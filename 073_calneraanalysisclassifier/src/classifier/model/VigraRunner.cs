@@ -1,6 +1,6 @@
 using analysisoperations.classifier;
 
-using analysisoperations.classifier.vigra;
+// using analysisoperations.classifier.vigra;
 
 using calnera.analysis.classifier.classifier.model._deprecated;
 using calnera.analysis.classifier.classifier.runner;
@@ -8,7 +8,7 @@ using calnera.analysis.classifier.model;
 using calnera.analysis.classifier.operation;
 using calnera.analysis.classifier.operation.scikit;
 using calnera.ImageAbstraction;
-using calnera.ImageAbstraction.Info;
+// using calnera.ImageAbstraction.Info;
 using calnera.ipl;
 using calnera.processing.settings;
 

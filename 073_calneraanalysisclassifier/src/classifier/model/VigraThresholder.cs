@@ -1,7 +1,7 @@
 using calnera.analysis.classifier.operation;
-using calnera.analysis.classifier.util;
+// using calnera.analysis.classifier.util;
 using calnera.ImageAbstraction;
-using calnera.ImageAbstraction.Info;
+// using calnera.ImageAbstraction.Info;
 using calnera.ipl;
 using calnera.processing.settings;
 using System;

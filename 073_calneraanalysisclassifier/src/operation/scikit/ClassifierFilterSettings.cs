@@ -3,9 +3,9 @@ using calnera.analysis.core;
 using calnera.analysis.imageProcessing;
 using calnera.analysis.imageProcessing.processing;
 using calnera.analysis.segmentation;
-using calnera.analysis.segmentation.regionPublishers;
+// using calnera.analysis.segmentation.regionPublishers;
 using calnera.processing.execution;
-using calnera.TeltaTecCS;
+// using calnera.TeltaTecCS;
 using Newtonsoft.Json;
 
 namespace calnera.analysis.classifier.operation.scikit

@@ -1,19 +1,19 @@
 using calnera.analysis.core;
 using calnera.analysis.imageProcessing;
 using calnera.analysis.segmentation;
-using calnera.analysis.segmentation.regionPublishers;
+// using calnera.analysis.segmentation.regionPublishers;
 using calnera.analysis.segmentation.strategies;
 using calnera.processing.execution;
 using calnera.ImageAbstraction;
-using calnera.Common;
-using calnera.Segmentation.Object;
+// using calnera.Common;
+// using calnera.Segmentation.Object;
 using System;
 using System.Threading.Tasks;
 using ImageArray = calnera.Common.ImageArray;
 using Extent = calnera.analysis.core.Extent;
 using Thread = System.Threading.Thread;
-using calnera.Common.Tiling;
-using calnera.analysis.segmentation.labeler;
+// using calnera.Common.Tiling;
+// using calnera.analysis.segmentation.labeler;
 using calnera.analysis.imageProcessing.utils;
 using calnera.analysis.utils;
 

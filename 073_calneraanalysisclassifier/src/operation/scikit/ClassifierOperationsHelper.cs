@@ -1,15 +1,15 @@
-using calnera.ImageAbstraction.Tiling;
+// using calnera.ImageAbstraction.Tiling;
 using calnera.analysis.classifier.classifier.runner;
 using calnera.analysis.classifier.runner;
 using calnera.analysis.core;
-using calnera.analysis.imageProcessing.tiling;
+// using calnera.analysis.imageProcessing.tiling;
 using calnera.analysis.imageProcessing.utils;
 using calnera.analysis.utils;
 using calnera.browser.util;
 using calnera.processing.execution;
 using Math = System.Math;
 using calnera.ImageAbstraction;
-using calnera.Common.Tiling;
+// using calnera.Common.Tiling;
 
 namespace calnera.analysis.classifier.operation.scikit
 {

@@ -1,12 +1,12 @@
 using System.Collections.Concurrent;
-using calnera.analysis.operation;
-using calnera.analysis.operation.workflow;
-using ProcessingCore;
+// using calnera.analysis.operation;
+// using calnera.analysis.operation.workflow;
+// using ProcessingCore;
 using calnera.ipl;
 using calnera.analysis.preview;
-using calnera.version;
+// using calnera.version;
 using calnera.analysis.core;
-using ImageCore;
+// using ImageCore;
 using calnera.analysis.classifier.operation.vigra;
 using calnera.analysis.classifier.model;
 using calnera.analysis.classifier.classifier.design;

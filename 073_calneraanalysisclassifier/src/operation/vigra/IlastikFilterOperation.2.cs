@@ -7,13 +7,13 @@ using calnera.analysis.segmentation;
 using calnera.analysis.segmentation.strategies;
 using calnera.analysis.utils;
 using calnera.ImageAbstraction;
-using calnera.ImageAbstraction.Helper;
+// using calnera.ImageAbstraction.Helper;
 using calnera.processing.execution;
 using System.Reflection;
 using System.Threading.Tasks;
 using System;
 using Newtonsoft.Json;
-using calnera.analysis.classifier.classifier.utils;
+// using calnera.analysis.classifier.classifier.utils;
 
 
 namespace calnera.analysis.classifier.operation.vigra
