@@ -1,10 +1,10 @@
 using System;
 
-using static calnera.Browser;
+// using static calnera.Browser;
 using calnera.browser;
-using static calnera.BrowserUI;
+// using static calnera.BrowserUI;
 
-using Vision.Host.Controls;
+// using Vision.Host.Controls;
 using Vision.Wpf.Controls;
 
 using AITrainings.actions;

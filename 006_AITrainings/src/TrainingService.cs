@@ -1,5 +1,5 @@
 using AITrainings.actions;
-using calnera.IO.Sqlite;
+// using calnera.IO.Sqlite;
 
 namespace AITrainings {
 }

@@ -2,7 +2,7 @@ using AITrainings.ariviscloud;
 using AITrainings.Resources;
 using calnera.browser.jobs;
 using calnera.ImageAbstraction;
-using calnera.session.service;
+// using calnera.session.service;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

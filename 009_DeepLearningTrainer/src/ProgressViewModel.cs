@@ -1,5 +1,5 @@
 using calnera;
-using calnera.browser.scope;
+// using calnera.browser.scope;
 using calnera.browser.util;
 using DeepLearningTrainer.data;
 using System;

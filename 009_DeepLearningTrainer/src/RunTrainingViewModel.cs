@@ -4,7 +4,7 @@ using calnera.browser.util;
 using calnera.objectstore;
 using calnera.objectstore.styles;
 using DeepLearningTrainer.data;
-using DeepLearningTrainer.ExportOnnx;
+// using DeepLearningTrainer.ExportOnnx;
 using DeepLearningTrainer.statistics;
 using System;
 using System.Collections.Generic;

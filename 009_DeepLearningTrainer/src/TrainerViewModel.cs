@@ -1,11 +1,11 @@
 using calnera.browser;
-using calnera.browser.Document;
-using calnera.browser.Document.TrainingData.RegionProvider;
+// using calnera.browser.Document;
+// using calnera.browser.Document.TrainingData.RegionProvider;
 using calnera.browser.util;
-using calnera.commands.api;
-using calnera.commands.implementations.Segmentation;
+// using calnera.commands.api;
+// using calnera.commands.implementations.Segmentation;
 using calnera.ImageAbstraction;
-using calnera.objectstore.DL;
+// using calnera.objectstore.DL;
 using AITrainings;
 using System;
 using System.Collections.Generic;

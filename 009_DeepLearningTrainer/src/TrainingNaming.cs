@@ -1,7 +1,7 @@
 using calnera.browser;
-using calnera.commands.api;
-using calnera.commands.implementations.Segmentation;
-using calnera.objectstore.DL;
+// using calnera.commands.api;
+// using calnera.commands.implementations.Segmentation;
+// using calnera.objectstore.DL;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;

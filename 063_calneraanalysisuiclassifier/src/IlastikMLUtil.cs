@@ -7,7 +7,7 @@ using calnera.analysis.classifier;
 using calnera.analysis.classifier.classifier.design;
 using calnera.analysis.classifier.classifier.model;
 using calnera.analysis.core;
-using calnera.Utils;
+// using calnera.Utils;
 
 using System.Xml;
 using imagecore.metadata;

@@ -14,7 +14,7 @@ using calnera.browser;
 using calnera.ImageAbstraction;
 using calnera.machinelearning.core;
 using calnera.machinelearning.core.oc;
-using imagecore.utilities;
+// using imagecore.utilities;
 using TeltaTec.Resources;
 using BrowserControls;
 

@@ -2,14 +2,14 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows.Forms;
 using calnera.analysis.classifier;
 using calnera.analysis.core;
-using calnera.analysis.machinelearning.classifiers;
+// using calnera.analysis.machinelearning.classifiers;
 using calnera.analysis.ui.classifier.Properties;
 using calnera.analysis.ui.settings;
 using calnera.machinelearning.core;
 using calnera.machinelearning.core.oc;
-using calnera.ui.common.controls;
+// using calnera.ui.common.controls;
 using BrowserControls;
-using calnera.analysis.machinelearning.deprecated.oc;
+// using calnera.analysis.machinelearning.deprecated.oc;
 
 namespace calnera.analysis.ui.classifier
 {

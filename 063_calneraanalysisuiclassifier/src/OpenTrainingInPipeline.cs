@@ -3,7 +3,7 @@ using calnera.machinelearning.core.oc;
 using System.Linq;
 using calnera.analysis.classifier.operation.scikit;
 using calnera.analysis.classifier;
-using calnera.analysis.AnalysisCore;
+// using calnera.analysis.AnalysisCore;
 using calnera.analysis.classifier.classifier;
 using calnera.analysis.core;
 using calnera.analysis.impl;
@@ -12,7 +12,7 @@ using calnera.analysisui.actions;
 using calnera.analysisui.commands;
 using calnera.analysisui.documents;
 using calnera.browser;
-using static calnera.BrowserUI;
+// using static calnera.BrowserUI;
 
 namespace calnera.analysis.ui.classifier
 {

@@ -1,10 +1,10 @@
 using calnera;
 using calnera.browser;
-using calnera.browser.drawableLayout;
+// using calnera.browser.drawableLayout;
 using calnera.browser.image;
 using calnera.browser.jobs;
-using static calnera.BrowserUI;
-using calnera.Kernel;
+// using static calnera.BrowserUI;
+// using calnera.Kernel;
 using calnera.objectstore.commands;
 using System.Linq;
 

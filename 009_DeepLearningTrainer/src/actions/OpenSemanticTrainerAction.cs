@@ -1,6 +1,6 @@
 using calnera.browser;
-using static calnera.BrowserUI;
-using calnera.commands;
+// using static calnera.BrowserUI;
+// using calnera.commands;
 
 using DeepLearningTrainer.Resources;
 

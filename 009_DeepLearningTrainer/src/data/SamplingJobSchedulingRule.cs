@@ -1,6 +1,6 @@
 using calnera.browser;
 using calnera.browser.jobs;
-using calnera.objectstore.image.container;
+// using calnera.objectstore.image.container;
 
 namespace DeepLearningTrainer.data
 {

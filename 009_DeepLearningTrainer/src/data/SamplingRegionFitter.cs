@@ -12,10 +12,10 @@ using calnera.objectstore.features;
 using calnera.objectstore.geometry;
 using calnera.objectstore.regionmask;
 
-using DeepLearningTrainer.util;
-using DeepLearningTrainer.DLTraining;
+// using DeepLearningTrainer.util;
+// using DeepLearningTrainer.DLTraining;
 using DeepLearningTrainer.preferences;
-using static DeepLearningTrainer.util.ObjectClusterFitter;
+// using static DeepLearningTrainer.util.ObjectClusterFitter;
 
 namespace DeepLearningTrainer.data
 {

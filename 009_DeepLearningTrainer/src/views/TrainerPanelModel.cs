@@ -7,9 +7,9 @@ namespace DeepLearningTrainer.views
     using Microsoft.Extensions.Logging;
 
     using ObjectStore;
-    using ObjectStore.Commands;
-    using ObjectStore.Features;
-    using ObjectStore.Styles;
+    // using ObjectStore.Commands;
+    // using ObjectStore.Features;
+    // using ObjectStore.Styles;
 
     using calnera.cudaManagement;
 

@@ -1,12 +1,12 @@
 using System;
 using System.Windows.Forms;
-using TeltaTec.CS.Extentions;
-using ShareUI.CS;
+// using TeltaTec.CS.Extentions;
+// using ShareUI.CS;
 using calnera.analysis.core;
 using calnera.analysis.classifier;
 using calnera.analysis.classifier.operation.scikit;
 using calnera.machinelearning.core;
-using AnalysisGenericUI;
+// using AnalysisGenericUI;
 using calnera.analysis.ui;
 using calnera.analysis.ui.classifier.imageML;
 using calnera.analysis.ui.classifier.util;

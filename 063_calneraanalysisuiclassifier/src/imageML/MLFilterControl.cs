@@ -1,4 +1,4 @@
-using calnera.MachineLearning;
+// using calnera.MachineLearning;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

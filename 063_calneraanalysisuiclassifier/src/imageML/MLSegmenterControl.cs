@@ -6,10 +6,10 @@ using calnera.analysis.classifier;
 using calnera.analysis.classifier.operation.scikit;
 using calnera.analysis.core;
 using calnera.analysis.ui.classifier.util;
-using calnera.ui.dockableviews;
+// using calnera.ui.dockableviews;
 using BrowserControls;
-using BrowserControls.SearchCollection;
-using ObjectStore.Dialogs;
+// using BrowserControls.SearchCollection;
+// using ObjectStore.Dialogs;
 
 namespace calnera.analysis.ui.classifier.imageML
 {

@@ -7,8 +7,8 @@ using calnera.analysis.classifier.operation.vigra;
 using calnera.analysis.classifier;
 using calnera.analysis.classifier.model;
 using calnera.analysis.core;
-using calnera.analysis.ui.classifier.lib;
-using calnera.analysis.config;
+// using calnera.analysis.ui.classifier.lib;
+// using calnera.analysis.config;
 using BrowserControls;
 using TeltaTec.Resources;
 

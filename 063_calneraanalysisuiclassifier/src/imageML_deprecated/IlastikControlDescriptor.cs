@@ -3,7 +3,7 @@ using calnera.analysis.classifier.classifier.model;
 using calnera.analysis.classifier;
 using calnera.machinelearning.core;
 using calnera.analysis.classifier.operation.vigra;
-using calnera.analysis.ui.classifier.lib;
+// using calnera.analysis.ui.classifier.lib;
 
 namespace calnera.analysis.ui.classifier.imageML_deprecated
 {

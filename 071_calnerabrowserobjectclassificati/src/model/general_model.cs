@@ -5,12 +5,12 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using Vision.Wpf.Controls;
-using calnera.machinelearning.core.classifier;
-using calnera.machinelearning.core.segmenter;
-using calnera.machinelearning.core.classifier.random_forest;
+// using calnera.machinelearning.core.classifier;
+// using calnera.machinelearning.core.segmenter;
+// using calnera.machinelearning.core.classifier.random_forest;
 using System.Windows.Media;
-using HistogramDisplay;
-using ImageCore.Interop;
+// using HistogramDisplay;
+// using ImageCore.Interop;
 
 namespace calnera.browser.objectclassification.model
 {

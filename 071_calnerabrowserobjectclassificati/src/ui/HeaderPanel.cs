@@ -1,9 +1,9 @@
-using static calnera.Browser;
+// using static calnera.Browser;
 using System;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using System.ComponentModel;
-using calnera.browser.objectclassification.Properties;
+// using calnera.browser.objectclassification.Properties;
 using TeltaTec.Resources;
 
 namespace calnera.browser.objectclassification.ui

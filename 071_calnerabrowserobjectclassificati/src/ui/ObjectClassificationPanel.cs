@@ -1,7 +1,7 @@
-using static calnera.Browser;
-using static calnera.BrowserUI;
+// using static calnera.Browser;
+// using static calnera.BrowserUI;
 using calnera.browser.objectclassification.model;
-using calnera.TableAbstraction;
+// using calnera.TableAbstraction;
 using System;
 using System.Runtime.CompilerServices;
 using System.Windows;

@@ -1,5 +1,5 @@
 using calnera.analysis.classifier.classifier.design;
-using calnera.analysis.classifier.classifier.llkernel.generic;
+// using calnera.analysis.classifier.classifier.llkernel.generic;
 using calnera.analysis.classifier.classifier.model;
 using calnera.analysis.core;
 using calnera.ImageAbstraction;
