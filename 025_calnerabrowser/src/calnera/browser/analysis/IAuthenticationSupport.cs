@@ -7,7 +7,7 @@ namespace calnera.browser.cloud
     /// The signed-in user's access to the maker's cloud services (AI model store): its access
     /// token, renewed before use.
     /// </summary>
-    public interface IAuthenticationSupport
+    public partial interface IAuthenticationSupport
     {
         string AccessToken { get; }
 
