@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 
-// using static calnera.BrowserUI;
+using static calnera.BrowserUI;
 using calnera.browser;
 
 

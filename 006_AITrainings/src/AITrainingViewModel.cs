@@ -1,8 +1,8 @@
 using System;
 
-// using static calnera.Browser;
+using static calnera.Browser;
 using calnera.browser;
-// using static calnera.BrowserUI;
+using static calnera.BrowserUI;
 
 // using Vision.Host.Controls;
 using Vision.Wpf.Controls;

@@ -5,7 +5,7 @@ using System.Windows.Input;
 using Vision.Wpf.Controls;
 
 using calnera.ImageAbstraction;
-// using static calnera.BrowserUI;
+using static calnera.BrowserUI;
 using System.Drawing;
 using calnera.browser.ui;
 

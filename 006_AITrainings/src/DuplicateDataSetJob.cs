@@ -1,6 +1,6 @@
 using calnera.browser;
 using calnera.browser.jobs;
-// using static calnera.Browser;
+using static calnera.Browser;
 using calnera.ImageAbstraction;
 using calnera.objectstore.features;
 using AITrainings.Resources;

@@ -1,7 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
 
-// using static calnera.Browser;
-// using static calnera.BrowserUI;
+using static calnera.Browser;
+using static calnera.BrowserUI;
 using calnera.browser;
 using calnera.browser.cloud;
 using calnera.browser.runtime;

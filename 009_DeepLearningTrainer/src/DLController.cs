@@ -32,7 +32,7 @@ using System.Windows.Forms;
 using System.Xml;
 using Vision.ProductUsage;
 using Vision.Wpf.Controls;
-// using static calnera.BrowserUI;
+using static calnera.BrowserUI;
 using Brushes = System.Windows.Media.Brushes;
 using Color = System.Windows.Media.Color;
 using Colors = System.Windows.Media.Colors;

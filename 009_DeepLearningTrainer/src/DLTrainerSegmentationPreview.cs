@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Linq;
 using calnera;
 using calnera.analysis.preview;
-// using static calnera.Browser;
+using static calnera.Browser;
 using calnera.browser;
 using calnera.browser.jobs;
 // using calnera.browser.preview;

@@ -14,7 +14,7 @@ using AITrainings;
 using TeltaTec.Resources;
 using calnera;
 using calnera.browser;
-// using static calnera.BrowserUI;
+using static calnera.BrowserUI;
 using calnera.browser.cloud;
 using calnera.visioncore;
 using BrowserControls;

@@ -1,5 +1,5 @@
 using calnera.browser;
-// using static calnera.BrowserUI;
+using static calnera.BrowserUI;
 
 namespace calnera.analysis.ui.classifier
 {

@@ -12,7 +12,7 @@ using calnera.analysisui.actions;
 using calnera.analysisui.commands;
 using calnera.analysisui.documents;
 using calnera.browser;
-// using static calnera.BrowserUI;
+using static calnera.BrowserUI;
 
 namespace calnera.analysis.ui.classifier
 {

@@ -1,4 +1,4 @@
-// using static calnera.Browser;
+using static calnera.Browser;
 using calnera.browser.objectclassification.actions;
 // using calnera.ImageCore.Export;
 // using calnera.ImageCore.Metadata.Tags;

@@ -1,4 +1,4 @@
-// using static calnera.BrowserUI;
+using static calnera.BrowserUI;
 
 namespace calnera.browser.objectclassification
 {

@@ -3,7 +3,7 @@ using calnera.ImageAbstraction;
 using calnera.ipl;
 using calnera.processing.settings;
 using vigraInterop;
-// using static calnera.analysis.classifier.operation.ImageBufferUtil;
+using static calnera.analysis.classifier.operation.ImageBufferUtil;
 
 namespace calnera.analysis.classifier
 {

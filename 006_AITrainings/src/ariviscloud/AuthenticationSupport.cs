@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 
-// using static calnera.Browser;
+using static calnera.Browser;
 using calnera.browser;
 using calnera.browser.cloud;
 using calnera.browser.preferences;

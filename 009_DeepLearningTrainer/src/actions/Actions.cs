@@ -3,7 +3,7 @@ using calnera.browser;
 // using calnera.browser.drawableLayout;
 using calnera.browser.image;
 using calnera.browser.jobs;
-// using static calnera.BrowserUI;
+using static calnera.BrowserUI;
 // using calnera.Kernel;
 using calnera.objectstore.commands;
 using System.Linq;

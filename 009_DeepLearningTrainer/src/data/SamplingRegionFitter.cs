@@ -15,7 +15,7 @@ using calnera.objectstore.regionmask;
 // using DeepLearningTrainer.util;
 // using DeepLearningTrainer.DLTraining;
 using DeepLearningTrainer.preferences;
-// using static DeepLearningTrainer.util.ObjectClusterFitter;
+using static DeepLearningTrainer.util.ObjectClusterFitter;
 
 namespace DeepLearningTrainer.data
 {

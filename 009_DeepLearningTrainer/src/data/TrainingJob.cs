@@ -2,7 +2,7 @@ using AITrainings;
 using calnera.analysis.utils;
 using calnera.browser;
 using calnera.browser.jobs;
-// using static calnera.Browser;
+using static calnera.Browser;
 using calnera.ImageAbstraction;
 using DeepLearningTrainer.statistics;
 using Microsoft.Extensions.Logging;

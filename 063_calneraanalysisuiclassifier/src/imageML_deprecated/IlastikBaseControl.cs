@@ -9,7 +9,7 @@ using calnera.analysis.classifier.classifier.model;
 using calnera.analysis.classifier.model;
 using calnera.analysis.core;
 using calnera.analysis.ui.settings;
-// using static calnera.BrowserUI;
+using static calnera.BrowserUI;
 using calnera.ImageAbstraction;
 using calnera.machinelearning.core;
 // using calnera.ui.common.Analysis.Preview;

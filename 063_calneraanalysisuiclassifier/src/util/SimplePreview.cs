@@ -5,7 +5,7 @@ using calnera.browser;
 using calnera.browser.drawing;
 using calnera.browser.jobs;
 using calnera.objectstore.styles;
-// using static calnera.BrowserUI;
+using static calnera.BrowserUI;
 using TeltaTec.Resources;
 using System;
 using System.Drawing;
@@ -14,7 +14,7 @@ using System.Drawing.Drawing2D;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using calnera.ImageAbstraction;
-// using static calnera.Browser;
+using static calnera.Browser;
 using Vision.Wpf.Controls;
 
 namespace calnera.analysis.ui.classifier.util

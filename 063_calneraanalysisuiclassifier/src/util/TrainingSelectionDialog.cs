@@ -7,7 +7,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-// using static calnera.BrowserUI;
+using static calnera.BrowserUI;
 using calnera.analysis.classifier;
 using calnera.analysis.ui.classifier.Properties;
 using calnera.browser;

@@ -1,8 +1,8 @@
 using System;
 using BrowserControls;
 using calnera.browser.menus;
-// using static calnera.Browser;
-// using static calnera.BrowserUI;
+using static calnera.Browser;
+using static calnera.BrowserUI;
 using calnera.browser.objectclassification.ui;
 using calnera.browser.objectclassification.model;
 using calnera.machinelearning.core.oc;

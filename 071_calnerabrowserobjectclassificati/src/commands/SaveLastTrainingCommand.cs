@@ -3,7 +3,7 @@ using calnera.browser.commands;
 using calnera.browser.objectclassification.model;
 using calnera.machinelearning.core.oc;
 using imagecore.metadata;
-// using static calnera.Browser;
+using static calnera.Browser;
 
 namespace calnera.browser.objectclassification.commands
 {

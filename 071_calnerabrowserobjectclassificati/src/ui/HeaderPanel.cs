@@ -1,4 +1,4 @@
-// using static calnera.Browser;
+using static calnera.Browser;
 using System;
 using System.Windows.Forms;
 using System.Collections.Generic;

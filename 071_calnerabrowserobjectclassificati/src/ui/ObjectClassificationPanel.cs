@@ -1,5 +1,5 @@
-// using static calnera.Browser;
-// using static calnera.BrowserUI;
+using static calnera.Browser;
+using static calnera.BrowserUI;
 using calnera.browser.objectclassification.model;
 // using calnera.TableAbstraction;
 using System;

@@ -1,4 +1,4 @@
-// using static calnera.BrowserUI;
+using static calnera.BrowserUI;
 using calnera.machinelearning.core.oc;
 using calnera.objectstore.features;
 using calnera.objectstore.styles;

@@ -18,7 +18,7 @@ using System.Drawing;
 // using calnera.analysis.classifier.classifier.vigra;
 // using calnera.analysis.segmentations.core;
 using calnera.analysis.classifier.model;
-// using static calnera.Browser;
+using static calnera.Browser;
 
 
 namespace calnera.analysis.classifier.classifier.model

@@ -3,7 +3,7 @@ using calnera.analysis.imageProcessing.processing;
 using calnera.analysis.imageProcessing.utils;
 using calnera.analysis.preview;
 using calnera.browser;
-// using static calnera.Browser;
+using static calnera.Browser;
 using calnera.cudaManagement;
 using calnera.ImageAbstraction;
 using calnera.processing.settings;
