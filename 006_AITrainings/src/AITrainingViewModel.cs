@@ -4,7 +4,7 @@ using static calnera.Browser;
 using calnera.browser;
 using static calnera.BrowserUI;
 
-using Vision.Host.Controls;
+// using Vision.Host.Controls;
 using Vision.Wpf.Controls;
 
 using AITrainings.actions;

@@ -1,5 +1,5 @@
 using AITrainings;
-using calnera.analysis.operations.segmentation.dl;
+// using calnera.analysis.operations.segmentation.dl;
 using calnera.analysis.preferences;
 using calnera.analysisui.actions;
 using calnera.browser;
@@ -16,7 +16,7 @@ using calnera.visionui;
 using BrowserControls;
 using DeepLearningTrainer.commands;
 using DeepLearningTrainer.data;
-using DeepLearningTrainer.models;
+// using DeepLearningTrainer.models;
 using DeepLearningTrainer.preferences;
 using DeepLearningTrainer.views;
 using Microsoft.Extensions.Logging;

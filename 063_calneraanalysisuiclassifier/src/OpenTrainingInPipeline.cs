@@ -3,7 +3,7 @@ using calnera.machinelearning.core.oc;
 using System.Linq;
 using calnera.analysis.classifier.operation.scikit;
 using calnera.analysis.classifier;
-using calnera.analysis.AnalysisCore;
+// using calnera.analysis.AnalysisCore;
 using calnera.analysis.classifier.classifier;
 using calnera.analysis.core;
 using calnera.analysis.impl;

@@ -1,13 +1,13 @@
 using static calnera.Browser;
 using calnera.browser.objectclassification.actions;
-using calnera.ImageCore.Export;
-using calnera.ImageCore.Metadata.Tags;
+// using calnera.ImageCore.Export;
+// using calnera.ImageCore.Metadata.Tags;
 using calnera.machinelearning.core.oc;
 using calnera.objectstore;
-using calnera.objectstore.filters;
+// using calnera.objectstore.filters;
 using calnera.objectstore.styles;
-using calnera.objectstore.store;
-using calnera.png;
+// using calnera.objectstore.store;
+// using calnera.png;
 using calnera.browser.runtime;
 using System.IO;
 using System.Xml;

@@ -12,8 +12,8 @@ using calnera.objectstore.features;
 using calnera.objectstore.geometry;
 using calnera.objectstore.regionmask;
 
-using DeepLearningTrainer.util;
-using DeepLearningTrainer.DLTraining;
+// using DeepLearningTrainer.util;
+// using DeepLearningTrainer.DLTraining;
 using DeepLearningTrainer.preferences;
 using static DeepLearningTrainer.util.ObjectClusterFitter;
 

@@ -12,19 +12,19 @@ using calnera.analysis.ui.settings;
 using static calnera.BrowserUI;
 using calnera.ImageAbstraction;
 using calnera.machinelearning.core;
-using calnera.ui.common.Analysis.Preview;
+// using calnera.ui.common.Analysis.Preview;
 using calnera.analysis.ui.classifier.util;
 using calnera.analysis.preview;
 using calnera.browser;
 using BrowserControls;
 using TeltaTec;
 using TeltaTec.Resources;
-using calnera.ImageCore.Channel;
-using calnera.analysis.operation.vigra;
-using calnera.analysis.operation.description;
+// using calnera.ImageCore.Channel;
+// using calnera.analysis.operation.vigra;
+// using calnera.analysis.operation.description;
 using System.Xml;
-using calnera.ui.common.controls;
-using calnera.ImageAbstraction.Enums;
+// using calnera.ui.common.controls;
+// using calnera.ImageAbstraction.Enums;
 using MessageBox = System.Windows.Forms.MessageBox;
 
 namespace calnera.analysis.ui.classifier.imageML_deprecated

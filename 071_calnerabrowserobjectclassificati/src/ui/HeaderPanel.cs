@@ -3,7 +3,7 @@ using System;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using System.ComponentModel;
-using calnera.browser.objectclassification.Properties;
+// using calnera.browser.objectclassification.Properties;
 using TeltaTec.Resources;
 
 namespace calnera.browser.objectclassification.ui
