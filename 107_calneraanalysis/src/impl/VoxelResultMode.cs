@@ -10,6 +10,7 @@ namespace calnera.analysis.impl
         NewImageSet = 2, //Replaces all scopes with the results of this operation
         Replace = 3, //Will replace or add results with existing results (e.g. BCC binary mask: Will add plane)
         NewDocument = 4,
-        NewChannels = 5 //Source channels will be ignored.
+        NewChannels = 5, //Source channels will be ignored.
+        Annotation = 6 // annotation output, as the analysis UI (088) names it
     }
 }

@@ -417,6 +417,16 @@ namespace calnera.analysisui.documents
 
 		#region Implementation
 
+		// Fields (their declarations were missing)
+		private long m_id;
+		private string m_name;
+		private string m_serializedPipeline;
+		private string m_configHash;
+		private bool m_isDirty;
+		private string m_description;
+		private DateTime m_created;
+		private DateTime m_modified;
+
 		private void OnPropertyChanged([CallerMemberName] string propertyName = "")
 		{
 			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));

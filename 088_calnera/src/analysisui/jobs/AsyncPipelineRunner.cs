@@ -191,7 +191,7 @@ namespace calnera.analysisui.jobs
 				var op = m_pipeline.ActiveOperation;
 				// A failed or cancelled step leaves the active operation partly run, so it is
 				// reset before completion is reported.
-				if (op != null && (result.IsError || result.Severity == OperationResultSeverity.Cancel))
+				if (op != null && (result.IsError || result.Severity == OperationResultSeverity.Canceled))
 				{
 					RunAsyncResetting?.Invoke(this, EventArgs.Empty);
 					var resetMonitor = new ProgressMonitor(CancellationToken.None);
@@ -372,7 +372,7 @@ namespace calnera.analysisui.jobs
 
 				var result = RunNextCore(subMonitor);
 				subMonitor.Done();
-				if (result.IsError || result.Severity == OperationResultSeverity.Cancel)
+				if (result.IsError || result.Severity == OperationResultSeverity.Canceled)
 					return result;
 			}
 			return OperationResult.Ok();
@@ -385,7 +385,7 @@ namespace calnera.analysisui.jobs
 				return OperationResult.Error("No operation to run.");
 
 			var result = op.Run(monitor, true);
-			if (result.IsError || result.Severity == OperationResultSeverity.Cancel)
+			if (result.IsError || result.Severity == OperationResultSeverity.Canceled)
 				return result;
 
 			// activate next operation

@@ -847,7 +847,7 @@ namespace calnera.analysisui.viewpanel
 
                 // In AnnotationOutput mode, all selection channels plus the result channels are
                 // shown.
-                if (voxelResult.Mode == VoxelResultMode.AnnotationOutput)
+                if (voxelResult.Mode == VoxelResultMode.Annotation)
                     return Compatibility.GetSelectionOperation(m_experiment.Pipeline).OutputPorts[1].Extent.Channels.Select(ch => ch.ChannelIndex)
                         .Union(resultExtent.Channels.Select(ch => ch.ChannelIndex));
                 
