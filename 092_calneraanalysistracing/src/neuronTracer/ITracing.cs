@@ -28,6 +28,9 @@ namespace calnera.analysis.tracing.neuronTracer
     public enum TracingMethods
     {
         App2,
-        Advantra
+        Advantra,
+        // The names the tracing settings (100) give the two methods.
+        ThresholdBasedReconstructor = App2,
+        ProbabilisticReconstructor = Advantra
     }
 }

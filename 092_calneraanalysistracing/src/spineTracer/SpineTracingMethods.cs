@@ -7,6 +7,9 @@ namespace calnera.analysis.tracing.spineTracer
         /// </summary>
         AIAssisted,
         UseSpineSegments,
-        UseProbabilityMap
+        UseProbabilityMap,
+        // The names the spine tracer settings (100) give the methods.
+        AiAssisted = AIAssisted,
+        UseSpineObject = UseSpineSegments
     }
 }

@@ -10,6 +10,10 @@ namespace calnera.analysis.tracing.traceToSegment
         /// Side branches are left out of each connected part's object.
         /// </summary>
         OneSegmentPerComponentExcludingSpines,
-        OneSegmentPerComponentIncludingSpines
+        OneSegmentPerComponentIncludingSpines,
+        // The names the conversion settings (100) give the modes.
+        TraceObject = OneSegmentPerTrace,
+        Default = OneSegmentPerComponentExcludingSpines,
+        CellbodyAndNeuriteWithSpines = OneSegmentPerComponentIncludingSpines
     }
 }

@@ -196,7 +196,7 @@ namespace calnera.analysisui.documents
 			if(suppressWarnings==true)
 				errorHandler = new NullErrorHandler();
 			else
-				errorHandler = new DialogErrorHandler();	
+				errorHandler = new calnera.browser.runtime.MessageBoxErrorHandler();	
 			try
 			{
 				PipelineXml helper = new PipelineXml();

@@ -25,7 +25,7 @@ namespace calnera.analysisui.documents
 			MetadataQuery query = new MetadataQuery();
 			query.Tag = METADATA_PIPELINE_TAG;
 			// Pipelines are found by tag, so every entry tagged this way is loaded as a pipeline.
-			query.Parts = MetadataEntryParts.Name;
+			query.Parts = MetadataEntryParts.Value;
 
 			using (IMetadataStore store = document.CreateMetadataStore())
 			{
@@ -43,7 +43,7 @@ namespace calnera.analysisui.documents
 				return null;
 			using (IMetadataStore store = document.CreateMetadataStore())
 			{
-				MetadataEntry entry = store.GetMetadataById(id, MetadataEntryParts.Name);
+				MetadataEntry entry = store.GetMetadataById(id, MetadataEntryParts.Value);
 				if (entry == null)
 					return null;
 				return new PipelineDescriptor(entry.Id, entry.Name, entry.StringValue);
@@ -59,7 +59,7 @@ namespace calnera.analysisui.documents
 
 			// Each write checks that the image container allows metadata changes and returns false
 			// otherwise, without changing anything.
-			if (!document.ImageContainer.IsModificationAllowed(Modifications.MetatdataChanged))
+			if (!document.ImageContainer.IsModificationAllowed(Modifications.Metadata))
 				return false;
 
 			MetadataEntry entry = new MetadataEntry();
@@ -88,7 +88,7 @@ namespace calnera.analysisui.documents
 
 			using (IMetadataStore store = document.CreateMetadataStore())
 			{
-				MetadataEntry entry = store.GetMetadataById(descriptor.PipelineId, MetadataEntryParts.Name);
+				MetadataEntry entry = store.GetMetadataById(descriptor.PipelineId, MetadataEntryParts.Value);
 				if (entry == null)
 					return false;
 
@@ -105,12 +105,12 @@ namespace calnera.analysisui.documents
 			if (newValue == null)
 				return false;
 
-			if (!document.ImageContainer.IsModificationAllowed(Modifications.MetatdataChanged))
+			if (!document.ImageContainer.IsModificationAllowed(Modifications.Metadata))
 				return false;
 
 			using (IMetadataStore store = document.CreateMetadataStore())
 			{
-				MetadataEntry entry = store.GetMetadataById(newValue.PipelineId, MetadataEntryParts.Name);
+				MetadataEntry entry = store.GetMetadataById(newValue.PipelineId, MetadataEntryParts.Value);
 				// A missing entry, for example after its creation was undone, is created again
 				// instead of failing.
 				if (entry == null)
@@ -144,7 +144,7 @@ namespace calnera.analysisui.documents
 			if (descriptor == null)
 				return false;
 
-			if (!document.ImageContainer.IsModificationAllowed(Modifications.MetatdataChanged))
+			if (!document.ImageContainer.IsModificationAllowed(Modifications.Metadata))
 				return false;
 
 			using (IMetadataStore store = document.CreateMetadataStore())
@@ -166,7 +166,7 @@ namespace calnera.analysisui.documents
 			MetadataQuery query = new MetadataQuery();
 			query.Tag = METADATA_ACTIVEPIPELINE_TAG;
 			query.Name = METADATA_ACTIVEPIPELINE_TAG;
-			query.Parts = MetadataEntryParts.Name;
+			query.Parts = MetadataEntryParts.Value;
 
 			using (IMetadataStore store = document.CreateMetadataStore())
 			{
@@ -187,7 +187,7 @@ namespace calnera.analysisui.documents
 			if (document == null)
 				return false;
 
-			if (!document.ImageContainer.IsModificationAllowed(Modifications.MetatdataChanged))
+			if (!document.ImageContainer.IsModificationAllowed(Modifications.Metadata))
 				return false;
 
 			MetadataQuery query = new MetadataQuery();

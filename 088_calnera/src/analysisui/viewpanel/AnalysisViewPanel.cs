@@ -347,7 +347,7 @@ namespace calnera.analysisui.viewpanel
                 experiment = initDialog.Experiment;
             }
             else
-                experiment = new Experiment(pipelineDescriptor, new DialogErrorHandler());
+                experiment = new Experiment(pipelineDescriptor, new calnera.browser.runtime.MessageBoxErrorHandler());
 
             // The descriptor must be loaded for the document before its pipeline is filled in.
             pipelineDescriptor.CheckLoaded(document);

@@ -37,7 +37,7 @@ namespace calnera.analysisui.viewpanel
         /// </summary>
         private async void LoadingPipelineDialog_Loaded(object sender, RoutedEventArgs e)
         {
-            Experiment = await Experiment.CreateWithAiModelSupportAsync(PipelineDescriptor, new calnera.browser.DialogErrorHandler());
+            Experiment = await Experiment.CreateWithAiModelSupportAsync(PipelineDescriptor, new calnera.browser.runtime.MessageBoxErrorHandler());
 
             m_canClose = true;
             Close();

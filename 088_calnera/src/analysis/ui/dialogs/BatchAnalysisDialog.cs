@@ -261,7 +261,7 @@ namespace calnera.analysis.ui.dialogs
 
 			var pipeline = new Pipeline(AnalysisCore.Site.ErrorHandler);
 			var serializer = new PipelineXml();
-			var errorHandler = new DialogErrorHandler();
+			var errorHandler = new calnera.browser.runtime.MessageBoxErrorHandler();
 			// A file path takes precedence over serialized XML; callers set the one they do not
 			// use to null.
 			if (m_settings.PipelineFilename != null)
