@@ -451,7 +451,7 @@ namespace calnera.analysisui.preferences
             {
                 // Stored as the integer value of the enum. Reordering ObjectVisualization would
                 // change the meaning of saved values.
-                return (ObjectVisualization)Node.getInt32(Pref_PreviewDisplayStyle, (int)ObjectVisualization.SolidAndOutline);
+                return (ObjectVisualization)Node.getInt32(Pref_PreviewDisplayStyle, (int)ObjectVisualization.Filled);
             }
             set
             {
