@@ -1,7 +1,7 @@
 using calnera.analysis.core;
 using calnera.analysis.ui;
 using calnera.analysisui.viewpanel;
-using calnera.objectstore.view.UI.documents;
+// using calnera.objectstore.view.UI.documents; (not in this code base; nothing of it is used here)
 using System.Windows.Forms;
 
 namespace calnera.analysisui.controls

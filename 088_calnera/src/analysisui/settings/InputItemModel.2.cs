@@ -1,19 +1,19 @@
 using calnera.analysis.core;
-using calnera.analysis.core.Validation;
+// using calnera.analysis.core.Validation; (not in this code base; nothing of it is used here)
 using calnera.analysis.ui;
 using calnera.analysisui.controls;
 using calnera.browser;
-using calnera.browser.backgrounditem;
-using calnera.common.objectstore;
+// using calnera.browser.backgrounditem; (not in this code base; nothing of it is used here)
+// using calnera.common.objectstore; (not in this code base; nothing of it is used here)
 using calnera.objectstore;
-using calnera.objectstore.samples;
-using calnera.objectstore.view.tagspec;
-using calnera.shared.logging;
-using Ookii.Dialogs.Wpf;
+// using calnera.objectstore.samples; (not in this code base; nothing of it is used here)
+// using calnera.objectstore.view.tagspec; (not in this code base; nothing of it is used here)
+// using calnera.shared.logging; (not in this code base; nothing of it is used here)
+// using Ookii.Dialogs.Wpf; (not in this code base; nothing of it is used here)
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using static Vision.Wpf.Controls.WpfHelpers;
+// using static Vision.Wpf.Controls.WpfHelpers; (not in this code base; nothing of it is used here)
 
 namespace calnera.analysisui.settings
 {
