@@ -1,6 +1,6 @@
-using calnera.objectstore.featurecalculation;
-using calnera.objectstore.view.UI;
-using calnera.shared.featurecalculation.workspace;
+// using calnera.objectstore.featurecalculation; (not in this code base; nothing of it is used here)
+// using calnera.objectstore.view.UI; (not in this code base; nothing of it is used here)
+// using calnera.shared.featurecalculation.workspace; (not in this code base; nothing of it is used here)
 using System;
 using System.Windows.Input;
 

@@ -1,7 +1,7 @@
 using System.Windows.Forms;
 using calnera.analysis.core;
 using calnera.analysisui.viewpanel;
-using calnera.objectstore.view.UI.documents;
+// using calnera.objectstore.view.UI.documents; (not in this code base; nothing of it is used here)
 
 namespace calnera.analysisui.controls
 {

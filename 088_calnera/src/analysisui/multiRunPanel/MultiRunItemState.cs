@@ -1,10 +1,10 @@
 using calnera.analysis.core;
 using calnera.analysis.ui;
 using calnera.analysisui.documents;
-using calnera.objectstore.messages.types;
-using calnera.objectstore.samples;
-using calnera.objectstore.view.UI;
-using calnera.objectstore.view.UI.pipeline;
+// using calnera.objectstore.messages.types; (not in this code base; nothing of it is used here)
+// using calnera.objectstore.samples; (not in this code base; nothing of it is used here)
+// using calnera.objectstore.view.UI; (not in this code base; nothing of it is used here)
+// using calnera.objectstore.view.UI.pipeline; (not in this code base; nothing of it is used here)
 using System.Windows.Forms;
 
 namespace calnera.analysisui.multiRunPanel

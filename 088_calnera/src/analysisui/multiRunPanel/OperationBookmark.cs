@@ -1,21 +1,21 @@
 using calnera.analysis.core;
-using calnera.analysisui.viewpanel.tools;
+// using calnera.analysisui.viewpanel.tools; (not in this code base; nothing of it is used here)
 using calnera.browser;
-using calnera.objectstore.messages.types;
-using calnera.objectstore.samples;
-using calnera.objectstore.view.DomainFeatures.Messages;
-using calnera.objectstore.view.tagspec;
-using calnera.shared.logging;
-using calnera.shared.uiadapter;
-using ShareUI.CS;
-using ShareUI.CS.controls;
-using ShareUI.CS.dialogs;
+// using calnera.objectstore.messages.types; (not in this code base; nothing of it is used here)
+// using calnera.objectstore.samples; (not in this code base; nothing of it is used here)
+// using calnera.objectstore.view.DomainFeatures.Messages; (not in this code base; nothing of it is used here)
+// using calnera.objectstore.view.tagspec; (not in this code base; nothing of it is used here)
+// using calnera.shared.logging; (not in this code base; nothing of it is used here)
+// using calnera.shared.uiadapter; (not in this code base; nothing of it is used here)
+// using ShareUI.CS; (not in this code base; nothing of it is used here)
+// using ShareUI.CS.controls; (not in this code base; nothing of it is used here)
+// using ShareUI.CS.dialogs; (not in this code base; nothing of it is used here)
 using System.Windows.Forms;
 using calnera.objectstore.styles;
-using calnera.objectstore.view.UI;
+// using calnera.objectstore.view.UI; (not in this code base; nothing of it is used here)
 using calnera.objectstore;
-using calnera.objectstore.runcommands;
-using calnera.objectstore.messages.payload;
+// using calnera.objectstore.runcommands; (not in this code base; nothing of it is used here)
+// using calnera.objectstore.messages.payload; (not in this code base; nothing of it is used here)
 using calnera.analysisui.controls;
 
 namespace calnera.analysisui.multiRunPanel

@@ -3,13 +3,13 @@ using System.Windows.Forms;
 using calnera.analysis.ui;
 using calnera.analysisui.viewpanel;
 using calnera.objectstore;
-using calnera.objectstore.view.UI;
-using calnera.shared.scripting;
-using calnera.analysisui.app;
+// using calnera.objectstore.view.UI; (not in this code base; nothing of it is used here)
+// using calnera.shared.scripting; (not in this code base; nothing of it is used here)
+// using calnera.analysisui.app; (not in this code base; nothing of it is used here)
 using calnera.browser;
-using calnera.objectstore.runcommands;
-using calnera.objectstore.featurecalculation;
-using ShareUI.CS.dialogs;
+// using calnera.objectstore.runcommands; (not in this code base; nothing of it is used here)
+// using calnera.objectstore.featurecalculation; (not in this code base; nothing of it is used here)
+// using ShareUI.CS.dialogs; (not in this code base; nothing of it is used here)
 
 namespace calnera.analysisui.multiRunPanel
 {

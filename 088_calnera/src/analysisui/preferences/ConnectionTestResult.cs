@@ -1,14 +1,14 @@
 using calnera.analysis.core;
-using calnera.analysisui.app;
-using calnera.analysisui.tab;
+// using calnera.analysisui.app; (not in this code base; nothing of it is used here)
+// using calnera.analysisui.tab; (not in this code base; nothing of it is used here)
 using calnera.analysisui.viewpanel;
-using calnera.AnalysisCore.core;
-using calnera.AnalysisCore.Internal;
-using calnera.AnalysisCore.Support;
+// using calnera.AnalysisCore.core; (not in this code base; nothing of it is used here)
+// using calnera.AnalysisCore.Internal; (not in this code base; nothing of it is used here)
+// using calnera.AnalysisCore.Support; (not in this code base; nothing of it is used here)
 using calnera.browser;
 using calnera.objectstore;
-using calnera.shared;
-using calnera.shared.aimodels;
+// using calnera.shared; (not in this code base; nothing of it is used here)
+// using calnera.shared.aimodels; (not in this code base; nothing of it is used here)
 using System.Windows.Forms;
 
 namespace calnera.analysisui.preferences

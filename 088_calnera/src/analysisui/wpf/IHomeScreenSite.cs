@@ -1,4 +1,4 @@
-using calnera.analysisui.app;
+// using calnera.analysisui.app; (not in this code base; nothing of it is used here)
 using calnera.analysis.ui;
 using System.Windows.Forms;
 using System.Windows.Input;
