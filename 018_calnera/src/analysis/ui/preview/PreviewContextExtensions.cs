@@ -1,23 +1,23 @@
 using System;
 using calnera.analysis.core;
-using calnera.analysis.core.precisepixel;
-using CalneraStandard;
-using CalneraStandard.Geometry;
-using ImageExchange;
-using ImageExtensions;
-using ImageProvider;
-using OperationsCore;
+// using calnera.analysis.core.precisepixel; (not in this code base; nothing of it is used here)
+// using CalneraStandard; (not in this code base; nothing of it is used here)
+// using CalneraStandard.Geometry; (not in this code base; nothing of it is used here)
+// using ImageExchange; (not in this code base; nothing of it is used here)
+// using ImageExtensions; (not in this code base; nothing of it is used here)
+// using ImageProvider; (not in this code base; nothing of it is used here)
+// using OperationsCore; (not in this code base; nothing of it is used here)
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using calnera.objectstore;
-using calnera.objectstore.contracts;
+// using calnera.objectstore.contracts; (not in this code base; nothing of it is used here)
 using calnera.analysis.preview;
-using CalneraStandard.Servers.Provider.Interfaces.GuiInteraction;
-using OperationsCore.Interop;
+// using CalneraStandard.Servers.Provider.Interfaces.GuiInteraction; (not in this code base; nothing of it is used here)
+// using OperationsCore.Interop; (not in this code base; nothing of it is used here)
 using calnera.ImageAbstraction;
 using System.Windows.Threading;
-using calnera.ImageCore;
+// using calnera.ImageCore; (not in this code base; nothing of it is used here)
 using System.Windows.Forms;
 
 namespace calnera.analysis.ui.preview

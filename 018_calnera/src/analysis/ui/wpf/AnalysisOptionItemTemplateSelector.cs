@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using calnera.ImageAbstraction;
 using calnera.browser;
-using calnera.analysis.portable;
+// using calnera.analysis.portable; (not in this code base; nothing of it is used here)
 
 namespace calnera.analysis.ui.wpf
 {

@@ -1,5 +1,5 @@
 using calnera.analysis.utils;
-using calnera.analysis.utils.xml.model;
+// using calnera.analysis.utils.xml.model; (not in this code base; nothing of it is used here)
 
 namespace calnera.analysis.ui.wpf
 {

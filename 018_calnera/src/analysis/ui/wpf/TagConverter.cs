@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Markup;
-using calnera.analysis.portable;
+// using calnera.analysis.portable; (not in this code base; nothing of it is used here)
 using calnera.analysisoperations.util;
 
 namespace calnera.analysis.ui.wpf
