@@ -1,7 +1,7 @@
 using System.Buffers;
-using calnera.ImageAbstraction.file;
-using calnera.ImageAbstraction.imageProcessing;
-using calnera.Common;
+// using calnera.ImageAbstraction.file; (not in this code base; nothing of it is used here)
+// using calnera.ImageAbstraction.imageProcessing; (not in this code base; nothing of it is used here)
+// using calnera.Common; (not in this code base; nothing of it is used here)
 using calnera.ImageAbstraction;
 
 namespace calnera.analysis.binaryImageToImage.operations
