@@ -196,7 +196,7 @@ namespace calnera.analysisui.documents
 			if(suppressWarnings==true)
 				errorHandler = new NullErrorHandler();
 			else
-				errorHandler = new DialogErrorHandler();	
+				errorHandler = new calnera.browser.runtime.MessageBoxErrorHandler();	
 			try
 			{
 				PipelineXml helper = new PipelineXml();
@@ -416,6 +416,16 @@ namespace calnera.analysisui.documents
 		#endregion
 
 		#region Implementation
+
+		// Fields (their declarations were missing)
+		private long m_id;
+		private string m_name;
+		private string m_serializedPipeline;
+		private string m_configHash;
+		private bool m_isDirty;
+		private string m_description;
+		private DateTime m_created;
+		private DateTime m_modified;
 
 		private void OnPropertyChanged([CallerMemberName] string propertyName = "")
 		{
