@@ -45,7 +45,7 @@ namespace Host.Tests
             ViewerContext viewer = OpenViewer();
             StackViewModel model = viewer.getStackViewModel();
             IImage5D scope = model.getScope();
-            Assert.Equal(new[] { 0, 1, 2 }, model.getVisibleChannels());
+            Assert.Equal(new uint[] { 0, 1, 2 }, model.getVisibleChannels());
             model.setTick(3);
             model.setPlane(4);
             Assert.Throws<ArgumentOutOfRangeException>(() => model.setTick(4));
@@ -61,7 +61,7 @@ namespace Host.Tests
 
             // Channel 1 goes: it is hidden and channel 2 becomes 1.
             viewer.getDocument().fireStructureChanged(new DocumentStructureChangedEventArgs(scope, DocumentStructureChangedType.ChannelsRemoved, 1, 1));
-            Assert.Equal(new[] { 1 }, model.getVisibleChannels());
+            Assert.Equal(new uint[] { 1 }, model.getVisibleChannels());
             Assert.False(model.isChannelVisible(2));
         }
 

@@ -4,7 +4,7 @@ using calnera.ImageAbstraction;
 
 namespace calnera.browser
 {
-    public partial class DocumentHandler
+    public partial class DocumentHandlerImpl
     {
         /// <summary>
         /// Opens a document (or finds it open) and tells in result how it went, instead of

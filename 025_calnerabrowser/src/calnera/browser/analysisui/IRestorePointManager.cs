@@ -1,4 +1,5 @@
 using System;
+using calnera.ImageAbstraction;
 
 namespace calnera.browser
 {
@@ -11,5 +12,13 @@ namespace calnera.browser
         event EventHandler<SnapshotEventArgs> SnapshotRestoring;
 
         event EventHandler<SnapshotEventArgs> SnapshotRestored;
+
+        RestorePoint Create(string name, string description);
+
+        RestorePoint[] GetRestorePoints();
+
+        void Restore(long id);
+
+        void Delete(long id);
     }
 }

@@ -106,8 +106,8 @@ namespace calnera.browser.commands
             {
                 return false;
             }
-            int[] channels = model.getVisibleChannels();
-            channels = visible ? channels.Concat(new[] { (int)channel }).ToArray() : channels.Where(c => c != channel).ToArray();
+            uint[] channels = model.getVisibleChannels();
+            channels = visible ? channels.Concat(new[] { channel }).ToArray() : channels.Where(c => c != channel).ToArray();
             model.setVisibleChannels(channels);
             return true;
         }

@@ -4,10 +4,10 @@ namespace calnera
 {
     public static partial class Browser
     {
-        private static readonly DocumentHandler s_documentHandler = new DocumentHandler();
+        private static readonly DocumentHandlerImpl s_documentHandler = new DocumentHandlerImpl();
 
         /// <summary>Opens, creates and closes the program's documents.</summary>
-        public static DocumentHandler DocumentHandler => s_documentHandler;
+        public static DocumentHandlerImpl DocumentHandler => s_documentHandler;
 
         /// <summary>
         /// Reports the errors of document work to the user; null until the program sets one, and

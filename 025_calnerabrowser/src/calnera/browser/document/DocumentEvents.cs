@@ -312,12 +312,12 @@ namespace calnera.browser
     /// <summary>Channels of a viewer were shown or hidden.</summary>
     public class ChannelVisibilityChangedEventArgs : ScopeEventArgs
     {
-        public ChannelVisibilityChangedEventArgs(IImage5D image, int[] visibleChannels) : base(image)
+        public ChannelVisibilityChangedEventArgs(IImage5D image, uint[] visibleChannels) : base(image)
         {
             VisibleChannels = visibleChannels;
         }
 
-        public int[] VisibleChannels { get; }
+        public uint[] VisibleChannels { get; }
     }
 
     /// <summary>A channel was renamed.</summary>

@@ -33,7 +33,7 @@ namespace calnera.browser
     /// documents and of the locks held on them. A document opened twice is the same document; a
     /// document with held locks does not close.
     /// </summary>
-    public partial class DocumentHandler : IDocumentHandler
+    public partial class DocumentHandlerImpl : IDocumentHandler
     {
         private readonly object m_sync = new object();
         private readonly List<Document> m_documents = new List<Document>();

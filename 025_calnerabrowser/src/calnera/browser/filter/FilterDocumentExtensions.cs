@@ -4,7 +4,7 @@ using calnera.ImageAbstraction;
 
 namespace calnera.browser
 {
-    public partial class DocumentHandler
+    public partial class DocumentHandlerImpl
     {
         /// <summary>A temporary document of one scope, made by the program's document handler.</summary>
         public static Document createTemporaryDocument(ScopeDescription scopeDescription)
@@ -17,7 +17,7 @@ namespace calnera.browser
     public static class FilterDocumentExtensions
     {
         /// <summary>A temporary document of one scope.</summary>
-        public static Document createTemporaryDocument(this DocumentHandler documentHandler, ScopeDescription scopeDescription)
+        public static Document createTemporaryDocument(this DocumentHandlerImpl documentHandler, ScopeDescription scopeDescription)
         {
             return documentHandler.createTemporaryDocument(new StackDescription(scopeDescription));
         }

@@ -4,10 +4,10 @@ namespace calnera.browser
 {
     public partial class Document
     {
-        private RestorePointManager m_restorePointManager;
+        private IRestorePointManager m_restorePointManager;
 
         /// <summary>The restore points (snapshots) of the document's image stack.</summary>
-        public RestorePointManager RestorePointManager => m_restorePointManager ??= new RestorePointManager(this);
+        public virtual IRestorePointManager RestorePointManager => m_restorePointManager ??= new RestorePointManager(this);
     }
 
     /// <summary>
@@ -15,7 +15,7 @@ namespace calnera.browser
     /// point keeps the stack as it was when it was made; restoring it brings that state back.
     /// The document's parts are told of each.
     /// </summary>
-    public partial class RestorePointManager
+    public partial class RestorePointManager : IRestorePointManager
     {
         private readonly Document m_document;
 
@@ -47,6 +47,7 @@ namespace calnera.browser
             {
                 part.OnRestorePointRestore(m_document, id);
             }
+            SnapshotRestored?.Invoke(this, new SnapshotEventArgs(m_document, id));
         }
 
         public void Delete(long id)

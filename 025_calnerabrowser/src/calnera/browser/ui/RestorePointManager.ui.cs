@@ -20,5 +20,8 @@ namespace calnera.browser
     {
         /// <summary>Raised before the document's stack goes back to a restore point.</summary>
         public event EventHandler<SnapshotEventArgs> SnapshotRestoring;
+
+        /// <summary>Raised after the document's stack went back to a restore point and its parts were told.</summary>
+        public event EventHandler<SnapshotEventArgs> SnapshotRestored;
     }
 }

@@ -20,7 +20,7 @@ namespace calnera.browser
 
         public Rectangle Bounds { get; set; }
 
-        public int[] VisibleChannels { get; set; } = new int[0];
+        public uint[] VisibleChannels { get; set; } = new uint[0];
 
         public int X => Bounds.X;
 

@@ -211,9 +211,9 @@ namespace calnera.browser
             Events?.firePlaneChanged(plane);
         }
 
-        public int[] getVisibleChannels()
+        public uint[] getVisibleChannels()
         {
-            return (int[])m_visibleChannels.Clone();
+            return m_visibleChannels.Select(c => (uint)c).ToArray();
         }
 
         public void setVisibleChannels(int[] channels)

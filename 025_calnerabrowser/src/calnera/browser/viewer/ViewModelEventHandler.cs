@@ -21,7 +21,7 @@ namespace calnera.browser
 
         void firePlaneChanged(uint plane);
 
-        void fireChannelVisibilityChanged(int[] visibleChannels);
+        void fireChannelVisibilityChanged(uint[] visibleChannels);
 
         /// <summary>The object view settings of the stack view changed.</summary>
         event System.EventHandler ObjectSettingsChanged;

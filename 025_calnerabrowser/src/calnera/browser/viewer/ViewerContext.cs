@@ -176,7 +176,7 @@ namespace calnera.browser
             ViewPortChanged?.Invoke(this, args);
         }
 
-        public void fireChannelVisibilityChanged(int[] visibleChannels)
+        public void fireChannelVisibilityChanged(uint[] visibleChannels)
         {
             ChannelVisibilityChanged?.Invoke(this, new ChannelVisibilityChangedEventArgs(getStackViewModel()?.getScope(), visibleChannels));
         }
