@@ -108,13 +108,13 @@ namespace calnera.objectstore.commands.convert
 
             if (m_fillInclusions)
             {
-                interpolatedRegionMask = interpolatedRegionMask.FillInclusions(default(long?), default(long?));
+                interpolatedRegionMask = RegionMaskOperations.FillInclusions(interpolatedRegionMask, default(long?), default(long?));
                 if (token.IsCancellationRequested) return new RegionMask[0];
             }
 
             // The interpolated mask can hold several separate pieces. Each connected component is
             // returned as its own mask.
-            return interpolatedRegionMask.ExtractConnectedComponents(true);
+            return RegionMaskOperations.ExtractConnectedComponents(interpolatedRegionMask, true);
         }
 
         private RegionMask ToRegionMask(ICollection<Geometry> geometries)
@@ -122,7 +122,7 @@ namespace calnera.objectstore.commands.convert
             RegionMask roi = RegionMask.Empty;
             foreach (var grndGeometry in geometries)
             {
-                roi = roi.Union(grndGeometry.GetRegionMask());
+                roi = RegionMaskOperations.Union(roi, grndGeometry.GetRegionMask());
             }
 
             return roi;
