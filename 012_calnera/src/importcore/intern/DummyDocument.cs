@@ -23,7 +23,7 @@ namespace importcore.intern
             m_fileName = Path.ChangeExtension(fileName, ".sis");
         }
 
-        public override Pool UserData
+        public override UserDataStore UserData
         {
             get { throw new System.NotImplementedException(); }
         }
@@ -43,7 +43,7 @@ namespace importcore.intern
             get { throw new System.NotImplementedException(); }
         }
 
-        public override IRestorePointManager RestorePointManager
+        public IRestorePointManager RestorePointManager
         {
             get { throw new System.NotImplementedException(); }
         }
@@ -70,7 +70,7 @@ namespace importcore.intern
             return null;
         }
 
-        public override Document getDocument()
+        public Document getDocument()
         {
             return this;
         }
@@ -90,7 +90,7 @@ namespace importcore.intern
             return Path.GetFullPath(m_fileName);
         }
 
-        public override IMetadataStoreFactory GetMetadataStoreFactory()
+        public IMetadataStoreFactory GetMetadataStoreFactory()
         {
             throw new System.NotImplementedException();
         }
@@ -110,7 +110,7 @@ namespace importcore.intern
             throw new System.NotImplementedException();
         }
 
-        public override bool Save(IProgressMonitor monitor)
+        public bool Save(IProgressMonitor monitor)
         {
             throw new System.NotImplementedException();
         }

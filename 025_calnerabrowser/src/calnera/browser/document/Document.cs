@@ -26,7 +26,7 @@ namespace calnera.browser
             IsTemporary = isTemporary;
         }
 
-        public IImageContainer ImageContainer { get; }
+        public virtual IImageContainer ImageContainer { get; }
 
         public string FilePath => m_filePath;
 
@@ -35,14 +35,14 @@ namespace calnera.browser
 
         public bool IsClosed { get; internal set; }
 
-        public UserDataStore UserData { get; } = new UserDataStore();
+        public virtual UserDataStore UserData { get; } = new UserDataStore();
 
-        public string getFilePath()
+        public virtual string getFilePath()
         {
             return m_filePath;
         }
 
-        public string getFileName()
+        public virtual string getFileName()
         {
             return Path.GetFileName(m_filePath);
         }
@@ -56,7 +56,7 @@ namespace calnera.browser
             return IsClosed ? ImageStackPtr.Zero : m_imageStack;
         }
 
-        public bool NeedsSaving => !IsClosed && m_imageStack.NotNull && m_imageStack.NeedsSaving;
+        public virtual bool NeedsSaving => !IsClosed && m_imageStack.NotNull && m_imageStack.NeedsSaving;
 
         public bool IsReadOnly => ImageContainer?.IsReadOnly ?? (m_imageStack.IsNull || m_imageStack.WriteMode == imagecore.interop.OpenMode.ReadOnly);
 
@@ -78,7 +78,7 @@ namespace calnera.browser
 
         #region Document parts
 
-        public void AddDocumentPart(IDocumentPart part)
+        public virtual void AddDocumentPart(IDocumentPart part)
         {
             lock (m_parts)
             {
@@ -86,7 +86,7 @@ namespace calnera.browser
             }
         }
 
-        public void RemoveDocumentPart(IDocumentPart part)
+        public virtual void RemoveDocumentPart(IDocumentPart part)
         {
             lock (m_parts)
             {
@@ -94,7 +94,7 @@ namespace calnera.browser
             }
         }
 
-        public IDocumentPart[] GetDocumentParts()
+        public virtual IDocumentPart[] GetDocumentParts()
         {
             lock (m_parts)
             {
@@ -112,13 +112,13 @@ namespace calnera.browser
         #region Commands
 
         /// <summary>The undo history of the document's commands.</summary>
-        public ICommandStack getCommandStack()
+        public virtual ICommandStack getCommandStack()
         {
             return CommandStack.Of(this);
         }
 
         /// <summary>Executes the command through the document's command stack.</summary>
-        public bool executeCommand(Command command)
+        public virtual bool executeCommand(Command command)
         {
             return getCommandStack().execute(command);
         }

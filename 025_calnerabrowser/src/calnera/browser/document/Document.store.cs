@@ -85,7 +85,7 @@ namespace calnera.browser
             ObjectStyleRuleChanged?.Invoke(this, args);
         }
 
-        public IObjectStoreFactory GetObjectStoreFactory(DocumentStorageType storageType)
+        public virtual IObjectStoreFactory GetObjectStoreFactory(DocumentStorageType storageType)
         {
             return GetObjectStoreDocumentPart(storageType)?.Factory;
         }
@@ -101,7 +101,7 @@ namespace calnera.browser
         }
 
         /// <summary>The part holding the store of that type; made on first use, null once the document is closed.</summary>
-        public IObjectStoreDocumentPart GetObjectStoreDocumentPart(DocumentStorageType storageType)
+        public virtual IObjectStoreDocumentPart GetObjectStoreDocumentPart(DocumentStorageType storageType)
         {
             lock (m_storeSync)
             {

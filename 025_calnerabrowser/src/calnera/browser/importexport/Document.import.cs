@@ -27,6 +27,11 @@ namespace calnera.browser
 
     public partial class Document
     {
+        /// <summary>For documents without an image stack that stand in for one while an import writes a file.</summary>
+        protected Document()
+        {
+        }
+
         /// <summary>Raised once an acquisition or import into the document has finished.</summary>
         public event EventHandler<AcquisitionFinishedEventArgs> AcquisitionFinished;
 
