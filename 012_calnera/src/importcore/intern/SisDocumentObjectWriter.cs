@@ -66,7 +66,7 @@ namespace importcore.intern
       }
 
       if (File.Exists(filename))
-        this.OpenDocument(filename, Modifications.ObjectData);
+        this.OpenDocument(filename, Modifications.Objects);
       else
         this.CreateNewStack(filename, stackDescription);
 
@@ -76,7 +76,7 @@ namespace importcore.intern
       InitChannelTagOverrides();
       // Scopes missing from the document can be added only if the container allows creating and
       // removing scopes.
-      if (count > imageContainer.ImageCount && !document1.ImageContainer.IsModificationAllowed(Modifications.CreateScope | Modifications.RemoveScope))
+      if (count > imageContainer.ImageCount && !document1.ImageContainer.IsModificationAllowed(Modifications.SizeS))
         throw new Exception("Unable to import objects to " + filename + ". The file does not support structural modifications.\n\nThe document has fewer imagesets than the import images require.");
       for (int index = 0; index < count; ++index)
       {
@@ -87,7 +87,7 @@ namespace importcore.intern
         IImage5D image;
         if (int32 >= imageContainer.ImageCount)
         {
-          ScopeBasePtr image2 = imageContainer.TryGetImageStack().CreateScope(scope);
+          ScopeBasePtr image2 = document1.TryGetImageStack().CreateScope(scope);
           if (image2.IsNull)
             throw new Exception("Unable to add new scope " + scope.Id);
           image = document1.ImageContainer.GetImage(image2.Id);
@@ -171,15 +171,15 @@ namespace importcore.intern
         base.ClipToScopeBounds(writeParams, document, out intersectionRect, out intersectionBuffer);
     }
 
-    private static unsafe void ConvertToUint32(byte* src, uint* dst, int length)
+    private static unsafe void ConvertToUint32(byte* src, uint* dst, long length)
     {
-      for (int index = 0; index < length; ++index)
+      for (long index = 0; index < length; ++index)
         dst[index] = (uint) src[index];
     }
 
-    private static unsafe void ConvertToUint32(ushort* src, uint* dst, int length)
+    private static unsafe void ConvertToUint32(ushort* src, uint* dst, long length)
     {
-      for (int index = 0; index < length; ++index)
+      for (long index = 0; index < length; ++index)
         dst[index] = (uint) src[index];
     }
 
@@ -203,11 +203,11 @@ namespace importcore.intern
           imageBuffer.Allocate();
           uint* dst = (uint*) imageBuffer.DataPtr.ToPointer();
           switch (this.m_labelType) {
-            case calnera.ImageAbstraction.PixelType.Byte:
+            case calnera.ImageAbstraction.PixelType.UInt8:
               ConvertToUint32((byte*) buffer.ToPointer(), dst, imageBuffer.SampleCount);
               buffer = imageBuffer.DataPtr;
               break;
-            case calnera.ImageAbstraction.PixelType.Word:
+            case calnera.ImageAbstraction.PixelType.UInt16:
               ConvertToUint32((ushort*) buffer.ToPointer(), dst, imageBuffer.SampleCount);
               buffer = imageBuffer.DataPtr;
               break;

@@ -201,7 +201,7 @@ namespace importcore.intern
             entry.Region = new imagecore.metadata.MetadataRegion ();
             entry.Region.ScopeId = image.Id;
             entry.Name = TileSorterMetadata.METADATA_SCOPE_TYPE;
-            entry.SetTag(TileSorterMetadata.METADATA_OWNER_TAG);
+            entry.Tags = new[] { TileSorterMetadata.METADATA_OWNER_TAG };
             entry.StringValue = TileSorterMetadata.METADATA_SCOPE_TYPE_TILES;
 
             Browser.ExecuteCommand(
