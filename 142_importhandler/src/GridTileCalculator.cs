@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 using importexportcore.util;
-using MediaHandler;
+using calnera.MediaHandler;
 using System.Drawing;
 using calnera.browser.importexport;
 

@@ -6,7 +6,7 @@ using System.Linq;
 
 using System.Windows.Forms;
 
-using MediaHandler;
+using calnera.MediaHandler;
 using calnera.browser;
 using calnera.browser.importexport;
 using calnera.browser.runtime;

@@ -5,7 +5,7 @@ using System.Windows.Threading;
 
 using calnera.ImageAbstraction;
 
-using MediaHandler;
+using calnera.MediaHandler;
 
 namespace importhandler
 {

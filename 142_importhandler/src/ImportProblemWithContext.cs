@@ -1,5 +1,5 @@
 using importexportcore.util;
-using MediaHandler;
+using calnera.MediaHandler;
 
 namespace importhandler
 {

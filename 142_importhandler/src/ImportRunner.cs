@@ -4,7 +4,7 @@ using System.IO;
 using System.Text;
 using System.Windows.Forms;
 
-using MediaHandler;
+using calnera.MediaHandler;
 
 using static calnera.Browser;
 using calnera.browser;
