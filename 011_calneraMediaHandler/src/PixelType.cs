@@ -27,7 +27,7 @@ namespace calnera.MediaHandler
         GrayScaleFloat32Bit = Float32,
         // The names the import engine (012) and its dialogs (142) use for the values above;
         // custom is "no pixel type chosen" (the target takes the sources' largest).
-        custom = Unknown,
+        custom = Keep,
         Uint16 = UInt16,
         Int16 = UInt16,
         _8Bit = UInt8,

@@ -177,7 +177,7 @@ EXPORT mh_rc_t MediaHandlerRegistry_GetMediaReaderFactoryById(registry *r, const
     *out = NULL;
     for (int i = 0; r && id && i < 2; i++)
         if (strcmp(r->factories[i].id, id) == 0) { *out = &r->factories[i]; return RC_SUCCESS; }
-    return fail(RC_ERROR, "No reader with id '%s'.", id);
+    return RC_SUCCESS; /* no reader with that id: no factory, not an error (the caller reports null) */
 }
 
 EXPORT mh_rc_t MediaHandlerRegistry_GetMediaReaderFactoryCount(registry *r, int32_t *count)
