@@ -8,7 +8,7 @@ namespace importhandler.preferences
 	using System.Windows.Forms.Integration;
 	using calnera.browser.importexport;
 
-    using calnera.browser.importexport.ImportExportCore;
+    using static calnera.browser.importexport.ImportExportCore;
     using BrowserControls;
 
     internal class MediaReaderPreferencePageDescriptor : calnera.browser.PreferencePage
