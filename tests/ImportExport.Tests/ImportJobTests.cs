@@ -76,7 +76,10 @@ namespace ImportExport.Tests
             }
             string target = Path.Combine(m_folder, "cells.sis");
 
-            ImportProblem problem = Analyze(tif, target);
+            // The analysis the import action schedules before its dialogs (importhandler's AnalyzeImportJob).
+            var analysis = new importhandler.AnalyzeImportJob(new importhandler.ImportJobInfo { TargetFile = new TargetFileInfo { Filename = target }, filesToImport = new[] { tif } });
+            Assert.Equal(JobResult.Success, analysis.run(new NullProgressMonitor()));
+            ImportProblem problem = analysis.ImportProblem;
             Assert.Single(problem.ImportInfoList);
             Assert.True(SimpleImportScenarios.Default.Run(problem));
             var errors = new ErrorList();
