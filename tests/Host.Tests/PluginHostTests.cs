@@ -10,6 +10,9 @@ using calneraPro;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
+// The host (Browser, its documents, jobs and preferences) is one per process: its tests run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Host.Tests
 {
     [PluginFeature(20)]

@@ -31,7 +31,7 @@ namespace calnera.objectstore.integration
 		/// </summary>
 		Task IStartupService.StartAsync(IProgressMonitor monitor)
 		{
-			var featureCache = CreateFeatureCache();
+			var featureCache = m_featureCache = CreateFeatureCache();
 			FeatureRegistry.UseConfiguration(builder =>
 			{
 				// Every extension registered under ExtensionPointID is added as a feature
@@ -60,6 +60,8 @@ namespace calnera.objectstore.integration
 		{
 			DocumentHandler.DocumentOpened -= OnDocumentHandler_DocumentOpened;
 			FeatureRegistry.Stop();
+			// A registry never asked for has not stopped its cache: it stops here (a second stop does nothing).
+			m_featureCache?.Stop();
 			return Task.CompletedTask;
 		}
 
@@ -72,6 +74,7 @@ namespace calnera.objectstore.integration
 		// saved by constructor
 		private readonly IProduct m_product;
 		private readonly ILoggerFactory m_loggerFactory;
+		private IFeatureCache m_featureCache;
 
 		// create required feature cache
 		private static IFeatureCache CreateFeatureCache()
