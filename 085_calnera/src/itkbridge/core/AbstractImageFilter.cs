@@ -1,8 +1,6 @@
 using System;
 using System.CodeDom.Compiler;
 using System.Windows.Forms;
-using calnera.Common;
-using calnera.Serialisation;
 using calnera.itkadapter;
 using calnera.ImageAbstraction;
 using calnera.browser.filter;
@@ -81,7 +79,7 @@ namespace calnera.itkbridge.core {
 			m_outputs[0].Source.RegionModified(new System.Drawing.Rectangle(x, y, width, height), m_outputs[0].Frame, m_outputs[0].Plane);
 		}
 
-    protected abstract unsafe ItkFilterReference* createFilterReference(calnera.browser.PixelType pixelType, uint dimension);
+    protected abstract unsafe ItkFilterReference* createFilterReference(calnera.ImageAbstraction.PixelType pixelType, uint dimension);
     
     private bool m_forceInplaceBorderStrategy;
 		public ImageAbstraction.PixelSize Spacing { 

@@ -18,10 +18,10 @@ namespace calnera.itkbridge.core
             NumOutputs = 1;
             NumSources = 1;
 
-            SetSupportLevel(calnera.ImageAbstraction.PixelType.UNSIGNED_CHAR, PixelTypeSupportLevel.KNOWN_AND_TESTED);
-            SetSupportLevel(calnera.ImageAbstraction.PixelType.SIGNED_CHAR, PixelTypeSupportLevel.KNOWN_AND_TESTED);
-            SetSupportLevel(calnera.ImageAbstraction.PixelType.UNSIGNED_SHORT, PixelTypeSupportLevel.KNOWN_AND_TESTED);
-            SetSupportLevel(calnera.ImageAbstraction.PixelType.SIGNED_SHORT, PixelTypeSupportLevel.KNOWN_AND_TESTED);
+            SetSupportLevel(calnera.ImageAbstraction.PixelType.UInt8, PixelTypeSupportLevel.KNOWN_AND_TESTED);
+            SetSupportLevel(calnera.ImageAbstraction.PixelType.Int8, PixelTypeSupportLevel.KNOWN_AND_TESTED);
+            SetSupportLevel(calnera.ImageAbstraction.PixelType.UInt16, PixelTypeSupportLevel.KNOWN_AND_TESTED);
+            SetSupportLevel(calnera.ImageAbstraction.PixelType.Int16, PixelTypeSupportLevel.KNOWN_AND_TESTED);
         }
         public virtual Property[] createProperties()
         {

@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using calnera.browser.filter;
+using calnera.itkbridge.descriptors;
+
+namespace calnera.itkbridge
+{
+    /// <summary>
+    /// The filter descriptors of the plug-in, contributed to the filter extension point as one
+    /// collection.
+    /// </summary>
+    public class ITKBridgePluginExtensions : List<IFilterDescriptor>
+    {
+        public static readonly ITKBridgePluginExtensions Instance = new ITKBridgePluginExtensions();
+
+        private ITKBridgePluginExtensions()
+        {
+            Add(new MedianFilterDescriptor());
+        }
+    }
+}

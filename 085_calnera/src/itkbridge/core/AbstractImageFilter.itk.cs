@@ -1,0 +1,64 @@
+using System;
+using System.Runtime.InteropServices;
+using calnera.itkadapter;
+using calnera.ImageAbstraction;
+using calnera.browser.filter;
+using calnera.processing.data;
+using calnera.processing.execution;
+
+namespace calnera.itkbridge.core {
+	internal abstract partial class AbstractImageFilter {
+
+		/// <summary>Runs the filter when source and output are the same region.</summary>
+		private void runInplace(IProgressMonitor monitor) {
+			process(monitor);
+		}
+
+		/// <summary>Runs the filter from the source region into a different output region.</summary>
+		private void runOrninary(IProgressMonitor monitor) {
+			process(monitor);
+		}
+
+		/// <summary>
+		/// Each channel of the source plane is read whole, filtered by ProcessingITK through the
+		/// filter reference, and written to the output; the filter's sizes are in pixels.
+		/// </summary>
+		private unsafe void process(IProgressMonitor monitor) {
+			FilterRegion source = m_sources[0], output = m_outputs[0];
+			PixelType pixelType = source.Source.PixelType;
+			ItkFilterReference* reference = createFilterReference(pixelType, 2);
+			try {
+				ItkFilterCall call = ItkFilterReference.Get(reference);
+				var bounds = new BlockBounds { X1 = 0, X2 = source.Bounds.Width - 1, Y1 = 0, Y2 = source.Bounds.Height - 1, PixelSizeX = 1, PixelSizeY = 1, PixelSizeZ = 1 };
+				int count = source.Bounds.Width * source.Bounds.Height;
+				for (int i = 0; i < source.Channels.Count; i++) {
+					int sourceChannel = source.Channels[i], outputChannel = output.Channels[i];
+					Array input = newBuffer(pixelType, count), result = newBuffer(pixelType, count);
+					int bytes = Buffer.ByteLength(input);
+					GCHandle pinIn = GCHandle.Alloc(input, GCHandleType.Pinned), pinOut = GCHandle.Alloc(result, GCHandleType.Pinned);
+					try {
+						source.Source.Read(source.Bounds, source.Bounds, pinIn.AddrOfPinnedObject(), bytes, source.Frame, source.Plane, sourceChannel);
+						ProcessingExecutor.ProcessImageToImage(call.ProcessingId, call.Settings,
+							new ProcessingBlock { Buffer = input, Type = pixelType, Bounds = bounds },
+							new ProcessingBlock { Buffer = result, Type = pixelType, Bounds = bounds }, monitor);
+						output.Source.Write(pinOut.AddrOfPinnedObject(), bytes, output.Bounds, output.Frame, output.Plane, outputChannel);
+					} finally {
+						pinIn.Free();
+						pinOut.Free();
+					}
+				}
+			} finally {
+				ItkFilterReference.Free(reference);
+			}
+			((INotifyRegionModified)this).RegionModified(output.Bounds.X, output.Bounds.Y, output.Bounds.Width, output.Bounds.Height);
+		}
+
+		private static Array newBuffer(PixelType pixelType, int count) {
+			switch (pixelType) {
+				case PixelType.UInt8: return new byte[count];
+				case PixelType.UInt16: return new ushort[count];
+				default: throw new NotSupportedException("The filter does not support pixel type " + pixelType + ".");
+			}
+		}
+	}
+}
