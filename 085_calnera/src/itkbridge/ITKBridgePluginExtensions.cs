@@ -15,6 +15,9 @@ namespace calnera.itkbridge
         private ITKBridgePluginExtensions()
         {
             Add(new MedianFilterDescriptor());
+            Add(new MeanFilterDescriptor());
+            Add(new DiscreteGaussianFilterDescriptor());
+            Add(new MultiplyFilterDescriptor());
         }
     }
 }

@@ -8,7 +8,7 @@ namespace calnera.itkbridge.filters
     /// Holds the variance and maximum error for discrete Gaussian blurring, and validates their
     /// ranges.
     /// </summary>
-    internal class DiscreteGaussianFilter : core.AbstractImageFilter
+    internal partial class DiscreteGaussianFilter : core.AbstractImageFilter
     {
         /// <summary>
         /// Constructor
