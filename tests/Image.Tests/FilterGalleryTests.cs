@@ -102,8 +102,8 @@ namespace Image.Tests
             return null;
         }
 
-        [Fact]
-        public void FilterGallery_AppliesTheChosenFilterToTheOpenImage_AndUndoTakesItBack()
+        /// <summary>Opens the test image in a viewer of the started host.</summary>
+        private ViewerContext OpenImage()
         {
             m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);
             var scope = new ScopeDescription("scope1", 1, PixelType.UInt16, 1, 1, new Rectangle(0, 0, 4, 3));
@@ -112,11 +112,16 @@ namespace Image.Tests
             created.Save();
             Assert.True(Browser.DocumentHandler.closeDocument(created));
             Assert.True(BrowserUI.ActionManager.runAction(OpenFileAction.ID, null, m_file));
-            ViewerContext viewerContext = BrowserUI.ViewerManager.getActiveViewerContext();
-            Document document = viewerContext.getDocument();
+            return BrowserUI.ViewerManager.getActiveViewerContext();
+        }
 
-            // The user picks the filter in the gallery, waits for its preview and applies it.
-            string listed = null;
+        /// <summary>
+        /// The user picks the named filter in the gallery, waits for its preview and applies it;
+        /// returns the names the gallery listed.
+        /// </summary>
+        private static string[] ApplyFromGallery(ViewerContext viewerContext, string name)
+        {
+            string[] listed = null;
             var timer = new Timer { Interval = 100 };
             int ticks = 0;
             timer.Tick += (s, e) =>
@@ -128,9 +133,10 @@ namespace Image.Tests
                 Button ok = (Button)dialog.AcceptButton;
                 if (filters.SelectedItems.Count == 0)
                 {
-                    listed = string.Join(",", filters.Items.Cast<ListViewItem>().Select(i => i.Text));
-                    if (filters.Items.Count > 0)
-                        filters.Items[0].Selected = true;
+                    listed = filters.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+                    ListViewItem item = filters.Items.Cast<ListViewItem>().FirstOrDefault(i => i.Text == name);
+                    if (item != null)
+                        item.Selected = true;
                     else
                         dialog.Close();
                 }
@@ -148,8 +154,16 @@ namespace Image.Tests
             timer.Start();
             Assert.True(BrowserUI.ActionManager.runAction("filtermodule.showFilterGallery", viewerContext, null));
             timer.Dispose();
+            return listed;
+        }
 
-            Assert.Equal("Invert", listed);
+        [Fact]
+        public void FilterGallery_AppliesTheChosenFilterToTheOpenImage_AndUndoTakesItBack()
+        {
+            ViewerContext viewerContext = OpenImage();
+            Document document = viewerContext.getDocument();
+
+            Assert.Contains("Invert", ApplyFromGallery(viewerContext, "Invert"));
             Assert.Equal(Array.ConvertAll(Pixels, p => (ushort)(65535 - p)), Read(document));
             Assert.Equal("Invert", document.getCommandStack().getUndoCommand(0).getDescription());
 
@@ -157,6 +171,38 @@ namespace Image.Tests
             Assert.Equal(Pixels, Read(document));
             Assert.True(document.getCommandStack().redo());
             Assert.Equal(Array.ConvertAll(Pixels, p => (ushort)(65535 - p)), Read(document));
+        }
+
+        [Fact]
+        public void FilterGallery_ItkBridgeMedianFilter_SmoothsThroughProcessingItk_AndUndoRestores()
+        {
+            ViewerContext viewerContext = OpenImage();
+            Document document = viewerContext.getDocument();
+
+            string[] listed = ApplyFromGallery(viewerContext, "Median Filter");
+            Assert.Contains("Mean Filter", listed);
+            // the 3 x 3 median (radius 1, the default) of each pixel, the window cut at the border
+            Assert.Equal(new ushort[] { 500, 500, 600, 700, 500, 9, 9, 10, 600, 600, 600, 700 }, Read(document));
+
+            Assert.True(document.getCommandStack().undo());
+            Assert.Equal(Pixels, Read(document));
+        }
+
+        [Fact]
+        public void ItkBridgeMedianFilter_AcceptsRadiiFrom1To128Only()
+        {
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);
+            var descriptor = (IFilterPropertyExtension)Browser.ExtensionRegistry.Filter.getFilter("calnera.itkbridge.filters.MedianFilter");
+
+            foreach (int radius in new[] { 0, 1, 128, 129 })
+            {
+                Property[] properties = descriptor.createProperties();
+                ((IntegerProperty)properties[0]).IntValue = radius;
+                var errors = new System.Text.StringBuilder();
+                bool valid = descriptor.createFilter(properties).validateParameters(errors);
+                Assert.Equal(radius >= 1 && radius <= 128, valid);
+                Assert.Equal(valid ? "" : "The radius must be between 1 and 128.", errors.ToString());
+            }
         }
     }
 }
