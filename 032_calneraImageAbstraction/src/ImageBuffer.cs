@@ -7,7 +7,7 @@ namespace calnera.ImageAbstraction
 	/// A pixel buffer of width x height x planes x channels samples of one pixel type, either
 	/// held natively, held in a managed array, or a view on memory someone else owns.
 	/// </summary>
-	public class ImageBuffer : IDisposable
+	public partial class ImageBuffer : IDisposable
 	{
 		private IntPtr m_native;
 		private GCHandle m_pin;
@@ -23,12 +23,12 @@ namespace calnera.ImageAbstraction
 			SampleSize = GetSampleSize(pixelType);
 		}
 
-		public PixelType PixelType { get; }
-		public int Width { get; }
-		public int Height { get; }
-		public int Planes { get; }
-		public int Channels { get; }
-		public int SampleSize { get; }
+		public PixelType PixelType { get; private set; }
+		public int Width { get; private set; }
+		public int Height { get; private set; }
+		public int Planes { get; private set; }
+		public int Channels { get; private set; }
+		public int SampleSize { get; private set; }
 
 		public long PixelCount => (long)Width * Height * Planes;
 		public long SampleCount => PixelCount * Channels;

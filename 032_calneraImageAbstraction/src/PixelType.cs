@@ -24,6 +24,7 @@ namespace calnera.ImageAbstraction
 		Float = Float32,
 		Int8 = UInt8,
 		Uint8 = UInt8,
+		uint8 = UInt8,
 		Gray8 = UInt8,
 		Int16 = UInt16,
 		Uint16 = UInt16,
