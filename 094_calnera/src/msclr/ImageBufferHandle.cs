@@ -1,3 +1,4 @@
+using System;
 using calnera.ImageAbstraction;
 
 namespace msclr;

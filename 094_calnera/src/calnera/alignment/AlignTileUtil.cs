@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using calnera.alignment;
 using System.Diagnostics;
 using System.Drawing;

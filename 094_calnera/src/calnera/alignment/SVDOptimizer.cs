@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System;
 using calnera.alignment.core;
 using calnera.ImageAbstraction;
 
@@ -77,7 +79,7 @@ public partial class SVDOptimizer : AlignmentOptimizer, IDisposable
     {
     }
 
-    public sealed override void Dispose()
+    public void Dispose()
     {
         this.Dispose(true);
         GC.SuppressFinalize(this);

@@ -1,3 +1,6 @@
+using System.Linq;
+using System.Collections.Generic;
+using System;
 using calnera.alignment.core;
 using calnera.ImageAbstraction;
 using System.Diagnostics;
