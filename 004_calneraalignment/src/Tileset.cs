@@ -43,7 +43,7 @@ namespace calnera.alignment {
             if(document != null) {
                 IImageContainer container = document.ImageContainer;
                 if(scopeIndex >= 0 && scopeIndex < container.ImageCount) {
-                    scope = container.GetImage(scopeIndex);
+                    scope = container.GetImageAt(scopeIndex);
                 }
             }
             int plane = Tileset_GetInt32(outputElement, "plane", 0);
@@ -68,7 +68,7 @@ namespace calnera.alignment {
             if(document != null) {
                 IImageContainer container = document.ImageContainer;
                 if(scopeIndex >= 0 && scopeIndex < container.ImageCount) {
-                    scope = container.GetImage(scopeIndex);
+                    scope = container.GetImageAt(scopeIndex);
                 }
             }
             int plane = Tileset_GetInt32(inputElement, "plane", 0);
