@@ -54,6 +54,11 @@ namespace calnera.deeplearning.sam
         /// The explicit values keep existing numeric uses stable if members are added or reordered.
         /// </summary>
         VIT_B = 0,
-        VIT_L = 1
+        VIT_L = 1,
+        /// <summary>
+        /// The preferences' default model, the middle-sized VIT_L; declared after it so that the
+        /// value still names the VIT_L model files.
+        /// </summary>
+        Balanced = VIT_L
     }
 }
