@@ -17,7 +17,7 @@ namespace calnera.objectstoreui.actions
         {
             id = "objectstoreui.actions.CustomFeatures";
             label = "Custom Features...";
-            menubarPath = menus.MenuEntryIds.Combine("Objects", "Features");
+            menubarPath = calnera.browser.menus.MenuEntryIds.Combine("Objects", "Features");
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ namespace calnera.objectstoreui.actions
             id = "objectstoreui.actions.DeleteObjects";
             label = "Delete Objects";
             sortLabel = "13";
-            menubarPath = menus.MenuEntryIds.Combine("Objects", "Edit");
+            menubarPath = calnera.browser.menus.MenuEntryIds.Combine("Objects", "Edit");
         }
 
         public override void Run(ViewerContext viewerContext, object userData)

@@ -13,7 +13,7 @@ namespace calnera.objectstoreui.actions
             id = "objectstoreui.EditRegion";
             label = "Edit Region...";
             sortLabel = "22";
-            menubarPath = menus.MenuEntryIds.Combine("Objects", "Edit");
+            menubarPath = calnera.browser.menus.MenuEntryIds.Combine("Objects", "Edit");
         }
 
         public override void Run(ViewerContext viewerContext, object userData)

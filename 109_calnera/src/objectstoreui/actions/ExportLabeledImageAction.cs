@@ -23,7 +23,7 @@ namespace calnera.objectstoreui.actions
             id = ID;
             label = "Export Segments to Labeled Images...";
             sortLabel = "22";
-            menubarPath = menus.MenuEntryIds.Combine("Objects", "ImportExport");
+            menubarPath = calnera.browser.menus.MenuEntryIds.Combine("Objects", "ImportExport");
         }
 
         public override void Run(ViewerContext viewerContext, object userData)

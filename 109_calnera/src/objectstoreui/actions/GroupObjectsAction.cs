@@ -14,7 +14,7 @@ namespace calnera.objectstoreui.actions
             id = "objectstoreui.actions.GroupObjects";
             label = "Group Objects...";
             sortLabel = "21";
-            menubarPath = menus.MenuEntryIds.Combine("Objects", "Manage");
+            menubarPath = calnera.browser.menus.MenuEntryIds.Combine("Objects", "Manage");
         }
 
         public override void Run(ViewerContext viewerContext, object userData)

@@ -114,7 +114,7 @@ namespace calnera.objectstoreui.actions
             id = ID;
             label = "Import Objects...";
             sortLabel = "11";
-            menubarPath = menus.MenuEntryIds.Combine("Objects", "ImportExport");
+            menubarPath = calnera.browser.menus.MenuEntryIds.Combine("Objects", "ImportExport");
         }
     }
 
@@ -126,7 +126,7 @@ namespace calnera.objectstoreui.actions
             id = ID;
             label = "Export Objects...";
             sortLabel = "12";
-            menubarPath = menus.MenuEntryIds.Combine("Objects", "ImportExport");
+            menubarPath = calnera.browser.menus.MenuEntryIds.Combine("Objects", "ImportExport");
         }
     }
 }

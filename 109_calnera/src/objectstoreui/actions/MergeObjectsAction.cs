@@ -21,7 +21,7 @@ namespace calnera.objectstoreui.actions
 			id = "objectstoreui.actions.mergeObjects";
 			label = "Merge Segments...";
 			sortLabel = "14";
-			menubarPath = menus.MenuEntryIds.Combine("Objects", "Create");
+			menubarPath = calnera.browser.menus.MenuEntryIds.Combine("Objects", "Create");
 			ShortcutKeys = Keys.Control | Keys.M;
 		}
 

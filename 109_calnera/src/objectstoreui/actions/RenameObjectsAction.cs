@@ -16,7 +16,7 @@ namespace calnera.objectstoreui.actions
             id = "objectstoreui.actions.RenameObjects";
             label = "Rename Objects...";
             sortLabel = "11";
-            menubarPath = menus.MenuEntryIds.Combine("Objects", "Edit");
+            menubarPath = calnera.browser.menus.MenuEntryIds.Combine("Objects", "Edit");
         }
 
         public override void Run(ViewerContext viewerContext, object userData)

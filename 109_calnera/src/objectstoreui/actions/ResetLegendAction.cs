@@ -12,7 +12,7 @@ namespace calnera.objectstoreui.actions
         {
             this.id = "objectstoreui.actions.ResetLegend";
             this.label = "Restore Time Legend";
-            this.menubarPath = menus.MenuEntryIds.Combine("View", "Options");
+            this.menubarPath = calnera.browser.menus.MenuEntryIds.Combine("View", "Options");
         }
 
         public override void Run(ViewerContext viewerContext, object data)

@@ -10,7 +10,7 @@ namespace calnera.objectstoreui.actions
         {
             id = "objectstoreui.actions.ShowDialog";
             label = "Objects...";
-            menubarPath = menus.MenuEntryIds.Combine("Objects", "Start");
+            menubarPath = calnera.browser.menus.MenuEntryIds.Combine("Objects", "Start");
             toolbarPath = "Actions:Basic";
             image = new BrowserControls.MultiresolutionImage(Resources.objects_icon_svg, Resources.objects_icon_16, Resources.objects_icon_24, Resources.objects_icon_32, Resources.objects_icon_48);
             tooltip = "Objects";
