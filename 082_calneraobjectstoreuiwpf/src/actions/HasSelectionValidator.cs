@@ -9,7 +9,7 @@ namespace calnera.objectstoreui.wpf.actions
 		/// </summary>
 		public override bool isValid(ViewerContext viewerContext)
 		{
-			return !viewerContext.getStackViewModel().getViewSelection().IsEmpty();
+			return !viewerContext.getStackViewModel().getViewSelection().IsEmpty;
 		}
 	}
 }

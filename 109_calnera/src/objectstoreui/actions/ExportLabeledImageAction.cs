@@ -94,7 +94,7 @@ namespace calnera.objectstoreui.actions
             var useAnalysis = model.ObjectSettings.UseAnalysis;
             ScopeID scopeId = model.getDocument().GetObjectStoreFactory(useAnalysis).GetScopeID(model.getScope());
             calnera.browser.ViewSelection viewSelection = model.getViewSelection();
-            if (viewSelection != null && !viewSelection.IsEmpty())
+            if (viewSelection != null && !viewSelection.IsEmpty)
             {
                 Selection selection = new();
                 selection.SetScope(scopeId);
