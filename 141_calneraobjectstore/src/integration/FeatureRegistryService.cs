@@ -59,9 +59,9 @@ namespace calnera.objectstore.integration
 		Task IStartupService.StopAsync()
 		{
 			DocumentHandler.DocumentOpened -= OnDocumentHandler_DocumentOpened;
-			FeatureRegistry.Stop();
-			// A registry never asked for has not stopped its cache: it stops here (a second stop does nothing).
+			// The cache made at start stops here too: a registry never asked for does not stop it (a second stop does nothing).
 			m_featureCache?.Stop();
+			FeatureRegistry.Stop();
 			return Task.CompletedTask;
 		}
 
