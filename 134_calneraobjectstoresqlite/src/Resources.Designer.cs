@@ -60,7 +60,7 @@ namespace calnera.objectstore.sqlite {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to ATTACH DATABASE &apos;@features&apos; AS outerfeature;.
+        ///   Looks up a localized string similar to CREATE TABLE [__calnera__] ([Version] TEXT); CREATE TABLE [Features] ([Id] INTEGER PRIMARY KEY AUTOINCREMENT, [Identifier] TEXT NOT NULL UNIQUE, [Flags] INTEGER NOT NULL); [rest of string was truncated]&quot;;.
         /// </summary>
         internal static string ExternalFeatureStore {
             get {
