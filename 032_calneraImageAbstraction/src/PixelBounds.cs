@@ -33,6 +33,8 @@ namespace calnera.ImageAbstraction
 
 		public int MaxT => T + SizeT - 1;
 
+		public int MaxC => C + SizeC - 1;
+
 		public bool IsEmpty => SizeX <= 0 || SizeY <= 0 || SizeZ <= 0 || SizeT <= 0 || SizeC <= 0;
 
 		public PixelBounds Clone()

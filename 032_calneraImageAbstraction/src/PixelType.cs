@@ -16,6 +16,10 @@ namespace calnera.ImageAbstraction
 		Gray64ComplexFloat = 8,
 		Bgr192ComplexFloat = 9,
 		/// <summary>
+		/// 64-bit float gray values: callers name the type beside Float32; the image core holds none.
+		/// </summary>
+		Float64 = 10,
+		/// <summary>
 		/// Names of the same types as the image core and older callers spell them.
 		/// </summary>
 		UnsignedInt8 = UInt8,
@@ -37,6 +41,10 @@ namespace calnera.ImageAbstraction
 		Gray32Float = Float32,
 		UnsignedInteger8bit = UInt8, UnsignedInteger16bit = UInt16, UnsignedInteger32bit = UInt32, Float32bit = Float32,
 		BGRA = Bgra32,
+		/// <summary>
+		/// Component types as the histogram names them: 8 bit, 16 bit and 32 bit integer.
+		/// </summary>
+		Unsigned = UInt8, UnsignedInteger = UInt16, Signed = UInt32,
 		/// <summary>
 		/// The component types of the pixel types (see IPixelTypeInformation.ComponentType); the
 		/// floating-point component is the one of Float32 and Bgr96Float.

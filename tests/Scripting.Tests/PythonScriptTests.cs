@@ -59,7 +59,7 @@ namespace Scripting.Tests
             // Python package are scripting preferences.
             var host = new PluginHost(new calneraPro.CalneraProduct(), Path.Combine(Path.GetTempPath(), "scripting-prefs-" + Guid.NewGuid() + ".xml"))
             {
-                EnabledPlugins = new[] { nameof(ScriptingIPCPlugin), nameof(SampleScriptingPlugin) },
+                EnabledPlugins = new[] { nameof(ScriptingIPCPlugin), nameof(SampleScriptingPlugin), "PythonColourManipulationPlugin" },
             };
             host.Start(new[] { AppDomain.CurrentDomain.BaseDirectory }, new NullProgressMonitor());
             Support = Browser.GetApplicationService<IScriptingSupport>();
@@ -195,6 +195,38 @@ namespace Scripting.Tests
                 if (open != null)
                     BrowserUI.ViewerManager.closeViewer(open);
                 File.Delete(go);
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void ScriptFitsTheColourRangeToTheHistogramOfTheImage()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "fitted-" + Guid.NewGuid().ToString("N") + ".sis");
+            Document created = Browser.DocumentHandler.createDocument(file, new StackDescription(new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 10, 10))));
+            Assert.True(created.TryGetImageStack().DefaultScope.WriteChannelData(Enumerable.Range(100, 100).Select(v => (byte)v).ToArray(), new Rectangle(0, 0, 10, 10), 0, 0, 0));
+            created.Save();
+            Browser.DocumentHandler.closeDocument(created);
+            ViewerContext viewer = BrowserUI.ViewerManager.openViewer(Browser.DocumentHandler.getDocumentForFile(file, false));
+            try
+            {
+                var errors = new List<string>();
+                string script = WriteScript("import calnera\n" +
+                    "calnera.App.get_active_viewer().get_document().get_default_imageset().calculate_global_color_ranges()\n");
+                ScriptRunResult result = Support.ScriptRunner.runScriptFile(script, ScriptingTypeScope.FullAPI, new NullProgressMonitor(),
+                    ScriptStartedFrom.ScriptEditor, null, null, errors.Add);
+                Assert.True(result.Result == ScriptRunResult.RunResult.Success, result.Message + "\n" + string.Join("\n", errors));
+
+                // The histogram job runs on; its command sets the range when it ends: 2 % of the
+                // 100 pixels are cut from the low end (100, 101 and the bin that passes them).
+                ChannelSettings settings = null;
+                for (int i = 0; i < 100 && (settings == null || settings.RangeMax == 255); i++, Thread.Sleep(100))
+                    settings = viewer.getDocument().ImageContainer.DefaultImage.GetChannelSettings(0);
+                Assert.Equal(new[] { 102.0, 199.0 }, new[] { settings.RangeMin, settings.RangeMax });
+            }
+            finally
+            {
+                BrowserUI.ViewerManager.closeViewer(BrowserUI.ViewerManager.getViewer(viewer));
                 File.Delete(file);
             }
         }

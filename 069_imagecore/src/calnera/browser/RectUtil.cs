@@ -93,7 +93,7 @@ namespace calnera.browser
 		/// </summary>
 		/// <param name="rect"></param>
 		/// <param name="factor"></param>
-		public static void Zoom(ref Rectangle rect, double factor)
+		public static void Zoom(this ref Rectangle rect, double factor)
 		{
 			// Each value is truncated toward zero, not rounded. For example, X=3 with factor 0.5
 			// gives 1, so edges can drift by a pixel after zooming.

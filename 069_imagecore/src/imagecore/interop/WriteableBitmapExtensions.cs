@@ -61,7 +61,7 @@ namespace imagecore.interop
         /// four bytes per source element, for example 100 bytes for 100 pixels in either an
         /// int[100] or a byte[400] buffer.
         /// </summary>
-        public static unsafe void Apply<TSource, TTarget>(this ChannelSettings cs, TSource[] srcBuffer, TTarget[] destBuffer, RgbMode rgbMode, float opacity)
+        public static unsafe void Apply<TSource, TTarget>(this ChannelSettings cs, TSource[] srcBuffer, TTarget[] destBuffer, RgbMode rgbMode = RgbMode.BGRA, float opacity = 1f)
         {
             Type type = typeof(TSource);
             PixelType pixelType;

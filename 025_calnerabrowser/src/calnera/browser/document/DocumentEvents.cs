@@ -294,7 +294,8 @@ namespace calnera.browser
             ChannelVisibility = 8,
             All = Range | ChannelColor | Ctf | ChannelVisibility,
             ALL = All,
-            RANGES_CHANGED = Range
+            RANGES_CHANGED = Range,
+            COLOR_RANGE = Range
         }
 
         public ColorSettingsEventArgs(IImage5D image, int channel, ChangedSettings causes, bool isChannelChange) : base(image)
@@ -307,6 +308,8 @@ namespace calnera.browser
         public int Channel { get; }
         public ChangedSettings Causes { get; }
         public bool IsChannelChange { get; }
+
+        public bool IncludesChange(ChangedSettings settings) => (Causes & settings) != 0;
     }
 
     /// <summary>Channels of a viewer were shown or hidden.</summary>

@@ -6,11 +6,12 @@ namespace calnera.browser.jobs
     public enum JobState
     {
         Created = 0,
-        New = Created,
+        /// <summary>Not scheduled yet: a job is initialized while it waits to be scheduled.</summary>
+        New = Created, Waiting = Created,
 
         /// <summary>Scheduled and waiting for a conflicting job to end.</summary>
         Queued = 1,
-        Waiting = Queued, Scheduled = Queued, WaitingForChilds = Queued,
+        Scheduled = Queued, WaitingForChilds = Queued,
 
         Running = 2,
         Executing = Running,

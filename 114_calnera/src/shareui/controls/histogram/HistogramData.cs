@@ -24,6 +24,10 @@ public class HistogramData
     Initialize(binCount, rows);
   }
 
+  public HistogramData(int binCount) : this(binCount, Enumerable.Empty<(int, int)>())
+  {
+  }
+
   internal void InternalOnDataRowChanged(HistogramDataRow sender, HistogramDataChangedTypes change)
   {
     if (m_insideChange)

@@ -246,8 +246,8 @@ public class ScalableHistogramJob : DocumentJob
             monitor.Done();
         }
 
-        // Success also returns NOT_NEEDED, the same as the early exits.
-        return JobResult.NOT_NEEDED;
+        // The bins are filled: the callers read the data of a job that ends with Success.
+        return JobResult.SUCCESS;
     }
 
     /// <summary>
