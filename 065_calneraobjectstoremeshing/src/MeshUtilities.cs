@@ -10,6 +10,7 @@ using calnera.ImageAbstraction;
 using SharpDX;
 
 using Color3 = SharpDX.Color3;
+using Vertex = calnera.eve.Rendering.Geometry.Vertex;
 
 namespace calnera.objectstore.meshing;
 

@@ -272,8 +272,8 @@ namespace calnera.objectstore.meshing
                     try
                     {
                         var bounds = image.Bounds;
-                        Vector3 spatialImageBounds = new Vector3(bounds.SizeX, bounds.SizeY, bounds.SizeZ);
-                        Vector3 imageResolutions = new Vector3(image.PixelSize.X, image.PixelSize.Y, image.PixelSize.Z);
+                        Vector3 spatialImageBounds = new Vector3((float)bounds.SizeX, (float)bounds.SizeY, (float)bounds.SizeZ);
+                        Vector3 imageResolutions = new Vector3((float)image.PixelSize.X, (float)image.PixelSize.Y, (float)image.PixelSize.Z);
                         
                         // Half the dataset size in microns. With 512 x 512 x 100 voxels of 0.2 x
                         // 0.2 x 1.0 µm this is (51.2, 51.2, 50). Adding it moves coordinates given

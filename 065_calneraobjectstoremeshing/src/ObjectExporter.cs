@@ -51,7 +51,7 @@ namespace calnera.objectstore.meshing
             m_image = image;
             m_document = document;
             m_useAnalysis = useAnalysis;
-            m_meshService = IMeshService.For(document, useAnalysis);
+            m_meshService = MeshServices.For(document, useAnalysis);
 
             var bounds = image.Bounds;
             m_datasetOffset = new Vector3(bounds.X, bounds.Y, bounds.Z);
@@ -73,7 +73,7 @@ namespace calnera.objectstore.meshing
 
             List<long> segmentIDs = new();
             List<long> surfaceIDs = new();
-            using (var objectCommands = m_document.GetObjectStoreFactory(m_useAnalysis ? DocumentStorageType.Eph : DocumentStorageType.ImaSeg).CreateCommands())
+            using (var objectCommands = m_document.GetObjectStoreFactory(m_useAnalysis ? DocumentStorageType.Analysis : DocumentStorageType.Objects).CreateCommands())
             {
                 // The returned types line up with the ids by index. Ids with any other type code
                 // are dropped silently.
@@ -122,7 +122,7 @@ namespace calnera.objectstore.meshing
                 // one object. Frame 0 becomes the "_t1" suffix.
                 var objectsSplitByTimepoint = objectsToExport.GroupBy(geo => geo.Frame).ToList();
                 var pixelSize = m_image.PixelSize;
-                var pixelSizeVector = new Vector3(pixelSize.X, pixelSize.Y, pixelSize.Z);
+                var pixelSizeVector = new Vector3((float)pixelSize.X, (float)pixelSize.Y, (float)pixelSize.Z);
                 int currentIndex = 1;
                 int count = objectsSplitByTimepoint.Count;
                 foreach (var group in objectsSplitByTimepoint)
@@ -161,7 +161,7 @@ namespace calnera.objectstore.meshing
                 monitor.Task = "Writing to file...";
 
                 var pixelSize = m_image.PixelSize;
-                var pixelSizeVector = new Vector3(pixelSize.X, pixelSize.Y, pixelSize.Z);
+                var pixelSizeVector = new Vector3((float)pixelSize.X, (float)pixelSize.Y, (float)pixelSize.Z);
                 ObjFileWriter.ExportObjects(monitor, m_volumeSizeScaling, m_targetFile, objectsToExport, pixelSizeVector);
             }
             catch (UnauthorizedAccessException)
@@ -189,7 +189,7 @@ namespace calnera.objectstore.meshing
 
             monitor.Task = "Meshing objects...";
             var parallelMonitor = new ParallelProgressMonitor(monitor);
-            var commandFac = m_document.GetObjectStoreFactory(m_useAnalysis ? DocumentStorageType.Eph : DocumentStorageType.ImaSeg);
+            var commandFac = m_document.GetObjectStoreFactory(m_useAnalysis ? DocumentStorageType.Analysis : DocumentStorageType.Objects);
 
             var parallelOptions = new ParallelOptions();
             parallelOptions.MaxDegreeOfParallelism = Environment.ProcessorCount;
@@ -242,7 +242,7 @@ namespace calnera.objectstore.meshing
             if (m_settings.ObjectIds != null && m_settings.ObjectIds.Count == 0)
                 return new List<ObjectGeometry>();
 
-            var storeFact = m_document.GetObjectStoreFactory(m_useAnalysis ? DocumentStorageType.Eph : DocumentStorageType.ImaSeg);
+            var storeFact = m_document.GetObjectStoreFactory(m_useAnalysis ? DocumentStorageType.Analysis : DocumentStorageType.Objects);
             using (var store = storeFact.CreateStore())
             {
                 using (var commands = store.CreateCommands())
@@ -293,8 +293,8 @@ namespace calnera.objectstore.meshing
             var bounds = m_image.Bounds;
             // These are voxel counts. The pixel size is not applied here, even though the variable
             // is named physDim.
-            var physDim = new Vector3(bounds.SizeX, bounds.SizeY, bounds.SizeZ);
-            var maxDim = MathF.Max(physDim.X, MathF.Max(physDim.Y, physDim.Z));
+            var physDim = new Vector3((float)bounds.SizeX, (float)bounds.SizeY, (float)bounds.SizeZ);
+            var maxDim = Math.Max(physDim.X, Math.Max(physDim.Y, physDim.Z));
             physDim = physDim / maxDim;
 
             m_volumeSizeScaling = physDim.OneOver();

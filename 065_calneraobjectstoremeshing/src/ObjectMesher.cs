@@ -72,7 +72,7 @@ public static class ObjectMesher
 
         // for removing broken non-manifold artefacts (holes in manifold mesh)
         if (!monitor.IsCanceled && mesherResult != null)
-            mesherResult.HighOrderSmooth(SmoothType.SmoothLaplace, settings.SmoothingIterations, 0.75f, settings.MaxSurfaceAreaMetricRatio);
+            mesherResult.HighOrderSmooth(SmoothType.Uniform, settings.SmoothingIterations, 0.75f, settings.MaxSurfaceAreaMetricRatio);
 
         return mesherResult;
     }

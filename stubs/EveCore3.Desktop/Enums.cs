@@ -51,7 +51,7 @@ namespace calnera.eve
     [Flags]
     public enum UsageHint : long
     {
-        Normal = 0, Opaque = 1L << 0, Transparent = 1L << 1, Dynamic = 1L << 2, DynamicDraw = 1L << 3, StaticDraw = 1L << 4, Instancing = 1L << 5, Sphere = 1L << 6, Combine = 1L << 7, All = 1L << 8
+        None = 0, Normal = 0, Opaque = 1L << 0, Transparent = 1L << 1, Dynamic = 1L << 2, DynamicDraw = 1L << 3, StaticDraw = 1L << 4, Instancing = 1L << 5, Sphere = 1L << 6, Combine = 1L << 7, All = 1L << 8, Read = 1L << 9, Static = 1L << 10
     }
 
     public enum ScissoringMode
@@ -90,7 +90,7 @@ namespace calnera.eve.Rendering.Geometry
 
     public enum GeometryType
     {
-        TriangleMesh, Filled_Triangle, Line, LineStrip, Point, Sphere, Cylinder, Edge, Custom
+        TriangleMesh, Triangles = TriangleMesh, TRIANGLE_MESH = TriangleMesh, Filled_Triangle, Line, LineStrip, Point, Sphere, Cylinder, Edge, Custom
     }
 
 }

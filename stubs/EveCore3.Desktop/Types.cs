@@ -4,10 +4,6 @@ using System.Collections.Generic;
 
 namespace calnera.eve
 {
-    public class GeometryInstance
-    {
-    }
-
     public class UIImage
     {
     }
@@ -17,10 +13,6 @@ namespace calnera.eve
     }
 
     public class Track3D
-    {
-    }
-
-    public class GeometricObject
     {
     }
 
@@ -298,10 +290,6 @@ namespace calnera.eve.Rendering
 
 namespace calnera.eve.Rendering.Geometry
 {
-    public class Vertex
-    {
-    }
-
     public class GeometryRenderStyle
     {
     }

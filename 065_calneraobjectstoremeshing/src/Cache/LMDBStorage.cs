@@ -188,7 +188,7 @@ internal class LMDBStorage {
       // as an upper bound, not allocated up front.
       environment = new LightningEnvironment(file, new EnvironmentConfiguration {
         MapSize = 2147483648000L,
-        AutoResizeWindows = true
+        // AutoResizeWindows = true (Windows-only file growth; LightningDB 0.23 has no such setting)
       });
       // NoSync skips the flush on commit, so recent writes can be lost on a crash;
       // NoThreadLocalStorage lets read transactions be used from threads other than the one that

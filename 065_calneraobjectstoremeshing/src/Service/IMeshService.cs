@@ -26,16 +26,22 @@ public interface IMeshService
     );
 
     void RequestAsync(IEnumerable<MeshRequest> requests, ITraceMesher? traceMesher = null);
+}
 
+/// <summary>
+/// The mesh service's static entry points (static interface members do not build on net48).
+/// </summary>
+public static class MeshServices
+{
     /// <summary>
     /// Creating a service goes through the factory so callers depend only on this interface.
     /// </summary>
-    static IMeshService For(Document document, Boolean useAnalysis)
+    public static IMeshService For(Document document, Boolean useAnalysis)
     {
         return MeshServiceFactory.Create(document, useAnalysis);
     }
 
-    static MeshEntry? MeshSingleSegment(
+    public static MeshEntry? MeshSingleSegment(
             SegmentObject obj,
             ObjectMeshingSettings settings,
             CancellationToken token

@@ -2,9 +2,6 @@ using static calnera.Browser;
 using calnera.objectstore.features;
 using calnera.objectstore.meshing.Cache;
 using calnera.objectstore.meshing.preferences;
-using calnera.objectstore.meshing.worker;
-using calnera.di;
-using Commons.Ioc;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Concurrent;
@@ -123,6 +120,8 @@ internal class MeshService : IMeshService
 
     // Observes calnera.Browser.DocumentHandler.DocumentLockRemoved to dispose the documentLock and the locks in meshing library.
     // That should cause the Document to be unlocked entirely.
+    private void OnDocumentLockRemoved(object sender, calnera.browser.DocumentLockEventArgs e) => OnDocumentLockRemoved(e.DocumentLock);
+
     private void OnDocumentLockRemoved(calnera.browser.DocumentLock docLock)
     {
         if (docLock.Document != document)
@@ -158,7 +157,7 @@ internal class MeshService : IMeshService
         finally
         {
             //Do not await the DocumentLock being removed from the Document because it must not wait for the lock being removed
-            _ = documentLock.Release();
+            documentLock.Release();
         }
     }
 
@@ -512,7 +511,7 @@ internal class MeshService : IMeshService
         return cache.EntriesForId(objectId);
     }
 
-    public Commons.HDMesh.Mesh GetCachedMesh(long objectId, SurfaceQuality quality = SurfaceQuality.Default)
+    public Mesh GetCachedMesh(long objectId, SurfaceQuality quality = SurfaceQuality.Default)
     {
         var entry = cache.Get(objectId, quality);
         if (entry?.Mesh == null)

@@ -1,4 +1,3 @@
-using calnera.objectstore.meshing.worker;
 
 namespace calnera.objectstore.meshing.Service
 {

@@ -30,7 +30,7 @@ namespace calnera.objectstore.meshing.preferences
         public const string Key_MaxSurfaceAreaMetricRatio = "MaxSurfaceAreaMetricRatio";
         public const string Key_MaxRejectedMeshesCount = "MaxRejectedMeshesCount";
 
-        public static event PreferencesNodeChangedEventHandler Changed;
+        public static event EventHandler<PreferencesNodeChangedEventArgs> Changed;
 
         /// <summary>
         /// Reads each setting and writes it back through the setter, so a stored value outside its

@@ -285,7 +285,7 @@ namespace calnera.eveviewer.geometry.objects
 		        InitializeObjectProvider(m_viewerModel.ObjectSettings);
 		        m_viewerModel.getDocument().ObjectChanged += OnDocumentObjectChanged; // Register listener to get notifications when objects change
 
-		        m_meshService = IMeshService.For(m_document, m_viewerModel.ObjectSettings.UseAnalysis);
+		        m_meshService = MeshServices.For(m_document, m_viewerModel.ObjectSettings.UseAnalysis);
 		        m_meshService.MeshEvent += MeshService_MeshEvent;
 		        m_strategy.SetMeshService(m_meshService);
 
@@ -1175,7 +1175,7 @@ namespace calnera.eveviewer.geometry.objects
 			        }
 			        if(m_document != null)
 			        {
-				        m_meshService = IMeshService.For(m_document, objectSettings.UseAnalysis);
+				        m_meshService = MeshServices.For(m_document, objectSettings.UseAnalysis);
 				        m_meshService.MeshEvent += MeshService_MeshEvent;
 				        m_strategy.SetMeshService(m_meshService);
 			        }

@@ -172,7 +172,7 @@ namespace calnera.eveviewer.geometry.Objects
                 return;
 
             // run meshing
-            var meshService = IMeshService.For(m_document, m_objectProvider.UseAnalysis); // service must live until polylines/objects are loaded!
+            var meshService = MeshServices.For(m_document, m_objectProvider.UseAnalysis); // service must live until polylines/objects are loaded!
             var meshRequestHandler = new MeshRequestHandler(meshService, m_onlineViewModel);
             // The handler is attached before the request and detached after it returns, so only
             // meshes for this request reach the storage.

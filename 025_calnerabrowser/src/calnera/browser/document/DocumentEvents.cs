@@ -160,6 +160,8 @@ namespace calnera.browser
         Merged,
         /// <summary>The colour coding of the objects changed.</summary>
         ObjectColorCoding,
+        /// <summary>All objects were removed at once.</summary>
+        Cleared,
         Changed = Modified,
         Edited = Modified,
         PropertyChange = Modified,

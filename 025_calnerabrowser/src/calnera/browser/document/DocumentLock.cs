@@ -5,7 +5,8 @@ namespace calnera.browser
     public enum DocumentLockType
     {
         Read,
-        SAVE
+        SAVE,
+        MeshService
     }
 
     /// <summary>
