@@ -28,7 +28,7 @@ namespace calnera.eve.meshing
             Vector3 min = model.Bounds.Minimum;
             Int3 offset = new Int3((int)Math.Floor(min.X / voxel.X), (int)Math.Floor(min.Y / voxel.Y), (int)Math.Floor(min.Z / voxel.Z));
 
-            var field = new ScalarField(Vector3.Zero, offset, cells + 1, voxel);
+            var field = new ScalarField(min, new Int3(0, 0, 0), cells + 1, voxel);
             model.PrepareSampling(model.Bounds, resolution, cancellationToken);
             model.Sample(field);
             cancellationToken.ThrowIfCancellationRequested();

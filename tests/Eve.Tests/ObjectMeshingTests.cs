@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using calnera;
+using calnera.browser.preferences;
+using calnera.eve.Rendering.Geometry;
+using calnera.objectstore;
+using calnera.objectstore.geometry;
+using calnera.objectstore.meshing;
+using SharpDX;
+using Xunit;
+
+namespace Eve.Tests
+{
+    public class ObjectMeshingTests
+    {
+        public ObjectMeshingTests()
+        {
+            if (Browser.PreferencesService == null)
+                Browser.PreferencesService = new FilePreferencesService(Path.Combine(Path.GetTempPath(), "eve-tests-" + Guid.NewGuid() + ".xml"));
+        }
+
+        private static SegmentObject Box()
+        {
+            // No stored geometries: the object's region is its whole bounding box, 8 x 6 x 5 voxels.
+            return new SegmentObject { Id = 7, Color = unchecked((int)0xFFFF0000), Bounds = new ObjectBounds(10, 17, 20, 25, 3, 7, 0, 0), Geometries = new List<Geometry>() };
+        }
+
+        [Fact]
+        public void SegmentedBoxIsMeshedToAClosedSurfaceAroundItAndKeepsItsColour()
+        {
+            var settings = new ObjectMeshingSettings { SurfaceQuality = SurfaceQuality.High, SmoothingIterations = 2, ErrorToleranceFactor = 0.5f, MaxSurfaceAreaMetricRatio = 1.1f };
+
+            var instance = ObjectMesher.GetGeoInstance(Box(), settings, new MeshingProgressMonitor(CancellationToken.None));
+
+            Assert.NotNull(instance);
+            Assert.Equal(new Color3(1f, 0f, 0f), instance.SurfaceColor);
+            var geometry = instance.GeometryReference;
+            Assert.True(geometry.FaceCount > 0);
+            Assert.Equal(geometry._Vertices.Count, geometry._Normals.Count);
+            // Every edge is shared by two triangles: the surface is closed.
+            var edges = new Dictionary<(int, int), int>();
+            foreach (var f in geometry._Faces)
+                foreach (var (a, b) in new[] { (f.V0, f.V1), (f.V1, f.V2), (f.V2, f.V0) })
+                {
+                    var key = a < b ? (a, b) : (b, a);
+                    edges[key] = edges.TryGetValue(key, out var n) ? n + 1 : 1;
+                }
+            Assert.All(edges.Values, n => Assert.Equal(2, n));
+            // Vertices lie round the box: the world positions span about its 8 x 6 x 5 extent.
+            var world = geometry._Vertices.Select(v => (Vector3)v + instance.Position).ToList();
+            Assert.InRange(world.Max(v => v.X) - world.Min(v => v.X), 5f, 10f);
+            Assert.InRange(world.Max(v => v.Z) - world.Min(v => v.Z), 3f, 7f);
+        }
+
+        [Fact]
+        public void MeshIsSavedForTheObjectStoreAndLoadedBackAsTheSameGeometry()
+        {
+            var settings = new ObjectMeshingSettings { SurfaceQuality = SurfaceQuality.Medium, SmoothingIterations = 0 };
+            var mesherResult = ObjectMesher.GetMesh(Box(), settings, new MeshingProgressMonitor(CancellationToken.None));
+            var geometry = new CachedGeometry { Id = 7, Geometry = MeshUtilities.InstanceFromTriangleMesh(MeshUtilities.ConvertToTriangleMesh(mesherResult)) };
+            geometry.Geometry.Scaling = new Vector3(1, 1, 2.5f);
+
+            var stored = MeshSerialization.SerializeGeometry(geometry);
+            var loaded = MeshSerialization.DeserializeMesh(stored, null, Vector3.Zero);
+
+            var before = geometry.Geometry.GeometryReference;
+            var after = loaded.Geometry.GeometryReference;
+            Assert.Equal(before.FaceCount, after.FaceCount);
+            Assert.Equal(before._Vertices, after._Vertices);
+            Assert.Equal(new Vector3(1, 1, 2.5f), loaded.Geometry.Scaling);
+            Assert.Equal(before._Faces.Select(f => (f.V0, f.V1, f.V2)), after._Faces.Select(f => (f.V0, f.V1, f.V2)));
+        }
+    }
+}
