@@ -46,6 +46,10 @@ using calnera.eveviewer.OpacityHandling.powerlink;
 using calnera.eveviewer.registration_fragment;
 using calnera.eveviewer.bookmarks;
 using calnera.visionui;
+using ObjectHandler = calnera.eveviewer.geometry.objects.ObjectHandler;
+using ProjectionProperties = calnera.browser.interop.ProjectionProperties;
+using LightingProperties = calnera.browser.interop.LightingProperties;
+using ChannelProperties = calnera.browser.interop.ChannelProperties;
 
 namespace calnera.eveviewer
 {

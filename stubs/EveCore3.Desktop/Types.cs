@@ -230,14 +230,6 @@ namespace calnera.eve
     {
     }
 
-    public interface IMemento
-    {
-    }
-
-    public interface IMementoAware
-    {
-    }
-
     public interface IViewerCoordinateTransformer
     {
     }
@@ -410,10 +402,6 @@ namespace calnera.eve.Interaction
 namespace calnera.eve.data
 {
     public class BlockSize
-    {
-    }
-
-    public class ValueToLabelConverter
     {
     }
 

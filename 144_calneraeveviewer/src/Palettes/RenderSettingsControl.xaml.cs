@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using calnera.browser.commands;
-using EveViewer.Commands;
 
 namespace calnera.eveviewer.Palettes
 {

@@ -13,6 +13,7 @@ using calnera.eveviewer.OpacityHandling;
 using calnera.ImageAbstraction;
 using imagecore.interop;
 using Microsoft.Extensions.Logging;
+using Rectangle = System.Drawing.Rectangle;
 
 namespace calnera.eveviewer.core
 {

@@ -31,8 +31,6 @@ using calnera.objectstore.meshing.preferences;
 using calnera.browser.fragments;
 using calnera.browser;
 using Mesh = calnera.objectstore.Mesh;
-using Label = calnera.eve.Label;
-using Model = calnera.eve.Model;
 using Texture = calnera.eve.Texture;
 using calnera.ImageAbstraction.Primitives;
 using System.Drawing;
@@ -40,7 +38,6 @@ using calnera.visionui;
 using calnera.eveviewer.Properties;
 using System.Windows.Forms;
 
-using Point = calnera.eve.Point;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using FolderBrowserDialog = System.Windows.Forms.FolderBrowserDialog;

@@ -3,7 +3,8 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
-using BrowserControls.SliderControl;
+using BrowserControls;
+using static BrowserControls.SliderControl;
 
 
 namespace calnera.eveviewer.highres

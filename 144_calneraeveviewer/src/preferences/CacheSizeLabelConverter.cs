@@ -1,4 +1,4 @@
-using BrowserControls.SliderControl;
+using static BrowserControls.SliderControl;
 using System;
 using System.Globalization;
 using calnera.eve.data;

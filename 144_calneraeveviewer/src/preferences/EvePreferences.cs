@@ -8,6 +8,8 @@ using calnera.eveviewer.viewer;
 using calnera.eve.data;
 using calnera.eve.Rendering.Interfacing;
 using imagecore.license;
+using calnera.ImageAbstraction;
+using RenderMode = calnera.eve.RenderMode;
 
 namespace calnera.eveviewer.preferences {
 	/// <summary>
@@ -150,9 +152,9 @@ namespace calnera.eveviewer.preferences {
 		}
 
 		public static Interpolation DataInterpolation {
-			get { return (Interpolation) GetInt32(Key_DataInterpolation, (int) Interpolation.Linear, (int) Interpolation.Linear, (int) Interpolation.Bicubic); }
+			get { return (Interpolation) GetInt32(Key_DataInterpolation, (int) Interpolation.Bilinear, (int) Interpolation.Bilinear, (int) Interpolation.Bicubic); }
 			set {
-				SetInt32(Key_DataInterpolation, (int) value, (int) Interpolation.Linear, (int) Interpolation.Bicubic);
+				SetInt32(Key_DataInterpolation, (int) value, (int) Interpolation.Bilinear, (int) Interpolation.Bicubic);
 			}
 		}
 

@@ -12,6 +12,7 @@ using calnera.eveviewer.geometry.Objects.Geometry;
 using calnera.objectstore.geometry;
 
 using SharpDX;
+using Point = System.Drawing.Point;
 
 namespace calnera.eveviewer.preview
 {

@@ -17,8 +17,6 @@ using calnera.eveviewer.viewer.statistics;
 using calnera.ImageAbstraction;
 using ImageCore.Interop;
 using Newtonsoft.Json;
-using ObjectStore.Commands;
-using ObjectStore.Scripting;
 using TeltaTec.Export;
 using TeltaTec.Scripting;
 using TeltaTec.Utils;

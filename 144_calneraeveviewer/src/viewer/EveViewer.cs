@@ -9,7 +9,6 @@ using calnera.browser;
 using calnera.browser.preferences;
 using calnera.eve;
 using calnera.eveviewer.cli.scripting;
-using calnera.eveviewer.eve.session;
 using calnera.eveviewer.geometry.objects;
 using calnera.eveviewer.profiling;
 using calnera.eveviewer.storyboard;

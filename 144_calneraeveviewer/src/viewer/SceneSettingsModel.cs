@@ -7,6 +7,7 @@ using calnera.eveviewer.Services;
 using SharpDX;
 using System;
 using System.Runtime.CompilerServices;
+using CameraProperties = calnera.eve.CameraProperties;
 
 namespace calnera.eveviewer.viewer
 {

@@ -4,7 +4,6 @@ using SharpDX;
 using SharpDX.Direct3D11;
 using System;
 using System.Collections.Generic;
-using CalneraColor = calnera.tools.Color.ColorRGBA;
 
 namespace calnera.eveviewer.geometry.Objects.Geometry
 {

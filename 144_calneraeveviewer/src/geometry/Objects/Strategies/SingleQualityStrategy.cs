@@ -174,7 +174,7 @@ internal class SingleQualityStrategy : IObjectDisplayStrategy
     /// Decides under the lock whether an arriving mesh is shown; it may evict smaller objects to
     /// pay for it and returns their ids so they fall back to approximations.
     /// </summary>
-    public (bool MeshInfoChanged, long[] EvictedObjectIds) ShouldUpload(MeshEntry entry, IObjectStorage objectStorage)
+    public (bool, long[]) ShouldUpload(MeshEntry entry, IObjectStorage objectStorage)
     {
         var evictedIds = Array.Empty<long>();
 
