@@ -180,6 +180,8 @@ namespace calnera.eve.support
 
         public static float Max(Vector3 v) => Math.Max(v.X, Math.Max(v.Y, v.Z));
 
+        public static float ProductParts(this Vector3 v) => v.X * v.Y * v.Z;
+
         /// <summary>Angle in radians between two vectors.</summary>
         public static float Angle(Vector3 a, Vector3 b)
         {

@@ -4,8 +4,39 @@ using System.Collections.Generic;
 
 namespace calnera.eve
 {
+    /// <summary>A picture the engine lays over the scene: its pixels (32-bit BGRA rows), where it sits and whether it shows.</summary>
     public class UIImage
     {
+        public int Width { get; private set; }
+
+        public int Height { get; private set; }
+
+        public byte[] Pixels { get; private set; }
+
+        public System.Drawing.PointF CenterPosition { get; set; }
+
+        public bool CenterOnX { get; set; }
+
+        public bool CenterOnY { get; set; }
+
+        public bool Visible { get; set; } = true;
+
+        public static UIImage FromBitmap(System.Drawing.Bitmap bitmap)
+        {
+            var rect = new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height);
+            var data = bitmap.LockBits(rect, System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            try
+            {
+                var pixels = new byte[bitmap.Width * bitmap.Height * 4];
+                for (int y = 0; y < bitmap.Height; y++)
+                    System.Runtime.InteropServices.Marshal.Copy(data.Scan0 + y * data.Stride, pixels, y * bitmap.Width * 4, bitmap.Width * 4);
+                return new UIImage { Width = bitmap.Width, Height = bitmap.Height, Pixels = pixels };
+            }
+            finally
+            {
+                bitmap.UnlockBits(data);
+            }
+        }
     }
 
     public interface Interactor
@@ -304,6 +335,9 @@ namespace calnera.eve.Rendering.SceneObjects
 
     public class BoxedScreenSizeHandle
     {
+        public virtual void Init()
+        {
+        }
     }
 
 }

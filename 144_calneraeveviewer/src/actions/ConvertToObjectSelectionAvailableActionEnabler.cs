@@ -24,7 +24,7 @@ namespace calnera.eveviewer.actions
             using (var commands = DocumentObjectStore.GetStore(document, objectSettings.UseAnalysis).CreateCommands())
             {
                 // Only the first entry returned by GetObjectTypes is compared with Surface.
-                return commands.GetObjectTypes(id.Value)[0] == (int)ObjectType.Surface;        
+                return commands.GetObjectTypes(new[] { id.Value })[0] == (int)ObjectType.Surface;        
             }
         }
     }

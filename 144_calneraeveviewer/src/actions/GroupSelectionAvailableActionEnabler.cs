@@ -27,7 +27,7 @@ namespace calnera.eveviewer.actions
             // computed inside it.
             using (var commands = DocumentObjectStore.GetStore(document, objectSettings.UseAnalysis).CreateCommands())
             {
-                return commands.GetObjectTypes(id.Value)[0] == (int)ObjectType.Group;
+                return commands.GetObjectTypes(new[] { id.Value })[0] == (int)ObjectType.Group;
             }
         }
     }

@@ -8,6 +8,8 @@ using SharpDX;
 using System;
 using System.Runtime.CompilerServices;
 using CameraProperties = calnera.eve.CameraProperties;
+using Vector3 = SharpDX.Vector3;
+using Matrix = SharpDX.Matrix;
 
 namespace calnera.eveviewer.viewer
 {
