@@ -177,9 +177,9 @@ namespace calnera.eveviewer.preferences {
 		}
 
 		public static calnera.eve.Rendering.Interfacing.SamplingQuality OnlineSamplingQuality {
-			get { return (SamplingQuality)GetInt32(Key_OnlineSamplingQuality, (int) SamplingQuality.Nyquist, (int) SamplingQuality.NyquistND36, (int) SamplingQuality.LodBased); }
+			get { return (calnera.eve.Rendering.Interfacing.SamplingQuality)GetInt32(Key_OnlineSamplingQuality, (int) calnera.eve.Rendering.Interfacing.SamplingQuality.Nyquist, (int) calnera.eve.Rendering.Interfacing.SamplingQuality.NyquistND36, (int) calnera.eve.Rendering.Interfacing.SamplingQuality.LodBased); }
 			set {
-				SetInt32(Key_OnlineSamplingQuality, (int) value, (int) SamplingQuality.NyquistND36, (int) SamplingQuality.LodBased);
+				SetInt32(Key_OnlineSamplingQuality, (int) value, (int) calnera.eve.Rendering.Interfacing.SamplingQuality.NyquistND36, (int) calnera.eve.Rendering.Interfacing.SamplingQuality.LodBased);
 			}
 		}
 

@@ -3,12 +3,14 @@ using calnera.eveviewer.tools;
 
 namespace calnera.eveviewer.tools
 {
+#if false // repeat of DropMode in Drop.cs, whose explicit values are kept
     public enum DropMode
     {
         Fixed,
         Marker,
         Dynamic
     };
+#endif
 
     /// <summary>
     /// Settings for the drop tools; each setter raises PropertyChanged only when the value really

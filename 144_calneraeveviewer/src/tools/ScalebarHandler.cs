@@ -1,3 +1,4 @@
+using Microsoft.Extensions.DependencyInjection;
 using System;
 using System.ComponentModel;
 using calnera.browser.scalebar;

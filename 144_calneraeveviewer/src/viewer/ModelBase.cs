@@ -1,3 +1,4 @@
+using Microsoft.Extensions.DependencyInjection;
 using calnera.eveviewer.Services;
 using System;
 using System.ComponentModel;
