@@ -19,7 +19,7 @@ namespace Eve.Tests
         public ObjectMeshingTests()
         {
             if (Browser.PreferencesService == null)
-                Browser.PreferencesService = new FilePreferencesService(Path.Combine(Path.GetTempPath(), "eve-tests-" + Guid.NewGuid() + ".xml"));
+                Browser.PreferencesService = new FilePreferencesService(Path.Combine(Path.GetTempPath(), "eve-tests-preferences.xml"));
         }
 
         private static SegmentObject Box()
@@ -72,6 +72,35 @@ namespace Eve.Tests
             Assert.Equal(before._Vertices, after._Vertices);
             Assert.Equal(new Vector3(1, 1, 2.5f), loaded.Geometry.Scaling);
             Assert.Equal(before._Faces.Select(f => (f.V0, f.V1, f.V2)), after._Faces.Select(f => (f.V0, f.V1, f.V2)));
+        }
+            [Fact]
+        public void ObjectsExportedAsObjAreScaledByThePixelSizeAndReadBack()
+        {
+            if (Browser.Product == null)
+                Browser.Product = new calneraPro.CalneraProduct();
+            var settings = new ObjectMeshingSettings { SurfaceQuality = SurfaceQuality.Medium, SmoothingIterations = 0 };
+            var mesh = MeshUtilities.ConvertToTriangleMesh(ObjectMesher.GetMesh(Box(), settings, new MeshingProgressMonitor(CancellationToken.None)));
+            var instance = MeshUtilities.InstanceFromTriangleMesh(mesh);
+            instance.SurfaceColor = new Color3(1f, 0f, 0f);
+            var folder = Path.Combine(Path.GetTempPath(), "eve-obj-" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            var file = Path.Combine(folder, "objects.obj");
+
+            ObjFileWriter.ExportObjects(new calnera.ImageAbstraction.NullProgressMonitor(), Vector3.One, file,
+                new List<ObjectGeometry> { new ObjectGeometry(7, 0, "", instance) }, new Vector3(0.5f, 0.5f, 2f));
+
+            var lines = File.ReadAllLines(file);
+            Assert.Equal(mesh.FaceCount, lines.Count(l => l.StartsWith("f ")));
+            var read = ObjFileReader.LoadTriangleMeshes(file, new calnera.ImageAbstraction.NullProgressMonitor());
+            Assert.Single(read);
+            Assert.Equal(mesh.FaceCount, read[0].FaceCount);
+            // Positions are in micrometres: x and y halved, z doubled.
+            var zs = Enumerable.Range(0, read[0].VertexCount).Select(i => read[0].GetPosition(i).Z).ToList();
+            var zsBefore = Enumerable.Range(0, mesh.VertexCount).Select(i => mesh.GetPosition(i).Z).ToList();
+            Assert.Equal(2f * (zsBefore.Max() - zsBefore.Min()), zs.Max() - zs.Min(), 3);
+            Directory.Delete(folder, true);
+            // The material file's name is joined with a backslash; without path mapping it lands beside the folder.
+            File.Delete(folder + "\\objects.mtl");
         }
     }
 }
