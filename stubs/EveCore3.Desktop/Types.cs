@@ -197,8 +197,10 @@ namespace calnera.eve
     {
     }
 
+    /// <summary>Pixels of a rendered scene; the stand-in renders nothing, so buffers are empty.</summary>
     public class SceneBuffer
     {
+        public static readonly SceneBuffer Empty = new SceneBuffer();
     }
 
     public class VoxelCacheClientInfo
@@ -435,8 +437,23 @@ namespace calnera.eve.Interaction
 
 namespace calnera.eve.data
 {
+    /// <summary>A volume size in voxels (x, y, z); Empty is 0 x 0 x 0.</summary>
     public class BlockSize
     {
+        public static readonly BlockSize Empty = new BlockSize(0, 0, 0);
+
+        public BlockSize(int x, int y, int z)
+        {
+            X = x;
+            Y = y;
+            Z = z;
+        }
+
+        public int X { get; }
+
+        public int Y { get; }
+
+        public int Z { get; }
     }
 
 }
