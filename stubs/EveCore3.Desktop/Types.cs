@@ -4,12 +4,39 @@ using System.Collections.Generic;
 
 namespace calnera.eve
 {
-    public class GeometryInstance
-    {
-    }
-
+    /// <summary>A picture the engine lays over the scene: its pixels (32-bit BGRA rows), where it sits and whether it shows.</summary>
     public class UIImage
     {
+        public int Width { get; private set; }
+
+        public int Height { get; private set; }
+
+        public byte[] Pixels { get; private set; }
+
+        public System.Drawing.PointF CenterPosition { get; set; }
+
+        public bool CenterOnX { get; set; }
+
+        public bool CenterOnY { get; set; }
+
+        public bool Visible { get; set; } = true;
+
+        public static UIImage FromBitmap(System.Drawing.Bitmap bitmap)
+        {
+            var rect = new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height);
+            var data = bitmap.LockBits(rect, System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            try
+            {
+                var pixels = new byte[bitmap.Width * bitmap.Height * 4];
+                for (int y = 0; y < bitmap.Height; y++)
+                    System.Runtime.InteropServices.Marshal.Copy(data.Scan0 + y * data.Stride, pixels, y * bitmap.Width * 4, bitmap.Width * 4);
+                return new UIImage { Width = bitmap.Width, Height = bitmap.Height, Pixels = pixels };
+            }
+            finally
+            {
+                bitmap.UnlockBits(data);
+            }
+        }
     }
 
     public interface Interactor
@@ -17,10 +44,6 @@ namespace calnera.eve
     }
 
     public class Track3D
-    {
-    }
-
-    public class GeometricObject
     {
     }
 
@@ -174,8 +197,10 @@ namespace calnera.eve
     {
     }
 
+    /// <summary>Pixels of a rendered scene; the stand-in renders nothing, so buffers are empty.</summary>
     public class SceneBuffer
     {
+        public static readonly SceneBuffer Empty = new SceneBuffer();
     }
 
     public class VoxelCacheClientInfo
@@ -238,14 +263,6 @@ namespace calnera.eve
     {
     }
 
-    public interface IMemento
-    {
-    }
-
-    public interface IMementoAware
-    {
-    }
-
     public interface IViewerCoordinateTransformer
     {
     }
@@ -298,10 +315,6 @@ namespace calnera.eve.Rendering
 
 namespace calnera.eve.Rendering.Geometry
 {
-    public class Vertex
-    {
-    }
-
     public class GeometryRenderStyle
     {
     }
@@ -324,6 +337,9 @@ namespace calnera.eve.Rendering.SceneObjects
 
     public class BoxedScreenSizeHandle
     {
+        public virtual void Init()
+        {
+        }
     }
 
 }
@@ -421,12 +437,23 @@ namespace calnera.eve.Interaction
 
 namespace calnera.eve.data
 {
+    /// <summary>A volume size in voxels (x, y, z); Empty is 0 x 0 x 0.</summary>
     public class BlockSize
     {
-    }
+        public static readonly BlockSize Empty = new BlockSize(0, 0, 0);
 
-    public class ValueToLabelConverter
-    {
+        public BlockSize(int x, int y, int z)
+        {
+            X = x;
+            Y = y;
+            Z = z;
+        }
+
+        public int X { get; }
+
+        public int Y { get; }
+
+        public int Z { get; }
     }
 
 }

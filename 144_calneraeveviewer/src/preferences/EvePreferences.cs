@@ -8,6 +8,8 @@ using calnera.eveviewer.viewer;
 using calnera.eve.data;
 using calnera.eve.Rendering.Interfacing;
 using imagecore.license;
+using calnera.ImageAbstraction;
+using RenderMode = calnera.eve.RenderMode;
 
 namespace calnera.eveviewer.preferences {
 	/// <summary>
@@ -150,9 +152,9 @@ namespace calnera.eveviewer.preferences {
 		}
 
 		public static Interpolation DataInterpolation {
-			get { return (Interpolation) GetInt32(Key_DataInterpolation, (int) Interpolation.Linear, (int) Interpolation.Linear, (int) Interpolation.Bicubic); }
+			get { return (Interpolation) GetInt32(Key_DataInterpolation, (int) Interpolation.Bilinear, (int) Interpolation.Bilinear, (int) Interpolation.Bicubic); }
 			set {
-				SetInt32(Key_DataInterpolation, (int) value, (int) Interpolation.Linear, (int) Interpolation.Bicubic);
+				SetInt32(Key_DataInterpolation, (int) value, (int) Interpolation.Bilinear, (int) Interpolation.Bicubic);
 			}
 		}
 
@@ -175,9 +177,9 @@ namespace calnera.eveviewer.preferences {
 		}
 
 		public static calnera.eve.Rendering.Interfacing.SamplingQuality OnlineSamplingQuality {
-			get { return (SamplingQuality)GetInt32(Key_OnlineSamplingQuality, (int) SamplingQuality.Nyquist, (int) SamplingQuality.NyquistND36, (int) SamplingQuality.LodBased); }
+			get { return (calnera.eve.Rendering.Interfacing.SamplingQuality)GetInt32(Key_OnlineSamplingQuality, (int) calnera.eve.Rendering.Interfacing.SamplingQuality.Nyquist, (int) calnera.eve.Rendering.Interfacing.SamplingQuality.NyquistND36, (int) calnera.eve.Rendering.Interfacing.SamplingQuality.LodBased); }
 			set {
-				SetInt32(Key_OnlineSamplingQuality, (int) value, (int) SamplingQuality.NyquistND36, (int) SamplingQuality.LodBased);
+				SetInt32(Key_OnlineSamplingQuality, (int) value, (int) calnera.eve.Rendering.Interfacing.SamplingQuality.NyquistND36, (int) calnera.eve.Rendering.Interfacing.SamplingQuality.LodBased);
 			}
 		}
 

@@ -7,6 +7,9 @@ using calnera.eveviewer.Services;
 using SharpDX;
 using System;
 using System.Runtime.CompilerServices;
+using CameraProperties = calnera.eve.CameraProperties;
+using Vector3 = SharpDX.Vector3;
+using Matrix = SharpDX.Matrix;
 
 namespace calnera.eveviewer.viewer
 {
