@@ -5,7 +5,7 @@ namespace calnera.browser
 {
     public delegate void DocumentEventHandler(object sender, DocumentEventArgs e);
     public delegate void DocumentClosingEventHandler(object sender, DocumentClosingEventArgs e);
-    public delegate void DocumentChangedEventHandler(object sender, DocumentChangedEventArgs e);
+    public delegate void DocumentChangedEventHandler(ViewModel sender, DocumentChangedEventArgs e);
     public delegate void DocumentStructureChangedEventHandler(object sender, DocumentStructureChangedEventArgs e);
     public delegate void ScopeEventHandler(object sender, ScopeEventArgs e);
     public delegate void FramePlaneEventHandler(object sender, FramePlaneEventArgs e);
@@ -15,7 +15,7 @@ namespace calnera.browser
     public delegate void ObjectTagHandler(object sender, ObjectTagArgs e);
     public delegate void RegionModifiedEventHandler(object sender, RegionModifiedEventArgs e);
     public delegate void ColorSettingsHandler(object sender, ColorSettingsEventArgs e);
-    public delegate void ChannelVisibilityChangedEventHandler(object sender, ChannelVisibilityChangedEventArgs e);
+    public delegate void ChannelVisibilityChangedEventHandler(StackViewModel sender, ChannelVisibilityChangedEventArgs e);
     public delegate void ChannelNameEventHandler(object sender, ChannelNameEventArgs e);
     public delegate void ImageBoundsEventHandler(object sender, ImageBoundsEventArgs e);
     public delegate void MetadataEventHandler(object sender, MetadataEventArgs e);

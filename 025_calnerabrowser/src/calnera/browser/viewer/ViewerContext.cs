@@ -133,7 +133,7 @@ namespace calnera.browser
             }
             m_viewModel.setDocument(document);
             getStackViewModel()?.setScope(document?.ImageContainer?.DefaultImage);
-            DocumentChanged?.Invoke(this, new DocumentChangedEventArgs(oldDocument, document));
+            DocumentChanged?.Invoke(m_viewModel, new DocumentChangedEventArgs(oldDocument, document));
         }
 
         /// <summary>
@@ -178,7 +178,7 @@ namespace calnera.browser
 
         public void fireChannelVisibilityChanged(uint[] visibleChannels)
         {
-            ChannelVisibilityChanged?.Invoke(this, new ChannelVisibilityChangedEventArgs(getStackViewModel()?.getScope(), visibleChannels));
+            ChannelVisibilityChanged?.Invoke(getStackViewModel(), new ChannelVisibilityChangedEventArgs(getStackViewModel()?.getScope(), visibleChannels));
         }
 
         private void OnScopeRemoved(object sender, ScopeEventArgs e)
