@@ -73,7 +73,7 @@ namespace calnera.objectstore.featureprovider.coloc
             return new StoredFeatureParameterValue[]
             {
                 new StoredFeatureParameterValue() { Name = "Distance", DataType = calnera.objectstore.features.ValueDataType.Float, Unit = calnera.units.KnownMeasureInfos.Length.Name },
-                new StoredFeatureParameterValue() { Name = "Id", DataType = calnera.objectstore.features.ValueDataType.Object },
+                new StoredFeatureParameterValue() { Name = "Id", DataType = calnera.objectstore.features.ValueDataType.Id },
             };
         }
 

@@ -71,7 +71,7 @@ namespace calnera.objectstore.featureprovider.coloc
             return new StoredFeatureParameterValue[]
             {
                 new StoredFeatureParameterValue() { Name = "Overlap", DataType = calnera.objectstore.features.ValueDataType.Float, Unit = calnera.units.KnownMeasureInfos.Unitless.Name },
-                new StoredFeatureParameterValue() { Name = "Id", DataType = calnera.objectstore.features.ValueDataType.Object },
+                new StoredFeatureParameterValue() { Name = "Id", DataType = calnera.objectstore.features.ValueDataType.Id },
             };
         }
 

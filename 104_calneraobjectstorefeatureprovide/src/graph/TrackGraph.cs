@@ -1039,7 +1039,7 @@ namespace calnera.objectstore.featureprovider.graph
 		{
 			if (IsEmpty)
 			{
-				return new TrackStraightnessFeature();
+				return new TrackStraightnessFeature { MinStraightness = 0, MaxStraightness = 0 };
 			}
 
 			var displacementFeature = CalculateDisplacement();

@@ -158,11 +158,11 @@ namespace calnera.objectstore.featureprovider.graph
         {
             switch (centerType)
             {
-            case TrackCenterType.Location:
+            case TrackCenterType.CenterOfBoundingBox:
                 return features.FeatureRegistry.Instance.GetFeatureDescriptor("calnera.analysis.features.location");
-            case TrackCenterType.GeometricCentroid:
+            case TrackCenterType.CenterOfGeometry:
                 return features.FeatureRegistry.Instance.GetFeatureDescriptor("calnera.analysis.features.geometric-centroid");
-            case TrackCenterType.CenterOfMass:
+            case TrackCenterType.CenterOfIntensity:
                 if (image != null && centerChannel >= 0 && centerChannel < image.Bounds.SizeC)
                 {
                     string id = calnera.objectstore.features.KnownFeatures.GetChannelFeatureId("calnera.analysis.features.center-of-mass", centerChannel);
@@ -343,7 +343,7 @@ namespace calnera.objectstore.featureprovider.graph
                         }
                     }
 
-                    section.Value.SetSpots(spots.ToArray(), fromOldStore: false);
+                    section.Value.SetSpots(spots.ToArray(), ordered: false);
                 }
 
                 if (token.IsCancellationRequested) { break; }

@@ -1,6 +1,7 @@
 using calnera.objectstore.features;
 using calnera.objectstore.geometry;
 using calnera.objectstore.math;
+using Point3D = calnera.objectstore.geometry.Point3D;
 
 namespace calnera.objectstore.featureprovider.polyline;
 
