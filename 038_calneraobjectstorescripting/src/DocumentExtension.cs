@@ -1,8 +1,8 @@
 using calnera.ImageAbstraction;
 using calnera.objectstore.features;
-using calnera.objectstore.features.commands;
+// using calnera.objectstore.features.commands; (not in this code base; nothing of it is used here)
 using calnera.objectstore.styles;
-using calnera.Scripting.CS;
+// using calnera.Scripting.CS; (not in this code base; nothing of it is used here)
 using TeltaTec.Scripting;
 
 namespace calnera.objectstore.scripting

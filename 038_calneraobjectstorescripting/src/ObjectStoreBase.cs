@@ -1,14 +1,14 @@
 using calnera.browser;
 using calnera.ImageAbstraction;
 using calnera.objectstore.commands;
-using calnera.objectstore.docking;
-using calnera.objectstore.feature;
+// using calnera.objectstore.docking; (not in this code base; nothing of it is used here)
+// using calnera.objectstore.feature; (not in this code base; nothing of it is used here)
 using calnera.objectstore.features;
 using calnera.objectstore.geometry;
 using calnera.objectstore.scripting.calnera_objects;
 using calnera.objectstore.styles;
 using calnera.objectstore.styles.commands;
-using calnera.TeltaTec.CS;
+// using calnera.TeltaTec.CS; (not in this code base; nothing of it is used here)
 using calnera.units;
 using TeltaTec.Scripting;
 using System;

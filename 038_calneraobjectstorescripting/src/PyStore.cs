@@ -9,7 +9,7 @@ using calnera.objectstore.commands;
 using calnera.objectstore.features;
 using calnera.objectstore.scripting.calnera_objects;
 using calnera.objectstore.styles.commands;
-using calnera.ScriptingSupport;
+// using calnera.ScriptingSupport; (a class, not a namespace: its ScriptRunner is named in full below)
 using TeltaTec.Scripting;
 
 namespace calnera.objectstore.scripting
@@ -233,7 +233,7 @@ namespace calnera.objectstore.scripting
 			FlattenStylesJob job = new FlattenStylesJob(m_document, m_scopeID, m_useAnalysisStore);
 			// The progress monitor is tied to the script's token, so cancelling the script can
 			// stop the job.
-			NullProgressMonitor pm = new NullProgressMonitor(ScriptRunner.Token);
+			NullProgressMonitor pm = new NullProgressMonitor(ScriptingSupport.ScriptRunner.Token);
 			JobRunner.RunJob(job, pm);
 		}
 		

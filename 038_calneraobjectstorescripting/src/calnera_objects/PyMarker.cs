@@ -170,7 +170,8 @@ namespace calnera.objectstore.scripting.calnera_objects
         {
             // The split produces an integer location plus an offset. SetSubLocation then
             // range-checks that offset against [-0.5, 0.5].
-            PointFGeometry.SplitMarkerLocation(location.X, location.Y, location.Z, out geometry.Point3D intLoc, out Point3DF subLoc);
+            geometry.Point3D intLoc = default; Point3DF subLoc = default;
+            PointFGeometry.SplitMarkerLocation(location.X, location.Y, location.Z, ref intLoc, ref subLoc);
             // The location is written before the offset. If the offset check throws, the integer
             // location has already changed and m_isEdited is already set.
             SetLocation(intLoc.X, intLoc.Y, intLoc.Z);

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using calnera.ImageAbstraction;
 using calnera.objectstore.trace;
-using calnera.objectstore.trace.data;
-using calnera.objectstore.trace.graph;
-using calnera.objectstore.trace.layout;
+// using calnera.objectstore.trace.data; (not in this code base; nothing of it is used here)
+// using calnera.objectstore.trace.graph; (not in this code base; nothing of it is used here)
+// using calnera.objectstore.trace.layout; (not in this code base; nothing of it is used here)
 
 namespace calnera.objectstore.scripting.calnera_objects
 {

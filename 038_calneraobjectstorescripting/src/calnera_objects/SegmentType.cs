@@ -15,7 +15,7 @@ using calnera.objectstore.scripting;
 
 using TeltaTec.Scripting;
 
-using Histogram = calnera.objectstore.geometry.Histogram;
+// using Histogram = calnera.objectstore.geometry.Histogram; (not in this code base; nothing of it is used here)
 
 namespace calnera.objectstore.scripting.calnera_objects
 {

@@ -4,16 +4,16 @@ using System.Linq;
 using System.Reflection;
 using calnera;
 using calnera.objectstore.features;
-using calnera.ObjectStorage;
-using calnera.ObjectStorage.arvCore;
+// using calnera.ObjectStorage; (not in this code base; nothing of it is used here)
+// using calnera.ObjectStorage.arvCore; (not in this code base; nothing of it is used here)
 using calnera.browser;
 using calnera.browser.commands;
 using calnera.ImageAbstraction;
 using calnera.objectstore;
 using calnera.objectstore.commands;
-using calnera.objectstore.dbifc;
-using calnera.ObjectStorage.arvCore.ImageSize;
-using calnera.objectstore.objects;
+// using calnera.objectstore.dbifc; (not in this code base; nothing of it is used here)
+// using calnera.ObjectStorage.arvCore.ImageSize; (not in this code base; nothing of it is used here)
+// using calnera.objectstore.objects; (not in this code base; nothing of it is used here)
 using calnera.objectstore.scripting.calnera_objects;
 using calnera.units;
 using TeltaTec.Scripting;
@@ -569,21 +569,21 @@ namespace calnera.objectstore.scripting.calnera_objects
             // and the ScriptTrace constructor throws. Unknown type IDs throw.
             switch (obj.NumericTypeId)
             {
-                case (int) ObjectTypeRepresentation.Group:
+                case ObjectTypes.Group:
                     return new PyGroup(obj as GroupObject);
-                case (int) ObjectTypeRepresentation.Marker:
+                case ObjectTypes.Marker:
                     return new PyMarker(obj as MarkerObject);
-                case (int) ObjectTypeRepresentation.Region:
+                case ObjectTypes.Region:
                     return new PyRegion(obj as RegionObject);
-                case (int) ObjectTypeRepresentation.Segment:
+                case ObjectTypes.Segment:
                     return new PySegment(obj as SegmentObject);
-                case (int) ObjectTypeRepresentation.Track:
+                case ObjectTypes.Track:
                     return new ScriptTrack(obj as TrackObject);
-                case (int)ObjectTypeRepresentation.Trace:
+                case ObjectTypes.Trace:
                     return new ScriptTrace(obj as TraceObject);
-                case (int)ObjectTypeRepresentation.Line:
+                case ObjectTypes.Line3D:
                     return new PyPolyline(obj as Line3DObject);
-                case (int)ObjectTypeRepresentation.Surface:
+                case ObjectTypes.Surface:
                     return new PyIsoSurface(obj as SurfaceObject);
                 default:
                     throw new Exception("Type not found");
