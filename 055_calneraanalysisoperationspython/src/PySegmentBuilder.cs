@@ -11,6 +11,7 @@ using calnera.processing;
 using calnera.processing.data;
 using calnera.processing.execution;
 using calnera.processing.settings;
+using ConnectivityType = calnera.processing.settings.ConnectivityType;
 using TeltaTec.Scripting;
 using System;
 using System.Collections.Generic;

@@ -8,7 +8,7 @@ using calnera.analysis.design;
 using calnera.ImageAbstraction;
 using calnera.analysis.core;
 using calnera.objectstore;
-using calnera.objectstore.elements;
+// using calnera.objectstore.elements; (not in this code base; nothing of it is used here)
 
 using calnera.analysis.preferences;
 using Newtonsoft.Json;
@@ -23,7 +23,7 @@ namespace calnera.analysis.operations.python
 		Name = "Python Object Modifier",
         Description = "Loads and run a python script. Both input and output are object storage.",
 		CategoryId = "operation.category.volume",
-        HelpId = (int)HelpInformation.OperationHelpID.Volume_PythonCustomOperator)]
+        HelpId = HelpIds.Analysis_Volume_PythonSegmentModificationScriptingOperation)]
 	public class PythonObjectModificationScriptingOperation : ObjectSourceOperationBase, IPythonScriptingOperation
 	{
 		#region Fields
@@ -54,7 +54,7 @@ namespace calnera.analysis.operations.python
 		#region Operation Overrides
 
 		/// <summary>Specifies the operation type.</summary>
-		protected override ObjectOperationType OperationType => ObjectOperationType.Segmentation;
+		protected override ObjectOperationType OperationType => ObjectOperationType.PythonScript;
 
 		/// <summary>
 		/// Port indices are fixed by creation order: input 0 is objects, input 1 is voxels, output

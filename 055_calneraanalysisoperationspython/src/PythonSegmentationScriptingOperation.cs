@@ -9,10 +9,10 @@ using calnera.analysis.design;
 using calnera.ImageAbstraction;
 using calnera.analysis.core;
 using calnera.objectstore;
-using calnera.objectstore.elements;
+// using calnera.objectstore.elements; (not in this code base; nothing of it is used here)
 
 using Newtonsoft.Json;
-using HelpInformation = calnera.analysis.core.HelpInformation;
+// using HelpInformation = calnera.analysis.core.HelpInformation; (not in this code base: its ids are calnera.analysis.HelpIds)
 
 namespace calnera.analysis.operations.python
 {
@@ -21,7 +21,7 @@ namespace calnera.analysis.operations.python
 		Name = "Python Segmenter",
 		Description = "Loads and run a python script.",
 		CategoryId = "operation.category.segmentation",
-		HelpId = (int)HelpInformation.OperationHelpID.Segmentation_PythonCustomOperator
+		HelpId = HelpIds.Analysis_Segmentation_PythonSegmentationScriptingOperation
 	)]
 	public class PythonSegmentationScriptingOperation : ObjectSourceOperationBase, IPythonScriptingOperation
 	{
@@ -48,7 +48,7 @@ namespace calnera.analysis.operations.python
 		#region Operation Overrides
 
 		/// <summary>Specifies the operation type.</summary>
-		protected override ObjectOperationType OperationType => ObjectOperationType.Segmentation;
+		protected override ObjectOperationType OperationType => ObjectOperationType.PythonScript;
 
 		/// <summary>
 		/// One voxel input that may stay unconnected, but RunCore fails without it.
