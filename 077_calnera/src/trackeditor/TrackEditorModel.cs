@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using calnera.objectstore;
 using calnera.objectstore.styles;
-using calnera.Units;
+// using calnera.Units; (not in this code base; nothing of it is used here)
 
 #region TrackEditorModel
 namespace calnera.trackeditor

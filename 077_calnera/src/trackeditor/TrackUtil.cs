@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using calnera.objecttrackeditor;
-using calnera.objecttrackeditor.api;
+// using calnera.objecttrackeditor.api; (not in this code base; nothing of it is used here)
 using calnera.objecttrackeditor.commands;
 using calnera.objectstore;
 

@@ -11,7 +11,7 @@ namespace calnera.objecttrackeditor.dialog
         /// <summary>
         /// Declares one unitless member of COLOR data type at index 0.
         /// </summary>
-        [UnitlessFeatureMember("Color", 0, ValueDataType.COLOR)]
+        [UnitlessFeatureMember("Color", 0, ValueDataType.Color)]
         public string Color { get; init; }
 
         public long? GetInt64Value(int index)

@@ -15,6 +15,7 @@ using calnera.objectstore.features;
 using calnera.objectstore.geometry;
 using calnera.objectstore.styles;
 using calnera.objecttrackeditor.commands;
+using ObjectInfo = calnera.objectstore.ObjectInfo;
 using calnera.objectstoreui.data;
 using calnera.objectstoreui.dialog;
 using calnera.objecttrackeditor.dialog;

@@ -38,6 +38,13 @@ namespace calnera.trackeditor.commands
         IList<Section> GetMovedSections(IList<Section> sectionsToMove);
     }
 
+    /// <summary>
+    /// Command that tags a track as edited by hand.
+    /// </summary>
+    public interface IMarkTrackAsEditedCommand : ITrackEditorCommand
+    {
+    }
+
     public interface ICreateSectionCommand : ITrackEditorCommand
     {
         /// <summary>

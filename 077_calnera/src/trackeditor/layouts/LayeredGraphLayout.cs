@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using ObjectStore;
+// using ObjectStore; (not in this code base; nothing of it is used here)
 
 using Microsoft.Extensions.Logging;
 
