@@ -5,7 +5,7 @@ using calnera.analysis.segmentation.publishers;
 using calnera.objectstore;
 using calnera.objectstore.geometry;
 using calnera.objectstore.regionmask;
-using calnera.objectstore.StoreEvents;
+// using calnera.objectstore.StoreEvents; (not in this code base; nothing of it is used here)
 
 namespace calnera.analysis.tracing
 {

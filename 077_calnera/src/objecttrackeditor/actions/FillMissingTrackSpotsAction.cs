@@ -3,6 +3,7 @@ using calnera.browser.commands;
 using calnera.browser.jobs;
 using calnera.ImageAbstraction;
 using calnera.objecttrackeditor.commands;
+using ObjectInfo = calnera.objecttrackeditor.commands.ObjectInfo;
 // using calnera.objecttrackeditor.Properties; (not in this code base; nothing of it is used here)
 using calnera.objectstore;
 using calnera.objectstore.geometry;

@@ -11,7 +11,7 @@ namespace calnera.objecttrackeditor.dialog
     public class DummyColorFeatureDescriptor : FeatureDescriptor<DummyColorFeature>
     {
         public DummyColorFeatureDescriptor() :
-            base(id: "calnera.dummy.color-feature", label: string.Empty)
+            base(id: "calnera.dummy.color-feature", name: string.Empty)
         {
         }
 

@@ -11,7 +11,7 @@ namespace calnera.objecttrackeditor.dialog
     public class DummyDistanceFeatureDescriptor : FeatureDescriptor<DummyDistanceFeature>
     {
         public DummyDistanceFeatureDescriptor() :
-            base(id: "calnera.dummy.distance-feature", label: "Distance")
+            base(id: "calnera.dummy.distance-feature", name: "Distance")
         {
         }
 

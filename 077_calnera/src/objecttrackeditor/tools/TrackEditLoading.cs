@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using calnera.objectstore;
 using calnera.trackeditor;
+using Selection = calnera.objectstore.Selection;
 
 namespace calnera.objecttrackeditor.tools
 {

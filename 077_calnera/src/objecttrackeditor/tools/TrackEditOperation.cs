@@ -16,6 +16,7 @@ using calnera.objectstoreui;
 // using calnera.optionsui.commands; (not in this code base; nothing of it is used here)
 using calnera.trackeditor;
 using calnera.objecttrackeditor.commands;
+using ObjectInfo = calnera.objecttrackeditor.commands.ObjectInfo;
 using calnera.objecttrackeditor.trackeditormodel;
 
 namespace calnera.objecttrackeditor.tools
