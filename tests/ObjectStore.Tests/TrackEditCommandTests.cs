@@ -7,6 +7,7 @@ using calnera.browser;
 using calnera.ImageAbstraction;
 using calnera.ImageAbstraction.Sis;
 using calnera.objectstore;
+using calnera.browser.jobs;
 using calnera.objecttrackeditor.commands;
 using Xunit;
 using EditorSpot = calnera.trackeditor.Spot;
@@ -72,6 +73,49 @@ namespace ObjectStore.Tests
             Assert.True(new ConnectCommand(context, track, first.Section, second.Section, false).Execute());
             using (var commands = m_document.GetObjectStoreFactory(false).CreateCommands())
                 Assert.Empty(commands.GetTrackLayout(track.Id).Connections);
+        }
+            [Fact]
+        public void FillMissingSpotsCreatesMarkersForLayoutSpotsWithoutObjectsAndIsUndoneInOneStep()
+        {
+            var image = m_document.ImageContainer.DefaultImage;
+            var context = new ObjectStoreCommandContext(m_document, image, false);
+            var createTrack = new CreateTrackCommand(context, new TrackInfo(TrackCenterType.CenterOfGeometry, 0) { Name = "cell 1", Tags = new[] { "cells" } });
+            Assert.True(createTrack.Execute());
+            var track = createTrack.CreatedTrack;
+            // A layout whose spots have no objects (ids no stored object has): the gaps the action fills.
+            using (var commands = m_document.GetObjectStoreFactory(false).CreateCommands())
+            {
+                var layout = commands.GetTrackLayout(track.Id);
+                layout.AddSection(new[] { new TrackSpot { Id = 1001, X = 2.5, Y = 3.25, T = 1 }, new TrackSpot { Id = 1002, X = 5, Y = 6, T = 3 } });
+                layout.Invalidate();
+                commands.UpdateTrackLayout(layout);
+            }
+
+            // The job the "Fill missing spots in tracks" action schedules for the selected objects.
+            var jobType = typeof(CreateTrackCommand).Assembly.GetType("calnera.objecttrackeditor.actions.FillMissingTrackSpotsJob", true);
+            var job = (DocumentJob)Activator.CreateInstance(jobType, m_document, image, false, new[] { track.Id });
+            Assert.Equal(JobResult.Succeeded, job.run(new NullProgressMonitor()));
+
+            using (var commands = m_document.GetObjectStoreFactory(false).CreateCommands())
+            {
+                var spots = commands.GetChildrenIds(track.Id).ToArray();
+                Assert.Equal(2, spots.Length);
+                var objects = commands.GetObjects().Where(o => spots.Contains(o.Id)).OrderBy(o => o.Name).ToArray();
+                Assert.Equal(new[] { "Spot at Frame 1", "Spot at Frame 3" }, objects.Select(o => o.Name).ToArray());
+                Assert.All(objects, o => Assert.IsType<MarkerObject>(o));
+                Assert.All(spots, id => Assert.Contains("cells", commands.GetTags(id).Select(t => t.Name)));
+                // The layout now names the created objects.
+                Assert.Equal(spots.OrderBy(i => i), commands.GetTrackLayout(track.Id).Sections.SelectMany(s => s.Spots).Select(s => s.Id).OrderBy(i => i));
+            }
+
+            // A second run finds nothing missing and adds no undo step.
+            int undos = m_document.getCommandStack().getNumberOfUndos();
+            Assert.Equal(JobResult.Succeeded, ((DocumentJob)Activator.CreateInstance(jobType, m_document, image, false, new[] { track.Id })).run(new NullProgressMonitor()));
+            Assert.Equal(undos, m_document.getCommandStack().getNumberOfUndos());
+
+            Assert.True(m_document.getCommandStack().undo());
+            using (var commands = m_document.GetObjectStoreFactory(false).CreateCommands())
+                Assert.Empty(commands.GetChildrenIds(track.Id));
         }
     }
 }
