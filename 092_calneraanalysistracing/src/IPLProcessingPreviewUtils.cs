@@ -7,7 +7,7 @@ using calnera.ipl;
 using calnera.objectstore;
 using calnera.objectstore.geometry;
 using calnera.objectstore.regionmask;
-// using calnera.objectstore.StoreEvents; (not in this code base; nothing of it is used here)
+using calnera.objectstore.StoreEvents;
 using System;
 using System.Collections.Generic;
 using System.Linq;

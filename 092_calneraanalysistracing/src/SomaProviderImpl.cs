@@ -1,12 +1,12 @@
 using calnera.analysis.segmentation;
-// using calnera.AnalysisApp; (not in this code base; nothing of it is used here)
+using calnera.AnalysisApp;
 using calnera.ImageAbstraction;
 using calnera.ipl;
 using calnera.objectstore;
 using static calnera.objectstore.featureprovider.Centroid;
 using calnera.objectstore.geometry;
 using calnera.objectstore.regionmask;
-// using calnera.objectstore.StoreEvents; (not in this code base; nothing of it is used here)
+using calnera.objectstore.StoreEvents;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;

@@ -4,12 +4,12 @@ using calnera.analysis.core;
 using calnera.analysis.imageEvaluation;
 using calnera.ImageAbstraction;
 using System.Linq;
-// using calnera.browser.fs; (not in this code base; nothing of it is used here)
+using calnera.browser.fs;
 using System.IO;
 using System.Text.RegularExpressions;
 using calnera.objectstore;
 using System.Threading;
-// using calnera.objectstore.objectStorage; (not in this code base; nothing of it is used here)
+using calnera.objectstore.objectStorage;
 using calnera.analysis.segmentation;
 using calnera.objectstore.trace;
 using Microsoft.Extensions.Logging;

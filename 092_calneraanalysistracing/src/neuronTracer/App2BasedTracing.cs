@@ -4,7 +4,7 @@ using calnera.analysis.preview;
 using calnera.analysis.preferences;
 using calnera.ImageAbstraction;
 using calnera.ipl;
-// using calnera.ipl.extended.rayTracing; (not in this code base; nothing of it is used here)
+using calnera.ipl.extended.rayTracing;
 using calnera.processing;
 using calnera.processing.data;
 using calnera.processing.settings;

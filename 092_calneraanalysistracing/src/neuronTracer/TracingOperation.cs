@@ -8,10 +8,10 @@ using calnera.analysis.core;
 using calnera.analysis.design;
 using calnera.analysis.preview;
 using calnera.analysis.utils;
-// using calnera.cache; (not in this code base; nothing of it is used here)
+using calnera.cache;
 using calnera.ImageAbstraction;
 using calnera.ipl;
-// using calnera.processing.algorithms.imageOps.tracing; (not in this code base; nothing of it is used here)
+using calnera.processing.algorithms.imageOps.tracing;
 using calnera.processing.data;
 using calnera.units;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using calnera.analysis.core;
-// using calnera.analysis.exceptions; (not in this code base; nothing of it is used here)
+using calnera.analysis.exceptions;
 using calnera.analysis.imageEvaluation;
 using calnera.analysis.preferences;
 using calnera.processing.execution;

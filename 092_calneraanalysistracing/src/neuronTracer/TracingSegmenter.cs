@@ -8,10 +8,10 @@ using System.Linq;
 using System.Reflection;
 using System.Xml;
 
-// using calnera.analysis.adapter; (not in this code base; nothing of it is used here)
+using calnera.analysis.adapter;
 using calnera.analysis.core;
 using calnera.analysis.design;
-// using calnera.analysis.imageProcessing.segmentation; (not in this code base; nothing of it is used here)
+using calnera.analysis.imageProcessing.segmentation;
 using calnera.analysis.preview;
 using calnera.analysis.preferences;
 using calnera.analysis.tracing.neuronTracer;
@@ -20,7 +20,7 @@ using calnera.analysis.utils;
 using calnera.ImageAbstraction;
 using calnera.objectstore;
 using calnera.processing.data;
-// using calnera.settings; (not in this code base; nothing of it is used here)
+using calnera.settings;
 using calnera.units;
 
 namespace calnera.analysis.tracing.neuronTracer

@@ -2,7 +2,7 @@ using calnera.analysis.core;
 using calnera.objectstore;
 using calnera.objectstore.edit.trace;
 
-// using TeltaTec.CS; (not in this code base; nothing of it is used here)
+using TeltaTec.CS;
 
 namespace calnera.analysis.tracing.spineTracer;
 

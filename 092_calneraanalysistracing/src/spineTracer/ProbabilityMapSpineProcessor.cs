@@ -1,5 +1,5 @@
 using System.Collections.Concurrent;
-// using AnalysisOperations.ClassifierCS; (not in this code base; nothing of it is used here)
+using AnalysisOperations.ClassifierCS;
 using calnera.analysis.classifier;
 using calnera.analysis.core;
 using calnera.analysis.imageEvaluation;

@@ -15,16 +15,16 @@ using calnera.objectstore.features;
 using calnera.objectstore.geometry;
 using calnera.objectstore.regionmask;
 using static System.Math;
-// using calnera.ObjectStore.Features; (not in this code base; nothing of it is used here)
-// using calnera.objectstore.imaging; (not in this code base; nothing of it is used here)
+using calnera.ObjectStore.Features;
+using calnera.objectstore.imaging;
 using CudaManagement;
 using calnera.processing;
-// using calnera.imageAbstraction; (not in this code base; nothing of it is used here)
+using calnera.imageAbstraction;
 using calnera.analysis.imageEvaluation;
 using calnera.processing.settings;
 using calnera.processing.execution;
 using calnera.processing.data;
-// using calnera.ObjectStore.FeatureProvider; (not in this code base; nothing of it is used here)
+using calnera.ObjectStore.FeatureProvider;
 using SpinePoint = calnera.ipl.SpinePoint;
 
 namespace calnera.analysis.tracing.spineTracer

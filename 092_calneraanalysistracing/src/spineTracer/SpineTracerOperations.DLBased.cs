@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 
 using calnera.analysis.core;
 using calnera.analysis.imageProcessing.processing;
-// using calnera.analysis.imageProcessing.structuring; (not in this code base; nothing of it is used here)
+using calnera.analysis.imageProcessing.structuring;
 using calnera.analysis.imageProcessing.strategies;
 using calnera.analysis.imageProcessing.utils;
 using calnera.analysis.operations.dl;
@@ -17,9 +17,9 @@ using calnera.objectstore.commands.trace;
 using calnera.objectstore.edit;
 using calnera.objectstore.edit.trace;
 using calnera.objectstore.geometry;
-// using calnera.objectstore.geometry.shapes; (not in this code base; nothing of it is used here)
-// using calnera.objectstore.operations; (not in this code base; nothing of it is used here)
-// using calnera.objectstore.properties; (not in this code base; nothing of it is used here)
+using calnera.objectstore.geometry.shapes;
+using calnera.objectstore.operations;
+using calnera.objectstore.properties;
 using calnera.analysis.utils;
 
 using static calnera.analysis.preview.PreviewLayerDescription;

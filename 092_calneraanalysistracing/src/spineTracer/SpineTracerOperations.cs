@@ -3,25 +3,25 @@ using System.Collections.Concurrent;
 
 using calnera.analysis.core;
 using calnera.analysis.imageProcessing.processing;
-// using calnera.analysis.imageProcessing.structuring; (not in this code base; nothing of it is used here)
+using calnera.analysis.imageProcessing.structuring;
 using calnera.analysis.imageProcessing.strategies;
 using calnera.analysis.imageProcessing.utils;
 using calnera.analysis.operations.dl;
 using calnera.analysis.preview;
-// using calnera.analysis.settings; (not in this code base; nothing of it is used here)
+using calnera.analysis.settings;
 using calnera.ImageAbstraction;
 using calnera.objectstore;
 using calnera.objectstore.commands.trace;
 using calnera.objectstore.edit;
 using calnera.objectstore.edit.trace;
-// using calnera.objectstore.geometry.shapes; (not in this code base; nothing of it is used here)
-// using calnera.objectstore.operations; (not in this code base; nothing of it is used here)
+using calnera.objectstore.geometry.shapes;
+using calnera.objectstore.operations;
 
 using static calnera.analysis.preview.PreviewLayerDescription;
 using static calnera.objectstore.SemanticType;
 using static calnera.objectstore.operations.MemoryUtils;
 using static calnera.analysis.imageProcessing.utils.BlockingUtils;
-// using calnera.analysis.operations.classifierCS.gpu; (not in this code base; nothing of it is used here)
+using calnera.analysis.operations.classifierCS.gpu;
 using calnera.analysis.utils;
 
 namespace calnera.analysis.tracing.spineTracer {

@@ -4,16 +4,16 @@ using System.Xml;
 
 using calnera.analysis.core;
 using calnera.analysis.design;
-// using calnera.analysis.management; (not in this code base; nothing of it is used here)
+using calnera.analysis.management;
 using calnera.analysis.objectmodification.operations;
 using calnera.analysis.objectmodification.publishers;
-// using calnera.analysis.utility.extensions; (not in this code base; nothing of it is used here)
+using calnera.analysis.utility.extensions;
 using calnera.ImageAbstraction;
 using calnera.objectstore;
-// using calnera.objectstore.edit.tracing; (not in this code base; nothing of it is used here)
+using calnera.objectstore.edit.tracing;
 using calnera.objectstore.features;
 using calnera.objectstore.featureprovider;
-// using calnera.objectstore.featureprovider.tracing; (not in this code base; nothing of it is used here)
+using calnera.objectstore.featureprovider.tracing;
 using calnera.objectstore.regionmask;
 
 using Newtonsoft.Json;

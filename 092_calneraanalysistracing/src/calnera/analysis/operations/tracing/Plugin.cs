@@ -1,4 +1,4 @@
-// using calnera.analysis.operations.imageProcessing; (not in this code base; nothing of it is used here)
+using calnera.analysis.operations.imageProcessing;
 using calnera.analysis.tracing.neuronTracer;
 using calnera.analysis.tracing.spineTracer;
 using calnera.analysis.tracing.traceToSegment;
