@@ -1,6 +1,6 @@
 using calnera.browser;
 using calnera.objecttrackeditor.dialog;
-// using calnera.objecttrackeditor.Properties; (not in this code base; nothing of it is used here)
+using calnera.objecttrackeditor.Properties;
 using led = BrowserControls;
 using Vision.ProductUsage;
 

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
 using BrowserControls;
-// using calnera.objecttrackeditor.Properties; (not in this code base; nothing of it is used here)
+using calnera.objecttrackeditor.Properties;
 using calnera.objectstoreui.data;
 using calnera.objectstoreui.dialog;
 

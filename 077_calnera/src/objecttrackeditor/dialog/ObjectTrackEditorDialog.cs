@@ -8,18 +8,18 @@ using calnera.browser;
 using calnera.browser.actions;
 using calnera.browser.commands;
 using calnera.browser.preferences;
-// using calnera.browser.services; (not in this code base; nothing of it is used here)
+using calnera.browser.services;
 using calnera.browser.ui;
 using calnera.browser.image;
 using calnera.gridview;
 using calnera.ImageAbstraction;
 using calnera.objectstore;
 using calnera.objectstore.features;
-// using calnera.objectstore.features.locations; (not in this code base; nothing of it is used here)
+using calnera.objectstore.features.locations;
 using calnera.objectstore.styles;
 using calnera.objecttrackeditor.controller;
 using calnera.objecttrackeditor.trackeditormodel;
-// using calnera.objecttrackeditor.Properties; (not in this code base; nothing of it is used here)
+using calnera.objecttrackeditor.Properties;
 using calnera.objectstoreui.dialog;
 using calnera.trackeditor;
 using calnera.trackeditor.controller;

@@ -9,11 +9,11 @@ using Microsoft.Extensions.Logging;
 using calnera.objectstore;
 using calnera.objectstore.commands;
 using calnera.objectstore.geometry;
-// using calnera.objectstore.geometry.features; (not in this code base; nothing of it is used here)
+using calnera.objectstore.geometry.features;
 using calnera.objectstoreui;
-// using calnera.objectstoreui.commands; (not in this code base; nothing of it is used here)
-// using calnera.visionui.commands; (not in this code base; nothing of it is used here)
-// using calnera.optionsui.commands; (not in this code base; nothing of it is used here)
+using calnera.objectstoreui.commands;
+using calnera.visionui.commands;
+using calnera.optionsui.commands;
 using calnera.trackeditor;
 using calnera.objecttrackeditor.commands;
 using ObjectInfo = calnera.objecttrackeditor.commands.ObjectInfo;

@@ -10,7 +10,7 @@ using System.ComponentModel;
 using calnera.trackeditor;
 using calnera.objecttrackeditor.commands;
 using calnera.objectstore.commands;
-// using calnera.objectstoreui.commands; (not in this code base; nothing of it is used here)
+using calnera.objectstoreui.commands;
 
 namespace calnera.objecttrackeditor.tools
 {

@@ -1,5 +1,5 @@
 using calnera.browser.util;
-// using calnera.objecttrackeditor.Properties; (not in this code base; nothing of it is used here)
+using calnera.objecttrackeditor.Properties;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
