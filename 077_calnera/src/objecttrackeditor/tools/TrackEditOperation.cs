@@ -16,6 +16,7 @@ using calnera.visionui.commands;
 using calnera.optionsui.commands;
 using calnera.trackeditor;
 using calnera.objecttrackeditor.commands;
+using ObjectInfo = calnera.objecttrackeditor.commands.ObjectInfo;
 using calnera.objecttrackeditor.trackeditormodel;
 
 namespace calnera.objecttrackeditor.tools
