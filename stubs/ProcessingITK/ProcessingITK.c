@@ -2,7 +2,8 @@
  * Stand-in for the native ProcessingITK library (the product's own ITK build) that
  * calnera.processing calls through [DllImport("ProcessingITK")]. It exports the same entry points
  * with the same struct layouts and computes the filters in plain C on the voxel blocks it is
- * handed: threshold, morphology (erosion, dilation, opening, closing), gaussian, mean, median,
+ * handed: threshold, morphology (erosion, dilation, opening, closing, top-hats, Beucher
+ * gradient), gaussian, mean, median, bilateral,
  * invert, scalar math, clamp, sigmoid, gradient magnitude / Sobel, threshold and label-image
  * segmentation with connected-component labelling, seeded region growing, RGB threshold
  * segmentation, signed Euclidean distance map, extrema / statistics / histogram / bounding box
@@ -47,6 +48,8 @@ typedef struct { double diameter; int useLegacyMode; } DiameterLegacySettings;
 typedef struct { double diameter; } DiameterSettings;
 typedef struct { double diameter; double rank; } MedianDenoisingSettings;
 typedef struct { double scalar; } ScalarSettings;
+typedef struct { double diameter, intensityRange; } BilateralSettings;
+typedef struct { double diameter, minimum, maximum; } DiameterMinMaxSettings;
 typedef struct { double mean, difference, minimum, maximum; } SigmoidSettings;
 typedef struct { int splitComponents; int connectivity; } LabelImageSegmentationSettings;
 typedef struct { double maximumDistance, threshold; int maskSeeds, lowContrastBorders, connectivity; } SeededWatershedSettings;
@@ -163,6 +166,25 @@ static void morphology(double *d, const BlockBounds *b, const MorphologySettings
     case 1: rank_extreme(d, t, b, rx, ry, rz, ball, 1); memcpy(d, t, sizeof(double) * n); break;
     case 2: rank_extreme(d, t, b, rx, ry, rz, ball, 0); rank_extreme(t, d, b, rx, ry, rz, ball, 1); break;
     case 3: rank_extreme(d, t, b, rx, ry, rz, ball, 1); rank_extreme(t, d, b, rx, ry, rz, ball, 0); break;
+    case 4: case 5: case 6: case 7: {
+        /* top-hats: bright = image - opening, dark = closing - image, both = closing - opening;
+           Beucher gradient = dilation - erosion */
+        double *u = malloc(sizeof(double) * (n ? n : 1)), *open = malloc(sizeof(double) * (n ? n : 1)), *close = malloc(sizeof(double) * (n ? n : 1));
+        rank_extreme(d, t, b, rx, ry, rz, ball, 0);
+        rank_extreme(t, open, b, rx, ry, rz, ball, 1);
+        rank_extreme(d, u, b, rx, ry, rz, ball, 1);
+        rank_extreme(u, close, b, rx, ry, rz, ball, 0);
+        for (long i = 0; i < n; i++) {
+            switch (s->filter) {
+            case 4: d[i] = d[i] - open[i]; break;
+            case 5: d[i] = close[i] - d[i]; break;
+            case 6: d[i] = close[i] - open[i]; break;
+            default: d[i] = u[i] - t[i]; break;
+            }
+        }
+        free(u); free(open); free(close);
+        break;
+    }
     default: log_msg("ProcessingITK stand-in: morphology filter %d is passed through", s->filter); break;
     }
     free(t);
@@ -256,6 +278,32 @@ static void gradient_magnitude(double *d, const BlockBounds *b, int physical)
         double gz = sz > 1 ? (AT(x, y, z < sz - 1 ? z + 1 : z) - AT(x, y, z > 0 ? z - 1 : z)) / (2 * ps[2]) : 0;
 #undef AT
         out[((long)z * sy + y) * sx + x] = sqrt(gx * gx + gy * gy + gz * gz);
+    }
+    memcpy(d, out, sizeof(double) * n);
+    free(out);
+}
+
+/* bilateral: a Gaussian of the distance (sigma from the diameter) times a Gaussian of the
+   intensity difference (sigma intensityRange), normalised over the window */
+static void bilateral(double *d, const BlockBounds *b, const BilateralSettings *s)
+{
+    int sx = b->sizeX, sy = b->sizeY, sz = b->sizeZ;
+    double size = b->pixelSizeX > 0 ? s->diameter / b->pixelSizeX : s->diameter;
+    double sigma = size <= 1.0 ? 0.5 : 0.3 * ((size - 1.0) * 0.5 - 1.0) + 0.8;
+    double range = s->intensityRange > 0 ? s->intensityRange : 1;
+    int r = (int)ceil(2 * sigma), rz = sz > 1 ? r : 0;
+    long n = volume(b);
+    double *out = malloc(sizeof(double) * (n ? n : 1));
+    for (int z = 0; z < sz; z++) for (int y = 0; y < sy; y++) for (int x = 0; x < sx; x++) {
+        double c = d[((long)z * sy + y) * sx + x], acc = 0, w = 0;
+        for (int dz = -rz; dz <= rz; dz++) for (int dy = -r; dy <= r; dy++) for (int dx = -r; dx <= r; dx++) {
+            int xx = x + dx, yy = y + dy, zz = z + dz;
+            if (xx < 0 || yy < 0 || zz < 0 || xx >= sx || yy >= sy || zz >= sz) continue;
+            double v = d[((long)zz * sy + yy) * sx + xx];
+            double k = exp(-(double)(dx * dx + dy * dy + dz * dz) / (2 * sigma * sigma) - (v - c) * (v - c) / (2 * range * range));
+            acc += k * v; w += k;
+        }
+        out[((long)z * sy + y) * sx + x] = w > 0 ? acc / w : c;
     }
     memcpy(d, out, sizeof(double) * n);
     free(out);
@@ -375,7 +423,17 @@ EXPORT int ITKProcessImageToImage(int id, void *settings, ProcessingBlock *input
     case 103: smooth(d, b, ((const DiameterLegacySettings *)settings)->diameter, 1); break;
     case 105: smooth(d, b, ((const DiameterSettings *)settings)->diameter, 0); break;
     case 106: median(d, b, settings); break;
-    case 201: gradient_magnitude(d, b, 1); break;
+    case 100: bilateral(d, b, settings); break;
+    case 201: {
+        /* Gaussian smoothing of the diameter, then the gradient magnitude; rescaled from
+           [minimum, maximum] to the type's range where both are given */
+        const DiameterMinMaxSettings *s = settings;
+        if (s && s->diameter > 0) smooth(d, b, s->diameter, 1);
+        gradient_magnitude(d, b, 1);
+        if (s && isfinite(s->minimum) && isfinite(s->maximum) && s->maximum > s->minimum && input->pixelType != Float)
+            for (long i = 0; i < n; i++) d[i] = (d[i] - s->minimum) / (s->maximum - s->minimum) * tmax;
+        break;
+    }
     case 202: gradient_magnitude(d, b, 0); break;
     case 401: for (long i = 0; i < n; i++) d[i] += ((const ScalarSettings *)settings)->scalar; break;
     case 410: for (long i = 0; i < n; i++) d[i] -= ((const ScalarSettings *)settings)->scalar; break;

@@ -38,5 +38,11 @@ namespace calnera.itkadapter
         public string ProcessingId;
 
         public IProcessingSettings[] Settings;
+
+        /// <summary>
+        /// The pixel sizes the settings' extents are measured in (1: pixels); a filter with
+        /// different radii in x and y gives y a smaller size.
+        /// </summary>
+        public double PixelSizeX = 1, PixelSizeY = 1;
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using calnera.ImageAbstraction.Region;
+// using calnera.ImageAbstraction.Region; // a namespace this code base lacks; nothing of it is used
 using calnera.ImageAbstraction;
 using System.Drawing;
 using System.Runtime.InteropServices;

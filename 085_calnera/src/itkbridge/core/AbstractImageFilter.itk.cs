@@ -29,7 +29,7 @@ namespace calnera.itkbridge.core {
 			ItkFilterReference* reference = createFilterReference(pixelType, 2);
 			try {
 				ItkFilterCall call = ItkFilterReference.Get(reference);
-				var bounds = new BlockBounds { X1 = 0, X2 = source.Bounds.Width - 1, Y1 = 0, Y2 = source.Bounds.Height - 1, PixelSizeX = 1, PixelSizeY = 1, PixelSizeZ = 1 };
+				var bounds = new BlockBounds { X1 = 0, X2 = source.Bounds.Width - 1, Y1 = 0, Y2 = source.Bounds.Height - 1, PixelSizeX = call.PixelSizeX, PixelSizeY = call.PixelSizeY, PixelSizeZ = 1 };
 				int count = source.Bounds.Width * source.Bounds.Height;
 				for (int i = 0; i < source.Channels.Count; i++) {
 					int sourceChannel = source.Channels[i], outputChannel = output.Channels[i];

@@ -31,7 +31,7 @@ internal class MorphologyFilterDescriptor : ImageFilterDescriptor
     public override Property[] createProperties()
     {
         return new Property[] {
-                new MorphologyTypeProperty(TYPE, "Type", MorphologyType.Erosion) {
+                new MorphologyTypeProperty(TYPE, "Type", MorphologyType.Erode) {
                     Description = ResourceStrings.GetString("MorphologyFilter_Type_Description")
                 },
                 new IntegerProperty(RADIUS, "Radius", 4) {

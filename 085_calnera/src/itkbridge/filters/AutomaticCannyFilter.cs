@@ -1,12 +1,12 @@
-using calnera.berti.ImageAbstraction;
-using calnera.berti.ImageAbstraction.Progress;
+// using calnera.berti.ImageAbstraction; // a namespace this code base lacks; nothing of it is used
+// using calnera.berti.ImageAbstraction.Progress; // a namespace this code base lacks; nothing of it is used
 using System.Linq;
 using System.Text;
 using calnera.browser.filter;
 using calnera.browser;
 using calnera.ImageAbstraction;
-using calnera.ImageAbstraction.Region;
-using calnera.ImageAbstraction.DataType;
+// using calnera.ImageAbstraction.Region; // a namespace this code base lacks; nothing of it is used
+// using calnera.ImageAbstraction.DataType; // a namespace this code base lacks; nothing of it is used
 
 namespace calnera.itkbridge.filters
 {

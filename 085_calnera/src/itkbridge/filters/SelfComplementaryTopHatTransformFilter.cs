@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 using calnera.browser;
 using calnera.browser.filter;
-using calnera.ImageAbstraction.Enumerations;
+// using calnera.ImageAbstraction.Enumerations; // a namespace this code base lacks; nothing of it is used
 using calnera.itkbridge.core;
 
 namespace calnera.itkbridge.filters
@@ -12,7 +12,7 @@ namespace calnera.itkbridge.filters
   /// <summary>
   /// Holds the structuring-element choice and radii; validation limits each radius to 1..128.
   /// </summary>
-  class SelfComplementaryTopHatTransformFilter : AbstractImageFilter
+  partial class SelfComplementaryTopHatTransformFilter : AbstractImageFilter
   {
     private bool m_UseBox;
     private int m_RadiusX;

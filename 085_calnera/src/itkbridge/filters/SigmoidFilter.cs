@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 using calnera.browser;
 using calnera.browser.filter;
-using calnera.ImageAbstraction.Enumerations;
+// using calnera.ImageAbstraction.Enumerations; // a namespace this code base lacks; nothing of it is used
 using calnera.itkbridge.core;
 
 namespace calnera.itkbridge.filters
@@ -12,7 +12,7 @@ namespace calnera.itkbridge.filters
   /// <summary>
   /// Sigmoid mapping parameters; only Alpha is validated.
   /// </summary>
-  class SigmoidFilter : AbstractImageFilter
+  partial class SigmoidFilter : AbstractImageFilter
   {
     private float m_Alpha;
     private float m_Beta;

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 using calnera.browser;
 using calnera.browser.filter;
-using calnera.ImageAbstraction.Enumerations;
+// using calnera.ImageAbstraction.Enumerations; // a namespace this code base lacks; nothing of it is used
 using calnera.itkbridge.core;
 
 namespace calnera.itkbridge.filters
@@ -11,7 +11,7 @@ namespace calnera.itkbridge.filters
   /// <summary>
   /// Sobel filter with no parameters; validation always succeeds.
   /// </summary>
-  class SobelFilter : AbstractImageFilter
+  partial class SobelFilter : AbstractImageFilter
   {
     public SobelFilter()
     {

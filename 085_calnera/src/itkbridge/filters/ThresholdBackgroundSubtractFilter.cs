@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 using calnera.browser;
 using calnera.browser.filter;
-using calnera.ImageAbstraction.Enumerations;
+// using calnera.ImageAbstraction.Enumerations; // a namespace this code base lacks; nothing of it is used
 using calnera.itkbridge.core;
 using System.Runtime.CompilerServices;
 using calnera.ImageAbstraction.UnmanagedReferenceTypes.Threading;

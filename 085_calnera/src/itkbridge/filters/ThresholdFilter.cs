@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 using calnera.browser;
 using calnera.browser.filter;
-using calnera.ImageAbstraction.Enumerations;
+// using calnera.ImageAbstraction.Enumerations; // a namespace this code base lacks; nothing of it is used
 using calnera.itkbridge.core;
 
 namespace calnera.itkbridge.filters
@@ -12,7 +12,7 @@ namespace calnera.itkbridge.filters
   /// <summary>
   /// Threshold bounds plus a binary-output flag; validation requires lower to be less than upper.
   /// </summary>
-  class ThresholdFilter : AbstractImageFilter
+  partial class ThresholdFilter : AbstractImageFilter
   {
     private bool m_Binary;
     private float m_LowerThreshold;

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 using calnera.browser;
 using calnera.browser.filter;
-using calnera.ImageAbstraction.Enumerations;
+// using calnera.ImageAbstraction.Enumerations; // a namespace this code base lacks; nothing of it is used
 using calnera.itkbridge.core;
 
 namespace calnera.itkbridge.filters
@@ -12,7 +12,7 @@ namespace calnera.itkbridge.filters
   /// <summary>
   /// White top-hat parameters; each radius must be between 1 and 128.
   /// </summary>
-  class WhiteTopHatTransformFilter : AbstractImageFilter
+  partial class WhiteTopHatTransformFilter : AbstractImageFilter
   {
     private bool m_UseBox;
     private int m_RadiusX;

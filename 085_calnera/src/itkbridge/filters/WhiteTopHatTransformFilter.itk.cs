@@ -1,0 +1,19 @@
+using System;
+using calnera.itkadapter;
+using calnera.processing;
+using calnera.processing.execution;
+using calnera.processing.settings;
+
+namespace calnera.itkbridge.filters
+{
+    partial class WhiteTopHatTransformFilter
+    {
+        /// <summary>
+        /// the image minus its opening (bright details), over an ellipse (a box when UseBox) of RadiusX by RadiusY pixels.
+        /// </summary>
+        protected override unsafe ItkFilterReference* createFilterReference(calnera.ImageAbstraction.PixelType pixelType, uint dimension)
+        {
+            return MorphologyReference.Create(processing.settings.MorphologyFilter.PreserveBright, RadiusX, RadiusY, UseBox);
+        }
+    }
+}
