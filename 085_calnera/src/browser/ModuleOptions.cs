@@ -99,7 +99,7 @@ namespace calnera.browser.filter
 	/// <summary>
 	/// Holds an array of native DataBuffer pointers; the elements start null.
 	/// </summary>
-	public unsafe class DataBufferArray
+	public unsafe partial class DataBufferArray
 	{
 		public DataBufferArray(int length)
 		{

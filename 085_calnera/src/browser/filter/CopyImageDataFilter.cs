@@ -3,7 +3,7 @@ namespace calnera.browser.filter
   /// <summary>
   /// Copy filter that uses the simple tiling strategy, so run has a strategy to call.
   /// </summary>
-  public class CopyImageDataFilter : UnaryTiledFilter
+  public partial class CopyImageDataFilter : UnaryTiledFilter
   {
     public CopyImageDataFilter()
     {

@@ -53,6 +53,36 @@ namespace calnera.itkbridge.core {
 			((INotifyRegionModified)this).RegionModified(output.Bounds.X, output.Bounds.Y, output.Bounds.Width, output.Bounds.Height);
 		}
 
+		/// <summary>
+		/// Filters one tile of a tiling strategy: the source buffer of the channel through
+		/// ProcessingITK into the output buffer (both of the same size).
+		/// </summary>
+		public unsafe void filterTile(uint channelIndex, DataBufferArray sources, DataBufferArray outputs, IProgressMonitor monitor) {
+			calnera.browser.DataBuffer* input = sources[0], output = outputs[0];
+			PixelType pixelType = input->PixelType;
+			ItkFilterReference* reference = createFilterReference(pixelType, 2);
+			try {
+				ItkFilterCall call = ItkFilterReference.Get(reference);
+				var bounds = new BlockBounds { X1 = 0, X2 = input->Width - 1, Y1 = 0, Y2 = input->Height - 1, PixelSizeX = call.PixelSizeX, PixelSizeY = call.PixelSizeY, PixelSizeZ = 1 };
+				int count = input->Width * input->Height;
+				Array source = newBuffer(pixelType, count), result = newBuffer(pixelType, count);
+				int bytes = Buffer.ByteLength(source);
+				GCHandle pinIn = GCHandle.Alloc(source, GCHandleType.Pinned), pinOut = GCHandle.Alloc(result, GCHandleType.Pinned);
+				try {
+					Buffer.MemoryCopy((void*)input->Data, (void*)pinIn.AddrOfPinnedObject(), bytes, bytes);
+					ProcessingExecutor.ProcessImageToImage(call.ProcessingId, call.Settings,
+						new ProcessingBlock { Buffer = source, Type = pixelType, Bounds = bounds },
+						new ProcessingBlock { Buffer = result, Type = pixelType, Bounds = bounds }, monitor);
+					Buffer.MemoryCopy((void*)pinOut.AddrOfPinnedObject(), (void*)output->Data, output->Size, Math.Min(bytes, output->Size));
+				} finally {
+					pinIn.Free();
+					pinOut.Free();
+				}
+			} finally {
+				ItkFilterReference.Free(reference);
+			}
+		}
+
 		private static Array newBuffer(PixelType pixelType, int count) {
 			switch (pixelType) {
 				case PixelType.UInt8: return new byte[count];
