@@ -189,6 +189,41 @@ namespace Image.Tests
         }
 
         [Fact]
+        public void FilterGallery_ItkBridgeInvertFilter_InvertsThroughProcessingItk()
+        {
+            ViewerContext viewerContext = OpenImage();
+            Document document = viewerContext.getDocument();
+
+            string[] listed = ApplyFromGallery(viewerContext, "Invert Filter");
+            Assert.Contains("Basic Morphology Filter", listed);
+            Assert.Contains("Preserve bright objects Filter", listed);
+            Assert.Equal(Array.ConvertAll(Pixels, p => (ushort)(65535 - p)), Read(document));
+            Assert.Equal("Invert Filter", document.getCommandStack().getUndoCommand(0).getDescription());
+        }
+
+        [Fact]
+        public void TiledCopyFilter_CopiesOneChannelTileByTile()
+        {
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);
+            var scope = new ScopeDescription("scope1", 2, PixelType.UInt16, 1, 1, new Rectangle(0, 0, 4, 3));
+            Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+            var stored = document.TryGetImageStack().DefaultScope;
+            IImage5D image = document.ImageContainer.DefaultImage;
+            Assert.True(stored.WriteChannelData(Pixels, new Rectangle(0, 0, 4, 3), 0, 0, 0));
+
+            // channel 0 of the right 3 x 3 pixels into channel 1 at the left
+            var filter = new CopyImageDataFilter();
+            filter.setSource(new FilterRegion(document, image, 0, 0, new Rectangle(1, 0, 3, 3), new calnera.browser.filter.Range(0, 0)));
+            filter.setOutput(new FilterRegion(document, image, 0, 0, new Rectangle(0, 0, 3, 3), new calnera.browser.filter.Range(1, 1)));
+            filter.run(new NullProgressMonitor());
+
+            var read = new ushort[12];
+            Rectangle all = new Rectangle(0, 0, 4, 3);
+            Assert.True(stored.ReadChannelData(all, all, read, 0, 0, 1));
+            Assert.Equal(new ushort[] { 2, 3, 4, 0, 600, 700, 800, 0, 0, 9, 10, 0 }, read);
+        }
+
+        [Fact]
         public void ItkBridgeMedianFilter_AcceptsRadiiFrom1To128Only()
         {
             m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);

@@ -18,6 +18,17 @@ namespace calnera.itkbridge
             Add(new MeanFilterDescriptor());
             Add(new DiscreteGaussianFilterDescriptor());
             Add(new MultiplyFilterDescriptor());
+            Add(new BilateralFilterDescriptor());
+            Add(new InvertFilterDescriptor());
+            Add(new SigmoidFilterDescriptor());
+            Add(new ThresholdFilterDescriptor());
+            Add(new SobelFilterDescriptor());
+            Add(new GradientMagnitudeRecursiveGaussianFilterDescriptor());
+            Add(new MorphologyFilterDescriptor());
+            Add(new WhiteTopHatTransformFilterDescriptor());
+            Add(new BlackTopHatTransformFilterDescriptor());
+            Add(new SelfComplementaryTopHatTransformFilterDescriptor());
+            Add(new BeucherGradientFilterDescriptor());
         }
     }
 }

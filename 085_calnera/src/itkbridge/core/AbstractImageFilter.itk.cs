@@ -37,7 +37,7 @@ namespace calnera.itkbridge.core {
 					int bytes = Buffer.ByteLength(input);
 					GCHandle pinIn = GCHandle.Alloc(input, GCHandleType.Pinned), pinOut = GCHandle.Alloc(result, GCHandleType.Pinned);
 					try {
-						source.Source.Read(source.Bounds, source.Bounds, pinIn.AddrOfPinnedObject(), bytes, source.Frame, source.Plane, sourceChannel);
+						source.Source.Read(source.Source.BoundingRectangle, source.Bounds, pinIn.AddrOfPinnedObject(), bytes, source.Frame, source.Plane, sourceChannel);
 						ProcessingExecutor.ProcessImageToImage(call.ProcessingId, call.Settings,
 							new ProcessingBlock { Buffer = input, Type = pixelType, Bounds = bounds },
 							new ProcessingBlock { Buffer = result, Type = pixelType, Bounds = bounds }, monitor);
