@@ -4,8 +4,8 @@ using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
-using calnera.Common;
-using calnera.Serialisation;
+// using calnera.Common; // a namespace this code base lacks; nothing of it is used
+// using calnera.Serialisation; // a namespace this code base lacks; nothing of it is used
 using calnera.itkbridge.core;
 
 namespace calnera.itkbridge.ui

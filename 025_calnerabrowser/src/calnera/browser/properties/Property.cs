@@ -23,7 +23,7 @@ namespace calnera.browser
     /// value, which it stores in preferences and as an invariant string. Setting the value tells
     /// the provider.
     /// </summary>
-    public abstract class Property
+    public abstract partial class Property
     {
         protected Property(int propertyId, string name)
             : this(propertyId, null, name)
