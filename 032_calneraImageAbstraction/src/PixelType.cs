@@ -36,6 +36,7 @@ namespace calnera.ImageAbstraction
 		FGray32 = Float32,
 		Gray32Float = Float32,
 		UnsignedInteger8bit = UInt8, UnsignedInteger16bit = UInt16, UnsignedInteger32bit = UInt32, Float32bit = Float32,
+		GRAY8 = UInt8, GRAY16 = UInt16, GRAY32_DBL = UInt32, GRAY_FLOAT = Float32,
 		BGRA = Bgra32,
 		/// <summary>
 		/// The component types of the pixel types (see IPixelTypeInformation.ComponentType); the

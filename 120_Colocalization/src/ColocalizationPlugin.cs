@@ -5,9 +5,9 @@ using BrowserControls;
 using Colocalization.Properties;
 using System.Windows.Interop;
 using Colocalization.data;
-using calnera.browser.document;
-using ImageAbstract.Exceptions;
-using Colocalization.util;
+// using calnera.browser.document; // a namespace this code base lacks; nothing of it is used
+// using ImageAbstract.Exceptions; // a namespace this code base lacks; nothing of it is used
+// using Colocalization.util; // a namespace this code base lacks; nothing of it is used
 using Colocalization.wpf;
 
 namespace Colocalization

@@ -6,7 +6,7 @@ using calnera.browser;
 using calnera.browser.jobs;
 using calnera.browser.image;
 using calnera.browser.commands;
-using calnera.browser.exception;
+// using calnera.browser.exception; // a namespace this code base lacks; nothing of it is used
 
 using Colocalization.data;
 

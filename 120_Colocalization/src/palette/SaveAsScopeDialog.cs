@@ -11,6 +11,7 @@ using calnera.ImageAbstraction;
 
 using calnera.browser;
 using calnera.browser.labelprovider;
+using ScopeDescriptor = calnera.browser.labelprovider.ScopeDescriptor;
 
 using TeltaTec.Resources;
 

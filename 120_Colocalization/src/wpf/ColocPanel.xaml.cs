@@ -1,5 +1,5 @@
 using Colocalization.data;
-using Colocalization.util;
+// using Colocalization.util; // a namespace this code base lacks; nothing of it is used
 using System;
 using System.Windows;
 using System.Windows.Controls;
