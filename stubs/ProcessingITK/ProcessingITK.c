@@ -3,7 +3,7 @@
  * calnera.processing calls through [DllImport("ProcessingITK")]. It exports the same entry points
  * with the same struct layouts and computes the filters in plain C on the voxel blocks it is
  * handed: threshold, morphology (erosion, dilation, opening, closing, top-hats, Beucher
- * gradient), gaussian, mean, median, bilateral,
+ * gradient), gaussian, mean, median, bilateral, curvature flow, Canny edges,
  * invert, scalar math, clamp, sigmoid, gradient magnitude / Sobel, threshold and label-image
  * segmentation with connected-component labelling, seeded region growing, RGB threshold
  * segmentation, signed Euclidean distance map, extrema / statistics / histogram / bounding box
@@ -50,6 +50,8 @@ typedef struct { double diameter; double rank; } MedianDenoisingSettings;
 typedef struct { double scalar; } ScalarSettings;
 typedef struct { double diameter, intensityRange; } BilateralSettings;
 typedef struct { double diameter, minimum, maximum; } DiameterMinMaxSettings;
+typedef struct { double diameter, timeStep; } CurvatureFlowSettings;
+typedef struct { double diameter, lowerThreshold, upperThreshold, globalMinimum, globalMaximum; } CannySettings;
 typedef struct { double mean, difference, minimum, maximum; } SigmoidSettings;
 typedef struct { int splitComponents; int connectivity; } LabelImageSegmentationSettings;
 typedef struct { double maximumDistance, threshold; int maskSeeds, lowContrastBorders, connectivity; } SeededWatershedSettings;
@@ -309,6 +311,82 @@ static void bilateral(double *d, const BlockBounds *b, const BilateralSettings *
     free(out);
 }
 
+/* curvature flow, plane by plane: I += dt * (Ixx Iy^2 - 2 Ix Iy Ixy + Iyy Ix^2) / (Ix^2 + Iy^2),
+   diameter / 2 iterations (in pixels) with the time step divided by 8 */
+static void curvature_flow(double *d, const BlockBounds *b, const CurvatureFlowSettings *s)
+{
+    int sx = b->sizeX, sy = b->sizeY, sz = b->sizeZ;
+    double size = b->pixelSizeX > 0 ? s->diameter / b->pixelSizeX : s->diameter;
+    int iterations = (int)floor(size / 2 + 0.5);
+    double dt = s->timeStep / 8;
+    long plane = (long)sx * sy;
+    double *t = malloc(sizeof(double) * (plane ? plane : 1));
+    for (int z = 0; z < sz; z++) {
+        double *p = d + z * plane;
+        for (int it = 0; it < iterations; it++) {
+            for (int y = 0; y < sy; y++) for (int x = 0; x < sx; x++) {
+#define P(X, Y) p[(long)((Y) < 0 ? 0 : (Y) >= sy ? sy - 1 : (Y)) * sx + ((X) < 0 ? 0 : (X) >= sx ? sx - 1 : (X))]
+                double c = P(x, y);
+                double ix = (P(x + 1, y) - P(x - 1, y)) / 2, iy = (P(x, y + 1) - P(x, y - 1)) / 2;
+                double ixx = P(x + 1, y) - 2 * c + P(x - 1, y), iyy = P(x, y + 1) - 2 * c + P(x, y - 1);
+                double ixy = (P(x + 1, y + 1) - P(x - 1, y + 1) - P(x + 1, y - 1) + P(x - 1, y - 1)) / 4;
+#undef P
+                double g = ix * ix + iy * iy;
+                t[(long)y * sx + x] = c + (g > 1e-12 ? dt * (ixx * iy * iy - 2 * ix * iy * ixy + iyy * ix * ix) / g : 0);
+            }
+            memcpy(p, t, sizeof(double) * plane);
+        }
+    }
+    free(t);
+}
+
+/* Canny, plane by plane: Gaussian smoothing of the diameter, gradient, thinning to the local
+   maxima along the gradient direction, and hysteresis: edges above upper, and those above lower
+   connected to them, set to the type's maximum (1 for float) */
+static void canny(double *d, const BlockBounds *b, const CannySettings *s, double tmax)
+{
+    int sx = b->sizeX, sy = b->sizeY, sz = b->sizeZ;
+    long plane = (long)sx * sy;
+    if (s->diameter > 0) smooth(d, b, s->diameter, 1);
+    double *g = malloc(sizeof(double) * (plane ? plane : 1)), *m = malloc(sizeof(double) * (plane ? plane : 1));
+    long *stack = malloc(sizeof(long) * (plane ? plane : 1));
+    for (int z = 0; z < sz; z++) {
+        double *p = d + z * plane;
+        for (int y = 0; y < sy; y++) for (int x = 0; x < sx; x++) {
+            double gx = (p[(long)y * sx + (x < sx - 1 ? x + 1 : x)] - p[(long)y * sx + (x > 0 ? x - 1 : x)]) / 2;
+            double gy = (p[(long)(y < sy - 1 ? y + 1 : y) * sx + x] - p[(long)(y > 0 ? y - 1 : y) * sx + x]) / 2;
+            g[(long)y * sx + x] = sqrt(gx * gx + gy * gy);
+            m[(long)y * sx + x] = atan2(gy, gx);
+        }
+        for (int y = 0; y < sy; y++) for (int x = 0; x < sx; x++) {
+            long i = (long)y * sx + x;
+            double a = m[i] < 0 ? m[i] + M_PI : m[i];
+            int dx = 0, dy = 0;
+            if (a < M_PI / 8 || a >= 7 * M_PI / 8) dx = 1; else if (a < 3 * M_PI / 8) { dx = 1; dy = 1; } else if (a < 5 * M_PI / 8) dy = 1; else { dx = -1; dy = 1; }
+            int x1 = x + dx, y1 = y + dy, x2 = x - dx, y2 = y - dy;
+            double n1 = x1 >= 0 && x1 < sx && y1 >= 0 && y1 < sy ? g[(long)y1 * sx + x1] : 0;
+            double n2 = x2 >= 0 && x2 < sx && y2 >= 0 && y2 < sy ? g[(long)y2 * sx + x2] : 0;
+            p[i] = g[i] >= n1 && g[i] >= n2 && g[i] >= s->lowerThreshold ? g[i] : 0;
+        }
+        for (long i = 0; i < plane; i++) m[i] = 0;
+        for (long i = 0; i < plane; i++) {
+            if (m[i] != 0 || p[i] < s->upperThreshold || p[i] == 0) continue;
+            long top = 0; stack[top++] = i; m[i] = 1;
+            while (top > 0) {
+                long j = stack[--top]; int x = (int)(j % sx), y = (int)(j / sx);
+                for (int dy = -1; dy <= 1; dy++) for (int dx = -1; dx <= 1; dx++) {
+                    int xx = x + dx, yy = y + dy;
+                    if (xx < 0 || yy < 0 || xx >= sx || yy >= sy) continue;
+                    long k = (long)yy * sx + xx;
+                    if (m[k] == 0 && p[k] > 0) { m[k] = 1; stack[top++] = k; }
+                }
+            }
+        }
+        for (long i = 0; i < plane; i++) p[i] = m[i] != 0 ? tmax : 0;
+    }
+    free(g); free(m); free(stack);
+}
+
 /* connected components of the voxels where mask[i] != 0; labels 1..n written to out, returns n */
 static long label_components(const uint32_t *mask, uint32_t *out, const BlockBounds *b, int connectivity, int sameValue)
 {
@@ -424,6 +502,8 @@ EXPORT int ITKProcessImageToImage(int id, void *settings, ProcessingBlock *input
     case 105: smooth(d, b, ((const DiameterSettings *)settings)->diameter, 0); break;
     case 106: median(d, b, settings); break;
     case 100: bilateral(d, b, settings); break;
+    case 102: curvature_flow(d, b, settings); break;
+    case 200: canny(d, b, settings, tmax); break;
     case 201: {
         /* Gaussian smoothing of the diameter, then the gradient magnitude; rescaled from
            [minimum, maximum] to the type's range where both are given */

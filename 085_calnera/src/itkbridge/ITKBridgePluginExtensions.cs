@@ -19,11 +19,15 @@ namespace calnera.itkbridge
             Add(new DiscreteGaussianFilterDescriptor());
             Add(new MultiplyFilterDescriptor());
             Add(new BilateralFilterDescriptor());
+            Add(new CurvatureFlowFilterDescriptor());
+            Add(new GradientAnisotropicDiffusionFilterDescriptor());
+            Add(new CurvatureAnisotropicDiffusionFilterDescriptor());
             Add(new InvertFilterDescriptor());
             Add(new SigmoidFilterDescriptor());
             Add(new ThresholdFilterDescriptor());
             Add(new SobelFilterDescriptor());
             Add(new GradientMagnitudeRecursiveGaussianFilterDescriptor());
+            Add(new CannyFilterDescriptor());
             Add(new MorphologyFilterDescriptor());
             Add(new WhiteTopHatTransformFilterDescriptor());
             Add(new BlackTopHatTransformFilterDescriptor());

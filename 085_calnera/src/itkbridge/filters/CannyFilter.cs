@@ -14,7 +14,7 @@ namespace calnera.itkbridge.filters
     /// Canny parameters with absolute thresholds, which must both be positive and strictly
     /// increasing.
     /// </summary>
-    class CannyFilter : core.AbstractImageFilter
+    partial class CannyFilter : core.AbstractImageFilter
     {
 
         public CannyFilter()

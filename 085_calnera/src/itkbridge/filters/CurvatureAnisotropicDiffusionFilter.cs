@@ -9,7 +9,7 @@ namespace calnera.itkbridge.filters
     /// <summary>
     /// Holds the MCDE parameters and checks their ranges before the filter runs.
     /// </summary>
-    internal class CurvatureAnisotropicDiffusionFilter : core.AbstractImageFilter
+    internal partial class CurvatureAnisotropicDiffusionFilter : core.AbstractImageFilter
     {
         public CurvatureAnisotropicDiffusionFilter()
         {

@@ -9,7 +9,7 @@ namespace calnera.itkbridge.filters
     /// <summary>
     /// Holds the curvature flow parameters and validates them.
     /// </summary>
-    internal class CurvatureFlowFilter : core.AbstractImageFilter
+    internal partial class CurvatureFlowFilter : core.AbstractImageFilter
     {
         /// <summary>
         /// Constructor
