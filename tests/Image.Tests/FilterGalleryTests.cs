@@ -224,6 +224,39 @@ namespace Image.Tests
         }
 
         [Fact]
+        public void ItkBridgeCannyFilter_MarksTheStepEdgeOnly_AndRefusesCrossedThresholds()
+        {
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt16, 1, 1, new Rectangle(0, 0, 8, 5));
+            Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+            var stored = document.TryGetImageStack().DefaultScope;
+            var step = new ushort[40];
+            for (int i = 0; i < step.Length; i++)
+                step[i] = (ushort)(i % 8 < 4 ? 0 : 1000);
+            Assert.True(stored.WriteChannelData(step, new Rectangle(0, 0, 8, 5), 0, 0, 0));
+            var descriptor = (IFilterPropertyExtension)Browser.ExtensionRegistry.Filter.getFilter("calnera.itkbridge.filters.CannyFilter");
+
+            Property[] properties = descriptor.createProperties();
+            ((FloatProperty)properties[1]).FloatValue = 90;
+            ((FloatProperty)properties[2]).FloatValue = 80;
+            var errors = new System.Text.StringBuilder();
+            Assert.False(descriptor.createFilter(properties).validateParameters(errors));
+            Assert.Equal("The lower threshold must be below the upper threshold.", errors.ToString());
+
+            Filter filter = descriptor.createFilter(descriptor.createProperties());
+            var region = new FilterRegion(document, document.ImageContainer.DefaultImage, 0, 0, new Rectangle(0, 0, 8, 5), new calnera.browser.filter.Range(0, 0));
+            filter.setSource(region);
+            filter.setOutput(region);
+            filter.run(new NullProgressMonitor());
+
+            var read = new ushort[40];
+            Rectangle all = new Rectangle(0, 0, 8, 5);
+            Assert.True(stored.ReadChannelData(all, all, read, 0, 0, 0));
+            for (int i = 0; i < read.Length; i++)
+                Assert.Equal(i % 8 == 3 || i % 8 == 4 ? 65535 : 0, read[i]);
+        }
+
+        [Fact]
         public void ItkBridgeMedianFilter_AcceptsRadiiFrom1To128Only()
         {
             m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);
