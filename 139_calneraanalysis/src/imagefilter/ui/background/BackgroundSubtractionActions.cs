@@ -1,27 +1,27 @@
-using calnera.analysis.accessories.BatchProcessing;
-using calnera.analysis.accessories.BatchProcessing.Operations;
+// using calnera.analysis.accessories.BatchProcessing; // a namespace this code base lacks; nothing of it is used
+// using calnera.analysis.accessories.BatchProcessing.Operations; // a namespace this code base lacks; nothing of it is used
 using calnera.analysis.binaryImageToImage.operations;
-using calnera.ImageAbstraction.file;
-using calnera.Properties;
+// using calnera.ImageAbstraction.file; // a namespace this code base lacks; nothing of it is used
+// using calnera.Properties; // a namespace this code base lacks; nothing of it is used
 using Microsoft.Win32;
-using ObjectStore;
+// using ObjectStore; // a namespace this code base lacks; nothing of it is used
 using calnera.browser;
 using calnera.ImageAbstraction;
-using calnera.ImageAbstraction.imageProcessing;
-using calnera.Units;
-using calnera.Units.DisplayUnits;
+// using calnera.ImageAbstraction.imageProcessing; // a namespace this code base lacks; nothing of it is used
+// using calnera.Units; // a namespace this code base lacks; nothing of it is used
+// using calnera.Units.DisplayUnits; // a namespace this code base lacks; nothing of it is used
 using BrowserControls;
 using BrowserControls.Dialogs;
 using System.Windows.Forms;
-using calnera.analysis.extensionpoints;
+// using calnera.analysis.extensionpoints; // a namespace this code base lacks; nothing of it is used
 using calnera.analysis.imagefilter.ui.background;
-using calnera.analysis.ui.generic.run;
-using calnera.analysis.ui.generic.run.protocol;
-using calnera.analysis.ui.generic.binarmanipulations;
-using calnera.Common;
+// using calnera.analysis.ui.generic.run; // a namespace this code base lacks; nothing of it is used
+// using calnera.analysis.ui.generic.run.protocol; // a namespace this code base lacks; nothing of it is used
+// using calnera.analysis.ui.generic.binarmanipulations; // a namespace this code base lacks; nothing of it is used
+// using calnera.Common; // a namespace this code base lacks; nothing of it is used
 using calnera.browser.jobs;
-using calnera.browser.jobs.visions;
-using visl.Common;
+// using calnera.browser.jobs.visions; // a namespace this code base lacks; nothing of it is used
+// using visl.Common; // a namespace this code base lacks; nothing of it is used
 
 namespace calnera.analysis.imagefilter.ui.background
 {

@@ -1,5 +1,6 @@
 using calnera.browser;
 using calnera.browser.labelprovider;
+using ScopeDescriptor = calnera.browser.labelprovider.ScopeDescriptor;
 using calnera.ImageAbstraction;
 using BrowserControls;
 using BrowserControls.Dialogs;
