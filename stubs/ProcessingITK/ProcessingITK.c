@@ -3,7 +3,8 @@
  * calnera.processing calls through [DllImport("ProcessingITK")]. It exports the same entry points
  * with the same struct layouts and computes the filters in plain C on the voxel blocks it is
  * handed: threshold, morphology (erosion, dilation, opening, closing, top-hats, Beucher
- * gradient), gaussian, mean, median, bilateral, curvature flow, Canny edges,
+ * gradient), gaussian, mean, median, bilateral, curvature flow, Canny edges, local threshold,
+ * simple normalization,
  * invert, scalar math, clamp, sigmoid, gradient magnitude / Sobel, threshold and label-image
  * segmentation with connected-component labelling, seeded region growing, RGB threshold
  * segmentation, signed Euclidean distance map, extrema / statistics / histogram / bounding box
@@ -51,6 +52,7 @@ typedef struct { double scalar; } ScalarSettings;
 typedef struct { double diameter, intensityRange; } BilateralSettings;
 typedef struct { double diameter, minimum, maximum; } DiameterMinMaxSettings;
 typedef struct { double diameter, timeStep; } CurvatureFlowSettings;
+typedef struct { double diameter, denoisingFactor, minimumSignalStrength; int brightObjects, binarize; } LocalThresholdSettings;
 typedef struct { double diameter, lowerThreshold, upperThreshold, globalMinimum, globalMaximum; } CannySettings;
 typedef struct { double mean, difference, minimum, maximum; } SigmoidSettings;
 typedef struct { int splitComponents; int connectivity; } LabelImageSegmentationSettings;
@@ -387,6 +389,38 @@ static void canny(double *d, const BlockBounds *b, const CannySettings *s, doubl
     free(g); free(m); free(stack);
 }
 
+/* mean-variance local threshold, plane by plane, over a box of the diameter: a pixel is an
+   object where it lies above (bright objects; below for dark) the local mean plus K local
+   standard deviations plus the minimum signal strength, K = 2 denoisingFactor - 1; objects keep
+   their value or, binarized, get the type's maximum, the rest 0 */
+static void local_threshold(double *d, const BlockBounds *b, const LocalThresholdSettings *s, double tmax)
+{
+    int sx = b->sizeX, sy = b->sizeY, sz = b->sizeZ;
+    double size = b->pixelSizeX > 0 ? s->diameter / b->pixelSizeX : s->diameter;
+    int r = (int)floor(size / 2);
+    double k = 2 * s->denoisingFactor - 1;
+    long plane = (long)sx * sy;
+    double *out = malloc(sizeof(double) * (plane ? plane : 1));
+    for (int z = 0; z < sz; z++) {
+        double *p = d + z * plane;
+        for (int y = 0; y < sy; y++) for (int x = 0; x < sx; x++) {
+            double sum = 0, sum2 = 0; int n = 0;
+            for (int dy = -r; dy <= r; dy++) for (int dx = -r; dx <= r; dx++) {
+                int xx = x + dx, yy = y + dy;
+                if (xx < 0 || yy < 0 || xx >= sx || yy >= sy) continue;
+                double v = p[(long)yy * sx + xx]; sum += v; sum2 += v * v; n++;
+            }
+            double mean = sum / n, var = sum2 / n - mean * mean;
+            double t = mean + k * sqrt(var > 0 ? var : 0) + s->minimumSignalStrength;
+            double v = p[(long)y * sx + x];
+            int object = s->brightObjects ? v > t : v < t;
+            out[(long)y * sx + x] = object ? (s->binarize ? tmax : v) : 0;
+        }
+        memcpy(p, out, sizeof(double) * plane);
+    }
+    free(out);
+}
+
 /* connected components of the voxels where mask[i] != 0; labels 1..n written to out, returns n */
 static long label_components(const uint32_t *mask, uint32_t *out, const BlockBounds *b, int connectivity, int sameValue)
 {
@@ -498,6 +532,19 @@ EXPORT int ITKProcessImageToImage(int id, void *settings, ProcessingBlock *input
         break;
     }
     case 4: morphology(d, b, settings); break;
+    case 6: local_threshold(d, b, settings, tmax); break;
+    case 603: {
+        /* simple normalization: [minimum, maximum] (the block's extrema where not finite) to the
+           type's range (0 to 1 for float) */
+        const MinMaxSettings *s = settings;
+        double lo = s ? s->minimum : -INFINITY, hi = s ? s->maximum : INFINITY;
+        if (!isfinite(lo) || !isfinite(hi)) {
+            lo = INFINITY; hi = -INFINITY;
+            for (long i = 0; i < n; i++) { if (d[i] < lo) lo = d[i]; if (d[i] > hi) hi = d[i]; }
+        }
+        for (long i = 0; i < n; i++) d[i] = hi > lo ? (d[i] - lo) / (hi - lo) * tmax : 0;
+        break;
+    }
     case 103: smooth(d, b, ((const DiameterLegacySettings *)settings)->diameter, 1); break;
     case 105: smooth(d, b, ((const DiameterSettings *)settings)->diameter, 0); break;
     case 106: median(d, b, settings); break;

@@ -25,6 +25,8 @@ namespace calnera.itkbridge
             Add(new InvertFilterDescriptor());
             Add(new SigmoidFilterDescriptor());
             Add(new ThresholdFilterDescriptor());
+            Add(new LocalThresholdFilterDescriptor());
+            Add(new NormalizeFilterDescriptor());
             Add(new SobelFilterDescriptor());
             Add(new GradientMagnitudeRecursiveGaussianFilterDescriptor());
             Add(new CannyFilterDescriptor());
