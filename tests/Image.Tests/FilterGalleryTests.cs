@@ -256,6 +256,32 @@ namespace Image.Tests
                 Assert.Equal(i % 8 == 3 || i % 8 == 4 ? 65535 : 0, read[i]);
         }
 
+        [Theory]
+        [InlineData(true, new ushort[] { 0, 1000, 0, 1000, 0, 1000, 0, 1000, 0, 1000, 0, 1000 })]
+        [InlineData(false, new ushort[] { 100, 0, 120, 0, 100, 0, 120, 0, 100, 0, 120, 0 })]
+        public void ItkBridgeAutomaticThreshold_OtsuSplitsDarkFromBright(bool thresholdBelow, ushort[] expected)
+        {
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt16, 1, 1, new Rectangle(0, 0, 4, 3));
+            Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+            var stored = document.TryGetImageStack().DefaultScope;
+            Assert.True(stored.WriteChannelData(new ushort[] { 100, 1000, 120, 1000, 100, 1000, 120, 1000, 100, 1000, 120, 1000 }, new Rectangle(0, 0, 4, 3), 0, 0, 0));
+            var descriptor = (IFilterPropertyExtension)Browser.ExtensionRegistry.Filter.getFilter("calnera.itkbridge.filters.AutomaticThresholdFilter");
+            Property[] properties = descriptor.createProperties();
+            properties.OfType<BoolProperty>().Single(p => p.Name == "Threshold Below").BoolValue = thresholdBelow;
+
+            Filter filter = descriptor.createFilter(properties);
+            var region = new FilterRegion(document, document.ImageContainer.DefaultImage, 0, 0, new Rectangle(0, 0, 4, 3), new calnera.browser.filter.Range(0, 0));
+            filter.setSource(region);
+            filter.setOutput(region);
+            filter.run(new NullProgressMonitor());
+
+            var read = new ushort[12];
+            Rectangle all = new Rectangle(0, 0, 4, 3);
+            Assert.True(stored.ReadChannelData(all, all, read, 0, 0, 0));
+            Assert.Equal(expected, read);
+        }
+
         [Fact]
         public void ItkBridgeMedianFilter_AcceptsRadiiFrom1To128Only()
         {

@@ -44,5 +44,17 @@ namespace calnera.itkadapter
         /// different radii in x and y gives y a smaller size.
         /// </summary>
         public double PixelSizeX = 1, PixelSizeY = 1;
+
+        /// <summary>
+        /// Where the settings depend on the pixels (an automatic threshold): the settings for the
+        /// pixels of one channel, used instead of <see cref="Settings"/>.
+        /// </summary>
+        public Func<Array, IProcessingSettings[]> SettingsOfData;
+
+        /// <summary>The settings to filter the given pixels with.</summary>
+        public IProcessingSettings[] SettingsFor(Array pixels)
+        {
+            return SettingsOfData != null ? SettingsOfData(pixels) : Settings;
+        }
     }
 }

@@ -25,6 +25,7 @@ namespace calnera.itkbridge
             Add(new InvertFilterDescriptor());
             Add(new SigmoidFilterDescriptor());
             Add(new ThresholdFilterDescriptor());
+            Add(new AutomaticThresholdFilterDescriptor());
             Add(new LocalThresholdFilterDescriptor());
             Add(new NormalizeFilterDescriptor());
             Add(new SobelFilterDescriptor());

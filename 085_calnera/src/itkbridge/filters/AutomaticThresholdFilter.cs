@@ -14,7 +14,7 @@ namespace calnera.itkbridge.filters
     /// Automatic threshold parameters; only HistogramBins is validated, and it must lie in
     /// 16..2048.
     /// </summary>
-    class AutomaticThresholdFilter : core.AbstractImageFilter
+    partial class AutomaticThresholdFilter : core.AbstractImageFilter
     {
 
         public AutomaticThresholdFilter()
