@@ -19,7 +19,7 @@ namespace ExcelExport
         /// <summary>
         /// Data are floats, GetFloatValue() has to be implemented
         /// </summary>
-        Float
+        Float, Int = Integer
     }
 
     /// <summary>
