@@ -5,7 +5,7 @@
  * handed: threshold, morphology (erosion, dilation, opening, closing, top-hats, Beucher
  * gradient), gaussian, mean, median, bilateral, curvature flow, Canny edges, local threshold,
  * simple normalization,
- * invert, scalar math, clamp, sigmoid, gradient magnitude / Sobel, threshold and label-image
+ * invert, scalar math, clamp, sigmoid, gradient magnitude, Sobel, threshold and label-image
  * segmentation with connected-component labelling, seeded region growing, RGB threshold
  * segmentation, signed Euclidean distance map, extrema / statistics / histogram / bounding box
  * evaluations, channel math and subtraction, and the channel display mapping. Filters it does not
@@ -421,6 +421,26 @@ static void local_threshold(double *d, const BlockBounds *b, const LocalThreshol
     free(out);
 }
 
+/* Sobel, plane by plane: the magnitude of the 3 x 3 Sobel derivatives (edges replicated) */
+static void sobel(double *d, const BlockBounds *b)
+{
+    int sx = b->sizeX, sy = b->sizeY, sz = b->sizeZ;
+    long plane = (long)sx * sy;
+    double *out = malloc(sizeof(double) * (plane ? plane : 1));
+    for (int z = 0; z < sz; z++) {
+        double *p = d + z * plane;
+        for (int y = 0; y < sy; y++) for (int x = 0; x < sx; x++) {
+#define P(X, Y) p[(long)((Y) < 0 ? 0 : (Y) >= sy ? sy - 1 : (Y)) * sx + ((X) < 0 ? 0 : (X) >= sx ? sx - 1 : (X))]
+            double gx = P(x + 1, y - 1) + 2 * P(x + 1, y) + P(x + 1, y + 1) - P(x - 1, y - 1) - 2 * P(x - 1, y) - P(x - 1, y + 1);
+            double gy = P(x - 1, y + 1) + 2 * P(x, y + 1) + P(x + 1, y + 1) - P(x - 1, y - 1) - 2 * P(x, y - 1) - P(x + 1, y - 1);
+#undef P
+            out[(long)y * sx + x] = sqrt(gx * gx + gy * gy);
+        }
+        memcpy(p, out, sizeof(double) * plane);
+    }
+    free(out);
+}
+
 /* connected components of the voxels where mask[i] != 0; labels 1..n written to out, returns n */
 static long label_components(const uint32_t *mask, uint32_t *out, const BlockBounds *b, int connectivity, int sameValue)
 {
@@ -561,7 +581,7 @@ EXPORT int ITKProcessImageToImage(int id, void *settings, ProcessingBlock *input
             for (long i = 0; i < n; i++) d[i] = (d[i] - s->minimum) / (s->maximum - s->minimum) * tmax;
         break;
     }
-    case 202: gradient_magnitude(d, b, 0); break;
+    case 202: sobel(d, b); break;
     case 401: for (long i = 0; i < n; i++) d[i] += ((const ScalarSettings *)settings)->scalar; break;
     case 410: for (long i = 0; i < n; i++) d[i] -= ((const ScalarSettings *)settings)->scalar; break;
     case 406: for (long i = 0; i < n; i++) d[i] *= ((const ScalarSettings *)settings)->scalar; break;
