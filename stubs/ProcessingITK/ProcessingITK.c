@@ -2,8 +2,10 @@
  * Stand-in for the native ProcessingITK library (the product's own ITK build) that
  * calnera.processing calls through [DllImport("ProcessingITK")]. It exports the same entry points
  * with the same struct layouts and computes the filters in plain C on the voxel blocks it is
- * handed: threshold, morphology (erosion, dilation, opening, closing), gaussian, mean, median,
- * invert, scalar math, clamp, sigmoid, gradient magnitude / Sobel, threshold and label-image
+ * handed: threshold, morphology (erosion, dilation, opening, closing, top-hats, Beucher
+ * gradient), gaussian, mean, median, bilateral, curvature flow, Canny edges, local threshold,
+ * simple normalization,
+ * invert, scalar math, clamp, sigmoid, gradient magnitude, Sobel, threshold and label-image
  * segmentation with connected-component labelling, seeded region growing, RGB threshold
  * segmentation, signed Euclidean distance map, extrema / statistics / histogram / bounding box
  * evaluations, channel math and subtraction, and the channel display mapping. Filters it does not
@@ -47,6 +49,11 @@ typedef struct { double diameter; int useLegacyMode; } DiameterLegacySettings;
 typedef struct { double diameter; } DiameterSettings;
 typedef struct { double diameter; double rank; } MedianDenoisingSettings;
 typedef struct { double scalar; } ScalarSettings;
+typedef struct { double diameter, intensityRange; } BilateralSettings;
+typedef struct { double diameter, minimum, maximum; } DiameterMinMaxSettings;
+typedef struct { double diameter, timeStep; } CurvatureFlowSettings;
+typedef struct { double diameter, denoisingFactor, minimumSignalStrength; int brightObjects, binarize; } LocalThresholdSettings;
+typedef struct { double diameter, lowerThreshold, upperThreshold, globalMinimum, globalMaximum; } CannySettings;
 typedef struct { double mean, difference, minimum, maximum; } SigmoidSettings;
 typedef struct { int splitComponents; int connectivity; } LabelImageSegmentationSettings;
 typedef struct { double maximumDistance, threshold; int maskSeeds, lowContrastBorders, connectivity; } SeededWatershedSettings;
@@ -163,6 +170,25 @@ static void morphology(double *d, const BlockBounds *b, const MorphologySettings
     case 1: rank_extreme(d, t, b, rx, ry, rz, ball, 1); memcpy(d, t, sizeof(double) * n); break;
     case 2: rank_extreme(d, t, b, rx, ry, rz, ball, 0); rank_extreme(t, d, b, rx, ry, rz, ball, 1); break;
     case 3: rank_extreme(d, t, b, rx, ry, rz, ball, 1); rank_extreme(t, d, b, rx, ry, rz, ball, 0); break;
+    case 4: case 5: case 6: case 7: {
+        /* top-hats: bright = image - opening, dark = closing - image, both = closing - opening;
+           Beucher gradient = dilation - erosion */
+        double *u = malloc(sizeof(double) * (n ? n : 1)), *open = malloc(sizeof(double) * (n ? n : 1)), *close = malloc(sizeof(double) * (n ? n : 1));
+        rank_extreme(d, t, b, rx, ry, rz, ball, 0);
+        rank_extreme(t, open, b, rx, ry, rz, ball, 1);
+        rank_extreme(d, u, b, rx, ry, rz, ball, 1);
+        rank_extreme(u, close, b, rx, ry, rz, ball, 0);
+        for (long i = 0; i < n; i++) {
+            switch (s->filter) {
+            case 4: d[i] = d[i] - open[i]; break;
+            case 5: d[i] = close[i] - d[i]; break;
+            case 6: d[i] = close[i] - open[i]; break;
+            default: d[i] = u[i] - t[i]; break;
+            }
+        }
+        free(u); free(open); free(close);
+        break;
+    }
     default: log_msg("ProcessingITK stand-in: morphology filter %d is passed through", s->filter); break;
     }
     free(t);
@@ -258,6 +284,160 @@ static void gradient_magnitude(double *d, const BlockBounds *b, int physical)
         out[((long)z * sy + y) * sx + x] = sqrt(gx * gx + gy * gy + gz * gz);
     }
     memcpy(d, out, sizeof(double) * n);
+    free(out);
+}
+
+/* bilateral: a Gaussian of the distance (sigma from the diameter) times a Gaussian of the
+   intensity difference (sigma intensityRange), normalised over the window */
+static void bilateral(double *d, const BlockBounds *b, const BilateralSettings *s)
+{
+    int sx = b->sizeX, sy = b->sizeY, sz = b->sizeZ;
+    double size = b->pixelSizeX > 0 ? s->diameter / b->pixelSizeX : s->diameter;
+    double sigma = size <= 1.0 ? 0.5 : 0.3 * ((size - 1.0) * 0.5 - 1.0) + 0.8;
+    double range = s->intensityRange > 0 ? s->intensityRange : 1;
+    int r = (int)ceil(2 * sigma), rz = sz > 1 ? r : 0;
+    long n = volume(b);
+    double *out = malloc(sizeof(double) * (n ? n : 1));
+    for (int z = 0; z < sz; z++) for (int y = 0; y < sy; y++) for (int x = 0; x < sx; x++) {
+        double c = d[((long)z * sy + y) * sx + x], acc = 0, w = 0;
+        for (int dz = -rz; dz <= rz; dz++) for (int dy = -r; dy <= r; dy++) for (int dx = -r; dx <= r; dx++) {
+            int xx = x + dx, yy = y + dy, zz = z + dz;
+            if (xx < 0 || yy < 0 || zz < 0 || xx >= sx || yy >= sy || zz >= sz) continue;
+            double v = d[((long)zz * sy + yy) * sx + xx];
+            double k = exp(-(double)(dx * dx + dy * dy + dz * dz) / (2 * sigma * sigma) - (v - c) * (v - c) / (2 * range * range));
+            acc += k * v; w += k;
+        }
+        out[((long)z * sy + y) * sx + x] = w > 0 ? acc / w : c;
+    }
+    memcpy(d, out, sizeof(double) * n);
+    free(out);
+}
+
+/* curvature flow, plane by plane: I += dt * (Ixx Iy^2 - 2 Ix Iy Ixy + Iyy Ix^2) / (Ix^2 + Iy^2),
+   diameter / 2 iterations (in pixels) with the time step divided by 8 */
+static void curvature_flow(double *d, const BlockBounds *b, const CurvatureFlowSettings *s)
+{
+    int sx = b->sizeX, sy = b->sizeY, sz = b->sizeZ;
+    double size = b->pixelSizeX > 0 ? s->diameter / b->pixelSizeX : s->diameter;
+    int iterations = (int)floor(size / 2 + 0.5);
+    double dt = s->timeStep / 8;
+    long plane = (long)sx * sy;
+    double *t = malloc(sizeof(double) * (plane ? plane : 1));
+    for (int z = 0; z < sz; z++) {
+        double *p = d + z * plane;
+        for (int it = 0; it < iterations; it++) {
+            for (int y = 0; y < sy; y++) for (int x = 0; x < sx; x++) {
+#define P(X, Y) p[(long)((Y) < 0 ? 0 : (Y) >= sy ? sy - 1 : (Y)) * sx + ((X) < 0 ? 0 : (X) >= sx ? sx - 1 : (X))]
+                double c = P(x, y);
+                double ix = (P(x + 1, y) - P(x - 1, y)) / 2, iy = (P(x, y + 1) - P(x, y - 1)) / 2;
+                double ixx = P(x + 1, y) - 2 * c + P(x - 1, y), iyy = P(x, y + 1) - 2 * c + P(x, y - 1);
+                double ixy = (P(x + 1, y + 1) - P(x - 1, y + 1) - P(x + 1, y - 1) + P(x - 1, y - 1)) / 4;
+#undef P
+                double g = ix * ix + iy * iy;
+                t[(long)y * sx + x] = c + (g > 1e-12 ? dt * (ixx * iy * iy - 2 * ix * iy * ixy + iyy * ix * ix) / g : 0);
+            }
+            memcpy(p, t, sizeof(double) * plane);
+        }
+    }
+    free(t);
+}
+
+/* Canny, plane by plane: Gaussian smoothing of the diameter, gradient, thinning to the local
+   maxima along the gradient direction, and hysteresis: edges above upper, and those above lower
+   connected to them, set to the type's maximum (1 for float) */
+static void canny(double *d, const BlockBounds *b, const CannySettings *s, double tmax)
+{
+    int sx = b->sizeX, sy = b->sizeY, sz = b->sizeZ;
+    long plane = (long)sx * sy;
+    if (s->diameter > 0) smooth(d, b, s->diameter, 1);
+    double *g = malloc(sizeof(double) * (plane ? plane : 1)), *m = malloc(sizeof(double) * (plane ? plane : 1));
+    long *stack = malloc(sizeof(long) * (plane ? plane : 1));
+    for (int z = 0; z < sz; z++) {
+        double *p = d + z * plane;
+        for (int y = 0; y < sy; y++) for (int x = 0; x < sx; x++) {
+            double gx = (p[(long)y * sx + (x < sx - 1 ? x + 1 : x)] - p[(long)y * sx + (x > 0 ? x - 1 : x)]) / 2;
+            double gy = (p[(long)(y < sy - 1 ? y + 1 : y) * sx + x] - p[(long)(y > 0 ? y - 1 : y) * sx + x]) / 2;
+            g[(long)y * sx + x] = sqrt(gx * gx + gy * gy);
+            m[(long)y * sx + x] = atan2(gy, gx);
+        }
+        for (int y = 0; y < sy; y++) for (int x = 0; x < sx; x++) {
+            long i = (long)y * sx + x;
+            double a = m[i] < 0 ? m[i] + M_PI : m[i];
+            int dx = 0, dy = 0;
+            if (a < M_PI / 8 || a >= 7 * M_PI / 8) dx = 1; else if (a < 3 * M_PI / 8) { dx = 1; dy = 1; } else if (a < 5 * M_PI / 8) dy = 1; else { dx = -1; dy = 1; }
+            int x1 = x + dx, y1 = y + dy, x2 = x - dx, y2 = y - dy;
+            double n1 = x1 >= 0 && x1 < sx && y1 >= 0 && y1 < sy ? g[(long)y1 * sx + x1] : 0;
+            double n2 = x2 >= 0 && x2 < sx && y2 >= 0 && y2 < sy ? g[(long)y2 * sx + x2] : 0;
+            p[i] = g[i] >= n1 && g[i] >= n2 && g[i] >= s->lowerThreshold ? g[i] : 0;
+        }
+        for (long i = 0; i < plane; i++) m[i] = 0;
+        for (long i = 0; i < plane; i++) {
+            if (m[i] != 0 || p[i] < s->upperThreshold || p[i] == 0) continue;
+            long top = 0; stack[top++] = i; m[i] = 1;
+            while (top > 0) {
+                long j = stack[--top]; int x = (int)(j % sx), y = (int)(j / sx);
+                for (int dy = -1; dy <= 1; dy++) for (int dx = -1; dx <= 1; dx++) {
+                    int xx = x + dx, yy = y + dy;
+                    if (xx < 0 || yy < 0 || xx >= sx || yy >= sy) continue;
+                    long k = (long)yy * sx + xx;
+                    if (m[k] == 0 && p[k] > 0) { m[k] = 1; stack[top++] = k; }
+                }
+            }
+        }
+        for (long i = 0; i < plane; i++) p[i] = m[i] != 0 ? tmax : 0;
+    }
+    free(g); free(m); free(stack);
+}
+
+/* mean-variance local threshold, plane by plane, over a box of the diameter: a pixel is an
+   object where it lies above (bright objects; below for dark) the local mean plus K local
+   standard deviations plus the minimum signal strength, K = 2 denoisingFactor - 1; objects keep
+   their value or, binarized, get the type's maximum, the rest 0 */
+static void local_threshold(double *d, const BlockBounds *b, const LocalThresholdSettings *s, double tmax)
+{
+    int sx = b->sizeX, sy = b->sizeY, sz = b->sizeZ;
+    double size = b->pixelSizeX > 0 ? s->diameter / b->pixelSizeX : s->diameter;
+    int r = (int)floor(size / 2);
+    double k = 2 * s->denoisingFactor - 1;
+    long plane = (long)sx * sy;
+    double *out = malloc(sizeof(double) * (plane ? plane : 1));
+    for (int z = 0; z < sz; z++) {
+        double *p = d + z * plane;
+        for (int y = 0; y < sy; y++) for (int x = 0; x < sx; x++) {
+            double sum = 0, sum2 = 0; int n = 0;
+            for (int dy = -r; dy <= r; dy++) for (int dx = -r; dx <= r; dx++) {
+                int xx = x + dx, yy = y + dy;
+                if (xx < 0 || yy < 0 || xx >= sx || yy >= sy) continue;
+                double v = p[(long)yy * sx + xx]; sum += v; sum2 += v * v; n++;
+            }
+            double mean = sum / n, var = sum2 / n - mean * mean;
+            double t = mean + k * sqrt(var > 0 ? var : 0) + s->minimumSignalStrength;
+            double v = p[(long)y * sx + x];
+            int object = s->brightObjects ? v > t : v < t;
+            out[(long)y * sx + x] = object ? (s->binarize ? tmax : v) : 0;
+        }
+        memcpy(p, out, sizeof(double) * plane);
+    }
+    free(out);
+}
+
+/* Sobel, plane by plane: the magnitude of the 3 x 3 Sobel derivatives (edges replicated) */
+static void sobel(double *d, const BlockBounds *b)
+{
+    int sx = b->sizeX, sy = b->sizeY, sz = b->sizeZ;
+    long plane = (long)sx * sy;
+    double *out = malloc(sizeof(double) * (plane ? plane : 1));
+    for (int z = 0; z < sz; z++) {
+        double *p = d + z * plane;
+        for (int y = 0; y < sy; y++) for (int x = 0; x < sx; x++) {
+#define P(X, Y) p[(long)((Y) < 0 ? 0 : (Y) >= sy ? sy - 1 : (Y)) * sx + ((X) < 0 ? 0 : (X) >= sx ? sx - 1 : (X))]
+            double gx = P(x + 1, y - 1) + 2 * P(x + 1, y) + P(x + 1, y + 1) - P(x - 1, y - 1) - 2 * P(x - 1, y) - P(x - 1, y + 1);
+            double gy = P(x - 1, y + 1) + 2 * P(x, y + 1) + P(x + 1, y + 1) - P(x - 1, y - 1) - 2 * P(x, y - 1) - P(x + 1, y - 1);
+#undef P
+            out[(long)y * sx + x] = sqrt(gx * gx + gy * gy);
+        }
+        memcpy(p, out, sizeof(double) * plane);
+    }
     free(out);
 }
 
@@ -372,11 +552,36 @@ EXPORT int ITKProcessImageToImage(int id, void *settings, ProcessingBlock *input
         break;
     }
     case 4: morphology(d, b, settings); break;
+    case 6: local_threshold(d, b, settings, tmax); break;
+    case 603: {
+        /* simple normalization: [minimum, maximum] (the block's extrema where not finite) to the
+           type's range (0 to 1 for float) */
+        const MinMaxSettings *s = settings;
+        double lo = s ? s->minimum : -INFINITY, hi = s ? s->maximum : INFINITY;
+        if (!isfinite(lo) || !isfinite(hi)) {
+            lo = INFINITY; hi = -INFINITY;
+            for (long i = 0; i < n; i++) { if (d[i] < lo) lo = d[i]; if (d[i] > hi) hi = d[i]; }
+        }
+        for (long i = 0; i < n; i++) d[i] = hi > lo ? (d[i] - lo) / (hi - lo) * tmax : 0;
+        break;
+    }
     case 103: smooth(d, b, ((const DiameterLegacySettings *)settings)->diameter, 1); break;
     case 105: smooth(d, b, ((const DiameterSettings *)settings)->diameter, 0); break;
     case 106: median(d, b, settings); break;
-    case 201: gradient_magnitude(d, b, 1); break;
-    case 202: gradient_magnitude(d, b, 0); break;
+    case 100: bilateral(d, b, settings); break;
+    case 102: curvature_flow(d, b, settings); break;
+    case 200: canny(d, b, settings, tmax); break;
+    case 201: {
+        /* Gaussian smoothing of the diameter, then the gradient magnitude; rescaled from
+           [minimum, maximum] to the type's range where both are given */
+        const DiameterMinMaxSettings *s = settings;
+        if (s && s->diameter > 0) smooth(d, b, s->diameter, 1);
+        gradient_magnitude(d, b, 1);
+        if (s && isfinite(s->minimum) && isfinite(s->maximum) && s->maximum > s->minimum && input->pixelType != Float)
+            for (long i = 0; i < n; i++) d[i] = (d[i] - s->minimum) / (s->maximum - s->minimum) * tmax;
+        break;
+    }
+    case 202: sobel(d, b); break;
     case 401: for (long i = 0; i < n; i++) d[i] += ((const ScalarSettings *)settings)->scalar; break;
     case 410: for (long i = 0; i < n; i++) d[i] -= ((const ScalarSettings *)settings)->scalar; break;
     case 406: for (long i = 0; i < n; i++) d[i] *= ((const ScalarSettings *)settings)->scalar; break;

@@ -189,6 +189,100 @@ namespace Image.Tests
         }
 
         [Fact]
+        public void FilterGallery_ItkBridgeInvertFilter_InvertsThroughProcessingItk()
+        {
+            ViewerContext viewerContext = OpenImage();
+            Document document = viewerContext.getDocument();
+
+            string[] listed = ApplyFromGallery(viewerContext, "Invert Filter");
+            Assert.Contains("Basic Morphology Filter", listed);
+            Assert.Contains("Preserve bright objects Filter", listed);
+            Assert.Equal(Array.ConvertAll(Pixels, p => (ushort)(65535 - p)), Read(document));
+            Assert.Equal("Invert Filter", document.getCommandStack().getUndoCommand(0).getDescription());
+        }
+
+        [Fact]
+        public void TiledCopyFilter_CopiesOneChannelTileByTile()
+        {
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);
+            var scope = new ScopeDescription("scope1", 2, PixelType.UInt16, 1, 1, new Rectangle(0, 0, 4, 3));
+            Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+            var stored = document.TryGetImageStack().DefaultScope;
+            IImage5D image = document.ImageContainer.DefaultImage;
+            Assert.True(stored.WriteChannelData(Pixels, new Rectangle(0, 0, 4, 3), 0, 0, 0));
+
+            // channel 0 of the right 3 x 3 pixels into channel 1 at the left
+            var filter = new CopyImageDataFilter();
+            filter.setSource(new FilterRegion(document, image, 0, 0, new Rectangle(1, 0, 3, 3), new calnera.browser.filter.Range(0, 0)));
+            filter.setOutput(new FilterRegion(document, image, 0, 0, new Rectangle(0, 0, 3, 3), new calnera.browser.filter.Range(1, 1)));
+            filter.run(new NullProgressMonitor());
+
+            var read = new ushort[12];
+            Rectangle all = new Rectangle(0, 0, 4, 3);
+            Assert.True(stored.ReadChannelData(all, all, read, 0, 0, 1));
+            Assert.Equal(new ushort[] { 2, 3, 4, 0, 600, 700, 800, 0, 0, 9, 10, 0 }, read);
+        }
+
+        [Fact]
+        public void ItkBridgeCannyFilter_MarksTheStepEdgeOnly_AndRefusesCrossedThresholds()
+        {
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt16, 1, 1, new Rectangle(0, 0, 8, 5));
+            Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+            var stored = document.TryGetImageStack().DefaultScope;
+            var step = new ushort[40];
+            for (int i = 0; i < step.Length; i++)
+                step[i] = (ushort)(i % 8 < 4 ? 0 : 1000);
+            Assert.True(stored.WriteChannelData(step, new Rectangle(0, 0, 8, 5), 0, 0, 0));
+            var descriptor = (IFilterPropertyExtension)Browser.ExtensionRegistry.Filter.getFilter("calnera.itkbridge.filters.CannyFilter");
+
+            Property[] properties = descriptor.createProperties();
+            ((FloatProperty)properties[1]).FloatValue = 90;
+            ((FloatProperty)properties[2]).FloatValue = 80;
+            var errors = new System.Text.StringBuilder();
+            Assert.False(descriptor.createFilter(properties).validateParameters(errors));
+            Assert.Equal("The lower threshold must be below the upper threshold.", errors.ToString());
+
+            Filter filter = descriptor.createFilter(descriptor.createProperties());
+            var region = new FilterRegion(document, document.ImageContainer.DefaultImage, 0, 0, new Rectangle(0, 0, 8, 5), new calnera.browser.filter.Range(0, 0));
+            filter.setSource(region);
+            filter.setOutput(region);
+            filter.run(new NullProgressMonitor());
+
+            var read = new ushort[40];
+            Rectangle all = new Rectangle(0, 0, 8, 5);
+            Assert.True(stored.ReadChannelData(all, all, read, 0, 0, 0));
+            for (int i = 0; i < read.Length; i++)
+                Assert.Equal(i % 8 == 3 || i % 8 == 4 ? 65535 : 0, read[i]);
+        }
+
+        [Theory]
+        [InlineData(true, new ushort[] { 0, 1000, 0, 1000, 0, 1000, 0, 1000, 0, 1000, 0, 1000 })]
+        [InlineData(false, new ushort[] { 100, 0, 120, 0, 100, 0, 120, 0, 100, 0, 120, 0 })]
+        public void ItkBridgeAutomaticThreshold_OtsuSplitsDarkFromBright(bool thresholdBelow, ushort[] expected)
+        {
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt16, 1, 1, new Rectangle(0, 0, 4, 3));
+            Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+            var stored = document.TryGetImageStack().DefaultScope;
+            Assert.True(stored.WriteChannelData(new ushort[] { 100, 1000, 120, 1000, 100, 1000, 120, 1000, 100, 1000, 120, 1000 }, new Rectangle(0, 0, 4, 3), 0, 0, 0));
+            var descriptor = (IFilterPropertyExtension)Browser.ExtensionRegistry.Filter.getFilter("calnera.itkbridge.filters.AutomaticThresholdFilter");
+            Property[] properties = descriptor.createProperties();
+            properties.OfType<BoolProperty>().Single(p => p.Name == "Threshold Below").BoolValue = thresholdBelow;
+
+            Filter filter = descriptor.createFilter(properties);
+            var region = new FilterRegion(document, document.ImageContainer.DefaultImage, 0, 0, new Rectangle(0, 0, 4, 3), new calnera.browser.filter.Range(0, 0));
+            filter.setSource(region);
+            filter.setOutput(region);
+            filter.run(new NullProgressMonitor());
+
+            var read = new ushort[12];
+            Rectangle all = new Rectangle(0, 0, 4, 3);
+            Assert.True(stored.ReadChannelData(all, all, read, 0, 0, 0));
+            Assert.Equal(expected, read);
+        }
+
+        [Fact]
         public void ItkBridgeMedianFilter_AcceptsRadiiFrom1To128Only()
         {
             m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);

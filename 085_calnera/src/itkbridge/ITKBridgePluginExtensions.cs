@@ -18,6 +18,24 @@ namespace calnera.itkbridge
             Add(new MeanFilterDescriptor());
             Add(new DiscreteGaussianFilterDescriptor());
             Add(new MultiplyFilterDescriptor());
+            Add(new BilateralFilterDescriptor());
+            Add(new CurvatureFlowFilterDescriptor());
+            Add(new GradientAnisotropicDiffusionFilterDescriptor());
+            Add(new CurvatureAnisotropicDiffusionFilterDescriptor());
+            Add(new InvertFilterDescriptor());
+            Add(new SigmoidFilterDescriptor());
+            Add(new ThresholdFilterDescriptor());
+            Add(new AutomaticThresholdFilterDescriptor());
+            Add(new LocalThresholdFilterDescriptor());
+            Add(new NormalizeFilterDescriptor());
+            Add(new SobelFilterDescriptor());
+            Add(new GradientMagnitudeRecursiveGaussianFilterDescriptor());
+            Add(new CannyFilterDescriptor());
+            Add(new MorphologyFilterDescriptor());
+            Add(new WhiteTopHatTransformFilterDescriptor());
+            Add(new BlackTopHatTransformFilterDescriptor());
+            Add(new SelfComplementaryTopHatTransformFilterDescriptor());
+            Add(new BeucherGradientFilterDescriptor());
         }
     }
 }
