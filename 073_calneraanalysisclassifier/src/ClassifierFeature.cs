@@ -4,6 +4,7 @@ using calnera.ImageAbstraction;
 using calnera.analysis.classifier.operation;
 using calnera.ipl;
 using calnera.processing.settings;
+using PixelType = calnera.ImageAbstraction.PixelType;
 
 namespace calnera.analysis.classifier
 {

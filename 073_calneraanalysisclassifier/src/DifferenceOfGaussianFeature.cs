@@ -4,6 +4,7 @@ using calnera.ipl;
 using calnera.processing.settings;
 using vigraInterop;
 using static calnera.analysis.classifier.operation.ImageBufferUtil;
+using PixelSize = calnera.ipl.PixelSize;
 
 namespace calnera.analysis.classifier
 {

@@ -1,5 +1,7 @@
 #nullable enable
 
+using System;
+using System.Drawing;
 using calnera.ImageAbstraction;
 using calnera.analysis.classifier.operation;
 using calnera.analysis.classifier.runner;

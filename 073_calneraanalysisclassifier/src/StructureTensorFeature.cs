@@ -4,6 +4,8 @@ using calnera.ImageAbstraction;
 using calnera.ipl;
 using calnera.processing.settings;
 using System;
+using PixelSize = calnera.ipl.PixelSize;
+using PixelType = calnera.ipl.PixelType;
 
 namespace calnera.analysis.classifier {
     /// <summary>

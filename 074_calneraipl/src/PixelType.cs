@@ -18,4 +18,5 @@ public enum PixelType
 
     /// <summary>32 bit floating point value as per IEEE 754.</summary>
     Float = 4,
+    Undefined = Unknown, Gray8 = UChar, Gray16 = UShort, Gray32 = UInt, FGray32 = Float, Float32 = Float, // the names the classifier uses
 }

@@ -25,8 +25,10 @@ using calnera.ImageAbstraction;
 using calnera.ipl;
 using calnera.processing.execution;
 using calnera.processing.settings;
-using AnalysisEventMessages = calnera.analysis.classifier.logging.AnalysisEventMessages;
+// using AnalysisEventMessages = calnera.analysis.classifier.logging.AnalysisEventMessages; (unused; the type exists nowhere)
 using Microsoft.Extensions.Logging;
+using PixelSize = calnera.ImageAbstraction.PixelSize;
+using PixelType = calnera.ImageAbstraction.PixelType;
 
 namespace calnera.analysis.classifier.operation
 {

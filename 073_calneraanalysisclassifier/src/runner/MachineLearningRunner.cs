@@ -14,6 +14,7 @@ using calnera.processing.settings;
 
 using Microsoft.ML.OnnxRuntime;
 using Microsoft.ML.OnnxRuntime.Tensors;
+using PixelType = calnera.ImageAbstraction.PixelType;
 
 namespace calnera.analysis.classifier.runner;
 

@@ -9,7 +9,7 @@ namespace calnera.analysis.preferences
     /// <summary>
     /// Whether the analysis may use CUDA, and on which device (null: the first suitable one).
     /// </summary>
-    public class CudaPreferences : INotifyPropertyChanged
+    public partial class CudaPreferences : INotifyPropertyChanged
     {
         private readonly ILogger m_logger;
         private Guid? m_cudaDeviceUuid;

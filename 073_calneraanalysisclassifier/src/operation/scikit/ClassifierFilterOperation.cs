@@ -1,4 +1,6 @@
 using System.Drawing;
+using System.Collections.Generic;
+using Image = System.Drawing.Image;
 using calnera.analysis.design;
 using calnera.analysis.classifier.classifier;
 using calnera.analysis.classifier.classifier.model;

@@ -9,7 +9,7 @@ using calnera.ImageAbstraction;
 // using calnera.Segmentation.Object;
 using System;
 using System.Threading.Tasks;
-using ImageArray = calnera.Common.ImageArray;
+// using ImageArray = calnera.Common.ImageArray; (unused; the type exists nowhere)
 using Extent = calnera.analysis.core.Extent;
 using Thread = System.Threading.Thread;
 // using calnera.Common.Tiling;

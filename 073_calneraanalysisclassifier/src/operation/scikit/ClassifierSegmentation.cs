@@ -24,7 +24,7 @@ using System.Diagnostics.CodeAnalysis;
 // using calnera.analysis.segmentation.labelers.api;
 using calnera.analysis.segmentation.mergers.validators;
 using Microsoft.Extensions.Logging;
-using IplUtil = calnera.analysis.segmentation.operations.IplUtil;
+using IplUtil = calnera.analysis.classifier.IplUtil;
 
 /// <summary>
 /// Machine Learning Segmenter Operation

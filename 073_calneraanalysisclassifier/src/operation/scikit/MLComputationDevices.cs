@@ -7,6 +7,7 @@ using Microsoft.ML.OnnxRuntime.Tensors;
 using calnera.analysis.classifier.classifier;
 using calnera.ImageAbstraction;
 using analysisoperations.classifier;
+using System.Linq;
 
 /// <summary>
 /// Holds the IPL filter device and, when a model is given, an ONNX session, on GPU if possible and
@@ -37,6 +38,12 @@ public class MLComputationDevices : IMLComputationDevices
     /// True if the iplDevice is running on the GPU.
     /// </summary>
     public bool IsIplUsingGPU { get; private set; }
+
+    /// <summary>
+    /// True if the model's probability output is sklearn's ZipMap (a sequence of maps) rather than a tensor.
+    /// </summary>
+    public bool HasZipMap => InferenceSession != null
+        && InferenceSession.OutputMetadata.Values.Any(output => output.OnnxValueType != OnnxValueType.ONNX_TYPE_TENSOR);
 
     /// <summary>
     /// Constructor if inference session is not needed. Creates filter devices for IPL feature calculation.

@@ -23,7 +23,7 @@ using calnera.analysis.segmentation.labelers;
 using calnera.ImageAbstraction;
 using calnera.processing.execution;
 using calnera.processing.settings;
-using AnalysisEventMessages = calnera.analysis.classifier.logging.AnalysisEventMessages;
+// using AnalysisEventMessages = calnera.analysis.classifier.logging.AnalysisEventMessages; (unused; the type exists nowhere)
 using Microsoft.Extensions.Logging;
 
 namespace calnera.analysis.classifier.operation.vigra

@@ -1,0 +1,25 @@
+namespace calnera.ImageAbstraction
+{
+	/// <summary>
+	/// The extent names and plane offsets the pixel classifier uses.
+	/// </summary>
+	public partial class ImageBuffer
+	{
+		public int SizeX => Width;
+		public int SizeY => Height;
+		public int SizeZ => Planes;
+
+		public static ImageBuffer CreateNative(PixelType pixelType, int width, int height, int planes)
+		{
+			return CreateNative(pixelType, width, height, planes, 1);
+		}
+
+		/// <summary>
+		/// Sample index (not bytes) of the first voxel of plane z in channel c.
+		/// </summary>
+		public long GetVoxelOffset(int z, int c)
+		{
+			return ((long)c * Planes + z) * Height * Width;
+		}
+	}
+}
