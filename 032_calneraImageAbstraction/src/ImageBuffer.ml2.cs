@@ -9,6 +9,9 @@ namespace calnera.ImageAbstraction
 		public int SizeY => Height;
 		public int SizeZ => Planes;
 
+		/// <summary>Bytes of one channel (all planes).</summary>
+		public long ChannelSize => PixelCount * SampleSize;
+
 		public static ImageBuffer CreateNative(PixelType pixelType, int width, int height, int planes)
 		{
 			return CreateNative(pixelType, width, height, planes, 1);
@@ -17,9 +20,9 @@ namespace calnera.ImageAbstraction
 		/// <summary>
 		/// Sample index (not bytes) of the first voxel of plane z in channel c.
 		/// </summary>
-		public long GetVoxelOffset(int z, int c)
+		public int GetVoxelOffset(int z, int c)
 		{
-			return ((long)c * Planes + z) * Height * Width;
+			return (c * Planes + z) * Height * Width;
 		}
 	}
 }

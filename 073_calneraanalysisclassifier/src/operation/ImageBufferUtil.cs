@@ -267,7 +267,7 @@ namespace calnera.analysis.classifier.operation
         /// <param name="channelNumber">The channel number.</param>
         /// <param name="numberOfChannels">The number of channels.</param>
         /// <returns></returns>
-        public unsafe static ImageBuffer GetChannelView(ImageBuffer originalBuffer, int channelNumber, int numberOfChannels)
+        public unsafe static ImageBuffer GetChannelView(ImageBuffer originalBuffer, int channelNumber, int numberOfChannels = 1)
         {
             var ptr = ((byte*)originalBuffer.DataPtr.ToPointer());
             // The offset from GetVoxelOffset is in samples, so it is multiplied by SampleSize to

@@ -9,6 +9,7 @@ namespace calnera.analysis.imageProcessing.utils
     { 
         MaxComponent,
         AverageGrayValue,
-        Component
+        Component,
+        ReadWrite = Component, ReadOnly = Component // the names the classifier and tracing use for component access
     }
 }

@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.Collections.Generic;
+using System.Linq;
 using Image = System.Drawing.Image;
 using calnera.analysis.design;
 using calnera.analysis.classifier.classifier;
