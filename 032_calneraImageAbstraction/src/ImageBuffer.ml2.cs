@@ -10,7 +10,7 @@ namespace calnera.ImageAbstraction
 		public int SizeZ => Planes;
 
 		/// <summary>Bytes of one channel (all planes).</summary>
-		public long ChannelSize => PixelCount * SampleSize;
+		public int ChannelSize => (int)(PixelCount * SampleSize);
 
 		public static ImageBuffer CreateNative(PixelType pixelType, int width, int height, int planes)
 		{

@@ -25,13 +25,13 @@ namespace calnera.analysis.classifier
             {
                 // use sub components, e.g. for mgep32, mgep32 red, green, blue channels
                 var tmpBuffer = compoundInfo.CreateArray(region.Width * region.Height);
-                using (var srcPixelAccessor = IManagedPixelDataAccessor.CreateAccessor(
+                using (var srcPixelAccessor = ManagedPixelDataAccessor.CreateAccessor(
                     storage.GetPixelType(),
                     PixelDataAccess.ReadWrite,
                     compoundInfo.GetComponentIndex(channel.Component)))
                 {
                     srcPixelAccessor.Init(tmpBuffer);
-                    using (var dstPixelAccessor = INativePixelDataAccessor.CreateAccessor(
+                    using (var dstPixelAccessor = NativePixelDataAccessor.CreateAccessor(
                         compoundInfo.ComponentType,
                         PixelDataAccess.ReadWrite, 0))
                     {

@@ -87,22 +87,9 @@ namespace calnera.ml_vigra
             }
             classes = labels.Distinct().OrderBy(l => l).ToArray();
             int[] y = labels.Select(l => Array.IndexOf(classes, l)).ToArray();
-            int featureCount = trainingData.GetFeatureCount();
-            int mtry = Math.Max(1, (int)Math.Floor(Math.Sqrt(featureCount)));
-            var random = new Random(seed);
-            trees = new List<Node>();
             var oobVotes = new int[n, classes.Length];
-            for (int t = 0; t < TreeCount; t++)
+            trees = GrowForest(trainingData, y, classes.Length, TreeCount, new Random(seed), (tree, inBag) =>
             {
-                var inBag = new bool[n];
-                var sample = new int[n];
-                for (int i = 0; i < n; i++)
-                {
-                    sample[i] = random.Next(n);
-                    inBag[sample[i]] = true;
-                }
-                var tree = Grow(trainingData, y, sample, mtry, random);
-                trees.Add(tree);
                 for (int i = 0; i < n; i++)
                 {
                     if (!inBag[i])
@@ -110,7 +97,7 @@ namespace calnera.ml_vigra
                         oobVotes[i, Argmax(tree.Find(trainingData, i).Distribution)]++;
                     }
                 }
-            }
+            });
             int seen = 0, wrong = 0;
             for (int i = 0; i < n; i++)
             {
@@ -207,11 +194,33 @@ namespace calnera.ml_vigra
             GC.SuppressFinalize(this);
         }
 
-        private static int Argmax(double[] values)
+        internal static int Argmax(double[] values)
         {
             int best = 0;
             for (int i = 1; i < values.Length; i++) if (values[i] > values[best]) best = i;
             return best;
+        }
+
+        internal static List<Node> GrowForest(FeatureStruct data, int[] y, int classCount, int treeCount, Random random, Action<Node, bool[]> grown)
+        {
+            var forest = new ObjectClassification { classes = Enumerable.Range(0, classCount).ToArray() };
+            int n = data.GetSampleCount();
+            int mtry = Math.Max(1, (int)Math.Floor(Math.Sqrt(data.GetFeatureCount())));
+            var trees = new List<Node>();
+            for (int t = 0; t < treeCount; t++)
+            {
+                var inBag = new bool[n];
+                var sample = new int[n];
+                for (int i = 0; i < n; i++)
+                {
+                    sample[i] = random.Next(n);
+                    inBag[sample[i]] = true;
+                }
+                var tree = forest.Grow(data, y, sample, mtry, random);
+                trees.Add(tree);
+                grown?.Invoke(tree, inBag);
+            }
+            return trees;
         }
 
         private Node Grow(FeatureStruct data, int[] y, int[] sample, int mtry, Random random)
@@ -275,7 +284,7 @@ namespace calnera.ml_vigra
             return counts.Select(c => c / sum).ToArray();
         }
 
-        private class Node
+        internal class Node
         {
             public int Feature = -1;
             public double Threshold;
@@ -285,6 +294,16 @@ namespace calnera.ml_vigra
             public static Node Leaf(double[] distribution)
             {
                 return new Node { Distribution = distribution };
+            }
+
+            public Node Find(System.Func<int, float> feature)
+            {
+                var node = this;
+                while (node.Feature >= 0)
+                {
+                    node = feature(node.Feature) <= node.Threshold ? node.Left : node.Right;
+                }
+                return node;
             }
 
             public Node Find(FeatureStruct data, int sample)

@@ -750,7 +750,7 @@ namespace calnera.analysis.operations.dl
             IPixelTypeInformation pixelTypeInformation = inputChannel.Channel.PixelType.Info();
             int componentIndex = pixelTypeInformation is ICompoundPixelTypeInformation compoundPixelTypeInformation ? compoundPixelTypeInformation.GetComponentIndex(inputChannel.Component) : 0;
             Array buffer = pixelTypeInformation.CreateArray(size);
-            using (IManagedPixelDataAccessor accessor = IManagedPixelDataAccessor.CreateAccessor(inputChannel.Channel.PixelType, PixelDataAccess.ReadOnly, componentIndex))
+            using (IManagedPixelDataAccessor accessor = ManagedPixelDataAccessor.CreateAccessor(inputChannel.Channel.PixelType, PixelDataAccess.ReadOnly, componentIndex))
             {
                 accessor.Init(buffer);
                 for (int zInput = 0; zInput < modelInfo.InputShape.Z; zInput++)
