@@ -24,7 +24,7 @@ namespace calnera.cudaManagement
     /// place for that device, the request for an exclusive
     /// usage will be rejected.
     /// </remarks>
-    public class ExclusiveCudaUsageWrapper : IDisposable, IIplWrapperFactory, IOnnxSessionFactory
+    public partial class ExclusiveCudaUsageWrapper : IDisposable, IIplWrapperFactory, IOnnxSessionFactory
     {
         /// <summary>
         /// instance of the device manager resonsible for this reservation
@@ -142,6 +142,7 @@ namespace calnera.cudaManagement
         /// </summary>
         public void Dispose()
         {
+            DisposeReservedAssets();
             // Ends the exclusive claim first; the manager is nulled so a second Dispose does not
             // release again.
             if (m_manager != null)

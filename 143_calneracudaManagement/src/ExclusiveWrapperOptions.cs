@@ -15,7 +15,7 @@ namespace calnera.cudaManagement
     /// on the device in regard of this exclusive usage yet.
     /// Therefore, we must stick to the defaults at this point.
     /// </remarks>
-    public class ExclusiveWrapperOptions
+    public partial class ExclusiveWrapperOptions
     {
         /// <summary>
         /// function returning reserved assets for both session creation and device allocation

@@ -5,7 +5,7 @@ namespace calnera.cudaManagement
     /// <summary>
     /// The class is used to collect parameters for the creation of an onnx inference session together with a description of device usage.
     /// </summary>
-    public class OnnxSessionWrapperOptions
+    public partial class OnnxSessionWrapperOptions
     {
         /// <summary>
         /// optional path to the onnx model

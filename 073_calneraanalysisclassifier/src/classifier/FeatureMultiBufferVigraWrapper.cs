@@ -6,6 +6,7 @@ using calnera.ImageAbstraction;
 
 namespace calnera.analysis.classifier.classifier
 {
+    using FeatureMultiBuffer = vigraInterop.FeatureMultiBuffer;
     /// <summary>
     /// Vigra c# wrapper implementation for the FeatureMultiBuffer
     /// </summary>

@@ -10,6 +10,7 @@ using calnera.analysis.classifier.operation;
 using calnera.analysis.classifier.operation.scikit;
 using calnera.analysis.core;
 using calnera.ImageAbstraction;
+using calnera.analysis.classifier.model;
 
 namespace calnera.analysis.classifier.classifier.model
 {

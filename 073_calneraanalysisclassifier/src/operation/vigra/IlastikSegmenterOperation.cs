@@ -21,6 +21,7 @@ using calnera.analysis.preview;
 using calnera.ipl;
 using calnera.browser;
 using System.Drawing;
+using Image = System.Drawing.Image;
 using calnera.analysis.classifier.operation.scikit;
 using calnera.analysis.preferences;
 using Microsoft.Extensions.Logging;

@@ -21,6 +21,8 @@ using calnera.ImageAbstraction;
 using calnera.ipl;
 using calnera.objectstore.regionmask;
 using ProducerConsumer;
+using Image = calnera.ipl.Image;
+using PixelType = calnera.ipl.PixelType;
 
 namespace calnera.analysis.operations.cellpose
 {

@@ -10,7 +10,7 @@ public static class TensorUtil
     /// Returns the i-th slice along the first axis as a view over the same buffer, with that axis
     /// removed, so no data is copied.
     /// </summary>
-    public static DenseTensor<T> Batch<T>(DenseTensor<T> tensor, int i)
+    public static DenseTensor<T> Batch<T>(this DenseTensor<T> tensor, int i)
     {
         if (tensor.Dimensions.Length < 2)
         {
@@ -26,7 +26,7 @@ public static class TensorUtil
     /// The source is laid out as [C, Z, Y, X] and the tile as [C, Y, X]; sourceOffsetZ selects a
     /// single plane.
     /// </summary>
-    public static void ExtractTile2D<T>(DenseTensor<T> source, int sourceOffsetX, int sourceOffsetY, int sourceOffsetZ, DenseTensor<T> tile)
+    public static void ExtractTile2D<T>(this DenseTensor<T> source, int sourceOffsetX, int sourceOffsetY, int sourceOffsetZ, DenseTensor<T> tile)
     {
         // When the tile lies fully inside the source, whole rows are copied at once; otherwise
         // each pixel is reflected individually by Mirror.
@@ -84,7 +84,7 @@ public static class TensorUtil
     /// in scaled pixels. For example, with scaling 2 the tile pixel dx = 3 at offset 0 reads source
     /// x = 1.5, an even mix of columns 1 and 2.
     /// </summary>
-    public static void ExtractScaledTile2D(DenseTensor<float> unscaledSource, int scaledSourceOffsetX, int scaledSourceOffsetY, int sourceOffsetZ, double scalingX, double scalingY, DenseTensor<float> tile)
+    public static void ExtractScaledTile2D(this DenseTensor<float> unscaledSource, int scaledSourceOffsetX, int scaledSourceOffsetY, int sourceOffsetZ, double scalingX, double scalingY, DenseTensor<float> tile)
     {
         for (var c = 0; c < tile.Dimensions[0]; ++c)
         {
@@ -266,7 +266,7 @@ public static class TensorUtil
     /// Fast unblended tile write.
     /// Requires that tile Z/Y/X dimenensions are 1/2/3
     /// </summary>
-    public static void WriteTile2DFast(DenseTensor<float> tile, int offsetX, int offsetY, int offsetZ, DenseTensor<float> output)
+    public static void WriteTile2DFast(this DenseTensor<float> tile, int offsetX, int offsetY, int offsetZ, DenseTensor<float> output)
     {
         if (tile is null)
         {
@@ -313,7 +313,7 @@ public static class TensorUtil
     /// Tiles may extend past the output on any side in X and Y; the parts that fall outside are
     /// dropped. Offset Z must lie within the output.
     /// </summary>
-    public static void BlendTile2D(DenseTensor<float> tile, TileBorder2D border, int offsetX, int offsetY, int offsetZ, DenseTensor<float> average, DenseTensor<float> weights)
+    public static void BlendTile2D(this DenseTensor<float> tile, TileBorder2D border, int offsetX, int offsetY, int offsetZ, DenseTensor<float> average, DenseTensor<float> weights)
     {
         if (tile is null)
         {
@@ -434,7 +434,7 @@ public static class TensorUtil
     /// <summary>
     /// Divides each accumulated sum by its total blend weight, in place.
     /// </summary>
-    public static void ResolveAverage(DenseTensor<float> average, DenseTensor<float> weights)
+    public static void ResolveAverage(this DenseTensor<float> average, DenseTensor<float> weights)
     {
         if (average is null)
         {

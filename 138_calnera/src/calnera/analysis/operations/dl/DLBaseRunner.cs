@@ -12,6 +12,7 @@ using calnera.cudaManagement;
 using calnera.ImageAbstraction;
 using calnera.processing;
 using calnera.processing.data;
+using calnera.processing.settings;
 using Microsoft.Extensions.Logging;
 using Microsoft.ML.OnnxRuntime;
 using Microsoft.ML.OnnxRuntime.Tensors;
@@ -856,7 +857,7 @@ namespace calnera.analysis.operations.dl
             {
                 foreach (ChannelIdentifierWithComponent channel in channels)
                 {
-                    EvaluationRequest request = new EvaluationRequest(storage, channel.Channel, storage.Extent, processingFlags, runAsync: false)
+                    EvaluationRequest request = new EvaluationRequest(storage, channel.Channel, storage.Extent, processingFlags)
                     {
                         EvaluatorId = ImageEvaluationIdentifiers.ExtremaEvaluatorID,
                         Settings = [ProcessingSettings.Empty],
@@ -869,7 +870,7 @@ namespace calnera.analysis.operations.dl
             {
                 foreach (ChannelIdentifierWithComponent channel in channels)
                 {
-                    EvaluationRequest request = new EvaluationRequest(storage, channel.Channel, timepoint, runAsync: false)
+                    EvaluationRequest request = new EvaluationRequest(storage, channel.Channel, timepoint)
                     {
                         EvaluatorId = ImageEvaluationIdentifiers.ExtremaEvaluatorID,
                         Settings = [ProcessingSettings.Empty],

@@ -13,7 +13,7 @@ using calnera.objectstore;
 using calnera.ImageAbstraction;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using Units;
+// using Units; (unused; no such namespace exists)
 
 namespace calnera.analysis.operations.dl;
 

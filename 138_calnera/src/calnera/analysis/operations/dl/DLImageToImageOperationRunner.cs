@@ -117,7 +117,7 @@ public class DLImageToImageOperationRunner
         // Z overlap comes from the settings only for a 3D model with customised settings. X and Y
         // take the settings whenever customising is on. Each falls back to the metadata overlap or
         // 0.
-        int overlapZ = m_metadata.Is3D && settings.CustomizeSettings ? settings.MinOverlapZ : (m_metadata.MinOverlap?.Z ?? 0);
+        int overlapZ = m_metadata.Is3D && settings.CustomizeSettings ? settings.MinOverlapZ ?? 0 : (m_metadata.MinOverlap?.Z ?? 0);
         int overlapX = !settings.CustomizeSettings ? m_metadata.MinOverlap?.X ?? 0 : settings.MinOverlapX;
         int overlapY = !settings.CustomizeSettings ? m_metadata.MinOverlap?.Y ?? 0 : settings.MinOverlapY;
         var result = m_metadata.ResultStatus;

@@ -38,6 +38,7 @@ using Newtonsoft.Json;
 // using objectstore.Interface.Utilities;
 
 using Color = System.Drawing.Color;
+using ConnectivityType = calnera.analysis.segmentation.ConnectivityType;
 
 namespace calnera.analysis.operations.dl;
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using calnera.analysis.core;
@@ -64,9 +65,19 @@ namespace calnera.analysis.operations.dl
     }
 
     /// <summary>The input tensor of one batch and its tiles, slot by slot.</summary>
-    public class BatchBlockDef
+    public class BatchBlockDef : IDisposable
     {
         public ImageTileDef[] Tiles { get; set; }
         public Tensor<float> InputImage { get; set; }
+
+        /// <summary>The model's outputs for the batch, one tensor per output.</summary>
+        public Tensor<float>[] ResultImages { get; set; }
+
+        /// <summary>Drops the batch's tensors once its tiles are written.</summary>
+        public void Dispose()
+        {
+            InputImage = null;
+            ResultImages = null;
+        }
     }
 }
