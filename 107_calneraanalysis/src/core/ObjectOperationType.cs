@@ -9,6 +9,7 @@ namespace calnera.analysis.core
         ObjectSource,
         ObjectModification,
         PythonScript,
-        Custom
+        Custom,
+        Created = ObjectSource, Segmentation = ObjectSource, MultiClass = ObjectSource, Renaming = ObjectModification // the names the classifier and DL operations use
     };
 }

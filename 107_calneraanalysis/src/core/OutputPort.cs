@@ -69,7 +69,7 @@ namespace calnera.analysis.core
     /// <summary>
     /// Channel ports lose their channels; any other storage type loses its object tags.
     /// </summary>
-    public static void ClearOutputs(this OutputPort port, bool secondaryOnly)
+    public static void ClearOutputs(this OutputPort port, bool secondaryOnly = false)
     {
       if (port == null)
         return;

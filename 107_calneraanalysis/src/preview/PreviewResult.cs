@@ -18,7 +18,8 @@ namespace calnera.analysis.preview
         ChannelFilter,
         ImageToImage,
         ImageToObject,
-        ObjectToObject
+        ObjectToObject,
+        Base = ImageToImage, Objects = ImageToObject, Plane = ImageToObject, Feature = ObjectToObject // the names the classifier and DL operations use
     }
 
     public class PreviewResult

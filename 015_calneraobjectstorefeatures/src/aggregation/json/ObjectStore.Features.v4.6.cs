@@ -511,7 +511,8 @@ namespace calnera.objectstore.features
         Integer64 = Integer,
         Float = Double,
         Float64 = Double,
-        Scalar = Double
+        Scalar = Double,
+        Real = Double // the name the DL confidence feature uses
     }
 
 }

@@ -288,7 +288,7 @@ namespace calnera.analysis.operations.cellpose
                                 // Each chunk is grown by one voxel and clipped to the block
                                 // region, so neighbouring chunks overlap. This lets the unions
                                 // join objects that cross chunk edges.
-                                splitter.Region.Intersects(ImageRegion.Expand(splitter.GetSplit(splitIndex), 1), ref creatorRequest.Region);
+                                splitter.Region.Intersects(ImageRegion.Expand(splitter.GetSplit(splitIndex), 1), out creatorRequest.Region);
                                 using Image writableLabels = new Image(m_iplDevice, PixelType.UInt32, creatorRequest.Region.Width, creatorRequest.Region.Height,
                                 creatorRequest.Region.Depth, 1, false);
                                 {

@@ -260,7 +260,7 @@ public class DLImageToImageOperationRunner
                                         }
 
                                         tempAccess.ReadArray(tempExtent.Bounds2D, rectContainer, buffer, 0, tileFront, c);
-                                        if (m_previewResult != null && m_previewResult.TryGetData(c, previewAccessFirstLayerId, ref previewData))
+                                        if (m_previewResult != null && m_previewResult.TryGetData(c, previewAccessFirstLayerId, out previewData))
                                         {
                                             DLBaseRunner.WritePreviewImageDataCore(m_previewResult.Extent.CroppedBounds,
                                                                                    previewData,
