@@ -37,7 +37,6 @@ namespace calnera.ImageAbstraction
 		Gray32Float = Float32,
 		UnsignedInteger8bit = UInt8, UnsignedInteger16bit = UInt16, UnsignedInteger32bit = UInt32, Float32bit = Float32,
 		BGRA = Bgra32,
-		SingleFloatingPoint = Float32, Float_32 = Float32, FeatureType = Float32, FLOAT = Float32, Float32Bit = Float32, Unsigned8Bit = UInt8, Bit16Unsigned = UInt16, UInt_8 = UInt8, UInt_16 = UInt16, UInt_32 = UInt32, Single = Float32, UByte = UInt8, UShort = UInt16, UInt = UInt32, // the names the pixel classifier and deep-learning runners use
 		/// <summary>
 		/// The component types of the pixel types (see IPixelTypeInformation.ComponentType); the
 		/// floating-point component is the one of Float32 and Bgr96Float.

@@ -367,7 +367,7 @@ namespace calnera.analysis.classifier
             {
                 // The z size requirement is reduced by the xy-to-z pixel ratio, capped at 1. For
                 // example, an xy size of 0.5 and z of 2 needs only a quarter of the planes.
-                if (features.Width != image.Width || features.Height != image.Height || !features.Planes.Equals(image.Planes) || features.Channels != Descriptor.SampleCount3D || image.Channels != 1 || features.PixelType != PixelType.SingleFloatingPoint)
+                if (features.Width != image.Width || features.Height != image.Height || !features.Planes.Equals(image.Planes) || features.Channels != Descriptor.SampleCount3D || image.Channels != 1 || features.PixelType != PixelType.Float32)
                     throw new ArgumentException("Feature buffer is invalid!");
 
                 float maximumPixelSize = Math.Max((float)m_pixelSize[0], (float)m_pixelSize[1]);
@@ -379,7 +379,7 @@ namespace calnera.analysis.classifier
 
             else
             {
-                if (features.Width != image.Width || features.Height != image.Height || features.PixelType != PixelType.SingleFloatingPoint || features.Channels != Descriptor.SampleCount2D)
+                if (features.Width != image.Width || features.Height != image.Height || features.PixelType != PixelType.Float32 || features.Channels != Descriptor.SampleCount2D)
                     throw new ArgumentException("Feature buffer is invalid!");
 
                 if (image.Width < ScaleInPixels * 2 || image.Height < ScaleInPixels * 2)
@@ -441,7 +441,7 @@ namespace calnera.analysis.classifier
             {
                 // The feature buffer plus the offset must fit inside the source image, because the
                 // output is a crop of the image starting at the offset.
-                if (image.Width < features.Width + offset.X || image.Height < features.Height + offset.Y || image.Depth < features.Planes + offset.Z || features.Channels != Descriptor.SampleCount3D || image.Channels != 1 || features.PixelType != PixelType.SingleFloatingPoint)
+                if (image.Width < features.Width + offset.X || image.Height < features.Height + offset.Y || image.Depth < features.Planes + offset.Z || features.Channels != Descriptor.SampleCount3D || image.Channels != 1 || features.PixelType != PixelType.Float32)
                     throw new System.Exception("Cannot compute Feature: Buffer dimensions wrong");
 
                 float maximumPixelSize = Math.Max((float)m_pixelSize[0], (float)m_pixelSize[1]);
@@ -452,7 +452,7 @@ namespace calnera.analysis.classifier
 
             else
             {
-                if (image.Width < features.Width + offset.X || image.Height < features.Height + offset.Y || features.Channels != Descriptor.SampleCount2D || image.Channels != 1 || features.PixelType != PixelType.SingleFloatingPoint)
+                if (image.Width < features.Width + offset.X || image.Height < features.Height + offset.Y || features.Channels != Descriptor.SampleCount2D || image.Channels != 1 || features.PixelType != PixelType.Float32)
                     throw new System.Exception("Cannot compute Feature: Buffer dimensions wrong");
 
                 if (image.Width < ScaleInPixels * 2 || image.Height < ScaleInPixels * 2)

@@ -92,7 +92,7 @@ namespace calnera.analysis.classifier
                     for (int k = 0; k < repeating; ++k)
                     {
 
-                        using ImageBuffer featureCasted = ImageBuffer.CreateNative(PixelType.FeatureType,
+                        using ImageBuffer featureCasted = ImageBuffer.CreateNative(PixelType.Float32,
                                     feature.Width, feature.Height, 1, samplesPerFeature[i]);
                         featureCasted.Allocate();
 

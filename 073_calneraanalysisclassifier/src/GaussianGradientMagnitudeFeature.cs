@@ -47,7 +47,7 @@ namespace calnera.analysis.classifier
 
         protected unsafe override void ComputeFeatureIpl(Image image, ImageBuffer featureBuf, Point offset, bool forcePlaneWise, Device device)
         {
-            using (var outImage = new Image(device, calnera.ipl.PixelType.FGray32, image.Width, image.Height, image.Depth, 1, false))
+            using (var outImage = new Image(device, calnera.ipl.PixelType.Float, image.Width, image.Height, image.Depth, 1, false))
             {
                 // Single-plane input is always treated as 2D.
                 bool is2DOnly = forcePlaneWise || image.Depth == 1;

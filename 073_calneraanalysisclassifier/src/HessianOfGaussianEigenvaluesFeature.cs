@@ -53,7 +53,7 @@ namespace calnera.analysis.classifier
         protected unsafe override void ComputeFeatureIpl(Image image, ImageBuffer featureBuf, Point offset, bool forcePlaneWise, Device device)
         {
             // One output channel per eigenvalue so that each can be read back separately.
-            using (var outImage = new Image(device, calnera.ipl.PixelType.FGray32, image.Width, image.Height, image.Depth, this.SampleCount, false))
+            using (var outImage = new Image(device, calnera.ipl.PixelType.Float, image.Width, image.Height, image.Depth, this.SampleCount, false))
             {
                 // A 2D computation of a 3D feature still copies SampleCount channels, so the
                 // device call must fill all of them.

@@ -54,7 +54,7 @@ namespace calnera.analysis.classifier
         protected unsafe override void ComputeFeatureIpl(Image image, ImageBuffer featureBuf, Point offset, bool forcePlaneWise, Device device)
         {
             // One output channel per Hessian entry.
-            using (var outImage = new Image(device, calnera.ipl.PixelType.FGray32, image.Width, image.Height, image.Depth, this.SampleCount, false))
+            using (var outImage = new Image(device, calnera.ipl.PixelType.Float, image.Width, image.Height, image.Depth, this.SampleCount, false))
             {
                 // Single-plane input is always processed in 2D.
                 bool is2DOnly = forcePlaneWise || image.Depth == 1;

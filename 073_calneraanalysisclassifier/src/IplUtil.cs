@@ -62,12 +62,12 @@ namespace calnera.analysis.classifier
         {
             switch (iplPixelType)
             {
-                case calnera.ipl.PixelType.Gray8:
+                case calnera.ipl.PixelType.UChar:
                     return 1;
-                case calnera.ipl.PixelType.Gray16:
+                case calnera.ipl.PixelType.UShort:
                     return 2;
-                case calnera.ipl.PixelType.Gray32:
-                case calnera.ipl.PixelType.FGray32:
+                case calnera.ipl.PixelType.UInt:
+                case calnera.ipl.PixelType.Float:
                     return 4;
                 default:
                     return 0;
@@ -98,23 +98,23 @@ namespace calnera.analysis.classifier
         {
             if (PixelType == ImageAbstraction.PixelType.FGray32)
             {
-                return calnera.ipl.PixelType.FGray32;
+                return calnera.ipl.PixelType.Float;
             }
             else if (PixelType == ImageAbstraction.PixelType.Gray8)
             {
-                return calnera.ipl.PixelType.Gray8;
+                return calnera.ipl.PixelType.UChar;
             }
             else if (PixelType == ImageAbstraction.PixelType.Gray16)
             {
-                return calnera.ipl.PixelType.Gray16;
+                return calnera.ipl.PixelType.UShort;
             }
             else if (PixelType == ImageAbstraction.PixelType.Gray32)
             {
-                return calnera.ipl.PixelType.Gray32;
+                return calnera.ipl.PixelType.UInt;
             }
             else
             {
-                return calnera.ipl.PixelType.Undefined;
+                return calnera.ipl.PixelType.Unknown;
             }
         }
 

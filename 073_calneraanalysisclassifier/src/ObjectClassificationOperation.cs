@@ -34,7 +34,7 @@ namespace calnera.analysis.classifier {
         /// <summary>
         /// Objects are renamed and tagged rather than created.
         /// </summary>
-        protected override ObjectOperationType OperationType => ObjectOperationType.Renaming;
+        protected override ObjectOperationType OperationType => ObjectOperationType.ObjectModification;
 
         private readonly IAnalysisMeshing m_meshing = AnalysisCore.Meshing;
         private readonly ILogger m_logger = AnalysisCore.LoggerFactory.CreateLogger<ObjectClassificationOperation>();
@@ -99,9 +99,9 @@ namespace calnera.analysis.classifier {
             ObjectTagIdentifierBuilder builder = new ObjectTagIdentifierBuilder(OutputPorts[0], true);
             // The first tag carries the operation name and is the tag passed to the runner and
             // used in previews. One further tag per class follows, in class order.
-            m_operationTagIdentifier = builder.AddNew(Adapter.Name, outputObjectTypes, NoneColorModes, ColorMode.Color, Color.Cyan, false, true);
+            m_operationTagIdentifier = builder.AddNew(Adapter.Name, outputObjectTypes, NoneColorModes, ColorMode.CUSTOM, Color.Cyan, false, true);
             foreach (var oClass in Configuration.Classes) {
-                var classTagGroup = builder.AddNew(oClass.Name, outputObjectTypes, CustomColorModes, ColorMode.CustomColor, Color.FromArgb(oClass.Color), true, oClass.IsActive);
+                var classTagGroup = builder.AddNew(oClass.Name, outputObjectTypes, CustomColorModes, ColorMode.CUSTOM, Color.FromArgb(oClass.Color), true, oClass.IsActive);
                 m_classTagMap[oClass] = classTagGroup;
             }
             OutputPorts[0].Extent.ObjectTags = builder.ToArray();
@@ -224,7 +224,7 @@ namespace calnera.analysis.classifier {
                     Id = "result",
                     Name = "Result",
                     Description = "Result after classification",
-                    Type = PreviewLayerType.Objects
+                    Type = PreviewLayerType.Segments
                 }
             };
         }
@@ -232,7 +232,7 @@ namespace calnera.analysis.classifier {
         PreviewResult IPreviewAwareOperation.GetPreview(PreviewRequest previewRequest, IProgressMonitor monitor) {
             var outputPort = OutputPorts[0];
             var previewLayers = (this as IPreviewAwareOperation).PreviewLayers();
-            var result = new PreviewResult(previewLayers, previewRequest.ObjectBounds, PreviewType.Feature, !previewRequest.Provide3DPreview);
+            var result = new PreviewResult(previewLayers, previewRequest.ObjectBounds, PreviewType.ObjectToObject, !previewRequest.Provide3DPreview);
             var inputStorage = GetInputStorage<ObjectStorage>(0);
             if (inputStorage == null) {
                 return result;

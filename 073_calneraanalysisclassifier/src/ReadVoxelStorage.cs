@@ -27,13 +27,13 @@ namespace calnera.analysis.classifier
                 var tmpBuffer = compoundInfo.CreateArray(region.Width * region.Height);
                 using (var srcPixelAccessor = ManagedPixelDataAccessor.CreateAccessor(
                     storage.GetPixelType(),
-                    PixelDataAccess.ReadWrite,
+                    PixelDataAccess.Component,
                     compoundInfo.GetComponentIndex(channel.Component)))
                 {
                     srcPixelAccessor.Init(tmpBuffer);
                     using (var dstPixelAccessor = NativePixelDataAccessor.CreateAccessor(
                         compoundInfo.ComponentType,
-                        PixelDataAccess.ReadWrite, 0))
+                        PixelDataAccess.Component, 0))
                     {
                         // The loop walks buffer planes; the storage plane is startPlane + offset *
                         // planesToSkip, so with startPlane 4 and planesToSkip 2 buffer planes 0,

@@ -62,7 +62,7 @@ namespace calnera.analysis.classifier {
         /// at offset is copied out.
         /// </summary>
         protected override void ComputeFeatureIpl(Image image, ImageBuffer featureBuf, Point offset, bool forcePlaneWise, Device device) {
-            calnera.ipl.Image output = new calnera.ipl.Image(device, PixelType.Float32, image.Width, image.Height, image.Depth, this.SampleCount, false);
+            calnera.ipl.Image output = new calnera.ipl.Image(device, PixelType.Float, image.Width, image.Height, image.Depth, this.SampleCount, false);
             try {
                 // Planes are handled one by one when forced or when the image has a single plane.
                 bool is2d = forcePlaneWise || image.Depth == 1;
@@ -131,7 +131,7 @@ namespace calnera.analysis.classifier {
         /// window per channel, always dispose.
         /// </summary>
         protected override void ComputeFeatureIpl(Image image, ImageBuffer featureBuf, Point offset, bool forcePlaneWise, Device device) {
-            calnera.ipl.Image output = new calnera.ipl.Image(device, PixelType.Float32, image.Width, image.Height, image.Depth, this.SampleCount, false);
+            calnera.ipl.Image output = new calnera.ipl.Image(device, PixelType.Float, image.Width, image.Height, image.Depth, this.SampleCount, false);
             try {
                 bool is2d = forcePlaneWise || image.Depth == 1;
                 device.StructureTensor(image, 0, output, Scale, Scale * 0.5, new PixelSize(getStepSizeX(), getStepSizeY(), getStepSizeZ()), is2d);

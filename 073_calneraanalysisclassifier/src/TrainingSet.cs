@@ -407,7 +407,7 @@ namespace calnera.analysis.classifier
 
                 // Feature output has the same size as the read image buffer, one sample block per
                 // feature sample.
-                featureComputationTarget = ImageBuffer.CreateNative(PixelType.FeatureType, imageBuffer.Width, imageBuffer.Height, imageBuffer.Planes, featureSet.SampleCount);
+                featureComputationTarget = ImageBuffer.CreateNative(PixelType.Float32, imageBuffer.Width, imageBuffer.Height, imageBuffer.Planes, featureSet.SampleCount);
                 featureComputationTarget.Allocate();
 
                 List<int> components = featureSet.Select(f => f.SampleCount).ToList();

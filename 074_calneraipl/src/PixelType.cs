@@ -18,5 +18,4 @@ public enum PixelType
 
     /// <summary>32 bit floating point value as per IEEE 754.</summary>
     Float = 4,
-    Undefined = Unknown, Gray8 = UChar, Gray16 = UShort, Gray32 = UInt, FGray32 = Float, Float32 = Float, UInt32 = UInt, // the names the classifier uses
 }

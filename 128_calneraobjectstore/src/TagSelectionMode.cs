@@ -14,6 +14,5 @@ public enum TagSelectionMode
     OrTags = AnyTag,
     AndTag = AllTags,
     NoTag = ObjectsWithoutTag,
-    NoTags = ObjectsWithoutTag,
-    All = AllTags, Any = AnyTag, Used = AnyTag, IncludeAnyOf = AnyTag // the names the classifier palettes use
+    NoTags = ObjectsWithoutTag
 }

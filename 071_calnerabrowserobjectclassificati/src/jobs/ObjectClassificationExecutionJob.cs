@@ -62,7 +62,7 @@ namespace calnera.browser.objectclassification.jobs
                     if (DeleteTags)
                     {
                         // Delete tags before starting classificator
-                        Selection selection = new Selection { TagMode = AllTags ? TagSelectionMode.All : TagSelectionMode.Used };
+                        Selection selection = new Selection { TagMode = AllTags ? TagSelectionMode.AllTags : TagSelectionMode.AnyTag };
                         selection.ObjectTypes = CurrentBundle.ObjectTypes();
                         selection.SetScope(ScopeID);
                         var objectsToBeDeleted = ObjectStoreHelper.LoadObjects(analysisStore, selection);

@@ -87,10 +87,10 @@ public class VigraConfiguration : IConfiguration
 	{
 		return pixelType switch
 		{
-			"Float32" => calnera.ImageAbstraction.PixelType.Float_32,
-			"UInt32" => calnera.ImageAbstraction.PixelType.UInt_32,
-			"UInt16" => calnera.ImageAbstraction.PixelType.UInt_16,
-			"UInt8" => calnera.ImageAbstraction.PixelType.UInt_8,
+			"Float32" => calnera.ImageAbstraction.PixelType.Float32,
+			"UInt32" => calnera.ImageAbstraction.PixelType.UInt32,
+			"UInt16" => calnera.ImageAbstraction.PixelType.UInt16,
+			"UInt8" => calnera.ImageAbstraction.PixelType.UInt8,
 			_ => (PixelType)(-1)
 		};
 	}

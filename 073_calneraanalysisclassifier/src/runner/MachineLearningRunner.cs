@@ -136,7 +136,7 @@ internal class MachineLearningRunner
 			featureIndexes, image.Channels);
 		// Depth is taken from the feature buffer so both buffers hold the same pixel count, which
 		// prediction indexes by.
-		var probabilityBuffer = ImageBuffer.CreateNative(PixelType.Float_32, widthBorder, heightBorder,
+		var probabilityBuffer = ImageBuffer.CreateNative(PixelType.Float32, widthBorder, heightBorder,
 			featureBuffer.Depth, configuration.Classifier.Classes.Length);
 		probabilityBuffer.Allocate();
 		lock (monitor)

@@ -381,7 +381,7 @@ namespace calnera.browser.MachineLearningPalette.model
                     {
                         ScopeId = objectStore.GetScopeID(image),
                         Tags = new String[] { tag, MachineLearningToolTag.Tag },
-                        TagMode = TagSelectionMode.IncludeAnyOf,
+                        TagMode = TagSelectionMode.AnyTag,
                     };
 
                     return objectStore.FindObjectIds(findIDSelection).ToList();
@@ -482,7 +482,7 @@ namespace calnera.browser.MachineLearningPalette.model
                     var findIDSelection = new FindObjectIdSelection
                     {
                         Tags = new String[] { tag, MachineLearningToolTag.Tag },
-                        TagMode = TagSelectionMode.IncludeAnyOf,
+                        TagMode = TagSelectionMode.AnyTag,
                     };
 
                     return objectStore.FindObjectIds(findIDSelection).ToList();

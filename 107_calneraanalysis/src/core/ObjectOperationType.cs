@@ -9,7 +9,6 @@ namespace calnera.analysis.core
         ObjectSource,
         ObjectModification,
         PythonScript,
-        Custom,
-        Created = ObjectSource, Segmentation = ObjectSource, MultiClass = ObjectSource, Renaming = ObjectModification // the names the classifier and DL operations use
+        Custom
     };
 }

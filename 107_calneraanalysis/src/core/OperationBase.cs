@@ -22,7 +22,7 @@ namespace calnera.analysis.core
 	/// <summary>
 	/// ORIGINAL is 0 and so the default value.
 	/// </summary>
-	public enum ColorMode { ORIGINAL, RANDOM, CUSTOM, MULTICLASS, NONE, TRACK, BYCOMPONENT, /* the names the classifier and DL operations use: */ ObjectColor = CUSTOM, Color = CUSTOM, Solid = CUSTOM, CustomColor = CUSTOM, Custom = CUSTOM, CategoricalColors = MULTICLASS, Label = MULTICLASS, Random = RANDOM }
+	public enum ColorMode { ORIGINAL, RANDOM, CUSTOM, MULTICLASS, NONE, TRACK, BYCOMPONENT }
 
 	public interface IBatchAnalysisItem
 	{

@@ -12,6 +12,5 @@ namespace calnera.analysis.core
 	    Error = 3,
 	    Running = 4,
 	    Finished = 5,
-	    Prepared = Configured, // the name the Cellpose operation uses
     }
 }

@@ -8,7 +8,6 @@ namespace calnera.analysis.core
     {
 	    Undefined = 0,
 	    TempDocument = 1,
-	    NewDocument = 4,
-	    NewImage = TempDocument, NEW_CHANNEL = TempDocument, Image = TempDocument // new channels in the pipeline's document, as the classifier and DL settings name it
+	    NewDocument = 4
     }
 }

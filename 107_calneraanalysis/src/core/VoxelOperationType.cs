@@ -7,7 +7,6 @@ namespace calnera.analysis.core
     {
         General,
         Custom, //Use this for operations with overloaded CreateStorage implementation
-        ChannelEnhancement = General, // the deep-learning reconstruction's name: computed channels, not a selection
         ChannelSelectingOnly //Outputs only channels selected from the input; their names must stay unique
     }
 }

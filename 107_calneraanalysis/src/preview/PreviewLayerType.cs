@@ -69,8 +69,7 @@ namespace calnera.analysis.preview
         /// <summary>
         /// Re-presents spines, typically of neurons.
         /// </summary>
-        Spines,
-        Segmentation = Segments, Objects2D = Segments, Objects = Segments, Image = Z // the names the classifier and DL operations use
+        Spines
     }
 
     /// <summary>

@@ -18,8 +18,7 @@ namespace calnera.analysis.preview
         ChannelFilter,
         ImageToImage,
         ImageToObject,
-        ObjectToObject,
-        Base = ImageToImage, Objects = ImageToObject, Plane = ImageToObject, Feature = ObjectToObject // the names the classifier and DL operations use
+        ObjectToObject
     }
 
     public class PreviewResult

@@ -78,7 +78,7 @@ namespace calnera.machinelearning.core.oc
         {
             var selection = new Selection();
             selection.ObjectTypes = m_config.Bundle.ObjectTypes();
-            selection.TagMode = AllTags ? TagSelectionMode.All : TagSelectionMode.Any;
+            selection.TagMode = AllTags ? TagSelectionMode.AllTags : TagSelectionMode.AnyTag;
             selection.SetScope(m_scopeId);
             selection.SetTags(inputTags);
             selection.SetBounds(bounds ?? new SelectionBounds());

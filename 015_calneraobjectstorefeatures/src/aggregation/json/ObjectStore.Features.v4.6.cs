@@ -511,8 +511,7 @@ namespace calnera.objectstore.features
         Integer64 = Integer,
         Float = Double,
         Float64 = Double,
-        Scalar = Double,
-        Real = Double // the name the DL confidence feature uses
+        Scalar = Double
     }
 
 }

@@ -13,7 +13,6 @@ namespace calnera.analysis.imageProcessing.processing
         SingleFrame = 2,
         PlaneWise = 4,
         Tiled = 8,
-        Preview = 16,
-        IsPreview = Preview, IsPreviewMode = Preview, Default = None // the names the deep-learning operations use
+        Preview = 16
     }
 }

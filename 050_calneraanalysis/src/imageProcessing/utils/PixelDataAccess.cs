@@ -9,7 +9,6 @@ namespace calnera.analysis.imageProcessing.utils
     { 
         MaxComponent,
         AverageGrayValue,
-        Component,
-        ReadWrite = Component, ReadOnly = Component // the names the classifier and tracing use for component access
+        Component
     }
 }

@@ -159,7 +159,7 @@ namespace calnera.analysis.classifier.classifier.model
                 var sampleList = configuration.Classifier.FeatureSet.GetSampleList();
 
                 features = new FeatureMultiBufferVigraWrapper(featureWidth, featureHeight, result.Planes, sampleList, image.Channels, configuration.IlastikImport);
-                probabilityBuffer = ImageBuffer.CreateNative(PixelType.FLOAT, featureWidth, featureHeight, features.Depth, configuration.Classifier.Classes.Length);
+                probabilityBuffer = ImageBuffer.CreateNative(PixelType.Float32, featureWidth, featureHeight, features.Depth, configuration.Classifier.Classes.Length);
                 // Native buffers are not backed until Allocate is called.
                 probabilityBuffer.Allocate();
 
@@ -226,7 +226,7 @@ namespace calnera.analysis.classifier.classifier.model
                 var sampleList = configuration.Classifier.FeatureSet.GetSampleList();
 
                 features = new FeatureMultiBufferVigraWrapper(featureWidth, featureHeight, result.Planes, sampleList, image.Channels, configuration.IlastikImport);
-                probabilityBuffer = ImageBuffer.CreateNative(PixelType.FLOAT, featureWidth, featureHeight, features.Depth, configuration.Classifier.Classes.Length);
+                probabilityBuffer = ImageBuffer.CreateNative(PixelType.Float32, featureWidth, featureHeight, features.Depth, configuration.Classifier.Classes.Length);
                 probabilityBuffer.Allocate();
 
                 lock (monitor)

@@ -110,7 +110,7 @@ namespace calnera.analysis.classifier.classifier.model
             {
                 // The legacy path smooths into a buffer of result size per channel, then
                 // thresholds it on the CPU.
-                using (var expandableBuffer = ImageBuffer.CreateNative(PixelType.FLOAT, resultBuffer.Width, resultBuffer.Height, channels: probabilityBuffer.Channels, planes: probabilityBuffer.Planes))
+                using (var expandableBuffer = ImageBuffer.CreateNative(PixelType.Float32, resultBuffer.Width, resultBuffer.Height, channels: probabilityBuffer.Channels, planes: probabilityBuffer.Planes))
                 {
                     expandableBuffer.Allocate();
 
@@ -152,7 +152,7 @@ namespace calnera.analysis.classifier.classifier.model
         {
             if (legacyMode)
             {
-                using (var expandableBuffer = ImageBuffer.CreateNative(PixelType.FLOAT, resultBuffer.Width, resultBuffer.Height, channels: probabilityBuffer.Channels, planes: probabilityBuffer.Planes))
+                using (var expandableBuffer = ImageBuffer.CreateNative(PixelType.Float32, resultBuffer.Width, resultBuffer.Height, channels: probabilityBuffer.Channels, planes: probabilityBuffer.Planes))
                 {
                     expandableBuffer.Allocate();
 

@@ -344,7 +344,7 @@ public class ClassifierFilterOperation : VoxelOperationBase, IImageMLOperation, 
 
           // Label mode (ExportClass < 0) yields 16-bit unsigned class indices. Probability mode
           // yields 32-bit float values for a single class.
-          using var outputBuffer = ImageBuffer.CreateNative(m_settings.ExportClass < 0 ? PixelType.Bit16Unsigned : PixelType.Real32,
+          using var outputBuffer = ImageBuffer.CreateNative(m_settings.ExportClass < 0 ? PixelType.UInt16 : PixelType.Real32,
             tileRegion.Width, tileRegion.Height, tileRegion.Depth, 1);
           outputBuffer.Allocate();
           // This is the tile's offset inside the enlarged read buffer. The runner fills

@@ -32,7 +32,7 @@ namespace calnera.analysis.classifier.operation.scikit
 			{
 				ExportClass = -1,
 				OutputFilePath = null,
-				OutputMode = VoxelOperationOutputMode.NEW_CHANNEL,
+				OutputMode = VoxelOperationOutputMode.TempDocument,
 				CreateNewChannels = true,
 			};
 		}

@@ -40,7 +40,7 @@ public class ClassifierSegmentationOperation : SegmentationOperation, IImageMLOp
     /// Each non-background training class becomes its own object tag, so one run yields objects of
     /// several classes.
     /// </summary>
-    protected override ObjectOperationType OperationType => ObjectOperationType.MultiClass;
+    protected override ObjectOperationType OperationType => ObjectOperationType.ObjectSource;
 
     /// <summary>
     /// The labeler is set before anything else because Configuration, CanPerformIn2D and
@@ -209,7 +209,7 @@ public class ClassifierSegmentationOperation : SegmentationOperation, IImageMLOp
         // The first tag stands for the whole operation in label color mode; the class tags follow
         // it.
         builder.AddNew(name: Adapter.Name,
-            outputObjectTypes, presetNames: ObjectSourceOperationBase.NoneColorModes, colorMode: ColorMode.Label,//for specific colors for the labels (e.g. for checking .ilp files)
+            outputObjectTypes, presetNames: ObjectSourceOperationBase.NoneColorModes, colorMode: ColorMode.MULTICLASS,//for specific colors for the labels (e.g. for checking .ilp files)
             color: Color.Cyan);
 
         // With a null configuration or classifier no class tags are added, only the operation tag.
@@ -218,7 +218,7 @@ public class ClassifierSegmentationOperation : SegmentationOperation, IImageMLOp
             if (!trainClass.IsBackgroundClass)
             {
                 var objectTagIdentifier = builder.AddNew(name: trainClass.Name,
-                    outputObjectTypes, presetNames: ObjectSourceOperationBase.CustomColorModes, colorMode: ColorMode.Custom,
+                    outputObjectTypes, presetNames: ObjectSourceOperationBase.CustomColorModes, colorMode: ColorMode.CUSTOM,
                     color: Color.FromArgb(trainClass.Color), true, trainClass.IsActive);
                 
                 // The result may be null when the tag limit is hit, and it is still added, so this

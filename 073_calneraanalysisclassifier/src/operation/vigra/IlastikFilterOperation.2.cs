@@ -63,7 +63,7 @@ namespace calnera.analysis.classifier.operation.vigra
             {
                 ExportClass = -1,
                 OutputFilePath = null,
-                OutputMode = VoxelOperationOutputMode.Image,
+                OutputMode = VoxelOperationOutputMode.TempDocument,
                 ComputationMethod = MLComputationMethod.CUDA,
                 CreateNewChannels = true
             };

@@ -394,7 +394,7 @@ namespace calnera.analysis.classifier.operation.vigra
                     }
 
                     // Create destination buffer.
-                    PixelType destType = ExportClass < 0 ? PixelType.Unsigned8Bit : PixelType.Float32Bit;
+                    PixelType destType = ExportClass < 0 ? PixelType.UInt8 : PixelType.Float32;
                     using var probMap = ImageBuffer.CreateNative(destType, region.Width, region.Height, region.Depth, m_configuration.Classifier.Classes.Length);
                     probMap.Allocate();
 

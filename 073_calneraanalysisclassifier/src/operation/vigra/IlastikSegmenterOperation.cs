@@ -60,7 +60,7 @@ namespace calnera.analysis.classifier.operation.vigra
             OnPropertyChanged(nameof(ObjectColorMode));
         }
 
-        protected override ObjectOperationType OperationType => ObjectOperationType.Segmentation;
+        protected override ObjectOperationType OperationType => ObjectOperationType.ObjectSource;
         /// <summary>
         /// With no configuration loaded the step reports 2D as possible and 3D as not, so an
         /// untrained step defaults to plane-wise use.
@@ -240,11 +240,11 @@ namespace calnera.analysis.classifier.operation.vigra
             var builder = new ObjectTagIdentifierBuilder(OutputPorts[0]);
             // The first tag stands for the step itself; trained classes follow from index 1,
             // matching the Skip(1) below, which passes over class 0.
-            builder.AddNew(Adapter.Name, objectTypes, NoneColorModes, ColorMode.Solid, Color.Cyan, false);
+            builder.AddNew(Adapter.Name, objectTypes, NoneColorModes, ColorMode.CUSTOM, Color.Cyan, false);
 
             foreach (var mlClass in labeler.Configuration.Classifier.Classes.Skip(1))
             {
-                var newTag = builder.AddNew(mlClass.Name, objectTypes, CustomColorModes, ColorMode.Random, Color.FromArgb(mlClass.Color), true, mlClass.IsActive);
+                var newTag = builder.AddNew(mlClass.Name, objectTypes, CustomColorModes, ColorMode.RANDOM, Color.FromArgb(mlClass.Color), true, mlClass.IsActive);
                 objectTags.Add(newTag);
                 // A class whose tag could not be added is marked inactive, keeping class flags in
                 // step with the output tags.

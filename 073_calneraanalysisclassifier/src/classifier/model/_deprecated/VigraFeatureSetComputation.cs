@@ -115,7 +115,7 @@ namespace calnera.analysis.classifier.classifier.model._deprecated
         {
             // Every channel is converted to float once up front and shared across parallel feature
             // tasks.
-            using (ImageBuffer floatImageBuffer = ImageBuffer.CreateNative(PixelType.FLOAT, image.Width, image.Height, planes: image.Planes, channels: image.Channels))
+            using (ImageBuffer floatImageBuffer = ImageBuffer.CreateNative(PixelType.Float32, image.Width, image.Height, planes: image.Planes, channels: image.Channels))
             {
                 floatImageBuffer.Allocate();
 
@@ -209,7 +209,7 @@ namespace calnera.analysis.classifier.classifier.model._deprecated
 
             // The stack holds the region's depth plus a margin of pixelOffset on each side, capped
             // at the image's plane count.
-            using (ImageBuffer featureBuffer = ImageBuffer.CreateNative(PixelType.FLOAT, image.Width, image.Height, planes: Math.Min(features.Depth + 2 * pixelOffset, image.Planes), channels: sampleCount))
+            using (ImageBuffer featureBuffer = ImageBuffer.CreateNative(PixelType.Float32, image.Width, image.Height, planes: Math.Min(features.Depth + 2 * pixelOffset, image.Planes), channels: sampleCount))
             {
                 featureBuffer.Allocate();
 
@@ -264,7 +264,7 @@ namespace calnera.analysis.classifier.classifier.model._deprecated
             var stackOffset = Math.Max(offset.Z - pixelOffset - zBottomOutside, 0);
             var imageStackView = ImageBufferUtil.GetStackSubView(image, stackOffset, Math.Min(features.Depth + 2 * pixelOffset, image.Planes));
 
-            using (ImageBuffer featureBuffer = ImageBuffer.CreateNative(PixelType.FLOAT, image.Width, image.Height, planes: Math.Min(features.Depth + 2 * pixelOffset, image.Planes), channels: sampleCount))
+            using (ImageBuffer featureBuffer = ImageBuffer.CreateNative(PixelType.Float32, image.Width, image.Height, planes: Math.Min(features.Depth + 2 * pixelOffset, image.Planes), channels: sampleCount))
             {
                 featureBuffer.Allocate();
 

@@ -70,7 +70,7 @@ namespace AnalysisOperations.DL.docker
 					// Must stay identical to what was registered, or IsConfidenceFeature stops
 					// recognising existing features.
 					Name = "Weigthed Mean",
-					DataType = ValueDataType.Real,
+					DataType = ValueDataType.Double,
 					Unit = default
 				}
 			};

@@ -107,7 +107,7 @@ namespace calnera.analysis.operations.cellpose
             // reverse to get width, height, depth and channel count.
             Image probabilityImage = new Image(
                 m_iplDevice,
-                PixelType.Float32,
+                PixelType.Float,
                 probabilities.Dimensions[3],
                 probabilities.Dimensions[2],
                 probabilities.Dimensions[1],
@@ -121,8 +121,8 @@ namespace calnera.analysis.operations.cellpose
                 double sigma = m_settings.SmoothNetworkOutputSigma;
                 if (m_settings.SmoothNetworkOutput && sigma > 0)
                 {
-                    using Image outChannel = new Image(m_iplDevice, PixelType.Float32, probabilityImage.Width, probabilityImage.Height, probabilityImage.Depth, 1, false);
-                    using Image smoothed = new Image(m_iplDevice, PixelType.Float32, probabilityImage.Width, probabilityImage.Height, probabilityImage.Depth, 1, false);
+                    using Image outChannel = new Image(m_iplDevice, PixelType.Float, probabilityImage.Width, probabilityImage.Height, probabilityImage.Depth, 1, false);
+                    using Image smoothed = new Image(m_iplDevice, PixelType.Float, probabilityImage.Width, probabilityImage.Height, probabilityImage.Depth, 1, false);
                     using Buffer<float> tempArray = new Buffer<float>(m_iplDevice, outChannel.Size, true);
 
                     for (int c = 0; c < probabilities.Dimensions[0]; ++c)
@@ -198,7 +198,7 @@ namespace calnera.analysis.operations.cellpose
 
                 if (isBorderSmaller)
                 {
-                    using Image labelsWithBorders = new Image(m_iplDevice, PixelType.UInt32, block.ScaledRegionWithBorder.Width, block.ScaledRegionWithBorder.Height,
+                    using Image labelsWithBorders = new Image(m_iplDevice, PixelType.UInt, block.ScaledRegionWithBorder.Width, block.ScaledRegionWithBorder.Height,
                         block.ScaledRegionWithBorder.Depth, 1, true);
                     m_iplDevice.ComputeCellposeMasks(
                         block.ProbabilityImage,
@@ -255,7 +255,7 @@ namespace calnera.analysis.operations.cellpose
                 }
                 else
                 {
-                    using (Image labelsWithBorders = new Image(m_iplDevice, PixelType.UInt32, block.RegionWithBorder.Width, block.RegionWithBorder.Height,
+                    using (Image labelsWithBorders = new Image(m_iplDevice, PixelType.UInt, block.RegionWithBorder.Width, block.RegionWithBorder.Height,
                         block.RegionWithBorder.Depth, 1, true))
                     {
                         m_iplDevice.ComputeCellposeMasks(
@@ -289,7 +289,7 @@ namespace calnera.analysis.operations.cellpose
                                 // region, so neighbouring chunks overlap. This lets the unions
                                 // join objects that cross chunk edges.
                                 splitter.Region.Intersects(ImageRegion.Expand(splitter.GetSplit(splitIndex), 1), out creatorRequest.Region);
-                                using Image writableLabels = new Image(m_iplDevice, PixelType.UInt32, creatorRequest.Region.Width, creatorRequest.Region.Height,
+                                using Image writableLabels = new Image(m_iplDevice, PixelType.UInt, creatorRequest.Region.Width, creatorRequest.Region.Height,
                                 creatorRequest.Region.Depth, 1, false);
                                 {
                                     int left = creatorRequest.Region.Left - block.ScaledRegionWithBorder.Left;

@@ -763,7 +763,7 @@ namespace calnera.analysis.operations.cellpose
         if (input.CalculatePreview)
         {
           input.WorkingExtent = input.WorkingExtent.Zoom(scaleX, scaleY, scaleZ);
-          processingFlags = ProcessingFlags.IsPreviewMode;
+          processingFlags = ProcessingFlags.Preview;
         }
         else
         {
@@ -875,7 +875,7 @@ namespace calnera.analysis.operations.cellpose
         {
           Id = "Result",
           Name = "Result",
-          Type = PreviewLayerType.Segmentation,
+          Type = PreviewLayerType.Segments,
         },
       };
     }
@@ -885,7 +885,7 @@ namespace calnera.analysis.operations.cellpose
 
       // No preview is made once the operation is prepared or later, or without a pipeline or
       // primary input.
-      if (Adapter == null || Adapter.State >= OperationState.Prepared || Pipeline == null || !InputPorts[0].IsConnected)
+      if (Adapter == null || Adapter.State >= OperationState.Configured || Pipeline == null || !InputPorts[0].IsConnected)
       {
         return null;
       }
@@ -923,7 +923,7 @@ namespace calnera.analysis.operations.cellpose
         PreviewUtils.CreateZoomedPreviewInput(voxelStorage, previewRequest, out ZoomedVoxelStorage previewVoxelStorage, out Extent extent);
 
 
-        PreviewResult previewResult = new PreviewResult(PreviewLayers(), extent, PreviewType.Plane, true);
+        PreviewResult previewResult = new PreviewResult(PreviewLayers(), extent, PreviewType.ImageToObject, true);
 
         outputStorage = StorageFactory.CreateObjectStorage(previewVoxelStorage, previewVoxelStorage.Extent);
 

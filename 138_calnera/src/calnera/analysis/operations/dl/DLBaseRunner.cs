@@ -715,7 +715,7 @@ namespace calnera.analysis.operations.dl
                     WriteImageDataCore(outputStorage, regionToWrite, outputChannel, tOut, zOut, regionToRead, cIn, zIn, intensityMapper, dataAccessor, converter3);
                     break;
 
-                case PixelType.Single:
+                case PixelType.Float32:
                     Converter<float, float> converter4 = x => x;
                     WriteImageDataCore(outputStorage, regionToWrite, outputChannel, tOut, zOut, regionToRead, cIn, zIn, intensityMapper, dataAccessor, converter4);
                     break;
@@ -751,7 +751,7 @@ namespace calnera.analysis.operations.dl
             IPixelTypeInformation pixelTypeInformation = inputChannel.Channel.PixelType.Info();
             int componentIndex = pixelTypeInformation is ICompoundPixelTypeInformation compoundPixelTypeInformation ? compoundPixelTypeInformation.GetComponentIndex(inputChannel.Component) : 0;
             Array buffer = pixelTypeInformation.CreateArray(size);
-            using (IManagedPixelDataAccessor accessor = ManagedPixelDataAccessor.CreateAccessor(inputChannel.Channel.PixelType, PixelDataAccess.ReadOnly, componentIndex))
+            using (IManagedPixelDataAccessor accessor = ManagedPixelDataAccessor.CreateAccessor(inputChannel.Channel.PixelType, PixelDataAccess.Component, componentIndex))
             {
                 accessor.Init(buffer);
                 for (int zInput = 0; zInput < modelInfo.InputShape.Z; zInput++)

@@ -330,7 +330,7 @@ public class DLImageToImageOperation : VoxelOperationBase, IDLONNXImageToImageOp
         OutputMaxValue = DLImageToImageOperationRunner.GetPixelTypeMaxValue(GetPrimaryInputPort().Extent.PixelType);
     }
 
-    protected override VoxelOperationType OperationType => VoxelOperationType.ChannelEnhancement;
+    protected override VoxelOperationType OperationType => VoxelOperationType.General;
 
     public override bool CanOverrideOriginalChannels => false;
 
@@ -653,7 +653,7 @@ public class DLImageToImageOperation : VoxelOperationBase, IDLONNXImageToImageOp
             Id = "Result",
             Name = "Result",
             Description = "shows the reconstructed image.",
-            Type = PreviewLayerType.Image
+            Type = PreviewLayerType.Z
         }
     ];
 
@@ -734,7 +734,7 @@ public class DLImageToImageOperation : VoxelOperationBase, IDLONNXImageToImageOp
 
                 var previewResult = new PreviewResult(PreviewLayers(), extent,
                     inferenceInfo.ONNXModelMetadata.OutputShape.C,
-                    PreviewType.Base, !previewRequest.Provide3DPreview);
+                    PreviewType.ImageToImage, !previewRequest.Provide3DPreview);
 
                 // The preview is computed only where the requested bounds overlap the previewable
                 // input bounds and the overlap passes the size check; otherwise null is returned

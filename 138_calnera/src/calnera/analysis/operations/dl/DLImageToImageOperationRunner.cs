@@ -37,7 +37,7 @@ public class DLImageToImageOperationRunner
                                    bool isPreview,
                                    [NotNull] IProgressMonitor monitor)
     {
-        m_processingFlags = isPreview ? ProcessingFlags.IsPreview : ProcessingFlags.Default;
+        m_processingFlags = isPreview ? ProcessingFlags.Preview : ProcessingFlags.None;
         var pipelineLogger = AnalysisCore.LoggerFactory.CreateLogger<DLImageToImageOperation>();
 
         // Initialize the ONNX Runtime runner (execution provider, config, session)
@@ -335,7 +335,7 @@ public class DLImageToImageOperationRunner
         // Float32 data is treated as normalised to 1.0. Unknown types fall back to the byte range.
         return pixelType switch
         {
-            PixelType.UByte => byte.MaxValue,
+            PixelType.UInt8 => byte.MaxValue,
             PixelType.UShort => ushort.MaxValue,
             PixelType.UInt => uint.MaxValue,
             PixelType.Float32 => 1.0f,

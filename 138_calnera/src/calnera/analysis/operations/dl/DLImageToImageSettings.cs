@@ -67,7 +67,7 @@ public record DLImageToImageSettings : DLONNXSettings
             OutputFilePath = null,
             ModelOutputs = [],
             OutputClasses = [],
-            OutputMode = VoxelOperationOutputMode.NewImage,
+            OutputMode = VoxelOperationOutputMode.TempDocument,
             CreateNewChannels = true,
             ModelFilePath = null,
             MinValue = 0.0f,

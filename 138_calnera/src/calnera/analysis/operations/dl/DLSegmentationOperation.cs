@@ -542,7 +542,7 @@ public class DLSegmentationOperation : SegmentationOperationBase, IPreviewAwareO
         new PreviewLayerDescription
         {
             Id = "Result", Name = "Result", Description = "shows the segments that are going to be created.",
-            Type = PreviewLayerType.Objects2D
+            Type = PreviewLayerType.Segments
         }
     };
 
@@ -611,7 +611,7 @@ public class DLSegmentationOperation : SegmentationOperationBase, IPreviewAwareO
             // The preview result covers the requested bounds, while segmentation only runs on the
             // part of those bounds that lies inside the input data.
             extent.CroppedBounds = previewRequest.PreviewBounds;
-            var previewResult = new PreviewResult(PreviewLayers(), extent, PreviewType.Objects, !previewRequest.Provide3DPreview);
+            var previewResult = new PreviewResult(PreviewLayers(), extent, PreviewType.ImageToObject, !previewRequest.Provide3DPreview);
             outputStorage = StorageFactory.CreateObjectStorage(inputStorage, inputStorage.Extent); //To avoid having any old object data inside
             // If the requested bounds do not overlap the input, an empty preview result is
             // returned without running the model.
@@ -830,7 +830,7 @@ public class DLSegmentationOperation : SegmentationOperationBase, IPreviewAwareO
 
     }
 
-    protected override ObjectOperationType OperationType => ObjectOperationType.Created;
+    protected override ObjectOperationType OperationType => ObjectOperationType.ObjectSource;
 
     #region Configure
 
@@ -843,7 +843,7 @@ public class DLSegmentationOperation : SegmentationOperationBase, IPreviewAwareO
 
         // The first tag carries the operation's own name, with no hierarchy. The class tags that
         // follow are added beneath it.
-        builder.AddNew(this.Adapter.Name, outputSpecificObjectTypes.ToArray(), NoneColorModes, ColorMode.ObjectColor, Color.Cyan, createHierarchyTag: false, isVisible: true);
+        builder.AddNew(this.Adapter.Name, outputSpecificObjectTypes.ToArray(), NoneColorModes, ColorMode.CUSTOM, Color.Cyan, createHierarchyTag: false, isVisible: true);
 
         try
         {
@@ -883,7 +883,7 @@ public class DLSegmentationOperation : SegmentationOperationBase, IPreviewAwareO
                     ? customClasses[classSlot]
                     : new ObjectClass($"Class #{idx + 1}", ObjectColor.GetColor(idx + 1));
 
-                var objectIdentifier = builder.AddNew(cls.Name, outputSpecificObjectTypes.ToArray(), SourceColorModes, ColorMode.CategoricalColors,
+                var objectIdentifier = builder.AddNew(cls.Name, outputSpecificObjectTypes.ToArray(), SourceColorModes, ColorMode.MULTICLASS,
                     Color.FromArgb(cls.Color), createHierarchyTag: true, isVisible: cls.IsActive);
                 outputObjectClasses.Add(objectIdentifier);
 
@@ -973,7 +973,7 @@ public class DLSegmentationOperation : SegmentationOperationBase, IPreviewAwareO
         var outputSpecificObjectTypes = GetOutputObjectTypes(0);
         var builder = new ObjectTagIdentifierBuilder(OutputPorts[0], true);
 
-        builder.AddNew(this.Adapter.Name, outputSpecificObjectTypes.ToArray(), NoneColorModes, ColorMode.ObjectColor, Color.Cyan, createHierarchyTag: false, isVisible: true);
+        builder.AddNew(this.Adapter.Name, outputSpecificObjectTypes.ToArray(), NoneColorModes, ColorMode.CUSTOM, Color.Cyan, createHierarchyTag: false, isVisible: true);
 
         var outputObjectClasses = AddClassTags(builder, outputSpecificObjectTypes);
 
@@ -1124,7 +1124,7 @@ public class DLSegmentationOperation : SegmentationOperationBase, IPreviewAwareO
                 // Only a first channel whose final name is "Background", in any case, starts
                 // hidden. After a prefix is added the name no longer matches.
                 var isBackground = channelIdx == 0  && outputClass.Name != null && outputClass.Name.Equals("Background", StringComparison.InvariantCultureIgnoreCase);
-                var objectIdentifier = builder.AddNew(outputClass.Name, types, SourceColorModes, ColorMode.CategoricalColors, Color.FromArgb(outputClass.Color), createHierarchyTag: true, isVisible: outputClass.IsActive && !isBackground);
+                var objectIdentifier = builder.AddNew(outputClass.Name, types, SourceColorModes, ColorMode.MULTICLASS, Color.FromArgb(outputClass.Color), createHierarchyTag: true, isVisible: outputClass.IsActive && !isBackground);
 
                 objectClasses.Add(objectIdentifier);
                 classIndex++;
