@@ -414,7 +414,7 @@ public class DLImageToImageOperation : VoxelOperationBase, IDLONNXImageToImageOp
         if (result.IsError)
             return result;
 
-        var preferences = Preferences.GetPreferences<CudaPreferences>();
+        var preferences = AnalysisCore.Preferences.GetPreferences<CudaPreferences>();
         if (!preferences.EffectiveUseCudaONNX())
         {
             messages.Add(
@@ -558,7 +558,7 @@ public class DLImageToImageOperation : VoxelOperationBase, IDLONNXImageToImageOp
         {
             var messages = new List<string>();
 
-            var outputStorage = GetOutputStorage<VoxelStorage>();
+            var outputStorage = GetOutputStorage<VoxelStorage>(0);
             var channels = GetNecessaryChannels();
             if (channels == null || !channels.Any()) return OperationResult.Error("Invalid channel selection.");
             var inputStorage = StorageFactory.GetInputVoxelStorage(GetPrimaryInputPort(), channels);
@@ -757,7 +757,7 @@ public class DLImageToImageOperation : VoxelOperationBase, IDLONNXImageToImageOp
 
         catch (Exception ex)
         {
-            LoggerFactoryExtensions.CreateLogger<DLImageToImageOperation>(AnalysisCore.AnalysisCore.LoggerFactory)
+            LoggerFactoryExtensions.CreateLogger<DLImageToImageOperation>(AnalysisCore.LoggerFactory)
                 .LogError(AnalysisEventIds.OperationsDL_ImageToImageOperationFailed, ex,
                     "Error in operation");
             return null;
@@ -768,8 +768,8 @@ public class DLImageToImageOperation : VoxelOperationBase, IDLONNXImageToImageOp
             // The preview storage is released without being closed or deleted, since it is
             // obtained through GetOrCreate and may be shared.
             if (inputStorage != null)
-                inputStorage.Close(errorHandler: new NullErrorHandler(), close: false, delete: false,
-                    progressMonitor: new NullProgressMonitor());
+                inputStorage.Close(new NullErrorHandler(), false, false,
+                    new NullProgressMonitor());
         }
     }
 

@@ -336,8 +336,8 @@ public class DLImageToImageOperationRunner
         return pixelType switch
         {
             PixelType.UInt8 => byte.MaxValue,
-            PixelType.UShort => ushort.MaxValue,
-            PixelType.UInt => uint.MaxValue,
+            PixelType.UInt16 => ushort.MaxValue,
+            PixelType.UInt32 => uint.MaxValue,
             PixelType.Float32 => 1.0f,
             _ => byte.MaxValue,
         };
