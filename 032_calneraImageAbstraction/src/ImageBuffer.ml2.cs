@@ -18,6 +18,14 @@ namespace calnera.ImageAbstraction
 		}
 
 		/// <summary>
+		/// A view (no copy) on channels [channel, channel + count) of this buffer.
+		/// </summary>
+		public ImageBuffer GetChannelView(int channel, int count)
+		{
+			return CreateView(PixelType, DataPtr + (int)GetVoxelOffset(0, 0, 0, channel), Width, Height, Planes, count);
+		}
+
+		/// <summary>
 		/// Sample index (not bytes) of the first voxel of plane z in channel c.
 		/// </summary>
 		public int GetVoxelOffset(int z, int c)

@@ -10,6 +10,8 @@ using calnera.analysis.core;
 // using calnera.analysis.featurebasedclassifier.preview;
 using calnera.analysis.classifier.classifier.runner;
 using calnera.processing.settings;
+using calnera.analysis.classifier.features;
+using Point = calnera.processing.settings.Point;
 
 namespace calnera.analysis.classifier;
 

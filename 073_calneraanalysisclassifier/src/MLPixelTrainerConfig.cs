@@ -33,6 +33,9 @@ namespace calnera.analysis.classifier
 
         public MLSciKitModel ClassifierModel;
 
+        /// <summary>Version of the model format the training was made with; null for trainings converted from older forms.</summary>
+        public string? ModelVersion;
+
         public MLChannelInfo[] ChannelInfos { get; set; }
 
         public MLOnnxBaseClassifier Classifier { get; set; }

@@ -205,7 +205,7 @@ namespace calnera.analysis.classifier {
                     featureContextFactory, objectStoreFactory, inputStorage.ScopeID, Configuration, publisher);
                 // A null bounds means the whole scope. All object parts are classified, and
                 // results go to the output storage through the publisher.
-                runner.RunCore(null, ObjectParts.Default, inputPort.GetObjectTags(), tagInfo, m_operationTagIdentifier.Name, monitor);
+                runner.RunCore(null, ObjectParts.None, inputPort.GetObjectTags(), tagInfo, m_operationTagIdentifier.Name, monitor);
 
                 // Undo info is only replaced after a successful run, so a throwing run keeps the
                 // previous ids.
@@ -259,7 +259,7 @@ namespace calnera.analysis.classifier {
                     featureContextFactory, objectStoreFactory, inputStorage.ScopeID, Configuration, previewPublisher);
                 // The preview is limited to the requested bounds and only object centers are
                 // classified.
-                runner.RunCore(previewRequest.PreviewBounds.ToSelection().Bounds, ObjectParts.Center, inputPort.GetObjectTags(), tagInfo, m_operationTagIdentifier.Name, monitor);
+                runner.RunCore(previewRequest.PreviewBounds.ToSelection().Bounds, ObjectParts.Bounds, inputPort.GetObjectTags(), tagInfo, m_operationTagIdentifier.Name, monitor);
                 operationResult = OperationResult.Ok();
             }
             finally {
@@ -324,7 +324,7 @@ namespace calnera.analysis.classifier {
             if (InputPorts[0].ObjectTags == null || InputPorts[0].ObjectTags.Length == 0) {
                 return Configuration.Bundle.ObjectTypes();
             }
-            var inputObjectTypes = InputPorts[0].GetObjectTagIdentifiers(InputPorts[0].ObjectTags)
+            var inputObjectTypes = StorageFactory.GetObjectTagIdentifiers(InputPorts[0], InputPorts[0].ObjectTags)
                 .Where(objTag => objTag != null)
                 .SelectMany(objTag => objTag.ObjectTypes)
                 .Distinct()

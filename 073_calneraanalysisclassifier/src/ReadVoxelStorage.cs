@@ -44,7 +44,7 @@ namespace calnera.analysis.classifier
                             int actualPlane = startPlane + (plane - startPlane) * planesToSkip;
                             // REPEAT fills samples outside the bounding rectangle with edge values
                             // instead of leaving them undefined.
-                            storage.ReadZoomedChannel(boundingRect, region, tmpBuffer, 0, Frame, actualPlane, channel.Channel, BorderHandlingMode.REPEAT);
+                            storage.ReadZoomedChannel(boundingRect, region, tmpBuffer, 0, Frame, actualPlane, channel.Channel, BorderHandlingMode.Nearest);
                             dstPixelAccessor.Init(planeSubBuffer.DataPtr);
                             for (int i = 0; i < tmpBuffer.Length; i++)
                                 dstPixelAccessor.SetValue(i, srcPixelAccessor.GetValue(i));
@@ -61,7 +61,7 @@ namespace calnera.analysis.classifier
                     var planeSubBuffer = voxelBuffer.GetStackSubView(Plane - startPlane, 1);
                     int actualPlane = startPlane + (Plane - startPlane) * planesToSkip;
 
-                    storage.ReadZoomedChannel(boundingRect, planeSubBuffer.DataPtr, planeSubBuffer.BufferSize, region, Frame, actualPlane, channel.Channel, BorderHandlingMode.REPEAT);
+                    storage.ReadZoomedChannel(boundingRect, planeSubBuffer.DataPtr, planeSubBuffer.BufferSize, region, Frame, actualPlane, channel.Channel, BorderHandlingMode.Nearest);
                 }
             }
         }

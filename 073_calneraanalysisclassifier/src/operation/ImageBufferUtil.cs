@@ -286,7 +286,7 @@ namespace calnera.analysis.classifier.operation
         /// <param name="planesToSkip">The planes to skip.</param>
         /// <param name="numberOfPlanes">The number of planes.</param>
         /// <returns></returns>
-        public unsafe static ImageBuffer GetStackSubView(ImageBuffer buffer, int planesToSkip, int numberOfPlanes)
+        public unsafe static ImageBuffer GetStackSubView(this ImageBuffer buffer, int planesToSkip, int numberOfPlanes)
         {
             // The view starts at channel 0 of the skipped plane and covers one channel only.
             var channel0Ptr = ((byte*)buffer.DataPtr.ToPointer()) + buffer.GetVoxelOffset(planesToSkip, 0) * buffer.SampleSize;

@@ -14,6 +14,7 @@ using calnera.processing.settings;
 
 using System;
 using System.Linq;
+using PixelType = calnera.ImageAbstraction.PixelType;
 
 namespace calnera.analysis.classifier.classifier.model
 {

@@ -11,6 +11,7 @@ using System.Globalization;
 using System.Linq;
 using System.Xml;
 using vigraInterop;
+using PixelType = calnera.ImageAbstraction.PixelType;
 
 namespace calnera.analysis.classifier.classifier.model
 {

@@ -76,7 +76,7 @@ namespace calnera.analysis.classifier.classifier.serialization
                 SelectedFeatureSetId = SelectedFeatureSetId,
                 CustomFeatureSet = CustomFeatureSet?.ToFeatureSet(),
                 AutoFeatureSet = AutoFeatureSet?.ToFeatureSet(),
-                ClassifierModel = ClassifierModel,
+                ClassifierModel = ClassifierModel ?? default,
                 SmoothingSigma = (float)SmoothingSigma,
                 SegmentationThreshold = (float)SegmentationThreshold,
                 Classifier = new MLOnnxInMemoryClassifier(Channels.Length)

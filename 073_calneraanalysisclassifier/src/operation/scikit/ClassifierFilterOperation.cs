@@ -25,6 +25,11 @@ using Microsoft.Extensions.Logging;
 // using calnera.processing.util;
 
 using Point = calnera.processing.settings.Point;
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using calnera.analysis.utils;
+using PixelType = calnera.ImageAbstraction.PixelType;
 namespace calnera.analysis.classifier.operation.scikit;
 
 [Operation("calnera.analysis.filter.Scikit", Name = "Machine Learning Probability", ShortName = "Machine Learning", CategoryId = "operation.category.voxel", HelpId = 1096)]
@@ -165,7 +170,7 @@ public class ClassifierFilterOperation : VoxelOperationBase, IImageMLOperation, 
       }
     }
 
-    var outputStorage = this.GetOutputStorage<VoxelStorage>();
+    var outputStorage = this.GetOutputStorage<VoxelStorage>(0);
     // The output channel is derived from the first input channel only.
     var outputChannel = this.GetOutputChannelForInput(outputStorage, inputChannels[0]!.Channel); 
     if (!AnalysisValidation.CheckChannel(outputStorage, outputChannel))
@@ -344,7 +349,7 @@ public class ClassifierFilterOperation : VoxelOperationBase, IImageMLOperation, 
 
           // Label mode (ExportClass < 0) yields 16-bit unsigned class indices. Probability mode
           // yields 32-bit float values for a single class.
-          using var outputBuffer = ImageBuffer.CreateNative(m_settings.ExportClass < 0 ? PixelType.UInt16 : PixelType.Real32,
+          using var outputBuffer = ImageBuffer.CreateNative(m_settings.ExportClass < 0 ? PixelType.UInt16 : PixelType.Float32,
             tileRegion.Width, tileRegion.Height, tileRegion.Depth, 1);
           outputBuffer.Allocate();
           // This is the tile's offset inside the enlarged read buffer. The runner fills
@@ -404,7 +409,7 @@ public class ClassifierFilterOperation : VoxelOperationBase, IImageMLOperation, 
     {
     }
 
-    inputStorage.Close(new NullErrorHandler());
+    inputStorage.Close(new NullErrorHandler(), false, false, new NullProgressMonitor());
 
     return (monitor.IsCanceled) ? OperationResult.Canceled() : OperationResult.Ok();
   }

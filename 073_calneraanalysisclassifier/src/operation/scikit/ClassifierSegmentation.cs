@@ -209,8 +209,8 @@ public class ClassifierSegmentationOperation : SegmentationOperation, IImageMLOp
         // The first tag stands for the whole operation in label color mode; the class tags follow
         // it.
         builder.AddNew(name: Adapter.Name,
-            outputObjectTypes, presetNames: ObjectSourceOperationBase.NoneColorModes, colorMode: ColorMode.MULTICLASS,//for specific colors for the labels (e.g. for checking .ilp files)
-            color: Color.Cyan);
+            outputObjectTypes, supportedColorModes: ObjectSourceOperationBase.NoneColorModes, colorMode: ColorMode.MULTICLASS,//for specific colors for the labels (e.g. for checking .ilp files)
+            customColor: Color.Cyan);
 
         // With a null configuration or classifier no class tags are added, only the operation tag.
         foreach (MLTrainingClass trainClass in Configuration?.Classifier?.Classes ?? [])
@@ -218,8 +218,8 @@ public class ClassifierSegmentationOperation : SegmentationOperation, IImageMLOp
             if (!trainClass.IsBackgroundClass)
             {
                 var objectTagIdentifier = builder.AddNew(name: trainClass.Name,
-                    outputObjectTypes, presetNames: ObjectSourceOperationBase.CustomColorModes, colorMode: ColorMode.CUSTOM,
-                    color: Color.FromArgb(trainClass.Color), true, trainClass.IsActive);
+                    outputObjectTypes, supportedColorModes: ObjectSourceOperationBase.CustomColorModes, colorMode: ColorMode.CUSTOM,
+                    customColor: Color.FromArgb(trainClass.Color), true, trainClass.IsActive);
                 
                 // The result may be null when the tag limit is hit, and it is still added, so this
                 // list can hold nulls.
@@ -354,7 +354,7 @@ public class ClassifierSegmentationOperation : SegmentationOperation, IImageMLOp
         PixelSizeValidation.ValidatePixelSize(Configuration, extent, out string curPixelSizeXY, out string trainingPixelSizeXY);
         // A pixel size difference of up to 10 is a hard limit; a tighter check with 0.2 comes
         // later and only warns.
-        if (!Configuration.Classifier.FeatureSet.FeatureSizeAdaptionPossible(extent.PixelSize.X, extent.PixelSize.Y, extent.PixelSize.Z, 10))
+        if (!Configuration.Classifier.FeatureSet.FeatureSizeAdaptionPossible(extent.PixelSize.X, extent.PixelSize.Y, extent.PixelSize.Z, 10, 0.1))
         {
             return OperationResult.Error(
                 $"The pixel sizes are too different to run the training. Consider changing the Input ROI scaling.\n"+
@@ -462,7 +462,7 @@ public class ClassifierSegmentationOperation : SegmentationOperation, IImageMLOp
                 }
             }
 
-            storage = InputPorts[0].GetOrCreatePreviewVoxelStorage(chIds, false);
+            storage = StorageFactory.GetOrCreatePreviewVoxelStorage(InputPorts[0], chIds, false);
             var previewer = new FeatureBasedClassifierPreview();
 
             var extent = storage.Extent;
@@ -657,7 +657,7 @@ public class ClassifierSegmentationOperation : SegmentationOperation, IImageMLOp
             .Channels
             .Select(chId =>
             {
-                var channelIdentifier = this.GetPrimaryInputPort().GetChannelIdentifier(chId);
+                var channelIdentifier = StorageFactory.GetChannelIdentifier(this.GetPrimaryInputPort(), chId);
                 if (channelIdentifier is null)
                 {
                     return null;

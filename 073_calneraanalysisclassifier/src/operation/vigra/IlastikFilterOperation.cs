@@ -23,6 +23,7 @@ using calnera.browser.image;
 // using calnera.device.devicechannels;
 using calnera.ImageAbstraction;
 using Point = calnera.processing.settings.Point;
+using calnera.analysis.utils;
 
 namespace calnera.analysis.classifier.operation.vigra
 {
@@ -461,7 +462,7 @@ namespace calnera.analysis.classifier.operation.vigra
 
             // The input storage is closed on every path out of the loop. Error paths before the
             // loop return without closing it.
-            inputStorage.Close(new NullErrorHandler(), false);
+            inputStorage.Close(new NullErrorHandler(), false, false, new NullProgressMonitor());
 
             return monitor.IsCanceled ? OperationResult.Canceled() : OperationResult.Ok();
         }
@@ -849,7 +850,7 @@ namespace calnera.analysis.classifier.operation.vigra
             {
                 // The preview storage is closed whether the preview succeeded, failed or was
                 // cancelled.
-                inputStorage?.Close(new NullErrorHandler(), false);
+                inputStorage?.Close(new NullErrorHandler(), false, false, new NullProgressMonitor());
             }
         }
         #endregion

@@ -57,7 +57,7 @@ namespace calnera.analysis.classifier.operation.vigra
             ObjectMerger.Validator = new ClassBasedMergingValidator();
             ObjectCreator = creator;
             AllowHoles = true;
-            OnPropertyChanged(nameof(ObjectColorMode));
+            OnPropertyChanged("ObjectColorMode");
         }
 
         protected override ObjectOperationType OperationType => ObjectOperationType.ObjectSource;
@@ -454,7 +454,7 @@ namespace calnera.analysis.classifier.operation.vigra
                                 var prediction = featurePreview.GetPrediction(details, scikitComputationDevices, new SubProgressMonitor(monitor, 0.95));
                                 // Tile placement is relative to the requested rectangle, not the
                                 // cropped one, so parts left out by cropping stay empty.
-                                image = DrawHelper.AddSubImageData(prediction, image, new PointF(px - desiredRect.X, py - desiredRect.Y));
+                                DrawHelper.AddSubImageData(prediction, image, new PointF(px - desiredRect.X, py - desiredRect.Y));
 
                                 monitor.Worked(0.05);
                             }
@@ -494,7 +494,7 @@ namespace calnera.analysis.classifier.operation.vigra
                                 img = DrawHelper.UpScaleImage(img, rescale, ext.PixelSize.X, ext.PixelSize.Y);
 
                                 //Draw Image
-                                image = DrawHelper.AddSubImageData(img, image, new PointF((px - desiredRect.X) * (float)rescale, (py - desiredRect.Y) * (float)rescale));
+                                DrawHelper.AddSubImageData(img, image, new PointF((px - desiredRect.X) * (float)rescale, (py - desiredRect.Y) * (float)rescale));
                                 monitor.Worked();
                             }
                         }
@@ -513,7 +513,7 @@ namespace calnera.analysis.classifier.operation.vigra
                 finally
                 {
                     // The preview storage is closed on every path, including cancel and error.
-                    ws?.Close(new NullErrorHandler());
+                    ws?.Close(new NullErrorHandler(), false, false, new NullProgressMonitor());
                 }
             }
         }

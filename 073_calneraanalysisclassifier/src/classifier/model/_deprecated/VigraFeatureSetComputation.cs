@@ -11,6 +11,7 @@ using calnera.processing.settings;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using PixelType = calnera.ImageAbstraction.PixelType;
 
 namespace calnera.analysis.classifier.classifier.model._deprecated
 {
@@ -90,7 +91,7 @@ namespace calnera.analysis.classifier.classifier.model._deprecated
             {
                 // Copies the whole image to the device once, so every feature reads the same
                 // upload.
-                _ = iplImage.WriteRaw(0, 0, 0, 0, image.Width, image.Height, image.Planes, image.DataPtr);
+                iplImage.WriteRaw(0, 0, 0, 0, image.Width, image.Height, image.Planes, image.DataPtr);
 
                 monitor.BeginTask("Compute Features", featureSet.Count);
 
