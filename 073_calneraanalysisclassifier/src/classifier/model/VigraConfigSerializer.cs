@@ -511,7 +511,7 @@ namespace calnera.analysis.classifier.classifier.model
                 }
                 else
                 {
-                    configuration.activatedPreview = (int)PreviewTypeEnum.None;
+                    configuration.activatedPreview = 0; // PreviewTypeEnum.None: no preview
                 }
             }
         }

@@ -65,9 +65,9 @@ namespace calnera.analysis.classifier.operation.scikit
 			var outcome = OperationResult.Ok();
 			var lockObject = new object();
 			var request = blocks[0, 0, 0].Request;
-			ImageStorage input = request.Input.InputVoxelStorage;
+			VoxelStorage input = request.Input.InputVoxelStorage;
 			double labelBlockAmount = GetLabelBlockAmount(request, workingExtent);
-			double objectPublishingAmount = request.Publisher.RequiredWorkAmount(workingExtent, blockCount: 0);
+			double objectPublishingAmount = request.Publisher.RequiredWorkAmount(workingExtent, 0);
 			monitor.BeginTask("Process blocks", blocks.Length * (labelBlockAmount + objectPublishingAmount));
 			int dimX = blocks.GetLength(0);
 			int dimY = blocks.GetLength(1);

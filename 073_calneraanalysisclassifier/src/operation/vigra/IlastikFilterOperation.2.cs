@@ -126,7 +126,7 @@ namespace calnera.analysis.classifier.operation.vigra
             var lockObject = new object();
             var request = blocks[0, 0, 0].Request;
             /// The block will manage the voxel storage ... 
-            IVoxelStorage storage = request.Input.InputVoxelStorage;
+            VoxelStorage storage = request.Input.InputVoxelStorage;
 
             var labelBlockAmount = GetLabelBlockAmount(request, workingExtent);
             var objectPublishingAmount = ((BaseProcessingStep)request.Publisher).RequiredWorkAmount(workingExtent, 0);
