@@ -1,3 +1,4 @@
+using calnera.analysis.core;
 using calnera.browser;
 using calnera.ImageAbstraction;
 using calnera.objectstore;
@@ -6,13 +7,13 @@ namespace calnera.analysis.classifier
 {
     /// <summary>
     /// The host's document services the object classification publisher uses: the document's
-    /// object store and the batching of its object change events.
+    /// object store (through the analysis site) and the batching of its object change events.
     /// </summary>
     internal static class Site
     {
         public static IObjectStoreFactory GetObjectStoreFactory(IDocument document, bool useAnalysis)
         {
-            return (document as Document)?.GetObjectStoreFactory(useAnalysis);
+            return AnalysisCore.Site.GetObjectStoreFactory(document, useAnalysis);
         }
 
         public static void BeginObjectUpdate(IDocument document, bool useAnalysis)
