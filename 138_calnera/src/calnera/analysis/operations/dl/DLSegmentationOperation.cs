@@ -533,7 +533,7 @@ public class DLSegmentationOperation : SegmentationOperationBase, IPreviewAwareO
 
     public ChannelIdentifierWithComponent[] GetNecessaryChannels()
     {
-        return GetPrimaryInputPort().Channels.Select(c => new ChannelIdentifierWithComponent(GetPrimaryInputPort().GetChannelIdentifier(c),c.Component)).ToArray();
+        return GetPrimaryInputPort().Channels.Select(c => new ChannelIdentifierWithComponent(StorageFactory.GetChannelIdentifier(GetPrimaryInputPort(), c),c.Component)).ToArray();
     }
 
     #region Preview
@@ -567,7 +567,7 @@ public class DLSegmentationOperation : SegmentationOperationBase, IPreviewAwareO
 
         // A preview is only computed before the adapter has gone past the initialized state,
         // because the channel identifiers are read from the input port in that state.
-        if (Adapter == null || Adapter.State > AdapterState.initialized || Pipeline == null || !InputPorts[0].IsConnected) // we need the initialized due the channel identifiers
+        if (Adapter == null || Adapter.State > OperationState.Configured || Pipeline == null || !InputPorts[0].IsConnected) // we need the initialized due the channel identifiers
         {
             return null;
         }
@@ -587,7 +587,7 @@ public class DLSegmentationOperation : SegmentationOperationBase, IPreviewAwareO
             // channels, not as an error, so the preview shows the missing input message.
             try
             {
-                inputStorage = StorageFactory.GetOrCreatePreviewVoxelStorage(InputPorts[0], channels, includeAlpha: false);
+                inputStorage = StorageFactory.GetOrCreatePreviewVoxelStorage(InputPorts[0], channels);
 
                 var result = AnalysisValidation.CheckInputStorage(inputStorage);
                 if (result.IsError)
@@ -646,7 +646,7 @@ public class DLSegmentationOperation : SegmentationOperationBase, IPreviewAwareO
                     var segmentationRequest = PrepareSemanticSegRequest(input, publisher);
                     // ForceNearest is passed only for previews. The full run below uses
                     // ProcessingFlags.None.
-                    var res = m_strategy.Run(segmentationRequest, ProcessingFlags.ForceNearest, new SubProgressMonitor(monitor, 1));
+                    var res = m_strategy.Run(segmentationRequest, ProcessingFlags.Preview, new SubProgressMonitor(monitor, 1));
                     if (!res.IsOk)
                     {
                         return null;
@@ -843,7 +843,7 @@ public class DLSegmentationOperation : SegmentationOperationBase, IPreviewAwareO
 
         // The first tag carries the operation's own name, with no hierarchy. The class tags that
         // follow are added beneath it.
-        builder.AddNew(this.Adapter.Name, outputSpecificObjectTypes.ToArray(), NoneColorModes, ColorMode.CUSTOM, Color.Cyan, createHierarchyTag: false, isVisible: true);
+        builder.AddNew(this.Adapter.Name, outputSpecificObjectTypes.ToArray(), NoneColorModes, ColorMode.CUSTOM, Color.Cyan, isActive: true);
 
         try
         {
@@ -884,7 +884,7 @@ public class DLSegmentationOperation : SegmentationOperationBase, IPreviewAwareO
                     : new ObjectClass($"Class #{idx + 1}", ObjectColor.GetColor(idx + 1));
 
                 var objectIdentifier = builder.AddNew(cls.Name, outputSpecificObjectTypes.ToArray(), SourceColorModes, ColorMode.MULTICLASS,
-                    Color.FromArgb(cls.Color), createHierarchyTag: true, isVisible: cls.IsActive);
+                    Color.FromArgb(cls.Color), isActive: cls.IsActive);
                 outputObjectClasses.Add(objectIdentifier);
 
                 // A null identifier means the builder did not create that class. It is kept in the
@@ -973,7 +973,7 @@ public class DLSegmentationOperation : SegmentationOperationBase, IPreviewAwareO
         var outputSpecificObjectTypes = GetOutputObjectTypes(0);
         var builder = new ObjectTagIdentifierBuilder(OutputPorts[0], true);
 
-        builder.AddNew(this.Adapter.Name, outputSpecificObjectTypes.ToArray(), NoneColorModes, ColorMode.CUSTOM, Color.Cyan, createHierarchyTag: false, isVisible: true);
+        builder.AddNew(this.Adapter.Name, outputSpecificObjectTypes.ToArray(), NoneColorModes, ColorMode.CUSTOM, Color.Cyan, isActive: true);
 
         var outputObjectClasses = AddClassTags(builder, outputSpecificObjectTypes);
 
@@ -1020,11 +1020,11 @@ public class DLSegmentationOperation : SegmentationOperationBase, IPreviewAwareO
         // strategy holding the new values.
         m_strategy.ModelExpectedBlockSize = modelMeta?.InputShape;
         m_strategy.ModelExpectedOverlap = new Point
-        (
-           m_settings.CustomizeSettings ? m_settings.MinOverlapX : modelMeta?.MinOverlap?.X ?? 0,
-           m_settings.CustomizeSettings ? m_settings.MinOverlapY : modelMeta?.MinOverlap?.Y ?? 0,
-           m_settings.CustomizeSettings && (modelMeta?.Is3D ?? false) ? m_settings.MinOverlapZ ?? 0 : modelMeta?.MinOverlap?.Z ?? 0
-        );
+        {
+           X = m_settings.CustomizeSettings ? m_settings.MinOverlapX : modelMeta?.MinOverlap?.X ?? 0,
+           Y = m_settings.CustomizeSettings ? m_settings.MinOverlapY : modelMeta?.MinOverlap?.Y ?? 0,
+           Z = m_settings.CustomizeSettings && (modelMeta?.Is3D ?? false) ? m_settings.MinOverlapZ ?? 0 : modelMeta?.MinOverlap?.Z ?? 0
+        };
         m_strategy.PerformPlaneWise = PerformPlaneWise;
                                              
         // Missing metadata gives null here, which never equals the channel count, so Configure
@@ -1124,7 +1124,7 @@ public class DLSegmentationOperation : SegmentationOperationBase, IPreviewAwareO
                 // Only a first channel whose final name is "Background", in any case, starts
                 // hidden. After a prefix is added the name no longer matches.
                 var isBackground = channelIdx == 0  && outputClass.Name != null && outputClass.Name.Equals("Background", StringComparison.InvariantCultureIgnoreCase);
-                var objectIdentifier = builder.AddNew(outputClass.Name, types, SourceColorModes, ColorMode.MULTICLASS, Color.FromArgb(outputClass.Color), createHierarchyTag: true, isVisible: outputClass.IsActive && !isBackground);
+                var objectIdentifier = builder.AddNew(outputClass.Name, types, SourceColorModes, ColorMode.MULTICLASS, Color.FromArgb(outputClass.Color), isActive: outputClass.IsActive && !isBackground);
 
                 objectClasses.Add(objectIdentifier);
                 classIndex++;
