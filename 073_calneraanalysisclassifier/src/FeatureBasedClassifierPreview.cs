@@ -1,5 +1,7 @@
 #nullable enable
 
+using System;
+using System.Drawing;
 using calnera.ImageAbstraction;
 using calnera.analysis.classifier.operation;
 using calnera.analysis.classifier.runner;
@@ -8,6 +10,8 @@ using calnera.analysis.core;
 // using calnera.analysis.featurebasedclassifier.preview;
 using calnera.analysis.classifier.classifier.runner;
 using calnera.processing.settings;
+using calnera.analysis.classifier.features;
+using Point = calnera.processing.settings.Point;
 
 namespace calnera.analysis.classifier;
 

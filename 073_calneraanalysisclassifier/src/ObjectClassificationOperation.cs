@@ -34,7 +34,7 @@ namespace calnera.analysis.classifier {
         /// <summary>
         /// Objects are renamed and tagged rather than created.
         /// </summary>
-        protected override ObjectOperationType OperationType => ObjectOperationType.Renaming;
+        protected override ObjectOperationType OperationType => ObjectOperationType.ObjectModification;
 
         private readonly IAnalysisMeshing m_meshing = AnalysisCore.Meshing;
         private readonly ILogger m_logger = AnalysisCore.LoggerFactory.CreateLogger<ObjectClassificationOperation>();
@@ -99,9 +99,9 @@ namespace calnera.analysis.classifier {
             ObjectTagIdentifierBuilder builder = new ObjectTagIdentifierBuilder(OutputPorts[0], true);
             // The first tag carries the operation name and is the tag passed to the runner and
             // used in previews. One further tag per class follows, in class order.
-            m_operationTagIdentifier = builder.AddNew(Adapter.Name, outputObjectTypes, NoneColorModes, ColorMode.Color, Color.Cyan, false, true);
+            m_operationTagIdentifier = builder.AddNew(Adapter.Name, outputObjectTypes, NoneColorModes, ColorMode.CUSTOM, Color.Cyan, false, true);
             foreach (var oClass in Configuration.Classes) {
-                var classTagGroup = builder.AddNew(oClass.Name, outputObjectTypes, CustomColorModes, ColorMode.CustomColor, Color.FromArgb(oClass.Color), true, oClass.IsActive);
+                var classTagGroup = builder.AddNew(oClass.Name, outputObjectTypes, CustomColorModes, ColorMode.CUSTOM, Color.FromArgb(oClass.Color), true, oClass.IsActive);
                 m_classTagMap[oClass] = classTagGroup;
             }
             OutputPorts[0].Extent.ObjectTags = builder.ToArray();
@@ -205,7 +205,7 @@ namespace calnera.analysis.classifier {
                     featureContextFactory, objectStoreFactory, inputStorage.ScopeID, Configuration, publisher);
                 // A null bounds means the whole scope. All object parts are classified, and
                 // results go to the output storage through the publisher.
-                runner.RunCore(null, ObjectParts.Default, inputPort.GetObjectTags(), tagInfo, m_operationTagIdentifier.Name, monitor);
+                runner.RunCore(null, ObjectParts.None, inputPort.GetObjectTags(), tagInfo, m_operationTagIdentifier.Name, monitor);
 
                 // Undo info is only replaced after a successful run, so a throwing run keeps the
                 // previous ids.
@@ -224,7 +224,7 @@ namespace calnera.analysis.classifier {
                     Id = "result",
                     Name = "Result",
                     Description = "Result after classification",
-                    Type = PreviewLayerType.Objects
+                    Type = PreviewLayerType.Segments
                 }
             };
         }
@@ -232,7 +232,7 @@ namespace calnera.analysis.classifier {
         PreviewResult IPreviewAwareOperation.GetPreview(PreviewRequest previewRequest, IProgressMonitor monitor) {
             var outputPort = OutputPorts[0];
             var previewLayers = (this as IPreviewAwareOperation).PreviewLayers();
-            var result = new PreviewResult(previewLayers, previewRequest.ObjectBounds, PreviewType.Feature, !previewRequest.Provide3DPreview);
+            var result = new PreviewResult(previewLayers, previewRequest.ObjectBounds, PreviewType.ObjectToObject, !previewRequest.Provide3DPreview);
             var inputStorage = GetInputStorage<ObjectStorage>(0);
             if (inputStorage == null) {
                 return result;
@@ -259,7 +259,7 @@ namespace calnera.analysis.classifier {
                     featureContextFactory, objectStoreFactory, inputStorage.ScopeID, Configuration, previewPublisher);
                 // The preview is limited to the requested bounds and only object centers are
                 // classified.
-                runner.RunCore(previewRequest.PreviewBounds.ToSelection().Bounds, ObjectParts.Center, inputPort.GetObjectTags(), tagInfo, m_operationTagIdentifier.Name, monitor);
+                runner.RunCore(previewRequest.PreviewBounds.ToSelection().Bounds, ObjectParts.Bounds, inputPort.GetObjectTags(), tagInfo, m_operationTagIdentifier.Name, monitor);
                 operationResult = OperationResult.Ok();
             }
             finally {
@@ -324,7 +324,7 @@ namespace calnera.analysis.classifier {
             if (InputPorts[0].ObjectTags == null || InputPorts[0].ObjectTags.Length == 0) {
                 return Configuration.Bundle.ObjectTypes();
             }
-            var inputObjectTypes = InputPorts[0].GetObjectTagIdentifiers(InputPorts[0].ObjectTags)
+            var inputObjectTypes = StorageFactory.GetObjectTagIdentifiers(InputPorts[0], InputPorts[0].ObjectTags)
                 .Where(objTag => objTag != null)
                 .SelectMany(objTag => objTag.ObjectTypes)
                 .Distinct()

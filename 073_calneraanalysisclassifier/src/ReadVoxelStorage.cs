@@ -25,15 +25,15 @@ namespace calnera.analysis.classifier
             {
                 // use sub components, e.g. for mgep32, mgep32 red, green, blue channels
                 var tmpBuffer = compoundInfo.CreateArray(region.Width * region.Height);
-                using (var srcPixelAccessor = IManagedPixelDataAccessor.CreateAccessor(
+                using (var srcPixelAccessor = ManagedPixelDataAccessor.CreateAccessor(
                     storage.GetPixelType(),
-                    PixelDataAccess.ReadWrite,
+                    PixelDataAccess.Component,
                     compoundInfo.GetComponentIndex(channel.Component)))
                 {
                     srcPixelAccessor.Init(tmpBuffer);
-                    using (var dstPixelAccessor = INativePixelDataAccessor.CreateAccessor(
+                    using (var dstPixelAccessor = NativePixelDataAccessor.CreateAccessor(
                         compoundInfo.ComponentType,
-                        PixelDataAccess.ReadWrite, 0))
+                        PixelDataAccess.Component, 0))
                     {
                         // The loop walks buffer planes; the storage plane is startPlane + offset *
                         // planesToSkip, so with startPlane 4 and planesToSkip 2 buffer planes 0,
@@ -44,7 +44,7 @@ namespace calnera.analysis.classifier
                             int actualPlane = startPlane + (plane - startPlane) * planesToSkip;
                             // REPEAT fills samples outside the bounding rectangle with edge values
                             // instead of leaving them undefined.
-                            storage.ReadZoomedChannel(boundingRect, region, tmpBuffer, 0, Frame, actualPlane, channel.Channel, BorderHandlingMode.REPEAT);
+                            storage.ReadZoomedChannel(boundingRect, region, tmpBuffer, 0, Frame, actualPlane, channel.Channel, BorderHandlingMode.Nearest);
                             dstPixelAccessor.Init(planeSubBuffer.DataPtr);
                             for (int i = 0; i < tmpBuffer.Length; i++)
                                 dstPixelAccessor.SetValue(i, srcPixelAccessor.GetValue(i));
@@ -61,7 +61,7 @@ namespace calnera.analysis.classifier
                     var planeSubBuffer = voxelBuffer.GetStackSubView(Plane - startPlane, 1);
                     int actualPlane = startPlane + (Plane - startPlane) * planesToSkip;
 
-                    storage.ReadZoomedChannel(boundingRect, planeSubBuffer.DataPtr, planeSubBuffer.BufferSize, region, Frame, actualPlane, channel.Channel, BorderHandlingMode.REPEAT);
+                    storage.ReadZoomedChannel(boundingRect, planeSubBuffer.DataPtr, planeSubBuffer.BufferSize, region, Frame, actualPlane, channel.Channel, BorderHandlingMode.Nearest);
                 }
             }
         }

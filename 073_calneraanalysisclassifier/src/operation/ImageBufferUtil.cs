@@ -267,7 +267,7 @@ namespace calnera.analysis.classifier.operation
         /// <param name="channelNumber">The channel number.</param>
         /// <param name="numberOfChannels">The number of channels.</param>
         /// <returns></returns>
-        public unsafe static ImageBuffer GetChannelView(ImageBuffer originalBuffer, int channelNumber, int numberOfChannels)
+        public unsafe static ImageBuffer GetChannelView(ImageBuffer originalBuffer, int channelNumber, int numberOfChannels = 1)
         {
             var ptr = ((byte*)originalBuffer.DataPtr.ToPointer());
             // The offset from GetVoxelOffset is in samples, so it is multiplied by SampleSize to
@@ -286,7 +286,7 @@ namespace calnera.analysis.classifier.operation
         /// <param name="planesToSkip">The planes to skip.</param>
         /// <param name="numberOfPlanes">The number of planes.</param>
         /// <returns></returns>
-        public unsafe static ImageBuffer GetStackSubView(ImageBuffer buffer, int planesToSkip, int numberOfPlanes)
+        public unsafe static ImageBuffer GetStackSubView(this ImageBuffer buffer, int planesToSkip, int numberOfPlanes)
         {
             // The view starts at channel 0 of the skipped plane and covers one channel only.
             var channel0Ptr = ((byte*)buffer.DataPtr.ToPointer()) + buffer.GetVoxelOffset(planesToSkip, 0) * buffer.SampleSize;

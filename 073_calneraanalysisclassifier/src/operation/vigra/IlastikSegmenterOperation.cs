@@ -21,6 +21,7 @@ using calnera.analysis.preview;
 using calnera.ipl;
 using calnera.browser;
 using System.Drawing;
+using Image = System.Drawing.Image;
 using calnera.analysis.classifier.operation.scikit;
 using calnera.analysis.preferences;
 using Microsoft.Extensions.Logging;
@@ -56,10 +57,10 @@ namespace calnera.analysis.classifier.operation.vigra
             ObjectMerger.Validator = new ClassBasedMergingValidator();
             ObjectCreator = creator;
             AllowHoles = true;
-            OnPropertyChanged(nameof(ObjectColorMode));
+            OnPropertyChanged("ObjectColorMode");
         }
 
-        protected override ObjectOperationType OperationType => ObjectOperationType.Segmentation;
+        protected override ObjectOperationType OperationType => ObjectOperationType.ObjectSource;
         /// <summary>
         /// With no configuration loaded the step reports 2D as possible and 3D as not, so an
         /// untrained step defaults to plane-wise use.
@@ -239,11 +240,11 @@ namespace calnera.analysis.classifier.operation.vigra
             var builder = new ObjectTagIdentifierBuilder(OutputPorts[0]);
             // The first tag stands for the step itself; trained classes follow from index 1,
             // matching the Skip(1) below, which passes over class 0.
-            builder.AddNew(Adapter.Name, objectTypes, NoneColorModes, ColorMode.Solid, Color.Cyan, false);
+            builder.AddNew(Adapter.Name, objectTypes, NoneColorModes, ColorMode.CUSTOM, Color.Cyan, false);
 
             foreach (var mlClass in labeler.Configuration.Classifier.Classes.Skip(1))
             {
-                var newTag = builder.AddNew(mlClass.Name, objectTypes, CustomColorModes, ColorMode.Random, Color.FromArgb(mlClass.Color), true, mlClass.IsActive);
+                var newTag = builder.AddNew(mlClass.Name, objectTypes, CustomColorModes, ColorMode.RANDOM, Color.FromArgb(mlClass.Color), true, mlClass.IsActive);
                 objectTags.Add(newTag);
                 // A class whose tag could not be added is marked inactive, keeping class flags in
                 // step with the output tags.
@@ -453,7 +454,7 @@ namespace calnera.analysis.classifier.operation.vigra
                                 var prediction = featurePreview.GetPrediction(details, scikitComputationDevices, new SubProgressMonitor(monitor, 0.95));
                                 // Tile placement is relative to the requested rectangle, not the
                                 // cropped one, so parts left out by cropping stay empty.
-                                image = DrawHelper.AddSubImageData(prediction, image, new PointF(px - desiredRect.X, py - desiredRect.Y));
+                                DrawHelper.AddSubImageData(prediction, image, new PointF(px - desiredRect.X, py - desiredRect.Y));
 
                                 monitor.Worked(0.05);
                             }
@@ -493,7 +494,7 @@ namespace calnera.analysis.classifier.operation.vigra
                                 img = DrawHelper.UpScaleImage(img, rescale, ext.PixelSize.X, ext.PixelSize.Y);
 
                                 //Draw Image
-                                image = DrawHelper.AddSubImageData(img, image, new PointF((px - desiredRect.X) * (float)rescale, (py - desiredRect.Y) * (float)rescale));
+                                DrawHelper.AddSubImageData(img, image, new PointF((px - desiredRect.X) * (float)rescale, (py - desiredRect.Y) * (float)rescale));
                                 monitor.Worked();
                             }
                         }
@@ -512,7 +513,7 @@ namespace calnera.analysis.classifier.operation.vigra
                 finally
                 {
                     // The preview storage is closed on every path, including cancel and error.
-                    ws?.Close(new NullErrorHandler());
+                    ws?.Close(new NullErrorHandler(), false, false, new NullProgressMonitor());
                 }
             }
         }

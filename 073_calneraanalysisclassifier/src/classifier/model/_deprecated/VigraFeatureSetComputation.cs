@@ -11,6 +11,7 @@ using calnera.processing.settings;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using PixelType = calnera.ImageAbstraction.PixelType;
 
 namespace calnera.analysis.classifier.classifier.model._deprecated
 {
@@ -90,7 +91,7 @@ namespace calnera.analysis.classifier.classifier.model._deprecated
             {
                 // Copies the whole image to the device once, so every feature reads the same
                 // upload.
-                _ = iplImage.WriteRaw(0, 0, 0, 0, image.Width, image.Height, image.Planes, image.DataPtr);
+                iplImage.WriteRaw(0, 0, 0, 0, image.Width, image.Height, image.Planes, image.DataPtr);
 
                 monitor.BeginTask("Compute Features", featureSet.Count);
 
@@ -115,7 +116,7 @@ namespace calnera.analysis.classifier.classifier.model._deprecated
         {
             // Every channel is converted to float once up front and shared across parallel feature
             // tasks.
-            using (ImageBuffer floatImageBuffer = ImageBuffer.CreateNative(PixelType.FLOAT, image.Width, image.Height, planes: image.Planes, channels: image.Channels))
+            using (ImageBuffer floatImageBuffer = ImageBuffer.CreateNative(PixelType.Float32, image.Width, image.Height, planes: image.Planes, channels: image.Channels))
             {
                 floatImageBuffer.Allocate();
 
@@ -209,7 +210,7 @@ namespace calnera.analysis.classifier.classifier.model._deprecated
 
             // The stack holds the region's depth plus a margin of pixelOffset on each side, capped
             // at the image's plane count.
-            using (ImageBuffer featureBuffer = ImageBuffer.CreateNative(PixelType.FLOAT, image.Width, image.Height, planes: Math.Min(features.Depth + 2 * pixelOffset, image.Planes), channels: sampleCount))
+            using (ImageBuffer featureBuffer = ImageBuffer.CreateNative(PixelType.Float32, image.Width, image.Height, planes: Math.Min(features.Depth + 2 * pixelOffset, image.Planes), channels: sampleCount))
             {
                 featureBuffer.Allocate();
 
@@ -264,7 +265,7 @@ namespace calnera.analysis.classifier.classifier.model._deprecated
             var stackOffset = Math.Max(offset.Z - pixelOffset - zBottomOutside, 0);
             var imageStackView = ImageBufferUtil.GetStackSubView(image, stackOffset, Math.Min(features.Depth + 2 * pixelOffset, image.Planes));
 
-            using (ImageBuffer featureBuffer = ImageBuffer.CreateNative(PixelType.FLOAT, image.Width, image.Height, planes: Math.Min(features.Depth + 2 * pixelOffset, image.Planes), channels: sampleCount))
+            using (ImageBuffer featureBuffer = ImageBuffer.CreateNative(PixelType.Float32, image.Width, image.Height, planes: Math.Min(features.Depth + 2 * pixelOffset, image.Planes), channels: sampleCount))
             {
                 featureBuffer.Allocate();
 

@@ -12,6 +12,7 @@ using calnera.cudaManagement;
 using calnera.ImageAbstraction;
 using calnera.processing;
 using calnera.processing.data;
+using calnera.processing.settings;
 using Microsoft.Extensions.Logging;
 using Microsoft.ML.OnnxRuntime;
 using Microsoft.ML.OnnxRuntime.Tensors;
@@ -714,7 +715,7 @@ namespace calnera.analysis.operations.dl
                     WriteImageDataCore(outputStorage, regionToWrite, outputChannel, tOut, zOut, regionToRead, cIn, zIn, intensityMapper, dataAccessor, converter3);
                     break;
 
-                case PixelType.Single:
+                case PixelType.Float32:
                     Converter<float, float> converter4 = x => x;
                     WriteImageDataCore(outputStorage, regionToWrite, outputChannel, tOut, zOut, regionToRead, cIn, zIn, intensityMapper, dataAccessor, converter4);
                     break;
@@ -750,7 +751,7 @@ namespace calnera.analysis.operations.dl
             IPixelTypeInformation pixelTypeInformation = inputChannel.Channel.PixelType.Info();
             int componentIndex = pixelTypeInformation is ICompoundPixelTypeInformation compoundPixelTypeInformation ? compoundPixelTypeInformation.GetComponentIndex(inputChannel.Component) : 0;
             Array buffer = pixelTypeInformation.CreateArray(size);
-            using (IManagedPixelDataAccessor accessor = IManagedPixelDataAccessor.CreateAccessor(inputChannel.Channel.PixelType, PixelDataAccess.ReadOnly, componentIndex))
+            using (IManagedPixelDataAccessor accessor = ManagedPixelDataAccessor.CreateAccessor(inputChannel.Channel.PixelType, PixelDataAccess.Component, componentIndex))
             {
                 accessor.Init(buffer);
                 for (int zInput = 0; zInput < modelInfo.InputShape.Z; zInput++)
@@ -856,7 +857,7 @@ namespace calnera.analysis.operations.dl
             {
                 foreach (ChannelIdentifierWithComponent channel in channels)
                 {
-                    EvaluationRequest request = new EvaluationRequest(storage, channel.Channel, storage.Extent, processingFlags, runAsync: false)
+                    EvaluationRequest request = new EvaluationRequest(storage, channel.Channel, storage.Extent, processingFlags)
                     {
                         EvaluatorId = ImageEvaluationIdentifiers.ExtremaEvaluatorID,
                         Settings = [ProcessingSettings.Empty],
@@ -869,7 +870,7 @@ namespace calnera.analysis.operations.dl
             {
                 foreach (ChannelIdentifierWithComponent channel in channels)
                 {
-                    EvaluationRequest request = new EvaluationRequest(storage, channel.Channel, timepoint, runAsync: false)
+                    EvaluationRequest request = new EvaluationRequest(storage, channel.Channel, timepoint)
                     {
                         EvaluatorId = ImageEvaluationIdentifiers.ExtremaEvaluatorID,
                         Settings = [ProcessingSettings.Empty],

@@ -37,7 +37,7 @@ public class DLImageToImageOperationRunner
                                    bool isPreview,
                                    [NotNull] IProgressMonitor monitor)
     {
-        m_processingFlags = isPreview ? ProcessingFlags.IsPreview : ProcessingFlags.Default;
+        m_processingFlags = isPreview ? ProcessingFlags.Preview : ProcessingFlags.None;
         var pipelineLogger = AnalysisCore.LoggerFactory.CreateLogger<DLImageToImageOperation>();
 
         // Initialize the ONNX Runtime runner (execution provider, config, session)
@@ -117,7 +117,7 @@ public class DLImageToImageOperationRunner
         // Z overlap comes from the settings only for a 3D model with customised settings. X and Y
         // take the settings whenever customising is on. Each falls back to the metadata overlap or
         // 0.
-        int overlapZ = m_metadata.Is3D && settings.CustomizeSettings ? settings.MinOverlapZ : (m_metadata.MinOverlap?.Z ?? 0);
+        int overlapZ = m_metadata.Is3D && settings.CustomizeSettings ? settings.MinOverlapZ ?? 0 : (m_metadata.MinOverlap?.Z ?? 0);
         int overlapX = !settings.CustomizeSettings ? m_metadata.MinOverlap?.X ?? 0 : settings.MinOverlapX;
         int overlapY = !settings.CustomizeSettings ? m_metadata.MinOverlap?.Y ?? 0 : settings.MinOverlapY;
         var result = m_metadata.ResultStatus;
@@ -260,7 +260,7 @@ public class DLImageToImageOperationRunner
                                         }
 
                                         tempAccess.ReadArray(tempExtent.Bounds2D, rectContainer, buffer, 0, tileFront, c);
-                                        if (m_previewResult != null && m_previewResult.TryGetData(c, previewAccessFirstLayerId, ref previewData))
+                                        if (m_previewResult != null && m_previewResult.TryGetData(c, previewAccessFirstLayerId, out previewData))
                                         {
                                             DLBaseRunner.WritePreviewImageDataCore(m_previewResult.Extent.CroppedBounds,
                                                                                    previewData,
@@ -335,9 +335,9 @@ public class DLImageToImageOperationRunner
         // Float32 data is treated as normalised to 1.0. Unknown types fall back to the byte range.
         return pixelType switch
         {
-            PixelType.UByte => byte.MaxValue,
-            PixelType.UShort => ushort.MaxValue,
-            PixelType.UInt => uint.MaxValue,
+            PixelType.UInt8 => byte.MaxValue,
+            PixelType.UInt16 => ushort.MaxValue,
+            PixelType.UInt32 => uint.MaxValue,
             PixelType.Float32 => 1.0f,
             _ => byte.MaxValue,
         };
