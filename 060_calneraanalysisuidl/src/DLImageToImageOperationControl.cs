@@ -1,8 +1,8 @@
 using System.Windows.Forms;
 using calnera.analysis.core;
-using calnera.analysis.core.OutputDescription.DataSource;
+// using calnera.analysis.core.OutputDescription.DataSource; (no such namespace; nothing of it is used here)
 using calnera.analysis.ui.wpf.deprecated;
-using calnera.vision.ui.wpf.views;
+// using calnera.vision.ui.wpf.views; (no such namespace; nothing of it is used here)
 using calnera.vision.ui.wpf.deprecated;
 using calnera.analysis.operations.dl;
 

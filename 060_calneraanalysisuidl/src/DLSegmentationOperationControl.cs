@@ -3,7 +3,7 @@ using System.Windows.Forms;
 
 using calnera.analysis.operations.dl;
 using calnera.analysis.ui.wpf.deprecated;
-using calnera.analysisui.Resources.OperationPartResources;
+using static calnera.analysisui.Resources.OperationPartResources;
 
 using static calnera.BrowserUI.ActionManager;
 using static calnera.BrowserUI.ViewerManager;

@@ -15,7 +15,7 @@ using calnera.analysis.ui.wpf;
 using calnera.analysis.ui.wpf.adapters;
 using calnera.analysis.ui.wpf.tools;
 using calnera.analysisui.settings;
-using calnera.analysisui.utils;
+// using calnera.analysisui.utils; (no such namespace; nothing of it is used here)
 using calnera.analysisui.viewpanel;
 
 namespace calnera.analysis.ui.dl

@@ -3,9 +3,9 @@ using calnera.browser;
 using calnera.browser.runtime;
 using System;
 using System.Windows.Forms;
-using calnera.analysis.ui.wpf.utils;
-using calnera.ClrRuntime;
-using calnera.analysis.ui.viewmodels;
+// using calnera.analysis.ui.wpf.utils; (no such namespace; nothing of it is used here)
+// using calnera.ClrRuntime; (no such namespace; nothing of it is used here)
+// using calnera.analysis.ui.viewmodels; (no such namespace; nothing of it is used here)
 using System.Runtime.InteropServices;
 using System.IO;
 

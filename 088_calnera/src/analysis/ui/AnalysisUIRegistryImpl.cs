@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using calnera.analysis.core;
-using calnera.analysis.ui.data;
+// using calnera.analysis.ui.data; (no such namespace; nothing of it is used here)
 using calnera.analysis.ui.settings;
 using calnera.browser.runtime;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
-using calnera.analysis.AnalysisCore;
+using static calnera.analysis.AnalysisCore;
 using calnera.analysis.ui;
 using calnera.browser.menus;
 using calnera.ImageAbstraction;

@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 
-using calnera.analysis.AnalysisCore;
+using static calnera.analysis.AnalysisCore;
 using calnera.analysis.ui;
 using calnera.browser;
 using calnera.browser.menus;

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
-using Analysis.Integration;
+// using Analysis.Integration; (no such namespace; nothing of it is used here)
 using calnera.analysis.core;
 using calnera.analysis.operations;
 using calnera.analysis.ui;

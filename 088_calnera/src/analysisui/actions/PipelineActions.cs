@@ -21,8 +21,8 @@ using calnera.browser.jobs;
 using calnera.browser.menus;
 using calnera.browser.runtime;
 using calnera.browser.galratra;
-using calnera.common.utility.os;
-using calnera.common.utility.serialization;
+// using calnera.common.utility.os; (no such namespace; nothing of it is used here)
+// using calnera.common.utility.serialization; (no such namespace; nothing of it is used here)
 using calnera.objectstore.aggregation;
 using static Browser;
 using BrowserControls;

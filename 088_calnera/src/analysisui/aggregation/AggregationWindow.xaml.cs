@@ -1,19 +1,19 @@
-using calnera.analysiscore.aimodelsupport;
-using calnera.analysisui.events;
-using calnera.analysisui.explorer;
+// using calnera.analysiscore.aimodelsupport; (no such namespace; nothing of it is used here)
+// using calnera.analysisui.events; (no such namespace; nothing of it is used here)
+// using calnera.analysisui.explorer; (no such namespace; nothing of it is used here)
 using calnera.analysisui.preferences;
-using calnera.core.log;
-using calnera.core.utilities;
+// using calnera.core.log; (no such namespace; nothing of it is used here)
+// using calnera.core.utilities; (no such namespace; nothing of it is used here)
 using calnera.objectstore.features;
 using calnera.objectstore.features.aggregation;
 using calnera.objectstore.features.aggregation.columnTypes;
 using BrowserControls;
 using static calnera.BrowserUI;
-using CoreManagerUI;
+// using CoreManagerUI; (no such namespace; nothing of it is used here)
 using Microsoft.Xaml.Behaviors.Core;
 using Newtonsoft.Json;
-using TeltaTec.Assembly.Loading;
-using TeltaTec.windowing;
+// using TeltaTec.Assembly.Loading; (no such namespace; nothing of it is used here)
+// using TeltaTec.windowing; (no such namespace; nothing of it is used here)
 using Syncfusion.Data;
 using Syncfusion.UI.Xaml.Grid;
 using Syncfusion.UI.Xaml.Grid.Helpers;

@@ -11,7 +11,7 @@ using System.Windows;
 using System.Windows.Input;
 using calnera.objectstore;
 using Vision.Wpf.Controls;
-using Vision.Wpf.Interactions;
+// using Vision.Wpf.Interactions; (no such namespace; nothing of it is used here)
 
 namespace calnera.analysisui.aggregation
 {

@@ -4,7 +4,7 @@ using calnera.analysisui.documents;
 using calnera.browser.gradients;
 using calnera.ImageAbstraction;
 using calnera.objectstore.aggregation;
-using calnera.objectstore.controls;
+// using calnera.objectstore.controls; (no such namespace; nothing of it is used here)
 using calnera.objectstore.features;
 using calnera.objectstore.features.aggregation;
 using calnera.objectstore.features.aggregation.json;

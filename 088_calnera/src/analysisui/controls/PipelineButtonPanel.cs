@@ -12,27 +12,27 @@ using BrowserControls;
 using calnera.analysis.core;
 using calnera.analysis.ui;
 using calnera.analysisui;
-using calnera.analysisui.objectSelection;
-using calnera.analysisui.dataanalysis;
+// using calnera.analysisui.objectSelection; (no such namespace; nothing of it is used here)
+// using calnera.analysisui.dataanalysis; (no such namespace; nothing of it is used here)
 using calnera.analysisui.dialogs;
 using calnera.analysisui.documents;
-using calnera.analysisui.operations;
+// using calnera.analysisui.operations; (no such namespace; nothing of it is used here)
 using calnera.analysisui.preferences;
 using calnera.analysisui.multiRunPanel;
 using calnera.browser;
 using calnera.objectstore.features;
 using calnera.ImageAbstraction;
-using analysisui;
+// using analysisui; (no such namespace; nothing of it is used here)
 using calnera.analysisui.Resources;
 using calnera.analysisui.wpf;
 
 using WindowsPoint = System.Windows.Point;
 using System.Windows;
-using calnera.ImageCore.License;
-using calnera.objectstore.ui.actions;
+// using calnera.ImageCore.License; (no such namespace; nothing of it is used here)
+// using calnera.objectstore.ui.actions; (no such namespace; nothing of it is used here)
 using calnera.analysisui.actions;
 using calnera.analysisoperations.aggregatefeatures;
-using calnera.Units;
+// using calnera.Units; (no such namespace; nothing of it is used here)
 using BrowserUI = calnera.browser.BrowserUI;
 
 using calnera.analysisui.jobs;

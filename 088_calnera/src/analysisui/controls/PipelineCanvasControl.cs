@@ -1,8 +1,8 @@
 using System.Windows.Forms;
 using System.Drawing;
 using calnera.analysis.core;
-using calnera.analysis.ui.Base;
-using calnera.analysis.ui.Tools;
+// using calnera.analysis.ui.Base; (no such namespace; nothing of it is used here)
+// using calnera.analysis.ui.Tools; (no such namespace; nothing of it is used here)
 using calnera.analysis.ui;
 using Timer = System.Windows.Forms.Timer;
 

@@ -1,8 +1,8 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using calnera.analysis.ui.DragAndDrop;
-using calnera.analysis.ui.Base;
+// using calnera.analysis.ui.DragAndDrop; (no such namespace; nothing of it is used here)
+// using calnera.analysis.ui.Base; (no such namespace; nothing of it is used here)
 using calnera.analysis.ui;
 using calnera.analysis.core;
 

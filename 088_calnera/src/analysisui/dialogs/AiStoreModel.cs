@@ -9,7 +9,7 @@ using System.Threading;
 using System.Windows.Data;
 using System.Windows.Threading;
 using calnera.analysis.preferences;
-using calnera.analysis.ux.Common;
+// using calnera.analysis.ux.Common; (no such namespace; nothing of it is used here)
 using ContainerApps.AiModels;
 using ContainerApps.AiModels.Data;
 using Microsoft.Xaml.Behaviors;

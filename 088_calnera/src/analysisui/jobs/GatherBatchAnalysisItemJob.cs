@@ -6,6 +6,7 @@ using calnera.browser;
 using calnera.analysis.core;
 using calnera.browser.jobs;
 using calnera.browser.labelprovider;
+using ScopeDescriptor = calnera.browser.labelprovider.ScopeDescriptor;
 using calnera.ImageAbstraction;
 using calnera.analysisui.multiRunPanel;
 

@@ -1,5 +1,5 @@
 using calnera.analysis.ui.wpf;
-using calnera.analysis.ui.wpf.controls;
+// using calnera.analysis.ui.wpf.controls; (no such namespace; nothing of it is used here)
 using System.Windows.Forms;
 
 namespace calnera.analysisui.multiRunPanel

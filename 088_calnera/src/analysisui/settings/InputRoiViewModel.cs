@@ -15,6 +15,7 @@ using calnera.browser.commands;
 using calnera.browser.filter;
 using calnera.browser.image;
 using calnera.browser.labelprovider;
+using ScopeDescriptor = calnera.browser.labelprovider.ScopeDescriptor;
 using calnera.ImageAbstraction;
 using TeltaTec.Resources;
 using Vision.Wpf.Controls;

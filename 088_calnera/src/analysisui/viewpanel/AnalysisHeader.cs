@@ -10,7 +10,7 @@ using calnera.analysis.ui;
 using calnera.analysisui.actions;
 using calnera.analysisui.commands;
 using calnera.analysisui.controls;
-using calnera.analysisui.controls.views;
+// using calnera.analysisui.controls.views; (no such namespace; nothing of it is used here)
 using calnera.analysisui.documents;
 using calnera.analysisui.jobs;
 using calnera.analysisui.preferences;
@@ -27,7 +27,7 @@ using Resources = calnera.analysisui.Resources.ResourceStrings;
 using calnera.browser.menus;
 using calnera.browser;
 using calnera.browser.ui;
-using calnera.analysisui.toolstrips;
+// using calnera.analysisui.toolstrips; (no such namespace; nothing of it is used here)
 
 
 namespace calnera.analysisui.viewpanel

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using calnera.analysis.AnalysisCore;
+using static calnera.analysis.AnalysisCore;
 using calnera.analysis.core;
 using BrowserControls;
 using Vision.Wpf.Controls;

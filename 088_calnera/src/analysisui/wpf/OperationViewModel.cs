@@ -4,10 +4,10 @@ using System.Windows.Automation;
 using System.Windows.Input;
 using System.Windows.Media;
 using calnera.analysis.core;
-using calnera.analysis.properties;
+// using calnera.analysis.properties; (no such namespace; nothing of it is used here)
 using calnera.analysis.ui;
 using calnera.analysis.ui.dialogs;
-using calnera.analysis.ui.operationlayout;
+// using calnera.analysis.ui.operationlayout; (no such namespace; nothing of it is used here)
 using calnera.analysisui.commands;
 using calnera.analysisui.controls;
 using calnera.analysisui.dialogs;

@@ -1,7 +1,7 @@
 using calnera.analysis.core;
 using calnera.browser.menus;
-using calnera.common;
-using calnera.view.nodetrees;
+// using calnera.common; (no such namespace; nothing of it is used here)
+// using calnera.view.nodetrees; (no such namespace; nothing of it is used here)
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms.Integration;
-using calnera.analysis.AnalysisCore;
+using static calnera.analysis.AnalysisCore;
 using calnera.analysis.core;
 using PopupControl;
 

@@ -2,7 +2,7 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using calnera.analysis.core;
 using calnera.analysis.preview;
-using calnera.analysis.ui.supporting;
+// using calnera.analysis.ui.supporting; (no such namespace; nothing of it is used here)
 using calnera.browser.drawing;
 
 namespace calnera.analysis.ui.preview

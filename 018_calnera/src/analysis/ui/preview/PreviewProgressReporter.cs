@@ -1,7 +1,7 @@
-using calnera.analysis.core.precisepixel;
+// using calnera.analysis.core.precisepixel; (no such namespace; nothing of it is used here)
 using calnera.browser;
-using calnera.objectstore.contracts;
-using calnera.objectstore.jobs;
+// using calnera.objectstore.contracts; (no such namespace; nothing of it is used here)
+// using calnera.objectstore.jobs; (no such namespace; nothing of it is used here)
 
 namespace calnera.analysis.ui.preview
 {

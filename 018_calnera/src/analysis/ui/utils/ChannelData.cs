@@ -1,12 +1,12 @@
 using calnera.analysis.core;
-using calnera.analysis.types;
-using calnera.ClrRuntime;
-using calnera.Common;
+// using calnera.analysis.types; (no such namespace; nothing of it is used here)
+// using calnera.ClrRuntime; (no such namespace; nothing of it is used here)
+// using calnera.Common; (no such namespace; nothing of it is used here)
 using calnera.ImageAbstraction;
-using calnera.ObjectStore;
-using calnera.visionUI.viewmodels.documentview;
+// using calnera.ObjectStore; (no such namespace; nothing of it is used here)
+// using calnera.visionUI.viewmodels.documentview; (no such namespace; nothing of it is used here)
 using System.Runtime.CompilerServices;
-using Vision.Workbench.ImageCore.Interop;
+// using Vision.Workbench.ImageCore.Interop; (no such namespace; nothing of it is used here)
 using Image = calnera.ImageAbstraction.Image;
 
 namespace calnera.analysis.ui.utils

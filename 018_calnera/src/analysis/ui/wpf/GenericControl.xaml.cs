@@ -5,7 +5,7 @@ using calnera.analysis.core;
 
 using calnera.analysis.utils;
 using calnera.analysis.ui.wpf;
-using calnera.analysis.portable;
+// using calnera.analysis.portable; (no such namespace; nothing of it is used here)
 
 namespace calnera.analysis.ui.wpf
 {

@@ -1,5 +1,5 @@
 using calnera.analysis.utils;
-using calnera.analysis.utils.xml.model;
+// using calnera.analysis.utils.xml.model; (no such namespace; nothing of it is used here)
 using calnera.units;
 using calnera.units.text;
 

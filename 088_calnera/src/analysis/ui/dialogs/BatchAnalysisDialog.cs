@@ -1,5 +1,5 @@
 using calnera.analysis.core;
-using calnera.analysis.ui.actions;
+// using calnera.analysis.ui.actions; (no such namespace; nothing of it is used here)
 using calnera.analysisoperations.aggregatefeatures;
 using calnera.analysisui.actions;
 using calnera.analysisui.documents;
@@ -9,6 +9,7 @@ using calnera.browser;
 using static calnera.Browser;
 using calnera.browser.jobs;
 using calnera.browser.labelprovider;
+using ScopeDescriptor = calnera.browser.labelprovider.ScopeDescriptor;
 using calnera.ImageAbstraction;
 using BrowserControls;
 using ContainerApps.AiModels;

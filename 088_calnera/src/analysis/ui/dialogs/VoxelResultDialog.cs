@@ -2,6 +2,7 @@ using calnera.analysis.core;
 using calnera.analysis.impl;
 using calnera.browser;
 using calnera.browser.labelprovider;
+using ScopeDescriptor = calnera.browser.labelprovider.ScopeDescriptor;
 using static calnera.BrowserUI;
 using calnera.ImageAbstraction;
 using BrowserControls;

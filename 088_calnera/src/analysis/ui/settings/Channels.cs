@@ -1,5 +1,5 @@
-using calnera.UI.Microscopy.Controls.Properties;
-using calnera.UI.Microscopy.Settings;
+// using calnera.UI.Microscopy.Controls.Properties; (no such namespace; nothing of it is used here)
+// using calnera.UI.Microscopy.Settings; (no such namespace; nothing of it is used here)
 using System;
 using System.ComponentModel;
 using System.Drawing;

@@ -34,26 +34,26 @@ using Range = calnera.browser.filter.Range;
 using calnera.analysis.impl;
 using calnera.analysis.ui;
 using calnera.analysis.core;
-using calnera.analysis.ports;
+// using calnera.analysis.ports; (no such namespace; nothing of it is used here)
 using calnera.analysis.ui.settings;
-using calnera.analysis.links;
+// using calnera.analysis.links; (no such namespace; nothing of it is used here)
 using BrowserControls;
 using calnera.browser;
 using calnera.browser.labelprovider;
 using calnera.browser.image;
 using calnera.browser.filter;
-using calnera.browser.filter.transferFunction;
+// using calnera.browser.filter.transferFunction; (no such namespace; nothing of it is used here)
 using calnera.browser.commands;
-using calnera.browser.colocalization;
-using calnera.browser.colormapping;
-using calnera.browser.containeroverview;
+// using calnera.browser.colocalization; (no such namespace; nothing of it is used here)
+// using calnera.browser.colormapping; (no such namespace; nothing of it is used here)
+// using calnera.browser.containeroverview; (no such namespace; nothing of it is used here)
 using calnera.core;
 using static calnera.BrowserUI;
-using calnera.containerApps.aiModels;
+// using calnera.containerApps.aiModels; (no such namespace; nothing of it is used here)
 using calnera.objectstore.commands;
 using calnera.objectstore;
 using calnera.analysisui.jobs;
-using calnera.analysisui.experiments;
+// using calnera.analysisui.experiments; (no such namespace; nothing of it is used here)
 
 namespace calnera.analysis.ui.settings
 {

@@ -5,7 +5,7 @@ using System.Linq;
 
 using calnera.analysis.core;
 using calnera.analysis.ui.preview;
-using calnera.analysis.ui.preview.viewmodels;
+// using calnera.analysis.ui.preview.viewmodels; (no such namespace; nothing of it is used here)
 using calnera.analysis.ui.utils;
 using calnera.ImageAbstraction;
 using calnera.processing.data;

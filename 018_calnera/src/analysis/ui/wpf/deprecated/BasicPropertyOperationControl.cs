@@ -7,13 +7,13 @@ using calnera.analysis.core;
 
 using calnera.analysis.ui;
 using calnera.analysis.ui.utils;
-using calnera.analysis.ui.controls;
-using calnera.analysis.ui.wpf.controls;
+// using calnera.analysis.ui.controls; (no such namespace; nothing of it is used here)
+// using calnera.analysis.ui.wpf.controls; (no such namespace; nothing of it is used here)
 using calnera.analysis.ui.preview;
 
 using calnera.ImageAbstraction;
 
-using calnera.vision.ui.wpf.deprecated.combo;
+// using calnera.vision.ui.wpf.deprecated.combo; (no such namespace; nothing of it is used here)
 
 using calnera.analysis.ui.wpf.deprecated.propertyui;
 using calnera.vision.ui.wpf.deprecated;

@@ -4,8 +4,8 @@ using calnera.analysis;
 using calnera.analysis.core;
 
 using calnera.analysis.ui;
-using calnera.analysis.ui.controls;
-using calnera.analysis.ui.wpf.controls;
+// using calnera.analysis.ui.controls; (no such namespace; nothing of it is used here)
+// using calnera.analysis.ui.wpf.controls; (no such namespace; nothing of it is used here)
 
 namespace calnera.analysis.ui.wpf.deprecated
 {

@@ -8,7 +8,7 @@ using calnera.analysis.ui.utils;
 using calnera.analysis.ui.wpf.adapters;
 using calnera.browser;
 using calnera.browser.drawing;
-using calnera.imagecore.interop;
+// using calnera.imagecore.interop; (no such namespace; nothing of it is used here)
 using calnera.ImageAbstraction;
 
 namespace calnera.analysis.ui.wpf.tools;

@@ -14,7 +14,7 @@ using calnera.objectstore.regionmask;
 using calnera.analysis.ui.drawing;
 using calnera.analysis.ui.figures;
 using calnera.analysis.ui.utils;
-using calnera.analysis.ui.wpf.utils;
+// using calnera.analysis.ui.wpf.utils; (no such namespace; nothing of it is used here)
 using calnera.units;
 
 

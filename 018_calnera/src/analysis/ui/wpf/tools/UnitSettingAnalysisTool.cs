@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 
 using calnera.browser;
-using calnera.browser.viewer;
+// using calnera.browser.viewer; (no such namespace; nothing of it is used here)
 
 using calnera.analysis.utils;
 using calnera.analysis.ui;

@@ -1,6 +1,6 @@
 using calnera.analysis.ui.wpf;
 using calnera.analysis.utils;
-using calnera.images.core.file;
+// using calnera.images.core.file; (no such namespace; nothing of it is used here)
 using calnera.vision.ui.wpf;
 using BrowserControls;
 using System;

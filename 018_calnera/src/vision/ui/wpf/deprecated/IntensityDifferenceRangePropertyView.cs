@@ -6,10 +6,10 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using calnera.analysis.ui.wpf;
-using calnera.typeconverter.intensity;
+// using calnera.typeconverter.intensity; (no such namespace; nothing of it is used here)
 using calnera.vision.ui.wpf;
 using calnera.vision.ui.wpf.deprecated;
-using calnera.vision.ui.wpf.unitconverter;
+// using calnera.vision.ui.wpf.unitconverter; (no such namespace; nothing of it is used here)
 using SysControl = System.Windows.Forms.Control;
 
 namespace calnera.vision.ui.wpf.deprecated

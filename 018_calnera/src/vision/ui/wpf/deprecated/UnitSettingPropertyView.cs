@@ -5,11 +5,11 @@ using System.Drawing;
 using System.Windows.Forms;
 using calnera.analysis.ui.wpf;
 using calnera.analysis.ui.wpf.tools;
-using calnera.analysis.ui.wpf.utils;
+// using calnera.analysis.ui.wpf.utils; (no such namespace; nothing of it is used here)
 using calnera.analysis.utils;
 using calnera.analysisui.settings;
 using BrowserControls;
-using Vision.Workbench.ImageCore.Interop;
+// using Vision.Workbench.ImageCore.Interop; (no such namespace; nothing of it is used here)
 
 namespace calnera.vision.ui.wpf.deprecated
 {

@@ -3,22 +3,22 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using calnera.analysis.ui;
-using analysis.operations.ui.surfacegeneration;
+// using analysis.operations.ui.surfacegeneration; (no such namespace; nothing of it is used here)
 using calnera.analysisoperations;
 using calnera.analysisoperations.filter;
-using calnera.analysisoperations.statistics;
+// using calnera.analysisoperations.statistics; (no such namespace; nothing of it is used here)
 using calnera.objectstore;
 using calnera.objectstore.features;
-using calnera.ImageAbstraction.ImageMath;
+// using calnera.ImageAbstraction.ImageMath; (no such namespace; nothing of it is used here)
 using calnera.ImageAbstraction;
 using calnera.shareui.controls;
 using calnera.units;
 using BrowserControls;
-using calnera.analysisoperations.filter.settings;
-using calnera.analysisoperations.filter.validation;
+// using calnera.analysisoperations.filter.settings; (no such namespace; nothing of it is used here)
+// using calnera.analysisoperations.filter.validation; (no such namespace; nothing of it is used here)
 using PopupControl;
 using System.Linq;
-using analysis.operations.ui.treenodes;
+// using analysis.operations.ui.treenodes; (no such namespace; nothing of it is used here)
 using calnera.objectstore.commands;
 
 namespace analysis.operations.ui.featurefilter

@@ -1,6 +1,6 @@
 using calnera.analysis.core;
 using calnera.analysis.ui;
-using calnera.analysisoperations.core;
+// using calnera.analysisoperations.core; (no such namespace; nothing of it is used here)
 using calnera.analysisoperations.filter;
 using System.Windows.Forms;
 

@@ -2,7 +2,7 @@ using calnera.analysis.ui.wpf;
 using calnera.analysis.ui.wpf.adapters;
 using calnera.analysis.ui.wpf.tools;
 using calnera.analysis.core;
-using calnera.analysis.core.extensions;
+// using calnera.analysis.core.extensions; (no such namespace; nothing of it is used here)
 using calnera.analysis.utils;
 using calnera.analysis.ui;
 using System;

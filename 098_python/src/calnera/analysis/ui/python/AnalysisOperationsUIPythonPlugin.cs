@@ -3,7 +3,7 @@ using calnera.analysis.operations.python;
 using calnera.analysis.ui.python.Properties;
 using calnera.analysis.ui.wpf.deprecated;
 using calnera.browser.runtime;
-using calnera.vision.ui.controls;
+// using calnera.vision.ui.controls; (no such namespace; nothing of it is used here)
 using System.Windows.Forms;
 
 namespace calnera.analysis.ui.python

@@ -6,8 +6,8 @@ using static calnera.Browser;
 using calnera.browser.runtime;
 using calnera.browser.ui;
 using static calnera.BrowserUI;
-using calnera.UI.Controls;
-using calnera.vision.ui.controls;
+// using calnera.UI.Controls; (no such namespace; nothing of it is used here)
+// using calnera.vision.ui.controls; (no such namespace; nothing of it is used here)
 using System;
 using System.Windows.Forms;
 

@@ -9,7 +9,7 @@ using calnera.analysis.ui.wpf.adapters;
 using calnera.analysis.utils;
 using calnera.analysisui.preferences;
 
-using Vision.Wpf.Controls.Extensions;
+// using Vision.Wpf.Controls.Extensions; (no such namespace; nothing of it is used here)
 
 namespace calnera.analysis.ui.tracing
 {

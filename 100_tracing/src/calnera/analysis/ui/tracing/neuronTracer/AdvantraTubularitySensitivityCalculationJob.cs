@@ -8,7 +8,7 @@ using calnera.cudaManagement;
 using calnera.ImageAbstraction;
 using calnera.ipl;
 #if DATAPLOTS
-using calnera.storage.dataplots;
+// using calnera.storage.dataplots; (no such namespace; nothing of it is used here)
 #else
 using calnera.ipl.dataplots;
 #endif

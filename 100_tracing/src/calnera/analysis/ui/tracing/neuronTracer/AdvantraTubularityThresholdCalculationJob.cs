@@ -8,7 +8,7 @@ using calnera.cudaManagement;
 using calnera.ImageAbstraction;
 using calnera.ipl;
 #if DATAPLOTS
-using calnera.storage.dataplots;
+// using calnera.storage.dataplots; (no such namespace; nothing of it is used here)
 #else
 using calnera.ipl.dataplots;
 #endif
@@ -26,8 +26,8 @@ using calnera.ipl.advanced;
 using calnera.processing.data;
 using calnera.processing.execution;
 using calnera.analysis.ui.preview;
-using calnera.analysis.ui.wpf.dialogs;
-using calnera.ImageAbstraction.util;
+// using calnera.analysis.ui.wpf.dialogs; (no such namespace; nothing of it is used here)
+// using calnera.ImageAbstraction.util; (no such namespace; nothing of it is used here)
 using Image = calnera.ipl.Image;
 using PixelSize = calnera.ipl.PixelSize;
 
