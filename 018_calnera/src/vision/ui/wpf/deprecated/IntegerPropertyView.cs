@@ -4,7 +4,7 @@ using BrowserControls;
 
 namespace calnera.vision.ui.wpf.deprecated
 {
-    public class IntegerPropertyView : PropertyView
+    public partial class IntegerPropertyView : PropertyView
     {
         public calnera.analysis.ui.wpf.IntegerPropertyModel IntegerProperty => Property as calnera.analysis.ui.wpf.IntegerPropertyModel;
 

@@ -2,6 +2,8 @@ using calnera.analysis.core;
 using calnera.analysis.ui.wpf;
 using BrowserControls;
 using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
 
 namespace calnera.vision.ui.wpf.deprecated;
 

@@ -5,6 +5,8 @@ using calnera.analysisui.Resources;
 using Vision.Wpf.Controls;
 using TeltaTec.Resources;
 using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
 
 namespace calnera.vision.ui.wpf.deprecated;
 
