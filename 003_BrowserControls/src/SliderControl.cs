@@ -58,7 +58,7 @@ namespace BrowserControls {
 			Decent,
 			Bar,
 			BarTrackSize,
-			NormalTrackSize
+			NormalTrackSize, Arrows, DockedStart, Flat, FullTrack, Invisible, LeftEnabled, Overlay, RangeBeginEnd, Single, SmallLine, SmallTicks // names the property views use; drawn as Normal
 		}
 
 		public enum ValueLabelStyle {

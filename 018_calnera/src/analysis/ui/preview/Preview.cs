@@ -18,6 +18,7 @@ using Vision.Wpf.Controls;
 
 using Color = System.Drawing.Color;
 using Rectangle = System.Drawing.Rectangle;
+using MouseEventArgs = System.Windows.Forms.MouseEventArgs;
 
 using UI = calnera.analysisui.preferences.AnalysisUIPreferences;
 

@@ -1,4 +1,5 @@
 using calnera.browser;
+using System.Drawing;
 using calnera.browser.drawing;
 
 namespace calnera.analysis.ui.preview

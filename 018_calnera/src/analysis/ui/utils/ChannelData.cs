@@ -7,7 +7,7 @@ using calnera.ImageAbstraction;
 // using calnera.visionUI.viewmodels.documentview; (no such namespace; nothing of it is used here)
 using System.Runtime.CompilerServices;
 // using Vision.Workbench.ImageCore.Interop; (no such namespace; nothing of it is used here)
-using Image = calnera.ImageAbstraction.Image;
+// using Image = calnera.ImageAbstraction.Image; (calnera.ImageAbstraction has no Image; the alias is not used)
 
 namespace calnera.analysis.ui.utils
 {

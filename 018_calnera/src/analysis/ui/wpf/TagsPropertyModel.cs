@@ -179,7 +179,7 @@ namespace calnera.analysis.ui.wpf
                 {
                     // Blank pieces are dropped and text is trimmed, e.g. "a; ;b " gives tags "a"
                     // and "b".
-                    var splits = value.Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+                    var splits = value.Split(';').Select(s => s.Trim()).Where(s => s.Length > 0).ToArray();
                     foreach (var split in splits)
                     {
                         selectedTags.Add(new ItemModel() { Text = split });

@@ -126,12 +126,12 @@ namespace calnera.vision.ui.wpf.deprecated
             // marks the region outside or inside the selection, depending on the slider type.
             switch (RangeVisualizationInTrack)
             {
-                case RangeVisualizationType.Range:
-                case RangeVisualizationType.RangeInvers:
+                case RangeVisualizationType.InRange:
+                case RangeVisualizationType.OutsideRange:
                     asGradient = (Type == SliderType.SingleValue);
                     break;
-                case RangeVisualizationType.GreaterThan:
-                case RangeVisualizationType.SmallerThan:
+                case RangeVisualizationType.AboveValue:
+                case RangeVisualizationType.BelowValue:
                     asGradient = (Type != SliderType.SingleValue);
                     break;
             }
@@ -181,7 +181,7 @@ namespace calnera.vision.ui.wpf.deprecated
                 Colors = blendColors.Select(blendColor => blendColor.Color).ToArray()
             };
 
-            if (RangeVisualizationInTrack == RangeVisualizationType.RangeInvers)
+            if (RangeVisualizationInTrack == RangeVisualizationType.OutsideRange)
             {
                 Rectangle rect1;
                 Rectangle rect2;
@@ -268,7 +268,7 @@ namespace calnera.vision.ui.wpf.deprecated
                 int x, w;
                 // SmallerThan fills from the value to the right end; otherwise it fills from the
                 // left end up to the value.
-                if (RangeVisualizationInTrack == RangeVisualizationType.SmallerThan)
+                if (RangeVisualizationInTrack == RangeVisualizationType.BelowValue)
                 {
                     x = Math.Max(valueToPos(Value), trackRect.Left);
                     w = trackRect.Right - 1 - x;
@@ -285,7 +285,7 @@ namespace calnera.vision.ui.wpf.deprecated
                 int y, h;
                 // On vertical tracks GreaterThan fills from the value down to the bottom, because
                 // larger values sit higher.
-                if (RangeVisualizationInTrack == RangeVisualizationType.GreaterThan)
+                if (RangeVisualizationInTrack == RangeVisualizationType.AboveValue)
                 {
                     y = Math.Max(valueToPos(Value), trackRect.Top);
                     h = trackRect.Bottom - y;

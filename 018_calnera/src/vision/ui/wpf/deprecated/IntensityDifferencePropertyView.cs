@@ -6,6 +6,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using MessageBox = System.Windows.Forms.MessageBox;
 
 namespace calnera.vision.ui.wpf.deprecated
 {
@@ -362,10 +363,10 @@ namespace calnera.vision.ui.wpf.deprecated
                 // Above highlights the left area of the track, and Below highlights the right
                 // area.
                 case calnera.analysis.ui.wpf.SelectionRange.Above:
-                    this.m_slider.RangeVisualizationInTrack = ColorScaleSlider.RangeVisualizationType.HighlightLeftArea;
+                    this.m_slider.RangeVisualizationInTrack = ColorScaleSlider.RangeVisualizationType.BelowValue;
                     break;
                 case calnera.analysis.ui.wpf.SelectionRange.Below:
-                    this.m_slider.RangeVisualizationInTrack = ColorScaleSlider.RangeVisualizationType.HighlightRightArea;
+                    this.m_slider.RangeVisualizationInTrack = ColorScaleSlider.RangeVisualizationType.AboveValue;
                     break;
                 default:
                     this.m_slider.RangeVisualizationInTrack = ColorScaleSlider.RangeVisualizationType.None;

@@ -5,6 +5,7 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
+using MessageBox = System.Windows.Forms.MessageBox;
 
 namespace calnera.vision.ui.wpf.deprecated
 {
@@ -379,10 +380,10 @@ namespace calnera.vision.ui.wpf.deprecated
             switch (IntensityProperty.SelectionRange)
             {
                 case SelectionRange.Above:
-                    m_slider.RangeVisualizationInTrack = BrowserControls.SliderControl.RangeVisualizationType.Above;
+                    m_slider.RangeVisualizationInTrack = BrowserControls.SliderControl.RangeVisualizationType.AboveValue;
                     break;
                 case SelectionRange.Below:
-                    m_slider.RangeVisualizationInTrack = BrowserControls.SliderControl.RangeVisualizationType.Below;
+                    m_slider.RangeVisualizationInTrack = BrowserControls.SliderControl.RangeVisualizationType.BelowValue;
                     break;
                 default:
                     m_slider.RangeVisualizationInTrack = BrowserControls.SliderControl.RangeVisualizationType.None;

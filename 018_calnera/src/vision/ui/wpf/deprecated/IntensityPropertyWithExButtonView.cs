@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
+using MessageBox = System.Windows.Forms.MessageBox;
 using calnera.analysis.ui.Resources;
 using calnera.analysis.ui.wpf;
 using calnera.analysis.ui.wpf.tools;
@@ -413,10 +414,10 @@ namespace calnera.vision.ui.wpf.deprecated
             switch (selectionRange)
             {
                 case SelectionRange.Above:
-                    this.m_slider.RangeVisualizationInTrack = SliderControl.RangeVisualizationType.HighlightAbove;
+                    this.m_slider.RangeVisualizationInTrack = SliderControl.RangeVisualizationType.AboveValue;
                     break;
                 case SelectionRange.Below:
-                    this.m_slider.RangeVisualizationInTrack = SliderControl.RangeVisualizationType.HighlightBelow;
+                    this.m_slider.RangeVisualizationInTrack = SliderControl.RangeVisualizationType.BelowValue;
                     break;
                 default:
                     this.m_slider.RangeVisualizationInTrack = SliderControl.RangeVisualizationType.None;
@@ -489,7 +490,7 @@ namespace calnera.vision.ui.wpf.deprecated
             // The image string is split on ';', '/' and '.'. The first token chooses the resource
             // set and the second-to-last token names the bitmap. An unrecognised first token
             // leaves the designer image in place.
-            var imageName = tool.Image.Split(new[] { ";", "/", "." }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+            var imageName = tool.Image.Split(new[] { ";", "/", "." }, StringSplitOptions.None).Select(s => s.Trim()).Where(s => s.Length > 0).ToArray();
 
             switch (imageName[0])
             {

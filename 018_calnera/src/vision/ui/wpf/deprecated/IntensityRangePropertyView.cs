@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Collections.Generic;
 using System.Windows.Forms;
+using MessageBox = System.Windows.Forms.MessageBox;
 using System.ComponentModel;
 using System.Linq;
 
@@ -414,8 +415,8 @@ namespace calnera.vision.ui.wpf.deprecated
 			// An Outside selection draws the track inverted, marking the area outside the two
 			// handles.
 			m_slider.RangeVisualizationInTrack = IntensityRangeProperty.SelectionRange == SelectionRange.Outside 
-				? SliderControl.RangeVisualizationType.Inverted 
-				: SliderControl.RangeVisualizationType.Default;
+				? SliderControl.RangeVisualizationType.OutsideRange 
+				: SliderControl.RangeVisualizationType.InRange;
 		}
 
 		private void UpdateTooltip()

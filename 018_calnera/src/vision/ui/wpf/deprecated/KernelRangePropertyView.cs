@@ -600,7 +600,7 @@ namespace calnera.vision.ui.wpf.deprecated
             m_slider.RangeColor = SystemColors.ControlLight;
             m_slider.RangeGradientEnabled = false;
             m_slider.RangeStyle = SliderControl.RangeSliderStyle.DockedStart;
-            m_slider.RangeVisualizationInTrack = SliderControl.RangeVisualizationType.GradientNone;
+            m_slider.RangeVisualizationInTrack = SliderControl.RangeVisualizationType.None;
             m_slider.RightValue = 160;
             m_slider.ScaleType = SliderControl.SliderScale.Logarithmic;
             m_slider.Size = new Size(133, 17);

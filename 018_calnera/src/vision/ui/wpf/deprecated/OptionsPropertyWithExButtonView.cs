@@ -175,7 +175,7 @@ namespace calnera.vision.ui.wpf.deprecated
             // picks the resource set, and the part before the extension names the resource. With
             // fewer than two parts, imageParts[^2] is out of range. An unknown first part keeps
             // the current image but still shows the button.
-            var imageParts = model.Image.Split(new[] { ";", "/", "." }, System.StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+            var imageParts = model.Image.Split(new[] { ";", "/", "." }, System.StringSplitOptions.None).Select(s => s.Trim()).Where(s => s.Length > 0).ToArray();
 
             switch (imageParts[0])
             {

@@ -3,6 +3,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
+using SelectionRange = calnera.analysis.ui.wpf.SelectionRange;
 using calnera.analysis.ui.wpf;
 
 namespace calnera.vision.ui.wpf.deprecated
@@ -237,8 +238,8 @@ namespace calnera.vision.ui.wpf.deprecated
                 case SelectionRange.None: m_slider.RangeVisualizationInTrack = SliderControl.RangeVisualizationType.None; break;
                 // The highlighted side is opposite the SelectionRange name: Below maps to Right
                 // and Above to Left.
-                case SelectionRange.Below: m_slider.RangeVisualizationInTrack = SliderControl.RangeVisualizationType.Right; break;
-                case SelectionRange.Above: m_slider.RangeVisualizationInTrack = SliderControl.RangeVisualizationType.Left; break;
+                case SelectionRange.Below: m_slider.RangeVisualizationInTrack = SliderControl.RangeVisualizationType.AboveValue; break;
+                case SelectionRange.Above: m_slider.RangeVisualizationInTrack = SliderControl.RangeVisualizationType.BelowValue; break;
             }
         }
 

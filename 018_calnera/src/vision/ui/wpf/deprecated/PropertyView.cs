@@ -212,7 +212,7 @@ public class PropertyView : UserControl
                 // The image path is split on ';', '/' and '.'; the first part picks the resource
                 // set and the second-to-last part is the resource name. An unknown first part
                 // leaves the designer image in place.
-                var parts = tool!.Image.Split(new[] { ";", "/", "."}, StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries);
+                var parts = tool!.Image.Split(new[] { ";", "/", "."}, StringSplitOptions.None).Select(s => s.Trim()).Where(s => s.Length > 0).ToArray();
                 switch(parts![0])
                 {
                     case "AnalysisGenericUI":
