@@ -30,7 +30,7 @@ namespace calnera.analysis.ui.utils
             m_callback = callback;
             // System.Timers.Timer auto-resets by default, so once enabled it keeps firing. Empty
             // ticks do nothing because the stored event has been cleared.
-            m_updateTimer = new Timer(interval);
+            m_updateTimer = new Timer(interval.TotalMilliseconds);
             m_updateTimer.Elapsed += UpdateTimerElapsed;
         }
 

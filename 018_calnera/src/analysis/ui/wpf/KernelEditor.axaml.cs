@@ -239,7 +239,7 @@ namespace calnera.analysis.ui.wpf
     public class KernelPropertyModel : KernelPropertyModelBase
     {
         private double m_kernelSizeInMicroMeters = 0.0d;
-        private SelectionRange m_selectionRange = null;
+        private SelectionRange m_selectionRange;
 
         public double KernelSizeInMicroMeters
         {

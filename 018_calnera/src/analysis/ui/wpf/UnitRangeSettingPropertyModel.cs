@@ -19,7 +19,7 @@ namespace calnera.analysis.ui.wpf
             // and neither is negative.
             Value = new UnitRangeSetting
             {
-                Type = UnitType.Length,
+                Type = UnitType.Diameter,
                 LowerValue = 0,
                 UpperValue = 0,
             };
@@ -46,7 +46,7 @@ namespace calnera.analysis.ui.wpf
 
                 switch(m_value.Type)
                 {
-                    case UnitType.Length:
+                    case UnitType.Diameter:
                         m_measureInfo = KnownMeasureInfos.Length;
                         break;
                     case UnitType.Area:

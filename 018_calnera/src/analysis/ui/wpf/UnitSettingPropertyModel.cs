@@ -18,7 +18,7 @@ namespace calnera.analysis.ui.wpf
             // measure info and the unit choice before the first validation runs.
             Value = new UnitSetting
             {
-                Type = UnitType.Length,
+                Type = UnitType.Diameter,
                 Value = 0,
             };
 
@@ -47,7 +47,7 @@ namespace calnera.analysis.ui.wpf
                 // outside these three cases keeps the previous measure info.
                 switch(m_value.Type)
                 {
-                    case UnitType.Length:
+                    case UnitType.Diameter:
                         m_measureInfo = KnownMeasureInfos.Length;
                         break;
                     case UnitType.Area:

@@ -83,13 +83,13 @@ namespace calnera.analysis.ui.wpf.adapters
             {
                 // Remembers whether the tool itself made the preview visible, so deactivation
                 // undoes only that.
-                m_toolActivatedPreview = Preview.PreviewState != PreviewStates.Visible;
+                m_toolActivatedPreview = Preview.PreviewState != PreviewStates.Active;
                 m_previewLayerBeforeToolActivation = Preview.PreviewLayerID;
 
                 // The layer is set before the state, so the preview becomes visible on the desired
                 // layer; otherwise the layer handler below could immediately deactivate the tool.
                 Preview.PreviewLayerID = DesiredPreviewLayer;
-                Preview.PreviewState = PreviewStates.Visible;
+                Preview.PreviewState = PreviewStates.Active;
             }
             else
             {
@@ -113,7 +113,7 @@ namespace calnera.analysis.ui.wpf.adapters
         {
             // Hiding the preview or switching its layer ends the tool, because the tool needs that
             // view.
-            if (Preview.PreviewState != PreviewStates.Visible) {
+            if (Preview.PreviewState != PreviewStates.Active) {
                 m_tool.IsActive = false;
             }
         }

@@ -21,8 +21,8 @@ namespace calnera.analysis.ui.wpf.adapters
 
         public ToolsAdapter()
         {
-            ViewerManager.ViewerContextActivated += UpdateContext;
-            UpdateContext(ViewerManager.getActiveViewerContext());
+            BrowserUI.ViewerManager.ViewerContextActivated += UpdateContext;
+            UpdateContext(BrowserUI.ViewerManager.getActiveViewerContext());
         }
 
 
@@ -39,7 +39,7 @@ namespace calnera.analysis.ui.wpf.adapters
             {
                 if (disposing)
                 {
-                    ViewerManager.ViewerContextActivated -= UpdateContext;
+                    BrowserUI.ViewerManager.ViewerContextActivated -= UpdateContext;
                     // Tools are deactivated while the handler is still attached, so
                     // IsToolActiveChanged fires for each one before cleanup.
                     DeactivateTools();
@@ -98,7 +98,7 @@ namespace calnera.analysis.ui.wpf.adapters
             // Context-aware tools receive the current viewer context at registration instead of
             // waiting for the next activation. Adding a tool twice subscribes it twice.
             m_tools.AddRange(tools);
-            UpdateContext(ViewerManager.getActiveViewerContext());
+            UpdateContext(BrowserUI.ViewerManager.getActiveViewerContext());
 
             foreach (var tool in tools)
             {

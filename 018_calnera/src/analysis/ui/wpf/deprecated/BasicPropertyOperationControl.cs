@@ -82,7 +82,7 @@ namespace calnera.analysis.ui.wpf.deprecated
 		{
 			// Without a preview adapter the state reads Normal; the setter still raises
 			// PreviewStateChanged.
-			get { return m_preview?.PreviewState ?? PreviewStates.Normal; }
+			get { return m_preview?.PreviewState ?? PreviewStates.Inactive; }
 			set
 			{
 				if (m_preview != null)

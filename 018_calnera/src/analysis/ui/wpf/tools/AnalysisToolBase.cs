@@ -38,7 +38,7 @@ namespace calnera.analysis.ui.wpf.tools
                 if (m_viewerContext == null)
                     return null;
 
-                Viewer viewer = ViewerManager.getViewer(m_viewerContext);
+                Viewer viewer = BrowserUI.ViewerManager.getViewer(m_viewerContext);
                 if (viewer == null)
                     return null;
 

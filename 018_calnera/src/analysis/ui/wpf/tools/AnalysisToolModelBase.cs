@@ -35,12 +35,12 @@ namespace calnera.analysis.ui.wpf.tools
             {
                 // The same tool id may be active for another model; switching to the default tool
                 // first makes the next activation start fresh with this model.
-                if (ToolManager.getActiveTool() is Tool tool && ToolID.Equals(tool.Info.id))
-                    ToolManager.activateDefaultTool();
+                if (BrowserUI.ToolManager.getActiveTool() is Tool tool && ToolID.Equals(tool.Info.id))
+                    BrowserUI.ToolManager.activateDefaultTool();
 
                 // Passes this model as user state; the tool info rejects activation unless the
                 // state is of the expected model type.
-                ToolManager.activateTool(ToolID, this);
+                BrowserUI.ToolManager.activateTool(ToolID, this);
             }
             catch (Exception ex)
             {
@@ -53,7 +53,7 @@ namespace calnera.analysis.ui.wpf.tools
         protected override void Deactivate()
         {
             if (GetActiveTool() != null)
-                ToolManager.activateDefaultTool();
+                BrowserUI.ToolManager.activateDefaultTool();
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace calnera.analysis.ui.wpf.tools
         /// </summary>
         protected ToolType GetActiveTool()
         {
-            if (!(ToolManager.getActiveTool() is Tool tool))
+            if (!(BrowserUI.ToolManager.getActiveTool() is Tool tool))
                 return null;
 
             if (!ToolID.Equals(tool.Info.id))

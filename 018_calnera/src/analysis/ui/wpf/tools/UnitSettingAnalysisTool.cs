@@ -34,7 +34,7 @@ namespace calnera.analysis.ui.wpf.tools
 					// one click at a time; a longer drag ends point mode. Length and volume always
 					// finish here.
 					return DrawingUtils.Distance(FirstPoint, LastPoint) < MinDragDistance;
-				case UnitType.Length:
+				case UnitType.Diameter:
 				case UnitType.Volume:
 				default:
 					return true;
@@ -45,7 +45,7 @@ namespace calnera.analysis.ui.wpf.tools
 		{
 			switch (ToolModel.Property.SelectedDimensionality)
 			{
-				case UnitType.Length:
+				case UnitType.Diameter:
 					MeasureFigure.FigureType = MeasureFigureType.Diameter;
 					break;
 
@@ -59,7 +59,7 @@ namespace calnera.analysis.ui.wpf.tools
 			}
 
 			// Only the length line is drawn unfilled; area and volume figures are filled.
-			MeasureFigure.Fill = ToolModel.Property.SelectedDimensionality != UnitType.Length;
+			MeasureFigure.Fill = ToolModel.Property.SelectedDimensionality != UnitType.Diameter;
 
 			base.InitMeasure(e);
 		}
@@ -75,7 +75,7 @@ namespace calnera.analysis.ui.wpf.tools
 
 			switch (ToolModel.Property.SelectedDimensionality)
 			{
-				case UnitType.Length:
+				case UnitType.Diameter:
 					ReplaceLastPointOfFigure(MeasureFigure, e.Location);
 					// Length is clamped to the range 0 to infinity with a factor of 1.0.
 					UpdateLineMeasureFigure(MeasureFigure, m_viewerAdapter, 0.0, double.PositiveInfinity, 1.0, false);
@@ -107,7 +107,7 @@ namespace calnera.analysis.ui.wpf.tools
 
 			switch (ToolModel.Property.SelectedDimensionality)
 			{
-				case UnitType.Length:
+				case UnitType.Diameter:
 					value = CalculateLengthInMicroMeters(MeasureFigure, m_viewerAdapter);
 					break;
 

@@ -111,13 +111,13 @@ namespace calnera.vision.ui.wpf.deprecated
             switch (m_typeComboBox.SelectedIndex)
             {
                 case 1:
-                    UnitSettingProperty.SelectedDimensionality = UnitType.UnitTypeArea;
+                    UnitSettingProperty.SelectedDimensionality = UnitType.Area;
                     break;
                 case 2:
-                    UnitSettingProperty.SelectedDimensionality = UnitType.UnitTypeVolume;
+                    UnitSettingProperty.SelectedDimensionality = UnitType.Volume;
                     break;
                 default:
-                    UnitSettingProperty.SelectedDimensionality = UnitType.UnitTypeDiameter;
+                    UnitSettingProperty.SelectedDimensionality = UnitType.Diameter;
                     break;
             }
         }

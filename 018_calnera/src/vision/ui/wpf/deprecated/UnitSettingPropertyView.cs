@@ -111,7 +111,7 @@ namespace calnera.vision.ui.wpf.deprecated
                     UnitSettingProperty.SelectedDimensionality = UnitType.Volume;
                     break;
                 default:
-                    UnitSettingProperty.SelectedDimensionality = UnitType.Length;
+                    UnitSettingProperty.SelectedDimensionality = UnitType.Diameter;
                     break;
             }
         }
