@@ -70,14 +70,14 @@ internal class PythonScriptingViewModel : GenericViewModelBase<Operation>, IDisp
 
     private OperationType GetOperationType()
     {
-        OperationType result = OperationType.UNDEFINED;
+        OperationType result = OperationType.VoxelOperation;
         if (base.Operation is PythonSegmentationScriptingOperation)
         {
-            result = OperationType.SEGMENTATION;
+            result = OperationType.SegmentGeneration;
         }
         else if (base.Operation is PythonObjectModificationScriptingOperation)
         {
-            result = OperationType.OBJECT_MODIFICATION;
+            result = OperationType.SegmentOperation;
         }
         return result;
     }
