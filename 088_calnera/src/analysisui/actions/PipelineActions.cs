@@ -24,16 +24,16 @@ using calnera.browser.galratra;
 // using calnera.common.utility.os; (no such namespace; nothing of it is used here)
 // using calnera.common.utility.serialization; (no such namespace; nothing of it is used here)
 using calnera.objectstore.aggregation;
-using static Browser;
+using static calnera.Browser;
 using BrowserControls;
 using Microsoft.Extensions.Logging;
-using Vision.Api.Training;
-using Vision.Api.Training.Annotations;
-using Vision.Api.Training.Classifications;
-using Vision.Api.Training.Classifications.Modes;
-using Vision.Api.Training.Detections;
-using Vision.Api.Training.Segmentations;
-using Vision.Api.Training.Segmentations.Modes;
+// using Vision.Api.Training; (not in this code base; nothing of it is used here)
+// using Vision.Api.Training.Annotations; (not in this code base; nothing of it is used here)
+// using Vision.Api.Training.Classifications; (not in this code base; nothing of it is used here)
+// using Vision.Api.Training.Classifications.Modes; (not in this code base; nothing of it is used here)
+// using Vision.Api.Training.Detections; (not in this code base; nothing of it is used here)
+// using Vision.Api.Training.Segmentations; (not in this code base; nothing of it is used here)
+// using Vision.Api.Training.Segmentations.Modes; (not in this code base; nothing of it is used here)
 using Vision.ProductUsage;
 using Vision.Wpf.Controls.Parts;
 

@@ -13,7 +13,7 @@ using calnera.objectstore.features.aggregation;
 using calnera.objectstore.features.aggregation.columnTypes;
 using calnera.objectstore.features.aggregation.json;
 using calnera.units;
-using Browser;
+using static calnera.Browser;
 using Microsoft.Extensions.Logging;
 using Vision.Wpf.Controls;
 

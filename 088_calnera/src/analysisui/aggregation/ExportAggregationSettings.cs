@@ -1,7 +1,7 @@
 using ExcelExport;
 using Newtonsoft.Json;
 
-using static Browser;
+using static calnera.Browser;
 
 namespace calnera.analysisui.aggregation
 {

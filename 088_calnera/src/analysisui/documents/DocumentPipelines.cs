@@ -11,7 +11,7 @@ using calnera.analysisui.preferences;
 using calnera.browser;
 using calnera.browser.commands;
 using calnera.ImageAbstraction;
-using Ookii.Dialogs.Wpf;
+// using Ookii.Dialogs.Wpf; (not in this code base; nothing of it is used here)
 using Microsoft.Extensions.Logging;
 
 namespace calnera.analysisui.documents

@@ -2,6 +2,7 @@ using calnera.analysis.ui.wpf.collections;
 using calnera.analysis.utils;
 using calnera.units;
 using calnera.units.text;
+using UnitConverter = calnera.units.text.UnitConverter;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;

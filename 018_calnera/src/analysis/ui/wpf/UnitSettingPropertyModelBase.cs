@@ -2,6 +2,7 @@ using calnera.analysis.utils;
 // using calnera.analysis.utils.xml.model; (no such namespace; nothing of it is used here)
 using calnera.units;
 using calnera.units.text;
+using UnitConverter = calnera.units.text.UnitConverter;
 
 namespace calnera.analysis.ui.wpf
 {

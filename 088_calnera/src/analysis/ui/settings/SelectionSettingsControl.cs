@@ -7,7 +7,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
-using Ookii.Dialogs.Wpf;
+// using Ookii.Dialogs.Wpf; (not in this code base; nothing of it is used here)
 
 using MessageBox = System.Windows.Forms.MessageBox;
 using MessageBoxIcon = System.Windows.Forms.MessageBoxIcon;

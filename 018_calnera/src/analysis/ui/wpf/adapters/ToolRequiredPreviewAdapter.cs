@@ -97,7 +97,7 @@ namespace calnera.analysis.ui.wpf.adapters
                 // switch layers in the meantime.
                 if (m_toolActivatedPreview && Preview.PreviewLayerID == DesiredPreviewLayer)
                 {
-                    Preview.PreviewState = PreviewStates.Activated;
+                    Preview.PreviewState = PreviewStates.Active;
                 }
 
                 // Restores the earlier layer only when the desired layer is still shown, so a

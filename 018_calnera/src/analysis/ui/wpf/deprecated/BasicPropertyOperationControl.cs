@@ -213,7 +213,7 @@ namespace calnera.analysis.ui.wpf.deprecated
 			var state = m_operation?.Adapter?.State;
 			// A null state means the operation has no adapter in the pipeline, so nothing is
 			// updated.
-			if (state == null || state == OperationState.Computing)
+			if (state == null || state == OperationState.Running)
 				return;
 
 			// when preview is supported, update preview ...

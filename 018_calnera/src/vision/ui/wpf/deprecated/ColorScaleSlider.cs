@@ -128,11 +128,11 @@ namespace calnera.vision.ui.wpf.deprecated
             {
                 case RangeVisualizationType.InRange:
                 case RangeVisualizationType.OutsideRange:
-                    asGradient = (Type == SliderType.SingleValue);
+                    asGradient = (Type == SliderType.Single);
                     break;
                 case RangeVisualizationType.AboveValue:
                 case RangeVisualizationType.BelowValue:
-                    asGradient = (Type != SliderType.SingleValue);
+                    asGradient = (Type != SliderType.Single);
                     break;
             }
             if (asGradient)

@@ -678,7 +678,7 @@ namespace calnera.vision.ui.wpf.deprecated
             m_slider.TrackGradientStopColor = Color.Black;
             m_slider.TrackHighlightColor = SystemColors.ButtonShadow;
             m_slider.TrackShadowColor = SystemColors.ButtonShadow;
-            m_slider.Type = BrowserControls.SliderControl.SliderType.Gradient;
+            m_slider.Type = BrowserControls.SliderControl.SliderType.Range;
             m_slider.Value = 128;
             m_slider.ValueLockedInRange = false;
             m_slider.ValueToLabelConversion = null;

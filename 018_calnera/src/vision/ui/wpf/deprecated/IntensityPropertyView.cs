@@ -5,6 +5,7 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
+using SelectionRange = calnera.analysis.ui.wpf.SelectionRange;
 using MessageBox = System.Windows.Forms.MessageBox;
 
 namespace calnera.vision.ui.wpf.deprecated

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
+using SelectionRange = calnera.analysis.ui.wpf.SelectionRange;
 using MessageBox = System.Windows.Forms.MessageBox;
 using calnera.analysis.ui.Resources;
 using calnera.analysis.ui.wpf;

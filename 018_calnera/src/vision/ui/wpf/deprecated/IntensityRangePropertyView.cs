@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Collections.Generic;
 using System.Windows.Forms;
+using SelectionRange = calnera.analysis.ui.wpf.SelectionRange;
 using MessageBox = System.Windows.Forms.MessageBox;
 using System.ComponentModel;
 using System.Linq;
@@ -753,7 +754,7 @@ namespace calnera.vision.ui.wpf.deprecated
 			this.m_slider.TrackGradientStopColor = System.Drawing.Color.Black;
 			this.m_slider.TrackHighlightColor = System.Drawing.SystemColors.ButtonShadow;
 			this.m_slider.TrackShadowColor = System.Drawing.SystemColors.ButtonShadow;
-			this.m_slider.Type = BrowserControls.SliderControl.SliderType.Square;
+			this.m_slider.Type = BrowserControls.SliderControl.SliderType.Range;
 			this.m_slider.Value = 128;
 			this.m_slider.ValueLockedInRange = false;
 			this.m_slider.ValueToLabelConversion = null;

@@ -220,7 +220,7 @@ namespace calnera.vision.ui.wpf.deprecated
             this.m_slider.RangeGradientEnabled = false;
             this.m_slider.RangeStyle = BrowserControls.SliderControl.RangeSliderStyle.LeftEnabled;
             this.m_slider.RightValue = 255;
-            this.m_slider.ScaleType = BrowserControls.SliderControl.SliderScale.Square;
+            this.m_slider.ScaleType = BrowserControls.SliderControl.SliderScale.Linear;
             this.m_slider.Size = new System.Drawing.Size(116, 17);
             this.m_slider.TabIndex = 6;
             this.m_slider.TickFrequency = 5;

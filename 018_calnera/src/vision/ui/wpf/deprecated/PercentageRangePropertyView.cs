@@ -646,7 +646,7 @@ namespace calnera.vision.ui.wpf.deprecated
             this.m_slider.TrackGradientStopColor = System.Drawing.Color.White;
             this.m_slider.TrackHighlightColor = System.Drawing.SystemColors.ButtonShadow;
             this.m_slider.TrackShadowColor = System.Drawing.SystemColors.ButtonShadow;
-            this.m_slider.Type = BrowserControls.SliderControl.SliderType.Linear;
+            this.m_slider.Type = BrowserControls.SliderControl.SliderType.Range;
             this.m_slider.Value = 3000;
             this.m_slider.ValueLockedInRange = false;
             this.m_slider.ValueToLabelConversion = null;
