@@ -1,39 +1,39 @@
 using System.Linq;
 using System.Windows.Forms;
 using calnera.analysis.ui.wpf;
-using calnera.analysisui.settings;
 using calnera.vision.ui.wpf.deprecated;
 using Xunit;
 
 namespace AnalysisUI.Tests
 {
     /// <summary>
-    /// Editing an operation parameter in its WinForms property view: the tag list of a tags
-    /// parameter.
+    /// Editing an operation parameter in its WinForms property view (the views the analysis
+    /// panel's operation editors are built of).
     /// </summary>
     public class PropertyViewTests
     {
         [Fact]
-        public void AddingTagsProposesTheAvailableTagsNotYetUsed()
+        public void AValueEnteredInTheViewReachesTheParameterAndIsChecked()
         {
-            var property = new TagsPropertyModel { Name = "Tags", AvailableTags = new[] { "nuclei", "cells" } };
+            var property = new IntegerPropertyModel { Id = "iterations", Name = "Iterations", Minimum = 1, Maximum = 10, Value = 3 };
             using (var form = new Form())
             {
-                var view = new TagInputPropertyView(property) { Dock = DockStyle.Fill };
+                var view = new IntegerPropertyView(property) { Dock = DockStyle.Fill };
                 form.Controls.Add(view);
                 view.Initialize(new ToolTip(), () => { });
                 form.Show();
 
-                var add = AllControls(view).OfType<AddInputButton>().Single();
-                Assert.Equal("Add tag", add.Text);
+                var box = AllControls(view).OfType<NumericUpDown>().Single();
+                Assert.Equal(3, box.Value);
 
-                add.PerformClick();
-                add.PerformClick();
-                // Every available tag is used: the next row starts empty.
-                add.PerformClick();
+                box.Value = 7;
+                Assert.Equal(7, property.Value);
+                Assert.False(property.HasErrors);
 
-                Assert.Equal(new[] { "nuclei", "cells", "" }, property.SelectedTags.Select(t => t.Text).ToArray());
-                Assert.Equal(3, AllControls(view).OfType<TagInputItemControl>().Count());
+                // Above the parameter's maximum: taken, but marked as an error.
+                box.Value = 12;
+                Assert.Equal(12, property.Value);
+                Assert.True(property.HasErrors);
             }
         }
 
