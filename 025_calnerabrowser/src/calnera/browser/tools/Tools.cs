@@ -126,7 +126,7 @@ namespace calnera.browser
     /// <summary>
     /// The tools the plug-ins registered, and the one active tool.
     /// </summary>
-    public class ToolManager
+    public partial class ToolManager
     {
         private readonly ActionManager m_tools = new ActionManager();
         private Tool m_activeTool;

@@ -8,7 +8,7 @@ namespace calnera.browser
     /// <summary>
     /// One open viewer: its context and the control its viewer type made for it.
     /// </summary>
-    public class Viewer
+    public partial class Viewer
     {
         private readonly ViewerContext m_viewerContext;
         private ViewerControl m_viewerControl;
