@@ -1,5 +1,6 @@
 using calnera.browser;
 using System.Drawing;
+using TextRenderer = System.Windows.Forms.TextRenderer;
 using calnera.browser.drawing;
 
 namespace calnera.analysis.ui.preview

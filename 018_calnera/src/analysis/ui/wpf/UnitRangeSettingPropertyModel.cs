@@ -162,7 +162,7 @@ namespace calnera.analysis.ui.wpf
             set
             {
                 double temp;
-                if(TryParse(value, out temp))
+                if(DoublePropertyModel.TryParse(value, out temp))
                 {
                     // Only the Value of the converted setting is used. The range keeps its own
                     // Type.
@@ -189,7 +189,7 @@ namespace calnera.analysis.ui.wpf
             set
             {
                 double temp;
-                if(TryParse(value, out temp))
+                if(DoublePropertyModel.TryParse(value, out temp))
                 {
                     UnitSetting tempSetting = UnitConverter.AsUnitSetting(new UnitValue(temp, SelectedUnit.Symbol, MeasureInfo, null));
                     Value = new UnitRangeSetting()
@@ -215,7 +215,7 @@ namespace calnera.analysis.ui.wpf
             {
                 double temp1, temp2;
                 // If the text is not a valid range, nothing changes and no error is set.
-                if(TryParseRange(value, out temp1, out temp2))
+                if(DoublePropertyModel.TryParseRange(value, out temp1, out temp2))
                     Value = UnitConverter.AsUnitRangeSetting(new UnitValue(temp1, SelectedUnit.Symbol, MeasureInfo, null), new UnitValue(temp2, SelectedUnit.Symbol, MeasureInfo, null));
             }
         }

@@ -142,7 +142,7 @@ namespace calnera.analysis.ui.wpf
                 // Text that fails to parse is dropped without changing the value and without
                 // setting an error.
                 double temp;
-                if(TryParse(value, out temp))
+                if(DoublePropertyModel.TryParse(value, out temp))
                     Value = UnitConverter.AsUnitSetting(new UnitValue(temp, SelectedUnit.Symbol, MeasureInfo, null));
             }
         }

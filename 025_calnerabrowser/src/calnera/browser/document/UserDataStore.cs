@@ -5,7 +5,7 @@ namespace calnera.browser
     /// <summary>
     /// Values other parts keep with a document or viewer, by key.
     /// </summary>
-    public class UserDataStore
+    public partial class UserDataStore
     {
         private readonly Dictionary<string, object> m_data = new Dictionary<string, object>();
 

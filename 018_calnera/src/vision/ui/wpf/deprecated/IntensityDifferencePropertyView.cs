@@ -457,7 +457,7 @@ namespace calnera.vision.ui.wpf.deprecated
             this.legendPanel = new System.Windows.Forms.Panel();
             this.m_minimumLabel = new System.Windows.Forms.Label();
             this.m_maximumLabel = new System.Windows.Forms.Label();
-            this.m_slider = new BrowserControls.ColorScaleSlider();
+            this.m_slider = new ColorScaleSlider();
             this.m_layoutPanel.SuspendLayout();
             this.m_rangeToolStrip.SuspendLayout();
             this.legendPanel.SuspendLayout();
@@ -664,8 +664,8 @@ namespace calnera.vision.ui.wpf.deprecated
             this.m_slider.MinimumValue = 0D;
             this.m_slider.Name = "m_slider";
             this.m_slider.RangeColor = System.Drawing.SystemColors.ControlLight;
-            this.m_slider.RangeStyle = BrowserControls.ColorScaleSlider.RangeSliderStyle.SmallLine;
-            this.m_slider.RangeVisualizationInTrack = BrowserControls.ColorScaleSlider.RangeVisualizationType.None;
+            this.m_slider.RangeStyle = ColorScaleSlider.RangeSliderStyle.SmallLine;
+            this.m_slider.RangeVisualizationInTrack = ColorScaleSlider.RangeVisualizationType.None;
             this.m_slider.RightValue = 255;
             this.m_slider.Size = new System.Drawing.Size(100, 16);
             this.m_slider.TabIndex = 6;

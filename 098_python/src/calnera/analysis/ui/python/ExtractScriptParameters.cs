@@ -29,7 +29,7 @@ namespace calnera.analysis.ui.python
 
             StringBuilder errorMesssages = new StringBuilder();
 
-            var extractParamsTempFile = Resources.ExtractParam;
+            var extractParamsTempFile = Properties.Resources.ExtractParam;
 
             string extractParameterMain = null;
             try

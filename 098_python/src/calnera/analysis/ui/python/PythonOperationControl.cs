@@ -49,13 +49,13 @@ namespace calnera.analysis.ui.python
             switch (((PythonScriptingViewModel)m_viewModel).ScriptFile.OpType)
             {
                 case calnera.browser.OperationType.VoxelOperation:
-                    methodNames = Resources.PythonVoxelOperationApplicationScripts;
+                    methodNames = Properties.Resources.PythonVoxelOperationApplicationScripts;
                     break;
                 case calnera.browser.OperationType.SegmentGeneration:
-                    methodNames = Resources.PythonSegmentGenerationApplicationScripts;
+                    methodNames = Properties.Resources.PythonSegmentGenerationApplicationScripts;
                     break;
                 case calnera.browser.OperationType.SegmentOperation:
-                    methodNames = Resources.PythonSegmentOperationApplicationScripts;
+                    methodNames = Properties.Resources.PythonSegmentOperationApplicationScripts;
                     break;
             }
             // Sample names are kept in one semicolon-separated resource string, so "A;B" gives two
@@ -71,7 +71,7 @@ namespace calnera.analysis.ui.python
                 // The item name is also the resource key of the script text and the base of the
                 // file name.
                 string scriptName = scriptItem.Name;
-                string content = Resources.ResourceManager.GetString(scriptName);
+                string content = Properties.Resources.ResourceManager.GetString(scriptName);
 
                 try
                 {
