@@ -1,6 +1,7 @@
 using calnera.browser;
 using System.Drawing;
 using TextRenderer = System.Windows.Forms.TextRenderer;
+using TextFormatFlags = System.Windows.Forms.TextFormatFlags;
 using calnera.browser.drawing;
 
 namespace calnera.analysis.ui.preview
@@ -91,7 +92,7 @@ namespace calnera.analysis.ui.preview
 
                 if (text.Length > 0)
                 {
-                    var size = TextRenderer.MeasureText(graphics, text, SystemFonts.DefaultFont, Size, TextFormatFlags.Left);
+                    var size = TextRenderer.MeasureText(graphics, text, SystemFonts.DefaultFont, Bounds.Size, TextFormatFlags.Left);
                     // X is centred in the figure's width but not offset by bounds.X; the text sits
                     // 5 pixels above the bar, or above the bottom edge when no bar is shown.
                     var textBounds = new Rectangle((bounds.Width - size.Width) / 2, progressBarTop - size.Height - 5, size.Width, size.Height);

@@ -169,7 +169,7 @@ namespace calnera.vision.ui.wpf.deprecated
             this.m_minimumValueTextBox.TabIndex = 2;
             this.m_minimumValueTextBox.Text = "100";
             this.m_minimumValueTextBox.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
-            this.m_minimumValueTextBox.TimeInMilliSecondsForEvent = calnera.analysis.ui.wpf.PropertyView.TimeInMilliSecondsForToolTipUpdate;
+            this.m_minimumValueTextBox.TimeInMilliSecondsForEvent = PropertyView.TimeInMilliSecondsForToolTipUpdate;
             this.m_minimumValueTextBox.TextSubmitted += m_minimumValueTextBox_TextSubmitted;
             // 
             // m_maximumValueTextBox
@@ -185,7 +185,7 @@ namespace calnera.vision.ui.wpf.deprecated
             this.m_maximumValueTextBox.TabIndex = 4;
             this.m_maximumValueTextBox.Text = "1000";
             this.m_maximumValueTextBox.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
-            this.m_maximumValueTextBox.TimeInMilliSecondsForEvent = calnera.analysis.ui.wpf.PropertyView.TimeInMilliSecondsForToolTipUpdate;
+            this.m_maximumValueTextBox.TimeInMilliSecondsForEvent = PropertyView.TimeInMilliSecondsForToolTipUpdate;
             this.m_maximumValueTextBox.TextSubmitted += m_maximumValueTextBox_TextSubmitted;
             // 
             // m_unitComboBox
