@@ -2,6 +2,7 @@ using calnera.analysis.ui.wpf.collections;
 using calnera.analysis.utils;
 using calnera.units;
 using calnera.units.text;
+using UnitConverter = calnera.units.text.UnitConverter;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
@@ -239,7 +240,7 @@ namespace calnera.analysis.ui.wpf
     public class KernelPropertyModel : KernelPropertyModelBase
     {
         private double m_kernelSizeInMicroMeters = 0.0d;
-        private SelectionRange m_selectionRange = null;
+        private SelectionRange m_selectionRange;
 
         public double KernelSizeInMicroMeters
         {

@@ -7,13 +7,13 @@ using calnera.analysis.core;
 
 using calnera.analysis.ui;
 using calnera.analysis.ui.utils;
-using calnera.analysis.ui.controls;
-using calnera.analysis.ui.wpf.controls;
+// using calnera.analysis.ui.controls; (no such namespace; nothing of it is used here)
+// using calnera.analysis.ui.wpf.controls; (no such namespace; nothing of it is used here)
 using calnera.analysis.ui.preview;
 
 using calnera.ImageAbstraction;
 
-using calnera.vision.ui.wpf.deprecated.combo;
+// using calnera.vision.ui.wpf.deprecated.combo; (no such namespace; nothing of it is used here)
 
 using calnera.analysis.ui.wpf.deprecated.propertyui;
 using calnera.vision.ui.wpf.deprecated;
@@ -82,7 +82,7 @@ namespace calnera.analysis.ui.wpf.deprecated
 		{
 			// Without a preview adapter the state reads Normal; the setter still raises
 			// PreviewStateChanged.
-			get { return m_preview?.PreviewState ?? PreviewStates.Normal; }
+			get { return m_preview?.PreviewState ?? PreviewStates.Inactive; }
 			set
 			{
 				if (m_preview != null)
@@ -213,7 +213,7 @@ namespace calnera.analysis.ui.wpf.deprecated
 			var state = m_operation?.Adapter?.State;
 			// A null state means the operation has no adapter in the pipeline, so nothing is
 			// updated.
-			if (state == null || state == OperationState.Computing)
+			if (state == null || state == OperationState.Running)
 				return;
 
 			// when preview is supported, update preview ...

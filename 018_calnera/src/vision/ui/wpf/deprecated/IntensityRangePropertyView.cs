@@ -2,6 +2,8 @@ using System;
 using System.Drawing;
 using System.Collections.Generic;
 using System.Windows.Forms;
+using SelectionRange = calnera.analysis.ui.wpf.SelectionRange;
+using MessageBox = System.Windows.Forms.MessageBox;
 using System.ComponentModel;
 using System.Linq;
 
@@ -414,8 +416,8 @@ namespace calnera.vision.ui.wpf.deprecated
 			// An Outside selection draws the track inverted, marking the area outside the two
 			// handles.
 			m_slider.RangeVisualizationInTrack = IntensityRangeProperty.SelectionRange == SelectionRange.Outside 
-				? SliderControl.RangeVisualizationType.Inverted 
-				: SliderControl.RangeVisualizationType.Default;
+				? SliderControl.RangeVisualizationType.OutsideRange 
+				: SliderControl.RangeVisualizationType.InRange;
 		}
 
 		private void UpdateTooltip()
@@ -752,7 +754,7 @@ namespace calnera.vision.ui.wpf.deprecated
 			this.m_slider.TrackGradientStopColor = System.Drawing.Color.Black;
 			this.m_slider.TrackHighlightColor = System.Drawing.SystemColors.ButtonShadow;
 			this.m_slider.TrackShadowColor = System.Drawing.SystemColors.ButtonShadow;
-			this.m_slider.Type = BrowserControls.SliderControl.SliderType.Square;
+			this.m_slider.Type = BrowserControls.SliderControl.SliderType.Range;
 			this.m_slider.Value = 128;
 			this.m_slider.ValueLockedInRange = false;
 			this.m_slider.ValueToLabelConversion = null;

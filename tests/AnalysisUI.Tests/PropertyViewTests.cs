@@ -1,0 +1,50 @@
+using System.Linq;
+using System.Windows.Forms;
+using calnera.analysis.ui.wpf;
+using calnera.vision.ui.wpf.deprecated;
+using Xunit;
+
+namespace AnalysisUI.Tests
+{
+    /// <summary>
+    /// Editing an operation parameter in its WinForms property view (the views the analysis
+    /// panel's operation editors are built of).
+    /// </summary>
+    public class PropertyViewTests
+    {
+        [Fact]
+        public void AValueEnteredInTheViewReachesTheParameterAndIsChecked()
+        {
+            var property = new IntegerPropertyModel { Id = "iterations", Name = "Iterations", Minimum = 1, Maximum = 10, Value = 3 };
+            using (var form = new Form())
+            {
+                var view = new IntegerPropertyView(property) { Dock = DockStyle.Fill };
+                form.Controls.Add(view);
+                view.Initialize(new ToolTip(), () => { });
+                form.Show();
+
+                var box = AllControls(view).OfType<NumericUpDown>().Single();
+                Assert.Equal(3, box.Value);
+
+                box.Value = 7;
+                Assert.Equal(7, property.Value);
+                Assert.False(property.HasErrors);
+
+                // Above the parameter's maximum: taken, but marked as an error.
+                box.Value = 12;
+                Assert.Equal(12, property.Value);
+                Assert.True(property.HasErrors);
+            }
+        }
+
+        private static System.Collections.Generic.IEnumerable<Control> AllControls(Control parent)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                yield return child;
+                foreach (Control grandChild in AllControls(child))
+                    yield return grandChild;
+            }
+        }
+    }
+}
