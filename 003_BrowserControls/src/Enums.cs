@@ -37,7 +37,8 @@ namespace BrowserControls
         Info,
         Warning,
         Error,
-        Normal = None
+        Normal = None,
+        Standard = None
     }
 
     /// <summary>

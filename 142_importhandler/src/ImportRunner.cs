@@ -10,6 +10,8 @@ using static calnera.Browser;
 using calnera.browser;
 using calnera.browser.importexport;
 using calnera.browser.jobs;
+using calnera.browser.runtime;
+using calnera.ImageAbstraction;
 using importexportcore.util;
 using importexportcore;
 

@@ -4,6 +4,7 @@ using System.Reflection;
 using calnera.browser;
 using calnera.browser.importexport;
 using calnera.browser.runtime;
+using calnera.browser.ui;
 using importhandler.actions;
 using importhandler.preferences;
 using Microsoft.Extensions.DependencyInjection;

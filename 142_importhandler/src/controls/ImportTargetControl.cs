@@ -15,6 +15,7 @@ using calnera.MediaHandler;
 using BrowserControls;
 using TeltaTec.Resources;
 using importexportcore.util;
+using PixelType = calnera.MediaHandler.PixelType;
 
 namespace importhandler.controls;
 
@@ -152,7 +153,7 @@ internal class ImportTargetControl : UserControl
                 // Both New Channel and New Image Set require that the document allows content
                 // modification and import. New Channel also needs at least one image set in the
                 // document to add the channel to.
-                bool mayModify = document != null && document.ImageContainer.IsModificationAllowed(Modifications.SimpleFramework_ContentModification | Modifications.Import);
+                bool mayModify = document != null && document.ImageContainer.IsModificationAllowed(Modifications.AddImageSet | Modifications.ModifySourceImages);
                 m_newChannel.Enabled  =  mayModify && document.ImageContainer.ImageCount > 0;
                 m_newImageSet.Enabled =  mayModify;
                 
@@ -588,7 +589,7 @@ internal class ImportTargetControl : UserControl
     	var importProblem = m_importProblem as ImportProblemWithContext;
         if (importProblem != null) {
             IImageContainer container = importProblem.ImportContext.GetDocument().ImageContainer;
-            var mayModify = container.IsModificationAllowed(Modifications.SimpleFramework_ContentModification | Modifications.Import);
+            var mayModify = container.IsModificationAllowed(Modifications.AddImageSet | Modifications.ModifySourceImages);
 
             importProblem.TargetFile.Scopes.Clear();
 

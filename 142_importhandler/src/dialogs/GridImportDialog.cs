@@ -209,7 +209,7 @@ namespace importhandler.dialogs
 			// that all tiles share that size.
 			if (m_importProblem != null && m_importProblem.ImportInfoList.Count > 0)
 			{
-				ImportInfo info = m_importProblem.ImportInfoList[0];
+				calnera.MediaHandler.ImportScopeInfo info = m_importProblem.ImportInfoList[0];
 				dlg.SetMaxCorrectionRange(info.width, info.height);
 			}
 
@@ -255,7 +255,7 @@ namespace importhandler.dialogs
 			}
 			catch (Exception ex)
 			{
-				MessageBox.Show(ex.ToString());
+				System.Windows.Forms.MessageBox.Show(ex.ToString());
 			}
 		}
 

@@ -8,7 +8,7 @@ using System.ComponentModel;
 using importexportcore.util;
 using calnera.browser.importexport;
 using calnera.MediaHandler;
-using calnera.browser.browsing;
+// using calnera.browser.browsing; (ManualMapper uses no type of it)
 using BrowserControls;
 using TeltaTec.Resources;
 
@@ -659,7 +659,7 @@ namespace importhandler.dialogs
 			}
 			catch (Exception ex)
 			{
-				MessageBox.Show(ex.ToString());
+				System.Windows.Forms.MessageBox.Show(ex.ToString());
 			}
 		}
 

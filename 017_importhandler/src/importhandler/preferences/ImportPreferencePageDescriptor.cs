@@ -38,7 +38,7 @@ namespace importhandler.preferences
 			// options are kept in the import Preferences.
 			var settings = calnera.Browser.BrowserSettings;
 			m_control.AutoSave = settings.SaveAfterAcquisition;
-			m_control.RestorePoints = settings.CreateSnapshotAfterAcquisition;
+			m_control.RestorePoints = settings.SnapshotAfterAcquisition;
 			return m_control;
 		}
 
@@ -65,7 +65,7 @@ namespace importhandler.preferences
 			Preferences.AlwaysDisableBlending = m_control.DisableBlendingOption;
 			Preferences.UseGZIP = m_control.UseGZIP;
 			calnera.Browser.BrowserSettings.SaveAfterAcquisition = m_control.AutoSave;
-			calnera.Browser.BrowserSettings.CreateSnapshotAfterAcquisition = m_control.RestorePoints;
+			calnera.Browser.BrowserSettings.SnapshotAfterAcquisition = m_control.RestorePoints;
 		}
 	}
 }

@@ -8,6 +8,17 @@ namespace calnera.browser.importexport
     {
         Overwrite,
         Append,
-        Update
+        Update,
+
+        // The import dialogs' names for the same modes: a new file, image sets added to the
+        // document, channels written into an image set.
+        NEW = Overwrite,
+        File = Overwrite,
+        SingeFile = Overwrite,
+        WriteMode_Stack = Append,
+        MERGE = Update,
+        WriteMode_Channels = Update,
+        // Read by the grid import dialog only; nothing sets it.
+        ImportReference
     };
 }

@@ -25,7 +25,7 @@ namespace calnera.browser.labelprovider
     /// The labels of a document's image sets: the name given to the image set, or, for one
     /// without a name, "Image set" and its position in the document.
     /// </summary>
-    public static class ScopeLabelProvider
+    public static partial class ScopeLabelProvider
     {
         /// <summary>The name of the image set as it is stored, empty for none.</summary>
         public static string GetLabelUndecorated(IImage5D image)

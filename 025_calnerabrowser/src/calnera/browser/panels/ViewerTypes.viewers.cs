@@ -46,11 +46,13 @@ namespace calnera.browser.ui
     /// What happens to files dropped onto a viewer: each dropped file is opened as a document in
     /// that viewer.
     /// </summary>
-    public class FileDragDropRegistry
+    public partial class FileDragDropRegistry
     {
         public void HandleFileDropRequest(ViewerContext viewerContext, System.Windows.DragEventArgs e)
         {
             if (e?.Data == null || !e.Data.GetDataPresent(System.Windows.DataFormats.FileDrop))
+                return;
+            if (DispatchFileDrop(viewerContext, (string[])e.Data.GetData(System.Windows.DataFormats.FileDrop)))
                 return;
             foreach (string file in (string[])e.Data.GetData(System.Windows.DataFormats.FileDrop))
             {

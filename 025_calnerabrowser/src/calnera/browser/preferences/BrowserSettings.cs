@@ -8,7 +8,7 @@ namespace calnera.browser.preferences
     /// The program's own settings, kept in the browser preferences ("settings" node); without a
     /// preferences service they read as their defaults and are not kept.
     /// </summary>
-    public class BrowserSettingsValues
+    public partial class BrowserSettingsValues
     {
         private IPreferencesNode Node => Browser.PreferencesService?.getBrowserPreferences()?.getRootNode().getPreferencesNode("settings");
 
