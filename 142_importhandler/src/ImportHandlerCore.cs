@@ -40,24 +40,24 @@ namespace importhandler
 		}
 
 		/// <summary>
-		/// Checks against the WPF application dispatcher, not a Windows Forms control.
+		/// Checks against the host's UI thread (the main window's), where the dialogs run.
 		/// </summary>
 		public static bool InvokeRequired
 		{
 			get
 			{
-				return !System.Windows.Application.Current.Dispatcher.CheckAccess();
+				return calnera.BrowserUI.InvokeRequired;
 			}
 		}
 
 		public static void BeginInvoke(Delegate method, params object[] args)
 		{
-			System.Windows.Application.Current.Dispatcher.BeginInvoke(method, args);
+			calnera.BrowserUI.RunAsync(method, args);
 		}
 
 		public static object Invoke(Delegate method, params object[] args)
 		{
-			return System.Windows.Application.Current.Dispatcher.Invoke(method, args);
+			return calnera.BrowserUI.RunUI(method, args);
 		}
 
 		public static IErrorHandler GetErrorHandler()

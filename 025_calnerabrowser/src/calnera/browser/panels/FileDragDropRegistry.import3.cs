@@ -70,7 +70,8 @@ namespace calnera.browser.ui
         {
             if (Handlers.Count == 0)
                 return false;
-            FileDropRequest request = new FileDropRequest(viewerContext, filenames);
+            // Without a viewer the handlers get a viewer context showing no document.
+            FileDropRequest request = new FileDropRequest(viewerContext ?? new ViewerContext(), filenames);
             foreach (FileDragDropRequestHandler handler in Handlers)
                 handler.handleFileDropRequest(request);
             return true;

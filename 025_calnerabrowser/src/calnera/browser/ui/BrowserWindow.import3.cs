@@ -16,15 +16,16 @@ namespace calnera.browser
         {
             base.OnDragEnter(drgevent);
             string[] files = drgevent.Data?.GetData(DataFormats.FileDrop) as string[];
-            drgevent.Effect = BrowserUI.ExtensionRegistry.FileDragDropRegistry.HandleFileDragRequest(null, files) ? DragDropEffects.Copy : DragDropEffects.None;
+            drgevent.Effect = BrowserUI.ExtensionRegistry.FileDragDropRegistry.HandleFileDragRequest(BrowserUI.ViewerManager.getActiveViewerContext(), files) ? DragDropEffects.Copy : DragDropEffects.None;
         }
 
         protected override void OnDragDrop(DragEventArgs drgevent)
         {
             base.OnDragDrop(drgevent);
             string[] files = drgevent.Data?.GetData(DataFormats.FileDrop) as string[];
+            // Files dropped onto the window go to the active viewer, if any.
             if (files != null)
-                BrowserUI.ExtensionRegistry.FileDragDropRegistry.HandleFileDropRequest(null, files);
+                BrowserUI.ExtensionRegistry.FileDragDropRegistry.HandleFileDropRequest(BrowserUI.ViewerManager.getActiveViewerContext(), files);
         }
     }
 }
