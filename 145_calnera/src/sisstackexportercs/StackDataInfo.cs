@@ -33,7 +33,7 @@ namespace sisstackexportercs
             // freshly built instance.
             region = new ExportRegion();
             fileName = string.Empty;
-            pixeltype = PixelType.red;
+            pixeltype = PixelType.UInt8;
             destChannels = 0;
             sourceChannelSet = new SortedSet<uint>();
             compression = string.Empty;

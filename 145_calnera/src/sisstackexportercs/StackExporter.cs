@@ -53,9 +53,9 @@ namespace sisstackexportercs
             // other than red. The target is then a 3-channel red type, and the source channels are
             // later rendered to RGB.
             if (info.compression == ImageStackPtr.CompressionJpeg
-                && info.pixeltype != PixelType.red)
+                && info.pixeltype != PixelType.UInt8)
             {
-                info.pixeltype = PixelType.red;
+                info.pixeltype = PixelType.UInt8;
 
                 info.destChannels = 3;
             }

@@ -134,7 +134,7 @@ namespace sisstackexportercs
                 var query = new imagecore.metadata.MetadataQuery();
                 // The first query loads only the properties. The full parts of each entry are
                 // loaded one at a time inside the loop.
-                query.Parts = imagecore.metadata.MetadataEntryParts.Properties;
+                query.Parts = imagecore.metadata.MetadataEntryParts.Basic;
                 try
                 {
                     imagecore.metadata.MetadataEntry[] entries = source.Query(query, -1);
@@ -250,7 +250,7 @@ namespace sisstackexportercs
             try // catch all exceptions!
             {
                 // copy metadata from source to target.
-                SubProgressMonitor spm = new SubProgressMonitor(monitor, 1, SubProgressMonitorStyles.SHOW_OVERALL_PROGRESS);
+                SubProgressMonitor spm = new SubProgressMonitor(monitor, 1, SubProgressMonitorStyles.SetParentSubTask);
                 spm.Task = "Copy meta data";
                 copyMetaData();
 
@@ -283,7 +283,7 @@ namespace sisstackexportercs
 
                 #endregion
 
-                spm = new SubProgressMonitor(monitor, 19, SubProgressMonitorStyles.SHOW_OVERALL_PROGRESS);
+                spm = new SubProgressMonitor(monitor, 19, SubProgressMonitorStyles.SetParentSubTask);
                 if (doJobTiled(spm))
                     result = JobResult.FINISHED_OK;
                 else if (!monitor.IsCanceled)
@@ -427,7 +427,7 @@ namespace sisstackexportercs
             m_mrScope = MultiResolutionImageSet.FromScope(dstScope.TryGetScope());
             // RGB mode is used when a red target is fed from a source of another pixel type. In
             // that case each tile is rendered as 4-byte pixels and split into three channels.
-            m_useRgb = m_dstScope.PixelType == PixelType.red && m_srcScope.PixelType != PixelType.red;
+            m_useRgb = m_dstScope.PixelType == PixelType.UInt8 && m_srcScope.PixelType != PixelType.UInt8;
         }
 
         public override void initProgressMonitor(ulong ticks, ulong planes)
@@ -507,7 +507,7 @@ namespace sisstackexportercs
 
                             // The read uses the source tick and plane. The write below uses the
                             // target t and z.
-                            if (!rgbReader.ReadRGB(m_dstRect, currentSourceRegion, bytes, (int)tick, (int)plane, RgbMode.Clip0_255, Interpolation.NEAREST, 1f, m_channelSet))
+                            if (!rgbReader.ReadRGB(m_dstRect, currentSourceRegion, bytes, (int)tick, (int)plane, RgbMode.ARGB, Interpolation.Nearest, 1f, m_channelSet))
                             {
                                 throw new Exception("Can not read RGB data frame " + tick.ToString() + " plane " + plane.ToString());
                             }
@@ -534,7 +534,7 @@ namespace sisstackexportercs
                             {
                                 if (checkDataAvailable((int)tick, (int)plane, channel))
                                 {
-                                    if (!reader.Read64(m_dstRect, currentSourceRegion, m_tileBuffers[bufidx].DataPtr, m_tileBuffers[bufidx].BufferSize, (int)tick, (int)plane, channel, Interpolation.NEAREST))
+                                    if (!reader.Read64(m_dstRect, currentSourceRegion, m_tileBuffers[bufidx].DataPtr, m_tileBuffers[bufidx].BufferSize, (int)tick, (int)plane, channel, Interpolation.Nearest))
                                     {
                                         throw new Exception("Can not read channel data frame " + tick.ToString() + " plane " + plane.ToString() + " channel " + channel.ToString());
                                     }
@@ -587,8 +587,8 @@ namespace sisstackexportercs
                 if (m_useRgb)
                 {
                     if (m_rgbBuffer == null)
-                        m_rgbBuffer = ImageBuffer.CreateNative(PixelType.red, (int)tileSize, 4);
-                    m_rgbBuffer.Resize((int)tileSize, 4, 1, 1);
+                        m_rgbBuffer = ImageBuffer.CreateNative(PixelType.UInt8, (int)tileSize, 4);
+                    m_rgbBuffer.Reset(m_rgbBuffer.PixelType, (int)tileSize, 4, 1, 1);
                     m_rgbBuffer.Allocate();
                 }
 
@@ -598,7 +598,7 @@ namespace sisstackexportercs
                     {
                         m_tileBuffers[c] = ImageBuffer.CreateNative(m_srcScope.PixelType, tileWidth, tileHeight);
                     }
-                    m_tileBuffers[c].Resize(tileWidth, tileHeight, 1, 1);
+                    m_tileBuffers[c].Reset(m_tileBuffers[c].PixelType, tileWidth, tileHeight, 1, 1);
                     m_tileBuffers[c].Allocate();
                 }
 
@@ -678,7 +678,7 @@ namespace sisstackexportercs
                                                                        bufferin.Height),
                                                                    m_srcRect);
 
-                            if (!reader.Read64(m_dstRect, source, bufferin.DataPtr, bufferin.BufferSize, (int)tick, (int)plane, srcChannel, calnera.ImageAbstraction.Interpolation.NEAREST))
+                            if (!reader.Read64(m_dstRect, source, bufferin.DataPtr, bufferin.BufferSize, (int)tick, (int)plane, srcChannel, calnera.ImageAbstraction.Interpolation.Nearest))
                                 throw new Exception("Can not read channel data frame " + tick.ToString() + " plane " + plane.ToString() + " channel " + srcChannel.ToString());
 
                             ulong targetTick = getTargetTick(tick);

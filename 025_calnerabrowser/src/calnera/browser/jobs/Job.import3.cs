@@ -1,0 +1,11 @@
+namespace calnera.browser.jobs
+{
+    public abstract partial class Job
+    {
+        /// <summary>Releases the document locks the job took, before it has ended.</summary>
+        protected void ReleaseDocumentLocks()
+        {
+            ReleaseDocumentLocks(this);
+        }
+    }
+}
