@@ -80,14 +80,14 @@ namespace sisstackexporter
                     ObjectBounds bounds = store.GetBounds(objID);
                     if (bounds != null)
                     {
-                        cb.X1 = bounds.X1;
-                        cb.X2 = bounds.X2;
-                        cb.Y1 = bounds.Y1;
-                        cb.Y2 = bounds.Y2;
-                        cb.Z1 = bounds.Z1;
-                        cb.Z2 = bounds.Z2;
-                        cb.T1 = bounds.T1;
-                        cb.T2 = bounds.T2;
+                        cb.MinX = bounds.X1;
+                        cb.MaxX = bounds.X2;
+                        cb.MinY = bounds.Y1;
+                        cb.MaxY = bounds.Y2;
+                        cb.MinZ = bounds.Z1;
+                        cb.MaxZ = bounds.Z2;
+                        cb.MinT = bounds.T1;
+                        cb.MaxT = bounds.T2;
                         bIsObjectBounds = true;
                     }
                 }
@@ -98,10 +98,10 @@ namespace sisstackexporter
             if (!bIsObjectBounds)
             {
                 cb.SetBounds2D(sm.getStackBounds());
-                cb.T1 = (Int32)sm.getTickMin();
-                cb.T2 = (Int32)sm.getTickMax();
-                cb.Z1 = (Int32)sm.getPlaneMin();
-                cb.Z2 = (Int32)sm.getPlaneMax();
+                cb.MinT = (Int32)sm.getTickMin();
+                cb.MaxT = (Int32)sm.getTickMax();
+                cb.MinZ = (Int32)sm.getPlaneMin();
+                cb.MaxZ = (Int32)sm.getPlaneMax();
                 cb.Scope = sourceScope;
             }
 
@@ -347,7 +347,7 @@ namespace sisstackexporter
                 if (show_result == false)
                 {
                     job = new sisstackexportercs.StackExporterJob(
-                        ViewerManager.getActiveViewerContext().getDocument(),
+                        BrowserUI.ViewerManager.getActiveViewerContext().getDocument(),
                         sourceScope,
                         targetScope,
                         info,
