@@ -9,9 +9,10 @@ using sisstackexportercs;
 namespace calnera.browser
 {
     /// <summary>
-    /// The settings of a SIS stack export: the region (x, y, planes, time points), the channels,
-    /// the zoom, the target file and its compression, and whether the result is shown and the
-    /// annotations (objects) are copied. OK is taken only for a full path and at least one channel.
+    /// The settings of a SIS stack export: the region (x, y, planes, time points), the zoom, the
+    /// target file and its compression, and whether the result is shown and the annotations
+    /// (objects) are copied. The channels exported are those the view shows, as the exporter
+    /// copies their settings. OK is taken only for a full path and at least one shown channel.
     /// </summary>
     public class SisStackExporterDialog : Form
     {
@@ -24,7 +25,8 @@ namespace calnera.browser
         private readonly NumericUpDown m_x = Number(), m_y = Number(), m_width = Number(1), m_height = Number(1);
         private readonly NumericUpDown m_planeFrom = Number(1), m_planeTo = Number(1), m_tickFrom = Number(1), m_tickTo = Number(1);
         private readonly NumericUpDown m_zoom = new NumericUpDown { Minimum = 1, Maximum = 1000, Value = 100, DecimalPlaces = 0 };
-        private readonly CheckedListBox m_channels = new CheckedListBox { CheckOnClick = true, Height = 80, Width = 320 };
+        private readonly Label m_channels = new Label { AutoSize = true };
+        private readonly List<uint> m_visibleChannels = new List<uint>();
         private readonly CheckBox m_jpeg = new CheckBox { Text = "JPEG compression (8-bit RGB)", AutoSize = true };
         private readonly CheckBox m_showResult = new CheckBox { Text = "Show the exported stack", AutoSize = true, Checked = true };
         private readonly CheckBox m_annotations = new CheckBox { Text = "Export annotations (objects)", AutoSize = true, Checked = true };
@@ -100,17 +102,20 @@ namespace calnera.browser
         public void setViewerContext(ViewerContext viewerContext)
         {
             m_viewerContext = viewerContext;
-            m_channels.Items.Clear();
-            IImage5D scope = (viewerContext?.getViewModel() as StackViewModel)?.getScope();
+            m_visibleChannels.Clear();
+            StackViewModel model = viewerContext?.getViewModel() as StackViewModel;
+            IImage5D scope = model?.getScope();
             if (scope == null)
                 return;
-            StackViewModel model = (StackViewModel)viewerContext.getViewModel();
+            List<string> names = new List<string>();
             for (int c = 0; c < scope.Bounds.SizeC; c++)
             {
-                string name = null;
-                try { name = (scope.GetChannelSettings(c) as ChannelSettings)?.Name; } catch (Exception) { }
-                m_channels.Items.Add(string.IsNullOrEmpty(name) ? "Channel " + (c + 1) : name, model.isChannelVisible((uint)c));
+                if (!model.isChannelVisible((uint)c))
+                    continue;
+                m_visibleChannels.Add((uint)c);
+                names.Add("Channel " + (c + 1));
             }
+            m_channels.Text = names.Count == 0 ? "(none shown)" : string.Join(", ", names);
             string document = viewerContext.getDocument()?.getFilePath();
             if (string.IsNullOrEmpty(m_fileName.Text) && !string.IsNullOrEmpty(document))
                 m_fileName.Text = Path.Combine(Path.GetDirectoryName(document), Path.GetFileNameWithoutExtension(document) + "_export.sis");
@@ -166,8 +171,8 @@ namespace calnera.browser
             {
                 return "The file name is not valid.";
             }
-            if (m_channels.CheckedIndices.Count == 0)
-                return "Please select at least one channel.";
+            if (m_visibleChannels.Count == 0)
+                return "Please show at least one channel in the view.";
             if (region.MaxZ < region.MinZ || region.MaxT < region.MinT)
                 return "The first plane or time point is after the last.";
             IImage5D scope = region.Scope;
@@ -185,9 +190,7 @@ namespace calnera.browser
             info.fileName = Path.ChangeExtension(m_fileName.Text, ".sis");
             info.zoomfactor = (double)m_zoom.Value / 100.0;
             info.pixeltype = m_sourcePixelType;
-            info.sourceChannelSet = new SortedSet<uint>();
-            foreach (int index in m_channels.CheckedIndices)
-                info.sourceChannelSet.Add((uint)index);
+            info.sourceChannelSet = new SortedSet<uint>(m_visibleChannels);
             info.destChannels = info.sourceChannelSet.Count;
             info.compression = m_jpeg.Checked ? ImageStackPtr.CompressionJpeg : ImageStackPtr.CompressionNone;
             IImageContainer container = (viewerContext ?? m_viewerContext)?.getDocument()?.ImageContainer;
