@@ -15,8 +15,9 @@ using Xunit;
 namespace ImportExport.Tests
 {
     /// <summary>
-    /// The import plug-in in the started program takes the files dropped onto the program: a
-    /// dropped TIFF is imported into a new document after the user confirms the import dialog.
+    /// The import plug-in in the started program contributes File/Import... and takes the files
+    /// dropped onto the program: a dropped TIFF is imported into a new document after the user
+    /// confirms the import dialog.
     /// </summary>
     public class ImportPluginTests : IDisposable
     {
@@ -69,6 +70,7 @@ namespace ImportExport.Tests
             Browser.DocumentHandler.ImageContainerFactory = stack => new SisImageContainer(stack);
 
             Assert.Contains(Browser.ExtensionRegistry.Plugins, p => p.GetType().FullName == "importhandler.ImportHandlerPlugin");
+            Assert.Equal("File/ImportExport", BrowserUI.ActionManager.getAction("importhandler.importFileDialog")?.menubarPath);
             Assert.Contains(BrowserUI.ExtensionRegistry.FileDragDropRegistry.Handlers, h => h is importhandler.DragDropRequestHandler);
 
             string tif = WriteTiff("drop.tif");
