@@ -15,14 +15,21 @@ namespace calnera.browser.ui
 
         private List<FileDragDropRequestHandler> m_handlers;
 
-        /// <summary>The registered handlers; the plug-ins are asked for theirs on first use.</summary>
+        private IExtensionRegistry m_collectedFrom;
+
+        /// <summary>
+        /// The registered handlers; the plug-ins are asked for theirs on first use, and again once
+        /// the program runs other plug-ins.
+        /// </summary>
         public IList<FileDragDropRequestHandler> Handlers
         {
             get
             {
-                if (m_handlers == null)
+                IExtensionRegistry registry = Browser.ExtensionRegistry;
+                if (m_handlers == null || !ReferenceEquals(m_collectedFrom, registry))
                 {
                     m_handlers = new List<FileDragDropRequestHandler>();
+                    m_collectedFrom = registry;
                     ExtensionHelper.InitExtensions<IFileDragDropRequestHandlerPlugin>(ExtensionPointId, p => p.registerFileDragDropRequestHandler(this));
                 }
                 return m_handlers.AsReadOnly();
@@ -31,9 +38,8 @@ namespace calnera.browser.ui
 
         public void registerFileDragDropRequestHandler(FileDragDropRequestHandler handler)
         {
-            if (m_handlers == null)
-                m_handlers = new List<FileDragDropRequestHandler>();
-            if (handler != null && !m_handlers.Contains(handler))
+            // The plug-ins' handlers are collected first, so this one is kept with them.
+            if (Handlers != null && handler != null && !m_handlers.Contains(handler))
                 m_handlers.Add(handler);
         }
 
