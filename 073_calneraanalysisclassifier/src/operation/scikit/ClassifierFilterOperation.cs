@@ -28,7 +28,6 @@ using Point = calnera.processing.settings.Point;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using calnera.analysis.utils;
 using PixelType = calnera.ImageAbstraction.PixelType;
 namespace calnera.analysis.classifier.operation.scikit;
 

@@ -23,7 +23,6 @@ using calnera.browser.image;
 // using calnera.device.devicechannels;
 using calnera.ImageAbstraction;
 using Point = calnera.processing.settings.Point;
-using calnera.analysis.utils;
 
 namespace calnera.analysis.classifier.operation.vigra
 {
