@@ -60,6 +60,8 @@ namespace calnera.browser
 			NativeMethods.Check(NativeMethods.ImageCore_GetDefragInfo(m_ptr, stack.Handle, out fullDefragSize, out fastDefragSize));
 		}
 
+		public void DefragFile(ImageStackPtr stack, bool fillSmallGaps) => NativeMethods.Check(NativeMethods.ImageCore_DefragFile(m_ptr, stack.Handle, fillSmallGaps ? 1 : 0, null, null));
+
 		private static int ToCodec(string compression)
 		{
 			switch (compression ?? NativeMethods.COMPRESSION_NONE)

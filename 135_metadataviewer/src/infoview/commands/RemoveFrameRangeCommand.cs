@@ -1,7 +1,7 @@
 using calnera.browser;
 using calnera.browser.commands;
 using calnera.ImageAbstraction;
-using infoview.Properties;
+// using infoview.Properties; -- resources of the older "infoview" assembly: nothing here reads them
 using imagecore.interop;
 using System.Collections.Generic;
 using System.Linq;
@@ -56,7 +56,7 @@ namespace infoview.commands
         }
         protected override bool DoUndo()
         {
-            this.Notify(DocumentStructureChangedType.AddedTimePoints);
+            this.Notify(DocumentStructureChangedType.FramesInserted);
             return true;
         }
 

@@ -1,7 +1,7 @@
 using calnera.browser;
 using calnera.browser.commands;
 using calnera.ImageAbstraction;
-using infoview.Properties;
+// using infoview.Properties; -- resources of the older "infoview" assembly: nothing here reads them
 using imagecore.interop;
 using System.Collections.Generic;
 using System.Linq;
@@ -51,7 +51,7 @@ namespace infoview.commands
         }
         protected override bool DoUndo()
         {
-            this.Notify(DocumentStructureChangedType.AddedPlanes);
+            this.Notify(DocumentStructureChangedType.PlanesInserted);
             return true;
         }
 

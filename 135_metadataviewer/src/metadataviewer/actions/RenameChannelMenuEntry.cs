@@ -27,7 +27,7 @@ namespace metadataviewer.actions
         /// Adds the entry only when the selection is a channel model; other selections leave the
         /// collection unchanged.
         /// </summary>
-        public void FillMenubar(IMenuToolBar menubar, ItemCollection itemCollection)
+        public void FillMenubar(IMenuToolBar menubar, System.Windows.Forms.ToolStripItemCollection itemCollection)
         {
             object selection = menubar.Selection;
             IChannelModel model = selection as IChannelModel;
@@ -36,9 +36,9 @@ namespace metadataviewer.actions
             {
                 // clean up previous Separator if needed (in case this method is called several times,
                 // e.g. for adding each additional menu entry)
-                var prevSeparator = itemCollection.Count > 0 ? itemCollection[itemCollection.Count - 1] as Separator : null;
+                var prevSeparator = itemCollection.Count > 0 ? itemCollection[itemCollection.Count - 1] as System.Windows.Forms.ToolStripSeparator : null;
                 // Only a plain trailing separator is dropped; category separators are kept.
-                if (prevSeparator != null && !MenuCategory.GetIsCategory(prevSeparator))
+                if (prevSeparator != null) // the host bars are WinForms: category headings there are items (ToolStripMenuCategory), never separators
                 {
                     // remove the previous separator
                     itemCollection.Remove(prevSeparator);

@@ -83,7 +83,7 @@ namespace calnera.browser
     }
 
     /// <summary>Channels, planes or frames of a scope were inserted or removed.</summary>
-    public class DocumentStructureChangedEventArgs : ScopeEventArgs
+    public partial class DocumentStructureChangedEventArgs : ScopeEventArgs
     {
         public DocumentStructureChangedEventArgs(IImage5D image, DocumentStructureChangedType change, int index, int count) : base(image)
         {

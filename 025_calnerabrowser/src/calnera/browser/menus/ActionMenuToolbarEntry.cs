@@ -8,7 +8,7 @@ namespace calnera.browser.menus
     /// Puts one action into a bar: hidden where the validator says the action does not apply,
     /// disabled where the enabler says it cannot run.
     /// </summary>
-    public class ActionMenuToolbarEntry : IMenuToolbarEntry
+    public partial class ActionMenuToolbarEntry : IMenuToolbarEntry
     {
         public ActionMenuToolbarEntry(UIContributionInfo info, UIContributionValidator validator = null, UIContributionEnabler enabler = null)
         {
