@@ -93,15 +93,15 @@ namespace metadataviewer.dialogs
         /// Every Can* check needs both a matching selection and permission from the document for
         /// that kind of change.
         /// </summary>
-        bool CanRenameChannel(object parameter) => HasSingle<ChannelDescriptor>(parameter) && IsModificationAllowed(Modifications.ImageMetadata);
-        bool CanRemoveChannel(object parameter) => HasAny<ChannelDescriptor>(parameter) && IsModificationAllowed(Modifications.RemoveChannel);
+        bool CanRenameChannel(object parameter) => HasSingle<ChannelDescriptor>(parameter) && IsModificationAllowed(Modifications.Metadata);
+        bool CanRemoveChannel(object parameter) => HasAny<ChannelDescriptor>(parameter) && IsModificationAllowed(Modifications.SizeC);
         /// <summary>
         /// Inserting needs no selection, because an empty selection inserts at position 1.
         /// </summary>
-        bool CanInsertTimepoint(object parameter) => IsModificationAllowed(Modifications.InsertRemoveFrames);
-        bool CanRemoveTimepoint(object parameter) => HasAny<TimepointDescriptor>(parameter) && IsModificationAllowed(Modifications.InsertRemoveFrames);
-        bool CanInsertPlane(object parameter) => HasTimepointSelected() && IsModificationAllowed(Modifications.InsertRemovePlanes);
-        bool CanRemovePlane(object parameter) => HasAny<PlaneDescriptor>(parameter) && IsModificationAllowed(Modifications.InsertRemovePlanes);
+        bool CanInsertTimepoint(object parameter) => IsModificationAllowed(Modifications.SizeT);
+        bool CanRemoveTimepoint(object parameter) => HasAny<TimepointDescriptor>(parameter) && IsModificationAllowed(Modifications.SizeT);
+        bool CanInsertPlane(object parameter) => HasTimepointSelected() && IsModificationAllowed(Modifications.SizeZ);
+        bool CanRemovePlane(object parameter) => HasAny<PlaneDescriptor>(parameter) && IsModificationAllowed(Modifications.SizeZ);
 
         void RenameChannel(object parameter)
         {
@@ -140,7 +140,7 @@ namespace metadataviewer.dialogs
                 return;
 
             var image = m_document.ImageContainer.GetImage(SelectedImageset.ScopeId);
-            var command = new DeleteChannelsCommand(m_document, image, indices);
+            var command = new DeleteChannelsCommand(m_document, image, indices.ToArray());
 
             Browser.ExecuteCommand(command);
         }

@@ -73,7 +73,7 @@ namespace calnera.browser.labelprovider
     }
 
     /// <summary>The time labels of the frames of an image set.</summary>
-    public static class TickLabelProvider
+    public static partial class TickLabelProvider
     {
         /// <summary>The time of the frame from the start of the image set, as h:mm:ss.fff.</summary>
         public static string GetRelativeTimestamp(IImage5D image, int frame)
