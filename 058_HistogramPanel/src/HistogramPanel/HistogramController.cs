@@ -494,7 +494,7 @@ namespace HistogramPanel
         /// </summary>
         /// <param name="source"></param>
         /// <param name="args"></param>
-        void HistogramController_ViewSelectionChanged(ViewSelection source, ViewSelectionEventArgs args)
+        void HistogramController_ViewSelectionChanged(object source, ViewSelectionEventArgs args)
         {
             BrowserUI.RunUI(() =>
             {
@@ -516,7 +516,7 @@ namespace HistogramPanel
             {
                 // Only moves and resizes change the visible rectangle. Other viewport changes
                 // leave the current-view histogram valid.
-                if (e.Contains(ViewPortChange.Move) || e.Contains(ViewPortChange.Resize))
+                if (e.Contains(ViewPortChange.Offset) || e.Contains(ViewPortChange.Bounds))
                 {
                     if (viewModel.SelectedRegion == CurrentViewRegion)
                     {
@@ -532,7 +532,7 @@ namespace HistogramPanel
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="args"></param>
-        void ViewerContext_DocumentChanged(ViewModel sender, DocumentChangedEventArgs args)
+        void ViewerContext_DocumentChanged(object sender, DocumentChangedEventArgs args)
         {
             BrowserUI.RunUI(() =>
             {
@@ -568,7 +568,7 @@ namespace HistogramPanel
             // A null image or an unsupported pixel type disables the panel and drops any old data.
             // UpdateMinMax, UpdateRegions and ComputeHistogram each return early for a null image.
             viewModel.IsEnabled = image != null && CurrentPixelTypeSupport();
-            viewModel.UseRangeRounding = image != null && image.PixelType != PixelType.float32;
+            viewModel.UseRangeRounding = image != null && image.PixelType != PixelType.Float32;
             // This check must come after the null test. CurrentPixelTypeSupport reads
             // GetImage().PixelType without a null check, and || short-circuits before it.
             if (image == null || !CurrentPixelTypeSupport())
@@ -652,7 +652,7 @@ namespace HistogramPanel
         {
             var pixelType = GetImage().PixelType;
             // uint64 and float32 images are not supported, so the panel is disabled for them.
-            if (pixelType == PixelType.uint64 || pixelType == PixelType.float32)
+            if (pixelType == PixelType.Float64 || pixelType == PixelType.Float32)
             {
                 return false;
             }
@@ -926,7 +926,7 @@ namespace HistogramPanel
 
             // This shift is necessary for correct display of selection in histogram
             double range_max;
-            if (image.PixelType == PixelType.float32)
+            if (image.PixelType == PixelType.Float32)
             {
                 range_max = dataRow.RangeMax;
             }

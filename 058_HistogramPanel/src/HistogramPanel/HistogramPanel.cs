@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 using calnera.browser;
 using calnera.browser.runtime;
-using calnera.BrowserUI.Runtime;
+// using calnera.BrowserUI.Runtime; -- calnera.BrowserUI is the host's static class, so no namespace of that name can stand beside it; the types come from calnera.browser.runtime
 
 using calnera.ImageAbstraction;
 
@@ -331,7 +331,7 @@ namespace HistogramPanel
 					PixelType pt = viewerContext.getStackViewModel().getScope().PixelType;
 					// Every other pixel type, including signed and floating-point data, keeps the
 					// action disabled.
-					return (pt == PixelType.UnsignedByte || pt == PixelType.UnsignedShort);
+					return (pt == PixelType.UInt8 || pt == PixelType.UInt16);
 				}
 				return false;
 			}

@@ -244,7 +244,7 @@ namespace calnera.browser
         /// </summary>
         public void fireRegionModified(IImage5D image, int frame, int plane, System.Drawing.Rectangle region)
         {
-            fireRegionModified(image, frame, plane);
+            RegionModified?.Invoke(this, new RegionModifiedEventArgs(image, frame, plane, region));
         }
 
         public void fireGlobalRegionModified(IImage5D image)

@@ -264,7 +264,7 @@ namespace calnera.browser
     }
 
     /// <summary>Pixels of a scope were written: one plane of one frame, or everywhere (Global).</summary>
-    public class RegionModifiedEventArgs : ScopeEventArgs
+    public partial class RegionModifiedEventArgs : ScopeEventArgs
     {
         public RegionModifiedEventArgs(IImage5D image, int frame, int plane) : base(image)
         {
