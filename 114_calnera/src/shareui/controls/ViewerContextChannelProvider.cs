@@ -45,19 +45,19 @@ namespace calnera.shareui.controls
             SetDocumentAndScope(m_viewerContext.getDocument(), e.Image);
         }
 
-        private void HandleDocumentChanged(ViewModel sender, DocumentChangedEventArgs args)
+        private void HandleDocumentChanged(object sender, DocumentChangedEventArgs args)
         {
-            SetDocumentAndScope(args.NewDocument, ((StackViewModel)sender).getScope());
+            SetDocumentAndScope(args.NewDocument, m_viewerContext.getStackViewModel().getScope()); // the sender is the viewer context
         }
 
-        private void HandleChannelVisibilityChanged(StackViewModel sender,
+        private void HandleChannelVisibilityChanged(object sender,
             ChannelVisibilityChangedEventArgs args)
         {
             if (!ShowOnlyVisibleChannels)
                 return;
 
             // When all channels are shown, visibility changes don't alter the list.
-            VisibleChannels = sender.getVisibleChannels().Select(c => (int)c);
+            VisibleChannels = args.VisibleChannels.Select(c => (int)c); // the host raises it from the viewer context, with the stack view model's visible channels
         }
 
         private void SetDocumentAndScope(Document document, IImage5D image)
