@@ -83,7 +83,7 @@ namespace calnera.browser
     }
 
     /// <summary>Channels, planes or frames of a scope were inserted or removed.</summary>
-    public class DocumentStructureChangedEventArgs : ScopeEventArgs
+    public partial class DocumentStructureChangedEventArgs : ScopeEventArgs
     {
         public DocumentStructureChangedEventArgs(IImage5D image, DocumentStructureChangedType change, int index, int count) : base(image)
         {
@@ -264,7 +264,7 @@ namespace calnera.browser
     }
 
     /// <summary>Pixels of a scope were written: one plane of one frame, or everywhere (Global).</summary>
-    public class RegionModifiedEventArgs : ScopeEventArgs
+    public partial class RegionModifiedEventArgs : ScopeEventArgs
     {
         public RegionModifiedEventArgs(IImage5D image, int frame, int plane) : base(image)
         {
