@@ -77,6 +77,7 @@ namespace calnera.objectstore
         Parents          = Children,
         Properties       = Attributes,
         MEASUREMENTS     = Features,
+        RelatedObjects   = Children, MetaData = Scope | Name | Color | Attributes, // the names the object table (109) loads with
         All              = Scope | Geometry | Tags | TrackLayout | Children | Bounds | Color | Name | Attributes | Features,
     }
 }

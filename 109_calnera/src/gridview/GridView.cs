@@ -570,8 +570,8 @@ namespace calnera.gridview
 			{
 				default:
 					break;
-				case ColumnListChangedType.ColumnsAddedOrRemoved:
-				case ColumnListChangedType.ColumnReordered:
+				case ColumnListChangedType.ColumnsAdded:
+				case ColumnListChangedType.ColumnsRemoved:
 					clearPageCache = true;
 					recalculateLayoutData = true;
 					break;

@@ -1,13 +1,10 @@
 using calnera.browser;
 using calnera.browser.menus;
 using calnera.browser.runtime;
-using calnera.browser.status;
-using calnera.browser.utils;
 using calnera.ImageAbstraction;
 using calnera.objectstore.attributes;
 using calnera.objectstore.figures;
 using calnera.objectstore.regionmask;
-using calnera.objectstore.storage;
 using System.Windows.Forms;
 
 namespace calnera.objectstoreui

@@ -1,28 +1,18 @@
 using calnera.browser;
 using calnera.browser.commands;
-using calnera.browser.filters;
 using calnera.browser.menus;
 using calnera.browser.runtime;
-using calnera.browser.utils;
 using calnera.ImageAbstraction;
 using calnera.objectstore.attributes;
 using calnera.objectstore.features;
 using calnera.objectstore.figures;
-using calnera.objectstore.graph;
-using calnera.objectstore.graph.impl;
 using calnera.objectstore.regionmask;
-using calnera.objectstore.storage;
 using calnera.objectstoreui;
 using calnera.objectstoreui.actions;
-using calnera.objectstoreui.dialogs;
 using calnera.objectstoreui.featureeditors;
-using calnera.objectstoreui.labelmask;
 using calnera.objectstoreui.menus;
 using calnera.objectstoreui.palette;
-using calnera.objectstoreui.properties;
-using calnera.objectstoreui.selections;
 using calnera.objectstoreui.tools;
-using calnera.vision.ui.dialogs;
 
 namespace calnera.objectstoreui
 {

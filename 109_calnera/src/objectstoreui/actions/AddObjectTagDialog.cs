@@ -4,8 +4,6 @@ using System.Windows.Forms;
 
 using Microsoft.Extensions.Logging;
 
-using ImageAbstraction;
-using calnera.ImageAbstraction.Core;
 
 using BrowserControls;
 using BrowserControls.Dialogs;

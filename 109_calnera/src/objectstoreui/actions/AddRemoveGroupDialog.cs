@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 
-using ImageAbstraction;
 
 using BrowserControls;
 using BrowserControls.Dialogs;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using calnera.browser;
-using calnera.browser.varia;
 using calnera.ImageAbstraction;
 
 using calnera.objectstore.commands;

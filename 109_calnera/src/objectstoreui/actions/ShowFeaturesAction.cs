@@ -1,6 +1,5 @@
 using calnera.ImageAbstraction;
 using calnera.objectstore.features;
-using calnera.objectstoreui.table.main;
 using System.Windows.Forms;
 using calnera.browser;
 using calnera.objectstore;

@@ -3,8 +3,6 @@ using calnera.gridview;
 using calnera.objectstore;
 using calnera.objectstore.commands;
 using calnera.objectstore.features;
-using calnera.objectstore.queries;
-using calnera.objectstoreui.loaders;
 using FeatureFilter = System.Func<calnera.objectstore.ObjectTag, bool>;
 
 namespace calnera.objectstoreui.data

@@ -4,6 +4,7 @@ using calnera.objectstore.features;
 using calnera.objectstoreui.dialog;
 using calnera.objectstoreui.preferences;
 using Microsoft.Extensions.Logging;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace calnera.objectstoreui.data;

@@ -3,6 +3,7 @@ using calnera.browser.image;
 using calnera.ImageAbstraction;
 using calnera.objectstore;
 using Microsoft.Extensions.Logging;
+using System.Threading;
 
 namespace calnera.objectstoreui.data;
 

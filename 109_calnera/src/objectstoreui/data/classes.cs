@@ -18,7 +18,6 @@ using calnera.browser.jobs;
 using calnera.browser.util;
 
 using calnera.ImageAbstraction;
-using calnera.ImageAbstraction.Core;
 using System.Windows.Forms;
 
 namespace calnera.objectstoreui.data {

@@ -1,6 +1,5 @@
 using calnera.gridview;
 using calnera.objectstore.features;
-using calnera.objectstore.features.filter;
 using calnera.units;
 
 namespace calnera.objectstoreui.dialog

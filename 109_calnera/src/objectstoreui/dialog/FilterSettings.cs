@@ -12,7 +12,6 @@ using calnera.objectstore.commands.jobs;
 using calnera.objectstore.features;
 using calnera.objectstoreui.actions;
 using calnera.objectstoreui.data;
-using calnera.objectstoreui.wpf.model;
 using calnera.visionui;
 
 namespace calnera.objectstoreui.dialog

@@ -15,7 +15,6 @@ using calnera.objectstoreui.actions;
 using calnera.objectstoreui.data;
 using calnera.objectstoreui.excelexport;
 using calnera.objectstoreui.features;
-using Shra.Escience.Browser.Viewer.Properties;
 using calnera.browser.actions;
 using calnera.browser.image;
 using calnera.browser.jobs;

@@ -1,15 +1,11 @@
 using calnera.browser.menus;
 using calnera.objectstore;
 using calnera.objectstore.features;
-using calnera.ImageAbstraction.Common;
 using System;
 using System.Drawing;
 using calnera.ImageAbstraction;
 using calnera.browser.ui;
 using calnera.browser;
-using calnera.visionui.imaging;
-using calnera.objectstore.anatomy;
-using objectDb = calnera.objectstoredb.db;
 using System.Windows.Forms;
 using calnera.objectstore.styles;
 using calnera.gridview;
@@ -24,7 +20,7 @@ namespace calnera.objectstoreui.dialog
     {
         private ObjectStoreDialog m_parent;
         private Object m_selection;
-        private IMenuToolbarManager m_menuManager;
+        private MenuToolbarManager m_menuManager;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="ObjectStoreDialogContextMenu"/> class.

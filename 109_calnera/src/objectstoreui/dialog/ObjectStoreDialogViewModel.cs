@@ -2,10 +2,7 @@ using System.ComponentModel;
 using calnera.browser;
 using calnera.browser.image;
 using calnera.objectstoreui.data;
-using calnera.ui.Common;
 using calnera.visionui;
-using calnera.visionui.boxes;
-using calnera.Common.WPF.Framework;
 
 namespace calnera.objectstoreui.dialog
 {

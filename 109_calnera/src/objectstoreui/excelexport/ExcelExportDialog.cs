@@ -1,5 +1,4 @@
 using calnera.browser;
-using calnera.imagecore.interop.common;
 using calnera.ImageAbstraction;
 using calnera.objectstore.excelexport;
 using calnera.objectstore.features;

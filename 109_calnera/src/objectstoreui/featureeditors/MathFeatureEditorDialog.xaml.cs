@@ -1,5 +1,4 @@
 using calnera.browser;
-using calnera.browser.extensions.common;
 using calnera.objectstore.features;
 using calnera.objectstoreui.features;
 using BrowserControls;

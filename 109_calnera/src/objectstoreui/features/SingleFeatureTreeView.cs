@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Windows.Forms;
 
 using calnera.objectstore.features;
 

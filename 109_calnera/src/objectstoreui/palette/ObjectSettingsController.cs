@@ -1,7 +1,6 @@
 using calnera.browser;
 using calnera.objectstore.styles;
 using calnera.visionui;
-using calnera.visionui.editing;
 using System;
 using System.ComponentModel;
 using System.Linq;

@@ -2,6 +2,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using calnera.gridview;
 using calnera.objectstoreui.data;
+using calnera.objectstoreui.dialog;
 using calnera.units;
 
 namespace calnera.objectstoreui.renderers;

@@ -6,7 +6,6 @@ using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 using System.Linq;
 using static calnera.BrowserUI;
-using calnera.objectstoreui.image.segmentation;
 using calnera.objectstore.styles;
 
 namespace calnera.objectstoreui.statistics

@@ -1157,7 +1157,7 @@ namespace calnera.objectstoreui.statistics
         /// Progress from a cancelled load is dropped so it cannot overwrite the bar of the load
         /// that replaced it.
         /// </summary>
-        private void ProgressChanged(IProgressMonitor sender, ProgressChangedEventArgs e)
+        private void ProgressChanged(IProgressMonitor sender, calnera.ImageAbstraction.ProgressChangedEventArgs e)
         {
             if (sender.IsCanceled)
             {

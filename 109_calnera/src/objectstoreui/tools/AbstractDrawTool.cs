@@ -1,6 +1,5 @@
 using calnera.objectstore;
 using calnera.objectstore.commands;
-using calnera.objectstore.drawobjects;
 using calnera.objectstore.figures;
 using calnera.objectstore.geometry;
 using calnera.objectstore.regionmask;

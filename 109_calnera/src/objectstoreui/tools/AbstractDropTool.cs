@@ -4,16 +4,12 @@ using System.Linq;
 using System.Windows.Forms;
 
 using calnera.browser.drawing;
-using calnera.browser.viewer;
 using calnera.objectstore;
 using calnera.objectstoreui.tools;
-using calnera.objectstoreui.utilities;
 using calnera.objectstore.geometry;
 using calnera.objectstore.commands;
 using calnera.objectstore.figures;
 using calnera.objectstore.features;
-using calnera.objectstore.thumbnails;
-using calnera.tasks;
 using calnera.visionui;
 
 using calnera.objectstore.regionmask;

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 
 using calnera.browser;
 using calnera.browser.drawing;
-using calnera.objectstoreui.view;
 using calnera.shareui.tools.actions;
 
 namespace calnera.objectstoreui.tools {

@@ -25,7 +25,6 @@ using calnera.visionui.tools;
 using calnera.objectstore.styles;
 using calnera.objectstore.styles.commands;
 using calnera.visionui;
-using calnera.objectstoreui.tools.actions;
 
 namespace calnera.objectstoreui.tools {
 

@@ -1,17 +1,7 @@
 using calnera.browser;
-using calnera.browser.controls;
 using calnera.ImageAbstraction;
-using calnera.MediaServices;
-using calnera.objectstoreui.tools.actions;
-using calnera.objectstoreui.tools.dialogs;
 using calnera.shareui.tools;
 using calnera.shareui.tools.actions;
-using ObjectStore.Contracts.Interfaces;
-using ObjectStore.Features.Export.Interfaces.Export;
-using ObjectStore.Features.Export.Interfaces.Sampling;
-using ObjectStore.Features.Export.Interfaces.Settings;
-using ObjectStore.Features.Export.Utils;
-using sam.csharp;
 using System;
 using System.ComponentModel;
 using System.Drawing;

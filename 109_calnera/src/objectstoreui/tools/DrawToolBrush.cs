@@ -9,9 +9,7 @@ using calnera.browser.drawing;
 using calnera.browser.util;
 using calnera.objectstore.figures;
 using calnera.objectstore.regionmask;
-using calnera.objectstoreui.drawing;
 using calnera.objectstoreui.preferences;
-using calnera.objectstoreui.processing.injection;
 
 using static calnera.objectstore.geometry.FigureObjectsExtensions;
 using static calnera.objectstore.regionmask.RegionMaskOperations;

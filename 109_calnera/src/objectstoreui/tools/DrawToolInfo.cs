@@ -1,11 +1,7 @@
 using calnera.browser.drawing;
 using calnera.browser.util;
-using calnera.objectstore.description;
 using calnera.objectstore.geometry;
 using calnera.objectstore.regionmask;
-using calnera.objectstoreui.view;
-using calnera.objectstoreui.view.objects;
-using calnera.visionui.drawing;
 using calnera.visionui.tools;
 using TeltaTec;
 using TeltaTec.Resources;

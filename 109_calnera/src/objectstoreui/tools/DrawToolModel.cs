@@ -11,17 +11,10 @@ using System.Windows;
 
 using calnera.browser;
 using calnera.deeplearning.sam;
-using calnera.loggingnet;
-using calnera.loggingnet.debug;
-using calnera.loggingnet.shareui;
 using calnera.objectstore;
 using calnera.objectstore.figures;
-using calnera.objectstore.ObjectLibrary;
-using calnera.objectstore.ObjectLibrary.Commands;
 using calnera.objectstoreui.preferences;
 using calnera.shareui.tools.actions;
-using calnera.shareui.tools.actions.opencv.Interop;
-using calnera.ShareUI.Wpf.Extensions;
 
 namespace calnera.objectstoreui.tools;
 

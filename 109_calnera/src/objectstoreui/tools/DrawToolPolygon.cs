@@ -1,7 +1,6 @@
 using System.Drawing;
 using System.Linq;
 
-using calnera.objectstore.ObjectLibrary;
 using calnera.browser.drawing;
 using calnera.objectstore.figures;
 

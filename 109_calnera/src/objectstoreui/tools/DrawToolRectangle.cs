@@ -1,5 +1,4 @@
 using calnera.browser.drawing;
-using calnera.objectstore.ObjectLibrary;
 
 namespace calnera.objectstoreui.tools;
 

@@ -1,7 +1,6 @@
 using System;
 using calnera.browser;
 using calnera.browser.commands;
-using calnera.browser.controls;
 using calnera.browser.drawing;
 using calnera.browser.jobs;
 using calnera.analysis.preferences;

@@ -3,8 +3,6 @@ using System.Windows.Forms;
 using System.Drawing;
 
 using calnera.browser.drawing;
-using calnera.objectstore.procedures;
-using calnera.browser.viewer;
 
 using calnera.objectstore;
 using calnera.objectstore.geometry;

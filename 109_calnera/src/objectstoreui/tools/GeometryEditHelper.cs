@@ -6,10 +6,7 @@ using System.Threading;
 using calnera.objectstore;
 using calnera.objectstore.commands.convert;
 using calnera.objectstore.geometry;
-using calnera.objectstore.geometry.interpolation;
-using calnera.objectstore.imageprocessing.operations;
 using calnera.objectstore.regionmask;
-using calnera.objectstore.regionmask.transformations.distancecalculation;
 
 namespace calnera.objectstoreui.tools
 {

@@ -9,7 +9,6 @@ using calnera.objectstore.features;
 using calnera.objectstore.figures;
 using calnera.objectstore.geometry;
 using calnera.objectstore.regionmask;
-using calnera.objectstore.segmentation.RegionGrowing;
 using calnera.visionui;
 using calnera.visionui.tools;
 using calnera.objectstoreui.tools;
@@ -20,7 +19,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using ViewerContext = calnera.browser.ViewerContext;
-using calnera.visionui.ui;
 
 namespace calnera.objectstoreui.tools
 {

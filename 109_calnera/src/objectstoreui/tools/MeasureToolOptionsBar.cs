@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using calnera.objectstore.state.training;
-using calnera.ObjectStore;
 using BrowserControls;
 
 namespace calnera.objectstoreui.tools

@@ -5,7 +5,6 @@ using System.Linq;
 using calnera.browser;
 using calnera.browser.drawing;
 using calnera.objectstore.figures;
-using calnera.ObjectStore;
 using System.Drawing.Drawing2D;
 using calnera.objectstore.regionmask;
 using calnera.objectstore.geometry;

@@ -8,7 +8,6 @@ using calnera.browser;
 using calnera.browser.commands;
 using calnera.browser.drawing;
 using calnera.browser.util;
-using calnera.common;
 
 using calnera.ImageAbstraction;
 
