@@ -3,14 +3,14 @@ using System.Drawing.Drawing2D;
 
 namespace calnera.objectstore.figures
 {
-	public class ColorUtils
+	public static class ColorUtils
 	{
 		/// <summary>
 		/// Negative factors darken by scaling each channel toward 0 and positive ones lighten
 		/// toward 255, keeping alpha. A factor of -0.2 turns 255 into 204, and 0.5 turns 100 into
 		/// 177.
 		/// </summary>
-		public static Color ChangeColorBrightness(Color color, float correctionFactor)
+		public static Color ChangeColorBrightness(this Color color, float correctionFactor)
 		{
 			float red = (float)color.R;
 			float green = (float)color.G;

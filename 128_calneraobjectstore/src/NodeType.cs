@@ -18,5 +18,6 @@ public enum NodeType : Byte
     End = Leaf,
     Normal = Support,
     NORMAL = Support,
-    Unknown = Undefined
+    Unknown = Undefined,
+    Intermediate = Support, Path = Support // the names the trace edit actions (023) give nodes made on an edge
 }

@@ -9,6 +9,7 @@ public enum TagSelectionMode
     AllTags,
     ObjectsWithoutTag,
     // The names the SQLite queries use for the values above.
+    HasAny = AnyTag, Any = AnyTag, HasAll = AllTags, All = AllTags, // the names of the object table (109)
     Or = AnyTag,
     OrTag = AnyTag,
     OrTags = AnyTag,

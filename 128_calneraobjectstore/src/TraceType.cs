@@ -8,5 +8,6 @@ public enum TraceType : byte
     Undefined = 0x00,
     Neuron,
     Skeleton,
-    Vessels
+    Vessels,
+    Generic = Undefined // the trace type of the plain trace edit support (023)
 }

@@ -26,8 +26,10 @@ namespace calnera.objectstore.edit.trace
     {
         Possible,
         Circle,
+        DoubleChilds,
         IncompatibleType,
-        DoubleParents
+        DoubleParents,
+        OutOfMemory
     }
 
     /// <summary>

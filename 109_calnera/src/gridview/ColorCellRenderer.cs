@@ -16,7 +16,7 @@ namespace calnera.gridview
             // fixed swatch; an unparsable string throws here.
             if (!System.Enum.TryParse(colorString, out StyleColorKind styleColorKind))
             {
-                styleColorKind = StyleColorKind.Fixed;
+                styleColorKind = StyleColorKind.Absolute;
                 color = ColorTranslator.FromHtml(colorString);
             }
 
@@ -28,7 +28,7 @@ namespace calnera.gridview
                 case StyleColorKind.SegmentBased:
                     RenderString(args, "Segment", "Segment Based");
                     break;
-                case StyleColorKind.Fixed:
+                case StyleColorKind.Absolute:
                     using (Brush brush = new SolidBrush(color))
                     {
                         args.Graphics.FillRectangle(brush, args.CellContentBounds);

@@ -93,5 +93,13 @@ namespace calnera.objectstoreui
         internal static byte[] sphere_tool_cursor => (byte[])GetObject(nameof(sphere_tool_cursor));
         internal static System.Drawing.Bitmap zoom_16 => (System.Drawing.Bitmap)GetObject(nameof(zoom_16));
         internal static System.Drawing.Bitmap zoom_reset_16 => (System.Drawing.Bitmap)GetObject(nameof(zoom_reset_16));
+        internal static System.Drawing.Bitmap add_object_tool_icon_16 => (System.Drawing.Bitmap)GetObject(nameof(add_object_tool_icon_16));
+        internal static System.Drawing.Bitmap drill_down_down_16x => (System.Drawing.Bitmap)GetObject(nameof(drill_down_down_16x));
+        internal static System.Drawing.Bitmap drill_down_top_16x => (System.Drawing.Bitmap)GetObject(nameof(drill_down_top_16x));
+        internal static System.Drawing.Bitmap drill_down_up_16x => (System.Drawing.Bitmap)GetObject(nameof(drill_down_up_16x));
+        internal static System.Drawing.Bitmap marker_tool_icon_16 => (System.Drawing.Bitmap)GetObject(nameof(marker_tool_icon_16));
+        internal static System.Drawing.Bitmap measure_object_tool_icon_16 => (System.Drawing.Bitmap)GetObject(nameof(measure_object_tool_icon_16));
+        internal static System.Drawing.Bitmap region_tool_icon_16 => (System.Drawing.Bitmap)GetObject(nameof(region_tool_icon_16));
+        internal static System.Drawing.Bitmap sphere_tool_icon_16 => (System.Drawing.Bitmap)GetObject(nameof(sphere_tool_icon_16));
     }
 }

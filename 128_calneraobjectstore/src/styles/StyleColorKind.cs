@@ -24,5 +24,6 @@ public enum StyleColorKind
     TraceDepthBased = TraceDepth,
     TraceComponentBased = TraceComponent,
     TraceStructureBased = TraceStrucutre,
+    SegmentBased = Child, TimeBased = TrackTime, FromSegmentationTimeTrack = TrackTime, RandomEachObject = Random, Distributed = Random, // the names of the object table and its plots (109)
     Absolute = Simple
 }

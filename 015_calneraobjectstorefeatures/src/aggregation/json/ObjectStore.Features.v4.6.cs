@@ -504,6 +504,7 @@ namespace calnera.objectstore.features
         StringList = 15,
         UInt32 = 16,
         Other = 99,
+        ObjectType = 17, ID = Id, // the names of the object table (109); object types are read as Int64
         // The names the feature and export code uses for the values above.
         Int = Int32,
         Integer32 = Int32,

@@ -1,7 +1,9 @@
 using calnera.browser.util;
 using calnera.gridview;
 using calnera.objectstore.features;
+using calnera.objectstore.figures;
 using calnera.objectstoreui.data;
+using calnera.objectstoreui.renderers;
 using calnera.units;
 using Vision.ProductUsage;
 using BrowserControls.Dialogs;

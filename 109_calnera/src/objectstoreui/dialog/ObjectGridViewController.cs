@@ -505,7 +505,7 @@ namespace calnera.objectstoreui.dialog
         /// </summary>
         void OnColumnListChanged(object sender, ColumnListChangedEventArgs e)
         {
-            if (e.Change == ColumnListChange.VisibilityChanged)
+            if (e.Change == ColumnListChangedType.ColumnsAdded || e.Change == ColumnListChangedType.ColumnsRemoved)
             {
                 RefreshSummary();
             }

@@ -157,7 +157,7 @@ namespace calnera.objectstoreui.dialog
         /// </summary>
         /// <param name="source">The viewer selection source.</param>
         /// <param name="args">The (empty) viewer context arguments.</param>
-        private void OnViewSelectionChanged(ViewSelection source, ViewSelectionEventArgs args)
+        private void OnViewSelectionChanged(object sender, ViewSelectionEventArgs args)
         {
             // Runs later on the UI side; the suspend check happens at that time, not when the
             // event fires.
@@ -170,7 +170,7 @@ namespace calnera.objectstoreui.dialog
                 m_suspendUpdate++;
                 // Takes the ids once so both grids get the same set even if the viewer changes
                 // meanwhile.
-                var viewSelection = source.ToArray();
+                var viewSelection = ((ViewSelection)sender).ToArray();
 
                 // update grid view selections
                 m_selection1.SetObjectIds(viewSelection);
@@ -185,7 +185,7 @@ namespace calnera.objectstoreui.dialog
                     var viewItems = m_dialogModel.ViewModel1.Items;
                     for (int i = 0; i < viewItems.Count; i++)
                     {
-                        var item = viewItems.GetItemAt(i) as ObjectReference;
+                        var item = viewItems.GetItemAt(i) as calnera.objectstoreui.data.ObjectReference;
                         if (item != null && item.Id == selectedId)
                         {
                             m_gridView1.FirstDisplayedScrollingRowIndex = i;

@@ -342,7 +342,7 @@ namespace calnera.objectstoreui.statistics
         /// Follows the active document so object changes of the new document reach this page and
         /// the old one stops calling it.
         /// </summary>
-        private void OnDocumentChanged(ViewModel sender, DocumentChangedEventArgs args)
+        private void OnDocumentChanged(object sender, DocumentChangedEventArgs args)
         {
             if (args.OldDocument != null)
             {
@@ -401,7 +401,7 @@ namespace calnera.objectstoreui.statistics
             m_viewerContext.getStackViewModel().getViewSelection().ViewSelectionChanged -= OnViewSelectionChanged;
         }
 
-        private void OnViewSelectionChanged(ViewSelection viewSelection, ViewSelectionEventArgs empty)
+        private void OnViewSelectionChanged(object viewSelection, ViewSelectionEventArgs empty)
         {
             if (m_updating)
             {

@@ -139,7 +139,7 @@ namespace calnera.browser
     }
 
     /// <summary>A property of the view selection changed.</summary>
-    public class ViewSelectionEventArgs : EventArgs
+    public partial class ViewSelectionEventArgs : EventArgs
     {
         public ViewSelectionEventArgs(string propertyName)
         {

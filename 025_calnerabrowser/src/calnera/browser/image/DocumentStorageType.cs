@@ -13,6 +13,7 @@ namespace calnera.browser.image
         AnalysisDocument = Analysis,
         AnalysisStorage = Analysis,
         AnalysisStore = Analysis,
+        Raw = -1, NONE = Raw, ExternDocument = -2, IN_RAM = Analysis, SDB = Analysis, ON_DISK = Objects, TrackingDocument = Objects, Lookup = Objects, // the names of the object table (109); Raw: neither store
         SpatialStore = Objects
     }
 }
