@@ -19,5 +19,5 @@ public enum NodeType : Byte
     Normal = Support,
     NORMAL = Support,
     Unknown = Undefined,
-    Intermediate = Support, Path = Support // the names the trace edit actions (023) give nodes made on an edge
+    Intermediate = Support, Path = Support, RootNodeWithConnectionToSomaObject = Root // the names the trace edit actions (023) give nodes made on an edge
 }

@@ -20,5 +20,6 @@ public enum SemanticType : byte
     BasalDendrite = Dendrite,
     // The name a new trace component gets its type by.
     DEFAULT = Undefined,
-    Default = Undefined
+    Default = Undefined,
+    Neurite = Undefined, NeuriteExtension = Spine // the names the neuron editing (023) uses; Neurite is the plain type 1
 }

@@ -39,6 +39,7 @@ public struct TracePoint
     /// <summary>
     /// Compares position only; Radius is ignored, so points differing only in radius are equal.
     /// </summary>
+    public static implicit operator geometry.Point3DD(TracePoint p) => new geometry.Point3DD(p.X, p.Y, p.Z); // the position, as the point numerics (039) take it
     public static bool operator ==(TracePoint left, TracePoint right)
     {
         return EpsilonEquals(left.X, right.X) &&

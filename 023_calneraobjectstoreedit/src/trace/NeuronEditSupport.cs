@@ -827,7 +827,7 @@ namespace calnera.objectstore.edit.trace
                 {
                     TracePoint point = points[i];
 
-                    TraceNumerics.DistanceToLine(editSupport.Session.PixelSize, currentPos, point, start.PositionInStackSpace, ref distance, ref position, ref closestPoint);
+                    TraceNumerics.DistanceToLine(editSupport.Session.PixelSize, currentPos, point, start.PositionInStackSpace, out distance, out position, out closestPoint);
                     if (distance < maxDistance && position >= 0 && position < 1)
                     {
                         singleJunctionIndex = i;
@@ -849,7 +849,7 @@ namespace calnera.objectstore.edit.trace
                 for (int i = 0; i < points.Length; i++)
                 {
                     TracePoint currentPoint = points[i];
-                    TracePointReference junctionPointReference = editSupport.LocationProvider.FindPointInStackSpace(currentPoint.X, currentPoint.Y, currentPoint.Z, minProximityFactor * currentPoint.Radius, false, editSupport);
+                    TracePointReference junctionPointReference = editSupport.LocationProvider.FindPointInStackSpace(currentPoint.X, currentPoint.Y, currentPoint.Z, (float)(minProximityFactor * currentPoint.Radius), false, editSupport);
                     if (junctionPointReference != null)
                     {
                         singleJunctionIndex = i;
@@ -945,7 +945,7 @@ namespace calnera.objectstore.edit.trace
                     TracePoint lookAt = lookFor.PositionInStackSpace;
                     itemsRemainingOfCurrentLevel--;
 
-                    TraceNumerics.DistanceToLine(start.EditSupport.Session.PixelSize, lineStartPoint, lineEndPoint, lookAt, ref distance, ref positionInLineSegment, ref distancePoint);
+                    TraceNumerics.DistanceToLine(start.EditSupport.Session.PixelSize, lineStartPoint, lineEndPoint, lookAt, out distance, out positionInLineSegment, out distancePoint);
 
                     // The level counters advance depth when the current level is used up. The walk
                     // has no visited set, so points may be enqueued again across levels.
@@ -1270,7 +1270,7 @@ namespace calnera.objectstore.edit.trace
                     // Keeps the cut node and its incoming links, and removes only what lies below
                     // it. Despite their names, the outgoing variables hold the incoming edges and
                     // connections.
-                    subset.Remove(editSupport.Trace.GetComponent(toRemove), toRemove, outgoing, outgoingConnections);
+                    subset.Remove(editSupport.Trace.GetComponent(toRemove), toRemove, outgoing.ToArray(), outgoingConnections.ToArray());
                     if (subset.Components.Any())
                     {
                         RemoveConnectedComponentAction removeAction = new RemoveConnectedComponentAction(editSupport, subset);

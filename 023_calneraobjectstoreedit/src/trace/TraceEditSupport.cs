@@ -397,7 +397,7 @@ namespace calnera.objectstore.edit.trace
                 if (start.IsNode) startNode = start.Node;
                 else
                 {
-                    var splitAction = new SplitTraceEdgeAction(start.EditSupport, start.Edge, start.Index);
+                    var splitAction = new SplitTraceEdgeAction(start.EditSupport, start.Edge, start.Index, true);
                     Session.Execute(splitAction);
                     startNode = splitAction.Node;
                 }
@@ -405,7 +405,7 @@ namespace calnera.objectstore.edit.trace
                 if (end.IsNode) endNode = end.Node;
                 else
                 {
-                    var splitAction = new SplitTraceEdgeAction(end.EditSupport, end.Edge, end.Index);
+                    var splitAction = new SplitTraceEdgeAction(end.EditSupport, end.Edge, end.Index, true);
                     Session.Execute(splitAction);
                     endNode = splitAction.Node;
                 }
@@ -415,7 +415,7 @@ namespace calnera.objectstore.edit.trace
                 {
                     // The end's whole connected component moves into start's trace, and endNode is
                     // remapped because the move creates new part instances.
-                    var cc = TraceConnectedComponentExtractor.GetConnectedComponent(end.EditSupport.Trace, endNode);
+                    var cc = TraceConnectedComponentExtractor.GetConnectedComponent(end.EditSupport.Trace, endNode, ExtractionConnectionType.All);
                     var moveCommand = new MoveTraceConnectedComponentAction(end.EditSupport, start.EditSupport, cc);
                     Session.Execute(moveCommand);
                     endNode = moveCommand.PartMapping[endNode] as TraceNode;
@@ -430,7 +430,7 @@ namespace calnera.objectstore.edit.trace
                 if (componentStart != componentEnd && componentStart.Type == componentEnd.Type)
                 {
                     var cc = TraceConnectedComponentExtractor.GetConnectedComponent(start.EditSupport.Trace, endNode, ExtractionConnectionType.Edges);
-                    var moveCommand = new MoveConnectedComponentAction(start.EditSupport, cc, componentStart); 
+                    var moveCommand = new MoveConnectedComponentAction(start.EditSupport, cc, componentStart, false); 
                     Session.Execute(moveCommand);
                     endNode = moveCommand.PartMapping[endNode] as TraceNode;
                 }
