@@ -1,6 +1,4 @@
 using calnera.browser;
-using calnera.browser.api;
-using calnera.browser.api.ui;
 using calnera.browser.gradients;
 using calnera.browser.jobs;
 using calnera.ImageAbstraction;

@@ -1,6 +1,5 @@
 using calnera.browser;
 using calnera.objectstoreui.features;
-using calnera.objectstoreui.wpf.colors;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;

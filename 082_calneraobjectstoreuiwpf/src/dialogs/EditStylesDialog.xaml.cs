@@ -1,5 +1,3 @@
-using calnera.Net.Graphics;
-using calnera.UI;
 using BrowserControls;
 using System;
 using System.Collections.Generic;
