@@ -16,7 +16,6 @@ using calnera.objectstore.regionmask;
 
 using Color = System.Drawing.Color;
 using Point = System.Drawing.Point;
-using Image = calnera.browser.media.Image;
 
 namespace calnera.objectstoreui.tools
 {

@@ -8,6 +8,7 @@ using calnera.objectstore;
 using calnera.objectstore.features;
 
 using BrowserControls;
+using SegmentedControl = BrowserControls.SegmentedControl;
 
 // ReSharper disable StringLiteralTypo
 
