@@ -7,7 +7,7 @@ namespace calnera.visionui
     /// Shared pictures of the object colour settings: the gradient that time-based track colours
     /// run along (early time points blue, late ones red), drawn once.
     /// </summary>
-    public static class ObjectColorSettings
+    public static partial class ObjectColorSettings
     {
         private static Bitmap s_trackGradientImage;
 
