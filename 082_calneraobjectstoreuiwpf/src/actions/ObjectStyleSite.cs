@@ -16,7 +16,7 @@ using System.Linq;
 using System.Windows.Input;
 using Vision.Wpf.Controls;
 
-using Browser = calnera.browser.api.Browser;
+using Browser = calnera.Browser;
 
 namespace calnera.objectstoreui.wpf.actions
 {
