@@ -77,7 +77,7 @@ namespace calnera.objectstore
         Parents          = Children,
         Properties       = Attributes,
         MEASUREMENTS     = Features,
-        RelatedObjects   = Children, MetaData = Scope | Name | Color | Attributes, Outlines = Geometry, Regions = Geometry, AllGeometries = Geometry, ObjectType = Scope, // the names the object table (109) loads with
+        RelatedObjects   = Children, MetaData = Scope | Name | Color | Attributes, Outlines = Geometry, Regions = Geometry, AllGeometries = Geometry, ObjectType = Scope, CORE = Core, // the names the object table (109) loads with
         All              = Scope | Geometry | Tags | TrackLayout | Children | Bounds | Color | Name | Attributes | Features,
     }
 }

@@ -7,6 +7,7 @@ namespace calnera.objectstore.commands.jobs
     public enum ObjectImportExportMode
     {
         DocumentToFile = 1,
-        FileToDocument = 2
+        FileToDocument = 2,
+        Export = DocumentToFile, Import = FileToDocument // the names of the object import/export actions (109)
     }
 }

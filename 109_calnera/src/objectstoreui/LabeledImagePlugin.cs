@@ -2,7 +2,6 @@ using calnera.browser;
 using calnera.browser.menus;
 using calnera.browser.runtime;
 using calnera.ImageAbstraction;
-using calnera.objectstore.attributes;
 using calnera.objectstore.figures;
 using calnera.objectstore.regionmask;
 using System.Windows.Forms;

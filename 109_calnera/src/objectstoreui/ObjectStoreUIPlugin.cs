@@ -3,7 +3,6 @@ using calnera.browser.commands;
 using calnera.browser.menus;
 using calnera.browser.runtime;
 using calnera.ImageAbstraction;
-using calnera.objectstore.attributes;
 using calnera.objectstore.features;
 using calnera.objectstore.figures;
 using calnera.objectstore.regionmask;

@@ -8,7 +8,7 @@ namespace calnera.visionui
     /// data, the primary and secondary filter and how they combine, and which segments and tracks
     /// are drawn. A value: a view takes a changed copy back.
     /// </summary>
-    public struct ObjectViewSettings : IEquatable<ObjectViewSettings>
+    public partial struct ObjectViewSettings : IEquatable<ObjectViewSettings>
     {
         /// <summary>Objects of the analysis data instead of the document's object store.</summary>
         public bool UseAnalysis { get; set; }

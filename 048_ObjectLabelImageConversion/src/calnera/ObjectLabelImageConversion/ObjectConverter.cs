@@ -29,7 +29,8 @@ namespace calnera.ObjectLabelImageConversion
     /// empty or distributed over one or more output channels. Shapes are not decomposed furhter
     /// into its geometric connected components.
     /// </summary>
-    MaskImage
+    MaskImage,
+    Labeled = LabeledImage, Masked = MaskImage // the names of the label image export dialog (109)
   }
 
   /// <summary>

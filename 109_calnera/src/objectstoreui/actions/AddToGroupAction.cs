@@ -47,7 +47,7 @@ namespace calnera.objectstoreui.actions
                 objectFilter.SetScope(scopeId);
                 // Lists only group objects and their core data, which is enough for an id and a
                 // name.
-                objectFilter.ObjectTypes = new[] { ObjectTypes.GROUP };   // select only groups
+                objectFilter.ObjectTypes = new[] { ObjectTypes.Group };   // select only groups
                 objectFilter.SetParts(ObjectParts.CORE);                 // select only core data
                 groupReferences = ObjectStoreHelper.LoadObjects(objectStore, objectFilter).
                     Select(group => new GroupReference() { Id = group.Id, Name = group.Name }).ToArray();

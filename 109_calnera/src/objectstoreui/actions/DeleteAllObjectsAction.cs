@@ -23,7 +23,7 @@ namespace calnera.objectstoreui.actions
         public override void Run(ViewerContext viewerContext, object userData)
         {
             Document doc = viewerContext.getDocument();
-            ScopeDescriptor[] scopeDescriptors = ScopeLabelProvider.GetAllScopeDescriptors(doc, true);
+            calnera.browser.labelprovider.ScopeDescriptor[] scopeDescriptors = ScopeLabelProvider.GetAllScopeDescriptors(doc, true);
             DeleteAllObjectsViewModel vm = new()
             {
                 ImageSets = scopeDescriptors.Select(sd => new ImageSetItem

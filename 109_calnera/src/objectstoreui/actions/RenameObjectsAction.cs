@@ -2,7 +2,6 @@ using calnera.browser;
 using calnera.browser.commands;
 using calnera.objectstore.commands;
 using System.Windows.Forms;
-using CoreFeatUI = calnera.objectstore.commands.CoreFeatureUtilities;
 
 namespace calnera.objectstoreui.actions
 {
