@@ -9,6 +9,8 @@ using calnera.ImageAbstraction;
 using calnera.ImageAbstraction.Sis;
 using calnera.objectstore;
 using calnera.objectstore.commands;
+using calnera.objectstore.features;
+using calnera.ObjectLabelImageConversion;
 using calnera.objectstoreui.actions;
 using Xunit;
 
@@ -39,15 +41,30 @@ namespace ObjectStore.Tests
         private long CreateRegion(int x)
         {
             var create = new CreateRegionCommand(m_document, new Rectangle(x, 1, 2, 2), 0, 0);
+            create.SetScope(m_document.GetObjectStoreFactory(false).GetScopeID(m_document.ImageContainer.DefaultImage));
             Assert.True(m_document.executeCommand(create));
             return create.CreatedObjectId;
         }
 
-        private long[] ExportedIds(StackViewModel model)
+        /// <summary>The bounds of what the export would write, with its source made as the action makes it.</summary>
+        private ObjectBounds ExportedBounds(StackViewModel model)
         {
-            var selections = ExportLabeledImageAction.GetSelections(model, new[] { ObjectTypes.Region, ObjectTypes.Segment, ObjectTypes.Marker }).ToArray();
-            using (var store = m_document.GetObjectStoreFactory(false).CreateStore())
-                return selections.SelectMany(s => store.LoadObjects(s)).Select(o => o.Id).OrderBy(id => id).ToArray();
+            var source = new ObjectStorageExportSource
+            {
+                Document = m_document,
+                ObjectStoreFactory = m_document.GetObjectStoreFactory(false),
+                RegionOfInterest = new ObjectBounds(0, 15, 0, 11, 0, 0, 0, 0),
+                Selections = ExportLabeledImageAction.GetSelections(model, new[] { ObjectTypes.Region, ObjectTypes.Segment, ObjectTypes.Marker }).ToArray()
+            };
+            source.InitLoadingObjects();
+            try
+            {
+                return source.GetObjectBounds(0, 0, 0, 0);
+            }
+            finally
+            {
+                source.FinishLoadingObjects();
+            }
         }
 
         [Fact]
@@ -58,10 +75,15 @@ namespace ObjectStore.Tests
             viewer.setDocument(m_document);
             StackViewModel model = viewer.getStackViewModel();
 
-            Assert.Equal(new[] { a, b, c }, ExportedIds(model));
+            ObjectBounds all = ExportedBounds(model);
+            // Region bounds end one past the last pixel column: x 9..10 gives X2 = 11.
+            Assert.Equal(1, all.X1);
+            Assert.Equal(11, all.X2);
 
             model.getViewSelection().Set(b);
-            Assert.Equal(new[] { b }, ExportedIds(model));
+            ObjectBounds selected = ExportedBounds(model);
+            Assert.Equal(5, selected.X1);
+            Assert.Equal(7, selected.X2);
         }
     }
 }
