@@ -445,7 +445,7 @@ namespace calnera.objectstoreui.wpf.actions
             ReloadDocumentData( DocumentChanges.All );
         }
 
-        void OnViewerContext_DocumentChanged( ViewModel sender, DocumentChangedEventArgs args )
+        void OnViewerContext_DocumentChanged( object sender, DocumentChangedEventArgs args )
         {
             SetDocument( m_viewerContext?.getDocument() );
         }
