@@ -1,6 +1,4 @@
 using calnera.browser;
-using calnera.browser.api;
-using calnera.browser.api.ui;
 using calnera.browser.gradients;
 using calnera.browser.jobs;
 using calnera.ImageAbstraction;
@@ -18,7 +16,7 @@ using System.Linq;
 using System.Windows.Input;
 using Vision.Wpf.Controls;
 
-using Browser = calnera.browser.api.Browser;
+using Browser = calnera.Browser;
 
 namespace calnera.objectstoreui.wpf.actions
 {
@@ -447,7 +445,7 @@ namespace calnera.objectstoreui.wpf.actions
             ReloadDocumentData( DocumentChanges.All );
         }
 
-        void OnViewerContext_DocumentChanged( ViewModel sender, DocumentChangedEventArgs args )
+        void OnViewerContext_DocumentChanged( object sender, DocumentChangedEventArgs args )
         {
             SetDocument( m_viewerContext?.getDocument() );
         }

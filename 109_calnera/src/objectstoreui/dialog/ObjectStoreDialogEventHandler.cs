@@ -1,22 +1,13 @@
-using calnera.Common;
 using calnera.ImageAbstraction;
 using calnera.browser;
 using calnera.visionui;
-using calnera.visionui.imaging;
-using calnera.visionui.io;
-using calnera.visionui.io.imageinfo;
 using calnera.objectstore;
-using calnera.ObjectStore.Features;
 using calnera.objectstoreui.data;
 using System;
 using System.Drawing;
 using System.Linq;
 using System.Windows;
 using System.Windows.Forms;
-using calnera.browser.io;
-using calnera.browser.visualization;
-using calnera.Common.Base;
-using calnera.ImageAbstraction.InMemory;
 using calnera.browser.image;
 using calnera.objectstore.styles;
 using calnera.objectstore.features;
@@ -112,11 +103,11 @@ namespace calnera.objectstoreui.dialog
         /// </summary>
         /// <param name="sender">The sender.</param>
         /// <param name="e">The <see cref="DocumentChangedEventArgs"/> instance containing the event data.</param>
-        private void handleDocumentChanged(ViewModel sender, DocumentChangedEventArgs e)
+        private void handleDocumentChanged(object sender, DocumentChangedEventArgs e)
         {
             // The sender is expected to be a StackViewModel; any other sender throws a
             // NullReferenceException here.
-            var imageScope = (sender as StackViewModel).getScope();
+            var imageScope = m_viewerContext.getStackViewModel().getScope();
             BrowserUI.RunUI(SetDocumentScope, e.NewDocument, imageScope);
         }
 

@@ -342,7 +342,7 @@ namespace calnera.objectstoreui.statistics
         /// Follows the active document so object changes of the new document reach this page and
         /// the old one stops calling it.
         /// </summary>
-        private void OnDocumentChanged(ViewModel sender, DocumentChangedEventArgs args)
+        private void OnDocumentChanged(object sender, DocumentChangedEventArgs args)
         {
             if (args.OldDocument != null)
             {
@@ -401,7 +401,7 @@ namespace calnera.objectstoreui.statistics
             m_viewerContext.getStackViewModel().getViewSelection().ViewSelectionChanged -= OnViewSelectionChanged;
         }
 
-        private void OnViewSelectionChanged(ViewSelection viewSelection, ViewSelectionEventArgs empty)
+        private void OnViewSelectionChanged(object viewSelection, ViewSelectionEventArgs empty)
         {
             if (m_updating)
             {
@@ -1157,7 +1157,7 @@ namespace calnera.objectstoreui.statistics
         /// Progress from a cancelled load is dropped so it cannot overwrite the bar of the load
         /// that replaced it.
         /// </summary>
-        private void ProgressChanged(IProgressMonitor sender, ProgressChangedEventArgs e)
+        private void ProgressChanged(IProgressMonitor sender, calnera.ImageAbstraction.ProgressChangedEventArgs e)
         {
             if (sender.IsCanceled)
             {

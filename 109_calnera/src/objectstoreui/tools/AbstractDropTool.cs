@@ -4,23 +4,18 @@ using System.Linq;
 using System.Windows.Forms;
 
 using calnera.browser.drawing;
-using calnera.browser.viewer;
 using calnera.objectstore;
 using calnera.objectstoreui.tools;
-using calnera.objectstoreui.utilities;
 using calnera.objectstore.geometry;
 using calnera.objectstore.commands;
 using calnera.objectstore.figures;
 using calnera.objectstore.features;
-using calnera.objectstore.thumbnails;
-using calnera.tasks;
 using calnera.visionui;
 
 using calnera.objectstore.regionmask;
 
 using Color = System.Drawing.Color;
 using Point = System.Drawing.Point;
-using Image = calnera.browser.media.Image;
 
 namespace calnera.objectstoreui.tools
 {
