@@ -532,7 +532,7 @@ namespace HistogramPanel
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="args"></param>
-        void ViewerContext_DocumentChanged(object sender, DocumentChangedEventArgs args)
+        void ViewerContext_DocumentChanged(ViewModel sender, DocumentChangedEventArgs args)
         {
             BrowserUI.RunUI(() =>
             {

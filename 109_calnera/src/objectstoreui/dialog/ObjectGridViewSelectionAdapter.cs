@@ -157,7 +157,7 @@ namespace calnera.objectstoreui.dialog
         /// </summary>
         /// <param name="source">The viewer selection source.</param>
         /// <param name="args">The (empty) viewer context arguments.</param>
-        private void OnViewSelectionChanged(object sender, ViewSelectionEventArgs args)
+        private void OnViewSelectionChanged(ViewSelection source, ViewSelectionEventArgs args)
         {
             // Runs later on the UI side; the suspend check happens at that time, not when the
             // event fires.
@@ -170,7 +170,7 @@ namespace calnera.objectstoreui.dialog
                 m_suspendUpdate++;
                 // Takes the ids once so both grids get the same set even if the viewer changes
                 // meanwhile.
-                var viewSelection = ((ViewSelection)sender).ToArray();
+                var viewSelection = source.ToArray();
 
                 // update grid view selections
                 m_selection1.SetObjectIds(viewSelection);

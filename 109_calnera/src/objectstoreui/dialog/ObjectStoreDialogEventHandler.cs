@@ -103,11 +103,11 @@ namespace calnera.objectstoreui.dialog
         /// </summary>
         /// <param name="sender">The sender.</param>
         /// <param name="e">The <see cref="DocumentChangedEventArgs"/> instance containing the event data.</param>
-        private void handleDocumentChanged(object sender, DocumentChangedEventArgs e)
+        private void handleDocumentChanged(ViewModel sender, DocumentChangedEventArgs e)
         {
             // The sender is expected to be a StackViewModel; any other sender throws a
             // NullReferenceException here.
-            var imageScope = m_viewerContext.getStackViewModel().getScope();
+            var imageScope = (sender as StackViewModel).getScope();
             BrowserUI.RunUI(SetDocumentScope, e.NewDocument, imageScope);
         }
 

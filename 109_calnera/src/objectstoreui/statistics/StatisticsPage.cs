@@ -342,7 +342,7 @@ namespace calnera.objectstoreui.statistics
         /// Follows the active document so object changes of the new document reach this page and
         /// the old one stops calling it.
         /// </summary>
-        private void OnDocumentChanged(object sender, DocumentChangedEventArgs args)
+        private void OnDocumentChanged(ViewModel sender, DocumentChangedEventArgs args)
         {
             if (args.OldDocument != null)
             {

@@ -45,19 +45,19 @@ namespace calnera.shareui.controls
             SetDocumentAndScope(m_viewerContext.getDocument(), e.Image);
         }
 
-        private void HandleDocumentChanged(object sender, DocumentChangedEventArgs args)
+        private void HandleDocumentChanged(ViewModel sender, DocumentChangedEventArgs args)
         {
-            SetDocumentAndScope(args.NewDocument, m_viewerContext.getStackViewModel().getScope()); // the sender is the viewer context
+            SetDocumentAndScope(args.NewDocument, ((StackViewModel)sender).getScope());
         }
 
-        private void HandleChannelVisibilityChanged(object sender,
+        private void HandleChannelVisibilityChanged(StackViewModel sender,
             ChannelVisibilityChangedEventArgs args)
         {
             if (!ShowOnlyVisibleChannels)
                 return;
 
             // When all channels are shown, visibility changes don't alter the list.
-            VisibleChannels = args.VisibleChannels.Select(c => (int)c); // the host raises it from the viewer context, with the stack view model's visible channels
+            VisibleChannels = sender.getVisibleChannels().Select(c => (int)c);
         }
 
         private void SetDocumentAndScope(Document document, IImage5D image)

@@ -159,7 +159,7 @@ namespace metadataviewer.viewer
             UpdateImagesetSources();
         }
 
-        private void ViewerContext_DocumentChanged(object sender, DocumentChangedEventArgs args)
+        private void ViewerContext_DocumentChanged(ViewModel sender, DocumentChangedEventArgs args)
         {
             // Context events may arrive off the UI thread, so the update is marshalled to it.
             BrowserUI.RunUI<Document>(SetDocument, args.NewDocument);

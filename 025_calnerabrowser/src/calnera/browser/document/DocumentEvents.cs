@@ -10,7 +10,7 @@ namespace calnera.browser
     public delegate void ScopeEventHandler(object sender, ScopeEventArgs e);
     public delegate void FramePlaneEventHandler(object sender, FramePlaneEventArgs e);
     public delegate void ViewPortChangedEventHandler(object sender, ViewPortChangedEventArgs e);
-    public delegate void ViewSelectionEventHandler(object sender, ViewSelectionEventArgs e);
+    public delegate void ViewSelectionEventHandler(ViewSelection sender, ViewSelectionEventArgs e);
     public delegate void ObjectHandler(object sender, ObjectEventArgs e);
     public delegate void ObjectTagHandler(object sender, ObjectTagArgs e);
     public delegate void RegionModifiedEventHandler(object sender, RegionModifiedEventArgs e);
