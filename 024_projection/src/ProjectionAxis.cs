@@ -14,6 +14,29 @@ namespace projection
         YZoverX = 2,
         XYoverT = 3,
         XZoverT = 4,
-        YZoverT = 5
+        YZoverT = 5,
+
+        // The names other callers give the three planes (projected over Z, Y or X): view plane,
+        // axis collapsed, anatomical plane.
+        XY = XYoverZ,
+        Z = XYoverZ,
+        axisZ = XYoverZ,
+        ZAxis = XYoverZ,
+        PROJ_AXIS_Z = XYoverZ,
+        AXIS_NONE = XYoverZ,
+        XZ = XZoverY,
+        Y = XZoverY,
+        axisY = XZoverY,
+        YAxis = XZoverY,
+        PROJ_AXIS_Y = XZoverY,
+        AXIS_Y = XZoverY,
+        CoronalPlane = XZoverY,
+        YZ = YZoverX,
+        ZY = YZoverX,
+        X = YZoverX,
+        XAxis = YZoverX,
+        PROJ_AXIS_X = YZoverX,
+        AXIS_X = YZoverX,
+        SagittalPlane = YZoverX
     }
 }

@@ -1,12 +1,12 @@
 using calnera.ImageAbstraction;
 using calnera.browser;
 using calnera.browser.util;
-using calnera.communication;
+// using calnera.communication; (not in this code base; nothing of it is used here)
 using calnera.data.transformation.control;
 using calnera.data.transformation.control.interaction;
 using System.Windows.Forms;
-using calnera.data.transformation.control.ui;
-using DataTransformationType = calnera.data.transformation.interfaces.DataTransformationType;
+// using calnera.data.transformation.control.ui; (not in this code base; nothing of it is used here)
+// using DataTransformationType = calnera.data.transformation.interfaces.DataTransformationType; (not in this code base; nothing of it is used here)
 namespace calnera.data.transformation;
 
 /// <summary>

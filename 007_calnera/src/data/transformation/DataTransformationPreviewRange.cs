@@ -3,7 +3,7 @@ using calnera.browser.filter;
 using calnera.ImageAbstraction;
 using calnera.browser;
 using calnera.data.transformation.geometry;
-using calnera.data.transformation.interfaces;
+// using calnera.data.transformation.interfaces; (not in this code base; nothing of it is used here)
 using calnera.objectstore.math;
 
 namespace calnera.data.transformation;

@@ -3,8 +3,8 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using System.Collections.Generic;
 using BrowserControls.Dialogs;
-using BrowserControls.Controls;
-using ImageCore.Transform;
+// using BrowserControls.Controls; (not in this code base; nothing of it is used here)
+// using ImageCore.Transform; (not in this code base; nothing of it is used here)
 using calnera.browser;
 using calnera.browser.jobs;
 

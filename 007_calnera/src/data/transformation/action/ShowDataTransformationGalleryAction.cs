@@ -2,13 +2,13 @@ using System;
 
 using calnera.ImageAbstraction;
 using calnera.browser;
-using calnera.browser.logic.pane;
+// using calnera.browser.logic.pane; (not in this code base; nothing of it is used here)
 using calnera.data.transformation.control;
 using BrowserControls;
-using calnera.browser.overlay;
-using calnera.browser.rendering;
-using calnera.browser.spotting;
-using ObjectStore;
+// using calnera.browser.overlay; (not in this code base; nothing of it is used here)
+// using calnera.browser.rendering; (not in this code base; nothing of it is used here)
+// using calnera.browser.spotting; (not in this code base; nothing of it is used here)
+// using ObjectStore; (not in this code base; nothing of it is used here)
 using static calnera.BrowserUI;
 using Microsoft.Extensions.Logging;
 using calnera.data.transformation.resources;

@@ -13,6 +13,7 @@ using System.IO;
 using System.Text;
 using System.Windows.Forms;
 using Range = calnera.browser.filter.Range;
+using DeleteScopeCommand = calnera.browser.DeleteScopeCommand;
 
 namespace calnera.data.transformation.command;
 

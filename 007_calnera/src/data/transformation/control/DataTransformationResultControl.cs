@@ -7,7 +7,7 @@ using calnera.units;
 using calnera.data.transformation.util;
 
 using calnera.browser;
-using calnera.browser.interfaces;
+// using calnera.browser.interfaces; (not in this code base; nothing of it is used here)
 using calnera.browser.labelprovider;
 
 using BrowserControls.Dialogs;

@@ -6,7 +6,8 @@ using calnera.ImageAbstraction;
 using BrowserControls;
 using BrowserControls.Dialogs;
 using TeltaTec.Resources;
-using ShareUI.CS.Dialogs;
+using ScopeDescriptor = calnera.browser.labelprovider.ScopeDescriptor;
+// using ShareUI.CS.Dialogs; (not in this code base; nothing of it is used here)
 
 namespace calnera.data.transformation.control {
     /// <summary>

@@ -3,8 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
-using ShareUI.CS;
-using ShareUI.Controls;
+// using ShareUI.CS; (not in this code base; nothing of it is used here)
+// using ShareUI.Controls; (not in this code base; nothing of it is used here)
 using System.Drawing;
 using calnera.data.transformation.Properties;
 

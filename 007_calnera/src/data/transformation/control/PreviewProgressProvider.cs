@@ -1,4 +1,4 @@
-using calnera.browser.steps;
+// using calnera.browser.steps; (not in this code base; nothing of it is used here)
 using calnera.browser.jobs;
 using projection;
 using System.Threading.Tasks;

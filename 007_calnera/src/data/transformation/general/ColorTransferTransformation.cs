@@ -1,10 +1,10 @@
 using calnera.browser;
 using calnera.browser.commands;
 using calnera.ImageAbstraction;
-using calnera.ImageAbstraction.Interpolator;
-using calnera.Units;
+// using calnera.ImageAbstraction.Interpolator; (not in this code base; nothing of it is used here)
+// using calnera.Units; (not in this code base; nothing of it is used here)
 using imagecore.interop;
-using obstore;
+// using obstore; (not in this code base; nothing of it is used here)
 using System;
 using System.Drawing;
 using System.Text;

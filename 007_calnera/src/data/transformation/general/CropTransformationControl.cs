@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 using BrowserControls;
 using calnera.browser.drawing;
-using calnera.data.transformation.config;
+// using calnera.data.transformation.config; (not in this code base; nothing of it is used here)
 using calnera.data.transformation.control;
 using calnera.data.transformation.control.interaction;
 using projection = calnera.data.transformation.control.projection;

@@ -1,6 +1,6 @@
 using calnera.data.transformation.control.interaction;
 using calnera.ImageAbstraction;
-using calnera.ImageAbstractionHelpers;
+// using calnera.ImageAbstractionHelpers; (not in this code base; nothing of it is used here)
 using System;
 
 

@@ -7,7 +7,7 @@ using calnera.alignment;
 using calnera.data.transformation.util;
 using calnera.geometry.transformation;
 using calnera.ImageAbstraction;
-using calnera.Units;
+// using calnera.Units; (not in this code base; nothing of it is used here)
 using imagecore.interop;
 
 namespace calnera.data.transformation.geometry

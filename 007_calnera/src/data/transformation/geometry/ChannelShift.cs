@@ -6,7 +6,7 @@ using calnera.browser.filter;
 using calnera.data.transformation.util;
 using calnera.geometry.transformation;
 using calnera.ImageAbstraction;
-using calnera.Units;
+// using calnera.Units; (not in this code base; nothing of it is used here)
 
 namespace calnera.data.transformation.geometry
 {

@@ -2,10 +2,10 @@ using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Linq;
-using calnera.image;
+// using calnera.image; (not in this code base; nothing of it is used here)
 using calnera.objectstore;
 using calnera.objectstore.math;
-using calnera.projection;
+// using calnera.projection; (not in this code base; nothing of it is used here)
 using calnera.data.transformation.control.interaction;
 
 

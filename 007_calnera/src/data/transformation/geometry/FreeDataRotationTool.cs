@@ -3,13 +3,13 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Imaging;
-using calnera.image;
+// using calnera.image; (not in this code base; nothing of it is used here)
 using calnera.objectstore;
 using calnera.objectstore.math;
-using calnera.projection;
-using calnera.data.transformation.control.events;
+// using calnera.projection; (not in this code base; nothing of it is used here)
+// using calnera.data.transformation.control.events; (not in this code base; nothing of it is used here)
 using calnera.data.transformation.control.interaction;
-using calnera.data.transformation.parameter;
+// using calnera.data.transformation.parameter; (not in this code base; nothing of it is used here)
 
 
 namespace calnera.data.transformation.geometry

@@ -1,5 +1,5 @@
 using calnera.data.transformation.control.interaction;
-using ImageCore.Interop;
+// using ImageCore.Interop; (not in this code base; nothing of it is used here)
 using System;
 using System.Windows.Forms;
 

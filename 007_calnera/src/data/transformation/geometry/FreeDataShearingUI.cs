@@ -1,19 +1,19 @@
 using System;
 using System.Windows.Forms;
 using calnera.data.transformation.control.interaction;
-using ProjectionModule;
+// using ProjectionModule; (not in this code base; nothing of it is used here)
 using calnera.geometry.transformation;
 using imagecore.interop;
 using calnera.ImageAbstraction;
 using calnera.objectstore.math;
 using calnera.browser;
-using calnera.objectstore.property.filter;
-using calnera.Shared.math;
-using calnera.Units;
-using calnera.objectstore.property.filter.lut;
-using calnera.geometry.distance;
-using calnera.ObjectStore;
-using calnera.Shared.Properties;
+// using calnera.objectstore.property.filter; (not in this code base; nothing of it is used here)
+// using calnera.Shared.math; (not in this code base; nothing of it is used here)
+// using calnera.Units; (not in this code base; nothing of it is used here)
+// using calnera.objectstore.property.filter.lut; (not in this code base; nothing of it is used here)
+// using calnera.geometry.distance; (not in this code base; nothing of it is used here)
+// using calnera.ObjectStore; (not in this code base; nothing of it is used here)
+// using calnera.Shared.Properties; (not in this code base; nothing of it is used here)
 
 namespace calnera.data.transformation.geometry
 {

@@ -6,12 +6,12 @@ using calnera.browser;
 using calnera.ImageAbstraction;
 using System.Drawing;
 using calnera.geometry.transformation;
-using calnera.Shared.math;
-using calnera.geometry.distance;
-using calnera.ObjectStore;
+// using calnera.Shared.math; (not in this code base; nothing of it is used here)
+// using calnera.geometry.distance; (not in this code base; nothing of it is used here)
+// using calnera.ObjectStore; (not in this code base; nothing of it is used here)
 using calnera.objectstore.math;
-using calnera.gui.propertybrowser;
-using calnera.objectstore.property.filter;
+// using calnera.gui.propertybrowser; (not in this code base; nothing of it is used here)
+// using calnera.objectstore.property.filter; (not in this code base; nothing of it is used here)
 using calnera.data.transformation.control.interaction;
 using calnera.data.transformation.general;
 

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
-using calnera.objectstore.general;
+// using calnera.objectstore.general; (not in this code base; nothing of it is used here)
 using calnera.objectstore.math;
 using calnera.data.transformation.control.interaction;
 

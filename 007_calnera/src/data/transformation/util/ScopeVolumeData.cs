@@ -1,18 +1,18 @@
 using calnera.browser;
-using calnera.browser.command;
+// using calnera.browser.command; (not in this code base; nothing of it is used here)
 using calnera.browser.filter;
-using calnera.core.util;
+// using calnera.core.util; (not in this code base; nothing of it is used here)
 using calnera.data.transformation;
 using calnera.data.transformation.geometry;
 using calnera.data.transformation.util;
 using calnera.geometry.transformation;
 using calnera.ImageAbstraction;
-using calnera.ImageAbstraction.Interpolator;
-using calnera.ProjectionModule;
-using calnera.ProjectionModule.Iso3DProjectionAlgorithm;
-using calnera.ProjectionModule.Iso3DProjectionAlgorithm.position;
-using calnera.Units;
-using LandmarkRegistration;
+// using calnera.ImageAbstraction.Interpolator; (not in this code base; nothing of it is used here)
+// using calnera.ProjectionModule; (not in this code base; nothing of it is used here)
+// using calnera.ProjectionModule.Iso3DProjectionAlgorithm; (not in this code base; nothing of it is used here)
+// using calnera.ProjectionModule.Iso3DProjectionAlgorithm.position; (not in this code base; nothing of it is used here)
+// using calnera.Units; (not in this code base; nothing of it is used here)
+// using LandmarkRegistration; (not in this code base; nothing of it is used here)
 using System;
 using System.Drawing;
 using System.Linq;
