@@ -19,7 +19,7 @@ namespace calnera.alignment
     /// Undoable fusion command. It runs a ScopeFusionJob asynchronously, and undo and redo replay
     /// the scope addition and marker deletion that the job produced.
     /// </summary>
-    public class ScopeFusionCommand : AsynchronousCommand, IDisposable
+    public partial class ScopeFusionCommand : AsynchronousCommand, IDisposable
     {
         Document m_outputDocument = null;
         string m_outputScopeName;
@@ -142,7 +142,7 @@ namespace calnera.alignment
         {                        
             // When writing into an existing document, that document must allow both annotation and
             // image edits.
-            if (!m_newDocumentMode && !m_registrationDescriptor.TargetDocument.ImageContainer.IsModificationAllowed(Modifications.EditAnn | Modifications.EditImage))
+            if (!m_newDocumentMode && !m_registrationDescriptor.TargetDocument.ImageContainer.IsModificationAllowed(Modifications.Objects | Modifications.ImageData))
             {
                 GC.KeepAlive(this);
                 return false;
@@ -228,7 +228,7 @@ namespace calnera.alignment
             ManualTransformation tranform = m_registrationDescriptor.ManualTransform;
             // For landmark registration the transform is derived from the landmarks, and the
             // manual transform is ignored.
-            if (m_registrationDescriptor.ActiveRegistrationType == RegistrationTypes.Landmark)
+            if (m_registrationDescriptor.ActiveRegistrationType == RegistrationType.Landmark)
             {
                 tranform =  m_registrationDescriptor.extractLandmarkTransformation();
             }

@@ -15,7 +15,7 @@ namespace calnera.alignment
     /// Background job for the fusion; its results are read by ScopeFusionCommand once the job
     /// finishes.
     /// </summary>
-    public class ScopeFusionJob : DocumentJob
+    public partial class ScopeFusionJob : DocumentJob
     {
         private IImage5D m_resultScope;
         private AddScopeCommand m_addScopeCommand;
