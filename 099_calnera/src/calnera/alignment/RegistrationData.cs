@@ -355,7 +355,7 @@ namespace calnera.alignment
         }
 
 
-        public ManualTransformation ManualTransform { get { return m_manualTransformation; } }
+        public ManualTransformation ManualTransform { get { return m_manualTransformation; } set { setManualTransformation(value); } }
 
         /// <summary>
         /// Returns a copy, so callers cannot change the stored matrix or offset.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using calnera.ImageAbstraction;
 
 namespace calnera.alignment
 {
@@ -17,8 +18,8 @@ namespace calnera.alignment
         }
 
         /// <summary>
-        /// Rotation about X, then Y, then Z (degrees) of the scaled moving image set, then the
-        /// translation (microns).
+        /// Rotation about X, then Y, then Z (degrees) and scaling of the moving image set about
+        /// its center, then the translation (microns): base = A (m - c) + c + t.
         /// </summary>
         protected RegistrationTransformation calculateManualTransformation()
         {
@@ -30,8 +31,14 @@ namespace calnera.alignment
             for (int i = 0; i < 3; i++)
                 for (int j = 0; j < 3; j++)
                     result.Matrix[i, j] = rotation[i, j] * scaling[j];
-            if (manual.Translation != null)
-                Array.Copy(manual.Translation, result.Offset, 3);
+            double[] center = MovingCenter();
+            for (int i = 0; i < 3; i++)
+            {
+                double ac = 0;
+                for (int j = 0; j < 3; j++)
+                    ac += result.Matrix[i, j] * center[j];
+                result.Offset[i] = (manual.Translation != null ? manual.Translation[i] : 0.0) + center[i] - ac;
+            }
             for (int j = 0; j < 3; j++)
             {
                 if (scaling[j] == 0)
@@ -91,6 +98,21 @@ namespace calnera.alignment
             manual.Rotation[2] = Math.Atan2(r[1, 0], r[0, 0]) * 180.0 / Math.PI;
             Array.Copy(t.Offset, manual.Translation, 3);
             return manual;
+        }
+
+        /// <summary>The center of the moving image set in microns (Z: half its depth).</summary>
+        private double[] MovingCenter()
+        {
+            IImage5D im = MovingScope;
+            if (im == null)
+                return new double[3];
+            System.Drawing.Rectangle bounds = im.Bounds.Bounds2D;
+            return new double[]
+            {
+                0.5 * (bounds.Left + bounds.Right) * im.PixelSize.X,
+                0.5 * (bounds.Top + bounds.Bottom) * im.PixelSize.Y,
+                0.5 * im.Bounds.SizeZ * im.PixelSize.Z
+            };
         }
 
         private double[] LandmarkPoint(long id)
