@@ -8,7 +8,7 @@ namespace calnera.browser.filter
     /// An ordered set of indices (planes, frames or channels) a filter or transformation works
     /// on; from/to ranges hold every index in between.
     /// </summary>
-    public class Range : IEnumerable<int>
+    public partial class Range : IEnumerable<int>
     {
         private readonly List<int> m_indices = new List<int>();
 
