@@ -353,7 +353,7 @@ namespace calnera.data.transformation.util
     /// </summary>
     public override bool ReadChannelData( Rectangle bounds, Array buffer, int plane, int frame, int channel )
     {
-      return m_image.PixelAccessor2D().ReadArray(m_zoomedScopeRectangle, bounds, buffer, frame, transformPlane(plane, frame), channel, Interpolation.Nearest);
+      return m_image.Get2D().ReadArray(m_zoomedScopeRectangle, bounds, buffer, frame, transformPlane(plane, frame), channel, Interpolation.Nearest);
     }
 
     /// <summary>
@@ -361,12 +361,12 @@ namespace calnera.data.transformation.util
     /// </summary>
     public bool ReadChannelData( Rectangle zoomedBounds, Rectangle bounds, Array buffer, int plane, int frame, int channel, Interpolation interpolation )
     {
-      return m_image.PixelAccessor2D().ReadArray(zoomedBounds, bounds, buffer, frame, transformPlane(plane, frame), channel, interpolation);
+      return m_image.Get2D().ReadArray(zoomedBounds, bounds, buffer, frame, transformPlane(plane, frame), channel, interpolation);
     }
 
     public override bool ReadChannelData( Rectangle bounds, Array buffer, int plane, int frame, int channel, Interpolation interpolation )
     {
-      return m_image.PixelAccessor2D().ReadArray(m_zoomedScopeRectangle, bounds, buffer, frame, transformPlane(plane, frame), channel, interpolation);
+      return m_image.Get2D().ReadArray(m_zoomedScopeRectangle, bounds, buffer, frame, transformPlane(plane, frame), channel, interpolation);
     }
 
     public override bool readChannelData( Rectangle bounds, IntPtr buffer, long bufferSize, int plane, int frame, int channel )
@@ -385,7 +385,7 @@ namespace calnera.data.transformation.util
     /// </summary>
     public override bool WriteChannelData( Array buffer, Rectangle bounds, int plane, int frame, int channel )
     {
-      return m_image.PixelAccessor2D().WriteArray(bounds, buffer, frame, transformPlane(plane, frame), channel);
+      return m_image.GetWriter2D().WriteArray(bounds, buffer, 0, frame, transformPlane(plane, frame), channel);
     }
 
     public override bool writeChannelData( IntPtr buffer, long bufferSize, Rectangle bounds, int plane, int frame, int channel )

@@ -6,7 +6,7 @@ namespace calnera.browser.drawing
     /// Something drawn on a layer of a viewer: its bounds, colours and visibility. A change marks
     /// the figure's area invalid in its layer; update() has the layer repaint what is invalid.
     /// </summary>
-    public abstract class Figure
+    public abstract partial class Figure
     {
         private Rectangle m_bounds;
         private bool m_visible = true;

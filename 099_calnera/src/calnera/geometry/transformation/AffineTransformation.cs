@@ -17,7 +17,7 @@ namespace calnera.geometry.transformation
     /// Holds a registration transformation together with the source and output volumes and the
     /// interpolation mode used for resampling; linear interpolation is the default.
     /// </summary>
-    public class AffineTransformation
+    public partial class AffineTransformation
     {
         public AffineTransformation(RegistrationTransformation transformation)
         {
