@@ -1,0 +1,109 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using calnera;
+using calnera.browser;
+using calnera.browser.image;
+using calnera.data.transformation;
+using calnera.data.transformation.command;
+using calnera.data.transformation.general;
+using calnera.data.transformation.geometry;
+using calnera.ImageAbstraction;
+using calnera.geometry.transformation;
+using calnera.vision.launcher;
+using calneraPro;
+using Xunit;
+
+namespace Image.Tests
+{
+    [Collection("Host")]
+    public class DataTransformationTests : IDisposable
+    {
+        private readonly string m_file = Path.Combine(Path.GetTempPath(), "transform-" + Guid.NewGuid().ToString("N") + ".sis");
+        private readonly string m_preferencesFile = Path.Combine(Path.GetTempPath(), "transform-tests-" + Guid.NewGuid() + ".xml");
+        private readonly CalneraLauncher m_launcher = new CalneraLauncher();
+
+        public void Dispose()
+        {
+            foreach (Document document in Browser.DocumentHandler.getOpenDocuments())
+                Browser.DocumentHandler.closeDocument(document);
+            m_launcher.Shutdown();
+            File.Delete(m_file);
+            File.Delete(m_preferencesFile);
+        }
+
+        /// <summary>A document with one 4x3 image set of the values 0..11, 1 µm pixels.</summary>
+        private Document CreateDocument()
+        {
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt16, 1, 1, new Rectangle(0, 0, 4, 3));
+            Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+            ScopeBasePtr ptr = document.TryGetImageStack().DefaultScope;
+            Assert.True(ptr.WriteChannelData(Enumerable.Range(0, 12).Select(i => (ushort)i).ToArray(), new Rectangle(0, 0, 4, 3), 0, 0, 0));
+            ptr.SetPixelSize(1, 1, 1);
+            return document;
+        }
+
+        private static void RunAndWait(DataTransformationCommand command)
+        {
+            Assert.True(Browser.ExecuteCommand(command));
+            DateTime end = DateTime.Now.AddSeconds(20);
+            while ((Browser.JobManager.getAllJobs().Any() || !command.canUndo()) && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+        }
+
+        private static ushort[] ReadAll(IImage5D image, out Rectangle bounds)
+        {
+            ScopeBasePtr ptr = image.TryGetScope();
+            bounds = ptr.GetPlaneRectangle(0, 0);
+            var read = new ushort[bounds.Width * bounds.Height];
+            Assert.True(ptr.ReadChannelData(bounds, bounds, read, 0, 0, 0));
+            return read;
+        }
+
+        [Fact]
+        public void Crop_WritesTheSelectedRegionIntoANewImageSet_AndUndoRemovesIt()
+        {
+            Document document = CreateDocument();
+            var range = new DataTransformationRange(document, document.ImageContainer.DefaultImage) { Bounds = new Rectangle(1, 1, 2, 2) };
+            var command = new DataTransformationCommand(range, false, document, "Cropped", null, new CropTransformation(), "Crop");
+
+            RunAndWait(command);
+
+            IImage5D cropped = document.ImageContainer.GetImage("Cropped");
+            Assert.NotNull(cropped);
+            ushort[] values = ReadAll(cropped, out Rectangle bounds);
+            Assert.Equal(new Size(2, 2), bounds.Size);
+            Assert.Equal(new ushort[] { 5, 6, 9, 10 }, values);
+
+            Assert.True(command.undo());
+            Assert.Null(document.ImageContainer.GetImage("Cropped"));
+        }
+
+        [Fact]
+        public void Resample_DoublesTheWidth_WithNearestNeighbourValues()
+        {
+            Document document = CreateDocument();
+            var range = new DataTransformationRange(document, document.ImageContainer.DefaultImage);
+            // Nearest neighbour, as the gallery offers it first.
+            var resample = new ResampleTransformation { Percentage = new TripletDouble(2, 1, 1), Interpolation = InterpolationMode.NEAREST_NEIGHBOUR };
+            var command = new DataTransformationCommand(range, false, document, "Resampled", null, resample, "Resample");
+
+            RunAndWait(command);
+
+            IImage5D resampled = document.ImageContainer.GetImage("Resampled");
+            Assert.NotNull(resampled);
+            ushort[] values = ReadAll(resampled, out Rectangle bounds);
+            Assert.Equal(new Size(8, 3), bounds.Size);
+            // Every source pixel of the first row is repeated.
+            Assert.Equal(new ushort[] { 0, 0, 1, 1, 2, 2, 3, 3 }, values.Take(8).ToArray());
+            Assert.Equal(0.5, resampled.PixelSize.X, 6);
+        }
+    }
+}
