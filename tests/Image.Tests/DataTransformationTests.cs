@@ -105,5 +105,33 @@ namespace Image.Tests
             Assert.Equal(new ushort[] { 0, 0, 1, 1, 2, 2, 3, 3 }, values.Take(8).ToArray());
             Assert.Equal(0.5, resampled.PixelSize.X, 6);
         }
+        [Fact]
+        public void ChannelShift_MovesTheSecondChannel_AndKeepsTheIntersection()
+        {
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);
+            var scope = new ScopeDescription("scope1", 2, PixelType.UInt16, 1, 1, new Rectangle(0, 0, 4, 1));
+            Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+            ScopeBasePtr ptr = document.TryGetImageStack().DefaultScope;
+            Assert.True(ptr.WriteChannelData(new ushort[] { 1, 2, 3, 4 }, new Rectangle(0, 0, 4, 1), 0, 0, 0));
+            Assert.True(ptr.WriteChannelData(new ushort[] { 10, 20, 30, 40 }, new Rectangle(0, 0, 4, 1), 0, 0, 1));
+            var range = new DataTransformationRange(document, document.ImageContainer.DefaultImage);
+            // The second channel moves one pixel to the right; only where both channels have data is kept.
+            var shift = new ChannelShift { ChannelShifts = new[] { new TripletInt(0, 0, 0), new TripletInt(1, 0, 0) }, BoundaryHandling = ShiftBoundaryHandling.INTERSECTION };
+            var command = new DataTransformationCommand(range, false, document, "Shifted", null, shift, "Channel Shift");
+
+            RunAndWait(command);
+
+            IImage5D shifted = document.ImageContainer.GetImage("Shifted");
+            Assert.NotNull(shifted);
+            ScopeBasePtr result = shifted.TryGetScope();
+            Rectangle bounds = result.GetPlaneRectangle(0, 0);
+            Assert.Equal(new Rectangle(1, 0, 3, 1), bounds);
+            var first = new ushort[3];
+            var second = new ushort[3];
+            Assert.True(result.ReadChannelData(bounds, bounds, first, 0, 0, 0));
+            Assert.True(result.ReadChannelData(bounds, bounds, second, 0, 0, 1));
+            Assert.Equal(new ushort[] { 2, 3, 4 }, first);
+            Assert.Equal(new ushort[] { 10, 20, 30 }, second);
+        }
     }
 }
