@@ -36,6 +36,7 @@ namespace calnera.ImageAbstraction
 		FGray32 = Float32,
 		Gray32Float = Float32,
 		UnsignedInteger8bit = UInt8, UnsignedInteger16bit = UInt16, UnsignedInteger32bit = UInt32, Float32bit = Float32,
+		Unsigned8 = UInt8, Unsigned16 = UInt16, Unsigned32 = UInt32,
 		BGRA = Bgra32,
 		/// <summary>
 		/// The component types of the pixel types (see IPixelTypeInformation.ComponentType); the

@@ -67,7 +67,7 @@ namespace calnera.data.transformation.general
         void TransferArray(
             IntPtr sourceArray, 
             IntPtr targetArray, 
-            int pixelCount,
+            long pixelCount,
             double sourceMinimum, 
             double sourceMaximum, 
             double sourceDifference,
