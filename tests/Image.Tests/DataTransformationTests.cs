@@ -133,5 +133,28 @@ namespace Image.Tests
             Assert.Equal(new ushort[] { 2, 3, 4 }, first);
             Assert.Equal(new ushort[] { 10, 20, 30 }, second);
         }
+        [Fact]
+        public void ChangePixelType_MapsTheChannelsIntensityRangeOntoTheNewType()
+        {
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt16, 1, 1, new Rectangle(0, 0, 4, 1));
+            Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+            Assert.True(document.TryGetImageStack().DefaultScope.WriteChannelData(new ushort[] { 0, 1000, 500, 2000 }, new Rectangle(0, 0, 4, 1), 0, 0, 0));
+            var range = new DataTransformationRange(document, document.ImageContainer.DefaultImage);
+            // 0..1000 of the 16 bit channel become 0..100 of 8 bit; brighter values are clipped.
+            var transfer = new ColorTransferTransformation();
+            transfer.setTargetPixelType(PixelType.UInt8, 0, 100);
+            transfer.setValueTransfers(new double[,] { { 0, 1000, 1000 } });
+            var command = new DataTransformationCommand(range, false, document, "Converted", null, transfer, "Change Pixel Type");
+
+            RunAndWait(command);
+
+            IImage5D converted = document.ImageContainer.GetImage("Converted");
+            Assert.NotNull(converted);
+            Assert.Equal(PixelType.UInt8, converted.PixelType);
+            var read = new byte[4];
+            Assert.True(converted.TryGetScope().ReadChannelData(new Rectangle(0, 0, 4, 1), new Rectangle(0, 0, 4, 1), read, 0, 0, 0));
+            Assert.Equal(new byte[] { 0, 100, 50, 100 }, read);
+        }
     }
 }
