@@ -44,7 +44,18 @@ namespace calnera.data.transformation
         Scope,
         Range,
         Channels,
-        Annotations
+        Annotations,
+        // The names older descriptors use; PropertyDependencySet counts each as the dependency
+        // above that it means.
+        Image,
+        DataSetResolution,
+        RANGE,
+        ZRANGE,
+        ZRANGEPOS,
+        ZRANGENEG,
+        DataSetBounds,
+        DataSetPlaneNumber,
+        Track
     }
 
     public enum PropertyInfluence

@@ -34,10 +34,19 @@ namespace calnera.data.transformation
       switch (dependency)
       {
         case PropertyDependency.Document: mask = 1 << 0; break;
-        case PropertyDependency.Scope: mask = 1 << 1; break;
-        case PropertyDependency.Range: mask = 1 << 2; break;
+        case PropertyDependency.Scope:
+        case PropertyDependency.Image:
+        case PropertyDependency.DataSetResolution: mask = 1 << 1; break;
+        case PropertyDependency.Range:
+        case PropertyDependency.RANGE:
+        case PropertyDependency.ZRANGE:
+        case PropertyDependency.ZRANGEPOS:
+        case PropertyDependency.ZRANGENEG:
+        case PropertyDependency.DataSetBounds:
+        case PropertyDependency.DataSetPlaneNumber: mask = 1 << 2; break;
         case PropertyDependency.Channels: mask = 1 << 3; break;
-        case PropertyDependency.Annotations: mask = 1 << 4; break;
+        case PropertyDependency.Annotations:
+        case PropertyDependency.Track: mask = 1 << 4; break;
       }
       return mask;
     }

@@ -5,7 +5,7 @@ using System.Linq;
 // using calnera.image; (not in this code base; nothing of it is used here)
 using calnera.objectstore;
 using calnera.objectstore.math;
-// using calnera.projection; (not in this code base; nothing of it is used here)
+using projection;
 using calnera.data.transformation.control.interaction;
 
 

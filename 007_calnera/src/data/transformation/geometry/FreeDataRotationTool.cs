@@ -6,7 +6,7 @@ using System.Drawing.Imaging;
 // using calnera.image; (not in this code base; nothing of it is used here)
 using calnera.objectstore;
 using calnera.objectstore.math;
-// using calnera.projection; (not in this code base; nothing of it is used here)
+using projection;
 // using calnera.data.transformation.control.events; (not in this code base; nothing of it is used here)
 using calnera.data.transformation.control.interaction;
 // using calnera.data.transformation.parameter; (not in this code base; nothing of it is used here)
