@@ -9,13 +9,15 @@ using calnera.browser.drawing;
 // using calnera.data.transformation.config; (not in this code base; nothing of it is used here)
 using calnera.data.transformation.control;
 using calnera.data.transformation.control.interaction;
-using projection = calnera.data.transformation.control.projection;
+// using projection = calnera.data.transformation.control.projection; (not in this code base: its axis and range are those of the projection module)
 
-using transformation = calnera.data.transformation.geometry;
 
 
 namespace calnera.data.transformation.general
 {
+    // inside the namespace, so that it is found before the namespace calnera.data.transformation
+    using transformation = calnera.data.transformation.geometry;
+
     #region Tool
     internal class CropTransformationTool : DataTransformationConfigurationTool
     {
@@ -641,17 +643,17 @@ namespace calnera.data.transformation.general
                 return;
             if (sender == m_xBoundsControl)
             {
-                (m_properties.Tool as CropTransformationTool).setFigureRange(calnera.data.transformation.geometry.Axis.XAxis, new data.transformation.control.projection.Range((int)Math.Round(m_xBoundsControl.LeftValue), (int)Math.Round(m_xBoundsControl.RightValue)));
+                (m_properties.Tool as CropTransformationTool).setFigureRange(calnera.data.transformation.geometry.Axis.XAxis, new projection.Range((int)Math.Round(m_xBoundsControl.LeftValue), (int)Math.Round(m_xBoundsControl.RightValue)));
                 return;
             }
             if (sender == m_yBoundsControl)
             {
-                (m_properties.Tool as CropTransformationTool).setFigureRange(calnera.data.transformation.geometry.Axis.YAxis, new data.transformation.control.projection.Range((int)Math.Round(m_yBoundsControl.LeftValue), (int)Math.Round(m_yBoundsControl.RightValue)));
+                (m_properties.Tool as CropTransformationTool).setFigureRange(calnera.data.transformation.geometry.Axis.YAxis, new projection.Range((int)Math.Round(m_yBoundsControl.LeftValue), (int)Math.Round(m_yBoundsControl.RightValue)));
                 return;
             }
             if (sender == m_planesControl)
             {
-                (m_properties.Tool as CropTransformationTool).setFigureRange(calnera.data.transformation.geometry.Axis.ZAxis, new data.transformation.control.projection.Range((int)Math.Round(m_planesControl.LeftValue), (int)Math.Round(m_planesControl.RightValue)));
+                (m_properties.Tool as CropTransformationTool).setFigureRange(calnera.data.transformation.geometry.Axis.ZAxis, new projection.Range((int)Math.Round(m_planesControl.LeftValue), (int)Math.Round(m_planesControl.RightValue)));
                 return;
             }
         }
