@@ -156,5 +156,27 @@ namespace Image.Tests
             Assert.True(converted.TryGetScope().ReadChannelData(new Rectangle(0, 0, 4, 1), new Rectangle(0, 0, 4, 1), read, 0, 0, 0));
             Assert.Equal(new byte[] { 0, 100, 50, 100 }, read);
         }
+        [Fact]
+        public void RotationAboutZ_TurnsTheImageSetByNinetyDegrees()
+        {
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt16, 1, 1, new Rectangle(0, 0, 4, 2));
+            Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+            ScopeBasePtr ptr = document.TryGetImageStack().DefaultScope;
+            Assert.True(ptr.WriteChannelData(new ushort[] { 1, 2, 3, 4, 5, 6, 7, 8 }, new Rectangle(0, 0, 4, 2), 0, 0, 0));
+            ptr.SetPixelSize(1, 1, 1);
+            var range = new DataTransformationRange(document, document.ImageContainer.DefaultImage);
+            var rotation = new FreeDataRotation { Rotations = new TripletDouble(0, 0, 90), Interpolation = InterpolationMode.NEAREST_NEIGHBOUR };
+            var command = new DataTransformationCommand(range, false, document, "Rotated", null, rotation, "Rotation");
+
+            RunAndWait(command);
+
+            IImage5D rotated = document.ImageContainer.GetImage("Rotated");
+            Assert.NotNull(rotated);
+            ushort[] values = ReadAll(rotated, out Rectangle bounds);
+            // The 4x2 image set turned clockwise on screen: 2 wide, 4 high, every value kept.
+            Assert.Equal(new Size(2, 4), bounds.Size);
+            Assert.Equal(new ushort[] { 5, 1, 6, 2, 7, 3, 8, 4 }, values);
+        }
     }
 }
