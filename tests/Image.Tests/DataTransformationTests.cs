@@ -178,5 +178,28 @@ namespace Image.Tests
             Assert.Equal(new Size(2, 4), bounds.Size);
             Assert.Equal(new ushort[] { 5, 1, 6, 2, 7, 3, 8, 4 }, values);
         }
+        [Fact]
+        public void Shearing_XByY_ShiftsEachRowByItsDistanceFromTheCentre()
+        {
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt16, 1, 1, new Rectangle(0, 0, 2, 2));
+            Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+            ScopeBasePtr ptr = document.TryGetImageStack().DefaultScope;
+            Assert.True(ptr.WriteChannelData(new ushort[] { 1, 2, 3, 4 }, new Rectangle(0, 0, 2, 2), 0, 0, 0));
+            ptr.SetPixelSize(1, 1, 1);
+            var range = new DataTransformationRange(document, document.ImageContainer.DefaultImage);
+            var shearing = new FreeDataShearing { ShearXY = 1, Interpolation = InterpolationMode.NEAREST_NEIGHBOUR };
+            var command = new DataTransformationCommand(range, false, document, "Sheared", null, shearing, "Shearing");
+
+            RunAndWait(command);
+
+            IImage5D sheared = document.ImageContainer.GetImage("Sheared");
+            Assert.NotNull(sheared);
+            ushort[] values = ReadAll(sheared, out Rectangle bounds);
+            // The second row lies one pixel further right than the first; the box of the sheared
+            // corners is 4 pixels wide.
+            Assert.Equal(new Size(4, 2), bounds.Size);
+            Assert.Equal(new ushort[] { 1, 2, 0, 0, 0, 3, 4, 0 }, values);
+        }
     }
 }
