@@ -47,14 +47,31 @@ namespace Image.Tests
             return document;
         }
 
+        /// <summary>
+        /// Runs the command and waits until its job has ended and the command has announced the new
+        /// data (its last step writes to the document on the job's thread, so the test must not
+        /// close the document before that).
+        /// </summary>
         private static void RunAndWait(DataTransformationCommand command)
         {
-            Assert.True(Browser.ExecuteCommand(command));
-            DateTime end = DateTime.Now.AddSeconds(20);
-            while ((Browser.JobManager.getAllJobs().Any() || !command.canUndo()) && DateTime.Now < end)
+            Document document = command.TargetDocument;
+            bool announced = false;
+            RegionModifiedEventHandler handler = (sender, e) => announced = true;
+            document.RegionModified += handler;
+            try
             {
-                Application.DoEvents();
-                Thread.Sleep(20);
+                Assert.True(Browser.ExecuteCommand(command));
+                DateTime end = DateTime.Now.AddSeconds(20);
+                while (!(announced && command.canUndo()) && DateTime.Now < end)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(20);
+                }
+                Thread.Sleep(100);
+            }
+            finally
+            {
+                document.RegionModified -= handler;
             }
         }
 

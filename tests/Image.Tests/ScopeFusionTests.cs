@@ -60,9 +60,12 @@ namespace Image.Tests
             Assert.False(descriptor.HasError);
 
             var command = new ScopeFusionCommand(document, descriptor);
+            // The command's last step on the job's thread; the document stays open until then.
+            bool finished = false;
+            command.CommandFinished += (sender, e) => finished = true;
             Assert.True(Browser.ExecuteCommand(command));
             DateTime end = DateTime.Now.AddSeconds(20);
-            while ((command.ResultScope == null || Browser.JobManager.getAllJobs().Any()) && DateTime.Now < end)
+            while (!finished && DateTime.Now < end)
             {
                 Application.DoEvents();
                 Thread.Sleep(20);
