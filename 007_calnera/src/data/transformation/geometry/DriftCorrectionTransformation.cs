@@ -174,7 +174,7 @@ namespace calnera.data.transformation.geometry
 				selection.SetScope(scopeId);
 				// Restricts the query to object type 40.
 				selection.ObjectTypes = new int[] { 40 };
-				selection.SetParts(objectstore.ObjectParts.StorageObject | objectstore.ObjectParts.TrackLayout);
+				selection.SetParts(objectstore.ObjectParts.Name | objectstore.ObjectParts.TrackLayout);
 
 				var trackInfos = objectstore.ObjectStoreHelper.LoadObjects(commands.Store, selection);
 
