@@ -1,18 +1,18 @@
 using calnera.browser;
-using calnera.browser.command;
+// using calnera.browser.command; (not in this code base; nothing of it is used here)
 using calnera.browser.filter;
-using calnera.core.util;
+// using calnera.core.util; (not in this code base; nothing of it is used here)
 using calnera.data.transformation;
 using calnera.data.transformation.geometry;
 using calnera.data.transformation.util;
 using calnera.geometry.transformation;
 using calnera.ImageAbstraction;
-using calnera.ImageAbstraction.Interpolator;
-using calnera.ProjectionModule;
-using calnera.ProjectionModule.Iso3DProjectionAlgorithm;
-using calnera.ProjectionModule.Iso3DProjectionAlgorithm.position;
-using calnera.Units;
-using LandmarkRegistration;
+// using calnera.ImageAbstraction.Interpolator; (not in this code base; nothing of it is used here)
+// using calnera.ProjectionModule; (not in this code base; nothing of it is used here)
+// using calnera.ProjectionModule.Iso3DProjectionAlgorithm; (not in this code base; nothing of it is used here)
+// using calnera.ProjectionModule.Iso3DProjectionAlgorithm.position; (not in this code base; nothing of it is used here)
+// using calnera.Units; (not in this code base; nothing of it is used here)
+// using LandmarkRegistration; (not in this code base; nothing of it is used here)
 using System;
 using System.Drawing;
 using System.Linq;
@@ -353,7 +353,7 @@ namespace calnera.data.transformation.util
     /// </summary>
     public override bool ReadChannelData( Rectangle bounds, Array buffer, int plane, int frame, int channel )
     {
-      return m_image.PixelAccessor2D().ReadArray(m_zoomedScopeRectangle, bounds, buffer, frame, transformPlane(plane, frame), channel, Interpolation.Nearest);
+      return m_image.Get2D().ReadArray(m_zoomedScopeRectangle, bounds, buffer, frame, transformPlane(plane, frame), channel, Interpolation.Nearest);
     }
 
     /// <summary>
@@ -361,12 +361,12 @@ namespace calnera.data.transformation.util
     /// </summary>
     public bool ReadChannelData( Rectangle zoomedBounds, Rectangle bounds, Array buffer, int plane, int frame, int channel, Interpolation interpolation )
     {
-      return m_image.PixelAccessor2D().ReadArray(zoomedBounds, bounds, buffer, frame, transformPlane(plane, frame), channel, interpolation);
+      return m_image.Get2D().ReadArray(zoomedBounds, bounds, buffer, frame, transformPlane(plane, frame), channel, interpolation);
     }
 
     public override bool ReadChannelData( Rectangle bounds, Array buffer, int plane, int frame, int channel, Interpolation interpolation )
     {
-      return m_image.PixelAccessor2D().ReadArray(m_zoomedScopeRectangle, bounds, buffer, frame, transformPlane(plane, frame), channel, interpolation);
+      return m_image.Get2D().ReadArray(m_zoomedScopeRectangle, bounds, buffer, frame, transformPlane(plane, frame), channel, interpolation);
     }
 
     public override bool readChannelData( Rectangle bounds, IntPtr buffer, long bufferSize, int plane, int frame, int channel )
@@ -385,7 +385,7 @@ namespace calnera.data.transformation.util
     /// </summary>
     public override bool WriteChannelData( Array buffer, Rectangle bounds, int plane, int frame, int channel )
     {
-      return m_image.PixelAccessor2D().WriteArray(bounds, buffer, frame, transformPlane(plane, frame), channel);
+      return m_image.GetWriter2D().WriteArray(bounds, buffer, 0, frame, transformPlane(plane, frame), channel);
     }
 
     public override bool writeChannelData( IntPtr buffer, long bufferSize, Rectangle bounds, int plane, int frame, int channel )
