@@ -9,10 +9,6 @@ namespace calnera.ImageAbstraction
 		/// </summary>
 		public int SizeC => Channels;
 
-		/// <summary>Width and height (as the import alignment names them).</summary>
-		public int SizeX => Width;
-		public int SizeY => Height;
-
 		/// <summary>
 		/// An empty buffer of the given pixel type, to be sized by Reset and then allocated.
 		/// </summary>
