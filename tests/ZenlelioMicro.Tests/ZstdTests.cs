@@ -4,6 +4,10 @@ using System.Linq;
 using Xunit;
 using Zenlelio.Micro.Native.Interfaces;
 
+// The library's services and the native stand-in are process-wide: its tests run one after the other
+// (in parallel the Mono test host crashed now and then).
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ZenlelioMicro.Tests
 {
     public class ZstdTests
