@@ -94,6 +94,41 @@ namespace ObjectStore.Tests
         }
 
         [Fact]
+        public void ObjectsOfTheDocumentExportAsATableWithTheirSummary()
+        {
+            long small = CreateRegion(new Rectangle(2, 3, 4, 5));
+            long large = CreateRegion(new Rectangle(0, 0, 10, 8));
+            string file = Path.Combine(Path.GetTempPath(), "objects-" + Guid.NewGuid().ToString("N") + ".txt");
+            var export = new calnera.objectstore.excelexport.ObjectExportJobHelper
+            {
+                ReportType = calnera.objectstore.excelexport.ReportTypes.SimpleWithSummary,
+                ObjectIds = new[] { small, large },
+                MainFeatures = new[] { new calnera.objectstore.excelexport.ExportFeature { Id = NameFeatureDescriptor.ID } },
+                FileFormat = ExcelExport.ExportFormatTypes.TextTab,
+                FileName = file,
+            };
+            using (var context = FeatureContextFactory.ForDocument(m_document, false))
+                export.RunExport(context, new NullProgressMonitor());
+
+            string[] written = Directory.GetFiles(Path.GetDirectoryName(file), Path.GetFileNameWithoutExtension(file) + "*");
+            try
+            {
+                string all = string.Join("\n", written.OrderBy(f => f).Select(File.ReadAllText));
+                Assert.Equal(2, written.Length); // one file a page: the objects, then their summary
+                // the objects' names, then the summary rows under the name column
+                string[] lines = all.Split('\n').Select(line => line.TrimEnd('\r')).ToArray();
+                Assert.Equal("\"Name\"", lines[0]);
+                Assert.All(lines.Skip(1).Take(2), line => Assert.StartsWith("\"Region #", line));
+                Assert.Equal(new[] { "", "\"Name\"", "\"Min\"", "\"Max\"", "\"Sum\"", "\"Mean\"", "\"Count\"", "\"SD\"" }, lines.Skip(3).Take(8).ToArray());
+            }
+            finally
+            {
+                foreach (string f in written)
+                    File.Delete(f);
+            }
+        }
+
+        [Fact]
         public void StyleRuleOfATagColoursItsObjectsUntilItIsUndone()
         {
             long tagged = CreateRegion(new Rectangle(2, 3, 4, 5), "nuclei");

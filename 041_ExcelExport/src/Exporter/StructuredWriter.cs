@@ -19,6 +19,8 @@ namespace ExcelExport.Exporter
         Number,
         Header,
         Comment,
+        // The names the object export (097) writes its cells with.
+        Text = String, NormalText = String, NormalNumber = Number, HeaderRowLeft = Header,
     }
 
     public class StructuredWriterSettings

@@ -9,7 +9,7 @@ using calnera.units;
 using calnera.objectstore;
 using calnera.objectstore.features;
 using calnera.ImageAbstraction;
-using ExcelExport.Base;
+// using ExcelExport.Base; (a namespace no part of the tree declares; nothing of it is used)
 using System.Xml;
 
 
