@@ -57,7 +57,7 @@ namespace calnera.alignment
 
             // base (µm) = M * moving (µm) + t, so moving = M^-1 * (base - t)
             RegistrationTransformation transformation = descriptor.Transformation;
-            double[,] inverse = Invert(transformation.Matrix);
+            double[,] inverse = calnera.geometry.transformation.AffineTransformation.Invert(transformation.Matrix);
             if (inverse == null)
             {
                 m_errorDescription = new ErrorDescription("The transformation cannot be inverted.");
@@ -180,26 +180,6 @@ namespace calnera.alignment
                     scope.WriteChannelData(values, rect, 0, plane, channel);
                     break;
             }
-        }
-
-        private static double[,] Invert(double[,] m)
-        {
-            double det = m[0, 0] * (m[1, 1] * m[2, 2] - m[1, 2] * m[2, 1])
-                       - m[0, 1] * (m[1, 0] * m[2, 2] - m[1, 2] * m[2, 0])
-                       + m[0, 2] * (m[1, 0] * m[2, 1] - m[1, 1] * m[2, 0]);
-            if (Math.Abs(det) < 1e-12)
-                return null;
-            double[,] r = new double[3, 3];
-            r[0, 0] = (m[1, 1] * m[2, 2] - m[1, 2] * m[2, 1]) / det;
-            r[0, 1] = (m[0, 2] * m[2, 1] - m[0, 1] * m[2, 2]) / det;
-            r[0, 2] = (m[0, 1] * m[1, 2] - m[0, 2] * m[1, 1]) / det;
-            r[1, 0] = (m[1, 2] * m[2, 0] - m[1, 0] * m[2, 2]) / det;
-            r[1, 1] = (m[0, 0] * m[2, 2] - m[0, 2] * m[2, 0]) / det;
-            r[1, 2] = (m[0, 2] * m[1, 0] - m[0, 0] * m[1, 2]) / det;
-            r[2, 0] = (m[1, 0] * m[2, 1] - m[1, 1] * m[2, 0]) / det;
-            r[2, 1] = (m[0, 1] * m[2, 0] - m[0, 0] * m[2, 1]) / det;
-            r[2, 2] = (m[0, 0] * m[1, 1] - m[0, 1] * m[1, 0]) / det;
-            return r;
         }
     }
 }

@@ -147,7 +147,8 @@ namespace calnera.geometry.transformation
             }
         }
 
-        private static double[,] Invert(double[,] m)
+        /// <summary>The inverse of a 3 x 3 matrix, or null for a singular one.</summary>
+        internal static double[,] Invert(double[,] m)
         {
             double det = m[0, 0] * (m[1, 1] * m[2, 2] - m[1, 2] * m[2, 1])
                        - m[0, 1] * (m[1, 0] * m[2, 2] - m[1, 2] * m[2, 0])
