@@ -180,7 +180,7 @@ namespace Zenlelio.Micro
             GCHandle handle = GCHandle.Alloc(array, GCHandleType.Pinned);
             try
             {
-                long length = (long)Buffer.ByteLength(array) - offset;
+                long length = array.LongLength * Marshal.SizeOf(array.GetType().GetElementType()) - offset;
                 IntPtr start = new IntPtr(handle.AddrOfPinnedObject().ToInt64() + offset);
                 operation(parameter, start, (int)Math.Min(length, int.MaxValue));
             }
