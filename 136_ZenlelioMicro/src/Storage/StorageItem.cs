@@ -151,7 +151,8 @@ namespace Zenlelio.Micro.Storage
 
         public IStorageContainer Container => new FolderStorageContainer(Path.GetDirectoryName(fileName));
 
-        public string UriString => new Uri(fileName).AbsoluteUri;
+        // A local file's uri string is its path: ResolveUri and ZisRawFile.Create take it as a file name.
+        public string UriString => fileName;
 
         public string UserFriendlyUriString => fileName;
 
