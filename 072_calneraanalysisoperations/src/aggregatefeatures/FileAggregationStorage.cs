@@ -1,5 +1,6 @@
 using calnera.objectstore;
 using calnera.objectstore.sqlite;
+using calnera.objectstore.aggregation;
 
 namespace calnera.analysisoperations.aggregatefeatures;
 
@@ -36,7 +37,7 @@ class FileAggregationStorage : AggregationStorage
 
         if (disposing)
         {
-            m_objectStoreFactory.Close(flushData: true);
+            m_objectStoreFactory.Close(true);
             m_objectStoreFactory.Dispose();
         }
     }

@@ -122,7 +122,7 @@ namespace calnera.analysisoperations.aggregatefeatures {
             if (Features == null || Features.Length <= 0) {
                 return OperationResult.Warning("No features selected for aggregation.");
             }
-            IObjectStoreFactory objectStoreFactory = AnalysisCore.Site.GetObjectStoreFactory(inputStorage.Document);
+            IObjectStoreFactory objectStoreFactory = AnalysisCore.Site.GetObjectStoreFactory(inputStorage.Document, true);
             if (objectStoreFactory == null) {
                 return OperationResult.Error("Could not get object store.");
             }
@@ -181,7 +181,7 @@ namespace calnera.analysisoperations.aggregatefeatures {
                     aggregationStorage.RemoveOldRuns(aggregationRun);
                 }
                 using (IObjectStore objectStore = objectStoreFactory.CreateStore()) {
-                    IFeatureContextFactory factory = FeatureContextFactory.GetFactory(inputStorage.Document);
+                    IFeatureContextFactory factory = FeatureContextFactory.GetFactory(inputStorage.Document, true);
                     foreach (IGrouping<string, ResolvedAggregateFeatureInfo> t in list.GroupBy((ResolvedAggregateFeatureInfo f) => {
                         return f.TagName;
                     })) {

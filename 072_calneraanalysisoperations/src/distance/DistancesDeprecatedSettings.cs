@@ -39,9 +39,9 @@ namespace calnera.analysisoperations.distance
 
         public bool LimitToClosest { get; set; } = true;
 
-        public string? SubjectShape { get; set; } = nameof(SupportedShapeType.BoundingBoxCenter);
+        public string? SubjectShape { get; set; } = nameof(DistanceShape.BoundingBoxCenter);
 
-        public string? ReferenceShape { get; set; } = nameof(SupportedShapeType.Geometry);
+        public string? ReferenceShape { get; set; } = nameof(DistanceShape.Geometry);
 
         public bool AddReferenceToGroup { get; set; } = true;
 

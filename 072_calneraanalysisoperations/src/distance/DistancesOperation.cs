@@ -455,7 +455,7 @@ namespace calnera.analysisoperations.distance
 
             // Earlier problems of warning level or worse are returned at once, skipping the checks
             // below.
-            if(result.Severity >= Severity.Warning)
+            if(result.Severity >= OperationResultSeverity.Warning)
             {
                 return result;
             }

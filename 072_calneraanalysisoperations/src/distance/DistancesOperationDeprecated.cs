@@ -380,7 +380,7 @@ namespace calnera.analysisoperations.distance
 		public override OperationResult Configure()
 		{
 			OperationResult operationResult = base.Configure();
-			if (operationResult.Severity >= Severity.Error)
+			if (operationResult.Severity >= OperationResultSeverity.Error)
 			{
 				return operationResult;
 			}

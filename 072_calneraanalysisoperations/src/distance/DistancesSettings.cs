@@ -56,9 +56,9 @@ namespace calnera.analysisoperations.distance
         /// Shapes are stored as enum names in strings, so renaming a shape enum member breaks saved
         /// settings.
         /// </summary>
-        public string? SourceShape { get; set; } = nameof(SupportedShapeType.BoundingBoxCenter);
+        public string? SourceShape { get; set; } = nameof(DistanceShape.BoundingBoxCenter);
 
-        public string? TargetShape { get; set; } = nameof(SupportedShapeType.Geometry);
+        public string? TargetShape { get; set; } = nameof(DistanceShape.Geometry);
 
         public bool StoreDistances { get; set; } = true;
 

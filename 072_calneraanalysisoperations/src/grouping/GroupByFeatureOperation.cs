@@ -238,7 +238,7 @@ namespace calnera.analysisoperations.grouping {
 			var idBuilder = new ObjectTagIdentifierBuilder(OutputPorts[0], true);
 			var outputObjectTypes = GetOutputObjectTypes();
 			idBuilder.AddNew(Adapter.Name, outputObjectTypes,
-				ModificationColorModes, DefaultColorMode, Color.Cyan, false, true);
+				ModificationColorModes, DefaultOutputColorMode, Color.Cyan, false, true);
 
 			// Each group gets its own tag named after the group, and that tag name is written back
 			// into the definition for the run to use.

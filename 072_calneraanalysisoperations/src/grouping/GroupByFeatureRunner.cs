@@ -179,6 +179,13 @@ namespace calnera.analysisoperations.grouping
             }
         }
 
+        FeatureGroupingJobDefinition FindGroupForDiscreteValue(double value)
+        {
+            // Each definition stands for the one value it starts at; the first match in list
+            // order wins.
+            return m_settings.GroupingDefinitions.FirstOrDefault(g => g.Start == value);
+        }
+
         FeatureGroupingJobDefinition FindGroupByStartAndEnd(double value)
         {
             var ranges = m_settings.GroupingDefinitions;

@@ -94,7 +94,7 @@ namespace calnera.analysisoperations.merge {
 			}
 
 			// A null identifier means an input id no longer resolves to an object tag on the port.
-			if (this.StorageFactory.GetObjectTagIdentifiers(GetPrimaryInputPort(), Inputs)
+			if (StorageFactory.GetObjectTagIdentifiers(GetPrimaryInputPort(), Inputs)
 				.Any(input => input == null)) {
 				return OperationResult.Error("Missing input.");
 			}

@@ -38,6 +38,8 @@ namespace calnera.objectstore.math
 
         public double Length => Math.Sqrt(ScalarProduct(this, this));
 
+        public double SquaredLength => ScalarProduct(this, this);
+
         public Vector3D UnitVector => this / Length;
 
         public static double ScalarProduct(Vector3D v1, Vector3D v2) => v1.X * v2.X + v1.Y * v2.Y + v1.Z * v2.Z;

@@ -185,7 +185,7 @@ internal class DistanceGeometryLoader
     /// </summary>
     private IEnumerable<DistancePolygon> ToDistancePolygon(RegionMask mask, int z, CancellationToken token)
     {
-        Polygon[] polygons = RegionMaskToPolygonBuilder.GetPolygons(mask, simplify: true, token);
+        Polygon[] polygons = RegionMaskToPolygonBuilder.GetPolygons(mask, outline: true, token);
         foreach (Polygon polygon in polygons)
         {
             // A polygon with an empty outline cannot be measured and is skipped.

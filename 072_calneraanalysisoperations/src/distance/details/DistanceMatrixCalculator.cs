@@ -12,6 +12,7 @@ using calnera.objectstore.math;
 using calnera.units;
 
 using Point = objectstore.math.Point3D;
+using BehaviorSettings = calnera.analysis.BehaviorSettings;
 
 /// <summary>
 /// Store command objects owned by one Parallel.For worker, created in its init delegate and
