@@ -24,6 +24,7 @@ using ExcelExport;
 using calnera.analysisoperations.filter;
 using calnera.analysisoperations.distance.details;
 using Newtonsoft.Json;
+using SelectionBounds = calnera.objectstore.SelectionBounds;
 
 namespace calnera.analysisoperations.distance
 {
@@ -536,11 +537,11 @@ namespace calnera.analysisoperations.distance
 				m_groupInfo = new DistanceGroupingInfo(InputPorts[1].GetObjectTagIdentifiers().First().Name);
 			}
 
-			AnalysisCore.Site.BeginObjectUpdate(output.Document, realTime: true);
+			AnalysisCore.Site.BeginObjectUpdate(output.Document, useAnalysis: true);
 			try
 			{
-				IObjectStoreFactory objectStoreFactory = AnalysisCore.Site.GetObjectStoreFactory(referenceStorage.Document, useAnalysisStore: true);
-				IObjectStoreFactory objectStoreFactory2 = AnalysisCore.Site.GetObjectStoreFactory(subjectStorage.Document, useAnalysisStore: true);
+				IObjectStoreFactory objectStoreFactory = AnalysisCore.Site.GetObjectStoreFactory(referenceStorage.Document, useAnalysis: true);
+				IObjectStoreFactory objectStoreFactory2 = AnalysisCore.Site.GetObjectStoreFactory(subjectStorage.Document, useAnalysis: true);
 				// The progress total is one unit per frame for calculation, plus one unit per
 				// frame again for the export when it runs. The inner sub-monitors split each frame
 				// as 0.1 for loading, 0.6 for calculation and 0.3 for storing.
@@ -635,7 +636,7 @@ namespace calnera.analysisoperations.distance
 			}
 			finally
 			{
-				AnalysisCore.Site.EndObjectUpdate(output.Document, realTime: true);
+				AnalysisCore.Site.EndObjectUpdate(output.Document, useAnalysis: true);
 			}
 		}
 
@@ -662,7 +663,7 @@ namespace calnera.analysisoperations.distance
 			}
 			if (m_distanceFeature != null && m_distanceIds != null)
 			{
-				using (IObjectStoreCommands objectStoreCommands = AnalysisCore.Site.GetObjectStoreFactory(outputStorage.Document, useAnalysisStore: true).CreateCommands())
+				using (IObjectStoreCommands objectStoreCommands = AnalysisCore.Site.GetObjectStoreFactory(outputStorage.Document, useAnalysis: true).CreateCommands())
 				{
 					StoredFeatureHelper storedFeatureHelper = new StoredFeatureHelper(objectStoreCommands, m_distanceFeature.Id);
 					// Slot 1 holds the nearest reference id and slot 0 holds the distance,
@@ -687,20 +688,20 @@ namespace calnera.analysisoperations.distance
 					list.Add(item);
 				}
 				outputStorage.LoadTagIds(list);
-				AnalysisCore.Site.BeginObjectUpdate(outputStorage.Document, realTime: true);
+				AnalysisCore.Site.BeginObjectUpdate(outputStorage.Document, useAnalysis: true);
 				try
 				{
 					Selection selection = new Selection();
-					selection.SetTags(outputStorage.Extent.ObjectTags.First().Name);
+					selection.SetTags(new[] { outputStorage.Extent.ObjectTags.First().Name });
 					TagRemovalHelper tagRemovalHelper = new TagRemovalHelper();
 					tagRemovalHelper.TagsToRemove = list;
 					tagRemovalHelper.Storage = outputStorage;
-					outputStorage.PerformActionOnObjects(null, selection, tagRemovalHelper.RemoveTags);
+					outputStorage.PerformActionOnObjects(null, selection, tagRemovalHelper.RemoveTags, null, 1);
 					tagRemovalHelper.Finish();
 				}
 				finally
 				{
-					AnalysisCore.Site.EndObjectUpdate(outputStorage.Document, realTime: true);
+					AnalysisCore.Site.EndObjectUpdate(outputStorage.Document, useAnalysis: true);
 				}
 			}
 		}
@@ -714,7 +715,7 @@ namespace calnera.analysisoperations.distance
 			// Both the start and the end frame are set to the current frame, which limits the
 			// selection to a single time point.
 			int? t = (bounds.T1 = (bounds2.T2 = frame));
-			IObjectStoreFactory objectStoreFactory = AnalysisCore.Site.GetObjectStoreFactory(referenceStorage.Document, useAnalysisStore: true);
+			IObjectStoreFactory objectStoreFactory = AnalysisCore.Site.GetObjectStoreFactory(referenceStorage.Document, useAnalysis: true);
 			List<ReferenceObject> references;
 			using (IObjectStoreCommands objectStoreCommands = objectStoreFactory.CreateCommands())
 			{
@@ -756,7 +757,7 @@ namespace calnera.analysisoperations.distance
 				selection.SetParts(objectParts2 | ObjectParts.Bounds);
 				selection.SetScope(subjectStorage.ScopeID);
 				selection.SetTags(subjectTags);
-				IObjectStoreFactory objectStoreFactory2 = AnalysisCore.Site.GetObjectStoreFactory(subjectStorage.Document, useAnalysisStore: true);
+				IObjectStoreFactory objectStoreFactory2 = AnalysisCore.Site.GetObjectStoreFactory(subjectStorage.Document, useAnalysis: true);
 				using (IObjectStoreCommands objectStoreCommands2 = objectStoreFactory2.CreateCommands())
 				{
 					subjects = ((IEnumerable<ObjectInfo>)ObjectStoreHelper.LoadObjects(objectStoreCommands2.Store, selection)).Select((objectInfo) =>
@@ -896,7 +897,7 @@ namespace calnera.analysisoperations.distance
 				// The stored feature is registered on every frame. This relies on AddStoredFeature
 				// tolerating an id that is already present.
 				StoredFeatureDescriptor storedFeatureDescriptor = DistanceFeature.CreateFeature(m_distanceFeature.Id, m_distanceFeature.Name);
-				AnalysisCore.Site.AddStoredFeature(document, storedFeatureDescriptor);
+				AnalysisCore.Site.AddStoredFeature(document, storedFeatureDescriptor, useAnalysisStore);
 				StoredFeatureHelper storedFeatureHelper = new StoredFeatureHelper(objectStoreCommands, storedFeatureDescriptor.Id);
 				List<long> list = new List<long>();
 				int subjectCount = colocMatrix.SubjectCount;
@@ -938,7 +939,7 @@ namespace calnera.analysisoperations.distance
 			List<ReferenceObject> list = colocMatrix.References.ToList();
 			List<DistanceObject> list2 = colocMatrix.Subjects.ToList();
 			SparseMatrixCreationProperties properties = SparseMatrixCreationProperties.OneReferenceToManySubjects | SparseMatrixCreationProperties.ManyReferencesToOneSubject;
-			ISparseMatrix<ReferenceObject, DistanceObject, DistanceInRange> sparseMatrix = SparseMatrixCreator.CreateMatrix(list, list2, properties);
+			ISparseMatrix<ReferenceObject, DistanceObject, DistanceInRange> sparseMatrix = SparseMatrixCreator.CreateMatrix<ReferenceObject, DistanceObject, DistanceInRange>(list, list2, properties);
 			int count = list2.Count;
 			for (int i = 0; i < count; i++)
 			{
@@ -995,7 +996,7 @@ namespace calnera.analysisoperations.distance
 				}
 			}
 			SparseMatrixCreationProperties properties = SparseMatrixCreationProperties.OneReferenceToManySubjects | SparseMatrixCreationProperties.ManyReferencesToOneSubject;
-			ISparseMatrix<string, string, Length> sparseMatrix = SparseMatrixCreator.CreateMatrix(rows, list, properties);
+			ISparseMatrix<string, string, Length> sparseMatrix = SparseMatrixCreator.CreateMatrix<string, string, Length>(rows, list, properties);
 			num = 0;
 			// num counts only references that have values, so it follows the compacted row order
 			// built above.

@@ -116,6 +116,14 @@ namespace calnera.objectstore.geometry
     {
         public double Rotation { get; set; }
 
+        protected RotatedBoxGeometry() { }
+
+        /// <summary>
+        /// The box in plane z.
+        /// </summary>
+        protected RotatedBoxGeometry(Bounds2D box, int z) =>
+            Bounds = new GeometryBounds { X1 = box.X1, Y1 = box.Y1, X2 = box.X2, Y2 = box.Y2, Z1 = z, Z2 = z };
+
         protected Bounds2D Box => Bounds.Bounds2D;
 
         public override byte[] Data
@@ -129,6 +137,10 @@ namespace calnera.objectstore.geometry
 
     public class RectangleGeometry : RotatedBoxGeometry
     {
+        public RectangleGeometry() { }
+
+        public RectangleGeometry(Bounds2D bounds, int z) : base(bounds, z) { }
+
         public override byte NumericTypeId => GeometryTypes.Rectangle;
 
         public Bounds2D RectangleBounds => Box;
@@ -136,6 +148,10 @@ namespace calnera.objectstore.geometry
 
     public class EllipseGeometry : RotatedBoxGeometry
     {
+        public EllipseGeometry() { }
+
+        public EllipseGeometry(Bounds2D bounds, int z) : base(bounds, z) { }
+
         public override byte NumericTypeId => GeometryTypes.Ellipse;
 
         public Bounds2D EllipseBounds => Box;
