@@ -64,7 +64,7 @@ namespace calnera.analysis.integration
         private System.Collections.Generic.IEnumerable<AnalysisExtensionProvider> GetExtensionProviders()
         {
             System.Collections.Generic.List<AnalysisExtensionProvider> providers = new System.Collections.Generic.List<AnalysisExtensionProvider>();
-            calnera.browser.runtime.ExtensionHelper.InitExtensions("analysis", providers.Add);
+            calnera.browser.runtime.ExtensionHelper.InitExtensions<AnalysisExtensionProvider>("analysis", providers.Add);
             return providers;
         }
     }

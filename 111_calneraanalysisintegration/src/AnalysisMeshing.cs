@@ -31,7 +31,7 @@ class AnalysisMeshing : IAnalysisMeshing
 		var settings = ToMeshingSettings(options);
 		// Returns null when meshing yields no result or no mesh, for example on cancellation or an
 		// empty segment.
-		var trm = IMeshService.MeshSingleSegment(segment, settings, cancellation);
+		var trm = MeshServices.MeshSingleSegment(segment, settings, cancellation);
 		var mesh = trm?.Mesh;
 		if (mesh == null) return null;
 
@@ -94,35 +94,35 @@ class AnalysisMeshing : IAnalysisMeshing
 			useAnalysis, filename);
 
 		var result = exporter.RunExport(monitor);
-		return result == ObjectExportResult.ExportFinished;
+		return result == ObjectExportResult.Successful;
 	}
 
 	public void Publish(calnera.ImageAbstraction.IDocument document, bool useAnalysis, IEnumerable<long> objectIds,
 		AnalysisMeshQuality quality, calnera.ImageAbstraction.IProgressMonitor monitor)
 	{
 		// Cache lookup is skipped so every requested object is meshed again at batch priority.
-		var service = IMeshService.For((calnera.browser.Document)document, false);
+		var service = MeshServices.For((calnera.browser.Document)document, false);
 		var surfaceQuality = GetSurfaceQuality(quality);
 		// The query is lazy and is enumerated by the service.
 		var requests = objectIds.Select(id => new MeshRequest(
-			id, surfaceQuality, MeshingPriority.BatchProcessor));
+			id, surfaceQuality, MeshingPriority.Low));
 
 		service.RequestWithoutCacheLookUp(requests, monitor);
 	}
 
 	/// <summary>
-	/// An unmapped quality value falls back to Preview instead of throwing.
+	/// An unmapped quality value falls back to Default instead of throwing.
 	/// </summary>
 	static SurfaceQuality GetSurfaceQuality(AnalysisMeshQuality quality)
 	{
 		return quality switch
 		{
+			AnalysisMeshQuality.VeryLow => SurfaceQuality.VeryLow,
 			AnalysisMeshQuality.Low => SurfaceQuality.Low,
 			AnalysisMeshQuality.Medium => SurfaceQuality.Medium,
 			AnalysisMeshQuality.High => SurfaceQuality.High,
-			AnalysisMeshQuality.Higher => SurfaceQuality.Higher,
-			AnalysisMeshQuality.Highest => SurfaceQuality.Highest,
-			_ => SurfaceQuality.Preview,
+			AnalysisMeshQuality.VeryHigh => SurfaceQuality.VeryHigh,
+			_ => SurfaceQuality.Default,
 		};
 	}
 
