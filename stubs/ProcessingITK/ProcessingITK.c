@@ -1019,3 +1019,218 @@ EXPORT int ChannelSettings_Apply(ChannelSettings *s, void *source, int pixelType
     }
     return 0;
 }
+
+/* ---- the filters of the ITK bridge (calnera.itkadapter) that have no ProcessingITK id ----
+ * ITKAdapterFilter(name, parameters, kernel, input, output, pixelType, width, height) filters one
+ * 2D plane. Parameters by name:
+ *   BackgroundSubtract {background}: subtracts the constant and stretches the rest to the range.
+ *   AdaptiveBackgroundSubtract {radius, scale}: subtracts the local mean over radius / scale.
+ *   AdaptiveHistogramEqualization {radius, alpha, beta}: ITK's classic adaptive equalization.
+ *   ImageEnhancement {radius, amount, threshold}: unsharp masking with a Gaussian of the radius
+ *     where the difference exceeds the threshold.
+ *   Sharpening {}: the image minus its Laplacian.
+ *   GrayscaleFillHole {fullyConnected}: fills regional minima not connected to the border.
+ *   Convolution {normalize} + kernel: the kernel centred on each pixel (border pixels mirrored).
+ *   RichardsonLucy {iterations} + kernel: Richardson-Lucy deconvolution.
+ *   InverseDeconvolution {zeroMagnitudeThreshold} + kernel: division in the Fourier domain;
+ *     frequencies where the kernel's magnitude is below the threshold (of its maximum) are 0. */
+
+static int mirror(int p, int n) { if (n == 1) return 0; while (p < 0 || p >= n) p = p < 0 ? -p - 1 : 2 * n - p - 1; return p; }
+
+static void convolve2d(const double *in, double *out, int w, int h, const double *k, int kc, int kr, int flip)
+{
+    int cx = kc / 2, cy = kr / 2;
+    for (int y = 0; y < h; y++) for (int x = 0; x < w; x++) {
+        double acc = 0;
+        for (int j = 0; j < kr; j++) for (int i = 0; i < kc; i++) {
+            double kv = flip ? k[(kr - 1 - j) * kc + (kc - 1 - i)] : k[j * kc + i];
+            acc += kv * in[mirror(y + j - cy, h) * w + mirror(x + i - cx, w)];
+        }
+        out[y * w + x] = acc;
+    }
+}
+
+static void box_mean(const double *in, double *out, int w, int h, int r)
+{
+    double *tmp = malloc(sizeof(double) * w * h);
+    for (int y = 0; y < h; y++) for (int x = 0; x < w; x++) {
+        double s = 0; int c = 0;
+        for (int i = x - r; i <= x + r; i++) if (i >= 0 && i < w) { s += in[y * w + i]; c++; }
+        tmp[y * w + x] = s / c;
+    }
+    for (int y = 0; y < h; y++) for (int x = 0; x < w; x++) {
+        double s = 0; int c = 0;
+        for (int j = y - r; j <= y + r; j++) if (j >= 0 && j < h) { s += tmp[j * w + x]; c++; }
+        out[y * w + x] = s / c;
+    }
+    free(tmp);
+}
+
+static void fft(double *re, double *im, int n, int inverse)
+{
+    for (int i = 1, j = 0; i < n; i++) {
+        int bit = n >> 1;
+        for (; j & bit; bit >>= 1) j ^= bit;
+        j ^= bit;
+        if (i < j) { double t = re[i]; re[i] = re[j]; re[j] = t; t = im[i]; im[i] = im[j]; im[j] = t; }
+    }
+    for (int len = 2; len <= n; len <<= 1) {
+        double a = 2 * M_PI / len * (inverse ? 1 : -1);
+        for (int i = 0; i < n; i += len) for (int k = 0; k < len / 2; k++) {
+            double wr = cos(a * k), wi = sin(a * k);
+            double ur = re[i + k], ui = im[i + k];
+            double vr = re[i + k + len / 2] * wr - im[i + k + len / 2] * wi, vi = re[i + k + len / 2] * wi + im[i + k + len / 2] * wr;
+            re[i + k] = ur + vr; im[i + k] = ui + vi;
+            re[i + k + len / 2] = ur - vr; im[i + k + len / 2] = ui - vi;
+        }
+    }
+    if (inverse) for (int i = 0; i < n; i++) { re[i] /= n; im[i] /= n; }
+}
+
+static void fft2d(double *re, double *im, int w, int h, int inverse)
+{
+    double *lr = malloc(sizeof(double) * (w > h ? w : h)), *li = malloc(sizeof(double) * (w > h ? w : h));
+    for (int y = 0; y < h; y++) fft(re + (long)y * w, im + (long)y * w, w, inverse);
+    for (int x = 0; x < w; x++) {
+        for (int y = 0; y < h; y++) { lr[y] = re[(long)y * w + x]; li[y] = im[(long)y * w + x]; }
+        fft(lr, li, h, inverse);
+        for (int y = 0; y < h; y++) { re[(long)y * w + x] = lr[y]; im[(long)y * w + x] = li[y]; }
+    }
+    free(lr); free(li);
+}
+
+static int pow2(int n) { int p = 1; while (p < n) p <<= 1; return p; }
+
+static void inverse_deconvolution(double *d, int w, int h, const double *k, int kc, int kr, double threshold)
+{
+    int pw = pow2(w), ph = pow2(h);
+    long n = (long)pw * ph;
+    double *ir = calloc(n, sizeof(double)), *ii = calloc(n, sizeof(double)), *kre = calloc(n, sizeof(double)), *kim = calloc(n, sizeof(double));
+    for (int y = 0; y < ph; y++) for (int x = 0; x < pw; x++) ir[(long)y * pw + x] = d[mirror(y, h) * w + mirror(x, w)];
+    double sum = 0;
+    for (int i = 0; i < kc * kr; i++) sum += k[i];
+    if (sum == 0) sum = 1;
+    for (int j = 0; j < kr; j++) for (int i = 0; i < kc; i++) {
+        int x = ((i - kc / 2) % pw + pw) % pw, y = ((j - kr / 2) % ph + ph) % ph;
+        kre[(long)y * pw + x] += k[j * kc + i] / sum;
+    }
+    fft2d(ir, ii, pw, ph, 0);
+    fft2d(kre, kim, pw, ph, 0);
+    double maximum = 0;
+    for (long i = 0; i < n; i++) { double m = hypot(kre[i], kim[i]); if (m > maximum) maximum = m; }
+    for (long i = 0; i < n; i++) {
+        double m2 = kre[i] * kre[i] + kim[i] * kim[i];
+        if (sqrt(m2) < threshold * maximum || m2 == 0) { ir[i] = ii[i] = 0; continue; }
+        double r = (ir[i] * kre[i] + ii[i] * kim[i]) / m2, im = (ii[i] * kre[i] - ir[i] * kim[i]) / m2;
+        ir[i] = r; ii[i] = im;
+    }
+    fft2d(ir, ii, pw, ph, 1);
+    for (int y = 0; y < h; y++) for (int x = 0; x < w; x++) d[y * w + x] = ir[(long)y * pw + x];
+    free(ir); free(ii); free(kre); free(kim);
+}
+
+/* morphological reconstruction by erosion of the image from its border */
+static void fill_holes(double *d, int w, int h, int fullyConnected)
+{
+    long n = (long)w * h;
+    double *m = malloc(sizeof(double) * n), maximum = 0;
+    for (long i = 0; i < n; i++) if (d[i] > maximum) maximum = d[i];
+    for (int y = 0; y < h; y++) for (int x = 0; x < w; x++)
+        m[y * w + x] = (x == 0 || y == 0 || x == w - 1 || y == h - 1) ? d[y * w + x] : maximum;
+    for (int changed = 1; changed;) {
+        changed = 0;
+        for (int pass = 0; pass < 2; pass++)
+            for (long s = 0; s < n; s++) {
+                long i = pass ? n - 1 - s : s;
+                int x = (int)(i % w), y = (int)(i / w);
+                double v = m[i];
+                for (int dy = -1; dy <= 1; dy++) for (int dx = -1; dx <= 1; dx++) {
+                    if ((!dx && !dy) || (!fullyConnected && dx && dy)) continue;
+                    int px = x + dx, py = y + dy;
+                    if (px < 0 || py < 0 || px >= w || py >= h) continue;
+                    if (m[py * w + px] < v) v = m[py * w + px];
+                }
+                if (v < d[i]) v = d[i];
+                if (v != m[i]) { m[i] = v; changed = 1; }
+            }
+    }
+    memcpy(d, m, sizeof(double) * n);
+    free(m);
+}
+
+static double ahe_cumulative(double u, double v, double alpha, double beta)
+{
+    double s = u > v ? 1 : (u < v ? -1 : 0), ad = fabs(2.0 * (u - v));
+    return 0.5 * s * pow(ad, alpha) - beta * 0.5 * s * ad + beta * u;
+}
+
+EXPORT int ITKAdapterFilter(const char *name, const double *p, const double *kernel, int kernelColumns, int kernelRows,
+    void *input, void *output, int pixelType, int width, int height)
+{
+    BlockBounds b = { 0, 0, 0, width, height, 1, 1, 1, 1, 0 };
+    ProcessingBlock in = { input, pixelType, b }, out = { output, pixelType, b };
+    long n = (long)width * height;
+    double *d = to_double(&in), tmax = type_max(pixelType);
+    double *t = malloc(sizeof(double) * (n ? n : 1));
+    int known = 1;
+    if (!strcmp(name, "BackgroundSubtract")) {
+        double bg = p[0], stretch = tmax > bg ? tmax / (tmax - bg) : 1;
+        for (long i = 0; i < n; i++) d[i] = d[i] > bg ? (d[i] - bg) * stretch : 0;
+    } else if (!strcmp(name, "AdaptiveBackgroundSubtract")) {
+        int r = (int)ceil(p[0] / (p[1] > 0 ? p[1] : 1));
+        box_mean(d, t, width, height, r);
+        for (long i = 0; i < n; i++) d[i] = d[i] > t[i] ? d[i] - t[i] : 0;
+    } else if (!strcmp(name, "AdaptiveHistogramEqualization")) {
+        int r = (int)p[0];
+        double lo = INFINITY, hi = -INFINITY;
+        for (long i = 0; i < n; i++) { if (d[i] < lo) lo = d[i]; if (d[i] > hi) hi = d[i]; }
+        double range = hi > lo ? hi - lo : 1;
+        for (long i = 0; i < n; i++) t[i] = (d[i] - lo) / range - 0.5;
+        for (int y = 0; y < height; y++) for (int x = 0; x < width; x++) {
+            double u = t[y * width + x], s = 0; int c = 0;
+            for (int j = y - r; j <= y + r; j++) for (int i = x - r; i <= x + r; i++) {
+                if (i < 0 || j < 0 || i >= width || j >= height) continue;
+                s += ahe_cumulative(u, t[j * width + i], p[1], p[2]); c++;
+            }
+            d[y * width + x] = (s / c + 0.5) * range + lo;
+        }
+    } else if (!strcmp(name, "ImageEnhancement")) {
+        memcpy(t, d, sizeof(double) * n);
+        smooth(t, &b, 2 * p[0] + 1, 1);
+        for (long i = 0; i < n; i++) { double diff = d[i] - t[i]; if (fabs(diff) > p[2]) d[i] += p[1] * diff; }
+    } else if (!strcmp(name, "Sharpening")) {
+        static const double laplace[9] = { 0, 1, 0, 1, -4, 1, 0, 1, 0 };
+        convolve2d(d, t, width, height, laplace, 3, 3, 0);
+        for (long i = 0; i < n; i++) d[i] -= t[i];
+    } else if (!strcmp(name, "GrayscaleFillHole")) {
+        fill_holes(d, width, height, p[0] != 0);
+    } else if (!strcmp(name, "Convolution")) {
+        double *k = malloc(sizeof(double) * kernelColumns * kernelRows), sum = 0;
+        for (int i = 0; i < kernelColumns * kernelRows; i++) sum += kernel[i];
+        for (int i = 0; i < kernelColumns * kernelRows; i++) k[i] = p[0] != 0 && sum != 0 ? kernel[i] / sum : kernel[i];
+        convolve2d(d, t, width, height, k, kernelColumns, kernelRows, 0);
+        memcpy(d, t, sizeof(double) * n);
+        free(k);
+    } else if (!strcmp(name, "RichardsonLucy")) {
+        double *k = malloc(sizeof(double) * kernelColumns * kernelRows), sum = 0;
+        double *estimate = malloc(sizeof(double) * n), *ratio = malloc(sizeof(double) * n);
+        for (int i = 0; i < kernelColumns * kernelRows; i++) sum += kernel[i];
+        for (int i = 0; i < kernelColumns * kernelRows; i++) k[i] = sum != 0 ? kernel[i] / sum : kernel[i];
+        memcpy(estimate, d, sizeof(double) * n);
+        for (int it = 0; it < (int)p[0]; it++) {
+            convolve2d(estimate, t, width, height, k, kernelColumns, kernelRows, 0);
+            for (long i = 0; i < n; i++) ratio[i] = t[i] > 0 ? d[i] / t[i] : 0;
+            convolve2d(ratio, t, width, height, k, kernelColumns, kernelRows, 1);
+            for (long i = 0; i < n; i++) estimate[i] *= t[i];
+        }
+        memcpy(d, estimate, sizeof(double) * n);
+        free(k); free(estimate); free(ratio);
+    } else if (!strcmp(name, "InverseDeconvolution")) {
+        inverse_deconvolution(d, width, height, kernel, kernelColumns, kernelRows, p[0]);
+    } else {
+        known = 0;
+    }
+    if (known) from_double(&out, d);
+    free(d); free(t);
+    return known ? 0 : 2;
+}

@@ -282,6 +282,58 @@ namespace Image.Tests
             Assert.Equal(expected, read);
         }
 
+        [Theory]
+        [InlineData(true, new ushort[] { 0, 0, 0, 0, 0, 0, 0, 900, 900, 900, 0, 0, 0, 900, 900, 900, 0, 0, 0, 900, 900, 900, 0, 0, 0, 0, 0, 0, 0, 0 })]
+        [InlineData(false, new ushort[] { 0, 0, 0, 0, 0, 0, 0, 900, 900, 900, 0, 0, 0, 900, 100, 900, 0, 0, 0, 900, 900, 900, 0, 0, 0, 0, 0, 0, 0, 0 })]
+        public void ItkBridgeGrayscaleFillHole_FillsTheEnclosedDarkPixelOnly(bool run, ushort[] expected)
+        {
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt16, 1, 1, new Rectangle(0, 0, 6, 5));
+            Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+            var stored = document.TryGetImageStack().DefaultScope;
+            Assert.True(stored.WriteChannelData(new ushort[] { 0, 0, 0, 0, 0, 0, 0, 900, 900, 900, 0, 0, 0, 900, 100, 900, 0, 0, 0, 900, 900, 900, 0, 0, 0, 0, 0, 0, 0, 0 }, new Rectangle(0, 0, 6, 5), 0, 0, 0));
+            var descriptor = (IFilterPropertyExtension)Browser.ExtensionRegistry.Filter.getFilter("calnera.itkbridge.filters.GrayscaleFillHoleFilter");
+
+            Filter filter = descriptor.createFilter(descriptor.createProperties());
+            Assert.True(filter.validateParameters(new System.Text.StringBuilder()));
+            var region = new FilterRegion(document, document.ImageContainer.DefaultImage, 0, 0, new Rectangle(0, 0, 6, 5), new calnera.browser.filter.Range(0, 0));
+            filter.setSource(region);
+            filter.setOutput(region);
+            if (run)
+                filter.run(new NullProgressMonitor());
+
+            var read = new ushort[30];
+            Rectangle all = new Rectangle(0, 0, 6, 5);
+            Assert.True(stored.ReadChannelData(all, all, read, 0, 0, 0));
+            Assert.Equal(expected, read);
+        }
+
+        [Fact]
+        public void ItkBridgeBackgroundSubtract_StretchesWhatIsLeft_AndRefusesNoBackground()
+        {
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt16, 1, 1, new Rectangle(0, 0, 4, 3));
+            Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+            var stored = document.TryGetImageStack().DefaultScope;
+            Assert.True(stored.WriteChannelData(new ushort[] { 0, 5, 10, 15, 20, 100, 65535, 10, 10, 10, 10, 10 }, new Rectangle(0, 0, 4, 3), 0, 0, 0));
+            var descriptor = (IFilterPropertyExtension)Browser.ExtensionRegistry.Filter.getFilter("calnera.itkbridge.filters.BackgroundSubtractFilter");
+
+            Property[] properties = descriptor.createProperties();
+            ((FloatProperty)properties[0]).FloatValue = 0;
+            Assert.False(descriptor.createFilter(properties).validateParameters(new System.Text.StringBuilder()));
+
+            Filter filter = descriptor.createFilter(descriptor.createProperties());
+            var region = new FilterRegion(document, document.ImageContainer.DefaultImage, 0, 0, new Rectangle(0, 0, 4, 3), new calnera.browser.filter.Range(0, 0));
+            filter.setSource(region);
+            filter.setOutput(region);
+            filter.run(new NullProgressMonitor());
+
+            var read = new ushort[12];
+            Rectangle all = new Rectangle(0, 0, 4, 3);
+            Assert.True(stored.ReadChannelData(all, all, read, 0, 0, 0));
+            Assert.Equal(new ushort[] { 0, 0, 0, 5, 10, 90, 65535, 0, 0, 0, 0, 0 }, read);
+        }
+
         [Fact]
         public void ItkBridgeMedianFilter_AcceptsRadiiFrom1To128Only()
         {

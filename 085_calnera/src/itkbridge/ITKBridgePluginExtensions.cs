@@ -36,6 +36,19 @@ namespace calnera.itkbridge
             Add(new BlackTopHatTransformFilterDescriptor());
             Add(new SelfComplementaryTopHatTransformFilterDescriptor());
             Add(new BeucherGradientFilterDescriptor());
+            Add(new AdaptiveBackgroundSubtractFilterDescriptor());
+            Add(new AdaptiveHistogramEqualizationFilterDescriptor());
+            Add(new UnsharpMaskingFilterDescriptor());
+            Add(new AutomaticCannyFilterDescriptor());
+            Add(new BackgroundSubtractFilterDescriptor());
+            Add(new ThresholdBackgroundSubtractFilterDescriptor());
+            Add(new ConvolutionFilterDescriptor());
+            Add(new GrayscaleFillHoleFilterDescriptor());
+            Add(new ImageEnhancementFilterDescriptor());
+            Add(new SharpeningFilterDescriptor());
+            Add(new RichardsonLucyFilterDescriptor());
+            Add(new InverseDeconvolutionFilterDescriptor());
+            Add(new RestorationFilterDescriptor());
         }
     }
 }

@@ -38,9 +38,12 @@ namespace calnera.itkbridge.core {
 					GCHandle pinIn = GCHandle.Alloc(input, GCHandleType.Pinned), pinOut = GCHandle.Alloc(result, GCHandleType.Pinned);
 					try {
 						source.Source.Read(source.Source.BoundingRectangle, source.Bounds, pinIn.AddrOfPinnedObject(), bytes, source.Frame, source.Plane, sourceChannel);
-						ProcessingExecutor.ProcessImageToImage(call.ProcessingId, call.SettingsFor(input),
-							new ProcessingBlock { Buffer = input, Type = pixelType, Bounds = bounds },
-							new ProcessingBlock { Buffer = result, Type = pixelType, Bounds = bounds }, monitor);
+						if (call.AdapterFilter != null)
+							call.FilterPlane(pinIn.AddrOfPinnedObject(), pinOut.AddrOfPinnedObject(), pixelType, source.Bounds.Width, source.Bounds.Height);
+						else
+							ProcessingExecutor.ProcessImageToImage(call.ProcessingId, call.SettingsFor(input),
+								new ProcessingBlock { Buffer = input, Type = pixelType, Bounds = bounds },
+								new ProcessingBlock { Buffer = result, Type = pixelType, Bounds = bounds }, monitor);
 						output.Source.Write(pinOut.AddrOfPinnedObject(), bytes, output.Bounds, output.Frame, output.Plane, outputChannel);
 					} finally {
 						pinIn.Free();
@@ -70,9 +73,12 @@ namespace calnera.itkbridge.core {
 				GCHandle pinIn = GCHandle.Alloc(source, GCHandleType.Pinned), pinOut = GCHandle.Alloc(result, GCHandleType.Pinned);
 				try {
 					Buffer.MemoryCopy((void*)input->Data, (void*)pinIn.AddrOfPinnedObject(), bytes, bytes);
-					ProcessingExecutor.ProcessImageToImage(call.ProcessingId, call.SettingsFor(source),
-						new ProcessingBlock { Buffer = source, Type = pixelType, Bounds = bounds },
-						new ProcessingBlock { Buffer = result, Type = pixelType, Bounds = bounds }, monitor);
+					if (call.AdapterFilter != null)
+						call.FilterPlane(pinIn.AddrOfPinnedObject(), pinOut.AddrOfPinnedObject(), pixelType, input->Width, input->Height);
+					else
+						ProcessingExecutor.ProcessImageToImage(call.ProcessingId, call.SettingsFor(source),
+							new ProcessingBlock { Buffer = source, Type = pixelType, Bounds = bounds },
+							new ProcessingBlock { Buffer = result, Type = pixelType, Bounds = bounds }, monitor);
 					Buffer.MemoryCopy((void*)pinOut.AddrOfPinnedObject(), (void*)output->Data, output->Size, Math.Min(bytes, output->Size));
 				} finally {
 					pinIn.Free();

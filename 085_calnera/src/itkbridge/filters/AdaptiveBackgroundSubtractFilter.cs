@@ -14,7 +14,7 @@ namespace calnera.itkbridge.filters
     /// Parameter holder for adaptive background subtraction; validateParameters reports every
     /// out-of-range value, not only the first.
     /// </summary>
-    class AdaptiveBackgroundSubtractFilter : core.AbstractImageFilter
+    partial class AdaptiveBackgroundSubtractFilter : core.AbstractImageFilter
     {
 
         public AdaptiveBackgroundSubtractFilter()

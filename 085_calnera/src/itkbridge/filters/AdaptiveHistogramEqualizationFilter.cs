@@ -14,7 +14,7 @@ namespace calnera.itkbridge.filters
     /// Parameter holder for adaptive histogram equalization; Alpha and Beta are both limited to [0,
     /// 1] and Radius to 1..64.
     /// </summary>
-    class AdaptiveHistogramEqualizationFilter : core.AbstractImageFilter
+    partial class AdaptiveHistogramEqualizationFilter : core.AbstractImageFilter
     {
         private int m_radius;
         private float m_alpha, m_beta;

@@ -14,7 +14,7 @@ namespace calnera.itkbridge.filters
     /// Canny parameters with thresholds given as scales; the comparison check requires Upper
     /// strictly greater than Lower.
     /// </summary>
-    class AutomaticCannyFilter : core.AbstractImageFilter
+    partial class AutomaticCannyFilter : core.AbstractImageFilter
     {
 
         public AutomaticCannyFilter()

@@ -10,7 +10,7 @@ namespace calnera.itkbridge.filters
     /// Subtractfilter to correct inhomogen illuminated images
     /// Subtract a constant value (background) from the image and rescale the intensity!
     /// </summary>
-    internal class BackgroundSubtractFilter : core.AbstractImageFilter
+    internal partial class BackgroundSubtractFilter : core.AbstractImageFilter
     {
         /// <summary>
         /// Constructor

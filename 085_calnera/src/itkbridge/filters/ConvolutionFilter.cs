@@ -9,7 +9,7 @@ namespace calnera.itkbridge.filters
     /// <summary>
     /// Convolution parameters; a new filter starts with a 5x5 kernel of ones.
     /// </summary>
-    class ConvolutionFilter : core.AbstractImageFilter
+    partial class ConvolutionFilter : core.AbstractImageFilter
     {
 
         public ConvolutionFilter()

@@ -14,7 +14,7 @@ namespace calnera.itkbridge.filters
   /// Richardson-Lucy deconvolution parameters: a convolution kernel and an iteration count, checked
   /// before the filter runs.
   /// </summary>
-  class RichardsonLucyFilter : AbstractImageFilter
+  partial class RichardsonLucyFilter : AbstractImageFilter
   {
 
     private ConvolutionKernel m_Kernel;

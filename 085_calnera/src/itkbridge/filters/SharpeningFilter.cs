@@ -11,7 +11,7 @@ namespace calnera.itkbridge.filters
   /// <summary>
   /// Sharpening filter with no parameters; validation always succeeds.
   /// </summary>
-  class SharpeningFilter : AbstractImageFilter
+  partial class SharpeningFilter : AbstractImageFilter
   {
     public SharpeningFilter()
     {

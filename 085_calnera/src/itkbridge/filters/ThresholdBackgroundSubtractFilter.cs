@@ -7,7 +7,7 @@ using calnera.browser.filter;
 // using calnera.ImageAbstraction.Enumerations; // a namespace this code base lacks; nothing of it is used
 using calnera.itkbridge.core;
 using System.Runtime.CompilerServices;
-using calnera.ImageAbstraction.UnmanagedReferenceTypes.Threading;
+// using calnera.ImageAbstraction.UnmanagedReferenceTypes.Threading; // a namespace this code base lacks; nothing of it is used
 
 namespace calnera.itkbridge.filters
 {
@@ -15,7 +15,7 @@ namespace calnera.itkbridge.filters
   /// Background subtraction settings: calculator and histogram bin count, which must be between 16
   /// and 2048 inclusive.
   /// </summary>
-  class ThresholdBackgroundSubtractFilter : AbstractImageFilter
+  partial class ThresholdBackgroundSubtractFilter : AbstractImageFilter
   {
     private ThresholdCalculator m_Calculator;
     private int m_HistogramBins;
