@@ -12,6 +12,8 @@ namespace calnera.ImageAbstraction
 		private IntPtr m_native;
 		private GCHandle m_pin;
 		private bool m_ownsNative;
+		/// <summary>Allocate gives a managed array (a managed buffer).</summary>
+		private bool m_managed;
 
 		protected ImageBuffer(PixelType pixelType, int width, int height, int planes, int channels)
 		{
@@ -61,6 +63,7 @@ namespace calnera.ImageAbstraction
 		public static ImageBuffer CreateManaged(PixelType pixelType, int width, int height, int planes = 1, int channels = 1)
 		{
 			var buffer = new ImageBuffer(pixelType, width, height, planes, channels);
+			buffer.m_managed = true;
 			buffer.Data = CreateArray(pixelType, buffer.SampleCount);
 			buffer.m_pin = GCHandle.Alloc(buffer.Data, GCHandleType.Pinned);
 			return buffer;
@@ -91,6 +94,12 @@ namespace calnera.ImageAbstraction
 		{
 			if (IsAllocated)
 			{
+				return;
+			}
+			if (m_managed)
+			{
+				Data = CreateArray(PixelType, SampleCount);
+				m_pin = GCHandle.Alloc(Data, GCHandleType.Pinned);
 				return;
 			}
 			m_native = Marshal.AllocHGlobal(new IntPtr(BufferSize));

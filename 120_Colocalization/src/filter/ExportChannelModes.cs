@@ -8,5 +8,7 @@ namespace Colocalization.filter
         ConstantValue,
         ScaledSourceChannel,
         SourceChannel,
+        /// <summary>A binary mask of the colocalized region: one channel of a constant value.</summary>
+        Mask = ConstantValue,
     }
 }

@@ -48,7 +48,7 @@ namespace Colocalization.filter
                     // swapped order.
                     monitor.Task = String.Format("Processing time point {1}, plane {0}", z + 1, t + 1);
 
-                    SubProgressMonitor subMon = new SubProgressMonitor(monitor, 1, SubProgressMonitorStyles.NONE);
+                    SubProgressMonitor subMon = new SubProgressMonitor(monitor, 1, SubProgressMonitorStyles.None);
                     processPlane(subMon, z, t);
                     subMon.Done();
                 }
@@ -242,9 +242,18 @@ namespace Colocalization.filter
                 region.X = region.X - m_sourceRegion.Bounds.X;
                 region.Y = region.Y - m_sourceRegion.Bounds.Y;
             }
-            var command = new SetChannelDataCommand(m_targetDocument, m_targetScope.TryGetScope(), data, region, targetChannel, sourceZ, sourceT, m_putInHistory);
+            // The command writes from the pinned samples when it runs; it keeps no copy.
+            var pin = System.Runtime.InteropServices.GCHandle.Alloc(data, System.Runtime.InteropServices.GCHandleType.Pinned);
+            try
+            {
+            var command = new SetChannelDataCommand(m_targetDocument, m_targetScope.TryGetScope(), pin.AddrOfPinnedObject(), region, targetChannel, sourceZ, sourceT, m_putInHistory);
             command.PutIntoHistory = m_putInHistory;
             Browser.ExecuteCommand(command);
+            }
+            finally
+            {
+                pin.Free();
+            }
             m_putInHistory = false;
         }
 
