@@ -11,7 +11,8 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static calnera.analysis.tracing.neuronTracer.TracingUtil;
+using static calnera.analysis.tracing.TracingUtil;
+using PixelSize = calnera.ImageAbstraction.PixelSize;
 
 namespace calnera.analysis.tracing.neuronTracer
 {

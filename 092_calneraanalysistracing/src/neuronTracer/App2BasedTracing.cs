@@ -4,7 +4,7 @@ using calnera.analysis.preview;
 using calnera.analysis.preferences;
 using calnera.ImageAbstraction;
 using calnera.ipl;
-using calnera.ipl.extended.rayTracing;
+// using calnera.ipl.extended.rayTracing; // a namespace this code base lacks; nothing of it is used
 using calnera.processing;
 using calnera.processing.data;
 using calnera.processing.settings;
@@ -12,6 +12,7 @@ using Microsoft.Extensions.Logging;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using Newtonsoft.Json.Linq;
+using PixelSize = calnera.ImageAbstraction.PixelSize;
 
 namespace calnera.analysis.tracing.neuronTracer
 {
