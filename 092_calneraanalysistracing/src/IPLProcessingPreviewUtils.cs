@@ -7,7 +7,7 @@ using calnera.ipl;
 using calnera.objectstore;
 using calnera.objectstore.geometry;
 using calnera.objectstore.regionmask;
-// using calnera.objectstore.StoreEvents; // a namespace this code base lacks; nothing of it is used
+// using calnera.objectstore.StoreEvents; // a namespace this code base lacks (the file stays out while it needs it)
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,12 +4,12 @@ using calnera.analysis.core;
 using calnera.analysis.imageEvaluation;
 using calnera.ImageAbstraction;
 using System.Linq;
-// using calnera.browser.fs; // a namespace this code base lacks; nothing of it is used
+// using calnera.browser.fs; // a namespace this code base lacks (the file stays out while it needs it)
 using System.IO;
 using System.Text.RegularExpressions;
 using calnera.objectstore;
 using System.Threading;
-// using calnera.objectstore.objectStorage; // a namespace this code base lacks; nothing of it is used
+// using calnera.objectstore.objectStorage; // a namespace this code base lacks (the file stays out while it needs it)
 using calnera.analysis.segmentation;
 using calnera.objectstore.trace;
 using Microsoft.Extensions.Logging;

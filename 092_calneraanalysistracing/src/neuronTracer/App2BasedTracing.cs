@@ -4,7 +4,7 @@ using calnera.analysis.preview;
 using calnera.analysis.preferences;
 using calnera.ImageAbstraction;
 using calnera.ipl;
-// using calnera.ipl.extended.rayTracing; // a namespace this code base lacks; nothing of it is used
+// using calnera.ipl.extended.rayTracing; // a namespace this code base lacks (the file stays out while it needs it)
 using calnera.processing;
 using calnera.processing.data;
 using calnera.processing.settings;

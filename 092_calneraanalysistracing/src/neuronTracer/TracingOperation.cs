@@ -8,10 +8,10 @@ using calnera.analysis.core;
 using calnera.analysis.design;
 using calnera.analysis.preview;
 using calnera.analysis.utils;
-// using calnera.cache; // a namespace this code base lacks; nothing of it is used
+// using calnera.cache; // a namespace this code base lacks (the file stays out while it needs it)
 using calnera.ImageAbstraction;
 using calnera.ipl;
-// using calnera.processing.algorithms.imageOps.tracing; // a namespace this code base lacks; nothing of it is used
+// using calnera.processing.algorithms.imageOps.tracing; // a namespace this code base lacks (the file stays out while it needs it)
 using calnera.processing.data;
 using calnera.units;
 

@@ -8,10 +8,10 @@ using System.Linq;
 using System.Reflection;
 using System.Xml;
 
-// using calnera.analysis.adapter; // a namespace this code base lacks; nothing of it is used
+// using calnera.analysis.adapter; // a namespace this code base lacks (the file stays out while it needs it)
 using calnera.analysis.core;
 using calnera.analysis.design;
-// using calnera.analysis.imageProcessing.segmentation; // a namespace this code base lacks; nothing of it is used
+// using calnera.analysis.imageProcessing.segmentation; // a namespace this code base lacks (the file stays out while it needs it)
 using calnera.analysis.preview;
 using calnera.analysis.preferences;
 using calnera.analysis.tracing.neuronTracer;
@@ -20,7 +20,7 @@ using calnera.analysis.utils;
 using calnera.ImageAbstraction;
 using calnera.objectstore;
 using calnera.processing.data;
-// using calnera.settings; // a namespace this code base lacks; nothing of it is used
+// using calnera.settings; // a namespace this code base lacks (the file stays out while it needs it)
 using calnera.units;
 
 namespace calnera.analysis.tracing.neuronTracer
