@@ -7,15 +7,12 @@ using calnera.ipl;
 using calnera.objectstore;
 using calnera.objectstore.geometry;
 using calnera.objectstore.regionmask;
-// using calnera.objectstore.StoreEvents; // a namespace this code base lacks (the file stays out while it needs it)
+using calnera.objectstore.StoreEvents;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Point3DF = calnera.analysis.core.Point3DF;
-using PixelType = calnera.ImageAbstraction.PixelType;
-using calnera.analysis.segmentation;
 
 namespace calnera.analysis.tracing
 {

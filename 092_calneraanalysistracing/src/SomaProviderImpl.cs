@@ -1,12 +1,12 @@
 using calnera.analysis.segmentation;
-// using calnera.AnalysisApp; // a namespace this code base lacks (the file stays out while it needs it)
+using calnera.AnalysisApp;
 using calnera.ImageAbstraction;
 using calnera.ipl;
 using calnera.objectstore;
 using static calnera.objectstore.featureprovider.Centroid;
 using calnera.objectstore.geometry;
 using calnera.objectstore.regionmask;
-// using calnera.objectstore.StoreEvents; // a namespace this code base lacks (the file stays out while it needs it)
+using calnera.objectstore.StoreEvents;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;

@@ -8,7 +8,6 @@ using calnera.analysis.core;
 using System.Linq;
 using calnera.ImageAbstraction;
 using Microsoft.Extensions.Logging;
-using Point3DF = calnera.analysis.core.Point3DF;
 
 namespace calnera.analysis.tracing;
 

@@ -11,8 +11,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static calnera.analysis.tracing.TracingUtil;
-using PixelSize = calnera.ImageAbstraction.PixelSize;
+using static calnera.analysis.tracing.neuronTracer.TracingUtil;
 
 namespace calnera.analysis.tracing.neuronTracer
 {

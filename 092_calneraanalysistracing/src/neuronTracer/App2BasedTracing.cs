@@ -4,7 +4,7 @@ using calnera.analysis.preview;
 using calnera.analysis.preferences;
 using calnera.ImageAbstraction;
 using calnera.ipl;
-// using calnera.ipl.extended.rayTracing; // a namespace this code base lacks (the file stays out while it needs it)
+using calnera.ipl.extended.rayTracing;
 using calnera.processing;
 using calnera.processing.data;
 using calnera.processing.settings;
@@ -12,7 +12,6 @@ using Microsoft.Extensions.Logging;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using Newtonsoft.Json.Linq;
-using PixelSize = calnera.ImageAbstraction.PixelSize;
 
 namespace calnera.analysis.tracing.neuronTracer
 {

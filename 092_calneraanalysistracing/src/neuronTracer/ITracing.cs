@@ -1,8 +1,6 @@
 using calnera.analysis.core;
 using calnera.ImageAbstraction;
 using calnera.ipl;
-using PixelSize = calnera.ImageAbstraction.PixelSize;
-using calnera.analysis.preview;
 
 namespace calnera.analysis.tracing.neuronTracer
 {

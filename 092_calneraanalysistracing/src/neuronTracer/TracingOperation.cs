@@ -8,10 +8,10 @@ using calnera.analysis.core;
 using calnera.analysis.design;
 using calnera.analysis.preview;
 using calnera.analysis.utils;
-// using calnera.cache; // a namespace this code base lacks (the file stays out while it needs it)
+using calnera.cache;
 using calnera.ImageAbstraction;
 using calnera.ipl;
-// using calnera.processing.algorithms.imageOps.tracing; // a namespace this code base lacks (the file stays out while it needs it)
+using calnera.processing.algorithms.imageOps.tracing;
 using calnera.processing.data;
 using calnera.units;
 
@@ -280,11 +280,11 @@ namespace calnera.analysis.tracing.neuronTracer {
             switch (TracingMethod) {
             case TracingMethods.Advantra:
                 // Apply max check to lower diameter:
-                double maxRad = TracingOperationLimits.MaxDiameter * zSpacing;
+                double maxRad = ITracingOperation.MaxDiameter * zSpacing;
                 if (LowerDiameter > UpperDiameter) return OperationResult.Error ("Upper diameter must be larger than lower diameter.");
                 if (UpperDiameter > maxRad || LowerDiameter < zSpacing)
                     return OperationResult.Error ("Diameter must be within the minimum and maximum range shown by the slider.");
-                var maxTubularity = TracingOperationLimits.GetMaxTubularity (imageExtent.PixelType);
+                var maxTubularity = ITracingOperation.GetMaxTubularity (imageExtent.PixelType);
                 if (TubularitySensitivity < 0 || TubularitySensitivity > maxTubularity)
                     return OperationResult.Error ("Tubularity sensitivity must be from 0 to ~" +
                         maxTubularity.ToString ("G3", CultureInfo.InvariantCulture) + ".");

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using calnera.analysis.core;
-// using calnera.analysis.exceptions; // a namespace this code base lacks (the file stays out while it needs it)
+using calnera.analysis.exceptions;
 using calnera.analysis.imageEvaluation;
 using calnera.analysis.preferences;
 using calnera.processing.execution;

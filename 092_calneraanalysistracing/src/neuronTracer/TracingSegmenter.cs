@@ -8,10 +8,10 @@ using System.Linq;
 using System.Reflection;
 using System.Xml;
 
-// using calnera.analysis.adapter; // a namespace this code base lacks (the file stays out while it needs it)
+using calnera.analysis.adapter;
 using calnera.analysis.core;
 using calnera.analysis.design;
-// using calnera.analysis.imageProcessing.segmentation; // a namespace this code base lacks (the file stays out while it needs it)
+using calnera.analysis.imageProcessing.segmentation;
 using calnera.analysis.preview;
 using calnera.analysis.preferences;
 using calnera.analysis.tracing.neuronTracer;
@@ -20,7 +20,7 @@ using calnera.analysis.utils;
 using calnera.ImageAbstraction;
 using calnera.objectstore;
 using calnera.processing.data;
-// using calnera.settings; // a namespace this code base lacks (the file stays out while it needs it)
+using calnera.settings;
 using calnera.units;
 
 namespace calnera.analysis.tracing.neuronTracer
@@ -350,12 +350,12 @@ namespace calnera.analysis.tracing.neuronTracer
             {
                 // Example: a 0.5 µm pixel gives a diameter range from 0.5 µm up to MaxDiameter
                 // times 0.5 µm.
-                var maxDiameter = TracingOperationLimits.MaxDiameter * minPixelSize;
+                var maxDiameter = ITracingOperation.MaxDiameter * minPixelSize;
                 if (LowerDiameter > UpperDiameter)
                     return OperationResult.Error("Upper diameter must be larger than lower diameter.");
                 if (UpperDiameter > maxDiameter || LowerDiameter < minPixelSize)
                     return OperationResult.Error("Diameter must be within the minimum and maximum range shown by the slider.");
-                var maxTubularity = TracingOperationLimits.GetMaxTubularity(inputExtent.PixelType);
+                var maxTubularity = ITracingOperation.GetMaxTubularity(inputExtent.PixelType);
                 if (TubularitySensitivity < 0 || TubularitySensitivity > maxTubularity)
                     return OperationResult.Error("Tubularity sensitivity must be from 0 to ~" + maxTubularity.ToString("G3", CultureInfo.InvariantCulture) + ".");
                 if (TubularityThreshold < 0 || TubularityThreshold > 100)

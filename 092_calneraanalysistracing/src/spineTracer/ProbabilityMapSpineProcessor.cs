@@ -1,5 +1,5 @@
 using System.Collections.Concurrent;
-// using AnalysisOperations.ClassifierCS; // a namespace this code base lacks (the file stays out while it needs it)
+using AnalysisOperations.ClassifierCS;
 using calnera.analysis.classifier;
 using calnera.analysis.core;
 using calnera.analysis.imageEvaluation;
@@ -19,7 +19,7 @@ using calnera.processing;
 using calnera.processing.data;
 using calnera.processing.execution;
 using calnera.processing.settings;
-// using CudaManagement; // a namespace this code base lacks (the file stays out while it needs it)
+using CudaManagement;
 
 namespace calnera.analysis.tracing.spineTracer;
 

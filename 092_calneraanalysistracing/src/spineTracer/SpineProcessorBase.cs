@@ -15,18 +15,17 @@ using calnera.objectstore.features;
 using calnera.objectstore.geometry;
 using calnera.objectstore.regionmask;
 using static System.Math;
-// using calnera.ObjectStore.Features; // a namespace this code base lacks (the file stays out while it needs it)
-// using calnera.objectstore.imaging; // a namespace this code base lacks (the file stays out while it needs it)
-// using CudaManagement; // a namespace this code base lacks (the file stays out while it needs it)
+using calnera.ObjectStore.Features;
+using calnera.objectstore.imaging;
+using CudaManagement;
 using calnera.processing;
-// using calnera.imageAbstraction; // a namespace this code base lacks (the file stays out while it needs it)
+using calnera.imageAbstraction;
 using calnera.analysis.imageEvaluation;
 using calnera.processing.settings;
 using calnera.processing.execution;
 using calnera.processing.data;
-// using calnera.ObjectStore.FeatureProvider; // a namespace this code base lacks (the file stays out while it needs it)
+using calnera.ObjectStore.FeatureProvider;
 using SpinePoint = calnera.ipl.SpinePoint;
-using System.Threading.Tasks;
 
 namespace calnera.analysis.tracing.spineTracer
 {

@@ -8,28 +8,28 @@ using calnera.analysis.preview;
 using calnera.analysis.preferences;
 using calnera.ImageAbstraction;
 using calnera.units;
-// using calnera.analysis.volume; // a namespace this code base lacks (the file stays out while it needs it)
+using calnera.analysis.volume;
 using calnera.objectstore;
 using calnera.objectstore.edit;
 using calnera.objectstore.edit.trace;
-// using calnera.objectstore.serialization.shapeindex; // a namespace this code base lacks (the file stays out while it needs it)
+using calnera.objectstore.serialization.shapeindex;
 using System.Linq;
 using System.Collections.Generic;
-// using calnera.analysis.values; // a namespace this code base lacks (the file stays out while it needs it)
+using calnera.analysis.values;
 using System.Collections;
 using calnera.objectstore.geometry;
-// using calnera.objectstore.serialization.shape2d; // a namespace this code base lacks (the file stays out while it needs it)
-// using AnalysisSegmentationProvider; // a namespace this code base lacks (the file stays out while it needs it)
+using calnera.objectstore.serialization.shape2d;
+using AnalysisSegmentationProvider;
 using System.Threading.Tasks;
 using calnera.analysis.segmentation;
-// using calnera.analysis.segmentation.dl; // a namespace this code base lacks (the file stays out while it needs it)
-// using calnera.analysis.abstractdata; // a namespace this code base lacks (the file stays out while it needs it)
+using calnera.analysis.segmentation.dl;
+using calnera.analysis.abstractdata;
 using calnera.analysis.segmentation.publishers;
-// using calnera.analysis.segmentation.dl.ort; // a namespace this code base lacks (the file stays out while it needs it)
+using calnera.analysis.segmentation.dl.ort;
 using System.Runtime.CompilerServices;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-// using calnera.analysis.segmentation.dl.deepd3; // a namespace this code base lacks (the file stays out while it needs it)
+using calnera.analysis.segmentation.dl.deepd3;
 using System.Collections.Concurrent;
 using calnera.analysis.tracing;
 using calnera.objectstore.regionmask;

@@ -4,16 +4,16 @@ using System.Xml;
 
 using calnera.analysis.core;
 using calnera.analysis.design;
-// using calnera.analysis.management; // a namespace this code base lacks (the file stays out while it needs it)
+using calnera.analysis.management;
 using calnera.analysis.objectmodification.operations;
 using calnera.analysis.objectmodification.publishers;
-// using calnera.analysis.utility.extensions; // a namespace this code base lacks (the file stays out while it needs it)
+using calnera.analysis.utility.extensions;
 using calnera.ImageAbstraction;
 using calnera.objectstore;
-// using calnera.objectstore.edit.tracing; // a namespace this code base lacks (the file stays out while it needs it)
+using calnera.objectstore.edit.tracing;
 using calnera.objectstore.features;
 using calnera.objectstore.featureprovider;
-// using calnera.objectstore.featureprovider.tracing; // a namespace this code base lacks (the file stays out while it needs it)
+using calnera.objectstore.featureprovider.tracing;
 using calnera.objectstore.regionmask;
 
 using Newtonsoft.Json;

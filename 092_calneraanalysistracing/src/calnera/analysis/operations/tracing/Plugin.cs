@@ -1,4 +1,4 @@
-// using calnera.analysis.operations.imageProcessing; // a namespace this code base lacks (the file stays out while it needs it)
+using calnera.analysis.operations.imageProcessing;
 using calnera.analysis.tracing.neuronTracer;
 using calnera.analysis.tracing.spineTracer;
 using calnera.analysis.tracing.traceToSegment;
