@@ -112,10 +112,6 @@ namespace calnera.eve
     {
     }
 
-    public class TrackColor
-    {
-    }
-
     public class CtfMapping
     {
     }
