@@ -14,5 +14,12 @@ namespace calnera.eve.desktop
         {
             EveCore = eveCore;
         }
+
+        public void RemoveAndDetachExternalEveCoreInstance()
+        {
+            EveCore = null;
+        }
+
+        public bool ShowStats { get; set; }
     }
 }

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace calnera.eve
 {
     /// <summary>A picture the engine lays over the scene: its pixels (32-bit BGRA rows), where it sits and whether it shows.</summary>
-    public class UIImage
+    public partial class UIImage
     {
         public int Width { get; private set; }
 
@@ -41,9 +41,24 @@ namespace calnera.eve
 
     public interface Interactor
     {
+        void handleMouseDown(System.Drawing.Point location, System.Windows.Forms.MouseButtons button);
+
+        void handleMouseUp(System.Drawing.Point location, System.Windows.Forms.MouseButtons button);
+
+        void handleMouseMove(System.Drawing.Point location);
+
+        void handleMouseDoubleClick(System.Drawing.Point location, System.Windows.Forms.MouseButtons button);
+
+        void handleMouseWheel(float delta, System.Drawing.Point location);
+
+        void handleKeyDown(System.Windows.Forms.Keys key);
+
+        void handleKeyUp(System.Windows.Forms.Keys key);
+
+        void disengage(bool rerender);
     }
 
-    public class Track3D
+    public partial class Track3D
     {
     }
 
@@ -51,7 +66,7 @@ namespace calnera.eve
     /// A camera state as the engine takes and gives it: view vectors, the model's centre, rotation,
     /// scale and upper limit, and the projection factor.
     /// </summary>
-    public class CameraProperties
+    public partial class CameraProperties
     {
         public SharpDX.Vector3 Front { get; set; }
 
@@ -72,23 +87,23 @@ namespace calnera.eve
         public float ProjectionFactor { get; set; }
     }
 
-    public class DataSlice
+    public partial class DataSlice
     {
     }
 
-    public class PickingResult
+    public partial class PickingResult
     {
     }
 
-    public class VolumeInstance
+    public partial class VolumeInstance
     {
     }
 
-    public class ProgressChangedEventArgs : EventArgs
+    public partial class ProgressChangedEventArgs : EventArgs
     {
     }
 
-    public class OfflineEveController
+    public partial class OfflineEveController
     {
     }
 
@@ -100,20 +115,21 @@ namespace calnera.eve
     {
     }
 
-    public class RenderSettings
+    public partial class RenderSettings
     {
     }
 
-    public class ChannelSettings
+    public partial class ChannelSettings
     {
     }
 
-    public class Light
+    public partial class Light
     {
     }
 
-    public class CtfMapping
+    public enum CtfMapping
     {
+        Linear, Stretch, Repeat, Flipped, Jet
     }
 
     /// <summary>
@@ -141,23 +157,23 @@ namespace calnera.eve
     {
     }
 
-    public class VolumeProperties
+    public partial class VolumeProperties
     {
     }
 
-    public static class DataSettings
+    public partial class DataSettings
     {
     }
 
-    public class DataLocationService
+    public partial class DataLocationService
     {
     }
 
-    public class LegendDescriptor
+    public partial class LegendDescriptor
     {
     }
 
-    public class SceneGeometry
+    public partial class SceneGeometry
     {
     }
 
@@ -181,15 +197,15 @@ namespace calnera.eve
         public abstract void ReadSingle(System.Drawing.Rectangle scaledBounds, System.Drawing.Rectangle region, int frame, int plane, int eveChannel, float[] targetBuffer);
     }
 
-    public class ImageDataCoordinates
+    public partial class ImageDataCoordinates
     {
     }
 
-    public class DataPosition
+    public partial class DataPosition
     {
     }
 
-    public class PerformanceSettings
+    public partial class PerformanceSettings
     {
     }
 
@@ -199,27 +215,27 @@ namespace calnera.eve
         public static readonly SceneBuffer Empty = new SceneBuffer();
     }
 
-    public class VoxelCacheClientInfo
+    public partial class VoxelCacheClientInfo
     {
     }
 
-    public class GpuProperties
+    public partial class GpuProperties
     {
     }
 
-    public class EveCamera
+    public partial class EveCamera
     {
     }
 
-    public class EveController
+    public partial class EveController
     {
     }
 
-    public class UISettings
+    public partial class UISettings
     {
     }
 
-    public class ClippingService
+    public partial class ClippingService
     {
     }
 
@@ -227,7 +243,7 @@ namespace calnera.eve
     {
     }
 
-    public class SliceInteractionState
+    public partial class SliceInteractionState
     {
     }
 
@@ -267,11 +283,11 @@ namespace calnera.eve
 
 namespace calnera.eve.model
 {
-    public class EveModel
+    public partial class EveModel
     {
     }
 
-    public class EveModelChangedEventArgs : EventArgs
+    public partial class EveModelChangedEventArgs : EventArgs
     {
     }
 
@@ -279,7 +295,7 @@ namespace calnera.eve.model
 
 namespace calnera.eve.support
 {
-    public static class Utilities
+    public static partial class Utilities
     {
     }
 
@@ -295,11 +311,11 @@ namespace calnera.eve.support
 
 namespace calnera.eve.Rendering
 {
-    public struct PickingSample
+    public partial struct PickingSample
     {
     }
 
-    public class EngineNotificationEventArgs : EventArgs
+    public partial class EngineNotificationEventArgs : EventArgs
     {
     }
 
@@ -319,7 +335,7 @@ namespace calnera.eve.Rendering.Geometry
 
 namespace calnera.eve.Rendering.Interfacing
 {
-    public static class GpuPropertiesCollector
+    public static partial class GpuPropertiesCollector
     {
     }
 
@@ -327,7 +343,7 @@ namespace calnera.eve.Rendering.Interfacing
 
 namespace calnera.eve.Rendering.SceneObjects
 {
-    public class HandleInteractionEventArgs : EventArgs
+    public partial class HandleInteractionEventArgs : EventArgs
     {
     }
 
@@ -401,7 +417,7 @@ namespace calnera.eve.Overlays
         }
     }
 
-    public class PathOverlayShape : OverlayShape
+    public partial class PathOverlayShape : OverlayShape
     {
     }
 
@@ -413,19 +429,19 @@ namespace calnera.eve.Overlays
 
 namespace calnera.eve.Interaction
 {
-    public class TrackballInteractor
+    public partial class TrackballInteractor
     {
     }
 
-    public class ZoomInteractor
+    public partial class ZoomInteractor
     {
     }
 
-    public class PanningInteractor
+    public partial class PanningInteractor
     {
     }
 
-    public class FPSInteractor
+    public partial class FPSInteractor
     {
     }
 
@@ -456,11 +472,11 @@ namespace calnera.eve.data
 
 namespace calnera.eve.PerformanceEvaluation
 {
-    public class PerformanceTestResult
+    public partial class PerformanceTestResult
     {
     }
 
-    public static class PerformanceEvaluator
+    public static partial class PerformanceEvaluator
     {
     }
 
