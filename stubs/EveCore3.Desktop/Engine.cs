@@ -41,6 +41,27 @@ namespace calnera.eve
         public Matrix ModelTransform { get; set; } = Matrix.Identity;
         public float ProjectionFactor { get; set; } = 0.35f;
         public float EyeSeparationFactor { get; set; }
+        public Vector3 CenterOfRotation { get; set; }
+
+        /// <summary>Field of view in degrees, from the projection factor.</summary>
+        public float Fov
+        {
+            get => MinimumFov + ProjectionFactor * (MaximumFov - MinimumFov);
+            set => ProjectionFactor = (value - MinimumFov) / (MaximumFov - MinimumFov);
+        }
+
+        public void RotateModel(Vector3 axis, float degrees) => ModelTransform = ModelTransform * Matrix.RotationAxis(axis, MathUtil.DegreesToRadians(degrees));
+
+        /// <summary>Normalised image-plane position (0..1, Y up) of a render-space point.</summary>
+        public PointF ProjectToImageplane(Vector3 renderspaceCoordinate, RenderSettings settings)
+        {
+            float aspect = settings.RenderHeight > 0 ? (float)settings.RenderWidth / settings.RenderHeight : 1f;
+            var view = getViewMatrix(EyeMode.Mono);
+            var proj = Matrix.PerspectiveFovRH(MathUtil.DegreesToRadians(Fov), aspect, 0.01f, 100f);
+            var model = Vector3.TransformCoordinate(renderspaceCoordinate, ModelTransform);
+            var p = Vector3.TransformCoordinate(model, view * proj);
+            return new PointF((p.X + 1f) / 2f, (p.Y + 1f) / 2f);
+        }
         public float FocalLengthAdjustment { get; set; }
 
         public void RotateModelYaw(float degrees) => ModelTransform = ModelTransform * Matrix.RotationY(MathUtil.DegreesToRadians(degrees));
@@ -113,6 +134,10 @@ namespace calnera.eve
         public bool ShowOrientationCross { get; set; }
         public bool ShowOrientationMarker { get; set; }
         public bool ShowSecondaryProgress { get; set; }
+        public bool ShowPrimaryProgress { get; set; }
+        public bool ShowMeasurebox { get; set; }
+        public bool EnableMomentumMode { get; set; }
+        public bool IsFocusZoomingEnabled { get; set; }
         public bool SceneInteractionInProgress { get; set; }
         public float UIScaling { get; set; } = 1f;
 
@@ -221,6 +246,9 @@ namespace calnera.eve
         public bool InvertCtf { get; set; }
         public CtfMapping CtfMapping { get; set; } = CtfMapping.Linear;
         public object ITF { get; set; }
+        public string Name { get; set; }
+        public double MinIntensity { get; set; }
+        public double MaxIntensity { get; set; }
     }
 
     public partial class PerformanceSettings
@@ -369,7 +397,7 @@ namespace calnera.eve
         public float GeoDistance { get; set; } = float.MaxValue;
         public Vector3 DataPosInStack { get; set; }
         public Vector3 GeoPosInStack { get; set; }
-        public List<long> GeometryIds { get; } = new List<long>();
+        public List<int> GeometryIds { get; } = new List<int>();
         public bool IsDataDropValid { get; set; }
         public bool IsGeoDropValid { get; set; }
     }
@@ -497,6 +525,16 @@ namespace calnera.eve
         public PickingSample[] PickLocation(VolumeInstance volume, Point location, int sampleCount, int channel) => new PickingSample[Math.Max(0, sampleCount)];
 
         public PickingResult getPickingInfo(int x, int y) => new PickingResult();
+
+        public List<int> PickGeometryId(int x, int y, int numberOfSamplesPerPixel, bool dilatationMode) => new List<int>();
+
+        /// <summary>Geometry ids per pixel of the last picture; the stand-in draws none, so the buffer is empty.</summary>
+        public void RetrievePickingBuffer(out uint[] data, out int width, out int height)
+        {
+            data = new uint[0];
+            width = 0;
+            height = 0;
+        }
 
         public Vector3 RenderToStack(Vector3 render, Vector3 size) => render;
 
@@ -662,6 +700,12 @@ namespace calnera.eve.model
         }
 
         public void SetDataModelActive() => IsDataModelActive = true;
+
+        public void RefreshDataModel(DataRefreshRequest request) => RaiseModelChanges(EveModelChanges.ModelLodUpdate);
+
+        public void ResetGPUCache()
+        {
+        }
 
         public void SetDataModelInactive() => IsDataModelActive = false;
 

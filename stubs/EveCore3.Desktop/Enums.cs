@@ -64,10 +64,6 @@ namespace calnera.eve
         UInt8, UInt16, UInt32, I16, I32, F0, F32, Float, Float32, Rgb
     }
 
-    public enum GeometryClipState
-    {
-        None, Clipped, Unclipped
-    }
 
 }
 

@@ -134,7 +134,7 @@ namespace calnera.eve
     }
 
     /// <summary>One placement of a geometric object in the scene: position, transform, colour and visibility.</summary>
-    public class GeometryInstance
+    public partial class GeometryInstance
     {
         private static int s_nextId;
 

@@ -111,7 +111,7 @@ namespace calnera.eve
     {
     }
 
-    public class TrackSection
+    public partial class TrackSection
     {
     }
 
@@ -153,7 +153,7 @@ namespace calnera.eve
         }
     }
 
-    public static class GeometryProvider
+    public static partial class GeometryProvider
     {
     }
 
@@ -301,10 +301,12 @@ namespace calnera.eve.support
 
     public interface IProfiler
     {
+        IProfilingStep Step(string name);
     }
 
-    public interface IProfilingStep
+    public interface IProfilingStep : IDisposable
     {
+        void SetArg(string name, string value);
     }
 
 }
@@ -327,7 +329,7 @@ namespace calnera.eve.Rendering
 
 namespace calnera.eve.Rendering.Geometry
 {
-    public class GeometryRenderStyle
+    public partial class GeometryRenderStyle
     {
     }
 
