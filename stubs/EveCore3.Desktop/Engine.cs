@@ -435,33 +435,6 @@ namespace calnera.eve
         public bool IsRotateInteraction { get; set; }
     }
 
-    /// <summary>Clipping-plane positions relative to the volume (0..1 along the plane's normal) and back.</summary>
-    public partial class ClippingService
-    {
-        public RenderSettings Settings { get; set; }
-
-        public float GetRelativeSlicePosition(DataSlice slice)
-        {
-            var dim = Settings?.GetVolumeDimension() ?? Vector3.Zero;
-            var normal = SliceNormal(slice);
-            float extent = Math.Abs(Vector3.Dot(dim, normal));
-            return extent <= 0 ? 0f : Vector3.Dot(slice.Position, normal) / extent;
-        }
-
-        public Vector3 CalculateAbsoluteSlicePosition(DataSlice slice, float relativePosition)
-        {
-            var dim = Settings?.GetVolumeDimension() ?? Vector3.Zero;
-            var normal = SliceNormal(slice);
-            return normal * (relativePosition * Math.Abs(Vector3.Dot(dim, normal)));
-        }
-
-        private static Vector3 SliceNormal(DataSlice slice)
-        {
-            var rot = Matrix.RotationYawPitchRoll(MathUtil.DegreesToRadians(slice.FirstRotationAngle), MathUtil.DegreesToRadians(slice.SecondRotationAngle), 0);
-            return Vector3.Normalize(Vector3.TransformNormal(Vector3.UnitZ, rot));
-        }
-    }
-
     public partial class OfflineEveController
     {
         private int m_width, m_height;

@@ -46,7 +46,7 @@ namespace calnera.eve.model
         public static readonly EveModelChanges GeometryDefinitionChanged = Bit(28);
         public static readonly EveModelChanges GlobalChannelSettings = Bit(29);
         public static readonly EveModelChanges InternalRenderMode = Bit(30);
-        public static readonly EveModelChanges LayoutStyle = Bit(31);
+        public static readonly EveModelChanges LayoutStyle = Bit(59);
         public static readonly EveModelChanges Licence = Bit(32);
         public static readonly EveModelChanges LightProperties = Bit(33);
         public static readonly EveModelChanges ModelChanged = Bit(34);
@@ -74,7 +74,7 @@ namespace calnera.eve.model
         public static readonly EveModelChanges RenderParameterChanged = Bit(56);
         public static readonly EveModelChanges RenderSettings = Bit(57);
         public static readonly EveModelChanges RenderState = Bit(58);
-        public static readonly EveModelChanges Rendering = Bit(59);
+        public static readonly EveModelChanges Rendering = Bit(31);
         public static readonly EveModelChanges Rendering3D = Bit(60);
         public static readonly EveModelChanges RequestRenderContext = Bit(61);
         public static readonly EveModelChanges SCENE_CHANGED = Bit(62);
@@ -99,9 +99,15 @@ namespace calnera.eve.model
         public static readonly EveModelChanges eGeometryChanged = Bit(81);
         public static readonly EveModelChanges isReRenderNeeded = Bit(82);
 
-        private static readonly string[] Names = { "Unspecified", "Surpressed", "Camera", "CameraChanged", "CameraClippingData", "CameraPositionChange", "CameraTransform", "ChannelModelAdd", "ChannelSettings", "ChannelsProperties", "ClippingPlanes", "ClippingRegion", "Color", "Data", "DataChanged", "EVE_MODEL_CHANNEL_PROPERTIES_CHANGED", "EVE_MODEL_CHANNEL_VISIBILITY_CHANGED", "EVE_MODEL_CLIPPING_CHANGED", "EVE_MODEL_FEEDBACK_CHANGED", "EVE_MODEL_ISOSURFACE_CHANGED", "EVE_MODEL_LIGHT_CHANGED", "EVE_MODEL_RENDER_MODE_CHANGED", "EVE_MODEL_RENDER_PROPERTIES_CHANGED", "EVE_MODEL_RENDER_SETTINGS_CHANGED", "EVE_MODEL_UI_CHANGED", "Geometries", "GeometryChanged", "GeometryContents", "GeometryDefinitionChanged", "GlobalChannelSettings", "InternalRenderMode", "LayoutStyle", "Licence", "LightProperties", "ModelChanged", "ModelChannel", "ModelClipping", "ModelGeometry", "ModelLodUpdate", "ModelMatrix", "ModelOpacity", "ModelPixelSize", "ModelSectionPlane", "ModelTimeFrame", "ObjectStorageContent", "ObjectsProperties", "PROGRESS_CHANGED", "Positions", "Preview", "ProjectionProperties", "RENDERINGSTATE", "RENDER_SETTINGS", "Refresh", "RelevantForRendering", "RenderMode", "RenderNeeded", "RenderParameterChanged", "RenderSettings", "RenderState", "Rendering", "Rendering3D", "RequestRenderContext", "SCENE_CHANGED", "SceneGeometry", "SliceProperties", "Stack", "StateChanged", "TimepointChanged", "Transfer", "TransferFunction", "UI", "UIElements", "UIModelChanged", "UISettings", "UnknownChanges", "User", "Validation", "ViewModelChanged", "VisualAppearanceChange", "VisualsChanged", "VolumeResolution", "eGeometryChanged", "isReRenderNeeded" };
+        private static readonly string[] Names = { "Unspecified", "Surpressed", "Camera", "CameraChanged", "CameraClippingData", "CameraPositionChange", "CameraTransform", "ChannelModelAdd", "ChannelSettings", "ChannelsProperties", "ClippingPlanes", "ClippingRegion", "Color", "Data", "DataChanged", "EVE_MODEL_CHANNEL_PROPERTIES_CHANGED", "EVE_MODEL_CHANNEL_VISIBILITY_CHANGED", "EVE_MODEL_CLIPPING_CHANGED", "EVE_MODEL_FEEDBACK_CHANGED", "EVE_MODEL_ISOSURFACE_CHANGED", "EVE_MODEL_LIGHT_CHANGED", "EVE_MODEL_RENDER_MODE_CHANGED", "EVE_MODEL_RENDER_PROPERTIES_CHANGED", "EVE_MODEL_RENDER_SETTINGS_CHANGED", "EVE_MODEL_UI_CHANGED", "Geometries", "GeometryChanged", "GeometryContents", "GeometryDefinitionChanged", "GlobalChannelSettings", "InternalRenderMode", "Rendering", "Licence", "LightProperties", "ModelChanged", "ModelChannel", "ModelClipping", "ModelGeometry", "ModelLodUpdate", "ModelMatrix", "ModelOpacity", "ModelPixelSize", "ModelSectionPlane", "ModelTimeFrame", "ObjectStorageContent", "ObjectsProperties", "PROGRESS_CHANGED", "Positions", "Preview", "ProjectionProperties", "RENDERINGSTATE", "RENDER_SETTINGS", "Refresh", "RelevantForRendering", "RenderMode", "RenderNeeded", "RenderParameterChanged", "RenderSettings", "RenderState", "LayoutStyle", "Rendering3D", "RequestRenderContext", "SCENE_CHANGED", "SceneGeometry", "SliceProperties", "Stack", "StateChanged", "TimepointChanged", "Transfer", "TransferFunction", "UI", "UIElements", "UIModelChanged", "UISettings", "UnknownChanges", "User", "Validation", "ViewModelChanged", "VisualAppearanceChange", "VisualsChanged", "VolumeResolution", "eGeometryChanged", "isReRenderNeeded" };
 
         public bool HasFlag(EveModelChanges flag) => (this & flag) == flag;
+
+        // The viewer's services gather pending kinds in an int: it carries the first 32 kinds
+        // (Camera and Rendering among them).
+        public static explicit operator int(EveModelChanges c) => unchecked((int)(uint)c._low);
+
+        public static explicit operator EveModelChanges(int i) => new EveModelChanges(unchecked((uint)i), 0);
 
         public static EveModelChanges operator |(EveModelChanges a, EveModelChanges b) => new EveModelChanges(a._low | b._low, a._high | b._high);
         public static EveModelChanges operator &(EveModelChanges a, EveModelChanges b) => new EveModelChanges(a._low & b._low, a._high & b._high);

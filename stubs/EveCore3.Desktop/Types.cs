@@ -235,10 +235,6 @@ namespace calnera.eve
     {
     }
 
-    public partial class ClippingService
-    {
-    }
-
     public class DataService
     {
     }
