@@ -216,7 +216,7 @@ namespace calnera.eve
         public bool ApplyClippingToGeometryRendering { get; set; } = true;
         public Color3 SliceColor { get; set; } = new Color3(1, 1, 1);
         public SliceRenderMode RenderMode { get; set; } = SliceRenderMode.Outline;
-        public object Handle { get; set; }
+        public SliceHandle Handle { get; } = new SliceHandle();
 
         public void updateScaling(Vector3 voxelScaling)
         {
@@ -260,8 +260,8 @@ namespace calnera.eve
         public float InteractiveSizeFactor { get; set; } = 1f;
         public float OfflineStepsize { get; set; } = 1f;
         public float OnlineStepsize { get; set; } = 1f;
-        public bool ScissoringEnablement { get; set; }
         public ScissoringMode ScissoringMode { get; set; }
+        public ScissoringEnablement ScissoringEnablement { get; set; }
         public int SplitCountHor { get; set; } = 1;
         public int SplitCountVert { get; set; } = 1;
         public bool SuspendLodRequestsDuringMove { get; set; }
@@ -280,7 +280,7 @@ namespace calnera.eve
         public long GetMaxOverallSize() => MaxVideoMemoryBytes;
 
         /// <summary>The stand-in finds no GPU: no video memory.</summary>
-        public static long GetAvailableVideoRamBytes(string sessionKey, GpuProperties gpu) => 0;
+        public static long GetAvailableVideoRamBytes(byte[] sessionKey, GpuProperties gpu) => 0;
     }
 
     public class DebugSettings
@@ -348,8 +348,32 @@ namespace calnera.eve
         public void selectSlice(int index) => SelectedSlice = index;
     }
 
+    public enum ScissoringEnablement { Off, LodSlicesOnly, Legend, Always }
+
+    public class SliceHandle
+    {
+        public bool IsEnabled { get; set; } = true;
+        public bool IsRotateHandleDisabled { get; set; }
+    }
+
+    /// <summary>Milliseconds since start, as the engine's timers count.</summary>
+    public static class EveTimer
+    {
+        private static readonly System.Diagnostics.Stopwatch s_watch = System.Diagnostics.Stopwatch.StartNew();
+
+        public static long Milliseconds => s_watch.ElapsedMilliseconds;
+    }
+
+    public static class EveLogging
+    {
+        public static object LoggerFactory { get; private set; }
+
+        public static void UseLoggerFactory(object loggerFactory) => LoggerFactory = loggerFactory;
+    }
+
     public partial class VolumeProperties
     {
+        public ulong FrameCount { get; set; } = 1;
         public int SizeX { get; set; }
         public int SizeY { get; set; }
         public int SizeZ { get; set; }
@@ -359,6 +383,11 @@ namespace calnera.eve
     }
 
     public partial class VolumeInstance
+    {
+        public VolumeProperties VolumeProperties { get; } = new VolumeProperties();
+    }
+
+    public abstract partial class VolumeSourceBase
     {
         public VolumeProperties VolumeProperties { get; } = new VolumeProperties();
     }
@@ -610,7 +639,7 @@ namespace calnera.eve
 
         public event EventHandler<EngineNotificationEventArgs> EngineNotification;
 
-        public static EveCore Start(string sessionKey) => new EveCore();
+        public static EveCore Start(byte[] sessionKey) => new EveCore();
 
         public void StartRenderer(IntPtr windowHandle) => Running = true;
 

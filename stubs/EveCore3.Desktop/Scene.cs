@@ -323,7 +323,7 @@ namespace calnera.eve.PerformanceEvaluation
     public static partial class PerformanceEvaluator
     {
         /// <summary>The stand-in has no GPU to test: an empty result.</summary>
-        public static PerformanceTestResult RunPerformanceTest(string sessionKey) => new PerformanceTestResult();
+        public static PerformanceTestResult RunPerformanceTest(byte[] sessionKey) => new PerformanceTestResult();
     }
 }
 
@@ -332,6 +332,6 @@ namespace calnera.eve.Rendering.Interfacing
     public static partial class GpuPropertiesCollector
     {
         /// <summary>The stand-in finds no OpenGL 4.6 GPU.</summary>
-        public static GpuProperties CollectFullGpuInfo(string sessionKey, System.Windows.Forms.Control window) => new GpuProperties { ErrorMessage = "OpenGL 4.6 is not supported" };
+        public static GpuProperties CollectFullGpuInfo(byte[] sessionKey, System.Windows.Forms.Control window) => new GpuProperties { ErrorMessage = "OpenGL 4.6 is not supported" };
     }
 }

@@ -180,7 +180,7 @@ namespace calnera.eve
     /// <summary>
     /// A volume the engine reads plane by plane: the program's reader supplies the values.
     /// </summary>
-    public abstract class VolumeSourceBase
+    public abstract partial class VolumeSourceBase
     {
         public abstract double GetGlobalMaxIntensityValue(int eveChannel);
 
@@ -291,8 +291,26 @@ namespace calnera.eve.model
 
 namespace calnera.eve.support
 {
+    /// <summary>Helpers of the engine's support library.</summary>
     public static partial class Utilities
     {
+        public static byte[] BitmapToBytes(System.Drawing.Bitmap bitmap) => calnera.eve.UIImage.FromBitmap(bitmap).Pixels;
+
+        /// <summary>Physical memory in KB as the runtime sees it.</summary>
+        public static ulong GetTotalPhysKB() => (ulong)(GC.GetTotalMemory(false) / 1024);
+
+        /// <summary>Scales a voxel size so the largest extent of the region (dimension times voxel size) is 1.</summary>
+        public static SharpDX.Vector3 NormalizeDimension(SharpDX.Vector3 voxelScaling, SharpDX.Vector3 dimension)
+        {
+            var extent = voxelScaling * dimension;
+            float max = Math.Max(extent.X, Math.Max(extent.Y, extent.Z));
+            return max <= 0 ? voxelScaling : voxelScaling / max;
+        }
+
+        /// <summary>Writes the sectional planes to the document for other viewers; the stand-in has no document link.</summary>
+        public static void WriteSectionalPlaneInterop(object document, object image, calnera.eve.DataSlice[] slices, int frame, SharpDX.Vector3 voxelScaling, SharpDX.Vector3 volumeDimension, float zScaling)
+        {
+        }
     }
 
     public interface IProfiler
