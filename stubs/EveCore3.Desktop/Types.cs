@@ -361,12 +361,72 @@ namespace calnera.eve.Rendering.SceneObjects
 {
     public partial class HandleInteractionEventArgs : EventArgs
     {
+        public BoxedScreenSizeHandle Handle { get; set; }
+
+        public (float, float) MouseDelta { get; set; }
     }
 
+    /// <summary>
+    /// A handle geometry in the scene that keeps its size on screen; the engine's interactor raises
+    /// hover and drag events on it (none here: the stand-in takes no mouse input).
+    /// </summary>
     public class BoxedScreenSizeHandle
     {
+        private readonly calnera.eve.GeometryInstance m_geometry;
+        private readonly calnera.eve.model.EveModel m_model;
+
+        public BoxedScreenSizeHandle(calnera.eve.GeometryInstance geometry, calnera.eve.model.EveModel model)
+        {
+            m_geometry = geometry;
+            m_model = model;
+        }
+
+        public event EventHandler<HandleInteractionEventArgs> HoverStarted;
+        public event EventHandler<HandleInteractionEventArgs> HoverEnded;
+        public event EventHandler<HandleInteractionEventArgs> InteractionStarted;
+        public event EventHandler<HandleInteractionEventArgs> Interacting;
+        public event EventHandler<HandleInteractionEventArgs> InteractionEnded;
+
+        public SharpDX.Vector3 BoxSize { get; set; }
+        public bool IsEnabled { get; set; } = true;
+        public bool IsHovered { get; private set; }
+        public bool IsInteracting { get; private set; }
+        public float Opacity { get; set; } = 1f;
+
+        public bool IsVisible
+        {
+            get => m_geometry.Visible;
+            set => m_geometry.Visible = value;
+        }
+
+        public SharpDX.Vector3 Position
+        {
+            get => m_geometry.Position;
+            set => m_geometry.Position = value;
+        }
+
+        public SharpDX.Vector3 Rotation
+        {
+            get => m_geometry.Rotation;
+            set => m_geometry.Rotation = value;
+        }
+
+        public SharpDX.Vector3 Scaling
+        {
+            get => m_geometry.Scaling;
+            set => m_geometry.Scaling = value;
+        }
+
+        /// <summary>Puts the handle's geometry into the scene.</summary>
         public virtual void Init()
         {
+            m_model?.SceneGeometry.Add(m_geometry, calnera.eve.UsageHint.Sphere);
+        }
+
+        /// <summary>Takes the handle's geometry out of the scene.</summary>
+        public void Cleanup()
+        {
+            m_model?.SceneGeometry.Remove(m_geometry, calnera.eve.UsageHint.Sphere);
         }
     }
 
