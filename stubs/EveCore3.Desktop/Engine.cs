@@ -245,7 +245,7 @@ namespace calnera.eve
         public bool Visible { get; set; } = true;
         public bool InvertCtf { get; set; }
         public CtfMapping CtfMapping { get; set; } = CtfMapping.Linear;
-        public object ITF { get; set; }
+        public IntensityTransferFunction ITF { get; set; }
         public string Name { get; set; }
         public double MinIntensity { get; set; }
         public double MaxIntensity { get; set; }
@@ -313,7 +313,7 @@ namespace calnera.eve
         public DataSlice Slice1 { get; } = new DataSlice();
         public DataSlice Slice2 { get; } = new DataSlice();
         public DataSlice Slice3 { get; } = new DataSlice();
-        public DataSlice[] Slices => new[] { Slice1, Slice2, Slice3 };
+        public IEnumerable<(DataSlice Slice, int Index)> Slices => new[] { (Slice1, 0), (Slice2, 1), (Slice3, 2) };
         public RenderMode RenderMode { get; set; } = RenderMode.Volumetric;
         public VolumetricEnhancementMode VolumetricEnhancementMode { get; set; }
         public int CurrentFrame { get; set; }
@@ -392,9 +392,20 @@ namespace calnera.eve
         public VolumeProperties VolumeProperties { get; } = new VolumeProperties();
     }
 
+    /// <summary>Intensity transfer table of a channel: 256 entries of blue, green, red, opacity.</summary>
+    public interface IntensityTransferFunction
+    {
+        void applyITF(IntensityTransferFunction itf);
+
+        IntensityTransferFunction getDeepCopy();
+
+        byte[] getITFBuffer();
+    }
+
     public class CachedFrame
     {
         public CachedFrameState State { get; set; }
+        public bool IsOnlyFallback { get; set; }
     }
 
     public partial class VoxelCacheClientInfo
@@ -520,9 +531,9 @@ namespace calnera.eve
 
         public Bitmap CreateThumbnail(System.Drawing.Size size) => new Bitmap(Math.Max(1, size.Width), Math.Max(1, size.Height));
 
-        public Bitmap GetSceneBitmap(bool withUi) => new Bitmap(1, 1);
+        public SceneBitmapResult GetSceneBitmap(bool withUi) => new SceneBitmapResult();
 
-        public Bitmap GetSceneBitmap(bool withUi, int width, int height) => new Bitmap(Math.Max(1, width), Math.Max(1, height));
+        public SceneBitmapResult GetSceneBitmap(bool withUi, int width, int height) => new SceneBitmapResult();
 
         public PickingSample[] PickLocation(VolumeInstance volume, Point location, int sampleCount, int channel) => new PickingSample[Math.Max(0, sampleCount)];
 
@@ -545,6 +556,12 @@ namespace calnera.eve
         public void SuspendOnlineRendering() => OnlineRenderingSuspended = true;
 
         public void ResumeOnlineRendering(bool rerender) => OnlineRenderingSuspended = false;
+    }
+
+    /// <summary>A picture of the scene as the renderer gives it; the stand-in's is empty.</summary>
+    public class SceneBitmapResult
+    {
+        public SceneBuffer SceneBuffer { get; set; } = SceneBuffer.Empty;
     }
 
     public enum NotificationCategory { Info, Warning, Error }
@@ -606,7 +623,7 @@ namespace calnera.eve
         public bool IsHandleInteractionEnabled { get; set; }
     }
 
-    public class DataLocationResult
+    public struct DataLocationResult
     {
         public PickingSample PickingSample { get; set; }
     }

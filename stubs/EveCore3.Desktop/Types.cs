@@ -294,6 +294,9 @@ namespace calnera.eve.support
     /// <summary>Helpers of the engine's support library.</summary>
     public static partial class Utilities
     {
+        /// <summary>A bitmap of the scene buffer; null for an empty buffer (nothing rendered).</summary>
+        public static System.Drawing.Bitmap SceneBufferToBitmap(calnera.eve.SceneBuffer buffer) => null;
+
         public static byte[] BitmapToBytes(System.Drawing.Bitmap bitmap) => calnera.eve.UIImage.FromBitmap(bitmap).Pixels;
 
         /// <summary>Physical memory in KB as the runtime sees it.</summary>
