@@ -297,6 +297,32 @@ namespace calnera.eve.support
         /// <summary>A bitmap of the scene buffer; null for an empty buffer (nothing rendered).</summary>
         public static System.Drawing.Bitmap SceneBufferToBitmap(calnera.eve.SceneBuffer buffer) => null;
 
+        /// <summary>A 256-entry colour table (blue, green, red, opacity per entry) running through the hues from startHue to endHue degrees.</summary>
+        public static byte[] CreateRainbowLookup(int startHue, int endHue, int count)
+        {
+            var table = new byte[count * 4];
+            for (int i = 0; i < count; i++)
+            {
+                double h = (startHue + (endHue - startHue) * (double)i / Math.Max(1, count - 1)) / 60.0;
+                double x = 1 - Math.Abs(h % 2 - 1);
+                double r = 0, g = 0, b = 0;
+                switch ((int)h % 6)
+                {
+                    case 0: r = 1; g = x; break;
+                    case 1: r = x; g = 1; break;
+                    case 2: g = 1; b = x; break;
+                    case 3: g = x; b = 1; break;
+                    case 4: r = x; b = 1; break;
+                    default: r = 1; b = x; break;
+                }
+                table[i * 4] = (byte)(b * 255);
+                table[i * 4 + 1] = (byte)(g * 255);
+                table[i * 4 + 2] = (byte)(r * 255);
+                table[i * 4 + 3] = 255;
+            }
+            return table;
+        }
+
         public static byte[] BitmapToBytes(System.Drawing.Bitmap bitmap) => calnera.eve.UIImage.FromBitmap(bitmap).Pixels;
 
         /// <summary>Physical memory in KB as the runtime sees it.</summary>

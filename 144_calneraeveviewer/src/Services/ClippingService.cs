@@ -74,14 +74,14 @@ namespace calnera.eveviewer.Services
             return normal * (relativePosition * GetHalfExtent(normal));
         }
 
-        public void SetClippingPlaneVisualization(ClippingPlaneDimension dimension, bool? enabled, bool? outlineVisible, SliceRenderMode? renderMode, Color3? color)
+        public void SetClippingPlaneVisualization(ClippingPlaneDimension dimension, bool? enabled, bool? outlineVisible, calnera.eveviewer.SliceRenderMode? renderMode, Color3? color)
         {
             var slice = GetSlice(dimension);
             if (slice == null)
                 return;
             if (enabled.HasValue) slice.Enabled = enabled.Value;
             if (outlineVisible.HasValue) slice.OutlineVisible = outlineVisible.Value;
-            if (renderMode.HasValue) slice.RenderMode = renderMode.Value;
+            if (renderMode.HasValue) slice.RenderMode = (calnera.eve.SliceRenderMode)Enum.Parse(typeof(calnera.eve.SliceRenderMode), renderMode.Value.ToString());
             if (color.HasValue) slice.SliceColor = color.Value;
             NotifyRenderModelChanged(EveModelChanges.Rendering);
         }
