@@ -323,10 +323,20 @@ namespace calnera.eve.support
             return table;
         }
 
-        public static byte[] BitmapToBytes(System.Drawing.Bitmap bitmap) => calnera.eve.UIImage.FromBitmap(bitmap).Pixels;
-
-        /// <summary>Physical memory in KB as the runtime sees it.</summary>
-        public static ulong GetTotalPhysKB() => (ulong)(GC.GetTotalMemory(false) / 1024);
+        /// <summary>Physical memory of the machine in KB (MemTotal of /proc/meminfo); 0 where it cannot be read.</summary>
+        public static ulong GetTotalPhysKB()
+        {
+            try
+            {
+                foreach (var line in System.IO.File.ReadLines("/proc/meminfo"))
+                    if (line.StartsWith("MemTotal:"))
+                        return ulong.Parse(line.Substring(9).Trim().Split(' ')[0]);
+            }
+            catch (Exception)
+            {
+            }
+            return 0;
+        }
 
         /// <summary>Scales a voxel size so the largest extent of the region (dimension times voxel size) is 1.</summary>
         public static SharpDX.Vector3 NormalizeDimension(SharpDX.Vector3 voxelScaling, SharpDX.Vector3 dimension)
@@ -334,11 +344,6 @@ namespace calnera.eve.support
             var extent = voxelScaling * dimension;
             float max = Math.Max(extent.X, Math.Max(extent.Y, extent.Z));
             return max <= 0 ? voxelScaling : voxelScaling / max;
-        }
-
-        /// <summary>Writes the sectional planes to the document for other viewers; the stand-in has no document link.</summary>
-        public static void WriteSectionalPlaneInterop(object document, object image, calnera.eve.DataSlice[] slices, int frame, SharpDX.Vector3 voxelScaling, SharpDX.Vector3 volumeDimension, float zScaling)
-        {
         }
     }
 
