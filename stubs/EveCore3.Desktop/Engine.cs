@@ -23,9 +23,6 @@ namespace calnera.eve
 
     public enum ProgressChangeType { Start, Update, End, LoadStart, LoadEnd, LoadingProgressed, PrefetchingProgressed }
 
-    [Flags]
-    public enum CachedFrameState { None = 0, ProcessedPreview = 1, Loaded = 2, FullyLoaded = 4, Float = 8, AnyLoaded = ProcessedPreview | Loaded | FullyLoaded }
-
     /// <summary>Camera of the scene. The engine's field of view runs between MinimumFov and MaximumFov by the projection factor.</summary>
     public partial class EveCamera : INotifyPropertyChanged
     {
@@ -274,7 +271,7 @@ namespace calnera.eve
         public DataQualitySetting DataQuality { get; set; } = DataQualitySetting.Auto;
         public LodBias LodBias { get; set; } = LodBias.Auto;
         public long MaxVideoMemoryBytes { get; set; }
-        public int OfflineVolumeSize { get; set; }
+        public calnera.eve.data.BlockSize OfflineVolumeSize { get; set; } = calnera.eve.data.BlockSize.Empty;
         public bool UseRgbProjection { get; set; }
 
         public long GetMaxOverallSize() => MaxVideoMemoryBytes;
@@ -402,24 +399,6 @@ namespace calnera.eve
         byte[] getITFBuffer();
     }
 
-    public class CachedFrame
-    {
-        public CachedFrameState State { get; set; }
-        public bool IsOnlyFallback { get; set; }
-    }
-
-    public partial class VoxelCacheClientInfo
-    {
-        public List<CachedFrame> CachedFrames { get; } = new List<CachedFrame>();
-        public int ChannelCount { get; set; }
-        public int DataSizeX { get; set; }
-        public int DataSizeY { get; set; }
-        public int DataSizeZ { get; set; }
-        public long VolumeSizeX { get; set; }
-        public long VolumeSizeY { get; set; }
-        public long VolumeSizeZ { get; set; }
-    }
-
     /// <summary>What the GPU offers; the stand-in has none.</summary>
     public partial class GpuProperties
     {
@@ -479,6 +458,14 @@ namespace calnera.eve
     {
         private int m_width, m_height;
 
+        /// <summary>A controller rendering the model off screen; the control stands for the window the renderer would use.</summary>
+        public OfflineEveController(calnera.eve.model.EveModel model, System.Windows.Forms.Control parent)
+        {
+            Model = model;
+        }
+
+        public calnera.eve.model.EveModel Model { get; }
+
         /// <summary>Size of the block (x, y, z) that fits memoryLimit bytes, halving the largest side until it does.</summary>
         public static int[] GetVolumeSize(long memoryLimit, int sizeX, int sizeY, int sizeZ, int channelCount, int border)
         {
@@ -503,7 +490,7 @@ namespace calnera.eve
             m_height = height;
         }
 
-        public void beginOfflineExportOperation(long cacheSize, bool skipCacheManager, bool flag)
+        public void beginOfflineExportOperation(long cacheSize, bool handleEnvironmentChanges, bool flag)
         {
         }
 
@@ -527,7 +514,18 @@ namespace calnera.eve
 
         public bool OnlineRenderingSuspended { get; private set; }
 
-        public static Vector3 CalculateSmartResolution(System.Drawing.Size imageSize, EveCamera camera, object volumeSource, Vector3 voxelSize) => new Vector3(1);
+        /// <summary>The data resolution at which a voxel covers about a pixel of the picture: the picture's larger side along the volume's longest axis, scaled by the voxel size; quality scales it.</summary>
+        public static Vector3 CalculateSmartResolution(System.Drawing.Size imageSize, EveCamera camera, VolumeSourceBase volumeSource, Vector3 voxelSize, float quality)
+        {
+            var p = volumeSource.VolumeProperties;
+            var extent = new Vector3(p.SizeX, p.SizeY, p.SizeZ) * voxelSize;
+            float longest = Math.Max(extent.X, Math.Max(extent.Y, extent.Z));
+            if (longest <= 0)
+                return new Vector3(p.SizeX, p.SizeY, p.SizeZ);
+            float pixels = Math.Max(imageSize.Width, imageSize.Height) * Math.Max(quality, 0.01f);
+            var r = extent / longest * pixels / voxelSize;
+            return new Vector3(Math.Min(p.SizeX, r.X), Math.Min(p.SizeY, r.Y), Math.Min(p.SizeZ, r.Z));
+        }
 
         public Bitmap CreateThumbnail(System.Drawing.Size size) => new Bitmap(Math.Max(1, size.Width), Math.Max(1, size.Height));
 
@@ -563,6 +561,8 @@ namespace calnera.eve
     {
         public SceneBuffer SceneBuffer { get; set; } = SceneBuffer.Empty;
     }
+
+    public enum RenderPath { TIMESERIES, SERVER_PATHTRACING_RENDERPATH }
 
     public enum NotificationCategory { Info, Warning, Error }
 
@@ -668,6 +668,75 @@ namespace calnera.eve
     }
 }
 
+namespace calnera.eve.data
+{
+    [Flags]
+    public enum CachedFrameState { None = 0, ProcessedPreview = 1, Loaded = 2, FullyLoaded = 4, Float = 8, AnyLoaded = ProcessedPreview | Loaded | FullyLoaded }
+
+    public class CachedFrameInfo
+    {
+        public int Frame { get; set; }
+        public CachedFrameState State { get; set; }
+        public bool IsOnlyFallback { get; set; }
+    }
+
+    public class CachedLodInfo
+    {
+        public int Level { get; set; }
+        public int VolumeSizeX { get; set; }
+        public int VolumeSizeY { get; set; }
+        public int VolumeSizeZ { get; set; }
+        public int BlockLimit { get; set; }
+        public int AllocatedBlocks { get; set; }
+        public int UsedBlocks { get; set; }
+    }
+
+    /// <summary>What one volume keeps in the voxel cache; the stand-in caches nothing.</summary>
+    public class VoxelCacheClientInfo
+    {
+        public int Id { get; set; }
+        public CachedFrameInfo[] CachedFrames { get; set; } = new CachedFrameInfo[0];
+        public CachedLodInfo[] CachedLOD { get; set; } = new CachedLodInfo[0];
+        public long CurrentCacheSize { get; set; }
+        public long MaxCacheSize { get; set; }
+        public int ChannelCount { get; set; }
+        public int DataSizeX { get; set; }
+        public int DataSizeY { get; set; }
+        public int DataSizeZ { get; set; }
+        public long VolumeSizeX { get; set; }
+        public long VolumeSizeY { get; set; }
+        public long VolumeSizeZ { get; set; }
+        public long BlockCountX { get; set; }
+        public long BlockCountY { get; set; }
+        public long BlockCountZ { get; set; }
+        public long FallbackSizeX { get; set; }
+        public long FallbackSizeY { get; set; }
+        public long FallbackSizeZ { get; set; }
+    }
+
+    public class GlobalVoxelCacheInfo
+    {
+        public long CurrentCacheSize { get; set; }
+        public long MaxCacheSize { get; set; }
+        public long FreeMemory { get; set; }
+        public List<VoxelCacheClientInfo> Clients { get; } = new List<VoxelCacheClientInfo>();
+    }
+
+    /// <summary>The process-wide voxel cache of the engine: its size limit; no volume is cached in the stand-in.</summary>
+    public class GlobalVoxelCache
+    {
+        public static GlobalVoxelCache Instance { get; } = new GlobalVoxelCache();
+
+        public long MaxCacheSize { get; set; } = 1L << 30;
+
+        public long GetMaxCacheSize() => MaxCacheSize;
+
+        public void SetMaxCacheSize(long bytes) => MaxCacheSize = bytes;
+
+        public GlobalVoxelCacheInfo GetVoxelCacheInfo(bool includeClients) => new GlobalVoxelCacheInfo { MaxCacheSize = MaxCacheSize, FreeMemory = MaxCacheSize };
+    }
+}
+
 namespace calnera.eve.Rendering
 {
     public partial struct PickingSample
@@ -728,7 +797,7 @@ namespace calnera.eve.model
 
         public void SetDataModelInactive() => IsDataModelActive = false;
 
-        public Dictionary<int, VoxelCacheClientInfo> GetCacheInfo() => new Dictionary<int, VoxelCacheClientInfo> { { 0, new VoxelCacheClientInfo() } };
+        public Dictionary<int, calnera.eve.data.VoxelCacheClientInfo> GetCacheInfo() => new Dictionary<int, calnera.eve.data.VoxelCacheClientInfo> { { 0, new calnera.eve.data.VoxelCacheClientInfo() } };
 
         public OfflineEveModel CreateOfflineModel(bool remapLut = false, bool createScalebar = true) => new OfflineEveModel(this);
 
@@ -748,7 +817,7 @@ namespace calnera.eve.model
 
         public EveModel InternalModel { get; }
 
-        public Dictionary<int, VoxelCacheClientInfo> GetCacheInfo() => InternalModel.GetCacheInfo();
+        public Dictionary<int, calnera.eve.data.VoxelCacheClientInfo> GetCacheInfo() => InternalModel.GetCacheInfo();
     }
 
     public class SceneData

@@ -172,6 +172,11 @@ namespace calnera.eve
 namespace calnera.eve.support
 {
     /// <summary>Matrix helpers of the engine's support library; they take the matrix as column vectors (m * p).</summary>
+    public static class QuaternionEx
+    {
+        public static Vector3 TransformVector(Quaternion rotation, Vector3 vector) => Vector3.Transform(vector, rotation);
+    }
+
     public static class MatrixEx
     {
         /// <summary>The point with translation and homogeneous divide.</summary>

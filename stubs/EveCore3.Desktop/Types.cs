@@ -215,10 +215,6 @@ namespace calnera.eve
         public static readonly SceneBuffer Empty = new SceneBuffer();
     }
 
-    public partial class VoxelCacheClientInfo
-    {
-    }
-
     public partial class GpuProperties
     {
     }

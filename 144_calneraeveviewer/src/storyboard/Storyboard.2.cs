@@ -19,7 +19,8 @@ namespace calnera.eveviewer.storyboard {
         Accelerated,
         Decelerated,
         Hold,
-        EaseInEaseOut
+        EaseInEaseOut,
+        Step = Hold // rotational sequences step the time point: held like Hold
     }
 
     /// <summary>
