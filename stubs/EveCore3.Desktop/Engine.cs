@@ -387,6 +387,9 @@ namespace calnera.eve
     public abstract partial class VolumeSourceBase
     {
         public VolumeProperties VolumeProperties { get; } = new VolumeProperties();
+
+        /// <summary>Size of a voxel (x, y, z) as the source reports it.</summary>
+        public Vector3 PixelSize { get; set; } = Vector3.One;
     }
 
     /// <summary>Intensity transfer table of a channel: 256 entries of blue, green, red, opacity.</summary>
@@ -623,16 +626,18 @@ namespace calnera.eve
         public bool IsHandleInteractionEnabled { get; set; }
     }
 
-    public struct DataLocationResult
+    /// <summary>A sample found along the view ray and whether it is only the fallback (no sample met the criterion).</summary>
+    public struct ExtendedPickingSample
     {
         public PickingSample PickingSample { get; set; }
+        public bool IsFallbackValue { get; set; }
     }
 
     public partial class DataLocationService
     {
-        public DataLocationResult? FindMaximumValue(VolumeInstance volume, Point location, float radius) => null;
+        public ExtendedPickingSample? FindMaximumValue(VolumeInstance volume, Point location, float radius) => null;
 
-        public DataLocationResult? FindClosestValue(VolumeInstance volume, Point location, float radius) => null;
+        public ExtendedPickingSample? FindClosestValue(VolumeInstance volume, Point location, float radius) => null;
     }
 
     public partial class EveCore
