@@ -277,7 +277,7 @@ namespace calnera.eve
         public long GetMaxOverallSize() => MaxVideoMemoryBytes;
 
         /// <summary>The stand-in finds no GPU: no video memory.</summary>
-        public static long GetAvailableVideoRamBytes(byte[] sessionKey, GpuProperties gpu) => 0;
+        public static long GetAvailableVideoRamBytes(GpuProperties gpu) => 0;
     }
 
     public class DebugSettings

@@ -51,6 +51,27 @@ namespace calnera.eve.Rendering.Geometry
         int N2 { get; }
     }
 
+    /// <summary>A triangle with its own normal indices.</summary>
+    public struct Face : IFace
+    {
+        public Face(int v0, int v1, int v2, int n0, int n1, int n2)
+        {
+            V0 = v0;
+            V1 = v1;
+            V2 = v2;
+            N0 = n0;
+            N1 = n1;
+            N2 = n2;
+        }
+
+        public int V0 { get; }
+        public int V1 { get; }
+        public int V2 { get; }
+        public int N0 { get; }
+        public int N1 { get; }
+        public int N2 { get; }
+    }
+
     public struct FaceLightweight : IFace
     {
         public FaceLightweight(int v0, int v1, int v2)

@@ -220,12 +220,14 @@ namespace calnera.eve
         public void SetAllPropsDirty() => PropsDirtyCount++;
 
         public void SetPropsDirty() => PropsDirtyCount++;
+
+        public void SetPropsDirty(UsageHint hint) => PropsDirtyCount++;
     }
 
     public static partial class GeometryProvider
     {
         /// <summary>A UV sphere of the radius around the origin.</summary>
-        public static GeometricObject ProvideSphere(float radius, int slices, int stacks, bool flag)
+        public static GeometricObject ProvideSphere(float radius, int slices, int stacks, bool flag = false)
         {
             var v = new List<float>();
             var f = new List<int>();

@@ -523,8 +523,12 @@ namespace calnera.eve.Overlays
         }
     }
 
+    /// <summary>A path of line segments drawn over the scene.</summary>
     public partial class PathOverlayShape : OverlayShape
     {
+        public List<System.Windows.Media.LineSegment> LineSegments { get; } = new List<System.Windows.Media.LineSegment>();
+
+        public double StrokeThickness { get; set; } = 1.0;
     }
 
     public class SimpleOverlayShape : OverlayShape
