@@ -140,7 +140,6 @@ namespace calnera.eve
         public GeometryInstance getDeepCopy()
         {
             var copy = (GeometryInstance)MemberwiseClone();
-            copy.RenderStyle = RenderStyle?.Copy();
             return copy;
         }
     }
@@ -303,14 +302,23 @@ namespace calnera.eve
 
 namespace calnera.eve.Rendering.Geometry
 {
-    public partial class GeometryRenderStyle
+    /// <summary>How a geometry is drawn; a value, changed by copies (with).</summary>
+    public partial struct GeometryRenderStyle
     {
-        public float Opacity { get; set; } = 1f;
+        public GeometryRenderStyle()
+        {
+            Opacity = 1f;
+            GlassTransparency = 0f;
+            ShineThroughness = 0f;
+            RenderMode = GeometryRenderMode.Phong;
+            UseLighting = true;
+        }
+
+        public float Opacity { get; set; }
         public float GlassTransparency { get; set; }
         public float ShineThroughness { get; set; }
-        public GeometryRenderMode RenderMode { get; set; } = GeometryRenderMode.Phong;
-
-        public GeometryRenderStyle Copy() => (GeometryRenderStyle)MemberwiseClone();
+        public GeometryRenderMode RenderMode { get; set; }
+        public bool UseLighting { get; set; }
     }
 }
 

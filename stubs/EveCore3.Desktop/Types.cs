@@ -373,7 +373,7 @@ namespace calnera.eve.Rendering
 
 namespace calnera.eve.Rendering.Geometry
 {
-    public partial class GeometryRenderStyle
+    public partial struct GeometryRenderStyle
     {
     }
 
