@@ -231,10 +231,6 @@ namespace calnera.eve
     {
     }
 
-    public class DataService
-    {
-    }
-
     public partial class SliceInteractionState
     {
     }
