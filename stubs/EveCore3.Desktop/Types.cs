@@ -209,10 +209,23 @@ namespace calnera.eve
     {
     }
 
-    /// <summary>Pixels of a rendered scene; the stand-in renders nothing, so buffers are empty.</summary>
+    /// <summary>Pixels of a rendered scene (rows of 32-bit BGRA); the stand-in renders nothing, so buffers are empty.</summary>
     public class SceneBuffer
     {
-        public static readonly SceneBuffer Empty = new SceneBuffer();
+        public static readonly SceneBuffer Empty = new SceneBuffer(0, 0, new byte[0]);
+
+        public SceneBuffer(int width, int height, byte[] pixels)
+        {
+            Width = width;
+            Height = height;
+            Pixels = pixels;
+        }
+
+        public int Width { get; }
+
+        public int Height { get; }
+
+        public byte[] Pixels { get; }
     }
 
     public partial class GpuProperties
@@ -286,35 +299,6 @@ namespace calnera.eve.support
     /// <summary>Helpers of the engine's support library.</summary>
     public static partial class Utilities
     {
-        /// <summary>A bitmap of the scene buffer; null for an empty buffer (nothing rendered).</summary>
-        public static System.Drawing.Bitmap SceneBufferToBitmap(calnera.eve.SceneBuffer buffer) => null;
-
-        /// <summary>A 256-entry colour table (blue, green, red, opacity per entry) running through the hues from startHue to endHue degrees.</summary>
-        public static byte[] CreateRainbowLookup(int startHue, int endHue, int count)
-        {
-            var table = new byte[count * 4];
-            for (int i = 0; i < count; i++)
-            {
-                double h = (startHue + (endHue - startHue) * (double)i / Math.Max(1, count - 1)) / 60.0;
-                double x = 1 - Math.Abs(h % 2 - 1);
-                double r = 0, g = 0, b = 0;
-                switch ((int)h % 6)
-                {
-                    case 0: r = 1; g = x; break;
-                    case 1: r = x; g = 1; break;
-                    case 2: g = 1; b = x; break;
-                    case 3: g = x; b = 1; break;
-                    case 4: r = x; b = 1; break;
-                    default: r = 1; b = x; break;
-                }
-                table[i * 4] = (byte)(b * 255);
-                table[i * 4 + 1] = (byte)(g * 255);
-                table[i * 4 + 2] = (byte)(r * 255);
-                table[i * 4 + 3] = 255;
-            }
-            return table;
-        }
-
         /// <summary>Physical memory of the machine in KB (MemTotal of /proc/meminfo); 0 where it cannot be read.</summary>
         public static ulong GetTotalPhysKB()
         {
