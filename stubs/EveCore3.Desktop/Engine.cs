@@ -325,7 +325,7 @@ namespace calnera.eve
         public bool HasData { get; set; }
         public int SelectedSlice { get; private set; } = -1;
         public BoundingBox SceneSubregion { get; set; }
-        public int RenderPath { get; set; }
+        public RenderPath RenderPath { get; set; }
         public bool UseInterleavedRaycasting { get; set; }
         public bool RenderInterpolated { get; set; } = true;
         public bool ApplySmoothing { get; set; }
@@ -368,25 +368,29 @@ namespace calnera.eve
         public static void UseLoggerFactory(object loggerFactory) => LoggerFactory = loggerFactory;
     }
 
-    public partial class VolumeProperties
-    {
-        public ulong FrameCount { get; set; } = 1;
-        public int SizeX { get; set; }
-        public int SizeY { get; set; }
-        public int SizeZ { get; set; }
-        public float X { get; set; }
-        public float Y { get; set; }
-        public float Z { get; set; }
-    }
-
+    /// <summary>A volume in the scene, by the id of its source.</summary>
     public partial class VolumeInstance
     {
-        public VolumeProperties VolumeProperties { get; } = new VolumeProperties();
+        public VolumeInstance(int volumeSourceId)
+        {
+            VolumeSourceId = volumeSourceId;
+        }
+
+        public int VolumeSourceId { get; }
+
+        public calnera.eve.model.VolumeProperties VolumeProperties { get; set; } = new calnera.eve.model.VolumeProperties();
     }
 
     public abstract partial class VolumeSourceBase
     {
-        public VolumeProperties VolumeProperties { get; } = new VolumeProperties();
+        private static int s_nextId;
+
+        /// <summary>Id of this source, unique in the process.</summary>
+        public int VolumeSourceId { get; } = System.Threading.Interlocked.Increment(ref s_nextId);
+
+        public calnera.eve.model.VolumeProperties VolumeProperties { get; set; } = new calnera.eve.model.VolumeProperties();
+
+        public VolumeInstance VolumeInstance { get; set; }
 
         /// <summary>Size of a voxel (x, y, z) as the source reports it.</summary>
         public Vector3 PixelSize { get; set; } = Vector3.One;
@@ -599,7 +603,7 @@ namespace calnera.eve
 
         public Vector3 GetCenterOfBounds() => Vector3.Zero;
 
-        public void CenterOnPoint(Vector3 point, bool animate) => m_settings.Camera.Position = point - m_settings.Camera.ViewDirection * GetDefaultViewDistance();
+        public void CenterOnPoint(Vector3 point, bool animate = false) => m_settings.Camera.Position = point - m_settings.Camera.ViewDirection * GetDefaultViewDistance();
     }
 
     public class InteractorProperties
@@ -732,13 +736,33 @@ namespace calnera.eve.data
     {
         public static GlobalVoxelCache Instance { get; } = new GlobalVoxelCache();
 
-        public long MaxCacheSize { get; set; } = 1L << 30;
+        public const long DefaultMaxCacheSize = 4L << 30;
+
+        public const ulong DefaultFreeMemory = 1UL << 30;
+
+        public long MaxCacheSize { get; private set; } = DefaultMaxCacheSize;
+
+        public ulong FreeMemory { get; private set; } = DefaultFreeMemory;
+
+        /// <summary>Share of the cache for quality (finer levels) against quantity (more frames).</summary>
+        public float QualityQuatatyRatio { get; set; } = 0.5f;
+
+        public bool IsSuspended { get; private set; }
 
         public long GetMaxCacheSize() => MaxCacheSize;
 
-        public void SetMaxCacheSize(long bytes) => MaxCacheSize = bytes;
+        public void Suspend() => IsSuspended = true;
 
-        public GlobalVoxelCacheInfo GetVoxelCacheInfo(bool includeClients) => new GlobalVoxelCacheInfo { MaxCacheSize = MaxCacheSize, FreeMemory = MaxCacheSize };
+        public void Resume() => IsSuspended = false;
+
+        /// <summary>Limits the cache to maxCacheSize bytes, keeping freeMemory bytes of the machine free.</summary>
+        public void SetMemoryRestrictions(ulong maxCacheSize, ulong freeMemory)
+        {
+            MaxCacheSize = (long)maxCacheSize;
+            FreeMemory = freeMemory;
+        }
+
+        public GlobalVoxelCacheInfo GetVoxelCacheInfo(bool includeClients) => new GlobalVoxelCacheInfo { MaxCacheSize = MaxCacheSize, FreeMemory = (long)FreeMemory };
     }
 }
 
@@ -748,6 +772,7 @@ namespace calnera.eve.Rendering
     {
         public float Intensity { get; set; }
         public SharpDX.Vector3 Location { get; set; }
+        public float DistanceFromCamera { get; set; }
     }
 
     public partial class EngineNotificationEventArgs
@@ -760,6 +785,35 @@ namespace calnera.eve.Rendering
 
 namespace calnera.eve.model
 {
+    /// <summary>Region (origin and size in voxels), channel and frame count of a volume.</summary>
+    public partial class VolumeProperties
+    {
+        public VolumeProperties()
+        {
+        }
+
+        public VolumeProperties(int x, int y, int z, int sizeX, int sizeY, int sizeZ, int channelCount, int frameCount)
+        {
+            X = x;
+            Y = y;
+            Z = z;
+            SizeX = sizeX;
+            SizeY = sizeY;
+            SizeZ = sizeZ;
+            ChannelCount = channelCount;
+            FrameCount = (ulong)Math.Max(0, frameCount);
+        }
+
+        public ulong FrameCount { get; set; } = 1;
+        public int ChannelCount { get; set; }
+        public int SizeX { get; set; }
+        public int SizeY { get; set; }
+        public int SizeZ { get; set; }
+        public float X { get; set; }
+        public float Y { get; set; }
+        public float Z { get; set; }
+    }
+
     /// <summary>Scene model of an engine instance: render settings, volumes, geometry and the change notifications.</summary>
     public partial class EveModel
     {
@@ -847,6 +901,13 @@ namespace calnera.eve.Interaction
     /// <summary>Base of the engine's navigation interactors: they remember where a drag started; the camera is not moved here.</summary>
     public abstract class NavigationInteractorBase : Interactor
     {
+        protected NavigationInteractorBase(EveCore eveCore)
+        {
+            EveCore = eveCore;
+        }
+
+        public EveCore EveCore { get; }
+
         public Point? DragStart { get; private set; }
 
         public virtual void handleMouseDown(Point location, MouseButtons button) => DragStart = location;
@@ -878,19 +939,39 @@ namespace calnera.eve.Interaction
 
     public partial class TrackballInteractor : NavigationInteractorBase
     {
+        public TrackballInteractor(EveCore eveCore)
+            : base(eveCore)
+        {
+        }
+
         public Vector3? LockToAxis { get; set; }
     }
 
     public partial class ZoomInteractor : NavigationInteractorBase
     {
+        public ZoomInteractor(EveCore eveCore)
+            : base(eveCore)
+        {
+        }
+
         public bool UpdateCorOnWheelZoom { get; set; } = true;
     }
 
     public partial class PanningInteractor : NavigationInteractorBase
     {
+        public PanningInteractor(EveCore eveCore)
+            : base(eveCore)
+        {
+        }
+
     }
 
     public partial class FPSInteractor : NavigationInteractorBase
     {
+        public FPSInteractor(EveCore eveCore)
+            : base(eveCore)
+        {
+        }
+
     }
 }

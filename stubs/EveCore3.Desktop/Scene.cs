@@ -171,6 +171,9 @@ namespace calnera.eve
 
         public SceneGeometrySettings Settings { get; } = new SceneGeometrySettings();
 
+        /// <summary>On which clipping planes the scene's geometry is clipped.</summary>
+        public GeometryClipState ClipState { get; set; }
+
         public int PropsDirtyCount { get; private set; }
 
         public IReadOnlyCollection<GeometryInstance> Instances

@@ -157,10 +157,6 @@ namespace calnera.eve
     {
     }
 
-    public partial class VolumeProperties
-    {
-    }
-
     public partial class DataSettings
     {
     }
