@@ -736,11 +736,11 @@ namespace calnera.eve.data
     {
         public static GlobalVoxelCache Instance { get; } = new GlobalVoxelCache();
 
-        public const long DefaultMaxCacheSize = 4L << 30;
+        public const ulong DefaultMaxCacheSize = 4UL << 30;
 
         public const ulong DefaultFreeMemory = 1UL << 30;
 
-        public long MaxCacheSize { get; private set; } = DefaultMaxCacheSize;
+        public long MaxCacheSize { get; private set; } = (long)DefaultMaxCacheSize;
 
         public ulong FreeMemory { get; private set; } = DefaultFreeMemory;
 

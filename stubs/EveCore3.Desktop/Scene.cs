@@ -333,6 +333,23 @@ namespace calnera.eve.PerformanceEvaluation
         public Dictionary<string, double> GpuAverages { get; } = new Dictionary<string, double>();
     }
 
+    /// <summary>Scores of a performance test: 100 for a reference machine, more for faster ones; 0 without timings.</summary>
+    public static class PerformanceScore
+    {
+        private const double ReferenceCpuTime = 1000.0;
+        private const double ReferenceGpuTime = 10.0;
+
+        public static (int Cpu, int Gpu) Calculate(PerformanceTestResult result)
+        {
+            if (result == null)
+                return (0, 0);
+            int cpu = result.CpuTime > 0 ? (int)(100.0 * ReferenceCpuTime / result.CpuTime) : 0;
+            double gpuTime = result.GpuAverages.Count > 0 ? System.Linq.Enumerable.Average(result.GpuAverages.Values) : 0;
+            int gpu = gpuTime > 0 ? (int)(100.0 * ReferenceGpuTime / gpuTime) : 0;
+            return (cpu, gpu);
+        }
+    }
+
     public static partial class PerformanceEvaluator
     {
         /// <summary>The stand-in has no GPU to test: an empty result.</summary>
