@@ -1,0 +1,30 @@
+using System.Threading;
+using System.Windows.Forms;
+using calnera.eveviewer.preferences;
+using Xunit;
+
+namespace Eve.Tests
+{
+    public class PerformanceTestTests
+    {
+        [Fact]
+        public void GpuPerformanceTestStopsAtTheLicenceRefusal()
+        {
+            using (var dialog = new PerformanceDialog())
+            {
+                dialog.Show();
+                for (int i = 0; i < 20; i++)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(25);
+                }
+
+                // No session key for the engine: the test never runs and the dialog stays open.
+                Assert.Null(dialog.TestResult);
+                Assert.Null(dialog.Exception);
+                Assert.True(dialog.Visible);
+                dialog.Close();
+            }
+        }
+    }
+}
