@@ -768,6 +768,12 @@ namespace calnera.eve.data
 
 namespace calnera.eve.Rendering
 {
+    /// <summary>Memory the engine's primitive (geometry) memory manager may use.</summary>
+    public static class PrimitiveMemoryManagerInfo
+    {
+        public static long MemoryLimitInBytes { get; set; } = 2L << 30;
+    }
+
     public partial struct PickingSample
     {
         public float Intensity { get; set; }

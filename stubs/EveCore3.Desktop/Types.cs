@@ -319,6 +319,12 @@ namespace calnera.eve.support
         }
     }
 
+    /// <summary>The profiler the engine and the viewer write steps to; null when profiling is off.</summary>
+    public static class EveProfiler
+    {
+        public static IProfiler Instance;
+    }
+
     public interface IProfiler
     {
         IProfilingStep Step(string name);
