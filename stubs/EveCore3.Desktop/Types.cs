@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace calnera.eve
 {
     /// <summary>A picture the engine lays over the scene: its pixels (32-bit BGRA rows), where it sits and whether it shows.</summary>
-    public class UIImage
+    public partial class UIImage
     {
         public int Width { get; private set; }
 
@@ -41,9 +41,24 @@ namespace calnera.eve
 
     public interface Interactor
     {
+        void handleMouseDown(System.Drawing.Point location, System.Windows.Forms.MouseButtons button);
+
+        void handleMouseUp(System.Drawing.Point location, System.Windows.Forms.MouseButtons button);
+
+        void handleMouseMove(System.Drawing.Point location);
+
+        void handleMouseDoubleClick(System.Drawing.Point location, System.Windows.Forms.MouseButtons button);
+
+        void handleMouseWheel(float delta, System.Drawing.Point location);
+
+        void handleKeyDown(System.Windows.Forms.Keys key);
+
+        void handleKeyUp(System.Windows.Forms.Keys key);
+
+        void disengage(bool rerender);
     }
 
-    public class Track3D
+    public partial class Track3D
     {
     }
 
@@ -51,7 +66,7 @@ namespace calnera.eve
     /// A camera state as the engine takes and gives it: view vectors, the model's centre, rotation,
     /// scale and upper limit, and the projection factor.
     /// </summary>
-    public class CameraProperties
+    public partial class CameraProperties
     {
         public SharpDX.Vector3 Front { get; set; }
 
@@ -72,23 +87,23 @@ namespace calnera.eve
         public float ProjectionFactor { get; set; }
     }
 
-    public class DataSlice
+    public partial class DataSlice
     {
     }
 
-    public class PickingResult
+    public partial class PickingResult
     {
     }
 
-    public class VolumeInstance
+    public partial class VolumeInstance
     {
     }
 
-    public class ProgressChangedEventArgs : EventArgs
+    public partial class ProgressChangedEventArgs : EventArgs
     {
     }
 
-    public class OfflineEveController
+    public partial class OfflineEveController
     {
     }
 
@@ -96,28 +111,25 @@ namespace calnera.eve
     {
     }
 
-    public class TrackSection
+    public partial class TrackSection
     {
     }
 
-    public class RenderSettings
+    public partial class RenderSettings
     {
     }
 
-    public class ChannelSettings
+    public partial class ChannelSettings
     {
     }
 
-    public class Light
+    public partial class Light
     {
     }
 
-    public class TrackColor
+    public enum CtfMapping
     {
-    }
-
-    public class CtfMapping
-    {
+        Linear, Stretch, Repeat, Flipped, Jet
     }
 
     /// <summary>
@@ -141,34 +153,30 @@ namespace calnera.eve
         }
     }
 
-    public static class GeometryProvider
+    public static partial class GeometryProvider
     {
     }
 
-    public class VolumeProperties
+    public partial class DataSettings
     {
     }
 
-    public static class DataSettings
+    public partial class DataLocationService
     {
     }
 
-    public class DataLocationService
+    public partial class LegendDescriptor
     {
     }
 
-    public class LegendDescriptor
-    {
-    }
-
-    public class SceneGeometry
+    public partial class SceneGeometry
     {
     }
 
     /// <summary>
     /// A volume the engine reads plane by plane: the program's reader supplies the values.
     /// </summary>
-    public abstract class VolumeSourceBase
+    public abstract partial class VolumeSourceBase
     {
         public abstract double GetGlobalMaxIntensityValue(int eveChannel);
 
@@ -185,53 +193,54 @@ namespace calnera.eve
         public abstract void ReadSingle(System.Drawing.Rectangle scaledBounds, System.Drawing.Rectangle region, int frame, int plane, int eveChannel, float[] targetBuffer);
     }
 
-    public class ImageDataCoordinates
+    public partial class ImageDataCoordinates
     {
     }
 
-    public class DataPosition
+    public partial class DataPosition
     {
     }
 
-    public class PerformanceSettings
+    public partial class PerformanceSettings
     {
     }
 
-    /// <summary>Pixels of a rendered scene; the stand-in renders nothing, so buffers are empty.</summary>
+    /// <summary>Pixels of a rendered scene (rows of 32-bit BGRA); the stand-in renders nothing, so buffers are empty.</summary>
     public class SceneBuffer
     {
-        public static readonly SceneBuffer Empty = new SceneBuffer();
+        public static readonly SceneBuffer Empty = new SceneBuffer(0, 0, new byte[0]);
+
+        public SceneBuffer(int width, int height, byte[] pixels)
+        {
+            Width = width;
+            Height = height;
+            Pixels = pixels;
+        }
+
+        public int Width { get; }
+
+        public int Height { get; }
+
+        public byte[] Pixels { get; }
     }
 
-    public class VoxelCacheClientInfo
+    public partial class GpuProperties
     {
     }
 
-    public class GpuProperties
+    public partial class EveCamera
     {
     }
 
-    public class EveCamera
+    public partial class EveController
     {
     }
 
-    public class EveController
+    public partial class UISettings
     {
     }
 
-    public class UISettings
-    {
-    }
-
-    public class ClippingService
-    {
-    }
-
-    public class DataService
-    {
-    }
-
-    public class SliceInteractionState
+    public partial class SliceInteractionState
     {
     }
 
@@ -271,11 +280,11 @@ namespace calnera.eve
 
 namespace calnera.eve.model
 {
-    public class EveModel
+    public partial class EveModel
     {
     }
 
-    public class EveModelChangedEventArgs : EventArgs
+    public partial class EveModelChangedEventArgs : EventArgs
     {
     }
 
@@ -283,27 +292,58 @@ namespace calnera.eve.model
 
 namespace calnera.eve.support
 {
-    public static class Utilities
+    /// <summary>Helpers of the engine's support library.</summary>
+    public static partial class Utilities
     {
+        /// <summary>Physical memory of the machine in KB (MemTotal of /proc/meminfo); 0 where it cannot be read.</summary>
+        public static ulong GetTotalPhysKB()
+        {
+            try
+            {
+                foreach (var line in System.IO.File.ReadLines("/proc/meminfo"))
+                    if (line.StartsWith("MemTotal:"))
+                        return ulong.Parse(line.Substring(9).Trim().Split(' ')[0]);
+            }
+            catch (Exception)
+            {
+            }
+            return 0;
+        }
+
+        /// <summary>Scales a voxel size so the largest extent of the region (dimension times voxel size) is 1.</summary>
+        public static SharpDX.Vector3 NormalizeDimension(SharpDX.Vector3 voxelScaling, SharpDX.Vector3 dimension)
+        {
+            var extent = voxelScaling * dimension;
+            float max = Math.Max(extent.X, Math.Max(extent.Y, extent.Z));
+            return max <= 0 ? voxelScaling : voxelScaling / max;
+        }
+    }
+
+    /// <summary>The profiler the engine and the viewer write steps to; null when profiling is off.</summary>
+    public static class EveProfiler
+    {
+        public static IProfiler Instance;
     }
 
     public interface IProfiler
     {
+        IProfilingStep Step(string name);
     }
 
-    public interface IProfilingStep
+    public interface IProfilingStep : IDisposable
     {
+        void SetArg(string name, string value);
     }
 
 }
 
 namespace calnera.eve.Rendering
 {
-    public struct PickingSample
+    public partial struct PickingSample
     {
     }
 
-    public class EngineNotificationEventArgs : EventArgs
+    public partial class EngineNotificationEventArgs : EventArgs
     {
     }
 
@@ -315,7 +355,7 @@ namespace calnera.eve.Rendering
 
 namespace calnera.eve.Rendering.Geometry
 {
-    public class GeometryRenderStyle
+    public partial struct GeometryRenderStyle
     {
     }
 
@@ -323,7 +363,7 @@ namespace calnera.eve.Rendering.Geometry
 
 namespace calnera.eve.Rendering.Interfacing
 {
-    public static class GpuPropertiesCollector
+    public static partial class GpuPropertiesCollector
     {
     }
 
@@ -331,14 +371,74 @@ namespace calnera.eve.Rendering.Interfacing
 
 namespace calnera.eve.Rendering.SceneObjects
 {
-    public class HandleInteractionEventArgs : EventArgs
+    public partial class HandleInteractionEventArgs : EventArgs
     {
+        public BoxedScreenSizeHandle Handle { get; set; }
+
+        public (float, float) MouseDelta { get; set; }
     }
 
+    /// <summary>
+    /// A handle geometry in the scene that keeps its size on screen; the engine's interactor raises
+    /// hover and drag events on it (none here: the stand-in takes no mouse input).
+    /// </summary>
     public class BoxedScreenSizeHandle
     {
+        private readonly calnera.eve.GeometryInstance m_geometry;
+        private readonly calnera.eve.model.EveModel m_model;
+
+        public BoxedScreenSizeHandle(calnera.eve.GeometryInstance geometry, calnera.eve.model.EveModel model)
+        {
+            m_geometry = geometry;
+            m_model = model;
+        }
+
+        public event EventHandler<HandleInteractionEventArgs> HoverStarted;
+        public event EventHandler<HandleInteractionEventArgs> HoverEnded;
+        public event EventHandler<HandleInteractionEventArgs> InteractionStarted;
+        public event EventHandler<HandleInteractionEventArgs> Interacting;
+        public event EventHandler<HandleInteractionEventArgs> InteractionEnded;
+
+        public SharpDX.Vector3 BoxSize { get; set; }
+        public bool IsEnabled { get; set; } = true;
+        public bool IsHovered { get; private set; }
+        public bool IsInteracting { get; private set; }
+        public float Opacity { get; set; } = 1f;
+
+        public bool IsVisible
+        {
+            get => m_geometry.Visible;
+            set => m_geometry.Visible = value;
+        }
+
+        public SharpDX.Vector3 Position
+        {
+            get => m_geometry.Position;
+            set => m_geometry.Position = value;
+        }
+
+        public SharpDX.Vector3 Rotation
+        {
+            get => m_geometry.Rotation;
+            set => m_geometry.Rotation = value;
+        }
+
+        public SharpDX.Vector3 Scaling
+        {
+            get => m_geometry.Scaling;
+            set => m_geometry.Scaling = value;
+        }
+
+        /// <summary>Puts the handle's geometry into the scene.</summary>
         public virtual void Init()
         {
+            m_model?.SceneGeometry.Add(m_geometry, calnera.eve.UsageHint.Sphere);
+        }
+
+        /// <summary>Takes the handle's geometry out of the scene.</summary>
+        public void Cleanup()
+        {
+            m_model?.SceneGeometry.Remove(m_geometry, calnera.eve.UsageHint.Sphere);
         }
     }
 
@@ -405,8 +505,12 @@ namespace calnera.eve.Overlays
         }
     }
 
-    public class PathOverlayShape : OverlayShape
+    /// <summary>A path of line segments drawn over the scene.</summary>
+    public partial class PathOverlayShape : OverlayShape
     {
+        public List<System.Windows.Media.LineSegment> LineSegments { get; } = new List<System.Windows.Media.LineSegment>();
+
+        public double StrokeThickness { get; set; } = 1.0;
     }
 
     public class SimpleOverlayShape : OverlayShape
@@ -417,19 +521,19 @@ namespace calnera.eve.Overlays
 
 namespace calnera.eve.Interaction
 {
-    public class TrackballInteractor
+    public partial class TrackballInteractor
     {
     }
 
-    public class ZoomInteractor
+    public partial class ZoomInteractor
     {
     }
 
-    public class PanningInteractor
+    public partial class PanningInteractor
     {
     }
 
-    public class FPSInteractor
+    public partial class FPSInteractor
     {
     }
 
@@ -460,11 +564,11 @@ namespace calnera.eve.data
 
 namespace calnera.eve.PerformanceEvaluation
 {
-    public class PerformanceTestResult
+    public partial class PerformanceTestResult
     {
     }
 
-    public static class PerformanceEvaluator
+    public static partial class PerformanceEvaluator
     {
     }
 
