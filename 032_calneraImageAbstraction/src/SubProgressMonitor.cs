@@ -118,6 +118,8 @@ namespace calnera.ImageAbstraction
 				// result at 0.
 				m_parent.Worked(increment);
 				m_parentWorkReported = newParentWork;
+				if ((m_style & SubProgressMonitorStyles.AutoDone) != 0 && State == ProgressMonitorStates.BeginTaskCalled && WorkDone >= TotalWork)
+					Done();
 			}
 
 			return result;

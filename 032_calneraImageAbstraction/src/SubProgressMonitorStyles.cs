@@ -32,6 +32,11 @@ namespace calnera.ImageAbstraction
 		/// <summary>
 		/// The sub monitor's subtask is never passed on to the parent.
 		/// </summary>
-		SuppressSubTaskLabel = 1 << 4
+		SuppressSubTaskLabel = 1 << 4,
+
+		/// <summary>
+		/// The sub monitor calls <see cref="ProgressMonitor.Done"/> itself once its work reaches its total.
+		/// </summary>
+		AutoDone = 1 << 5
 	}
 }

@@ -7,6 +7,7 @@ namespace calnera.analysis.utils
     {
         Diameter,
         Area,
-        Volume
+        Volume,
+        Pixel
     }
 }

@@ -91,7 +91,7 @@ namespace AnalysisOperations.DL.docker
 
 			var exportJob = new ImageExport.ExportJob(exportSettings);
 			exportJob.Name = "Create Intermediate CZI";
-			exportJob.ErrorHandler = new browser.LogErrorHandler();
+			exportJob.ErrorHandler = new ImageAbstraction.LogErrorHandler(Log);
 			exportJob.run(monitor);
 		}
 
