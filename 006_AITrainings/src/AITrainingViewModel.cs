@@ -76,9 +76,9 @@ namespace AITrainings {
       OpenDLInstanceTrainerCommand = RelayCommand.Create(ExecuteOpenDLInstanceTrainer);
       // These action ids must match the ids used in the Execute methods, otherwise a button can be
       // enabled for an action that is not found.
-      CanOpenMLObjectTrainer = ActionManager.getAction("ml.oc.actions.ShowTrainingPanel") != null;
-      CanOpenMLVoxelTrainer = ActionManager.getAction("machinelearning.actions.ShowTrainigPanel") != null;
-      CanOpenDLTrainer = ActionManager.getAction("deeplearning.actions.OpenTrainerPanel") != null;
+      CanOpenMLObjectTrainer = calnera.BrowserUI.ActionManager.getAction("ml.oc.actions.ShowTrainingPanel") != null;
+      CanOpenMLVoxelTrainer = calnera.BrowserUI.ActionManager.getAction("machinelearning.actions.ShowTrainigPanel") != null;
+      CanOpenDLTrainer = calnera.BrowserUI.ActionManager.getAction("deeplearning.actions.OpenTrainerPanel") != null;
       // Starts from availability alone, since CanOpenAnyTrainer is still false until the first
       // document change sets it.
       OpenMLVoxelTrainerCommand.SetCanExecute(CanOpenMLVoxelTrainer);
@@ -99,27 +99,27 @@ namespace AITrainings {
 
     private void ExecuteOpenMLVoxelTrainer() {
       // Each launcher closes the home screen after starting its trainer.
-      ActionManager.runActionWithLogging("machinelearning.actions.ShowTrainigPanel", ViewerContext, sourceId: SourceID);
+      calnera.BrowserUI.ActionManager.runActionWithLogging("machinelearning.actions.ShowTrainigPanel", ViewerContext, sourceId: SourceID);
       m_closeAction?.Invoke();
     }
 
     private void ExecuteOpenMLObjectTrainer() {
-      ActionManager.runActionWithLogging("ml.oc.actions.ShowTrainingPanel", ViewerContext, sourceId: SourceID);
+      calnera.BrowserUI.ActionManager.runActionWithLogging("ml.oc.actions.ShowTrainingPanel", ViewerContext, sourceId: SourceID);
       m_closeAction?.Invoke();
     }
 
     private void ExecuteOpenDLSemanticLocalTrainer() {
-      ActionManager.runActionWithLogging("deeplearning.actions.OpenTrainerPanel", ViewerContext, DLTrainingOption.SemanticLocal, sourceId: SourceID);
+      calnera.BrowserUI.ActionManager.runActionWithLogging("deeplearning.actions.OpenTrainerPanel", ViewerContext, DLTrainingOption.SemanticLocal, sourceId: SourceID);
       m_closeAction?.Invoke();
     }
 
     private void ExecuteOpenDLSemanticCloudTrainer() {
-      ActionManager.runActionWithLogging("deeplearning.actions.OpenTrainerPanel", ViewerContext, DLTrainingOption.SemanticCloud, sourceId: SourceID);
+      calnera.BrowserUI.ActionManager.runActionWithLogging("deeplearning.actions.OpenTrainerPanel", ViewerContext, DLTrainingOption.SemanticCloud, sourceId: SourceID);
       m_closeAction?.Invoke();
     }
 
     private void ExecuteOpenDLInstanceTrainer() {
-      ActionManager.runActionWithLogging("deeplearning.actions.OpenInstanceTrainerPanel", ViewerContext, sourceId: SourceID);
+      calnera.BrowserUI.ActionManager.runActionWithLogging("deeplearning.actions.OpenInstanceTrainerPanel", ViewerContext, sourceId: SourceID);
       m_closeAction?.Invoke();
     }
   }

@@ -1932,7 +1932,7 @@ namespace DeepLearningTrainer
 			if (DLTrainerPreferences.CudaEnabled)
 			{
 				// Training on the GPU is blocked while any 4D viewer is open.
-				if (ViewerManager.getViewers().Any(v => v.getViewerFactory().Id == "eveviewerplugin.viewer.eve"))
+				if (calnera.BrowserUI.ViewerManager.getViewers().Any(v => v.getViewerFactory().Id == "eveviewerplugin.viewer.eve"))
 				{
 					MessageBox.Show("The DL trainer requires GPU resources. To avoid memory issues, close all open 4D Viewers before starting a training.", "Release GPU Resources", MessageBoxButton.OK, MessageBoxImage.Warning);
 					return;

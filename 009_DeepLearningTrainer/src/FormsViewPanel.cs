@@ -192,7 +192,7 @@ namespace DeepLearningTrainer
 
         private void OnHomeButton_Click(object? sender, EventArgs e)
         {
-            ViewerManager.ShowViewPanel(m_viewerContext, "ai.trainers.homescreen.viewpanel");
+            calnera.BrowserUI.ViewerManager.ShowViewPanel(m_viewerContext, "ai.trainers.homescreen.viewpanel");
         }
 
         /// <summary>
@@ -480,7 +480,7 @@ namespace DeepLearningTrainer
 
         private void OnClose_Click(object? sender, EventArgs e)
         {
-            ViewerManager.HideViewPanel(m_viewerContext, FormsViewPanelDescriptor.VIEWPANEL_ID);
+            calnera.BrowserUI.ViewerManager.HideViewPanel(m_viewerContext, FormsViewPanelDescriptor.VIEWPANEL_ID);
         }
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace calnera.analysis.ui.classifier
         {
             if (context == null || context.getDocument() == null)
                 return;
-            ViewerManager.HideViewPanel(context, "machinelearning.viewpanel");
+            calnera.BrowserUI.ViewerManager.HideViewPanel(context, "machinelearning.viewpanel");
         }
     }
 }

@@ -95,7 +95,7 @@ namespace calnera.analysis.ui.classifier
             // The new pipeline must exist before the experiment adapter is read, so that
             // operations land in it.
             CreateNewPipeline(documentPipelines, userData);
-            ViewerManager.ShowViewPanel(context, AnalysisViewPanelDescriptor.VIEWPANEL_ID);
+            calnera.BrowserUI.ViewerManager.ShowViewPanel(context, AnalysisViewPanelDescriptor.VIEWPANEL_ID);
 
             // With no adapter, experiment keeps its earlier value, which may be null.
             var experimentAdapter = PipelineService.GetExperimentAdapter(context.getDocument());

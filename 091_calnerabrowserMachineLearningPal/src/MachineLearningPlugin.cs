@@ -100,7 +100,7 @@ namespace calnera.browser.MachineLearningPalette
 				Browser.ExecuteCommand(CommandFactory.getChangeViewerTypeCommand("stackviewmodule.viewer.2D", viewerContext));
 			}
 
-			IViewPanel viewPanel = ViewerManager.ShowViewPanel(viewerContext, MLViewPanelDescriptor.MACHINELEARNINGVIEWPANEL_ID);
+			IViewPanel viewPanel = calnera.BrowserUI.ViewerManager.ShowViewPanel(viewerContext, MLViewPanelDescriptor.MACHINELEARNINGVIEWPANEL_ID);
 
 			// userData set to true asks for a fresh training. Any other value, or null, just shows
 			// the panel.

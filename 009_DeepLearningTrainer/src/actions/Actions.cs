@@ -96,7 +96,7 @@ internal class OpenInstanceTrainerAction : UIContributionInfo
 
     public override void Run(ViewerContext viewerContext, object userData)
     {
-        var viewPanel = ViewerManager.ShowViewPanel(viewerContext, "dl.trainer.viewpanel") as FormsViewPanel;
+        var viewPanel = calnera.BrowserUI.ViewerManager.ShowViewPanel(viewerContext, "dl.trainer.viewpanel") as FormsViewPanel;
         // The panel may not be a FormsViewPanel, in which case no default training is checked.
         viewPanel?.CheckDefaultTraining(AITrainings.DLTrainingOption.Instance);
     }

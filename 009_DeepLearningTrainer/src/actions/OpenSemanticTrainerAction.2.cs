@@ -20,7 +20,7 @@ namespace DeepLearningTrainer.actions
 
 		public override void Run(ViewerContext viewerContext, object? userData)
 		{
-			IViewPanel viewPanel = ViewerManager.ShowViewPanel(viewerContext, "dl.trainer.viewpanel")!;
+			IViewPanel viewPanel = calnera.BrowserUI.ViewerManager.ShowViewPanel(viewerContext, "dl.trainer.viewpanel")!;
 			DLTrainingOption? defaultOption = null;
 			// A null userData leaves the default unset; any other value, even one that is not a
 			// DLTrainingOption, selects per-pixel segmentation unless it is the tri-class option.

@@ -22,7 +22,7 @@ namespace DeepLearningTrainer.actions
 
         public override void Run(ViewerContext viewerContext, object userData)
         {
-            IViewPanel? panel = ViewerManager.ShowViewPanel(viewerContext, "dl.trainer.viewpanel");
+            IViewPanel? panel = calnera.BrowserUI.ViewerManager.ShowViewPanel(viewerContext, "dl.trainer.viewpanel");
 
             // A null userData means no preselection. ObjectTraining selects object training, and
             // any other non-null value, even of another type, falls back to segmentation. If the

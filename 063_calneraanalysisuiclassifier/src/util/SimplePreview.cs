@@ -485,7 +485,7 @@ namespace calnera.analysis.ui.classifier.util
       {
         if (null != m_context)
         {
-          LayeredPane pane = ViewerManager.getLayeredPane(m_context);
+          LayeredPane pane = calnera.BrowserUI.ViewerManager.getLayeredPane(m_context);
 
           if (null != pane)
             return pane.getPreviewLayer();

@@ -257,7 +257,7 @@ namespace calnera.analysis.ui.classifier.util
 						}
 					}
 				}
-				ActionManager.runActionWithLogging(m_adaptor.PanelId, m_viewerContext, false, "analysis_pipeline");
+				calnera.BrowserUI.ActionManager.runActionWithLogging(m_adaptor.PanelId, m_viewerContext, false, "analysis_pipeline");
 				this.Close();
 
 			}

@@ -56,7 +56,7 @@ namespace calnera.browser.objectclassification.actions
                 }
             }
             // show the panel
-            var viewPanel = ViewerManager.ShowViewPanel(viewerContext, "ml.oc.viewpanel");
+            var viewPanel = calnera.BrowserUI.ViewerManager.ShowViewPanel(viewerContext, "ml.oc.viewpanel");
             
             if(addNewTraining)
             {

@@ -86,7 +86,7 @@ namespace calnera.browser.objectclassification.ui
             // With no document left, the panel hides itself.
             if (args.NewDocument == null)
             {
-                ViewerManager.HideViewPanel(viewerContext, ObjectClassificationDescriptor.ML_OC_VIEWPANEL_ID);
+                calnera.BrowserUI.ViewerManager.HideViewPanel(viewerContext, ObjectClassificationDescriptor.ML_OC_VIEWPANEL_ID);
             }
         }
 

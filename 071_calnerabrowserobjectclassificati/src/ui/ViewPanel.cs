@@ -318,7 +318,7 @@ namespace calnera.browser.objectclassification.ui
         }
         private void OnHome_Click(object sender, EventArgs e)
         {
-            ViewerManager.ShowViewPanel(m_context, "ai.trainers.homescreen.viewpanel");
+            calnera.BrowserUI.ViewerManager.ShowViewPanel(m_context, "ai.trainers.homescreen.viewpanel");
         }
         private void OnNewTraining(object sender, EventArgs e)
         {

@@ -147,7 +147,7 @@ namespace calnera.browser.MachineLearningPalette.palettes {
 				// Object settings are restored before the panel is hidden, while the controller
 				// still knows the viewer.
 				m_controller.RestoreOldObjectSettings();
-				ViewerManager.HideViewPanel(m_controller.ViewerContext, MLViewPanelDescriptor.MACHINELEARNINGVIEWPANEL_ID);
+				calnera.BrowserUI.ViewerManager.HideViewPanel(m_controller.ViewerContext, MLViewPanelDescriptor.MACHINELEARNINGVIEWPANEL_ID);
 			}
 		}
 	}

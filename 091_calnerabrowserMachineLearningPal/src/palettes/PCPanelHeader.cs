@@ -493,7 +493,7 @@ namespace calnera.browser.MachineLearningPalette.palettes
         {
             // Opens the trainer home screen by its view panel identifier in the same viewer
             // context.
-            ViewerManager.ShowViewPanel(controller.ViewerContext, "ai.trainers.homescreen.viewpanel");
+            calnera.BrowserUI.ViewerManager.ShowViewPanel(controller.ViewerContext, "ai.trainers.homescreen.viewpanel");
         }
 
         private void HandleTrain_Click(object sender, EventArgs e)

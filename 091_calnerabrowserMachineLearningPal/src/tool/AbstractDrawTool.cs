@@ -84,7 +84,7 @@ namespace calnera.browser.MachineLearningPalette.tool
 				// delete stored objects, and then only in the 2D viewer.
 				if (m_model.IsDirty) { RemoveEditFigure(); }
 				else if (m_viewerContext.getViewerFactoryId() == "stackviewmodule.viewer.2D")
-				{ ActionManager.runActionWithLogging("objectstoreui.actions.DeleteObjects", m_viewerContext, null, "shortcut"); }
+				{ calnera.BrowserUI.ActionManager.runActionWithLogging("objectstoreui.actions.DeleteObjects", m_viewerContext, null, "shortcut"); }
 				e.Handled = true;
 			}
 			base.OnKeyDown(sender, e);

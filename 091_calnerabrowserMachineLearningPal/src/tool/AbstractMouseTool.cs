@@ -142,7 +142,7 @@ namespace calnera.browser.MachineLearningPalette.tool
 		protected Layer GetFeedbackLayer(ViewerContext viewerContext)
 		{
 			if (viewerContext == null) { return null; }
-			LayeredPane layeredPane = ViewerManager.getLayeredPane(viewerContext);
+			LayeredPane layeredPane = calnera.BrowserUI.ViewerManager.getLayeredPane(viewerContext);
 			if (layeredPane == null) { return null; }
 			return layeredPane.getFeedbackLayer();
 		}
@@ -150,7 +150,7 @@ namespace calnera.browser.MachineLearningPalette.tool
 		protected ObjectLayer GetObjectLayer(ViewerContext viewerContext)
 		{
 			if (viewerContext == null) { return null; }
-			LayeredPane layeredPane = ViewerManager.getLayeredPane(viewerContext);
+			LayeredPane layeredPane = calnera.BrowserUI.ViewerManager.getLayeredPane(viewerContext);
 			if (layeredPane == null) { return null; }
 			return layeredPane.getObjectLayer();
 		}

@@ -152,7 +152,7 @@ namespace calnera.browser.MachineLearningPalette.model.preview
 			{
 				if (m_viewerContext != null)
 				{
-					LayeredPane lp = ViewerManager.getLayeredPane(m_viewerContext);
+					LayeredPane lp = calnera.BrowserUI.ViewerManager.getLayeredPane(m_viewerContext);
 					if (lp != null)
 					{
 						return lp.getPreviewLayer();
