@@ -22,7 +22,7 @@ namespace calnera.browser.objectclassification
                         m_instance = new ObjectClassificationController(viewerContext); // create one with the current viewer context
                         // Subscribes only when an instance is created, so at most one handler is
                         // attached while an instance exists.
-                        ViewerManager.ViewerContextDisposing += OnViewerContextDisposing;
+                        calnera.BrowserUI.ViewerManager.ViewerContextDisposing += OnViewerContextDisposing;
                     }
                 }
                 return m_instance;
@@ -44,7 +44,7 @@ namespace calnera.browser.objectclassification
                     m_instance = null;
                     // Unsubscribing here allows the next created instance to subscribe again
                     // without doubling the handler.
-                    ViewerManager.ViewerContextDisposing -= OnViewerContextDisposing; //if there is a new instance we have to remove this eventhandler and readd one to the new instance
+                    calnera.BrowserUI.ViewerManager.ViewerContextDisposing -= OnViewerContextDisposing; //if there is a new instance we have to remove this eventhandler and readd one to the new instance
                 }
             }
         }
