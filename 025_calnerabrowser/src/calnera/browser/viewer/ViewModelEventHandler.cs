@@ -3,7 +3,7 @@ namespace calnera.browser
     /// <summary>
     /// What a view model reports its changes to; the viewer context of the view model.
     /// </summary>
-    public interface ViewModelEventHandler
+    public partial interface ViewModelEventHandler
     {
         Document getDocument();
 
@@ -13,7 +13,7 @@ namespace calnera.browser
     /// <summary>
     /// What a stack view model reports its changes to.
     /// </summary>
-    public interface StackViewModelEventHandler : ViewModelEventHandler
+    public partial interface StackViewModelEventHandler : ViewModelEventHandler
     {
         void fireScopeChanged(calnera.ImageAbstraction.IImage5D scope);
 

@@ -1,0 +1,6 @@
+namespace calnera.browser
+{
+    public partial class ViewerContext : ViewerContextEventHandler
+    {
+    }
+}
