@@ -38,7 +38,7 @@ namespace AITrainings {
       // closes the home screen.
       m_panelModel = new AITrainingViewModel{
         ViewerContext = viewerContext,
-        CloseWindow = () => ViewerManager.HideViewPanel (viewerContext, AITrainingFormsDescriptor.VIEWPANEL_ID),
+        CloseWindow = () => calnera.BrowserUI.ViewerManager.HideViewPanel (viewerContext, AITrainingFormsDescriptor.VIEWPANEL_ID),
         SourceID = SourceID
       };
       m_host = new ElementHost  {

@@ -99,27 +99,27 @@ namespace AITrainings {
 
     private void ExecuteOpenMLVoxelTrainer() {
       // Each launcher closes the home screen after starting its trainer.
-      calnera.BrowserUI.ActionManager.runActionWithLogging("machinelearning.actions.ShowTrainigPanel", ViewerContext, sourceId: SourceID);
+      calnera.BrowserUI.ActionManager.runActionWithLogging("machinelearning.actions.ShowTrainigPanel", ViewerContext, null, SourceID);
       m_closeAction?.Invoke();
     }
 
     private void ExecuteOpenMLObjectTrainer() {
-      calnera.BrowserUI.ActionManager.runActionWithLogging("ml.oc.actions.ShowTrainingPanel", ViewerContext, sourceId: SourceID);
+      calnera.BrowserUI.ActionManager.runActionWithLogging("ml.oc.actions.ShowTrainingPanel", ViewerContext, null, SourceID);
       m_closeAction?.Invoke();
     }
 
     private void ExecuteOpenDLSemanticLocalTrainer() {
-      calnera.BrowserUI.ActionManager.runActionWithLogging("deeplearning.actions.OpenTrainerPanel", ViewerContext, DLTrainingOption.SemanticLocal, sourceId: SourceID);
+      calnera.BrowserUI.ActionManager.runActionWithLogging("deeplearning.actions.OpenTrainerPanel", ViewerContext, DLTrainingOption.SemanticLocal, SourceID);
       m_closeAction?.Invoke();
     }
 
     private void ExecuteOpenDLSemanticCloudTrainer() {
-      calnera.BrowserUI.ActionManager.runActionWithLogging("deeplearning.actions.OpenTrainerPanel", ViewerContext, DLTrainingOption.SemanticCloud, sourceId: SourceID);
+      calnera.BrowserUI.ActionManager.runActionWithLogging("deeplearning.actions.OpenTrainerPanel", ViewerContext, DLTrainingOption.SemanticCloud, SourceID);
       m_closeAction?.Invoke();
     }
 
     private void ExecuteOpenDLInstanceTrainer() {
-      calnera.BrowserUI.ActionManager.runActionWithLogging("deeplearning.actions.OpenInstanceTrainerPanel", ViewerContext, sourceId: SourceID);
+      calnera.BrowserUI.ActionManager.runActionWithLogging("deeplearning.actions.OpenInstanceTrainerPanel", ViewerContext, null, SourceID);
       m_closeAction?.Invoke();
     }
   }

@@ -170,7 +170,7 @@ class DuplicateDataSetJob : DocumentJob
         Job job = new ImageExport.ExportJob(settings)
         {
             Name = ResourceStrings.AITrainingsUploadDialog_CopyJob_JobDescription,
-            ErrorHandler = new LogErrorHandler(),
+            ErrorHandler = new LogErrorHandler(LogManager.GetLogger(typeof(DuplicateDataSetJob))),
         };
 
         JobRunner.RunJob(job, monitor);

@@ -12,7 +12,7 @@ namespace AITrainings.actions
             label = "AI Training Guidance...";
             menubarPath = "Analysis/MachineLearning";
             sortLabel = "3";
-            image = new BrowserControls.MultiresolutionImage(Resources.deep_learning_icon_16, Resources.deep_learning_icon_32);
+            image = new BrowserControls.MultiresolutionImage(Properties.Resources.deep_learning_icon_16, Properties.Resources.deep_learning_icon_32);
         }
 
         public override void Run(ViewerContext viewerContext, object userData)

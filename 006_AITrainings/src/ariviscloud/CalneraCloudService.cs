@@ -220,7 +220,7 @@ internal class CalneraCloudService : ICalneraCloudService
             ProgressHandler = progress
         };
 
-        await using FileStream fileStream = File.OpenRead(localFilePath);
+        using FileStream fileStream = File.OpenRead(localFilePath);
         var response = await blobClient.UploadAsync(fileStream, options, cancellation);
         // Upload failures usually throw from the SDK; this return reports false only for an error
         // response that did not throw.
