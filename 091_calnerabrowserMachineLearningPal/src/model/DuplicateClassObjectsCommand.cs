@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using AnalysisClassifier;
+// using AnalysisClassifier; // a namespace this code base lacks; nothing of it is used
 using calnera.ImageAbstraction;
 using calnera.objectstore;
 using calnera.objectstore.features;

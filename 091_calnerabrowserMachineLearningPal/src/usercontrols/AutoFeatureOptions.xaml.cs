@@ -1,8 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
-using calnera.uiCS;
+// using calnera.uiCS; // a namespace this code base lacks; nothing of it is used
 using static System.Windows.Forms.VisualStyles.VisualStyleElement;
-using calnera.viewmodel;
+// using calnera.viewmodel; // a namespace this code base lacks; nothing of it is used
 
 namespace calnera.browser.MachineLearningPalette.usercontrols
 {

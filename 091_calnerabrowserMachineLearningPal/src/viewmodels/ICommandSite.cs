@@ -1,5 +1,5 @@
 using calnera.objectstore;
-using calnera.objectstore.Features;
+// using calnera.objectstore.Features; // a namespace this code base lacks; nothing of it is used
 
 namespace calnera.browser.MachineLearningPalette.viewmodels
 {

@@ -7,13 +7,13 @@ using static calnera.Browser;
 using calnera.browser.image;
 using calnera.analysis.classifier.classifier.model;
 using calnera.analysis.classifier.operation.scikit;
-using calnera.browser.MachineLearningPalette.model.trainingPixel;
+// using calnera.browser.MachineLearningPalette.model.trainingPixel; // a namespace this code base lacks; nothing of it is used
 using calnera.browser.jobs;
 using calnera.browser.MachineLearningPalette.Resources;
 using static calnera.analysis.classifier.operation.scikit.ClassifierOperationsHelper;
 using calnera.ipl;
-using calnera.Classifier.Algorithm;
-using calnera.browser.MachineLearningPalette.util;
+// using calnera.Classifier.Algorithm; // a namespace this code base lacks; nothing of it is used
+// using calnera.browser.MachineLearningPalette.util; // a namespace this code base lacks; nothing of it is used
 
 namespace calnera.browser.MachineLearningPalette.model.preview
 {
