@@ -1,0 +1,14 @@
+namespace calnera.browser.util
+{
+    public static class MediaColorExtensions
+    {
+        /// <summary>
+        /// The colour as one ARGB integer (alpha in the high byte), the form object classes and
+        /// styles store, e.g. opaque red gives 0xFFFF0000.
+        /// </summary>
+        public static int ConvertToInteger(this System.Windows.Media.Color color)
+        {
+            return (color.A << 24) | (color.R << 16) | (color.G << 8) | color.B;
+        }
+    }
+}
