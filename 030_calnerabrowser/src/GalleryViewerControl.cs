@@ -98,7 +98,7 @@ namespace calnera.browser
         /// </summary>
         public void onViewPortChanged(object sender, ViewPortChangedEventArgs e)
         {
-            if (!e.Contains(ViewPortChange.ZOOM))
+            if (!e.Contains(ViewPortChange.ZoomFactor))
             {
                 GC.KeepAlive(this);
                 return;
@@ -492,17 +492,17 @@ namespace calnera.browser
             // The slider starts at the current thumbnail size.
             m_galleryViewerSettingsViewModel.ThumbnailSize = ThumbnailZoom;
 
-            GalleryTypeObject itemsType = new GalleryTypeObject("Planes", ImageStackGalleryItemProviderType.itemtype_planes);
+            GalleryTypeObject itemsType = new GalleryTypeObject("Planes", ImageStackGalleryItemProviderType.Planes);
             m_galleryViewerSettingsViewModel.ShowInItems.Add(itemsType);
-            GalleryTypeObject seriesType = new GalleryTypeObject("Time Points", ImageStackGalleryItemProviderType.itemtype_series);
+            GalleryTypeObject seriesType = new GalleryTypeObject("Time Points", ImageStackGalleryItemProviderType.Ticks);
             m_galleryViewerSettingsViewModel.ShowInItems.Add(seriesType);
-            GalleryTypeObject seriesPlanType = new GalleryTypeObject("Time Points & Planes", ImageStackGalleryItemProviderType.itemtype_serieswithplanes);
+            GalleryTypeObject seriesPlanType = new GalleryTypeObject("Time Points & Planes", ImageStackGalleryItemProviderType.TicksAndPlanes);
             m_galleryViewerSettingsViewModel.ShowInItems.Add(seriesPlanType);
 
 
             m_galleryViewerSettingsViewModel.ShowInSelectedItem = itemsType;
 
-            m_galleryViewerSettings = ViewerSettingsBuilder.GetGalleryViewerSettings(m_galleryViewerSettingsViewModel);
+            m_galleryViewerSettings = calnera.shareui.controls.ViewerSettingsBuilder.GetGalleryViewerSettings(m_galleryViewerSettingsViewModel);
 
             GC.KeepAlive(this);
         }

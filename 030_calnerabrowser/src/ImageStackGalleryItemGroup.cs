@@ -31,7 +31,7 @@ namespace calnera.browser
                 registerDocumentCallbacks(m_viewerContext.getDocument());
             }
 
-            ViewerManager.ViewerContextDisposing += onViewerContextDisposing;
+            BrowserUI.ViewerManager.ViewerContextDisposing += onViewerContextDisposing;
             m_viewerContext.DocumentChanged += onDocumentChange;
             m_viewerContext.ChannelVisibilityChanged += onChannelVisibilityChanged;
             m_viewerContext.PlaneChanged += onPlaneChanged;
@@ -51,7 +51,7 @@ namespace calnera.browser
             m_viewerContext.ChannelVisibilityChanged -= onChannelVisibilityChanged;
             m_viewerContext.DocumentChanged -= onDocumentChange;
             m_viewerContext.ScopeChanged -= onScopeChanged;
-            ViewerManager.ViewerContextDisposing -= onViewerContextDisposing;
+            BrowserUI.ViewerManager.ViewerContextDisposing -= onViewerContextDisposing;
             if (m_viewerContext.hasDocument())
             {
                 unregisterDocumentCallbacks(m_viewerContext.getDocument());

@@ -62,7 +62,7 @@ namespace calnera.browser
                     Rectangle srcClip = rect;
                     // Source and clip are the same zoomed rectangle; only the listed channels are
                     // rendered, at the item's own tick and plane.
-                    if (rGB.ReadRGB(in rect, in srcClip, span, imageStackGalleryItem.tick, imageStackGalleryItem.plane, RgbMode.ARGB_32_8, interpolation, 1f, array))
+                    if (rGB.ReadRGB(rect, srcClip, span, imageStackGalleryItem.tick, imageStackGalleryItem.plane, RgbMode.ARGB, interpolation, 1f, array))
                     {
                         image = SimpleDraw.NewBitmapRGB(ptr, visibleRect.Width, visibleRect.Height);
                     }
