@@ -344,7 +344,7 @@ namespace calnera.browser
         {
             base.doScrollTo(newPos);
 
-            var vm = m_viewerContext.getViewModel() as GalleryStackViewModel;
+            var vm = m_viewerContext?.getViewModel() as GalleryStackViewModel;
 
             if (vm != null)
             {
@@ -365,7 +365,7 @@ namespace calnera.browser
             updateViewModelForSelection(getSelection());
         }
 
-        ImageStackGalleryItemProvider m_itemProvider;
+        ImageStackGalleryItemProvider m_itemProvider => (ImageStackGalleryItemProvider)ItemProvider;
 
         /// <summary>
         /// While the loupe tool is active the wheel does not scroll the gallery.
@@ -390,7 +390,7 @@ namespace calnera.browser
                 return;
             }
 
-            GalleryStackViewModel vm = m_viewerContext.getViewModel() as GalleryStackViewModel;
+            GalleryStackViewModel vm = m_viewerContext?.getViewModel() as GalleryStackViewModel;
 
             if (vm == null)
             {

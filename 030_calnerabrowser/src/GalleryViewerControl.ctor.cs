@@ -11,20 +11,36 @@ namespace calnera.browser
 
         public GalleryViewerControl(ImageStackGalleryItemProvider itemProvider, ImageStackGalleryItemThumbnailer itemThumbnailer,
             ImageStackGalleryItemStyler itemStyler, ViewerContext viewerContext)
-            : base(itemProvider, itemStyler, itemThumbnailer, new FitToWidthGalleryItemLayouter(itemProvider.ItemGroups))
+            : base(itemProvider, itemStyler, itemThumbnailer, createLayouter(itemProvider))
         {
-            m_itemProvider = itemProvider;
             m_viewerContext = viewerContext;
 
-            ItemLayouter.Spacing = new Point(0, 10);
             ThumbnailZoom = DefaultThumbnailZoom;
-            initializeSettingsBar();
+            try
+            {
+                initializeSettingsBar();
+            }
+            catch (System.TypeLoadException)
+            {
+                // The settings bar is a WPF view; where WPF cannot load (Mono) the gallery shows
+                // without it.
+            }
 
             SelectionChangedEvent += onSelectionChanged;
             SelectionDoubleClickedEvent += onSelectionDoubleClicked;
             m_viewerContext.ActiveStateChanged += onContextActiveStateChange;
             m_viewerContext.ViewPortChanged += onViewPortChanged;
             m_viewerContext.ToolChanged += onToolChanged;
+        }
+
+        // The layout of the groups, with the spacing and tile size of the starting thumbnail size
+        // (tiles 80% as tall as wide), so the gallery the base constructor lays out has tiles.
+        private static GalleryLayouter createLayouter(ImageStackGalleryItemProvider itemProvider)
+        {
+            GalleryLayouter layouter = new FitToWidthGalleryItemLayouter(itemProvider.ItemGroups);
+            layouter.Spacing = new Point(0, 10);
+            layouter.TileSize = new Size(DefaultThumbnailZoom, (int)(DefaultThumbnailZoom * 0.8));
+            return layouter;
         }
     }
 }

@@ -27,6 +27,12 @@ namespace calnera.browser.gallery
         private bool m_showLabel;
         #endregion
 
+        // A styler starts with the pens, brushes and font of its style (the most derived one's).
+        protected AbstractGalleryItemStyler()
+        {
+            initializePaintAttributes();
+        }
+
         #region IDisposable Members
         protected virtual void Dispose(bool disposing)
         {
