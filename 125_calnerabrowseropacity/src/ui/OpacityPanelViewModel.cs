@@ -1,7 +1,7 @@
-using calnera.browser.controls;
+// using calnera.browser.controls; (not in this code base; nothing of it is used here)
 using calnera.ImageAbstraction;
 using calnera.shareui.controls;
-using calnera.shareui.properties;
+// using calnera.shareui.properties; (not in this code base; nothing of it is used here)
 using Microsoft.Extensions.Logging;
 using Vision.Wpf.Controls;
 using System;

@@ -1,6 +1,6 @@
 using System.Drawing;
 using System.Drawing.Imaging;
-using calnera.ImageAbstraction.Bitmap;
+// using calnera.ImageAbstraction.Bitmap; (not in this code base; nothing of it is used here)
 using calnera.ImageAbstraction;
 
 namespace calnera.browser

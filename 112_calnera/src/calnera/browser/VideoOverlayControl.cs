@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using calnera.ImageAbstraction;
-using calnera.ImageAbstraction.Bitmap;
+// using calnera.ImageAbstraction.Bitmap; (not in this code base; nothing of it is used here)
 namespace calnera.browser
 {
     internal class VideoOverlayControl : UserControl
