@@ -318,11 +318,11 @@ namespace calnera.browser
         /// </summary>
         protected override void onItemGroupsChanged(GalleryItemProvider sender)
         {
-            ItemLayouter = new FitToWidthGalleryItemLayouter(m_itemProvider.ItemGroups);
+            GalleryLayouter layouter = new FitToWidthGalleryItemLayouter(m_itemProvider.ItemGroups);
 
             // No horizontal gap and 10 pixels between rows.
             Point pos = new Point(0, 10);
-            ItemLayouter.Spacing = pos;
+            layouter.Spacing = pos;
 
             int w;
             int h;
@@ -331,7 +331,8 @@ namespace calnera.browser
             h = (int)(w * 0.8);
             Size size = new Size(w, h);
 
-            ItemLayouter.TileSize = size;
+            layouter.TileSize = size;
+            ItemLayouter = layouter;
 
             base.onItemGroupsChanged(sender);
         }

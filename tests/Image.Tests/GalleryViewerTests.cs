@@ -35,6 +35,48 @@ namespace Image.Tests
             File.Delete(m_preferencesFile);
         }
 
+        /// <summary>Opens an image of the time points and planes and shows it in the gallery viewer.</summary>
+        private GalleryViewerControl ShowGallery(int frames, int planes, out ViewerContext viewerContext)
+        {
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile, DisabledPlugins = new[] { "Image.Tests" } },
+                AppDomain.CurrentDomain.BaseDirectory);
+            Document created = Browser.DocumentHandler.createDocument(m_file,
+                new StackDescription(new ScopeDescription("planes", 1, PixelType.UInt8, frames, planes, new Rectangle(0, 0, 8, 8))));
+            created.Save();
+            Browser.DocumentHandler.closeDocument(created);
+            Assert.True(BrowserUI.ActionManager.runAction(OpenFileAction.ID, null, m_file));
+            viewerContext = BrowserUI.ViewerManager.getActiveViewerContext();
+            Assert.True(BrowserUI.ActionManager.runAction("galleryview.showGalleryView", viewerContext));
+            return (GalleryViewerControl)BrowserUI.ViewerManager.getActiveViewer().getViewerControl();
+        }
+
+        [Fact]
+        public void TimePointsAndPlanes_GroupThePlanesOfEachTimePoint_AndSelectingOneMovesFrameAndPlane()
+        {
+            GalleryViewerControl gallery = ShowGallery(2, 3, out ViewerContext viewerContext);
+            var provider = (ImageStackGalleryItemProvider)gallery.ItemProvider;
+            var form = new Form { ClientSize = new Size(400, 300) };
+            gallery.Dock = DockStyle.Fill;
+            form.Controls.Add(gallery);
+            form.Show();
+
+            provider.Type = calnera.shareui.controls.ImageStackGalleryItemProviderType.TicksAndPlanes;
+            GalleryItemGroup[] groups = provider.ItemGroups.ToArray();
+            Assert.Equal(2, groups.Length);
+            Assert.All(groups, g => Assert.Equal(3, g.getItemCount()));
+            Assert.Equal("Plane 3, Time Point 2", groups[1].getItem(2).Label);
+
+            gallery.setSelection(groups[1].createReference(2));
+            Assert.Equal(1u, viewerContext.getStackViewModel().getTick());
+            Assert.Equal(2u, viewerContext.getStackViewModel().getPlane());
+
+            // A time-point strip has one item a time point, labelled with the plane shown.
+            provider.Type = calnera.shareui.controls.ImageStackGalleryItemProviderType.Ticks;
+            GalleryItemGroup ticks = provider.ItemGroups.Single();
+            Assert.Equal(2, ticks.getItemCount());
+            Assert.Equal("Time Point 1, Plane 3", ticks.getItem(0).Label);
+        }
+
         [Fact]
         public void ShowGalleryView_ShowsOneThumbnailAPlane_AndClickingOneMovesTheViewToItsPlane()
         {
