@@ -98,7 +98,7 @@ namespace calnera.browser
         /// </summary>
         public void onViewPortChanged(object sender, ViewPortChangedEventArgs e)
         {
-            if (!e.Contains(ViewPortChange.ZOOM))
+            if (!e.Contains(ViewPortChange.ZoomFactor))
             {
                 GC.KeepAlive(this);
                 return;
@@ -318,11 +318,11 @@ namespace calnera.browser
         /// </summary>
         protected override void onItemGroupsChanged(GalleryItemProvider sender)
         {
-            ItemLayouter = new FitToWidthGalleryItemLayouter(m_itemProvider.ItemGroups);
+            GalleryLayouter layouter = new FitToWidthGalleryItemLayouter(m_itemProvider.ItemGroups);
 
             // No horizontal gap and 10 pixels between rows.
             Point pos = new Point(0, 10);
-            ItemLayouter.Spacing = pos;
+            layouter.Spacing = pos;
 
             int w;
             int h;
@@ -331,7 +331,8 @@ namespace calnera.browser
             h = (int)(w * 0.8);
             Size size = new Size(w, h);
 
-            ItemLayouter.TileSize = size;
+            layouter.TileSize = size;
+            ItemLayouter = layouter;
 
             base.onItemGroupsChanged(sender);
         }
@@ -344,7 +345,7 @@ namespace calnera.browser
         {
             base.doScrollTo(newPos);
 
-            var vm = m_viewerContext.getViewModel() as GalleryStackViewModel;
+            var vm = m_viewerContext?.getViewModel() as GalleryStackViewModel;
 
             if (vm != null)
             {
@@ -365,7 +366,7 @@ namespace calnera.browser
             updateViewModelForSelection(getSelection());
         }
 
-        ImageStackGalleryItemProvider m_itemProvider;
+        ImageStackGalleryItemProvider m_itemProvider => (ImageStackGalleryItemProvider)ItemProvider;
 
         /// <summary>
         /// While the loupe tool is active the wheel does not scroll the gallery.
@@ -390,7 +391,7 @@ namespace calnera.browser
                 return;
             }
 
-            GalleryStackViewModel vm = m_viewerContext.getViewModel() as GalleryStackViewModel;
+            GalleryStackViewModel vm = m_viewerContext?.getViewModel() as GalleryStackViewModel;
 
             if (vm == null)
             {
@@ -492,17 +493,17 @@ namespace calnera.browser
             // The slider starts at the current thumbnail size.
             m_galleryViewerSettingsViewModel.ThumbnailSize = ThumbnailZoom;
 
-            GalleryTypeObject itemsType = new GalleryTypeObject("Planes", ImageStackGalleryItemProviderType.itemtype_planes);
+            GalleryTypeObject itemsType = new GalleryTypeObject("Planes", ImageStackGalleryItemProviderType.Planes);
             m_galleryViewerSettingsViewModel.ShowInItems.Add(itemsType);
-            GalleryTypeObject seriesType = new GalleryTypeObject("Time Points", ImageStackGalleryItemProviderType.itemtype_series);
+            GalleryTypeObject seriesType = new GalleryTypeObject("Time Points", ImageStackGalleryItemProviderType.Ticks);
             m_galleryViewerSettingsViewModel.ShowInItems.Add(seriesType);
-            GalleryTypeObject seriesPlanType = new GalleryTypeObject("Time Points & Planes", ImageStackGalleryItemProviderType.itemtype_serieswithplanes);
+            GalleryTypeObject seriesPlanType = new GalleryTypeObject("Time Points & Planes", ImageStackGalleryItemProviderType.TicksAndPlanes);
             m_galleryViewerSettingsViewModel.ShowInItems.Add(seriesPlanType);
 
 
             m_galleryViewerSettingsViewModel.ShowInSelectedItem = itemsType;
 
-            m_galleryViewerSettings = ViewerSettingsBuilder.GetGalleryViewerSettings(m_galleryViewerSettingsViewModel);
+            m_galleryViewerSettings = calnera.shareui.controls.ViewerSettingsBuilder.GetGalleryViewerSettings(m_galleryViewerSettingsViewModel);
 
             GC.KeepAlive(this);
         }
