@@ -5,7 +5,7 @@ using calnera.units.dimensions;
 
 namespace calnera.data.transformation.util;
 
-internal interface IComponentWriter
+partial interface IComponentWriter
 {
 }
 
@@ -20,6 +20,21 @@ public class ComponentWriter<TSource, TTarget> : IComponentWriter
     {
         this.sourceComponentCount = sourceComponentCount;
         this.targetComponentCount = targetComponentCount;        
+    }
+
+    /// <summary>
+    /// Writes the given component of every source pixel into the given component of the target
+    /// pixel at the same place, converting the value to the target's component type.
+    /// </summary>
+    public void WriteComponent(NativeImageBuffer sourceBuffer, int sourceComponentIndex, NativeImageBuffer targetBuffer, int targetComponentIndex)
+    {
+        int pixels = (int)Math.Min(sourceBuffer.PixelCount, targetBuffer.PixelCount);
+        Span<TSource> source = sourceBuffer.AsSpan<TSource>(pixels * sourceComponentCount);
+        Span<TTarget> target = targetBuffer.AsSpan<TTarget>(pixels * targetComponentCount);
+        for (int i = 0; i < pixels; i++)
+        {
+            target[i * targetComponentCount + targetComponentIndex] = PixelOperators<TTarget>.FromDouble(source[i * sourceComponentCount + sourceComponentIndex].AverageGrayValue);
+        }
     }
 }
 
