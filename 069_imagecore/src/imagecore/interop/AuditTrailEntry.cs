@@ -34,6 +34,7 @@ namespace imagecore.interop
 		public List<KeyValuePair<string, string>> Properties { get; } = new List<KeyValuePair<string, string>>();
 		public List<ChangedValueEntry> ChangedValues { get; } = new List<ChangedValueEntry>();
 
+		public void AddProperty(string name, object value) => AddProperty(name, System.Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
 		public void AddProperty(string name, string value)
 		{
 			Properties.Add(new KeyValuePair<string, string>(name, value));

@@ -3,7 +3,7 @@ using calnera.browser.commands;
 using calnera.browser.filter;
 using calnera.browser.jobs;
 using calnera.browser.labelprovider;
-using calnera.browser.viewer;
+// using calnera.browser.viewer; (not in this code base; nothing of it is used here)
 using calnera.ImageAbstraction;
 using imagecore.interop;
 using Microsoft.Extensions.Logging;
@@ -16,6 +16,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Xml.XPath;
+using DeleteScopeCommand = calnera.browser.DeleteScopeCommand;
 
 namespace calnera.datatransformation.bleachcorrection
 {
@@ -90,7 +91,7 @@ namespace calnera.datatransformation.bleachcorrection
       BleachCorrectionInput input1 = this.m_settings.Input;
       Document document = input1.Document;
       IImage5D scope1 = this.m_settings.Input.Scope;
-      ImageStackPtr imageStack = DocumentImageExtensions.TryGetImageStack(document);
+      ImageStackPtr imageStack = document.TryGetImageStack();
       if (scope1 == null)
         return false;
       int sizeT = scope1.Bounds.SizeT;
@@ -207,7 +208,7 @@ namespace calnera.datatransformation.bleachcorrection
           // Channels are inserted as one block starting at the first output index; this relies on
           // the indices being consecutive, as built above.
           InsertChannelsCommand insertChannelsCommand = new InsertChannelsCommand(document, scope1, outputChannels[0], outputChannels.Length);
-          if (!((ScopeStructureCommands)insertChannelsCommand).canExecute() || !((CoreRevisionCommand)insertChannelsCommand).execute())
+          if (!((CoreRevisionCommand)insertChannelsCommand).canExecute() || !((CoreRevisionCommand)insertChannelsCommand).execute())
             return false;
           output.Document = document;
           output.Scope = scope1;
@@ -250,9 +251,9 @@ namespace calnera.datatransformation.bleachcorrection
     {
       try
       {
-        ExecutionContext executionContext = this.ExecutionContext;
+        var executionContext = this.ExecutionContext;
         Document document = executionContext.getDocument();
-        ImageStackPtr imageStack = DocumentImageExtensions.TryGetImageStack(document);
+        ImageStackPtr imageStack = document.TryGetImageStack();
         IImage5D scope = document.ImageContainer.GetImage(this.m_outputScopeId);
         switch (this.m_settings.Mode)
         {
@@ -299,9 +300,9 @@ namespace calnera.datatransformation.bleachcorrection
     {
       try
       {
-        ExecutionContext executionContext = this.ExecutionContext;
+        var executionContext = this.ExecutionContext;
         Document document = executionContext.getDocument();
-        ImageStackPtr imageStack = DocumentImageExtensions.TryGetImageStack(document);
+        ImageStackPtr imageStack = document.TryGetImageStack();
         IImage5D imageSet = (IImage5D) null;
         switch (this.m_settings.Mode)
         {
@@ -474,7 +475,7 @@ namespace calnera.datatransformation.bleachcorrection
             label += " (Bleach Corrected)";
           RenameChannelCommand renameChannelCommand = new RenameChannelCommand(outputDocument, outputScope, num, label);
           if (renameChannelCommand.canExecute())
-            ((AbstractRenameCommand) renameChannelCommand).execute();
+            ((CoreRevisionCommand) renameChannelCommand).execute();
           if (!enumerator1.MoveNext())
             break;
         }
@@ -500,7 +501,7 @@ namespace calnera.datatransformation.bleachcorrection
           label += " (Bleach Corrected)";
         RenameChannelCommand renameChannelCommand = new RenameChannelCommand(outputDocument, outputScope, channel3, label);
         if (renameChannelCommand.canExecute())
-          ((AbstractRenameCommand) renameChannelCommand).execute();
+          ((CoreRevisionCommand) renameChannelCommand).execute();
       }
       outputDocument.fireColorSettingsChanged(outputScope, -1, ColorSettingsEventArgs.ChangedSettings.All, true);
     }

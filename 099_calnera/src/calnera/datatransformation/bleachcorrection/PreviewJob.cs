@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 
+using calnera.browser;
 using calnera.browser.jobs;
 using calnera.ImageAbstraction;
 using calnera.browser.filter;

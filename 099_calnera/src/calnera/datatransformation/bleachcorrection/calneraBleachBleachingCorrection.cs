@@ -2,10 +2,10 @@ using calnera.browser;
 using calnera.browser.filter;
 using calnera.browser.image;
 using calnera.browser.jobs;
-using calnera.browser.voxels;
+// using calnera.browser.voxels; (not in this code base; nothing of it is used here)
 using calnera.ImageAbstraction;
-using calnera.ImageAbstraction.Meta;
-using calnera.ImageAbstraction.Pyramid;
+// using calnera.ImageAbstraction.Meta; (not in this code base; nothing of it is used here)
+// using calnera.ImageAbstraction.Pyramid; (not in this code base; nothing of it is used here)
 using calnera.objectstore;
 using System;
 using System.Collections.Generic;
@@ -324,7 +324,7 @@ namespace calnera.datatransformation.bleachcorrection
         }
     }
 
-    class CopyFilter : UnaryTiledFilter
+    class CopyFilter : CopyImageDataFilter
     {
         public CopyFilter()
             : base()
