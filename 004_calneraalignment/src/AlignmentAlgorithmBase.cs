@@ -25,6 +25,33 @@ namespace calnera.alignment {
             this.m_lock = new Object();
         }
 
+        /// <summary>
+        /// Reads the first channel of the relation's two tiles and measures how far the source
+        /// (moving) tile lies from where its bounds put it next to the neighbour (fixed) tile.
+        /// </summary>
+        public override AlignmentCorrection CalculateAlignmentCorrectionForRelation(TileRelation tileRelation) {
+            Tile moving = tileRelation.Source;
+            Tile fixedTile = tileRelation.Neighbor;
+            if(moving == null || fixedTile == null || moving.Input == null || fixedTile.Input == null) {
+                return AlignmentCorrection.Empty;
+            }
+            using(ImageBuffer fixedImage = ImageBuffer.CreateNative(PixelType.UInt8))
+            using(ImageBuffer movingImage = ImageBuffer.CreateNative(PixelType.UInt8)) {
+                lock(m_lock) {
+                    fixedTile.Input.ReadImageData(fixedTile, fixedImage, 0);
+                    moving.Input.ReadImageData(moving, movingImage, 0);
+                }
+                if(!fixedImage.IsAllocated || !movingImage.IsAllocated) {
+                    return AlignmentCorrection.Empty;
+                }
+                AlignmentCorrection correction = this.CalculateAlignmentCorrectionForImages(fixedImage, fixedTile.Bounds, movingImage, moving.Bounds);
+                if(IsResultLoggingEnabled) {
+                    Log.LogInformation("Correction of tile {0} next to {1}: {2}", moving.Bounds, fixedTile.Bounds, correction);
+                }
+                return correction;
+            }
+        }
+
         protected abstract AlignmentCorrection CalculateAlignmentCorrectionForImages(
             ImageBuffer fixedImage, Rectangle fixedBounds,
             ImageBuffer movingImage, Rectangle movingBounds);

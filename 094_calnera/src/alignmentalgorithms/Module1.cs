@@ -59,7 +59,7 @@ namespace alignmentalgorithms
 }
 namespace calnera.alignment
 {
-    internal class TemplateMatchingAlignmentAlgorithm : AlignmentAlgorithmBase
+    internal partial class TemplateMatchingAlignmentAlgorithm : AlignmentAlgorithmBase
     {
         public TemplateMatchingAlignmentAlgorithm(calnera.alignment.core.AlgorithmDescriptor descriptor)
             : base(descriptor)
@@ -102,7 +102,7 @@ namespace calnera.alignment
 }
 namespace calnera.alignment
 {
-    public class ManualAlignmentAlgorithm : AlignmentAlgorithmBase
+    public partial class ManualAlignmentAlgorithm : AlignmentAlgorithmBase
     {
         private System.Collections.Generic.List<ManualAlignmentLine> m_lines;
 
@@ -427,7 +427,7 @@ namespace calnera.alignment
 }
 namespace calnera.alignment
 {
-    public class PhaseCorrelationAlignmentAlgorithm : CorrelationBasedAlignmentAlgorithm
+    public partial class PhaseCorrelationAlignmentAlgorithm : CorrelationBasedAlignmentAlgorithm
     {
         public PhaseCorrelationAlignmentAlgorithm(calnera.alignment.core.AlgorithmDescriptor descriptor)
             : base(descriptor)
@@ -442,7 +442,7 @@ namespace calnera.alignment
 }
 namespace calnera.alignment
 {
-    public sealed class FFTNormalizedCrossCorrelationAlignmentAlgorithm : CorrelationBasedAlignmentAlgorithm
+    public sealed partial class FFTNormalizedCrossCorrelationAlignmentAlgorithm : CorrelationBasedAlignmentAlgorithm
     {
         public FFTNormalizedCrossCorrelationAlignmentAlgorithm(calnera.alignment.core.AlgorithmDescriptor descriptor)
             : base(descriptor)
@@ -475,7 +475,7 @@ namespace calnera.alignment
 }
 namespace calnera.alignment
 {
-    public class MultiPassPhaseCorrelationAlignmentAlgorithm : AlignmentAlgorithmBase
+    public partial class MultiPassPhaseCorrelationAlignmentAlgorithm : AlignmentAlgorithmBase
     {
         public MultiPassPhaseCorrelationAlignmentAlgorithm(calnera.alignment.core.AlgorithmDescriptor descriptor)
             : base(descriptor)
@@ -485,7 +485,7 @@ namespace calnera.alignment
 }
 namespace calnera.alignment
 {
-    public class ECCAlignmentAlgorithm : AlignmentAlgorithmBase
+    public partial class ECCAlignmentAlgorithm : AlignmentAlgorithmBase
     {
         public ECCAlignmentAlgorithm(calnera.alignment.core.AlgorithmDescriptor descriptor)
             : base(descriptor)
@@ -502,7 +502,7 @@ namespace alignmentalgorithms
         /// </summary>
         public virtual object getExtensionObject(string extensionPointId)
         {
-            Module1.mdx();
+            // Module1.mdx(); (set up the native C++/CLI half of this module, which is not in this code base)
             object result = AlignmentAlgorithmsPluginExtensions.Instance;
             return result;
         }
