@@ -35,8 +35,14 @@ namespace calnera.alignment {
             if(moving == null || fixedTile == null || moving.Input == null || fixedTile.Input == null) {
                 return AlignmentCorrection.Empty;
             }
-            using(ImageBuffer fixedImage = ImageBuffer.CreateNative(PixelType.UInt8))
-            using(ImageBuffer movingImage = ImageBuffer.CreateNative(PixelType.UInt8)) {
+            using(ImageBuffer fixedImage = ImageBuffer.CreateNative(PixelType.UInt16))
+            using(ImageBuffer movingImage = ImageBuffer.CreateNative(PixelType.UInt16)) {
+                // Sized to the tiles as 16 bit gray values; an input that knows its pixel type
+                // sizes the buffer anew.
+                fixedImage.Reset(PixelType.UInt16, fixedTile.Bounds.Width, fixedTile.Bounds.Height, 1, 1);
+                fixedImage.Allocate();
+                movingImage.Reset(PixelType.UInt16, moving.Bounds.Width, moving.Bounds.Height, 1, 1);
+                movingImage.Allocate();
                 lock(m_lock) {
                     fixedTile.Input.ReadImageData(fixedTile, fixedImage, 0);
                     moving.Input.ReadImageData(moving, movingImage, 0);

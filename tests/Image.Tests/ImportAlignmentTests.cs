@@ -7,6 +7,7 @@ using calnera.alignment.core;
 using calnera.browser;
 using calnera.browser.importexport;
 using calnera.browser.runtime;
+using calnera.ImageAbstraction;
 using calnera.vision.launcher;
 using calneraPro;
 using importcore.alignment;
@@ -39,14 +40,15 @@ namespace Image.Tests
         }
 
         [Fact]
-        public void AlignmentOperator_WithoutARegisteredAlgorithm_LeavesTheTilePositions()
+        public void AlignmentOperator_TakesTheRegisteredAlgorithm_AndLeavesTilesThatDoNotOverlap()
         {
             m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);
             var registry = new Registry();
             ((IImportExportExtension)new ImportExportAlignmentPlugin()).registerImportExportOperations(registry);
             OperationDescriptor descriptor = registry.GetOperationDesriptor("calnera.browser.importexport.alignmentoperator");
             Assert.NotNull(descriptor);
-            Assert.Null(AlignmentCore.AlignmentRegistry.DefaultAlgorithmDescriptor);
+            // The alignment plug-in's first algorithm is the default while no preference names one.
+            Assert.Equal("algorithm.phasecorreltation", AlignmentCore.AlignmentRegistry.DefaultAlgorithmDescriptor.Identifier);
 
             var definition = new ImportExportDefinition();
             var mappings = new List<PixelMapping>();
@@ -58,7 +60,7 @@ namespace Image.Tests
                 mappings.Add(mapping);
             }
             IOperator op = descriptor.CreateInstance();
-            op.run(mappings, null);
+            op.run(mappings, new NullProgressMonitor());
 
             Assert.Equal(new[] { 0, 100 }, mappings.Select(m => m.Output.X));
             Assert.All(mappings, m => Assert.Equal(7, m.Output.Y));
