@@ -84,7 +84,8 @@ namespace BrowserControls
         BleachCorrection,
         BackgroundCorrection,
         TransformationGallery,
-        VolumeFusion
+        VolumeFusion,
+        CalneraFormat = BleachCorrection
     }
 
     /// <summary>

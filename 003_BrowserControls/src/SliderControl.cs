@@ -31,7 +31,8 @@ namespace BrowserControls {
 		public enum TrackAlignment {
 			Centered,
 			TopLeft,
-			BottomRight
+			BottomRight,
+			Bottom = BottomRight
 		}
 
 		public enum SliderTrackerOrientation {
@@ -50,7 +51,8 @@ namespace BrowserControls {
 			Marker,
 			Decent,
 			Bar,
-			BarTrackSize
+			BarTrackSize,
+			LabelAndArrow = Marker
 		}
 
 		public enum RangeSliderStyle {

@@ -1,6 +1,6 @@
 using calnera.browser;
 using calnera.browser.labelprovider;
-using calnera.browser.ImageStackPtr;
+// using calnera.browser.ImageStackPtr; (a type, not a namespace: ImageStackPtr comes with calnera.browser)
 using calnera.data.transformation.bleachcorrection;
 using calnera.datatransformation.bleachcorrection;
 using calnera.ImageAbstraction;
@@ -9,6 +9,7 @@ using BrowserControls.Dialogs;
 using System;
 using System.IO;
 using System.Windows.Forms;
+using MessageBox = System.Windows.Forms.MessageBox;
 
 
 namespace calnera.datatransformationui.bleachcorrection

@@ -19,7 +19,7 @@ namespace calnera.datatransformationui.bleachcorrection
             m_channelListView = channelList;
             m_editControls = controls;
 
-            ListViewItem[] items = m_model.Channels.Select(channelModel => new ChannelListViewItem(m_model.Image.GetLabel(channelModel.Channel), channelModel)).ToArray();
+            ListViewItem[] items = m_model.Channels.Select(channelModel => new ChannelListViewItem(ChannelLabelProvider.GetLabel(m_model.Image, channelModel.Channel), channelModel)).ToArray();
             m_channelListView.Items.AddRange(items);
             m_channelListView.SelectedIndexChanged += Listview_SelectedIndexChanged;
 

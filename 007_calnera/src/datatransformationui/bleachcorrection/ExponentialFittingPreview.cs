@@ -76,7 +76,7 @@ namespace calnera.datatransformationui.bleachcorrection
 
                 // Any running preview or mean job of this model is cancelled before the new one is
                 // scheduled, so only one of them runs at a time.
-                CalcMeanValuesJob calcMeanJob = new CalcMeanValuesJob(m_model.CreatePreviewInput(), family: m_model.PreviewJobFamily);
+                CalcMeanValuesJob calcMeanJob = new CalcMeanValuesJob(m_model.CreatePreviewInput(), jobFamily: m_model.PreviewJobFamily);
                 calcMeanJob.JobFinished += handleCalcMeanJobFinished;
                 m_calcMeanJob = calcMeanJob;
                 Browser.JobManager.cancelFamily(m_model.PreviewJobFamily);

@@ -6,6 +6,7 @@ using BrowserControls;
 using BrowserControls.Dialogs;
 using calnera.browser;
 using calnera.browser.labelprovider;
+using ScopeDescriptor = calnera.browser.labelprovider.ScopeDescriptor;
 
 namespace calnera.datatransformationui.bleachcorrection
 {
@@ -58,7 +59,7 @@ namespace calnera.datatransformationui.bleachcorrection
             }
         }
 
-        public BrowserControls.Dialogs.FileSaveCapabilities RequiredFileSaveCapability
+        public BrowserControls.FileSaveCapabilities RequiredFileSaveCapability
         {
             get
             {

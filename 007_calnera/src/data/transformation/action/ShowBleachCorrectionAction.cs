@@ -1,4 +1,5 @@
 using calnera.browser;
+using calnera.ImageAbstraction;
 using calnera.datatransformation.bleachcorrection;
 using calnera.browser.commands;
 using calnera.datatransformationui.bleachcorrection;

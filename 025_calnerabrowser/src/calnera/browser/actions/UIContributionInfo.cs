@@ -46,7 +46,7 @@ namespace calnera.browser
     /// <summary>
     /// Says whether an action applies to a viewer context at all (it is hidden otherwise).
     /// </summary>
-    public abstract class UIContributionValidator
+    public abstract partial class UIContributionValidator
     {
         public virtual bool isValid(ViewerContext viewerContext)
         {
