@@ -13,13 +13,14 @@ using calnera.data.transformation.general;
 using calnera.data.transformation.geometry;
 using calnera.ImageAbstraction;
 using calnera.objectstore;
+using calnera.geometry.transformation;
 using calnera.vision.launcher;
 using calneraPro;
 using Xunit;
 
 namespace Image.Tests
 {
-    /// <summary>Swap axes and drift correction of the transformation gallery, run as its command.</summary>
+    /// <summary>Swap axes, drift correction and rotate stack of the data transformation, run as its command.</summary>
     [Collection("Host")]
     public class SwapAndDriftTransformationTests : IDisposable
     {
@@ -156,6 +157,50 @@ namespace Image.Tests
                 return bounds.X + Array.IndexOf(row, (ushort)100);
             }).ToArray();
             Assert.Equal(new[] { 0, 0, 0 }, positions);
+        }
+
+        [Fact]
+        public void RotateStack_AlongAnXZPlane_TurnsTheRowsIntoPlanes()
+        {
+            // Two planes of 2x2 pixels, 1 µm voxels.
+            Document document = CreateDocument(1, 1, 2, new Rectangle(0, 0, 2, 2));
+            ScopeBasePtr ptr = document.TryGetImageStack().DefaultScope;
+            Assert.True(ptr.WriteChannelData(new ushort[] { 1, 2, 3, 4 }, new Rectangle(0, 0, 2, 2), 0, 0, 0));
+            Assert.True(ptr.WriteChannelData(new ushort[] { 5, 6, 7, 8 }, new Rectangle(0, 0, 2, 2), 0, 1, 0));
+            ptr.SetPixelSize(1, 1, 1);
+
+            // What "Data Transformation: Rotate Stack" does with its arguments: the plane's normal
+            // (here the y axis) in pixel units gives the rotations, the whole time range is the source.
+            IImage5D image = document.ImageContainer.DefaultImage;
+            var range = new DataTransformationRange(document, image);
+            var rotation = new FreeDataRotation { Interpolation = InterpolationMode.NEAREST_NEIGHBOUR };
+            rotation.Rotations = VectorUtils.getRotationsFromProjectionViewer(0 / image.PixelSize.X, 1 / image.PixelSize.Y, 0 / image.PixelSize.Z);
+            bool announced = false;
+            RegionModifiedEventHandler handler = (sender, e) => announced = true;
+            document.RegionModified += handler;
+            Assert.True(DataTransformationCommand.ExecuteTransformation(range, null, "Rotated", null, rotation, "Rotation"));
+            DateTime end = DateTime.Now.AddSeconds(20);
+            while (!announced && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            Thread.Sleep(200);
+            document.RegionModified -= handler;
+
+            IImage5D rotated = document.ImageContainer.GetImage("Rotated");
+            Assert.NotNull(rotated);
+            ScopeBasePtr result = rotated.TryGetScope();
+            Assert.Equal(2, result.GetPlaneCount(0));
+            // Each new plane holds one former row through both former planes.
+            var planes = Enumerable.Range(0, 2).Select(plane =>
+            {
+                Rectangle bounds = result.GetPlaneRectangle(0, plane);
+                var values = new ushort[bounds.Width * bounds.Height];
+                Assert.True(result.ReadChannelData(bounds, bounds, values, 0, plane, 0));
+                return string.Join(",", values.OrderBy(v => v));
+            }).OrderBy(s => s).ToArray();
+            Assert.Equal(new[] { "1,2,5,6", "3,4,7,8" }, planes);
         }
     }
 }
