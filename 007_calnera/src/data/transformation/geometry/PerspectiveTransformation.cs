@@ -28,6 +28,18 @@ namespace calnera.data.transformation.geometry
             Description = "Projecting Data";
         }
 
+        /// <summary>
+        /// The values the settings control edits, numbered as the descriptor's property indices
+        /// (FRONTPLANE, BACKPLANE, CENTERX, CENTERY).
+        /// </summary>
+        public enum ValueType
+        {
+            FRONT_PLANE_SCALING = PerspectiveTransformationDescriptor.FRONTPLANE,
+            BACK_PLANE_SCALING = PerspectiveTransformationDescriptor.BACKPLANE,
+            CENTER_X = PerspectiveTransformationDescriptor.CENTERX,
+            CENTER_Y = PerspectiveTransformationDescriptor.CENTERY
+        }
+
         public double Zoom1
         {
             get; set;
