@@ -37,6 +37,7 @@ namespace projection
         XAxis = YZoverX,
         PROJ_AXIS_X = YZoverX,
         AXIS_X = YZoverX,
+        ALL = -1, // no single axis: the free rotation figure starts from it, so its first axis counts as a change
         SagittalPlane = YZoverX
     }
 }

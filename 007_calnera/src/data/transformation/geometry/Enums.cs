@@ -34,4 +34,15 @@ namespace calnera.data.transformation.geometry
         Rotate = 2,		
         None = 3,		
     }
+
+    /// <summary>
+    /// The rotation angles among the free rotation's properties, by their index (0 is the plane
+    /// preset, 4 on the interpolation and the scaling).
+    /// </summary>
+    public enum FreeDataRotationPropertyName
+    {
+        AngleAroundX = 1,
+        AngleAroundY = 2,
+        AngleAroundZ = 3
+    }
 }
