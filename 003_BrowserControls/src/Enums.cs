@@ -84,8 +84,7 @@ namespace BrowserControls
         BleachCorrection,
         BackgroundCorrection,
         TransformationGallery,
-        VolumeFusion,
-        CalneraFormat = BleachCorrection
+        VolumeFusion
     }
 
     /// <summary>

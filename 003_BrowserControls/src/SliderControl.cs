@@ -31,8 +31,7 @@ namespace BrowserControls {
 		public enum TrackAlignment {
 			Centered,
 			TopLeft,
-			BottomRight,
-			Bottom = BottomRight
+			BottomRight
 		}
 
 		public enum SliderTrackerOrientation {
@@ -51,8 +50,7 @@ namespace BrowserControls {
 			Marker,
 			Decent,
 			Bar,
-			BarTrackSize,
-			LabelAndArrow = Marker
+			BarTrackSize
 		}
 
 		public enum RangeSliderStyle {

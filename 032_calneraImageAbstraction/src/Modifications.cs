@@ -88,7 +88,6 @@ namespace calnera.ImageAbstraction
 		/// An image set (scene) is added.
 		/// </summary>
 		AddImageSet = SizeS,
-		ComponentScopeChanges = SizeS, Extend = SizeS, WriteChannel = ImageData, DeleteChannel = SizeC, OpenOME = None, // as the bleach correction's save options name them (the image core has no OME-open modification)
 
 	}
 }

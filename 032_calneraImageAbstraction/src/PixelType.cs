@@ -43,7 +43,6 @@ namespace calnera.ImageAbstraction
 		GRAY8 = UInt8, GRAY16 = UInt16, GRAY32_DBL = UInt32, GRAY_FLOAT = Float32,
 		Unsigned8 = UInt8, Unsigned16 = UInt16, Unsigned32 = UInt32,
 		BGRA = Bgra32,
-		RGB8 = Bgr24, RGB16 = Bgr48, RGBA32 = Bgra32, RG16 = Invalid, RGBC16 = Invalid, RGBCCCC16 = Invalid, // compound types as the axis swap names them; the image core holds no 2-, 4- or 7-component 16 bit type
 		/// <summary>
 		/// Component types as the histogram names them: 8 bit, 16 bit and 32 bit integer.
 		/// </summary>

@@ -7,7 +7,6 @@ namespace calnera.ImageAbstraction
 	public enum SubProgressMonitorStyles
 	{
 		None = 0,
-		SUPPRESS_BEGIN_TASK_AND_DONE = None, // a sub monitor's BeginTask and Done never reach the parent (the name older callers use)
 
 		/// <summary>
 		/// Sets the parent's subtask to the this monitors task.

@@ -168,7 +168,7 @@ namespace calnera.datatransformationui.bleachcorrection
             // 
             // m_previewFrameSlider
             // 
-            this.m_previewFrameSlider.Alignment = BrowserControls.SliderControl.TrackAlignment.Bottom;
+            this.m_previewFrameSlider.Alignment = BrowserControls.SliderControl.TrackAlignment.BottomRight;
             this.m_previewFrameSlider.Anchor = ((AnchorStyles) (AnchorStyles.Left | AnchorStyles.Right));
             this.m_previewFrameSlider.Font = new System.Drawing.Font("Segoe UI", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             this.m_previewFrameSlider.LeftValue = 0;
@@ -179,7 +179,7 @@ namespace calnera.datatransformationui.bleachcorrection
             this.m_previewFrameSlider.Size = new System.Drawing.Size(521, 22);
             this.m_previewFrameSlider.TabIndex = 1;
             this.m_previewFrameSlider.TickLabelColor = System.Drawing.SystemColors.ControlText;
-            this.m_previewFrameSlider.ValueStyle = BrowserControls.SliderControl.ValueSliderStyle.LabelAndArrow;
+            this.m_previewFrameSlider.ValueStyle = BrowserControls.SliderControl.ValueSliderStyle.Marker;
             this.m_previewFrameSlider.ValueToLabelConversion = null;
             this.m_previewFrameSlider.ValueChanging += new System.EventHandler(this.m_previewframeslider_valuechanging);
             this.m_previewFrameSlider.ValueChanged += new System.EventHandler(this.m_previewframeslider_valuechanging);
@@ -370,7 +370,7 @@ namespace calnera.datatransformationui.bleachcorrection
             this.m_planeSlider.TrackGradientStartColor = System.Drawing.Color.DarkGray;
             this.m_planeSlider.TrackGradientStopColor = System.Drawing.SystemColors.Control;
             this.m_planeSlider.Value = 2;
-            this.m_planeSlider.ValueStyle = BrowserControls.SliderControl.ValueSliderStyle.LabelAndArrow;
+            this.m_planeSlider.ValueStyle = BrowserControls.SliderControl.ValueSliderStyle.Marker;
             this.m_planeSlider.ValueToLabelConversion = null;
             this.m_planeSlider.ValueChanging += new System.EventHandler(this.m_previewPlaneSlider_ValueChanging);
             this.m_planeSlider.ValueChanged += new System.EventHandler(this.m_previewPlaneSlider_ValueChanging);

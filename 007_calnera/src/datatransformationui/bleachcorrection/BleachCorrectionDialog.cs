@@ -85,7 +85,7 @@ namespace calnera.datatransformationui.bleachcorrection
 
             // If the container already has scope changes, a new scope is proposed instead of a new
             // file.
-            if (m_model.Document.ImageContainer.Modifications.HasFlag(Modifications.ComponentScopeChanges))
+            if (m_model.Document.ImageContainer.Modifications.HasFlag(Modifications.SizeS))
                 m_saveAsAdapter.SelectedOption = SaveAsOption.NewScope;
             else
                 m_saveAsAdapter.SelectedOption = SaveAsOption.NewFile;
@@ -96,7 +96,7 @@ namespace calnera.datatransformationui.bleachcorrection
             else
                 m_saveAsAdapter.NewScopeName += " - Bleach Corrected";
 
-            m_saveAsAdapter.RequiredFileSaveCapability = FileSaveCapabilities.CalneraFormat;
+            m_saveAsAdapter.RequiredFileSaveCapability = FileSaveCapabilities.BleachCorrection;
             // ChangeExtension replaces only the last extension, so "a.sis" becomes
             // "a.BleachCorrected.sis".
             m_saveAsAdapter.FileName = Path.ChangeExtension(m_model.Document.getFilePath(), "BleachCorrected.sis");

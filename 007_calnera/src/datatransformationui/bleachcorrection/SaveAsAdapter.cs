@@ -120,10 +120,10 @@ namespace calnera.datatransformationui.bleachcorrection
         /// </summary>
         public void InitExistingScopes(Document document, ImageAbstraction.IImage5D sourceImage)
         {
-            var modification = ImageAbstraction.Modifications.OpenOME|
-                                                ImageAbstraction.Modifications.Extend|
-                                                ImageAbstraction.Modifications.WriteChannel|
-                                                ImageAbstraction.Modifications.DeleteChannel;
+            var modification = ImageAbstraction.Modifications.ImageData|
+                                                ImageAbstraction.Modifications.SizeS|
+                                                ImageAbstraction.Modifications.ImageData|
+                                                ImageAbstraction.Modifications.SizeC;
 
             // Without a document, or when it refuses any of these modifications, only the new file
             // option stays enabled. The selected index itself is not changed here.

@@ -149,23 +149,23 @@ namespace calnera.data.transformation.general
                         switch (m_sourceRange.Channels.Count)
                         {
                             case 2:
-                                pixelType = PixelType.RG16;
+                                pixelType = PixelType.Invalid; // RG16: the image core has no two-component type
                                 break;
                             case 3:
                                 // With 3 channels, Gray8 and Gray16 map to the matching RGB type,
                                 // and every other type falls back to RGBC16.
                                 pixelType = m_sourceRange.Image.PixelType switch
                                 {
-                                    PixelType.Gray8  => PixelType.RGB8,
-                                    PixelType.Gray16 => PixelType.RGB16,
-                                    _                => PixelType.RGBC16
+                                    PixelType.Gray8  => PixelType.Bgr24,
+                                    PixelType.Gray16 => PixelType.Bgr48,
+                                    _                => PixelType.Invalid // RGBC16: no such type in the image core
                                 };
                                 break;
                             case 4:
-                                pixelType = PixelType.RGBA32;
+                                pixelType = PixelType.Bgra32;
                                 break;
                             case 6:
-                                pixelType = PixelType.RGBCCCC16;
+                                pixelType = PixelType.Invalid; // RGBCCCC16: no such type in the image core
                                 break;
                         }
                     }

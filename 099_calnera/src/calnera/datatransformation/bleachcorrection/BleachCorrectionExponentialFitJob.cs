@@ -137,7 +137,7 @@ namespace calnera.datatransformation.bleachcorrection
         }
       }
 
-      SubProgressMonitor subMonitor = new SubProgressMonitor(monitor, GetCopyStartFramesWork(), SubProgressMonitorStyles.SUPPRESS_BEGIN_TASK_AND_DONE);
+      SubProgressMonitor subMonitor = new SubProgressMonitor(monitor, GetCopyStartFramesWork(), SubProgressMonitorStyles.None);
       CopyStartFrames(subMonitor);
       subMonitor.Done();
 

@@ -66,7 +66,7 @@ namespace calnera.datatransformation.bleachcorrection
         referenceMeans[outputChannelIndex] = channelMean;
       }
 
-      SubProgressMonitor copyStartFramesMonitor = new SubProgressMonitor(monitor, GetCopyStartFramesWork(), SubProgressMonitorStyles.SUPPRESS_BEGIN_TASK_AND_DONE);
+      SubProgressMonitor copyStartFramesMonitor = new SubProgressMonitor(monitor, GetCopyStartFramesWork(), SubProgressMonitorStyles.None);
       CopyStartFrames(copyStartFramesMonitor);
       copyStartFramesMonitor.Done();
 
