@@ -1,6 +1,6 @@
 using calnera.browser;
 using calnera.browser.labelprovider;
-using calnera.browser.ImageStackPtr;
+// using calnera.browser.ImageStackPtr; (a type, not a namespace: ImageStackPtr comes with calnera.browser)
 using calnera.data.transformation.bleachcorrection;
 using calnera.datatransformation.bleachcorrection;
 using calnera.ImageAbstraction;
@@ -9,6 +9,7 @@ using BrowserControls.Dialogs;
 using System;
 using System.IO;
 using System.Windows.Forms;
+using MessageBox = System.Windows.Forms.MessageBox;
 
 
 namespace calnera.datatransformationui.bleachcorrection
@@ -84,7 +85,7 @@ namespace calnera.datatransformationui.bleachcorrection
 
             // If the container already has scope changes, a new scope is proposed instead of a new
             // file.
-            if (m_model.Document.ImageContainer.Modifications.HasFlag(Modifications.ComponentScopeChanges))
+            if (m_model.Document.ImageContainer.Modifications.HasFlag(Modifications.SizeS))
                 m_saveAsAdapter.SelectedOption = SaveAsOption.NewScope;
             else
                 m_saveAsAdapter.SelectedOption = SaveAsOption.NewFile;
@@ -95,7 +96,7 @@ namespace calnera.datatransformationui.bleachcorrection
             else
                 m_saveAsAdapter.NewScopeName += " - Bleach Corrected";
 
-            m_saveAsAdapter.RequiredFileSaveCapability = FileSaveCapabilities.CalneraFormat;
+            m_saveAsAdapter.RequiredFileSaveCapability = FileSaveCapabilities.BleachCorrection;
             // ChangeExtension replaces only the last extension, so "a.sis" becomes
             // "a.BleachCorrected.sis".
             m_saveAsAdapter.FileName = Path.ChangeExtension(m_model.Document.getFilePath(), "BleachCorrected.sis");

@@ -6,6 +6,7 @@ using BrowserControls;
 using BrowserControls.Dialogs;
 using calnera.browser;
 using calnera.browser.labelprovider;
+using ScopeDescriptor = calnera.browser.labelprovider.ScopeDescriptor;
 
 namespace calnera.datatransformationui.bleachcorrection
 {
@@ -58,7 +59,7 @@ namespace calnera.datatransformationui.bleachcorrection
             }
         }
 
-        public BrowserControls.Dialogs.FileSaveCapabilities RequiredFileSaveCapability
+        public BrowserControls.FileSaveCapabilities RequiredFileSaveCapability
         {
             get
             {
@@ -119,10 +120,10 @@ namespace calnera.datatransformationui.bleachcorrection
         /// </summary>
         public void InitExistingScopes(Document document, ImageAbstraction.IImage5D sourceImage)
         {
-            var modification = ImageAbstraction.Modifications.OpenOME|
-                                                ImageAbstraction.Modifications.Extend|
-                                                ImageAbstraction.Modifications.WriteChannel|
-                                                ImageAbstraction.Modifications.DeleteChannel;
+            var modification = ImageAbstraction.Modifications.ImageData|
+                                                ImageAbstraction.Modifications.SizeS|
+                                                ImageAbstraction.Modifications.ImageData|
+                                                ImageAbstraction.Modifications.SizeC;
 
             // Without a document, or when it refuses any of these modifications, only the new file
             // option stays enabled. The selected index itself is not changed here.
