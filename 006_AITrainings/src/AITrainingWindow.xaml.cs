@@ -8,6 +8,7 @@ using calnera.ImageAbstraction;
 using static calnera.BrowserUI;
 using System.Drawing;
 using calnera.browser.ui;
+using Screen = System.Windows.Forms.Screen;
 
 
 namespace AITrainings {
