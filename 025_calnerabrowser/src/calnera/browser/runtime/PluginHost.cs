@@ -68,6 +68,7 @@ namespace calnera.browser.runtime
             services.AddSingleton<IExtensionRegistry>(Browser.ExtensionRegistry);
             services.AddSingleton<ILocationService>(Browser.LocationService);
             services.AddSingleton<IFeatureToggleService>(new PreferencesFeatureToggleService(Browser.PreferencesService));
+            services.AddSingleton<IImageFormatService>(new ImageFormatService());
             foreach (IServiceProviderPlugin plugin in Plugins.OfType<IServiceProviderPlugin>())
             {
                 try
