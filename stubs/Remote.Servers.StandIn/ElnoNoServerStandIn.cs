@@ -1,7 +1,10 @@
 // Stand-in: the ElnoNo REST server (calnera Hub back end, LoopBack 4 style) on loopback. Serves the
 // calls the program makes: POST /users/login (checks the accounts set on it, hands out a bearer
 // token and a refresh token), GET /config (the server settings set on it), POST /datasets/register
-// (registers uploaded paths as a dataset), GET and POST /datasets/{guid}/images. All but the login
+// (registers uploaded paths as a dataset), GET and POST /datasets/{guid}/images, POST
+// /datasets/upload/{guid}?uploadId= (takes one file of a multipart form, answers its stored path),
+// POST /pipelines (takes a pipeline file with its name and description) and GET of any file set in
+// Files (the download addresses the hub's web pages hand out). All but the login
 // need a bearer token it handed out; errors answer in LoopBack's {"error": {...}} form.
 using System;
 using System.Collections.Concurrent;
@@ -36,6 +39,15 @@ namespace Remote.Servers.StandIn
 
         public ConcurrentDictionary<string, List<JObject>> Images { get; } = new ConcurrentDictionary<string, List<JObject>>();
 
+        /// <summary>Files served for download, by their path ("/files/a.czi").</summary>
+        public ConcurrentDictionary<string, byte[]> Files { get; } = new ConcurrentDictionary<string, byte[]>();
+
+        /// <summary>Files uploaded, by the path answered to the uploader ("uploads/{uploadId}/{file name}").</summary>
+        public ConcurrentDictionary<string, byte[]> Uploads { get; } = new ConcurrentDictionary<string, byte[]>();
+
+        /// <summary>Pipelines uploaded: name, description, file name and content.</summary>
+        public ConcurrentBag<JObject> Pipelines { get; } = new ConcurrentBag<JObject>();
+
         public void Dispose() => server.Dispose();
 
         private static StandInAnswer Error(int status, string name, string message)
@@ -57,6 +69,39 @@ namespace Remote.Servers.StandIn
 
             if (call.Method == "POST" && call.Path == "/datasets/register")
                 return Register(call, user);
+
+            if (call.Method == "GET" && Files.TryGetValue(call.Path, out var file))
+                return new StandInAnswer { File = file };
+
+            if (call.Method == "POST" && segments.Length == 3 && segments[0] == "datasets" && segments[1] == "upload")
+            {
+                var uploadId = call.Query["uploadId"];
+                var part = MultipartForm.Parse(call).FirstOrDefault(p => p.FileName != null);
+                if (string.IsNullOrEmpty(uploadId) || part == null)
+                    return Error(422, "UnprocessableEntityError", "An upload id and a file are needed.");
+                var path = $"uploads/{uploadId}/{part.FileName}";
+                Uploads[path] = part.Content;
+                return StandInAnswer.Of(200, JsonConvert.SerializeObject(new { paths = new[] { path } }));
+            }
+
+            if (call.Method == "POST" && call.Path == "/pipelines")
+            {
+                var parts = MultipartForm.Parse(call);
+                var part = parts.FirstOrDefault(p => p.FileName != null);
+                if (part == null)
+                    return Error(422, "UnprocessableEntityError", "No pipeline file.");
+                var pipeline = new JObject
+                {
+                    ["guid"] = Guid.NewGuid().ToString(),
+                    ["name"] = parts.FirstOrDefault(p => p.Name == "name")?.Text,
+                    ["description"] = parts.FirstOrDefault(p => p.Name == "description")?.Text,
+                    ["filename"] = part.FileName,
+                    ["content"] = Convert.ToBase64String(part.Content),
+                    ["createUser"] = user,
+                };
+                Pipelines.Add(pipeline);
+                return StandInAnswer.Of(200, pipeline.ToString(Formatting.None));
+            }
 
             if (segments.Length == 3 && segments[0] == "datasets" && segments[2] == "images")
             {

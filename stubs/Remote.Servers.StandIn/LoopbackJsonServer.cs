@@ -17,6 +17,8 @@ namespace Remote.Servers.StandIn
         public System.Collections.Specialized.NameValueCollection Query { get; internal set; }
         public System.Collections.Specialized.NameValueCollection Headers { get; internal set; }
         public string Body { get; internal set; } = "";
+        /// <summary>The body as sent (file uploads), byte for byte.</summary>
+        public byte[] RawBody { get; internal set; } = new byte[0];
 
         /// <summary>The bearer tokens of the Authorization headers.</summary>
         public string[] Bearers()
@@ -35,6 +37,8 @@ namespace Remote.Servers.StandIn
     {
         public int Status { get; set; } = 200;
         public string Json { get; set; } = "";
+        /// <summary>A file to answer with instead of JSON (downloads).</summary>
+        public byte[] File { get; set; }
 
         public static StandInAnswer Of(int status, string json) => new StandInAnswer { Status = status, Json = json };
     }
@@ -87,9 +91,13 @@ namespace Remote.Servers.StandIn
             StandInAnswer answer;
             try
             {
-                string body;
-                using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
-                    body = reader.ReadToEnd();
+                byte[] raw;
+                using (var buffer = new MemoryStream())
+                {
+                    context.Request.InputStream.CopyTo(buffer);
+                    raw = buffer.ToArray();
+                }
+                string body = Encoding.UTF8.GetString(raw);
                 answer = handler(new StandInCall
                 {
                     Method = context.Request.HttpMethod,
@@ -97,15 +105,16 @@ namespace Remote.Servers.StandIn
                     Query = context.Request.QueryString,
                     Headers = context.Request.Headers,
                     Body = body,
+                    RawBody = raw,
                 });
             }
             catch (Exception e)
             {
                 answer = StandInAnswer.Of(500, Newtonsoft.Json.JsonConvert.SerializeObject(new { error = new { statusCode = 500, message = e.Message } }));
             }
-            var bytes = Encoding.UTF8.GetBytes(answer.Json ?? "");
+            var bytes = answer.File ?? Encoding.UTF8.GetBytes(answer.Json ?? "");
             context.Response.StatusCode = answer.Status;
-            context.Response.ContentType = "application/json";
+            context.Response.ContentType = answer.File != null ? "application/octet-stream" : "application/json";
             context.Response.ContentLength64 = bytes.Length;
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             context.Response.Close();
