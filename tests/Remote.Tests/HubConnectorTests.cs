@@ -24,7 +24,8 @@ namespace Remote.Tests
         public HubConnectorTests()
         {
             Directory.CreateDirectory(m_folder);
-            Browser.LocationService = new UserLocationService(new FilePreferencesService(Path.Combine(m_folder, "prefs.xml")), m_folder, m_folder, m_folder);
+            Browser.PreferencesService = new FilePreferencesService(Path.Combine(m_folder, "prefs.xml"));
+            Browser.LocationService = new UserLocationService(Browser.PreferencesService, m_folder, m_folder, m_folder);
             // The application service the plug-in host registers for the download job.
             var services = new ServiceCollection();
             services.AddSingleton<IImageFormatService>(new ImageFormatService());
@@ -127,6 +128,33 @@ namespace Remote.Tests
             Assert.Equal("cells.pipeline", (string)uploaded["name"]);
             Assert.Equal("nuclei", (string)uploaded["description"]);
             Assert.Equal("<pipeline/>", Encoding.UTF8.GetString(Convert.FromBase64String((string)uploaded["content"])));
+        }
+
+        // The "calnera Hub" preference page: a server entered there is kept in the preferences
+        // (without the Windows credential store, the password goes encrypted into the preferences)
+        // and the hub service lists it with the same settings.
+        [Fact]
+        public void Server_entered_on_the_preference_page_is_listed_by_the_hub_service()
+        {
+            Browser.PreferencesService.getPreferencesRootNode(VisiomHubPreferences.HubPreferencesNodeKey)
+                .setBoolean(VisiomHubPreferences.UseCredentialManagerKey, false);
+            var page = new GalraTraPreferenceSettingsViewModel(new GalraTraConnector())
+            {
+                Alias = "lab", DisplayedBaseAddress = "https://hub.lab.example/#/", Username = "anna", Password = "secret", DownloadDirectory = m_folder,
+            };
+            Assert.Equal("https://", page.SelectedProtocol);
+            Assert.Equal("https://hub.lab.example/", page.BaseAddress);
+            Assert.True(page.HasChanges);
+
+            page.SaveChanges();
+
+            var server = (GalraTraConnector)new GalraTraService().GetServers().Single();
+            Assert.Equal("lab", server.Preferences.Alias);
+            Assert.Equal("https://hub.lab.example/", server.WebViewPreferences.BaseAddress);
+            Assert.Equal("https://hub.lab.example/api/", server.WebViewPreferences.ApiBaseAddress);
+            Assert.Equal("anna", server.WebViewPreferences.Username);
+            Assert.Equal("secret", server.WebViewPreferences.Password);
+            Assert.Equal(m_folder, server.Preferences.DownloadDirectory);
         }
     }
 }

@@ -6,7 +6,7 @@ using System.IO;
 using System.Threading;
 using System.Windows;
 using System.Windows.Forms;
-using DataUtils = calnera.Shared.Utils.DataUtils;
+// using DataUtils = calnera.Shared.Utils.DataUtils; (no such type in this code base; nothing of it is used here)
 using MessageBox = System.Windows.Forms.MessageBox;
 
 namespace calnera.browser.galratra

@@ -3,6 +3,7 @@ using BrowserControls;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using UserControl = System.Windows.Controls.UserControl;
 using System.Windows.Input;
 
 namespace calnera.browser.galratra

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
+using MessageBox = System.Windows.MessageBox;
 using System.Windows.Input;
 using calnera.visioncore;
 using Vision.Wpf.Controls;

@@ -1,0 +1,2 @@
+// Namespaces that files of the hub plug-in import but take no types from.
+namespace Vision.Windows.Controls { }
