@@ -65,7 +65,7 @@ namespace calnera.browser.galratra
 			// once.
 			DialogResult = null;
 			Close();
-			PreferencePageRegistry.ShowPreferencesDialog( "calnera Hub" );
+			calnera.BrowserUI.PreferencePageRegistry.ShowPreferencesDialog( "calnera Hub" );
 		}
 
 		private void Cancel(object param)

@@ -97,7 +97,7 @@ namespace calnera.browser.galratra
       this.Close();
       // Settings are opened after Close so the preferences dialog does not stack over this modal
       // window.
-      PreferencePageRegistry.ShowPreferencesDialog(ConfigurationPreferenceDescriptor.Path);
+      calnera.BrowserUI.PreferencePageRegistry.ShowPreferencesDialog(ConfigurationPreferenceDescriptor.Path);
     }
     #endregion
 

@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using System.Web;
 using System.Windows;
 using System.Windows.Controls;
+using UserControl = System.Windows.Controls.UserControl;
 using System.Windows.Input;
 using System.Windows.Interop;
 using Vision.Wpf.Controls;
