@@ -16,6 +16,15 @@ namespace calnera.browser
         {
             AggregationStoreChanged?.Invoke(this, args);
         }
+
+        /// <summary>
+        /// The analysis (pipeline) of the document was attached (<paramref name="attached"/> true) or
+        /// removed: raises <see cref="AnalysisChanged"/>.
+        /// </summary>
+        public void fireAnalysisChanged(bool attached)
+        {
+            RaiseAnalysisChanged();
+        }
     }
 
     /// <summary>An aggregation run (and region) whose values were stored.</summary>
