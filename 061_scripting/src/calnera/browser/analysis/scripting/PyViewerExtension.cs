@@ -33,7 +33,7 @@ namespace calnera.browser.analysis.scripting
             if (viewerContext == null)
                 return;
 
-            ActionManager.runActionWithLogging(AnalysisActions.ShowAnalysis, viewerContext, null, "scripting");
+            calnera.BrowserUI.ActionManager.runActionWithLogging(AnalysisActions.ShowAnalysis, viewerContext, null, "scripting");
         }
 
         [ScriptingDoc("Closes the analysis panel.")]
