@@ -3,5 +3,4 @@
 namespace TeltaTec.CS { }
 namespace calnera.browser.analysis { }
 namespace calnera.analysis.ui.wpf { }
-namespace calnera.analysis.integration { }
 namespace calnera.core { }
