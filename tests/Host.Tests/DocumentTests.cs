@@ -221,6 +221,8 @@ namespace Host.Tests
         private class Panel : IViewPanel
         {
             public int Closes;
+            public string ViewPanelId => "test.panel";
+            public Control ViewPanelControl => null;
             public void SubViewChanged(ViewerContext newSubViewer) { }
             public bool Close(bool force) { Closes++; return true; }
         }

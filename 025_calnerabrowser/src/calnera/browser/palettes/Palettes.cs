@@ -63,7 +63,7 @@ namespace calnera.browser
     /// <summary>
     /// A panel shown beside a viewer, following its sub-viewer.
     /// </summary>
-    public interface IViewPanel
+    public partial interface IViewPanel
     {
         void SubViewChanged(ViewerContext newSubViewer);
 
