@@ -132,12 +132,12 @@ namespace calnera.analysisui.preferences
             OpenTrackEditor = AnalysisUIPreferences.OpenTrackEditor;
             OpenAggregationWindow = AnalysisUIPreferences.OpenAggregationWindow;
 
-            UseSourceFolder = preferences.DocumentFolder == analysis.preferences.DocumentFolders.DataFolder;
-            UseTempFolder = preferences.DocumentFolder == analysis.preferences.DocumentFolders.TemporaryFolder;
-            UseWorkFolder = preferences.DocumentFolder == analysis.preferences.DocumentFolders.WorkingFolder;
+            UseSourceFolder = preferences.DocumentFolder == analysis.preferences.DocumentFolders.SourceDocument;
+            UseTempFolder = preferences.DocumentFolder == analysis.preferences.DocumentFolders.TemporaryDirectory;
+            UseWorkFolder = preferences.DocumentFolder == analysis.preferences.DocumentFolders.WorkingDirectory;
             // Setting this through the property runs validation. When the flag stays false nothing
             // changes, so no validation happens.
-            UseCustomFolder = preferences.DocumentFolder == analysis.preferences.DocumentFolders.CustomFolder;
+            UseCustomFolder = preferences.DocumentFolder == analysis.preferences.DocumentFolders.Custom;
 
             // The stored custom path is loaded only when the custom folder is chosen. Otherwise
             // CustomPath stays null.
@@ -145,7 +145,7 @@ namespace calnera.analysisui.preferences
                 CustomPath = preferences.CustomPath;
 
             GzipAlways = preferences.GZipCompression == analysis.preferences.AnalysisGZipCompression.Always;
-            GzipAsInput = preferences.GZipCompression == analysis.preferences.AnalysisGZipCompression.ReuseInput;
+            GzipAsInput = preferences.GZipCompression == analysis.preferences.AnalysisGZipCompression.AsInput;
             GzipNever = preferences.GZipCompression == analysis.preferences.AnalysisGZipCompression.Never;
         }
 
@@ -174,17 +174,17 @@ namespace calnera.analysisui.preferences
             AnalysisUIPreferences.OpenAggregationWindow = OpenAggregationWindow;
 
             if (UseSourceFolder)
-                preferences.DocumentFolder = analysis.preferences.DocumentFolders.DataFolder;
+                preferences.DocumentFolder = analysis.preferences.DocumentFolders.SourceDocument;
 
             if (UseTempFolder)
-                preferences.DocumentFolder = analysis.preferences.DocumentFolders.TemporaryFolder;
+                preferences.DocumentFolder = analysis.preferences.DocumentFolders.TemporaryDirectory;
 
             if (UseWorkFolder)
-                preferences.DocumentFolder = analysis.preferences.DocumentFolders.WorkingFolder;
+                preferences.DocumentFolder = analysis.preferences.DocumentFolders.WorkingDirectory;
 
             if(UseCustomFolder)
             {
-                preferences.DocumentFolder = analysis.preferences.DocumentFolders.CustomFolder;
+                preferences.DocumentFolder = analysis.preferences.DocumentFolders.Custom;
 
                 // The path is stored even when validation failed; CustomPathError is shown to the
                 // user but does not block saving.
@@ -195,7 +195,7 @@ namespace calnera.analysisui.preferences
                 preferences.GZipCompression = analysis.preferences.AnalysisGZipCompression.Always;
             
             if (GzipAsInput)
-                preferences.GZipCompression = analysis.preferences.AnalysisGZipCompression.ReuseInput;
+                preferences.GZipCompression = analysis.preferences.AnalysisGZipCompression.AsInput;
 
             if(GzipNever)
                 preferences.GZipCompression = analysis.preferences.AnalysisGZipCompression.Never;

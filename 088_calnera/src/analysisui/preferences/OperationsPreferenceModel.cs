@@ -69,9 +69,9 @@ namespace calnera.analysisui.preferences
             PerformPlaneWise = preferences.PerformPlaneWise;
             // Each radio flag mirrors one connectivity value, so at most one is true after
             // loading.
-            ConnectFace = preferences.Connectivity == ConnectivityType.CTface;
-            ConnectFullXY = preferences.Connectivity == ConnectivityType.CTfullXY;
-            ConnectFull = preferences.Connectivity == ConnectivityType.CTfull;
+            ConnectFace = preferences.Connectivity == ConnectivityType.Face;
+            ConnectFullXY = preferences.Connectivity == ConnectivityType.FullXY;
+            ConnectFull = preferences.Connectivity == ConnectivityType.Full;
             PreserveAllTags = preferences.PreserveAllTags;
             KeepObjectsOnUndo = preferences.KeepObjectsOnUndo;
             ObjectNamePattern = preferences.ObjectNamePattern;
@@ -90,13 +90,13 @@ namespace calnera.analysisui.preferences
             // The checks run in order, so if several flags were true, the last one (Full) wins; if
             // none is true, the stored connectivity keeps its previous value.
             if (ConnectFace) {
-                preferences.Connectivity = ConnectivityType.CTface;
+                preferences.Connectivity = ConnectivityType.Face;
             }
             if (ConnectFullXY) {
-                preferences.Connectivity = ConnectivityType.CTfullXY;
+                preferences.Connectivity = ConnectivityType.FullXY;
             }
             if (ConnectFull) {
-                preferences.Connectivity = ConnectivityType.CTfull;
+                preferences.Connectivity = ConnectivityType.Full;
             }
             preferences.PreserveAllTags = PreserveAllTags;
             preferences.KeepObjectsOnUndo = KeepObjectsOnUndo;
