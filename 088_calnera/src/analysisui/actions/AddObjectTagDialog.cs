@@ -30,7 +30,7 @@ class AddObjectTagDialog : StatusDialog
         Text = "Set Import Object Tag";
         InfoPanel.Visible = false;
         InfoMessage = "The tag already exists, more objects than those selected may be imported.";
-        InfoPanel.MessageStyle = BrowserControls.InfoPanelMessageStyle.Warn;
+        InfoPanel.MessageStyle = BrowserControls.InfoPanelMessageStyle.Warning;
         InfoPanel.Height = 28;
         Size = ApplyAutoScaleDimensions(new Size(400, 140), new SizeF(6, 13));
         StartPosition = FormStartPosition.CenterParent;
