@@ -232,7 +232,7 @@ namespace calnera.analysisui.settings
 		{
 			// Every entry gets the same state: with a minimum of 2, two entries cannot be removed
 			// while three can.
-			RemovableState state = m_inputs.Count > MinimumNumberOfInputs ? RemovableState.Removable : RemovableState.NotRemovable;
+			RemovableState state = m_inputs.Count > MinimumNumberOfInputs ? RemovableState.Removable : RemovableState.Fixed;
 			for (int i = 0; i < m_inputs.Count; ++i)
 			{
 				m_inputs[i].RemovableState = state;
