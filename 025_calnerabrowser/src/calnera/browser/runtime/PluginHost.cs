@@ -69,6 +69,7 @@ namespace calnera.browser.runtime
             services.AddSingleton<ILocationService>(Browser.LocationService);
             services.AddSingleton<IFeatureToggleService>(new PreferencesFeatureToggleService(Browser.PreferencesService));
             services.AddSingleton<IApplicationLifetime>(new ApplicationLifetime());
+            services.AddSingleton<IImageFormatService>(new ImageFormatService());
             foreach (IServiceProviderPlugin plugin in Plugins.OfType<IServiceProviderPlugin>())
             {
                 try
