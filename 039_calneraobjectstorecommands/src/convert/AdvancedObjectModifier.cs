@@ -26,19 +26,19 @@ namespace calnera.objectstore.commands.convert
         {
             switch (ModificationSettings.Modification)
             {
-                case AdvancedObjectModification.CloseObject:
+                case AdvancedObjectModification.Closing:
                     return "Closing objects";
-                case AdvancedObjectModification.DilateRegionMask:
+                case AdvancedObjectModification.Dilation:
                     return "Dilating objects";
-                case AdvancedObjectModification.ErodeRegionMask:
+                case AdvancedObjectModification.Erosion:
                     return "Eroding objects";
                 case AdvancedObjectModification.ExtractInclusions:
                     return "Extracting inclusions";
                 case AdvancedObjectModification.FillInclusions:
                     return "Filling inclusions";
-                case AdvancedObjectModification.OpenObject:
+                case AdvancedObjectModification.Opening:
                     return "Opening objects";
-                case AdvancedObjectModification.ExtractSkeleton:
+                case AdvancedObjectModification.Skeleton:
                     return "Extracting skeleton";
                 default:
                     throw new System.NotImplementedException("Unknown modification: " + ModificationSettings.Modification.ToString());
@@ -49,19 +49,19 @@ namespace calnera.objectstore.commands.convert
         {
             switch (ModificationSettings.Modification)
             {
-                case AdvancedObjectModification.CloseObject:
+                case AdvancedObjectModification.Closing:
                     return "Close objects";
-                case AdvancedObjectModification.DilateRegionMask:
+                case AdvancedObjectModification.Dilation:
                     return "Dilate objects";
-                case AdvancedObjectModification.ErodeRegionMask:
+                case AdvancedObjectModification.Erosion:
                     return "Erode objects";
                 case AdvancedObjectModification.ExtractInclusions:
                     return "Extract inclusions";
                 case AdvancedObjectModification.FillInclusions:
                     return "Fill inclusions";
-                case AdvancedObjectModification.OpenObject:
+                case AdvancedObjectModification.Opening:
                     return "Open objects";
-                case AdvancedObjectModification.ExtractSkeleton:
+                case AdvancedObjectModification.Skeleton:
                     return "Extract skeleton";
                 default:
                     throw new System.NotImplementedException("Unknown modification: " + ModificationSettings.Modification.ToString());
@@ -273,9 +273,9 @@ namespace calnera.objectstore.commands.convert
             switch (ModificationSettings.Modification)
             {
                 case AdvancedObjectModification.FillInclusions:
-                case AdvancedObjectModification.DilateRegionMask:
-                case AdvancedObjectModification.CloseObject:
-                case AdvancedObjectModification.ExtractSkeleton:
+                case AdvancedObjectModification.Dilation:
+                case AdvancedObjectModification.Closing:
+                case AdvancedObjectModification.Skeleton:
                     fullName = string.Empty;
                     break;
                 case AdvancedObjectModification.ExtractInclusions:

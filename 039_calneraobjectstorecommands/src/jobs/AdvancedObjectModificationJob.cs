@@ -27,11 +27,11 @@ namespace calnera.objectstore.commands.jobs
             // Modifications not listed here leave the job name unset.
             switch (modifier.ModificationSettings.Modification)
             {
-                case AdvancedObjectModification.ClosingObjects:
+                case AdvancedObjectModification.Closing:
                     base.Name = "Closing objects";
                     break;
 
-                case AdvancedObjectModification.DilatingObjects:
+                case AdvancedObjectModification.Dilation:
                     base.Name = "Dilating objects";
                     break;
 
@@ -39,15 +39,15 @@ namespace calnera.objectstore.commands.jobs
                     base.Name = "Filling inclusions";
                     break;
 
-                case AdvancedObjectModification.FilterInclusions:
+                case AdvancedObjectModification.ExtractInclusions:
                     base.Name = "Extracting inclusions";
                     break;
 
-                case AdvancedObjectModification.ErodingObjects:
+                case AdvancedObjectModification.Erosion:
                     base.Name = "Eroding objects";
                     break;
 
-                case AdvancedObjectModification.OpenObjects:
+                case AdvancedObjectModification.Opening:
                     base.Name = "Open objects";
                     break;
             }

@@ -34,7 +34,7 @@ namespace calnera.objectstore.regionmask
         /// Returns an array because erosion, opening and inclusion extraction can split one object
         /// into several. The other modifications always yield exactly one mask.
         /// </summary>
-        public static RegionMask3D[] PerformModification(RegionMask3D regionMask, AdvancedObjectModificationSettings settings, System.Threading.CancellationToken token)
+        public static RegionMask3D[] PerformModification(this RegionMask3D regionMask, AdvancedObjectModificationSettings settings, System.Threading.CancellationToken token)
         {
             RegionMask3D[] resultMasks;
 
