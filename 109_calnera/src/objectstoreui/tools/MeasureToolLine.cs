@@ -32,7 +32,7 @@ namespace calnera.objectstoreui.tools
             m_lineFigure.ForegroundColor = DefaultOutlineColor;
             m_lineFigure.BackgroundColor = DefaultFillColor;
             m_lineFigure.DrawTextShadow = true;
-            m_lineFigure.LineWidth = 2f;
+            m_lineFigure.LineWidth = 2;
             return m_lineFigure;
         }
         /// <summary>

@@ -10,6 +10,7 @@ using calnera.objectstore.regionmask;
 using calnera.objectstore.geometry;
 using System.Threading;
 using calnera.units;
+using calnera.ImageAbstraction; // PixelSize
 
 namespace calnera.objectstoreui.tools
 {

@@ -126,6 +126,7 @@ namespace calnera.browser.drawing
                         graphics.FillRectangle(brush, p.X - EndPointMarkerSize, p.Y - EndPointMarkerSize, 2 * EndPointMarkerSize + 1, 2 * EndPointMarkerSize + 1);
                 }
             }
+            DrawText(graphics);
         }
 
         private static Rectangle BoundsOf(Point[] points)

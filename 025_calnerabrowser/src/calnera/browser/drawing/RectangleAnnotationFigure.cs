@@ -76,6 +76,7 @@ namespace calnera.browser.drawing
                 using (Pen pen = createPen())
                     graphics.DrawRectangle(pen, r.X, r.Y, r.Width - 1, r.Height - 1);
             }
+            DrawText(graphics);
         }
     }
 }

@@ -13,6 +13,8 @@ namespace calnera.browser.drawing
         private int m_lineWidth = 1;
         private DashStyle m_lineStyle = DashStyle.Solid;
         private float[] m_customLineStylePattern;
+        private string m_text = string.Empty;
+        private bool m_drawTextShadow;
 
         public bool Fill
         {
@@ -55,6 +57,28 @@ namespace calnera.browser.drawing
             }
         }
 
+        /// <summary>A label drawn beside the shape (e.g. a measured value); empty for none.</summary>
+        public string Text
+        {
+            get { return m_text; }
+            set
+            {
+                m_text = value ?? string.Empty;
+                Invalidate();
+            }
+        }
+
+        /// <summary>Whether the label gets a dark shadow, so it stays readable on bright images.</summary>
+        public bool DrawTextShadow
+        {
+            get { return m_drawTextShadow; }
+            set
+            {
+                m_drawTextShadow = value;
+                Invalidate();
+            }
+        }
+
         public Point Location
         {
             get { return Bounds.Location; }
@@ -68,13 +92,40 @@ namespace calnera.browser.drawing
             setBounds(bounds);
         }
 
-        /// <summary>The area painted: the bounds, widened by the line width.</summary>
+        /// <summary>The area painted: the bounds, widened by the line width, and the label.</summary>
         public override Rectangle getPaintBounds()
         {
             Rectangle bounds = Bounds;
             int grow = m_lineWidth / 2 + 1;
             bounds.Inflate(grow, grow);
+            if (m_text.Length > 0)
+                bounds = Rectangle.Union(bounds, GetTextBounds());
             return bounds;
+        }
+
+        /// <summary>Where the label stands: below the right end of the bounds.</summary>
+        protected Rectangle GetTextBounds()
+        {
+            if (m_text.Length == 0)
+                return Rectangle.Empty;
+            Size size = System.Windows.Forms.TextRenderer.MeasureText(m_text, SystemFonts.DefaultFont);
+            return new Rectangle(Bounds.Right + 2, Bounds.Bottom + 2, size.Width + 1, size.Height + 1);
+        }
+
+        /// <summary>Draws the label in the foreground colour, with its shadow when asked for.</summary>
+        protected void DrawText(Graphics graphics)
+        {
+            if (m_text.Length == 0)
+                return;
+            Point at = GetTextBounds().Location;
+            Font font = SystemFonts.DefaultFont;
+            if (m_drawTextShadow)
+            {
+                using (Brush shadow = new SolidBrush(Color.FromArgb(160, Color.Black)))
+                    graphics.DrawString(m_text, font, shadow, at.X + 1, at.Y + 1);
+            }
+            using (Brush brush = new SolidBrush(ForegroundColor))
+                graphics.DrawString(m_text, font, brush, at.X, at.Y);
         }
 
         protected Brush createBrush()
