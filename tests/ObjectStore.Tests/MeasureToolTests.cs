@@ -1,0 +1,93 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using calnera;
+using calnera.browser;
+using calnera.browser.drawing;
+using calnera.ImageAbstraction;
+using calnera.ImageAbstraction.Sis;
+using calnera.objectstoreui.tools;
+using Xunit;
+
+namespace ObjectStore.Tests
+{
+    /// <summary>Measure tool (line): a drag in the 2D viewer shows the distance in micrometres.</summary>
+    [Collection("Documents")]
+    public class MeasureToolTests : IDisposable
+    {
+        private readonly string m_file = Path.Combine(Path.GetTempPath(), "measuredoc-" + Guid.NewGuid().ToString("N") + ".sis");
+        private readonly Document m_document;
+
+        /// <summary>A 2D viewer whose control passes the test's mouse input on.</summary>
+        private class TestViewerControl : Panel, ViewerControl
+        {
+            private readonly LayeredPane m_pane;
+            public TestViewerControl() { m_pane = new LayeredPane(this); }
+            public Control getControl() => this;
+            public Control getKeyControl() => this;
+            public Control getMouseControl() => this;
+            public object GetViewerSettings() => null;
+            public LayeredPane getLayeredPane() => m_pane;
+            public void Mouse(string what, MouseButtons button, int x, int y)
+            {
+                var e = new MouseEventArgs(button, 1, x, y, 0);
+                if (what == "down") OnMouseDown(e);
+                else if (what == "move") OnMouseMove(e);
+                else OnMouseUp(e);
+            }
+        }
+
+        private class TestViewerFactory : ViewerFactory
+        {
+            public TestViewerControl Control;
+            public TestViewerFactory() { Id = ViewerManager.DefaultViewerId; }
+            public override ViewModel createViewModel(ViewModelEventHandler handler) => new StackViewModel(handler);
+            public override ViewerControl createViewerControl(ViewerContext viewerContext) => Control = new TestViewerControl();
+        }
+
+        public MeasureToolTests()
+        {
+            Browser.DocumentHandler.ImageContainerFactory = stack => new SisImageContainer(stack);
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt16, 1, 1, new Rectangle(0, 0, 64, 64));
+            scope.PixelSize = new PixelSize(0.5, 0.5, 1);
+            m_document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+        }
+
+        public void Dispose()
+        {
+            foreach (var viewer in BrowserUI.ViewerManager.getViewers())
+                BrowserUI.ViewerManager.closeViewer(viewer);
+            foreach (var d in Browser.DocumentHandler.getOpenDocuments())
+                Browser.DocumentHandler.closeDocument(d);
+            File.Delete(m_file);
+            File.Delete(Path.ChangeExtension(m_file, ".objects"));
+        }
+
+        [Fact]
+        public void DraggingALineShowsItsLengthScaledByThePixelSize()
+        {
+            var factory = new TestViewerFactory();
+            BrowserUI.ViewerManager.ViewerFactoryRegistry.registerViewerFactory(factory);
+            ViewerContext viewer = BrowserUI.ViewerManager.openViewer(m_document);
+            BrowserUI.ViewerManager.getViewer(viewer).getViewerControl();
+
+            var tool = new MeasureToolLine(new MeasureToolModel());
+            tool.SetViewerContext(viewer);
+            var line = factory.Control.getLayeredPane().getFeedbackLayer().getFigures().OfType<PolylineAnnotationFigure>().Single();
+
+            // From (10,10) to (13,14): 3 by 4 pixels, 5 pixels long, 2.5 µm at 0.5 µm per pixel.
+            factory.Control.Mouse("down", MouseButtons.Left, 10, 10);
+            factory.Control.Mouse("move", MouseButtons.Left, 13, 14);
+            factory.Control.Mouse("up", MouseButtons.Left, 13, 14);
+            Assert.True(line.Visible);
+            Assert.Equal("2.5 µm", line.Text);
+
+            // Once the tool leaves the viewer, the viewer's mouse input no longer reaches it.
+            tool.SetViewerContext(null);
+            factory.Control.Mouse("down", MouseButtons.Left, 20, 20);
+            Assert.Equal("2.5 µm", line.Text);
+        }
+    }
+}
