@@ -125,7 +125,7 @@ namespace calnera.browser.menus
     /// <summary>
     /// The entries of one bar (menu, context menu, status bar) by group; groups are separated.
     /// </summary>
-    public class MenuToolbarManager : GroupMenuManager
+    public partial class MenuToolbarManager : GroupMenuManager
     {
         public MenuToolbarManager(string id) : base(id)
         {
