@@ -10,7 +10,7 @@ namespace calnera.objectstore.figures
 		/// toward 255, keeping alpha. A factor of -0.2 turns 255 into 204, and 0.5 turns 100 into
 		/// 177.
 		/// </summary>
-		public static Color ChangeColorBrightness(this Color color, float correctionFactor)
+		public static Color ChangeColorBrightness(Color color, float correctionFactor)
 		{
 			float red = (float)color.R;
 			float green = (float)color.G;

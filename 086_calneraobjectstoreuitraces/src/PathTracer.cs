@@ -10,6 +10,7 @@ using calnera.ipl;
 using calnera.objectstore.edit.utils;
 using PixelType = calnera.ImageAbstraction.PixelType;
 using Int3 = calnera.ipl.Int3;
+using Vector3 = SharpDX.Vector3; // the line tracer (023) works in SharpDX vectors; calnera.ipl has its own
 
 using Microsoft.Extensions.Logging;
 
@@ -85,7 +86,7 @@ namespace calnera.objectstoreui.traces
         /// </summary>
         public PathTracer(IDataManager dataManager, int maxBufferSize = 256, bool useVesselness = false)
         {
-            PixelTypeInfo pixelTypeInfo = dataManager.PixelType.Info();
+            IPixelTypeInformation pixelTypeInfo = dataManager.PixelType.Info();
 
             if (pixelTypeInfo.IsCompound)
             {

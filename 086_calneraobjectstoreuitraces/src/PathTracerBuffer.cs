@@ -5,6 +5,7 @@ using calnera.ipl;
 using calnera.objectstore.edit.utils;
 using PixelType = calnera.ImageAbstraction.PixelType;
 using Int3 = calnera.ipl.Int3;
+using Vector3 = SharpDX.Vector3; // the line tracer (023) works in SharpDX vectors; calnera.ipl has its own
 
 using SharpDX;
 

@@ -4,6 +4,7 @@ using calnera.ipl;
 using calnera.objectstore.edit.utils;
 using PixelType = calnera.ImageAbstraction.PixelType;
 using Int3 = calnera.ipl.Int3;
+using Vector3 = SharpDX.Vector3; // the line tracer (023) works in SharpDX vectors; calnera.ipl has its own
 
 using SharpDX;
 
@@ -47,7 +48,7 @@ namespace calnera.objectstoreui.traces
             m_centerOffsetInStackSpace = centerOffsetInStackSpace;
             m_centerOffsetInWorldSpace = centerOffsetInWorldSpace;
 
-            m_pathFinderMethod = useVesselness ? PathFinderMethod.Vesselness : PathFinderMethod.Standard;
+            m_pathFinderMethod = useVesselness ? PathFinderMethod.Vesselness : PathFinderMethod.Threshold;
         }
 
         public override JobResult run(IProgressMonitor monitor)

@@ -21,8 +21,8 @@ namespace calnera.objectstore.geometry
 
         public static bool operator !=(Point2D left, Point2D right) => !(left == right);
 
-        public static explicit operator System.Drawing.Point(Point2D p) => new System.Drawing.Point(p.X, p.Y); // the viewer figures (026, 109) draw pixel positions
-        public static explicit operator Point2D(System.Drawing.Point p) => new Point2D(p.X, p.Y);
+        public static implicit operator System.Drawing.Point(Point2D p) => new System.Drawing.Point(p.X, p.Y); // the viewer figures (026, 109) draw pixel positions
+        public static implicit operator Point2D(System.Drawing.Point p) => new Point2D(p.X, p.Y);
 
         public override bool Equals(object obj) => obj is Point2D p && p == this;
 

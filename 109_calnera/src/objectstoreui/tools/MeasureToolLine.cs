@@ -32,7 +32,7 @@ namespace calnera.objectstoreui.tools
             m_lineFigure.ForegroundColor = DefaultOutlineColor;
             m_lineFigure.BackgroundColor = DefaultFillColor;
             m_lineFigure.DrawTextShadow = true;
-            m_lineFigure.LineWidth = 2;
+            m_lineFigure.LineWidth = 2f;
             return m_lineFigure;
         }
         /// <summary>

@@ -5,15 +5,8 @@ using System.Linq;
 namespace calnera.browser.drawing
 {
     /// <summary>An ellipse drawn in its bounds.</summary>
-    public class EllipseAnnotationFigure : Shape
+    public class Ellipse : Shape
     {
-        public EllipseAnnotationFigure(long id)
-        {
-            Id = id;
-        }
-
-        public long Id { get; }
-
         protected override void fillShape(Graphics graphics, Rectangle clipRectangle)
         {
             Rectangle r = Bounds;
@@ -33,6 +26,17 @@ namespace calnera.browser.drawing
                     graphics.DrawEllipse(pen, r);
             }
         }
+    }
+
+    /// <summary>An ellipse annotation: an ellipse with the id of its annotation.</summary>
+    public class EllipseAnnotationFigure : Ellipse
+    {
+        public EllipseAnnotationFigure(long id)
+        {
+            Id = id;
+        }
+
+        public long Id { get; }
     }
 
     /// <summary>

@@ -10,7 +10,7 @@ namespace calnera.browser.drawing
     public abstract class Shape : Figure
     {
         private bool m_fill;
-        private int m_lineWidth = 1;
+        private float m_lineWidth = 1;
         private DashStyle m_lineStyle = DashStyle.Solid;
         private float[] m_customLineStylePattern;
         private string m_text = string.Empty;
@@ -26,7 +26,7 @@ namespace calnera.browser.drawing
             }
         }
 
-        public int LineWidth
+        public float LineWidth
         {
             get { return m_lineWidth; }
             set
@@ -96,7 +96,7 @@ namespace calnera.browser.drawing
         public override Rectangle getPaintBounds()
         {
             Rectangle bounds = Bounds;
-            int grow = m_lineWidth / 2 + 1;
+            int grow = (int)System.Math.Ceiling(m_lineWidth / 2) + 1;
             bounds.Inflate(grow, grow);
             if (m_text.Length > 0)
                 bounds = Rectangle.Union(bounds, GetTextBounds());
