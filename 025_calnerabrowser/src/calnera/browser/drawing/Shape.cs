@@ -10,6 +10,7 @@ namespace calnera.browser.drawing
     public abstract class Shape : Figure
     {
         private bool m_fill;
+        private bool m_outline = true;
         private float m_lineWidth = 1;
         private DashStyle m_lineStyle = DashStyle.Solid;
         private float[] m_customLineStylePattern;
@@ -22,6 +23,17 @@ namespace calnera.browser.drawing
             set
             {
                 m_fill = value;
+                Invalidate();
+            }
+        }
+
+        /// <summary>Whether the outline is drawn (it is unless switched off).</summary>
+        public bool Outline
+        {
+            get { return m_outline; }
+            set
+            {
+                m_outline = value;
                 Invalidate();
             }
         }
@@ -147,7 +159,8 @@ namespace calnera.browser.drawing
         {
             if (m_fill)
                 fillShape(graphics, clipRectangle);
-            outlineShape(graphics, clipRectangle);
+            if (m_outline)
+                outlineShape(graphics, clipRectangle);
         }
 
         protected abstract void fillShape(Graphics graphics, Rectangle clipRectangle);
