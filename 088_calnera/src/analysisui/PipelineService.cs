@@ -51,7 +51,7 @@ namespace calnera.analysisui
                 if (experimentAdapter == null)
                 {
                     document.UserData.RemoveData(UserDataKey);
-                    document.fireAnalysisChanged(false);
+                    document.RaiseAnalysisChanged();
                     return true;
                 }
             }
@@ -61,7 +61,7 @@ namespace calnera.analysisui
             if (userData == null && experimentAdapter != null)
             {
                 document.UserData.SetData(UserDataKey, experimentAdapter);
-                document.fireAnalysisChanged(true);
+                document.RaiseAnalysisChanged();
                 return true;
             }
 

@@ -11,6 +11,7 @@ public enum ObjectVisualization
     Surface,
     Outline,
     Filled,
+    Hidden,
     // The names the surface preview rule and the style preferences use.
     Volume = Surface,
     Default = Undefined

@@ -100,7 +100,7 @@ namespace calnera.analysis.ui.preview
                         return;
                     }
 
-                    if (e.Change == HistogramDataChangedTypes.HistogramsReset)
+                    if (e.Change == HistogramDataChangedTypes.Reset)
                     {
                         m_context.RaiseContextChanged(ContextChange.HistogramData);
                         return;
@@ -109,7 +109,7 @@ namespace calnera.analysis.ui.preview
                     // When a higher-resolution histogram is created, the old HistogramData object
                     // is unhooked and every channel that shared it is moved onto the provider's
                     // current object, hooked once.
-                    if (e.Change == HistogramDataChangedTypes.HighResolutionCreated)
+                    if (e.Change == HistogramDataChangedTypes.Invalidate)
                     {
                         var data = sender as HistogramData;
                         if (data != null)
@@ -192,7 +192,7 @@ namespace calnera.analysis.ui.preview
                     return null;
                 }
 
-                var storagePort = m_context.Operation.InputPorts.FirstOrDefault(port => port.StorageType == StorageType.Scope);
+                var storagePort = m_context.Operation.InputPorts.FirstOrDefault(port => port.StorageType == StorageType.Voxel);
                 if (storagePort == null)
                 {
                     return null;
@@ -433,7 +433,7 @@ namespace calnera.analysis.ui.preview
                     return null;
                 }
 
-                var storagePort = m_context.Operation.InputPorts.FirstOrDefault(port => port.StorageType == StorageType.Scope);
+                var storagePort = m_context.Operation.InputPorts.FirstOrDefault(port => port.StorageType == StorageType.Voxel);
                 if (storagePort == null)
                 {
                     return null;
@@ -616,7 +616,7 @@ namespace calnera.analysis.ui.preview
                         m_viewerContext.DocumentChanged -= HandleViewerContextDocumentChanged;
                         m_viewerContext.PlaneChanged -= HandleViewerContextPlaneChanged;
                         m_viewerContext.FrameChanged -= HandleViewerContextFrameChanged;
-                        m_viewerContext.ViewerInitialized -= HandleViewerContextViewerTypeChanged;
+                        m_viewerContext.ViewerTypeChanged -= HandleViewerContextViewerTypeChanged;
                         m_viewerContext.ViewPortChanged -= HandleViewerContextViewPortChanged;
                         m_viewerContext.ChannelVisibilityChanged -= HandleViewerContextChannelVisiblityChanged;
                     }
@@ -629,7 +629,7 @@ namespace calnera.analysis.ui.preview
                         m_viewerContext.DocumentChanged += HandleViewerContextDocumentChanged;
                         m_viewerContext.PlaneChanged += HandleViewerContextPlaneChanged;
                         m_viewerContext.FrameChanged += HandleViewerContextFrameChanged;
-                        m_viewerContext.ViewerInitialized += HandleViewerContextViewerTypeChanged;
+                        m_viewerContext.ViewerTypeChanged += HandleViewerContextViewerTypeChanged;
                         m_viewerContext.ViewPortChanged += HandleViewerContextViewPortChanged;
                         m_viewerContext.ChannelVisibilityChanged += HandleViewerContextChannelVisiblityChanged;
                     }

@@ -6,6 +6,7 @@ using calnera.analysis.preview;
 using static calnera.Browser;
 using calnera.browser;
 using calnera.browser.drawing;
+using calnera.browser.image;
 using calnera.browser.jobs;
 using calnera.browser.preview;
 using calnera.ImageAbstraction;
@@ -49,7 +50,7 @@ namespace calnera.analysis.ui.preview
         private PreviewLayerDescription[] m_previewLayers = new PreviewLayerDescription[0];
         private bool m_isWorkingIn2d = true;
 
-        private ObjectColoringMode m_legendColorMode = ObjectColoringMode.Disabled;
+        private ObjectColoringMode m_legendColorMode = ObjectColoringMode.None;
         #endregion
 
         #region Creation
@@ -216,7 +217,7 @@ namespace calnera.analysis.ui.preview
         {
             // Editing a disabled preview's operation makes the kept figure outdated, so the
             // preview drops to Inactive and the figure is removed.
-            if (PreviewState == PreviewStates.Disabled)
+            if (PreviewState == PreviewStates.Standby)
                 PreviewState = PreviewStates.Inactive;
         }
 
@@ -250,7 +251,7 @@ namespace calnera.analysis.ui.preview
 
             OperationAdapter oa = (m_previewOperation as Operation)?.Adapter;
 
-            if (oa != null && oa.State == OperationState.Executed)
+            if (oa != null && oa.State == OperationState.Finished)
             {
                 if (UpdatePreviewLayers(m_previewOperation.PreviewLayers() ?? new PreviewLayerDescription[0]))
                 {
@@ -417,7 +418,7 @@ namespace calnera.analysis.ui.preview
         private string m_layersTooltip = string.Empty;
         private double m_accuracy = UI.PreviewAccuracy;
         private double m_zProjection = UI.PreviewZProjection;
-        private DynamicColoringOptions m_customOutputColor = new DynamicColoringOptions { Mode = ObjectColoringMode.Color };
+        private DynamicColoringOptions m_customOutputColor = new DynamicColoringOptions { Mode = ObjectColoringMode.Random };
         private double m_opacity = UI.PreviewOpacity;
         private ObjectVisualization m_displayStyle = UI.PreviewDisplayStyle;
         private bool m_showFilteredParts = UI.PreviewShowFiltered;
@@ -453,14 +454,14 @@ namespace calnera.analysis.ui.preview
                     case PreviewStates.Inactive:
                         // Coming from Disabled, the hidden figure is dropped but the box setting
                         // is left; from Active the box is switched off as well.
-                        RemovePreview(oldState != PreviewStates.Disabled);
+                        RemovePreview(oldState != PreviewStates.Standby);
                         break;
 
                     case PreviewStates.Active:
                         UpdatePreviewSettings();
                         // Disabled keeps the last figure, so reactivating just shows it again;
                         // from Inactive a new job is started.
-                        if (oldState == PreviewStates.Disabled)
+                        if (oldState == PreviewStates.Standby)
                             ShowPreview();
                         else
                             CreatePreview(true);
@@ -469,7 +470,7 @@ namespace calnera.analysis.ui.preview
                             PreviewUsageLogger.LogPreviewActivated(operationId, GetActiveViewerNamePA());
                         break;
 
-                    case PreviewStates.Disabled:
+                    case PreviewStates.Standby:
                         // While a job is running or no result exists there is nothing to hide, so
                         // the state falls back to Inactive. The field is written directly so the
                         // setter is not entered again; observers still get a single
@@ -576,11 +577,11 @@ namespace calnera.analysis.ui.preview
                 OnPropertyChanged(nameof(PreviewLayerID));
                 OnPropertyChanged(nameof(ActiveLayer));
 
-                ActiveLayerType = m_previewLayers.FirstOrDefault(x => x.Id == m_layerId)?.Type ?? PreviewLayerType.Intensity;
+                ActiveLayerType = m_previewLayers.FirstOrDefault(x => x.Id == m_layerId)?.Type ?? PreviewLayerType.Z;
 
-                if (OutputColor.Mode == ObjectColoringMode.Intensity && ActiveLayerType == PreviewLayerType.Mask && ActiveLayerType == PreviewLayerType.Mermaid)
+                if (OutputColor.Mode == ObjectColoringMode.Feature && ActiveLayerType == PreviewLayerType.Thresholded && ActiveLayerType == PreviewLayerType.NewThresholded)
                 {
-                    OutputColor.Mode = ObjectColoringMode.Color;
+                    OutputColor.Mode = ObjectColoringMode.Random;
                 }
             }
         }
@@ -875,7 +876,7 @@ namespace calnera.analysis.ui.preview
             request = new PreviewRequest();
 
             StackViewModel viewModel = context.getStackViewModel();
-            calnera.analysis.core.Extent outputExtent = operation.Pipeline.FindExtent(viewModel.getDocument(), viewModel.getScope());
+            calnera.analysis.core.Extent outputExtent = Compatibility.FindExtent(operation.Pipeline, viewModel.getDocument(), viewModel.getScope());
 
             if (outputExtent == null)
                 return false;
@@ -1047,7 +1048,7 @@ namespace calnera.analysis.ui.preview
                 return null;
 
             StackViewModel viewModel = context.getStackViewModel();
-            calnera.analysis.core.Extent outputExtent = operation.Pipeline.FindExtent(viewModel.getDocument(), viewModel.getScope());
+            calnera.analysis.core.Extent outputExtent = Compatibility.FindExtent(operation.Pipeline, viewModel.getDocument(), viewModel.getScope());
 
             if (outputExtent == null)
                 return null;
@@ -1099,7 +1100,7 @@ namespace calnera.analysis.ui.preview
                             return;
                     }
 
-                case PreviewStates.Disabled:
+                case PreviewStates.Standby:
                     switch (change)
                     {
                         case ContextChange.ViewPort:
@@ -1133,7 +1134,7 @@ namespace calnera.analysis.ui.preview
                     CreatePreview(false);
                     return;
 
-                case PreviewStates.Disabled:
+                case PreviewStates.Standby:
                     PreviewState = PreviewStates.Inactive;
                     return;
             }
@@ -1162,7 +1163,7 @@ namespace calnera.analysis.ui.preview
                 Operation operation = m_previewOperation as Operation;
                 // A preview needs the operation to be executed with its primary input connected;
                 // otherwise the old preview has already been cleared and nothing new is shown.
-                if (operation?.Adapter == null || operation.Adapter.State != OperationState.Executed || !operation.IsPrimaryInputConnected)
+                if (operation?.Adapter == null || operation.Adapter.State != OperationState.Finished || !operation.IsPrimaryInputConnected)
                     return;
 
                 PreviewAdapter?.BeginEdit(null, new IEngineRule[0]);
@@ -1199,7 +1200,7 @@ namespace calnera.analysis.ui.preview
                     {
                         if (m_viewModel != null)
                         {
-                            Extent extent = operation.Pipeline.FindExtent(m_viewModel.getDocument(), m_viewModel.getScope());
+                            Extent extent = Compatibility.FindExtent(operation.Pipeline, m_viewModel.getDocument(), m_viewModel.getScope());
                             if (extent != null)
                             {
                                 GeometryBounds maxBounds = extent.CroppedBounds.ToGeometryBounds();
@@ -1317,7 +1318,7 @@ namespace calnera.analysis.ui.preview
                         }
                     }
 
-                    if (m_previewOperation.HasCustomPreviewWarnings(request, ref customWarnings))
+                    if (m_previewOperation.HasCustomPreviewWarnings(request, out customWarnings))
                         warnings.AddRange(customWarnings);
                 }
 
@@ -1372,7 +1373,7 @@ namespace calnera.analysis.ui.preview
                 RemovePreviewCore();
 
                 // The legend is hidden only when one was shown, as tracked by m_legendColorMode.
-                if (m_legendColorMode != ObjectColoringMode.Disabled)
+                if (m_legendColorMode != ObjectColoringMode.None)
                     BrowserUI.LegendsManager.HidePreviewLegend(ViewerContext?.Context);
 
                 if (removePreviewBox && m_layer3D != null)
@@ -1458,7 +1459,7 @@ namespace calnera.analysis.ui.preview
                 if (m_layer3D != null)
                     m_layer3D.IsPreviewBoxEnabled = false;
 
-                if (m_legendColorMode != ObjectColoringMode.Disabled)
+                if (m_legendColorMode != ObjectColoringMode.None)
                     BrowserUI.LegendsManager.HidePreviewLegend(ViewerContext?.Context);
             });
         }
@@ -1526,7 +1527,7 @@ namespace calnera.analysis.ui.preview
                                 }
 
                                 layer.update();
-                                layer.Invalidate(); // refresh, since the layer could be part of a figure.
+                                layer.invalidateAll(); layer.update(); // refresh, since the layer could be part of a figure.
                             }
                             
                             // Passing false rebuilds the output-tag styles from scratch for the
@@ -1606,12 +1607,12 @@ namespace calnera.analysis.ui.preview
         /// </summary>
         private void UpdatePreviewLegend()
         {
-            if (m_legendColorMode != ObjectColoringMode.Disabled)
+            if (m_legendColorMode != ObjectColoringMode.None)
                 BrowserUI.LegendsManager.HidePreviewLegend(ViewerContext?.Context);
 
             m_legendColorMode = GetPreviewLegendColorMode();
 
-            if (m_legendColorMode != ObjectColoringMode.Disabled)
+            if (m_legendColorMode != ObjectColoringMode.None)
             {
                 DynamicColoringOptions dynamicStyle = new DynamicColoringOptions
                 {
@@ -1632,7 +1633,7 @@ namespace calnera.analysis.ui.preview
                 return m_customOutputColor.Mode;
             }
 
-            return ObjectColoringMode.Disabled;
+            return ObjectColoringMode.None;
         }
 
         private void DetermineLayerMessages(List<FeedbackMessage> messages)
@@ -1656,7 +1657,7 @@ namespace calnera.analysis.ui.preview
             messages.Add(new FeedbackMessage { Text = description.Name + " (intermediate preview)" });
             // Classification and float layers are drawn with their own colour range, which is
             // flagged as a warning.
-            if (description.Type == PreviewLayerType.Classification || description.Type == PreviewLayerType.Float)
+            if (description.Type == PreviewLayerType.Deconvolution || description.Type == PreviewLayerType.PSF)
                 messages.Add(new FeedbackMessage { Type = FeedbackMessageType.Warning, Text = WrongColorRangeText });
 
         }
@@ -1729,22 +1730,22 @@ namespace calnera.analysis.ui.preview
                         // A fixed custom colour and plain dynamic colouring get their own rules;
                         // Disabled adds no colour rule; every other mode passes the options object
                         // straight to the style.
-                        case ObjectColoringMode.SelectCustomColor:
+                        case ObjectColoringMode.Fixed:
                             outputColor = new ObjectStyle
                             {
                                 Color = new StyleColor(m_customOutputColor.FixedColor)
                             };
                             break;
-                        case ObjectColoringMode.Color:
+                        case ObjectColoringMode.Random:
                             outputColor = new ObjectStyle
                             {
                                 DynamicColoring = new DynamicColoringOptions
                                 {
-                                    Mode = ObjectColoringMode.Color
+                                    Mode = ObjectColoringMode.Random
                                 }
                             };
                             break;
-                        case ObjectColoringMode.Disabled:
+                        case ObjectColoringMode.None:
                             break;
                         default:
                             outputColor = new ObjectStyle
@@ -1783,22 +1784,22 @@ namespace calnera.analysis.ui.preview
                             ObjectStyle objectStyle = null;
                             switch (tag.ColorMode)
                             {
-                                case ColorMode.Dynamic:
+                                case ColorMode.RANDOM:
                                     objectStyle = new ObjectStyle
                                     {
                                         DynamicColoring = new DynamicColoringOptions
                                         {
-                                            Mode = ObjectColoringMode.Color
+                                            Mode = ObjectColoringMode.Random
                                         }
                                     };
                                     break;
-                                case ColorMode.Custom:
+                                case ColorMode.CUSTOM:
                                     objectStyle = new ObjectStyle
                                     {
                                         Color = new StyleColor(tag.CustomColor.ToArgb())
                                     };
                                     break;
-                                case ColorMode.SplitChildColor:
+                                case ColorMode.TRACK:
                                     objectStyle = new ObjectStyle
                                     {
                                         DynamicColoring = new DynamicColoringOptions
@@ -1808,12 +1809,12 @@ namespace calnera.analysis.ui.preview
                                         }
                                     };
                                     break;
-                                case ColorMode.Intensity:
+                                case ColorMode.ORIGINAL:
                                     objectStyle = new ObjectStyle
                                     {
                                         DynamicColoring = new DynamicColoringOptions
                                         {
-                                            Mode = ObjectColoringMode.Intensity
+                                            Mode = ObjectColoringMode.Feature
                                         }
                                     };
                                     break;

@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
+using System.Windows.Forms;
 using calnera.analysis.core;
 using calnera.analysis.preview;
 // using calnera.analysis.ui.supporting; (no such namespace; nothing of it is used here)
@@ -146,7 +147,7 @@ namespace calnera.analysis.ui.preview
             var renderIds = new List<InputId>();
             // A single-channel preview renders its own channels at a fixed range; otherwise the
             // visible channels are rendered with an auto range.
-            if (Data.Type == PreviewType.SingleChannel)
+            if (Data.Type == PreviewType.ChannelFilter)
             {
                 renderIds.AddRange(Data.Channels);
                 autoRange = false;
@@ -354,7 +355,7 @@ namespace calnera.analysis.ui.preview
             }
 
             var renderIds = new List<InputId>();
-            if (data.Type == PreviewType.SingleChannel)
+            if (data.Type == PreviewType.ChannelFilter)
             {
                 renderIds.AddRange(data.Channels);
             }
@@ -377,11 +378,11 @@ namespace calnera.analysis.ui.preview
             string result = string.Empty;
             switch (layer.Type)
             {
-                case PreviewLayerType.BinaryActive: result = "Binary Image\n"; break;
-                case PreviewLayerType.DistanceActive: case PreviewLayerType.DistanceInactive: result = $"Distance image ({m_minimum:0.##} - {m_maximum:0.##})\n"; break;
-                case PreviewLayerType.IntensityActive: case PreviewLayerType.IntensityInactive: result = $"Intensity image ({m_minimum:0.##} - {m_maximum:0.##})\n"; break;
-                case PreviewLayerType.ThresholdActive: case PreviewLayerType.ThresholdInactive: result = $"Thresholded image ({m_minimum:0.##} - {m_maximum:0.##})\n"; break;
-                case PreviewLayerType.ObjectLayer:
+                case PreviewLayerType.Segments: result = "Binary Image\n"; break;
+                case PreviewLayerType.Deconvolution: case PreviewLayerType.PSF: result = $"Distance image ({m_minimum:0.##} - {m_maximum:0.##})\n"; break;
+                case PreviewLayerType.Z: case PreviewLayerType.MIP: result = $"Intensity image ({m_minimum:0.##} - {m_maximum:0.##})\n"; break;
+                case PreviewLayerType.Thresholded: case PreviewLayerType.NewThresholded: result = $"Thresholded image ({m_minimum:0.##} - {m_maximum:0.##})\n"; break;
+                case PreviewLayerType.LabelMarker:
                     result = $"Labeled image\n";
                     // For object layers the range holds counts: a negative minimum gives the
                     // number of filtered objects and a positive maximum the number of objects.
@@ -391,7 +392,7 @@ namespace calnera.analysis.ui.preview
             }
             result += "\nValues at mouse position:\n";
 
-            if (data.Type == PreviewType.SingleChannel)
+            if (data.Type == PreviewType.ChannelFilter)
             {
                 foreach (var channelId in renderIds)
                 {

@@ -60,7 +60,7 @@ namespace calnera.analysis.ui.preview
                     var usageLog = new Vision.ProductUsage.UsageLogEntry(null) { ComponentId = operation.Descriptor.Identifier, EventName = "Preview_Computed", EventSource = "analysis_ui" };
                     using (var operationLog = new calnera.analysis.integration.AnalysisUsageLogEntry(usageLog, null))
                     {
-                        usageLog.SetData(m_eventData);
+                        usageLog.AddData(m_eventData);
                         operation.UsageLogEntry = operationLog;
                         try
                         {
@@ -76,7 +76,7 @@ namespace calnera.analysis.ui.preview
                         {
                             usageLog.EventName = "Preview_Canceled";
                         }
-                        var resultEvent = monitor.IsCanceled ? Vision.ProductUsage.ResultEventData.Canceled : (previewResult != null ? Vision.ProductUsage.ResultEventData.Passed : Vision.ProductUsage.ResultEventData.Failed);
+                        var resultEvent = monitor.IsCanceled ? Vision.ProductUsage.ResultEventData.Canceled : (previewResult != null ? Vision.ProductUsage.ResultEventData.Success : Vision.ProductUsage.ResultEventData.Error);
                         usageLog.AddResultState(resultEvent);
                     }
                 }

@@ -52,7 +52,7 @@ namespace calnera.analysis.ui.wpf.adapters
 
             UpdateModel();
 
-            if (m_port.StorageType == StorageType.Channel)
+            if (m_port.StorageType == StorageType.Voxel)
             {
                 AnalysisUIPreferences.PropertyChanged += AnalysisUIPreferences_PropertyChanged;
             }
@@ -79,7 +79,7 @@ namespace calnera.analysis.ui.wpf.adapters
 
             if (disposing)
             {
-                if (m_port.StorageType == StorageType.Channel)
+                if (m_port.StorageType == StorageType.Voxel)
                 {
                     AnalysisUIPreferences.PropertyChanged -= AnalysisUIPreferences_PropertyChanged;
                 }
@@ -146,7 +146,7 @@ namespace calnera.analysis.ui.wpf.adapters
         {
             // The selection is only re-read once the selection operation has executed
             // successfully. Intermediate states would list stale inputs.
-            if (m_selectionOperation?.Adapter.State == OperationState.SuccessfulExecuted)
+            if (m_selectionOperation?.Adapter.State == OperationState.Finished)
             {
                 UpdateModel();
             }
@@ -160,9 +160,9 @@ namespace calnera.analysis.ui.wpf.adapters
             {
                 // Object tags are always grouped. Channels are grouped only when extended channel
                 // selection is on; otherwise the picker shows just the newest channels.
-                ViewModel.GroupOptions = m_port.StorageType != StorageType.Channel ||
+                ViewModel.GroupOptions = m_port.StorageType != StorageType.Voxel ||
                     AnalysisUIPreferences.ExtendedChannelSelection;
-                ViewModel.ShowLatestSummary = m_port.StorageType == StorageType.Channel;
+                ViewModel.ShowLatestSummary = m_port.StorageType == StorageType.Voxel;
 
                 ViewModel.AvailableTypedOptions = GetExistingOptions(!ViewModel.GroupOptions);
 
@@ -176,8 +176,8 @@ namespace calnera.analysis.ui.wpf.adapters
             // LatestCollection and the later Select both enumerate the same snapshot.
             var inputs = m_port.StorageType switch
             {
-                StorageType.Channel => m_port.FindChannels().ToArray().OfType<InputIdentifier>(),
-                StorageType.ObjectTag => m_port.FindObjectTags().ToArray().OfType<InputIdentifier>(),
+                StorageType.Voxel => StorageFactory.FindChannels(m_port).ToArray().OfType<InputIdentifier>(),
+                StorageType.Object => StorageFactory.FindObjectTags(m_port).ToArray().OfType<InputIdentifier>(),
                 _ => throw new NotImplementedException($"Unknown type: {m_port.StorageType}")
             };
 

@@ -31,7 +31,7 @@ public class IntensityDifferenceToolModel : AnalysisToolModelBase<IntensityDiffe
     {
         // Prefers the first port with Input storage and falls back to the operation's primary
         // input port.
-        get { return (Operation.InputPorts.FirstOrDefault(port => port.StorageType == StorageType.Input) ?? Operation.GetPrimaryInputPort()); }
+        get { return (Operation.InputPorts.FirstOrDefault(port => port.StorageType == StorageType.Voxel) ?? Operation.GetPrimaryInputPort()); }
     }
 
     public bool SingleChannel

@@ -32,7 +32,7 @@ public class IntensityToolModel : AnalysisToolModelBase<IntensityAnalysisTool, I
 
     public InputPort InputPort
     {
-        get { return (Operation.InputPorts.FirstOrDefault(port => port.StorageType == StorageType.Input) ?? Operation.GetPrimaryInputPort()); }
+        get { return (Operation.InputPorts.FirstOrDefault(port => port.StorageType == StorageType.Voxel) ?? Operation.GetPrimaryInputPort()); }
     }
 
     public bool SingleChannel
