@@ -30,7 +30,7 @@ namespace calnera.analysis.ui.utils
         {
             Document document = context?.getStackViewModel()?.getDocument();
             IImage5D scopeImage = context?.getStackViewModel()?.getScope();
-            ImageSetChannel imageSetChannel = operation.FindMatchingChannel(document, scopeImage, channel: channel);
+            ImageSetChannel imageSetChannel = FindMatchingChannel(operation, document, scopeImage, channelId: channel);
             return imageSetChannel == null ? -1 : imageSetChannel.Channel;
         }
 
@@ -42,7 +42,7 @@ namespace calnera.analysis.ui.utils
         private static PixelType ReadChannelValue<PixelType>(ImageDataCoordinates location, int channel)
         {
             PixelType[] arr = new PixelType[1];
-            PixelAccessor.Get2D(location.Image, null).ReadArray(location.Image.Bounds.Bounds2D, new Rectangle((int)Math.Round(location.X), (int)Math.Round(location.Y), 1, 1), arr, location.T, (int)Math.Round(location.Z), channel, Interpolation.NearestNeighbor);
+            PixelAccessor.Get2D(location.Image, null).ReadArray(location.Image.Bounds.Bounds2D, new Rectangle((int)Math.Round((double)location.X), (int)Math.Round((double)location.Y), 1, 1), arr, location.T, (int)Math.Round((double)location.Z), channel, Interpolation.NearestNeighbor);
             return arr[0];
         }
 
@@ -165,11 +165,11 @@ namespace calnera.analysis.ui.utils
             IImage5D scope = location.Image;
             var intBounds = scope.Bounds.Bounds2D;
             // A 1x1 rectangle at the rounded point selects the single pixel to sample.
-            var intPoint = new Rectangle((int)Math.Round(location.X), (int)Math.Round(location.Y), 1, 1);
+            var intPoint = new Rectangle((int)Math.Round((double)location.X), (int)Math.Round((double)location.Y), 1, 1);
 
             // Unmatched input channels are skipped, so the colour comes only from the channels
             // that resolve.
-            int[] channels = inputChannels.Select(ch => operation.FindMatchingChannel(context.getDocument(), scope, channel: ch)).Where(ch => ch != null).Select(ch => ch.Channel).ToArray();
+            int[] channels = inputChannels.Select(ch => FindMatchingChannel(operation, context.getDocument(), scope, channelId: ch)).Where(ch => ch != null).Select(ch => ch.Channel).ToArray();
 
             // The buffer has four bytes for one pixel. The reader fills it in blue, green, red
             // order, which is why red is read from index 2.
@@ -177,7 +177,7 @@ namespace calnera.analysis.ui.utils
 
             // Z is truncated here rather than rounded as in ReadChannelValue, so 2.7 samples plane
             // 2.
-            PixelAccessor.GetRGB(scope).ReadRGB(intBounds, intPoint, new Span<byte>(rgb), location.T, (int)location.Z, calnera.ImageAbstraction.RgbMode.Average, Interpolation.NearestNeighbor, 1f, channels);
+            PixelAccessor.GetRGB(scope).ReadRGB(intBounds, intPoint, new Span<byte>(rgb), location.T, (int)location.Z, calnera.ImageAbstraction.RgbMode.Xyz, Interpolation.NearestNeighbor, 1f, channels);
 
             red = rgb[2];
             green = rgb[1];

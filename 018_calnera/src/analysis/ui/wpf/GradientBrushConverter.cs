@@ -6,6 +6,7 @@ using System.Windows.Markup;
 using System.Windows.Media;
 using calnera.ImageAbstraction;
 using calnera.browser;
+using calnera.shareui.controls;
 
 
 namespace calnera.analysis.ui.wpf
@@ -22,7 +23,7 @@ namespace calnera.analysis.ui.wpf
         {
             if (value is ColorGradient gradient)
             {
-                return gradient.CreateBrush(false);
+                return gradient.CreateBrush(false, 32);
             }
 
             if (value is GradientStop[] gradientStop)

@@ -27,6 +27,9 @@ namespace calnera.analysis.ui.wpf
         private string m_unit = string.Empty;
         private int m_selectedUnit = 0;
 
+        /// <summary>The unit selection that shows kernel sizes as pixel counts (selection 0 shows lengths).</summary>
+        public const int PixelUnit = 1;
+
         protected KernelPropertyModelBase()
             : base()
         { }

@@ -2,6 +2,7 @@ using BrowserControls;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Vision.Wpf.Controls;
+using calnera.analysis;
 
 namespace calnera.analysis.ui.wpf
 {
@@ -36,7 +37,7 @@ namespace calnera.analysis.ui.wpf
         /// </summary>
         private void Help_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            ContextHelpProvider.ShowHelp(HelpIdent.ShowMultipleOptionsPropertyControlDialog);
+            ContextHelpProvider.ShowHelp(HelpIds.Dialog_CustomMultiSelectionDialog);
         }
     }
 }

@@ -203,16 +203,16 @@ namespace calnera.analysis.ui.wpf.adapters
             var pixelInfo = pixelType.Info();
             switch (pixelInfo.ComponentType) {
 
-                case PixelType.Signed16Bit:
+                case PixelType.ComponentUint16:
                     maximum = 65535;
                     break;
 
-                case PixelType.Float32Bit:
+                case PixelType.ComponentUint32:
                     maximum = uint.MaxValue;
                     useG3Formatting = true;
                     break;
 
-                case PixelType.Double64Bit:
+                case PixelType.ComponentFloat64:
                     minimum = null;
                     maximum = null;
                     useG3Formatting = true;
@@ -342,7 +342,7 @@ namespace calnera.analysis.ui.wpf.adapters
             // Switches on m_lastPixelType, which UpdateModelOnUI has already synchronized.
             switch (m_lastPixelType) {
 
-                case PixelType.Unsigned8Bit:
+                case PixelType.ComponentUint8:
 
                     yield return NamedCommands.Create("Full range", () => {
                         UpdateModel(0, (1uL << 8) - 1);
@@ -350,7 +350,7 @@ namespace calnera.analysis.ui.wpf.adapters
 
                     break;
 
-                case PixelType.Signed16Bit:
+                case PixelType.ComponentUint16:
 
                     yield return NamedCommands.Create("Full range", () => {
                         UpdateModel(0, (1uL << 16) - 1);
@@ -382,7 +382,7 @@ namespace calnera.analysis.ui.wpf.adapters
 
                     break;
 
-                case PixelType.Float32Bit:
+                case PixelType.ComponentUint32:
 
                     yield return NamedCommands.Create("Full range", () => {
                         UpdateModel(0, (1uL << 32) - 1);
@@ -416,7 +416,7 @@ namespace calnera.analysis.ui.wpf.adapters
 
                     break;
 
-                case PixelType.Double64Bit:
+                case PixelType.ComponentFloat64:
 
                     yield return NamedCommands.Create("Normalized range (0 - 1)", () => {
                         UpdateModel(0, 1);

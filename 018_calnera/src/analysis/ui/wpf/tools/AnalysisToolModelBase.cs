@@ -71,7 +71,7 @@ namespace calnera.analysis.ui.wpf.tools
             if (tool.getViewerContext() == null)
                 return null;
 
-            if (!(tool.Handler is AnalysisToolInfo<ToolType, ToolModelType> toolInfo))
+            if (!(tool.Info is AnalysisToolInfo<ToolType, ToolModelType> toolInfo))
                 return null;
 
             var toolInstance = toolInfo.Find(tool.getViewerContext());

@@ -10,6 +10,7 @@ using calnera.browser;
 using calnera.browser.drawing;
 // using calnera.imagecore.interop; (no such namespace; nothing of it is used here)
 using calnera.ImageAbstraction;
+using imagecore.interop;
 
 namespace calnera.analysis.ui.wpf.tools;
 
@@ -259,7 +260,7 @@ public class IntensityAnalysisTool : AnalysisToolBase<IntensityToolModel>
 
         // The format follows the first channel's pixel type only: two decimals for REAL, whole
         // numbers otherwise.
-        var valueFormat = channelData[0].PixelType == PixelType.REAL ? "f2" : "f0";
+        var valueFormat = channelData[0].PixelType == PixelType.Float32 ? "f2" : "f0";
         var menuStrip = new ContextMenuStrip();
         var property = ToolModel.Property;
         if (property is IntensityPropertyModel intensity)

@@ -10,6 +10,7 @@ using calnera.browser.preview;
 using calnera.ImageAbstraction;
 using calnera.objectstore.geometry;
 using calnera.objectstore.math;
+using Point2D = calnera.objectstore.geometry.Point2D;
 using calnera.objectstore.regionmask;
 using calnera.analysis.ui.drawing;
 using calnera.analysis.ui.figures;
@@ -317,7 +318,7 @@ namespace calnera.analysis.ui.wpf.tools {
                 }
 
                 Vector3D yAxis = Vector3D.CrossProduct(normal, xAxis);
-                points = positions.Select(ToVector).Select(p => new Point2D(Vector3D.ScalarProduct(xAxis, p), Vector3D.ScalarProduct(yAxis, p))).ToList();
+                points = positions.Select(ToVector).Select(p => new Point2D((int)Math.Round(Vector3D.ScalarProduct(xAxis, p)), (int)Math.Round(Vector3D.ScalarProduct(yAxis, p)))).ToList();
             }
             if (points == null || points.Count < 3) {
                 return 0.0;

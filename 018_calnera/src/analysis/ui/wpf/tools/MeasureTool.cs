@@ -46,7 +46,7 @@ public class KernelAnalysisTool : MeasureAnalysisToolBase<KernelToolModel>
         var maximumLength = ToolModel.Property.MaximumKernelSize.HasValue ? ToolModel.Property.PixelSize * ToolModel.Property.MaximumKernelSize.Value : double.PositiveInfinity;
 
         ReplaceLastPointOfFigure(MeasureFigure, e.Location);
-        UpdateLineMeasureFigure(MeasureFigure, m_viewerAdapter, minimumLength, maximumLength, ToolModel.Property.PixelSize, ToolModel.Property.SelectedUnit == UnitSetting.Pixel);
+        UpdateLineMeasureFigure(MeasureFigure, m_viewerAdapter, minimumLength, maximumLength, ToolModel.Property.PixelSize, ToolModel.Property.SelectedUnit == KernelPropertyModelBase.PixelUnit);
 
         FeedbackLayer.update();
     }
@@ -91,7 +91,7 @@ public class KernelAnalysisTool : MeasureAnalysisToolBase<KernelToolModel>
     private void ApplyValue(KernelRangePropertyModel kernelRange, double length)
     {
         string valueText;
-        if (kernelRange.SelectedUnit == UnitSetting.Pixel)
+        if (kernelRange.SelectedUnit == KernelPropertyModelBase.PixelUnit)
         {
             // Rounds up to whole pixels, e.g. 2.1 µm at 0.5 µm per pixel gives 4.2, shown as 5 px.
             int sizeAsPixels = (int)Math.Ceiling(length / kernelRange.PixelSize);
