@@ -25,8 +25,8 @@ namespace calnera.analysis.ui.dl
         public static readonly OptionItem<DLNormalizationMode>[] NormalizationItems = new[]
         {
             new OptionItem<DLNormalizationMode> { Name = "Full range", Value = DLNormalizationMode.FullRange },
-            new OptionItem<DLNormalizationMode> { Name = "Data range", Value = DLNormalizationMode.DataRange },
-            new OptionItem<DLNormalizationMode> { Name = "Data range per time point", Value = DLNormalizationMode.DataRangePerTimePoint },
+            new OptionItem<DLNormalizationMode> { Name = "Data range", Value = DLNormalizationMode.DataRangeGlobal },
+            new OptionItem<DLNormalizationMode> { Name = "Data range per time point", Value = DLNormalizationMode.DataRangeTimePoint },
             new OptionItem<DLNormalizationMode> { Name = "Manual", Value = DLNormalizationMode.Manual },
         };
 
@@ -131,9 +131,9 @@ namespace calnera.analysis.ui.dl
                 // unlisted type fall back to [0, 1].
                 switch (extent.PixelType)
                 {
-                    case PixelType.Unsigned8bit: maxNormalization = byte.MaxValue; break;
-                    case PixelType.Unsigned16bit: maxNormalization = UInt16.MaxValue; break;
-                    case PixelType.Unsigned32bit: maxNormalization = UInt32.MaxValue; break;
+                    case PixelType.UInt8: maxNormalization = byte.MaxValue; break;
+                    case PixelType.UInt16: maxNormalization = UInt16.MaxValue; break;
+                    case PixelType.UInt32: maxNormalization = UInt32.MaxValue; break;
                     case PixelType.Float: default: maxNormalization = 1; break;
                     //float scales are likely normalized to [0;1],
                     // Setting max to 1 makes the position of the marker 
@@ -527,7 +527,7 @@ namespace calnera.analysis.ui.dl
             if (m_modelFilePath != null)
                 m_modelFilePath.ValueAsString = Operation.ModelFilePath;
             if (m_modelFilePath != null)
-                m_modelFilePath.IsVisible = Operation.ModelType == DLModelTypes.ONNX;
+                m_modelFilePath.IsVisible = Operation.ModelType == DLModelTypes.ONNXSemantic;
 
             if (m_channels != null)
                 m_channels.MinimumNumberOfOptions = minChannels;
@@ -651,7 +651,7 @@ namespace calnera.analysis.ui.dl
                     // while loading metadata in background.
                     if (m_modelFilePath?.ValueAsString == modelFilePath)
                     {
-                        Operation.SetONNXModelInfo(modelFilePath, metadata, initializeProperties: true, raiseEvents: true);
+                        Operation.SetONNXModelInfo(modelFilePath, metadata, true, true);
                         int inputChannels = 0;
                         ModelMetaData newMetaData = Operation.ONNXModelMetadata;
                         if (newMetaData != null && newMetaData.ResultStatus.IsError == false)

@@ -57,7 +57,7 @@ namespace calnera.analysis.ui
                 .ToArray();
         }
 
-        public static void UpdateObjectColorSettings(OperationAdapter adapter, ColorMode colorMode = ColorMode.Color)
+        public static void UpdateObjectColorSettings(OperationAdapter adapter, ColorMode colorMode = ColorMode.CUSTOM)
         {
 
             if (!(adapter.Operation is ObjectSourceOperation objSOp))
@@ -69,7 +69,7 @@ namespace calnera.analysis.ui
 
             // In the default color mode, the first object source keeps its color; a new color is
             // chosen only when there are others or for another mode.
-            if (colorMode != ColorMode.Color || usedColors.Count > 0)
+            if (colorMode != ColorMode.CUSTOM || usedColors.Count > 0)
             {
                 adapter.Operation.SetPrimaryColor(colorMode, 
                     calnera.objectstore.ExperimentObjectColors.GetNextColor(usedColors));

@@ -13,7 +13,7 @@ namespace calnera.analysis.ui.wpf.adapters
     /// compound pixel type (RGB, complex) is offered once per component, with the component's part
     /// of the channel gradient; any other channel is offered once, as its value.
     /// </summary>
-    public class ChannelWithComponentAdapter : IDisposable
+    public class ChannelWithComponentAdapter : IInputAdapter, IDisposable
     {
         private readonly InputPort m_port;
         private Pipeline m_pipeline;
@@ -35,6 +35,8 @@ namespace calnera.analysis.ui.wpf.adapters
         }
 
         public MultipleOptionsPropertyModel<ChannelIdentifierWithComponent> ViewModel { get; }
+
+        MultipleOptionsPropertyModel IInputAdapter.ViewModel => ViewModel;
 
         /// <summary>
         /// The selected channels with their components. Setting selects the offered entries of

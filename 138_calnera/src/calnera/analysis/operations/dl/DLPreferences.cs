@@ -32,6 +32,9 @@ namespace calnera.analysis.operations.dl
         /// <summary>Sigma of the smoothing of the Cellpose network output; 0 smooths nothing.</summary>
         public static double CellposeSmoothNetworkOutputSigma => PreferencesNode?.getDouble("cellpose_smooth_sigma", 0.0) ?? 0.0;
 
+        /// <summary>Whether the image-to-image operation offers its output range for editing.</summary>
+        public static bool ShowOutputRange => PreferencesNode?.getBoolean("show_output_range", false) ?? false;
+
         /// <summary>Use the older CUDA session settings.</summary>
         public static bool ONNXGpuSettingsLegacy => PreferencesNode?.getBoolean("onnx_gpu_settings_legacy", false) ?? false;
 
