@@ -120,7 +120,7 @@ namespace analysis.operations.ui.filter2d.preview
                 return null;
 
             // The preview storage represents the operation input port, so the preview is calculated on the input channel data
-            return StorageFactory.GetOrCreatePreviewVoxelStorage(m_operation.GetPrimaryInputPort(), sourceChannels, forceLossless: false);
+            return StorageFactory.GetOrCreatePreviewVoxelStorage(m_operation.GetPrimaryInputPort(), sourceChannels);
         }
 
         public double Opacity
@@ -247,7 +247,7 @@ namespace analysis.operations.ui.filter2d.preview
                         return;
 
                     // The preview storage represents the operation input port, so the preview is calculated on the input channel data
-                    VoxelStorage previewStorage = StorageFactory.GetOrCreatePreviewVoxelStorage(m_operation.GetPrimaryInputPort(), this.m_channels.SourceChannels, forceLossless: false);
+                    VoxelStorage previewStorage = StorageFactory.GetOrCreatePreviewVoxelStorage(m_operation.GetPrimaryInputPort(), this.m_channels.SourceChannels);
                     try
                     {
                         int numChannels = this.m_channels.SourceChannels.Length;
@@ -315,7 +315,7 @@ namespace analysis.operations.ui.filter2d.preview
             // if preview is not up to date (executed filters might not be all) we should display a message! 
             if (PreviewState != PreviewState.accurate)
             {
-                if (PreviewState == PreviewState.outOfDate)
+                if (PreviewState == PreviewState.notExecuted)
                     name.AppendLine("This preview may be inaccurate because not all image processing operations have been executed.\n");
                 else
                     name.AppendLine("This preview may be inaccurate because a different image set is shown.\n");

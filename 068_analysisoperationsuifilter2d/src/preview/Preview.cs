@@ -11,7 +11,7 @@ using calnera.browser.jobs;
 using calnera.ImageAbstraction;
 using Microsoft.Extensions.Logging;
 using calnera.analysis.core;
-using Vision.Wpf.Controls.Primitives;
+// using Vision.Wpf.Controls.Primitives; (no such namespace; nothing of it is used here)
 
 namespace analysis.operations.ui.filter2d.preview;
 
@@ -102,7 +102,7 @@ public abstract class Preview
 					m_viewerContext.FrameChanged -= OnFramePlaneChanged;
 					m_viewerContext.ScopeChanged -= OnScopeChanged;
 					m_viewerContext.DocumentChanged -= OnDocumentChanged;
-					m_viewerContext.ViewerInitialized -= OnViewerInitialized;
+					m_viewerContext.ViewerTypeChanged -= OnViewerInitialized;
 				}
 				m_viewerContext = value;
 				if (m_viewerContext != null)
@@ -112,7 +112,7 @@ public abstract class Preview
 					m_viewerContext.FrameChanged += OnFramePlaneChanged;
 					m_viewerContext.ScopeChanged += OnScopeChanged;
 					m_viewerContext.DocumentChanged += OnDocumentChanged;
-					m_viewerContext.ViewerInitialized += OnViewerInitialized;
+					m_viewerContext.ViewerTypeChanged += OnViewerInitialized;
 
 					// Called directly because the viewer may already be initialized and will not
 					// raise the event again.
@@ -217,7 +217,7 @@ public abstract class Preview
 			Rectangle clientBounds = new Rectangle(0, 0, viewerBounds.Width, viewerBounds.Height);
 
 			calnera.analysis.preview.PreviewRequest request = default;
-			calnera.analysis.ui.preview.Preview.ExtractRequest(Operation, m_viewerContext, 1, ref request);
+			calnera.analysis.ui.preview.Preview.ExtractRequest(Operation, m_viewerContext, 1, out request);
 
 			Rectangle scaledPreviewDataBounds = request.PreviewBounds.Bounds2D;
 			Rectangle scaledPreviewDataBoundsMax = Operation.GetPrimaryInputPort().Extent.CroppedBounds.Bounds2D;
@@ -272,7 +272,7 @@ public abstract class Preview
 	{
 		if (m_viewerContext != null)
 		{
-			LayeredPane lp = ViewerManager.getLayeredPane(m_viewerContext);
+			LayeredPane lp = calnera.BrowserUI.ViewerManager.getLayeredPane(m_viewerContext);
 			if (lp != null)
 			{
 				m_feedbackLayer = lp.getFeedbackLayer();
@@ -303,7 +303,7 @@ public abstract class Preview
 				return;
 
 			calnera.analysis.preview.PreviewRequest request = default;
-			calnera.analysis.ui.preview.Preview.ExtractRequest(Operation, m_viewerContext, 1, ref request);
+			calnera.analysis.ui.preview.Preview.ExtractRequest(Operation, m_viewerContext, 1, out request);
 
 			job = CreatePreviewJob();
 			// The job receives the live state array, not a copy, so tiles it marks Updated stay
@@ -336,7 +336,7 @@ public abstract class Preview
 
 	private void OnViewPortChanged(object sender, ViewPortChangedEventArgs e)
 	{
-		if (e.Contains(ViewPortChange.BOUNDSCHANGED) && m_viewerContext != null)
+		if (e.Contains(ViewPortChange.Bounds) && m_viewerContext != null)
 		{
 			var bounds = m_viewerContext.getViewerBounds();
 			m_previewProgressFigure.SetBounds(new Rectangle(0, 0, bounds.Width, bounds.Height));
@@ -389,7 +389,7 @@ public abstract class Preview
 		}
 
 		if (pixelType == (PixelType)(-1))
-			pixelType = PixelType.UNSIGNED_8BIT;
+			pixelType = PixelType.UInt8;
 		lock (SyncRoot)
 		{
 			// Ceiling division: 1300 wide with 512 tiles gives (1299 / 512) + 1 = 3 columns.

@@ -1,5 +1,5 @@
 using analysis.operations.ui.filter2d.preview;
-using analysis.operations.ui.filter2d.voxel.preview;
+// using analysis.operations.ui.filter2d.voxel.preview; (no such namespace; nothing of it is used here)
 
 using analysisoperations.filter2d;
 
@@ -48,7 +48,7 @@ public class FilterOperationControl : BasicPropertyOperationControl<FilterOperat
             // disposed control alive or call into it.
             if (m_viewerContext != null)
             {
-                m_viewerContext.ViewerInitialized -= OnViewerInitialized;
+                m_viewerContext.ViewerTypeChanged -= OnViewerInitialized;
                 m_viewerContext = null;
             }
 
@@ -88,10 +88,10 @@ public class FilterOperationControl : BasicPropertyOperationControl<FilterOperat
         {
             if (m_filterPreview == null)
             {
-                return PreviewStates.Gone;
+                return PreviewStates.Inactive;
             }
 
-            return PreviewStates.Visible;
+            return PreviewStates.Active;
         }
         set
         {
@@ -102,7 +102,7 @@ public class FilterOperationControl : BasicPropertyOperationControl<FilterOperat
                 return;
             }
 
-            if (value == PreviewStates.Visible)
+            if (value == PreviewStates.Active)
             {
                 m_filterPreview = new FilterPreview { FilterOperation = m_filterOperation, Opacity = m_previewSettingsAdapter.Opacity };
 
@@ -139,12 +139,12 @@ public class FilterOperationControl : BasicPropertyOperationControl<FilterOperat
     {
         if (m_viewerContext != null)
         {
-            m_viewerContext.ViewerInitialized -= OnViewerInitialized;
+            m_viewerContext.ViewerTypeChanged -= OnViewerInitialized;
         }
         m_viewerContext = viewerContext;
         if (m_viewerContext != null)
         {
-            m_viewerContext.ViewerInitialized += OnViewerInitialized;
+            m_viewerContext.ViewerTypeChanged += OnViewerInitialized;
         }
         // Called directly so a new or cleared context hides any existing preview and notifies
         // support listeners at once, as a viewer re-initialization would.
@@ -217,7 +217,7 @@ public class FilterOperationControl : BasicPropertyOperationControl<FilterOperat
     private void OnViewerInitialized(object sender, EventArgs e)
     {
         // hide preview when ViewerContext changes or the viewer is initialized
-        PreviewState = PreviewStates.Gone;
+        PreviewState = PreviewStates.Inactive;
 
         PreviewSupportChanged?.Invoke(this, EventArgs.Empty);
     }

@@ -1,13 +1,13 @@
 using analysis.operations.ui.filter2d.preview;
-using analysis.operations.ui.filter2d.voxel.preview;
+// using analysis.operations.ui.filter2d.voxel.preview; (no such namespace; nothing of it is used here)
 
 using analysisoperations.filter2d;
 
 using calnera.analysis.core;
 using calnera.analysis.ui;
 using calnera.analysis.ui.wpf.deprecated;
-using calnera.analysis.ui.wpf.services;
-using calnera.analysis.ui.wpf.voxel.preview;
+// using calnera.analysis.ui.wpf.services; (no such namespace; nothing of it is used here)
+// using calnera.analysis.ui.wpf.voxel.preview; (no such namespace; nothing of it is used here)
 
 using System.Windows.Forms;
 

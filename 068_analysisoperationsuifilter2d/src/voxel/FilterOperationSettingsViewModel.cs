@@ -116,7 +116,7 @@ namespace analysis.operations.ui.filter2d.voxel
 			{
 				Id = "Channels",
 				Name = Resources.ResourceStrings.Filter_Channel_Name,
-				OptionType = calnera.analysis.ui.Resources.ResourceStrings.MultipleOptionsPropertyModel_OptionType_Channel,
+				OptionType = "Channel",
 				Description = Resources.ResourceStrings.Filter_Channel_Description
 			};
 
@@ -194,8 +194,8 @@ namespace analysis.operations.ui.filter2d.voxel
 						Description = string.IsNullOrEmpty(intProperty.Description)
 						? string.Format(Resources.ResourceStrings.Filter_Property_Description, intProperty.Name)
 						: intProperty.Description,
-						Minimum = intProperty.MinimumValue,
-						Maximum = intProperty.MaximumValue,
+						Minimum = intProperty.Minimum,
+						Maximum = intProperty.Maximum,
 
 						Value = Convert.ToInt32(property.Value, CultureInfo.InvariantCulture),
 					};

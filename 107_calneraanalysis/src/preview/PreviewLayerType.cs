@@ -69,7 +69,12 @@ namespace calnera.analysis.preview
         /// <summary>
         /// Re-presents spines, typically of neurons.
         /// </summary>
-        Spines
+        Spines,
+
+        /// <summary>
+        /// A filtered channel shown in place of the input channel.
+        /// </summary>
+        Channel
     }
 
     /// <summary>
