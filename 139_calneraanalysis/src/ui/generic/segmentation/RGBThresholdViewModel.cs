@@ -1,10 +1,13 @@
+using calnera.analysis.core;
+using calnera.ImageAbstraction;
+using calnera.analysis.segmentation.operations;
 namespace calnera.analysis.ui.generic.segmentation
 {
   using segmentation;
   using utils;
   using wpf;
   using wpf.adapters;
-  using wpf.extensions;
+  // using wpf.extensions; (no such namespace; nothing of it is used here)
   using wpf.tools;
 
 
@@ -76,7 +79,7 @@ namespace calnera.analysis.ui.generic.segmentation
       Operation.GetPrimaryInputPort().SetConnection([.. channels.Select(ch => (InputId)ch)], true);
 
       // Object colours are shown in raw colour mode for this step.
-      SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.Raw);
+      SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.ORIGINAL);
     }
 
     /// <summary>

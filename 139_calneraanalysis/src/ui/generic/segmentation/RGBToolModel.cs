@@ -1,3 +1,4 @@
+using calnera.analysis.segmentation.operations;
 namespace calnera.analysis.ui.generic.segmentation
 {
   using segmentation;
