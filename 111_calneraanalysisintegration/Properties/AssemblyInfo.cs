@@ -1,3 +1,4 @@
 using System.Runtime.CompilerServices;
 
 [assembly: InternalsVisibleTo("Analysis.Tests")]
+[assembly: InternalsVisibleTo("AnalysisUI.Tests")]

@@ -7,13 +7,13 @@ using calnera.analysis.objectmodification;
 using calnera.browser;
 using calnera.browser.jobs;
 using calnera.browser.menus;
-using calnera.browser.ui.controls.scopebrowser;
-using calnera.browser.users;
+// using calnera.browser.ui.controls.scopebrowser; (no such namespace; nothing of it is used here)
+// using calnera.browser.users; (no such namespace; nothing of it is used here)
 using calnera.ImageAbstraction;
 using calnera.objectstore;
 using calnera.objectstore.commands;
 using calnera.objectstore.features;
-using calnera.Units;
+// using calnera.Units; (no such namespace; nothing of it is used here)
 using calnera.visionui;
 using BrowserControls;
 using BrowserControls.Dialogs;
