@@ -52,12 +52,12 @@ namespace analysis.operations.ui.generic
             new OptionItem<ConversionMode>
             {
                 Name = ResourceStrings.ExportLabelImage_Mode_Masks,
-                Value = ConversionMode.Masks,
+                Value = ConversionMode.MaskImage,
             },
             new OptionItem<ConversionMode>
             {
                 Name = ResourceStrings.ExportLabelImage_Mode_Labels,
-                Value = ConversionMode.Labels,
+                Value = ConversionMode.LabeledImage,
             },
         };
 

@@ -1,9 +1,11 @@
+using calnera.analysis.core;
 using calnera.analysis.ui;
 using calnera.analysis.ui.wpf;
 using calnera.analysis.ui.wpf.adapters;
 using calnera.analysis.ui.wpf.tools;
 using calnera.analysis.utils;
 using calnera.analysisoperations.store;
+using calnera;
 using static calnera.Browser;
 using calnera.browser.runtime;
 using calnera.objectstore.features;
@@ -292,7 +294,7 @@ namespace analysis.operations.ui.generic
 
         bool HasDetails()
         {
-            return Operation.Mode == ObjectExportMode.MasterDetailsReport || Operation.Mode == ObjectExportMode.MasterDetailsReportSingleTable;
+            return Operation.Mode == ObjectExportMode.MasterDetails || Operation.Mode == ObjectExportMode.MasterSingleDetails;
         }
 
         void OpenSelectFeaturesDialog()
@@ -338,12 +340,12 @@ namespace analysis.operations.ui.generic
         static readonly OptionItem<ObjectExportMode>[] ModeItems =
             [
                 new() { Name = Resources.ResourceStrings.ExportObjects_Mode_SingleTable, Value = ObjectExportMode.SingleTable },
-                new() { Name = Resources.ResourceStrings.ExportObjects_Mode_SingleTableWithSummary, Value = ObjectExportMode.TableWithSummary },
+                new() { Name = Resources.ResourceStrings.ExportObjects_Mode_SingleTableWithSummary, Value = ObjectExportMode.SingleTableWidthSummary },
                 new() { Name = Resources.ResourceStrings.ExportObjects_Mode_SummaryOnly, Value = ObjectExportMode.SummaryOnly },
-                new() { Name = Resources.ResourceStrings.ExportObjects_Mode_TrackOverTime, Value = ObjectExportMode.ByTimePoints },
-                new() { Name = Resources.ResourceStrings.ExportObjects_Mode_TrackOverTimeInSeconds, Value = ObjectExportMode.ByTimeCondition },
-                new() { Name = Resources.ResourceStrings.ExportObjects_Mode_MasterDetailsReport, Value = ObjectExportMode.MasterDetailsReport },
-                new() { Name = Resources.ResourceStrings.ExportObjects_Mode_MasterDetailsReportSingleTable, Value = ObjectExportMode.MasterDetailsReportSingleTable },
+                new() { Name = Resources.ResourceStrings.ExportObjects_Mode_TrackOverTime, Value = ObjectExportMode.Tracks },
+                new() { Name = Resources.ResourceStrings.ExportObjects_Mode_TrackOverTimeInSeconds, Value = ObjectExportMode.TracksInSeconds },
+                new() { Name = Resources.ResourceStrings.ExportObjects_Mode_MasterDetailsReport, Value = ObjectExportMode.MasterDetails },
+                new() { Name = Resources.ResourceStrings.ExportObjects_Mode_MasterDetailsReportSingleTable, Value = ObjectExportMode.MasterSingleDetails },
             ];
     }
 }

@@ -163,23 +163,23 @@ namespace analysis.operations.ui.generic
         {
             new OptionItem<AnalysisMeshQuality>
             {
-                Name = ResourceStrings.MeshExport_MeshQuality_VeryLow, Value = AnalysisMeshQuality.MeshQualityVeryLow
+                Name = ResourceStrings.MeshExport_MeshQuality_VeryLow, Value = AnalysisMeshQuality.VeryLow
             },
             new OptionItem<AnalysisMeshQuality>
             {
-                Name = ResourceStrings.MeshExport_MeshQuality_Low, Value = AnalysisMeshQuality.MeshQualityLow
+                Name = ResourceStrings.MeshExport_MeshQuality_Low, Value = AnalysisMeshQuality.Low
             },
             new OptionItem<AnalysisMeshQuality>
             {
-                Name = ResourceStrings.MeshExport_MeshQuality_Medium, Value = AnalysisMeshQuality.MeshQualityMedium
+                Name = ResourceStrings.MeshExport_MeshQuality_Medium, Value = AnalysisMeshQuality.Medium
             },
             new OptionItem<AnalysisMeshQuality>
             {
-                Name = ResourceStrings.MeshExport_MeshQuality_High, Value = AnalysisMeshQuality.MeshQualityHigh
+                Name = ResourceStrings.MeshExport_MeshQuality_High, Value = AnalysisMeshQuality.High
             },
             new OptionItem<AnalysisMeshQuality>
             {
-                Name = ResourceStrings.MeshExport_MeshQuality_VeryHigh, Value = AnalysisMeshQuality.MeshQualityVeryHigh
+                Name = ResourceStrings.MeshExport_MeshQuality_VeryHigh, Value = AnalysisMeshQuality.VeryHigh
             },
         };
     }

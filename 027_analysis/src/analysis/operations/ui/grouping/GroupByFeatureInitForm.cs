@@ -1,3 +1,4 @@
+using calnera.analysis;
 using calnera.analysisui.settings;
 using calnera.browser;
 using calnera.shareui.controls;
@@ -82,7 +83,7 @@ namespace analysis.operations.ui.grouping
       {
         ButtonPanel.FinishButton.Enabled = true;
         InfoMessage = m_messageText;
-        MessageStyle = InfoPanelMessageStyle.Information;
+        MessageStyle = InfoPanelMessageStyle.Info;
       }
       else
       {

@@ -165,7 +165,7 @@ namespace analysis.operations.ui.store
 					// Inputs are only reconciled while the operation has not passed the
 					// InputPortsChecked state. Later states keep the selection that is already
 					// stored.
-					if (m_operation == null || m_operation.Adapter == null || m_operation.Pipeline == null || m_operation.Adapter.State > OperationState.InputPortsChecked)
+					if (m_operation == null || m_operation.Adapter == null || m_operation.Pipeline == null || m_operation.Adapter.State > OperationState.Configured)
 						return;
 					
 					switch (e.ListChangedType)
@@ -215,7 +215,7 @@ namespace analysis.operations.ui.store
 		public void UpdateUIControls(SettingsControlChanges changes)
 		{
 			// Only operation changes trigger a refresh here.
-			if (changes != SettingsControlChanges.Operation)
+			if (changes != SettingsControlChanges.OperationSettings)
 				return;
 
 			UpdateUIControls();
