@@ -295,6 +295,24 @@ namespace calnera.analysis.ui.wpf
             };
         }
 
+        /// <summary>
+        /// As Update(update); the type argument names what raises the change (the model or its
+        /// event arguments) and does not filter.
+        /// </summary>
+        protected PropertyChangedEventHandler Update<TSource>(Action<PropertyChangedEventArgs> update)
+        {
+            return Update(update);
+        }
+
+        /// <summary>
+        /// As Update(propertyName, update); the type argument names what raises the change and
+        /// does not filter.
+        /// </summary>
+        protected PropertyChangedEventHandler Update<TSource>(string propertyName, Action<PropertyChangedEventArgs> update)
+        {
+            return Update(propertyName, update);
+        }
+
         void PerformUpdate(Action<PropertyChangedEventArgs> update, PropertyChangedEventArgs e)
         {
             // Interlocked keeps the counter consistent when handlers run on different threads.

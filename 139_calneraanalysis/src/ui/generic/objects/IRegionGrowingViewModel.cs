@@ -49,7 +49,7 @@ namespace calnera.analysis.ui.generic.objects
                 case PixelType.Gray32:
                     return Int32.MaxValue;
 
-                case PixelType.GrayFloat:
+                case PixelType.Float32:
                     return 0.5;
             }
 

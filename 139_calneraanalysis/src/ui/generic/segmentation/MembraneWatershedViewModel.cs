@@ -32,7 +32,7 @@ namespace calnera.analysis.ui.generic.segmentation
             if (extent is null) return 1;
             else return extent.PixelType switch
             {
-                PixelType.UnsignedInteger8Bit => 127.5,
+                PixelType.UInt8 => 127.5,
                 PixelType.UnsignedInteger16Bit => 32767.5,
                 PixelType.UnsignedInteger32Bit => UInt32.MaxValue / 2.0,
                 PixelType.Float32Bit => 0.5,
