@@ -33,9 +33,9 @@ namespace calnera.analysis.ui.generic.segmentation
             else return extent.PixelType switch
             {
                 PixelType.UInt8 => 127.5,
-                PixelType.UnsignedInteger16Bit => 32767.5,
-                PixelType.UnsignedInteger32Bit => UInt32.MaxValue / 2.0,
-                PixelType.Float32Bit => 0.5,
+                PixelType.UInt16 => 32767.5,
+                PixelType.UInt32 => UInt32.MaxValue / 2.0,
+                PixelType.Float32 => 0.5,
                 _ => 1
             };
         }

@@ -95,7 +95,7 @@ namespace calnera.analysis.ui.generic.segmentation
             // Wires the first input port before the extent is read below, so the threshold and
             // diameter defaults see the connected input.
             SettingsControlGeneralInitializations.ConnectInputPort(Operation.InputPorts[0], 1, 0);
-            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.Rainbow);
+            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.RANDOM);
             var extent = Operation.GetPrimaryInputPort().Extent;
             // Defaults are applied only when the input has an extent; otherwise the operation
             // keeps its current threshold and diameter.

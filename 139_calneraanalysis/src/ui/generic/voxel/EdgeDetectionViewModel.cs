@@ -46,7 +46,7 @@ namespace calnera.analysis.ui.generic.voxel
 
         public override IToolsViewModel ToolModel => m_toolsAdapter;
 
-        public EdgeDetectionViewModel(global::Experiment experiment, calnera.analysis.imageToImage.operations.EdgeDetectionImageToImageOperation operation)
+        public EdgeDetectionViewModel(calnera.analysis.ui.Experiment experiment, calnera.analysis.imageToImage.operations.EdgeDetectionImageToImageOperation operation)
             : base(experiment, operation)
         {
             m_preview = new calnera.analysis.ui.preview.Preview(experiment, operation);
@@ -73,10 +73,10 @@ namespace calnera.analysis.ui.generic.voxel
         {
             // Connects the first input port with the fixed arguments 1 and 0 and sets object
             // colors to random before defaults are derived from the input extent.
-            calnera.analysis.ui.generic.SettingsControlGeneralInitializations
+            calnera.analysis.ui.SettingsControlGeneralInitializations
                 .ConnectInputPort(Operation.InputPorts[0], 1, 0);
-            calnera.analysis.ui.generic.SettingsControlGeneralInitializations
-                .UpdateObjectColorSettings(Operation.Adapter, calnera.analysis.core.ColorMode.Random);
+            calnera.analysis.ui.SettingsControlGeneralInitializations
+                .UpdateObjectColorSettings(Operation.Adapter, calnera.analysis.core.ColorMode.RANDOM);
 
             var extent = Operation.GetPrimaryInputPort().Extent;
             // Without an input extent the operation keeps its existing diameter and thresholds.
