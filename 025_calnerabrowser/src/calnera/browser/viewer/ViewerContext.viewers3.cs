@@ -64,19 +64,3 @@ namespace calnera.browser
         }
     }
 }
-
-namespace calnera.browser
-{
-    public delegate void Position3DChangedEventHandler(ViewModel sender, System.EventArgs args);
-
-    // The 3D position (camera) of the viewer changed.
-    public partial class ViewerContext
-    {
-        public event Position3DChangedEventHandler Position3DChanged;
-
-        public void firePosition3DChanged(System.EventArgs args)
-        {
-            Position3DChanged?.Invoke(getViewModel(), args);
-        }
-    }
-}
