@@ -14,6 +14,7 @@ namespace calnera.browser.image
         AnalysisStorage = Analysis,
         AnalysisStore = Analysis,
         Raw = -1, NONE = Raw, ExternDocument = -2, IN_RAM = Analysis, SDB = Analysis, ON_DISK = Objects, TrackingDocument = Objects, Lookup = Objects, // the names of the object table (109); Raw: neither store
-        SpatialStore = Objects
+        SpatialStore = Objects,
+        FastBinary = 2 // the store an object export asks its features to be loaded for (109); no document is kept in it
     }
 }
