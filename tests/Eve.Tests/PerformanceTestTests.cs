@@ -3,6 +3,9 @@ using System.Windows.Forms;
 using calnera.eveviewer.preferences;
 using Xunit;
 
+// WinForms under Mono keeps one UI thread: the dialog test runs with no other test beside it.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Eve.Tests
 {
     public class PerformanceTestTests

@@ -67,6 +67,7 @@ namespace calnera.browser.runtime
             services.AddSingleton<IPreferencesService>(Browser.PreferencesService);
             services.AddSingleton<IExtensionRegistry>(Browser.ExtensionRegistry);
             services.AddSingleton<ILocationService>(Browser.LocationService);
+            services.AddSingleton<IDocumentHandler>(Browser.DocumentHandler);
             services.AddSingleton<IFeatureToggleService>(new PreferencesFeatureToggleService(Browser.PreferencesService));
             services.AddSingleton<IApplicationLifetime>(new ApplicationLifetime());
             services.AddSingleton<IImageFormatService>(new ImageFormatService());
