@@ -9,6 +9,7 @@ namespace projection
 	/// <summary>
 	/// Enum to decide which kind of data should be current data or intensity projection of frames, planes or channel.
 	/// </summary>
+#if false // repeat of ProjectionAxis in ProjectionAxis.cs, whose values the callers use
 	public enum ProjectionAxis
 	{
 		XYoverZ,
@@ -18,6 +19,7 @@ namespace projection
 		XZoverT,
 		YZoverT
 	}
+#endif
 
 	/// <summary>
 	/// Base for the projection calculators. Subclasses supply the scale, target pixel size, target
@@ -334,6 +336,42 @@ namespace projection
 			return false;
 		}
 
+		/// <summary>
+		/// Reads the tile from every plane (or time point) of the projection range and keeps the
+		/// per-pixel maximum (or minimum), then writes it to the same region of the target plane.
+		/// </summary>
+		protected override unsafe void ProcessTile(double scale, int targetChannel, int targetPlane, int targetFrame, Rectangle zoomedScopeBounds, Rectangle zoomedTileRegion, IProgressMonitor monitor)
+		{
+			Range range = getProjectionRange();
+			int channel = (int)m_info.SourceChannels[targetChannel];
+			PixelType pixelType = m_info.SourceScope.PixelType;
+			DataBuffer* source = DataBuffer.Create(zoomedTileRegion.Width, zoomedTileRegion.Height, pixelType);
+			DataBuffer* result = DataBuffer.Create(zoomedTileRegion.Width, zoomedTileRegion.Height, pixelType);
+			try
+			{
+				monitor.BeginTask("", (double)range.Size);
+				bool first = true;
+				for (int index = range.Start; index <= range.End && !monitor.IsCanceled; index++)
+				{
+					if (ReadChannelData(source, m_info.SourceScope, zoomedScopeBounds, zoomedTileRegion, targetPlane, targetFrame, index - 1, channel))
+					{
+						if (first)
+							Buffer.MemoryCopy((void*)source->Data, (void*)result->Data, result->Size, source->Size);
+						else
+							Util.MinMaxIntensityProjection(source, result, m_info.UseMinimumProjection);
+						first = false;
+					}
+					monitor.Worked(1);
+				}
+				if (!first && !monitor.IsCanceled)
+					m_info.TargetStorage.SetChannelData((void*)result->Data, zoomedTileRegion, targetChannel, targetPlane, targetFrame);
+			}
+			finally
+			{
+				DataBuffer.Free(source);
+				DataBuffer.Free(result);
+			}
+		}
 	}
 
 	// Helper
