@@ -9,6 +9,7 @@ using calnera.data.transformation.util;
 using calnera.data.transformation.geometry;
 using calnera.data.transformation.general;
 using projection;
+using Range = calnera.browser.filter.Range;
 
 namespace calnera.data.transformation.jobs
 {
