@@ -129,7 +129,7 @@ namespace projection
         {
             get
             {
-                var orthoMode = m_controlGroupProjection.Slider.Type == SliderControl.SliderType.Value;
+                var orthoMode = m_controlGroupProjection.Slider.Type == SliderControl.SliderType.Single;
                 GC.KeepAlive(this);
                 return orthoMode;
             }

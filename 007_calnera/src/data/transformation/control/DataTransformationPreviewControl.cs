@@ -950,7 +950,7 @@ namespace calnera.data.transformation.control
       if (button == m_singleSliceButton)
       {
         m_showMaximumProjection = false;
-        m_planeSlider.Type = SliderControl.SliderType.single;
+        m_planeSlider.Type = SliderControl.SliderType.Single;
         // Leaving range mode puts the single value in the middle of the previous range and then
         // widens the range to the full span.
         m_planeSlider.Value = (m_planeSlider.LeftValue + m_planeSlider.RightValue) / 2;
@@ -960,7 +960,7 @@ namespace calnera.data.transformation.control
       else
       {
         m_showMaximumProjection = true;
-        m_planeSlider.Type = SliderControl.SliderType.range;
+        m_planeSlider.Type = SliderControl.SliderType.Range;
         // Entering range mode starts with a five-plane window around the current value, clipped at
         // the ends.
         m_planeSlider.LeftValue = Math.Max(m_planeSlider.Minimum, m_planeSlider.Value - 2);
@@ -1573,7 +1573,7 @@ namespace calnera.data.transformation.control
       //
       // m_frameSlider
       //
-      m_frameSlider.Alignment = SliderControl.TrackAlignment.Center;
+      m_frameSlider.Alignment = SliderControl.TrackAlignment.Centered;
       m_frameSlider.Dock = DockStyle.Fill;
       m_frameSlider.Font = new Font("Segoe UI", 9F);
       m_frameSlider.LeftValue = 0;
@@ -1589,14 +1589,14 @@ namespace calnera.data.transformation.control
       m_toolTip.SetToolTip(m_frameSlider, "Move the slider to change the current time point.");
       m_frameSlider.TrackSize = 5;
       m_frameSlider.Value = 0;
-      m_frameSlider.ValueStyle = SliderControl.ValueSliderStyle.Rectangle;
+      m_frameSlider.ValueStyle = SliderControl.ValueSliderStyle.Bar;
       m_frameSlider.ValueToLabelConversion = null;
       m_frameSlider.ValueChanging += FrameSliderValueChanged;
       m_frameSlider.ValueChanged += FrameSliderValueChanged;
       //
       // m_planeSlider
       //
-      m_planeSlider.Alignment = SliderControl.TrackAlignment.Center;
+      m_planeSlider.Alignment = SliderControl.TrackAlignment.Centered;
       m_planeSlider.Dock = DockStyle.Fill;
       m_planeSlider.Font = new Font("Segoe UI", 9F);
       m_planeSlider.LeftValue = 0;
@@ -1615,7 +1615,7 @@ namespace calnera.data.transformation.control
       m_planeSlider.TrackGradientStopColor = SystemColors.Control;
       m_planeSlider.TrackSize = 5;
       m_planeSlider.Value = 0;
-      m_planeSlider.ValueStyle = SliderControl.ValueSliderStyle.Rectangle;
+      m_planeSlider.ValueStyle = SliderControl.ValueSliderStyle.Bar;
       m_planeSlider.ValueToLabelConversion = null;
       m_planeSlider.RangeChanged += PlaneSliderRangeChanged;
       m_planeSlider.ValueChanging += PlaneSliderValueChanged;
