@@ -718,19 +718,22 @@ EXPORT rc_t Scope_RemovePlanes(scope_t *s, int t, int z, int count) {
 }
 EXPORT rc_t Scope_InsertPlanes(scope_t *s, int t, int z, int count, const rect_t *rect) {
     rc_t rc = check_write(s->stack, 0x10); if (rc) return rc;
-    (void)t; (void)rect;
+    (void)t;
     if (z < 0 || z > s->sizeZ || count <= 0) return fail(RC_OUT_OF_BOUNDS, "Planes out of range");
+    /* the first planes of a scope without any set its plane rectangle */
+    if (s->sizeZ == 0 && rect && rect->width > 0 && rect->height > 0) { s->x = rect->x; s->y = rect->y; s->sizeX = rect->width; s->sizeY = rect->height; }
     return rebuild(s, s->sizeZ + count, s->sizeT, s->sizeC, z, count, 1, 0, 0, 0, 0, 0, 0, -1);
 }
 EXPORT rc_t Scope_RemoveFrames(scope_t *s, int t, int count) {
     rc_t rc = check_write(s->stack, 0x10); if (rc) return rc;
-    if (t < 0 || count <= 0 || t + count > s->sizeT || count >= s->sizeT) return fail(RC_OUT_OF_BOUNDS, "Frames out of range");
+    if (t < 0 || count <= 0 || t + count > s->sizeT) return fail(RC_OUT_OF_BOUNDS, "Frames out of range"); /* all may go, as before new ones are put in */
     return rebuild(s, s->sizeZ, s->sizeT - count, s->sizeC, 0, 0, 0, t, count, 0, 0, 0, 0, -1);
 }
 EXPORT rc_t Scope_InsertFrames(scope_t *s, int t, int count) {
     rc_t rc = check_write(s->stack, 0x10); if (rc) return rc;
     if (t < 0 || t > s->sizeT || count <= 0) return fail(RC_OUT_OF_BOUNDS, "Frames out of range");
-    return rebuild(s, s->sizeZ, s->sizeT + count, s->sizeC, 0, 0, 0, t, count, 1, 0, 0, 0, -1);
+    /* frames put into a scope without any start with no planes */
+    return rebuild(s, s->sizeT == 0 ? 0 : s->sizeZ, s->sizeT + count, s->sizeC, 0, 0, 0, t, count, 1, 0, 0, 0, -1);
 }
 EXPORT rc_t Scope_RemoveChannels(scope_t *s, int c, int count) {
     rc_t rc = check_write(s->stack, 0x10); if (rc) return rc;
