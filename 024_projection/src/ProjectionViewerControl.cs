@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using calnera.ImageAbstraction;
 
 using calnera.browser;
-using calnera.browser.plugins;
+// using calnera.browser.plugins; (not in this code base; nothing of it is used here)
 using calnera.browser.preferences;
 using calnera.shareui.controls;
 

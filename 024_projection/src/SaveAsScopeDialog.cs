@@ -6,7 +6,8 @@ using System.Windows.Forms;
 using BrowserControls;
 using BrowserControls.Dialogs;
 using calnera.browser;
-using calnera.browser.infrastructure;
+// using calnera.browser.infrastructure; (not in this code base; nothing of it is used here)
+using ScopeDescriptor = calnera.browser.labelprovider.ScopeDescriptor;
 using calnera.browser.labelprovider;
 using calnera.ImageAbstraction;
 using TeltaTec.Resources;
@@ -124,7 +125,7 @@ namespace projection
 
             // Without a document, or when the container forbids adding or replacing images, only
             // the New File button stays enabled.
-            if (document == null || !document.ImageContainer.IsModificationAllowed(Modifications.AddImage | Modifications.ReplaceImage))
+            if (document == null || !document.ImageContainer.IsModificationAllowed(Modifications.AddImageSet))
             {
                 for (int i = 0; i < m_optionValues.Length; ++i)
                     m_optionsPart.Buttons[i].Enabled = m_optionValues[i] == Option.NewFile;
