@@ -40,7 +40,7 @@ internal class ProjectionViewerModel : StackViewModel
 		base.SupportedFeatures &= ~ViewModelFeatures.ControlChannels;
 		ScopeDescription scopeDescription = new ScopeDescription();
 		scopeDescription.Channels = 1;
-		scopeDescription.PixelType = PixelType.Bit8;
+		scopeDescription.PixelType = PixelType.UInt8;
 		Document document = Browser.DocumentHandler.createTemporaryDocument(scopeDescription);
 		m_info.TargetStorage = ProjectionStorage.CreatePreviewStorage(document);
 	}
@@ -58,7 +58,7 @@ internal class ProjectionViewerModel : StackViewModel
 		}
 	}
 
-	public ViewerContext ViewerContext => m_viewModelEventHandler as ViewerContext;
+	public ViewerContext ViewerContext => ViewModelEventHandler as ViewerContext;
 
 	public event EventHandler<ProjectionModelChangedEventArgs> ProjectionModelChanged
 	{
