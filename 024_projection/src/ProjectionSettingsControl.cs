@@ -906,7 +906,7 @@ namespace projection
             this.m_fixedSlider.TabIndex = 4;
             this.m_fixedSlider.TabStop = false;
             this.m_fixedSlider.TickStyle = TickStyle.None;
-            this.m_fixedSlider.ValueStyle = SliderControl.ValueSliderStyle.Triangle;
+            this.m_fixedSlider.ValueStyle = SliderControl.ValueSliderStyle.Marker;
             fixedCaptionConverter = new SliderControl.SimpleValueToLabelConverter();
             this.m_fixedSlider.ValueToLabelConversion = fixedCaptionConverter;
             // 
@@ -1030,7 +1030,7 @@ namespace projection
             this.m_projectionSlider.TabStop = false;
             this.m_projectionSlider.TickStyle = TickStyle.None;
             this.m_projectionSlider.Type = SliderControl.SliderType.Range;
-            this.m_projectionSlider.ValueStyle = SliderControl.ValueSliderStyle.Triangle;
+            this.m_projectionSlider.ValueStyle = SliderControl.ValueSliderStyle.Marker;
             projectionCaptionConverter = new SliderControl.SimpleValueToLabelConverter();
             this.m_projectionSlider.ValueToLabelConversion = projectionCaptionConverter;
             // 
