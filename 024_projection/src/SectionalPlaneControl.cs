@@ -7,7 +7,7 @@ using calnera.browser.sectionalplane;
 using calnera.browser.commands;
 using calnera.browser.jobs;
 using calnera.objectstore.math;
-using calnera.objectstore.storage;
+// using calnera.objectstore.storage; (not in this code base; nothing of it is used here)
 using calnera.ImageAbstraction;
 using static calnera.Browser;
 using projection.viewer;
