@@ -114,8 +114,8 @@ internal partial class SectionalPlaneCalculator
         vertical.X *= sizeX;
         vertical.Y *= sizeY;
         vertical.Z *= sizeZ;
-        targetPixelSize.X = horizontal.Length / (double)num5;
-        targetPixelSize.Y = vertical.Length / (double)num6;
+        targetPixelSize = new PixelSize(horizontal.Length / (double)num5, targetPixelSize.Y, targetPixelSize.Z);
+        targetPixelSize = new PixelSize(targetPixelSize.X, vertical.Length / (double)num6, targetPixelSize.Z);
         // Corners are scaled after the pixel-size computation, which needs the unscaled edge
         // lengths.
         Point3D point3D = m_sectionalRect.BottomLeft * m_scale;

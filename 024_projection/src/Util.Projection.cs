@@ -116,7 +116,7 @@ namespace projection
 			}
 		}
 
-		private static unsafe double GetSample(DataBuffer* buffer, long index)
+		internal static unsafe double GetSample(DataBuffer* buffer, long index)
 		{
 			switch (buffer->PixelType)
 			{
@@ -129,7 +129,7 @@ namespace projection
 			}
 		}
 
-		private static unsafe void SetSample(DataBuffer* buffer, long index, double value)
+		internal static unsafe void SetSample(DataBuffer* buffer, long index, double value)
 		{
 			switch (buffer->PixelType)
 			{
