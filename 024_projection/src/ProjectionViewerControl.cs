@@ -13,6 +13,7 @@ using projection.viewer;
 
 using Document = calnera.browser.Document;
 using Bitmap = System.Drawing.Bitmap;
+using ViewerSettingsBuilder = calnera.shareui.controls.ViewerSettingsBuilder;
 
 namespace projection 
 {
