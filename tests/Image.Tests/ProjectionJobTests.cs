@@ -8,6 +8,7 @@ using calnera;
 using calnera.browser;
 using calnera.browser.image;
 using calnera.ImageAbstraction;
+using calnera.objectstore.math;
 using calnera.vision.launcher;
 using calneraPro;
 using projection;
@@ -39,7 +40,7 @@ namespace Image.Tests
             new ushort[] { 1, 6, 4, 9, 2, 3 },
         };
 
-        private ushort[] Project(ProjectionAxis axis, bool minimum, Rectangle expectedPlane)
+        private ushort[] Project(ProjectionAxis axis, bool minimum, Rectangle expectedPlane, Plane3D? sectionalPlane = null)
         {
             m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);
             var description = new ScopeDescription("scope1", 1, PixelType.UInt16, 1, 3, new Rectangle(0, 0, 3, 2));
@@ -63,7 +64,7 @@ namespace Image.Tests
                 UseMinimumProjection = minimum,
                 FullResolution = true,
             };
-            Browser.JobManager.schedule(new ProjectionCalculatorJob(info));
+            Browser.JobManager.schedule(sectionalPlane == null ? new ProjectionCalculatorJob(info) : (calnera.browser.jobs.Job)new SectionalPlaneCalculatorJob(info, sectionalPlane.Value));
             DateTime end = DateTime.Now.AddSeconds(10);
             while (Browser.JobManager.getAllJobs().Any() && DateTime.Now < end)
             {
@@ -92,6 +93,15 @@ namespace Image.Tests
             // XZ target: X across, one row per source plane, each the minimum over the two rows.
             ushort[] result = Project(ProjectionAxis.XZoverY, true, new Rectangle(0, 0, 3, 3));
             Assert.Equal(new ushort[] { 2, 1, 3, 6, 1, 2, 1, 2, 3 }, result);
+        }
+    
+        [Fact]
+        public void SectionalPlaneAcrossZ_ShowsThePlaneItCuts()
+        {
+            // A plane with a Z normal through z = 1 cuts the middle plane of the stack.
+            ushort[] result = Project(ProjectionAxis.XYoverZ, false, new Rectangle(0, 0, 3, 2),
+                new Plane3D(new Point3D(1, 1, 1), new Vector3D(0, 0, 1)));
+            Assert.Equal(Planes[1], result);
         }
     }
 }
