@@ -115,11 +115,11 @@ namespace calnera.analysisui.controls
 			bool disposeImage = false;
 			switch (ButtonState)
 			{
-				case global::BrowserControls.CalneraButtonBase.ButtonStates.Hover:
+				case global::BrowserControls.CalneraButtonBase.ButtonStates.Hot:
 					foregroundColor = SystemColors.ControlText;
 					backgroundColor = ProfessionalColors.ButtonSelectedHighlight;
 					break;
-				case global::BrowserControls.CalneraButtonBase.ButtonStates.Pressed:
+				case global::BrowserControls.CalneraButtonBase.ButtonStates.Pushed:
 					foregroundColor = SystemColors.ControlText;
 					backgroundColor = ProfessionalColors.ButtonPressedHighlight;
 					break;

@@ -181,11 +181,11 @@ namespace calnera.analysis.ui.settings
 					VisualStyleRenderer buttonRenderer, dropDownRenderer;
 					switch (state)
 					{
-						case ButtonStates.Hover:
+						case ButtonStates.Hot:
 							buttonRenderer = new VisualStyleRenderer(VisualStyleElement.ComboBox.DropDownButton.Hot);
 							dropDownRenderer = new VisualStyleRenderer(VisualStyleElement.Button.PushButton.Hot);
 							break;
-						case ButtonStates.Pressed:
+						case ButtonStates.Pushed:
 							buttonRenderer = new VisualStyleRenderer(VisualStyleElement.ComboBox.DropDownButton.Pressed);
 							dropDownRenderer = new VisualStyleRenderer(VisualStyleElement.Button.PushButton.Pressed);
 							break;
@@ -214,20 +214,20 @@ namespace calnera.analysis.ui.settings
 			{
 				switch (state)
 				{
-					case ButtonStates.Pressed:
-						ControlPaint.DrawButton(pevent.Graphics, dropDownRect, ButtonState.Pushed);
-						ControlPaint.DrawComboButton(pevent.Graphics, buttonRect, ButtonState.Pushed);
+					case ButtonStates.Pushed:
+						ControlPaint.DrawButton(pevent.Graphics, dropDownRect, System.Windows.Forms.ButtonState.Pushed);
+						ControlPaint.DrawComboButton(pevent.Graphics, buttonRect, System.Windows.Forms.ButtonState.Pushed);
 						break;
 
 					case ButtonStates.Disabled:
-						ControlPaint.DrawButton(pevent.Graphics, dropDownRect, ButtonState.Inactive);
-						ControlPaint.DrawComboButton(pevent.Graphics, buttonRect, ButtonState.Inactive);
+						ControlPaint.DrawButton(pevent.Graphics, dropDownRect, System.Windows.Forms.ButtonState.Inactive);
+						ControlPaint.DrawComboButton(pevent.Graphics, buttonRect, System.Windows.Forms.ButtonState.Inactive);
 						break;
 
 					case ButtonStates.Normal:
 					default:
-						ControlPaint.DrawButton(pevent.Graphics, dropDownRect, ButtonState.Normal);
-						ControlPaint.DrawComboButton(pevent.Graphics, buttonRect, ButtonState.Normal);
+						ControlPaint.DrawButton(pevent.Graphics, dropDownRect, System.Windows.Forms.ButtonState.Normal);
+						ControlPaint.DrawComboButton(pevent.Graphics, buttonRect, System.Windows.Forms.ButtonState.Normal);
 						break;
 				}
 			}
