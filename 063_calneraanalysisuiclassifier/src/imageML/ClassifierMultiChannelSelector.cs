@@ -385,7 +385,7 @@ namespace calnera.analysis.ui.classifier.imageML
             string[] mlChannels = m_mlOperation.Configuration.ChannelInfos.Select(info => info.Name).ToArray();
             ChannelIdentifier[] preSelection = m_mlOperation.Channels.Select(chRef => availableChannels.FirstOrDefault(ch => ch.Id == chRef.Id)).ToArray();  
 
-            ChannelMatchingForm channelSelection = new ChannelMatchingForm(m_operation, mlChannels, preSelection, availableChannels, m_operation.GetPrimaryInputPort());
+            imageML_deprecated.IlastikChannelMatchingForm channelSelection = new imageML_deprecated.IlastikChannelMatchingForm(m_operation, mlChannels, preSelection, availableChannels, m_operation.GetPrimaryInputPort());
             channelSelection.StartPosition = FormStartPosition.CenterScreen;
             if (channelSelection.ShowDialog() == DialogResult.OK)
             {

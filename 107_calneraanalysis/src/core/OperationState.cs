@@ -12,5 +12,6 @@ namespace calnera.analysis.core
 	    Error = 3,
 	    Running = 4,
 	    Finished = 5,
+	    Cancelled = 6, // the view parts (088) show the voxel output of a cancelled operation
     }
 }

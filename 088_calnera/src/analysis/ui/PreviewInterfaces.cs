@@ -25,6 +25,9 @@ namespace calnera.analysis.ui
         Reset,  // Called when parent operation is deserialized
         Status, // Called when parent operations status has changed
         OperationSettings, // Called when parent operation edits its parameters
+        // Kinds of change the classifier controls (063) send and handle
+        None, New, Local, Index, Calculation, ColorChanged, ExperimentBindings, GlobalContext, ImageLoaded, InputImageChange, UserThroughUI,
+        PARAMETER_NEWTESTIMAGE, PARAMETER_NUMBER_OF_INPUTCHANNELS_CHANGED, PARAMETER_CHANNELMAPPING_CHANGED,
     }
 
     public interface IToolsViewModel

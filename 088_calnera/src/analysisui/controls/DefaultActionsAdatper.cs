@@ -147,7 +147,7 @@ namespace calnera.analysisui.controls
             }
 
             // Revert is offered only after a failed execution.
-            this.m_revertMenuItem.Visible = (state == OperationState.ExecutionFailed);
+            this.m_revertMenuItem.Visible = (state == OperationState.Error);
             this.m_runMenuItem.Visible = isNew;
 
             if (this.m_resultMenuItem != null)
@@ -224,7 +224,7 @@ namespace calnera.analysisui.controls
                     }
                     break;
                 case ActionRevert:
-                    this.m_revertMenuItem.Visible = (state == OperationState.ExecutionFailed);
+                    this.m_revertMenuItem.Visible = (state == OperationState.Error);
                     this.m_revertMenuItem.PerformClick();
                     break;
                 case ActionRunTo:

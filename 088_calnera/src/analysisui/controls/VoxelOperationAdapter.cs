@@ -56,8 +56,8 @@ internal class VoxelOperationAdapter : IOperationActionAdapter
         if (m_setVoxelOutputMenuItem != null)
         {
             m_setVoxelOutputMenuItem.Enabled =
-                m_owner.OperationAdapter.State != OperationState.Executing
-                && m_owner.OperationAdapter.State != OperationState.ExecutingBlocking;
+                m_owner.OperationAdapter.State != OperationState.Running
+                && m_owner.OperationAdapter.State != OperationState.Running;
 
             var optionSelected = false;
 
