@@ -245,18 +245,18 @@ namespace calnera.analysis.ui.classifier.imageML
             {
                 if (!m_preview.IsVisible)
                 {
-                    return PreviewStates.NotVisible;
+                    return PreviewStates.Inactive;
                 }
                 else
                 {
-                    return PreviewStates.Visible;
+                    return PreviewStates.Active;
                 }
             }
             set
             {
                 if (PreviewState != value)
                 {
-                    m_preview.IsVisible = value == PreviewStates.Visible;
+                    m_preview.IsVisible = value == PreviewStates.Active;
                     PreviewStateChanged?.Invoke(this, EventArgs.Empty);
                 }
             }

@@ -164,7 +164,7 @@ namespace calnera.analysis.ui.classifier.imageML
             // one column fewer.
             int numColumns = 3;
 
-            if (configuration != null && calnera.analysis.ui.classifier.util.MLUIutil.CheckForNewerVersionInDocument(configuration, m_metaInfoHelper, m_operation))
+            if (configuration != null && calnera.analysis.classifier.MLUIutil.CheckForNewerVersionInDocument(configuration, m_metaInfoHelper, m_operation))
             {
                 refreshButton.Visible = true;
                 m_refreshbuttonPanel.Visible = true;

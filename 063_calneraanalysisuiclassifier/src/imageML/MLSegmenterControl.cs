@@ -145,7 +145,7 @@ namespace calnera.analysis.ui.classifier.imageML
         protected override void UpdateTrainingPanelUI(MLPixelOperationConfig configuration = null)
         {
 
-            if ((configuration != null) && calnera.analysis.ui.classifier.util.MLUIutil.CheckForNewerVersionInDocument(configuration, m_metaInfoHelper, m_operation))
+            if ((configuration != null) && calnera.analysis.classifier.MLUIutil.CheckForNewerVersionInDocument(configuration, m_metaInfoHelper, m_operation))
             {
                 refreshButton.Visible = true;
                 // The refresh button takes the last column, so the name panel spans two columns;

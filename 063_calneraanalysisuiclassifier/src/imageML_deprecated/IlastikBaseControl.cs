@@ -222,12 +222,12 @@ namespace calnera.analysis.ui.classifier.imageML_deprecated
         public event EventHandler PreviewSupportChanged;
         public PreviewStates PreviewState
         {
-            get => m_preview.IsVisible ? PreviewStates.Visible : PreviewStates.Hidden;
+            get => m_preview.IsVisible ? PreviewStates.Active : PreviewStates.Inactive;
             set
             {
                 if (PreviewState != value)
                 {
-                    m_preview.IsVisible = (value == PreviewStates.Visible);
+                    m_preview.IsVisible = (value == PreviewStates.Active);
                     PreviewStateChanged?.Invoke(this, EventArgs.Empty);
                 }
             }
