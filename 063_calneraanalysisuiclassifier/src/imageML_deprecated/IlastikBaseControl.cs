@@ -236,8 +236,8 @@ namespace calnera.analysis.ui.classifier.imageML_deprecated
         /// Preview works only in the 2D viewer.
         /// </summary>
         public bool IsPreviewSupported => m_preview?.Context != null && m_preview.Context.getViewerFactoryId() == "stackviewmodule.viewer.2D" ? true : false;
-        public OutputVisualization OutputControlVisualization => OutputVisualization.Both;
-        public OutputVisualization OutputDialogVisualization => OutputVisualization.Both;
+        public OutputVisualization OutputControlVisualization => OutputVisualization.All;
+        public OutputVisualization OutputDialogVisualization => OutputVisualization.All;
         public string AdditionalInformationAboutOutputs => string.Empty;
 
         #endregion

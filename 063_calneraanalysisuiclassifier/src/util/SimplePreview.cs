@@ -547,7 +547,7 @@ namespace calnera.analysis.ui.classifier.util
     { get { return null; } set { } }
 
     PreviewLayerType IPreviewSettingsAdapter.ActiveLayerType
-    { get { return PreviewLayerType.Normal; } }
+    { get { return PreviewLayerType.Z; } }
 
     #endregion IPreviewSettingsAdapter Member
 
@@ -616,7 +616,7 @@ namespace calnera.analysis.ui.classifier.util
         //
         Operation filter = m_operation as Operation;
 
-        if (null == filter || null == filter.Adapter || filter.Adapter.State != OperationState.OS_Initialized || !filter.IsPrimaryInputConnected)
+        if (null == filter || null == filter.Adapter || filter.Adapter.State != OperationState.Configured || !filter.IsPrimaryInputConnected)
           return;
 
         //
