@@ -722,7 +722,7 @@ namespace calnera.analysis.ui.classifier.util
 
         JobManager.schedule(job);
 
-        stack.ActivePreview = ActivePreview.AP_generating;
+        stack.ActivePreview = ActivePreview.Preview;
       }
       finally
       {
@@ -760,7 +760,7 @@ namespace calnera.analysis.ui.classifier.util
 
       StackViewModel stack = m_context?.getStackViewModel();
       if (stack != null)
-        stack.ActivePreview = ActivePreview.AP_none;
+        stack.ActivePreview = ActivePreview.None;
     }
 
     // | Preview (output) |
