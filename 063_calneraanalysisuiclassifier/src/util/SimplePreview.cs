@@ -832,7 +832,7 @@ namespace calnera.analysis.ui.classifier.util
           }
 
           previewLayer.update();
-          previewLayer.Invalidate();
+          previewLayer.invalidateAll();
 
         }
       });
