@@ -74,5 +74,28 @@ namespace AnalysisUI.Tests
                 Assert.Same(PixelTypeComponent.G, model.SelectedTypedOptions.Single().Item.Value.Component);
             }
         }
+
+        [Fact]
+        public void ChannelSelectionControlOffersTheChannelsOfTheEarlierStep()
+        {
+            var experiment = new Experiment(new PipelineDescriptor("test"), new NullErrorHandler());
+            AnalysisCommands.AddOperation(experiment, new StepDescriptor("source", OperationCategory.VoxelOperations, true));
+            AnalysisCommands.AddOperation(experiment, new StepDescriptor("classify", OperationCategory.CreateObjectsOperations, false));
+            OutputPort output = experiment.Pipeline.Items[0].Operation.GetPrimaryOutputPort();
+            output.Extent = new Extent((IReadOnlyExtent)null) { Channels = ChannelIdentifierBuilder.FromChannels(output, new[] { 0, 1 }, PixelType.Gray16) };
+
+            if (calnera.Browser.PreferencesService == null)
+                calnera.Browser.PreferencesService = new calnera.browser.preferences.FilePreferencesService(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "analysisui-tests-preferences.xml"));
+            using (var control = new calnera.analysis.ui.settings.ChannelSelectionControl())
+            {
+                var adapter = new calnera.analysis.ui.settings.InputPortChannelSelectionAdapter(control);
+                adapter.SetSource(experiment.Pipeline.Items[1].Operation);
+
+                Assert.Equal(output.Extent.Channels.Select(c => c.Id), control.GetAllChannels().Select(item => item.Channel.Id));
+                // An id the step does not put out is dropped from the selection.
+                control.SetSelectedChannels(new[] { new InputId(output.Extent.Channels[1].Id), new InputId("gone") });
+                Assert.Equal(new[] { output.Extent.Channels[1].Id }, control.GetSelectedChannels().Select(c => c.Id));
+            }
+        }
     }
 }
