@@ -547,7 +547,7 @@ namespace calnera.analysis.ui.classifier.util
     { get { return null; } set { } }
 
     PreviewLayerType IPreviewSettingsAdapter.ActiveLayerType
-    { get { return PreviewLayerType.Normal; } }
+    { get { return PreviewLayerType.Z; } }
 
     #endregion IPreviewSettingsAdapter Member
 
@@ -616,7 +616,7 @@ namespace calnera.analysis.ui.classifier.util
         //
         Operation filter = m_operation as Operation;
 
-        if (null == filter || null == filter.Adapter || filter.Adapter.State != OperationState.OS_Initialized || !filter.IsPrimaryInputConnected)
+        if (null == filter || null == filter.Adapter || filter.Adapter.State != OperationState.Configured || !filter.IsPrimaryInputConnected)
           return;
 
         //
@@ -722,7 +722,7 @@ namespace calnera.analysis.ui.classifier.util
 
         JobManager.schedule(job);
 
-        stack.ActivePreview = ActivePreview.AP_generating;
+        stack.ActivePreview = ActivePreview.Preview;
       }
       finally
       {
@@ -760,7 +760,7 @@ namespace calnera.analysis.ui.classifier.util
 
       StackViewModel stack = m_context?.getStackViewModel();
       if (stack != null)
-        stack.ActivePreview = ActivePreview.AP_none;
+        stack.ActivePreview = ActivePreview.None;
     }
 
     // | Preview (output) |
@@ -832,7 +832,7 @@ namespace calnera.analysis.ui.classifier.util
           }
 
           previewLayer.update();
-          previewLayer.Invalidate();
+          previewLayer.invalidateAll();
 
         }
       });
