@@ -13,6 +13,7 @@ namespace calnera.objectstore.excelexport
         Track = 4,
         TrackInSeconds = 5,
         MasterDetails = 6,
-        MasterSingleDetails = 7
+        MasterSingleDetails = 7,
+        SingleTable = Simple, SingleTableWithSummary = SimpleWithSummary, StatisticPerTrack = Track, StatisticPerTrackAsTime = TrackInSeconds, MasterDetailsCombined = MasterSingleDetails
     }
 }

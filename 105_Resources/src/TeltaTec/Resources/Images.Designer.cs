@@ -1919,5 +1919,65 @@ namespace TeltaTec.Resources {
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
-    }
+    }        
+        /// <summary>
+        ///   Sucht eine lokalisierte Ressource vom Typ System.Drawing.Bitmap.
+        /// </summary>
+        public static global::System.Drawing.Bitmap Intersect_16x {
+            get {
+                object obj = ResourceManager.GetObject("Intersect_16x", resourceCulture);
+                return ((global::System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Sucht eine lokalisierte Ressource vom Typ System.Drawing.Bitmap.
+        /// </summary>
+        public static global::System.Drawing.Bitmap Label_16x {
+            get {
+                object obj = ResourceManager.GetObject("Label_16x", resourceCulture);
+                return ((global::System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Sucht eine lokalisierte Ressource vom Typ System.Drawing.Bitmap.
+        /// </summary>
+        public static global::System.Drawing.Bitmap Number_16x {
+            get {
+                object obj = ResourceManager.GetObject("Number_16x", resourceCulture);
+                return ((global::System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Sucht eine lokalisierte Ressource vom Typ System.Drawing.Bitmap.
+        /// </summary>
+        public static global::System.Drawing.Bitmap Search_16xMD {
+            get {
+                object obj = ResourceManager.GetObject("Search_16xMD", resourceCulture);
+                return ((global::System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Sucht eine lokalisierte Ressource vom Typ System.Drawing.Bitmap.
+        /// </summary>
+        public static global::System.Drawing.Bitmap Union_16x {
+            get {
+                object obj = ResourceManager.GetObject("Union_16x", resourceCulture);
+                return ((global::System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Sucht eine lokalisierte Ressource vom Typ System.Drawing.Bitmap.
+        /// </summary>
+        public static global::System.Drawing.Bitmap clear_filter_icon_16 {
+            get {
+                object obj = ResourceManager.GetObject("clear_filter_icon_16", resourceCulture);
+                return ((global::System.Drawing.Bitmap)(obj));
+            }
+        }
+
 }

@@ -535,7 +535,7 @@ namespace calnera.objectstoreui.dialog
                 // specific clicked cell; the delete goes through the action manager and is logged
                 // as a shortcut.
                 var selection = new ContextMenuSelection(m_gridView, -1, -1);
-                calnera.browser.BrowserUI.ActionManager.runActionWithLogging("objectstoreui.actions.DeleteObjects", ViewerContext, selection, "shortcut");
+                calnera.BrowserUI.ActionManager.runActionWithLogging("objectstoreui.actions.DeleteObjects", ViewerContext, selection, "shortcut");
             }
         }
 

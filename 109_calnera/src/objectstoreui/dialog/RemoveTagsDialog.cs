@@ -26,7 +26,7 @@ namespace calnera.objectstoreui.dialog
       IImage5D scope;
 
       ObjectViewSettings  settings = viewerContext.getStackViewModel().ObjectSettings;
-      IObjectStoreFactory factory  = document.GetStore(settings.UseAnalysis);
+      IObjectStoreFactory factory  = DocumentObjectStore.GetStore(document, settings.UseAnalysis);
       {
         scope = viewerContext.getStackViewModel().getScope();
       }
