@@ -1919,7 +1919,7 @@ namespace TeltaTec.Resources {
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
-    }        
+        
         /// <summary>
         ///   Sucht eine lokalisierte Ressource vom Typ System.Drawing.Bitmap.
         /// </summary>
@@ -1979,5 +1979,5 @@ namespace TeltaTec.Resources {
                 return ((global::System.Drawing.Bitmap)(obj));
             }
         }
-
+    }
 }
