@@ -113,7 +113,7 @@ namespace calnera.objectstoreui.dialog
                                        .ToArray(),
       };
 
-      m_controller.ConfigureSummary(setting, updateColumns: true);
+      m_controller.ConfigureSummary(setting, logUsage: true);
 
       // Reads back from the model rather than the requested setting, so the check mark shows what
       // the controller actually applied.

@@ -24,7 +24,7 @@ namespace calnera.objectstoreui.excelexport
 
 			// Unit comes from the grid column; GetExportFeatures carries units only for features
 			// in its initial selection.
-			return gridView.GetFeatureColumns(includeAdditionalDescriptor: false).Select(col => new ExportFeature()
+			return gridView.GetFeatureColumns(excludeFixed: false).Select(col => new ExportFeature()
 				{
 					Id = col.Feature.Id,
 					Value = col.ValueIndex,
