@@ -14,6 +14,7 @@ namespace calnera.objectstore.excelexport
         TrackInSeconds = 5,
         MasterDetails = 6,
         MasterSingleDetails = 7,
-        SingleTable = Simple, SingleTableWithSummary = SimpleWithSummary, StatisticPerTrack = Track, StatisticPerTrackAsTime = TrackInSeconds, MasterDetailsCombined = MasterSingleDetails
+        SingleTable = Simple, SingleTableWithSummary = SimpleWithSummary, StatisticPerTrack = Track, StatisticPerTrackAsTime = TrackInSeconds, MasterDetailsCombined = MasterSingleDetails,
+        MainAndDetailFeatures = MasterDetails, DetailFeaturesWithMainFeatures = MasterDetails, DetailFeaturesFlat = MasterSingleDetails
     }
 }

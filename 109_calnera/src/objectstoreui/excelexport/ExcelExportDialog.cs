@@ -59,7 +59,7 @@ namespace calnera.objectstoreui.excelexport
 			m_reportControl.SelectionChanged += OnReportChanged;
 
 			m_filePart.Name = "Save As:";
-			m_filePart.ExportFormat = ExportFormatTypes.Excel;
+			m_filePart.ExportFormat = ExportFormatTypes.ExcelXml;
 			m_filePart.ExportFormatChanged += OnExportFileFormatChanged;
 
 			m_mainFeaturesPart.Name = "Features:";
@@ -211,7 +211,7 @@ namespace calnera.objectstoreui.excelexport
 		/// </summary>
 		private Status ValidateSelectedFeatures(MultiFeatureItemDialogPart part)
 		{
-			if (part.Enabled && m_filePart.ExportFormat == ExportFormatTypes.Excel)
+			if (part.Enabled && m_filePart.ExportFormat == ExportFormatTypes.ExcelXml)
 			{
 				var firstPointsFeature = part.Items.Where(x => x.Feature.Id == "calnera.analysis.features.points").FirstOrDefault();
 
@@ -237,7 +237,7 @@ namespace calnera.objectstoreui.excelexport
 		{
 			bool warning = false;
 
-			if (m_filePart.ExportFormat == ExportFormatTypes.Excel)
+			if (m_filePart.ExportFormat == ExportFormatTypes.ExcelXml)
 			{
 				switch (m_selectionPart.SelectedIndex)
 				{
