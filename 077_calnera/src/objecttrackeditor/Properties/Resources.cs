@@ -49,5 +49,21 @@ namespace calnera.objecttrackeditor.Properties
         internal static System.Drawing.Bitmap track_tool_icon_24 => (System.Drawing.Bitmap)GetObject(nameof(track_tool_icon_24));
         internal static System.Drawing.Bitmap track_tool_icon_32 => (System.Drawing.Bitmap)GetObject(nameof(track_tool_icon_32));
         internal static System.Drawing.Bitmap track_tool_icon_48 => (System.Drawing.Bitmap)GetObject(nameof(track_tool_icon_48));
+        internal static byte[] cursorConnect => (byte[])GetObject(nameof(cursorConnect));
+        internal static byte[] cursorDefault => (byte[])GetObject(nameof(cursorDefault));
+        internal static byte[] cursorInvalid => (byte[])GetObject(nameof(cursorInvalid));
+        internal static byte[] cursorMove => (byte[])GetObject(nameof(cursorMove));
+        internal static byte[] cursorSplit => (byte[])GetObject(nameof(cursorSplit));
+        internal static byte[] cursorSplitAndConnect => (byte[])GetObject(nameof(cursorSplitAndConnect));
+        internal static System.Drawing.Bitmap remove_and_split_button_icon_16 => (System.Drawing.Bitmap)GetObject(nameof(remove_and_split_button_icon_16));
+        internal static System.Drawing.Bitmap remove_button_icon_16 => (System.Drawing.Bitmap)GetObject(nameof(remove_button_icon_16));
+        internal static System.Drawing.Bitmap split_after_button_icon_16 => (System.Drawing.Bitmap)GetObject(nameof(split_after_button_icon_16));
+        internal static System.Drawing.Bitmap split_before_button_icon_16 => (System.Drawing.Bitmap)GetObject(nameof(split_before_button_icon_16));
+        internal static System.Drawing.Bitmap split_button_icon_16 => (System.Drawing.Bitmap)GetObject(nameof(split_button_icon_16));
+        internal static System.Drawing.Bitmap trackeditor_icon_16 => (System.Drawing.Bitmap)GetObject(nameof(trackeditor_icon_16));
+        internal static System.Drawing.Bitmap trackeditor_icon_24 => (System.Drawing.Bitmap)GetObject(nameof(trackeditor_icon_24));
+        internal static System.Drawing.Bitmap trackeditor_icon_32 => (System.Drawing.Bitmap)GetObject(nameof(trackeditor_icon_32));
+        internal static System.Drawing.Bitmap trackeditor_icon_48 => (System.Drawing.Bitmap)GetObject(nameof(trackeditor_icon_48));
+        internal static byte[] trackeditor_icon_svg => (byte[])GetObject(nameof(trackeditor_icon_svg));
     }
 }

@@ -568,6 +568,52 @@ namespace calnera.objectstoreui.statistics
             m_visualization.Tooltip = tooltip;
         }
 
+        private void OnXFeatureButtonClicked(object sender, EventArgs e)
+        {
+            SelectAxisFeature(xAxis: true);
+        }
+
+        private void OnYFeatureButtonClicked(object sender, EventArgs e)
+        {
+            SelectAxisFeature(xAxis: false);
+        }
+
+        /// <summary>
+        /// Lets the user pick the numeric feature value of an axis among the features of the
+        /// viewed scope; a new choice reloads the data.
+        /// </summary>
+        private void SelectAxisFeature(bool xAxis)
+        {
+            var scope = m_viewerContext?.getStackViewModel()?.getScope()?.ToScopeDescription();
+            using (var dialog = new calnera.objectstoreui.features.SingleFeatureSelectionDialog { StartPosition = FormStartPosition.CenterParent })
+            {
+                dialog.FeatureTreeView.Initialize(feature => scope == null || feature.IsScopeSupported(scope),
+                                                  (feature, valueIndex) => feature.GetValueType(valueIndex).IsNumeric());
+                if (dialog.ShowDialog(this) != DialogResult.OK)
+                {
+                    return;
+                }
+                var item = dialog.FeatureTreeView.GetSelectedItem();
+                if (item == null)
+                {
+                    return;
+                }
+                if (xAxis)
+                {
+                    m_features.XDescriptor = item.Feature;
+                    m_features.XIndex = item.ValueIndex;
+                }
+                else
+                {
+                    m_features.YDescriptor = item.Feature;
+                    m_features.YIndex = item.ValueIndex;
+                }
+            }
+            UpdateFeature(m_xFeatureButton, m_xFeatureScale, m_features.XDescriptor, m_features.XIndex, xAxis: true, DetermineFeatureButtonSize());
+            UpdateFeature(m_yFeatureButton, m_yFeatureScale, m_features.YDescriptor, m_features.YIndex, xAxis: false, DetermineFeatureButtonSize());
+            LoadData(loadAll: true, loadSelected: true);
+        }
+
         /// <summary>
         /// Each chart mode needs both axis features and does nothing without them. Only the
         /// timeline reloads data; the other modes just redraw what is loaded.

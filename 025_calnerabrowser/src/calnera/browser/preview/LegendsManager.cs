@@ -8,7 +8,7 @@ namespace calnera.browser
     /// The colour legends of the viewers. A viewer shows at most one preview legend, for the
     /// dynamic colouring of the objects an operation preview draws.
     /// </summary>
-    public class LegendsManager
+    public partial class LegendsManager
     {
         private static readonly ObjectColoringMode[] LegendColorModes =
         {
