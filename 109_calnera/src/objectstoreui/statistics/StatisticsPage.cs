@@ -829,7 +829,7 @@ namespace calnera.objectstoreui.statistics
                 }
                 catch
                 {
-                    MessageBox.Show("An unknown error occurred trying to write data to the clipboard.", Browser.Product.GetApplicationName(), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    System.Windows.Forms.MessageBox.Show("An unknown error occurred trying to write data to the clipboard.", Browser.Product.GetApplicationName(), MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
         }
