@@ -1214,7 +1214,7 @@ namespace calnera.objectstoreui.statistics
             {
                 switch (e.Change)
                 {
-                    case ProgressMonitorChanges.PercentDone:
+                    case ProgressMonitorChanges.Progress:
                         if (m_progressPanel.ProgressBarValue != sender.Percentage)
                         {
                             m_progressPanel.IsProgressBarVisible = true;
