@@ -25,11 +25,11 @@ namespace calnera.objectstoreui.statistics
     /// </summary>
     class DataItemCalculator
     {
-        public static void LoadDataItems( StackViewModel model, bool primary,
+        public static void LoadDataItems( StackViewModel model, bool firstDocument,
             List<DataItem> items, List<DataGroup> groups, DataItemFeatures features,
             IProgressMonitor monitor )
         {
-            var loader = new DataItemFeatureLoaderInstance( model, primary, features, monitor );
+            var loader = new DataItemFeatureLoaderInstance( model, firstDocument, features, monitor );
             loader.LoadDataItems( items, groups );
         }
 

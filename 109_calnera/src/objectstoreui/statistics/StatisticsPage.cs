@@ -1330,7 +1330,7 @@ namespace calnera.objectstoreui.statistics
                 case ObjectFilterMode.WholeObjectStore:
                 case ObjectFilterMode.SelectedObjects:
                     // based on selected objects
-                    DataItemCalculator.LoadSelectedDataItems(stackViewModel, ruleContext, includeSubObjects: true, data.Items1, data.Groups1, m_features, monitor);
+                    DataItemCalculator.LoadSelectedDataItems(stackViewModel, ruleContext, primary: true, data.Items1, data.Groups1, m_features, monitor);
                     break;
 
                 case ObjectFilterMode.SameInOtherDocument:
