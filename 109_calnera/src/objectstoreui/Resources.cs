@@ -32,6 +32,9 @@ namespace calnera.objectstoreui
         internal static System.Drawing.Bitmap GotoRow_16x => (System.Drawing.Bitmap)GetObject(nameof(GotoRow_16x));
         internal static System.Drawing.Bitmap MasterDetails_16x => (System.Drawing.Bitmap)GetObject(nameof(MasterDetails_16x));
         internal static System.Drawing.Bitmap OfficeExcel2013Logo_16x => (System.Drawing.Bitmap)GetObject(nameof(OfficeExcel2013Logo_16x));
+        internal static System.Drawing.Bitmap ComputedColumn_16x => (System.Drawing.Bitmap)GetObject(nameof(ComputedColumn_16x));
+        internal static System.Drawing.Bitmap EditCommandColumn_16x => (System.Drawing.Bitmap)GetObject(nameof(EditCommandColumn_16x));
+        internal static System.Drawing.Bitmap Rename_16x => (System.Drawing.Bitmap)GetObject(nameof(Rename_16x));
         internal static System.Drawing.Bitmap Search_16xMD => (System.Drawing.Bitmap)GetObject(nameof(Search_16xMD));
         internal static System.Drawing.Bitmap SplitScreenHorizontal_16x => (System.Drawing.Bitmap)GetObject(nameof(SplitScreenHorizontal_16x));
         internal static System.Drawing.Bitmap add_object_tool_icon_24 => (System.Drawing.Bitmap)GetObject(nameof(add_object_tool_icon_24));

@@ -10,6 +10,8 @@ using calnera.objectstore.features;
 using calnera.objectstoreui.data;
 using calnera.objectstoreui.featureeditors;
 using BrowserControls;
+using ObjectStoreUI = calnera.objectstoreui;
+using MessageBox = System.Windows.Forms.MessageBox;
 
 using TeltaTec;
 
