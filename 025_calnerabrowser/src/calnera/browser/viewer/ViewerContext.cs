@@ -37,6 +37,8 @@ namespace calnera.browser
         public event ChannelVisibilityChangedEventHandler ChannelVisibilityChanged;
         public event EventHandler ViewerTypeChanging;
         public event EventHandler ViewerTypeChanged;
+        /// <summary>Raised when the viewer of a new type has made its view model (with its layers).</summary>
+        public event EventHandler ViewerInitialized;
 
         public Document getDocument()
         {
@@ -93,6 +95,7 @@ namespace calnera.browser
             m_viewModel = factory != null ? factory.createViewModel(this) : new StackViewModel(this);
             getStackViewModel()?.setScope(m_document?.ImageContainer?.DefaultImage);
             ViewerTypeChanged?.Invoke(this, EventArgs.Empty);
+            ViewerInitialized?.Invoke(this, EventArgs.Empty);
         }
 
         public Rectangle getViewerBounds()
