@@ -25,6 +25,9 @@ namespace calnera.vision.remote.v1 {
     [pbr::OriginalName("ImportStarted")] ImportStarted = 4,
     [pbr::OriginalName("ImportCanceled")] ImportCanceled = 8,
     [pbr::OriginalName("ImportFinished")] ImportFinished = 16,
+    [pbr::OriginalName("ExportFinished")] ExportFinished = 32,
+    [pbr::OriginalName("ExportFailed")] ExportFailed = 64,
+    [pbr::OriginalName("ExportAborted")] ExportAborted = 128,
   }
 
   #endregion
