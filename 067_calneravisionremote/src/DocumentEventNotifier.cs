@@ -4,6 +4,7 @@ using calnera.browser;
 using calnera.browser.importexport;
 using calnera.browser.jobs;
 using calnera.vision.remote.v1;
+using DocumentReference = calnera.vision.remote.v1.DocumentReference;
 
 namespace calnera.vision.remote;
 

@@ -7,6 +7,7 @@ using Google.Protobuf;
 using Google.Protobuf.WellKnownTypes;
 using Grpc.Core;
 using Microsoft.Extensions.Logging;
+using PipelineService = calnera.vision.remote.v1.PipelineService;
 
 namespace calnera.vision.remote;
 

@@ -16,7 +16,7 @@ namespace Remote.Tests
                 list.Documents.Add(new DocumentInfo
                 {
                     Document = new DocumentReference { FilePath = "/data/a.czi" },
-                    Scopes = { new ScopeInfo { Name = "scene 1", SizeX = 0.5, Width = 640, Height = 480, Channels = 3, PixelType = PixelType.Uint16 } },
+                    Scopes = { new ScopeInfo { Name = "scene 1", SizeX = 0.5, Width = 640, Height = 480, Channels = 3, PixelType = PixelType.PixelTypeUint16 } },
                 });
                 return Task.FromResult(list);
             }
@@ -36,7 +36,7 @@ namespace Remote.Tests
                 var list = client.GetAllOpenDocuments(new Empty());
                 var document = Assert.Single(list.Documents);
                 Assert.Equal("/data/a.czi", document.Document.FilePath);
-                Assert.Equal(PixelType.Uint16, document.Scopes[0].PixelType);
+                Assert.Equal(PixelType.PixelTypeUint16, document.Scopes[0].PixelType);
                 Assert.Equal(480, document.Scopes[0].Height);
 
                 var ex = Assert.Throws<RpcException>(() => client.SupportsOpenCZI(new Empty()));

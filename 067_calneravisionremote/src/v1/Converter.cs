@@ -190,7 +190,7 @@ internal static class Converter
     public static interop.LightingProperties LightingProperties(SetLightingRequest props)
     {
         // Assigned directly, so the protobuf and interop light modes must match.
-        interop.LightMode mode = props.Mode;
+        interop.LightMode mode = (interop.LightMode)props.Mode;
         return new interop.LightingProperties
         {
             Azimuth = props.Azimuth,
@@ -225,22 +225,22 @@ internal static class Converter
         }
         // Ranges come in normalised to 0–1 and are scaled to the pixel type's maximum; for
         // example, 0.5 on UnsignedShort gives 32768. Other pixel types leave the range untouched.
-        if (image.PixelType == PixelType.UnsignedByte)
+        if (image.PixelType == ImageAbstraction.PixelType.UInt8)
         {
             command.RangeMax = Math.Round(channel.RangeMax * 255.0);
             command.RangeMin = Math.Round(channel.RangeMin * 255.0);
         }
-        else if (image.PixelType == PixelType.UnsignedShort)
+        else if (image.PixelType == ImageAbstraction.PixelType.UInt16)
         {
             command.RangeMax = Math.Round(channel.RangeMax * 65535.0);
             command.RangeMin = Math.Round(channel.RangeMin * 65535.0);
         }
-        else if (image.PixelType == PixelType.UnsignedInteger)
+        else if (image.PixelType == ImageAbstraction.PixelType.UInt32)
         {
             command.RangeMax = Math.Round(channel.RangeMax * 4294967295.0);
             command.RangeMin = Math.Round(channel.RangeMin * 4294967295.0);
         }
-        else if (image.PixelType == PixelType.Float)
+        else if (image.PixelType == ImageAbstraction.PixelType.Float32)
         {
             command.RangeMax = Math.Round(channel.RangeMax * float.MaxValue);
             command.RangeMin = Math.Round(channel.RangeMin * float.MaxValue);

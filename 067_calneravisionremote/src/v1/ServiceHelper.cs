@@ -13,7 +13,7 @@ namespace calnera.vision.remote.v1
 	{
 		private static ILogger Logger = LogManager.GetLogger(typeof(ServiceHelper));
 
-		public static async Task<ViewerContext> GetViewerContext(DocumentReference documentReference)
+		public static async Task<ViewerContext> GetViewerContext(this DocumentReference documentReference)
 		{
 			var maxRetries = 20;
 			for (int i = 0; i < maxRetries; i++)

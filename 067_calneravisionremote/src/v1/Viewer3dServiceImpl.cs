@@ -49,7 +49,7 @@ namespace calnera.vision.remote.v1
                 // The factory check runs before the current-viewer check, so a missing 3D
                 // extension is reported as NotFound even when the context claims the 3D viewer is
                 // active.
-                if (ExtensionRegistry.ViewerFactories.getViewerFactory(ViewerType) == null)
+                if (BrowserUI.ExtensionRegistry.ViewerFactories.getViewerFactory(ViewerType) == null)
                 {
                     Logger.Error($"Viewer extension {ViewerType} is not registered to {Product.GetApplicationName()}");
                     throw new RpcException(new Grpc.Core.Status(StatusCode.NotFound, "Unknown viewer."));
@@ -63,7 +63,7 @@ namespace calnera.vision.remote.v1
                     throw new RpcException(new Grpc.Core.Status(StatusCode.OK, "3D Viewer is already selected."));
                 }
 
-                Browser.ExecuteCommand(CommandFactory.getChangeViewerTypeCommand(ViewerType, viewerContext));
+                Browser.ExecuteCommand(BrowserUI.CommandFactory.getChangeViewerTypeCommand(ViewerType, viewerContext));
 
                 return new Empty();
             });

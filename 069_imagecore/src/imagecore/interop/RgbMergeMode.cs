@@ -6,6 +6,7 @@ namespace imagecore.interop
 	public enum RgbMergeMode
 	{
 		Maximum,
-		Additive
+		Additive,
+		Screen = Maximum, Sum = Additive, Rgb = Additive, Hsv = Maximum // the names of the remote API (067)
 	}
 }

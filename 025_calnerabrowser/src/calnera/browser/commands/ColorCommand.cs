@@ -6,7 +6,7 @@ namespace calnera.browser.commands
     /// Changes the display settings of one channel of an image: its range, gamma, brightness,
     /// contrast or colour gradient. Settings left null stay as they are.
     /// </summary>
-    public class ColorCommand : UndoableCommand
+    public partial class ColorCommand : UndoableCommand
     {
         private readonly IImage5D m_image;
         private readonly int m_channel;
@@ -62,6 +62,7 @@ namespace calnera.browser.commands
             {
                 next.Gradient = Gradient.Clone();
             }
+            ApplyGradation(next);
             m_after = next;
             Apply(m_after);
             return true;

@@ -257,7 +257,7 @@ namespace calnera.browser
             setVisibleChannels((visible ? channels.Concat(new[] { channel }) : channels.Where(c => c != channel)).ToArray());
         }
 
-        public virtual double getZoomFactor()
+        public override double getZoomFactor()
         {
             return m_zoomFactor;
         }
