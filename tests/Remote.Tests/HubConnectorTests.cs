@@ -16,6 +16,7 @@ using Xunit;
 namespace Remote.Tests
 {
     /// <summary>The calnera Hub plug-in's connector and jobs against the hub server stand-in.</summary>
+    [Collection("Browser statics")]
     public class HubConnectorTests : IDisposable
     {
         private readonly string m_folder = Path.Combine(Path.GetTempPath(), "hub-" + Guid.NewGuid().ToString("N"));
