@@ -53,8 +53,8 @@ namespace Remote.Tests
         private static T ProgramService<T>(string typeName) =>
             (T)Activator.CreateInstance(Assembly.Load("calnera.vision.remote").GetType(typeName), true);
 
-        [Fact]
-        public void Client_pings_reads_the_version_and_sets_the_plane_of_the_open_document()
+        /// <summary>Starts the program and opens an 8x8 image of three planes through File/Open; returns its 2D view.</summary>
+        private StackViewModel OpenThreePlaneImage()
         {
             m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile, DisabledPlugins = new[] { "Remote.Tests" } },
                 AppDomain.CurrentDomain.BaseDirectory);
@@ -63,9 +63,12 @@ namespace Remote.Tests
             created.Save();
             Assert.True(Browser.DocumentHandler.closeDocument(created));
             Assert.True(BrowserUI.ActionManager.runAction(OpenFileAction.ID, null, m_file));
-            StackViewModel view = BrowserUI.ViewerManager.getActiveViewerContext().getStackViewModel();
-            Assert.Equal(0u, view.getPlane());
+            return BrowserUI.ViewerManager.getActiveViewerContext().getStackViewModel();
+        }
 
+        /// <summary>Serves the program's application and 2D viewer services on loopback while the client calls them.</summary>
+        private static void WithServer(Action<Channel> calls)
+        {
             var server = new Server
             {
                 Services =
@@ -79,18 +82,52 @@ namespace Remote.Tests
             var channel = new Channel("localhost", server.Ports.Single().BoundPort, ChannelCredentials.Insecure);
             try
             {
-                new ApplicationService.ApplicationServiceClient(channel).Ping(new Empty());
-                Assert.Equal("4.6.0", new ApplicationService.ApplicationServiceClient(channel).GetAppVersion(new Empty()).Version);
-
-                // The API counts planes from 1, the viewer from 0.
-                new Viewer2dService.Viewer2dServiceClient(channel).SetPlane(new SetPlaneRequest { Plane = 3, TargetDocument = new DocumentReference { FilePath = m_file } });
-                Assert.Equal(2u, view.getPlane());
+                calls(channel);
             }
             finally
             {
                 channel.ShutdownAsync().Wait();
                 server.ShutdownAsync().Wait();
             }
+        }
+
+        [Fact]
+        public void Client_pings_reads_the_version_and_sets_the_plane_of_the_open_document()
+        {
+            StackViewModel view = OpenThreePlaneImage();
+            Assert.Equal(0u, view.getPlane());
+
+            WithServer(channel =>
+            {
+                new ApplicationService.ApplicationServiceClient(channel).Ping(new Empty());
+                Assert.Equal("4.6.0", new ApplicationService.ApplicationServiceClient(channel).GetAppVersion(new Empty()).Version);
+
+                // The API counts planes from 1, the viewer from 0.
+                new Viewer2dService.Viewer2dServiceClient(channel).SetPlane(new SetPlaneRequest { Plane = 3, TargetDocument = new DocumentReference { FilePath = m_file } });
+                Assert.Equal(2u, view.getPlane());
+            });
+        }
+
+        [Fact]
+        public void Channel_properties_scale_the_range_to_the_pixel_type_and_hide_the_channel()
+        {
+            StackViewModel view = OpenThreePlaneImage();
+            Assert.Contains(0u, view.getVisibleChannels());
+
+            WithServer(channel => new Viewer2dService.Viewer2dServiceClient(channel).SetChannelProperties(new SetChannelPropertiesRequest
+            {
+                TargetDocument = new DocumentReference { FilePath = m_file },
+                Channels = { new ChannelDescription { Name = "c1", IsVisible = false, RangeMin = 0.25, RangeMax = 0.5, GammaLinear = true, GammaValue = 0.5, ChannelColorSingle = new Color3 { R = 1 } } },
+            }));
+
+            // Ranges come as fractions: a quarter to a half of 8 bits; one colour is a gradient from black.
+            ChannelSettings settings = view.getDocument().ImageContainer.DefaultImage.GetChannelSettings(0);
+            Assert.Equal(64, settings.RangeMin);
+            Assert.Equal(128, settings.RangeMax);
+            Assert.Equal(0.5f, settings.Gamma);
+            Assert.False(settings.UseGradationCurve);
+            Assert.Equal(new[] { Color.Black.ToArgb(), Color.FromArgb(255, 0, 0).ToArgb() }, settings.Gradient.ControlPoints.Select(p => p.Color.ToArgb()).ToArray());
+            Assert.DoesNotContain(0u, view.getVisibleChannels());
         }
     }
 }
