@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using calnera.objectstore.generic;
+// using calnera.objectstore.generic; (not in this code base; nothing of it is used here)
 using calnera.objectstore.geometry;
 using calnera.objectstore.regionmask;
 

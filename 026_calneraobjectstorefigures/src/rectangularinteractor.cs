@@ -36,15 +36,15 @@ namespace calnera.objectstore.figures
             RectUtil.Normalize(ref m_bounds);
         }
 
-        public RectangularDrawingShape(ShapeType type, calnera.objectstore.geometry.RotatedRectangularGeometry geometry)
+        public RectangularDrawingShape(ShapeType type, calnera.objectstore.geometry.RotatedBoxGeometry geometry)
         {
             m_shapeType = type;
-            m_p1 = new Point(geometry.RectangleBounds.X1, geometry.RectangleBounds.Y1);
+            m_p1 = new Point(geometry.Bounds.Bounds2D.X1, geometry.Bounds.Bounds2D.Y1);
             // The +1 turns the inclusive X2/Y2 into an exclusive corner, so that p2 - p1 is the
             // pixel width. For example, X1 = 10 and X2 = 19 give a width of 10.
-            m_p2 = new Point(geometry.RectangleBounds.X2 + 1, geometry.RectangleBounds.Y2 + 1);
+            m_p2 = new Point(geometry.Bounds.Bounds2D.X2 + 1, geometry.Bounds.Bounds2D.Y2 + 1);
             // Rotation is in radians; AddToPath converts it to degrees for the Matrix.
-            m_angle = geometry.Rotation;
+            m_angle = (float)geometry.Rotation;
             // These are the bounds of the rotated figure, which can be larger than the unrotated
             // box given by p1/p2.
             m_bounds = Rectangle.FromLTRB(geometry.Bounds.X1, geometry.Bounds.Y1, geometry.Bounds.X2, geometry.Bounds.Y2);

@@ -536,13 +536,13 @@ namespace calnera.objectstore.figures
 
             switch (TraceLineWidth)
             {
-                case TraceLineWidth.Thin:
+                case TraceLineWidth.Fine:
                     lineWidth = 1.3f;
                     nodeWidth = 1.3f;
                     nodeScale = 1f;
                     navigationScale = 1f;
                     break;
-                case TraceLineWidth.Medium:
+                case TraceLineWidth.Normal:
                     lineWidth = 2f;
                     nodeWidth = 2f;
                     nodeScale = 1f;
@@ -550,7 +550,7 @@ namespace calnera.objectstore.figures
                     // factor.
                     navigationScale = 1.5f;
                     break;
-                case TraceLineWidth.Thick:
+                case TraceLineWidth.Wide:
                     lineWidth = 3f;
                     nodeWidth = 3f;
                     nodeScale = 1f;
