@@ -8,7 +8,7 @@ namespace calnera.objectstore.figures
 	/// Draws an object's shapes with configurable selection styling: shadow, halo, outline and
 	/// bounding box.
 	/// </summary>
-	internal class DrawingObjectFigure : ObjectFigure
+	internal partial class DrawingObjectFigure : ObjectFigure
 	{
 		#region Defaults
 

@@ -519,7 +519,7 @@ namespace calnera.objectstore.figures
             ObjectVisualization visualization, ObjectStyle style, GeometryBounds clippingBounds3D, PixelSize pixelSize, double zoom,
             bool extractOutline, int planeCount, CancellationToken cancellation)
         {
-            if (visualization != ObjectVisualization.Figure)
+            if (visualization != ObjectVisualization.Surface)
             {
                 CreateTraceLineFigure(figureReference, traceLayout.Trace, visualization, style, clippingBounds3D, pixelSize, zoom, planeCount, cancellation);
             }
@@ -542,7 +542,7 @@ namespace calnera.objectstore.figures
 
             // In centroid mode, node and spine points are drawn as centroids with style-scaled
             // radii.
-            bool drawSegmentCentroids = visualization == ObjectVisualization.Centroid;
+            bool drawSegmentCentroids = visualization == ObjectVisualization.CentroidApproximated;
             float nodeCentroidRadius = style.CentroidScaling2D * ObjectStyleDefaults.TraceNodeDefaultRadius;
             float spineCentroidRadius = style.CentroidScaling2D * ObjectStyleDefaults.TraceNodeDefaultRadius * ObjectStyleDefaults.TraceSpineCentroidScaling;
             // yFactor and zFactor convert y and z distances into x-pixel units for anisotropic
@@ -593,8 +593,8 @@ namespace calnera.objectstore.figures
                             // supporting-point options enabled.
                             if (node.Type == NodeType.Start && component.Type != SemanticType.Spine && !style.TraceShowStartingPoints ||
                                 node.Type == NodeType.Branch && !style.TraceShowBranchingPoints ||
-                                node.Type == NodeType.Terminal && component.Type != SemanticType.Spine && !style.TraceShowTerminalPoints ||
-                                node.Type == NodeType.SupportingPoint && (!style.TraceShowSpineConnectionSupportingPoints || !style.TraceShowSpines))
+                                node.Type == NodeType.Leaf && component.Type != SemanticType.Spine && !style.TraceShowTerminalPoints ||
+                                node.Type == NodeType.Support && (!style.TraceShowSpineConnectionSupportingPoints || !style.TraceShowSpines))
                             {
                                 continue;
                             }
@@ -1023,14 +1023,14 @@ namespace calnera.objectstore.figures
             TraceRegionMaskBuilder masks = new TraceRegionMaskBuilder(new double[] { tableScale.X, tableScale.Y, tableScale.Z },
                 resolutionFactor * 0.5, resolutionFactor * 0.5, 0);
             AugmentedTrace augmenttedTrace = AugmentedTrace.AugmentTrace(trace);
-            bool colorBranches = style.Color.Kind == StyleColorKind.CreateAndColorBranches;
+            bool colorBranches = style.Color.Kind == StyleColorKind.TraceLevel;
             // Outlines are always extracted unless the trace is Z-projected.
             extractOutline = (extractOutline || projectionMode != ProjectionMode.ZProjection);
 
             // ColorByDepth starts from every non-supporting node in branch-depth order. Otherwise
             // only roots are used.
-            IEnumerable<TraceNode> starts = style.Color.Kind == StyleColorKind.ColorByDepth
-                ? trace.Components.SelectMany(comp => comp.Nodes).Where(node => node.Type != NodeType.SupportingPoint).OrderBy(node => node.BranchDepth)
+            IEnumerable<TraceNode> starts = style.Color.Kind == StyleColorKind.TraceDepth
+                ? trace.Components.SelectMany(comp => comp.Nodes).Where(node => node.Type != NodeType.Support).OrderBy(node => node.BranchDepth)
                 : augmenttedTrace.Roots;
             RegionMask skipMask = RegionMask.Empty;
             foreach (TraceNode start in starts)
@@ -1094,7 +1094,7 @@ namespace calnera.objectstore.figures
                         // Outgoing edges come ordered by branch level, followed by component
                         // connections. Following the first edge continues a branch in one mask,
                         // while the others are queued as new branches.
-                        TraceEdge[] edges = edge.EndNode.Outgoing.OrderBy(edge => edge.BranchLevel).Concat(augmenttedTrace.GetOutgoingConnections(edge.EndNode)).ToArray();
+                        TraceEdge[] edges = augmenttedTrace.GetOutgoingEdges(edge.EndNode).OrderBy(edge => edge.BranchLevel).Concat(augmenttedTrace.GetOutgoingConnections(edge.EndNode)).ToArray();
                         // At an end, or where only connections follow, the branch's mask is
                         // flushed and the next edges are queued.
                         if (edges.Length == 0 || edges.First() is TraceComponentConnection)

@@ -229,7 +229,7 @@ public class ObjectFigureFactory
         var clippingBounds = new Bounds2D(clippingRect.X, clippingRect.Y, clippingRect.Right - 1, clippingRect.Bottom - 1);
         var geometryBounds = new GeometryBounds
         {
-            Bounds2D = clippingBounds,
+            X1 = clippingBounds.X1, Y1 = clippingBounds.Y1, X2 = clippingBounds.X2, Y2 = clippingBounds.Y2,
             Z1 = z,
             Z2 = z
         };
@@ -239,7 +239,7 @@ public class ObjectFigureFactory
 
         // Only the envelope view is filled here, using white at the style opacity, and the fill is
         // not guarded against a null figure or cancellation.
-        if (style.Visualization2D == ObjectVisualization.Envelope)
+        if (style.Visualization2D == ObjectVisualization.Filled)
         {
             if (style.Opacity2D > 0)
             {

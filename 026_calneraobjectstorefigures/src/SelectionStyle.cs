@@ -12,5 +12,6 @@ namespace calnera.objectstore.figures
     OutlineShadow = 2,
     Halo = 4,
     BoundingBox = 8,
+    Shadow = OutlineShadow, // the name the figure factory uses
   }
 }

@@ -1,7 +1,7 @@
 using calnera.objectstore.styles;
 using calnera.visionui;
-using calnera.visionui.styles.hoods;
-using calnera.visionui.styles.image;
+// using calnera.visionui.styles.hoods; (not in this code base; nothing of it is used here)
+// using calnera.visionui.styles.image; (not in this code base; nothing of it is used here)
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -206,11 +206,11 @@ namespace calnera.objectstore.figures
                 float borderThickness = 2, headLength = 10;
                 switch (TrackWidth)
                 {
-                    case TrackWidth.Narrow:
+                    case TrackWidth.Fine:
                         borderThickness = 1;
                         headLength = 6;
                         break;
-                    case TrackWidth.Medium:
+                    case TrackWidth.Normal:
                         borderThickness = 2;
                         headLength = 8;
                         break;
@@ -361,11 +361,11 @@ namespace calnera.objectstore.figures
                 float borderThickness = 1, lineWidth = 2, halfInnerWidth = 2;
                 switch (TrackWidth)
                 {
-                    case TrackWidth.Narrow:
+                    case TrackWidth.Fine:
                         lineWidth = 2;
                         borderThickness = 1;
                         break;
-                    case TrackWidth.Medium:
+                    case TrackWidth.Normal:
                         lineWidth = 3;
                         borderThickness = 2;
                         break;
@@ -473,11 +473,11 @@ namespace calnera.objectstore.figures
             float borderThickness = 1, lineWidth = 2, halfInnerWidth = 2;
             switch (TrackWidth)
             {
-                case TrackWidth.Narrow:
+                case TrackWidth.Fine:
                     lineWidth = 2;
                     borderThickness = 1;
                     break;
-                case TrackWidth.Medium:
+                case TrackWidth.Normal:
                     lineWidth = 3;
                     borderThickness = 2;
                     break;

@@ -230,7 +230,7 @@ namespace calnera.objectstore.figures
 
                 var visualization = objectStyle.Visualization2D;
                 var centroidScaling = objectStyle.CentroidScaling2D;
-                var showBoundingBox = objectStyle.BoundingBoxMode != BoundingBoxMode.Hidden;
+                var showBoundingBox = objectStyle.BoundingBoxMode != ObjectBoundingBoxMode.None;
                 var zIndex = objectStyle.ZIndex;
 
                 ObjectFigureReference figRef = new ObjectFigureReference() { Id = info.Id };
@@ -258,11 +258,11 @@ namespace calnera.objectstore.figures
 
                                 break;
 
-                            case ObjectVisualization.Centroid:
+                            case ObjectVisualization.CentroidApproximated:
                                 FigureFactory.CreateAutoCentroidFigure(figRef, info.Bounds, centroidScaling, ExtractOutline);
                                 break;
 
-                            case ObjectVisualization.FixedCentroid:
+                            case ObjectVisualization.CentroidFixed:
                                 FigureFactory.CreateFixedCentroidFigure(figRef, info.Bounds, centroidScaling, ExtractOutline);
                                 break;
                         }
@@ -441,7 +441,7 @@ namespace calnera.objectstore.figures
                 int fillAlpha = Math.Max(Math.Min((int)(objectStyle.Opacity2D * 255.0f), 255), 0);
 
                 var visualization = objectStyle.Visualization2D;
-                var showBoundingBox = objectStyle.BoundingBoxMode != BoundingBoxMode.Hidden;
+                var showBoundingBox = objectStyle.BoundingBoxMode != ObjectBoundingBoxMode.None;
                 var zIndex = objectStyle.ZIndex;
 
                 if (visualization == ObjectVisualization.Outline)

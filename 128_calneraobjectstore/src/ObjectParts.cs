@@ -38,6 +38,7 @@ namespace calnera.objectstore
         ScanLines        = Geometry,
         Layout           = TrackLayout,
         TraceLayout      = TrackLayout,
+        ChildIds = Children, State = None, // the names the object figure source (026) uses; this store version keeps no object state
         Spots            = TrackLayout,
         Points           = Geometry,
         AnnotatedTag     = Tags,

@@ -16,5 +16,6 @@ namespace calnera.objectstore
         Surface = ObjectTypes.Surface,
         Parent = ObjectTypes.Parent,
         Line3DGeometry = ObjectTypes.Line3D,
+        Distribution = 35, // a segment-like type the object figure source (026) loads; this store version writes none
     }
 }

@@ -8,7 +8,7 @@ namespace calnera.browser.drawing
     /// the box around the object (its bounds). A selected, resizable object figure can be resized
     /// at the edges and corners of that box.
     /// </summary>
-    public abstract class ObjectFigure : Shape
+    public abstract partial class ObjectFigure : Shape
     {
         private bool m_selected;
 
