@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using BrowserControls;
+using MessageBox = System.Windows.Forms.MessageBox;
 using static calnera.Browser;
 
 namespace calnera.browser

@@ -10,6 +10,7 @@ namespace calnera.browser.avi_exporter
     using System.Windows.Forms;
 
     using BrowserControls;
+    using MessageBox = System.Windows.Forms.MessageBox;
 
     partial class AviExporterDialog : WizardDialog
     {

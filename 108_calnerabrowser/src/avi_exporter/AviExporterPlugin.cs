@@ -9,7 +9,7 @@ using calnera.objectstore;
 using calnera.visionui;
 using System.IO;
 using calnera.browser.jobs;
-using calnera.Image.FileFormat;
+// using calnera.Image.FileFormat; (not in this code base; nothing of it is used here)
 using ffmpegwrapper;
 using System.Runtime.ExceptionServices;
 using System.Runtime;
