@@ -5,7 +5,7 @@ namespace calnera.browser;
 /// <summary>
 /// A shape drawing overlay for measurements on the current stack view.
 /// </summary>
-public class MeasureShape : Shape
+public partial class MeasureShape : Shape
 {
     private ViewerContext le;
     /// <summary>

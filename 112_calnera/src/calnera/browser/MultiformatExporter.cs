@@ -10,7 +10,7 @@ namespace calnera.browser;
 /// Exports the open stack image through a native multiformat writer that this object owns and
 /// releases in Dispose.
 /// </summary>
-internal unsafe class MultiformatExporter : Exporter, IDisposable
+internal unsafe partial class MultiformatExporter : Exporter, IDisposable
 {
   private WriteMultiformatFile* m_multiformatwriter;
   private bool                  m_checkFileExistsApplyToAll;
@@ -99,7 +99,7 @@ internal unsafe class MultiformatExporter : Exporter, IDisposable
       return;
     }
 
-    multiformatExporterDialog.setSelectionAvailable(!stackViewModel.getViewSelection().IsEmpty());
+    multiformatExporterDialog.setSelectionAvailable(!stackViewModel.getViewSelection().IsEmpty);
     global::calnera.ImageAbstraction.IImage5D scope = stackViewModel.getScope();
     multiformatExporterDialog.setPixeltype(scope.PixelType);
 

@@ -3,6 +3,7 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows.Forms;
 using BrowserControls;
+using calnera.ImageAbstraction;
 
 namespace calnera.browser;
 
@@ -112,7 +113,7 @@ internal unsafe partial class MultiformatExporterDialog : WizardDialog
   {
     // Any pixel type other than U8 shows a warning, because the output is always converted to 8
     // bit.
-    if (pt != PixelType.U8)
+    if (pt != PixelType.UInt8)
     {
       MessageStyle = InfoPanelMessageStyle.Warning;
       InfoMessage  = "This exporter writes 8-Bit images.\nThe data get converted to 8-Bit.";
