@@ -56,7 +56,7 @@ namespace ImportExport.Tests
             Document source = Browser.DocumentHandler.createDocument(Path.Combine(m_folder, "source.sis"), new StackDescription(scope));
             IPixelWriter2D writer = source.ImageContainer.DefaultImage.GetWriter2D();
             for (int t = 0; t < 3; t++)
-                Assert.True(writer.WriteArray(new Rectangle(0, 0, 4, 2), Enumerable.Range(0, 8).Select(i => (byte)(30 * t + i)).ToArray(), t, 0, 0, 0));
+                Assert.True(writer.WriteArray(new Rectangle(0, 0, 4, 2), Enumerable.Range(0, 8).Select(i => (byte)(30 * t + i)).ToArray(), 0, t, 0, 0));
             ViewerContext viewer = BrowserUI.ViewerManager.openViewer(source);
 
             var dialogs = new List<string>();
