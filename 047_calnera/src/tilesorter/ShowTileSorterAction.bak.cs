@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Data;
 using System.Resources;
 using System.Windows.Forms;
-using calnera.Common;
+// using calnera.Common; (not in this code base; nothing of it is used here)
 using calnera.browser;
 using calnera.browser.commands;
 using Microsoft.Win32;

@@ -9,7 +9,7 @@ using calnera.browser.jobs;
 using calnera.browser.jobs.SJobManager;
 using BrowserControls;
 using BrowserControls.Gallery;
-using MSLogger = imagecore.msNative.Utils.MSLogger;
+// using MSLogger = imagecore.msNative.Utils.MSLogger; (not in this code base; not used here)
 using calnera.browser.addins.MergeSplitCommon;
 using ImportExportCore.Properties;
 using res = calnera.browser.addins.MenuResources;

@@ -7,7 +7,7 @@ using imagecore.metadata;
 using static calnera.Browser;
 using calnera.ImageAbstraction;
 using calnera.browser.importexport;
-using MSLogger = imagecore.msNative.Utils.MSLogger;
+// using MSLogger = imagecore.msNative.Utils.MSLogger; (not in this code base; not used here)
 using calnera.browser.jobs.SJobManager;
 using BrowserControls.Gallery;
 using ImportExportCore.Properties;

@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 
 using calnera.ImageAbstraction;
 using calnera.browser;
-using calnera.Common;
+// using calnera.Common; (not in this code base; nothing of it is used here)
 using calnera.browser.gallery;
 
 
