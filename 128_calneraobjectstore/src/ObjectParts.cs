@@ -38,7 +38,7 @@ namespace calnera.objectstore
         ScanLines        = Geometry,
         Layout           = TrackLayout,
         TraceLayout      = TrackLayout,
-        ChildIds = Children, State = None, // the names the object figure source (026) uses; this store version keeps no object state
+        ChildIds = Children, State = Bounds, // the names the object figure source (026) uses; what it reads of an object besides geometry is its bounds
         Spots            = TrackLayout,
         Points           = Geometry,
         AnnotatedTag     = Tags,

@@ -9,6 +9,9 @@ using calnera;
 using calnera.browser;
 using calnera.ImageAbstraction;
 using calnera.ImageAbstraction.Sis;
+using calnera.objectstore;
+using calnera.objectstore.commands;
+using calnera.objectstore.features;
 using calnera.vision.launcher;
 using calneraPro;
 using Xunit;
@@ -44,17 +47,31 @@ namespace ImportExport.Tests
         /// </summary>
         private List<string> Export(Action<Form> user)
         {
-            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = Path.Combine(m_folder, "preferences.xml"), EnabledPlugins = new[] { "calnera.browser.multiformatexporter" } },
+            return Export(user, new Size(4, 2), 2, null);
+        }
+
+        /// <summary>
+        /// The same with an image set of the given size and time points (values 100 * t + pixel
+        /// index), the object store plug-in too when prepare is given: prepare gets the document
+        /// before the viewer opens.
+        /// </summary>
+        private List<string> Export(Action<Form> user, Size size, int frames, Action<Document> prepare)
+        {
+            string[] plugins = prepare == null
+                ? new[] { "calnera.browser.multiformatexporter" }
+                : new[] { "calnera.browser.multiformatexporter", "calnera.objectstore.integration" };
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = Path.Combine(m_folder, "preferences.xml"), EnabledPlugins = plugins },
                 AppDomain.CurrentDomain.BaseDirectory);
             Browser.DocumentHandler.ImageContainerFactory = stack => new SisImageContainer(stack);
             Exporter exporter = BrowserUI.ExporterRegistry.getExporters().FirstOrDefault(e => e.ToString() == "Multiformat Exporter");
             Assert.NotNull(exporter);
 
-            var scope = new ScopeDescription("scope1", 1, PixelType.UInt8, 2, 1, new Rectangle(0, 0, 4, 2));
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt8, frames, 1, new Rectangle(Point.Empty, size));
             Document source = Browser.DocumentHandler.createDocument(Path.Combine(m_folder, "source.sis"), new StackDescription(scope));
             IPixelWriter2D writer = source.ImageContainer.DefaultImage.GetWriter2D();
-            for (int t = 0; t < 2; t++)
-                Assert.True(writer.WriteArray(new Rectangle(0, 0, 4, 2), Enumerable.Range(0, 8).Select(i => (byte)(100 * t + i)).ToArray(), 0, t, 0, 0));
+            for (int t = 0; t < frames; t++)
+                Assert.True(writer.WriteArray(new Rectangle(Point.Empty, size), Enumerable.Range(0, size.Width * size.Height).Select(i => (byte)(100 * t + i)).ToArray(), 0, t, 0, 0));
+            prepare?.Invoke(source);
             ViewerContext viewer = BrowserUI.ViewerManager.openViewer(source);
 
             var dialogs = new List<string>();
@@ -111,6 +128,41 @@ namespace ImportExport.Tests
                 Assert.Equal(new Size(4, 2), first.Size);
                 // the second time point holds the brighter values
                 Assert.True(second.GetPixel(3, 1).GetBrightness() > first.GetPixel(3, 1).GetBrightness());
+            }
+        }
+
+        [Fact]
+        public void MultiformatExporter_DrawsTheStoredObjectsOverTheImage()
+        {
+            string target = Path.Combine(m_folder, "objects.png");
+
+            Export(form =>
+            {
+                Controls(form).OfType<ComboBox>().Single(c => c.Name == "comboBoxFormat").SelectedItem = "Portable Network Graphics";
+                Controls(form).OfType<TextBox>().Single(c => c.Name == "textBoxFilename").Text = target;
+                Controls(form).OfType<CheckBox>().Single(c => c.Name == "m_objects").Checked = true; // overlay: objects
+                form.AcceptButton.PerformClick();
+            }, new Size(16, 12), 1, document =>
+            {
+                // a dark image with a region object of 6 x 5 pixels at (5, 4)
+                Assert.True(document.ImageContainer.DefaultImage.GetWriter2D().WriteArray(new Rectangle(0, 0, 16, 12), new byte[16 * 12], 0, 0, 0, 0));
+                var create = new CreateRegionCommand(document, new Rectangle(5, 4, 6, 5), 0, 0);
+                create.SetScope(document.GetObjectStoreFactory(false).GetScopeID(document.ImageContainer.DefaultImage));
+                Assert.True(document.executeCommand(create));
+            });
+
+            Assert.True(File.Exists(target));
+            using (var image = new Bitmap(target))
+            {
+                // the figure's dashed outline along the region's edges (x 5..10, y 4..8); the dark
+                // image stays dark away from it
+                var lit = new List<Point>();
+                for (int y = 0; y < image.Height; y++)
+                    for (int x = 0; x < image.Width; x++)
+                        if (image.GetPixel(x, y).GetBrightness() > 0.2f)
+                            lit.Add(new Point(x, y));
+                Assert.NotEmpty(lit);
+                Assert.All(lit, p => Assert.True(new Rectangle(3, 2, 10, 9).Contains(p) && !new Rectangle(7, 6, 2, 1).Contains(p), p.ToString()));
             }
         }
 
