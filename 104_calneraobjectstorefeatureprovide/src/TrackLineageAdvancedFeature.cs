@@ -32,7 +32,7 @@ public class TrackLineageAdvancedFeatureDescriptor
 	public const string ID = "calnera.analysis.features.track.lineage-advanced";
 	public TrackLineageAdvancedFeatureDescriptor() : base(ID, "Track Lineage (advanced)")
 	{
-		Categories = [nameof(FeatureCategories.Lineage), "Advanced"];
+		Categories = [nameof(FeatureDescriptorCategories.Lineage), "Advanced"];
 	}
 	public override string Group
 	  => "Tracks";
@@ -46,7 +46,7 @@ public class TrackLineageAdvancedFeatureDescriptor
 	public override bool IsObjectSupported(byte objectTypeID)
 	{
 		// supported by tracks
-		if (objectTypeID == (byte)ObjectTypes.EditedTrackObject)
+		if (objectTypeID == (byte)ObjectTypes.Track)
 			return true;
 
 		// not supported

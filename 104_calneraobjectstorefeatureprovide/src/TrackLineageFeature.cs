@@ -27,7 +27,7 @@ public class TrackLineageFeatureDescriptor
 	public const string ID = "calnera.analysis.features.track.lineage";
 	public TrackLineageFeatureDescriptor() : base(ID, "Track Lineage")
 	{
-		Categories = [nameof(FeatureCategories.Lineage)];
+		Categories = [nameof(FeatureDescriptorCategories.Lineage)];
 	}
 	public override string Group
 	  => "Tracks";
@@ -38,7 +38,7 @@ public class TrackLineageFeatureDescriptor
 	public override bool IsObjectSupported(byte objectTypeID)
 	{
 		// supported by tracks
-		if (objectTypeID == (byte)ObjectTypes.EditedTrackObject)
+		if (objectTypeID == (byte)ObjectTypes.Track)
 			return true;
 
 		// not supported

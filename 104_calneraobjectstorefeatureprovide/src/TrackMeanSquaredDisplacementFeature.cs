@@ -41,7 +41,7 @@ public class TrackMeanSquaredDisplacementFeatureDescriptor
 	public override bool IsObjectSupported(byte objectTypeID)
 	{
 		// supported by tracks
-		if (objectTypeID == (byte)ObjectTypes.EditedTrackObject)
+		if (objectTypeID == (byte)ObjectTypes.Track)
 			return true;
 
 		// not supported

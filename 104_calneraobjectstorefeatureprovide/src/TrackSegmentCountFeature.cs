@@ -39,7 +39,7 @@ public class TrackSegmentCountFeatureDescriptor
 	public override bool IsObjectSupported(byte objectTypeID)
 	{
 		// supported by tracks
-		if (objectTypeID == (byte)ObjectTypes.EditedTrackObject)
+		if (objectTypeID == (byte)ObjectTypes.Track)
 			return true;
 
 		// not supported

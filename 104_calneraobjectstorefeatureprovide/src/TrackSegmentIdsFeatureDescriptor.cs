@@ -48,7 +48,7 @@ namespace calnera.objectstore.featureprovider
         /// <inheritdoc/>
         public override bool IsObjectSupported(byte objectTypeID)
         {
-            return ObjectTypeIDs.Track == objectTypeID;
+            return ObjectTypes.Track == objectTypeID;
         }
 
         /// <inheritdoc/>

@@ -34,7 +34,7 @@ namespace calnera.objectstore.featureprovider
         /// <inheritdoc/>
         public override bool IsObjectSupported(byte objectTypeID)
         {
-            return ObjectTypeIDs.Track == objectTypeID;
+            return ObjectTypes.Track == objectTypeID;
         }
 
         /// <inheritdoc/>

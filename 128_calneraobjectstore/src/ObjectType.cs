@@ -16,5 +16,6 @@ namespace calnera.objectstore
         Surface = ObjectTypes.Surface,
         Parent = ObjectTypes.Parent,
         Line3DGeometry = ObjectTypes.Line3D,
+        BranchPoint = 100, SubSetGroup = 110, GroupGroup = 120, // no stored object has these types (not in ObjectTypes.GetAll)
     }
 }
