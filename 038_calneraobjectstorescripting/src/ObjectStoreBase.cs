@@ -164,18 +164,18 @@ namespace calnera.objectstore.scripting
                     {
                         switch (innerDescriptor.GetValueType(i))
                         {
-                            case ValueDataType.Double:
+                            case ValueDataType.Id:
                             case ValueDataType.Int32:
                             case ValueDataType.Int64:
                                 ret[innerDescriptor.GetValueName(i)] = feature.GetInt64Value(i);
                                 break;
-                            case ValueDataType.Number:
+                            case ValueDataType.Double:
                                 ret[innerDescriptor.GetValueName(i)] = feature.GetDoubleValue(i);
                                 break;
                             case ValueDataType.String:
-                            case ValueDataType.OString:
-                            case ValueDataType.Byte:
-                            case ValueDataType.None:
+                            case ValueDataType.Color:
+                            case ValueDataType.Other:
+                            case ValueDataType.Undefined:
                                 ret[innerDescriptor.GetValueName(i)] = feature.GetStringValue(i);
                                 break;
                             default:
@@ -273,7 +273,7 @@ namespace calnera.objectstore.scripting
                         {
                             switch (virtualFeatureDescriptor.GetValueType(j))
                             {
-                                case ValueDataType.Double:
+                                case ValueDataType.Id:
                                 case ValueDataType.Int32:
                                 case ValueDataType.Int64:
                                     // Each value is returned as a (value, data type, measure)
@@ -281,14 +281,14 @@ namespace calnera.objectstore.scripting
                                     pyFeature[virtualFeatureDescriptor.GetValueName(j)] = Tuple.Create<long?, ValueDataType, MeasureInfo>(feature.GetInt64Value(j),
                                         virtualFeatureDescriptor.GetValueType(j), virtualFeatureDescriptor.GetValueMeasure(j));
                                     break;
-                                case ValueDataType.Number:
+                                case ValueDataType.Double:
                                     pyFeature[virtualFeatureDescriptor.GetValueName(j)] = Tuple.Create<double, ValueDataType, MeasureInfo>(feature.GetDoubleValue(j),
                                         virtualFeatureDescriptor.GetValueType(j), virtualFeatureDescriptor.GetValueMeasure(j));
                                     break;
                                 case ValueDataType.String:
-                                case ValueDataType.OString:
-                                case ValueDataType.Byte:
-                                case ValueDataType.None:
+                                case ValueDataType.Color:
+                                case ValueDataType.Other:
+                                case ValueDataType.Undefined:
                                     pyFeature[virtualFeatureDescriptor.GetValueName(j)] = Tuple.Create<string, ValueDataType, MeasureInfo>(feature.GetStringValue(j),
                                         virtualFeatureDescriptor.GetValueType(j), virtualFeatureDescriptor.GetValueMeasure(j));
                                     break;
@@ -343,20 +343,20 @@ namespace calnera.objectstore.scripting
                     {
                         switch (innerDescriptor.GetValueType(i))
                         {
-                            case ValueDataType.Double:
+                            case ValueDataType.Id:
                             case ValueDataType.Int32:
                             case ValueDataType.Int64:
                                 pyFeature[innerDescriptor.GetValueName(i)] = Tuple.Create<long?, ValueDataType, MeasureInfo>(feature.GetInt64Value(i),
                                     innerDescriptor.GetValueType(i), innerDescriptor.GetValueMeasure(i));
                                 break;
-                            case ValueDataType.Number:
+                            case ValueDataType.Double:
                                 pyFeature[innerDescriptor.GetValueName(i)] = Tuple.Create<double, ValueDataType, MeasureInfo>(feature.GetDoubleValue(i),
                                     innerDescriptor.GetValueType(i), innerDescriptor.GetValueMeasure(i));
                                 break;
                             case ValueDataType.String:
-                            case ValueDataType.OString:
-                            case ValueDataType.Byte:
-                            case ValueDataType.None:
+                            case ValueDataType.Color:
+                            case ValueDataType.Other:
+                            case ValueDataType.Undefined:
                                 pyFeature[innerDescriptor.GetValueName(i)] = Tuple.Create<string, ValueDataType, MeasureInfo>(feature.GetStringValue(i),
                                     innerDescriptor.GetValueType(i), innerDescriptor.GetValueMeasure(i));
                                 break;

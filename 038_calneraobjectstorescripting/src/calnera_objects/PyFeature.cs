@@ -260,6 +260,16 @@ examples:
         return m_values[name];
     }
 
+    /// <summary>
+    /// The host's own access: setting goes through __setitem__, getting through __getitem__.
+    /// </summary>
+    [ScriptingIgnore]
+    internal object this[string key]
+    {
+        get { return __getitem__(key); }
+        set { __setitem__(key, value); }
+    }
+
     internal Dictionary<string, object> Values
     {
         get { return m_values; }

@@ -31,7 +31,7 @@ namespace calnera.objectstore.scripting.calnera_tracing
 				new[] { trace1.Object as TraceObject },
 				new[] { trace2.Object as TraceObject });
 			
-			return new[] { res.Volume1, res.Volume2, res.VolumeIntersection };
+			return new double[] { res.Volume1, res.Volume2, res.VolumeIntersection };
 		}
 
 		[ScriptingNameAttribute("compare_multiple"), ScriptingDocAttribute(@"Returns a list of comparison values.
@@ -49,7 +49,7 @@ namespace calnera.objectstore.scripting.calnera_tracing
 				traces1.Select(trace => trace.Object as TraceObject).ToArray(),
 				traces2.Select(trace => trace.Object as TraceObject).ToArray());
 			
-			return new[] { res.Volume1, res.Volume2, res.VolumeIntersection };
+			return new double[] { res.Volume1, res.Volume2, res.VolumeIntersection };
 		}
 	}
 }

@@ -1,0 +1,14 @@
+using TeltaTec.Scripting;
+
+namespace calnera.objectstore.scripting.calnera_tracing
+{
+	/// <summary>
+	/// The Python module of the trace comparison.
+	/// </summary>
+	[ScriptingModule("calnera_tracing")]
+	[ScriptingDoc("This module compares traces of an object store.")]
+	[ScriptingTypeScope(ScriptingTypeScope.FullAPI)]
+	internal class PyModule_calnera_tracing
+	{
+	}
+}
