@@ -143,7 +143,7 @@ namespace calnera.analysis.operations.python
 
                 // Ownership is recorded only after every object has been created, so the objects
                 // have IDs by then.
-                m_storage.AddOwned(storage_objects.Select(obj => obj.GetId()).ToArray(), blockSaving: false);
+                m_storage.AddOwned(storage_objects.Select(obj => obj.GetId()).ToArray(), notify: false);
             }
         }
         #endregion

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using calnera.analysis.core;
 using calnera.ImageAbstraction;
 using TeltaTec.Scripting;
+using Bounds4D = calnera.analysis.core.Bounds4D;
 
 namespace calnera.analysis.operations.python
 {

@@ -339,7 +339,7 @@ def at_timepoint(self, timepoint) -> None:",
             // Holes are closed only when the builder was created with allow_holes set to False.
             if (!m_allowHoles)
             {
-                m_objectCreator.CloseHoles(outputObjects, ref outputObjects, new NullProgressMonitor());
+                m_objectCreator.CloseHoles(outputObjects, out outputObjects, new NullProgressMonitor());
             }
 
             m_objectCreator.Finalize(m_input, m_timepoint, outputObjects, out List<StorageObject> finalObjects, new NullProgressMonitor());
@@ -377,7 +377,7 @@ def at_timepoint(self, timepoint) -> None:",
             switch (pixelType)
             {
                 case 0:
-                    return PixelType.Binary;
+                    return PixelType.UInt8;
                 case 1:
                     return PixelType.UInt16;
                 case 2:

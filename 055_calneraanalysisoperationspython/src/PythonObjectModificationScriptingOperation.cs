@@ -134,7 +134,7 @@ namespace calnera.analysis.operations.python
             }
 
             // find a compatible output for port 0 that offers any object
-            if (Pipeline == null || !Pipeline.FindCompatibleOutputs(InputPorts[0], includeOutgoing: true).Any())
+            if (Pipeline == null || !Pipeline.FindCompatibleOutputs(InputPorts[0], considerSecondaryOutputs: true).Any())
             {
                 return OperationResult.Error("No objects.");
             }
@@ -152,7 +152,7 @@ namespace calnera.analysis.operations.python
 			try
 			{
 				var primaryObjectInput = (ObjectStorage)StorageFactory.GetInputObjectStorage( InputPorts[0] );
-				var secondaryVoxelInput = (VoxelStorage)StorageFactory.GetInputVoxelStorage( InputPorts[1], StorageFactory.FindLatestChannels( InputPorts[1] ), dataIsInUInt: false );
+				var secondaryVoxelInput = (VoxelStorage)StorageFactory.GetInputVoxelStorage( InputPorts[1], StorageFactory.FindLatestChannels( InputPorts[1] ), removeOffset: false );
 				var output = (ObjectStorage)GetOutputStorage<ObjectStorage>( 0 );
 				if ( primaryObjectInput == null || secondaryVoxelInput == null || output == null )
 				{

@@ -118,7 +118,7 @@ namespace calnera.analysis.operations.python
 			{
 				// The latest channels of the input are read; multi-component channels are allowed
 				// by the port.
-				var input = (VoxelStorage)StorageFactory.GetInputVoxelStorage( GetPrimaryInputPort(), StorageFactory.FindLatestChannels( GetPrimaryInputPort() ), dataIsInUInt: false );
+				var input = (VoxelStorage)StorageFactory.GetInputVoxelStorage( GetPrimaryInputPort(), StorageFactory.FindLatestChannels( GetPrimaryInputPort() ), removeOffset: false );
 				var output = (ObjectStorage)GetOutputStorage<ObjectStorage>( 0 );
 				if ( input == null || output == null )
 				{

@@ -30,7 +30,7 @@ namespace calnera.analysis.operations.python
 				ScripFilePath = null,
 				Parameters = null,
 				OutputFilePath = null,
-				OutputMode = VoxelOperationOutputMode.SectionAccessNotDirectlyWritable,
+				OutputMode = VoxelOperationOutputMode.TempDocument,
 				CreateNewChannels = true
 			};
 		}
