@@ -23,5 +23,11 @@ namespace calnera.analysis.ui.python.Properties
         internal static global::System.Globalization.CultureInfo Culture { get; set; }
 
         internal static string ExtractParam => ResourceManager.GetString("ExtractParam", Culture);
+
+        internal static string PythonVoxelOperationApplicationScripts => ResourceManager.GetString("PythonVoxelOperationApplicationScripts", Culture);
+
+        internal static string PythonSegmentGenerationApplicationScripts => ResourceManager.GetString("PythonSegmentGenerationApplicationScripts", Culture);
+
+        internal static string PythonSegmentOperationApplicationScripts => ResourceManager.GetString("PythonSegmentOperationApplicationScripts", Culture);
     }
 }
