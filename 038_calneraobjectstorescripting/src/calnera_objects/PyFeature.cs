@@ -18,8 +18,8 @@ namespace calnera.objectstore.scripting.calnera_objects;
 [ScriptingDoc(
 @"This type represents object features."
 )]
-[ScriptingTypeScope(TeltaTec.Scripting.ScriptingTypeScope.UI)]
-[ScriptingTypeScope(TeltaTec.Scripting.ScriptingTypeScope.Rendering)]
+[ScriptingTypeScope(TeltaTec.Scripting.ScriptingTypeScope.FullAPI)]
+[ScriptingTypeScope(TeltaTec.Scripting.ScriptingTypeScope.OperationAPI)]
 public class PyFeature
 {
     internal const string CLASS_NAME = "calnera_objects.Feature";

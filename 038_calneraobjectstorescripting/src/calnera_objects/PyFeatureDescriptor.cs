@@ -13,8 +13,8 @@ namespace calnera.objectstore.scripting.calnera_objects;
 @"This type represents a feature with one or more values which can be stored in the object store"
 )]
 [System.Reflection.Obfuscation]
-[ScriptingTypeScope(TeltaTec.Scripting.ScriptingTypeScope.UI)]
-[ScriptingTypeScope(TeltaTec.Scripting.ScriptingTypeScope.Rendering)]
+[ScriptingTypeScope(TeltaTec.Scripting.ScriptingTypeScope.FullAPI)]
+[ScriptingTypeScope(TeltaTec.Scripting.ScriptingTypeScope.OperationAPI)]
 public class PyFeatureDescriptor
 {
     /// <summary>

@@ -15,8 +15,8 @@ namespace calnera.objectstore.scripting.calnera_objects;
 [ScriptingDoc(
 @"This type represents a group object."
 )]
-[ScriptingTypeScope(TeltaTec.Scripting.ScriptingTypeScope.UI)]
-[ScriptingTypeScope(TeltaTec.Scripting.ScriptingTypeScope.Rendering)]
+[ScriptingTypeScope(TeltaTec.Scripting.ScriptingTypeScope.FullAPI)]
+[ScriptingTypeScope(TeltaTec.Scripting.ScriptingTypeScope.OperationAPI)]
 internal class PyGroup : PyStorageObject
 {
     /// <inheritdoc/>

@@ -16,8 +16,8 @@ namespace calnera.objectstore.scripting.calnera_objects;
 [ScriptingDoc(
 @"This type represents an iso surface object."
 )]
-[ScriptingTypeScope(TeltaTec.Scripting.ScriptingTypeScope.UI)]
-[ScriptingTypeScope(TeltaTec.Scripting.ScriptingTypeScope.Rendering)]
+[ScriptingTypeScope(TeltaTec.Scripting.ScriptingTypeScope.FullAPI)]
+[ScriptingTypeScope(TeltaTec.Scripting.ScriptingTypeScope.OperationAPI)]
 internal class PyIsoSurface : PyStorageObject
 {
     /// <inheritdoc/>

@@ -16,8 +16,8 @@ namespace calnera.objectstore.scripting.calnera_objects
     /// </summary>
     [ScriptingType("calnera_objects.Marker", BaseType = "calnera_objects.StorageObject")]
     [ScriptingDoc("This type represents a marker object.")]
-    [ScriptingTypeScope(ScriptingTypeScope.Scripting)]
-    [ScriptingTypeScope(ScriptingTypeScope.NoData)]
+    [ScriptingTypeScope(ScriptingTypeScope.FullAPI)]
+    [ScriptingTypeScope(ScriptingTypeScope.OperationAPI)]
     [ScriptingImport("calnera_core")]
     [ScriptingImport("typing")]
     class PyMarker : PyStorageObject

@@ -9,6 +9,7 @@ namespace calnera.objectstore.scripting.calnera_objects
 	[ScriptingModule("calnera_objects")]
 	[ScriptingDoc("This module provides access to the objects of a document's object stores, their features, styles and tracks.")]
 	[ScriptingTypeScope(ScriptingTypeScope.FullAPI)]
+	[ScriptingTypeScope(ScriptingTypeScope.OperationAPI)]
 	internal class PyModule_calnera_objects
 	{
 	}

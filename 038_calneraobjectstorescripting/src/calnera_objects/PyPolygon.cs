@@ -15,8 +15,8 @@ namespace calnera.objectstore.scripting.calnera_objects
     /// </summary>
     [ScriptingType("calnera_objects.Polygon")]
     [ScriptingDoc("This type represents a polygon in calnera Pro. A polygon consists of one contour and 0 to n holes.")]
-    [ScriptingTypeScope(ScriptingTypeScope.Scripting)]
-    [ScriptingTypeScope(ScriptingTypeScope.NoData)]
+    [ScriptingTypeScope(ScriptingTypeScope.FullAPI)]
+    [ScriptingTypeScope(ScriptingTypeScope.OperationAPI)]
     class PyPolygon
     {
         private PolygonGeometry m_polygon;

@@ -16,8 +16,8 @@ namespace calnera.objectstore.scripting.calnera_objects
     /// </summary>
     [ScriptingType("calnera_objects.Polyline", BaseType = "calnera_objects.StorageObject")]
     [ScriptingDoc("This type represents a 3D Polyline object. A polyline consists of several Point3D objects.")]
-    [ScriptingTypeScope(ScriptingTypeScope.Scripting)]
-    [ScriptingTypeScope(ScriptingTypeScope.NoData)]
+    [ScriptingTypeScope(ScriptingTypeScope.FullAPI)]
+    [ScriptingTypeScope(ScriptingTypeScope.OperationAPI)]
     [ScriptingImport("typing")]
     class PyPolyline : PyStorageObject
     {

@@ -13,8 +13,8 @@ namespace calnera.objectstore.scripting.calnera_objects
     /// </summary>
     [ScriptingType("calnera_objects.Region", BaseType = "calnera_objects.StorageObject")]
     [ScriptingDoc("This type represents a region object. A region can span several time points and is therefore 4-dimensional.")]
-    [ScriptingTypeScope(ScriptingTypeScope.Scripting)]
-    [ScriptingTypeScope(ScriptingTypeScope.NoData)]
+    [ScriptingTypeScope(ScriptingTypeScope.FullAPI)]
+    [ScriptingTypeScope(ScriptingTypeScope.OperationAPI)]
     class PyRegion : PyStorageObject
     {
         public override bool ChildrenAllowed => false;

@@ -18,8 +18,8 @@ namespace calnera.objectstore.scripting.calnera_objects
         BaseType = "calnera_objects.StorageObject")]
     [ScriptingDoc("This type represents a track object. Sections will be added " +
                   "automatically as soon as you call connect_sections on this track.")]
-    [ScriptingTypeScope(ScriptingTypeScope.TypeInfo)]
-    [ScriptingTypeScope(ScriptingTypeScope.NormalScript)]
+    [ScriptingTypeScope(ScriptingTypeScope.FullAPI)]
+    [ScriptingTypeScope(ScriptingTypeScope.OperationAPI)]
     public class ScriptTrack : PyStorageObject
     {
         

@@ -8,8 +8,8 @@ namespace calnera.objectstore.scripting.calnera_objects
     /// </summary>
     [ScriptingType("calnera_objects.TrackSection")]
     [ScriptingDoc("This type represents a track section.")]
-    [ScriptingTypeScope(ScriptingTypeScope.TypeInfo)]
-    [ScriptingTypeScope(ScriptingTypeScope.NormalScript)]
+    [ScriptingTypeScope(ScriptingTypeScope.FullAPI)]
+    [ScriptingTypeScope(ScriptingTypeScope.OperationAPI)]
     public class ScriptTrackSection
     {
         private int id;

@@ -22,8 +22,8 @@ namespace calnera.objectstore.scripting.calnera_objects
 
     [ScriptingType("calnera_objects.RegionMask")]
     [ScriptingDoc("This type represents a region mask. A region mask contains the scanlines of a storage object.")]
-    [ScriptingTypeScope(ScriptingTypeScope.MainProcess)]
-    [ScriptingTypeScope(ScriptingTypeScope.PluginProcess)]
+    [ScriptingTypeScope(ScriptingTypeScope.FullAPI)]
+    [ScriptingTypeScope(ScriptingTypeScope.OperationAPI)]
     [ScriptingImport("calnera_core")]
     [ScriptingImport("typing")]
     [ScriptingImport("numpy")]
@@ -113,8 +113,8 @@ namespace calnera.objectstore.scripting.calnera_objects
 
     [ScriptingType("calnera_objects.Segment", BaseType = "calnera_objects.StorageObject")]
     [ScriptingDoc("This type represents a segment object. A segment consists of 1 to n polygons. A polygon is the 2 dimensional representation of a segment on a certain plane, although a segment can have several polygons on one plane.")]
-    [ScriptingTypeScope(ScriptingTypeScope.MainProcess)]
-    [ScriptingTypeScope(ScriptingTypeScope.PluginProcess)]
+    [ScriptingTypeScope(ScriptingTypeScope.FullAPI)]
+    [ScriptingTypeScope(ScriptingTypeScope.OperationAPI)]
     [ScriptingImport("numpy")]
     [ScriptingImport("array")]
     internal class PySegment : PyStorageObject

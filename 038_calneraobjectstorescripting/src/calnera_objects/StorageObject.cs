@@ -25,8 +25,8 @@ namespace calnera.objectstore.scripting.calnera_objects
     /// </summary>
     [ScriptingType("calnera_objects.StorageObject")]
     [ScriptingDoc("This is the base class for storage objects, such as Groups, Markers, Regions, Segments, and Tracks.")]
-    [ScriptingTypeScope(ScriptingTypeScope.Result)]
-    [ScriptingTypeScope(ScriptingTypeScope.Global)]
+    [ScriptingTypeScope(ScriptingTypeScope.FullAPI)]
+    [ScriptingTypeScope(ScriptingTypeScope.OperationAPI)]
     public abstract class PyStorageObject
     {
         ///<summary>If you want to color objects automatically by segment, use this constant for color.</summary>
@@ -593,8 +593,8 @@ namespace calnera.objectstore.scripting.calnera_objects
 
     [ScriptingType("calnera_objects.Trace", BaseType = "calnera_objects.StorageObject")]
     [ScriptingDoc("This type represents a trace object.")]
-    [ScriptingTypeScope(ScriptingTypeScope.Result)]
-    [ScriptingTypeScope(ScriptingTypeScope.Global)]
+    [ScriptingTypeScope(ScriptingTypeScope.FullAPI)]
+    [ScriptingTypeScope(ScriptingTypeScope.OperationAPI)]
     [ScriptingImport("array")]
     [ScriptingImport("calnera_tracing")]
     public class ScriptTrace : PyStorageObject
@@ -677,8 +677,8 @@ namespace calnera.objectstore.scripting.calnera_objects
     /// </summary>
     [ScriptingType("calnera_objects.UnitType")]
     [ScriptingDoc("An enum. Each value represents a valid unit type for feature values.")]
-    [ScriptingTypeScope(ScriptingTypeScope.Result)]
-    [ScriptingTypeScope(ScriptingTypeScope.Global)]
+    [ScriptingTypeScope(ScriptingTypeScope.FullAPI)]
+    [ScriptingTypeScope(ScriptingTypeScope.OperationAPI)]
     public class PyUnitType
     {
         ///<summary>Indicates that a unit is of type length.</summary>
@@ -700,8 +700,8 @@ namespace calnera.objectstore.scripting.calnera_objects
     /// </summary>
     [ScriptingType("calnera_objects.ValueDescriptor")]
     [ScriptingDoc("This type represents a value from an calnera_objects.FeatureDescriptor.")]
-    [ScriptingTypeScope(ScriptingTypeScope.Result)]
-    [ScriptingTypeScope(ScriptingTypeScope.Global)]
+    [ScriptingTypeScope(ScriptingTypeScope.FullAPI)]
+    [ScriptingTypeScope(ScriptingTypeScope.OperationAPI)]
     [Obfuscation]
     public class PyValueDescriptor
     {
@@ -863,8 +863,8 @@ namespace calnera.objectstore.scripting.calnera_objects
     /// </summary>
     [ScriptingType("calnera_objects.ValueType")]
     [ScriptingDoc("An enum. Each value represents a valid value type for feature values.")]
-    [ScriptingTypeScope(ScriptingTypeScope.Result)]
-    [ScriptingTypeScope(ScriptingTypeScope.Global)]
+    [ScriptingTypeScope(ScriptingTypeScope.FullAPI)]
+    [ScriptingTypeScope(ScriptingTypeScope.OperationAPI)]
     public class PyValueType
     {
         ///<summary>a 64bit integer value</summary>

@@ -3,7 +3,7 @@ using TeltaTec.Scripting;
 
 namespace calnera.objectstore.scripting.calnera_tracing
 {
-	[ScriptingTypeScopeAttribute(ScriptingTypeScope.Extension, ScriptingTypeScope.Touchlens)]
+	[ScriptingTypeScopeAttribute(ScriptingTypeScope.FullAPI, ScriptingTypeScope.OperationAPI)]
 	internal class AssemblyDescriptorForScripting_calnera_tracing : IScriptingAssemblyDescriptor
 	{
 		/// <summary>

@@ -8,6 +8,7 @@ namespace calnera.objectstore.scripting.calnera_tracing
 	[ScriptingModule("calnera_tracing")]
 	[ScriptingDoc("This module compares traces of an object store.")]
 	[ScriptingTypeScope(ScriptingTypeScope.FullAPI)]
+	[ScriptingTypeScope(ScriptingTypeScope.OperationAPI)]
 	internal class PyModule_calnera_tracing
 	{
 	}
