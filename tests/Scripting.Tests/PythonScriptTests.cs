@@ -46,7 +46,7 @@ namespace Scripting.Tests
     }
 
     [Collection("Scripting")]
-    public class PythonScriptTests
+    public partial class PythonScriptTests
     {
         private static readonly string Package = Path.Combine(Path.GetTempPath(), "calnera-python-" + Guid.NewGuid());
 
@@ -59,7 +59,8 @@ namespace Scripting.Tests
             // Python package are scripting preferences.
             var host = new PluginHost(new calneraPro.CalneraProduct(), Path.Combine(Path.GetTempPath(), "scripting-prefs-" + Guid.NewGuid() + ".xml"))
             {
-                EnabledPlugins = new[] { nameof(ScriptingIPCPlugin), nameof(SampleScriptingPlugin), "PythonColourManipulationPlugin" },
+                EnabledPlugins = new[] { nameof(ScriptingIPCPlugin), nameof(SampleScriptingPlugin), "PythonColourManipulationPlugin",
+                    "calnera.objectstore.integration", "ObjectStoreScriptingPlugin", nameof(AnalysisOperationsPythonPlugin), "AnalysisIntegrationPlugin" },
             };
             host.Start(new[] { AppDomain.CurrentDomain.BaseDirectory }, new NullProgressMonitor());
             Support = Browser.GetApplicationService<IScriptingSupport>();
@@ -68,6 +69,8 @@ namespace Scripting.Tests
             IPCPreferences.PythonEnvironmentType = "external";
             IPCPreferences.PythonExePath = "/usr/bin/python3";
             IPCPreferences.AdvancedExtendPythonPath = Package;
+            try { typeof(calnera.scripting.ipc.start.DiscoverTypesToRun).GetMethod("Discover", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { (calnera.scripting.ipc.start.callvision4d.fromreflection.ScriptingTypeFilter.FilterDelegate)calnera.scripting.ipc.start.callvision4d.fromreflection.ScriptingTypeFilter.AcceptAll }); }
+            catch (Exception e) { File.WriteAllText("/tmp/script5/diag.txt", e.ToString()); }
             Support.GenerateCode(Package, true);
             // As the program's start does: the parts reach the scripting support through ScriptingSupport.
             ScriptingSupport.Init(Support);

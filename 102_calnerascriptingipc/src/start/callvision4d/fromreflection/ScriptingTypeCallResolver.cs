@@ -514,10 +514,10 @@ namespace calnera.scripting.ipc.start.callvision4d.fromreflection
                 return isParameter;
             }
 
-            // type 'special': can be only returned.
+            // type 'special': a parameter the call fills; MemberCaller sends it back after the call.
             if (typeof(ScriptingRawOutputData) == parameterOrReturnType)
             {
-                return !isParameter;
+                return isParameter;
             }
             return false;
         }
