@@ -75,7 +75,7 @@ namespace Scripting.Tests
                 "    context = Operation.get_context()\n" +
                 "    source = context.get_input()\n" +
                 "    target = context.get_output()\n" +
-                "    region = source.bounds\n" +
+                "    region = source.get_bounds()\n" +
                 "    plane = bytearray((region.x2 - region.x1 + 1) * (region.y2 - region.y1 + 1))\n" +
                 "    source.read_imagedata(region, 0, 0, plane)\n" +
                 "    target.write_imagedata(bytearray(min(255, v + offset) for v in plane), region, 0, 0)\n");

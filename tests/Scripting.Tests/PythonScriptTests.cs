@@ -69,8 +69,6 @@ namespace Scripting.Tests
             IPCPreferences.PythonEnvironmentType = "external";
             IPCPreferences.PythonExePath = "/usr/bin/python3";
             IPCPreferences.AdvancedExtendPythonPath = Package;
-            try { typeof(calnera.scripting.ipc.start.DiscoverTypesToRun).GetMethod("Discover", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { (calnera.scripting.ipc.start.callvision4d.fromreflection.ScriptingTypeFilter.FilterDelegate)calnera.scripting.ipc.start.callvision4d.fromreflection.ScriptingTypeFilter.AcceptAll }); }
-            catch (Exception e) { File.WriteAllText("/tmp/script5/diag.txt", e.ToString()); }
             Support.GenerateCode(Package, true);
             // As the program's start does: the parts reach the scripting support through ScriptingSupport.
             ScriptingSupport.Init(Support);

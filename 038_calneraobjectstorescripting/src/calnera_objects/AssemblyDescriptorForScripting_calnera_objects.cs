@@ -7,7 +7,8 @@ namespace calnera.objectstore.scripting.calnera_objects
 	/// Describes the calnera_objects module, its embedded Python sources, and how data classes map
 	/// between Python and .NET.
 	/// </summary>
-	[ScriptingTypeScopeAttribute(ScriptingTypeScope.FullAPI, ScriptingTypeScope.OperationAPI)]
+	[ScriptingTypeScopeAttribute(ScriptingTypeScope.FullAPI)]
+	[ScriptingTypeScopeAttribute(ScriptingTypeScope.OperationAPI)]
 	internal class AssemblyDescriptorForScripting_calnera_objects : IScriptingAssemblyDescriptor
 	{
 		public string LocationOfEmbeddedPyFiles

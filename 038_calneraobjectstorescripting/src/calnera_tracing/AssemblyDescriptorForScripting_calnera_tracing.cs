@@ -3,7 +3,8 @@ using TeltaTec.Scripting;
 
 namespace calnera.objectstore.scripting.calnera_tracing
 {
-	[ScriptingTypeScopeAttribute(ScriptingTypeScope.FullAPI, ScriptingTypeScope.OperationAPI)]
+	[ScriptingTypeScopeAttribute(ScriptingTypeScope.FullAPI)]
+	[ScriptingTypeScopeAttribute(ScriptingTypeScope.OperationAPI)]
 	internal class AssemblyDescriptorForScripting_calnera_tracing : IScriptingAssemblyDescriptor
 	{
 		/// <summary>

@@ -102,15 +102,22 @@ class _Connection:
             raise RemoteCallError("unexpected answer")
         return message[4:]
 
-    def call(self, command, type_name, member_name, instance_id, args):
+    def call(self, command, type_name, member_name, instance_id, args, raw_data=None, raw_output_data_destination=None):
         encoded = json.dumps(list(args)).encode("utf-8")
         name = type_name.encode("utf-8")
         member = member_name.encode("utf-8")
         payload = (struct.pack("<H", len(name)) + name + struct.pack("<H", len(member)) + member +
                    struct.pack("<II", instance_id, len(encoded)) + encoded)
+        # Raw buffers (bytearray, array.array, numpy arrays) travel unencoded after the parameters,
+        # both ways.
+        if raw_data is not None:
+            payload += memoryview(raw_data).cast("B").tobytes()
         answer = self._request(command, payload)
         code, size = struct.unpack_from("<II", answer)
         value = json.loads(answer[8:8 + size].decode("utf-8")) if size else None
+        if raw_output_data_destination is not None and code == 0:
+            raw = answer[8 + size:]
+            memoryview(raw_output_data_destination).cast("B")[:len(raw)] = raw
         if code != 0:
             result = _CALL_RESULTS[code] if code < len(_CALL_RESULTS) else str(code)
             message = value.get("message") if isinstance(value, dict) else value
@@ -156,12 +163,12 @@ def _checked(value, check_return_type):
 
 class CallRemote:
     @staticmethod
-    def call_static(type_name, member_name, args, check_return_type=None):
-        return _checked(_connected().call(_CMD_STATIC_CALL, type_name, member_name, 0, args), check_return_type)
+    def call_static(type_name, member_name, args, check_return_type=None, raw_data=None, raw_output_data_destination=None):
+        return _checked(_connected().call(_CMD_STATIC_CALL, type_name, member_name, 0, args, raw_data, raw_output_data_destination), check_return_type)
 
     @staticmethod
-    def call_on_object(instance_id, type_name, member_name, args, check_return_type=None):
-        return _checked(_connected().call(_CMD_OBJECT_CALL, type_name, member_name, instance_id, args), check_return_type)
+    def call_on_object(instance_id, type_name, member_name, args, check_return_type=None, raw_data=None, raw_output_data_destination=None):
+        return _checked(_connected().call(_CMD_OBJECT_CALL, type_name, member_name, instance_id, args, raw_data, raw_output_data_destination), check_return_type)
 
 
 def report_instance_gone(instance_id):
