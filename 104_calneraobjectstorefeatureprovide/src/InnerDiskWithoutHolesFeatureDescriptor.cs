@@ -32,7 +32,7 @@ public class InnerDiskWithoutHolesFeatureDescriptor : FeatureDescriptor<InnerDis
 
     /// <inheritdoc />
     public override bool IsObjectSupported(byte objectTypeID) =>
-        objectTypeID == ObjectTypeID.Segment;
+        objectTypeID == ObjectTypes.Segment;
 
     /// <inheritdoc />
     public override InnerDiskFeature CreateInstance(

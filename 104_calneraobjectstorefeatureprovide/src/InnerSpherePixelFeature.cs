@@ -32,7 +32,7 @@ public class InnerSpherePixelFeatureDescriptor : FeatureDescriptor<InnerSpherePi
 
     /// <inheritdoc />
     public override bool IsObjectSupported(byte objectTypeID) =>
-        objectTypeID == ObjectTypeID.Segment;
+        objectTypeID == ObjectTypes.Segment;
 
     /// <inheritdoc />
     public override InnerSpherePixelFeature CreateInstance(
@@ -156,7 +156,7 @@ public class InnerSpherePixelWithoutHolesFeatureDescriptor : FeatureDescriptor<
 
     /// <inheritdoc />
     public override bool IsObjectSupported(byte objectTypeID) =>
-        objectTypeID == ObjectTypeID.Segment;
+        objectTypeID == ObjectTypes.Segment;
 
     /// <inheritdoc />
     public override InnerSpherePixelFeature CreateInstance(

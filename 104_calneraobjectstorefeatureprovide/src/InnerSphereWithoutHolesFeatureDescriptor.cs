@@ -39,7 +39,7 @@ namespace calnera.objectstore.featureprovider
 
         public override bool IsObjectSupported(byte objectTypeID)
         {
-            if (objectTypeID is StorageObject.OBJECT_TYPE_SEGMENT)
+            if (objectTypeID is ObjectTypes.Segment)
             {
                 return true;
             }

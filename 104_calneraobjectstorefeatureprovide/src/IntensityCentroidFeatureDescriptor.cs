@@ -60,8 +60,8 @@ namespace calnera.objectstore.featureprovider
 
     public override bool IsObjectSupported(byte objectTypeID)
     {
-      if (objectTypeID == KnownStorageObjectNumericTypeIds.CellObjectDenseMainCell ||
-          objectTypeID == KnownStorageObjectNumericTypeIds.MarkerObject) return true;
+      if (objectTypeID == ObjectTypes.Segment ||
+          objectTypeID == ObjectTypes.Marker) return true;
       return false;
     }
 
@@ -150,8 +150,8 @@ namespace calnera.objectstore.featureprovider
     private CenterInfo ComputeCentroid(IFeatureContext context, StorageObject storageObject)
     {
       if (storageObject == null) return null;
-      if (storageObject.NumericTypeId != KnownStorageObjectNumericTypeIds.MarkerObject &&
-          storageObject.NumericTypeId != KnownStorageObjectNumericTypeIds.CellObjectDenseMainCell) return null;
+      if (storageObject.NumericTypeId != ObjectTypes.Marker &&
+          storageObject.NumericTypeId != ObjectTypes.Segment) return null;
       // Returns null, not a centroid, when the object has no image or the image lacks this
       // channel.
       IImage5D image = context.GetDocumentScope(storageObject);

@@ -22,7 +22,7 @@ namespace calnera.objectstore.featureprovider
 
         public override bool IsObjectSupported(byte objectTypeID)
         {
-            if (objectTypeID == (byte)StorageObjectType.Segment)
+            if (objectTypeID == (byte)ObjectTypes.Segment)
             {
                 return true;
             }

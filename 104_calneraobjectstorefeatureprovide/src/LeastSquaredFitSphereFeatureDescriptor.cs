@@ -23,7 +23,7 @@ public class LeastSquaredFitSphereFeatureDescriptor : FeatureDescriptor<LeastSqu
 
     public override bool IsObjectSupported(byte objectTypeID)
     {
-        if (objectTypeID == (byte)StorageObjectType.Segment)
+        if (objectTypeID == (byte)ObjectTypes.Segment)
         {
             return true;
         }

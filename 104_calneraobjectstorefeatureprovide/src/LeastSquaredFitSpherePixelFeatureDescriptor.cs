@@ -24,7 +24,7 @@ public class LeastSquaredFitSpherePixelFeatureDescriptor : FeatureDescriptor<Lea
 
     public override bool IsObjectSupported(byte objectTypeID)
     {
-        if (objectTypeID == (byte) NumericTypeId.Segment3D)
+        if (objectTypeID == (byte)ObjectTypes.Segment)
         {
             return true;
         }

@@ -26,7 +26,7 @@ public class PointsForPolygonsFeatureDescriptor : FeatureDescriptor<PointsForPol
 
     public override bool IsObjectSupported(byte objectTypeID)
     {
-        if (objectTypeID == (byte) NumericTypeId.Segment3D || objectTypeID == (byte) NumericTypeId.Line3D)
+        if (objectTypeID == (byte)ObjectTypes.Segment || objectTypeID == (byte)ObjectTypes.Line3D)
         {
             return true;
         }

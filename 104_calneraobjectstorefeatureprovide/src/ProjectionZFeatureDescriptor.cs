@@ -33,7 +33,7 @@ public class ProjectionZFeatureDescriptor
     => ObjectParts.Pixels | ObjectParts.RegionMask;
 
     public override bool IsObjectSupported(byte objectTypeID)
-      => objectTypeID == (byte)ObjectId.Segment;
+      => objectTypeID == (byte)ObjectTypes.Segment;
 
     public override ProjectionZFeature? CreateInstance(IFeatureContext context, long objectId, CancellationToken token)
     {
@@ -44,7 +44,7 @@ public class ProjectionZFeatureDescriptor
         }
         // Tissue structures also pass this check, although IsObjectSupported only announces
         // segments.
-        if (obj.NumericTypeId != (byte)ObjectId.Segment && obj.NumericTypeId != (byte)ObjectId.TissueStructure)
+        if (obj.NumericTypeId != (byte)ObjectTypes.Segment && obj.NumericTypeId != (byte)ObjectId.TissueStructure)
         {
             return null;
         }

@@ -27,7 +27,7 @@ public class ProjectionZPixelFeatureDescriptor : FeatureDescriptor<ProjectionZPi
         }
 
         // Blob3D passes this check even though IsObjectSupported only accepts Segment3D.
-        if ((calneraObject.NumericTypeId != (byte)NumericTypeId.Segment3D)
+        if ((calneraObject.NumericTypeId != (byte)ObjectTypes.Segment)
             && (calneraObject.NumericTypeId != (byte)NumericTypeId.Blob3D))
         {
             return null;
@@ -65,7 +65,7 @@ public class ProjectionZPixelFeatureDescriptor : FeatureDescriptor<ProjectionZPi
 
     public override bool IsObjectSupported(byte objectTypeID)
     {
-        if (objectTypeID == (byte) NumericTypeId.Segment3D)
+        if (objectTypeID == (byte)ObjectTypes.Segment)
         {
             return true;
         }

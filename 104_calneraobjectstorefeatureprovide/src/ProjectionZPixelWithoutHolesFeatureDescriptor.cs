@@ -29,7 +29,7 @@ public class ProjectionZPixelWithoutHolesFeatureDescriptor : FeatureDescriptor<P
         }
 
         // Blob3D is accepted here too, though IsObjectSupported lists only Segment3D.
-        if ((calneraObject.NumericTypeId != (byte)NumericTypeId.Segment3D) && (calneraObject.NumericTypeId != (byte)NumericTypeId.Blob3D))
+        if ((calneraObject.NumericTypeId != (byte)ObjectTypes.Segment) && (calneraObject.NumericTypeId != (byte)NumericTypeId.Blob3D))
         {
             return null;
         }
@@ -66,7 +66,7 @@ public class ProjectionZPixelWithoutHolesFeatureDescriptor : FeatureDescriptor<P
 
     public override bool IsObjectSupported(byte objectTypeID)
     {
-        if (objectTypeID == (byte) NumericTypeId.Segment3D)
+        if (objectTypeID == (byte)ObjectTypes.Segment)
         {
             return true;
         }

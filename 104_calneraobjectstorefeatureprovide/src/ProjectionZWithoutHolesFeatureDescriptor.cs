@@ -29,7 +29,7 @@ public class ProjectionZWithoutHolesFeatureDescriptor
     => ObjectParts.Pixels | ObjectParts.RegionMask;
 
     public override bool IsObjectSupported(byte objectTypeID)
-      => objectTypeID == (byte)ObjectId.Segment;
+      => objectTypeID == (byte)ObjectTypes.Segment;
 
     public override ProjectionZFeature? CreateInstance(IFeatureContext context, long objectId, CancellationToken token)
     {
@@ -39,7 +39,7 @@ public class ProjectionZWithoutHolesFeatureDescriptor
             return null;
         }
         // Tissue structures are accepted here too, matching the plain projection descriptor.
-        if (obj.NumericTypeId != (byte)ObjectId.Segment && obj.NumericTypeId != (byte)ObjectId.TissueStructure)
+        if (obj.NumericTypeId != (byte)ObjectTypes.Segment && obj.NumericTypeId != (byte)ObjectId.TissueStructure)
         {
             return null;
         }

@@ -27,7 +27,7 @@ public class ScanlineStatisticsFeatureDescriptor
     => ObjectParts.RegionMask;
 
     public override bool IsObjectSupported(byte objectTypeID)
-      => objectTypeID == (byte)ObjectId.Segment;
+      => objectTypeID == (byte)ObjectTypes.Segment;
 
     public override ScanlineStatisticsFeature? CreateInstance(IFeatureContext context, long objectId, CancellationToken token)
     {

@@ -134,7 +134,7 @@ namespace calnera.objectstore.featureprovider
 
         public override bool IsObjectSupported(byte objectTypeID)
         {
-            if (objectTypeID == (byte)ObjectType.NeuronTrace)
+            if (objectTypeID == (byte)ObjectType.Trace)
                 return true;
 
             return false;

@@ -33,7 +33,7 @@ public class VolumeFeatureDescriptor : FeatureDescriptor<VolumeFeature>, ICachab
 
     public override Boolean IsObjectSupported (Byte objectTypeID)
     {
-        return objectTypeID == ObjectType.StorageSegment30.ID;
+        return objectTypeID == ObjectTypes.Segment;
     }
 
     public override VolumeFeature CreateInstance (IFeatureContext context, Int64 objectId, CancellationToken token)
