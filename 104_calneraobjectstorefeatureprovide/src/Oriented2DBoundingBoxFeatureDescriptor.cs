@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Linq;
 using calnera.ImageAbstraction;
+using Point2D = calnera.objectstore.math.Point2D;
 
 namespace calnera.objectstore.featureprovider
 {

@@ -57,10 +57,10 @@ public class SpineCountFeatureDescriptor : FeatureDescriptor<SpineCountFeature>
     /// registered variant distinct.
     /// </summary>
     private static string GetFeatureId(string baseId, SemanticType type) =>
-        $"{baseId}[{Enum.GetName(type)}]";
+        $"{baseId}[{Enum.GetName(typeof(SemanticType), type)}]";
 
     private static string GetFeatureName(SemanticType type) =>
-        type == SemanticType.Neurite ? "Spine Count (Neurite)" : $"Spine Count ({Enum.GetName(type)!})";
+        type == SemanticType.Neurite ? "Spine Count (Neurite)" : $"Spine Count ({Enum.GetName(typeof(SemanticType), type)!})";
 
     public static void RegisterVariants(FeatureRegistry featureRegistry)
     {
