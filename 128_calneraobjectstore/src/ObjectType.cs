@@ -17,5 +17,6 @@ namespace calnera.objectstore
         Parent = ObjectTypes.Parent,
         Line3DGeometry = ObjectTypes.Line3D,
         Distribution = 35, // a segment-like type the object figure source (026) loads; this store version writes none
+        BranchPoint = 100, SubSetGroup = 110, GroupGroup = 120, // no stored object has these types (not in ObjectTypes.GetAll)
     }
 }

@@ -46,7 +46,7 @@ namespace Scripting.Tests
     }
 
     [Collection("Scripting")]
-    public class PythonScriptTests
+    public partial class PythonScriptTests
     {
         private static readonly string Package = Path.Combine(Path.GetTempPath(), "calnera-python-" + Guid.NewGuid());
 
@@ -59,7 +59,8 @@ namespace Scripting.Tests
             // Python package are scripting preferences.
             var host = new PluginHost(new calneraPro.CalneraProduct(), Path.Combine(Path.GetTempPath(), "scripting-prefs-" + Guid.NewGuid() + ".xml"))
             {
-                EnabledPlugins = new[] { nameof(ScriptingIPCPlugin), nameof(SampleScriptingPlugin), "PythonColourManipulationPlugin" },
+                EnabledPlugins = new[] { nameof(ScriptingIPCPlugin), nameof(SampleScriptingPlugin), "PythonColourManipulationPlugin",
+                    "calnera.objectstore.integration", "ObjectStoreScriptingPlugin", "TracingScriptingPlugin", "TrackingScriptingPlugin", nameof(AnalysisOperationsPythonPlugin), "AnalysisIntegrationPlugin" },
             };
             host.Start(new[] { AppDomain.CurrentDomain.BaseDirectory }, new NullProgressMonitor());
             Support = Browser.GetApplicationService<IScriptingSupport>();

@@ -18,8 +18,8 @@ namespace calnera.objectstore.scripting.calnera_objects;
 [ScriptingDoc(
 @"This type represents object features."
 )]
-[ScriptingTypeScope(TeltaTec.Scripting.ScriptingTypeScope.UI)]
-[ScriptingTypeScope(TeltaTec.Scripting.ScriptingTypeScope.Rendering)]
+[ScriptingTypeScope(TeltaTec.Scripting.ScriptingTypeScope.FullAPI)]
+[ScriptingTypeScope(TeltaTec.Scripting.ScriptingTypeScope.OperationAPI)]
 public class PyFeature
 {
     internal const string CLASS_NAME = "calnera_objects.Feature";
@@ -258,6 +258,16 @@ examples:
     public object get_value(string name)
     {
         return m_values[name];
+    }
+
+    /// <summary>
+    /// The host's own access: setting goes through __setitem__, getting through __getitem__.
+    /// </summary>
+    [ScriptingIgnore]
+    internal object this[string key]
+    {
+        get { return __getitem__(key); }
+        set { __setitem__(key, value); }
     }
 
     internal Dictionary<string, object> Values
