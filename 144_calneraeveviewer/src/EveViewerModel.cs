@@ -399,7 +399,7 @@ namespace calnera.eveviewer
 
             m_selectionInteractor = new ExtendedSelectionInteractor(this);
             m_selectionInteractor.PropertyChanged += SelectionInteractor_PropertyChanged;
-            m_extendedTransformationInteractor = new ExtendedTransformationInteractor(this);
+            m_extendedTransformationInteractor = new ExtendedTransformationInteractor(this, false);
             m_extendedTransformationInteractor.CurrentButtonMapping = InteractionProfile.Rotation;
             EveCore.SlicesInteractor.SliceInteractionHandlers.Add(this);
 
@@ -414,7 +414,7 @@ namespace calnera.eveviewer
                     // Any stale entry is removed before a new one is added, so there is only ever
                     // one loading entry.
                     ProgressUiManager.RemoveProgress("DataLoading");
-                    dataLoadingProgress =  new ProgressUi("DataLoading", "Loading data", 0);
+                    dataLoadingProgress =  new ProgressUi("DataLoading", "Loading data", 0, false);
                     ProgressUiManager.AddOrUpdateProgress(dataLoadingProgress);
                     break;
                 case ProgressChangeType.End:
@@ -668,7 +668,7 @@ namespace calnera.eveviewer
                 {
                     int geoIdInt = (int)geoId;
                     ObjectRepresentation objectRepresentation = m_objectHandler.GetObjectById(geoIdInt);
-                    objectRepresentation?.SetHoverState(false, deHover: true);
+                    objectRepresentation?.SetHoverState(false, triggerRefresh: true);
                 }
                 m_hoveredItems.Clear();
             }
@@ -697,7 +697,7 @@ namespace calnera.eveviewer
             EveCore.Model.SceneGeometry.Settings.DragonTailFalloff = 2;
             switch (ObjectStyleDefaults.TrackWidth)
             {
-                case TrackWidth.Narrow:
+                case TrackWidth.Fine:
                     EveCore.Model.SceneGeometry.Settings.DefaultTrackWidth = 1; 
                     break;
                 case TrackWidth.Normal:
@@ -717,11 +717,11 @@ namespace calnera.eveviewer
         {
             switch (traceLineWidth)
             {
-                case TraceLineWidth.Thin:
+                case TraceLineWidth.Fine:
                     return 1;
-                case TraceLineWidth.Medium:
+                case TraceLineWidth.Normal:
                     return 3;
-                case TraceLineWidth.Thick:
+                case TraceLineWidth.Wide:
                     return 5;
                 default:
                     return 3;
@@ -773,7 +773,7 @@ namespace calnera.eveviewer
                     {
                         int id = (int)objectId;
                         ObjectRepresentation objectRepresentation = m_objectHandler.GetObjectById(id);
-                        objectRepresentation?.SetHoverState(false, deHover: true);
+                        objectRepresentation?.SetHoverState(false, triggerRefresh: true);
                     }
                     m_hoveredItems.Clear();
                 }
@@ -781,7 +781,7 @@ namespace calnera.eveviewer
                 var objectRep = m_objectHandler.GetObjectById(geometryId);
                 if (objectRep != null)
                 {
-                    objectRep.SetHoverState(true, deHover: true);
+                    objectRep.SetHoverState(true, triggerRefresh: true);
                     m_hoveredItems.Add(geometryId);
                 }
 
@@ -1213,7 +1213,7 @@ namespace calnera.eveviewer
                 m_dataReader.RemoveChannels(args);
 
                 // Reconfigure displayed channels
-                uint[] newVisibleChannels = ChannelRemapper.RemapVisibleAfterDeletion(getVisibleChannels(), (uint)args.Index, (uint)args.Count);
+                uint[] newVisibleChannels = ChannelRemapper.RemapVisibleAfterDeletion(getVisibleChannels(), (int)args.Index, (int)args.Count);
 
                 // Adjust visible channels
                 base.setVisibleChannels(newVisibleChannels);
@@ -1241,7 +1241,7 @@ namespace calnera.eveviewer
         {
             slice.FirstRotationAngle = 0;
             slice.SecondRotationAngle = 0;
-            slice.Position = new Vector3(0);
+            slice.Position = new SharpDX.Vector3(0);
             slice.ClipCounterNormal = false;
             slice.ClipNormal = true;
             slice.Enabled = false;
@@ -1680,7 +1680,7 @@ namespace calnera.eveviewer
                 // An empty region is passed as null rather than as an empty box.
                 var clippingRegion = ClippingRegion.IsEmpty ? (ClippingRegion?)null : ClippingRegion;
 
-                m_dataReader.SetData(this, m_document, getScope(), (int)getTick(), getVisibleChannels(), m_dataReloadInfo.KeepChannelSettings, clippingRegion, GetObjectClipping());
+                m_dataReader.SetData(this, getDocument(), getScope(), (int)getTick(), getVisibleChannels(), m_dataReloadInfo.KeepChannelSettings, clippingRegion, GetObjectClipping());
                 updateSliceScaling();
             }
 
@@ -1789,7 +1789,7 @@ namespace calnera.eveviewer
                             //intensity recalculation in the ShaderHelper for the strips#
                             //Please notice that this hack triggers a lot of unnecessary
                             //volume/cache reloading.
-                            if (EvePreferences.Cache16Bit && getScope().PixelType == PixelType.UnsignedSixteen)
+                            if (EvePreferences.Cache16Bit && getScope().PixelType == PixelType.UInt16)
                             {
                                 cacheFormatChange = true;
                                 break;
@@ -1806,7 +1806,7 @@ namespace calnera.eveviewer
                 if (immediateUpdate)
                 {
                     //Configure and setup a cache update, data upload and redraw
-                    m_dataReader.SetData(this, m_document, getScope(), (int)getTick(), getVisibleChannels(), true, m_dataReader.ROI, null);
+                    m_dataReader.SetData(this, getDocument(), getScope(), (int)getTick(), getVisibleChannels(), true, m_dataReader.ROI, null);
                 }
                 else
                 {
@@ -1939,7 +1939,7 @@ namespace calnera.eveviewer
             if (e.HasChange(EveModelChanges.ModelOpacity) || e.HasChange(EveModelChanges.ModelChannel))
             {
                 OpacityHandling.OpacityCurveProvider opacityCurveProvider = GetAdapter<IOpacityCurveProvider>() as OpacityHandling.OpacityCurveProvider;
-                opacityCurveProvider?.NotifyOpacityCurvesChanged();
+                opacityCurveProvider?.NotifyOpacityCurvesChanged(calnera.browser.ColorSettingsEventArgs.ALL_CHANNELS);
             }
 
             if (e.HasChange(EveModelChanges.ModelGeometry))
@@ -1955,7 +1955,7 @@ namespace calnera.eveviewer
                 // echoing setTick.
                 if ((int)getTick() != EveCore.Model.RenderSettings.CurrentFrame)
                 {
-                    StackViewModelCommands.SetFrame((ViewerContext)m_viewModelEventHandler, EveCore.Model.RenderSettings.CurrentFrame);
+                    StackViewModelCommands.SetFrame((ViewerContext)ViewModelEventHandler, EveCore.Model.RenderSettings.CurrentFrame);
                 }
             }
 
@@ -2078,7 +2078,7 @@ namespace calnera.eveviewer
             int newPlane = (int)Math.Round(((slicePosition / 2 + 0.5f) * sizeZ - 0.5f + z0));
             if (newPlane != getPlane())
             {
-                StackViewModelCommands.SetPlane((ViewerContext)m_viewModelEventHandler, newPlane);
+                StackViewModelCommands.SetPlane((ViewerContext)ViewModelEventHandler, newPlane);
             }
 
             m_ignorePlaneUpdates = false;
@@ -2095,7 +2095,7 @@ namespace calnera.eveviewer
             m_lastKnownCameraDistance = camDistance;
 
             double zoom = 1.0 / (m_lastKnownCameraDistance / m_scopeDefaultViewDistance);
-            StackViewModelCommands.SetZoom((ViewerContext)m_viewModelEventHandler, zoom);
+            StackViewModelCommands.SetZoom((ViewerContext)ViewModelEventHandler, zoom);
         }
 
         public void NotifyMemoryLimitReached()

@@ -41,11 +41,11 @@ namespace calnera.eveviewer
             // Camera Handling
             actionManager.addAction(new ToggleBookmarksAction(), dataAvailableActionEnabler, viewerTypeValidator);
             actionManager.addAction(new AddNewBookmarkAction(), dataAvailableActionEnabler, viewerTypeValidator);
-            actionManager.addAction(new CameraActionHome(), viewerTypeValidator);
-            actionManager.addAction(new CameraActionFront(), viewerTypeValidator);
-            actionManager.addAction(new CameraActionTop(), viewerTypeValidator);
-            actionManager.addAction(new CameraActionLeft(), viewerTypeValidator);
-            actionManager.addAction(new CameraActionRecenter(), viewerTypeValidator);
+            actionManager.addAction(new CameraActionHome(), validator: viewerTypeValidator);
+            actionManager.addAction(new CameraActionFront(), validator: viewerTypeValidator);
+            actionManager.addAction(new CameraActionTop(), validator: viewerTypeValidator);
+            actionManager.addAction(new CameraActionLeft(), validator: viewerTypeValidator);
+            actionManager.addAction(new CameraActionRecenter(), validator: viewerTypeValidator);
 
             // Registered without enabler or validator, so it is not tied to the EVE viewer type.
             actionManager.addAction(new VoxelCacheInfoAction());
@@ -83,10 +83,10 @@ namespace calnera.eveviewer
                 actionManager.addAction(new ExportMeshesAction(), new SelectionAvailableActionEnabler());
                 actionManager.addAction(new TransformMeshAction(), new SurfaceSelectionAvailableActionEnabler(), viewerTypeValidator);
                 actionManager.addAction(new ConvertMeshAction(), new ConvertToObjectSelectionAvailableActionEnabler());
-                actionManager.addAction(new PurgeSurfaceCacheAction(), viewerTypeValidator);
+                actionManager.addAction(new PurgeSurfaceCacheAction(), validator: viewerTypeValidator);
                 actionManager.addAction(new CopySurfaceAction(), new SelectionAvailableActionEnabler(), viewerTypeValidator);
-                actionManager.addAction(new PasteSurfaceAction(), viewerTypeValidator);
-                actionManager.addAction(new JumpToObjectAction(), viewerTypeValidator);
+                actionManager.addAction(new PasteSurfaceAction(), validator: viewerTypeValidator);
+                actionManager.addAction(new JumpToObjectAction(), validator: viewerTypeValidator);
             }
         }
 
@@ -144,7 +144,7 @@ namespace calnera.eveviewer
                 toolManager.addTool(new FlythroughInteractorTool(),viewerTypeValidator);
             }
 
-            if (imagecore.license.LicenseHelper.TryValidateFeature(LicenseFeature.Vision4dPro))
+            if (global::imagecore.license.LicenseHelper.TryValidateFeature(LicenseFeature.Vision4dPro))
             {
                 toolManager.addTool(new AnnotationSplitTool(), viewerTypeValidator);
                 toolManager.addTool(new MagicWandTool(), viewerTypeValidator);

@@ -14,6 +14,7 @@ namespace calnera.CamView.CamViewExtensions { }
 namespace calnera.ImageAbstraction.Primitives { }
 namespace calnera.Logging { }
 namespace calnera.ObjectModel.Objects { }
+namespace calnera.ObjectModel.Objects.EvPropertyEditing { }
 namespace calnera.Units { }
 namespace calnera.application { }
 namespace calnera.applicationcallback { }

@@ -112,5 +112,42 @@ namespace calnera.eveviewer
                 return null;
             return new ObjectBounds(bounds.X1 - roi.X, bounds.X2 - roi.X, bounds.Y1 - roi.Y, bounds.Y2 - roi.Y, bounds.Z1 - roi.Z, bounds.Z2 - roi.Z, bounds.T1, bounds.T2);
         }
+            /// <summary>
+        /// Publishes the enabled clipping planes of the viewer as the document's sectional planes of the scope and
+        /// frame (point in voxels, normal vector), so the sectional plane view can cut the image along them. A
+        /// plane's render-space position is divided by the voxel scaling (z also by the z scaling) and its normal
+        /// is the z axis turned by the first angle about x, then by the second about y.
+        /// </summary>
+        public static void WriteSectionalPlaneInterop(calnera.browser.Document document, calnera.ImageAbstraction.IImage5D scope, DataSlice[] slices, int frame,
+            SharpDX.Vector3 voxelScaling, SharpDX.Vector3 volumeDimension, float zScaling)
+        {
+            var data = calnera.browser.sectionalplane.SectionalPlaneUserData.GetInstance(document);
+            if (data == null || scope == null)
+                return;
+            var planes = new System.Collections.Generic.List<calnera.browser.sectionalplane.SectionalPlane>();
+            for (int i = 0; i < slices.Length; i++)
+            {
+                DataSlice slice = slices[i];
+                if (slice == null || !slice.Enabled)
+                    continue;
+                var scaling = new SharpDX.Vector3(voxelScaling.X, voxelScaling.Y, voxelScaling.Z * (zScaling == 0 ? 1 : zScaling));
+                SharpDX.Vector3 voxel = new SharpDX.Vector3(
+                    scaling.X != 0 ? slice.Position.X / scaling.X : slice.Position.X,
+                    scaling.Y != 0 ? slice.Position.Y / scaling.Y : slice.Position.Y,
+                    scaling.Z != 0 ? slice.Position.Z / scaling.Z : slice.Position.Z);
+                var rotation = SharpDX.Matrix.RotationX(SharpDX.MathUtil.DegreesToRadians(slice.FirstRotationAngle))
+                    * SharpDX.Matrix.RotationY(SharpDX.MathUtil.DegreesToRadians(slice.SecondRotationAngle));
+                SharpDX.Vector3 normal = SharpDX.Vector3.TransformNormal(SharpDX.Vector3.UnitZ, rotation);
+                planes.Add(new calnera.browser.sectionalplane.SectionalPlane
+                {
+                    Name = "Clipping Plane " + (i + 1),
+                    ScopeId = scope.Id,
+                    Frame = frame,
+                    X = voxel.X, Y = voxel.Y, Z = voxel.Z,
+                    vX = normal.X, vY = normal.Y, vZ = normal.Z
+                });
+            }
+            data.SetPlanes(scope.Id, planes);
+        }
     }
 }

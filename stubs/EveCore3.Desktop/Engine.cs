@@ -67,6 +67,13 @@ namespace calnera.eve
 
         public void moveForward(float distance) => Position += ViewDirection * distance;
 
+        /// <summary>Shifts the camera along the direction (a unit vector) by the distance.</summary>
+        public void Move(Vector3 direction, float distance)
+        {
+            Position += direction * distance;
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Position)));
+        }
+
         public Vector3 CalculateVolumeOrigin() => Vector3.Zero;
 
         public Vector3 CalculateImageplaneIntersection(Point location, RenderSettings settings) => Position;
@@ -244,8 +251,8 @@ namespace calnera.eve
         public CtfMapping CtfMapping { get; set; } = CtfMapping.Linear;
         public IntensityTransferFunction ITF { get; set; }
         public string Name { get; set; }
-        public double MinIntensity { get; set; }
-        public double MaxIntensity { get; set; }
+        public float MinIntensity { get; set; }
+        public float MaxIntensity { get; set; }
     }
 
     public partial class PerformanceSettings

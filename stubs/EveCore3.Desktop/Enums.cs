@@ -95,7 +95,7 @@ namespace calnera.eve.Rendering.Interfacing
 {
     public enum SamplingQuality
     {
-        VeryLow, Low, Medium, High, Nyquist, NyquistND36, LodBased
+        VeryLow, Low, Medium, High, VeryHigh, Nyquist, NyquistND36, LodBased
     }
 
 }

@@ -165,10 +165,6 @@ namespace calnera.eve
     {
     }
 
-    public partial class LegendDescriptor
-    {
-    }
-
     public partial class SceneGeometry
     {
     }
@@ -344,10 +340,6 @@ namespace calnera.eve.Rendering
     }
 
     public partial class EngineNotificationEventArgs : EventArgs
-    {
-    }
-
-    public class LinkStateChangedEventArgs : EventArgs
     {
     }
 

@@ -56,7 +56,7 @@ public class Camera : ModelBase
         {
             lookat = value;
             NotifyPropertyChanged();
-            GetService<RenderService>()?.SetCamera(lookAt: lookat);
+            GetService<RenderService>()?.SetCamera(lookat: lookat);
         }
     }
 

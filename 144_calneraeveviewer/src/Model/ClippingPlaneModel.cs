@@ -241,7 +241,7 @@ namespace calnera.eveviewer.Model
                 var svc = GetService<Services.ClippingService>();
                 if (svc == null)
                     return;
-                svc.SetClippingPlaneVisualization(Ident, null, null, null, m_color);
+                svc.SetClippingPlaneVisualization(Ident, null, null, null, new SharpDX.Color3(m_color.R, m_color.G, m_color.B));
 
                 NotifyPropertyChanged(nameof(Color));
             }

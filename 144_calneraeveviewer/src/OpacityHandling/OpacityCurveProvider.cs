@@ -81,26 +81,15 @@ namespace calnera.eveviewer.OpacityHandling
         /// </summary>
         private static calnera.browser.opacity.CtfMapping ConvertCtfMapping(calnera.eve.CtfMapping mapping)
         {
-            switch (mapping)
-            {
-                case eve.CtfMapping.Flipped: return calnera.browser.opacity.CtfMapping.Flipped;
-                case eve.CtfMapping.Stretch: return calnera.browser.opacity.CtfMapping.Stretch;
-                case eve.CtfMapping.Repeat: return calnera.browser.opacity.CtfMapping.Repeat;
-                default: return calnera.browser.opacity.CtfMapping.Jet;
-            }
+            // The opacity panel's mappings (intensity, x, y, z axis) stand in the engine's order.
+            return Enum.IsDefined(typeof(calnera.browser.opacity.CtfMapping), (int)mapping) ? (calnera.browser.opacity.CtfMapping)(int)mapping : calnera.browser.opacity.CtfMapping.CTF_MODE_INTENSITY;
         }
         /// <summary>
         /// The reverse conversion. Unlisted values fall back to Jet the same way.
         /// </summary>
         private static eve.CtfMapping ConvertCtfMapping(calnera.browser.opacity.CtfMapping mapping)
         {
-            switch (mapping)
-            {
-                case calnera.browser.opacity.CtfMapping.Flipped: return eve.CtfMapping.Flipped;
-                case calnera.browser.opacity.CtfMapping.Stretch: return eve.CtfMapping.Stretch;
-                case calnera.browser.opacity.CtfMapping.Repeat: return eve.CtfMapping.Repeat;
-                default: return eve.CtfMapping.Jet;
-            }
+            return (eve.CtfMapping)(int)mapping;
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using calnera.browser;
 using calnera.browser.jobs;
 using calnera.browser.runtime;
 using calnera.browser.ui;

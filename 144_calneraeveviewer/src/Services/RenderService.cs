@@ -169,8 +169,8 @@ namespace calnera.eveviewer.Services
         {
             // Both services are optional; with either missing, or no model, the result is
             // Vector3.Zero and callers must treat zero as "no resolution".
-            var uiService = ServiceProvider.GetService<UIService>();
-            var dataService = ServiceProvider.GetService<DataService>();
+            var uiService = m_viewerModel.GetService<UIService>();
+            var dataService = m_viewerModel.GetService<DataService>();
 
             if (uiService == null || dataService == null || EveModel == null)
             {

@@ -15,6 +15,7 @@ using calnera.eveviewer.preferences;
 using calnera.eveviewer.Services;
 using calnera.eveviewer.tools;
 using calnera.eveviewer.viewer;
+using RenderMode = calnera.eve.RenderMode;
 
 namespace calnera.eveviewer.actions;
 

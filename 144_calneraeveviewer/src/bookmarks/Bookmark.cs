@@ -116,7 +116,7 @@ namespace calnera.eveviewer.bookmarks
             newBookmark.Projection = new ProjectionProperties(renderSettings);
             newBookmark.ObjectProperties = new ObjectProperties(viewmodel.ObjectSettings);
 
-            List<ChannelSettings> ch = renderSettings.GetChannels();
+            List<calnera.eve.ChannelSettings> ch = renderSettings.GetChannels();
             // A null channel list gives an empty array rather than null. This also means the loop
             // below reads channelMappings by the same index, so it needs at least as many mappings
             // as channels.
@@ -143,7 +143,7 @@ namespace calnera.eveviewer.bookmarks
         /// </summary>
         public EveModelChanges ApplyTo(EveModel model, ChannelMapping[] channelMappings)
         {
-            bool isVolumeRenderingEnabled = imagecore.license.LicenseHelper.TryValidateFeature(ProductFeature.VolumeRendering);
+            bool isVolumeRenderingEnabled = global::imagecore.license.LicenseHelper.TryValidateFeature(global::imagecore.license.LicenseFeature.VolumeRendering);
             RenderSettings renderSettings = model.RenderSettings;
             // These flags are always reported, even when nothing actually differed, so listeners
             // always refresh.
@@ -289,7 +289,7 @@ namespace calnera.eveviewer.bookmarks
             planeModel.IsBackClipped = sliceSettings.ClipCounterNormal;
             planeModel.IsFrontClipped = sliceSettings.ClipNormal;
             planeModel.IsOutlineVisible = sliceSettings.OutlineVisible;
-            planeModel.RenderMode = sliceSettings.RenderMode;
+            planeModel.RenderMode = Enum.TryParse(sliceSettings.RenderMode.ToString(), out SliceRenderMode renderMode) ? renderMode : SliceRenderMode.None;
             planeModel.SetTransform(sliceSettings.Angle1, sliceSettings.Angle2, sliceSettings.Position);
             planeModel.EndUpdate();
         }

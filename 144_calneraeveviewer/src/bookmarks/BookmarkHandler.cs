@@ -1,6 +1,7 @@
 using calnera.browser;
 using calnera.browser.executioncontexts;
 using calnera.ImageAbstraction;
+using calnera.eve.model;
 using imagecore.license;
 using imagecore.metadata;
 using Microsoft.Extensions.Logging;
@@ -69,7 +70,7 @@ namespace calnera.eveviewer.bookmarks
             MetadataQuery query = new MetadataQuery
             {
                 Tag = MetadataTag,
-                Parts = MetadataEntryParts.None,
+                Parts = MetadataEntryParts.Basic,
                 ScopeId = viewModel.getScope().Id,
             };
 
@@ -83,7 +84,7 @@ namespace calnera.eveviewer.bookmarks
                     {
                         try
                         {
-                            store.LoadParts(entry, MetadataEntryParts.StringValue);
+                            store.LoadParts(entry, MetadataEntryParts.Value);
                             Bookmark eveBookmark = BookmarkSerializer.Instance.LoadBookmark(entry.StringValue);
                             if (eveBookmark != null)
                             {

@@ -30,7 +30,7 @@ namespace calnera.eveviewer.bookmarks
             {
                 using (var store = Document.CreateMetadataStore())
                 {
-                    store.LoadParts(m_oldEntry, MetadataEntryParts.Default);
+                    store.LoadParts(m_oldEntry, MetadataEntryParts.All);
                     store.RemoveMetadata(m_newEntry.Id);
                     Document.fireMetadataChanged(m_newEntry.Id, MetadataEventArgs.ChangeType.Removed);
                     return true;

@@ -29,7 +29,7 @@ namespace calnera.eveviewer.bookmarks
                 using (var store = Document.CreateMetadataStore())
                 {
                     m_oldEntry = new MetadataEntry { Id = m_newEntry.Id };
-                    store.LoadParts(m_oldEntry, MetadataEntryParts.Default);
+                    store.LoadParts(m_oldEntry, MetadataEntryParts.All);
 
                     store.UpdateMetadata(m_newEntry);
                     Document.fireMetadataChanged(m_newEntry.Id, MetadataEventArgs.ChangeType.Replaced);

@@ -74,10 +74,10 @@ namespace calnera.eveviewer.preferences
             EvePreferences.BrandingImageShow = this.m_showBranding.Checked;
 
             // plus 1 here because of the fact that the index is zero-based.
-            EvePreferences.InputMapping = (calnera.eveviewer.InputMapping)this.m_inputMapping.SelectedIndex + 1;
+            EvePreferences.InputMapping = (calnera.eveviewer.preferences.InputMapping)this.m_inputMapping.SelectedIndex + 1;
 
             //// do not remove, somehow this ensures to set the values correctly
-            int x = EvePreferences.OfflineSupersamplingFactor;
+            var x = EvePreferences.OfflineSupersamplingFactor;
             // Reads each offline supersampling value and writes it straight back unchanged; keep
             // both pairs even though the page has no control for them.
             EvePreferences.OfflineSupersamplingFactor = x;

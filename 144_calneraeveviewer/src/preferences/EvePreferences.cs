@@ -307,10 +307,10 @@ namespace calnera.eveviewer.preferences {
 
 		public static OrientationCrossPosition OrientationCrossPosition {
 			get {
-				return (OrientationCrossPosition)GetInt32(Key_OrientationCrossPosition, (int) OrientationCrossPosition.Middle, (int) OrientationCrossPosition.Middle, (int) OrientationCrossPosition.TopLeft);
+				return (OrientationCrossPosition)GetInt32(Key_OrientationCrossPosition, (int) OrientationCrossPosition.Corner, (int) OrientationCrossPosition.Corner, (int) OrientationCrossPosition.AtAxis);
 			}
 			set {
-				SetInt32(Key_OrientationCrossPosition, (int) value, (int) OrientationCrossPosition.Middle, (int) OrientationCrossPosition.TopLeft);
+				SetInt32(Key_OrientationCrossPosition, (int) value, (int) OrientationCrossPosition.Corner, (int) OrientationCrossPosition.AtAxis);
 			}
 		}
 
@@ -326,10 +326,10 @@ namespace calnera.eveviewer.preferences {
 
 		public static InputMapping InputMapping {
 			get {
-				return (InputMapping) GetInt32(Key_InputMapping, (int) InputMapping.Legacy, (int) InputMapping.Legacy, (int) InputMapping.Alternative);
+				return (InputMapping) GetInt32(Key_InputMapping, (int) InputMapping.Qwertz, (int) InputMapping.Qwertz, (int) InputMapping.Azerty);
 			}
 			set {
-				SetInt32(Key_InputMapping, (int) value, (int) InputMapping.Legacy, (int) InputMapping.Alternative);
+				SetInt32(Key_InputMapping, (int) value, (int) InputMapping.Qwertz, (int) InputMapping.Azerty);
 			}
 		}
 
@@ -370,10 +370,10 @@ namespace calnera.eveviewer.preferences {
 
 		public static GpuCachingStrategy GpuCachingStrategy {
 			get {
-				return (GpuCachingStrategy) GetInt32(Key_GpuCachingStrat, (int) GpuCachingStrategy.PreferOptimal, 0, (int) GpuCachingStrategy.ForceAll);
+				return (GpuCachingStrategy) GetInt32(Key_GpuCachingStrat, (int) GpuCachingStrategy.UseablePhysical, 0, (int) GpuCachingStrategy.FullPhysical);
 			}
 			set {
-				SetInt32(Key_GpuCachingStrat, (int) value, 0, (int) GpuCachingStrategy.ForceAll);
+				SetInt32(Key_GpuCachingStrat, (int) value, 0, (int) GpuCachingStrategy.FullPhysical);
 			}
 		}
 

@@ -40,8 +40,8 @@ internal class LightPreferences : Category
         // The getter clamps to Realistic..Uniform while the setter allows up to EnhancedUniform,
         // so a stored EnhancedUniform may read back differently; the range depends on the enum's
         // integer order.
-        get { return (LightMode)GetInt32((int)LightMode.Uniform, (int)LightMode.Realistic, (int)LightMode.Uniform, "LightMode"); }
-        set { SetInt32((int)value, (int)LightMode.Realistic, (int)LightMode.EnhancedUniform, "LightMode"); NotifyPropertyChanged("LightMode"); }
+        get { return (LightMode)GetInt32((int)LightMode.Uniform, (int)LightMode.Uniform, (int)LightMode.Point, "LightMode"); }
+        set { SetInt32((int)value, (int)LightMode.Uniform, (int)LightMode.Point, "LightMode"); NotifyPropertyChanged("LightMode"); }
     }
 
     public bool EnhancedUniform

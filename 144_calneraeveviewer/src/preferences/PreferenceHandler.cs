@@ -75,7 +75,7 @@ namespace calnera.eveviewer.preferences
             if (useGradient)
             {
                 int offset = 100;
-                bgColor2 = Color.FromArgb(255, Math.Max(0, bgColor.R-offset), Math.Max(0, bgColor.G - offset), Math.Max(0, bgColor.B - offset));
+                bgColor2 = System.Drawing.Color.FromArgb(255, Math.Max(0, bgColor.R-offset), Math.Max(0, bgColor.G - offset), Math.Max(0, bgColor.B - offset));
             }
             else
             {
@@ -248,7 +248,7 @@ namespace calnera.eveviewer.preferences
             //rendermode
             RenderSettingsModel renderModel = m_viewerModel.GetAdapter<RenderSettingsModel>();
             if (renderModel != null) { 
-                renderModel.RenderMode = EvePreferences.Rendermode;
+                renderModel.RenderMode = Enum.TryParse(EvePreferences.Rendermode.ToString(), out viewer.RenderMode renderMode) ? renderMode : viewer.RenderMode.Mip;
             }
 
             SetBackground(EvePreferences.BackgroundColor, EvePreferences.BackgroundGradient);

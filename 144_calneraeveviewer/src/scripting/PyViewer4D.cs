@@ -26,6 +26,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using RenderMode = calnera.eve.RenderMode;
 using Camera = calnera.eveviewer.model.Camera;
 
 namespace calnera.eveviewer.scripting

@@ -410,7 +410,7 @@ namespace calnera.eveviewer.storyboard
         /// <param name="endTime"></param>
         void UpdatePlayerText(TimeSpan positionTime, TimeSpan endTime)
         {
-            calnera.browser.runtime.BrowserUI.RunUI(()
+            calnera.BrowserUI.RunUI(()
             => m_timeLabel.Text = positionTime.ToFormattedString(true) + " / " + endTime.ToFormattedString(true));
         }
         /// <summary>

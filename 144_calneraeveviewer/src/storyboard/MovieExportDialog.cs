@@ -237,7 +237,7 @@ namespace calnera.eveviewer.storyboard
         "Bottom-Right"
       });
       m_overlayPositionPart.ComboBox.SelectedIndex = (int)m_settings.OverlayPosition;
-      m_dataResolutionPart.SelectItem(null, 0L);
+      m_dataResolutionPart.SelectItem(null, 0L, false);
       m_lodPart.Checked = m_settings.UseLod;
       // Reverses the -1 offset applied on finish, so a stored -1 selects "None".
       m_lodLevelOverride.ComboBox.SelectedIndex = (int)m_settings.LodLevelOverride + 1;
@@ -376,7 +376,7 @@ namespace calnera.eveviewer.storyboard
       }
       catch (System.ArgumentException)
       {
-        MessageBox.Show("The selected font is not a TrueType font and thus not supported. The default font will be used instead.", Browser.Product.GetApplicationName(), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+        System.Windows.Forms.MessageBox.Show("The selected font is not a TrueType font and thus not supported. The default font will be used instead.", Browser.Product.GetApplicationName(), MessageBoxButtons.OK, MessageBoxIcon.Warning);
       }
     }
 

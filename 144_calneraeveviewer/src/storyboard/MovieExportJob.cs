@@ -358,7 +358,7 @@ namespace calnera.eveviewer.storyboard
                 var scalebar = m_scalebar.DrawScalebar(new System.Drawing.Size(ssWidth, ssHeight), m_model.RenderSettings, m_settings.UIScaling);
                 m_model.RenderSettings.UI.addUIElement(scalebar);
 
-                var subMonitor = new SubProgressMonitor(monitor, 1.0, SubProgressMonitorStyles.NoSubMonitors);
+                var subMonitor = new SubProgressMonitor(monitor, 1.0, SubProgressMonitorStyles.None);
                 var progress = new CustomOfflineImageCreationProgress(subMonitor, true);
                 Bitmap bitmap = null;
 
@@ -383,7 +383,7 @@ namespace calnera.eveviewer.storyboard
 
                     subMonitor.Done();
 
-                    if (m_settings.OverlayPosition != OverlayPosition.None)
+                    if (m_settings.OverlayPosition != OverlayPosition.Disabled)
                     {
                         BurninTimestamp(bitmap, currentFrame.Bookmark.Timepoint);
                     }

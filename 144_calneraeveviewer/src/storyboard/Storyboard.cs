@@ -377,7 +377,7 @@ internal partial class Storyboard : UserControl
             double lastFrameDuration = Math.Round(sequence.Duration - (frameDuration * (framesCount - 1)), 2);
 
             // Get the first timepoint
-            int startTick = (int)(sequence.HasTimeProgression ? sequence.StartTimepoint : viewModel.getTick());
+            int startTick = (int)(sequence.HasTimeProgression ? sequence.StartTimepoint : (int)viewModel.getTick());
 
             // Add the start frame of the rotational movie:
             kfList.Add(CreateKeyFrame(startTick, lastFrameDuration));

@@ -128,7 +128,7 @@ namespace calnera.eveviewer.storyboard
             foreach (StoryboardAction action in new StoryboardAction[] { AddKeyFrame, SetKeyFrame, LoadKeyFrame, RemoveKeyFrame, AddSequence, ClearKeyFrames, ExportMovie, InsertKeyFrame, LoadStoryboard, RefreshThumbnails, SaveStoryboard, SetStoryboardDuration })
             {
                 var info = new ActionInfo(action);
-                actionManager.addAction(info, validator);
+                actionManager.addAction(info, validator: validator);
             }
         }
 

@@ -14,6 +14,7 @@ using calnera.eveviewer.geometry.Objects;
 using calnera.objectstore;
 using calnera.objectstore.geometry;
 using calnera.objectstore.meshing;
+using RenderMode = calnera.eve.RenderMode;
 using Vector3 = SharpDX.Vector3;
 
 namespace calnera.eveviewer.tools

@@ -79,6 +79,15 @@ namespace calnera.eveviewer.tools
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
+        /// The viewer's selection interactor: navigates with the selection profile's buttons; the alternative
+        /// (axis lock) mode is on where that profile allows it.
+        /// </summary>
+        public ExtendedSelectionInteractor(EveViewerModel viewerModel) : base(viewerModel, null, InteractionProfile.Selection)
+        {
+            m_supportsAltMode = InteractionProfile.Selection.AllowAlternativeMode;
+        }
+
+        /// <summary>
         /// Override of SetParent that unlinks tool state updates from UI Contribution's Enabler state updates if tool parent was already set
         /// </summary>
         /// <param name="tool">the Tool this interactor is parenting under</param>

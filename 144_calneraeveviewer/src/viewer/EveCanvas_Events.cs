@@ -196,7 +196,7 @@ namespace calnera.eveviewer.viewer
 			EvePreferences.SampleRate = classification.SamplingRate;
 			EvePreferences.SampleResolution = classification.SamplingResolution;
 			EvePreferences.LodBias = classification.LodBias;
-			EvePreferences.OnlineSamplingQuality = classification.OnlineSamplingQuality;
+			EvePreferences.OnlineSamplingQuality = (calnera.eve.Rendering.Interfacing.SamplingQuality)Enum.Parse(typeof(calnera.eve.Rendering.Interfacing.SamplingQuality), classification.OnlineSamplingQuality.ToString());
 			EvePreferences.SuspendLoadRequestsDuringMove = classification.SuspendLoadWhileMoving;
 			EvePreferences.MaxLevelsOfTranslucency = classification.MaxLevelsOfTranslucency;
 			// MaxAccumulationCount is cast to int here; any fraction is dropped.

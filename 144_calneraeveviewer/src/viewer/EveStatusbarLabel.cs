@@ -177,7 +177,7 @@ namespace calnera.eveviewer.viewer
         private void UpdateText()
         {
             // The text is set on the UI thread, because status events may come from other threads.
-            calnera.browser.BrowserUI.RunAsync(() =>
+            calnera.BrowserUI.RunAsync(() =>
             {
                 this.Text = m_baseText;
             });

@@ -63,7 +63,7 @@ namespace calnera.eveviewer.viewer
                     EvePreferences.Light.LightMode = value;
                     // Exposure is only switched on while a light mode other than None is active
                     // and tone mapping is enabled.
-                    var exposure = m_lightMode != LightMode.None && m_enableTonemapping;
+                    var exposure = m_enableTonemapping;
                     var lightmode = MapLightmode(m_lightMode);
 
                     var sceneStateService = GetService<SceneStateService>();

@@ -113,7 +113,7 @@ namespace calnera.eveviewer.viewer
                 // mode stays in preferences.
                 if (m_renderMode != RenderMode.None)
                 {
-                    EvePreferences.Rendermode = m_renderMode;
+                    EvePreferences.Rendermode = (calnera.eve.RenderMode)Enum.Parse(typeof(calnera.eve.RenderMode), m_renderMode.ToString());
                 }
             }
         }

@@ -248,8 +248,8 @@ namespace calnera.eveviewer.viewer
                 // True saves the cross position as OriginalBoundingBox and false saves it as
                 // ModelBoundingBox.
                 EvePreferences.OrientationCrossPosition = isOrientationCrossOnBox
-                    ? OrientationCrossPosition.OriginalBoundingBox
-                    : OrientationCrossPosition.ModelBoundingBox;
+                    ? OrientationCrossPosition.AtAxis
+                    : OrientationCrossPosition.Corner;
 
                 renderService.SetOrientationCrossOnBox(isOrientationCrossOnBox);
                 NotifyPropertyChanged();

@@ -216,8 +216,8 @@ namespace calnera.eveviewer.viewer.settings
         /// </summary>
         private void EnsureLicenceLimitations()
         {
-            bool allowed = LicenseHelper.TryValidateFeature(Features.VolumeRendering);
-            bool visible = LicenseHelper.TryValidateFeature(Features.VolumeRendering);
+            bool allowed = LicenseHelper.TryValidateFeature(LicenseFeature.VolumeRendering);
+            bool visible = LicenseHelper.TryValidateFeature(LicenseFeature.VolumeRendering);
             m_settingsViewModel.IsObjectsVisible = visible;
             m_settingsViewModel.IsModeSelectionAllowed = allowed;
 

@@ -57,7 +57,7 @@ namespace calnera.browser
     /// <summary>
     /// Says whether an action can run in a viewer context now, and whether it shows as checked.
     /// </summary>
-    public abstract class UIContributionEnabler
+    public abstract partial class UIContributionEnabler
     {
         public virtual bool isEnabled(ViewerContext viewerContext)
         {

@@ -104,7 +104,7 @@ namespace calnera.browser.preferences
         private readonly Dictionary<XElement, EventHandler<PreferencesNodeChangedEventArgs>> m_listeners =
             new Dictionary<XElement, EventHandler<PreferencesNodeChangedEventArgs>>();
 
-        private class Preferences : IPreferences
+        private partial class Preferences : IPreferences
         {
             private readonly Node m_root;
 

@@ -7,7 +7,7 @@ namespace calnera.browser.preferences
     /// <summary>
     /// The preferences of one module, kept under its id.
     /// </summary>
-    public interface IPreferences
+    public partial interface IPreferences
     {
         IPreferencesNode getRootNode();
 

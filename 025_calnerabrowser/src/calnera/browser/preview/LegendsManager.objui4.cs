@@ -28,7 +28,7 @@ namespace calnera.browser
         };
 
         /// <summary>A colour legend: the gradient whose colours it shows.</summary>
-        public class Legend
+        public partial class Legend
         {
             public GradientDescriptor Gradient { get; set; }
         }

@@ -7,7 +7,7 @@ namespace calnera.browser.sectionalplane
     /// The sectional planes of a document, kept once in its user data; Changed tells the views
     /// that show them when the list changes.
     /// </summary>
-    public class SectionalPlaneUserData
+    public partial class SectionalPlaneUserData
     {
         private const string UserDataKey = "sectionalplane.documentuserdata";
 

@@ -40,7 +40,7 @@ namespace calnera.browser
     /// <summary>
     /// An active tool: a tool in one viewer context.
     /// </summary>
-    public class Tool
+    public partial class Tool
     {
         private readonly ViewerContext m_viewerContext;
         private Cursor m_cursor;

@@ -6,7 +6,7 @@ namespace calnera.browser
     /// <summary>
     /// The objects selected in a viewer, by object id.
     /// </summary>
-    public class ViewSelection
+    public partial class ViewSelection
     {
         private readonly HashSet<long> m_ids = new HashSet<long>();
 

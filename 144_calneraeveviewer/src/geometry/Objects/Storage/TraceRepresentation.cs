@@ -363,11 +363,11 @@ namespace calnera.eveviewer.geometry.Objects.Storage
         {
             switch (traceLineWidth)
             {
-                case TraceLineWidth.Thin:
+                case TraceLineWidth.Fine:
                     return 2f;
-                case TraceLineWidth.Medium:
+                case TraceLineWidth.Normal:
                     return 3f;
-                case TraceLineWidth.Thick:
+                case TraceLineWidth.Wide:
                     return 5f;
                 default:
                     return 3f;
