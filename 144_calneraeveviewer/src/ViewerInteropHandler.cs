@@ -495,7 +495,7 @@ internal class ViewerInteropHandler : IViewModel3d
 			try
 			{
 				var selection = new Selection();
-				selection.SetTags(TAG_ISOSURFACE_FROM_ZEN);
+				selection.SetTags(new[] { TAG_ISOSURFACE_FROM_ZEN });
 				selection.SetScope(store.GetScopeID(m_model.getScope()));
 				// No delete command is issued when nothing matches; the store is disposed in all
 				// cases.
@@ -517,7 +517,7 @@ internal class ViewerInteropHandler : IViewModel3d
 			{
 				if (surf.IsVisible)
 				{
-					SurfaceQuality quality = SurfaceQuality.Maximum;
+					SurfaceQuality quality = SurfaceQuality.Native;
 					int dilation = 0;
 					var instColor = Color.FromArgb((int)System.Math.Round(surf.Color.R * 255f),
 					                               (int)System.Math.Round(surf.Color.G * 255f),

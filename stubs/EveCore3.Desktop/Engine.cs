@@ -957,7 +957,13 @@ namespace calnera.eve.Interaction
         {
         }
 
-        public Vector3? LockToAxis { get; set; }
+        /// <summary>The axis of the orientation cross the rotation is locked to; null: free rotation.</summary>
+        public OrientationCrossAxis? LockToAxis { get; set; }
+    }
+
+    public enum OrientationCrossAxis
+    {
+        X, Y, Z
     }
 
     public partial class ZoomInteractor : NavigationInteractorBase

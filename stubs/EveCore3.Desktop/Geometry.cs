@@ -201,10 +201,10 @@ namespace calnera.eve.support
     public static class MatrixEx
     {
         /// <summary>The point with translation and homogeneous divide.</summary>
-        public static Vector3 TransformPoint(Matrix m, Vector3 p) => Vector3.TransformCoordinate(p, Matrix.Transpose(m));
+        public static Vector3 TransformPoint(this Matrix m, Vector3 p) => Vector3.TransformCoordinate(p, Matrix.Transpose(m));
 
         /// <summary>The direction without translation.</summary>
-        public static Vector3 TransformVector(Matrix m, Vector3 v) => Vector3.TransformNormal(v, Matrix.Transpose(m));
+        public static Vector3 TransformVector(this Matrix m, Vector3 v) => Vector3.TransformNormal(v, Matrix.Transpose(m));
     }
 
     /// <summary>Component-wise vector helpers of the engine's support library.</summary>

@@ -294,7 +294,7 @@ namespace calnera.eve
         }
 
         /// <summary>Separate lines, two points each.</summary>
-        public static GeometricObject ProvideLineSet(IEnumerable<Vector3> points)
+        public static GeometricObject ProvideLineSet(List<Vector3> points)
         {
             var g = ProvideLinestrip(points);
             g.GeometryType = GeometryType.Line;

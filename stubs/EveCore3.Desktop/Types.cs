@@ -289,6 +289,14 @@ namespace calnera.eve.model
 namespace calnera.eve.support
 {
     /// <summary>Helpers of the engine's support library.</summary>
+    /// <summary>Angle conversions of the engine's geometry helpers.</summary>
+    public static class GeometryOperations
+    {
+        public const float DegToRad = (float)(Math.PI / 180.0);
+
+        public const float RadToDeg = (float)(180.0 / Math.PI);
+    }
+
     public static partial class Utilities
     {
         /// <summary>Physical memory of the machine in KB (MemTotal of /proc/meminfo); 0 where it cannot be read.</summary>
@@ -304,6 +312,50 @@ namespace calnera.eve.support
             {
             }
             return 0;
+        }
+
+        /// <summary>The pixel position in the render target as parts of its size (0..1, y up as the image plane).</summary>
+        public static System.Drawing.PointF AbsoluteToNormalizedScreenPosition(RenderSettings settings, System.Drawing.Point location)
+        {
+            float width = Math.Max(1, settings.RenderWidth), height = Math.Max(1, settings.RenderHeight);
+            return new System.Drawing.PointF(location.X / width, 1f - location.Y / height);
+        }
+
+        /// <summary>
+        /// Whether the normalised screen point lies inside the polygon of the render-space corners as the camera
+        /// shows it, and how far the polygon's centre is from the camera.
+        /// </summary>
+        public static IntersectionResult CheckIntersection(calnera.eve.model.EveModel model, System.Drawing.PointF point, IList<SharpDX.Vector3> corners, bool applyModelTransform)
+        {
+            var settings = model.RenderSettings;
+            var camera = settings.Camera;
+            var projected = new List<System.Drawing.PointF>();
+            SharpDX.Vector3 centre = SharpDX.Vector3.Zero;
+            foreach (var corner in corners)
+            {
+                projected.Add(camera.ProjectToImageplane(corner, settings));
+                centre += corner;
+            }
+            if (corners.Count > 0)
+                centre /= corners.Count;
+            if (applyModelTransform)
+                centre = SharpDX.Vector3.TransformCoordinate(centre, camera.ModelTransform);
+            bool inside = false;
+            for (int i = 0, j = projected.Count - 1; i < projected.Count; j = i++)
+            {
+                var a = projected[i];
+                var b = projected[j];
+                if ((a.Y > point.Y) != (b.Y > point.Y) && point.X < (b.X - a.X) * (point.Y - a.Y) / (b.Y - a.Y) + a.X)
+                    inside = !inside;
+            }
+            return new IntersectionResult { IsHit = inside, Depth = SharpDX.Vector3.Distance(camera.Position, centre) };
+        }
+
+        /// <summary>A hit of a screen point on a polygon: whether it hit, and the polygon's distance from the camera.</summary>
+        public struct IntersectionResult
+        {
+            public bool IsHit { get; set; }
+            public float Depth { get; set; }
         }
 
         /// <summary>Scales a voxel size so the largest extent of the region (dimension times voxel size) is 1.</summary>
@@ -374,7 +426,15 @@ namespace calnera.eve.Rendering.SceneObjects
     /// A handle geometry in the scene that keeps its size on screen; the engine's interactor raises
     /// hover and drag events on it (none here: the stand-in takes no mouse input).
     /// </summary>
-    public class BoxedScreenSizeHandle
+    /// <summary>The colours the engine draws interaction handles with.</summary>
+    public class Handle
+    {
+        public static SharpDX.Color3 DefaultColor { get; set; } = new SharpDX.Color3(1f, 0.8f, 0f);
+
+        public static SharpDX.Color3 DefaultColorDisabled { get; set; } = new SharpDX.Color3(0.5f, 0.5f, 0.5f);
+    }
+
+    public class BoxedScreenSizeHandle : Handle
     {
         private readonly calnera.eve.GeometryInstance m_geometry;
         private readonly calnera.eve.model.EveModel m_model;
@@ -392,6 +452,9 @@ namespace calnera.eve.Rendering.SceneObjects
         public event EventHandler<HandleInteractionEventArgs> InteractionEnded;
 
         public SharpDX.Vector3 BoxSize { get; set; }
+
+        /// <summary>The model's dimensions scaled so the largest is 1; the handle keeps its size on screen relative to them.</summary>
+        public SharpDX.Vector3 NormalizedModelDimensions { get; set; }
         public bool IsEnabled { get; set; } = true;
         public bool IsHovered { get; private set; }
         public bool IsInteracting { get; private set; }
@@ -503,10 +566,55 @@ namespace calnera.eve.Overlays
         public List<System.Windows.Media.LineSegment> LineSegments { get; } = new List<System.Windows.Media.LineSegment>();
 
         public double StrokeThickness { get; set; } = 1.0;
+
+        public SharpDX.Color StrokeColor { get; set; }
+
+        public SharpDX.Color FillColor { get; set; }
+
+        /// <summary>Whether the last point joins the first (a filled outline).</summary>
+        public bool IsClosed { get; set; }
+
+        public void AddLineSegment(System.Windows.Media.LineSegment segment)
+        {
+            LineSegments.Add(segment);
+        }
     }
 
+    public enum ShapeType
+    {
+        Rectangle, Ellipse
+    }
+
+    /// <summary>A rectangle or ellipse drawn over the scene, in view pixels.</summary>
     public class SimpleOverlayShape : OverlayShape
     {
+        public SimpleOverlayShape(ShapeType shapeType, SharpDX.Rectangle bounds, SharpDX.Color strokeColor, SharpDX.Color fillColor, float strokeThickness)
+        {
+            ShapeType = shapeType;
+            X = bounds.X;
+            Y = bounds.Y;
+            Width = bounds.Width;
+            Height = bounds.Height;
+            StrokeColor = strokeColor;
+            FillColor = fillColor;
+            StrokeThickness = strokeThickness;
+        }
+
+        public ShapeType ShapeType { get; set; }
+
+        public float X { get; set; }
+
+        public float Y { get; set; }
+
+        public float Width { get; set; }
+
+        public float Height { get; set; }
+
+        public SharpDX.Color StrokeColor { get; set; }
+
+        public SharpDX.Color FillColor { get; set; }
+
+        public float StrokeThickness { get; set; }
     }
 
 }

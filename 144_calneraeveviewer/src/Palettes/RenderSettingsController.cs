@@ -537,7 +537,7 @@ namespace calnera.eveviewer.Palettes
                     surfaceQuality = SurfaceQuality.VeryLow;
                     break;
                 default: // 4
-                    surfaceQuality = SurfaceQuality.Undefined;
+                    surfaceQuality = SurfaceQuality.Default;
                     break;
             }
         }

@@ -15,10 +15,10 @@ namespace calnera.eveviewer.Palettes
         {
             // The id comes from the ObjectSettings panel entry and is handed to every adapter
             // created here.
-            id = UniqueIDs.PanelID.ObjectSettings.value;
+            id = "objectstoreui.palette.objectsettings";
             label = "4D Render Settings";
-            Category = UIFoundation.GetString(UIStrings.TITLE_Category_4DViewer);
-            image = new IconImage(Resources.render_settings_icon_16,
+            Category = "4D Viewer";
+            image = new MultiresolutionImage(Resources.render_settings_icon_16,
                                   Resources.render_settings_icon_32);
         }
 

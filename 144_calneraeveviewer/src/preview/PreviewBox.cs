@@ -13,6 +13,7 @@ using calnera.objectstore.geometry;
 
 using SharpDX;
 using Point = System.Drawing.Point;
+using Rectangle = System.Drawing.Rectangle;
 
 namespace calnera.eveviewer.preview
 {
@@ -172,7 +173,7 @@ namespace calnera.eveviewer.preview
             // Dimensions must be computed before BuildBoxGeometry, because the handles receive
             // them in their constructors.
             var scaling = model.InternalModel.RenderSettings.GetVoxelScaling();
-            normalizedModelDimensions = Utilities.NormalizeDimension(scaling, model.ClippingRegion.ToVector());
+            normalizedModelDimensions = calnera.eve.support.Utilities.NormalizeDimension(scaling, model.ClippingRegion.ToVector());
             BuildBoxGeometry();
             UpdateBoxFromBounds();
          }

@@ -44,7 +44,7 @@ namespace calnera.eveviewer.preview {
             previewBox.BoundsChanging +=new EventHandler(PreviewBox_BoundsChanging);
             // Pixel size handlers are attached to the current document here and moved to each new
             // document in ViewerContext_DocumentChanged, so only one document is ever listened to.
-            eveViewModel.ViewerContext.DocumentChanged += new DocumentChangedListener(ViewerContext_DocumentChanged);
+            eveViewModel.ViewerContext.DocumentChanged += new DocumentChangedEventHandler(ViewerContext_DocumentChanged);
             eveViewModel.ViewerContext.ToolChanged += ViewerContext_ToolChanged;
             ClippingSettingsModel clippingSettings = eveViewModel.GetAdapter<ClippingSettingsModel>();
             if (clippingSettings != null) {

@@ -302,7 +302,7 @@ namespace calnera.eveviewer.tools
 			// Shift is held, so Shift-clicking empty space keeps the current selection.
 			if (geoId >= 4)
 			{
-				m_eveViewModel.SelectItem(geoId);
+				m_eveViewModel.SelectItem(geoId, false, false);
 				return true;
 			}
 			else
@@ -509,7 +509,7 @@ namespace calnera.eveviewer.tools
 			}
 			else
 			{
-				ExtendedPickingSample? foundSample = m_eveViewModel.EveCore.DataLocationService.FindClosestValue(
+				calnera.eve.ExtendedPickingSample? foundSample = m_eveViewModel.EveCore.DataLocationService.FindClosestValue(
 					m_eveViewModel.CurrentVolumeInstance, point, 0.05f);
 
 				if (!foundSample.HasValue) return null;
@@ -884,7 +884,7 @@ namespace calnera.eveviewer.tools
 				if (obj != null)
 				{
 					obj.Geometries = os.GetGeometry(objectId).ToList();
-					surface = obj.GetGeoInstance(ObjectMeshingSettings.LiveSettings, new MeshingProgressMonitor(new CancellationToken()));
+					surface = calnera.objectstore.meshing.ObjectMesher.GetGeoInstance(obj, ObjectMeshingSettings.LiveSettings, new MeshingProgressMonitor(new CancellationToken()));
 				}
 			}
 

@@ -18,7 +18,7 @@ namespace calnera.eveviewer.viewer
         private void Hyperlink_Click(object sender, RoutedEventArgs e)
         {
             IsPopupOpen = false;
-            BrowserUI.RunAsync<string, ViewerContext>(BrowserUI.ActionManager.runAction, "calnera.objectstoreui.wpf.actions.EditObjectStyle", BrowserUI.ViewerManager.getActiveViewerContext());
+            BrowserUI.RunAsync<string, ViewerContext>((id, context) => BrowserUI.ActionManager.runAction(id, context), "calnera.objectstoreui.wpf.actions.EditObjectStyle", BrowserUI.ViewerManager.getActiveViewerContext());
         }
     }
 }

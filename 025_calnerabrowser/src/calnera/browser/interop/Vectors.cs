@@ -18,7 +18,7 @@ namespace calnera.browser.interop
     /// <summary>
     /// Plain three-component vector passed between the host and 3D viewers.
     /// </summary>
-    public struct Vector3
+    public partial struct Vector3
     {
         public float X;
         public float Y;

@@ -6,7 +6,7 @@ namespace calnera.browser.interop
     /// </summary>
     public static class SharpDxConverter
     {
-        public static SharpDX.Vector3 fromInteropVector3(Vector3 v)
+        public static SharpDX.Vector3 fromInteropVector3(this Vector3 v)
         {
             return new SharpDX.Vector3(v.X, v.Y, v.Z);
         }
