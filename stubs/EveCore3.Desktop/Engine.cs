@@ -819,6 +819,9 @@ namespace calnera.eve.model
 
         public ulong FrameCount { get; set; } = 1;
         public int ChannelCount { get; set; }
+        /// <summary>The largest of the three sizes.</summary>
+        public int SizeMax => Math.Max(SizeX, Math.Max(SizeY, SizeZ));
+
         public int SizeX { get; set; }
         public int SizeY { get; set; }
         public int SizeZ { get; set; }

@@ -15,7 +15,7 @@ namespace calnera.eve
     public enum TrackColorMode { FixedColor, Classification, Cycles }
 
     /// <summary>On which of the three clipping planes a geometry is clipped.</summary>
-    public struct GeometryClipState
+    public class GeometryClipState
     {
         public bool ClipOnPlane1 { get; set; }
         public bool ClipOnPlane2 { get; set; }
@@ -80,7 +80,7 @@ namespace calnera.eve
         public bool RenderHalo { get; set; }
         public bool Visible { get; set; } = true;
         public TrackColorMode ColorMode { get; set; }
-        public GeometryClipState ClipState { get; set; }
+        public GeometryClipState ClipState { get; set; } = new GeometryClipState();
 
         public void AddTrackSection(TrackSection section) => m_sections.Add(section);
     }
@@ -127,7 +127,7 @@ namespace calnera.eve
         }
 
         public Color3 BackdropColor { get; set; }
-        public GeometryClipState ClipState { get; set; }
+        public GeometryClipState ClipState { get; set; } = new GeometryClipState();
         public GeometryClippingRegion CustomClippingRegion { get; set; }
         public float LineWidth { get; set; } = 1f;
         public bool RenderBackdrop { get; set; }
@@ -172,7 +172,7 @@ namespace calnera.eve
         public SceneGeometrySettings Settings { get; } = new SceneGeometrySettings();
 
         /// <summary>On which clipping planes the scene's geometry is clipped.</summary>
-        public GeometryClipState ClipState { get; set; }
+        public GeometryClipState ClipState { get; set; } = new GeometryClipState();
 
         public int PropsDirtyCount { get; private set; }
 

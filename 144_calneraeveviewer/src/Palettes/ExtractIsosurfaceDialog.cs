@@ -105,10 +105,7 @@ namespace calnera.eveviewer.palettes {
 				case objectstore.meshing.SurfaceQuality.VeryHigh:
 					return 3;
 
-				case objectstore.meshing.SurfaceQuality.MedHigh:
-				case objectstore.meshing.SurfaceQuality.HighMedHigh:
 				case objectstore.meshing.SurfaceQuality.High:
-				case objectstore.meshing.SurfaceQuality.HighVeryHigh:
 				default:
 					return 2;
 			}

@@ -181,7 +181,7 @@ namespace calnera.eveviewer.geometry.objects
                 switch (geometry.UsageHint)
                 {
                     case UsageHint.Opaque:
-                        if (geometry.GeometryReference.GeometryType == GeometryType.TriangleMesh)
+                        if (geometry.GeometryReference.GeometryType == calnera.eve.Rendering.Geometry.GeometryType.TriangleMesh)
                         {
                             opaqueTriangles.Add(geometry);
                         }
@@ -191,7 +191,7 @@ namespace calnera.eveviewer.geometry.objects
                         }
                         break;
                     case UsageHint.Transparent:
-                        if (geometry.GeometryReference.GeometryType == GeometryType.TriangleMesh)
+                        if (geometry.GeometryReference.GeometryType == calnera.eve.Rendering.Geometry.GeometryType.TriangleMesh)
                         {
                             transparentTriangles.Add(geometry);
                         }
@@ -225,7 +225,7 @@ namespace calnera.eveviewer.geometry.objects
                 switch (geometry.UsageHint)
                 {
                     case UsageHint.Opaque:
-                        if (geometry.GeometryReference.GeometryType == GeometryType.TriangleMesh)
+                        if (geometry.GeometryReference.GeometryType == calnera.eve.Rendering.Geometry.GeometryType.TriangleMesh)
                         {
                             opaqueTriangles.Add(geometry);
                         }
@@ -236,7 +236,7 @@ namespace calnera.eveviewer.geometry.objects
 
                         break;
                     case UsageHint.Transparent:
-                        if (geometry.GeometryReference.GeometryType == GeometryType.TriangleMesh)
+                        if (geometry.GeometryReference.GeometryType == calnera.eve.Rendering.Geometry.GeometryType.TriangleMesh)
                         {
                             transparentTriangles.Add(geometry);
                         }

@@ -221,7 +221,7 @@ namespace calnera.eveviewer.geometry.Objects.Geometry
         public static GeometryInstance BuildObjectPointList(ObjectLoadingProperties props, List<Vector3> points, Vector3 centerPoint)
         {
             var boundaries = GeometryProvider.ProvideLinestrip(points);
-            boundaries.GeometryType = GeometryType.LineStrip;
+            boundaries.GeometryType = calnera.eve.Rendering.Geometry.GeometryType.LineStrip;
 
             var boundariesInstance = new GeometryInstance(boundaries)
             {
@@ -300,7 +300,7 @@ namespace calnera.eveviewer.geometry.Objects.Geometry
         /// </summary>
         public static GeometricObject ProvideHexahedron()
         {
-            GeometricObject hexahedron = new GeometricObject { GeometryType = GeometryType.Filled_Triangle };
+            GeometricObject hexahedron = new GeometricObject { GeometryType = calnera.eve.Rendering.Geometry.GeometryType.Filled_Triangle };
 
             hexahedron.addVertex(new Vertex(0.0f, 0.5f, 0.0f));
             hexahedron.addVertex(new Vertex(-0.5f, -0.25f, -0.375f));
@@ -326,7 +326,7 @@ namespace calnera.eveviewer.geometry.Objects.Geometry
         /// </summary>
         public static GeometricObject ProvideCube()
         {
-            var geometryCube = new GeometricObject { GeometryType = GeometryType.Filled_Triangle };
+            var geometryCube = new GeometricObject { GeometryType = calnera.eve.Rendering.Geometry.GeometryType.Filled_Triangle };
 
             var center1 = new Vector3(-0.5f, -0.5f, -0.5f);
             var center2 = new Vector3(0.5f);

@@ -387,9 +387,9 @@ internal static class TraceGeometryBuilder
         }
         // The scale argument passed here is Vector3.One because scaling was already applied to the
         // positions above.
-        GeometricObject tubeStrip = calnera.eve.meshing.TubeStrip.ProvideTubeStrip(voxelScaledPositions, Vector3.One, MeshingPreferences.TubeStripSegmentCount);
+        var tubeStrip = calnera.eve.meshing.TubeStrip.ProvideTubeStrip(voxelScaledPositions, Vector3.One, MeshingPreferences.TubeStripSegmentCount);
         GeometryInstance tubeStripInstance = MeshUtilities.ConvertMeshToGeometricObject(tubeStrip, voxelScaling.OneOver(), UsageHint.DynamicDraw);
-        tubeStripInstance.GeometryReference.GeometryType = GeometryType.Line;
+        tubeStripInstance.GeometryReference.GeometryType = calnera.eve.Rendering.Geometry.GeometryType.Line;
         tubeStripInstance.Visible = true;
         tubeStripInstance.SupportDrop = true;
         tubeStripInstance.RenderBackdrop = true;
@@ -409,9 +409,9 @@ internal static class TraceGeometryBuilder
 
         // The half sphere is built in voxel-scaled space with the end vertex's unscaled radius,
         // which matches the tube built in GenerateConeStrip.
-        GeometricObject halfSphere = calnera.eve.meshing.Sphere.ProvideHalfSphere(tubeOne, tubeVertexOne.W, diff, Vector3.One, MeshingPreferences.TubeStripSegmentCount, startPositionVoxelScaled);
+        var halfSphere = calnera.eve.meshing.Sphere.ProvideHalfSphere(tubeOne, tubeVertexOne.W, diff, Vector3.One, MeshingPreferences.TubeStripSegmentCount, startPositionVoxelScaled);
         GeometryInstance halfsphereInstance = MeshUtilities.ConvertMeshToGeometricObject(halfSphere, voxelScaling.OneOver(), UsageHint.DynamicDraw);
-        halfsphereInstance.GeometryReference.GeometryType = GeometryType.Line;
+        halfsphereInstance.GeometryReference.GeometryType = calnera.eve.Rendering.Geometry.GeometryType.Line;
         halfsphereInstance.Visible = true;
         halfsphereInstance.SupportDrop = true;
         halfsphereInstance.RenderBackdrop = true;

@@ -25,7 +25,7 @@ namespace calnera.eveviewer.geometry.Objects.Geometry
 
     internal class TraceGeometryInstance
     {
-        public TraceGeometryInstance(eve.GeometryInstance geoInstance, TraceGeometryType type, TraceGeometrySemanticHint hint, long componentId, long subComponentIndex)
+        public TraceGeometryInstance(eve.GeometryInstance geoInstance, TraceGeometryType type, TraceGeometrySemanticHint hint, long componentId, long subComponentIndex = 0)
         {
             Id = new CompoundId(componentId, subComponentIndex);
             GeoInstance = geoInstance;
@@ -36,7 +36,7 @@ namespace calnera.eveviewer.geometry.Objects.Geometry
         /// <summary>
         /// Same as the other constructor but with the Default semantic hint.
         /// </summary>
-        public TraceGeometryInstance(eve.GeometryInstance geoInstance, TraceGeometryType type, long componentId, long subComponentIndex)
+        public TraceGeometryInstance(eve.GeometryInstance geoInstance, TraceGeometryType type, long componentId, long subComponentIndex = 0)
         {
             Id = new CompoundId(componentId, subComponentIndex);
             GeoInstance = geoInstance;

@@ -287,28 +287,28 @@ namespace calnera.eveviewer.geometry.Objects.Jobs
                             // no representation.
                             switch ((objLoadGeneric as StorageObject)?.NumericTypeId)
                             {
-                                case Defines.OBJECT_TYPE_SEGMENT:
+                                case ObjectTypes.Segment:
                                     LoadSegment(context, (SegmentObject)objLoadGeneric, primary);
                                     break;
-                                case Defines.OBJECT_TYPE_REGION:
+                                case ObjectTypes.Region:
                                     LoadRegion(context, (RegionObject)objLoadGeneric, primary);
                                     break;
-                                case Defines.OBJECT_TYPE_SURFACE:
+                                case ObjectTypes.Surface:
                                     LoadSurface(context, (SurfaceObject)objLoadGeneric, primary);
                                     break;
-                                case Defines.OBJECT_TYPE_MARKER:
+                                case ObjectTypes.Marker:
                                     LoadMarker(context, (MarkerObject)objLoadGeneric, primary);
                                     break;
-                                case Defines.OBJECT_TYPE_MULTIMARKER:
+                                case ObjectTypes.MultiMarker:
                                     LoadMultiMarker(context, (MultiMarkerObject)objLoadGeneric, primary);
                                     break;
-                                case Defines.OBJECT_TYPE_TRACK:
+                                case ObjectTypes.Track:
                                     LoadTrack(context, (TrackObject)objLoadGeneric, primary);
                                     break;
-                                case Defines.OBJECT_TYPE_LINE3D:
+                                case ObjectTypes.Line3D:
                                     LoadLine3DObject(context, (Line3DObject)objLoadGeneric, primary);
                                     break;
-                                case Defines.OBJECT_TYPE_TRACE:
+                                case ObjectTypes.Trace:
                                     LoadTrace(context, (TraceObject)objLoadGeneric, primary);
                                     break;
                             }
@@ -360,14 +360,14 @@ namespace calnera.eveviewer.geometry.Objects.Jobs
 
                 switch (storageObj.NumericTypeId)
                 {
-                    case Defines.OBJECT_TYPE_SURFACE:
+                    case ObjectTypes.Surface:
                         ((SurfaceObject)storageObj).Mesh = commands.GetSurfaceMesh(storageObj.Id);
                         break;
-                    case Defines.OBJECT_TYPE_TRACK:
+                    case ObjectTypes.Track:
                         loadTrackDetails(commands.Store, (TrackObject)storageObj);
                         break;
-                    case Defines.OBJECT_TYPE_MULTIMARKER:
-                    case Defines.OBJECT_TYPE_LINE3D:
+                    case ObjectTypes.MultiMarker:
+                    case ObjectTypes.Line3D:
                         storageObj.Geometries = [.. commands.GetGeometry(storageObj.Id)];
                         break;
                 }
@@ -502,7 +502,7 @@ namespace calnera.eveviewer.geometry.Objects.Jobs
                 trace.Layout.Trace, edgeSelector);
             var edgeGeometries = TraceGeometryBuilder.BuildLineGeometry(offset, trace.Layout.Trace, edgeSelector);
 
-            var traceRepresentation = new TraceRepresentation(trace.Id, trace.Name, Defines.OBJECT_TYPE_TRACE,
+            var traceRepresentation = new TraceRepresentation(trace.Id, trace.Name, ObjectTypes.Trace,
                                 style, trace.Bounds.Z1, trace.Bounds.Z2, trace.Bounds.T1, trace.Bounds.T2, primary, tags);
             traceRepresentation.BoundingBox = edgeSphereGeometry;
             traceRepresentation.SetNodes(traceNodeGeometries, traceNodeGeometriesSelections, []);
@@ -634,7 +634,7 @@ namespace calnera.eveviewer.geometry.Objects.Jobs
             ObjectStyle style = context.GetStyle(multiMarker, m_monitor.Token);
             var tags = multiMarker.Tags.Select(t => t.Name).ToArray();
 
-            var markerRepresentation = new ObjectRepresentation(multiMarker.Id, multiMarker.Name, Defines.OBJECT_TYPE_MARKER,
+            var markerRepresentation = new ObjectRepresentation(multiMarker.Id, multiMarker.Name, ObjectTypes.Marker,
                                                 style, multiMarker.Bounds.Z1, multiMarker.Bounds.Z2, multiMarker.Bounds.T1, multiMarker.Bounds.T2, primary, tags);
             markerRepresentation.Centroid = markerGeometry;
 
@@ -661,7 +661,7 @@ namespace calnera.eveviewer.geometry.Objects.Jobs
             ObjectStyle style = context.GetStyle(marker, m_monitor.Token);
             var tags = marker.Tags.Select(t => t.Name).ToArray();
             
-            var markerRepresentation = new ObjectRepresentation(marker.Id, marker.Name, Defines.OBJECT_TYPE_MARKER,
+            var markerRepresentation = new ObjectRepresentation(marker.Id, marker.Name, ObjectTypes.Marker,
                                                 style, marker.Bounds.Z1, marker.Bounds.Z2, marker.Bounds.T1, marker.Bounds.T2, primary, tags);
             markerRepresentation.Centroid = markerGeometry;
 
@@ -687,7 +687,7 @@ namespace calnera.eveviewer.geometry.Objects.Jobs
                 surface.Bounds, m_representationGeometry.BoundingBox);
             ObjectStyle style = context.GetStyle(surface, m_monitor.Token);
             var tags = surface.Tags.Select(t => t.Name).ToArray();
-            var surfaceRepresentation = new ObjectRepresentation(surface.Id, surface.Name, Defines.OBJECT_TYPE_SURFACE,
+            var surfaceRepresentation = new ObjectRepresentation(surface.Id, surface.Name, ObjectTypes.Surface,
                                                  style, surface.Bounds.Z1, surface.Bounds.Z2, surface.Bounds.T1, surface.Bounds.T2, primary, tags);
             surfaceRepresentation.Centroid = centroidGeometry;
             surfaceRepresentation.CentroidSize = centroidSize;
@@ -718,7 +718,7 @@ namespace calnera.eveviewer.geometry.Objects.Jobs
                 region.Bounds, m_representationGeometry.BoundingBox);
             ObjectStyle style = context.GetStyle(region, m_monitor.Token);
             var tags = region.Tags.Select(t => t.Name).ToArray();
-            var regionRepresentation = new ObjectRepresentation(region.Id, region.Name, Defines.OBJECT_TYPE_REGION,
+            var regionRepresentation = new ObjectRepresentation(region.Id, region.Name, ObjectTypes.Region,
                                                  style, region.Bounds.Z1, region.Bounds.Z2, region.Bounds.T1, region.Bounds.T2, primary, tags);
             regionRepresentation.BoundingBox = geometry;
             regionRepresentation.Visible = true;
@@ -742,7 +742,7 @@ namespace calnera.eveviewer.geometry.Objects.Jobs
             ObjectStyle style = context.GetStyle(segment, m_monitor.Token);
             var tags = segment.Tags.Select(t => t.Name).ToArray();
 
-            var segmentRepresentation = new ObjectRepresentation(segment.Id, segment.Name, Defines.OBJECT_TYPE_SEGMENT,
+            var segmentRepresentation = new ObjectRepresentation(segment.Id, segment.Name, ObjectTypes.Segment,
                                                  style, bounds.Z1, bounds.Z2, bounds.T1, bounds.T2, primary, tags);
             segmentRepresentation.Centroid = centroidGeometry;
             segmentRepresentation.CentroidSize = centroidSize;

@@ -72,7 +72,7 @@ internal class MeasurementRepresentation : ObjectRepresentation
         {
             // Points are left unscaled so they keep their shape; the factor cancels the old Z
             // scaling and applies the new one, for example 2 to 4 multiplies Z by 0.5.
-            foreach (var geom in m_geometries.Where(g => g.GeometryReference.GeometryType != GeometryType.Point))
+            foreach (var geom in m_geometries.Where(g => g.GeometryReference.GeometryType != calnera.eve.Rendering.Geometry.GeometryType.Point))
             {
                 geom.Scaling = geom.Scaling * new Vector3(1, 1, m_currentZScaling / ZScalingFactor);
             }

@@ -170,7 +170,7 @@ namespace calnera.eveviewer.geometry.Objects.Storage
                     m_centroid.RenderStyle = vrr;
                 }
 
-                bool centroidIsShape = (m_centroid.GeometryReference.GeometryType == GeometryType.Sphere || m_centroid.GeometryReference.GeometryType == GeometryType.Cylinder);
+                bool centroidIsShape = (m_centroid.GeometryReference.GeometryType == calnera.eve.Rendering.Geometry.GeometryType.Sphere || m_centroid.GeometryReference.GeometryType == calnera.eve.Rendering.Geometry.GeometryType.Cylinder);
                 if (visualization == objectstore.styles.ObjectVisualization.Centriod)
                 {
                     // Z is divided by the Z scaling factor so the centroid keeps its intended
@@ -299,7 +299,7 @@ namespace calnera.eveviewer.geometry.Objects.Storage
             {
                 // A sphere centroid or a missing surface leaves the centroid as the only body, so
                 // it stays shown in every mode.
-                bool hasOnlySegmentCentroid = m_surface == null || m_centroid.GeometryReference.GeometryType == GeometryType.Sphere;
+                bool hasOnlySegmentCentroid = m_surface == null || m_centroid.GeometryReference.GeometryType == calnera.eve.Rendering.Geometry.GeometryType.Sphere;
 
                 bool isVisible = ((visualization3D == objectstore.styles.ObjectVisualization.Centriod ||
                     visualization3D == objectstore.styles.ObjectVisualization.BoundingBox ||

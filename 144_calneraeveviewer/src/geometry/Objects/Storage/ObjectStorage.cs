@@ -513,7 +513,7 @@ namespace calnera.eveviewer.geometry.Objects.Storage
                     }
                     else
                     {
-                        ids = allIds.Where((g) => g.GeometryReference.GeometryType == GeometryType.Custom);
+                        ids = allIds.Where((g) => g.GeometryReference.GeometryType == calnera.eve.Rendering.Geometry.GeometryType.Custom);
                     }
                     // Every geometry goes to the caller's collection, not just the ones that were
                     // mapped, so the renderer receives the full set.

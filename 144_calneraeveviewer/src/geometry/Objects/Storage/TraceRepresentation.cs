@@ -144,7 +144,7 @@ namespace calnera.eveviewer.geometry.Objects.Storage
                     // GetEdgeColor fills spineColor and neuriteColor by ref. The values carry over
                     // between iterations, so whatever the selector leaves untouched keeps the
                     // previous edge's colour.
-                    colorSelector.GetEdgeColor(component, edge, ref spineColor, ref neuriteColor);
+                    colorSelector.GetEdgeColor(component, edge, out spineColor, out neuriteColor);
                     UpdateEdgeConeCapStyle(edge, neuriteColor,
                         colorSelector.GetNodeColor(component, edge.StartNode), colorSelector.GetNodeColor(component, edge.EndNode));
                 }
@@ -155,7 +155,7 @@ namespace calnera.eveviewer.geometry.Objects.Storage
             {
                 // spineColor is shared with the edge loop above and starts from whatever that loop
                 // left in it.
-                colorSelector.GetConnectionColor(connection, ref spineColor, ref componentConnectionColor);
+                colorSelector.GetConnectionColor(connection, out spineColor, out componentConnectionColor);
                 UpdateEdgeConeCapStyle(connection, componentConnectionColor,
                     colorSelector.GetNodeColor(connection.StartComponent, connection.StartNode), colorSelector.GetNodeColor(connection.EndComponent, connection.EndNode));
             }
@@ -197,7 +197,7 @@ namespace calnera.eveviewer.geometry.Objects.Storage
             {
                 foreach (TraceEdge edge in component.Edges)
                 {
-                    colorSelector.GetEdgeColor(component, edge, ref spineColor, ref neuriteColor);
+                    colorSelector.GetEdgeColor(component, edge, out spineColor, out neuriteColor);
                     UpdateEdgeLineStyle(edge, neuriteColor);
                 }
             }
@@ -205,7 +205,7 @@ namespace calnera.eveviewer.geometry.Objects.Storage
             Color componentConnectionColor = default;
             foreach (TraceComponentConnection connection in trace.ComponentConnections)
             {
-                colorSelector.GetConnectionColor(connection, ref spineColor, ref componentConnectionColor);
+                colorSelector.GetConnectionColor(connection, out spineColor, out componentConnectionColor);
                 // Connections that end on a spine are drawn in two colours. The start half takes
                 // the start node's colour.
                 if (connection.EndComponent.Type == SemanticType.Spine)
@@ -271,7 +271,7 @@ namespace calnera.eveviewer.geometry.Objects.Storage
             {
                 foreach (TraceEdge edge in component.Edges)
                 {
-                    colorSelector.GetEdgeColor(component, edge, ref spineColor, ref neuriteColor);
+                    colorSelector.GetEdgeColor(component, edge, out spineColor, out neuriteColor);
                     UpdateEdgePointStyle(edge, component, component, colorSelector, neuriteColor);
                 }
             }
@@ -279,7 +279,7 @@ namespace calnera.eveviewer.geometry.Objects.Storage
             Color componentConnectionColor = default;
             foreach (TraceComponentConnection connection in trace.ComponentConnections)
             {
-                colorSelector.GetConnectionColor(connection, ref spineColor, ref componentConnectionColor);
+                colorSelector.GetConnectionColor(connection, out spineColor, out componentConnectionColor);
                 UpdateEdgePointStyle(connection, connection.StartComponent, connection.EndComponent,
                     colorSelector,
                     componentConnectionColor);

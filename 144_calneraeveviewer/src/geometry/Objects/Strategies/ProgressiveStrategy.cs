@@ -539,14 +539,14 @@ internal class ProgressiveStrategy : IObjectDisplayStrategy
 
         return i switch
         {
-            0 => SurfaceQuality.Low,
-            1 => SurfaceQuality.Low_25,
-            2 => SurfaceQuality.Low_50,
-            3 => SurfaceQuality.Low_75,
-            4 => SurfaceQuality.Medium,
-            5 => SurfaceQuality.High_50,
-            6 => SurfaceQuality.High_75,
-            _ => SurfaceQuality.Low_25,
+            0 => SurfaceQuality.ExtraLow,
+            1 => SurfaceQuality.VeryLow,
+            2 => SurfaceQuality.Low,
+            3 => SurfaceQuality.Medium,
+            4 => SurfaceQuality.High,
+            5 => SurfaceQuality.VeryHigh,
+            6 => SurfaceQuality.Native,
+            _ => SurfaceQuality.VeryLow,
         };
     }
 
@@ -557,14 +557,14 @@ internal class ProgressiveStrategy : IObjectDisplayStrategy
     {
         return previousQuality switch
         {
-            null => SurfaceQuality.Low,
-            SurfaceQuality.Low => SurfaceQuality.Low_25,
-            SurfaceQuality.Low_25 => SurfaceQuality.Low_50,
-            SurfaceQuality.Low_50 => SurfaceQuality.Low_75,
-            SurfaceQuality.Low_75 => SurfaceQuality.Medium,
-            SurfaceQuality.Medium => SurfaceQuality.High_50,
-            SurfaceQuality.High_50 => SurfaceQuality.High_75,
-            SurfaceQuality.High_75 => SurfaceQuality.High_75,
+            null => SurfaceQuality.ExtraLow,
+            SurfaceQuality.ExtraLow => SurfaceQuality.VeryLow,
+            SurfaceQuality.VeryLow => SurfaceQuality.Low,
+            SurfaceQuality.Low => SurfaceQuality.Medium,
+            SurfaceQuality.Medium => SurfaceQuality.High,
+            SurfaceQuality.High => SurfaceQuality.VeryHigh,
+            SurfaceQuality.VeryHigh => SurfaceQuality.Native,
+            SurfaceQuality.Native => SurfaceQuality.Native,
             _ => throw new ArgumentOutOfRangeException($"Unknown quality {previousQuality}")
         };
     }
@@ -577,13 +577,13 @@ internal class ProgressiveStrategy : IObjectDisplayStrategy
         return previousQuality switch
         {
             null => null,
-            SurfaceQuality.Low => null,
-            SurfaceQuality.Low_25 => SurfaceQuality.Low,
-            SurfaceQuality.Low_50 => SurfaceQuality.Low_25,
-            SurfaceQuality.Low_75 => SurfaceQuality.Low_50,
-            SurfaceQuality.Medium => SurfaceQuality.Low_75,
-            SurfaceQuality.High_50 => SurfaceQuality.Medium,
-            SurfaceQuality.High_75 => SurfaceQuality.High_50,
+            SurfaceQuality.ExtraLow => null,
+            SurfaceQuality.VeryLow => SurfaceQuality.ExtraLow,
+            SurfaceQuality.Low => SurfaceQuality.VeryLow,
+            SurfaceQuality.Medium => SurfaceQuality.Low,
+            SurfaceQuality.High => SurfaceQuality.Medium,
+            SurfaceQuality.VeryHigh => SurfaceQuality.High,
+            SurfaceQuality.Native => SurfaceQuality.VeryHigh,
             _ => throw new ArgumentOutOfRangeException($"Unknown quality {previousQuality}")
         };
     }
