@@ -331,7 +331,7 @@ namespace calnera.eve
         public bool PauseLiveAccumulation { get; set; }
         public bool HasData { get; set; }
         public int SelectedSlice { get; private set; } = -1;
-        public BoundingBox SceneSubregion { get; set; }
+        public BoundingBox? SceneSubregion { get; set; }
         public RenderPath RenderPath { get; set; }
         public bool UseInterleavedRaycasting { get; set; }
         public bool RenderInterpolated { get; set; } = true;
@@ -341,11 +341,14 @@ namespace calnera.eve
 
         public List<ChannelSettings> GetChannels() => m_channels;
 
+        /// <summary>The channels of the volume (the stand-in holds one volume: all channels).</summary>
+        public List<ChannelSettings> GetChannels(VolumeInstance volume) => m_channels;
+
         public Vector3 GetVoxelScaling() => VoxelScaling;
 
         public Vector3 GetVolumeDimension() => VolumeDimension;
 
-        public float GetVoxelOverflowFactor() => 1f;
+        public Vector3 GetVoxelOverflowFactor() => Vector3.One;
 
         public void resetMomentum() => MomentumModeActive = false;
 
@@ -609,6 +612,19 @@ namespace calnera.eve
         }
 
         public Vector3 GetCenterOfBounds() => Vector3.Zero;
+
+        /// <summary>The centre of the box (given in the volume's render space).</summary>
+        public Vector3 GetCenterOfBounds(VolumeInstance volume, BoundingBox bounds) => (bounds.Minimum + bounds.Maximum) * 0.5f;
+
+        /// <summary>Moves the camera back from the centre along its view until the box's largest extent fills the view.</summary>
+        public void ZoomToFit(VolumeInstance volume, BoundingBox bounds, Vector3 center)
+        {
+            var size = bounds.Maximum - bounds.Minimum;
+            float extent = Math.Max(size.X, Math.Max(size.Y, size.Z));
+            float halfFov = MathUtil.DegreesToRadians(m_settings.Camera.Fov) * 0.5f;
+            float distance = extent * 0.5f / (float)Math.Tan(Math.Max(halfFov, 0.01f));
+            m_settings.Camera.Position = center - m_settings.Camera.ViewDirection * distance;
+        }
 
         public void CenterOnPoint(Vector3 point, bool animate = false) => m_settings.Camera.Position = point - m_settings.Camera.ViewDirection * GetDefaultViewDistance();
     }

@@ -46,7 +46,7 @@ namespace calnera.eve
 
         public long SegmentId { get; }
         public Vector3 Position { get; }
-        public Vector3 Color { get; }
+        public Vector3 Color { get; set; }
         public int TimePoint { get; }
     }
 

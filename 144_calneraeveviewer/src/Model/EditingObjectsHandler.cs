@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections.Concurrent;
 using System.Drawing;
 using calnera.objectstore.styles;
@@ -205,7 +206,7 @@ namespace calnera.eveviewer.Model
                     // Style precedence: the given style, then the style stored in the viewer for
                     // this id, then a default style. Any storage type not handled below gives a
                     // null representation, which is dropped before upload.
-                    var style = objStyle ?? m_viewerModel.ObjectStyles.GetStyle(obj.Id) ?? new ObjectStyle();
+                    var style = objStyle ?? m_viewerModel.ObjectStyles.GetStyle(obj.Id, CancellationToken.None) ?? new ObjectStyle();
 
                     var objectRep = CreateObjectRepresetation(obj, style, CancellationToken.None, clipState, props);
                     objectReps.Add(objectRep);
@@ -316,7 +317,7 @@ namespace calnera.eveviewer.Model
             lineWithBackdrop.BackdropColor = new Color3(0);
 
             var objectRep = new calnera.eveviewer.geometry.Objects.Storage.MeasurementRepresentation(((StorageObject)measurement).Id, ((StorageObject)measurement).Name, ((StorageObject)measurement).NumericTypeId, style,
-                int.MinValue, int.MaxValue, (int)m_viewerModel.getTick(), true, lineWithBackdrop, interactionInstances);
+                int.MinValue, int.MaxValue, (int)m_viewerModel.getTick(), true, lineWithBackdrop, interactionInstances, ((StorageObject)measurement).Tags.Select(t => t.Name).ToArray());
 
             return objectRep;
         }
@@ -336,7 +337,7 @@ namespace calnera.eveviewer.Model
             }
             GeometryInstance centroid = ObjectGeometryBuilder.BuildObjectPoint(pos, m_representationGeometry.Point);
             var objectRep = new ObjectRepresentation(((StorageObject)marker).Id, ((StorageObject)marker).Name, 10, style,
-                int.MinValue, int.MaxValue, int.MinValue, int.MaxValue, true)
+                int.MinValue, int.MaxValue, int.MinValue, int.MaxValue, true, ((StorageObject)marker).Tags.Select(t => t.Name).ToArray())
             { Centroid = centroid };
             return objectRep;
         }
@@ -364,7 +365,7 @@ namespace calnera.eveviewer.Model
             }
             GeometryInstance pointList = ObjectGeometryBuilder.BuildObjectPointList(loadingProps, points, pos);
             var objectRep = new ObjectRepresentation(((StorageObject)multiMarker).Id, ((StorageObject)multiMarker).Name, 10, style,
-                int.MinValue, int.MaxValue, int.MinValue, int.MaxValue, true) { Centroid = pointList };
+                int.MinValue, int.MaxValue, int.MinValue, int.MaxValue, true, ((StorageObject)multiMarker).Tags.Select(t => t.Name).ToArray()) { Centroid = pointList };
             return objectRep;
         }
 
@@ -374,7 +375,7 @@ namespace calnera.eveviewer.Model
             ((StorageObject)regionObject).Bounds = Utilities.ApplyROI(((StorageObject)regionObject).Bounds, loadingProps.ROI);
 
             var objectRep = new ObjectRepresentation(((StorageObject)regionObject).Id, "Region", 20, style,
-                int.MinValue, int.MaxValue, int.MinValue, int.MaxValue, true);
+                int.MinValue, int.MaxValue, int.MinValue, int.MaxValue, true, ((StorageObject)regionObject).Tags.Select(t => t.Name).ToArray());
 
             var boxGeo = ObjectGeometryBuilder.BuildObjectBoundingBox(((StorageObject)regionObject).Bounds, m_representationGeometry.BoundingBox);
             boxGeo.LineWidth = 2;
@@ -390,7 +391,7 @@ namespace calnera.eveviewer.Model
                 return null;
 
             var objectRep = new ObjectRepresentation(((StorageObject)segmentObject).Id, "Segment", 30, style,
-                int.MinValue, int.MaxValue, int.MinValue, int.MaxValue, true);
+                int.MinValue, int.MaxValue, int.MinValue, int.MaxValue, true, ((StorageObject)segmentObject).Tags.Select(t => t.Name).ToArray());
             var segmentGeometry = MeshSerialization.DeserializeMesh(segmentObject.Mesh, loadingProps.Scope, MeshSerialization.GetLegacySurfacePosition(loadingProps.Scope));
             var mesh = segmentGeometry.Geometry;
             // Meshes are deserialized in scope coordinates and moved by the ROI origin to line up
@@ -407,7 +408,7 @@ namespace calnera.eveviewer.Model
                 return null;
 
             var objectRep = new ObjectRepresentation(((StorageObject)surface).Id, ((StorageObject)surface).Name, 70, style,
-                int.MinValue, int.MaxValue, int.MinValue, int.MaxValue, true);
+                int.MinValue, int.MaxValue, int.MinValue, int.MaxValue, true, ((StorageObject)surface).Tags.Select(t => t.Name).ToArray());
             var surfaceGeometry = MeshSerialization.DeserializeMesh(surface.Mesh, loadingProps.Scope, MeshSerialization.GetLegacySurfacePosition(loadingProps.Scope));
             var mesh = surfaceGeometry.Geometry;
             mesh.Position -= new Vector3(loadingProps.ROI.X, loadingProps.ROI.Y, loadingProps.ROI.Z);
@@ -439,7 +440,7 @@ namespace calnera.eveviewer.Model
             List<TraceGeometryInstance> lineGeoInstances = TraceGeometryBuilder.BuildLineGeometry(ROI, traceObject.Layout.Trace, colorSelector);
 
             var objectRep = new TraceRepresentation(((StorageObject)traceObject).Id, "Trace", 50, style,
-                    int.MinValue, int.MaxValue, int.MinValue, int.MaxValue, true);
+                    int.MinValue, int.MaxValue, int.MinValue, int.MaxValue, true, ((StorageObject)traceObject).Tags.Select(t => t.Name).ToArray());
             objectRep.Temporary = true;
             objectRep.SetNodes(spotGeoInstancesEdge, spotGeoInstancesEdgeIndividualRadius, new List<TraceGeometryInstance>());
             objectRep.SetLines(lineGeoInstances);
@@ -469,7 +470,7 @@ namespace calnera.eveviewer.Model
                 .SelectMany(s => s.Spots)
                 .Select(sp => sp.Id);
             var objectRep = new TrackRepresentation(((StorageObject)track).Id, style,
-                int.MinValue, int.MaxValue, int.MinValue, int.MaxValue, true, spotIds);
+                int.MinValue, int.MaxValue, int.MinValue, int.MaxValue, true, spotIds, ((StorageObject)track).Tags.Select(t => t.Name).ToArray());
             objectRep.TrackGeometry = trackGeo;
             objectRep.TrackGeometry.RenderBackdrop = true;
             objectRep.TrackGeometry.BackdropColor = (Vector3)new Color3(0);

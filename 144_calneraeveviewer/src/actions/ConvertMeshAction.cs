@@ -34,7 +34,7 @@ namespace calnera.eveviewer.actions
             if (id.HasValue == false) return;
             // Execute command
             var job = new MeshObjectingJob(viewModel.getDocument(), viewModel.ObjectSettings.UseAnalysis
-                ? DocumentStorageType.Analysis : DocumentStorageType.ActiveRation, id.Value);
+                ? DocumentStorageType.Analysis : DocumentStorageType.Objects, id.Value);
             Browser.JobManager.schedule(job, calnera.browser.jobs.JobSchedulingFlags.Immediately);
         }
     }

@@ -18,7 +18,7 @@ namespace calnera.eveviewer.actions
 			var viewModel = viewerContext.getViewModel() as EveViewerModel;
 			if (viewModel == null) return;
 
-			viewModel.ObjectHandler.ResetSurfaceExtraction(resetCurrent: false, resetAll: true);
+			viewModel.ObjectHandler.ResetSurfaceExtraction(cancelPreviousMeshRequests: false, invalidateMeshCache: true);
 		}
     }
 }

@@ -19,7 +19,7 @@ namespace calnera.eveviewer.actions
             if (viewerContext == null || !viewerContext.hasDocument()) return false;
 
 			var selectedItem = viewerContext.getViewModel().getViewSelection().GetSingle();
-			if (!selectedItem.HasValue)
+			if (selectedItem < 0)
 				return false;
 
 			var document = viewerContext.getDocument();
@@ -27,7 +27,7 @@ namespace calnera.eveviewer.actions
 			using (IObjectStoreCommands objectStore = DocumentObjectStore.GetStore(document, objectViewSettings.UseAnalysis).CreateCommands())
 			{
 				// One id is queried, so the first entry is the type of that item.
-				return objectStore.GetObjectTypes(new long[] { selectedItem.Value })[0] == (int)KnownObjectTypes.Surface;
+				return objectStore.GetObjectTypes(new long[] { selectedItem })[0] == ObjectTypes.Surface;
 			}
         }
     }

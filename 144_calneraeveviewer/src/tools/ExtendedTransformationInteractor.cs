@@ -105,7 +105,7 @@ namespace calnera.eveviewer.tools
                 else
                 {
                     var surfId = this.m_viewerModel.getViewSelection().GetSingle();
-                    Utilities.CopySurfaceToClipboard(this.m_viewerModel, surfId!.Value);
+                    Utilities.CopySurfaceToClipboard(this.m_viewerModel, surfId);
                 }
             }
 

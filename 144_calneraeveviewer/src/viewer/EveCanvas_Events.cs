@@ -369,7 +369,7 @@ namespace calnera.eveviewer.viewer
 			// Current bounds from ViewModel
 			var current = ((ViewModel)m_viewerModel).getViewBounds();
 
-			var max = ((ViewModel)m_viewerModel).getViewBoundsMax();
+			var max = ((StackViewModel)m_viewerModel).getViewBoundsMax();
 
 			int left = current.Left;
 			int top = current.Top;

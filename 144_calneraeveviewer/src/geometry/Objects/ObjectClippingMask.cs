@@ -254,16 +254,16 @@ namespace calnera.eveviewer.geometry.Objects
 
             switch (pixelType)
             {
-                case PixelType.Integer8:
+                case PixelType.UInt8:
                     // The double cast through object lets the Array be unboxed to the concrete
                     // element type; a mismatched pixelType throws InvalidCastException. Other
                     // pixel types are left unmasked.
                     ApplyPlaneMaskUInt8((byte[])(object)array);
                     break;
-                case PixelType.Integer16:
+                case PixelType.UInt16:
                     ApplyPlaneMaskUInt16((ushort[])(object)array);
                     break;
-                case PixelType.Integer32:
+                case PixelType.UInt32:
                     ApplyPlaneMaskUInt32((uint[])(object)array);
                     break;
                 case PixelType.Float32:

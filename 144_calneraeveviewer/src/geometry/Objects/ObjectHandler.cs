@@ -365,7 +365,7 @@ namespace calnera.eveviewer.geometry.objects
             // Events from the other storage are ignored. An event applies only when it agrees with
             // the current storage: analysis events for the local data store, non-analysis events
             // for any other storage type.
-            if ((ObjectProvider.StorageType == DocumentStorageType.LocalDataStore) != e.UseAnalysis)
+            if ((ObjectProvider.StorageType == DocumentStorageType.Analysis) != e.UseAnalysis)
                 return;
             switch (e.Change)
             {

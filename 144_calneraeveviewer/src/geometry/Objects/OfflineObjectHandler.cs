@@ -178,7 +178,7 @@ namespace calnera.eveviewer.geometry.Objects
             // meshes for this request reach the storage.
             meshService.MeshEvent += MeshServiceOnMeshEvent;
             meshRequestHandler.Request(objsToMesh.Select(obj =>
-                    new MeshRequest(obj.Id, MeshingPreferences.LiveSurfaceQuality, MeshingPriority.AboveNormal)),
+                    new MeshRequest(obj.Id, MeshingPreferences.LiveSurfaceQuality, MeshingPriority.High)),
                 cancellationToken);
 
             // if metrics/mesh are stored in storage, we can detach the event handler

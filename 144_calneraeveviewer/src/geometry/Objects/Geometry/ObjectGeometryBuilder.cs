@@ -110,7 +110,7 @@ namespace calnera.eveviewer.geometry.Objects.Geometry
                 .SelectMany(s => s.Spots)
                 .Select(sp => sp.Id);
 
-            var styles = context?.GetStyles(allSpotIds, token) ?? IObjectStyleMap.Empty();
+            var styles = context?.GetStyles(allSpotIds, token) ?? ObjectStyleMapExtensions.Empty();
 
             var layout = track.Layout ?? TrackLayoutFactory.Default(track.Children); //safe guard for now
             Dictionary<int, List<TrackSpot>> sections = new Dictionary<int, List<TrackSpot>>();

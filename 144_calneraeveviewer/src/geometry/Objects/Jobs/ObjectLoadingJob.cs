@@ -519,12 +519,12 @@ namespace calnera.eveviewer.geometry.Objects.Jobs
         /// </summary>
         private void LoadLine3DObject(RuleContext context, Line3DObject measurement, Boolean primary)
         {
-            ICollection<Geometry> objGeometries = measurement.Geometries;
+            ICollection<calnera.objectstore.geometry.Geometry> objGeometries = measurement.Geometries;
             var positions = new List<Vector3>();
             ClippingRegion roi = m_properties.ROI;
 
             var geometries = new List<GeometryInstance>();
-            foreach (Geometry geo in objGeometries)
+            foreach (calnera.objectstore.geometry.Geometry geo in objGeometries)
             {
                 if (geo is Line3DGeometry line3DGeometry)
                 {

@@ -275,17 +275,17 @@ namespace calnera.eveviewer.geometry.Objects.Storage
                 bool isProvenanceLink = ObjectType == (byte)objectstore.ObjectType.ProvenanceLink;
                 switch (m_boundingBoxMode_cache)
                 {
-                    case objectstore.styles.ObjectBoundingBoxMode.Always:
+                    case objectstore.styles.ObjectBoundingBoxMode.All:
                         isVisible = true;
                         break;
 
-                    case objectstore.styles.ObjectBoundingBoxMode.Selected:
+                    case objectstore.styles.ObjectBoundingBoxMode.SelectedOnly:
                         // Provenance links keep their box in every mode; other objects show it
                         // here only while they are selected and selection display is on.
                         isVisible = ((m_selected && m_showSelection) || isProvenanceLink);
                         break;
 
-                    case objectstore.styles.ObjectBoundingBoxMode.Never:
+                    case objectstore.styles.ObjectBoundingBoxMode.None:
                         isVisible = isProvenanceLink;
                         break;
 
@@ -342,7 +342,7 @@ namespace calnera.eveviewer.geometry.Objects.Storage
                 // The frame range and the flag always apply; the box mode or the link type only
                 // decide whether a box is drawn at all.
                 isVisible = currentTimeRange &&
-                            ((m_boundingBoxMode_cache == objectstore.styles.ObjectBoundingBoxMode.Always) //draw bb for all objects
+                            ((m_boundingBoxMode_cache == objectstore.styles.ObjectBoundingBoxMode.All) //draw bb for all objects
                              || isProvenanceLink) //always draw links
                              && boundingBoxVisible;
 

@@ -60,7 +60,7 @@ internal abstract class ObjectRepresentationBase : IEquatable<ObjectRepresentati
             else
             {
                 m_visualization3D_cache = ObjectVisualization.Volume; //This kind of default breaks measurements
-                m_boundingBoxMode_cache = ObjectBoundingBoxMode.Hide;
+                m_boundingBoxMode_cache = ObjectBoundingBoxMode.None;
                 m_transparencyMode_cache = TransparencyMode.Off;
                 m_opacity3d_cache = 1;
             }

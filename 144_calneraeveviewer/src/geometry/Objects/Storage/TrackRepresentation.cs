@@ -24,20 +24,20 @@ namespace calnera.eveviewer.geometry.Objects.Storage
         {
             get
             {
-                TrackColor res = TrackColor.Fixed;
+                TrackColor res = TrackColor.TrackBased;
 
                 // Reads TrackGeometry without a null check, so this property must not be used
                 // before the geometry is assigned.
                 switch (TrackGeometry.ColorMode)
                 {
                     case TrackColorMode.FixedColor:
-                        res = TrackColor.Fixed;
+                        res = TrackColor.TrackBased;
                         break;
                     case TrackColorMode.Classification:
-                        res = TrackColor.ObjectLabel;
+                        res = TrackColor.SegmentBased;
                         break;
                     case TrackColorMode.Cycles:
-                        res = TrackColor.Time;
+                        res = TrackColor.TimeBased;
                         break;
                 }
                 return res;
@@ -47,13 +47,13 @@ namespace calnera.eveviewer.geometry.Objects.Storage
                 TrackColorMode trackColorMode = TrackColorMode.FixedColor;
                 switch (value)
                 {
-                    case TrackColor.Fixed:
+                    case TrackColor.TrackBased:
                         trackColorMode = TrackColorMode.FixedColor;
                         break;
-                    case TrackColor.ObjectLabel:
+                    case TrackColor.SegmentBased:
                         trackColorMode = TrackColorMode.Classification;
                         break;
-                    case TrackColor.Time:
+                    case TrackColor.TimeBased:
                         trackColorMode = TrackColorMode.Cycles;
                         break;
                     default:

@@ -150,7 +150,7 @@ internal class ProgressiveStrategy : IObjectDisplayStrategy
             // ask to update meshes
             var requests = state.Where(entry => entry.MeshEntryInfo != null)
                 .Select(entry => entry.MeshEntryInfo)
-                .Select(info => new MeshRequest(info.Id, info.Quality, MeshingPriority.Medium))
+                .Select(info => new MeshRequest(info.Id, info.Quality, MeshingPriority.Normal))
                 .ToList();
 
             if (cancellationToken.IsCancellationRequested)
@@ -302,7 +302,7 @@ internal class ProgressiveStrategy : IObjectDisplayStrategy
                         isDeterministicLoad = false;
 
                         // ask the changed objects to be downgraded, also visualize the target entry of the downgrade
-                        meshRequestHandler.RequestAsync(requestUpdates.Select(config => new MeshRequest(config.Id, config.MeshEntryInfo.Quality, MeshingPriority.Medium)));
+                        meshRequestHandler.RequestAsync(requestUpdates.Select(config => new MeshRequest(config.Id, config.MeshEntryInfo.Quality, MeshingPriority.Normal)));
                         foreach (var changedConfig in changedObjects)
                         {
                             // The sorted set is reinserted after a change in the same way as the
@@ -368,7 +368,7 @@ internal class ProgressiveStrategy : IObjectDisplayStrategy
             requestedCount = upgrades.Count;
             isDeterministicLoad = false;
 
-            meshRequestHandler?.RequestAsync(upgrades.Select(info => new MeshRequest(info.Id, info.Quality, MeshingPriority.Medium)));
+            meshRequestHandler?.RequestAsync(upgrades.Select(info => new MeshRequest(info.Id, info.Quality, MeshingPriority.Normal)));
         }
     }
 

@@ -148,7 +148,7 @@ internal class SingleQualityStrategy : IObjectDisplayStrategy
                 throw;
             }
             
-            var requests = newMeshEntries.Select(info => new MeshRequest(info.Id, info.Quality, MeshingPriority.Full))
+            var requests = newMeshEntries.Select(info => new MeshRequest(info.Id, info.Quality, MeshingPriority.High))
                 .ToList();
 
             if (cancellationToken.IsCancellationRequested)

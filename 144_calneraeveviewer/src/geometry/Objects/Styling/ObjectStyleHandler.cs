@@ -145,13 +145,13 @@ internal class ObjectStyleHandler
             // Object exists within document and was requested for load but no record for it exists within global parameter table
             // It's considered unstyled and gets default style assigned
             track.Style = new ObjectStyle();
-            track.ColorMode = TrackColor.Object;
+            track.ColorMode = TrackColor.TrackBased;
         }
         else
             return;
 
         // Only element colour mode needs per-point colours.
-        if (track.ColorMode != TrackColor.Element)
+        if (track.ColorMode != TrackColor.SegmentBased)
             return;
 
         foreach (var trackSection in track.TrackGeometry.TrackSections)
