@@ -21,6 +21,17 @@ namespace calnera.eve
 
         public bool Visible { get; set; } = true;
 
+        /// <summary>The drawn size as factors of the picture's own size.</summary>
+        public System.Drawing.PointF Scaling { get; private set; } = new System.Drawing.PointF(1, 1);
+
+        /// <summary>Rotation of the drawn picture about its centre, in degrees.</summary>
+        public float RotationAroundCenter { get; set; }
+
+        public void SetScaling(float x, float y)
+        {
+            Scaling = new System.Drawing.PointF(x, y);
+        }
+
         public static UIImage FromBitmap(System.Drawing.Bitmap bitmap)
         {
             var rect = new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height);

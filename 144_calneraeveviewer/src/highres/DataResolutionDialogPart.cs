@@ -16,7 +16,7 @@ namespace calnera.eveviewer.highres
         {
             m_slider = new DataResolutionSlider();
             m_slider.Anchor = AnchorStyles.Right | AnchorStyles.Left;
-            m_slider.Type = BrowserControls.SliderControl.SliderType.Normal;
+            m_slider.Type = BrowserControls.SliderControl.SliderType.Single;
             m_slider.Height = 20;
             m_slider.LeftValue = 0;
 

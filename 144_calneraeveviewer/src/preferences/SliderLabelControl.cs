@@ -26,7 +26,7 @@ internal class SliderLabelControl : SliderControl
         ShowCurrentValueToolTip = true;
         ShowValueLabels = ValueLabelStyle.None;
         Size = new Size(150, 35);
-        Alignment = TrackAlignment.Both;
+        Alignment = TrackAlignment.Centered;
     }
     
     protected override Size DefaultMinimumSize

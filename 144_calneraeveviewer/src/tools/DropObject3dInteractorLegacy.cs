@@ -220,7 +220,7 @@ namespace calnera.eveviewer.tools
         private void CreateFixedSphere(Vector3 posInStack)
         {
             // Only the first volume source sets the conversion from stack coordinates to voxels.
-            calnera.eve.VolumeProperties volProps = m_viewerModel.InternalModel.VolumeSources[0].VolumeProperties;
+            calnera.eve.model.VolumeProperties volProps = m_viewerModel.InternalModel.VolumeSources[0].VolumeProperties;
             int centerX = (int)(posInStack.X * volProps.SizeX);
             int centerY = (int)(posInStack.Y * volProps.SizeY);
             int centerZ = (int)(posInStack.Z * volProps.SizeZ);

@@ -57,9 +57,9 @@ internal class OfflineScalebar : IDisposable
     {
         // The previous behaviour is recorded as Dynamic only when the switch to Fixed succeeded,
         // so ResetZoomBehaviour restores it.
-        if (m_scalebar.SwitchToZoomBehaviour(ZoomBehaviour.Fixed, zoomedPixelSize))
+        if (m_scalebar.SwitchToZoomBehaviour(ZoomBehaviour.FIXED, zoomedPixelSize))
         {
-            prevBehaviour = ZoomBehaviour.Dynamic;
+            prevBehaviour = ZoomBehaviour.DYNAMIC;
         }
     }
 

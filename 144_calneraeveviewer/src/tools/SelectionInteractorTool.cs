@@ -27,7 +27,7 @@ namespace calnera.eveviewer.tools
             id = ID;
             label = "4D Selection Tool";
             tooltip = "Select Tool\nLeft click or left click and drag to select. Right click and drag to rotate.";
-            toolbarPath = BuilderConstants.Toolbars.Path.Tools.Basic;
+            toolbarPath = "Tools:Basic";
 
             image = new BrowserControls.MultiresolutionImage(Resources.pointer_tool_icon_svg, Resources.pointer_tool_icon_16, Resources.pointer_tool_icon_24,
                 Resources.pointer_tool_icon_32, Resources.pointer_tool_icon_48);

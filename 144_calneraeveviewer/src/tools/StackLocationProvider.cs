@@ -283,7 +283,7 @@ namespace calnera.eveviewer.tools
             var scaleFac = new Vector3(m_viewerModel.DataReader.VolumeProperties.SizeX, m_viewerModel.DataReader.VolumeProperties.SizeY, m_viewerModel.DataReader.VolumeProperties.SizeZ);
             calnera.eve.ExtendedPickingSample? value = null;
             // In MIP the brightest sample along the ray is used instead of the closest one.
-            if (settings.RenderMode == calnera.eveviewer.viewer.RenderMode.MaximumIntensityProjection)
+            if (settings.RenderMode == calnera.eveviewer.viewer.RenderMode.Mip)
             {
                 value = m_viewerModel.EveCore.DataLocationService.FindMaximumValue(volumeInstance, location, 0.05f);
             }

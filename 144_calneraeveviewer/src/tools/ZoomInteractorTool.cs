@@ -15,7 +15,7 @@ namespace calnera.eveviewer.tools
             id = "eveviewer.interactor.zoom";
             label = "4D Zoom Tool";
             tooltip = "Zoom Tool\nLeft click and drag to zoom.";
-            toolbarPath = BuilderConstants.Toolbars.Path.Tools.Basic;
+            toolbarPath = "Tools:Basic";
 
             image = new BrowserControls.MultiresolutionImage(Resources.zoom_tool_icon_svg, Resources.zoom_tool_icon_16, Resources.zoom_tool_icon_24,
                 Resources.zoom_tool_icon_32, Resources.zoom_tool_icon_48);

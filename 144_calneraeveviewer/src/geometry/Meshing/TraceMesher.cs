@@ -175,7 +175,7 @@ internal class TraceMesher : ITraceMesher
             clipping, loadingProperties.CurrentT, loadingProperties.TraceMemoryConsumer);
 
         var job = new ConeGenerationJob(((calnera.browser.ViewModel)evm).getDocument(), evm.ObjectHandler.ObjectProvider, m_coneGenerationJobFamily,
-            traceRepresentations: [.. requestsByTrace.Keys], loadingProperties);
+            conesToGenerate: [.. requestsByTrace.Keys], loadingProperties);
 
         job.TraceFinished += (sender, e) =>
         {

@@ -224,7 +224,7 @@ namespace calnera.eveviewer.geometry.Objects
             SetClippingForObjectGeometry(instList);
             foreach (var geometry in instList)
                 mappedGeometries[geometry.InstanceId] = args.rep;
-            m_objectStorage.UpdateGeometryMappings(mappedGeometries);
+            m_objectStorage.UpdateGeometryMappings(mappedGeometries, null);
 
             m_internalModel.SceneGeometry.SetAllPropsDirty();
         }

@@ -50,7 +50,7 @@ internal class MeasurementRepresentation : ObjectRepresentation
         var opacity = Style.Opacity3D;
         var shinethrough = m_objectVisibility.Base.ObjectShinethrough4d;
 
-        var color = Color.FromArgb(Style.Color.ARGB);
+        var color = System.Drawing.Color.FromArgb(Style.Color.ARGB);
         var drawColor = new Color3(color.R / 255f, color.G / 255f, color.B / 255f);
 
         var stylize = m_selected && m_objectVisibility.Base.SegmentObjectVisibility != ObjectVisibility.objVisOnlySelected;

@@ -452,6 +452,6 @@ internal class SingleQualityStrategy : IObjectDisplayStrategy
         }
 
         return meshService.CachedEntriesForId(objectId)
-            .FirstOrDefault(x => x.Quality == targetQuality, new MeshEntryInfo(objectId, targetQuality));
+            .FirstOrDefault(x => x.Quality == targetQuality, new MeshEntryInfo(objectId, targetQuality, 0));
     }
 }
