@@ -67,6 +67,13 @@ namespace calnera.eve
 
         public void moveForward(float distance) => Position += ViewDirection * distance;
 
+        /// <summary>Shifts the camera along the direction (a unit vector) by the distance.</summary>
+        public void Move(Vector3 direction, float distance)
+        {
+            Position += direction * distance;
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Position)));
+        }
+
         public Vector3 CalculateVolumeOrigin() => Vector3.Zero;
 
         public Vector3 CalculateImageplaneIntersection(Point location, RenderSettings settings) => Position;
@@ -244,8 +251,8 @@ namespace calnera.eve
         public CtfMapping CtfMapping { get; set; } = CtfMapping.Linear;
         public IntensityTransferFunction ITF { get; set; }
         public string Name { get; set; }
-        public double MinIntensity { get; set; }
-        public double MaxIntensity { get; set; }
+        public float MinIntensity { get; set; }
+        public float MaxIntensity { get; set; }
     }
 
     public partial class PerformanceSettings
@@ -324,7 +331,7 @@ namespace calnera.eve
         public bool PauseLiveAccumulation { get; set; }
         public bool HasData { get; set; }
         public int SelectedSlice { get; private set; } = -1;
-        public BoundingBox SceneSubregion { get; set; }
+        public BoundingBox? SceneSubregion { get; set; }
         public RenderPath RenderPath { get; set; }
         public bool UseInterleavedRaycasting { get; set; }
         public bool RenderInterpolated { get; set; } = true;
@@ -334,11 +341,14 @@ namespace calnera.eve
 
         public List<ChannelSettings> GetChannels() => m_channels;
 
+        /// <summary>The channels of the volume (the stand-in holds one volume: all channels).</summary>
+        public List<ChannelSettings> GetChannels(VolumeInstance volume) => m_channels;
+
         public Vector3 GetVoxelScaling() => VoxelScaling;
 
         public Vector3 GetVolumeDimension() => VolumeDimension;
 
-        public float GetVoxelOverflowFactor() => 1f;
+        public Vector3 GetVoxelOverflowFactor() => Vector3.One;
 
         public void resetMomentum() => MomentumModeActive = false;
 
@@ -603,6 +613,19 @@ namespace calnera.eve
 
         public Vector3 GetCenterOfBounds() => Vector3.Zero;
 
+        /// <summary>The centre of the box (given in the volume's render space).</summary>
+        public Vector3 GetCenterOfBounds(VolumeInstance volume, BoundingBox bounds) => (bounds.Minimum + bounds.Maximum) * 0.5f;
+
+        /// <summary>Moves the camera back from the centre along its view until the box's largest extent fills the view.</summary>
+        public void ZoomToFit(VolumeInstance volume, BoundingBox bounds, Vector3 center)
+        {
+            var size = bounds.Maximum - bounds.Minimum;
+            float extent = Math.Max(size.X, Math.Max(size.Y, size.Z));
+            float halfFov = MathUtil.DegreesToRadians(m_settings.Camera.Fov) * 0.5f;
+            float distance = extent * 0.5f / (float)Math.Tan(Math.Max(halfFov, 0.01f));
+            m_settings.Camera.Position = center - m_settings.Camera.ViewDirection * distance;
+        }
+
         public void CenterOnPoint(Vector3 point, bool animate = false) => m_settings.Camera.Position = point - m_settings.Camera.ViewDirection * GetDefaultViewDistance();
     }
 
@@ -812,6 +835,9 @@ namespace calnera.eve.model
 
         public ulong FrameCount { get; set; } = 1;
         public int ChannelCount { get; set; }
+        /// <summary>The largest of the three sizes.</summary>
+        public int SizeMax => Math.Max(SizeX, Math.Max(SizeY, SizeZ));
+
         public int SizeX { get; set; }
         public int SizeY { get; set; }
         public int SizeZ { get; set; }
@@ -950,7 +976,13 @@ namespace calnera.eve.Interaction
         {
         }
 
-        public Vector3? LockToAxis { get; set; }
+        /// <summary>The axis of the orientation cross the rotation is locked to; null: free rotation.</summary>
+        public OrientationCrossAxis? LockToAxis { get; set; }
+    }
+
+    public enum OrientationCrossAxis
+    {
+        X, Y, Z
     }
 
     public partial class ZoomInteractor : NavigationInteractorBase

@@ -178,7 +178,7 @@ namespace calnera.eveviewer.geometry.Objects
             // meshes for this request reach the storage.
             meshService.MeshEvent += MeshServiceOnMeshEvent;
             meshRequestHandler.Request(objsToMesh.Select(obj =>
-                    new MeshRequest(obj.Id, MeshingPreferences.LiveSurfaceQuality, MeshingPriority.AboveNormal)),
+                    new MeshRequest(obj.Id, MeshingPreferences.LiveSurfaceQuality, MeshingPriority.High)),
                 cancellationToken);
 
             // if metrics/mesh are stored in storage, we can detach the event handler
@@ -224,7 +224,7 @@ namespace calnera.eveviewer.geometry.Objects
             SetClippingForObjectGeometry(instList);
             foreach (var geometry in instList)
                 mappedGeometries[geometry.InstanceId] = args.rep;
-            m_objectStorage.UpdateGeometryMappings(mappedGeometries);
+            m_objectStorage.UpdateGeometryMappings(mappedGeometries, null);
 
             m_internalModel.SceneGeometry.SetAllPropsDirty();
         }

@@ -148,7 +148,7 @@ internal class SingleQualityStrategy : IObjectDisplayStrategy
                 throw;
             }
             
-            var requests = newMeshEntries.Select(info => new MeshRequest(info.Id, info.Quality, MeshingPriority.Full))
+            var requests = newMeshEntries.Select(info => new MeshRequest(info.Id, info.Quality, MeshingPriority.High))
                 .ToList();
 
             if (cancellationToken.IsCancellationRequested)
@@ -452,6 +452,6 @@ internal class SingleQualityStrategy : IObjectDisplayStrategy
         }
 
         return meshService.CachedEntriesForId(objectId)
-            .FirstOrDefault(x => x.Quality == targetQuality, new MeshEntryInfo(objectId, targetQuality));
+            .FirstOrDefault(x => x.Quality == targetQuality, new MeshEntryInfo(objectId, targetQuality, 0));
     }
 }
