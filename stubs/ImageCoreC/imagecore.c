@@ -306,7 +306,9 @@ static void stack_free(stack_t2 *st) {
 }
 
 static scope_t *stack_add(stack_t2 *st, const scope_structure_t *d) {
-    if (!sample_size(d->pixelType) || d->sizeX <= 0 || d->sizeY <= 0 || d->sizeZ <= 0 || d->sizeT <= 0 || d->sizeC <= 0) return NULL;
+    /* A scope without extent (a description with its channels and pixel type only) is an empty
+       scope: a container that its caller fills or replaces later. */
+    if (!sample_size(d->pixelType) || d->sizeX < 0 || d->sizeY < 0 || d->sizeZ < 0 || d->sizeT < 0 || d->sizeC <= 0) return NULL;
     scope_t *s = scope_new(st, d->id, d->name, d->pixelType, d->x, d->y, d->sizeX, d->sizeY, d->sizeZ, d->sizeT, d->sizeC);
     if (d->pixelSizeX > 0) s->px = d->pixelSizeX;
     if (d->pixelSizeY > 0) s->py = d->pixelSizeY;
