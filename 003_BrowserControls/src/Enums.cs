@@ -84,7 +84,8 @@ namespace BrowserControls
         BleachCorrection,
         BackgroundCorrection,
         TransformationGallery,
-        VolumeFusion
+        VolumeFusion,
+        DocumentCreation = TransformationGallery, DocumentChange = TransformationGallery, CanWriteSISData = VolumeFusion, // the names the transformation result (007) and volume fusion (131) ask for
     }
 
     /// <summary>

@@ -60,6 +60,7 @@ namespace calnera.ImageAbstraction
 		/// </summary>
 		Invalid = -1,
 		Unknown = Invalid,
-		Undefined = Invalid
+		Undefined = Invalid,
+		UINT16 = UInt16, UNKNOWN = Invalid, // as the data transformation (007) spells them
 	}
 }

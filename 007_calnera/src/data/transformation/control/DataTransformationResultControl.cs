@@ -11,6 +11,7 @@ using calnera.browser;
 using calnera.browser.labelprovider;
 
 using BrowserControls.Dialogs;
+using BrowserControls;
 
 
 using System;
@@ -524,7 +525,7 @@ internal class DataTransformationResultControl : UserControl
     /// </summary>
     public static string[] DetermineCompatibleImageFormats(PixelType pixelType)
     {
-        PixelTypeInfo pixelTypeInfo = PixelTypeExtensions.Info(pixelType);
+        IPixelTypeInformation pixelTypeInfo = PixelTypeExtensions.Info(pixelType);
         if (pixelTypeInfo.IsCompound)
         {
             return new string[] { "czi" };

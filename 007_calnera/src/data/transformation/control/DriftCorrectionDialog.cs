@@ -228,7 +228,7 @@ namespace calnera.data.transformation.control
 
             try {
                 // Returning inside try still runs finally, but skips validateSettings.
-                if (source.IsEmpty()) return;
+                if (source.IsEmpty) return;
                 var properties = m_transformationWrapper.CreateProperties();
                 if (properties == null || properties.Length == 0) return;
                 // The first property is assumed to be the track ID; a different property type
@@ -372,7 +372,7 @@ namespace calnera.data.transformation.control
                 m_isUpdatingSelection = true;
                 try {
                     var viewSelection = m_viewerContext.getStackViewModel().getViewSelection();
-                    var currentTrackId = viewSelection.GetFirst();
+                    long? currentTrackId = viewSelection.GetFirst();
                     if (!currentTrackId.HasValue || currentTrackId.Value != newTrackId) {
                         viewSelection.Set(newTrackId);
                     }

@@ -145,7 +145,7 @@ namespace calnera.browser
         }
 
         /// <summary>One property as a grid row: reads and sets its value.</summary>
-        private class PropertyValueDescriptor : PropertyDescriptor
+        private class PropertyValueDescriptor : CustomPropertyDescriptor
         {
             private readonly Property m_property;
 
@@ -154,7 +154,7 @@ namespace calnera.browser
                 {
                     new CategoryAttribute(property.Category ?? "Misc"),
                     new DescriptionAttribute(property.Description ?? ""),
-                })
+                }, property)
             {
                 m_property = property;
             }
