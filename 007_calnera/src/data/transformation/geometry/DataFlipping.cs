@@ -43,9 +43,10 @@ namespace calnera.data.transformation.geometry
 
     protected override void initializeMatrices()
     {
-      double centerX = (m_sourceRange.Bounds.Left + m_sourceRange.Bounds.Right) * m_sourceRange.Image.PixelSize.X / 2;
-      double centerY = (m_sourceRange.Bounds.Top + m_sourceRange.Bounds.Bottom) * m_sourceRange.Image.PixelSize.Y / 2;
-      double centerZ = (m_sourceRange.Planes.First + m_sourceRange.Planes.Last + 1) * m_sourceRange.Image.PixelSize.Z / 2;
+      // The centre of the first and last pixel: pixel i maps onto pixel (first + last - i).
+      double centerX = (m_sourceRange.Bounds.Left + m_sourceRange.Bounds.Right - 1) * m_sourceRange.Image.PixelSize.X / 2;
+      double centerY = (m_sourceRange.Bounds.Top + m_sourceRange.Bounds.Bottom - 1) * m_sourceRange.Image.PixelSize.Y / 2;
+      double centerZ = (m_sourceRange.Planes.First + m_sourceRange.Planes.Last) * m_sourceRange.Image.PixelSize.Z / 2;
       TransformationMatrix toCenter = TransformationMatrix.getTranslationMatrix(centerX, centerY, centerZ);
       TransformationMatrix fromCenter = TransformationMatrix.getTranslationMatrix(-centerX, -centerY, -centerZ);
       // A mirror is its own inverse.
