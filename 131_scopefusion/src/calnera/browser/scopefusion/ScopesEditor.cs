@@ -311,7 +311,7 @@ namespace calnera.browser.scopefusion
 
             if (m_saveAsOptionsPart.SelectedIndex == Option_NewScope && m_model.AllScopes != null)
             {
-                foreach (ScopeDescriptor scope in m_model.AllScopes)
+                foreach (var scope in m_model.AllScopes)
                 {
                     // The comparison is exact and case-sensitive.
                     if (scope.ScopeName.Equals(name))
