@@ -46,6 +46,7 @@ namespace calnera
 
             PaletteManager palettes = new PaletteManager();
             ExtensionHelper.InitExtensions<IPaletteProvider>(ExtensionPoints.Palettes, p => p.registerPalettes(palettes));
+            palettes.RegisterPanel(new SnapshotManagerPanelDescriptor()); // the host's own palette (123)
 
             ToolManager tools = new ToolManager();
             ExtensionHelper.InitExtensions<IToolProvider>(ExtensionPoints.Tools, p => p.registerTools(tools));
