@@ -106,5 +106,39 @@ namespace Image.Tests
             Assert.True(document.getCommandStack().undo());
             Assert.Equal(1, document.ImageContainer.ImageCount);
         }
+    
+        [Fact]
+        public void RotateStack_WithItsSixArguments_TurnsTheRowsIntoPlanes()
+        {
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile, DisabledPlugins = new[] { "Image.Tests" } },
+                AppDomain.CurrentDomain.BaseDirectory);
+            // Two planes of 2x2 pixels, 1 µm voxels.
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt16, 1, 2, new Rectangle(0, 0, 2, 2)) { PixelSize = new PixelSize(1, 1, 1) };
+            Document created = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+            Assert.True(created.ImageContainer.DefaultImage.TryGetScope().WriteChannelData(new ushort[] { 1, 2, 3, 4 }, new Rectangle(0, 0, 2, 2), 0, 0, 0));
+            Assert.True(created.ImageContainer.DefaultImage.TryGetScope().WriteChannelData(new ushort[] { 5, 6, 7, 8 }, new Rectangle(0, 0, 2, 2), 0, 1, 0));
+            created.Save();
+            Assert.True(Browser.DocumentHandler.closeDocument(created));
+            Assert.True(BrowserUI.ActionManager.runAction(OpenFileAction.ID, null, m_file));
+            ViewerContext viewerContext = BrowserUI.ViewerManager.getActiveViewerContext();
+            Document document = viewerContext.getDocument();
+
+            // Source image set, the plane to look along (its normal is the y axis), the time
+            // points (1-based), then the target: no new file, a new image set "Rotated".
+            var plane = new calnera.objectstore.math.Plane3D(new calnera.objectstore.math.Point3D(0, 0, 0), new calnera.objectstore.math.Vector3D(0, 1, 0));
+            Assert.True(BrowserUI.ActionManager.runAction("datatransformation.rotatestack", viewerContext, new object[] { "scope1", plane, new projection.Range(1, 1), null, "Rotated", null }));
+            WaitForJobs(() => document.ImageContainer.GetImage("Rotated") != null && document.getCommandStack().getNumberOfUndos() > 0);
+
+            var result = document.ImageContainer.GetImage("Rotated").TryGetScope();
+            Assert.Equal(2, result.GetPlaneCount(0));
+            var planes = Enumerable.Range(0, 2).Select(p =>
+            {
+                Rectangle bounds = result.GetPlaneRectangle(0, p);
+                var values = new ushort[bounds.Width * bounds.Height];
+                Assert.True(result.ReadChannelData(bounds, bounds, values, 0, p, 0));
+                return string.Join(",", values.OrderBy(v => v));
+            }).OrderBy(v => v).ToArray();
+            Assert.Equal(new[] { "1,2,5,6", "3,4,7,8" }, planes);
+        }
     }
 }
