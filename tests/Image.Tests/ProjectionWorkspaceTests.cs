@@ -114,7 +114,8 @@ namespace Image.Tests
         {
             ViewerContext opened = OpenImage();
             Document document = opened.getDocument();
-            BrowserUI.ViewerManager.ViewerFactoryRegistry.registerViewerFactory(new PanelViewerFactory());
+            BrowserUI.ViewerManager.ViewerFactoryRegistry.registerViewerFactory(new PanelViewerFactory(PanelViewerFactory.ID));
+            BrowserUI.ViewerManager.ViewerFactoryRegistry.registerViewerFactory(new PanelViewerFactory(PanelViewerFactory.OtherID));
             using (var window = new BrowserWindow())
             {
                 window.Show();
@@ -135,6 +136,14 @@ namespace Image.Tests
                 Assert.DoesNotContain(BrowserUI.ViewerManager.getViewers(), v => v.getViewerContext() == opened);
                 Assert.Contains(document, Browser.DocumentHandler.getOpenDocuments());
 
+                // A viewer of the grid that changes its type shows the control of the new type.
+                Control before = gallery.getViewerControl().getControl();
+                gallery.getViewerContext().setViewerFactory(BrowserUI.ViewerManager.ViewerFactoryRegistry.getViewerFactory(PanelViewerFactory.OtherID));
+                Control after = window.GetViewer(0, 0).getViewerControl().getControl();
+                Assert.NotSame(before, after);
+                Assert.True(before.IsDisposed);
+                Assert.Same(window.ViewerArea, after.Parent.Parent);
+
                 ViewerContext another = BrowserUI.ViewerManager.openViewer(document, PanelViewerFactory.ID);
                 Assert.Same(another, window.GetViewer(0, 0).getViewerContext());
                 Assert.Null(window.GetViewer(1, 0));
@@ -146,10 +155,11 @@ namespace Image.Tests
         private class PanelViewerFactory : ViewerFactory
         {
             public const string ID = "imagetests.viewer.panel";
+            public const string OtherID = "imagetests.viewer.otherpanel";
 
-            public PanelViewerFactory()
+            public PanelViewerFactory(string id)
             {
-                Id = ID;
+                Id = id;
             }
 
             public override ViewModel createViewModel(ViewModelEventHandler viewModelEventHandler) => new StackViewModel(viewModelEventHandler);

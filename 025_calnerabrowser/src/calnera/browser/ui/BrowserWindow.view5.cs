@@ -83,7 +83,17 @@ namespace calnera.browser
 
         private void ShowViewers(Viewer[,] grid)
         {
+            foreach (Viewer shown in m_viewerGrid.Cast<Viewer>().Where(v => v != null))
+            {
+                shown.getViewerContext().ViewerTypeChanging -= OnViewerTypeChanging;
+                shown.getViewerContext().ViewerTypeChanged -= OnViewerTypeChanged;
+            }
             m_viewerGrid = grid;
+            foreach (Viewer shown in grid.Cast<Viewer>().Where(v => v != null))
+            {
+                shown.getViewerContext().ViewerTypeChanging += OnViewerTypeChanging;
+                shown.getViewerContext().ViewerTypeChanged += OnViewerTypeChanged;
+            }
             ViewerArea.SuspendLayout();
             foreach (Control control in ViewerArea.Controls.Cast<Control>().ToArray())
             {
@@ -114,6 +124,18 @@ namespace calnera.browser
             ViewerArea.ResumeLayout();
         }
 
+        /// <summary>The control of the old viewer type goes before the viewer's type changes.</summary>
+        private void OnViewerTypeChanging(object sender, EventArgs e)
+        {
+            BrowserUI.ViewerManager.getViewer((ViewerContext)sender)?.Close();
+        }
+
+        /// <summary>The grid shows the control of the viewer's new type.</summary>
+        private void OnViewerTypeChanged(object sender, EventArgs e)
+        {
+            ShowViewers(m_viewerGrid);
+        }
+
         private void OnViewerContextActivated(ViewerContext viewerContext)
         {
             Viewer viewer = BrowserUI.ViewerManager.getViewer(viewerContext);
@@ -125,6 +147,8 @@ namespace calnera.browser
 
         private void OnViewerContextDisposing(ViewerContext viewerContext)
         {
+            viewerContext.ViewerTypeChanging -= OnViewerTypeChanging;
+            viewerContext.ViewerTypeChanged -= OnViewerTypeChanged;
             for (int column = 0; column < m_viewerGrid.GetLength(0); column++)
             {
                 for (int row = 0; row < m_viewerGrid.GetLength(1); row++)
