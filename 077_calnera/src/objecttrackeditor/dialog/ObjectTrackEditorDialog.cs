@@ -8,14 +8,14 @@ using calnera.browser;
 using calnera.browser.actions;
 using calnera.browser.commands;
 using calnera.browser.preferences;
-using calnera.browser.services;
+// using calnera.browser.services; (a namespace nowhere in this code base; nothing of it is used)
 using calnera.browser.ui;
 using calnera.browser.image;
 using calnera.gridview;
 using calnera.ImageAbstraction;
 using calnera.objectstore;
 using calnera.objectstore.features;
-using calnera.objectstore.features.locations;
+// using calnera.objectstore.features.locations; (a namespace nowhere in this code base; nothing of it is used)
 using calnera.objectstore.styles;
 using calnera.objecttrackeditor.controller;
 using calnera.objecttrackeditor.trackeditormodel;

@@ -77,9 +77,9 @@ namespace calnera.objecttrackeditor.dialog
                 // Index 2 and above all map to Intensity; the channel comes from CenterChannel.
                 switch (m_centerTypePart.ComboBox.SelectedIndex)
                 {
-                    case 0: return TrackCenterType.Position;
-                    case 1: return TrackCenterType.Gravity;
-                    default: return TrackCenterType.Intensity;
+                    case 0: return TrackCenterType.CenterOfBoundingBox;
+                    case 1: return TrackCenterType.CenterOfGeometry;
+                    default: return TrackCenterType.CenterOfIntensity;
                 }
             }
         }

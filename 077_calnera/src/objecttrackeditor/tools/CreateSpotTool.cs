@@ -556,11 +556,11 @@ namespace calnera.objecttrackeditor.tools
                 // it: intensity needs a region-grown shape, analysis any shape but a bare marker.
                 switch (m_model.CenterType)
                 {
-                    case TrackCenterType.Intensity:
+                    case TrackCenterType.CenterOfIntensity:
                         if (mode == SpotMode.MagicWand)
                             updateCenters = true;
                         break;
-                    case TrackCenterType.Analysis:
+                    case TrackCenterType.CenterOfGeometry:
                         if (mode != SpotMode.Marker)
                             updateCenters = true;
                         break;

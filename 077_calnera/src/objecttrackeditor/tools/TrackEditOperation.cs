@@ -9,11 +9,11 @@ using Microsoft.Extensions.Logging;
 using calnera.objectstore;
 using calnera.objectstore.commands;
 using calnera.objectstore.geometry;
-using calnera.objectstore.geometry.features;
+// using calnera.objectstore.geometry.features; (a namespace nowhere in this code base; nothing of it is used)
 using calnera.objectstoreui;
-using calnera.objectstoreui.commands;
-using calnera.visionui.commands;
-using calnera.optionsui.commands;
+// using calnera.objectstoreui.commands; (a namespace nowhere in this code base; nothing of it is used)
+// using calnera.visionui.commands; (a namespace nowhere in this code base; nothing of it is used)
+// using calnera.optionsui.commands; (a namespace nowhere in this code base; nothing of it is used)
 using calnera.trackeditor;
 using calnera.objecttrackeditor.commands;
 using ObjectInfo = calnera.objecttrackeditor.commands.ObjectInfo;
@@ -212,7 +212,7 @@ namespace calnera.objecttrackeditor.tools
         public Track CreateNewTrack(Spot spotA, Spot spotB)
         {
             Track freeSpotTrack = m_site.FreeSpotTrack;
-            freeSpotTrack.CenterType = TrackCenterType.StandardDeviation;
+            freeSpotTrack.CenterType = TrackCenterType.CenterOfGeometry;
             freeSpotTrack.CenterChannel = 0;
 
             Track newTrack = freeSpotTrack;

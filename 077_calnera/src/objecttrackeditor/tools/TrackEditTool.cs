@@ -170,17 +170,17 @@ namespace calnera.objecttrackeditor.tools
             // Only the channel-based center type depends on the channel count. With no scope or no
             // channels it falls back to the non-channel type, channel 0. An out-of-range channel
             // is clamped to the last one, so with SizeC = 3, channel 5 becomes 2.
-            if (m_model.CenterType == calnera.objectstore.TrackCenterType.Value_bfc)
+            if (m_model.CenterType == calnera.objectstore.TrackCenterType.CenterOfIntensity)
             {
                 StackViewModel scope = ((StackViewModelEventHandler)base.ViewerContext)?.getStackViewModel();
                 if (scope == null || scope.getScope() == null || scope.getScope().Bounds.SizeC == 0)
                 {
-                    m_model.SetCenterCalculation(calnera.objectstore.TrackCenterType.Value_bf, 0);
+                    m_model.SetCenterCalculation(calnera.objectstore.TrackCenterType.CenterOfGeometry, 0);
                     return;
                 }
                 if (m_model.CenterChannel >= scope.getScope().Bounds.SizeC)
                 {
-                    m_model.SetCenterCalculation(calnera.objectstore.TrackCenterType.Value_bfc, scope.getScope().Bounds.SizeC - 1);
+                    m_model.SetCenterCalculation(calnera.objectstore.TrackCenterType.CenterOfIntensity, scope.getScope().Bounds.SizeC - 1);
                 }
             }
         }

@@ -10,7 +10,7 @@ using System.ComponentModel;
 using calnera.trackeditor;
 using calnera.objecttrackeditor.commands;
 using calnera.objectstore.commands;
-using calnera.objectstoreui.commands;
+// using calnera.objectstoreui.commands; (a namespace nowhere in this code base; nothing of it is used)
 
 namespace calnera.objecttrackeditor.tools
 {

@@ -320,7 +320,7 @@ namespace calnera.objecttrackeditor.tools
         /// <summary>
         /// Gets the center calculation type.
         /// </summary>
-        public TrackCenterType CenterType { get; private set; } = TrackCenterType.Whole;
+        public TrackCenterType CenterType { get; private set; } = TrackCenterType.CenterOfGeometry;
 
         /// <summary>
         /// Gets the center calculation channel.

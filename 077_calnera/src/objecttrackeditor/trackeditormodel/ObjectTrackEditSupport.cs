@@ -54,7 +54,7 @@ namespace calnera.objecttrackeditor.trackeditormodel
 
         protected override ICreateTrackCommand CreateNewTrack(Track ancestor)
         {
-            TrackCenterType centerType = TrackCenterType.Default;
+            TrackCenterType centerType = TrackCenterType.CenterOfGeometry;
             int centerChannel = 0;
             if (ancestor != null)
             {

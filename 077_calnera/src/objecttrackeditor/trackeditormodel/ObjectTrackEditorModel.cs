@@ -39,7 +39,7 @@ namespace calnera.objecttrackeditor.trackeditormodel
 		private ObjectViewSettings m_objectSettings;
 		private IObjectStyleEngine m_objectStyles;
 		private FreeSpotSelection m_freeSpotSelection = null;
-		private TrackCenterType m_centerType = TrackCenterType.Geometric;
+		private TrackCenterType m_centerType = TrackCenterType.CenterOfGeometry;
 		private int m_centerChannel = 0;
 		private bool m_loading = false;
 		private bool m_disposed = false;
@@ -186,9 +186,9 @@ namespace calnera.objecttrackeditor.trackeditormodel
 			// A channel center is only valid for an existing channel of the new image; otherwise
 			// fall back to geometric centers so spot centers are never computed for a missing
 			// channel.
-			if (m_centerType == TrackCenterType.Channel && (image == null || m_centerChannel < 0 || m_centerChannel >= image.Bounds.SizeC))
+			if (m_centerType == TrackCenterType.CenterOfIntensity && (image == null || m_centerChannel < 0 || m_centerChannel >= image.Bounds.SizeC))
 			{
-				m_centerType = TrackCenterType.Geometric;
+				m_centerType = TrackCenterType.CenterOfGeometry;
 			}
 
 			m_factory = DocumentObjectStore.GetStore(document, m_objectSettings.UseAnalysis);
@@ -1043,7 +1043,7 @@ namespace calnera.objecttrackeditor.trackeditormodel
 				result.Add(section);
 			}
 
-			if (CenterType != TrackCenterType.BoundingBox)
+			if (CenterType != TrackCenterType.CenterOfBoundingBox)
 			{
 				TrackSpotCenterCalculationJob.UpdateSpotCenters(Document, Image, UseAnalysis, CenterType, CenterChannel, result.SelectMany(section => section.Spots), false);
 			}
@@ -1077,18 +1077,18 @@ namespace calnera.objecttrackeditor.trackeditormodel
 
 		private void OnStructureChange(object sender, DocumentStructureChangedEventArgs e)
 		{
-			if (CenterType == TrackCenterType.Channel)
+			if (CenterType == TrackCenterType.CenterOfIntensity)
 			{
 				// A channel center needs at least one channel; with none, fall back to geometric
 				// centers.
 				if (Image == null || Image.Bounds.SizeC == 0)
 				{
-					SetCenterCalculation(TrackCenterType.Geometric, 0);
+					SetCenterCalculation(TrackCenterType.CenterOfGeometry, 0);
 				}
 				else if (CenterChannel >= Image.Bounds.SizeC)
 				{
 					// When channels were removed, clamp to the last channel that still exists.
-					SetCenterCalculation(TrackCenterType.Channel, Image.Bounds.SizeC-1);
+					SetCenterCalculation(TrackCenterType.CenterOfIntensity, Image.Bounds.SizeC-1);
 				}
 			}
 		}
