@@ -306,6 +306,14 @@ namespace calnera.trackeditor
 			ResumeLayout(false);
         }
 
+        /// <summary>
+        /// The wheel scrolls the upper pane, one track a notch, within the scroll bar's range.
+        /// </summary>
+        private void handleMouseWheel(object sender, MouseEventArgs e) {
+            int value = m_vScrollbar.Value - e.Delta / SystemInformation.MouseWheelScrollDelta * m_properties.VerticalScrollResolution;
+            m_vScrollbar.Value = Math.Max(Math.Min(value, m_vScrollbar.Maximum), m_vScrollbar.Minimum);
+        }
+
         private void handleHScrollbarValueChanged(object sender, System.EventArgs e) {
             m_properties.FirstFrame = m_hScrollbar.Value;
             m_canvas.Invalidate();

@@ -568,7 +568,7 @@ public class TrackEditorCanvas : Control, IDisposable
 				if (colorMap.TryGetValue(spot.Id, out var styleColor))
 				{
 					// Non-ARGB style colours fall back to a fixed grey.
-					color = styleColor.Kind == objectstore.styles.StyleColorKind.ARGB ? Color.FromArgb(styleColor.ARGB) : Color.FromArgb(unchecked((int)0xffaaaaaa));
+					color = styleColor.Kind == objectstore.styles.StyleColorKind.Simple ? Color.FromArgb(styleColor.ARGB) : Color.FromArgb(unchecked((int)0xffaaaaaa));
 				}
 
 				using (var spotBackBrush = new SolidBrush(color))

@@ -1031,7 +1031,7 @@ public static class TrackUtil
     /// Returns a new array one longer than the input. A null array gives a one-item array, and the
     /// input array itself is never changed.
     /// </summary>
-    public static T[] Add<T>(T[] array, T item)
+    public static T[] Add<T>(this T[] array, T item)
     {
         if(null == array) return [item];
         var newArray = new T[array.Length + 1];

@@ -7,7 +7,7 @@ namespace calnera.visionui
     /// object types, and limited to the shown plane or time point. A null array means no filter
     /// on it.
     /// </summary>
-    public class ObjectFilterSettings
+    public partial class ObjectFilterSettings
     {
         public string[] Tags { get; set; }
 

@@ -16,6 +16,7 @@ using calnera.objectstore.geometry;
 using calnera.objectstore.styles;
 using calnera.objecttrackeditor.commands;
 using ObjectInfo = calnera.objectstore.ObjectInfo;
+using Selection = calnera.objectstore.Selection;
 using calnera.objectstoreui.data;
 using calnera.objectstoreui.dialog;
 using calnera.objecttrackeditor.dialog;
@@ -333,12 +334,12 @@ namespace calnera.objecttrackeditor.trackeditormodel
 
 					Selection selection = new Selection();
 					selection.SetScope(scopeId);
-					selection.ObjectTypes = new[] { ObjectTypes.TobjCTrack };
+					selection.ObjectTypes = new[] { ObjectTypes.Track };
 					selection.SetParts(ObjectParts.TrackLayout);
 					if (filterSettings != null)
 					{
 						selection.SetTags(filterSettings.Tags);
-						selection.TagMode = filterSettings.AllTags ? TagSelectionMode.HaveAllTags : TagSelectionMode.HaveSomeTag;
+						selection.TagMode = filterSettings.AllTags ? TagSelectionMode.HasAll : TagSelectionMode.HasAny;
 					}
 
 					// Only id and name are taken here; sections and spots are loaded per track on
@@ -390,12 +391,12 @@ namespace calnera.objecttrackeditor.trackeditormodel
 
 				Selection selection = new Selection();
 				selection.SetScope(scopeId);
-				selection.ObjectTypes = new[] { ObjectTypes.TobjCTrack };
+				selection.ObjectTypes = new[] { ObjectTypes.Track };
 				selection.SetParts(ObjectParts.TrackLayout);
 				if (filterSettings != null)
 				{
 					selection.SetTags(filterSettings.Tags);
-					selection.TagMode = filterSettings.AllTags ? TagSelectionMode.HaveAllTags : TagSelectionMode.HaveSomeTag;
+					selection.TagMode = filterSettings.AllTags ? TagSelectionMode.HasAll : TagSelectionMode.HasAny;
 				}
 
 				var identifiableTracks = objectStore.LoadObjects(selection).Select(obj => new { obj.Id, obj.Name });
@@ -894,7 +895,7 @@ namespace calnera.objecttrackeditor.trackeditormodel
 						Selection s = new Selection();
 						s.SetId(trackModel.Id);
 						s.SetParts(ObjectParts.TrackLayout | ObjectParts.Children);
-						track = objectStore.LoadTracks(s).FirstOrDefault();
+						track = objectStore.LoadTracks(s, false).FirstOrDefault();
 					}
 
 
@@ -1004,18 +1005,18 @@ namespace calnera.objecttrackeditor.trackeditormodel
 			FindFreeSpotSelection selection = new FindFreeSpotSelection();
 			if (FreeSpotSelection.ObjectType.HasValue)
 			{
-				if (FreeSpotSelection.ObjectType.Value == ObjectTypes.TobjCSpot)
+				if (FreeSpotSelection.ObjectType.Value == ObjectTypes.Marker)
 				{
-					selection.ObjectTypes = new[] {ObjectTypes.TobjCSpot};
+					selection.ObjectTypes = new[] {ObjectTypes.Marker};
 				}
 				else
 				{
-					selection.ObjectTypes = new[] {ObjectTypes.TobjCObject};
+					selection.ObjectTypes = new[] {ObjectTypes.Object};
 				}
 			}
 			else
 			{
-				selection.ObjectTypes = new[] {ObjectTypes.TobjCSpot, ObjectTypes.TobjCObject};
+				selection.ObjectTypes = new[] {ObjectTypes.Marker, ObjectTypes.Object};
 			}
 			selection.ScopeId = objectStore.GetScopeID(Image);
 			
@@ -1023,8 +1024,8 @@ namespace calnera.objecttrackeditor.trackeditormodel
 			{
 				selection.Tags = FreeSpotSelection.Tags.Distinct().ToArray();
 				selection.TagMode = FreeSpotSelection.AllTags
-					? TagSelectionMode.HaveAllTags
-					: TagSelectionMode.HaveSomeTag;
+					? TagSelectionMode.HasAll
+					: TagSelectionMode.HasAny;
 			}
 
 			IEnumerable<FreeSpot> spots = objectStore.FindFreeSpots(selection);
