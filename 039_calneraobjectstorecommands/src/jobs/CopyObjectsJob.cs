@@ -1,14 +1,14 @@
 using System.Linq;
 using calnera.browser;
 using calnera.browser.commands;
-using calnera.browser.commands.parameters;
-using calnera.browser.datafile;
-using calnera.browser.dataprovider;
+// using calnera.browser.commands.parameters; (a namespace nowhere in this code base; nothing of it is used)
+// using calnera.browser.datafile; (a namespace nowhere in this code base; nothing of it is used)
+// using calnera.browser.dataprovider; (a namespace nowhere in this code base; nothing of it is used)
 using calnera.browser.image;
 using calnera.browser.jobs;
-using calnera.browser.routing;
-using calnera.browser.routing.image;
-using calnera.browser.strategy;
+// using calnera.browser.routing; (a namespace nowhere in this code base; nothing of it is used)
+// using calnera.browser.routing.image; (a namespace nowhere in this code base; nothing of it is used)
+// using calnera.browser.strategy; (a namespace nowhere in this code base; nothing of it is used)
 using calnera.ImageAbstraction;
 using calnera.objectstore.features;
 
@@ -104,7 +104,7 @@ namespace calnera.objectstore.commands.jobs
                 foreach (var batch in CopyBatches)
                 {
                     // Copy object from one store to another
-                    CopyObjectHelper helper = new ExportCopyObjectHelper(
+                    ExportCopyObjectHelper helper = new ExportCopyObjectHelper(
                         sourceObjectStoreHandle,
                         targetObjectStoreHandle,
                         batch.Transform

@@ -19,12 +19,12 @@ namespace calnera.objectstore.commands.trace
 		/// <summary>
 		/// Indexed by SWC type id; ids outside 0 to 4 fall back to generic cellular body.
 		/// </summary>
-		private static readonly SemanticType[] BasicSWCMapping = new SemanticType[]{SemanticType.GENERIC_CELLULAR_BODY, SemanticType.SOMA, SemanticType.AXONAL_COMPONENT, SemanticType.BASAL_DENDRITE, SemanticType.APICAL_DENDRITE};
+		private static readonly SemanticType[] BasicSWCMapping = new SemanticType[]{SemanticType.Undefined, SemanticType.Soma, SemanticType.Axon, SemanticType.BasalDendrite, SemanticType.ApicalDendrite};
 
 		private static SemanticType TranslateType(int typeId)
 		{
 			if (typeId < 0 || typeId >= BasicSWCMapping.Length)
-				return SemanticType.GENERIC_CELLULAR_BODY;
+				return SemanticType.Undefined;
 			return BasicSWCMapping[typeId];
 		}
 
@@ -32,15 +32,15 @@ namespace calnera.objectstore.commands.trace
 		{
 			switch (type)
 			{
-				case SemanticType.GENERIC_CELLULAR_BODY:
+				case SemanticType.Undefined:
 					return 0;
-				case SemanticType.SOMA:
+				case SemanticType.Soma:
 					return 1;
-				case SemanticType.AXONAL_COMPONENT:
+				case SemanticType.Axon:
 					return 2;
-				case SemanticType.BASAL_DENDRITE:
+				case SemanticType.BasalDendrite:
 					return 3;
-				case SemanticType.APICAL_DENDRITE:
+				case SemanticType.ApicalDendrite:
 					return 4;
 				default:
 					return 0;
@@ -143,7 +143,7 @@ namespace calnera.objectstore.commands.trace
 							// shared by every child that names it.
 							if (!orphanedNodes.TryGetValue(parentId, out parent))
 							{
-								parent = new TraceHierarchy(new TracePoint(), SemanticType.GENERIC_CELLULAR_BODY);
+								parent = new TraceHierarchy(new TracePoint(), SemanticType.Undefined);
 								orphanedNodes[parentId] = parent;
 							}
 							parent.AddChildren(new TraceHierarchy[] { node});
@@ -247,7 +247,7 @@ namespace calnera.objectstore.commands.trace
         private static void WriteTrace(StreamWriter writer, PixelSize pixelSize, TraceLayout layout, CancellationToken token, ref long id)
         {
             // Only hierarchy traces are written; others are skipped silently.
-            if (layout.Trace.Type != TraceType.Hierarchy)
+            if (layout.Trace.Type != TraceType.Neuron)
                 return;
 
             var trace = AugmentedTrace.AugmentTrace(layout.Trace);
