@@ -67,7 +67,7 @@ namespace calnera.objectstoreui.actions
 					diag.MakeTargetFileUnique();
 					diag.HelpRequested += (sender, hevent) => {
                         hevent.Handled = true;
-                        ContextHelpProvider.ShowHelp(5034);
+                        BrowserControls.ContextHelpProvider.ShowHelp(5034);
                     };
 
 					if (diag.ShowDialog() != DialogResult.OK)
@@ -81,7 +81,7 @@ namespace calnera.objectstoreui.actions
                     // inside that method.
                     var sels = ExportLabeledImageAction.GetSelections(svm, new int[] { 50 }).ToList();
                     var job = new ObjectImportExportJob(document, sels, analysis, file);
-					Browser.JobManager.schedule(job, JobSchedulingFlags.BasicJob);
+					Browser.JobManager.schedule(job, calnera.browser.jobs.JobSchedulingFlags.BasicJob);
                 }
             }
             else
@@ -101,7 +101,7 @@ namespace calnera.objectstoreui.actions
                 // the analysis setting.
                 ScopeID sid = document.GetObjectStoreFactory(analysis).GetScopeID(scope);
                 var job = new ObjectImportExportJob(file, document, sid, analysis);
-                Browser.JobManager.schedule(job, JobSchedulingFlags.BasicJob);
+                Browser.JobManager.schedule(job, calnera.browser.jobs.JobSchedulingFlags.BasicJob);
             }
         }
     }
