@@ -102,7 +102,7 @@ namespace calnera.objectstoreui.actions
 
             var dialog = new CreateCompartmentDialog();
             dialog.InitItems(viewerContext, dialogItems, parent);
-            if (WindowManager.showDialog(dialog) == DialogResult.OK)
+            if (BrowserUI.WindowManager.showDialog(dialog) == DialogResult.OK)
             {
                 parent = dialog.SelectedItem;
                 if (parent == null) return;

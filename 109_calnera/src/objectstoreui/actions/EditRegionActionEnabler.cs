@@ -20,7 +20,7 @@ namespace calnera.objectstoreui.actions
                 return false;
             }
             var id = viewerContext.getViewModel().getViewSelection().GetSingle();
-            if (id == null)
+            if (id == -1)
             {
                 return false;
             }
@@ -30,7 +30,7 @@ namespace calnera.objectstoreui.actions
                 return false;
             }
             using var commands = factory.CreateCommands();
-            var types = commands.GetObjectTypes([id.Value]);
+            var types = commands.GetObjectTypes([id]);
             // Type code 20 is the one the export action also lists among its supported object
             // types.
             return types[0] == 20;
