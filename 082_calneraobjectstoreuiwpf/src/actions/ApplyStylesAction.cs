@@ -15,7 +15,7 @@ namespace calnera.objectstoreui.wpf.actions
 		{
 			id = "calnera.objectstoreui.wpf.actions.ApplyStyles";
 			label = "Apply Styles...";
-			menubarPath = calnera.browser.calnera.browser.menus.MenuEntryIds.Combine(new string[2] { "Objects", "Edit" });
+			menubarPath = calnera.browser.menus.MenuEntryIds.Combine(new string[2] { "Objects", "Edit" });
 		}
 
 		public override void Run(ViewerContext viewerContext, object userData)

@@ -13,7 +13,7 @@ namespace calnera.objectstoreui.wpf.actions
 			id = ID;
 			label = "Edit Object Styles...";
 			sortLabel = "D";
-			menubarPath = calnera.browser.calnera.browser.menus.MenuEntryIds.Combine(new string[2] { "Objects", "Edit" });
+			menubarPath = calnera.browser.menus.MenuEntryIds.Combine(new string[2] { "Objects", "Edit" });
 			toolbarPath = "Actions:Basic";
 			image = new MultiresolutionImage(Images.color_wheel_svg, new System.Drawing.Image[4]
 			{

@@ -20,7 +20,7 @@ namespace calnera.objectstoreui.traces.actions
 			id = "objectstoreui.actions.convertTracesToSegments";
 			label = "Convert Traces to Segments...";
 			sortLabel = "1";
-			menubarPath = browser.calnera.browser.menus.MenuEntryIds.Combine("Objects", "Traces");
+			menubarPath = calnera.browser.menus.MenuEntryIds.Combine("Objects", "Traces");
 		}
 
 		public override void Run(ViewerContext viewerContext, object userData)

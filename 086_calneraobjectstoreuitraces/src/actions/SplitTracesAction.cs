@@ -22,7 +22,7 @@ namespace calnera.objectstoreui.traces.actions
 			id = "objectstoreui.actions.splitTraces";
 			label = "Split Traces...";
 			sortLabel = "15a";
-			menubarPath = calnera.browser.calnera.browser.menus.MenuEntryIds.Combine(new[] { "Objects", "Create" });
+			menubarPath = calnera.browser.menus.MenuEntryIds.Combine(new[] { "Objects", "Create" });
 
 			tooltip = "Splits the selected traces into their components.";
 		}
