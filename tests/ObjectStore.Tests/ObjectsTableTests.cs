@@ -46,7 +46,6 @@ namespace ObjectStore.Tests
 
         public void Dispose()
         {
-            ObjectStoreDialog.FindInstance()?.Close();
             foreach (Viewer viewer in BrowserUI.ViewerManager.getViewers())
                 BrowserUI.ViewerManager.closeViewer(viewer);
             foreach (var d in Browser.DocumentHandler.getOpenDocuments())
@@ -78,12 +77,6 @@ namespace ObjectStore.Tests
                 System.Threading.Thread.Sleep(10);
             }
             Application.DoEvents();
-        }
-
-        private static ObjectGridView TopGrid(ObjectStoreDialog dialog)
-        {
-            Control Find(Control parent) => parent is ObjectGridView ? parent : parent.Controls.Cast<Control>().Select(Find).FirstOrDefault(c => c != null);
-            return (ObjectGridView)Find(dialog);
         }
 
         /// <summary>The objects dialog's top table as its constructor joins it (grid, caching, actions, viewer link).</summary>
