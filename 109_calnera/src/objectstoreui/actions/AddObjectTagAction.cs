@@ -60,5 +60,25 @@ namespace calnera.objectstoreui.actions
             sortLabel   = "12";
             menubarPath = MenuEntryIds.Combine("Objects", "Manage");
         }
+
+        override public void Run(ViewerContext viewerContext, object? userData) {
+            var model = viewerContext?.getStackViewModel();
+            if (model == null) return;
+
+            var selection = viewerContext!.GetSelection(userData);
+            if ( (selection == null) || (selection.Length == 0) ) return;
+
+            var dialog = new calnera.objectstoreui.dialog.RemoveTagsDialog(viewerContext, selection);
+            if (BrowserUI.WindowManager.showDialog(dialog) != DialogResult.OK)
+                return;
+
+            var tags = dialog.GetSelectedTags();
+            // Nothing checked: nothing is scheduled.
+            if (tags.Length == 0)
+                return;
+
+            var removeTagsJob = new RemoveTagsFromObjectsJob(viewerContext.getDocument()!, model.ObjectSettings.UseAnalysis, tags, selection);
+            Browser.JobManager.schedule(removeTagsJob, JobSchedulingFlags.MAIN_QUEUE);
+        }
     }
 }
