@@ -64,7 +64,7 @@ namespace calnera.objectstoreui.actions
                 request.Properties.Add("tag", featureParameter.Tag);
             }
 
-            ObjCountFeatureEditor.Instance.CreateFeature(request);
+            ((IFeatureEditor)ObjCountFeatureEditor.Instance).CreateFeature(request);
             // A null feature means the editor was cancelled or made nothing, so nothing is
             // registered.
             if (request.Feature == null) return;

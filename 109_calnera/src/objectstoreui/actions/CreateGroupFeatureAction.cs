@@ -32,7 +32,7 @@ namespace calnera.objectstoreui.actions
         /// </summary>
         public override void Run(ViewerContext viewerContext, object userData)
         {
-            ContextMenuSelection gridViewData = userData.GetAdapter<ContextMenuSelection>();
+            ContextMenuSelection gridViewData = ImageAbstraction.Adaptable.GetAdapter<ContextMenuSelection>(userData);
             if (gridViewData != null)
             {
                 if (gridViewData.GridView.Columns[gridViewData.Column] is FeatureColumn column)
@@ -89,7 +89,7 @@ namespace calnera.objectstoreui.actions
             }
             // The editor fills request.Feature only when the user confirms; a null Feature means
             // the user cancelled, so nothing is registered.
-            GroupStatisticsFeatureEditor.Instance.CreateFeature(request);
+            ((IFeatureEditor)GroupStatisticsFeatureEditor.Instance).CreateFeature(request);
 
             if (request.Feature == null)
             {
