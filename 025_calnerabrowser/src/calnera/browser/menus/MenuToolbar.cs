@@ -97,7 +97,7 @@ namespace calnera.browser.menus
     /// A group of entries: fills in the entries registered at its location, in registration
     /// order.
     /// </summary>
-    public class GroupMenuManager : IMenuToolbarEntry
+    public partial class GroupMenuManager : IMenuToolbarEntry
     {
         private readonly List<IMenuToolbarEntry> m_entries = new List<IMenuToolbarEntry>();
 
