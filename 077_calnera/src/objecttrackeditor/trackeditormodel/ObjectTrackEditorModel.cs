@@ -16,6 +16,7 @@ using calnera.objectstore.geometry;
 using calnera.objectstore.styles;
 using calnera.objecttrackeditor.commands;
 using ObjectInfo = calnera.objectstore.ObjectInfo;
+using Selection = calnera.objectstore.Selection;
 using calnera.objectstoreui.data;
 using calnera.objectstoreui.dialog;
 using calnera.objecttrackeditor.dialog;
@@ -39,7 +40,7 @@ namespace calnera.objecttrackeditor.trackeditormodel
 		private ObjectViewSettings m_objectSettings;
 		private IObjectStyleEngine m_objectStyles;
 		private FreeSpotSelection m_freeSpotSelection = null;
-		private TrackCenterType m_centerType = TrackCenterType.Geometric;
+		private TrackCenterType m_centerType = TrackCenterType.CenterOfGeometry;
 		private int m_centerChannel = 0;
 		private bool m_loading = false;
 		private bool m_disposed = false;
@@ -186,9 +187,9 @@ namespace calnera.objecttrackeditor.trackeditormodel
 			// A channel center is only valid for an existing channel of the new image; otherwise
 			// fall back to geometric centers so spot centers are never computed for a missing
 			// channel.
-			if (m_centerType == TrackCenterType.Channel && (image == null || m_centerChannel < 0 || m_centerChannel >= image.Bounds.SizeC))
+			if (m_centerType == TrackCenterType.CenterOfIntensity && (image == null || m_centerChannel < 0 || m_centerChannel >= image.Bounds.SizeC))
 			{
-				m_centerType = TrackCenterType.Geometric;
+				m_centerType = TrackCenterType.CenterOfGeometry;
 			}
 
 			m_factory = DocumentObjectStore.GetStore(document, m_objectSettings.UseAnalysis);
@@ -333,12 +334,12 @@ namespace calnera.objecttrackeditor.trackeditormodel
 
 					Selection selection = new Selection();
 					selection.SetScope(scopeId);
-					selection.ObjectTypes = new[] { ObjectTypes.TobjCTrack };
+					selection.ObjectTypes = new[] { ObjectTypes.Track };
 					selection.SetParts(ObjectParts.TrackLayout);
 					if (filterSettings != null)
 					{
 						selection.SetTags(filterSettings.Tags);
-						selection.TagMode = filterSettings.AllTags ? TagSelectionMode.HaveAllTags : TagSelectionMode.HaveSomeTag;
+						selection.TagMode = filterSettings.AllTags ? TagSelectionMode.HasAll : TagSelectionMode.HasAny;
 					}
 
 					// Only id and name are taken here; sections and spots are loaded per track on
@@ -390,12 +391,12 @@ namespace calnera.objecttrackeditor.trackeditormodel
 
 				Selection selection = new Selection();
 				selection.SetScope(scopeId);
-				selection.ObjectTypes = new[] { ObjectTypes.TobjCTrack };
+				selection.ObjectTypes = new[] { ObjectTypes.Track };
 				selection.SetParts(ObjectParts.TrackLayout);
 				if (filterSettings != null)
 				{
 					selection.SetTags(filterSettings.Tags);
-					selection.TagMode = filterSettings.AllTags ? TagSelectionMode.HaveAllTags : TagSelectionMode.HaveSomeTag;
+					selection.TagMode = filterSettings.AllTags ? TagSelectionMode.HasAll : TagSelectionMode.HasAny;
 				}
 
 				var identifiableTracks = objectStore.LoadObjects(selection).Select(obj => new { obj.Id, obj.Name });
@@ -894,7 +895,7 @@ namespace calnera.objecttrackeditor.trackeditormodel
 						Selection s = new Selection();
 						s.SetId(trackModel.Id);
 						s.SetParts(ObjectParts.TrackLayout | ObjectParts.Children);
-						track = objectStore.LoadTracks(s).FirstOrDefault();
+						track = objectStore.LoadTracks(s, false).FirstOrDefault();
 					}
 
 
@@ -1004,18 +1005,18 @@ namespace calnera.objecttrackeditor.trackeditormodel
 			FindFreeSpotSelection selection = new FindFreeSpotSelection();
 			if (FreeSpotSelection.ObjectType.HasValue)
 			{
-				if (FreeSpotSelection.ObjectType.Value == ObjectTypes.TobjCSpot)
+				if (FreeSpotSelection.ObjectType.Value == ObjectTypes.Marker)
 				{
-					selection.ObjectTypes = new[] {ObjectTypes.TobjCSpot};
+					selection.ObjectTypes = new[] {ObjectTypes.Marker};
 				}
 				else
 				{
-					selection.ObjectTypes = new[] {ObjectTypes.TobjCObject};
+					selection.ObjectTypes = new[] {ObjectTypes.Object};
 				}
 			}
 			else
 			{
-				selection.ObjectTypes = new[] {ObjectTypes.TobjCSpot, ObjectTypes.TobjCObject};
+				selection.ObjectTypes = new[] {ObjectTypes.Marker, ObjectTypes.Object};
 			}
 			selection.ScopeId = objectStore.GetScopeID(Image);
 			
@@ -1023,8 +1024,8 @@ namespace calnera.objecttrackeditor.trackeditormodel
 			{
 				selection.Tags = FreeSpotSelection.Tags.Distinct().ToArray();
 				selection.TagMode = FreeSpotSelection.AllTags
-					? TagSelectionMode.HaveAllTags
-					: TagSelectionMode.HaveSomeTag;
+					? TagSelectionMode.HasAll
+					: TagSelectionMode.HasAny;
 			}
 
 			IEnumerable<FreeSpot> spots = objectStore.FindFreeSpots(selection);
@@ -1043,7 +1044,7 @@ namespace calnera.objecttrackeditor.trackeditormodel
 				result.Add(section);
 			}
 
-			if (CenterType != TrackCenterType.BoundingBox)
+			if (CenterType != TrackCenterType.CenterOfBoundingBox)
 			{
 				TrackSpotCenterCalculationJob.UpdateSpotCenters(Document, Image, UseAnalysis, CenterType, CenterChannel, result.SelectMany(section => section.Spots), false);
 			}
@@ -1077,18 +1078,18 @@ namespace calnera.objecttrackeditor.trackeditormodel
 
 		private void OnStructureChange(object sender, DocumentStructureChangedEventArgs e)
 		{
-			if (CenterType == TrackCenterType.Channel)
+			if (CenterType == TrackCenterType.CenterOfIntensity)
 			{
 				// A channel center needs at least one channel; with none, fall back to geometric
 				// centers.
 				if (Image == null || Image.Bounds.SizeC == 0)
 				{
-					SetCenterCalculation(TrackCenterType.Geometric, 0);
+					SetCenterCalculation(TrackCenterType.CenterOfGeometry, 0);
 				}
 				else if (CenterChannel >= Image.Bounds.SizeC)
 				{
 					// When channels were removed, clamp to the last channel that still exists.
-					SetCenterCalculation(TrackCenterType.Channel, Image.Bounds.SizeC-1);
+					SetCenterCalculation(TrackCenterType.CenterOfIntensity, Image.Bounds.SizeC-1);
 				}
 			}
 		}
