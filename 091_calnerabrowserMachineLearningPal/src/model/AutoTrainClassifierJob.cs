@@ -7,6 +7,7 @@ using calnera.analysis.classifier.classifier.model;
 using calnera.analysis.core;
 using calnera.ImageAbstraction;
 using calnera.objectstore.commands;
+using calnera.objectstore;
 using static analysisoperations.classifier.MachineLearningPreferencens;
 using calnera.cudaManagement;
 using DocumentStorageType = calnera.browser.image.DocumentStorageType;
@@ -151,7 +152,7 @@ namespace calnera.browser.MachineLearningPalette.model
                 {
                     if (iplWrap == null) throw new Exception("Failed to create IplDeviceWrapper.");
 
-                    using (IObjectStoreCommands commands = DocumentObjectStore.GetStore(m_document, DocumentStorageType.Segmentation).CreateCommands())
+                    using (IObjectStoreCommands commands = DocumentObjectStore.GetStore(m_document, DocumentStorageType.Objects).CreateCommands())
                     {
                         // cleanup feature set, e.g. sigma too small to get any signal
                         for (int imageIndex = 0; imageIndex < container.ImageCount; imageIndex++)

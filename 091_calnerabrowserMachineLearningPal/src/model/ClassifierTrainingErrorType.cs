@@ -1,17 +1,17 @@
-using calnera.classifierCS;
-using calnera.commandPipeCS;
+// using calnera.classifierCS; // older core namespaces: nothing of them is used
+// using calnera.commandPipeCS;
 using calnera.objectstore;
-using calnera.remoting;
-using calnera.toolsets.machineLearning;
+// using calnera.remoting;
+// using calnera.toolsets.machineLearning;
 using calnera.units;
-using calnera.ImageCore;
+// using calnera.ImageCore;
 using Microsoft.Extensions.Logging;
-using static calnera.classifierCS.LocalFeatureGroup;
-using static calnera.classifierCS.Training;
-using static calnera.processing.classifierpipe.ClassifierPipeCS.IpsClassifierPipeline;
-using static calnera.toolsets.machineLearning.MachineLearningToolset;
-using static calnera.toolsets.machineLearning.MachineLearningToolset.ClsTraining;
-using static calnera.toolsets.machineLearning.MachineLearningToolset2;
+// using static calnera.classifierCS.LocalFeatureGroup;
+// using static calnera.classifierCS.Training;
+// using static calnera.processing.classifierpipe.ClassifierPipeCS.IpsClassifierPipeline;
+// using static calnera.toolsets.machineLearning.MachineLearningToolset;
+// using static calnera.toolsets.machineLearning.MachineLearningToolset.ClsTraining;
+// using static calnera.toolsets.machineLearning.MachineLearningToolset2;
 
 namespace calnera.browser.MachineLearningPalette.model
 {

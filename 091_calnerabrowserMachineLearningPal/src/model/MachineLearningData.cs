@@ -6,6 +6,7 @@ using calnera.browser.MachineLearningPalette.viewmodels;
 using calnera.ImageAbstraction;
 using calnera.objectstore;
 using calnera.objectstore.commands;
+using calnera.browser.commands;
 using calnera.objectstore.features;
 using System;
 using System.Collections.Generic;
@@ -91,7 +92,7 @@ namespace calnera.browser.MachineLearningPalette.model
         {
             List<String> matchedTags = new List<string>();
 
-            using (IObjectStoreCommands commands = DocumentObjectStore.GetStore(viewerContext.getDocument(), DocumentStorageType.Local).CreateCommands())
+            using (IObjectStoreCommands commands = DocumentObjectStore.GetStore(viewerContext.getDocument(), DocumentStorageType.Objects).CreateCommands())
             {
                 foreach (long id in idsToUpdate)
                 {
@@ -375,7 +376,7 @@ namespace calnera.browser.MachineLearningPalette.model
             }
             if (viewerContext?.getDocument() != null)
             {
-                using (IObjectStore objectStore = DocumentObjectStore.GetStore(viewerContext.getDocument(), DocumentStorageType.Local).CreateStore())
+                using (IObjectStore objectStore = DocumentObjectStore.GetStore(viewerContext.getDocument(), DocumentStorageType.Objects).CreateStore())
                 {
                     var findIDSelection = new FindObjectIdSelection
                     {
@@ -399,7 +400,7 @@ namespace calnera.browser.MachineLearningPalette.model
             List<long> ids = GetAllIdsForTagInternal(tag);
             if (viewerContext != null && viewerContext?.getDocument() != null)
             {
-                using (IObjectStoreCommands objectStoreCommands = DocumentObjectStore.GetStore(viewerContext.getDocument(), DocumentStorageType.Local).CreateCommands())
+                using (IObjectStoreCommands objectStoreCommands = DocumentObjectStore.GetStore(viewerContext.getDocument(), DocumentStorageType.Objects).CreateCommands())
                 {
                     foreach (long id in ids)
                     {
@@ -477,7 +478,7 @@ namespace calnera.browser.MachineLearningPalette.model
             }
             if (viewerContext?.getDocument() != null)
             {
-                using (IObjectStore objectStore = DocumentObjectStore.GetStore(viewerContext.getDocument(), DocumentStorageType.Local).CreateStore())
+                using (IObjectStore objectStore = DocumentObjectStore.GetStore(viewerContext.getDocument(), DocumentStorageType.Objects).CreateStore())
                 {
                     var findIDSelection = new FindObjectIdSelection
                     {
@@ -520,7 +521,7 @@ namespace calnera.browser.MachineLearningPalette.model
             List<long> result = new List<long>();
             if (viewerContext != null && viewerContext?.getDocument() != null)
             {
-                using (IObjectStoreCommands objectStoreCommands = DocumentObjectStore.GetStore(viewerContext.getDocument(), DocumentStorageType.Local).CreateCommands())
+                using (IObjectStoreCommands objectStoreCommands = DocumentObjectStore.GetStore(viewerContext.getDocument(), DocumentStorageType.Objects).CreateCommands())
                 {
                     ScopeID scopeIDForImage = objectStoreCommands.GetScopeID(image);
                     foreach (long id in ids)

@@ -37,7 +37,7 @@ namespace calnera.browser.MachineLearningPalette.model
 			// time.
 			base.Rule = new UpdateFeatureSelectionSchedulingRule();
 			// Holds the document exclusively while the job exists.
-			AcquireDocumentLock(viewerContext.getDocument(), exclusive: true);
+			AcquireDocumentLock(viewerContext.getDocument(), writeAccess: true);
 		}
 
 		public List<System.Drawing.Bitmap> PreviewImages { get; set; }
@@ -256,14 +256,14 @@ namespace calnera.browser.MachineLearningPalette.model
 			featureSet.SetOriginalPixelSize(scope.PixelSize);
 
 			// MODEMIXED means 3D was requested but dropped for this preview.
-			FeatureMode featureMode = FeatureMode.MODE2D;
+			FeatureMode featureMode = FeatureMode.TWOD;
 			if (m_use3DFeatures && use3DFeatures)
 			{
-				featureMode = FeatureMode.MODE3D;
+				featureMode = FeatureMode.THREED;
 			}
 			else if (m_use3DFeatures && !use3DFeatures)
 			{
-				featureMode = FeatureMode.MODEMIXED;
+				featureMode = FeatureMode.FALLBACK;
 			}
 
 			VoxelStorage voxelStorage = StorageFactory.CreateReadonlyVoxelStorage(document, scope);

@@ -7,6 +7,7 @@ using calnera.analysis.classifier.classifier.model;
 using calnera.analysis.core;
 using calnera.ImageAbstraction;
 using calnera.objectstore.commands;
+using calnera.objectstore;
 using static analysisoperations.classifier.MachineLearningPreferencens;
 using calnera.cudaManagement;
 using DocumentStorageType = calnera.browser.image.DocumentStorageType;

@@ -6,7 +6,7 @@ using calnera.objectstore;
 using calnera.objectstore.customData;
 using calnera.objectstore.features;
 using Units;
-using ObjectFeature = calnera.objectstore.features.Feature;
+// using ObjectFeature = calnera.objectstore.features.Feature; // an alias nothing uses; no such type
 
 namespace calnera.browser.MachineLearningPalette.model
 {

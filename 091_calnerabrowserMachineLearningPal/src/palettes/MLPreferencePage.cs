@@ -224,9 +224,9 @@ namespace calnera.browser.MachineLearningPalette.palettes
             // already forced it off when support is missing.
             if (CudaEnabled)
             {
-                MachineLearningPreferencens.PreferenceCudaComputation = MLComputationMethod.PreferGPU;
+                MachineLearningPreferencens.PreferenceCudaComputation = MLComputationMethod.CUDA;
             }
-            else { MachineLearningPreferencens.PreferenceCudaComputation = MLComputationMethod.PreferCPUMultithreading; }
+            else { MachineLearningPreferencens.PreferenceCudaComputation = MLComputationMethod.ISPC; }
         }
     }
 

@@ -1,3 +1,5 @@
+using System.Windows.Forms;
+using System.Drawing;
 using System.ComponentModel;
 using calnera.browser.drawing;
 using calnera.ImageAbstraction;

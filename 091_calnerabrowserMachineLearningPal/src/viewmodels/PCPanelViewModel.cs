@@ -44,8 +44,8 @@ namespace calnera.browser.MachineLearningPalette.viewmodels
         private PreviewModeUI previewModeOff = new PreviewModeUI() { Mode = PreviewMode.Off, DisplayName = ResourceStrings.ImageML_PreviewMode_Off };
         private ScikitModelUI[] availableClassifierModels = [
             new ScikitModelUI(){Model = MLSciKitModel.RandomForest, DisplayName = ResourceStrings.ImageML_ModelDisplayName_RandomForest},
-            new ScikitModelUI(){Model = MLSciKitModel.HistogramBasedBoosting, DisplayName = ResourceStrings.ImageML_ModelDisplayName_HistogramBoosting},
-            new ScikitModelUI(){Model = MLSciKitModel.MLP, DisplayName = ResourceStrings.ImageML_ModelDisplayName_MLPC},
+            new ScikitModelUI(){Model = MLSciKitModel.HistogramBoosting, DisplayName = ResourceStrings.ImageML_ModelDisplayName_HistogramBoosting},
+            new ScikitModelUI(){Model = MLSciKitModel.MLPC, DisplayName = ResourceStrings.ImageML_ModelDisplayName_MLPC},
             new ScikitModelUI(){Model = MLSciKitModel.PCA, DisplayName = ResourceStrings.ImageML_ModelDisplayName_PCA}
         ];
         PreviewModeUI[] availablePreviewModes;

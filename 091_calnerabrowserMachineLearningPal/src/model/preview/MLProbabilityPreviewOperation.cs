@@ -23,7 +23,7 @@ namespace calnera.browser.MachineLearningPalette.model.preview
 			}
 
 			int classIndex = request.ProbabilityClassIndex;
-			int smoothing = request.Smoothing;
+			int smoothing = (int)request.Smoothing;
 
 			PreviewDetails previewDetails = RequestConverter.ConvertToPreviewDetails(request);
 			

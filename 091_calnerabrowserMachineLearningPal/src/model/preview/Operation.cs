@@ -13,6 +13,7 @@ using System.Linq;
 
 using static calnera.analysis.classifier.operation.scikit.ClassifierOperationsHelper;
 using System.Drawing;
+using Image = System.Drawing.Image;
 using System;
 using System.Runtime.InteropServices;
 

@@ -10,5 +10,13 @@ namespace calnera.browser.util
         {
             return (color.A << 24) | (color.R << 16) | (color.G << 8) | color.B;
         }
+
+        /// <summary>
+        /// The colour of one ARGB integer (alpha in the high byte), the inverse of ConvertToInteger.
+        /// </summary>
+        public static System.Windows.Media.Color ConvertIntToColor(this int argb)
+        {
+            return System.Windows.Media.Color.FromArgb((byte)(argb >> 24), (byte)(argb >> 16), (byte)(argb >> 8), (byte)argb);
+        }
     }
 }

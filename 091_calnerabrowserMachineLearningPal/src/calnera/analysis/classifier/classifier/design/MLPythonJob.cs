@@ -56,13 +56,13 @@ namespace calnera.analysis.classifier.classifier.design
 				case MLSciKitModel.RandomForest:
                     model = RANDOMFOREST_MODEL;
                     break;
-                case MLSciKitModel.MultiLayerPerceptronClassifier:
+                case MLSciKitModel.MLPC:
                     model = MLPC_MODEL;
 					break;
-                case MLSciKitModel.HistogramBoostingClassifier:
+                case MLSciKitModel.HistogramBoosting:
                     model = HISTOGRAMBOOSTING_MODEL;
                     break;
-                case MLSciKitModel.PrincipalComponenentAnalysis:
+                case MLSciKitModel.PCA:
                     model = PCA_MODEL;
                     break;
                 default:
