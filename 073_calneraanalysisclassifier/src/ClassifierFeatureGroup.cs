@@ -14,6 +14,14 @@ namespace calnera.analysis.classifier
         /// <summary>
         /// Catch-all group for features outside the four named groups.
         /// </summary>
-        Others
+        Others,
+        /// <summary>
+        /// The names the machine-learning palette (091) gives the same groups: its feature grid
+        /// lists Intensity beside Edge, Texture and Orientation, and the raw single-pixel values
+        /// fall in the remaining group.
+        /// </summary>
+        Intensity = Color,
+        RAWDATA = Others,
+        SinglePixel = Others
     }
 }
