@@ -71,7 +71,7 @@ namespace DeepLearningTrainer
             query.Tag = METADATA_DLTRAINER_TAG;
             // Parts None skips the setup contents, so each descriptor carries only ID and name and
             // a null setup string; use Load with the ID to get the contents.
-            query.Parts = MetadataEntryParts.None;
+            query.Parts = MetadataEntryParts.Basic;
             using (IMetadataStore metadataStore = document.CreateMetadataStore())
                 foreach (var metadata in metadataStore.Query(query))
                     setups.Add(new DLTrainerSetupDescriptor(metadata.Id, metadata.Name, null));

@@ -131,7 +131,7 @@ public static class IlastikMLUtil
 	{
 		using (IMetadataStore store = document.CreateMetadataStore())
         {
-            MetadataEntry entry = store.GetMetadataById(id, MetadataEntryParts.UTF8Text);
+            MetadataEntry entry = store.GetMetadataById(id, MetadataEntryParts.Value);
 
             try
             {

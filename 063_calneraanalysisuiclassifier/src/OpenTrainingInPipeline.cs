@@ -41,7 +41,7 @@ namespace calnera.analysis.ui.classifier
             PreparePipeline(new[] { importDocumentObjects, objectClassification });
         }
 
-        private void RunML(MLPixelTrainerConfig config, Browser.Document document)
+        private void RunML(MLPixelTrainerConfig config, calnera.browser.Document document)
         {
             var seg = GetOperation("calnera.analysis.segmentation.Scikit");
 
@@ -60,7 +60,7 @@ namespace calnera.analysis.ui.classifier
             // only be looked up after this call.
             PreparePipeline(new[] { seg });
 
-            var availableChannels = segop.InputPorts[0].FindLatestChannels().ToArray();
+            var availableChannels = StorageFactory.FindLatestChannels(segop.InputPorts[0]).ToArray();
             if (availableChannels.Length > 0)
             {
                 // Each trained channel index maps to the channel at that position; an index out of

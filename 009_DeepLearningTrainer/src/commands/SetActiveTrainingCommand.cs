@@ -35,7 +35,7 @@ internal class SetActiveTrainingCommand : MetadataCommand, IDLTrainerCommand
             {
                 Tag = "ActiveDLTrainer",
                 Name = "ActiveDLTrainer",
-                Parts = MetadataEntryParts.ALL &~MetadataEntryParts.STRING_VALUE,
+                Parts = MetadataEntryParts.All &~MetadataEntryParts.Value,
             };
             var entry = store.QueryFirst(query);
 

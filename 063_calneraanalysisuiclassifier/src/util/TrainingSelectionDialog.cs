@@ -15,6 +15,7 @@ using imagecore.metadata;
 
 namespace calnera.analysis.ui.classifier.util
 {
+    using Resources = calnera.analysis.ui.classifier.Properties.Resources; // the part's own images, not calnera.analysis.ui.Resources
 	/// <exclude/>
 	public class TrainingSelectionDialog : WizardDialog
 	{

@@ -43,6 +43,8 @@ namespace imagecore.metadata
 	/// </summary>
 	public class MetadataEntry
 	{
+		public const long INVALID_ID = 0; // the id of an entry not yet stored (callers in 009, 047, 063)
+
 		public long Id { get; set; }
 
 		public string Name { get; set; }

@@ -105,7 +105,7 @@ namespace calnera.browser.MachineLearningPalette.model.saveInMetaData
 
             MetadataQuery q = new MetadataQuery();
             q.Tag = "ActiveMachineLearningConfiguration";
-            q.Parts = MetadataEntryParts.StringValue;
+            q.Parts = MetadataEntryParts.Value;
             long recentlyUsedDescriptorId = -1;
 
             using (IMetadataStore meta = document.CreateMetadataStore())
@@ -290,7 +290,7 @@ namespace calnera.browser.MachineLearningPalette.model.saveInMetaData
             {
                 // StringValue is requested so the old serialized classifier is available for
                 // oldValue before being overwritten.
-                MetadataEntry entry = meta.GetMetadataById(newValue.MetaDataId, MetadataEntryParts.StringValue);
+                MetadataEntry entry = meta.GetMetadataById(newValue.MetaDataId, MetadataEntryParts.Value);
                 if (entry == null)
                 {
                     return false;
@@ -339,7 +339,7 @@ namespace calnera.browser.MachineLearningPalette.model.saveInMetaData
 
             using (IMetadataStore meta = document.CreateMetadataStore())
             {
-                MetadataEntry entry = meta.GetMetadataById(value.MetaDataId, MetadataEntryParts.StringValue);
+                MetadataEntry entry = meta.GetMetadataById(value.MetaDataId, MetadataEntryParts.Value);
 
                 if (entry == null)
                 {
