@@ -250,7 +250,7 @@ namespace calnera.browser.MachineLearningPalette.model.saveInMetaData
             }
             using (IMetadataStore meta = document.CreateMetadataStore())
             {
-                var entry = meta.GetMetadataById(descriptor.MetaDataId);
+                var entry = meta.GetMetadataById(descriptor.MetaDataId, MetadataEntryParts.All);
                 if (entry == null)
                 {
                     return null;
