@@ -6,7 +6,7 @@ using calnera.analysisui.Resources;
 using calnera.analysisui.wpf;
 using calnera.browser;
 using calnera.browser.menus;
-using BrowserControls.Util;
+// using BrowserControls.Util; (no such namespace; nothing of it is used here)
 using System.Windows.Forms;
 using System.Windows.Interop;
 

@@ -33,7 +33,7 @@ using System.Windows;
 using calnera.analysisui.actions;
 using calnera.analysisoperations.aggregatefeatures;
 // using calnera.Units; (no such namespace; nothing of it is used here)
-using BrowserUI = calnera.browser.BrowserUI;
+using BrowserUI = calnera.BrowserUI;
 
 using calnera.analysisui.jobs;
 

@@ -3,7 +3,7 @@ using System.Windows.Input;
 using calnera.analysis.ui;
 using calnera.analysisui.actions;
 using calnera.analysisui.documents;
-using ObjectStore;
+// using ObjectStore; (no such namespace; nothing of it is used here)
 using Vision.Wpf.Controls;
 
 using Microsoft.Extensions.Logging;

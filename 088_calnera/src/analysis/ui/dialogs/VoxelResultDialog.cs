@@ -6,7 +6,7 @@ using ScopeDescriptor = calnera.browser.labelprovider.ScopeDescriptor;
 using static calnera.BrowserUI;
 using calnera.ImageAbstraction;
 using BrowserControls;
-using BrowserControls.BasicControls;
+// using BrowserControls.BasicControls; (no such namespace; nothing of it is used here)
 using BrowserControls.Dialogs;
 using TeltaTec.Resources;
 using System;
