@@ -61,7 +61,7 @@ namespace BrowserControls
         Random = 2,
         Track = 4,
         ByComponent = 8,
-        Fixed = 16
+        Fixed = 16, NucleiColor = 32, Channel = 64, OperationChannelOnly = 128, NoneSelected = None
     }
 
     public enum ExpandButtonState

@@ -24,6 +24,7 @@ public enum ObjectColoringMode
     TraceType,
     TrackStartNodeColored,
     TrackEndNodeColored,
+    Channel, OperationChannelOnly, Soma, // the analysis preview colours objects by their channel, the operation channel only, or soma (nuclei) colour
     // The names the style rules use for the values above.
     FixedColor = Fixed,
     ObjectId = Random,

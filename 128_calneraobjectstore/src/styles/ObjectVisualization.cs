@@ -12,6 +12,7 @@ public enum ObjectVisualization
     Outline,
     Filled,
     Hidden,
+    Contour, Image = Filled, // the display styles of the analysis preview
     // The names the surface preview rule and the style preferences use.
     Volume = Surface,
     Default = Undefined

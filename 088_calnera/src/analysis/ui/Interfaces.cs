@@ -18,6 +18,7 @@ namespace calnera.analysis.ui
         ViewPanelAPIForced, // Called with CloseForcefully from the viewpanel
         AnalysisUI, // called from IExpermientAdapter
         Scripting, // called from scripting
+        Document, // the document of the experiment is closing
     }
 
     /// <summary>

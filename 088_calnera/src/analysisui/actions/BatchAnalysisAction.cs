@@ -47,7 +47,7 @@ abstract class BatchAnalysisAction : UIContributionInfo
             var interopHelper = new WindowInteropHelper(dialog);
             // Sets the native owner handle so the WPF dialog stays modal above the WinForms main
             // window.
-            var mainWindow = (Form)((Browser.IBrowserWindow)BrowserUI.WindowManager.GetActiveBrowserWindow()).GetForm();
+            var mainWindow = (Form)((calnera.browser.ui.IBrowserWindow)BrowserUI.WindowManager.GetActiveBrowserWindow()).GetForm();
             interopHelper.Owner = mainWindow.Handle;
 
             var result = dialog.ShowDialog();

@@ -352,7 +352,7 @@ namespace calnera.analysisui.aggregation
 
             switch (Type?.Value)
             {
-                case ColumnType.Feature:
+                case ColumnType.ObjectFeature:
                     if (tag == null || feature == null || agg == null)
                         return null;
                     // ValueIndex is used as a list position here, but UpdateMeasureInfo matches it
@@ -360,7 +360,7 @@ namespace calnera.analysisui.aggregation
                     // order.
                     var member = feature.Feature.GetFeatureMemberInfos()[feature.ValueIndex];
                     return ColumnDefinition.CreateFeatureColumn(name, tag, feature.Feature.Id, member.Name, member.MeasureInfo, agg.Value, GetGradientRange(), GetGradientInfo());
-                case ColumnType.Count:
+                case ColumnType.ObjectCount:
                     if (tag == null)
                         return null;
                     return ColumnDefinition.CreateCountColumn(name, tag, GetGradientRange(), GetGradientInfo());
@@ -465,11 +465,11 @@ namespace calnera.analysisui.aggregation
             var suggestion = string.Empty;
             switch (m_type.Value)
             {
-                case ColumnType.Count:
+                case ColumnType.ObjectCount:
                     suggestion = $"{SelectedTag?.Name} count";
                     break;
 
-                case ColumnType.Feature:
+                case ColumnType.ObjectFeature:
                     suggestion = $"{ObjectFeature?.FullName} ({SelectedAggregation?.DisplayName}) for {SelectedTag?.Name}";
                     break;
 
@@ -544,7 +544,7 @@ namespace calnera.analysisui.aggregation
             {
                 // A newly added Feature column copies the tag of the currently selected Feature
                 // column, so that similar columns can be added in a row.
-                SelectedTag = isNewColumnAdded && m_parent.CurrentColumn?.Type?.Value == ColumnType.Feature ? m_parent.CurrentColumn?.SelectedTag : null;
+                SelectedTag = isNewColumnAdded && m_parent.CurrentColumn?.Type?.Value == ColumnType.ObjectFeature ? m_parent.CurrentColumn?.SelectedTag : null;
                 SelectedTag ??= ObjectTags.FirstOrDefault();
             }
 
@@ -585,12 +585,12 @@ namespace calnera.analysisui.aggregation
             ClearAllErrors();
             switch (m_type.Value)
             {
-                case ColumnType.Count:
+                case ColumnType.ObjectCount:
                     InitializeCountColumn();
                     ValidateSelectedTag();
                     ValidateRange();
                     break;
-                case ColumnType.Feature:
+                case ColumnType.ObjectFeature:
                     InitializeFeatureColumn(isNewColumnAdded);
                     ValidateSelectedFeature();
                     ValidateSelectedTag();
@@ -692,7 +692,7 @@ namespace calnera.analysisui.aggregation
         {
             switch (m_type.Value)
             {
-                case ColumnType.Feature:
+                case ColumnType.ObjectFeature:
                     // A missing feature, member or measure gives a unitless column.
                     var measureInfo = ObjectFeature?.Feature?.GetFeatureMemberInfos().FirstOrDefault(m => m.Index == ObjectFeature?.ValueIndex)?.MeasureInfo;
                     if (measureInfo == null)
@@ -708,10 +708,10 @@ namespace calnera.analysisui.aggregation
                     {
                         AggregationValue.Variance => DynamicMeasureInfo.Create(Dimensions.Product(measureInfo.Dimensions, measureInfo.Dimensions)),
                         AggregationValue.Sum or
-                        AggregationValue.Minimum or
-                        AggregationValue.Maximum or
-                        AggregationValue.Average or
-                        AggregationValue.Median => measureInfo,
+                        AggregationValue.Min or
+                        AggregationValue.Max or
+                        AggregationValue.Mean or
+                        AggregationValue.SD => measureInfo,
                         _ => KnownMeasureInfos.Unitless,
                     };
 
@@ -730,7 +730,7 @@ namespace calnera.analysisui.aggregation
                         };
                         break;
                     }
-                case ColumnType.Count:
+                case ColumnType.ObjectCount:
                     MeasureInfo = KnownMeasureInfos.Unitless;
                     break;
             }
@@ -961,7 +961,7 @@ namespace calnera.analysisui.aggregation
 
         private void ValidateAggregation()
         {
-            if ((ColumnType)m_type != ColumnType.Feature)
+            if ((ColumnType)m_type != ColumnType.ObjectFeature)
             {
                 ClearErrors(nameof(SelectedAggregation));
                 return;
@@ -997,7 +997,7 @@ namespace calnera.analysisui.aggregation
 
         private void ValidateSelectedFeature()
         {
-            if ((ColumnType)m_type != ColumnType.Feature)
+            if ((ColumnType)m_type != ColumnType.ObjectFeature)
             {
                 ClearErrors(nameof(ObjectFeature));
                 return;
@@ -1014,7 +1014,7 @@ namespace calnera.analysisui.aggregation
         private void ValidateSelectedTag()
         {
             // Only Count and Feature columns use an object tag.
-            if ((ColumnType)m_type != ColumnType.Feature && (ColumnType)m_type != ColumnType.Count)
+            if ((ColumnType)m_type != ColumnType.ObjectFeature && (ColumnType)m_type != ColumnType.ObjectCount)
             {
                 ClearErrors(nameof(SelectedTag));
                 return;

@@ -296,8 +296,8 @@ namespace calnera.analysisui.aggregation
         {
             // Only ObjectTag and DistributedFeatures columns count toward the comparison; columns
             // whose ToColumnDefinition returns null are dropped.
-            IEnumerable<ColumnDefinition> otuputColums = Columns.Where(column => column.Type?.Value == ColumnType.ObjectTag).Select(column => column.ToColumnDefinition()).WhereNotNull();
-            IEnumerable<ColumnDefinition> distributedColumns = Columns.Where(column => column.Type?.Value == ColumnType.DistributedFeatures).Select(column => column.ToColumnDefinition()).WhereNotNull();
+            IEnumerable<ColumnDefinition> otuputColums = Columns.Where(column => column.Type?.Value == ColumnType.ObjectCount).Select(column => column.ToColumnDefinition()).WhereNotNull();
+            IEnumerable<ColumnDefinition> distributedColumns = Columns.Where(column => column.Type?.Value == ColumnType.ObjectFeature).Select(column => column.ToColumnDefinition()).WhereNotNull();
             AggregateFeatureInfo[] currentInfos = ConfigAggregateViewModelFactory.GetAggregateFeatureInfo(otuputColums, distributedColumns);
             // SequenceEqual is order-sensitive, so reordering the same columns also raises the
             // warning.

@@ -199,7 +199,7 @@ public class ConfigAggregateViewModelFactory
         pipeline.HcaSetup = HcaSettingsConverter.ToJson(hcaSettings);
 
         var countColumns = viewModel.Columns
-            .Where(column => column.Type?.Value == ColumnType.Count)
+            .Where(column => column.Type?.Value == ColumnType.ObjectCount)
             .Select(column => column.ToColumnDefinition())
             .WhereNotNull();
 
@@ -289,7 +289,7 @@ public class ConfigAggregateViewModelFactory
             }
             // Combine columns are linked in a second pass so that a column they refer to can
             // appear after them in the list.
-            foreach (var columnCombine in parent.Columns.OfType<ColumnViewModel>().Where(c => c.Type?.Value == ColumnType.Combine))
+            foreach (var columnCombine in parent.Columns.OfType<ColumnViewModel>().Where(c => c.Type?.Value == ColumnType.Calculation))
             {
                 if (columnCombine.Name != null)
                 {
@@ -316,7 +316,7 @@ public class ConfigAggregateViewModelFactory
             // Records the feature list from the saved definitions, matching what
             // GetAggregateFeatureInfo gives when the setup is applied again unchanged.
             parent.SetOriginalAggregateFeatureInfo(GetAggregateFeatureInfo(columnDefinitions.Where(c => c.Type == ColumnType.ObjectFeature),
-                columnDefinitions.Where(c => c.Type == ColumnType.Count)));
+                columnDefinitions.Where(c => c.Type == ColumnType.ObjectCount)));
         }
         catch
         {

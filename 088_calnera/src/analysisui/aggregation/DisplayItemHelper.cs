@@ -19,9 +19,9 @@ internal class DisplayItemHelper
     /// The Percent formula is shown under the Ratio label, both here and in the lookup and list
     /// below.
     /// </summary>
-    public static DisplayItem<CalculationFormula> RatioFormula => new DisplayItem<CalculationFormula>(CalculationFormula.Percent, ResourceStrings.AddEditColumn_Ratio);
+    public static DisplayItem<CalculationFormula> RatioFormula => new DisplayItem<CalculationFormula>(CalculationFormula.Ratio, ResourceStrings.AddEditColumn_Ratio);
     public static DisplayItem<AggregationValue> MinAggregation => new DisplayItem<AggregationValue>(AggregationValue.Min, ResourceStrings.AddEditColumn_Min);
-    public static DisplayItem<ColumnType> CountColumnType => new DisplayItem<ColumnType>(ColumnType.CountFeature, ResourceStrings.AddEditColumn_CountType);
+    public static DisplayItem<ColumnType> CountColumnType => new DisplayItem<ColumnType>(ColumnType.ObjectCount, ResourceStrings.AddEditColumn_CountType);
 
     /// <summary>
     /// Returns null for a null formula or any value that is not Percent or Product.
@@ -30,7 +30,7 @@ internal class DisplayItemHelper
     {
         return formula switch
         {
-            CalculationFormula.Percent => RatioFormula,
+            CalculationFormula.Ratio => RatioFormula,
             CalculationFormula.Product => ProductFormula,
             _ => null
         };
@@ -43,10 +43,10 @@ internal class DisplayItemHelper
     {
         return type switch
         {
-            ColumnType.CountFeature => new DisplayItem<ColumnType>(ColumnType.CountFeature, ResourceStrings.AddEditColumn_CountType),
-            ColumnType.Feature => new DisplayItem<ColumnType>(ColumnType.Feature, ResourceStrings.AddEditColumn_FeatureType),
-            ColumnType.CalculationFeature => new DisplayItem<ColumnType>(ColumnType.CalculationFeature, ResourceStrings.AddEditColumn_CalculationType),
-            ColumnType.MetaData => new DisplayItem<ColumnType>(ColumnType.MetaData, ResourceStrings.AddEditColumn_MetadataType),
+            ColumnType.ObjectCount => new DisplayItem<ColumnType>(ColumnType.ObjectCount, ResourceStrings.AddEditColumn_CountType),
+            ColumnType.ObjectFeature => new DisplayItem<ColumnType>(ColumnType.ObjectFeature, ResourceStrings.AddEditColumn_FeatureType),
+            ColumnType.Calculation => new DisplayItem<ColumnType>(ColumnType.Calculation, ResourceStrings.AddEditColumn_CalculationType),
+            ColumnType.Metadata => new DisplayItem<ColumnType>(ColumnType.Metadata, ResourceStrings.AddEditColumn_MetadataType),
             _ => null
         };
     }
@@ -84,10 +84,10 @@ internal class DisplayItemHelper
     {
         return new DisplayItem<ColumnType>[]
         {
-            (ColumnType.CountFeature, ResourceStrings.AddEditColumn_CountType),
-            (ColumnType.Feature, ResourceStrings.AddEditColumn_FeatureType),
-            (ColumnType.CalculationFeature, ResourceStrings.AddEditColumn_CalculationType),
-            (ColumnType.MetaData, ResourceStrings.AddEditColumn_MetadataType)
+            (ColumnType.ObjectCount, ResourceStrings.AddEditColumn_CountType),
+            (ColumnType.ObjectFeature, ResourceStrings.AddEditColumn_FeatureType),
+            (ColumnType.Calculation, ResourceStrings.AddEditColumn_CalculationType),
+            (ColumnType.Metadata, ResourceStrings.AddEditColumn_MetadataType)
         };
     }
 
@@ -128,7 +128,7 @@ internal class DisplayItemHelper
     {
         return new DisplayItem<CalculationFormula>[]
         {
-            (CalculationFormula.Percent, ResourceStrings.AddEditColumn_Ratio),
+            (CalculationFormula.Ratio, ResourceStrings.AddEditColumn_Ratio),
             (CalculationFormula.Product, ResourceStrings.AddEditColumn_Product)
         };
     }

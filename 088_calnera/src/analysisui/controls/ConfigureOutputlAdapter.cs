@@ -52,7 +52,7 @@ namespace calnera.analysisui.controls
                 // dialog is never shown.
                 var visible = this.m_owner.OperationAdapter.Operation.OutputPorts.HasOutput();
 
-                if (this.m_owner.ViewPart.SettingsControl is IOutputSettingsControl settingsControl && settingsControl.OutputDialogVisualization == OutputDialogVisualization.Never)
+                if (this.m_owner.ViewPart.SettingsControl is IOutputSettingsControl settingsControl && settingsControl.OutputDialogVisualization == OutputVisualization.None)
                     visible = false;
 
                 this.m_configureOutputsMenuItem.Visible = visible;
@@ -89,7 +89,7 @@ namespace calnera.analysisui.controls
                         if (op.CreateNewChannels)
                         {
                             var customNames = dlg.Model.GetCustomNames();
-                            var allIdentifiers = this.m_owner.OperationAdapter.Operation.OutputPorts.SelectMany(port => port.GetOutputs());
+                            var allIdentifiers = this.m_owner.OperationAdapter.Operation.OutputPorts.SelectMany(port => port.GetOutputs(false));
                             foreach (var outputIdentifier in allIdentifiers)
                             {
                                 if (customNames.TryGetValue(outputIdentifier.Id, out var customName))
@@ -101,7 +101,7 @@ namespace calnera.analysisui.controls
                         else
                         {
                             // clear all vos in visual output ports
-                            foreach (var op_port in this.m_owner.OperationAdapter.Operation.OutputPorts.Where(port => port.StorageType == StorageType.Visual))
+                            foreach (var op_port in this.m_owner.OperationAdapter.Operation.OutputPorts.Where(port => port.StorageType == StorageType.Voxel))
                             {
                                 op_port.ClearOutputs();
                             }
@@ -136,7 +136,7 @@ namespace calnera.analysisui.controls
                     if (dlg.ShowDialog(owner.ViewPart.SettingsControl) == DialogResult.OK)
                     {
                         var dict = dlg.GetOutputItemDictionary();
-                        var allIdentifiers = owner.OperationAdapter.Operation.OutputPorts.SelectMany(port => port.GetOutputs());
+                        var allIdentifiers = owner.OperationAdapter.Operation.OutputPorts.SelectMany(port => port.GetOutputs(false));
                         foreach (var voId in allIdentifiers)
                         {
                             // Outputs whose id is missing from the dialog's dictionary keep their

@@ -342,7 +342,7 @@ namespace calnera.analysisui.controls
     /// </summary>
     private void Operation_StateChanged(object sender, System.EventArgs e)
     {
-      TeltaTec.Scripting.BrowserUI.RunUI( UpdateObjectColor );
+      calnera.BrowserUI.RunUI( UpdateObjectColor );
     }
 
     private void UpdateOperationName()
@@ -369,17 +369,17 @@ namespace calnera.analysisui.controls
         // Scalar color settings are ignored. No remaining settings means black with Normal mode.
         // Mixed modes, or Manual mode with differing colors, show black with MultiScalar mode.
         // Otherwise the first setting's color and mode stand for all of them.
-        var settings = m_operationAdapter.Operation.GetColorSettings().Where( setting => setting.ColorMode != calnera.analysis.core.ColorMode.Scalar ).ToArray();
+        var settings = m_operationAdapter.Operation.GetColorSettings().Where( setting => setting.ColorMode != calnera.analysis.core.ColorMode.RANDOM ).ToArray();
         if (settings.Length == 0)
         {
           m_objectColorButton.ObjectColor = System.Drawing.Color.Black;
-          m_objectColorButton.ObjectColorMode = calnera.analysis.core.ColorMode.Normal;
+          m_objectColorButton.ObjectColorMode = calnera.analysis.core.ColorMode.ORIGINAL;
         }
         else if ( settings.Select( setting => setting.ColorMode ).Distinct().Count() > 1 || 
-                 (settings[ 0 ].ColorMode == calnera.analysis.core.ColorMode.Manual && settings.Select( setting => setting.Color ).Distinct().Count() > 1 ) )
+                 (settings[ 0 ].ColorMode == calnera.analysis.core.ColorMode.CUSTOM && settings.Select( setting => setting.Color ).Distinct().Count() > 1 ) )
         {
           m_objectColorButton.ObjectColor = System.Drawing.Color.Black;
-          m_objectColorButton.ObjectColorMode = analysis.core.ColorMode.MultiScalar;
+          m_objectColorButton.ObjectColorMode = analysis.core.ColorMode.MULTICLASS;
         }
         else
         {
@@ -401,8 +401,8 @@ namespace calnera.analysisui.controls
     {
       // A single click on the name opens the output only while the step is executed or executing.
       // A double click renames instead.
-      if ( m_operationAdapter.State == calnera.analysis.core.OperationState.Executed
-          || m_operationAdapter.State == calnera.analysis.core.OperationState.Executing )
+      if ( m_operationAdapter.State == calnera.analysis.core.OperationState.Finished
+          || m_operationAdapter.State == calnera.analysis.core.OperationState.Running )
       { 
         this.PerformShowVoxelOutputClick();
       }
@@ -423,7 +423,7 @@ namespace calnera.analysisui.controls
       var toolstrip = m_operationName.Owner;
       Control ts = toolstrip;
       ts.SuspendLayout();
-      if (m_operationAdapter.State == calnera.analysis.core.OperationState.Executed)
+      if (m_operationAdapter.State == calnera.analysis.core.OperationState.Finished)
       {
         m_operationName.ForeColor = System.Drawing.SystemColors.GrayText;
         // An executed step is greyed out: grey text, a light background, and the category strip
@@ -442,16 +442,16 @@ namespace calnera.analysisui.controls
       // Editability follows IsExecuted, not State. The undo button and the status icons follow
       // State instead.
       bool operationIsEditable = !this.m_operationAdapter.IsExecuted;
-      m_undoButton.Visible = m_operationAdapter.State == calnera.analysis.core.OperationState.Executed;
+      m_undoButton.Visible = m_operationAdapter.State == calnera.analysis.core.OperationState.Finished;
 
       switch (m_operationAdapter.State)
       {
-        case OperationState.Executing:
+        case OperationState.Running:
           m_removeButton.Visible = false;
           m_runningItem.Visible = true;
           m_finishedItem.Visible = false;
           break;
-        case OperationState.Executed:
+        case OperationState.Finished:
           m_removeButton.Visible = false;
           m_runningItem.Visible = false;
           m_finishedItem.Visible = true;
@@ -679,8 +679,8 @@ namespace calnera.analysisui.controls
       // flag which of its menu items to enable.
       bool isActionInProccess = false;
       var state = m_operationAdapter.State;
-      if (state == calnera.analysis.core.OperationState.Ok ||
-          state == calnera.analysis.core.OperationState.Scheduled ||
+      if (state == calnera.analysis.core.OperationState.Configuring ||
+          state == calnera.analysis.core.OperationState.Configuring ||
           state == calnera.analysis.core.OperationState.Running)
       {
         isActionInProccess = true;

@@ -357,7 +357,7 @@ namespace calnera.analysisui.controls
 					// Keeps the toggle button, its tooltip and its visibility in step with the
 					// content control, since AutoToggle is off and the button never changes its
 					// own state.
-					m_moreSettingsButton.ToggleState = (expandableSettingsControl.Expanded) ? ToggleButtonState.Pushed : ToggleButtonState.Unpushed;
+					m_moreSettingsButton.ToggleState = (expandableSettingsControl.Expanded) ? ToggleButtonState.Toggled : ToggleButtonState.Normal;
 					m_toolTip.SetToolTip(m_moreSettingsButton, (expandableSettingsControl.Expanded) ? "Fewer settings" : "More settings");
 					if (m_moreSettingsButton.Visible != expandableSettingsControl.CanBeExpanded)
 					{
@@ -709,14 +709,14 @@ namespace calnera.analysisui.controls
 	{
 		public ObjectColorToolStripButton()
 		{
-			ApplyColorMode(ColorMode.Original);
+			ApplyColorMode(ColorMode.ORIGINAL);
 			ToolTipText = "Configure Outputs";
 		}
 
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			base.OnPaint(e);
-			if (m_colorMode == ColorMode.Custom)
+			if (m_colorMode == ColorMode.CUSTOM)
 			{
 				using (SolidBrush brush = new SolidBrush(m_segmentColor))
 				{
@@ -768,15 +768,15 @@ namespace calnera.analysisui.controls
 			m_colorMode = value;
 			switch (ObjectColorMode)
 			{
-				case ColorMode.Original:
+				case ColorMode.ORIGINAL:
 					Image = m_originalColor;
 					break;
-				case ColorMode.Multiple:
-				case ColorMode.Class:
-				case ColorMode.ComponentPlus:
+				case ColorMode.RANDOM:
+				case ColorMode.MULTICLASS:
+				case ColorMode.BYCOMPONENT:
 					Image = m_randomColor;
 					break;
-				case ColorMode.Custom:
+				case ColorMode.CUSTOM:
 					Image = null;
 					break;
 				default:
@@ -795,7 +795,7 @@ namespace calnera.analysisui.controls
 		public ObjectColorToolStripMenuItem()
 		{
 			this.ImageScaling = ToolStripItemImageScaling.None;
-			ApplyColorMode(ColorMode.Original);
+			ApplyColorMode(ColorMode.ORIGINAL);
 		}
 
 		public ColorMode ObjectColorMode
@@ -840,23 +840,23 @@ namespace calnera.analysisui.controls
 			m_colorMode = value;
 			switch (m_colorMode)
 			{
-				case ColorMode.Original:
+				case ColorMode.ORIGINAL:
 					Image = m_originalColor;
 					ToolTipText = "Keep original object color";
 					break;
-				case ColorMode.Multiple:
+				case ColorMode.RANDOM:
 					Image = m_randomColor;
 					ToolTipText = "Multiple object colors";
 					break;
-				case ColorMode.Class:
+				case ColorMode.MULTICLASS:
 					Image = m_randomColor;
 					ToolTipText = "Multiple class colors";
 					break;
-				case ColorMode.Custom:
+				case ColorMode.CUSTOM:
 					Image = m_customColor;
 					ToolTipText = "Use custom object color";
 					break;
-				case ColorMode.ComponentPlus:
+				case ColorMode.BYCOMPONENT:
 					Image = m_randomColor;
 					ToolTipText = "Multiple component colors";
 					break;

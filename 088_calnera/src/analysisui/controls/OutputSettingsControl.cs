@@ -60,7 +60,7 @@ namespace calnera.analysisui.controls
         private void m_operationAdapter_StateChanged(object sender, EventArgs e)
         {
             // StateChanged may be raised off the UI thread; the refresh is marshalled to the UI.
-            BrowserControls.BrowserUI.RunUI(OnStateChanged);
+            calnera.BrowserUI.RunUI(OnStateChanged);
         }
 
         private void OnStateChanged()
@@ -162,7 +162,7 @@ namespace calnera.analysisui.controls
             item.Name = output.Name;
             item.OriginalName = output.OriginalName;
             item.Optional = output.IsOptional ? OptionalState.Optional :
-                            containsOptional  ? OptionalState.OptionalEmpty : OptionalState.Required;
+                            containsOptional  ? OptionalState.Optional : OptionalState.Fixed;
             item.IsActive = output.IsActive;
 
             if(item is ObjectTagOutputItemModel tagModel && output is ObjectTagOutputIdentifier tagIdentifier)
@@ -180,7 +180,7 @@ namespace calnera.analysisui.controls
         public static OutputItemModel NewItem(OutputIdentifier output, bool containsOptional)
         {
             var optionalState = output.IsOptional ? OptionalState.Optional :
-                                containsOptional ? OptionalState.OptionalEmpty : OptionalState.Required;
+                                containsOptional ? OptionalState.Optional : OptionalState.Fixed;
 
             if (output is ObjectTagOutputIdentifier tag)
             {
@@ -291,7 +291,7 @@ namespace calnera.analysisui.controls
 
                 foreach (var outputPort in m_operationAdapter.Operation.OutputPorts)
                 {
-                    foreach (var output in outputPort.GetOutputs())
+                    foreach (var output in outputPort.GetOutputs(false))
                     {
                         if (items.TryGetValue(output.Id, out OutputItemModel itemChanged))
                         {
@@ -306,7 +306,7 @@ namespace calnera.analysisui.controls
                 // Looks up the output by Id across all ports and all outputs, not only the active
                 // ones shown.
                 OutputIdentifier output = m_operationAdapter.Operation.OutputPorts
-                    .SelectMany(port => port.GetOutputs())
+                    .SelectMany(port => port.GetOutputs(false))
                     .FirstOrDefault( identifier => identifier.Id == itemChanged.Id);
 
                 if (output != null)

@@ -423,11 +423,11 @@ namespace calnera.analysisui.controls
             var featureIds = new List<string>();
             bool hasTracking = false;
             bool hasAggregation = false;
-            var trackOutput = new[] { (int)calnera.analysis.core.ObjectTypes.Tracks };
+            var trackOutput = new[] { calnera.objectstore.ObjectTypes.Track };
 
             // Relies on StorageType values being ordered so that a larger value means a richer
             // storage kind; the result windows open only when this reaches Voxel.
-            StorageType highestStorageType = StorageType.None;
+            StorageType highestStorageType = StorageType.Undefined;
 
             for (int i = 1; i < activeOp; i++)
             {

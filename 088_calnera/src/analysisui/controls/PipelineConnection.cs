@@ -97,7 +97,7 @@ namespace calnera.analysisui.controls
                                 availableConnections += SingleSide ? 1 : 2;
                             }
 
-                            AddConnection(fromIdx, outputPort.Index == 0 ? PortType.NormalOutput : PortType.AltOutput, toIdx, availableConnections);
+                            AddConnection(fromIdx, outputPort.Index == 0 ? PortType.Normal : PortType.Invert, toIdx, availableConnections);
 
                             MaxLine = Math.Max(MaxLine, availableConnections);
                         }

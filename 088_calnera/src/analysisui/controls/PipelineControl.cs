@@ -59,7 +59,7 @@ namespace calnera.analysisui.controls {
 
 		public Pipeline Pipeline {
 			get => m_pipeline;
-			set => BrowserControls.BrowserUI.RunUI(InternalSetPipeline, value);
+			set => calnera.BrowserUI.RunUI(InternalSetPipeline, value);
 		}
 
 		public void SetCollapsed(bool isCollapsed) {
@@ -391,7 +391,7 @@ namespace calnera.analysisui.controls {
 		/// Events may arrive off the UI thread, so all control changes are posted to the UI thread.
 		/// </summary>
 		private void handlePipelineChanged(object sender, ListChangedEventArgs args) {
-			BrowserControls.BrowserUI.RunAsync(() => {
+			calnera.BrowserUI.RunAsync(() => {
 				SuspendLayout();
 
 				Control newControl = null;
@@ -457,7 +457,7 @@ namespace calnera.analysisui.controls {
 		}
 
 		private void handleOperationSettingsChanged(object sender, EventArgs args) {
-			BrowserControls.BrowserUI.RunAsync(() => {
+			calnera.BrowserUI.RunAsync(() => {
 				OperationAdapter op = sender as OperationAdapter;
 				if (op != null) {
 					if (op.Operation == null) {
@@ -475,7 +475,7 @@ namespace calnera.analysisui.controls {
 		}
 
 		private void handleActiveOperationChanged(object sender, EventArgs args) {
-			BrowserControls.BrowserUI.RunUI(() => {
+			calnera.BrowserUI.RunUI(() => {
 				IOperationViewPart part = FindPipelinePart(m_pipeline.ActiveOperation);
 				if (part != null) {
 					ScrollControlIntoView(part.ViewPartControl);
@@ -484,14 +484,14 @@ namespace calnera.analysisui.controls {
 		}
 
 		private void handleConnectionChanged(object sender, EventArgs args) {
-			BrowserControls.BrowserUI.RunUI(PerformLayout);
+			calnera.BrowserUI.RunUI(PerformLayout);
 		}
 
 		private void handlePreferenceChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
 			m_showPipelineConnections = AnalysisUIPreferences.ShowOperationConnections;
 			m_useAlternateConnectionLayout = AnalysisUIPreferences.UseAlternateConnectionLayout;
 			m_showAllConnections = AnalysisUIPreferences.ShowAllConnections;
-			BrowserControls.BrowserUI.RunUI(PerformLayout);
+			calnera.BrowserUI.RunUI(PerformLayout);
 		}
 
 		/// <summary>

@@ -188,7 +188,7 @@ namespace calnera.analysisui.controls
             {
                 return;
             }
-            BrowserControls.BrowserUI.RunUI(UpdateViewPartTitle);
+            calnera.BrowserUI.RunUI(UpdateViewPartTitle);
         }
 
         private void UpdateViewPartTitle()

@@ -357,8 +357,8 @@ namespace calnera.analysisui.controls
 
                     m_moreSettingsButton.ToggleState =
                         m_showAdvancedSettings
-                            ? ToggleButtonState.ButtonDown
-                            : ToggleButtonState.ButtonUp;
+                            ? ToggleButtonState.Toggled
+                            : ToggleButtonState.Normal;
                     m_moreSettingsButton.Visible = true;
                     m_layout.RowStyles[index++].Height = rowHeight;
                     panelHeight += rowHeight;
@@ -431,7 +431,7 @@ namespace calnera.analysisui.controls
         void UpdateColorButton()
         {
             // The old color image is released before it is replaced.
-            m_colorButton.Image.DisposeImage();
+            m_colorButton.Image?.Dispose();
             (System.Drawing.Image image, string name) = m_settingsAdapter.OutputColor.Mode.GetObjectColorAndLabel(m_settingsAdapter.OutputColor.FixedColor);
             m_colorButton.Image = image;
             m_colorMode.Text = name;

@@ -105,7 +105,7 @@ internal class SegmentationOperationAdapter : IOperationActionAdapter
         addItem(m_planeFullConnectivityMenuItem, ConnectivityType.PlaneFull);
         addItem(m_faceConnectivityMenuItem, ConnectivityType.Face);
         addItem(m_xyConnectivityMenuItem, ConnectivityType.FullXY);
-        addItem(m_fullConnectivityMenuItem, ConnectivityType.FullXYZ);
+        addItem(m_fullConnectivityMenuItem, ConnectivityType.Full);
     }
 
     #endregion // Private Methods
@@ -137,7 +137,7 @@ internal class SegmentationOperationAdapter : IOperationActionAdapter
             }
             else
             {
-                operation.Connectivity = ConnectivityType.FullXYZ;
+                operation.Connectivity = ConnectivityType.Full;
             }
         }
     }

@@ -63,13 +63,13 @@ internal class VoxelOperationAdapter : IOperationActionAdapter
 
             if (m_owner.OperationAdapter.Operation is IVoxelOperation iVoxelOperation)
             {
-                optionSelected = iVoxelOperation.OutputMode == VoxelOperationOutputMode.ToFile;
+                optionSelected = iVoxelOperation.OutputMode == VoxelOperationOutputMode.NewDocument;
             }
             else if (m_owner.OperationAdapter.Operation is VoxelResultOperation voxelResultOp)
             {
                 // For a voxel result operation, any mode other than Statistics counts as a saved
                 // output.
-                optionSelected = voxelResultOp.Mode != VoxelResultMode.Statistics;
+                optionSelected = voxelResultOp.Mode != VoxelResultMode.TempDocument;
             }
 
             // Checked is assigned only when it differs, so no change event fires for an unchanged
@@ -100,7 +100,7 @@ internal class VoxelOperationAdapter : IOperationActionAdapter
         {
             using (var voxelOpDialog = new calnera.analysis.ui.dialogs.VoxelOperationDialog())
             {
-                if (operation.OutputMode == VoxelOperationOutputMode.ToFile)
+                if (operation.OutputMode == VoxelOperationOutputMode.NewDocument)
                 {
                     // Option 1 means file output and option 0 means memory output; the result
                     // branch below reads them back the same way.
@@ -128,14 +128,14 @@ internal class VoxelOperationAdapter : IOperationActionAdapter
                 {
                     if (voxelOpDialog.SelectedOption == 1)
                     {
-                        operation.OutputMode = VoxelOperationOutputMode.ToFile;
+                        operation.OutputMode = VoxelOperationOutputMode.NewDocument;
                         operation.OutputFilePath = voxelOpDialog.FileName;
 
                         m_onVoxelOutputChanged?.Invoke();
                     }
                     else
                     {
-                        operation.OutputMode = VoxelOperationOutputMode.ToMemory;
+                        operation.OutputMode = VoxelOperationOutputMode.TempDocument;
                         // The path is cleared so that a memory-mode operation never keeps a stale
                         // file path.
                         operation.OutputFilePath = null;

@@ -28,9 +28,9 @@ namespace calnera.analysisui.jobs
 			var result = AnalysisJob.Run(monitor);
 			switch (result)
 			{
-				case AnalysisJobResult.ResultOk:
+				case AnalysisJobResult.Successful:
 					return JobResult.JobOk;
-				case AnalysisJobResult.ResultCanceled:
+				case AnalysisJobResult.Canceled:
 					return JobResult.JobCanceled;
 				// Any result other than OK or cancelled is reported as an error.
 				default:

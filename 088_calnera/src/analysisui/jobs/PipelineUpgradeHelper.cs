@@ -247,7 +247,7 @@ namespace calnera.analysisui.jobs
         static void HandleException(Exception ex)
         {
             var description = new ErrorDescription(ex.Message, Array.Empty<ErrorSolution>());
-            description.MainInstruction = Analysis.Resources.Messages.ErrorMessages.UnableExecuteCommand;
+            description.MainInstruction = "Unable to execute the command.";
             description.Details = ex.StackTrace;
             Browser.ErrorHandler.HandleError(description);
         }

@@ -5,6 +5,7 @@ namespace calnera.analysisui.multiRunPanel
     using calnera.analysis.core;
     using calnera.analysisui.aggregation;
     using calnera.analysisui.documents;
+    using calnera.objectstore.features.aggregation.json;
     using calnera.browser;
     using Vision.ProductUsage;
 

@@ -40,7 +40,7 @@ namespace calnera.analysisui.multiRunPanel
             var entry = mds.QueryFirst(new MetadataQuery
             {
                 Tag = MULTIRUN_METADATA_TAG,
-                Parts = MetadataEntryParts.StringValue,
+                Parts = MetadataEntryParts.Value,
             });
             var multiRunTagSetup = MultiRunTagSetup.TryParseJson(entry?.StringValue);
             var savedEntry = multiRunTagSetup?.Entries?.FirstOrDefault(e => e != null && Match(pipelineDescriptor, e));

@@ -59,7 +59,7 @@ internal class MultiRunnerBatchItem : IBatchAnalysisItem
         SelectionOperationSettings settings = selectionOperation.Settings;
         // The region is only carried over when it is not the whole image and a full-image
         // reference exists, so an offset from the image origin can be measured.
-        bool boundsTranslationEnabled = settings.SelectionHint != SelectionHint.UseImageDimensions && settings.FullBounds != default(SelectionBounds);
+        bool boundsTranslationEnabled = settings.SelectionHint != SelectionHint.CurrentImageSet && settings.FullBounds != default(SelectionBounds);
         SelectionBounds resultBounds = settings.Bounds;
         // Offset of the region's top-left corner from the old image's top-left corner. Example:
         // region X1 120 in an image starting at 100 gives X 20.
@@ -140,7 +140,7 @@ internal class MultiRunnerBatchItem : IBatchAnalysisItem
 
     private void AdaptPipelineSettings(Pipeline pipeline)
     {
-        BatchAnalysisParameter[] parameters = BatchAnalysisParameter.GetParameter(pipeline);
+        BatchAnalysisParameter[] parameters = BatchAnalysisParameter.GetParameter(pipeline).ToArray();
 
         foreach (BatchAnalysisParameter parameter in parameters)
         {

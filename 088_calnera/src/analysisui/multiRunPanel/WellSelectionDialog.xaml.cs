@@ -75,7 +75,7 @@ namespace calnera.analysisui.multiRunPanel
         private void Help_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             e.Handled = true;
-            BrowserControls.ContextHelpProvider.ShowHelp((int)BrowserControls.ContextHelpProvider.Destination.WellSelectionDlg);
+            BrowserControls.ContextHelpProvider.ShowHelp(DocumentationContextIds.MultipleImageAnalysis);
         }
     }
 }

@@ -402,7 +402,7 @@ namespace calnera.analysisui.settings
         /// <summary>
         /// Order must match RoiOptions, because SelectedRoiIndex indexes both lists.
         /// </summary>
-        private static readonly SelectionHint[] m_hints = { SelectionHint.Viewport, SelectionHint.Plane, SelectionHint.Frame, SelectionHint.All, SelectionHint.Custom };
+        private static readonly SelectionHint[] m_hints = { SelectionHint.CurrentView, SelectionHint.CurrentPlane, SelectionHint.CurrentTimePoint, SelectionHint.CurrentImageSet, SelectionHint.Custom };
 
         void UpdateViewModel()
         {
@@ -472,7 +472,7 @@ namespace calnera.analysisui.settings
             ScalingIncludeZ = settings.ScalingIncludeZ;
 
             // Update crop input data
-            CropDataEnabled = settings.SelectionHint != SelectionHint.All && settings.Scaling >= 1;
+            CropDataEnabled = settings.SelectionHint != SelectionHint.CurrentImageSet && settings.Scaling >= 1;
             CropData = settings.CropInputData;
             m_suspendUpdateOperationSettings--;
         }
@@ -618,7 +618,7 @@ namespace calnera.analysisui.settings
             // No selection changes while the operation is executing or finished, so results stay
             // tied to the settings they ran with.
             if (m_operation == null || m_viewerContext == null ||
-                m_operation.Adapter.State == OperationState.Executing ||
+                m_operation.Adapter.State == OperationState.Running ||
                 m_operation.Adapter.State == OperationState.Finished)
             {
                 return;
@@ -635,7 +635,7 @@ namespace calnera.analysisui.settings
             var settings = m_operation.Settings;
             // Panning and zooming only affect the Current view mode. The other modes do not depend
             // on the viewport.
-            if (settings.SelectionHint == SelectionHint.Viewport)
+            if (settings.SelectionHint == SelectionHint.CurrentView)
             {
                 UpdateSelectionFromViewport(stackViewModel, ref settings);
                 m_operation.Settings = settings;
@@ -653,7 +653,7 @@ namespace calnera.analysisui.settings
                 return;
 
             if (m_operation == null || m_viewerContext == null ||
-                m_operation.Adapter.State == OperationState.Executing ||
+                m_operation.Adapter.State == OperationState.Running ||
                 m_operation.Adapter.State == OperationState.Finished)
             {
                 return;
@@ -670,15 +670,15 @@ namespace calnera.analysisui.settings
 
             switch (settings.SelectionHint)
             {
-                case SelectionHint.Viewport:
+                case SelectionHint.CurrentView:
                     UpdateSelectionFromViewport(stackViewModel, ref settings);
                     break;
 
-                case SelectionHint.Plane:
+                case SelectionHint.CurrentPlane:
                     UpdateSelectionFromPlane(stackViewModel, ref settings);
                     break;
 
-                case SelectionHint.Frame:
+                case SelectionHint.CurrentTimePoint:
                     UpdateSelectionFromFrame(stackViewModel, ref settings);
                     break;
             }
@@ -718,7 +718,7 @@ namespace calnera.analysisui.settings
                 return;
 
             if (m_operation == null || m_viewerContext == null ||
-                m_operation.Adapter.State == OperationState.Executing ||
+                m_operation.Adapter.State == OperationState.Running ||
                 m_operation.Adapter.State == OperationState.Finished)
             {
                 return;
@@ -734,22 +734,22 @@ namespace calnera.analysisui.settings
             settings.ImageSetId = windowScope.Id;
             switch (settings.SelectionHint)
             {
-                case SelectionHint.Viewport:
+                case SelectionHint.CurrentView:
                     settings.UpdateFromScope(windowScope);
                     UpdateSelectionFromViewport(stackViewModel, ref settings);
                     break;
 
-                case SelectionHint.Plane:
+                case SelectionHint.CurrentPlane:
                     settings.UpdateFromScope(windowScope);
                     UpdateSelectionFromPlane(stackViewModel, ref settings);
                     break;
 
-                case SelectionHint.Frame:
+                case SelectionHint.CurrentTimePoint:
                     settings.UpdateFromScope(windowScope);
                     UpdateSelectionFromFrame(stackViewModel, ref settings);
                     break;
 
-                case SelectionHint.All:
+                case SelectionHint.CurrentImageSet:
                     settings.UpdateFromScope(windowScope);
                     break;
 
@@ -797,7 +797,7 @@ namespace calnera.analysisui.settings
                 return;
 
             if (m_operation == null || m_viewerContext == null ||
-                m_operation.Adapter.State == OperationState.Executing ||
+                m_operation.Adapter.State == OperationState.Running ||
                 m_operation.Adapter.State == OperationState.Finished)
             {
                 return;
@@ -816,22 +816,22 @@ namespace calnera.analysisui.settings
 
             switch (settings.SelectionHint)
             {
-                case SelectionHint.Viewport:
+                case SelectionHint.CurrentView:
                     settings.UpdateFromScope(windowScope);
                     UpdateSelectionFromViewport(stackViewModel, ref settings);
                     break;
 
-                case SelectionHint.Plane:
+                case SelectionHint.CurrentPlane:
                     settings.UpdateFromScope(windowScope);
                     UpdateSelectionFromPlane(stackViewModel, ref settings);
                     break;
 
-                case SelectionHint.Frame:
+                case SelectionHint.CurrentTimePoint:
                     settings.UpdateFromScope(windowScope);
                     UpdateSelectionFromFrame(stackViewModel, ref settings);
                     break;
 
-                case SelectionHint.All:
+                case SelectionHint.CurrentImageSet:
                     settings.UpdateFromScope(windowScope);
                     break;
             }

@@ -88,7 +88,7 @@ namespace calnera.analysisui.viewpanel
             var factory = document.GetObjectStoreFactory().GetAggregationStoreFactory();
             try
             {
-                PipelineId pipelineId = pipelineDescriptor.PipelineId;
+                long pipelineId = pipelineDescriptor.PipelineId;
                 string currentPipelineHash = pipelineDescriptor.ConfigurationHash;
                 using (var commands = factory.CreateCommands())
                 {

@@ -23,7 +23,6 @@ using Images = calnera.analysisui.Resources.OperationPartResources;
 using CalneraImages = TeltaTec.Resources.Images;
 using CalneraImages16 = TeltaTec.Resources.Images16;
 
-using Resources = calnera.analysisui.Resources.ResourceStrings;
 using calnera.browser.menus;
 using calnera.browser;
 using calnera.browser.ui;
@@ -32,6 +31,7 @@ using calnera.browser.ui;
 
 namespace calnera.analysisui.viewpanel
 {
+using Resources = calnera.analysisui.Resources.ResourceStrings;
 	[System.ComponentModel.DesignerCategoryAttribute("Generic")]
 	class AnalysisHeader : OperationViewPartToolStrip
 	{
@@ -416,7 +416,7 @@ namespace calnera.analysisui.viewpanel
 
 		private void OnSettingsClick(object sender, EventArgs e)
 		{
-			PreferencePageRegistry.ShowPreferencesDialog("Analysis");
+			BrowserUI.PreferencePageRegistry.ShowPreferencesDialog("Analysis");
 		}
 
 		private void OnImportClick(object sender, EventArgs e)
@@ -479,7 +479,7 @@ namespace calnera.analysisui.viewpanel
 				// add all menu items of menu toolbar analysisPanel.contextMenu
 				if (manager != null)
 				{
-					var context = ViewerManager.getActiveViewerContext();
+					var context = BrowserUI.ViewerManager.getActiveViewerContext();
 
 					var toolbar = new MenuToolBar
 					{
@@ -503,7 +503,7 @@ namespace calnera.analysisui.viewpanel
 			// add all menu items of menu toolbar analysisPanel.contextMenu
 			if (manager != null)
 			{
-				var context = ViewerManager.getActiveViewerContext();
+				var context = BrowserUI.ViewerManager.getActiveViewerContext();
 
 				var toolbar = new MenuToolBar
 				{

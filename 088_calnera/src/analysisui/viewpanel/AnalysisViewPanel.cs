@@ -261,7 +261,7 @@ namespace calnera.analysisui.viewpanel
             // - in this situation the parent might be a results operation (another display will be shown)
             if (opAdapter != null &&
                 outputPort?.Storage != null &&
-                opAdapter.State == OperationState.completed &&
+                opAdapter.State == OperationState.Finished &&
                 opAdapter != m_experiment.VoxelOutputOperation)
             {
                 InternalShowVoxelOutput(opAdapter, outputPort.Storage);
@@ -784,7 +784,8 @@ namespace calnera.analysisui.viewpanel
                     // listener and adapter registration happen either way, and disposal only
                     // undoes them for locked documents.
                     ViewerDocumentLock viewerDocumentLock = new ViewerDocumentLock(m_viewerContext, document) { Label = "Analysis UI: " + args.OperationAdapter.Name };
-                    if (Browser.DocumentHandler.Acquire(viewerDocumentLock))
+                    Browser.DocumentHandler.Acquire(viewerDocumentLock);
+                    if (viewerDocumentLock.IsAcquired)
                         m_documentLockList.Add(new AnalysisUIDocumentLock(viewerDocumentLock, args.OperationAdapter));
 
                     document.CommandStackChanged += handleCommandStackChanged;
@@ -838,7 +839,7 @@ namespace calnera.analysisui.viewpanel
                 Extent resultExtent = voxelResult?.GetPrimaryOutputPort().Extent;
                 // In Output mode, the selection channels that a result channel replaces (matched
                 // by OriginalId) are dropped, and the result channels are added.
-                if (voxelResult.Mode == VoxelResultMode.Output)
+                if (voxelResult.Mode == VoxelResultMode.Replace)
                 {
                     var selectionOperation = Compatibility.GetSelectionOperation(m_experiment.Pipeline);
                     return selectionOperation.OutputPorts[1].Extent.Channels.Where(channel => resultExtent.Channels
@@ -1098,7 +1099,7 @@ namespace calnera.analysisui.viewpanel
                 }
                 if (displayChannels != null && displayChannels.Length > 0)
                 {
-                    StackViewModelCommands.SetChannelVisibility(m_experimentViewerContext, displayChannels);
+                    StackViewModelCommands.SetChannelVisibility(m_experimentViewerContext, displayChannels.Select(c => (int)c).ToArray());
                 }
             }
 

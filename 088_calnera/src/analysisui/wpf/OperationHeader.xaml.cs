@@ -44,7 +44,7 @@ public partial class OperationHeader : UserControl
         {
             // Results are shown only for runs that finished successfully or were cancelled, and
             // only when the view model permits it.
-            if (operationViewModel.State == OperationState.Successful || operationViewModel.State == OperationState.Cancelled)
+            if (operationViewModel.State == OperationState.Finished || operationViewModel.State == OperationState.Cancelled)
             {
                 if (operationViewModel.CanShowResult)
                 {

@@ -459,14 +459,14 @@ namespace calnera.analysisui.wpf
             using (OutputConfigurationDialog dlg = new())
             {
                 // owner is null, so the dialog is not parented to a window.
-                if (dlg.Initialize(owner: null, m_adapter.Operation)
+                if (dlg.Initialize(settingsControl: null, m_adapter.Operation)
                     && dlg.ShowDialog(owner: null) == System.Windows.Forms.DialogResult.OK)
                 {
                     Dictionary<string, OutputItemModel> outputItems = dlg.GetOutputItemDictionary();
 
                     // Only outputs whose Id appears in the dialog's dictionary are updated; the
                     // others stay as they were.
-                    foreach (OutputIdentifier oi in m_adapter.Operation.OutputPorts.SelectMany(port => port.GetOutputs()))
+                    foreach (OutputIdentifier oi in m_adapter.Operation.OutputPorts.SelectMany(port => port.GetOutputs(false)))
                     {
                         if (outputItems.TryGetValue(oi.Id, out OutputItemModel? item))
                         {
@@ -540,8 +540,8 @@ namespace calnera.analysisui.wpf
             // and renaming are disabled until the state leaves Success.
             switch (m_adapter.State)
             {
-                case OperationState.Success:
-                case OperationState.Success_With_Changes:
+                case OperationState.Finished:
+                case OperationState.Cancelled:
                     IsEnabled = false;
                     RemoveCmd.SetCanExecute(false);
                     ConfigOutputCmd.SetCanExecute(false);
@@ -581,9 +581,9 @@ namespace calnera.analysisui.wpf
             }
 
             State = m_adapter.State;
-            CanRevert = State == OperationState.Success_With_Changes;
-            CanShowResult = State == OperationState.Success
-                        || State == OperationState.Success_With_Changes;
+            CanRevert = State == OperationState.Cancelled;
+            CanShowResult = State == OperationState.Finished
+                        || State == OperationState.Cancelled;
 
             UpdateObjectColor();
         }
@@ -597,19 +597,19 @@ namespace calnera.analysisui.wpf
                 // Random colour settings are ignored. For example, settings {Random, Custom red}
                 // count as a single Custom red.
                 ColorSettings[] colorSettings = m_adapter.Operation.GetColorSettings()
-                                                                .Where(setting => setting.ColorMode != ColorMode.RandomColor).ToArray();
+                                                                .Where(setting => setting.ColorMode != ColorMode.RANDOM).ToArray();
 
                 if (colorSettings.Length == 0)
                 {
                     OutputColor = Colors.Transparent;
-                    OutputColorMode = ColorMode.Auto;
+                    OutputColorMode = ColorMode.ORIGINAL;
                 }
                 else if (colorSettings.Select(setting => setting.ColorMode).Distinct().Count() > 1
-                    || (colorSettings[0].ColorMode == ColorMode.CustomColor
+                    || (colorSettings[0].ColorMode == ColorMode.CUSTOM
                         && colorSettings.Select(setting => setting.Color).Distinct().Count() > 1))
                 {
                     OutputColor = Colors.Transparent;
-                    OutputColorMode = ColorMode.MultiColor;
+                    OutputColorMode = ColorMode.MULTICLASS;
                 }
                 else
                 {

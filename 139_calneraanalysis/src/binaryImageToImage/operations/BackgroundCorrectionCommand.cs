@@ -5,15 +5,15 @@ using calnera.analysis.core;
 using calnera.analysis.imageProcessing.filters;
 using calnera.analysis.imageProcessing.processing;
 using calnera.analysis.imageProcessing.utils;
-using calnera.analysis.operation.service.support;
-using calnera.analysis.operation.service.support.factory;
+// using calnera.analysis.operation.service.support; (no such namespace; nothing of it is used here)
+// using calnera.analysis.operation.service.support.factory; (no such namespace; nothing of it is used here)
 using calnera.browser;
 using static calnera.Browser;
 using calnera.browser.commands;
 using calnera.browser.jobs;
 using calnera.browser.labelprovider;
 using calnera.ImageAbstraction;
-using calnera.Processing.Color;
+// using calnera.Processing.Color; (no such namespace; nothing of it is used here)
 using imagecore.interop;
 using Microsoft.Extensions.Logging;
 

@@ -5,7 +5,7 @@ using calnera.analysis.imageProcessing.processing;
 using calnera.analysis.imageProcessing.strategies;
 using calnera.analysis.imageProcessing.utils;
 using calnera.analysis.imageToImage.processing;
-using calnera.analysis.operation.service.support.factory;
+// using calnera.analysis.operation.service.support.factory; (no such namespace; nothing of it is used here)
 using calnera.analysis.preview;
 using calnera.browser;
 using calnera.browser.commands;

@@ -3,22 +3,22 @@ using System.Collections.Generic;
 using System.Linq;
 using calnera.analysis.core;
 using calnera.ImageAbstraction;
-using calnera.ImageAbstraction.Processing;
+// using calnera.ImageAbstraction.Processing; (no such namespace; nothing of it is used here)
 using calnera.analysis.imageProcessing;
 using calnera.analysis.imageToImage;
 using calnera.analysis.imageProcessing.processing;
 using calnera.analysis.imageProcessing.strategies;
-using calnera.ImageAbstraction.Parameters.ModParameters;
-using calnera.ImageAbstraction.Parameters;
+// using calnera.ImageAbstraction.Parameters.ModParameters; (no such namespace; nothing of it is used here)
+// using calnera.ImageAbstraction.Parameters; (no such namespace; nothing of it is used here)
 using calnera.analysis.imageProcessing.filters;
 using calnera.analysis.imageProcessing.utils;
-using Extensions;
+// using Extensions; (no such namespace; nothing of it is used here)
 using calnera.analysis.preview;
 
-using calnera.ImageAbstraction.Parameters.HierarchyParameters;
-using calnera.ImageAbstraction.Configuration;
-using calnera.Controls;
-using calnera.ImageAbstraction.Gradients;
+// using calnera.ImageAbstraction.Parameters.HierarchyParameters; (no such namespace; nothing of it is used here)
+// using calnera.ImageAbstraction.Configuration; (no such namespace; nothing of it is used here)
+// using calnera.Controls; (no such namespace; nothing of it is used here)
+// using calnera.ImageAbstraction.Gradients; (no such namespace; nothing of it is used here)
 using imagecore.interop;
 using System.Drawing;
 using calnera.analysis.imageToImage.processing;

@@ -56,7 +56,7 @@ namespace calnera.browser
     }
 
     /// <summary>The lock a viewer holds on the document it shows.</summary>
-    public class ViewerDocumentLock : DocumentLock
+    public partial class ViewerDocumentLock : DocumentLock
     {
         public ViewerDocumentLock(ViewerContext viewerContext) : base(viewerContext.getDocument())
         {

@@ -71,7 +71,7 @@ namespace calnera.browser
         bool Close(bool force);
     }
 
-    public abstract class ViewPanelDescriptor
+    public abstract partial class ViewPanelDescriptor
     {
         public string Id { get; set; }
 

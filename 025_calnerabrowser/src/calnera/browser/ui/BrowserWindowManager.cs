@@ -8,7 +8,7 @@ namespace calnera.browser.ui
     /// Opens the program's dialogs and windows over the main window and keeps the tool windows
     /// owned by it.
     /// </summary>
-    public class BrowserWindowManager
+    public partial class BrowserWindowManager
     {
         private int m_openModalWindows;
 

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 namespace calnera.browser.ui
 {
     /// <summary>A window of the program.</summary>
-    public interface IBrowserWindow
+    public partial interface IBrowserWindow
     {
         Form GetForm();
     }

@@ -7,7 +7,7 @@ namespace calnera.browser
     /// The view panels shown beside the viewers of the viewer manager: shown on request from the
     /// registered view panels, closed when they are hidden or their viewer closes.
     /// </summary>
-    public static class ViewPanelExtensions
+    public static partial class ViewPanelExtensions
     {
         private static readonly ConditionalWeakTable<ViewerManager, Dictionary<ViewerContext, Dictionary<string, IViewPanel>>> s_panels =
             new ConditionalWeakTable<ViewerManager, Dictionary<ViewerContext, Dictionary<string, IViewPanel>>>();

@@ -163,7 +163,7 @@ namespace calnera.browser
         public bool closeViewer(Viewer viewer)
         {
             ViewerContext viewerContext = viewer.getViewerContext();
-            if (!viewerContext.closeDocument())
+            if (!viewerContext.OnViewerContextClosing() || !viewerContext.closeDocument())
             {
                 return false;
             }

@@ -83,10 +83,10 @@ namespace calnera.analysis.ui.settings
         /// between them.
         /// </summary>
         private static readonly SelectionHint[] s_hints = {
-            SelectionHint.Viewport,
-            SelectionHint.Plane,
-            SelectionHint.Frame,
-            SelectionHint.Scope,
+            SelectionHint.CurrentView,
+            SelectionHint.CurrentPlane,
+            SelectionHint.CurrentTimePoint,
+            SelectionHint.CurrentImageSet,
             SelectionHint.Custom };
 
         private bool m_isUpdatingUIControls = false;
@@ -569,7 +569,7 @@ namespace calnera.analysis.ui.settings
                 // Include Z is offered only when scaling down and more than one plane is selected;
                 // cropping only at full resolution and not in image set mode.
                 m_includeZ.Enabled = m_operation.Scaling < 1 && lastPlane > firstPlane;
-                m_cropInputData.Enabled = m_operation.Scaling >= 1.0 && m_operation.SelectionHint != SelectionHint.Scope;
+                m_cropInputData.Enabled = m_operation.Scaling >= 1.0 && m_operation.SelectionHint != SelectionHint.CurrentImageSet;
             }
             catch
             {
@@ -638,22 +638,22 @@ namespace calnera.analysis.ui.settings
 
                 switch (settings.SelectionHint)
                 {
-                    case SelectionHint.Viewport:
+                    case SelectionHint.CurrentView:
                         settings.UpdateFromScope(stackViewModel.getScope());
 
                         UpdateSelectionFromViewport(stackViewModel, ref settings);
                         break;
-                    case SelectionHint.Plane:
+                    case SelectionHint.CurrentPlane:
                         settings.UpdateFromScope(stackViewModel.getScope());
 
                         UpdateSelectionFromPlane(stackViewModel, ref settings);
                         break;
-                    case SelectionHint.Frame:
+                    case SelectionHint.CurrentTimePoint:
                         settings.UpdateFromScope(stackViewModel.getScope());
 
                         UpdateSelectionFromFrame(stackViewModel, ref settings);
                         break;
-                    case SelectionHint.Scope:
+                    case SelectionHint.CurrentImageSet:
                         settings.UpdateFromScope(stackViewModel.getScope());
                         break;
                     default:
@@ -961,7 +961,7 @@ namespace calnera.analysis.ui.settings
             m_includeZ.Enabled = m_operation.Scaling < 1 && lastPlane > firstPlane;
 
             m_cropInputData.Checked = m_operation.CropToBounds;
-            m_cropInputData.Enabled = m_operation.Scaling >= 1.0 && m_operation.SelectionHint != SelectionHint.Scope;
+            m_cropInputData.Enabled = m_operation.Scaling >= 1.0 && m_operation.SelectionHint != SelectionHint.CurrentImageSet;
 
             var scopeDescriptors = ScopeLabelProvider.GetAllScopeDescriptors(m_experiment.SourceDocument, true);
 

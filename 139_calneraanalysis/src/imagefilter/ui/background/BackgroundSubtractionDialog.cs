@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using calnera.analysis.ui;
 using calnera.browser.jobs;
 using calnera.browser.labelprovider;
-using calnera.utilities.dataexplorer;
+// using calnera.utilities.dataexplorer; (no such namespace; nothing of it is used here)
 using BrowserControls;
 using BrowserControls.Dialogs;
 

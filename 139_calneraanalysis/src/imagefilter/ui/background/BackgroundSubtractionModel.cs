@@ -6,7 +6,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
 using calnera.ImageAbstraction;
-using calnera.ImageAbstraction.Image;
+// using calnera.ImageAbstraction.Image; (no such namespace; nothing of it is used here)
 using calnera.analysis.core;
 using calnera.processing.execution;
 using calnera.analysis.binaryImageToImage.operations;

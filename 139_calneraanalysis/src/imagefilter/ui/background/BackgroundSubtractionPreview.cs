@@ -5,12 +5,12 @@ using System.Drawing.Imaging;
 using System.Windows.Forms;
 using System.ComponentModel;
 using calnera.ImageAbstraction;
-using calnera.ImageAbstraction.Image;
+// using calnera.ImageAbstraction.Image; (no such namespace; nothing of it is used here)
 using calnera.analysis.core;
 using calnera.analysis.binaryImageToImage.operations;
-using calnera.analysis.binaryImageToImage.segmentation.components;
+// using calnera.analysis.binaryImageToImage.segmentation.components; (no such namespace; nothing of it is used here)
 using calnera.browser.jobs;
-using calnera.Controls;
+// using calnera.Controls; (no such namespace; nothing of it is used here)
 
 namespace calnera.analysis.imagefilter.ui.background
 {

@@ -2,12 +2,12 @@ using System.Windows.Forms;
 using static calnera.BrowserUI;
 using calnera.browser;
 using calnera.browser.commands;
-using calnera.Common.ViewBase;
+// using calnera.Common.ViewBase; (no such namespace; nothing of it is used here)
 using calnera.ImageAbstraction;
 using calnera.browser.labelprovider;
 using calnera.units;
 using calnera.processing.settings;
-using calnera.browser.desktop;
+// using calnera.browser.desktop; (no such namespace; nothing of it is used here)
 using calnera.analysis.binaryImageToImage.operations;
 
 namespace calnera.analysis.imagefilter.ui.background

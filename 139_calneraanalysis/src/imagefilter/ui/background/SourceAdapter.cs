@@ -6,11 +6,11 @@ using System.Windows.Forms;
 using calnera.browser;
 using calnera.units;
 using calnera.ImageAbstraction;
-using calnera.browser.desktop;
+// using calnera.browser.desktop; (no such namespace; nothing of it is used here)
 using calnera.analysis.binaryImageToImage.operations;
 using calnera.browser.labelprovider;
 using calnera.processing.settings;
-using calnera.processing.Interop.serviceLocator;
+// using calnera.processing.Interop.serviceLocator; (no such namespace; nothing of it is used here)
 
 namespace calnera.analysis.imagefilter.ui.background
 {
