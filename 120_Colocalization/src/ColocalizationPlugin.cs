@@ -32,7 +32,7 @@ namespace Colocalization
             // This id must equal the string ShowPaletteAction opens, or the menu entry finds no
             // palette.
             var id = "colocalization.palette.coloc";
-            var panel = new PanelDescriptor(
+            var panel = new ColocPanelDescriptor(
                 id,
                 "Colocalization",
                 "Analysis",

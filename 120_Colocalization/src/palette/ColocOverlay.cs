@@ -77,9 +77,9 @@ namespace Colocalization.palette
 		public void SwitchToViewerContext(ViewerContext? newViewerContext)
 		{
 			// Remove existing overlay figure
-			if (m_overlayFigure is not null && m_overlayFigure.Parent is not null)
+			if (m_overlayFigure is not null && m_overlayFigure.Layer is not null)
 			{
-				CompoundFigure parent = m_overlayFigure.Parent;
+				calnera.browser.drawing.Layer parent = m_overlayFigure.Layer;
 				parent.remove(m_overlayFigure);
 				parent.update();
 			}
@@ -107,7 +107,7 @@ namespace Colocalization.palette
 
 			// Get LayeredPane:
 
-			calnera.browser.drawing.LayeredPane? layeredPane = ViewerManager.getLayeredPane(newViewerContext);
+			calnera.browser.drawing.LayeredPane? layeredPane = calnera.BrowserUI.ViewerManager.getLayeredPane(newViewerContext);
 			if (layeredPane is null)
 			{
 				return;
@@ -161,8 +161,8 @@ namespace Colocalization.palette
 		{
 			switch(e.PropertyName)
 			{
-				case nameof(Colocalization.data.ColocalizationInfo.ChannelX):
-				case nameof(Colocalization.data.ColocalizationInfo.ChannelY):
+				case nameof(Colocalization.data.ColocalizationInfo.SourceRegion):
+				case nameof(Colocalization.data.SourceRegion.ChannelY):
 					UpdateOverlay();
 					break;
 			}

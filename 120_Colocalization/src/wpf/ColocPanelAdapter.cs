@@ -267,10 +267,10 @@ namespace Colocalization.wpf
                 if(region.Scope is null)
                     return;
 
-                if(region.Scope.PixelType == PixelType.UNDEFINED)
+                if(region.Scope.PixelType == PixelType.Undefined)
                     return;
 
-                if(!args.IncludesChange(ColorSettingsEventArgs.ChangedSettings.PixelValueRange))
+                if(!args.IncludesChange(ColorSettingsEventArgs.ChangedSettings.Range))
                     return;
 
                 if(region.Scope != args.Image)
@@ -566,7 +566,7 @@ namespace Colocalization.wpf
             // The selection dialog edits the view model directly, so Cancel must revert those
             // changes explicitly.
             if(BrowserUI.WindowManager.showDialog(dialog) == WINFORMS.DialogResult.OK)
-                dialog.ApplySelection();
+                dialog.ApplySelection(false);
             else
                 dialog.RevertSelection();
         }
@@ -689,7 +689,7 @@ namespace Colocalization.wpf
             }
 
             job.RemoveOffset = dialog.RemoveOffset;
-            job.ChannelMode = dialog.UseSourceChannel ? ExportChannelModes.Source : ExportChannelModes.Coloc;
+            job.ChannelMode = dialog.UseSourceChannel ? ExportChannelModes.SourceChannel : ExportChannelModes.ConstantValue;
             job.InvertMask = dialog.InvertMask;
 
             Browser.JobManager.schedule(job, JobSchedulingFlags.UI);

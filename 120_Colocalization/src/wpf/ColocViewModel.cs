@@ -3,6 +3,7 @@ using System.Windows.Media;
 using calnera;
 using calnera.ImageAbstraction;
 using calnera.browser;
+using calnera.shareui.controls;
 using Colocalization.data;
 using Colocalization.palette;
 
@@ -243,20 +244,20 @@ internal class ColocViewModel : ColocalizationInfo
 
     #region Commands
     
-    public ICommand? OverlayColorCommand { get; init; }
+    public ICommand? OverlayColorCommand { get; set; }
     
-    public ICommand? CreateColocChannelCommand { get; init; }
+    public ICommand? CreateColocChannelCommand { get; set; }
     
-    public ICommand? SetEditModeCommand { get; init; }
+    public ICommand? SetEditModeCommand { get; set; }
     
-    public ICommand? EditValuesCommand { get; init; }
+    public ICommand? EditValuesCommand { get; set; }
     
-    public ICommand? SaveHistogramCommand { get; init; }
+    public ICommand? SaveHistogramCommand { get; set; }
     
-    public ICommand? ExportStatisticsCommand { get; init; }
+    public ICommand? ExportStatisticsCommand { get; set; }
     
-    public ICommand? SetThresholdCommand { get; init; }
+    public ICommand? SetThresholdCommand { get; set; }
     
-    public ICommand? SetInputRegionCommand { get; init; }
+    public ICommand? SetInputRegionCommand { get; set; }
     #endregion // Commands
 }

@@ -283,7 +283,7 @@ namespace calnera.browser
     }
 
     /// <summary>The display settings of a channel (or all channels) changed.</summary>
-    public class ColorSettingsEventArgs : ScopeEventArgs
+    public partial class ColorSettingsEventArgs : ScopeEventArgs
     {
         public const int ALL_CHANNELS = -1;
 
