@@ -739,7 +739,7 @@ namespace calnera.analysisui.aggregation
         private void SelectFeature_Execute()
         {
             // A WinForms modal dialog. It is disposed when this method returns.
-            using var dialog = new SingleFeatureSelectionDialog(SelectedTag, m_parent.FeatureTreeViewDefinition, m_parent.FeatureDescriptors);
+            using var dialog = new SingleFeatureSelectionDialog();
 
             // A click on a node selects that feature and closes the dialog at once. A click on a
             // node that gives no item keeps the dialog open.

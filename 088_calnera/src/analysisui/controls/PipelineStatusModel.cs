@@ -27,7 +27,9 @@ namespace calnera.analysisui.controls
     /// <summary>
     /// State of the pipeline status strip: what the runner does (running, stopping, resetting,
     /// reverting), else the results of the executed operations (error, warning, finished) or
-    /// ready to run; the step text counts the executed operations of the pipeline.
+    /// ready to run. The runner runs every operation before the last one (the end of the
+    /// pipeline) and leaves the next one active, so the step text is the active operation's
+    /// index out of the operations before the last.
     /// </summary>
     internal class PipelineStatusModel : IDisposable
     {
@@ -143,13 +145,12 @@ namespace calnera.analysisui.controls
         {
             var pipeline = m_experiment?.Pipeline;
             var details = new List<PipelineStatusEntry>();
-            int executed = 0;
+            int steps = pipeline != null ? Math.Max(pipeline.Count - 1, 0) : 0;
+            int done = pipeline != null ? Math.Max(pipeline.ActiveOperationIndex, 0) : 0;
             if (pipeline != null)
             {
                 foreach (OperationAdapter adapter in pipeline.Items)
                 {
-                    if (adapter.IsExecuted)
-                        executed++;
                     var result = adapter.LastResult;
                     if (result != null && (result.IsError || result.HasWarning))
                         details.Add(new PipelineStatusEntry(adapter.Identifier, adapter.Name, result.Message, result.IsError));
@@ -163,7 +164,7 @@ namespace calnera.analysisui.controls
                 Status = PipelineStatus.Error;
             else if (details.Count > 0)
                 Status = PipelineStatus.Warning;
-            else if (pipeline != null && pipeline.Count > 0 && executed == pipeline.Count)
+            else if (steps > 0 && done == steps)
                 Status = PipelineStatus.Finished;
             else
                 Status = PipelineStatus.ReadyToRun;
@@ -183,7 +184,7 @@ namespace calnera.analysisui.controls
                 case PipelineStatus.Finished: StatusText = "Finished"; break;
                 default: StatusText = "Ready to run"; break;
             }
-            StepText = pipeline != null ? executed + "/" + pipeline.Count : null;
+            StepText = pipeline != null ? done + "/" + steps : null;
             UpdateUIRequested?.Invoke(this, EventArgs.Empty);
         }
     }

@@ -68,7 +68,7 @@ namespace calnera.analysisui.dialogs
             // 
             dialogButtonPanel.Controls.Add(m_cancelButton);
             dialogButtonPanel.Controls.Add(m_upgradeButton);
-            dialogButtonPanel.BorderStyle = BrowserControls.DialogButtonPanel.DialogButtonPanelBorderStyle.DarkBorder;
+            dialogButtonPanel.BorderStyle = BrowserControls.DialogButtonPanel.DialogButtonPanelBorderStyle.Double;
             dialogButtonPanel.Location = new System.Drawing.Point(0, 199);
             dialogButtonPanel.Name = "buttonPanel";
             dialogButtonPanel.Padding = new System.Windows.Forms.Padding(11, 10, 11, 10);

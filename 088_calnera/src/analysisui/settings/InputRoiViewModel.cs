@@ -957,7 +957,7 @@ namespace calnera.analysisui.settings
             {
                 ChannelSettings channelSettings = image.GetChannelSettings(channel.Id);
                 channel.Name = ChannelLabelProvider.GetLabel(image, channel.Id);
-                channel.ChannelColor = channelSettings.Gradient.CreateBrush(true);
+                channel.ChannelColor = calnera.shareui.controls.GradientBrushes.CreateBrush(channelSettings.Gradient, true, 32);
             }
 
             // Channels stored in the operation but absent from the image are kept as placeholders

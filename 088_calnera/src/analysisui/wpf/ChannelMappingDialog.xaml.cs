@@ -66,7 +66,7 @@ namespace calnera.analysisui.wpf
 			Channel = channel;
 			// The brush is built once here; a later change to the channel's gradient is not
 			// reflected.
-			Gradient = calnera.browser.GradientExtensions.CreateBrush( channel.Gradient, true, 21 );
+			Gradient = calnera.shareui.controls.GradientBrushes.CreateBrush( channel.Gradient, true, 21 );
 		}
 
 		public ChannelIdentifier Channel { get; }

@@ -10,6 +10,7 @@ using static calnera.Browser;
 using calnera.browser.jobs;
 using calnera.browser.labelprovider;
 using ScopeDescriptor = calnera.browser.labelprovider.ScopeDescriptor;
+using MessageBox = System.Windows.Forms.MessageBox;
 using calnera.ImageAbstraction;
 using BrowserControls;
 using ContainerApps.AiModels;

@@ -123,23 +123,23 @@ namespace calnera.analysis.ui.dialogs
                 // select correct radio button
                 switch (operation.Mode)
                 {
-                    case VoxelResultMode.ModeTempDocument:
+                    case VoxelResultMode.TempDocument:
                         dialog.SelectedOption = OptionTempFile;
                         break;
 
-                    case VoxelResultMode.ModeNewDocument:
+                    case VoxelResultMode.NewDocument:
                         dialog.SelectedOption = OptionNewFile;
                         break;
 
-                    case VoxelResultMode.ModeNewScope:
+                    case VoxelResultMode.NewImageSet:
                         dialog.SelectedOption = OptionNewScope;
                         break;
 
-                    case VoxelResultMode.ModeReplace:
+                    case VoxelResultMode.Replace:
                         dialog.SelectedOption = OptionReplace;
                         break;
 
-                    case VoxelResultMode.ModeNewChannels:
+                    case VoxelResultMode.NewChannels:
                         dialog.SelectedOption = OptionNewChannels;
                         break;
                 }
@@ -154,30 +154,30 @@ namespace calnera.analysis.ui.dialogs
                     switch (dialog.SelectedOption)
                     {
                         case OptionTempFile:
-                            operation.Mode = VoxelResultMode.ModeTempDocument;
+                            operation.Mode = VoxelResultMode.TempDocument;
                             // Because the path is cleared, switching back to New Document later
                             // generates a fresh name.
                             operation.OutputFilePath = null; // reset output file when going to preview
                             break;
 
                         case OptionNewFile:
-                            operation.Mode = VoxelResultMode.ModeNewDocument;
+                            operation.Mode = VoxelResultMode.NewDocument;
                             operation.OutputFilePath = dialog.FileName;
                             break;
 
                         case OptionNewScope:
-                            operation.Mode = VoxelResultMode.ModeNewScope;
+                            operation.Mode = VoxelResultMode.NewImageSet;
                             // Only this mode stores the image set name. The other modes keep the
                             // previous name and file path.
                             operation.OutputImageSetName = dialog.NewScopeName;
                             break;
 
                         case OptionReplace:
-                            operation.Mode = VoxelResultMode.ModeReplace;
+                            operation.Mode = VoxelResultMode.Replace;
                             break;
 
                         case OptionNewChannels:
-                            operation.Mode = VoxelResultMode.ModeNewChannels;
+                            operation.Mode = VoxelResultMode.NewChannels;
                             break;
                     }
                 }
@@ -196,14 +196,14 @@ namespace calnera.analysis.ui.dialogs
                 return;
             }
 
-            if (!document.ImageContainer.IsModificationAllowed(Modifications.AddChannel))
+            if (!document.ImageContainer.IsModificationAllowed(Modifications.SizeC))
                 m_optionsPart.Buttons[OptionNewChannels].Enabled = false;
 
-            if (!document.ImageContainer.IsModificationAllowed(Modifications.AddScope))
+            if (!document.ImageContainer.IsModificationAllowed(Modifications.SizeS))
                 m_optionsPart.Buttons[OptionNewScope].Enabled = false;
 
             // Replace Original requires that Roi modifications are allowed.
-            if (!document.ImageContainer.IsModificationAllowed(Modifications.Roi))
+            if (!document.ImageContainer.IsModificationAllowed(Modifications.ImageData))
                 m_optionsPart.Buttons[OptionReplace].Enabled = false;
 
             // Clearing the selection raises SelectedIndexChanged, which disables Finish until the
