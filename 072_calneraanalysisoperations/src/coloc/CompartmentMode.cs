@@ -13,5 +13,6 @@ namespace calnera.analysisoperations.coloc
 		Inside = 1,
 		Intersecting = 2,
 		Close = 4,
+		InsideIntersecting = Inside | Intersecting, InsideClose = Inside | Close, IntersectingClose = Intersecting | Close, InsideIntersectingClose = Inside | Intersecting | Close, // the combinations the compartment editor names
 	}
 }

@@ -223,13 +223,13 @@ internal class CompartmentViewModel
                 return true;
             }
 
-            if (Inputs[i].Settings.Modes.HasFlag(CompartmentMode.Overlap) &&
+            if (Inputs[i].Settings.Modes.HasFlag(CompartmentMode.Intersecting) &&
                 Inputs[i].Settings.ProvideOverlapAsFeature)
             {
                 return true;
             }
 
-            if (Inputs[i].Settings.Modes.HasFlag(CompartmentMode.Distance) &&
+            if (Inputs[i].Settings.Modes.HasFlag(CompartmentMode.Close) &&
                 Inputs[i].Settings.ProvideDistanceAsFeature)
             {
                 return true;

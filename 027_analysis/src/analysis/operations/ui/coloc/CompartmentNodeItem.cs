@@ -5,6 +5,7 @@ using calnera.analysis.core;
 using analysis.operations.ui.Properties;
 
 namespace analysis.operations.ui.coloc {
+using Resources = analysis.operations.ui.Properties.Resources;
     /// <summary>
     /// Row model for one node in the compartment tree: its input, indent depth, mode icon and
     /// description, and flags for the editing actions.

@@ -142,7 +142,7 @@ namespace analysis.operations.ui.coloc
 		{
 			// Touching, Inside and Intersecting are independent flags, so any combination can be
 			// true together.
-			CompartmentModeClose = mode.HasFlag(CompartmentMode.Touching);
+			CompartmentModeClose = mode.HasFlag(CompartmentMode.Close);
 			CompartmentModeInside = mode.HasFlag(CompartmentMode.Inside);
 			CompartmentModeIntersecting = mode.HasFlag(CompartmentMode.Intersecting);
 		}

@@ -143,8 +143,8 @@ namespace analysis.operations.ui.coloc
 
             switch (m_operation.Adapter.State)
             {
-                case OperationState.Executing:
-                case OperationState.Executed:
+                case OperationState.Running:
+                case OperationState.Finished:
                     return;
                 default:
                     break;
