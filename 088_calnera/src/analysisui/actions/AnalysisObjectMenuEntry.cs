@@ -55,7 +55,7 @@ class AnalysisObjectMenuEntry : IMenuToolbarEntry
         // FeatureFilterValueOp only for simple types and tags
         var type = feat.GetValueType(pos);
         // Allows Int, Float and Bool values, plus any value of the tags feature.
-        if (type is not Int and not Float and not Bool && feat.Id != "calnera.analysis.features.tags")
+        if (type is not Int and not Float and not ValueDataType.Boolean && feat.Id != "calnera.analysis.features.tags")
             return;
 
         // No menu item is added if the FeatureFilter operation is not registered.
