@@ -6,7 +6,7 @@ using calnera.analysisui.Resources;
 using calnera.analysisui.wpf;
 using calnera.browser;
 using calnera.browser.menus;
-using BrowserControls.Util;
+// using BrowserControls.Util; (no such namespace; nothing of it is used here)
 using System.Windows.Forms;
 using System.Windows.Interop;
 
@@ -47,7 +47,7 @@ abstract class BatchAnalysisAction : UIContributionInfo
             var interopHelper = new WindowInteropHelper(dialog);
             // Sets the native owner handle so the WPF dialog stays modal above the WinForms main
             // window.
-            var mainWindow = (Form)((Browser.IBrowserWindow)BrowserUI.WindowManager.GetActiveBrowserWindow()).GetForm();
+            var mainWindow = (Form)((calnera.browser.ui.IBrowserWindow)BrowserUI.WindowManager.GetActiveBrowserWindow()).GetForm();
             interopHelper.Owner = mainWindow.Handle;
 
             var result = dialog.ShowDialog();

@@ -33,7 +33,7 @@ using System.Windows;
 using calnera.analysisui.actions;
 using calnera.analysisoperations.aggregatefeatures;
 // using calnera.Units; (no such namespace; nothing of it is used here)
-using BrowserUI = calnera.browser.BrowserUI;
+using BrowserUI = calnera.BrowserUI;
 
 using calnera.analysisui.jobs;
 
@@ -423,11 +423,11 @@ namespace calnera.analysisui.controls
             var featureIds = new List<string>();
             bool hasTracking = false;
             bool hasAggregation = false;
-            var trackOutput = new[] { (int)calnera.analysis.core.ObjectTypes.Tracks };
+            var trackOutput = new[] { calnera.objectstore.ObjectTypes.Track };
 
             // Relies on StorageType values being ordered so that a larger value means a richer
             // storage kind; the result windows open only when this reaches Voxel.
-            StorageType highestStorageType = StorageType.None;
+            StorageType highestStorageType = StorageType.Undefined;
 
             for (int i = 1; i < activeOp; i++)
             {
