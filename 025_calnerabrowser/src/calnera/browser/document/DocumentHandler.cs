@@ -117,13 +117,20 @@ namespace calnera.browser
             {
                 return false;
             }
+            DocumentLock[] serviceLocks;
             lock (m_sync)
             {
-                if (m_locks.Any(l => l.Document == document))
+                // The mesh service's lock follows the document's other locks and does not keep it open.
+                if (m_locks.Any(l => l.Document == document && l.LockType != DocumentLockType.MeshService))
                 {
                     return false;
                 }
                 m_documents.Remove(document);
+                serviceLocks = m_locks.Where(l => l.Document == document).ToArray();
+            }
+            foreach (DocumentLock serviceLock in serviceLocks)
+            {
+                Release(serviceLock);
             }
             DocumentClose?.Invoke(this, new DocumentEventArgs(document));
 

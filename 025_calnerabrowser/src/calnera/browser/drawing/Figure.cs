@@ -111,6 +111,9 @@ namespace calnera.browser.drawing
                 paintFigure(graphics, clipRectangle);
         }
 
-        protected abstract void paintFigure(Graphics graphics, Rectangle clipRectangle);
+        /// <summary>Draws the figure; a figure drawn wholly by its subclass leaves nothing to draw here.</summary>
+        protected virtual void paintFigure(Graphics graphics, Rectangle clipRectangle)
+        {
+        }
     }
 }
