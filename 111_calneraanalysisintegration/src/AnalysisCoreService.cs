@@ -58,12 +58,13 @@ namespace calnera.analysis.integration
         }
 
         /// <summary>
-        /// Collects every extension provider registered under the "analysis" key into a
-        /// materialized list.
+        /// Collects the core's own operations and every extension provider registered under the
+        /// "analysis" key into a materialized list.
         /// </summary>
         private System.Collections.Generic.IEnumerable<AnalysisExtensionProvider> GetExtensionProviders()
         {
             System.Collections.Generic.List<AnalysisExtensionProvider> providers = new System.Collections.Generic.List<AnalysisExtensionProvider>();
+            providers.Add(new AnalysisCorePlugin());
             calnera.browser.runtime.ExtensionHelper.InitExtensions<AnalysisExtensionProvider>("analysis", providers.Add);
             return providers;
         }

@@ -190,7 +190,8 @@ namespace calnera.browser.runtime
 
         /// <summary>
         /// Creates one instance of every concrete class with a parameterless constructor that is
-        /// an <see cref="IPlugin"/> or an <see cref="IServiceProviderPlugin"/>, ordered by the
+        /// an <see cref="IPlugin"/> or an <see cref="IServiceProviderPlugin"/> or carries a
+        /// <see cref="PluginFeatureAttribute"/> (a provider plug-in of an extension point), ordered by the
         /// feature number of its <see cref="PluginFeatureAttribute"/> (none first), then by name.
         /// </summary>
         public IList<object> CreatePlugins(IEnumerable<Assembly> assemblies)
@@ -232,7 +233,7 @@ namespace calnera.browser.runtime
             try
             {
                 return type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters
-                    && (typeof(IPlugin).IsAssignableFrom(type) || typeof(IServiceProviderPlugin).IsAssignableFrom(type))
+                    && (typeof(IPlugin).IsAssignableFrom(type) || typeof(IServiceProviderPlugin).IsAssignableFrom(type) || type.IsDefined(typeof(PluginFeatureAttribute), false))
                     && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
             }
             catch (TypeLoadException ex)
