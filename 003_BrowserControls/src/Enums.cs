@@ -37,6 +37,7 @@ namespace BrowserControls
         Info,
         Warning,
         Error,
+        FillOut, // no icon; the track editor's (077) warning dialog
         Normal = None,
         Standard = None
     }

@@ -65,5 +65,7 @@ namespace calnera.objecttrackeditor.Properties
         internal static System.Drawing.Bitmap trackeditor_icon_32 => (System.Drawing.Bitmap)GetObject(nameof(trackeditor_icon_32));
         internal static System.Drawing.Bitmap trackeditor_icon_48 => (System.Drawing.Bitmap)GetObject(nameof(trackeditor_icon_48));
         internal static byte[] trackeditor_icon_svg => (byte[])GetObject(nameof(trackeditor_icon_svg));
+        internal static string JobName_ChangeCenterType => (string)GetObject(nameof(JobName_ChangeCenterType)) ?? "Change track center type";
+        internal static string JobName_UnifyCenterType => (string)GetObject(nameof(JobName_UnifyCenterType)) ?? "Unify track center types";
     }
 }

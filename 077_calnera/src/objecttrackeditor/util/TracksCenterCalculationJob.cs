@@ -8,6 +8,7 @@ namespace calnera.objecttrackeditor.util
 	using calnera.objectstore.features;
 	using calnera.objectstore.geometry;
 	using calnera.objecttrackeditor.commands;
+	using calnera.objecttrackeditor.Properties;
 	using Microsoft.Extensions.Logging;
 	using System;
 
