@@ -9,6 +9,10 @@ using calnera.ImageAbstraction.Sis;
 using calnera.objectstore;
 using calnera.browser.jobs;
 using calnera.objecttrackeditor.commands;
+using calnera.objecttrackeditor.controller;
+using calnera.objecttrackeditor.dialog;
+using calnera.objecttrackeditor.trackeditormodel;
+using calnera.trackeditor;
 using Xunit;
 using EditorSpot = calnera.trackeditor.Spot;
 
@@ -116,6 +120,50 @@ namespace ObjectStore.Tests
             Assert.True(m_document.getCommandStack().undo());
             using (var commands = m_document.GetObjectStoreFactory(false).CreateCommands())
                 Assert.Empty(commands.GetChildrenIds(track.Id));
+        }
+
+        [Fact]
+        public void TrackEditorRemovingASpotOfATwoSpotTrackRemovesTheTrackUndoably()
+        {
+            // The editor's sort setting is read from the preferences, which the launcher sets up.
+            if (Browser.PreferencesService == null)
+                Browser.PreferencesService = new calnera.browser.preferences.FilePreferencesService(Path.Combine(Path.GetTempPath(), "trackeditor-tests-preferences.xml"));
+            var context = new ObjectStoreCommandContext(m_document, m_document.ImageContainer.DefaultImage, false);
+            var createTrack = new CreateTrackCommand(context, new TrackInfo(TrackCenterType.CenterOfGeometry, 0) { Name = "cell 1" });
+            Assert.True(createTrack.Execute());
+            var first = new CreateSectionCommand(context, createTrack.CreatedTrack, new EditorSpot(0, 0, "a", 2, 3, 0));
+            var second = new CreateSectionCommand(context, createTrack.CreatedTrack, new EditorSpot(0, 2, "b", 5, 6, 0));
+            Assert.True(first.Execute() && second.Execute());
+            Assert.True(new ConnectCommand(context, createTrack.CreatedTrack, first.Section, second.Section, true).Execute());
+
+            // As the "Track Editor..." action's dialog does: the model on the viewer's document and image.
+            using (var model = new ObjectTrackEditorModel())
+            using (var editor = new TrackEditorControl { Model = model })
+            {
+                model.SetDocument(m_document, m_document.ImageContainer.DefaultImage, ObjectSettingsPreferences.GetDefault(), null);
+                Assert.Equal(1, model.TrackCount);
+                var track = model.GetTrack(0);
+                Assert.Equal(createTrack.CreatedTrack.Id, track.Id);
+                var section = track.Sections.Single(s => s.FirstFrame == 2);
+
+                var controller = new ObjectConnectController { Editor = editor };
+                int undos = m_document.getCommandStack().getNumberOfUndos();
+                controller.DoRemove(new TrackEditorPosition { Track = track, Section = section, ClosestSection = section, Spot = section.Spots[0], Frame = 2 });
+
+                // A track may not keep a single spot: the track goes with it, in one undo step.
+                Assert.Equal(undos + 1, m_document.getCommandStack().getNumberOfUndos());
+                Assert.Equal(0, model.TrackCount);
+                using (var commands = m_document.GetObjectStoreFactory(false).CreateCommands())
+                    Assert.DoesNotContain(commands.GetObjects(), o => o.Id == track.Id);
+
+                Assert.True(m_document.getCommandStack().undo());
+                using (var commands = m_document.GetObjectStoreFactory(false).CreateCommands())
+                {
+                    var layout = commands.GetTrackLayout(track.Id);
+                    Assert.Equal(new[] { 0, 2 }, layout.Sections.SelectMany(s => s.Spots).Select(s => s.T).OrderBy(f => f).ToArray());
+                    Assert.Single(layout.Connections);
+                }
+            }
         }
     }
 }
