@@ -47,7 +47,7 @@ internal class ChangeCenterTypeAction : UIContributionInfo
             int[] objectTypes = commands.GetObjectTypes(objectIds);
             for (int i = 0; i < objectTypes.Length; i++)
             {
-                if (objectTypes[i] == (int)TOObjectType.TOT_Track)
+                if (objectTypes[i] == ObjectTypes.Track)
                     objects.Add(objectIds[i]);
             }
         }
