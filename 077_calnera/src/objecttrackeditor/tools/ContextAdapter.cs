@@ -84,7 +84,7 @@ namespace calnera.objecttrackeditor.tools
                 // sign up unconditionally
                 m_viewerContext.DocumentClosing += new DocumentClosingEventHandler(onDocumentClosing);
 
-                m_viewerContext.DocumentChanged += new DocumentChangedListener(onDocumentChanged);
+                m_viewerContext.DocumentChanged += new DocumentChangedEventHandler(onDocumentChanged);
                 m_viewerContext.PlaneChanged += new FramePlaneEventHandler(onPlaneChanged);
                 m_viewerContext.FrameChanged += new FramePlaneEventHandler(onFrameChanged);
                 m_viewerContext.ViewPortChanged += new ViewPortChangedEventHandler(onViewPortChanged);
@@ -108,9 +108,9 @@ namespace calnera.objecttrackeditor.tools
             // if empty new doc ... same thing again.  explicit cleanup where we need it
             if (m_document != null)
             {
-                m_document.StructureChanged += new EventHandler<DocumentStructureChangedEventArgs>(onStructureChanged);
+                m_document.StructureChanged += new DocumentStructureChangedEventHandler(onStructureChanged);
                 m_document.PixelSizeChanged += new ScopeEventHandler(onPixelSizeChanged);
-                m_document.ObjectChanged += new EventHandler<ObjectEventArgs>(onObjectChanged);
+                m_document.ObjectChanged += new ObjectHandler(onObjectChanged);
             }
         }
 
@@ -125,7 +125,7 @@ namespace calnera.objecttrackeditor.tools
                 // unconditional signoff again
                 m_viewerContext.DocumentClosing -= new DocumentClosingEventHandler(onDocumentClosing);
 
-                m_viewerContext.DocumentChanged -= new DocumentChangedListener(onDocumentChanged);
+                m_viewerContext.DocumentChanged -= new DocumentChangedEventHandler(onDocumentChanged);
                 m_viewerContext.PlaneChanged -= new FramePlaneEventHandler(onPlaneChanged);
                 m_viewerContext.FrameChanged -= new FramePlaneEventHandler(onFrameChanged);
                 m_viewerContext.ViewPortChanged -= new ViewPortChangedEventHandler(onViewPortChanged);
@@ -140,9 +140,9 @@ namespace calnera.objecttrackeditor.tools
         {
             if (m_document != null)
             {
-                m_document.StructureChanged -= new EventHandler<DocumentStructureChangedEventArgs>(onStructureChanged);
+                m_document.StructureChanged -= new DocumentStructureChangedEventHandler(onStructureChanged);
                 m_document.PixelSizeChanged -= new ScopeEventHandler(onPixelSizeChanged);
-                m_document.ObjectChanged -= new EventHandler<ObjectEventArgs>(onObjectChanged);
+                m_document.ObjectChanged -= new ObjectHandler(onObjectChanged);
             }
             m_document = null;
         }
