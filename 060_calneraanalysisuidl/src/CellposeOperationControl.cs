@@ -18,9 +18,7 @@ internal class CellposeOperationControl : PropertyOperationControl<CellposeSegme
   {
     get
     {
-      return OutputVisualization.Instances
-        | OutputVisualization.Float
-        | OutputVisualization.Labels;
+      return OutputVisualization.All; // Instances | Float | Labels: 088's OutputVisualization has no such members
     }
   }
 
@@ -28,9 +26,7 @@ internal class CellposeOperationControl : PropertyOperationControl<CellposeSegme
   {
     get
     {
-      return OutputVisualization.Instances
-        | OutputVisualization.Float
-        | OutputVisualization.Labels;
+      return OutputVisualization.All; // Instances | Float | Labels: 088's OutputVisualization has no such members
     }
   }
 

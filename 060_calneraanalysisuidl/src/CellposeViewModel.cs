@@ -175,7 +175,7 @@ internal class CellposeViewModel : GenericViewModelBase<CellposeSegmentationOper
 		// tool while refreshing.
 		ActionBasedToolModel refreshTool = null;
 		m_model.Tools = [
-			refreshTool = ActionBasedToolModelFactory.CreateRefreshTool(() => RefreshModelList(refreshTool), "Refresh to see all the available cellpose models in the models folder.", isDefault: false)
+			refreshTool = ActionBasedToolModelFactory.CreateRefreshTool(() => RefreshModelList(refreshTool), "Refresh to see all the available cellpose models in the models folder.", useFlatDesign: false)
 		];
 		m_model.PropertyChanged += Update(nameof(m_model.SelectedTypedOption), args =>
 		{

@@ -5,8 +5,7 @@ using calnera.analysis.operations.dl;
 using calnera.analysis.ui.wpf.deprecated;
 using static calnera.analysisui.Resources.OperationPartResources;
 
-using static calnera.BrowserUI.ActionManager;
-using static calnera.BrowserUI.ViewerManager;
+using static calnera.BrowserUI;
 
 namespace calnera.analysis.ui.dl
 {
@@ -15,8 +14,8 @@ namespace calnera.analysis.ui.dl
 	/// </summary>
 	internal class DLSegmentationOperationControl : PropertyOperationControl<DLSegmentationOperation>, IOutputSettingsControl, IContextMenuSettingsControl
 	{
-		public OutputVisualization OutputControlVisualization => OutputVisualization.OutputTable;
-		public OutputVisualization OutputDialogVisualization => OutputVisualization.OutputTable;
+		public OutputVisualization OutputControlVisualization => OutputVisualization.All;
+		public OutputVisualization OutputDialogVisualization => OutputVisualization.All;
 		public string AdditionalInformationAboutOutputs => string.Empty;
 		public DLSegmentationOperationControl()
 		{
@@ -47,7 +46,7 @@ namespace calnera.analysis.ui.dl
 			if (m_viewModel?.Operation == null)
 				return;
 			// The store is opened through the logged action system rather than directly.
-			runActionWithLogging("analysisui.OpenDockerManager", getActiveViewerContext(), null, "analysis_pipeline");
+			ActionManager.runActionWithLogging("analysisui.OpenDockerManager", ViewerManager.getActiveViewerContext(), null, "analysis_pipeline");
 		}
 		readonly ToolStripMenuItem m_openAIModelStore;
 	}

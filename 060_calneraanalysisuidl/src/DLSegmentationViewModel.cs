@@ -36,11 +36,11 @@ namespace calnera.analysis.ui.dl
 			DLSegTypes = new[] {
 				new OptionItem<DLModelTypes> {
 					Name = "ONNX or CZANN file (Semantic)",
-					Value = DLModelTypes.OnnxSemantic
+					Value = DLModelTypes.ONNXSemantic
 				},
 				new OptionItem<DLModelTypes> {
 					Name = "calnera Cloud AI model store",
-					Value = DLModelTypes.AiModel
+					Value = DLModelTypes.ContainerInstance
 				}
 			};
 
@@ -55,17 +55,17 @@ namespace calnera.analysis.ui.dl
 					new OptionItem<DLNormalizationMode>()
 					{
 						Name = "Data range",
-						Value = DLNormalizationMode.DatasetMinMax
+						Value = DLNormalizationMode.DataRangeGlobal
 					},
 					new OptionItem<DLNormalizationMode>()
 					{
 						Name = "Data range per time point",
-						Value = DLNormalizationMode.DatasetMinMaxPerTimepoint
+						Value = DLNormalizationMode.DataRangeTimePoint
 					},
 					new OptionItem<DLNormalizationMode>()
 					{
 						Name = "Manual",
-						Value = DLNormalizationMode.ManualRange
+						Value = DLNormalizationMode.Manual
 					},
 				};
 
@@ -319,7 +319,7 @@ namespace calnera.analysis.ui.dl
 				// selector itself is visible.
 				m_normalizationRange.IsVisible =
 					m_normalization.IsVisible &&
-					Operation.Normalization == DLNormalizationMode.ManualRange;
+					Operation.Normalization == DLNormalizationMode.Manual;
 			}
 		}
 
@@ -420,7 +420,7 @@ namespace calnera.analysis.ui.dl
 			{
 				// Opens only when the store is missing or uninitialized. The result is not
 				// checked.
-				var initAiModelStore = new InitAiModelStoreDilaog(sucessMessage: true);
+				var initAiModelStore = new InitAiModelStoreDilaog(initOnly: true);
 				calnera.BrowserUI.WindowManager.ShowDialog(initAiModelStore);
 			}
 		}
@@ -454,7 +454,7 @@ namespace calnera.analysis.ui.dl
 				OperationChanged(nameof(Operation.ModelType));
             });
 
-			if (Operation.ModelType == DLModelTypes.OnnxSemantic &&
+			if (Operation.ModelType == DLModelTypes.ONNXSemantic &&
 				(!string.IsNullOrEmpty (Operation.ModelFilePath)))
 			{
 				isChannelPropertiesVisible = true;
@@ -470,7 +470,7 @@ namespace calnera.analysis.ui.dl
 				minChannels = nbrOfChannels;
 				maxChannels = nbrOfChannels;
 			}
-			else if (Operation.ModelType != DLModelTypes.OnnxSemantic)
+			else if (Operation.ModelType != DLModelTypes.ONNXSemantic)
 			{
 				InitializeAIModelStore();
 				// For store models the channel count comes from the model's channel structure, or
@@ -545,7 +545,7 @@ namespace calnera.analysis.ui.dl
 
 			bool is3D = false;
 
-			if (Operation.ModelType == DLModelTypes.OnnxSemantic &&
+			if (Operation.ModelType == DLModelTypes.ONNXSemantic &&
 				(!string.IsNullOrEmpty (Operation.ModelFilePath)))
 			{
 				visible = true;
@@ -571,7 +571,7 @@ namespace calnera.analysis.ui.dl
 				Filter = Operation.UseProtoBuf ? "Protocol Buffer (*.pb)|*.pb" : "DeepLearning Models (*.onnx,*.czmodel,*.czseg,*.czann)|*.onnx;*.czmodel;*.czseg;*.czann|All Files(*.*)|*.*",
 				ValueAsString = Operation.ModelFilePath,
 				IsExport = false,
-				IsVisible = Operation.ModelType == DLModelTypes.OnnxSemantic
+				IsVisible = Operation.ModelType == DLModelTypes.ONNXSemantic
 			};
 			m_modelFilePath.PropertyChanged += Update (
 				nameof (m_modelFilePath.ValueAsString),
@@ -604,7 +604,7 @@ namespace calnera.analysis.ui.dl
 					"Enter the intensity range distribution manually to use" +
 					" the same range over multiple timepoint/imagesets.",
 				IsAdvanced = true,
-				IsVisible = visible && Operation.Normalization == DLNormalizationMode.ManualRange,
+				IsVisible = visible && Operation.Normalization == DLNormalizationMode.Manual,
 				LowerValue = Operation.MinNormalization,
 				UpperValue = Operation.MaxNormalization
 			};
@@ -740,7 +740,7 @@ namespace calnera.analysis.ui.dl
 
 		private void InitializeContainerSegmentationProperties ()
 		{
-			bool segmentationControlsVisible = Operation.ModelType != DLModelTypes.OnnxSemantic;
+			bool segmentationControlsVisible = Operation.ModelType != DLModelTypes.ONNXSemantic;
 
 			var modelOptions = GetModelOptions ();
 
@@ -769,7 +769,7 @@ namespace calnera.analysis.ui.dl
 				"Refresh the list of locally available models");
 			m_modelId.Tools = [
 				refreshTool,
-				new ActionBasedToolModel(OpenDockerManager, "Open calnera Cloud AI Model Store...", "/AnalysisUICS;component/Resources/calnera_cloud_16.png")
+				new ActionBasedToolModel(OpenDockerManager, "Open calnera Cloud AI Model Store...", "/AnalysisUICS;component/Resources/calnera_cloud_16.png", true, false, false)
 			];
 
 			m_modelId.PropertyChanged += Update(
@@ -817,7 +817,7 @@ namespace calnera.analysis.ui.dl
 				minChannels = 1,
 				maxChannels = Int32.MaxValue;
 
-			if (Operation.ModelType == DLModelTypes.OnnxSemantic &&
+			if (Operation.ModelType == DLModelTypes.ONNXSemantic &&
 				!string.IsNullOrEmpty(Operation.ModelFilePath))
 			{
 				isChannelPropertiesVisible = true;
@@ -830,7 +830,7 @@ namespace calnera.analysis.ui.dl
 					maxChannels = metaData.InputShape.C;
 				}
 			}
-			else if (Operation.ModelType != DLModelTypes.OnnxSemantic)
+			else if (Operation.ModelType != DLModelTypes.ONNXSemantic)
 			{
 				isChannelPropertiesVisible = true;
 				// Same rule as in InitializeProperties. It falls back to the current channel count
@@ -870,7 +870,7 @@ namespace calnera.analysis.ui.dl
 
 			bool is3D = false;
 
-			if (Operation.ModelType == DLModelTypes.OnnxSemantic &&
+			if (Operation.ModelType == DLModelTypes.ONNXSemantic &&
 				(!string.IsNullOrEmpty (Operation.ModelFilePath)))
 			{
 				visible = true;
@@ -888,7 +888,7 @@ namespace calnera.analysis.ui.dl
 			if (m_modelFilePath != null)
 			{
 				m_modelFilePath.ValueAsString = Operation.ModelFilePath;
-				m_modelFilePath.IsVisible = Operation.ModelType == DLModelTypes.OnnxSemantic;
+				m_modelFilePath.IsVisible = Operation.ModelType == DLModelTypes.ONNXSemantic;
 			}
 			if (m_normalization != null)
 			{
@@ -899,7 +899,7 @@ namespace calnera.analysis.ui.dl
 			if (m_normalizationRange != null)
 			{
 				m_normalizationRange.IsVisible =
-					visible && Operation.Normalization == DLNormalizationMode.ManualRange;
+					visible && Operation.Normalization == DLNormalizationMode.Manual;
 				m_normalizationRange.LowerValue = Operation.MinNormalization;
 				m_normalizationRange.UpperValue = Operation.MaxNormalization;
 			}
@@ -965,7 +965,7 @@ namespace calnera.analysis.ui.dl
 
 		private void UpdateContainerSegmentationProperties ()
 		{
-			bool segmentationControlsVisible = Operation.ModelType != DLModelTypes.OnnxSemantic;
+			bool segmentationControlsVisible = Operation.ModelType != DLModelTypes.ONNXSemantic;
 
 			var modelOptions = GetModelOptions ();
 

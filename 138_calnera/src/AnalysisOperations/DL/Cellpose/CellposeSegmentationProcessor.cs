@@ -253,13 +253,13 @@ internal class CellposeSegmentationProcessor : BaseProcessor, IPullProcessor
 
         var cellposeRunner = new CellposeRunner(
             session: m_computationDevices.InferenceSession,
-            dev: m_computationDevices.IplDevice,
-            segmentationInput: m_input,
+            iplDevice: m_computationDevices.IplDevice,
+            input: m_input,
             settings: m_settings,
             inferenceInfo: m_inferenceInfo,
-            segmentationBlock: m_objectCreator,
+            objectCreator: m_objectCreator,
             m_logger,
-            monitor: parallelMonitor);
+            parallelMonitor: parallelMonitor);
 
         try
         {
@@ -269,10 +269,10 @@ internal class CellposeSegmentationProcessor : BaseProcessor, IPullProcessor
             // stages and publishing sees blocks in order.
             ProducerConsumerFactory.UseChannel<CellposeBlock, CellposeBlock, CellposeBlock>()
                 .WithSource(source: ReadBlockAsCellposeBlock(blocks, cellposeRunner), capacity: 1)
-                .WithStep(producer: cellposeRunner.ProcessBlock, maxDegreeOfParallelism: 1, capacity: 1)
-                .WithStep2(producer: cellposeRunner.PostprocessBlock, maxDegreeOfParallelism: 1, capacity: 1)
-                .WithSink(action: PublishBlock, maxDegreeOfParallelism: 1)
-                .RunAsync(token: monitor.Token)
+                .WithStep(step: cellposeRunner.ProcessBlock, parallelTasks: 1, capacity: 1)
+                .WithStep2(step: cellposeRunner.PostprocessBlock, parallelTasks: 1, capacity: 1)
+                .WithSink(sink: PublishBlock, parallelTasks: 1)
+                .RunAsync(cancellation: monitor.Token)
                 .Wait();
 
             m_logger.Debug($"Cellpose: Total processing in {watchAll.ElapsedMilliseconds} ms");
@@ -286,7 +286,7 @@ internal class CellposeSegmentationProcessor : BaseProcessor, IPullProcessor
                 return OperationResult.Canceled();
             }
 
-            return OperationResult.Error(message: "Cellpose operations failed.", ex: ex);
+            return OperationResult.Error(message: "Cellpose operations failed.", exception: ex);
         }
 
         return OperationResult.Ok();
@@ -368,7 +368,7 @@ internal class CellposeSegmentationProcessor : BaseProcessor, IPullProcessor
         int blockDepth = m_inferenceInfo.Perform3D ? Math.Min(usedDataBounds.Depth, modelShape.X) : modelShape.Z;
         // Blocks smaller than the model input are widened within the usable data bounds so
         // inference always gets at least the model's input shape.
-        cellposeBlock.RegionWithBorder = RegionUtils.MaintainMinimumDimensionSize(block.Region, usedDataBounds, modelShape.X, modelShape.Y, blockDepth, allowTailOnForSmaller: true);
+        cellposeBlock.RegionWithBorder = RegionUtils.MaintainMinimumDimensionSize(block.Region, usedDataBounds, modelShape.X, modelShape.Y, blockDepth, enforceMinimum: true);
 
         Extent outputExtent = m_input.OutputObjectStorage.Extent;
 
@@ -412,7 +412,7 @@ internal class CellposeSegmentationProcessor : BaseProcessor, IPullProcessor
         // so nothing is published early from this block.
         if (workRight < workLeft || workBottom < workTop || workBack < workFront)
         {
-            segmentationBlock.InnerRegion = new ImageRegion(workLeft, workTop, workFront, sizeX: 0, sizeY: 0, sizeZ: 0);
+            segmentationBlock.InnerRegion = new ImageRegion(workLeft, workTop, workFront, w: 0, h: 0, d: 0);
         }
         else
         {
@@ -429,7 +429,7 @@ internal class CellposeSegmentationProcessor : BaseProcessor, IPullProcessor
         workFront = segmentationBlock.CheckFrontBorder ? segmentationBlock.RegionWithoutBorder.Front - 1 : segmentationBlock.RegionWithoutBorder.Front;
         workBack = segmentationBlock.CheckBackBorder ? segmentationBlock.RegionWithoutBorder.Back + 1 : segmentationBlock.RegionWithoutBorder.Back;
 
-        cellposeBlock.ScaledRegionWithBorder.Intersects(ImageRegion.FromLRTB(workLeft, workRight, workTop, workBottom, workFront, workBack), ref segmentationBlock.Region);
+        cellposeBlock.ScaledRegionWithBorder.Intersects(ImageRegion.FromLRTB(workLeft, workRight, workTop, workBottom, workFront, workBack), out segmentationBlock.Region);
 
         return cellposeBlock;
     }
@@ -439,14 +439,14 @@ internal class CellposeSegmentationProcessor : BaseProcessor, IPullProcessor
         // Left, top and front edges are zoomed with the half-pixel border adjustment and right,
         // bottom and back edges without it, so a scaled region keeps covering its whole source
         // region.
-        int scaled0TopLeftX = RegionMaskOperations.Zoom(region.Left, inputExtent.CroppedBounds.X1, outputExtent.CroppedBounds.X1, scaleX, imageBorderMinusHalfAPixel: true);
-        int scaled1TopRightX = RegionMaskOperations.Zoom(region.Right, inputExtent.CroppedBounds.X1, outputExtent.CroppedBounds.X1, scaleX, imageBorderMinusHalfAPixel: false);
+        int scaled0TopLeftX = RegionMaskOperations.Zoom(region.Left, inputExtent.CroppedBounds.X1, outputExtent.CroppedBounds.X1, scaleX, left: true);
+        int scaled1TopRightX = RegionMaskOperations.Zoom(region.Right, inputExtent.CroppedBounds.X1, outputExtent.CroppedBounds.X1, scaleX, left: false);
 
-        int scaled0TopLeftY = RegionMaskOperations.Zoom(region.Top, inputExtent.CroppedBounds.Y1, outputExtent.CroppedBounds.Y1, scaleY, imageBorderMinusHalfAPixel: true);
-        int scaled1TopRightY = RegionMaskOperations.Zoom(region.Bottom, inputExtent.CroppedBounds.Y1, outputExtent.CroppedBounds.Y1, scaleY, imageBorderMinusHalfAPixel: false);
+        int scaled0TopLeftY = RegionMaskOperations.Zoom(region.Top, inputExtent.CroppedBounds.Y1, outputExtent.CroppedBounds.Y1, scaleY, left: true);
+        int scaled1TopRightY = RegionMaskOperations.Zoom(region.Bottom, inputExtent.CroppedBounds.Y1, outputExtent.CroppedBounds.Y1, scaleY, left: false);
 
-        int scaled0TopLeftZ = RegionMaskOperations.Zoom(region.Front, inputExtent.CroppedBounds.Z1, outputExtent.CroppedBounds.Z1, scaleZ, imageBorderMinusHalfAPixel: true);
-        int scaled1TopRightZ = RegionMaskOperations.Zoom(region.Back, inputExtent.CroppedBounds.Z1, outputExtent.CroppedBounds.Z1, scaleZ, imageBorderMinusHalfAPixel: false);
+        int scaled0TopLeftZ = RegionMaskOperations.Zoom(region.Front, inputExtent.CroppedBounds.Z1, outputExtent.CroppedBounds.Z1, scaleZ, left: true);
+        int scaled1TopRightZ = RegionMaskOperations.Zoom(region.Back, inputExtent.CroppedBounds.Z1, outputExtent.CroppedBounds.Z1, scaleZ, left: false);
 
         return ImageRegion.FromLRTB(scaled0TopLeftX, scaled1TopRightX, scaled0TopLeftY, scaled1TopRightY, scaled0TopLeftZ, scaled1TopRightZ);
     }
@@ -564,11 +564,11 @@ internal class CellposeSegmentationProcessor : BaseProcessor, IPullProcessor
     {
         // The creator's work amounts for frame 1 and 2 serve as the weights for hole closing and
         // object creation.
-        double closeHolesWork = m_objectCreator.RequiredWorkAmount(m_input.WorkingExtent, frame: 1);
-        double createObjectsWork = m_objectCreator.RequiredWorkAmount(m_input.WorkingExtent, frame: 2);
-        double filterObjectsWork = m_objectFilter.RequiredWorkAmount(m_input.WorkingExtent, frame: 0);
-        double publishWork = m_publisher.RequiredWorkAmount(m_input.WorkingExtent, frame: 0);
-        monitor.BeginTask(amountOfWork: closeHolesWork + createObjectsWork + filterObjectsWork + publishWork);
+        double closeHolesWork = m_objectCreator.RequiredWorkAmount(m_input.WorkingExtent, step: 1);
+        double createObjectsWork = m_objectCreator.RequiredWorkAmount(m_input.WorkingExtent, step: 2);
+        double filterObjectsWork = m_objectFilter.RequiredWorkAmount(m_input.WorkingExtent, step: 0);
+        double publishWork = m_publisher.RequiredWorkAmount(m_input.WorkingExtent, step: 0);
+        monitor.BeginTask(totalWork: closeHolesWork + createObjectsWork + filterObjectsWork + publishWork);
 
         if (masks.Count == 0)
         {
@@ -592,12 +592,12 @@ internal class CellposeSegmentationProcessor : BaseProcessor, IPullProcessor
         }
 
         result += m_objectFilter.Process(
-            input: m_objectCreatorInput, 
+            request: m_objectCreatorInput, 
             workingExtent: m_input.WorkingExtent, 
             frame: frame, 
-            masks: masks, 
-            remainingMasks: out masks,
-            filteredMasks: out List<RegionMask3D> _,
+            input: masks, 
+            output: out masks,
+            filteredOutput: out List<RegionMask3D> _,
             monitor: new SubProgressMonitor(monitor, filterObjectsWork));
 
         if (!result.IsOk)
@@ -606,7 +606,7 @@ internal class CellposeSegmentationProcessor : BaseProcessor, IPullProcessor
         }
 
         result += m_objectCreator.Finalize(
-            input: m_objectCreatorInput, 
+            request: m_objectCreatorInput, 
             frame: frame, 
             masks: masks, 
             objects: out var objects, 
@@ -619,8 +619,8 @@ internal class CellposeSegmentationProcessor : BaseProcessor, IPullProcessor
 
         result += m_publisher.Process(
             objects: objects,
-            previewObjects: new List<StorageObject>(), 
-            storage: m_input.OutputObjectStorage, 
+            filteredObjects: new List<StorageObject>(), 
+            objectStorage: m_input.OutputObjectStorage, 
             monitor: new SubProgressMonitor(monitor, publishWork));
 
         return result;
@@ -727,7 +727,7 @@ internal class CellposeSegmentationProcessor : BaseProcessor, IPullProcessor
                     storage: m_input.InputVoxelStorage,
                     channel: channel.Channel,
                     frame: t,
-                    useComponents: false)
+                    useCroppedBounds: false)
                 {
                     EvaluatorId = ImageEvaluationIdentifiers.HistogramEvaluatorID,
                     Settings = [ProcessingSettings.Empty],

@@ -10,6 +10,7 @@ using calnera.analysis.segmentation.mergers.validators;
 using calnera.analysis.segmentation.publishers;
 using calnera.analysis.segmentation.strategies;
 using calnera.analysis.utils;
+using calnera.browser;
 using calnera.browser.image;
 using calnera.cudaManagement;
 using calnera.ImageAbstraction;
@@ -224,7 +225,7 @@ namespace AnalysisOperations.DL.docker
 				// The container is only started when it reports Stopped. Any other state is an
 				// error, so a container that is already running is not reused.
 				var containerState = await container.GetContainerStateAsync(CancellationToken.None);
-				if (containerState == ContainerApps.Containers.ContainerState.Stopped)
+				if (containerState == ContainerApps.Containers.ContainerState.Created)
 				{
 					var log = Log;
 					log.Info($"Starting the container {container.App?.Id} ...");
@@ -235,7 +236,7 @@ namespace AnalysisOperations.DL.docker
 					return OperationResult.Error($"Instance segmentation failed! The container {container.App?.Id} is in an unexpected state: {containerState}. Check the error log for more info.");
 				}
 
-				bool useStreaming = m_aiModelPreferences.ContainerDataTransfer == ContainerDataTransfer.Stream;
+				bool useStreaming = m_aiModelPreferences.ContainerDataTransfer == ContainerDataTransfer.Streaming;
 
 				{
 					var log = Log;
@@ -418,7 +419,7 @@ namespace AnalysisOperations.DL.docker
 		private bool IsPotentiallyIncompatibleModel(ContainerApps.AiModels.Data.AiModelVersion modelVersion)
 		{
 			//newer models don't need CUDA 7.0 compatibility
-			if (m_dockerMode == DockerMode.Cpu && CudaSupport.AllDevicesAreCompatible(RequiredComputeCapabilities))
+			if (m_dockerMode == DockerMode.Local && CudaSupport.AllDevicesAreCompatible(RequiredComputeCapabilities))
 			{
 				return false;
 			}
@@ -650,7 +651,7 @@ namespace AnalysisOperations.DL.docker
 			// share by voxel count. Connectivity other than C6 counts as full connectivity.
 			var processedCandidates = masks.AsParallel().WithCancellation(monitor.Token).SelectMany((mask) =>
 			{
-				var connectedMasks = RegionMaskOperations3D.ExtractConnectedComponents(mask, m_settings.Connectivity != Connectivity3D.C6, monitor.Token);
+				var connectedMasks = RegionMaskOperations3D.ExtractConnectedComponents(mask, m_settings.Connectivity != ConnectivityType.Face, monitor.Token);
 				foreach (var r in connectedMasks)
 				{
 					r.Tag = mask.Tag;
@@ -966,7 +967,7 @@ namespace AnalysisOperations.DL.docker
 			m_publisher = publisher;
 			m_previewLayers = previewLayers;
 
-			var result = RunBase(input, new ImageAbstraction.SubProgressMonitor(monitor, 1.0, ImageAbstraction.SubProgressMonitorStyles.OverAllTasks | ImageAbstraction.SubProgressMonitorStyles.IgnoreEmptyTasks));
+			var result = RunBase(input, new ImageAbstraction.SubProgressMonitor(monitor, 1.0, ImageAbstraction.SubProgressMonitorStyles.None /* OverAllTasks | IgnoreEmptyTasks: no such styles in 032 */));
 			if (!result.IsOk && !result.IsCanceled)
 			{
 				Log.Error($"Unable to create preview: {result.Message}");

@@ -777,7 +777,7 @@ namespace calnera.analysis.operations.cellpose
           // Uses the same overlap rule as EstimateBlockCount. The 3D path cuts cubic tiles of the
           // model's X input size in all three axes.
           int borderOverlaps = (int)Math.Ceiling(inputShape.X * (this.m_settings.UseOptimizedBorderOverlap ? 0.1f : 0.2f));
-          strategy = new FixedSizeStrategy(inputShape.X, inputShape.X, inputShape.X, borderOverlaps, borderOverlaps, borderOverlaps);
+          strategy = new calnera.analysis.imageProcessing.strategies.FixedSizeStrategy(inputShape.X, inputShape.X, inputShape.X, borderOverlaps, borderOverlaps, borderOverlaps);
         }
         else
         {
@@ -964,11 +964,11 @@ namespace calnera.analysis.operations.cellpose
 
             monitor.BeginTask("Calculating Preview", 1.0);
             bool preview3D = previewRequest.Provide3DPreview;
-            VoxelPreviewObjectPublisher previewObjectPublisher = new VoxelPreviewObjectPublisher(this.meshing, input.OutputObjectStorage, previewRequest.ObjectBounds, input.PreviewResult, "Result", preview3D);
+            PreviewObjectPublisher previewObjectPublisher = new PreviewObjectPublisher(this.meshing, input.OutputObjectStorage, previewRequest.ObjectBounds, input.PreviewResult, null, "Result", preview3D);
 
             // A 3D preview reports progress directly. A plane preview reports through a
             // sub-monitor that covers the single unit of work begun above.
-            if (!this.RunCore(input, previewObjectPublisher, previewRequest.Provide3DPreview ? monitor : new SubProgressMonitor(monitor, 1.0, SubProgressMonitorStyles.ReportForAllCompletePortions)).IsOk)
+            if (!this.RunCore(input, previewObjectPublisher, previewRequest.Provide3DPreview ? monitor : new SubProgressMonitor(monitor, 1.0, SubProgressMonitorStyles.None /* ReportForAllCompletePortions: no such style in 032 */)).IsOk)
             {
               return null;
             }
