@@ -43,6 +43,7 @@ namespace calnera.objectstore.styles
 		OtherObjects = PixelSize | ImageData,
 		Scale = PixelSize,
 		Content = ImageData,
+		FlagsNone = None, ChannelValueData = ImageData, WorldChain = PixelSize, // the names the object classification rules (071) use; the world chain carries the pixel size
 	}
 
 

@@ -78,6 +78,7 @@ namespace calnera.objectstore
         Parents          = Children,
         Properties       = Attributes,
         MEASUREMENTS     = Features,
+        WorldChain       = Scope, // the name the object classification rules (071) use: the scope's world chain (pixel size)
         RelatedObjects   = Children, MetaData = Scope | Name | Color | Attributes, Outlines = Geometry, Regions = Geometry, AllGeometries = Geometry, ObjectType = Scope, CORE = Core, // the names the object table (109) loads with
         All              = Scope | Geometry | Tags | TrackLayout | Children | Bounds | Color | Name | Attributes | Features,
     }

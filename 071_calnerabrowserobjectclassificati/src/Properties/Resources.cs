@@ -24,7 +24,7 @@ namespace calnera.browser.objectclassification.Properties
         internal static Bitmap add_16 => Icon;
         internal static Bitmap menu_16 => Icon;
         internal static Bitmap menu_icon_16 => Icon;
-        internal static Bitmap presets => Icon;
+        internal static string presets => "<feature_sets />"; // the shipped feature-set presets are absent: none predefined
         internal static Bitmap preview => Icon;
         internal static Bitmap run_16 => Icon;
         internal static Bitmap stop_16 => Icon;
