@@ -604,16 +604,16 @@ namespace calnera.analysis.binaryImageToImage.operations
 
             switch (m_settings.MethodSettings.BackgroundCorrectionAveragingMode)
             {
-                case BackgroundCorrectionAveragingMode.MEAN_OVER_ZT:
+                case BackgroundCorrectionAveragingMode.MeanOverPlanesAndFrames:
                     sourceMethod = "Mean over Planes and Time Points";
                     break;
-                case BackgroundCorrectionAveragingMode.MEAN_OVER_Z:
+                case BackgroundCorrectionAveragingMode.MeanOverPlanes:
                     sourceMethod = "Mean over Planes";
                     break;
-                case BackgroundCorrectionAveragingMode.MEAN_OVER_T:
+                case BackgroundCorrectionAveragingMode.MeanOverFrames:
                     sourceMethod = "Mean over Time Points";
                     break;
-                case BackgroundCorrectionAveragingMode.NO_MEAN:
+                case BackgroundCorrectionAveragingMode.SinglePlane:
                     sourceMethod = "No Mean";
                     break;
                 default:
@@ -622,33 +622,33 @@ namespace calnera.analysis.binaryImageToImage.operations
 
             // The extraction label depends on two things together: the correction method and
             // whether the background comes from a constant value or from an image.
-            if (m_settings.MethodSettings.CorrectionMethod == ImageCorrectionMethod.MEAN_OVER_ZT &&
+            if (m_settings.MethodSettings.CorrectionMethod == ImageCorrectionMethod.Manual &&
                 m_settings.MethodSettings.ConstantInput)
             {
                 extractionMethod = "Custom threshold";
             }
-            else if (m_settings.MethodSettings.CorrectionMethod == ImageCorrectionMethod.SPECIFIED_AND_CALCULATED &&
+            else if (m_settings.MethodSettings.CorrectionMethod == ImageCorrectionMethod.Automatic &&
                      m_settings.MethodSettings.ConstantInput)
             {
                 string thresholderMethod = string.Empty;
                 switch (m_settings.MethodSettings.ThresholdType)
                 {
-                    case Thresholder.MEAN:
+                    case Thresholder.Mean:
                         extractionMethod = "Mean threshold";
                         break;
-                    case Thresholder.HISTOGRAM_HUANG:
+                    case Thresholder.Huang:
                         extractionMethod = "Histogram based theshold";
                         thresholderMethod = "Huang";
                         break;
-                    case Thresholder.HISTOGRAM_LI:
+                    case Thresholder.Li:
                         extractionMethod = "Histogram based theshold";
                         thresholderMethod = "Li";
                         break;
-                    case Thresholder.HISTOGRAM_OTSU:
+                    case Thresholder.Otsu:
                         extractionMethod = "Histogram based theshold";
                         thresholderMethod = "Otsu";
                         break;
-                    case Thresholder.HISTOGRAM_YEN:
+                    case Thresholder.Yen:
                         extractionMethod = "Histogram based theshold";
                         thresholderMethod = "Yen";
                         break;
@@ -658,13 +658,13 @@ namespace calnera.analysis.binaryImageToImage.operations
 
                 output.AddProperty("Histogram thresholder", thresholderMethod);
             }
-            else if (m_settings.MethodSettings.CorrectionMethod == ImageCorrectionMethod.MEAN_OVER_ZT &&
+            else if (m_settings.MethodSettings.CorrectionMethod == ImageCorrectionMethod.Manual &&
                      !m_settings.MethodSettings.ConstantInput)
             {
                 extractionMethod = "Image set based";
                 output.AddProperty("Background image set id", m_settings.MethodSettings.ImageSetStrId);
             }
-            else if (m_settings.MethodSettings.CorrectionMethod == ImageCorrectionMethod.SPECIFIED_AND_CALCULATED &&
+            else if (m_settings.MethodSettings.CorrectionMethod == ImageCorrectionMethod.Automatic &&
                      !m_settings.MethodSettings.ConstantInput)
             {
                 extractionMethod = "Denoised background";
@@ -679,19 +679,19 @@ namespace calnera.analysis.binaryImageToImage.operations
             var subtractionType = string.Empty;
             switch (m_settings.MethodSettings.SubtractionMethod)
             {
-                case calnera.processing.settings.SubtractionType.ADAPTIVE:
+                case calnera.processing.settings.SubtractionType.PreserveBrightAndDark:
                     subtractionType = "Preserve both";
                     break;
 
-                case calnera.processing.settings.SubtractionType.BRIGHTER:
+                case calnera.processing.settings.SubtractionType.PreserveBright:
                     subtractionType = "Preserve bright";
                     break;
 
-                case calnera.processing.settings.SubtractionType.DARKER:
+                case calnera.processing.settings.SubtractionType.PreserveDark:
                     subtractionType = "Preserve dark";
                     break;
                 
-                case calnera.processing.settings.SubtractionType.ADAPTIVE_DARK_SATURATION:
+                case calnera.processing.settings.SubtractionType.WrapDark:
                     subtractionType = "Wrap dark";
                     break;
                 
@@ -708,7 +708,7 @@ namespace calnera.analysis.binaryImageToImage.operations
                 var channelString = $"Channel {channelSetting.InputChannel}, Output Channel {channelSetting.OutputChannel}";
                 var channelSettingString = string.Empty;
                 // build channel setting string
-                if (m_settings.MethodSettings.CorrectionMethod == ImageCorrectionMethod.MEAN_OVER_ZT &&
+                if (m_settings.MethodSettings.CorrectionMethod == ImageCorrectionMethod.Manual &&
                     m_settings.MethodSettings.ConstantInput)
                 {
                     if (string.IsNullOrWhiteSpace(channelSettingString))
@@ -720,7 +720,7 @@ namespace calnera.analysis.binaryImageToImage.operations
                         channelSettingString = $"{channelSettingString}, Threshold: {m_settings.MethodSettings.Threshold}";
                     }
                 }
-                else if (m_settings.MethodSettings.CorrectionMethod == ImageCorrectionMethod.SPECIFIED_AND_CALCULATED
+                else if (m_settings.MethodSettings.CorrectionMethod == ImageCorrectionMethod.Automatic
                          && !m_settings.MethodSettings.ConstantInput)
                 {
                     if (string.IsNullOrWhiteSpace(channelSettingString))

@@ -12,7 +12,7 @@ using calnera.browser.commands;
 using calnera.browser.jobs;
 using calnera.ImageAbstraction;
 using calnera.processing.data;
-using Buffer = calnera.analysis.core.Buffer;
+// using Buffer = calnera.analysis.core.Buffer; (no such type; Buffer is not used here)
 using System.Collections.Generic;
 using System.Linq;
 
@@ -126,7 +126,7 @@ namespace calnera.analysis.binaryImageToImage.operations
                                 processor,
                                 Settings.Input.Extent.Channels[inputChannel], 
                                 channelId);
-                            result += strategy.Run(processor, inputExtent, ProcessingFlags.NONE,
+                            result += strategy.Run(processor, inputExtent, ProcessingFlags.None,
                                 new SubProgressMonitor(monitor, 1));
 
                             // create color command for min max adjustment
@@ -163,7 +163,7 @@ namespace calnera.analysis.binaryImageToImage.operations
                                 copyProcessor,
                                 Settings.Input.Extent.Channels[inputChannel], 
                                 channelId);
-                            result += strategy.Run(copyProcessor, inputExtent, ProcessingFlags.NONE,
+                            result += strategy.Run(copyProcessor, inputExtent, ProcessingFlags.None,
                                 new SubProgressMonitor(monitor, 1));
                         }
                     }
@@ -187,7 +187,7 @@ namespace calnera.analysis.binaryImageToImage.operations
         {
             var settings = new BackgroundCorrectionSettings
             {
-                 CorrectionMethod   = ImageCorrectionMethod.MEAN_OVER_ZT,
+                 CorrectionMethod   = ImageCorrectionMethod.Manual,
                  Threshold          = 0,
                  ConstantInput      = true,
                  MaintainColorRange = true,

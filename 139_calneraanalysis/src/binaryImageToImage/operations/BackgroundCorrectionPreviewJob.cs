@@ -126,7 +126,7 @@ namespace calnera.analysis.binaryImageToImage.operations
 
                     /* Run Strategy */
 
-                    opRes += strategy.Run(processor, ext, ProcessingFlags.PreviewMode, new SubProgressMonitor(monitor, 1.0));
+                    opRes += strategy.Run(processor, ext, ProcessingFlags.Preview, new SubProgressMonitor(monitor, 1.0));
 
                     if (!opRes.IsOk)
                         return calnera.browser.jobs.JobResult.Failed;
@@ -147,15 +147,15 @@ namespace calnera.analysis.binaryImageToImage.operations
                     InputId id = new InputId("." + Settings.Channels[i].InputChannel.ToString(), null);
                     float[,,] rData = null;
                     float[,,] rData1 = null;
-                    result.TryGetData(id, "Result", ref rData);
-                    result.TryGetData(id, "Background", ref rData1);
+                    result.TryGetData(id, "Result", out rData);
+                    result.TryGetData(id, "Background", out rData1);
 
                     calnera.ImageAbstraction.ChannelSettings channel = Settings.Input.Scope.GetChannelSettings(Settings.Channels[i].InputChannel);
 
                     layers.Add(new Tuple<float[,,], calnera.ImageAbstraction.ChannelSettings>(rData, channel));
                     layers1.Add(new Tuple<float[,,], calnera.ImageAbstraction.ChannelSettings>(rData1, channel));
 
-                    if (Settings.MethodSettings.ConstantInput && Settings.MethodSettings.CorrectionMethod == ImageCorrectionMethod.Subtraction)
+                    if (Settings.MethodSettings.ConstantInput && Settings.MethodSettings.CorrectionMethod == ImageCorrectionMethod.Automatic)
                     {
                         // With constant input and subtraction, the background is read at its first
                         // sample as the channel's threshold, one entry per channel in channel

@@ -261,7 +261,7 @@ namespace calnera.analysis.imagefilter.ui.background
 						if (m_isActive)
 						{
 							string message = "Background";
-							if (m_previewJob.Settings.MethodSettings.ConstantInput && (m_previewJob.Settings.MethodSettings.CorrectionMethod == ImageCorrectionMethod.PerPlane))
+							if (m_previewJob.Settings.MethodSettings.ConstantInput && (m_previewJob.Settings.MethodSettings.CorrectionMethod == ImageCorrectionMethod.Automatic))
 							{
 								message = message + " (Thresholds: " + string.Join(", ", preparationJob.ThresholdsUsed) + ")";
 							}
