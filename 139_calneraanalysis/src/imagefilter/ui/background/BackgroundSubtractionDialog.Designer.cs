@@ -236,7 +236,7 @@ namespace calnera.analysis.imagefilter.ui.background {
             //
             // m_previewPlaneSlider
             //
-            m_previewPlaneSlider.Alignment = SliderControl.TrackAlignment.Far;
+            m_previewPlaneSlider.Alignment = SliderControl.TrackAlignment.BottomRight;
             m_previewPlaneSlider.Dock = System.Windows.Forms.DockStyle.Fill;
             m_previewPlaneSlider.Font = new System.Drawing.Font("Segoe UI", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 0);
             m_previewPlaneSlider.LeftValue = 0;
@@ -254,7 +254,7 @@ namespace calnera.analysis.imagefilter.ui.background {
             m_previewPlaneSlider.TrackGradientStartColor = System.Drawing.Color.DarkGray;
             m_previewPlaneSlider.TrackGradientStopColor = System.Drawing.SystemColors.Control;
             m_previewPlaneSlider.TrackSize = 5;
-            m_previewPlaneSlider.ValueStyle = SliderControl.ValueSliderStyle.Triangle;
+            m_previewPlaneSlider.ValueStyle = SliderControl.ValueSliderStyle.Marker;
             m_previewPlaneSlider.ValueToLabelConversion = null;
             m_previewPlaneSlider.ValueChanging += m_previewPlaneSlider_ValueChanging;
             m_previewPlaneSlider.ValueChanged += m_previewPlaneSlider_ValueChanging;
@@ -301,7 +301,7 @@ namespace calnera.analysis.imagefilter.ui.background {
             //
             // m_previewFrameSlider
             //
-            m_previewFrameSlider.Alignment = SliderControl.TrackAlignment.Near;
+            m_previewFrameSlider.Alignment = SliderControl.TrackAlignment.TopLeft;
             m_previewFrameSlider.Dock = DockStyle.Fill;
             m_previewFrameSlider.Font = new System.Drawing.Font("Segoe UI", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 0);
             m_previewFrameSlider.LeftValue = 0;
@@ -315,7 +315,7 @@ namespace calnera.analysis.imagefilter.ui.background {
             m_previewFrameSlider.TickLabelColor = System.Drawing.SystemColors.ControlText;
             m_previewFrameSlider.TickLargeFrequency = 0;
             m_previewFrameSlider.TickStyle = System.Windows.Forms.TickStyle.TopLeft;
-            m_previewFrameSlider.ValueStyle = SliderControl.ValueSliderStyle.Triangle;
+            m_previewFrameSlider.ValueStyle = SliderControl.ValueSliderStyle.Marker;
             m_previewFrameSlider.ValueToLabelConversion = null;
             m_previewFrameSlider.ValueChanging += m_previewFrameSlider_ValueChanging;
             m_previewFrameSlider.ValueChanged += m_previewFrameSlider_ValueChanging;

@@ -94,7 +94,7 @@ namespace calnera.analysis.imagefilter.ui.background {
             }
             // Runs after the suffix is added, so uniqueness is checked against the final name.
             m_saveAsAdapter.CreateUniqueNewScopeName();
-            m_saveAsAdapter.RequiredFileSaveCapability = FileSaveCapabilities.Sis;
+            m_saveAsAdapter.RequiredFileSaveCapability = FileSaveCapabilities.BackgroundCorrection;
             // ChangeExtension replaces the last extension, so "a.tif" becomes
             // "a.BackgroundCorrected.sis".
             m_saveAsAdapter.FileName =
@@ -173,7 +173,7 @@ namespace calnera.analysis.imagefilter.ui.background {
             bool success = true;
             bool notBlocked =
                 m_saveAsPanel.WorstStatus == null ||
-                m_saveAsPanel.WorstStatus.Type != StatusType.Disabled;
+                m_saveAsPanel.WorstStatus.Type != StatusType.Error;
             // Run needs a preview that has started or finished without a later failure, and a
             // save-as choice whose worst status is not Disabled.
             m_runButton.Enabled = success && notBlocked && m_previewSuccessful;

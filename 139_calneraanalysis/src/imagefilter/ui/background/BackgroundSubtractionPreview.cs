@@ -24,7 +24,7 @@ namespace calnera.analysis.imagefilter.ui.background
 		public event EventHandler PreviewFailed;
 		public event EventHandler PreviewFinished;
 
-		private static Interpolation m_interpolation = Interpolation.Linear;
+		private static Interpolation m_interpolation = Interpolation.Bilinear;
 
 		protected bool m_isActive;
 		protected BackgroundSubtractionModel m_model;
@@ -165,8 +165,8 @@ namespace calnera.analysis.imagefilter.ui.background
 		{
 			switch (m_model.MethodSettings.BackgroundCorrectionAveragingMode)
 			{
-				case BackgroundCorrectionAveragingMode.None:
-				case BackgroundCorrectionAveragingMode.Frames:
+				case BackgroundCorrectionAveragingMode.SinglePlane:
+				case BackgroundCorrectionAveragingMode.MeanOverFrames:
 					return true;
 				default:
 					break;
@@ -178,8 +178,8 @@ namespace calnera.analysis.imagefilter.ui.background
 		{
 			switch (m_model.MethodSettings.BackgroundCorrectionAveragingMode)
 			{
-				case BackgroundCorrectionAveragingMode.None:
-				case BackgroundCorrectionAveragingMode.Planes:
+				case BackgroundCorrectionAveragingMode.SinglePlane:
+				case BackgroundCorrectionAveragingMode.MeanOverPlanes:
 					return true;
 				default:
 					break;

@@ -23,12 +23,12 @@ namespace calnera.analysis.imagefilter.ui.background {
 		private ChannelListViewItem[] m_selectedItems = new ChannelListViewItem[] { };
 		private long MinIntensityValue;
 		private long MaxIntensityValue;
-		private bool IsManualUniformExtraction => m_model.MethodSettings.CorrectionMethod == ImageCorrectionMethod.UniformImage;
+		private bool IsManualUniformExtraction => m_model.MethodSettings.CorrectionMethod == ImageCorrectionMethod.Manual;
 		/// <summary>
 		/// The diameter applies only to smoothed varying extraction without constant input, and the
 		/// threshold only to the uniform method.
 		/// </summary>
-		private bool IsSmoothedVaryingExtraction => m_model.MethodSettings.CorrectionMethod == ImageCorrectionMethod.VaryingImageSmoothed && !m_model.MethodSettings.ConstantInput;
+		private bool IsSmoothedVaryingExtraction => m_model.MethodSettings.CorrectionMethod == ImageCorrectionMethod.Automatic && !m_model.MethodSettings.ConstantInput;
 		/// <summary>
 		/// Items are added in the same order as m_model.Channels, so list index 0 holds the first
 		/// channel model.
@@ -54,17 +54,17 @@ namespace calnera.analysis.imagefilter.ui.background {
 			bool outOfRange = true;
 			if (m_model.Scope != null) {
 				switch (m_model.Scope.PixelType) {
-				case PixelType.GrayScale8Bit:
+				case PixelType.UInt8:
 					MinIntensityValue = 0;
 					MaxIntensityValue = 255;
 					outOfRange = false;
 					break;
-				case PixelType.GrayScale16Bit:
+				case PixelType.UInt16:
 					MinIntensityValue = 0;
 					MaxIntensityValue = 65535;
 					outOfRange = false;
 					break;
-				case PixelType.GrayScale32bitFloat:
+				case PixelType.Float32:
 					MinIntensityValue = 0;
 					// Float images get a range of 0 to 4294967295 with no decimals.
 					MaxIntensityValue = (long)UInt32.MaxValue;
@@ -180,9 +180,9 @@ namespace calnera.analysis.imagefilter.ui.background {
 					item.UpdateFromModel();
 				}
 
-				if (m_model.MethodSettings.CorrectionMethod == ImageCorrectionMethod.VaryingImageSmoothed && !m_model.MethodSettings.ConstantInput)
+				if (m_model.MethodSettings.CorrectionMethod == ImageCorrectionMethod.Automatic && !m_model.MethodSettings.ConstantInput)
 					m_channelListView.Columns[2].Text = "Diameter";
-				else if (m_model.MethodSettings.CorrectionMethod == ImageCorrectionMethod.UniformImage && !m_model.MethodSettings.ConstantInput)
+				else if (m_model.MethodSettings.CorrectionMethod == ImageCorrectionMethod.Manual && !m_model.MethodSettings.ConstantInput)
 					m_channelListView.Columns[2].Text = "Custom Threshold";
 				else
 					m_channelListView.Columns[2].Text = string.Empty;

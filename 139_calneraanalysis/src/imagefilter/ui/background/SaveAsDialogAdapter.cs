@@ -123,7 +123,7 @@ namespace calnera.analysis.imagefilter.ui.background
 
         public void InitExistingScopes(Document document, IImage5D? sourceImage)
         {
-            var requiredModification = Modifications.Channel | Modifications.Data;
+            var requiredModification = Modifications.ChannelSettings | Modifications.ImageData;
 
             // Has no effect when NewScope is not among the offered options.
             SelectedOption = SaveAsOption.NewScope;

@@ -10,6 +10,7 @@ using calnera.ImageAbstraction;
 using calnera.analysis.binaryImageToImage.operations;
 using calnera.browser.labelprovider;
 using calnera.processing.settings;
+using ScopeDescriptor = calnera.browser.labelprovider.ScopeDescriptor;
 // using calnera.processing.Interop.serviceLocator; (no such namespace; nothing of it is used here)
 
 namespace calnera.analysis.imagefilter.ui.background
@@ -102,7 +103,7 @@ namespace calnera.analysis.imagefilter.ui.background
         /// </summary>
         protected Int32 GetExtractionIndex()
         {
-            if (m_model.MethodSettings.CorrectionMethod == ImageCorrectionMethod.MinimumIntensity)
+            if (m_model.MethodSettings.CorrectionMethod == ImageCorrectionMethod.Manual)
                 return 1;
             else
                 return 0;
@@ -117,15 +118,15 @@ namespace calnera.analysis.imagefilter.ui.background
         {
             switch(m_model.MethodSettings.ThresholdType)
             {
-                case Thresholder.OtsuDark:
+                case Thresholder.Mean:
                     return 0;
-                case Thresholder.OtsuBright:
+                case Thresholder.Huang:
                     return 1;
-                case Thresholder.TriangleDark:
+                case Thresholder.Li:
                     return 2;
-                case Thresholder.MaxEntropy:
+                case Thresholder.Otsu:
                     return 3;
-                case Thresholder.Triangle:
+                case Thresholder.Yen:
                     return 4;
                 default:
                     return 1;
@@ -138,7 +139,7 @@ namespace calnera.analysis.imagefilter.ui.background
         /// </summary>
         protected String GetBackgroundScope()
         {
-            if (m_model.MethodSettings.CorrectionMethod == ImageCorrectionMethod.MinimumIntensity && !m_model.MethodSettings.ConstantInput)
+            if (m_model.MethodSettings.CorrectionMethod == ImageCorrectionMethod.Manual && !m_model.MethodSettings.ConstantInput)
             {
                 return m_model.MethodSettings.ImageSetStrId;
             }
@@ -206,18 +207,18 @@ namespace calnera.analysis.imagefilter.ui.background
             // Four panel states come from method and ConstantInput: constant threshold, constant
             // thresholder, image-set source, and blur diameter. Each one shows only its own
             // controls.
-            if (m_model.MethodSettings.CorrectionMethod == ImageCorrectionMethod.MinimumIntensity && m_model.MethodSettings.ConstantInput)
+            if (m_model.MethodSettings.CorrectionMethod == ImageCorrectionMethod.Manual && m_model.MethodSettings.ConstantInput)
             {
                 m_sourceControl.ExtractionThreshold.Value = (decimal)m_model.MethodSettings.Threshold;
                 isMinimum = false;
                 isThreshold = true;
             }
-            else if (m_model.MethodSettings.CorrectionMethod == ImageCorrectionMethod.Differential && m_model.MethodSettings.ConstantInput)
+            else if (m_model.MethodSettings.CorrectionMethod == ImageCorrectionMethod.Automatic && m_model.MethodSettings.ConstantInput)
             {
                 m_sourceControl.ExtractionThresholder.SelectedIndex = GetExtractionThresholder();
                 isThresholder = true;
             }
-            else if (m_model.MethodSettings.CorrectionMethod == ImageCorrectionMethod.MinimumIntensity && !m_model.MethodSettings.ConstantInput)
+            else if (m_model.MethodSettings.CorrectionMethod == ImageCorrectionMethod.Manual && !m_model.MethodSettings.ConstantInput)
             {
                 if (m_sourceControl.ExtractionScope.Items.Count > 0)
                 {
@@ -233,7 +234,7 @@ namespace calnera.analysis.imagefilter.ui.background
                 isMinimum = false;
                 isScale = true;
             }
-            else if(m_model.MethodSettings.CorrectionMethod == ImageCorrectionMethod.Differential && !m_model.MethodSettings.ConstantInput)
+            else if(m_model.MethodSettings.CorrectionMethod == ImageCorrectionMethod.Automatic && !m_model.MethodSettings.ConstantInput)
             {
                 double maxSigma = MaximumSigma(m_model.Scope);
                 double blur = m_model.MethodSettings.BlurDiameter;
@@ -248,19 +249,19 @@ namespace calnera.analysis.imagefilter.ui.background
             // and unchecking both averages over the whole dataset.
             switch(m_model.MethodSettings.BackgroundCorrectionAveragingMode)
             {
-                case BackgroundCorrectionAveragingMode.None:
+                case BackgroundCorrectionAveragingMode.SinglePlane:
                     m_sourceControl.ExtractionMeanOverPlanes.Checked = true;
                     m_sourceControl.ExtractionMeanOverFrames.Checked = true;
                     break;
-                case BackgroundCorrectionAveragingMode.TGroups:
+                case BackgroundCorrectionAveragingMode.MeanOverPlanes:
                     m_sourceControl.ExtractionMeanOverPlanes.Checked = false;
                     m_sourceControl.ExtractionMeanOverFrames.Checked = true;
                     break;
-                case BackgroundCorrectionAveragingMode.ZStacks:
+                case BackgroundCorrectionAveragingMode.MeanOverFrames:
                     m_sourceControl.ExtractionMeanOverPlanes.Checked = true;
                     m_sourceControl.ExtractionMeanOverFrames.Checked = false;
                     break;
-                case BackgroundCorrectionAveragingMode.Dataset:
+                case BackgroundCorrectionAveragingMode.MeanOverPlanesAndFrames:
                     m_sourceControl.ExtractionMeanOverPlanes.Checked = false;
                     m_sourceControl.ExtractionMeanOverFrames.Checked = false;
                     break;
@@ -305,11 +306,11 @@ namespace calnera.analysis.imagefilter.ui.background
                 switch(m_sourceControl.ExtractionMethod.SelectedIndex)
                 {
                     case 0:
-                        m_model.MethodSettings.CorrectionMethod = ImageCorrectionMethod.Differential;
+                        m_model.MethodSettings.CorrectionMethod = ImageCorrectionMethod.Automatic;
                         m_model.MethodSettings.ConstantInput = true;
                         break;
                     case 1:
-                        m_model.MethodSettings.CorrectionMethod = ImageCorrectionMethod.MinimumIntensity;
+                        m_model.MethodSettings.CorrectionMethod = ImageCorrectionMethod.Manual;
                         m_model.MethodSettings.ConstantInput = true;
                         break;
                 }
@@ -319,11 +320,11 @@ namespace calnera.analysis.imagefilter.ui.background
                 switch(m_sourceControl.ExtractionMethod.SelectedIndex)
                 {
                     case 0:
-                        m_model.MethodSettings.CorrectionMethod = ImageCorrectionMethod.Differential;
+                        m_model.MethodSettings.CorrectionMethod = ImageCorrectionMethod.Automatic;
                         m_model.MethodSettings.ConstantInput = false;
                         break;
                     case 1:
-                        m_model.MethodSettings.CorrectionMethod = ImageCorrectionMethod.MinimumIntensity;
+                        m_model.MethodSettings.CorrectionMethod = ImageCorrectionMethod.Manual;
                         m_model.MethodSettings.ConstantInput = false;
                         // Switching to the image-set source preselects the first candidate's id;
                         // with no candidates it stays null.
@@ -350,14 +351,14 @@ namespace calnera.analysis.imagefilter.ui.background
             if(m_sourceControl.ExtractionMeanOverPlanes.Checked)
             {
                 if(m_sourceControl.ExtractionMeanOverFrames.Checked)
-                    m_model.MethodSettings.BackgroundCorrectionAveragingMode = BackgroundCorrectionAveragingMode.None;
+                    m_model.MethodSettings.BackgroundCorrectionAveragingMode = BackgroundCorrectionAveragingMode.SinglePlane;
                 else
-                    m_model.MethodSettings.BackgroundCorrectionAveragingMode = BackgroundCorrectionAveragingMode.ZStacks;
+                    m_model.MethodSettings.BackgroundCorrectionAveragingMode = BackgroundCorrectionAveragingMode.MeanOverFrames;
             }
             else if(m_sourceControl.ExtractionMeanOverFrames.Checked)
-                m_model.MethodSettings.BackgroundCorrectionAveragingMode = BackgroundCorrectionAveragingMode.TGroups;
+                m_model.MethodSettings.BackgroundCorrectionAveragingMode = BackgroundCorrectionAveragingMode.MeanOverPlanes;
             else
-                m_model.MethodSettings.BackgroundCorrectionAveragingMode = BackgroundCorrectionAveragingMode.Dataset;
+                m_model.MethodSettings.BackgroundCorrectionAveragingMode = BackgroundCorrectionAveragingMode.MeanOverPlanesAndFrames;
 
             m_model.NotifyExtractionSettingChanged();
 
@@ -372,19 +373,19 @@ namespace calnera.analysis.imagefilter.ui.background
             switch(m_sourceControl.ExtractionThresholder.SelectedIndex)
             {
                 case 0:
-                    m_model.MethodSettings.ThresholdType = Thresholder.OtsuDark;
+                    m_model.MethodSettings.ThresholdType = Thresholder.Mean;
                     break;
                 case 1:
-                    m_model.MethodSettings.ThresholdType = Thresholder.OtsuBright;
+                    m_model.MethodSettings.ThresholdType = Thresholder.Huang;
                     break;
                 case 2:
-                    m_model.MethodSettings.ThresholdType = Thresholder.TriangleDark;
+                    m_model.MethodSettings.ThresholdType = Thresholder.Li;
                     break;
                 case 3:
-                    m_model.MethodSettings.ThresholdType = Thresholder.MaxEntropy;
+                    m_model.MethodSettings.ThresholdType = Thresholder.Otsu;
                     break;
                 case 4:
-                    m_model.MethodSettings.ThresholdType = Thresholder.Triangle;
+                    m_model.MethodSettings.ThresholdType = Thresholder.Yen;
                     break;
             }
 

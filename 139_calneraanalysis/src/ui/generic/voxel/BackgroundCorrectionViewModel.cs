@@ -6,7 +6,7 @@ using calnera.analysis.binaryImageToImage.operations;
 using calnera.analysis.core;
 using calnera.analysis.imageProcessing.operations;
 using calnera.analysis.imageProcessing.processing;
-using calnera.analysis.ui.generic.operations;
+// using calnera.analysis.ui.generic.operations; (no such namespace; nothing of it is used here)
 using calnera.analysis.ui.preview;
 using calnera.analysis.ui.wpf;
 using calnera.analysis.ui.wpf.adapters;
@@ -66,16 +66,16 @@ namespace calnera.analysis.ui.generic.voxel
         };
         private static readonly OptionItem<MorphologyFilter>[]     MorphologyFilters                 =
         {
-            new OptionItem<MorphologyFilter> {Name = "Preserve bright objects",      Value = MorphologyFilter.White},
-            new OptionItem<MorphologyFilter> {Name = "Preserve dark objects",        Value = MorphologyFilter.Black},
-            new OptionItem<MorphologyFilter> {Name = "Preserve dark and bright objects", Value = MorphologyFilter.Tophat},
-            new OptionItem<MorphologyFilter> {Name = "Beucher gradient",             Value = MorphologyFilter.Edge},
+            new OptionItem<MorphologyFilter> {Name = "Preserve bright objects",      Value = MorphologyFilter.PreserveBright},
+            new OptionItem<MorphologyFilter> {Name = "Preserve dark objects",        Value = MorphologyFilter.PreserveDark},
+            new OptionItem<MorphologyFilter> {Name = "Preserve dark and bright objects", Value = MorphologyFilter.PreserveDarkAndBright},
+            new OptionItem<MorphologyFilter> {Name = "Beucher gradient",             Value = MorphologyFilter.BeucherGradient},
         };
         private static readonly OptionItem<SubtractionType>[]      SubtractionTypes = 
         {
             new OptionItem<SubtractionType> {Name = "Preserve Bright",      Value = SubtractionType.PreserveBright},
             new OptionItem<SubtractionType> {Name = "Preserve Dark",        Value = SubtractionType.PreserveDark},
-            new OptionItem<SubtractionType> {Name = "Preserve Both",        Value = SubtractionType.PreserveBoth}
+            new OptionItem<SubtractionType> {Name = "Preserve Both",        Value = SubtractionType.PreserveBrightAndDark}
         };        
         #endregion
 
@@ -164,10 +164,10 @@ namespace calnera.analysis.ui.generic.voxel
         /// </summary>
         private static double DefaultThreshold(Extent extent) => extent?.PixelType switch
         {
-            PixelType.UChar8  =>      63.75,
+            PixelType.UInt8   =>      63.75,
             PixelType.UInt16  =>   16383.75,
             PixelType.Float32 => 1073741823.75,
-            PixelType.Bit     =>       0.25,
+            // PixelType.Bit     =>       0.25, (no bit pixel type in this code base)
             _                 =>          1
         };
 
@@ -565,9 +565,9 @@ namespace calnera.analysis.ui.generic.voxel
         /// </summary>
         private SelectionRange ThresholdLayoutHint() => Operation.SubtractionMode switch
         {
-            SubtractionType.PreserveBright => SelectionRange.Lower,
-            SubtractionType.PreserveDark   => SelectionRange.Higher,
-            _ => SelectionRange.All
+            SubtractionType.PreserveBright => SelectionRange.Below,
+            SubtractionType.PreserveDark   => SelectionRange.Above,
+            _ => SelectionRange.None
         };
 
         /// <summary>

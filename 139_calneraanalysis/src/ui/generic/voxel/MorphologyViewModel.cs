@@ -19,10 +19,10 @@ namespace calnera.analysis.ui.generic.voxel
             new () { Name = "Dilation", Value = processing.settings.MorphologyFilter.Dilation },
             new () { Name = "Opening", Value = processing.settings.MorphologyFilter.Opening },
             new () { Name = "Closing", Value = processing.settings.MorphologyFilter.Closing },
-            new () { Name = "Preserve bright objects", Value = processing.settings.MorphologyFilter.TopHat },
-            new () { Name = "Preserve dark objects", Value = processing.settings.MorphologyFilter.BlackHat },
-            new () { Name = "Preserve dark and bright objects", Value = processing.settings.MorphologyFilter.TopBlackHat },
-            new () { Name = "Beucher gradient", Value = processing.settings.MorphologyFilter.Gradient }
+            new () { Name = "Preserve bright objects", Value = processing.settings.MorphologyFilter.PreserveBright },
+            new () { Name = "Preserve dark objects", Value = processing.settings.MorphologyFilter.PreserveDark },
+            new () { Name = "Preserve dark and bright objects", Value = processing.settings.MorphologyFilter.PreserveDarkAndBright },
+            new () { Name = "Beucher gradient", Value = processing.settings.MorphologyFilter.BeucherGradient }
         ];
 
         public static readonly OptionItem<processing.settings.StructuringElement>[] ShapeOptions =
