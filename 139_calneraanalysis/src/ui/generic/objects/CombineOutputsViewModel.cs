@@ -31,7 +31,7 @@ namespace calnera.analysis.ui.generic.objects
             // Connect input port with the channel for display.
             SettingsControlGeneralInitializations.ConnectInputPort(Operation.InputPorts[0], 2);
             // The combined result is coloured per object so the merged objects can be told apart.
-            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.ByObject);
+            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.RANDOM);
         }
 
         private void InitializeProperties()

@@ -46,7 +46,7 @@ namespace calnera.analysis.ui.generic.objects
         public override void InitializeOperation()
         {
             SettingsControlGeneralInitializations.ConnectInputPort(Operation.InputPorts[0]);
-            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.Features);
+            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.MULTICLASS);
 
         }
 

@@ -132,7 +132,7 @@ namespace calnera.analysis.ui.generic.objects
             {
                 Id = "Threshold",
                 Name = "Threshold",
-                SelectionRange = SelectionRange.AboveLower,
+                SelectionRange = SelectionRange.Above,
                 Description = "The lower limit for thresholding of input image.",
                 Value = operation.Threshold,
                 IsVisible = operation.RGMethod == RegionGrowingType.Watershed,

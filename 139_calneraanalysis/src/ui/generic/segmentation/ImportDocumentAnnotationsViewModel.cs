@@ -68,7 +68,7 @@ namespace calnera.analysis.ui.generic.segmentation
 
         public override void InitializeOperation()
         {
-            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.ByCategory);
+            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.MULTICLASS);
         }
 
         private void InitializeProperties()

@@ -172,7 +172,7 @@ namespace calnera.analysis.ui.generic.segmentation
                 Description = "Select the threshold for segmentation.",
                 Value = Operation.Threshold,
                 IsAdvanced = Operation.ObjectBased,
-                SelectionRange = Operation.BrightObjects ? SelectionRange.Upper : SelectionRange.Lower,
+                SelectionRange = Operation.BrightObjects ? SelectionRange.Above : SelectionRange.Below,
             };
             m_threshold.Tools = new[] { new IntensityToolModel(Operation, m_threshold, m_channelsAdapter) };
             m_threshold.PropertyChanged += Update(nameof(m_threshold.Value), e => Operation.Threshold = m_threshold.Value);
@@ -239,7 +239,7 @@ namespace calnera.analysis.ui.generic.segmentation
             m_brightObjects.IsVisible = Operation.ObjectBased;
             m_threshold.Value = Operation.Threshold;
             m_threshold.IsAdvanced = Operation.ObjectBased;
-            m_threshold.SelectionRange = Operation.BrightObjects ? SelectionRange.Upper : SelectionRange.Lower;
+            m_threshold.SelectionRange = Operation.BrightObjects ? SelectionRange.Above : SelectionRange.Below;
             m_diameter.KernelSizeInMicroMeters = Operation.Diameter;
             m_sensitivity.PercentageValue = Operation.SplitSensitivity;
         }
