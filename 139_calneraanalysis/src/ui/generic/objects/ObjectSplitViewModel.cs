@@ -3,7 +3,7 @@ using calnera.analysis.objectmodification.operations;
 using calnera.analysis.ui.preview;
 using calnera.analysis.ui.wpf;
 using calnera.analysis.ui.wpf.adapters;
-using ShareUI.CS.Utils;
+// using ShareUI.CS.Utils; (no such namespace; nothing of it is used here)
 using System.ComponentModel;
 
 namespace calnera.analysis.ui.generic.objects
@@ -51,7 +51,7 @@ namespace calnera.analysis.ui.generic.objects
             // follow the input.
             SettingsControlGeneralInitializations.ConnectInputPort(Operation.GetPrimaryInputPort(), 1, 0);
 
-            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.Input);
+            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.ORIGINAL);
         }
 
         private void InitializeProperties()

@@ -1,11 +1,11 @@
 using System.ComponentModel;
-using calnera.Image.Image.Metadata.Extarct;
+// using calnera.Image.Image.Metadata.Extarct; (no such namespace; nothing of it is used here)
 using calnera.analysis.core;
 using calnera.analysis.ui.preview;
 using calnera.analysis.ui.wpf;
 using calnera.analysis.ui.wpf.adapters;
 using calnera.analysisoperations.filter;
-using ShareUI.CS.Utils;
+// using ShareUI.CS.Utils; (no such namespace; nothing of it is used here)
 
 namespace calnera.analysis.ui.generic.objects
 {
@@ -46,7 +46,7 @@ namespace calnera.analysis.ui.generic.objects
         {
             SettingsControlGeneralInitializations.ConnectInputPort(Operation.InputPorts[0], 1, 0);
 
-            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.Input);
+            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.ORIGINAL);
         }
 
         private void InitializeProperties()

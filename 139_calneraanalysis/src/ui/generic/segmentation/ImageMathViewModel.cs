@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 
 using calnera.analysis.core;
-using calnera.analysis.core.extensions;
+// using calnera.analysis.core.extensions; (no such namespace; nothing of it is used here)
 using calnera.analysis.impl;
 using calnera.analysis.preview;
 using calnera.analysis.ui.preview;
@@ -14,7 +14,7 @@ using calnera.analysis.imageProcessing.operations;
 using calnera.analysis.imageProcessing.filters;
 using calnera.analysis.utils;
 using calnera.processing.settings;
-using calnera.ui.@base.converter;
+// using calnera.ui.@base.converter; (no such namespace; nothing of it is used here)
 
 
 namespace calnera.analysis.ui.generic.segmentation

@@ -6,7 +6,7 @@ using calnera.analysis.ui.wpf.adapters;
 using calnera.analysis.ui.wpf.tools;
 using calnera.ImageAbstraction;
 using System.ComponentModel;
-using Vision.Wpf.AppModel;
+// using Vision.Wpf.AppModel; (no such namespace; nothing of it is used here)
 
 namespace calnera.analysis.ui.generic.segmentation
 {
@@ -22,10 +22,10 @@ namespace calnera.analysis.ui.generic.segmentation
     {
       switch (extent.PixelType)
       {
-        case PixelType.PixelType_08Bit: return 128;
-        case PixelType.PixelType_16Bit: return 32768;
-        case PixelType.PixelType_32Bit: return 2147483648;
-        case PixelType.PixelType_32Bit_f: return 0.5;
+        case PixelType.UInt8: return 128;
+        case PixelType.UInt16: return 32768;
+        case PixelType.UInt32: return 2147483648;
+        case PixelType.Float32: return 0.5;
         default: return 1;
       }
     }
@@ -108,7 +108,7 @@ namespace calnera.analysis.ui.generic.segmentation
         Description = "The threshold for separating foreground and background.\n" +
                       "Pixels with intensities below this value are considered background, the rest foreground.",
         Value = Operation.Threshold,
-        SelectionRange = SelectionRange.Positive,
+        SelectionRange = SelectionRange.Above,
         IsAdvanced = true,
       };
       m_threshold.Tools = [new IntensityToolModel(Operation, m_threshold, m_channelsAdapter)];

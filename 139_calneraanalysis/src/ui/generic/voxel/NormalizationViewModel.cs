@@ -4,7 +4,7 @@ using System.ComponentModel;
 
 using calnera.ImageAbstraction;
 
-using calnera.analysis.core.interfaces;
+// using calnera.analysis.core.interfaces; (no such namespace; nothing of it is used here)
 using calnera.analysis.core;
 using calnera.analysis.imageProcessing.operations;
 using calnera.analysis.imageProcessing.processing;

@@ -5,8 +5,8 @@ using calnera.analysis.imageProcessing.operations;
 using calnera.analysis.imageProcessing.processing;
 using calnera.analysis.imageToImage.operations;
 using calnera.analysis.preview;
-using calnera.analysis.ui.generic.tools;
-using calnera.analysis.ui.generic.units;
+// using calnera.analysis.ui.generic.tools; (no such namespace; nothing of it is used here)
+// using calnera.analysis.ui.generic.units; (no such namespace; nothing of it is used here)
 using calnera.analysis.ui.preview;
 using calnera.analysis.ui.wpf;
 using calnera.analysis.ui.wpf.adapters;
