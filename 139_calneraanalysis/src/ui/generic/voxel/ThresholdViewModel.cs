@@ -43,9 +43,9 @@ namespace calnera.analysis.ui.generic.voxel
 
       private static readonly OptionItem<HistogramThresholdType>[] HistogramThresholders = {
          new OptionItem<HistogramThresholdType>{Name = "Otsu", Value = HistogramThresholdType.Otsu},
-         new OptionItem<HistogramThresholdType>{Name = "Huang", Value = HistogramThresholdType.FuzzEntropy},
-         new OptionItem<HistogramThresholdType>{Name = "Li", Value = HistogramThresholdType.MinCrossEntropy},
-         new OptionItem<HistogramThresholdType>{Name = "Yen", Value = HistogramThresholdType.YenCorrelation}
+         new OptionItem<HistogramThresholdType>{Name = "Huang", Value = HistogramThresholdType.Huang},
+         new OptionItem<HistogramThresholdType>{Name = "Li", Value = HistogramThresholdType.Li},
+         new OptionItem<HistogramThresholdType>{Name = "Yen", Value = HistogramThresholdType.Yen}
       };
 
       /// <summary>
@@ -54,9 +54,9 @@ namespace calnera.analysis.ui.generic.voxel
       /// </summary>
       private static readonly OptionItem<HistogramThresholdType>[] HistogramThresholdersZen = {
          new OptionItem<HistogramThresholdType>{Name = "Otsu", Value = HistogramThresholdType.Otsu},
-         new OptionItem<HistogramThresholdType>{Name = "Huang", Value = HistogramThresholdType.FuzzEntropy},
-         new OptionItem<HistogramThresholdType>{Name = "Li", Value = HistogramThresholdType.MinCrossEntropy},
-         new OptionItem<HistogramThresholdType>{Name = "Yen", Value = HistogramThresholdType.YenCorrelation},
+         new OptionItem<HistogramThresholdType>{Name = "Huang", Value = HistogramThresholdType.Huang},
+         new OptionItem<HistogramThresholdType>{Name = "Li", Value = HistogramThresholdType.Li},
+         new OptionItem<HistogramThresholdType>{Name = "Yen", Value = HistogramThresholdType.Yen},
          new OptionItem<HistogramThresholdType>{Name = "Maximum Peak", Value = HistogramThresholdType.MaximumPeak},
          new OptionItem<HistogramThresholdType>{Name = "Iso Data", Value = HistogramThresholdType.IsoData},
          new OptionItem<HistogramThresholdType>{Name = "Three Sigma", Value = HistogramThresholdType.ThreeSigma},
@@ -73,10 +73,10 @@ namespace calnera.analysis.ui.generic.voxel
       {
          switch (extent.PixelType)
          {
-            case PixelType.Unsigned8Bit: return 128.0;
-            case PixelType.Unsigned16Bit: return 32768.0;
-            case PixelType.Unsigned32Bit: return 2147483648.0;
-            case PixelType.FloatingPoint32Bit: return 0.5;
+            case PixelType.UInt8: return 128.0;
+            case PixelType.UInt16: return 32768.0;
+            case PixelType.UInt32: return 2147483648.0;
+            case PixelType.Float32: return 0.5;
             default: return 1.0;
          }
       }
@@ -89,10 +89,10 @@ namespace calnera.analysis.ui.generic.voxel
       {
          switch (extent.PixelType)
          {
-            case PixelType.Unsigned8Bit: return 255.0;
-            case PixelType.Unsigned16Bit: return 65535.0;
-            case PixelType.Unsigned32Bit: return 4294967295.0;
-            case PixelType.FloatingPoint32Bit: return 1.0;
+            case PixelType.UInt8: return 255.0;
+            case PixelType.UInt16: return 65535.0;
+            case PixelType.UInt32: return 4294967295.0;
+            case PixelType.Float32: return 1.0;
             default: return 1.0;
          }
       }
@@ -105,10 +105,10 @@ namespace calnera.analysis.ui.generic.voxel
       {
          switch (extent.PixelType)
          {
-            case PixelType.Unsigned8Bit: return 12.75;
-            case PixelType.Unsigned16Bit: return 3276.75;
-            case PixelType.Unsigned32Bit: return 214748364.75;
-            case PixelType.FloatingPoint32Bit: return 0.05;
+            case PixelType.UInt8: return 12.75;
+            case PixelType.UInt16: return 3276.75;
+            case PixelType.UInt32: return 214748364.75;
+            case PixelType.Float32: return 0.05;
             default: return 10.0;
          }
       }
@@ -208,8 +208,8 @@ namespace calnera.analysis.ui.generic.voxel
       public SelectionRange GetThresholdSelectionRange()
       {
          return Operation.BrightObjects
-            ? SelectionRange.Positive
-            : SelectionRange.Negative;
+            ? SelectionRange.Above
+            : SelectionRange.Below;
       }
 
       /// <summary>
@@ -221,9 +221,9 @@ namespace calnera.analysis.ui.generic.voxel
          switch (Operation.Method)
          {
             case "Range":
-               return SelectionRange.Middle;
+               return SelectionRange.Inside;
             default:
-               return SelectionRange.UpperHalf;
+               return SelectionRange.Above;
          }
       }
 
@@ -314,11 +314,11 @@ namespace calnera.analysis.ui.generic.voxel
             // Bright objects select values above the threshold, dark objects values below, for
             // both the intensity and the percentile control.
             m_threshold.SelectionRange = Operation.BrightObjects
-               ? SelectionRange.Positive
-               : SelectionRange.Negative;
+               ? SelectionRange.Above
+               : SelectionRange.Below;
             m_quantile.SelectionRange = Operation.BrightObjects
-               ? SelectionRange.Positive
-               : SelectionRange.Negative;
+               ? SelectionRange.Above
+               : SelectionRange.Below;
          });
          m_threshold = new IntensityPropertyModel
          {
@@ -372,8 +372,8 @@ namespace calnera.analysis.ui.generic.voxel
             Description = "Select the percentile to determine the threshold.",
             PercentageValue = Operation.Quantile,
             SelectionRange = Operation.BrightObjects
-               ? SelectionRange.Positive
-               : SelectionRange.Negative,
+               ? SelectionRange.Above
+               : SelectionRange.Below,
             IsVisible = Operation.Method == "Quantile"
          };
          m_quantile.PropertyChanged += Update(nameof(m_quantile.PercentageValue), e =>
@@ -571,8 +571,8 @@ namespace calnera.analysis.ui.generic.voxel
          m_thresholdRange.IsVisible = Operation.Method == "Range";
          m_quantile.PercentageValue = Operation.Quantile;
          m_quantile.SelectionRange = Operation.BrightObjects
-            ? SelectionRange.Positive
-            : SelectionRange.Negative;
+            ? SelectionRange.Above
+            : SelectionRange.Below;
          m_quantile.IsVisible = Operation.Method == "Quantile";
          m_quantileRange.PercentageLowerValue = Operation.LowerQuantile;
          m_quantileRange.PercentageUpperValue = Operation.UpperQuantile;
