@@ -39,62 +39,62 @@ namespace calnera.analysis.ui.generic.segmentation
 
         private static readonly OptionItem<CalculationMode>[] ModeOptions =
         [
-            new OptionItem<CalculationMode> { Name = "Two channels", Value = CalculationMode.COMBINE },
-            new OptionItem<CalculationMode> { Name = "Constant", Value = CalculationMode.SCALE },
-            new OptionItem<CalculationMode> { Name = "Time Points", Value = CalculationMode.TIME_POINT },
-            new OptionItem<CalculationMode> { Name = "Planes", Value = CalculationMode.PLANE }
+            new OptionItem<CalculationMode> { Name = "Two channels", Value = CalculationMode.Channel },
+            new OptionItem<CalculationMode> { Name = "Constant", Value = CalculationMode.Constant },
+            new OptionItem<CalculationMode> { Name = "Time Points", Value = CalculationMode.TimePoint },
+            new OptionItem<CalculationMode> { Name = "Planes", Value = CalculationMode.Plane }
         ];
         private static readonly OptionItem<CalculationType>[] ChannelActions =
         [
-            new OptionItem<CalculationType> { Name = "Add (A + B)", Value = CalculationType.ADD },
-            new OptionItem<CalculationType> { Name = "Subtract (A - B)", Value = CalculationType.SUBTRACT },
-            new OptionItem<CalculationType> { Name = "Absolute Difference ( |A - B| )", Value = CalculationType.ABSOLUT },
-            new OptionItem<CalculationType> { Name = "Multiply (A * B)", Value = CalculationType.MULTIPLY },
-            new OptionItem<CalculationType> { Name = "Divide (A / B)", Value = CalculationType.DIVIDE },
-            new OptionItem<CalculationType> { Name = "Minimum(A , B)", Value = CalculationType.MIN },
-            new OptionItem<CalculationType> { Name = "Maximum(A , B)", Value = CalculationType.MAX },
-            new OptionItem<CalculationType> { Name = "Average ((A + B) / 2)", Value = CalculationType.AVERAGE }
+            new OptionItem<CalculationType> { Name = "Add (A + B)", Value = CalculationType.Sum },
+            new OptionItem<CalculationType> { Name = "Subtract (A - B)", Value = CalculationType.Subtract },
+            new OptionItem<CalculationType> { Name = "Absolute Difference ( |A - B| )", Value = CalculationType.AbsoluteDifference },
+            new OptionItem<CalculationType> { Name = "Multiply (A * B)", Value = CalculationType.Multiply },
+            new OptionItem<CalculationType> { Name = "Divide (A / B)", Value = CalculationType.Divide },
+            new OptionItem<CalculationType> { Name = "Minimum(A , B)", Value = CalculationType.Minimum },
+            new OptionItem<CalculationType> { Name = "Maximum(A , B)", Value = CalculationType.Maximum },
+            new OptionItem<CalculationType> { Name = "Average ((A + B) / 2)", Value = CalculationType.Average }
         ];
         private static readonly OptionItem<CalculationType>[] ConstantActions =
         [
-            new OptionItem<CalculationType> { Name = "Add (A + C)", Value = CalculationType.ADD },
-            new OptionItem<CalculationType> { Name = "Subtract (A - C)", Value = CalculationType.SUBTRACT },
-            new OptionItem<CalculationType> { Name = "Absolute Difference ( |A - C| )", Value = CalculationType.ABSOLUT },
-            new OptionItem<CalculationType> { Name = "Multiply (A * C)", Value = CalculationType.MULTIPLY },
-            new OptionItem<CalculationType> { Name = "Divide (A / C)", Value = CalculationType.DIVIDE },
-            new OptionItem<CalculationType> { Name = "Minimum(A , C)", Value = CalculationType.MIN },
-            new OptionItem<CalculationType> { Name = "Maximum(A , C)", Value = CalculationType.MAX },
-            new OptionItem<CalculationType> { Name = "Average ((A + C) / 2)", Value = CalculationType.AVERAGE }
+            new OptionItem<CalculationType> { Name = "Add (A + C)", Value = CalculationType.Sum },
+            new OptionItem<CalculationType> { Name = "Subtract (A - C)", Value = CalculationType.Subtract },
+            new OptionItem<CalculationType> { Name = "Absolute Difference ( |A - C| )", Value = CalculationType.AbsoluteDifference },
+            new OptionItem<CalculationType> { Name = "Multiply (A * C)", Value = CalculationType.Multiply },
+            new OptionItem<CalculationType> { Name = "Divide (A / C)", Value = CalculationType.Divide },
+            new OptionItem<CalculationType> { Name = "Minimum(A , C)", Value = CalculationType.Minimum },
+            new OptionItem<CalculationType> { Name = "Maximum(A , C)", Value = CalculationType.Maximum },
+            new OptionItem<CalculationType> { Name = "Average ((A + C) / 2)", Value = CalculationType.Average }
         ];
         private static readonly OptionItem<CalculationType>[] PlaneActions =
         [
-            new OptionItem<CalculationType> { Name = "Subtract (Zi - Zr)", Value = CalculationType.SUBTRACT },
-            new OptionItem<CalculationType> { Name = "Divide (Zi / Zr)", Value = CalculationType.DIVIDE }
+            new OptionItem<CalculationType> { Name = "Subtract (Zi - Zr)", Value = CalculationType.Subtract },
+            new OptionItem<CalculationType> { Name = "Divide (Zi / Zr)", Value = CalculationType.Divide }
         ];
         private static readonly OptionItem<CalculationType>[] TimePointActions =
         [
-            new OptionItem<CalculationType> { Name = "Subtract (Ti - Tr)", Value = CalculationType.SUBTRACT },
-            new OptionItem<CalculationType> { Name = "Divide (Ti / Tr)", Value = CalculationType.DIVIDE },
+            new OptionItem<CalculationType> { Name = "Subtract (Ti - Tr)", Value = CalculationType.Subtract },
+            new OptionItem<CalculationType> { Name = "Divide (Ti / Tr)", Value = CalculationType.Divide },
         ];
         private static readonly OptionItem<ReferenceType>[] PlaneReferences =
         [
-            new OptionItem<ReferenceType> { Group = "Relative", Name = "Plane Offset (Zi-n)", Value = ReferenceType.OFFSET },
-            new OptionItem<ReferenceType> { Group = "Relative", Name = "Moving Average (Zi-n ... Zi)", Value = ReferenceType.MOVING_AVERAGE },
-            new OptionItem<ReferenceType> { Group = "Absolute", Name = "Plane (Zn)", Value = ReferenceType.BASE_REFERENCE },
-            new OptionItem<ReferenceType> { Group = "Absolute", Name = "Global Average (Z1 ... Zn)", Value = ReferenceType.GLOBAL_AVERAGE },
+            new OptionItem<ReferenceType> { Group = "Relative", Name = "Plane Offset (Zi-n)", Value = ReferenceType.Relative },
+            new OptionItem<ReferenceType> { Group = "Relative", Name = "Moving Average (Zi-n ... Zi)", Value = ReferenceType.MovingAverage },
+            new OptionItem<ReferenceType> { Group = "Absolute", Name = "Plane (Zn)", Value = ReferenceType.Absolute },
+            new OptionItem<ReferenceType> { Group = "Absolute", Name = "Global Average (Z1 ... Zn)", Value = ReferenceType.AbsoluteAverage },
         ];
         private static readonly OptionItem<ReferenceType>[] TimePointReferences =
         [
-            new OptionItem<ReferenceType> { Group = "Relative", Name = "Time Point Offset (Ti-n)", Value = ReferenceType.OFFSET },
-            new OptionItem<ReferenceType> { Group = "Relative", Name = "Moving Average (Ti-n ... Ti)", Value = ReferenceType.MOVING_AVERAGE },
-            new OptionItem<ReferenceType> { Group = "Absolute", Name = "Time Point (Zn)", Value = ReferenceType.BASE_REFERENCE },
-            new OptionItem<ReferenceType> { Group = "Absolute", Name = "Global Average (T1 ... Tn)", Value = ReferenceType.GLOBAL_AVERAGE },
+            new OptionItem<ReferenceType> { Group = "Relative", Name = "Time Point Offset (Ti-n)", Value = ReferenceType.Relative },
+            new OptionItem<ReferenceType> { Group = "Relative", Name = "Moving Average (Ti-n ... Ti)", Value = ReferenceType.MovingAverage },
+            new OptionItem<ReferenceType> { Group = "Absolute", Name = "Time Point (Zn)", Value = ReferenceType.Absolute },
+            new OptionItem<ReferenceType> { Group = "Absolute", Name = "Global Average (T1 ... Tn)", Value = ReferenceType.AbsoluteAverage },
         ];
         private static readonly OptionItem<RescaleType>[] RescaleOptions =
         [
-            new OptionItem<RescaleType> { Name = "None", Value = RescaleType.NONE },
-            new OptionItem<RescaleType> { Name = "By factor", Value = RescaleType.FACTOR },
-            new OptionItem<RescaleType> { Name = "Automatically", Value = RescaleType.AUTOMATIC }
+            new OptionItem<RescaleType> { Name = "None", Value = RescaleType.None },
+            new OptionItem<RescaleType> { Name = "By factor", Value = RescaleType.ByFactor },
+            new OptionItem<RescaleType> { Name = "Automatically", Value = RescaleType.Automatically }
         ];
 
         public override IPreviewViewModel PreviewModel => m_preview!;
@@ -135,9 +135,9 @@ namespace calnera.analysis.ui.generic.segmentation
         {
             switch (Operation.CalculationMode)
             {
-                case CalculationMode.COMBINE : return ChannelActions;
-                case CalculationMode.SCALE : return ConstantActions;
-                case CalculationMode.PLANE : return PlaneActions;
+                case CalculationMode.Channel : return ChannelActions;
+                case CalculationMode.Constant : return ConstantActions;
+                case CalculationMode.Plane : return PlaneActions;
                 // Time point mode, and any other mode not listed, uses the time point actions,
                 // which offer only subtract and divide.
                 default : return TimePointActions;
@@ -146,11 +146,11 @@ namespace calnera.analysis.ui.generic.segmentation
         private bool HasReference()
         {
             var calculationMode = Operation.CalculationMode;
-            return calculationMode is CalculationMode.PLANE or CalculationMode.TIME_POINT;
+            return calculationMode is CalculationMode.Plane or CalculationMode.TimePoint;
         }
         private string ReferenceDescription()
         {
-            return Operation.CalculationMode == CalculationMode.TIME_POINT
+            return Operation.CalculationMode == CalculationMode.TimePoint
                 ? "The reference time points to consider for calculation."
                 : "The reference planes to consider for calculation.";
         }
@@ -158,7 +158,7 @@ namespace calnera.analysis.ui.generic.segmentation
         {
             // Every mode other than planes gets the time point references; the list is shown only
             // when HasReference is true.
-            return Operation.CalculationMode == CalculationMode.PLANE
+            return Operation.CalculationMode == CalculationMode.Plane
                 ? PlaneReferences
                 : TimePointReferences;
         }
@@ -168,28 +168,28 @@ namespace calnera.analysis.ui.generic.segmentation
             // reference, and a step back for an offset.
             return Operation.Reference switch
             {
-                ReferenceType.MOVING_AVERAGE or ReferenceType.GLOBAL_AVERAGE => Operation.CalculationMode == CalculationMode.TIME_POINT
+                ReferenceType.MovingAverage or ReferenceType.AbsoluteAverage => Operation.CalculationMode == CalculationMode.TimePoint
                     ? "Number of time points"
                     : "Number of planes",
-                ReferenceType.BASE_REFERENCE => Operation.CalculationMode == CalculationMode.TIME_POINT
+                ReferenceType.Absolute => Operation.CalculationMode == CalculationMode.TimePoint
                     ? "Time point"
                     : "Plane",
-                _ => Operation.CalculationMode == CalculationMode.TIME_POINT
+                _ => Operation.CalculationMode == CalculationMode.TimePoint
                     ? "Time point offset"
                     : "Plane offset"
             };
         }
         private string OffsetDescription()
         {
-            if (Operation.CalculationMode == CalculationMode.TIME_POINT)
+            if (Operation.CalculationMode == CalculationMode.TimePoint)
             {
                 // An unknown reference type throws instead of showing a wrong description.
                 return Operation.Reference switch
                 {
-                    ReferenceType.BASE_REFERENCE => "The time point to be used as reference.",
-                    ReferenceType.GLOBAL_AVERAGE => "The number of time points beginning from the first to be used as an average reference.",
-                    ReferenceType.MOVING_AVERAGE => "The number of time points before and after the currently analyzed time point to be used as an average reference.",
-                    ReferenceType.OFFSET => "The offset to a prior time point to be used as a reference.",
+                    ReferenceType.Absolute => "The time point to be used as reference.",
+                    ReferenceType.AbsoluteAverage => "The number of time points beginning from the first to be used as an average reference.",
+                    ReferenceType.MovingAverage => "The number of time points before and after the currently analyzed time point to be used as an average reference.",
+                    ReferenceType.Relative => "The offset to a prior time point to be used as a reference.",
                     _ => throw new NotImplementedException("Unknown reference type" + Operation.Reference)
                 };
             }
@@ -197,10 +197,10 @@ namespace calnera.analysis.ui.generic.segmentation
             {
                 return Operation.Reference switch
                 {
-                    ReferenceType.BASE_REFERENCE => "The plane to be used as reference.",
-                    ReferenceType.GLOBAL_AVERAGE => "The number of planes beginning from the first to be used as an average reference.",
-                    ReferenceType.MOVING_AVERAGE => "The number of planes before and after the currently analyzed plane to be used as an average reference.",
-                    ReferenceType.OFFSET => "The offset to a prior plane to be used as a reference.",
+                    ReferenceType.Absolute => "The plane to be used as reference.",
+                    ReferenceType.AbsoluteAverage => "The number of planes beginning from the first to be used as an average reference.",
+                    ReferenceType.MovingAverage => "The number of planes before and after the currently analyzed plane to be used as an average reference.",
+                    ReferenceType.Relative => "The offset to a prior plane to be used as a reference.",
                     _ => throw new NotImplementedException("Unknown reference type" + Operation.Reference)
                 };
             }
@@ -213,20 +213,20 @@ namespace calnera.analysis.ui.generic.segmentation
         {
             // Only an offset reference counts backwards; the averages and the fixed reference take
             // counts or indices starting at 1.
-            if (Operation.Reference != ReferenceType.OFFSET)
+            if (Operation.Reference != ReferenceType.Relative)
                 return 1;
             var extent = Operation.GetPrimaryOutputPort().Extent;
             // Without an extent the plane or time point count is unknown, so the full range of 32
             // steps back is allowed.
             if (extent is null)
                 return -32;
-            var offsetSize = Operation.CalculationMode == CalculationMode.TIME_POINT
+            var offsetSize = Operation.CalculationMode == CalculationMode.TimePoint
                 ? extent.CompleteBounds.SizeT
                 : extent.CompleteBounds.SizeZ;
             // When the selection crops to bounds, the limits follow the cropped size instead of
             // the full size, because only those planes or time points reach this step.
             if (Operation.Pipeline?.GetSelectionOperation()?.CropToBounds == true)
-                offsetSize = Operation.CalculationMode == CalculationMode.TIME_POINT
+                offsetSize = Operation.CalculationMode == CalculationMode.TimePoint
                     ? extent.CroppedBounds.SizeT
                     : extent.CroppedBounds.SizeZ;
             // Offsets are negative steps back, so the minimum is the negated step count: with 10
@@ -243,16 +243,16 @@ namespace calnera.analysis.ui.generic.segmentation
             var extent = Operation.GetPrimaryOutputPort().Extent;
             if (extent is null)
                 return 32;
-            var offsetSize = Operation.CalculationMode == CalculationMode.TIME_POINT
+            var offsetSize = Operation.CalculationMode == CalculationMode.TimePoint
                 ? extent.CompleteBounds.SizeT
                 : extent.CompleteBounds.SizeZ;
             if (Operation.Pipeline?.GetSelectionOperation()?.CropToBounds == true)
-                offsetSize = Operation.CalculationMode == CalculationMode.TIME_POINT
+                offsetSize = Operation.CalculationMode == CalculationMode.TimePoint
                     ? extent.CroppedBounds.SizeT
                     : extent.CroppedBounds.SizeZ;
             // A fixed reference is a plane or time point index, so it may run up to the full size,
             // for example 10 with 10 planes, and is not capped at 32.
-            if (Operation.Reference == ReferenceType.BASE_REFERENCE)
+            if (Operation.Reference == ReferenceType.Absolute)
                 return offsetSize;
             // Offsets and average widths can reach at most size - 1 neighbours and never more than
             // 32: 10 planes give 9, 100 planes give 32, and 1 plane gives 0.
@@ -319,7 +319,7 @@ namespace calnera.analysis.ui.generic.segmentation
                 OptionType = "Channel",
                 Description = "The secondary channel to be used for computation.",
                 MaximumNumberOfOptions = 1,
-                IsVisible = Operation.CalculationMode == CalculationMode.COMBINE
+                IsVisible = Operation.CalculationMode == CalculationMode.Channel
             };
             m_channel2 = channel2;
             // The secondary channel is stored as a single identifier and wrapped in a one-element
@@ -339,7 +339,7 @@ namespace calnera.analysis.ui.generic.segmentation
                 Id = "Constant",
                 Name = "Constant",
                 Description = "The constant value to be used for computation.",
-                IsVisible = Operation.CalculationMode == CalculationMode.SCALE,
+                IsVisible = Operation.CalculationMode == CalculationMode.Constant,
                 Value = Operation.Constant
             };
             m_constant = constant;
@@ -405,7 +405,7 @@ namespace calnera.analysis.ui.generic.segmentation
                 Operation.RescaleType = m_rescaleType.SelectedTypedOption!.Value;
                 // Factor and offset apply only to rescaling by factor and are hidden for the other
                 // rescale types.
-                m_rescaleFactor!.IsVisible = m_rescaleOffset!.IsVisible = Operation.RescaleType == RescaleType.FACTOR;
+                m_rescaleFactor!.IsVisible = m_rescaleOffset!.IsVisible = Operation.RescaleType == RescaleType.ByFactor;
             });
             var rescaleFactor = new DoublePropertyModel()
             {
@@ -413,7 +413,7 @@ namespace calnera.analysis.ui.generic.segmentation
                 Name = "Factor",
                 Description = "Set a factor to be multiplied with the result. The factor is applied before adding the offset.",
                 IsAdvanced = true,
-                IsVisible = Operation.RescaleType == RescaleType.FACTOR,
+                IsVisible = Operation.RescaleType == RescaleType.ByFactor,
                 Value = Operation.RescaleFactor
             };
             m_rescaleFactor = rescaleFactor;
@@ -427,7 +427,7 @@ namespace calnera.analysis.ui.generic.segmentation
                 Name = "Offset",
                 Description = "Set a constant to be added to the result. The offset is applied after multiplying the factor.",
                 IsAdvanced = true,
-                IsVisible = Operation.RescaleType == RescaleType.FACTOR,
+                IsVisible = Operation.RescaleType == RescaleType.ByFactor,
                 Value = Operation.RescaleOffset
             };
             m_rescaleOffset = rescaleOffset;
@@ -479,9 +479,9 @@ namespace calnera.analysis.ui.generic.segmentation
             // list falls back to the first entry.
             m_calculationType!.AvailableTypedOptions = actions;
             m_calculationType!.SelectedTypedOption = actions.FindMatchingOrFirst(Operation.CalculationType);
-            m_channel2!.IsVisible = Operation.CalculationMode == CalculationMode.COMBINE;
+            m_channel2!.IsVisible = Operation.CalculationMode == CalculationMode.Channel;
             m_channel2Adapter!.SelectedInputs = [Operation.SecondaryChannel];
-            m_constant!.IsVisible = Operation.CalculationMode == CalculationMode.SCALE;
+            m_constant!.IsVisible = Operation.CalculationMode == CalculationMode.Constant;
             m_constant!.Value = Operation.Constant;
             bool hasReference = HasReference();
             OptionItem<ReferenceType>[] references = References();
@@ -499,9 +499,9 @@ namespace calnera.analysis.ui.generic.segmentation
             m_referenceOffset!.Value = Operation.ReferenceOffset;
             m_rescaleType!.AvailableTypedOptions = RescaleOptions;
             m_rescaleType!.SelectedTypedOption = RescaleOptions.FindMatchingOrFirst(Operation.RescaleType);
-            m_rescaleFactor!.IsVisible = Operation.RescaleType == RescaleType.FACTOR;
+            m_rescaleFactor!.IsVisible = Operation.RescaleType == RescaleType.ByFactor;
             m_rescaleFactor!.Value = Operation.RescaleFactor;
-            m_rescaleOffset!.IsVisible = Operation.RescaleType == RescaleType.FACTOR;
+            m_rescaleOffset!.IsVisible = Operation.RescaleType == RescaleType.ByFactor;
             m_rescaleOffset!.Value = Operation.RescaleOffset;
             m_maintainColorRange!.Value = Operation.MaintainColorRange;
         }
@@ -522,7 +522,7 @@ namespace calnera.analysis.ui.generic.segmentation
         /// </summary>
         private void UpdateSecondInputPort()
         {
-            if (Operation.CalculationMode == CalculationMode.COMBINE)
+            if (Operation.CalculationMode == CalculationMode.Channel)
             {
                 // Combining needs a second operand, so the second port becomes mandatory and is
                 // wired right away instead of being left unconnected.
@@ -540,7 +540,7 @@ namespace calnera.analysis.ui.generic.segmentation
                 // Other modes read no second channel, so the port is made optional and
                 // disconnected, leaving no required input open.
                 Operation.InputPorts[1].MustBeConnected = false;
-                Operation.InputPorts[1].SetConnection(null);
+                Operation.InputPorts[1].SetConnection((InputId)null);
             }
         }
     }
