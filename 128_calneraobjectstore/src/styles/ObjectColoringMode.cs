@@ -25,6 +25,7 @@ public enum ObjectColoringMode
     TrackStartNodeColored,
     TrackEndNodeColored,
     Channel, OperationChannelOnly, Soma, // the analysis preview colours objects by their channel, the operation channel only, or soma (nuclei) colour
+    Original, Tracking, // the analysis UI (088) shows swatches for objects in their own colours and coloured by track
     // The names the style rules use for the values above.
     FixedColor = Fixed,
     ObjectId = Random,

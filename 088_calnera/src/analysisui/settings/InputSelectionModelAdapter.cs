@@ -59,7 +59,7 @@ namespace calnera.analysisui.settings
             InputId[] inputs;
             switch (m_inputPort.StorageType)
             {
-                case StorageType.Channel:
+                case StorageType.Voxel:
                     inputs = m_inputPort.Channels;
                     break;
                 case StorageType.Object:
@@ -78,7 +78,7 @@ namespace calnera.analysisui.settings
         {
             switch (m_inputPort.StorageType)
             {
-                case StorageType.Channel:
+                case StorageType.Voxel:
                     m_inputPort.SetConnection(m_model.Inputs.Select(item => (InputId)item.Input).ToArray(), true);
                     break;
                 case StorageType.Object:

@@ -23,10 +23,10 @@ namespace calnera.analysisui.settings
 		/// MultiColor and RandomColor are the same resource instance, so an equality check against
 		/// either matches both.
 		/// </summary>
-		private static Image MultiColor = Resources.RandomColor;
-		private static Image RandomColor = Resources.RandomColor;
-		private static Image TrackColor = Resources.Track;
-		private static Image OriginalColor = Resources.originalcolor_16;
+		private static Image MultiColor = Properties.Resources.RandomColor;
+		private static Image RandomColor = Properties.Resources.RandomColor;
+		private static Image TrackColor = Properties.Resources.Track;
+		private static Image OriginalColor = Properties.Resources.originalcolor_16;
 
 		public static void ExtendedSelectionModeChanged(this InputSelectionModel model)
 		{
@@ -52,7 +52,7 @@ namespace calnera.analysisui.settings
 			InputIdentifier[] portInputs;
 			switch (port.StorageType)
 			{
-				case StorageType.Channel:
+				case StorageType.Voxel:
 					portInputs = StorageFactory.FindChannels(port).ToArray();
 					break;
 				case StorageType.Object:
@@ -251,7 +251,7 @@ namespace calnera.analysisui.settings
 
 			switch (port.StorageType)
 			{
-				case StorageType.Channel:
+				case StorageType.Voxel:
 					try
 					{
 						var channel = input as ChannelIdentifier;
@@ -294,7 +294,7 @@ namespace calnera.analysisui.settings
 			return imageBuffer;
 		}
 
-		public static Image GetChannelImage(ColorGradient gradient)
+		public static Image GetChannelImage(this ColorGradient gradient)
 		{
 			var iconSize = new Size(16, 16);
 			return gradient?.ToBitmap(InitIconBuffer(iconSize), iconSize);
@@ -335,23 +335,23 @@ namespace calnera.analysisui.settings
 			return GetObjectColorImage(objectTag.ColorMode, objectTag.CustomColor);
 		}
 
-		public static Image GetObjectColorImage(ColorMode colorMode, Color customColor)
+		public static Image GetObjectColorImage(this ColorMode colorMode, Color customColor)
 		{
 			switch (colorMode)
 			{
-				case ColorMode.Custom:
+				case ColorMode.CUSTOM:
 					return CreateCustomImage(new Size(16, 16), customColor);
-				case ColorMode.MultiColor:
+				case ColorMode.MULTICLASS:
 					return MultiColor;
-				case ColorMode.Original:
+				case ColorMode.ORIGINAL:
 					return OriginalColor;
-				case ColorMode.Random:
+				case ColorMode.RANDOM:
 					return RandomColor;
-				case ColorMode.Ref:
+				case ColorMode.NONE:
 					return OriginalColor; // cannot be visualized
-				case ColorMode.Tracking:
+				case ColorMode.TRACK:
 					return TrackColor;
-				case ColorMode.ByTrack:
+				case ColorMode.BYCOMPONENT:
 					return MultiColor;
 				default:
 					throw new NotImplementedException($"Unknown color mode: {colorMode}");
@@ -380,7 +380,7 @@ namespace calnera.analysisui.settings
 		/// <summary>
 		/// Skips the shared static icons, because disposing one would break every later use of it.
 		/// </summary>
-		internal static void DisposeImage(Image image)
+		internal static void DisposeImage(this Image image)
 		{
 			if (image == null)
 				return;

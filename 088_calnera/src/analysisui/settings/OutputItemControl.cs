@@ -177,9 +177,9 @@ namespace calnera.analysisui.settings
 
         private void UpdateColor()
         {
-            // Object-tag models in Gradient_Type mode fall through to the last branch and get no
+            // Object-tag models in NONE mode fall through to the last branch and get no
             // colour button, just like channels without a gradient.
-            if (Model is ObjectTagOutputItemModel otModel && otModel.ColorMode != calnera.analysis.core.ColorMode.Gradient_Type)
+            if (Model is ObjectTagOutputItemModel otModel && otModel.ColorMode != calnera.analysis.core.ColorMode.NONE)
             {
                 // The previous image is released before it is replaced, so repeated colour changes
                 // do not pile up bitmaps.
@@ -255,7 +255,7 @@ namespace calnera.analysisui.settings
                     return;
                 }
 
-                var dialog = new ColorChooserDialog(ExperimentObjectColors.GetDialogColors());
+                var dialog = new ColorChooserDialog(ExperimentObjectColors.GetDialogColors(30));
                 var recentSetup = new RecentColorSetup("ObjectColors");
                 dialog.CustomColors = recentSetup.RecentColors.ToArray();
 
@@ -289,18 +289,18 @@ namespace calnera.analysisui.settings
         {
             switch (mode)
             {
-                case calnera.analysis.core.ColorMode.Named_Color_Type:
-                    return ColorChooserOptions.Named_Color_Type;
-                case calnera.analysis.core.ColorMode.Random_Color_Type:
-                    return ColorChooserOptions.Random_Color_Type;
-                case calnera.analysis.core.ColorMode.Rgb_Color_Type:
-                    return ColorChooserOptions.Rgb_Color_Type;
-                case calnera.analysis.core.ColorMode.Object_Color_Type:
-                    return ColorChooserOptions.Object_Color_Type;
-                case calnera.analysis.core.ColorMode.Classification_Color_Type:
-                    return ColorChooserOptions.Classification_Color_Type;
+                case calnera.analysis.core.ColorMode.ORIGINAL:
+                    return ColorChooserOptions.Original;
+                case calnera.analysis.core.ColorMode.RANDOM:
+                    return ColorChooserOptions.Random;
+                case calnera.analysis.core.ColorMode.CUSTOM:
+                    return ColorChooserOptions.Fixed;
+                case calnera.analysis.core.ColorMode.TRACK:
+                    return ColorChooserOptions.Track;
+                case calnera.analysis.core.ColorMode.BYCOMPONENT:
+                    return ColorChooserOptions.ByComponent;
                 default:
-                    // Gradient_Type and any unknown mode map to None, which allows no mode in the
+                    // NONE, MULTICLASS and any unknown mode map to None, which allows no mode in the
                     // dialog.
                     return ColorChooserOptions.None;
             }
@@ -310,20 +310,20 @@ namespace calnera.analysisui.settings
         {
             switch (option)
             {
-                case ColorChooserOptions.Named_Color_Type:
-                    return calnera.analysis.core.ColorMode.Named_Color_Type;
-                case ColorChooserOptions.Random_Color_Type:
-                    return calnera.analysis.core.ColorMode.Random_Color_Type;
-                case ColorChooserOptions.Rgb_Color_Type:
-                    return calnera.analysis.core.ColorMode.Rgb_Color_Type;
-                case ColorChooserOptions.Object_Color_Type:
-                    return calnera.analysis.core.ColorMode.Object_Color_Type;
-                case ColorChooserOptions.Classification_Color_Type:
-                    return calnera.analysis.core.ColorMode.Classification_Color_Type;
+                case ColorChooserOptions.Original:
+                    return calnera.analysis.core.ColorMode.ORIGINAL;
+                case ColorChooserOptions.Random:
+                    return calnera.analysis.core.ColorMode.RANDOM;
+                case ColorChooserOptions.Fixed:
+                    return calnera.analysis.core.ColorMode.CUSTOM;
+                case ColorChooserOptions.Track:
+                    return calnera.analysis.core.ColorMode.TRACK;
+                case ColorChooserOptions.ByComponent:
+                    return calnera.analysis.core.ColorMode.BYCOMPONENT;
                 default:
-                    // Unknown dialog modes fall back to Named_Color_Type, so the two mappings
+                    // Unknown dialog modes fall back to ORIGINAL, so the two mappings
                     // round-trip only for the five listed modes.
-                    return calnera.analysis.core.ColorMode.Named_Color_Type;
+                    return calnera.analysis.core.ColorMode.ORIGINAL;
             }
         }
 

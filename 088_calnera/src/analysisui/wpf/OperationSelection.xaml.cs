@@ -14,7 +14,7 @@ internal partial class OperationSelection : UserControl
 {
     private OperationSelectionViewModel m_model;
 
-    public OperationSelection() : this(OperationSelectionViewModel.Create(OperationCategory.VoxelResult))
+    public OperationSelection() : this(OperationSelectionViewModel.Create(OperationCategory.VoxelResult, new string[0]))
     {
     }
 
