@@ -102,7 +102,7 @@ namespace calnera.analysisui
                     }
                     else if (op.Operation is IVoxelOperation voxelOperation)
                     {
-                        if (voxelOperation.OutputMode == VoxelOperationOutputMode.Output)
+                        if (voxelOperation.OutputMode == VoxelOperationOutputMode.NewDocument)
                         {
                             path = voxelOperation.OutputFilePath;
                         }
@@ -115,18 +115,18 @@ namespace calnera.analysisui
                     {
                         switch (voxelResultOp.Mode)
                         {
-                            case calnera.analysis.impl.VoxelResultMode.Table:
-                            case calnera.analysis.impl.VoxelResultMode.None:
-                                // Table and None modes write no voxel data, so they take no space.
+                            case calnera.analysis.impl.VoxelResultMode.Annotation:
+                            case calnera.analysis.impl.VoxelResultMode.Undefined:
+                                // Annotation and Undefined modes write no voxel data, so they take no space.
                                 continue;
-                            case calnera.analysis.impl.VoxelResultMode.Preview: 
-                            case calnera.analysis.impl.VoxelResultMode.Source: 
+                            case calnera.analysis.impl.VoxelResultMode.NewImageSet: 
+                            case calnera.analysis.impl.VoxelResultMode.Replace: case calnera.analysis.impl.VoxelResultMode.NewChannels: 
                                 path = experiment.SourceDocument.getFilePath();
                                 break;
-                            case calnera.analysis.impl.VoxelResultMode.CopyToFile:
+                            case calnera.analysis.impl.VoxelResultMode.NewDocument:
                                 path = voxelResultOp.OutputFilePath;
                                 break;
-                            case calnera.analysis.impl.VoxelResultMode.CopyToStorage:
+                            case calnera.analysis.impl.VoxelResultMode.TempDocument:
                                 path = StorageFactory.CreateUniqueVoxelStorageFilename(op, null, experiment.SourceDocument);
                                 break;
                         }
@@ -138,7 +138,7 @@ namespace calnera.analysisui
 
                     // First throws if the operation has no disk output port; the catch below then
                     // ends the whole estimate early.
-                    var outputPort = op.Operation.OutputPorts.First(port => port.StorageType == StorageType.Disk);
+                    var outputPort = op.Operation.OutputPorts.First(port => port.StorageType == StorageType.Voxel);
                     if (outputPort.Extent?.Channels == null|| outputPort.Extent.Channels.Length == 0)
                     {
                         continue;
