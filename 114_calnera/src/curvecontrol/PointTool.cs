@@ -6,6 +6,7 @@ using BrowserControls;
 using Microsoft.Extensions.Logging;
 using TeltaTec.Resources;
 using System.Windows.Forms;
+using Cursors = System.Windows.Forms.Cursors;
 
 namespace calnera.curvecontrol
 {
