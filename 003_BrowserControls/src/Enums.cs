@@ -39,7 +39,8 @@ namespace BrowserControls
         Error,
         FillOut, // no icon; the track editor's (077) warning dialog
         Normal = None,
-        Standard = None
+        Standard = None,
+        Default = None // the volume fusion's (131) name
     }
 
     /// <summary>

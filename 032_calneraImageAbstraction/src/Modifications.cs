@@ -88,7 +88,7 @@ namespace calnera.ImageAbstraction
 		/// An image set (scene) is added.
 		/// </summary>
 		AddImageSet = SizeS,
-		Bounds = PixelSize, PixelUnit = PixelSize, Scaling = PixelSize, ImageSets = SizeS, AnnotationsModification = Objects, ClassesModification = Objects, RegionsModification = Objects, // the names the data transformation (007) and volume fusion (131) use
+		Bounds = PixelSize, PixelUnit = PixelSize, Scaling = PixelSize, ImageSets = SizeS, AnnotationsModification = Objects, ClassesModification = Objects, RegionsModification = Objects, Location = OffsetXY, ImageProcessing = ImageData, ImageOperation = SizeS, // the names the data transformation (007) and volume fusion (131) use
 		ObjectTrackLayoutState = Objects, ObjectFeatureState = Objects, // the object store states the track editor (077) covers
 
 	}

@@ -8,6 +8,7 @@ using calnera;
 using calnera.alignment;
 using calnera.browser;
 using calnera.browser.image;
+using calnera.browser.menus;
 using calnera.ImageAbstraction;
 using calnera.vision.launcher;
 using calneraPro;
@@ -24,6 +25,8 @@ namespace Image.Tests
 
         public void Dispose()
         {
+            foreach (Viewer viewer in BrowserUI.ViewerManager.getViewers())
+                BrowserUI.ViewerManager.closeViewer(viewer);
             foreach (Document document in Browser.DocumentHandler.getOpenDocuments())
                 Browser.DocumentHandler.closeDocument(document);
             m_launcher.Shutdown();
@@ -95,6 +98,22 @@ namespace Image.Tests
 
             descriptor.Channels = ChannelHandling.SeparateTransformation;
             Assert.False(descriptor.HasError);
+        }
+
+        [Fact]
+        public void VolumeFusion_StandsInTheDataTransformMenu_EnabledWhileADocumentIsShown()
+        {
+            Document document = CreateDocument(1);
+            UIContributionInfo action = BrowserUI.ActionManager.getAction("calnera.vision.volumefusion.OpenVolumeFusionAction");
+            Assert.Equal("Volume Fusion...", action.label);
+            // Beside the data transformation gallery, in the menu the program has for it.
+            GroupMenuManager transform = ((MenuToolbarManager)BrowserUI.Menus.GetMenuToolbarManager(BrowserUI.MainMenuId).GetGroup("Data")).GetGroup("Transform");
+            Assert.Contains(transform.Entries, e => e.Id == "datatransformationui.showdialog");
+            Assert.Contains(transform.Entries, e => e.Id == action.id);
+
+            Assert.False(BrowserUI.ActionManager.isEnabled(action, new ViewerContext()));
+            ViewerContext viewer = BrowserUI.ViewerManager.openViewer(document);
+            Assert.True(BrowserUI.ActionManager.isEnabled(action, viewer));
         }
     }
 }

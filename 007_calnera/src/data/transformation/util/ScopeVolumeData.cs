@@ -25,7 +25,7 @@ namespace calnera.data.transformation.util
   /// updateScalingInformation, plane numbers given to reads, writes and fireRegionModified are
   /// zoomed planes and are mapped back to original planes first.
   /// </summary>
-  public class ScopeVolumeData : VolumeData
+  public partial class ScopeVolumeData : VolumeData
   {
     private Document m_document;
 

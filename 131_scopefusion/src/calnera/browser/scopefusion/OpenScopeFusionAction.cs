@@ -1,6 +1,7 @@
 using calnera.browser.columncontrol;
 using BrowserControls;
 using System.Windows.Forms;
+using MessageBox = System.Windows.Forms.MessageBox;
 using calnera.browser.scopefusion.Properties;
 using Vision.ProductUsage;
 

@@ -7,24 +7,20 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Diagnostics.CodeAnalysis;
 
-using ShareUtils.Runtime;
 
-using ShareUI.Dialog;
 
 using calnera.ImageAbstraction;
 
 using calnera.alignment;
-using calnera.browser.scopefusion.util;
+using calnera.data.transformation.util;
 using calnera.browser.labelprovider;
 
-using calnera.Units;
+using calnera.units;
 
-using calnera.ColumnControl;
+using calnera.browser.columncontrol;
 
 using static calnera.BrowserUI;
 
-using calnera.metadata;
-using calnera.ObjectStore;
 
 using BrowserControls.SegmentedControl;
 using BrowserControls;
@@ -32,10 +28,11 @@ using BrowserControls;
 using System.Windows.Media.Media3D;
 
 using Newtonsoft.Json;
-using calnera.alignment.ManualTransformation;
 using calnera.browser.scopefusion;
 
 namespace calnera.browser.scopefusion {
+    using ScopeDescriptor = calnera.browser.labelprovider.ScopeDescriptor;
+    using MessageBox = System.Windows.Forms.MessageBox;
     internal class ScopeFusionDialog : BrowserControls.WizardDialog {
         private static System.Drawing.Image PinActiveImage = BrowserControls.Properties.Resources.pinActive;
         private static System.Drawing.Image PinInactiveImage = BrowserControls.Properties.Resources.pinInactive;
@@ -739,7 +736,7 @@ namespace calnera.browser.scopefusion {
             }
         }
 
-        private static Matrix3D buildMatrix(IImage5D image, double[] offsetArray, double[,] matrix) {
+        internal static Matrix3D buildMatrix(IImage5D image, double[] offsetArray, double[,] matrix) {
             // Matrix3D uses row vectors, so the 3x3 matrix is stored transposed here and the
             // offset goes in the last row as the translation. Swapping the indices would apply the
             // inverse rotation. The image parameter is not read.
