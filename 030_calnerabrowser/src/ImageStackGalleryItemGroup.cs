@@ -46,6 +46,7 @@ namespace calnera.browser
         /// </summary>
         public override void dispose()
         {
+            if (m_viewerContext == null) { BrowserUI.ViewerManager.ViewerContextDisposing -= onViewerContextDisposing; return; } // the viewer's context was disposed first (it let go of its document before)
             m_viewerContext.PlaneChanged -= onPlaneChanged;
             m_viewerContext.FrameChanged -= onTickChanged;
             m_viewerContext.ChannelVisibilityChanged -= onChannelVisibilityChanged;

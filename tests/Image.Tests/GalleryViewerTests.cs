@@ -112,5 +112,15 @@ namespace Image.Tests
                 Assert.Equal(2u, viewerContext.getStackViewModel().getPlane());
             }
         }
+
+        [Fact]
+        public void ClosingTheGalleryViewer_DisposesItsGroupsAfterTheContext()
+        {
+            ShowGallery(1, 3, out ViewerContext viewerContext);
+            // The host tells of the context's disposal before the viewer's groups are disposed.
+            Assert.True(BrowserUI.ViewerManager.closeViewer(BrowserUI.ViewerManager.getActiveViewer()));
+            Assert.Empty(BrowserUI.ViewerManager.getViewers());
+            Assert.False(viewerContext.hasDocument());
+        }
     }
 }
