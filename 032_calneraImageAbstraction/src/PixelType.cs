@@ -42,6 +42,7 @@ namespace calnera.ImageAbstraction
 		UnsignedInteger8bit = UInt8, UnsignedInteger16bit = UInt16, UnsignedInteger32bit = UInt32, Float32bit = Float32,
 		GRAY8 = UInt8, GRAY16 = UInt16, GRAY32_DBL = UInt32, GRAY_FLOAT = Float32,
 		Unsigned8 = UInt8, Unsigned16 = UInt16, Unsigned32 = UInt32,
+		unsigned8bit = UInt8, unsigned16bit = UInt16, float32 = Float32, // the hub plug-in's (084) names
 		BGRA = Bgra32,
 		/// <summary>
 		/// Component types as the histogram names them: 8 bit, 16 bit and 32 bit integer.

@@ -483,7 +483,7 @@ namespace calnera.browser.galratra
 							ScopeID scopeId = doc.GetObjectStoreFactory().GetScopeID(image5d);
 
 							// error is displayed by job itself if any error occurs
-							JobRunner.RunSafe(new ObjectImportExportJob(objectsPath, doc, scopeId, import: false));
+							JobRunner.RunSafe(new ObjectImportExportJob(objectsPath, doc, scopeId, useAnalysisStore: false));
 							try
 							{
 								// This might throw
@@ -500,7 +500,7 @@ namespace calnera.browser.galratra
 					Document doc = vc.getDocument();
 					IImage5D image5d = vc.getStackViewModel().getScope();
 					ScopeID scopeId = doc.GetObjectStoreFactory().GetScopeID(image5d);
-					ObjectImportExportJob importExportJob = new ObjectImportExportJob(objectsPath, doc, scopeId, import: false);
+					ObjectImportExportJob importExportJob = new ObjectImportExportJob(objectsPath, doc, scopeId, useAnalysisStore: false);
 					// Runs at once, so the objects are in the document before the pipeline import
 					// below uses it.
 					Browser.JobManager.schedule(importExportJob, JobSchedulingFlags.Synchron); // run at once or the import pipeline actions will not work

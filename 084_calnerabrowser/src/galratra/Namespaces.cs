@@ -3,4 +3,3 @@ namespace Vision.Windows.Controls { }
 namespace assetio { }
 namespace ImageAbstractionCS { }
 namespace OpenControl { }
-namespace calnera.ElnoNo { }

@@ -1,5 +1,5 @@
 using static calnera.Browser;
-using calnera.ElnoNo;
+using ElnoNo;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json.Linq;
 using System;
