@@ -22,6 +22,14 @@ namespace calnera.analysis.classifier
         /// </summary>
         Intensity = Color,
         RAWDATA = Others,
-        SinglePixel = Others
+        SinglePixel = Others,
+        /// <summary>
+        /// Groups that name one feature each, as the machine-learning palette (091) builds its
+        /// feature templates: adding such a group adds just the feature of that name.
+        /// </summary>
+        GaussianSmoothing,
+        HessianOfGaussianEigenvalues,
+        GaussianGradientMagnitude,
+        DifferenceOfGaussian
     }
 }

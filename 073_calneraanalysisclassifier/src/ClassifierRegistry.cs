@@ -44,12 +44,23 @@ namespace calnera.analysis.classifier
 		/// <summary>
 		/// Returns a new list each call, so callers may modify it without touching the registry.
 		/// </summary>
+		/// <summary>
+		/// The groups that name one feature each, and the identifier of that feature.
+		/// </summary>
+		private static readonly Dictionary<ClassifierFeatureGroup, string> SingleFeatureGroups = new Dictionary<ClassifierFeatureGroup, string>
+		{
+			{ ClassifierFeatureGroup.GaussianSmoothing, "calnera.analysis.classifier.GaussianSmoothing" },
+			{ ClassifierFeatureGroup.HessianOfGaussianEigenvalues, "calnera.analysis.classifier.HessianOfGaussianEigenvalues" },
+			{ ClassifierFeatureGroup.GaussianGradientMagnitude, "calnera.analysis.classifier.GaussianGradientMagnitude" },
+			{ ClassifierFeatureGroup.DifferenceOfGaussian, "calnera.analysis.classifier.DifferenceOfGaussians" },
+		};
+
 		public System.Collections.Generic.ICollection<ClassifierFeatureDescriptor> GetClassifierFeaturesByGroup(ClassifierFeatureGroup group)
 		{
 			List<ClassifierFeatureDescriptor> opDescriptors = new List<ClassifierFeatureDescriptor>();
 			foreach (ClassifierFeatureDescriptor descriptor in ClassifierFeatures)
 			{
-				if (descriptor.Group == group)
+				if (descriptor.Group == group || (SingleFeatureGroups.TryGetValue(group, out string identifier) && descriptor.Identifier == identifier))
 				{
 					opDescriptors.Add(descriptor);
 				}

@@ -15,5 +15,6 @@ public enum ObjectVisualization
     Contour, Image = Filled, // the display styles of the analysis preview
     // The names the surface preview rule and the style preferences use.
     Volume = Surface,
+    Geometry = Outline, // the ML palette's class styles: drawn from the object's geometries, as Outline is
     Default = Undefined
 }

@@ -8,6 +8,7 @@ using calnera.objectstore.styles;
 using calnera.objectstore.styles.commands;
 using System.Windows.Media;
 using calnera.browser.MachineLearningPalette.Resources;
+using calnera.ImageAbstraction;
 
 namespace calnera.browser.MachineLearningPalette.model.saveInMetaData
 {

@@ -3,7 +3,7 @@ using System.Drawing;
 namespace calnera.browser.util
 {
     /// <summary>Colour helpers of the viewer figures and tools.</summary>
-    public static class ColorExtensions
+    public static partial class ColorExtensions
     {
         /// <summary>
         /// A darker (factor below 0, each channel scaled toward 0) or lighter (factor above 0, each

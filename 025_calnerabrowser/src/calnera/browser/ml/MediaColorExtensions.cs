@@ -1,6 +1,6 @@
 namespace calnera.browser.util
 {
-    public static class MediaColorExtensions
+    public static partial class ColorExtensions
     {
         /// <summary>
         /// The colour as one ARGB integer (alpha in the high byte), the form object classes and
