@@ -19,6 +19,7 @@ namespace MachineLearning.Tests
 {
     // The deep-learning segmenter set to an AI model of the model store: without AI model support
     // (no Docker engine, no store) it refuses before any container is asked for.
+    [Collection("Browser")] // the host sets Browser.LocationService, which the SAM tests set for themselves
     public class DLContainerSegmentationTests : IDisposable
     {
         private readonly string m_preferencesFile = Path.Combine(Path.GetTempPath(), "mlhost-" + Guid.NewGuid().ToString("N") + ".xml");

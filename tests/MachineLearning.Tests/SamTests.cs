@@ -14,6 +14,7 @@ using Xunit;
 
 namespace MachineLearning.Tests
 {
+    [Collection("Browser")] // not beside the host tests, which set Browser.LocationService too
     public class SamTests : IDisposable
     {
         private readonly string m_folder = Path.Combine(Path.GetTempPath(), "sam-" + Guid.NewGuid().ToString("N"));
