@@ -7,7 +7,7 @@ using calnera.analysis.preview;
 using static calnera.Browser;
 using calnera.browser;
 using calnera.browser.jobs;
-// using calnera.browser.preview;
+using calnera.browser.preview;
 using calnera.ImageAbstraction;
 using calnera.objectstore.styles;
 using DeepLearningTrainer.Resources;
