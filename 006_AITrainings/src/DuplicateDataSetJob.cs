@@ -7,6 +7,7 @@ using AITrainings.Resources;
 using System.Collections.ObjectModel;
 using ImageExport = calnera.ImageExport;
 using ObjectStore = calnera.objectstore;
+using Microsoft.Extensions.Logging;
 
 namespace AITrainings;
 
@@ -70,7 +71,7 @@ class DuplicateDataSetJob : DocumentJob
                 };
                 // The same mappings drive both the image export and the object export, so the
                 // cropped planes and the object coordinates line up.
-                var mappings = ExportBoundsHelper.GetExportMappings(Document.GetObjectStoreFactory(false), img, m_settings.Classes.Select(x => x.value).ToArray(), m_settings.CropXandY, m_settings.SkipEmptyPlanes, m_settings.SkipEmptyTimePoints).ToArray();
+                var mappings = ExportBoundsHelper.GetExportMappings(Document.GetObjectStoreFactory(false), img, m_settings.Classes.Select(x => x.classId).ToArray(), m_settings.CropXandY, m_settings.SkipEmptyPlanes, m_settings.SkipEmptyTimePoints).ToArray();
                     
                 CreateIntermediateCZI(img, fullBounds, mappings, cziFile, new SubProgressMonitor(monitor, 1));
                 if (m_settings.IncludeObjects)
@@ -186,7 +187,7 @@ class DuplicateDataSetJob : DocumentJob
         ObjectStore.IObjectStoreFactory targetCmds = null;
         // ToDictionary throws on a duplicate source class value, so the selected classes must be
         // distinct.
-        var classMap = m_settings.Classes.ToDictionary(x => x.value, x => x.newValue);
+        var classMap = m_settings.Classes.ToDictionary(x => x.classId, x => x.className);
 
         try
         {

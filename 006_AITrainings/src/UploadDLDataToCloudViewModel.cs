@@ -285,7 +285,7 @@ namespace AITrainings
             IsInitialized = false;
             try
             {
-                var datasets = await m_calneraCloudService.GetAllDatasetsAsync(pageNumber: 1, pageSize: 1000, orderBy: "name", sortOrder: "");
+                var datasets = await m_calneraCloudService.GetAllDatasetsAsync(pageNumber: 1, pageSize: 1000, sort: "name");
                 foreach (var dataset in datasets.Data)
                 {
                     // this.DataSetName already occupied

@@ -19,6 +19,6 @@ namespace AITrainings {
     public required string PixelType { get; init; }
     public required string ModelType { get; init; }
     public required bool IsSemanticSegmentation { get; init; }
-    public required (string name,string id)[] Classes { get; init; }
+    public required (string classId, string className)[] Classes { get; init; }
   }
 }
