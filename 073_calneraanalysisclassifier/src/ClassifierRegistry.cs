@@ -42,9 +42,6 @@ namespace calnera.analysis.classifier
 		}
 
 		/// <summary>
-		/// Returns a new list each call, so callers may modify it without touching the registry.
-		/// </summary>
-		/// <summary>
 		/// The groups that name one feature each, and the identifier of that feature.
 		/// </summary>
 		private static readonly Dictionary<ClassifierFeatureGroup, string> SingleFeatureGroups = new Dictionary<ClassifierFeatureGroup, string>
@@ -55,6 +52,9 @@ namespace calnera.analysis.classifier
 			{ ClassifierFeatureGroup.DifferenceOfGaussian, "calnera.analysis.classifier.DifferenceOfGaussians" },
 		};
 
+		/// <summary>
+		/// Returns a new list each call, so callers may modify it without touching the registry.
+		/// </summary>
 		public System.Collections.Generic.ICollection<ClassifierFeatureDescriptor> GetClassifierFeaturesByGroup(ClassifierFeatureGroup group)
 		{
 			List<ClassifierFeatureDescriptor> opDescriptors = new List<ClassifierFeatureDescriptor>();
