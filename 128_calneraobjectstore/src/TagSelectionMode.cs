@@ -15,5 +15,6 @@ public enum TagSelectionMode
     OrTags = AnyTag,
     AndTag = AllTags,
     NoTag = ObjectsWithoutTag,
-    NoTags = ObjectsWithoutTag
+    NoTags = ObjectsWithoutTag,
+    MatchAny = AnyTag, MatchAll = AllTags // the names of the object style filters (082)
 }

@@ -45,5 +45,6 @@ enum StyleObjectTypes
 {
     All,
     Tracks,
-    Traces
+    Traces,
+    Objects = All // neither tracks nor traces
 }

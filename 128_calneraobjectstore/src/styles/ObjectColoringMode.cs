@@ -38,5 +38,7 @@ public enum ObjectColoringMode
     TraceLevelBased = TraceLevel,
     TraceDepthBased = TraceDepth,
     TraceComponentBased = TraceComponent,
-    TraceStructureBased = TraceStructure
+    TraceStructureBased = TraceStructure,
+    // The names the object style dialog (082) uses: no colour of its own, one uniform colour, colour by feature range.
+    Default = None, Uniform = Fixed, DynamicColor = Feature
 }

@@ -15,5 +15,7 @@ public enum ObjectVisualization
     Contour, Image = Filled, // the display styles of the analysis preview
     // The names the surface preview rule and the style preferences use.
     Volume = Surface,
-    Default = Undefined
+    Default = Undefined,
+    // The object style dialog's (082) choices: segmented voxels, contours, bounding boxes, or none stored.
+    SegmentedVoxel = Surface, Contours = Contour, BoundingBoxes = CentroidApproximated, None = Undefined
 }
