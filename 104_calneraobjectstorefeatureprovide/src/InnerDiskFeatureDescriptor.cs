@@ -503,7 +503,7 @@ namespace calnera.objectstore.featureprovider
 			RegionMasks.RegionMask croppedRegionMask = RegionMaskOperations.Crop(regionMask, bounds);
 
 			// fill image buffer with 255 (background)
-			Array.Fill<byte>(image.Buffer as byte[], 255);
+			(image.Buffer as byte[]).AsSpan().Fill(255); // net48 has no Array.Fill
 			// A failed draw gives null, so the tile is skipped by the caller.
 			if (!RegionMaskOperations.FillInBuffer(croppedRegionMask, localBounds, image.Buffer as byte[], 0, (byte)0))
 			{

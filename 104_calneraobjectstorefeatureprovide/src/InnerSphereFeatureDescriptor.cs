@@ -516,7 +516,7 @@ namespace calnera.objectstore.featureprovider
             // Everything starts at 255 and FillInBuffer writes 0 where the cropped mask lies,
             // including the frame, so a sphere touching the tile edge sees the tile border as
             // background.
-            Array.Fill(block.Buffer as byte[], (byte)255);
+            (block.Buffer as byte[]).AsSpan().Fill((byte)255); // net48 has no Array.Fill
 
             // A false return from FillInBuffer aborts and yields null.
             if (!RegionMaskOperations3D.FillInBuffer(cropped, regionBounds, block.Buffer as byte[], 0, (byte)0, token))

@@ -14,5 +14,25 @@ namespace calnera.objectstore.regionmask
         {
             return RegionMaskOperations.FillInclusions(mask);
         }
+
+        public static RegionMask3D FillInclusions(this RegionMask3D mask, bool is2D, System.Threading.CancellationToken token)
+        {
+            return RegionMaskOperations3D.FillInclusions(mask, is2D, token);
+        }
+
+        public static RegionMask3D ExtractBorder(this RegionMask3D mask, bool in2D, System.Threading.CancellationToken token)
+        {
+            return RegionMaskOperations3D.ExtractBorder(mask, in2D, token);
+        }
+
+        public static RegionMask3D Dilation(this RegionMask3D mask, int stepsX, int stepsY, int stepsZ, System.Threading.CancellationToken token)
+        {
+            return RegionMaskOperations3D.Dilation(mask, stepsX, stepsY, stepsZ, token);
+        }
+
+        public static RegionMask Union(this RegionMask maskA, RegionMask maskB)
+        {
+            return RegionMaskOperations.Union(maskA, maskB);
+        }
     }
 }

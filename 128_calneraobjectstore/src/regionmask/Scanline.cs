@@ -284,7 +284,7 @@ namespace calnera.objectstore.regionmask
             return new Enumerator(this);
         }
 
-
+        public IEnumerator<int> GetEnumerator() => new Enumerator(this); // foreach over a scanline's x positions (104's surface scans)
 
         // Needed for extended IEnumerable<int> interface.
         IEnumerator IEnumerable.GetEnumerator()
