@@ -7,7 +7,7 @@ namespace calnera.objectstore.featureprovider;
 /// <summary>
 /// Computes object centers from markers, bounds, geometries or region masks.
 /// </summary>
-public static class Centroid
+public static partial class Centroid
 {
 	public struct Location
 	{

@@ -233,7 +233,7 @@ namespace calnera.objectstore.featureprovider
     {
       // The hull is built in calibrated units from pixelSize, so all lengths and centers come out
       // scaled.
-      var convexHull = RegionMaskToConvexHullBuilder.GetConvexHull(mask, true, pixelSize.X, pixelSize.Y);
+      var convexHull = RegionMaskToConvexHullBuilder.GetConvexHull(mask, true, new[] { pixelSize.X, pixelSize.Y }); // the builder takes the pixel size as an X, Y array
       CalculateFerets(convexHull, out maxFeret, out minFeret, out minBoundingBoxFeret);
     }
 

@@ -286,7 +286,7 @@ namespace calnera.objectstore.featureprovider
                 int z1 = bounds.Z2;
                 // The processor range is inclusive: a 4x3 box has 12 samples, so it is processed
                 // as 0 to 11.
-                int bufferLength = buffer.SampleCount - 1;
+                int bufferLength = (int)(buffer.SampleCount - 1); // the bounds are checked against int.MaxValue above
 
                 var reader = m_image.Get2D();
 

@@ -13,7 +13,7 @@ using Point2D = calnera.objectstore.math.Point2D;
 namespace calnera.objectstore.featureprovider
 {
 
-	public class Oriented2DBoundingBoxFeatureDescriptor : FeatureDescriptor<Oriented2DBoundingBoxFeature>
+	public partial class Oriented2DBoundingBoxFeatureDescriptor : FeatureDescriptor<Oriented2DBoundingBoxFeature>
 	{
 		public const string ID = "calnera.analysis.features.oriented-bounding-box-2d";
 

@@ -122,7 +122,7 @@ public class PointsForPolygonsFeatureDescriptor : FeatureDescriptor<PointsForPol
         var value = "(";
 
         // The outer contour is written in reverse point order, while holes keep their order.
-        value += createPolylineString("(", ")", polygon.Contour.Reverse(), z);
+        value += createPolylineString("(", ")", polygon.Contour.AsEnumerable().Reverse(), z); // the contour is a list here: its own Reverse works in place
 
         if (polygon.Holes != null)
         {

@@ -30,6 +30,11 @@ namespace calnera.objectstore.regionmask
             return RegionMaskOperations3D.Dilation(mask, stepsX, stepsY, stepsZ, token);
         }
 
+        public static void Process2D(this RegionMask mask, int offsetX, int offsetY, int sizeX, int sizeY, System.Action<int, int> action)
+        {
+            calnera.objectstore.featureprovider.imagedata.RegionMaskIterator.Process2D(mask, offsetX, offsetY, sizeX, sizeY, action);
+        }
+
         public static RegionMask Union(this RegionMask maskA, RegionMask maskB)
         {
             return RegionMaskOperations.Union(maskA, maskB);
