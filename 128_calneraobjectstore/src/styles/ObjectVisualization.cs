@@ -16,5 +16,7 @@ public enum ObjectVisualization
     // The names the surface preview rule and the style preferences use.
     Volume = Surface,
     Geometry = Outline, // the ML palette's class styles: drawn from the object's geometries, as Outline is
-    Default = Undefined
+    Default = Undefined,
+    // The object style dialog's (082) choices: segmented voxels, contours, bounding boxes, or none stored.
+    SegmentedVoxel = Surface, Contours = Contour, BoundingBoxes = CentroidApproximated, None = Undefined
 }
