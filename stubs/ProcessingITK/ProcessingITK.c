@@ -518,6 +518,9 @@ static int determine(int id, const void *settings, ProcessingProperties *p, int 
         p->kernel.X = p->kernel.Y = p->kernel.Z = 1;
     }
     if (p->minimumResolutionForDimension <= 0) p->minimumResolutionForDimension = 1;
+    /* memory per voxel while filtering: the block is held twice as doubles beside its input and output voxels */
+    if (p->maximumVoxelSizeDuringProcessing <= 0) p->maximumVoxelSizeDuringProcessing = (int)sizeof(double);
+    if (p->overallVoxelSizeDuringProcessing <= 0) p->overallVoxelSizeDuringProcessing = 2 * (int)sizeof(double) + 2 * 4;
     return 0;
 }
 

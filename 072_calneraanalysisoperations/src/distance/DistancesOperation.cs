@@ -406,7 +406,7 @@ namespace calnera.analysisoperations.distance
 
         protected override ObjectOperationType OperationType
         {
-            get { return ObjectOperationType.Custom; }
+            get { return ObjectOperationType.ObjectModification; }
         }
 
         public override void CreateOutputStorages()

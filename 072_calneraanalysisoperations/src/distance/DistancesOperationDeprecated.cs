@@ -355,7 +355,7 @@ namespace calnera.analysisoperations.distance
 			return false;
 		}
 
-		protected override ObjectOperationType OperationType => ObjectOperationType.Custom;
+		protected override ObjectOperationType OperationType => ObjectOperationType.ObjectModification;
 
 		public override void CreateOutputStorages()
 		{

@@ -1,0 +1,12 @@
+namespace calnera.browser
+{
+    /// <summary>
+    /// Licence feature numbers of the program's modules, as checked with
+    /// imagecore.license.LicenseHelper.TryValidateFeature.
+    /// </summary>
+    public static class FeatureIdentifiers
+    {
+        /// <summary>Aggregation of object features (the "Aggregate Features" pipeline operation).</summary>
+        public const int ObjectAggregation = 40;
+    }
+}

@@ -1,0 +1,226 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using calnera;
+using calnera.analysis;
+using calnera.analysis.core;
+using calnera.analysis.impl;
+using calnera.analysis.imageToImage.operations;
+using calnera.analysis.objectmodification.operations;
+using calnera.analysis.segmentation.operations;
+using calnera.analysisoperations.distance;
+using calnera.analysisoperations.store;
+using calnera.browser;
+using calnera.ImageAbstraction;
+using calnera.objectstore.regionmask;
+using calneraPro;
+using Xunit;
+
+namespace Analysis.Tests
+{
+    // One pipeline per operation family, built from the operations the started program registers
+    // (its analysis core service, with the object store, analysis integration and filter2d
+    // plug-ins), run through the pipeline file job on a small document.
+    [Collection("AnalysisCore")]
+    public class OperationFamilyTests : IDisposable
+    {
+        private readonly string m_preferencesFile = Path.Combine(Path.GetTempPath(), "anafam-" + Guid.NewGuid().ToString("N") + ".xml");
+        private readonly CalneraLauncher m_launcher = new CalneraLauncher();
+        private readonly List<string> m_files = new List<string>();
+        private readonly List<string> m_errors = new List<string>();
+
+        public OperationFamilyTests()
+        {
+            AnalysisCore.Reset();
+            m_launcher.StartHost(new calnera.vision.launcher.StartupEventArgs { CanStart = true, Settings = m_preferencesFile,
+                EnabledPlugins = new[] { "calnera.objectstore.integration", "calnera.analysis.integration", "analysisoperations.filter2d", "calnera.itkbridge" } },
+                AppDomain.CurrentDomain.BaseDirectory);
+        }
+
+        public void Dispose()
+        {
+            foreach (var d in Browser.DocumentHandler.getOpenDocuments())
+                Browser.DocumentHandler.closeDocument(d);
+            m_launcher.Shutdown();
+            AnalysisCore.Reset();
+            File.Delete(m_preferencesFile);
+            foreach (var file in m_files)
+                foreach (var part in new[] { file, Path.ChangeExtension(file, ".objects"), Path.ChangeExtension(file, ".cache") })
+                    File.Delete(part);
+        }
+
+        [Fact]
+        public void InvertFilterTurnsDarkSquaresIntoTheObjectsOfTheNextSegmenter()
+        {
+            // Dark squares on a bright ground: only after inverting do they pass the threshold.
+            var document = CreateDocument(ground: 200, squares: 0, new Rectangle(4, 4, 6, 6), new Rectangle(18, 16, 8, 7));
+            var pipeline = NewPipeline(document, out var selection);
+            var invert = (InvertImageToImageOperation)Add(pipeline, InvertImageToImageOperation.Id).Operation;
+            invert.GetPrimaryInputPort().SetConnection(selection.OutputChannels, true);
+            invert.OutputMode = VoxelOperationOutputMode.TempDocument;
+            Assert.False(invert.Adapter.Configure().IsError);
+            var segmenter = AddThresholdSegmenter(pipeline, invert.OutputChannels[0]);
+
+            Run(pipeline, document);
+
+            Assert.Equal(2, ObjectsTagged(document, segmenter.Adapter.Name).Count);
+        }
+
+        [Fact]
+        public void SegmentMorphologyDilatesEachSegmentByItsSteps()
+        {
+            var document = CreateDocument(ground: 0, squares: 200, new Rectangle(4, 4, 6, 6), new Rectangle(18, 16, 8, 7));
+            var pipeline = NewPipeline(document, out var selection);
+            var segmenter = AddThresholdSegmenter(pipeline, selection.OutputChannels[0]);
+            var morphology = (ObjectMorphologyOperation)Add(pipeline, "calnera.analysis.volume.Morphology").Operation;
+            morphology.InputPorts[0].SetConnection(segmenter.OutputPorts[0].Extent.ObjectTags[0]);
+            morphology.Method = AdvancedObjectModification.Dilation;
+            morphology.Steps = 2;
+            var configured = morphology.Adapter.Configure();
+            Assert.False(configured.IsError, configured.Message);
+
+            Run(pipeline, document);
+
+            using (var commands = document.GetObjectStoreFactory(true).CreateCommands())
+            {
+                var ids = ObjectsTagged(document, morphology.OutputPorts[0].Extent.ObjectTags[0].Name);
+                var bounds = commands.GetObjects().Where(o => ids.Contains(o.Id)).Select(o => o.Bounds).OrderBy(b => b.X1).ToList();
+                Assert.Equal(2, bounds.Count);
+                Assert.Equal(new[] { 2, 16 }, bounds.Select(b => b.X1));
+            }
+        }
+
+        // The Distances output tags the sources it keeps with a tag of its own (before, Configure
+        // left the output without one and the run failed adding the kept sources to it).
+        [Fact]
+        public void DistancesGiveTheirOutputATagOfItsOwnAndRunInTheJob()
+        {
+            // Two squares 2 pixels apart and one far away; sources and targets are the same set.
+            var document = CreateDocument(ground: 0, squares: 200, new Rectangle(2, 2, 4, 4), new Rectangle(8, 2, 4, 4), new Rectangle(24, 24, 4, 4));
+            var pipeline = NewPipeline(document, out var selection);
+            var segmenter = AddThresholdSegmenter(pipeline, selection.OutputChannels[0]);
+            var tag = segmenter.OutputPorts[0].Extent.ObjectTags[0];
+            var distances = (DistancesOperation)Add(pipeline, DistancesOperation.Id).Operation;
+            distances.Subjects = tag;
+            distances.References = tag;
+            distances.Relation = SubjectReferenceRelation.None;
+            distances.DistanceFilterMode = calnera.analysisoperations.filter.ComparisonMode.LessEqualThan;
+            distances.MaxDistance = calnera.units.Length.Micrometers(5);
+            var configured = distances.Adapter.Configure();
+            Assert.False(configured.IsError, configured.Message);
+
+            var output = Assert.Single(distances.OutputPorts[0].Extent.ObjectTags);
+            Assert.Equal(distances.Adapter.Name, output.Name);
+            Run(pipeline, document);
+        }
+
+        [Fact]
+        public void ExportObjectFeaturesWritesOneRowPerSegmentedObject()
+        {
+            var document = CreateDocument(ground: 0, squares: 200, new Rectangle(4, 4, 6, 6), new Rectangle(18, 16, 8, 7));
+            var pipeline = NewPipeline(document, out var selection);
+            var segmenter = AddThresholdSegmenter(pipeline, selection.OutputChannels[0]);
+            var export = (ExportObjectOperation)Add(pipeline, "calnera.analysis.store.ExportObjectFeatures").Operation;
+            export.GetPrimaryInputPort().SetConnection(segmenter.OutputPorts[0].Extent.ObjectTags[0]);
+            var csv = Path.Combine(Path.GetTempPath(), "anaexport-" + Guid.NewGuid().ToString("N") + ".csv");
+            m_files.Add(csv);
+            export.FilePath = csv;
+            var configured = export.Adapter.Configure();
+            Assert.False(configured.IsError, configured.Message);
+
+            Run(pipeline, document);
+
+            // A header, then one row per segment with the default features (id and name).
+            var lines = File.ReadAllLines(csv).Where(l => l.Trim().Length > 0).ToArray();
+            Assert.Equal("\"Id\",\"Name\"", lines[0]);
+            Assert.Equal(2, lines.Skip(1).Count(l => l.Contains(segmenter.Adapter.Name)));
+        }
+
+        private Document CreateDocument(byte ground, byte squares, params Rectangle[] rectangles)
+        {
+            var file = Path.Combine(Path.GetTempPath(), "anafam-" + Guid.NewGuid().ToString("N") + ".sis");
+            m_files.Add(file);
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 32, 32)) { PixelSize = new PixelSize(1, 1, 1) };
+            var document = Browser.DocumentHandler.createDocument(file, new StackDescription(scope));
+            var pixels = Enumerable.Repeat(ground, 32 * 32).ToArray();
+            foreach (var square in rectangles)
+                for (int y = square.Top; y < square.Bottom; y++)
+                    for (int x = square.Left; x < square.Right; x++)
+                        pixels[y * 32 + x] = squares;
+            Assert.True(document.TryGetImageStack().DefaultScope.WriteChannelData(pixels, new Rectangle(0, 0, 32, 32), 0, 0, 0));
+            return document;
+        }
+
+        // The input ROI on the document's image, set up as the pipeline file job sets it up.
+        private Pipeline NewPipeline(Document document, out SelectionOperation selection)
+        {
+            var pipeline = new Pipeline(new ErrorHandler(m_errors));
+            var input = Add(pipeline, "calnera.analysis.selection");
+            selection = (SelectionOperation)input.Operation;
+            var image = document.ImageContainer.DefaultImage;
+            var settings = SelectionOperationSettings.CreateDefault();
+            settings.FilePath = document.FilePath;
+            settings.ImageSetId = image.Id;
+            settings.Channels = new[] { 0 };
+            settings.UpdateFromScope(image);
+            selection.Settings = settings;
+            Assert.False(input.Configure().IsError);
+            return pipeline;
+        }
+
+        private static IntensityThresholdSegmentationOperation AddThresholdSegmenter(Pipeline pipeline, InputId channel)
+        {
+            var segmenter = (IntensityThresholdSegmentationOperation)Add(pipeline, "calnera.analysis.segmentation.IntensityThreshold").Operation;
+            segmenter.Channel = channel;
+            segmenter.ThresholdValue = 100;
+            var configured = segmenter.Adapter.Configure();
+            Assert.False(configured.IsError, configured.Message);
+            return segmenter;
+        }
+
+        private static OperationAdapter Add(Pipeline pipeline, string operationId)
+        {
+            var descriptor = AnalysisCore.AnalysisExtensionRegistry.GetOperationDescriptor(operationId);
+            Assert.NotNull(descriptor);
+            var adapter = new OperationAdapter(descriptor);
+            pipeline.Add(adapter);
+            return adapter;
+        }
+
+        // Saves the pipeline to its file and runs it on the document as the batch job does.
+        private void Run(Pipeline pipeline, Document document)
+        {
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pipeline.xml");
+            m_files.Add(file);
+            var xml = new XmlDocument();
+            new PipelineXml().Save(pipeline, xml, new ErrorHandler(m_errors));
+            xml.Save(file);
+            var job = new AnalysisPipelineFileJob { PipelineFile = file, DocumentFile = document.FilePath, ReconfigureSelection = true, ErrorHandler = new ErrorHandler(m_errors) };
+            Assert.True(job.Run(new NullProgressMonitor()) == AnalysisJobResult.Successful, string.Join("; ", m_errors));
+        }
+
+        private static List<long> ObjectsTagged(Document document, string tagName)
+        {
+            using (var commands = document.GetObjectStoreFactory(true).CreateCommands())
+                return commands.GetTagsForName(tagName).SelectMany(tag => commands.GetObjectIdsByTagId(tag.Id)).Distinct().ToList();
+        }
+
+        private sealed class ErrorHandler : IErrorHandler
+        {
+            private readonly List<string> m_errors;
+
+            public ErrorHandler(List<string> errors) => m_errors = errors;
+
+            public void HandleWarning(string warning) { }
+
+            public ErrorSolution HandleError(ErrorDescription error)
+            {
+                m_errors.Add(error.Message + (error.Exception != null ? " " + error.Exception : ""));
+                return null;
+            }
+        }
+    }
+}
