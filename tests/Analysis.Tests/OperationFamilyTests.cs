@@ -115,6 +115,8 @@ namespace Analysis.Tests
             var output = Assert.Single(distances.OutputPorts[0].Extent.ObjectTags);
             Assert.Equal(distances.Adapter.Name, output.Name);
             Run(pipeline, document);
+
+            Assert.Equal(2, ObjectsTagged(document, output.Name).Count);
         }
 
         [Fact]

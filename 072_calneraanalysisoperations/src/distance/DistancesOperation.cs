@@ -506,7 +506,8 @@ namespace calnera.analysisoperations.distance
             // check if both input storages are different or have different object tags
             // only then it is necessary to load both stores
             var loadSubjects = (inputSubjects != inputReferences ||
-                                !ObjectTagIdentifier.AreEqualIgnoreOrder(subjectObjTags, referenceObjTags));
+                                !ObjectTagIdentifier.AreEqualIgnoreOrder(subjectObjTags, referenceObjTags) ||
+                                m_settings.SourceShape != m_settings.TargetShape);
 
             var extent = GetPrimaryInputPort().Extent;
 

@@ -420,7 +420,7 @@ namespace calnera.analysisoperations.distance
 			// Subjects are loaded separately only when they come from a different storage or a
 			// different tag set. When both ports name the same objects, the references are reused
 			// as subjects and the same objects are not read twice.
-			bool flag = !ReferenceEquals(subjectStorage, referenceStorage) || !ObjectTagIdentifier.AreEqualIgnoreOrder(subjectTags, referenceTags);
+			bool flag = !ReferenceEquals(subjectStorage, referenceStorage) || !ObjectTagIdentifier.AreEqualIgnoreOrder(subjectTags, referenceTags) || m_settings.SubjectShape != m_settings.ReferenceShape;
 			Extent extent = GetPrimaryInputPort().Extent;
 			PixelSize pixelSize = subjectStorage.Scope.PixelSize;
 			_ = referenceStorage.Scope.PixelSize;
