@@ -10,6 +10,7 @@ using calnera.analysis.core;
 using calnera.analysis.impl;
 using calnera.analysis.imageToImage.operations;
 using calnera.analysis.objectmodification.operations;
+using calnera.analysis.seededsegmentation.operations;
 using calnera.analysis.segmentation.operations;
 using calnera.analysisoperations.distance;
 using calnera.analysisoperations.store;
@@ -67,6 +68,22 @@ namespace Analysis.Tests
             Run(pipeline, document);
 
             Assert.Equal(2, ObjectsTagged(document, segmenter.Adapter.Name).Count);
+        }
+
+        [Fact]
+        public void SeededRegionGrowingFindsOneObjectPerBlob()
+        {
+            var document = CreateDocument(ground: 0, squares: 200, new Rectangle(4, 4, 6, 6), new Rectangle(18, 16, 8, 7));
+            var pipeline = NewPipeline(document, out var selection);
+            var growing = (SeededSegmentationOperation)Add(pipeline, "calnera.analysis.segmentation.SeededRegionGrowing").Operation;
+            growing.SeedingChannel = selection.OutputChannels[0];
+            growing.RGChannel = selection.OutputChannels[0];
+            var configured = growing.Adapter.Configure();
+            Assert.False(configured.IsError, configured.Message);
+
+            Run(pipeline, document);
+
+            Assert.Equal(2, ObjectsTagged(document, growing.Adapter.Name).Count);
         }
 
         [Fact]

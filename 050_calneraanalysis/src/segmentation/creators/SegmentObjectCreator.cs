@@ -136,7 +136,7 @@ namespace calnera.analysis.segmentation.creators
             for (int i = 0; i < request.Region.Width; i++)
             {
                 // Subtracting 1 makes background (0) become -1, which never opens a run.
-                long index = request.Labels[offset++] - 1;
+                long index = (long)request.Labels[offset++] - 1;
                 if (prevIndex >= 0)
                 {
                     // A run is closed as soon as the label changes. A direct switch from one label
