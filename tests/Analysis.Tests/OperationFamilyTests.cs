@@ -14,6 +14,7 @@ using calnera.analysis.seededsegmentation.operations;
 using calnera.analysis.segmentation.operations;
 using calnera.analysisoperations.distance;
 using calnera.analysisoperations.store;
+using calnera.analysisoperations.tracking;
 using calnera.browser;
 using calnera.ImageAbstraction;
 using calnera.objectstore.regionmask;
@@ -134,6 +135,42 @@ namespace Analysis.Tests
             Run(pipeline, document);
 
             Assert.Equal(2, ObjectsTagged(document, output.Name).Count);
+        }
+
+        [Fact]
+        public void TrackingLinksTheSegmentsOfEachMovingSquareIntoOneTrack()
+        {
+            // Three frames; two squares move two pixels to the right from frame to frame.
+            var file = Path.Combine(Path.GetTempPath(), "anafam-" + Guid.NewGuid().ToString("N") + ".sis");
+            m_files.Add(file);
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt8, 3, 1, new Rectangle(0, 0, 32, 32)) { PixelSize = new PixelSize(1, 1, 1) };
+            var document = Browser.DocumentHandler.createDocument(file, new StackDescription(scope));
+            for (int t = 0; t < 3; t++)
+            {
+                var pixels = new byte[32 * 32];
+                foreach (var square in new[] { new Rectangle(2 + 2 * t, 4, 5, 5), new Rectangle(14 + 2 * t, 20, 6, 6) })
+                    for (int y = square.Top; y < square.Bottom; y++)
+                        for (int x = square.Left; x < square.Right; x++)
+                            pixels[y * 32 + x] = 200;
+                Assert.True(document.TryGetImageStack().DefaultScope.WriteChannelData(pixels, new Rectangle(0, 0, 32, 32), t, 0, 0));
+            }
+            var pipeline = NewPipeline(document, out var selection);
+            var segmenter = AddThresholdSegmenter(pipeline, selection.OutputChannels[0]);
+            var tracking = (SegmentTrackerOperation)Add(pipeline, "calnera.analysis.tracking.Tracking").Operation;
+            tracking.InputPorts[0].SetConnection(segmenter.OutputPorts[0].Extent.ObjectTags[0]);
+            var configured = tracking.Adapter.Configure();
+            Assert.False(configured.IsError, configured.Message);
+            string tracks = tracking.OutputPorts[0].Extent.ObjectTags[0].Name;
+
+            Run(pipeline, document);
+
+            Assert.Equal(6, ObjectsTagged(document, segmenter.Adapter.Name).Count);
+            using (var commands = document.GetObjectStoreFactory(true).CreateCommands())
+            {
+                var trackIds = ObjectsTagged(document, tracks);
+                Assert.Equal(2, trackIds.Count);
+                Assert.All(trackIds, id => Assert.Equal(3, commands.GetChildrenIds(id).Count()));
+            }
         }
 
         [Fact]

@@ -304,7 +304,7 @@ namespace calnera.analysisoperations.tracking
 				string centerFeature = KnownFeatures.GetChannelFeatureId("calnera.analysis.features.center-of-mass", this.m_settings.Channel);
 				if (featureMapping.TryGetValue(centerFeature, out string centerFeatureNew))
 				{
-					if (FeatureRegistry.Instance.GetFeatureDescriptor(centerFeatureNew) is IntensityCentroidFeatureDescriptor fd)
+					if (FeatureRegistry.Instance.GetFeatureDescriptor(centerFeatureNew) is IChannelFeatureDescriptor<CenterFeature> fd)
 					{
 						this.m_settings.Channel = fd.Channel;
 					}
@@ -794,11 +794,11 @@ namespace calnera.analysisoperations.tracking
 
 				// The pixel size is rescaled by 1e-6 for Convert. The conversion to metres rests
 				// on MaxDistance being stored through Length.Micrometers(...).Value.
-				pxSize.X *= 1e-6;
-				pxSize.Y *= 1e-6;
-				pxSize.Z *= 1e-6;
+				pxSize = pxSize with { X = pxSize.X * 1e-6 };
+				pxSize = pxSize with { Y = pxSize.Y * 1e-6 };
+				pxSize = pxSize with { Z = pxSize.Z * 1e-6 };
 
-				var tracks = TrackGraphLoader.Convert(this.Centroid, this.Channel, pxSize, allTracks, monitor.Token).ToList();
+				var tracks = TrackGraphLoader.Convert((TrackCenterType)this.Centroid, this.Channel, pxSize, allTracks, monitor.Token).ToList();
 				monitor.Worked();
 				if (monitor.IsCanceled)
 				{
@@ -940,7 +940,7 @@ namespace calnera.analysisoperations.tracking
 		{
 			var selection = new Selection();
 			selection.SetTags(tags);
-			selection.SetParts(ObjectParts.Contour);
+			selection.SetParts(ObjectParts.Contour | ObjectParts.Bounds);
 			// Relations and attributes are loaded only for existing tracks, which need their links
 			// to resume.
 			if (loadTracks)
@@ -994,7 +994,7 @@ namespace calnera.analysisoperations.tracking
 					selection.SetParts(parts);
 				}
 
-				storage.PerformActionOnObjects(monitor, selection, helper.LoadEntry, "Loading segment centers");
+				storage.PerformActionOnObjects(monitor, selection, helper.LoadEntry, "Loading segment centers", 1);
 				return helper.EntriesByFrame;
 			}
 		}

@@ -9,6 +9,7 @@ using calnera.objectstore.features;
 using calnera.objectstore.featureprovider;
 using calnera.ImageAbstraction;
 using calnera.analysis.core;
+using calnera.units;
 
 namespace calnera.analysisoperations.tracking.objectIO
 {
