@@ -88,6 +88,39 @@ namespace Analysis.Tests
         }
 
         [Fact]
+        public void RegionGrowingGrowsTheSeedsOfASegmenterOutToTheirSquares()
+        {
+            // Squares of 120 with a bright 2x2 core: the segmenter finds the cores, region growing
+            // extends them over the squares.
+            var document = CreateDocument(ground: 0, squares: 120, new Rectangle(4, 4, 6, 6), new Rectangle(18, 16, 8, 7));
+            var pixels = new byte[32 * 32];
+            foreach (var (square, value) in new[] { (new Rectangle(4, 4, 6, 6), 120), (new Rectangle(18, 16, 8, 7), 120), (new Rectangle(6, 6, 2, 2), 220), (new Rectangle(21, 19, 2, 2), 220) })
+                for (int y = square.Top; y < square.Bottom; y++)
+                    for (int x = square.Left; x < square.Right; x++)
+                        pixels[y * 32 + x] = (byte)value;
+            Assert.True(document.TryGetImageStack().DefaultScope.WriteChannelData(pixels, new Rectangle(0, 0, 32, 32), 0, 0, 0));
+            var pipeline = NewPipeline(document, out var selection);
+            var seeds = AddThresholdSegmenter(pipeline, selection.OutputChannels[0], 200);
+            var growing = (RegionGrowingOperation)Add(pipeline, "calnera.analysis.segmentation.RegionGrowing").Operation;
+            growing.InputPorts[0].SetConnection(seeds.OutputPorts[0].Extent.ObjectTags[0]);
+            growing.RGChannel = selection.OutputChannels[0];
+            growing.Threshold = 100;
+            growing.MaximumDistance = 20;
+            var configured = growing.Adapter.Configure();
+            Assert.False(configured.IsError, configured.Message);
+
+            Run(pipeline, document);
+
+            using (var commands = document.GetObjectStoreFactory(true).CreateCommands())
+            {
+                var ids = ObjectsTagged(document, growing.OutputPorts[0].Extent.ObjectTags[0].Name);
+                var bounds = commands.GetObjects().Where(o => ids.Contains(o.Id)).Select(o => o.Bounds).OrderBy(b => b.X1).ToList();
+                Assert.Equal(new[] { 4, 18 }, bounds.Select(b => b.X1));
+                Assert.Equal(new[] { 9, 25 }, bounds.Select(b => b.X2));
+            }
+        }
+
+        [Fact]
         public void SegmentMorphologyDilatesEachSegmentByItsSteps()
         {
             var document = CreateDocument(ground: 0, squares: 200, new Rectangle(4, 4, 6, 6), new Rectangle(18, 16, 8, 7));
@@ -227,11 +260,11 @@ namespace Analysis.Tests
             return pipeline;
         }
 
-        private static IntensityThresholdSegmentationOperation AddThresholdSegmenter(Pipeline pipeline, InputId channel)
+        private static IntensityThresholdSegmentationOperation AddThresholdSegmenter(Pipeline pipeline, InputId channel, double threshold = 100)
         {
             var segmenter = (IntensityThresholdSegmentationOperation)Add(pipeline, "calnera.analysis.segmentation.IntensityThreshold").Operation;
             segmenter.Channel = channel;
-            segmenter.ThresholdValue = 100;
+            segmenter.ThresholdValue = threshold;
             var configured = segmenter.Adapter.Configure();
             Assert.False(configured.IsError, configured.Message);
             return segmenter;
