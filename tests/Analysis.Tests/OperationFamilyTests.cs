@@ -144,10 +144,11 @@ namespace Analysis.Tests
             }
         }
 
-        // The Distances output tags the sources it keeps with a tag of its own (before, Configure
-        // left the output without one and the run failed adding the kept sources to it).
+        // The Distances output tags the sources it keeps with a tag of its own (Configure gave the
+        // output none, and adding the kept sources to it failed); sources (box centres) and targets
+        // (outlines) of one set are measured each with their own shape.
         [Fact]
-        public void DistancesGiveTheirOutputATagOfItsOwnAndRunInTheJob()
+        public void DistancesKeepTheSourcesNearATargetUnderATagOfTheirOwn()
         {
             // Two squares 2 pixels apart and one far away; sources and targets are the same set.
             var document = CreateDocument(ground: 0, squares: 200, new Rectangle(2, 2, 4, 4), new Rectangle(8, 2, 4, 4), new Rectangle(24, 24, 4, 4));
