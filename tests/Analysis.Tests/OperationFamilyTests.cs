@@ -208,6 +208,28 @@ namespace Analysis.Tests
         }
 
         [Fact]
+        public void StoreObjectsCopiesTheSegmentsIntoTheDocumentsOwnObjects()
+        {
+            var document = CreateDocument(ground: 0, squares: 200, new Rectangle(4, 4, 6, 6), new Rectangle(18, 16, 8, 7));
+            var pipeline = NewPipeline(document, out var selection);
+            var segmenter = AddThresholdSegmenter(pipeline, selection.OutputChannels[0]);
+            var store = (StoreObjectOperation)Add(pipeline, "calnera.analysis.store.StoreObjects").Operation;
+            store.Inputs = new InputId[] { segmenter.OutputPorts[0].Extent.ObjectTags[0] };
+            var configured = store.Adapter.Configure();
+            Assert.False(configured.IsError, configured.Message);
+
+            Run(pipeline, document);
+
+            using (var commands = document.GetObjectStoreFactory(false).CreateCommands())
+            {
+                // The segments keep their tag name ("$n") and are marked with the store's own tag.
+                var tag = Assert.Single(commands.GetTagsForName(segmenter.Adapter.Name));
+                Assert.Equal(2, commands.GetObjectIdsByTagId(tag.Id).Count());
+                Assert.Contains(commands.GetTags(), t => t.Name.StartsWith("Stored: "));
+            }
+        }
+
+        [Fact]
         public void ExportObjectFeaturesWritesOneRowPerSegmentedObject()
         {
             var document = CreateDocument(ground: 0, squares: 200, new Rectangle(4, 4, 6, 6), new Rectangle(18, 16, 8, 7));
