@@ -13,6 +13,7 @@ using calnera.analysis.objectmodification.operations;
 using calnera.analysis.seededsegmentation.operations;
 using calnera.analysis.segmentation.operations;
 using calnera.analysisoperations.distance;
+using calnera.analysisoperations.filter;
 using calnera.analysisoperations.store;
 using calnera.analysisoperations.tracking;
 using calnera.browser;
@@ -159,7 +160,7 @@ namespace Analysis.Tests
             distances.Subjects = tag;
             distances.References = tag;
             distances.Relation = SubjectReferenceRelation.None;
-            distances.DistanceFilterMode = calnera.analysisoperations.filter.ComparisonMode.LessEqualThan;
+            distances.DistanceFilterMode = ComparisonMode.LessEqualThan;
             distances.MaxDistance = calnera.units.Length.Micrometers(5);
             var configured = distances.Adapter.Configure();
             Assert.False(configured.IsError, configured.Message);
