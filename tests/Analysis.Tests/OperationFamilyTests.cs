@@ -252,6 +252,18 @@ namespace Analysis.Tests
             Assert.Equal(2, lines.Skip(1).Count(l => l.Contains(segmenter.Adapter.Name)));
         }
 
+        // The 2D filter plug-in wraps only filter categories whose filters take 8, 16, 32-bit and
+        // float images; the program's filters (the ITK bridge's) take 8 and 16-bit images only.
+        [Fact]
+        public void FilterPluginWrapsNoCategoryOfFiltersThatLackThirtyTwoBitAndFloatImages()
+        {
+            var filters = Browser.ExtensionRegistry.Filter.getAllFilter(PixelType.UInt8);
+            Assert.NotEmpty(filters);
+            Assert.All(filters, f => Assert.Equal(calnera.browser.filter.PixelTypeSupportLevel.Unsupported, f.getPixelTypeSupport().Float32));
+
+            Assert.DoesNotContain(AnalysisCore.AnalysisExtensionRegistry.Operations, d => d.Identifier.StartsWith("calnera.analysis.filter."));
+        }
+
         private Document CreateDocument(byte ground, byte squares, params Rectangle[] rectangles)
         {
             var file = Path.Combine(Path.GetTempPath(), "anafam-" + Guid.NewGuid().ToString("N") + ".sis");
