@@ -6,7 +6,10 @@ namespace calnera.browser
     /// </summary>
     public static class FeatureIdentifiers
     {
-        /// <summary>Aggregation of object features (the "Aggregate Features" pipeline operation).</summary>
+        /// <summary>
+        /// Aggregation of object features (the "Aggregate Features" pipeline operation). The code
+        /// names this feature nowhere by number; the licence check refuses it like every feature.
+        /// </summary>
         public const int ObjectAggregation = 40;
     }
 }
