@@ -31,7 +31,7 @@ namespace calnera.objectstore
         Segmentation     = Geometry,
         Mesh             = Geometry,
         Voxel            = Geometry,
-        Contour          = Geometry,
+        Contour          = Geometry | Bounds, // an outline is read with the box it lies in
         OutlinePoints    = Geometry,
         Foreground       = Geometry,
         Pixels           = Geometry,
@@ -56,7 +56,7 @@ namespace calnera.objectstore
         ImageStatistics  = Scope,
         NativeData       = Scope,
         OpsLayers        = Scope,
-        Info             = Scope,
+        Info             = Scope | Bounds, // an object's info: its scope and its box
         Primary          = Bounds,
         Object           = Bounds,
         Header           = Bounds,

@@ -940,7 +940,7 @@ namespace calnera.analysisoperations.tracking
 		{
 			var selection = new Selection();
 			selection.SetTags(tags);
-			selection.SetParts(ObjectParts.Contour | ObjectParts.Bounds);
+			selection.SetParts(ObjectParts.Contour);
 			// Relations and attributes are loaded only for existing tracks, which need their links
 			// to resume.
 			if (loadTracks)

@@ -50,7 +50,7 @@ namespace calnera.analysis.seededsegmentation.seeding
             using (IObjectStore os = AnalysisCore.Site.GetObjectStoreFactory(input.InputObjectStorage.Document, true).CreateStore())
             {
                 Selection selection = input.InputObjectStorage.Extent.ToSelection();
-                selection.SetParts(ObjectParts.Info | ObjectParts.RegionMask | ObjectParts.Bounds);
+                selection.SetParts(ObjectParts.Info | ObjectParts.RegionMask);
                 // Only objects of these two type codes are loaded as seeds.
                 selection.ObjectTypes = new int[] {30, 10};
                 
