@@ -117,7 +117,7 @@ namespace calnera.analysis.imagefilter.ui.actions
             // changed, even if other objects were split.
             if (errors != 0)
             {
-                MessageBox.Show($"{errors} of selected object(s) is(are) not valid and couldn't be split. Only segments are valid objects for this operator.", "Shape-based Split Objects");
+                System.Windows.Forms.MessageBox.Show($"{errors} of selected object(s) is(are) not valid and couldn't be split. Only segments are valid objects for this operator.", "Shape-based Split Objects");
                 return null;
             }
 
