@@ -9,7 +9,7 @@ namespace calnera.browser.runtime
     /// order of their feature number: plug-ins without a number first.
     /// </summary>
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = false)]
-    public sealed class PluginFeatureAttribute : Attribute
+    public sealed partial class PluginFeatureAttribute : Attribute
     {
         public PluginFeatureAttribute(int feature)
         {
@@ -45,7 +45,7 @@ namespace calnera.browser.runtime
         public string Name { get; }
         public string Vendor { get; }
         public string Description { get; }
-        public string Version { get; }
+        public string Version { get; set; }
         public string ExtensionPoint { get; }
 
         /// <summary>
