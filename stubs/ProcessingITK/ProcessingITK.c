@@ -518,6 +518,9 @@ static int determine(int id, const void *settings, ProcessingProperties *p, int 
         p->kernel.X = p->kernel.Y = p->kernel.Z = 1;
     }
     if (p->minimumResolutionForDimension <= 0) p->minimumResolutionForDimension = 1;
+    /* a working copy in double precision per voxel, so callers that size chunks by it get no zero */
+    if (p->maximumVoxelSizeDuringProcessing <= 0) p->maximumVoxelSizeDuringProcessing = 8;
+    if (p->overallVoxelSizeDuringProcessing <= 0) p->overallVoxelSizeDuringProcessing = 16;
     return 0;
 }
 

@@ -466,7 +466,7 @@ namespace calnera.objectstore.meshing.Cache
 
             Log.Debug("Shutdown received.");
 
-            foreach (var tempId in tempIds)
+            foreach (var tempId in tempIds.ToArray())
             {
                 var entries = EntriesForId(tempId);
                 // Removes from tempIds while enumerating it, as in Save; the temp entries are

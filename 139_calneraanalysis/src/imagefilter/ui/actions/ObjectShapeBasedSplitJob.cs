@@ -81,14 +81,14 @@ namespace calnera.analysis.imagefilter.ui.actions
                         using (var commands = DocumentObjectStore.GetStore(Document, UseAnalysisStore).CreateCommands())
                         {
                             segment = commands.GetObject(id);
-                            if (segment is RegionObject)
+                            if (segment is SegmentObject)
                             {
                                 segment.Geometries = commands.GetGeometry(id).ToList();
                                 segment.Tags = commands.GetTags(id).ToList();
                             }
                         }
 
-                        if (!(segment is RegionObject) || segment.Geometries.Count == 0)
+                        if (!(segment is SegmentObject) || segment.Geometries.Count == 0)
                         {
                             NumberOfInvalidObjects++;
                             monitor.Worked();
