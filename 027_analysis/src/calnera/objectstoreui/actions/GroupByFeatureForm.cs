@@ -86,7 +86,7 @@ namespace calnera.objectstoreui.actions
             {
                 // Mode comes from the Tag set on each segment in the constructor. Only Bins and
                 // User segments exist, so Discrete is never selected here.
-                return (DefinitionMode)segmentedControl1.SelectedItem.Tag;
+                return (DefinitionMode)segmentedControl1.SelectedSegment.Tag;
             }
         }
 
@@ -428,7 +428,7 @@ namespace calnera.objectstoreui.actions
             ButtonPanel.FinishButton.Enabled = featureIsValid && !showWarning;
             m_createGroupsButton.Enabled = featureIsValid;
 
-            MessageStyle = showWarning ? InfoPanelMessageStyle.Warning : InfoPanelMessageStyle.Information;
+            MessageStyle = showWarning ? InfoPanelMessageStyle.Warning : InfoPanelMessageStyle.Info;
         }
 
         private void HandleCreateGroupsClick(object sender, EventArgs e)

@@ -228,7 +228,7 @@ namespace analysis.operations.ui.store
 		{
 			// This is skipped while this control is writing to the operation, so a change does not
 			// loop back into a rebuild.
-			if (m_operation == null || m_operation.Adapter.State == OperationState.Changed || m_isUpdatingOperation)
+			if (m_operation == null || m_operation.Adapter.State == OperationState.Configuring || m_isUpdatingOperation)
 				return;
 			if (m_operation.Pipeline == null)
 			{
