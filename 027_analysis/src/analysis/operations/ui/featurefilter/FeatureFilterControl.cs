@@ -34,11 +34,11 @@ namespace analysis.operations.ui.featurefilter
         {
             var items = new List<ComparisonItem>
             {
-                new ComparisonItem(ComparisonMode.Greater),
-                new ComparisonItem(ComparisonMode.GreaterEquals),
-                new ComparisonItem(ComparisonMode.Equals),
-                new ComparisonItem(ComparisonMode.LowerEquals),
-                new ComparisonItem(ComparisonMode.Lower)
+                new ComparisonItem(ComparisonMode.GreatherThan),
+                new ComparisonItem(ComparisonMode.GreaterEqualThan),
+                new ComparisonItem(ComparisonMode.EqualTo),
+                new ComparisonItem(ComparisonMode.LessEqualThan),
+                new ComparisonItem(ComparisonMode.LessThan)
             };
             if (withRange)
             {

@@ -58,7 +58,7 @@ namespace analysis.operations.ui.featurefilter
             {
                 m_value1TextBox.Enabled = true;
                 m_value2TextBox.Enabled = true;
-                if (m_filterPart.Mode == FeatureFilterMode.NormalFilterMode)
+                if (m_filterPart.Mode == FeatureFilterMode.SingleFeature)
                 {
                     m_value1TextBox.UnitValue = m_filterPart.UnitValue1;
                     m_value2TextBox.UnitValue = m_filterPart.UnitValue2;
@@ -108,7 +108,7 @@ namespace analysis.operations.ui.featurefilter
         {
             if (m_filterPart == null) return;
             ComparisonMode comparison = m_filterPart.Comparison;
-            bool rangeMode = comparison == ComparisonMode.RangeMode || comparison == ComparisonMode.RangeModeNot;
+            bool rangeMode = comparison == ComparisonMode.InRange || comparison == ComparisonMode.NotInRange;
             m_value2TextBox.Visible = rangeMode;
             // Range modes split the row between two boxes (span 1 each). Single-threshold modes
             // let value 1 span both value columns.
@@ -124,7 +124,7 @@ namespace analysis.operations.ui.featurefilter
             // Ratios and features without a known measure fall back to unitless, so a ratio
             // threshold carries no unit.
             MeasureInfo measure = KnownMeasureInfos.Unitless;
-            if (m_filterPart.Mode == FeatureFilterMode.NormalFilterMode)
+            if (m_filterPart.Mode == FeatureFilterMode.SingleFeature)
             {
                 var feature = m_filterPart.Feature1;
                 if (feature is { Descriptor: not null, ValueIndex: >= 0 })
@@ -142,7 +142,7 @@ namespace analysis.operations.ui.featurefilter
             set
             {
                 m_comparisons = value;
-                var mode = m_filterPart == null ? ComparisonMode.EqualMode : m_filterPart.Comparison;
+                var mode = m_filterPart == null ? ComparisonMode.EqualTo : m_filterPart.Comparison;
                 // Suppresses m_comparisonMode_SelectedIndexChanged while the item list is rebuilt,
                 // so clearing and refilling never writes a comparison back into the filter part.
                 // The selection after the flag is reset can still write back and raise
@@ -205,10 +205,10 @@ namespace analysis.operations.ui.featurefilter
                 m_initializing = true;
                 switch (m_filterPart.Mode)
                 {
-                    case FeatureFilterMode.NormalFilterMode:
-                    case FeatureFilterMode.RatioFilterMode:
+                    case FeatureFilterMode.SingleFeature:
+                    case FeatureFilterMode.Ratio:
                         {
-                            bool ratioMode = m_filterPart.Mode == FeatureFilterMode.RatioFilterMode;
+                            bool ratioMode = m_filterPart.Mode == FeatureFilterMode.Ratio;
                             m_ratioPanel.Visible = ratioMode;
                             m_denominatorComboBox.Visible = ratioMode;
                             // Runs before the comparison combo is set, so the feature combos and
@@ -224,7 +224,7 @@ namespace analysis.operations.ui.featurefilter
                             m_featurePanel.Visible = true;
                             m_typePanel.Visible = false;
                             m_tagsPanel.Visible = false;
-                            if (m_filterPart.Mode == FeatureFilterMode.RatioFilterMode)
+                            if (m_filterPart.Mode == FeatureFilterMode.Ratio)
                             {
                                 // Ratio mode shows the A/B ratio panel in column 0. Normal mode
                                 // collapses that column to zero width. The style is replaced only
@@ -243,16 +243,16 @@ namespace analysis.operations.ui.featurefilter
                             }
                             break;
                         }
-                    case FeatureFilterMode.TagFilterMode:
+                    case FeatureFilterMode.Tag:
                         // Tag mode reuses Comparison: RangeMode means "has tag" (index 0), and any
                         // other value shows as "has not tag" (index 1).
-                        m_tagContainsModeComboBox.SelectedIndex = m_filterPart.Comparison == ComparisonMode.RangeMode ? 0 : 1;
+                        m_tagContainsModeComboBox.SelectedIndex = m_filterPart.Comparison == ComparisonMode.InRange ? 0 : 1;
                         m_tagComboBox.Text = m_filterPart.CompareString;
                         m_featurePanel.Visible = false;
                         m_typePanel.Visible = false;
                         m_tagsPanel.Visible = true;
                         break;
-                    case FeatureFilterMode.TypeFilterMode:
+                    case FeatureFilterMode.Type:
                         m_typeComboBox.SelectedIndex = ObjectTypeItem.IndexOf(m_objectTypes, (byte)m_filterPart.CompareValue1);
                         m_featurePanel.Visible = false;
                         m_typePanel.Visible = true;
@@ -313,7 +313,7 @@ namespace analysis.operations.ui.featurefilter
         {
             // Tag mode stores its has/has-not choice in Comparison through the tag combo, so this
             // combo must not overwrite it there.
-            if (m_initializing || m_filterPart == null || m_filterPart.Mode == FeatureFilterMode.TagFilterMode) return;
+            if (m_initializing || m_filterPart == null || m_filterPart.Mode == FeatureFilterMode.Tag) return;
             m_filterPart.Comparison = (m_comparisonModeComboBox.SelectedItem as ComparisonItem).Mode;
             InvokeEvent(FilterPartChanged);
 
@@ -328,7 +328,7 @@ namespace analysis.operations.ui.featurefilter
         {
             // In type mode CompareValue1 holds the object type, so text box edits must not
             // overwrite it.
-            if (m_initializing || m_filterPart == null || m_filterPart.Mode == FeatureFilterMode.TypeFilterMode) return;
+            if (m_initializing || m_filterPart == null || m_filterPart.Mode == FeatureFilterMode.Type) return;
             if (m_value1TextBox.UnitValue == null)
             {
                 // An empty or unparsable entry is stored as 0, not kept as the previous value.
@@ -359,10 +359,10 @@ namespace analysis.operations.ui.featurefilter
 
         private void m_tagContainsModeComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
-            if (m_initializing || m_filterPart == null || m_filterPart.Mode != FeatureFilterMode.TagFilterMode) return;
+            if (m_initializing || m_filterPart == null || m_filterPart.Mode != FeatureFilterMode.Tag) return;
             // Inverse of the mapping in FilterPart: index 0 means RangeMode and anything else
             // means RangeModeNot.
-            m_filterPart.Comparison = m_tagContainsModeComboBox.SelectedIndex == 0 ? ComparisonMode.RangeMode : ComparisonMode.RangeModeNot;
+            m_filterPart.Comparison = m_tagContainsModeComboBox.SelectedIndex == 0 ? ComparisonMode.InRange : ComparisonMode.NotInRange;
             InvokeEvent(FilterPartChanged);
         }
 
@@ -390,7 +390,7 @@ namespace analysis.operations.ui.featurefilter
 
         private void m_typeComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
-            if (m_initializing || m_filterPart == null || m_filterPart.Mode != FeatureFilterMode.TypeFilterMode) return;
+            if (m_initializing || m_filterPart == null || m_filterPart.Mode != FeatureFilterMode.Type) return;
             // Writes the type as CompareValue1, which the FilterPart setter reads back as a byte.
             m_filterPart.CompareValue1 = (m_typeComboBox.SelectedItem as ObjectTypeItem).ObjectType;
             InvokeEvent(FilterPartChanged);

@@ -161,13 +161,13 @@ namespace analysis.operations.ui.featurefilter
 		{
 			calnera.analysis.ui.SettingsControlGeneralInitializations.ConnectInputPort(m_operation.InputPorts[0], 1, 0);
 			calnera.analysis.ui.SettingsControlGeneralInitializations.UpdateObjectColorSettings(
-				m_operation.Adapter, ColorMode.Random);
+				m_operation.Adapter, ColorMode.RANDOM);
 
 			// Defaults are only applied to the expected layout: a PrimaryFilter part at index 0
 			// and a Feature part at index 1. Anything else is logged and left alone.
 			if (m_operation.FilterPartCount < 2 ||
-				m_operation.FilterParts[0].Mode != FeatureFilterMode.PrimaryFilter ||
-				m_operation.FilterParts[1].Mode != FeatureFilterMode.Feature)
+				m_operation.FilterParts[0].Mode != FeatureFilterMode.Type ||
+				m_operation.FilterParts[1].Mode != FeatureFilterMode.SingleFeature)
 			{
 				Microsoft.Extensions.Logging.LogManager.GetLogger("FeatureFilterSettingsControl").Error("Required filter parts not found.");
 				return;
@@ -287,7 +287,7 @@ namespace analysis.operations.ui.featurefilter
 			if (m_operation == null)
 				return;
 
-			m_operation.AddPart(FeatureFilterMode.Feature);
+			m_operation.AddPart(FeatureFilterMode.SingleFeature);
 		}
 
 		private void m_addRatioButton_Click(object sender, EventArgs e)
@@ -303,7 +303,7 @@ namespace analysis.operations.ui.featurefilter
 			if (m_operation == null)
 				return;
 
-			m_operation.AddPart(FeatureFilterMode.TagFilter);
+			m_operation.AddPart(FeatureFilterMode.Tag);
 		}
 
 		private void HandleRemoveClicked(object sender, EventArgs e)
