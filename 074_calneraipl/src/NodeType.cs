@@ -24,4 +24,17 @@ public enum NodeType
 
     /// <summary>Terminals</summary>
     End = 6,
+
+    // The names the tracing operations (092) give node types: the soma terminal and dendrites are
+    // the types above; spine, root and continuation nodes are types of their own that this
+    // library's tracers do not assign.
+    Terminal = Soma,
+
+    Dendrite = BasalDendrite,
+
+    Spine = 7,
+
+    Root = 8,
+
+    Continuation = 9,
 }

@@ -496,7 +496,7 @@ namespace calnera.ipl
         /// Assigns each node to the leaf farthest below it, so every leaf owns one path and paths
         /// are returned longest first.
         /// </summary>
-        public IEnumerable<Path> GetPathesByMaximumLength(PixelSize pixelSize, bool excludeInnerSomaDistance, bool infiniteSplitPathLength, IProgress<double> progress, CancellationToken cancellationToken)
+        public IEnumerable<Path> GetPathesByMaximumLength(PixelSize pixelSize, bool excludeInnerSomaDistance, bool infiniteSplitPathLength, IProgress<double> progress = null, CancellationToken cancellationToken = default)
         {
             if (pixelSize == null)
             {

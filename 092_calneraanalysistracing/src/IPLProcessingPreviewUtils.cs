@@ -7,12 +7,15 @@ using calnera.ipl;
 using calnera.objectstore;
 using calnera.objectstore.geometry;
 using calnera.objectstore.regionmask;
-using calnera.objectstore.StoreEvents;
+// using calnera.objectstore.StoreEvents; // a namespace this code base lacks; nothing of it is used
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Point3DF = calnera.analysis.core.Point3DF;
+using PixelType = calnera.ImageAbstraction.PixelType;
+using calnera.analysis.segmentation;
 
 namespace calnera.analysis.tracing
 {
@@ -45,7 +48,7 @@ namespace calnera.analysis.tracing
       {
         buffer.Allocate();
 
-        var accessor = INativePixelDataAccessor.CreateAccessor(pixelType, PixelDataAccess.ReadOnly, 0);
+        var accessor = NativePixelDataAccessor.CreateAccessor(pixelType, PixelDataAccess.Component, 0);
         accessor.Init(buffer.DataPtr);
 
         for (var z = Math.Max(result.Extent.CroppedBounds.Z1, bounds.Z1); z <= Math.Min(result.Extent.CroppedBounds.Z2, bounds.Z2); z++)
@@ -131,7 +134,7 @@ namespace calnera.analysis.tracing
 
         // The lower Z edge passes true to Zoom, the upper edge does not.
         int z1 = RegionMaskOperations.Zoom(f, (int)sourceOffset.Z, (int)targetOffset.Z, zoom.Z, true);
-        int z2 = RegionMaskOperations.Zoom(c, (int)sourceOffset.Z, (int)targetOffset.Z, zoom.Z);
+        int z2 = RegionMaskOperations.Zoom(c, (int)sourceOffset.Z, (int)targetOffset.Z, zoom.Z, false);
 
         // early exit
         if (z2 < input.PreviewResult.Extent.CroppedBounds.Z1

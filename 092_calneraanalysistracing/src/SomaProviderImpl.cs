@@ -1,12 +1,12 @@
 using calnera.analysis.segmentation;
-using calnera.AnalysisApp;
+// using calnera.AnalysisApp; // a namespace this code base lacks; nothing of it is used
 using calnera.ImageAbstraction;
 using calnera.ipl;
 using calnera.objectstore;
 using static calnera.objectstore.featureprovider.Centroid;
 using calnera.objectstore.geometry;
 using calnera.objectstore.regionmask;
-using calnera.objectstore.StoreEvents;
+// using calnera.objectstore.StoreEvents; // a namespace this code base lacks; nothing of it is used
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -43,9 +43,9 @@ namespace calnera.analysis.tracing
       var objectStorage = input.InputObjectStorage;
       using (var store = AnalysisCore.Site.GetObjectStoreFactory(objectStorage.Document,true).CreateStore())
       {
-        var select = input.InputObjectStorage.Extent.ToSelection();
-        select.SetParts(ObjectParts.ObjectIdentity | ObjectParts.ObjectInfo | ObjectParts.ObjectData);
-        select.ObjectTypes = new[] { (int)ObjectTypes.Soma };
+        var select = calnera.analysis.core.ExtentExtensions.ToSelection(input.InputObjectStorage.Extent);
+        select.SetParts(ObjectParts.Info | ObjectParts.RegionMask);
+        select.ObjectTypes = new[] { (int)ObjectTypes.Segment };
         select.SetScope(objectStorage.ScopeID);
         select.SetTags(input.InputObjectTags);
         select.Bounds.T1 = timepoint;
@@ -65,20 +65,20 @@ namespace calnera.analysis.tracing
             factorX, true);
           select.Bounds.X2 =   RegionMaskOperations.Zoom(input.WorkingExtent.CroppedBounds.X2,
             input.InputVoxelStorage.Extent.CompleteBounds.X1, input.InputObjectStorage.Extent.CompleteBounds.X1,
-            factorX);
+            factorX, false);
           select.Bounds.Y1 = RegionMaskOperations.Zoom(input.WorkingExtent.CroppedBounds.Y1,
             input.InputVoxelStorage.Extent.CompleteBounds.Y1, input.InputObjectStorage.Extent.CompleteBounds.Y1,
             factorY, true);
           select.Bounds.Y2 = RegionMaskOperations.Zoom(input.WorkingExtent.CroppedBounds.Y2,
             input.InputVoxelStorage.Extent.CompleteBounds.Y1, input.InputObjectStorage.Extent.CompleteBounds.Y1,
-            factorY);
+            factorY, false);
           // Widens the Z range by one plane on each side before mapping.
           select.Bounds.Z1 = RegionMaskOperations.Zoom(input.WorkingExtent.CroppedBounds.Z1-1,
             input.InputVoxelStorage.Extent.CompleteBounds.Z1, input.InputObjectStorage.Extent.CompleteBounds.Z1,
             factorZ, true);
           select.Bounds.Z2 = RegionMaskOperations.Zoom(input.WorkingExtent.CroppedBounds.Z2+1,
             input.InputVoxelStorage.Extent.CompleteBounds.Z1, input.InputObjectStorage.Extent.CompleteBounds.Z1,
-            factorZ);
+            factorZ, false);
         }
 
         // Reads every bound with .Value, so the selection must carry all six bounds, including
@@ -102,8 +102,8 @@ namespace calnera.analysis.tracing
           var regionMask = objectInfo.GetRegionMask();
 
           // Crops in object-storage coordinates first, then zooms into voxel-storage coordinates.
-          regionMask = regionMask.Crop(targetBounds);
-          regionMask = regionMask.Zoom(
+          regionMask = RegionMaskOperations3D.Crop(regionMask, targetBounds);
+          regionMask = RegionMaskOperations3D.Zoom(regionMask,
             offsetOS.X, offsetOS.Y, offsetOS.Z,
             offsetIVS.X, offsetIVS.Y, offsetIVS.Z,
             scaling.X, scaling.Y, scaling.Z);
@@ -111,7 +111,7 @@ namespace calnera.analysis.tracing
           // Somas that become empty after the crop get no label.
           if (!regionMask.IsEmpty)
           {
-            var centroid = regionMask.GetCentroid();
+            var centroid = GetCentroid(regionMask);
 
             m_somaInfos.Add(new SomaInfo(objectInfo.Id, centroid, regionMask));
             // Cancellation is checked only after a soma is added.
@@ -151,7 +151,7 @@ namespace calnera.analysis.tracing
         int label = i + 1;
 
         // A later soma overwrites an earlier one where they overlap.
-        overlap |= somaInfo.Mask.FillInBuffer(targetBounds, labels, 0, label);
+        overlap |= RegionMaskOperations3D.FillInBuffer(somaInfo.Mask, targetBounds, labels, 0, label, CancellationToken.None);
       }
 
       return overlap;

@@ -8,6 +8,7 @@ using calnera.analysis.core;
 using System.Linq;
 using calnera.ImageAbstraction;
 using Microsoft.Extensions.Logging;
+using Point3DF = calnera.analysis.core.Point3DF;
 
 namespace calnera.analysis.tracing;
 
@@ -20,7 +21,7 @@ internal class TraceModelToTraceObjectConverter
     public static TraceObject CreateTrace(double x, double y, double z, double r)
     {
         var tracePoint = new TracePoint(x, y, z, r);
-        var node = new TraceNode(2, tracePoint, NodeType.Ellipse, 0, 0L);
+        var node = new TraceNode(2, tracePoint, NodeType.Root, 0, 0L);
         var traceComponent = new TraceComponent(1, new TraceNode[1] { node }, new TraceEdge[0], SemanticType.Soma);
         var layout = new TraceLayout();
         layout.Trace = new Trace(new TraceComponent[1] { traceComponent }, new TraceComponentConnection[0], TraceType.Neuron, 0L);

@@ -4,19 +4,19 @@ using calnera.analysis.core;
 using calnera.analysis.imageEvaluation;
 using calnera.ImageAbstraction;
 using System.Linq;
-using calnera.browser.fs;
+// using calnera.browser.fs; // a namespace this code base lacks; nothing of it is used
 using System.IO;
 using System.Text.RegularExpressions;
 using calnera.objectstore;
 using System.Threading;
-using calnera.objectstore.objectStorage;
+// using calnera.objectstore.objectStorage; // a namespace this code base lacks; nothing of it is used
 using calnera.analysis.segmentation;
 using calnera.objectstore.trace;
 using Microsoft.Extensions.Logging;
 using calnera.browser.preferences;
 using Newtonsoft.Json.Linq;
 using System.Numerics;
-using LocationService = calnera.Browser.LocationService;
+// using LocationService = calnera.Browser.LocationService; // the location service is the host's Browser.LocationService (a property)
 
 namespace calnera.analysis.tracing;
 
@@ -66,7 +66,7 @@ public static class TracingUtil
     /// </summary>
     public static String GetDeepD3ModelPath()
     {
-        return Path.Combine(Path.Combine(LocationService.StartupPath, "samples", "spineFinder"), "DeepD3.onnx");
+        return Path.Combine(Path.Combine(Browser.LocationService.StartupPath, "samples", "spineFinder"), "DeepD3.onnx");
     }
 
     public static String ApplyTextWrapping(String text)

@@ -46,6 +46,12 @@ namespace calnera.cudaManagement
         public bool UseGPU { get; init; }
 
         /// <summary>
+        /// The kind of device the wrapper gives out: a CUDA device when it uses the GPU, else the
+        /// default (CPU) device.
+        /// </summary>
+        public DeviceType DeviceType => UseGPU ? DeviceType.Cuda : DeviceType.Default;
+
+        /// <summary>
         /// For gpu usage a cuda device reservation is released, for cpu usage
         /// the ipl-device will be disposed.
         /// </summary>

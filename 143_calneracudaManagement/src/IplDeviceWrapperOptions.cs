@@ -20,6 +20,14 @@ namespace calnera.cudaManagement
         /// </summary>
         /// <param name="cudaDeviceID">cuda device id</param>
         /// <param name="useGPU">flag to indicate if gpu should be used</param>
+        /// <summary>
+        /// Options for a CPU device.
+        /// </summary>
+        public IplDeviceWrapperOptions()
+            : this(null, false)
+        {
+        }
+
         public IplDeviceWrapperOptions(int? cudaDeviceID, bool useGPU)
         {
             // A GPU is used only when this flag is true and the device id is not null; otherwise

@@ -11,7 +11,8 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static calnera.analysis.tracing.neuronTracer.TracingUtil;
+using static calnera.analysis.tracing.TracingUtil;
+using PixelSize = calnera.ImageAbstraction.PixelSize;
 
 namespace calnera.analysis.tracing.neuronTracer
 {
@@ -399,7 +400,7 @@ namespace calnera.analysis.tracing.neuronTracer
                         // Create the subset of the tile to be processed in the current run.
                         switch (iplPackage.PixelType)
                         {
-                            case calnera.ipl.PixelType.UInt8:
+                            case calnera.ipl.PixelType.UChar:
 
                                 byte[] buffer8 = new byte[croppedRegionWidth * croppedRegionHeight * croppedRegionDepth];
 
@@ -408,7 +409,7 @@ namespace calnera.analysis.tracing.neuronTracer
                                 localImage.Write(0, buffer8);
                                 break;
 
-                            case calnera.ipl.PixelType.UInt16:
+                            case calnera.ipl.PixelType.UShort:
 
                                 ushort[] buffer16 = new ushort[croppedRegionWidth * croppedRegionHeight * croppedRegionDepth];
 
@@ -417,7 +418,7 @@ namespace calnera.analysis.tracing.neuronTracer
                                 localImage.Write(0, buffer16);
                                 break;
 
-                            case calnera.ipl.PixelType.UInt32:
+                            case calnera.ipl.PixelType.UInt:
 
                                 uint[] buffer32 = new uint[croppedRegionWidth * croppedRegionHeight * croppedRegionDepth];
 
@@ -500,8 +501,8 @@ namespace calnera.analysis.tracing.neuronTracer
                 // because RunVesselness writes into PreviewLayers[0].
                 return new PreviewLayerDescription[]
                 {
-                    new PreviewLayerDescription { Id = "tubularity", Name = "Tubularity Map", Description = "shows results after tubularity calculation as a distance map.", Type = PreviewLayerType.GetPeakMinMaxValues },
-                    new PreviewLayerDescription { Id = "seeds", Name = "Seeding Result", Description = "shows the detected trace seeds on top of the image.", Type = PreviewLayerType.GetPeakValues },
+                    new PreviewLayerDescription { Id = "tubularity", Name = "Tubularity Map", Description = "shows results after tubularity calculation as a distance map.", Type = PreviewLayerType.Channel },
+                    new PreviewLayerDescription { Id = "seeds", Name = "Seeding Result", Description = "shows the detected trace seeds on top of the image.", Type = PreviewLayerType.CellMarkers },
                     new PreviewLayerDescription { Id = "Result", Name = "Result", Description = "shows the traces that are going to be created.", Type = PreviewLayerType.Traces }
                 };
             }

@@ -4,7 +4,7 @@ using calnera.analysis.preview;
 using calnera.analysis.preferences;
 using calnera.ImageAbstraction;
 using calnera.ipl;
-using calnera.ipl.extended.rayTracing;
+// using calnera.ipl.extended.rayTracing; // a namespace this code base lacks; nothing of it is used
 using calnera.processing;
 using calnera.processing.data;
 using calnera.processing.settings;
@@ -12,6 +12,7 @@ using Microsoft.Extensions.Logging;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using Newtonsoft.Json.Linq;
+using PixelSize = calnera.ImageAbstraction.PixelSize;
 
 namespace calnera.analysis.tracing.neuronTracer
 {
@@ -58,7 +59,7 @@ namespace calnera.analysis.tracing.neuronTracer
                               Name = "Thresholded Image",
                               Description = "highlights areas that will - according to the set threshold - belong to traces.",
                               AdditionalInformation = new ThresholdInformation() { LowerThreshold = (float)m_settings.LowerThreshold },
-                              Type = PreviewLayerType.Mask,
+                              Type = PreviewLayerType.Thresholded,
                              },
                      new PreviewLayerDescription()
                             { Id = "Result",
@@ -136,7 +137,7 @@ namespace calnera.analysis.tracing.neuronTracer
                 {
                     EvaluatorId = ImageEvaluationIdentifiers.HistogramEvaluatorID,
                     Settings = new IProcessingSettings[] { ProcessingSettings.Empty },
-                    EvaluationAmount = EvaluationScenario.BestQuality,
+                    EvaluationAmount = EvaluationScenario.Complete,
                     Component = channel.Component
                 };
                 var histogram = ImageEvaluatorUtil.CalculateHistogram(request, monitor)?.FirstOrDefault();
@@ -216,7 +217,7 @@ namespace calnera.analysis.tracing.neuronTracer
                             ImageRegion roi = default;
                             // Tiles whose expanded region does not intersect the processing region
                             // are skipped without reporting progress.
-                            if (envPackage.Region.Intersects(regionWithOverlap, ref roi))
+                            if (envPackage.Region.Intersects(regionWithOverlap, out roi))
                             {
                                 // Offset of the unexpanded tile inside the loaded image; the
                                 // preview writer uses it to skip the border.

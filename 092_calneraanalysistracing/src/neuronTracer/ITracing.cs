@@ -1,6 +1,8 @@
 using calnera.analysis.core;
 using calnera.ImageAbstraction;
 using calnera.ipl;
+using PixelSize = calnera.ImageAbstraction.PixelSize;
+using calnera.analysis.preview;
 
 namespace calnera.analysis.tracing.neuronTracer
 {

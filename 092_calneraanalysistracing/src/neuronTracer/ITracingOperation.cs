@@ -20,6 +20,14 @@ namespace calnera.analysis.tracing.neuronTracer
         double MinLength { get; set; }
         void UpdateDefaultSettings(TracingSettings settings);
         void CacheHistogram(calnera.processing.data.Histogram histogram, calnera.analysis.core.ChannelIdentifierWithComponent channel, int timepoint);
+    }
+
+    /// <summary>
+    /// The limits of the tracing operations (static members of ITracingOperation, which an
+    /// interface can't hold on .NET Framework).
+    /// </summary>
+    public static class TracingOperationLimits
+    {
 
         /// <summary>
         /// Upper limit for diameter values.

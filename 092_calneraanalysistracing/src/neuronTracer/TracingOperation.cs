@@ -8,10 +8,10 @@ using calnera.analysis.core;
 using calnera.analysis.design;
 using calnera.analysis.preview;
 using calnera.analysis.utils;
-using calnera.cache;
+// using calnera.cache; // a namespace this code base lacks; nothing of it is used
 using calnera.ImageAbstraction;
 using calnera.ipl;
-using calnera.processing.algorithms.imageOps.tracing;
+// using calnera.processing.algorithms.imageOps.tracing; // a namespace this code base lacks; nothing of it is used
 using calnera.processing.data;
 using calnera.units;
 
@@ -48,15 +48,15 @@ namespace calnera.analysis.tracing.neuronTracer {
             CreateOutputPort("Traces", StorageType.Object);
             // Port 0 accepts only cell and soma objects as seeds. Port 1 is the image, and members
             // below reach it by index.
-            InputPorts[0].SupportedObjectTypes = new[] { (int) ObjectType.Cell, (int)ObjectType.Soma };
+            InputPorts[0].SupportedObjectTypes = new[] { calnera.objectstore.ObjectTypes.Object, calnera.objectstore.ObjectTypes.Segment };
         }
 
         #endregion Constructors
         #region Properties
 
-        protected override ObjectOperationType OperationType => ObjectOperationType.Traces;
+        protected override ObjectOperationType OperationType => ObjectOperationType.ObjectSource;
 
-        protected override ColorMode DefaultOutputColorMode => ColorMode.Random;
+        protected override ColorMode DefaultOutputColorMode => ColorMode.RANDOM;
 
         [Scriptable]
         public InputId Channel {
@@ -280,21 +280,21 @@ namespace calnera.analysis.tracing.neuronTracer {
             switch (TracingMethod) {
             case TracingMethods.Advantra:
                 // Apply max check to lower diameter:
-                double maxRad = ITracingOperation.MaxDiameter * zSpacing;
+                double maxRad = TracingOperationLimits.MaxDiameter * zSpacing;
                 if (LowerDiameter > UpperDiameter) return OperationResult.Error ("Upper diameter must be larger than lower diameter.");
                 if (UpperDiameter > maxRad || LowerDiameter < zSpacing)
                     return OperationResult.Error ("Diameter must be within the minimum and maximum range shown by the slider.");
-                var maxTubularity = ITracingOperation.GetMaxTubularity (imageExtent.PixelType);
+                var maxTubularity = TracingOperationLimits.GetMaxTubularity (imageExtent.PixelType);
                 if (TubularitySensitivity < 0 || TubularitySensitivity > maxTubularity)
                     return OperationResult.Error ("Tubularity sensitivity must be from 0 to ~" +
                         maxTubularity.ToString ("G3", CultureInfo.InvariantCulture) + ".");
                 if (TubularityThreshold < 0 || TubularityThreshold > 100)
                     return OperationResult.Error ("Tubularity local threshold must be from 0 to 100.");
                 break;
-            case TracingMethods.Routed:
+            default: // Routed in the other generation of the methods: no checks apply
                 //not applicable
                 break;
-            case TracingMethods.TopologyPreserved:
+            case TracingMethods.App2:
                 // The threshold check only runs once a histogram has been cached through
                 // CacheHistogram. Without one, any LowerThreshold passes, and changing Channel
                 // clears the cache.
@@ -369,7 +369,7 @@ namespace calnera.analysis.tracing.neuronTracer {
                 var runner = new TracingRunner (m_settings, m_logger);
                 ITracing tracingImplementation;
                 runner.PrepareRun (out tracingImplementation);
-                var colorSettings = GetColorSettings()[0];
+                var colorSettings = this.GetColorSettings()[0];
                 return runner.Run (input, colorSettings, tracePublisher, null, ref m_histogramCache, monitor);
             } catch (AggregateException e) {
                 m_logger.Error ("Unexpected error in NeuronTracer (from Cell Body).", e);
@@ -409,7 +409,7 @@ namespace calnera.analysis.tracing.neuronTracer {
         #endregion Methods
 
         protected override int[] GetOutputObjectTypes(int index = 0) {
-            return new int[] { (int)ObjectType.Neurite };
+            return new int[] { calnera.objectstore.ObjectTypes.Trace };
         }
 
         /// <summary>
@@ -435,7 +435,7 @@ namespace calnera.analysis.tracing.neuronTracer {
         public PreviewResult GetPreview (PreviewRequest previewRequest, IProgressMonitor monitor) {
             // A preview is only offered while the adapter has not gone past Instantiated and the
             // image port is connected. Otherwise null means no preview.
-            if (Adapter == null || Adapter.State > AdapterState.Instantiated || Pipeline == null  || !InputPorts[1].IsConnected)
+            if (Adapter == null || Adapter.State > OperationState.Configured || Pipeline == null  || !InputPorts[1].IsConnected)
                 return null;
             var necessaryChannelsForTracing = GetNecessaryChannels ()?.ToArray();
             if (necessaryChannelsForTracing == null)
@@ -470,7 +470,7 @@ namespace calnera.analysis.tracing.neuronTracer {
                 // Since we are doing the calculations in-place, we need to create an Objectstorage to prevent that the
                 // results are permanently alter (modified) the pipeline and destory the plausibility pf the pipeline itself.
                 somaStorage = StorageFactory.CreateObjectStorage(zvss, zvss.Extent);
-                var previewResult = new PreviewResult (PreviewLayers(), extentCopy, projectionOfBoundsInZ: !previewRequest.Provide3DPreview);
+                var previewResult = new PreviewResult (PreviewLayers(), extentCopy, PreviewType.ImageToObject, !previewRequest.Provide3DPreview);
 
                 var runner = new TracingRunner (m_settings, m_logger);
                 runner.PrepareRun (out ITracing tracingImplementation);
@@ -531,7 +531,7 @@ namespace calnera.analysis.tracing.neuronTracer {
                         if (GetInputStorage<ObjectStorage> (0) == null) {
                             return previewResult;
                         }
-                        var colorSettings = GetColorSettings ()[0];
+                        var colorSettings = this.GetColorSettings ()[0];
                         opRes = runner.Run (input, colorSettings, tracePublisher, tracePublisherSeeds, ref m_histogramCache, monitor);
                         // Run errors during preview become warnings on the result instead of
                         // failing it. Only exceptions turn the preview into null.

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using calnera.analysis.core;
-using calnera.analysis.exceptions;
+// using calnera.analysis.exceptions; // a namespace this code base lacks; nothing of it is used
 using calnera.analysis.imageEvaluation;
 using calnera.analysis.preferences;
 using calnera.processing.execution;
@@ -118,7 +118,7 @@ namespace calnera.analysis.tracing.neuronTracer
             var processingProperties = new ProcessingProperties((int)overlap.X, (int)overlap.Y, (int)overlap.Z, m_maximumVoxelSizeDuringProcessing, voxelSizeDuringProcessing);
             var regionSplitter = new RegionSplitter(envPackage.Region, processingProperties, 1, overlapUsed3D);
 
-            EvaluationRequest.DetermineEvaluationSettings(inputVoxelExtent, EvaluationScenario.ClassificationSegmentation, out long sampleSize, out int numUsedChannels, out EvaluationIntensityMode intensityMode);
+            EvaluationRequest.DetermineEvaluationSettings(inputVoxelExtent, EvaluationScenario.Medium, out long sampleSize, out int numUsedChannels, out EvaluationIntensityMode intensityMode);
 
             // Per timepoint there is one unit for blur, one for conversion and publishing, plus
             // the algorithm's core work.
@@ -153,7 +153,7 @@ namespace calnera.analysis.tracing.neuronTracer
                         if (seedPublisher != null)
                             seedPublisher.BeginFrame(input.OutputObjectStorage, timepoint, new NullProgressMonitor(monitor.Token));
 
-                        var spm = new SubProgressMonitor(monitor, workPerParentPixel, SubProgressMonitorStyles.SetWorkDoneAfterFinish);
+                        var spm = new SubProgressMonitor(monitor, workPerParentPixel, SubProgressMonitorStyles.None);
                         OperationResult prepareResult = m_tracingAlg.PrepareTimepoint(input.InputVoxelStorage, envPackage.Channel, t, input.CalculatePreview, ref cache, spm);
                         spm.Done();
 
@@ -214,7 +214,7 @@ namespace calnera.analysis.tracing.neuronTracer
                         foreach (TraceObject traceObject in traceModels.SelectMany(traceModel => TraceModelToTraceObjectConverter.ConvertToTraceObject(traceModel, envPackage.SourceOffset, envPackage.SourceToTargetScaling, envPackage.TargetOffset, envPackage.RadiusCorrectionFactor, outputPixelSize, somaProvider)))
                         {
                             traceObject.Bounds.T1 = traceObject.Bounds.T2 = timepoint;
-                            if (colorSettings.ColorMode == ColorMode.Individual)
+                            if (colorSettings.ColorMode == ColorMode.RANDOM)
                                 colorArgb = ObjectColor.GetColor(outputOject.Count);
                             traceObject.Color = colorArgb;
                             TracingUtil.UpdateTraceColor(traceObject.Layout.Trace, colorArgb);
@@ -224,7 +224,7 @@ namespace calnera.analysis.tracing.neuronTracer
                         foreach (TraceObject traceObject in traceModelsSeeds.SelectMany(traceModel => TraceModelToTraceObjectConverter.ConvertToTraceObject(traceModel, envPackage.SourceOffset, envPackage.SourceToTargetScaling, envPackage.TargetOffset, envPackage.RadiusCorrectionFactor, outputPixelSize, somaProvider)))
                         {
                             traceObject.Bounds.T1 = traceObject.Bounds.T2 = timepoint;
-                            if (colorSettings.ColorMode == ColorMode.Individual)
+                            if (colorSettings.ColorMode == ColorMode.RANDOM)
                                 colorArgb = ObjectColor.GetColor(outputOject.Count);
                             traceObject.Color = colorArgb;
                             TracingUtil.UpdateTraceColor(traceObject.Layout.Trace, colorArgb);

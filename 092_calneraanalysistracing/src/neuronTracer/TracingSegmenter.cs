@@ -8,10 +8,10 @@ using System.Linq;
 using System.Reflection;
 using System.Xml;
 
-using calnera.analysis.adapter;
+// using calnera.analysis.adapter; // a namespace this code base lacks; nothing of it is used
 using calnera.analysis.core;
 using calnera.analysis.design;
-using calnera.analysis.imageProcessing.segmentation;
+// using calnera.analysis.imageProcessing.segmentation; // a namespace this code base lacks; nothing of it is used
 using calnera.analysis.preview;
 using calnera.analysis.preferences;
 using calnera.analysis.tracing.neuronTracer;
@@ -20,7 +20,7 @@ using calnera.analysis.utils;
 using calnera.ImageAbstraction;
 using calnera.objectstore;
 using calnera.processing.data;
-using calnera.settings;
+// using calnera.settings; // a namespace this code base lacks; nothing of it is used
 using calnera.units;
 
 namespace calnera.analysis.tracing.neuronTracer
@@ -53,11 +53,11 @@ namespace calnera.analysis.tracing.neuronTracer
             CreateOutputPort("Traces", StorageType.Object);
         }
 
-        protected override ColorMode DefaultOutputColorMode => ColorMode.Custom;
+        protected override ColorMode DefaultOutputColorMode => ColorMode.CUSTOM;
 
         protected override ObjectOperationType OperationType
         {
-            get { return ObjectOperationType.Tracing; }
+            get { return ObjectOperationType.ObjectSource; }
         }
 
         [Scriptable]
@@ -350,12 +350,12 @@ namespace calnera.analysis.tracing.neuronTracer
             {
                 // Example: a 0.5 µm pixel gives a diameter range from 0.5 µm up to MaxDiameter
                 // times 0.5 µm.
-                var maxDiameter = ITracingOperation.MaxDiameter * minPixelSize;
+                var maxDiameter = TracingOperationLimits.MaxDiameter * minPixelSize;
                 if (LowerDiameter > UpperDiameter)
                     return OperationResult.Error("Upper diameter must be larger than lower diameter.");
                 if (UpperDiameter > maxDiameter || LowerDiameter < minPixelSize)
                     return OperationResult.Error("Diameter must be within the minimum and maximum range shown by the slider.");
-                var maxTubularity = ITracingOperation.GetMaxTubularity(inputExtent.PixelType);
+                var maxTubularity = TracingOperationLimits.GetMaxTubularity(inputExtent.PixelType);
                 if (TubularitySensitivity < 0 || TubularitySensitivity > maxTubularity)
                     return OperationResult.Error("Tubularity sensitivity must be from 0 to ~" + maxTubularity.ToString("G3", CultureInfo.InvariantCulture) + ".");
                 if (TubularityThreshold < 0 || TubularityThreshold > 100)
@@ -490,7 +490,7 @@ namespace calnera.analysis.tracing.neuronTracer
         public PreviewResult GetPreview(PreviewRequest previewRequest, IProgressMonitor monitor)
         {
             // No preview is made while the operation is past Ready or not attached to a pipeline.
-            if (Adapter == null || Adapter.State > OperationState.Ready || Pipeline == null)
+            if (Adapter == null || Adapter.State > OperationState.Configured || Pipeline == null)
                 return null;
             var channelsNecessary = GetNecessaryChannels()?.ToArray();
             if (channelsNecessary == null)
@@ -523,7 +523,7 @@ namespace calnera.analysis.tracing.neuronTracer
                 PreviewUtils.CreateZoomedPreviewInput(voxelStorageInput, previewRequest, out voxelStorage, out extent);
                 objectStorage = StorageFactory.CreateObjectStorage(voxelStorage, voxelStorage.Extent);
 
-                previewData = new PreviewResult(PreviewLayers(), extent, PreviewType.Tracing, !previewRequest.Provide3DPreview);
+                previewData = new PreviewResult(PreviewLayers(), extent, PreviewType.ImageToObject, !previewRequest.Provide3DPreview);
 
                 var runner = new TracingRunner(m_settings, m_logger);
                 runner.PrepareRun(out var iplPackage);
@@ -554,8 +554,8 @@ namespace calnera.analysis.tracing.neuronTracer
                 Bounds4D bounds = default;
                 // Runs only when the requested bounds overlap previewable data and are small
                 // enough for this preview.
-                if (Bounds4D.Intersects(voxelStorage.GetBoundsToPreview(channelsNecessary), requestedPreviewBounds, ref bounds)
-                    && bounds.SafeToCalculate(previewData))
+                if (Bounds4D.Intersects(PreviewUtils.GetBoundsToPreview(voxelStorage, channelsNecessary), requestedPreviewBounds, out bounds)
+                    && PreviewUtils.SafeToCalculate(bounds, previewData))
                 {
                     var workingExtent = extent.Clone();
                     workingExtent.CroppedBounds = bounds;

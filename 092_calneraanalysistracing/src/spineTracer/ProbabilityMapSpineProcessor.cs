@@ -1,5 +1,5 @@
 using System.Collections.Concurrent;
-using AnalysisOperations.ClassifierCS;
+// using AnalysisOperations.ClassifierCS; // a namespace this code base lacks; nothing of it is used
 using calnera.analysis.classifier;
 using calnera.analysis.core;
 using calnera.analysis.imageEvaluation;
@@ -19,7 +19,7 @@ using calnera.processing;
 using calnera.processing.data;
 using calnera.processing.execution;
 using calnera.processing.settings;
-using CudaManagement;
+// using CudaManagement; // a namespace this code base lacks; nothing of it is used
 
 namespace calnera.analysis.tracing.spineTracer;
 

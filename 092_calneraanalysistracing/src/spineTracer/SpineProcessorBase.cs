@@ -15,17 +15,18 @@ using calnera.objectstore.features;
 using calnera.objectstore.geometry;
 using calnera.objectstore.regionmask;
 using static System.Math;
-using calnera.ObjectStore.Features;
-using calnera.objectstore.imaging;
-using CudaManagement;
+// using calnera.ObjectStore.Features; // a namespace this code base lacks; nothing of it is used
+// using calnera.objectstore.imaging; // a namespace this code base lacks; nothing of it is used
+// using CudaManagement; // a namespace this code base lacks; nothing of it is used
 using calnera.processing;
-using calnera.imageAbstraction;
+// using calnera.imageAbstraction; // a namespace this code base lacks; nothing of it is used
 using calnera.analysis.imageEvaluation;
 using calnera.processing.settings;
 using calnera.processing.execution;
 using calnera.processing.data;
-using calnera.ObjectStore.FeatureProvider;
+// using calnera.ObjectStore.FeatureProvider; // a namespace this code base lacks; nothing of it is used
 using SpinePoint = calnera.ipl.SpinePoint;
+using System.Threading.Tasks;
 
 namespace calnera.analysis.tracing.spineTracer
 {

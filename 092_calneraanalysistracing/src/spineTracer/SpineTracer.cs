@@ -8,28 +8,28 @@ using calnera.analysis.preview;
 using calnera.analysis.preferences;
 using calnera.ImageAbstraction;
 using calnera.units;
-using calnera.analysis.volume;
+// using calnera.analysis.volume; // a namespace this code base lacks; nothing of it is used
 using calnera.objectstore;
 using calnera.objectstore.edit;
 using calnera.objectstore.edit.trace;
-using calnera.objectstore.serialization.shapeindex;
+// using calnera.objectstore.serialization.shapeindex; // a namespace this code base lacks; nothing of it is used
 using System.Linq;
 using System.Collections.Generic;
-using calnera.analysis.values;
+// using calnera.analysis.values; // a namespace this code base lacks; nothing of it is used
 using System.Collections;
 using calnera.objectstore.geometry;
-using calnera.objectstore.serialization.shape2d;
-using AnalysisSegmentationProvider;
+// using calnera.objectstore.serialization.shape2d; // a namespace this code base lacks; nothing of it is used
+// using AnalysisSegmentationProvider; // a namespace this code base lacks; nothing of it is used
 using System.Threading.Tasks;
 using calnera.analysis.segmentation;
-using calnera.analysis.segmentation.dl;
-using calnera.analysis.abstractdata;
+// using calnera.analysis.segmentation.dl; // a namespace this code base lacks; nothing of it is used
+// using calnera.analysis.abstractdata; // a namespace this code base lacks; nothing of it is used
 using calnera.analysis.segmentation.publishers;
-using calnera.analysis.segmentation.dl.ort;
+// using calnera.analysis.segmentation.dl.ort; // a namespace this code base lacks; nothing of it is used
 using System.Runtime.CompilerServices;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using calnera.analysis.segmentation.dl.deepd3;
+// using calnera.analysis.segmentation.dl.deepd3; // a namespace this code base lacks; nothing of it is used
 using System.Collections.Concurrent;
 using calnera.analysis.tracing;
 using calnera.objectstore.regionmask;

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 
 using calnera.analysis.core;
 using calnera.analysis.imageProcessing.processing;
-using calnera.analysis.imageProcessing.structuring;
+// using calnera.analysis.imageProcessing.structuring; // a namespace this code base lacks; nothing of it is used
 using calnera.analysis.imageProcessing.strategies;
 using calnera.analysis.imageProcessing.utils;
 using calnera.analysis.operations.dl;
@@ -17,15 +17,16 @@ using calnera.objectstore.commands.trace;
 using calnera.objectstore.edit;
 using calnera.objectstore.edit.trace;
 using calnera.objectstore.geometry;
-using calnera.objectstore.geometry.shapes;
-using calnera.objectstore.operations;
-using calnera.objectstore.properties;
+// using calnera.objectstore.geometry.shapes; // a namespace this code base lacks; nothing of it is used
+// using calnera.objectstore.operations; // a namespace this code base lacks; nothing of it is used
+// using calnera.objectstore.properties; // a namespace this code base lacks; nothing of it is used
 using calnera.analysis.utils;
 
 using static calnera.analysis.preview.PreviewLayerDescription;
 using static calnera.objectstore.SemanticType;
 using static calnera.objectstore.operations.MemoryUtils;
 using static calnera.analysis.imageProcessing.utils.BlockingUtils;
+using PixelSize = calnera.ImageAbstraction.PixelSize;
 
 namespace calnera.analysis.tracing.spineTracer {
     public class SpineExtractionBlock {

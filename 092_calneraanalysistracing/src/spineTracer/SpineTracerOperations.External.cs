@@ -4,7 +4,7 @@ using System.Collections.Concurrent;
 
 using calnera.analysis.core;
 using calnera.analysis.imageProcessing.processing;
-using calnera.analysis.imageProcessing.structuring;
+// using calnera.analysis.imageProcessing.structuring; // a namespace this code base lacks; nothing of it is used
 using calnera.analysis.imageProcessing.strategies;
 using calnera.analysis.imageProcessing.utils;
 using calnera.analysis.operations.dl;
@@ -15,9 +15,9 @@ using calnera.objectstore.commands.trace;
 using calnera.objectstore.edit;
 using calnera.objectstore.edit.trace;
 using calnera.objectstore.geometry;
-using calnera.objectstore.geometry.shapes;
-using calnera.objectstore.operations;
-using calnera.objectstore.properties;
+// using calnera.objectstore.geometry.shapes; // a namespace this code base lacks; nothing of it is used
+// using calnera.objectstore.operations; // a namespace this code base lacks; nothing of it is used
+// using calnera.objectstore.properties; // a namespace this code base lacks; nothing of it is used
 using calnera.analysis.utils;
 
 using static calnera.analysis.preview.PreviewLayerDescription;

@@ -3,25 +3,25 @@ using System.Collections.Concurrent;
 
 using calnera.analysis.core;
 using calnera.analysis.imageProcessing.processing;
-using calnera.analysis.imageProcessing.structuring;
+// using calnera.analysis.imageProcessing.structuring; // a namespace this code base lacks; nothing of it is used
 using calnera.analysis.imageProcessing.strategies;
 using calnera.analysis.imageProcessing.utils;
 using calnera.analysis.operations.dl;
 using calnera.analysis.preview;
-using calnera.analysis.settings;
+// using calnera.analysis.settings; // a namespace this code base lacks; nothing of it is used
 using calnera.ImageAbstraction;
 using calnera.objectstore;
 using calnera.objectstore.commands.trace;
 using calnera.objectstore.edit;
 using calnera.objectstore.edit.trace;
-using calnera.objectstore.geometry.shapes;
-using calnera.objectstore.operations;
+// using calnera.objectstore.geometry.shapes; // a namespace this code base lacks; nothing of it is used
+// using calnera.objectstore.operations; // a namespace this code base lacks; nothing of it is used
 
 using static calnera.analysis.preview.PreviewLayerDescription;
 using static calnera.objectstore.SemanticType;
 using static calnera.objectstore.operations.MemoryUtils;
 using static calnera.analysis.imageProcessing.utils.BlockingUtils;
-using calnera.analysis.operations.classifierCS.gpu;
+// using calnera.analysis.operations.classifierCS.gpu; // a namespace this code base lacks; nothing of it is used
 using calnera.analysis.utils;
 
 namespace calnera.analysis.tracing.spineTracer {

@@ -4,16 +4,16 @@ using System.Xml;
 
 using calnera.analysis.core;
 using calnera.analysis.design;
-using calnera.analysis.management;
+// using calnera.analysis.management; // a namespace this code base lacks; nothing of it is used
 using calnera.analysis.objectmodification.operations;
 using calnera.analysis.objectmodification.publishers;
-using calnera.analysis.utility.extensions;
+// using calnera.analysis.utility.extensions; // a namespace this code base lacks; nothing of it is used
 using calnera.ImageAbstraction;
 using calnera.objectstore;
-using calnera.objectstore.edit.tracing;
+// using calnera.objectstore.edit.tracing; // a namespace this code base lacks; nothing of it is used
 using calnera.objectstore.features;
 using calnera.objectstore.featureprovider;
-using calnera.objectstore.featureprovider.tracing;
+// using calnera.objectstore.featureprovider.tracing; // a namespace this code base lacks; nothing of it is used
 using calnera.objectstore.regionmask;
 
 using Newtonsoft.Json;

@@ -1,4 +1,4 @@
-using calnera.analysis.operations.imageProcessing;
+// using calnera.analysis.operations.imageProcessing; // a namespace this code base lacks; nothing of it is used
 using calnera.analysis.tracing.neuronTracer;
 using calnera.analysis.tracing.spineTracer;
 using calnera.analysis.tracing.traceToSegment;

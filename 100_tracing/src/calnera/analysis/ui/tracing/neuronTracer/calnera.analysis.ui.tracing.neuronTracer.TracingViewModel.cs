@@ -379,7 +379,7 @@ namespace calnera.analysis.ui.tracing.neuronTracer
 				Id = nameof(Tracing.UpperDiameter),
 				Name = "Branch diameter",
 				MinimumKernelSize = 1,
-				MaximumKernelSize = ITracingOperation.MaxDiameter,
+				MaximumKernelSize = TracingOperationLimits.MaxDiameter,
 				Description = $"Enter the minimum and maximum branch diameter.\n" +
 							  $"You can do this interactively using the measure tool next to this input field.",
 				AccessibleRangePercentage = 0.3, 
@@ -413,7 +413,7 @@ namespace calnera.analysis.ui.tracing.neuronTracer
 							  $"The lower the value is the rougher the estimation is but keeps more details.\n" +
 							  $"The higher the value is the estimation is more precise and smoother but you may lose smaller details.",
 				Minimum = 0,
-				Maximum = ITracingOperation.GetMaxTubularity(pixelType),
+				Maximum = TracingOperationLimits.GetMaxTubularity(pixelType),
 				IsVisible = Tracing.TracingMethod == TracingMethods.ProbabilisticReconstructor,
 				Value = Tracing.TubularitySensitivity,
 			};
@@ -527,7 +527,7 @@ namespace calnera.analysis.ui.tracing.neuronTracer
 			PixelType pixelType = Tracing.ChannelPort?.Extent?.PixelType ?? PixelType.Undefined;
 			// The maximum is updated before the value so the value is set against the range of the
 			// current pixel type.
-			m_tubularitySensitivity.Maximum = ITracingOperation.GetMaxTubularity(pixelType);
+			m_tubularitySensitivity.Maximum = TracingOperationLimits.GetMaxTubularity(pixelType);
 			m_tubularitySensitivity.IsVisible = Tracing.TracingMethod == TracingMethods.ProbabilisticReconstructor;
 			m_tubularitySensitivity.Value = Tracing.TubularitySensitivity;
 			m_seedingSeparator.IsVisible = m_filterSeparator.IsVisible = Tracing.TracingMethod == TracingMethods.ProbabilisticReconstructor;
