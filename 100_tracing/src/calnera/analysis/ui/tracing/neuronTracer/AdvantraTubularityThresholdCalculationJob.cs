@@ -10,19 +10,19 @@ using calnera.ipl;
 #if DATAPLOTS
 // using calnera.storage.dataplots; (no such namespace; nothing of it is used here)
 #else
-using calnera.ipl.dataplots;
+// using calnera.ipl.dataplots; // a namespace this code base lacks; nothing of it is used
 #endif
 using calnera.analysis.core;
 using calnera.analysis.preferences;
 using calnera.analysis.preview;
 using calnera.analysis.runner;
 using calnera.analysis.imageEvaluation;
-using calnera.analysis.imageProcessing.tracing;
+// using calnera.analysis.imageProcessing.tracing; // a namespace this code base lacks; nothing of it is used
 using calnera.analysis.imageProcessing.utils;
 using calnera.analysis.classifier;
 using System.Drawing;
 using calnera.processing;
-using calnera.ipl.advanced;
+// using calnera.ipl.advanced; // a namespace this code base lacks; nothing of it is used
 using calnera.processing.data;
 using calnera.processing.execution;
 using calnera.analysis.ui.preview;

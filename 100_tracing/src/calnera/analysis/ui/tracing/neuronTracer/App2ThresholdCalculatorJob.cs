@@ -12,7 +12,7 @@ using calnera.analysis.runner;
 using calnera.processing.settings;
 using calnera.analysis.imageEvaluation;
 using calnera.processing;
-using calnera.analysis.imageProcessing.tracing;
+// using calnera.analysis.imageProcessing.tracing; // a namespace this code base lacks; nothing of it is used
 using calnera.analysis.ui.preview;
 using System;
 
@@ -72,7 +72,7 @@ namespace calnera.analysis.ui.tracing.neuronTracer
                 {
                     EvaluatorId = ImageEvaluationIdentifiers.HistogramEvaluatorID,
                     Settings = new[] { ProcessingSettings.Empty },
-                    EvaluationAmount = EvaluationScenario.VISIBLEAREA,
+                    EvaluationAmount = EvaluationScenario.Medium,
                     Component = Operation.Channel.Component,
                 };
                 // When enabled, the histogram is limited to the region shown in the viewer; no

@@ -16,7 +16,7 @@ using calnera.analysis.utils;
 using calnera.analysisui.settings;
 using calnera.browser;
 using calnera.browser.jobs;
-using Color = calnera.analysis.core.Color;
+// using Color = calnera.analysis.core.Color; // a type this code base lacks; the name is not used
 using PixelType = calnera.ImageAbstraction.PixelType;
 
 using static calnera.Browser;
@@ -227,7 +227,7 @@ namespace calnera.analysis.ui.tracing.neuronTracer
 			{
 				SettingsControlGeneralInitializations.ConnectInputPort(Operation.InputPorts[1], 1, 0);
 			}
-			SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.FixedObjectColors);
+			SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.CUSTOM);
 
 			// Defaults are derived only when the primary input already has an extent. Otherwise
 			// the operation keeps its own defaults.
@@ -352,7 +352,7 @@ namespace calnera.analysis.ui.tracing.neuronTracer
 				Name = nameof(Tracing.LowerThreshold).Replace("Lower", ""),
 				Description = "Use this threshold to create generous foreground image.\n" +
 							  "This threshold should result in over segmentation. Everything above the threshold will be used by the tracing algorithm.",
-				SelectionRange = SelectionRange.Lower,
+				SelectionRange = calnera.analysis.ui.wpf.SelectionRange.Above,
 				IsVisible = Tracing.TracingMethod == TracingMethods.ThresholdBasedReconstructor,
 				Value = Tracing.LowerThreshold,
 			};
