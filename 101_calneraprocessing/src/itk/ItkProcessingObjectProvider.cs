@@ -211,7 +211,7 @@ namespace calnera.processing.itk
 
 			// register ITK logger to tool logger
 
-			var logger = new NativeMethods.itk_logger_t(LogMessage);
+			var logger = s_logger = new NativeMethods.itk_logger_t(LogMessage);
 			// The callback is registered after all descriptors have been added, so registration
 			// never depends on native logging being set up.
 			NativeMethods.ITKInit(logger);
@@ -222,6 +222,10 @@ namespace calnera.processing.itk
 			// Initialize ITK threading
 			ItkMultiThreadingHandler.InitializeNumberOfThreads(-1);
 		}
+
+		// The native side keeps the logger and calls it whenever it logs, so the delegate must stay
+		// reachable for as long as the library is loaded (else a later call lands in freed code).
+		static NativeMethods.itk_logger_t s_logger;
 
 		void LogMessage(string message)
 		{
