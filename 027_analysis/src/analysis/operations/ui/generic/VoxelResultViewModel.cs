@@ -140,19 +140,19 @@ namespace analysis.operations.ui.generic
         {
             switch (mode)
             {
-                case VoxelResultMode.NewTemporaryDocument:
+                case VoxelResultMode.TempDocument:
                     return ResourceStrings.VoxelResult_VoxelMode_TemporaryDocument;
 
-                case VoxelResultMode.NewPersistedImageSet:
+                case VoxelResultMode.NewDocument:
                     return ResourceStrings.VoxelResult_VoxelMode_NewDocument;
 
-                case VoxelResultMode.NewImageSetInExistingDocument:
+                case VoxelResultMode.NewImageSet:
                     return ResourceStrings.VoxelResult_VoxelMode_NewImageSet;
 
-                case VoxelResultMode.OverwriteImageData:
+                case VoxelResultMode.Replace:
                     return ResourceStrings.VoxelResult_VoxelMode_ReplaceOriginal;
 
-                case VoxelResultMode.NewChannel:
+                case VoxelResultMode.NewChannels:
                     return ResourceStrings.VoxelResult_VoxelMode_NewChannel;
 
                 default:
@@ -166,7 +166,7 @@ namespace analysis.operations.ui.generic
         /// </summary>
         private bool ObjectTargetModeSelectionIsEnabled()
         {
-            return (Operation.Mode != VoxelResultMode.OverwriteImageData) && (Operation.Mode != VoxelResultMode.NewChannel);
+            return (Operation.Mode != VoxelResultMode.Replace) && (Operation.Mode != VoxelResultMode.NewChannels);
         }
 
         private readonly ToolsAdapter m_toolsAdapter;
