@@ -54,7 +54,7 @@ namespace analysis.operations.ui.aggregatefeatures
         private ConfigAggregateViewModelFactory GetConfigFactory()
         {
             Document document = m_experiment.SourceDocument;
-            IAggregationStoreFactory aggregateFactory = AnalysisCore.Site.GetObjectStoreFactory(document).GetAggregationStoreFactory();
+            IAggregationStoreFactory aggregateFactory = AnalysisCore.Site.GetObjectStoreFactory(document, true).GetAggregationStoreFactory();
 
             //We have to save Pipeline to access the latest m_description of our Pipeline, e.g. region names etc.
             m_experiment.SavePipeline();

@@ -249,7 +249,7 @@ namespace analysis.operations.ui.generic
             }
             // Once the step has completed the summary is left as it was, so features removed from
             // the registry afterwards are not reported as missing.
-            if (Operation.Adapter.State >= calnera.analysis.core.ExecutionState.Completed)
+            if (Operation.Adapter.State >= calnera.analysis.core.OperationState.Finished)
             {
                 return;
             }
