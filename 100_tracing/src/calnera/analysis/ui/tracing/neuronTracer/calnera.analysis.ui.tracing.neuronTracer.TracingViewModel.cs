@@ -16,7 +16,7 @@ using calnera.analysis.utils;
 using calnera.analysisui.settings;
 using calnera.browser;
 using calnera.browser.jobs;
-using Color = calnera.analysis.core.Color;
+// using Color = calnera.analysis.core.Color; // a type this code base lacks; the name is not used
 using PixelType = calnera.ImageAbstraction.PixelType;
 
 using static calnera.Browser;
@@ -227,7 +227,7 @@ namespace calnera.analysis.ui.tracing.neuronTracer
 			{
 				SettingsControlGeneralInitializations.ConnectInputPort(Operation.InputPorts[1], 1, 0);
 			}
-			SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.FixedObjectColors);
+			SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.CUSTOM);
 
 			// Defaults are derived only when the primary input already has an extent. Otherwise
 			// the operation keeps its own defaults.
@@ -352,7 +352,7 @@ namespace calnera.analysis.ui.tracing.neuronTracer
 				Name = nameof(Tracing.LowerThreshold).Replace("Lower", ""),
 				Description = "Use this threshold to create generous foreground image.\n" +
 							  "This threshold should result in over segmentation. Everything above the threshold will be used by the tracing algorithm.",
-				SelectionRange = SelectionRange.Lower,
+				SelectionRange = calnera.analysis.ui.wpf.SelectionRange.Above,
 				IsVisible = Tracing.TracingMethod == TracingMethods.ThresholdBasedReconstructor,
 				Value = Tracing.LowerThreshold,
 			};
@@ -379,7 +379,7 @@ namespace calnera.analysis.ui.tracing.neuronTracer
 				Id = nameof(Tracing.UpperDiameter),
 				Name = "Branch diameter",
 				MinimumKernelSize = 1,
-				MaximumKernelSize = ITracingOperation.MaxDiameter,
+				MaximumKernelSize = TracingOperationLimits.MaxDiameter,
 				Description = $"Enter the minimum and maximum branch diameter.\n" +
 							  $"You can do this interactively using the measure tool next to this input field.",
 				AccessibleRangePercentage = 0.3, 
@@ -413,7 +413,7 @@ namespace calnera.analysis.ui.tracing.neuronTracer
 							  $"The lower the value is the rougher the estimation is but keeps more details.\n" +
 							  $"The higher the value is the estimation is more precise and smoother but you may lose smaller details.",
 				Minimum = 0,
-				Maximum = ITracingOperation.GetMaxTubularity(pixelType),
+				Maximum = TracingOperationLimits.GetMaxTubularity(pixelType),
 				IsVisible = Tracing.TracingMethod == TracingMethods.ProbabilisticReconstructor,
 				Value = Tracing.TubularitySensitivity,
 			};
@@ -527,7 +527,7 @@ namespace calnera.analysis.ui.tracing.neuronTracer
 			PixelType pixelType = Tracing.ChannelPort?.Extent?.PixelType ?? PixelType.Undefined;
 			// The maximum is updated before the value so the value is set against the range of the
 			// current pixel type.
-			m_tubularitySensitivity.Maximum = ITracingOperation.GetMaxTubularity(pixelType);
+			m_tubularitySensitivity.Maximum = TracingOperationLimits.GetMaxTubularity(pixelType);
 			m_tubularitySensitivity.IsVisible = Tracing.TracingMethod == TracingMethods.ProbabilisticReconstructor;
 			m_tubularitySensitivity.Value = Tracing.TubularitySensitivity;
 			m_seedingSeparator.IsVisible = m_filterSeparator.IsVisible = Tracing.TracingMethod == TracingMethods.ProbabilisticReconstructor;
