@@ -18,5 +18,6 @@ namespace calnera.objectstore
         Line3DGeometry = ObjectTypes.Line3D,
         Distribution = 35, // a segment-like type the object figure source (026) loads; this store version writes none
         BranchPoint = 100, SubSetGroup = 110, GroupGroup = 120, // no stored object has these types (not in ObjectTypes.GetAll)
+        Annotation = 130, Roi3d = 131, Roi4d = 132, Note = 133, // annotation types the batch analysis regions dialog (088) asks for; this store version writes none
     }
 }

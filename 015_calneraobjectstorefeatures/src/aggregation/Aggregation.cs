@@ -2,6 +2,7 @@ namespace calnera.objectstore.features.aggregation;
 
 public static class Aggregation
 {
+    public const string ImageTypeAttribute = "ImageType";
 
     public static double GetValue(Statistics statistics, AggregationValue value)
     {

@@ -35,12 +35,12 @@ public class AggregationCalculator
     /// <summary>
     /// list of available features
     /// </summary>
-    public IReadOnlySet<AggregationFeature> Features => m_features;
+    public IReadOnlyCollection<AggregationFeature> Features => m_features; // net48 has no IReadOnlySet: the set as a read-only collection
 
     /// <summary>
     /// list of available regions
     /// </summary>
-    public IReadOnlySet<AggregationRegion> Regions => m_regions;
+    public IReadOnlyCollection<AggregationRegion> Regions => m_regions; // net48 has no IReadOnlySet: the set as a read-only collection
 
     /// <summary>
     /// aggregate on a group of aggregation items

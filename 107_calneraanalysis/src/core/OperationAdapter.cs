@@ -365,6 +365,7 @@ public class OperationAdapter
     // Listeners run while the adapter is still linked, so they can still read the pipeline and the
     // operation.
     Removing?.Invoke(this, EventArgs.Empty);
+    m_state = OperationState.Removed;
     this.Pipeline = null;
     this.m_operation = null;
   }

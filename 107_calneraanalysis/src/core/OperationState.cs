@@ -13,5 +13,6 @@ namespace calnera.analysis.core
 	    Running = 4,
 	    Finished = 5,
 	    Cancelled = 6, // the view parts (088) show the voxel output of a cancelled operation
+	    Removed = 7, Disposed = 8, // removed from its pipeline (the settings controls of 088 and 139 stop updating)
     }
 }

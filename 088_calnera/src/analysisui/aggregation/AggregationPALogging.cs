@@ -1,5 +1,7 @@
 using System.Linq;
+using calnera.objectstore.aggregation;
 using calnera.objectstore.features.aggregation.json;
+using ExcelExport;
 using Vision.ProductUsage;
 
 namespace calnera.analysisui.aggregation
@@ -28,6 +30,22 @@ namespace calnera.analysisui.aggregation
                 };
                 entry.AddData(new { count = group.Count() });
             }
+        }
+
+        /// <summary>
+        /// One entry per export of the aggregation table: the level (wells or fields), the file
+        /// format and how many columns were left out; the run by its identifier.
+        /// </summary>
+        internal static void LogExport(AggregationRun? run, WellPlateLevel? level, ExportFormatTypes? format, string[]? excludedColumns, IProductUsageLog? log = null)
+        {
+            log ??= new DefaultProductUsageLog();
+            using var entry = new UsageLogEntry(log)
+            {
+                ComponentId = "analysisui.aggregation",
+                EventName = "aggregation_export",
+                EventSource = "aggregation_window"
+            };
+            entry.AddData(new { run = run?.Identifier, level = level?.ToString(), format = format?.ToString(), excludedColumns = excludedColumns?.Length ?? 0 });
         }
     }
 }

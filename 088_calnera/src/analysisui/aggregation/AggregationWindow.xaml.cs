@@ -10,7 +10,7 @@ using calnera.objectstore.features.aggregation.columnTypes;
 using BrowserControls;
 using static calnera.BrowserUI;
 // using CoreManagerUI; (no such namespace; nothing of it is used here)
-using Microsoft.Xaml.Behaviors.Core;
+// using Microsoft.Xaml.Behaviors.Core; (nothing of it is used here)
 using Newtonsoft.Json;
 // using TeltaTec.Assembly.Loading; (no such namespace; nothing of it is used here)
 // using TeltaTec.windowing; (no such namespace; nothing of it is used here)

@@ -6,6 +6,7 @@ using calnera.browser.commands;
 using calnera.browser.jobs;
 using calnera.browser.ui;
 using calnera.browser.util;
+using calnera.ImageAbstraction;
 using calnera.objectstore.aggregation;
 using calnera.objectstore.features;
 using calnera.objectstore.features.aggregation;
@@ -319,7 +320,7 @@ internal class AggregationWindowController : IDispatcher, IAggregationWindowComm
     {
         m_window = window;
         m_viewModel = new AggregationViewModel(this);
-        m_dataController = new AggregationDataController(m_viewModel, this, LogManager.GetLogger<AggregationDataController>());
+        m_dataController = new AggregationDataController(m_viewModel, this, new Logger<AggregationDataController>(LogManager.GetLoggerFactory()));
 
         #region Command setup
         // Use https://docs.microsoft.com/en-us/answers/questions/53219/wpf-command-input-gesuture-does-not-work-when-the.html when adding keyboard shortcuts

@@ -1,3 +1,4 @@
+using System.IO;
 using System.ComponentModel;
 using Windows = calnera.analysisui.Resources.ResourceStrings;
 

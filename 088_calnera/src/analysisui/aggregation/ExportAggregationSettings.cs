@@ -1,3 +1,4 @@
+using System.IO;
 using ExcelExport;
 using Newtonsoft.Json;
 
@@ -33,7 +34,7 @@ namespace calnera.analysisui.aggregation
             { 
               OpenAfterExport = viewModel.OpenAfterExport,
               SameLocationAsDataset = viewModel.TargetFileInfo.SameFolder, 
-              SelectedExportFormat = viewModel.SelectedExportFormat?.ExportFormat ?? ExportFormatTypes.EXCEL
+              SelectedExportFormat = viewModel.SelectedExportFormat?.ExportFormat ?? ExportFormatTypes.ExcelXml
             };
 
             var rootNode = PreferencesService.getPreferencesRootNode("com.calnera.browser.module.AnalysisUI");

@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using Microsoft.Extensions.Logging;
 using calnera.objectstore.features.aggregation;
 
 using calnera.browser.jobs;

@@ -24,9 +24,9 @@ namespace calnera.analysisui.aggregation
         {
             return
             [
-                new ExportFormatDescriptor(ExportFormatTypes.EXCEL, Windows.AggregationWindowExportDialog_FormatShort_Excel, Windows.AggregationWindowExportDialog_FormatLong_Excel, "xlsx"),
+                new ExportFormatDescriptor(ExportFormatTypes.ExcelXml, Windows.AggregationWindowExportDialog_FormatShort_Excel, Windows.AggregationWindowExportDialog_FormatLong_Excel, "xlsx"),
                 new ExportFormatDescriptor(ExportFormatTypes.CSV, Windows.AggregationWindowExportDialog_FormatShort_CSV, Windows.AggregationWindowExportDialog_FormatLong_CSV, "csv"),
-                new ExportFormatDescriptor(ExportFormatTypes.TXT, Windows.AggregationWindowExportDialog_FormatShort_Txt, Windows.AggregationWindowExportDialog_FormatLong_Txt, "txt")
+                new ExportFormatDescriptor(ExportFormatTypes.TextTab, Windows.AggregationWindowExportDialog_FormatShort_Txt, Windows.AggregationWindowExportDialog_FormatLong_Txt, "txt")
             ];
         }
     }

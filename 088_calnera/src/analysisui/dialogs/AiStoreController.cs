@@ -17,6 +17,7 @@ using Refit;
 using System.Collections.ObjectModel;
 using calnera.visioncore;
 using Vision.Wpf.Controls;
+using MessageBox = System.Windows.MessageBox;
 
 namespace calnera.analysisui.dialogs
 {

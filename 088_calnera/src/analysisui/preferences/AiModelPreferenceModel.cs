@@ -422,8 +422,8 @@ namespace calnera.analysisui.preferences
             // Local mode always uses LocalUrl transfer and remote mode always uses SharedFolder;
             // users cannot choose the transfer mode on this page.
             settings.ContainerDataTransfer = settings.DockerMode == calnera.analysis.preferences.DockerMode.Local
-                ? ContainerDataTransfer.LocalUrl // When switching back to local mode, we want to make sure that we can connect to the local docker instance
-                : ContainerDataTransfer.SharedFolder;
+                ? ContainerDataTransfer.File // When switching back to local mode, we want to make sure that we can connect to the local docker instance
+                : ContainerDataTransfer.Streaming;
 
             if (CheckRemoteUrl())
                 settings.DockerRemoteUrl = RemoteDockerUrl;

@@ -55,7 +55,7 @@ namespace calnera.browser.filter
     /// Range text as users type it: runs "from-to" separated by commas ("1-3, 7"). The text counts
     /// from 1 unless zeroBased is set; the range itself always holds zero-based indices.
     /// </summary>
-    public static class RangeConverter
+    public static partial class RangeConverter
     {
         public static string ToString(Range range)
         {

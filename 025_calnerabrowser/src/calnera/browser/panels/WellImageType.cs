@@ -41,7 +41,7 @@ namespace calnera.browser.util
         public override string ToString() => Label;
     }
 
-    public static class WellUtils
+    public static partial class WellUtils
     {
         /// <summary>The image and projection types of the plate's wells, each once, in sort order.</summary>
         public static WellImageType[] GetAllWellImageTypes(this IWellPlateDescriptor wellPlate)

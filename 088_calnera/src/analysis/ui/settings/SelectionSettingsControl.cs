@@ -30,6 +30,8 @@ using SendKeys = System.Windows.Forms.SendKeys;
 using Panel = System.Windows.Forms.Panel;
 using TabPage = System.Windows.Forms.TabPage;
 using Range = calnera.browser.filter.Range;
+using ScopeDescriptor = calnera.browser.labelprovider.ScopeDescriptor;
+using SelectionBounds = calnera.analysis.impl.SelectionBounds;
 
 using calnera.analysis.impl;
 using calnera.analysis.ui;
@@ -888,7 +890,7 @@ namespace calnera.analysis.ui.settings
         private bool GetObjectBounds(StackViewModel stackViewModel, ref Rectangle bounds, ref int firstPlane, ref int lastPlane, ref int firstFrame, ref int lastFrame)
         {
             ViewSelection sel = stackViewModel.getViewSelection();
-            if (sel.IsEmpty())
+            if (sel.IsEmpty)
                 return false;
             // The object store is opened here only to read object bounds; the commands are
             // released before returning.
