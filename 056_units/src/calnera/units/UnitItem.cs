@@ -21,6 +21,8 @@ namespace calnera.units
         /// </summary>
         public double Factor { get; }
 
+        public bool UsesSymbol(string symbol) => Symbol == symbol; // the scripting plug-in (061) finds a unit by its symbol
+
         public override string ToString()
         {
             return Symbol;

@@ -47,9 +47,9 @@ namespace calnera.browser.analysis.scripting
             // hidden.
             IExperimentAdapter experimentAdapter = PipelineService.GetExperimentAdapter(viewerContext.getDocument());
             if (experimentAdapter != null)
-                experimentAdapter.CloseAnalysisUI(AnalysisCloseReason.ShutDown);
+                experimentAdapter.CloseAnalysisUI(AnalysisCloseReason.Scripting);
             else
-                ViewerManager.HideViewPanel(viewerContext, AnalysisViewPanelDescriptor.VIEWPANEL_ID);
+                BrowserUI.ViewerManager.HideViewPanel(viewerContext, AnalysisViewPanelDescriptor.VIEWPANEL_ID);
         }
     }
 

@@ -75,7 +75,7 @@ namespace calnera.browser.analysis.scripting
         }
 
         // Methods
-        public static void RunAndWait(analysisui.jobs.AsyncPipelineRunner runner, bool oneStep, System.Threading.CancellationToken token)
+        public static void RunAndWait(analysisui.jobs.AsyncPipelineRunner runner, bool runSingleStep, System.Threading.CancellationToken token)
         {
             // A token cancelled before the call returns at once without starting the runner or
             // attaching any handler.
@@ -89,13 +89,13 @@ namespace calnera.browser.analysis.scripting
             // the run and raise RunAsyncCompleted so the wait below returns.
             token.Register(runner.CancelAsync);
 
-            if (oneStep)
+            if (runSingleStep)
             {
                 runner.RunNextAsync();
             }
             else
             {
-                runner.RunAsync(AnalysisJobRunner.RunAllOperations);
+                runner.RunAsync(analysisui.jobs.AsyncPipelineRunner.RunAll);
             }
 
             // Covers cancellation that arrived while the run was being started, in case the
