@@ -27,7 +27,7 @@ namespace Remote.Tests
     [Collection("Browser statics")]
     public class GrpcPluginTests
     {
-        [Fact(Skip = "067's plug-in (GrpcServicesPlugin, GrpcBridgeService, DocumentServiceImpl) is left out until 088's PipelineActions and 039's ObjectImportExportJob build")]
+        [Fact]
         public void Program_serves_the_remote_api_once_its_main_window_is_shown()
         {
             string file = Path.Combine(Path.GetTempPath(), "remote-" + Guid.NewGuid().ToString("N") + ".sis");

@@ -2,10 +2,14 @@ using System.Linq;
 
 namespace calnera.browser.menus
 {
-    /// <summary>A bar manager as WPF menus see it: it fills a WPF menu's items.</summary>
+    /// <summary>
+    /// A bar manager as WPF menus see it: it fills a WPF menu's items (an ItemCollection, taken as
+    /// the list it is, so that no WPF type stands in the signature of the host's menu classes: Mono
+    /// has no WPF and could not load them).
+    /// </summary>
     public interface IMenuToolbarManager
     {
-        void FillMenubar(IMenuToolBar menubar, System.Windows.Controls.ItemCollection itemCollection);
+        void FillMenubar(IMenuToolBar menubar, System.Collections.IList itemCollection);
     }
 
     public partial class MenuToolbarManager : IMenuToolbarManager
@@ -14,7 +18,7 @@ namespace calnera.browser.menus
         /// Fills the WPF items with the entries as they fill a menu strip: each menu item becomes a
         /// WPF menu item (its sub-items too) that runs the entry's click; separators stay separators.
         /// </summary>
-        public void FillMenubar(IMenuToolBar menubar, System.Windows.Controls.ItemCollection itemCollection)
+        public void FillMenubar(IMenuToolBar menubar, System.Collections.IList itemCollection)
         {
             var strip = new System.Windows.Forms.ContextMenuStrip();
             FillMenubar(menubar, strip.Items);
