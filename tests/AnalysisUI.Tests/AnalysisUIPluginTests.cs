@@ -14,6 +14,8 @@ using calnera.analysis.segmentation.operations;
 using calnera.analysis.ui.dialogs;
 using calnera.analysisui.actions;
 using calnera.analysisui;
+using calnera.analysisui.documents;
+using calnera.analysisui.multiRunPanel;
 using calnera.browser;
 using calnera.ImageAbstraction;
 using calnera.vision.launcher;
@@ -25,7 +27,8 @@ namespace AnalysisUI.Tests
 {
     /// <summary>
     /// The analysis UI plug-in (088) as the program loads it: its actions in the Analysis menu and
-    /// its analysis panel, and the batch analysis its progress dialog runs over two image files.
+    /// its analysis panel, the batch analysis its progress dialog runs over two image files, and the
+    /// multi-run over the images (wells) of one document.
     /// </summary>
     [Collection("Host")]
     public class AnalysisUIPluginTests : IDisposable
@@ -62,12 +65,7 @@ namespace AnalysisUI.Tests
             m_files.Add(file);
             var scope = new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 32, 32));
             Document document = Browser.DocumentHandler.createDocument(file, new StackDescription(scope));
-            var pixels = new byte[32 * 32];
-            foreach (var square in new[] { new Rectangle(4, 4, 6, 6), new Rectangle(18, 16, 8, 7) })
-                for (int y = square.Top; y < square.Bottom; y++)
-                    for (int x = square.Left; x < square.Right; x++)
-                        pixels[y * 32 + x] = 200;
-            Assert.True(document.TryGetImageStack().DefaultScope.WriteChannelData(pixels, new Rectangle(0, 0, 32, 32), 0, 0, 0));
+            DrawTwoSquares(document.TryGetImageStack().DefaultScope);
             document.Save();
             Assert.True(Browser.DocumentHandler.closeDocument(document));
             return file;
@@ -102,41 +100,14 @@ namespace AnalysisUI.Tests
             StartHost("calnera.objectstore.integration", "calnera.analysis.integration", "calnera.analysisui");
             string[] files = { CreateImageFile(), CreateImageFile() };
 
-            // The pipeline as the analysis panel builds it: the input of the image, the threshold
-            // segmenter on its channel, the store of its objects.
-            var errors = new NullErrorHandler();
-            var pipeline = new Pipeline(errors);
-            var input = new OperationAdapter(AnalysisCore.AnalysisExtensionRegistry.GetOperationDescriptor("calnera.analysis.selection"));
-            pipeline.Add(input);
             Document first = Browser.DocumentHandler.getDocumentForFile(files[0], false);
-            var selection = (SelectionOperation)input.Operation;
-            var settings = SelectionOperationSettings.CreateDefault();
-            settings.FilePath = first.FilePath;
-            settings.ImageSetId = first.ImageContainer.DefaultImage.Id;
-            settings.Channels = new[] { 0 };
-            settings.UpdateFromScope(first.ImageContainer.DefaultImage);
-            selection.Settings = settings;
-            Assert.False(input.Configure().IsError);
-            var segmenterAdapter = new OperationAdapter(AnalysisCore.AnalysisExtensionRegistry.GetOperationDescriptor("calnera.analysis.segmentation.IntensityThreshold"));
-            pipeline.Add(segmenterAdapter);
-            var segmenter = (IntensityThresholdSegmentationOperation)segmenterAdapter.Operation;
-            segmenter.Channel = selection.OutputChannels[0];
-            segmenter.ThresholdValue = 100;
-            Assert.False(segmenterAdapter.Configure().IsError);
-            // The store operation every pipeline of the panel ends with: it keeps the segmenter's
-            // objects in the image's store.
-            var storeAdapter = new OperationAdapter(AnalysisCore.AnalysisExtensionRegistry.GetOperationDescriptor("calnera.analysis.store.StoreObjects"));
-            pipeline.Add(storeAdapter);
-            ((calnera.analysisoperations.store.StoreObjectOperation)storeAdapter.Operation).Inputs =
-                segmenter.OutputPorts.Where(p => p.ObjectTags != null).SelectMany(p => p.ObjectTags).Select(tag => new InputId(tag.Id)).ToArray();
-            var xml = new XmlDocument();
-            new PipelineXml().Save(pipeline, xml, errors);
+            string pipelineXml = ThresholdPipelineXml(first);
             string scopeId = first.ImageContainer.DefaultImage.Id;
             Assert.True(Browser.DocumentHandler.closeDocument(first));
 
             var batch = new BatchAnalysisSettings
             {
-                PipelineXml = xml.OuterXml,
+                PipelineXml = pipelineXml,
                 Items = files.Select(f => new BatchAnalysisItem(f, scopeId, "scope1")).ToArray(),
             };
             using (var dialog = new BatchProgressDialog { Settings = batch })
@@ -163,6 +134,79 @@ namespace AnalysisUI.Tests
                     Assert.Equal(2, commands.GetObjects().Count());
                 Browser.DocumentHandler.closeDocument(analysed);
             }
+        }
+
+        // The pipeline as the analysis panel builds it: the input of the document's image, the
+        // threshold segmenter on its channel, the store of its objects.
+        private static string ThresholdPipelineXml(Document document)
+        {
+            var errors = new NullErrorHandler();
+            var pipeline = new Pipeline(errors);
+            var input = new OperationAdapter(AnalysisCore.AnalysisExtensionRegistry.GetOperationDescriptor("calnera.analysis.selection"));
+            pipeline.Add(input);
+            var selection = (SelectionOperation)input.Operation;
+            var settings = SelectionOperationSettings.CreateDefault();
+            settings.FilePath = document.FilePath;
+            settings.ImageSetId = document.ImageContainer.DefaultImage.Id;
+            settings.Channels = new[] { 0 };
+            settings.UpdateFromScope(document.ImageContainer.DefaultImage);
+            selection.Settings = settings;
+            Assert.False(input.Configure().IsError);
+            var segmenterAdapter = new OperationAdapter(AnalysisCore.AnalysisExtensionRegistry.GetOperationDescriptor("calnera.analysis.segmentation.IntensityThreshold"));
+            pipeline.Add(segmenterAdapter);
+            var segmenter = (IntensityThresholdSegmentationOperation)segmenterAdapter.Operation;
+            segmenter.Channel = selection.OutputChannels[0];
+            segmenter.ThresholdValue = 100;
+            Assert.False(segmenterAdapter.Configure().IsError);
+            var storeAdapter = new OperationAdapter(AnalysisCore.AnalysisExtensionRegistry.GetOperationDescriptor("calnera.analysis.store.StoreObjects"));
+            pipeline.Add(storeAdapter);
+            ((calnera.analysisoperations.store.StoreObjectOperation)storeAdapter.Operation).Inputs =
+                segmenter.OutputPorts.Where(p => p.ObjectTags != null).SelectMany(p => p.ObjectTags).Select(tag => new InputId(tag.Id)).ToArray();
+            var xml = new XmlDocument();
+            new PipelineXml().Save(pipeline, xml, errors);
+            return xml.OuterXml;
+        }
+
+        // Two bright squares on a dark ground in the first channel of the image.
+        private static void DrawTwoSquares(ScopeBasePtr image)
+        {
+            var pixels = new byte[32 * 32];
+            foreach (var square in new[] { new Rectangle(4, 4, 6, 6), new Rectangle(18, 16, 8, 7) })
+                for (int y = square.Top; y < square.Bottom; y++)
+                    for (int x = square.Left; x < square.Right; x++)
+                        pixels[y * 32 + x] = 200;
+            Assert.True(image.WriteChannelData(pixels, new Rectangle(0, 0, 32, 32), 0, 0, 0));
+        }
+
+        [Fact]
+        public void MultiRunRunsThePipelineOnEveryImageOfTheDocument()
+        {
+            StartHost("calnera.objectstore.integration", "calnera.analysis.integration", "calnera.analysisui");
+            var file = Path.Combine(Path.GetTempPath(), "anaui-wells-" + Guid.NewGuid().ToString("N") + ".sis");
+            m_files.Add(file);
+            var stack = new StackDescription(new ScopeDescription("A1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 32, 32)));
+            stack.Scopes.Add(new ScopeDescription("A2", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 32, 32)));
+            Document document = Browser.DocumentHandler.createDocument(file, stack);
+            IImage5D[] images = Enumerable.Range(0, document.ImageContainer.ImageCount).Select(document.ImageContainer.GetImageAt).ToArray();
+            Assert.Equal(2, images.Length);
+            foreach (IImage5D image in images)
+                DrawTwoSquares(document.TryGetImageStack().GetScope(image.Id));
+            document.Save();
+            PipelineDescriptor pipeline = DocumentPipelines.GetInstance(document).AddNewPipeline("cells", ThresholdPipelineXml(document), false);
+
+            var runner = new MultiRunRunner();
+            var results = new List<calnera.browser.jobs.JobResult>();
+            using var finished = new ManualResetEventSlim();
+            runner.PipelineRunFinished += (s, e) => results.Add(e.JobResult);
+            runner.MultiRunFinished += (s, e) => finished.Set();
+            runner.StartMultiRun(images.Select(i => new MultiRunnerItem(i.Id, i.Name, "multi-run")), document, pipeline);
+
+            Assert.True(finished.Wait(TimeSpan.FromSeconds(60)), "the multi-run did not finish");
+            Assert.Equal(2, results.Count);
+            Assert.All(results, result => Assert.Equal(calnera.browser.jobs.JobResult.OK, result));
+            Assert.Equal(RunnerState.Completed, runner.RunnerState);
+            using (var commands = document.GetObjectStoreFactory(false).CreateCommands())
+                Assert.Equal(4, commands.GetObjects().Count());
         }
 
         private static IEnumerable<Control> AllControls(Control parent)
