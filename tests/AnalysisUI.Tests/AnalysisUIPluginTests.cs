@@ -17,6 +17,7 @@ using calnera.analysisui;
 using calnera.analysisui.documents;
 using calnera.analysisui.multiRunPanel;
 using calnera.browser;
+using calnera.browser.menus;
 using calnera.ImageAbstraction;
 using calnera.vision.launcher;
 using calneraPro;
@@ -86,6 +87,17 @@ namespace AnalysisUI.Tests
             Assert.True(BrowserUI.ActionManager.runAction(OpenFileAction.ID, null, CreateImageFile()));
             ViewerContext context = BrowserUI.ViewerManager.getActiveViewerContext();
             Assert.True(BrowserUI.ActionManager.isEnabled(show, context));
+
+            // The main window's Analysis menu starts with the plug-ins' entries.
+            var analysis = (MenuToolbarManager)BrowserUI.Menus.GetMenuToolbarManager(BrowserUI.MainMenuId).GetGroup("Analysis");
+            using (var menu = new ToolStripMenuItem("Analysis"))
+            {
+                analysis.FillMenubar(new MainMenu(context), menu.DropDownItems);
+                var labels = menu.DropDownItems.Cast<ToolStripItem>().Select(i => i.Text).ToList();
+                Assert.Contains("Analysis", labels);
+                Assert.Contains("Batch Analysis...", labels);
+                Assert.True(menu.DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == "Analysis").Enabled);
+            }
 
             // The action shows the view panel the plug-in registered under its id (a panel of its
             // own viewer context); building the panel itself needs WPF, which Mono lacks.
@@ -207,6 +219,17 @@ namespace AnalysisUI.Tests
             Assert.Equal(RunnerState.Completed, runner.RunnerState);
             using (var commands = document.GetObjectStoreFactory(false).CreateCommands())
                 Assert.Equal(4, commands.GetObjects().Count());
+        }
+
+        private sealed class MainMenu : IMenuToolBar
+        {
+            public MainMenu(ViewerContext viewerContext) { ViewerContext = viewerContext; }
+            public string Id => BrowserUI.MainMenuId;
+            public ViewerContext ViewerContext { get; }
+            public calnera.browser.ui.IBrowserWindow Window => null;
+            public object Selection => null;
+            public MenuToolBarKind Kind => MenuToolBarKind.Menu;
+            public Size IconSize => new Size(16, 16);
         }
 
         private static IEnumerable<Control> AllControls(Control parent)

@@ -18,7 +18,9 @@ namespace calnera.browser.menus
         /// Fills the WPF items with the entries as they fill a menu strip: each menu item becomes a
         /// WPF menu item (its sub-items too) that runs the entry's click; separators stay separators.
         /// </summary>
-        public void FillMenubar(IMenuToolBar menubar, System.Collections.IList itemCollection)
+        // Implemented explicitly: as a public overload it would take the calls with a ToolStripItemCollection
+        // (a list too) away from the inherited override.
+        void IMenuToolbarManager.FillMenubar(IMenuToolBar menubar, System.Collections.IList itemCollection)
         {
             var strip = new System.Windows.Forms.ContextMenuStrip();
             FillMenubar(menubar, strip.Items);
