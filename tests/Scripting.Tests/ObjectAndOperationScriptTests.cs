@@ -61,6 +61,27 @@ namespace Scripting.Tests
             }
         }
 
+        // The analysis module (calnera_analysis, 061): a script asks the operation registry of the
+        // program's analysis core for the operations of a category (the Python image filter is an
+        // image operation, no segmentation) and for a descriptor by its id.
+        [Fact]
+        public void ScriptReadsTheOperationRegistryThroughCalneraAnalysis()
+        {
+            var output = new List<string>();
+            var errors = new List<string>();
+            string script = WriteScript("import calnera_analysis\n" +
+                "registry = calnera_analysis.get_operation_registry()\n" +
+                "print('" + PythonVoxelScriptingOperation.ID + "' in registry.get_operation_ids(calnera_analysis.OperationRegistry.OPERATIONCATEGORY_VOXEL))\n" +
+                "print('" + PythonVoxelScriptingOperation.ID + "' in registry.get_operation_ids(calnera_analysis.OperationRegistry.OPERATIONCATEGORY_SEGMENTATION))\n" +
+                "print(registry.get_operation_descriptor('" + PythonVoxelScriptingOperation.ID + "').get_name())\n");
+
+            ScriptRunResult result = Support.ScriptRunner.runScriptFile(script, ScriptingTypeScope.FullAPI, new NullProgressMonitor(),
+                ScriptStartedFrom.ScriptEditor, null, output.Add, errors.Add);
+
+            Assert.True(result.Result == ScriptRunResult.RunResult.Success, result.Message + "\n" + string.Join("\n", errors));
+            Assert.Equal(new[] { "True", "False", "Python Image Filter" }, output);
+        }
+
         [Fact]
         public void PythonImageFilterOfAPipelineWritesWhatItsScriptComputes()
         {

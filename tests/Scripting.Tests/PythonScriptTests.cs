@@ -60,7 +60,7 @@ namespace Scripting.Tests
             var host = new PluginHost(new calneraPro.CalneraProduct(), Path.Combine(Path.GetTempPath(), "scripting-prefs-" + Guid.NewGuid() + ".xml"))
             {
                 EnabledPlugins = new[] { nameof(ScriptingIPCPlugin), nameof(SampleScriptingPlugin), "PythonColourManipulationPlugin",
-                    "calnera.objectstore.integration", "ObjectStoreScriptingPlugin", "TracingScriptingPlugin", "TrackingScriptingPlugin", nameof(AnalysisOperationsPythonPlugin), "AnalysisIntegrationPlugin" },
+                    "calnera.objectstore.integration", "ObjectStoreScriptingPlugin", "TracingScriptingPlugin", "TrackingScriptingPlugin", nameof(AnalysisOperationsPythonPlugin), "AnalysisIntegrationPlugin", "AnalysisScriptingPlugin" },
             };
             host.Start(new[] { AppDomain.CurrentDomain.BaseDirectory }, new NullProgressMonitor());
             Support = Browser.GetApplicationService<IScriptingSupport>();
