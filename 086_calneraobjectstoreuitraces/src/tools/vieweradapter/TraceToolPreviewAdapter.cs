@@ -1,6 +1,7 @@
 using calnera.browser;
 using calnera.browser.drawing;
 using calnera.browser.preview;
+using calnera.ImageAbstraction;
 using calnera.objectstore;
 using calnera.objectstore.edit;
 using calnera.objectstore.edit.trace;

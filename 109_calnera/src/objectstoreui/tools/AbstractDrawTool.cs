@@ -1,3 +1,5 @@
+using calnera.browser;
+using calnera.browser.drawing;
 using calnera.objectstore;
 using calnera.objectstore.commands;
 using calnera.objectstore.figures;

@@ -356,11 +356,11 @@ public class DrawToolModel : IToolModel, INotifyPropertyChanged
         }
     }
 
-    public IReadOnlySet<long> DirtyObjectIds
+    public IReadOnlyCollection<long> DirtyObjectIds // net48: no IReadOnlySet<T> (nor HashSet.AsReadOnly)
     {
         // The getter allocates an empty set on first read, so after it IsDirty sees an empty set
         // rather than null; both give false.
-        get => (m_dirtyObjectIds ??= []).AsReadOnly();
+        get => m_dirtyObjectIds ??= [];
         private set
         {
             // Null is kept as null here; the getter and MarkAsDirty recreate the set on demand.

@@ -28,22 +28,43 @@ namespace calnera.browser.drawing
         }
     }
 
-    /// <summary>An ellipse annotation: an ellipse with the id of its annotation.</summary>
-    public class EllipseAnnotationFigure : Ellipse
+    /// <summary>An ellipse annotation: an ellipse with the id of its annotation (an object figure of it).</summary>
+    public class EllipseAnnotationFigure : ObjectFigure
     {
         public EllipseAnnotationFigure(long id)
+            : base(id, false)
         {
             Id = id;
         }
 
         public long Id { get; }
+
+        protected override void fillShape(Graphics graphics, Rectangle clipRectangle)
+        {
+            Rectangle r = Bounds;
+            if (r.Width > 0 && r.Height > 0)
+            {
+                using (Brush brush = createBrush())
+                    graphics.FillEllipse(brush, r);
+            }
+        }
+
+        protected override void outlineShape(Graphics graphics, Rectangle clipRectangle)
+        {
+            Rectangle r = Bounds;
+            if (r.Width > 0 && r.Height > 0)
+            {
+                using (Pen pen = createPen())
+                    graphics.DrawEllipse(pen, r);
+            }
+        }
     }
 
     /// <summary>
     /// A line through points, closed to a polygon when Closed is set (and then fillable); the
     /// first and last point can be marked. Its bounds are the box around the points.
     /// </summary>
-    public class PolylineAnnotationFigure : Shape
+    public class PolylineAnnotationFigure : ObjectFigure
     {
         /// <summary>Half the size of the square marking the first and last point.</summary>
         public const int EndPointMarkerSize = 3;
@@ -53,6 +74,7 @@ namespace calnera.browser.drawing
         private bool m_drawStartEndPoints = true;
 
         public PolylineAnnotationFigure(long id)
+            : base(id, false)
         {
             Id = id;
         }

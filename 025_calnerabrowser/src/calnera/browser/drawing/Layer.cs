@@ -21,7 +21,7 @@ namespace calnera.browser.drawing
     /// Figures drawn one above the other, in the order they were added. The layer gathers the
     /// areas its figures invalidate; update() raises one Repaint for all of them and clears them.
     /// </summary>
-    public class Layer
+    public class Layer : CompoundFigure
     {
         private readonly object m_sync = new object();
         private readonly List<Figure> m_figures = new List<Figure>();
@@ -30,7 +30,7 @@ namespace calnera.browser.drawing
 
         public event RepaintEventHandler Repaint;
 
-        public bool Visible
+        public override bool Visible
         {
             get { return m_visible; }
             set
@@ -44,7 +44,7 @@ namespace calnera.browser.drawing
             }
         }
 
-        public void add(Figure figure)
+        public override void add(Figure figure)
         {
             if (figure == null)
                 return;
@@ -59,7 +59,7 @@ namespace calnera.browser.drawing
             figure.Invalidate();
         }
 
-        public void remove(Figure figure)
+        public override void remove(Figure figure)
         {
             if (figure == null)
                 return;
@@ -75,7 +75,7 @@ namespace calnera.browser.drawing
             }
         }
 
-        public void removeAll()
+        public override void removeAll()
         {
             foreach (Figure figure in getFigures())
                 remove(figure);
@@ -89,7 +89,7 @@ namespace calnera.browser.drawing
             }
         }
 
-        public Figure[] getFigures()
+        public override Figure[] getFigures()
         {
             lock (m_sync)
             {
@@ -116,7 +116,7 @@ namespace calnera.browser.drawing
         }
 
         /// <summary>Raises Repaint for the invalid area, if there is one, and clears it.</summary>
-        public void update()
+        public override void update()
         {
             Rectangle invalid;
             lock (m_sync)
@@ -129,7 +129,7 @@ namespace calnera.browser.drawing
         }
 
         /// <summary>Paints the visible figures that meet the clip rectangle, bottom first.</summary>
-        public void paint(Graphics graphics, Rectangle clipRectangle)
+        public override void paint(Graphics graphics, Rectangle clipRectangle)
         {
             if (!m_visible)
                 return;

@@ -6,12 +6,13 @@ namespace calnera.browser.drawing
     /// <summary>
     /// A rectangle drawn on a layer. Its edges and corners are grips for resizing.
     /// </summary>
-    public class RectangleAnnotationFigure : Shape
+    public class RectangleAnnotationFigure : ObjectFigure
     {
         /// <summary>How far (in pixels) from an edge the mouse still grips it.</summary>
         public const int GripTolerance = 3;
 
         public RectangleAnnotationFigure(long id)
+            : base(id, false)
         {
             Id = id;
         }
@@ -28,7 +29,7 @@ namespace calnera.browser.drawing
         /// The place of the mouse: a corner or an edge when within the grip tolerance of it,
         /// inside, or outside.
         /// </summary>
-        public virtual ObjectMouseCursor getMouseCursor(Point location)
+        public override ObjectMouseCursor getMouseCursor(Point location)
         {
             return GetMouseCursor(Bounds, location, GripTolerance);
         }

@@ -106,7 +106,7 @@ namespace calnera.browser
     }
 
     /// <summary>The mouse input of a 3D view for an active tool.</summary>
-    public interface IToolAdapter3d : IToolAdapter
+    public partial interface IToolAdapter3d : IToolAdapter
     {
         event MouseEventHandler MouseMove;
 
