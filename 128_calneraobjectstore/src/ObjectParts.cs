@@ -38,6 +38,7 @@ namespace calnera.objectstore
         ScanLines        = Geometry,
         Layout           = TrackLayout,
         TraceLayout      = TrackLayout,
+        Bounds2D = Bounds, Bounds_bf = Bounds, Geometry_bf = Geometry, Event = TrackLayout, // the names the track tool (077) uses
         ChildIds = Children, State = Bounds, // the names the object figure source (026) uses; what it reads of an object besides geometry is its bounds
         Spots            = TrackLayout,
         Points           = Geometry,

@@ -13,7 +13,7 @@ namespace calnera.objectstore.regionmask
         /// Dispatches on the numeric type ids: 3 and 9 are polygon geometries and 7 is a region
         /// mask. Any other geometry is reduced to its bounding rectangle.
         /// </summary>
-        public static geometry.Polygon[] AsPolygons(this geometry.Geometry geometry, bool outline, System.Threading.CancellationToken monitor)
+        public static geometry.Polygon[] AsPolygons(this geometry.Geometry geometry, bool outline, System.Threading.CancellationToken monitor = default)
         {
             switch (geometry.NumericTypeId)
             {
