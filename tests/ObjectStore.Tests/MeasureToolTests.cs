@@ -89,5 +89,25 @@ namespace ObjectStore.Tests
             factory.Control.Mouse("down", MouseButtons.Left, 20, 20);
             Assert.Equal("2.5 µm", line.Text);
         }
+
+        [Fact]
+        public void DraggingARectangleShowsItsAreaScaledByThePixelSize()
+        {
+            var factory = new TestViewerFactory();
+            BrowserUI.ViewerManager.ViewerFactoryRegistry.registerViewerFactory(factory);
+            ViewerContext viewer = BrowserUI.ViewerManager.openViewer(m_document);
+            BrowserUI.ViewerManager.getViewer(viewer).getViewerControl();
+
+            var tool = new MeasureToolRectangle(new MeasureToolModel());
+            tool.SetViewerContext(viewer);
+            var rectangle = factory.Control.getLayeredPane().getFeedbackLayer().getFigures().OfType<RectangleAnnotationFigure>().Single();
+
+            // Dragged up and left from (20,14) to (10,10): 10 by 4 pixels, 5 by 2 µm, 10 µm².
+            factory.Control.Mouse("down", MouseButtons.Left, 20, 14);
+            factory.Control.Mouse("move", MouseButtons.Left, 10, 10);
+            factory.Control.Mouse("up", MouseButtons.Left, 10, 10);
+            Assert.Equal(new Rectangle(10, 10, 10, 4), rectangle.RectangleRegion);
+            Assert.Equal("10 µm²", rectangle.Text);
+        }
     }
 }

@@ -1,0 +1,170 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using calnera;
+using calnera.browser;
+using calnera.browser.drawing;
+using calnera.ImageAbstraction;
+using calnera.ImageAbstraction.Sis;
+using calnera.objectstore;
+using calnera.objectstore.features;
+using calnera.objecttrackeditor.dialog;
+using calnera.objecttrackeditor.tools;
+using calnera.vision.launcher;
+using calneraPro;
+using Xunit;
+
+namespace ObjectStore.Tests
+{
+    /// <summary>
+    /// The track editor plug-in as the program loads it: Objects → Start → "Track Editor..." and
+    /// the track tool of the 2D viewer (clicks create spots and tracks; the magic wand spot mode
+    /// grows the spot from the image).
+    /// </summary>
+    [Collection("Documents")]
+    public class TrackToolTests : IDisposable
+    {
+        private readonly string m_file = Path.Combine(Path.GetTempPath(), "tracktool-" + Guid.NewGuid().ToString("N") + ".sis");
+        private readonly string m_preferencesFile = Path.Combine(Path.GetTempPath(), "tracktoolhost-" + Guid.NewGuid().ToString("N") + ".xml");
+        private readonly CalneraLauncher m_launcher = new CalneraLauncher();
+        private readonly Form m_mainWindow = new Form();
+        private TestViewerFactory m_factory;
+
+        /// <summary>A 2D viewer whose control passes the test's mouse input on.</summary>
+        private class TestViewerControl : Panel, ViewerControl
+        {
+            private readonly LayeredPane m_pane;
+            public TestViewerControl() { m_pane = new LayeredPane(this); }
+            public Control getControl() => this;
+            public Control getKeyControl() => this;
+            public Control getMouseControl() => this;
+            public object GetViewerSettings() => null;
+            public LayeredPane getLayeredPane() => m_pane;
+            public void Click(int x, int y)
+            {
+                OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+                OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+            }
+        }
+
+        private class TestViewerFactory : ViewerFactory
+        {
+            public TestViewerControl Control;
+            public TestViewerFactory() { Id = ViewerManager.DefaultViewerId; }
+            public override ViewModel createViewModel(ViewModelEventHandler handler) => new StackViewModel(handler);
+            public override ViewerControl createViewerControl(ViewerContext viewerContext) => Control = new TestViewerControl();
+        }
+
+        public TrackToolTests()
+        {
+            FeatureRegistry.Stop();
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile, EnabledPlugins = new[] { "calnera.objectstore.integration", "calnera.objecttrackeditor" } },
+                AppDomain.CurrentDomain.BaseDirectory);
+            Browser.DocumentHandler.ImageContainerFactory = stack => new SisImageContainer(stack);
+            m_mainWindow.CreateControl();
+            IntPtr handle = m_mainWindow.Handle;
+            BrowserUI.SetMainWindow(m_mainWindow);
+        }
+
+        public void Dispose()
+        {
+            BrowserUI.ToolManager.deactivateTool();
+            foreach (Form form in Application.OpenForms.OfType<ObjectTrackEditorDialog>().ToArray())
+                form.Close();
+            foreach (Viewer viewer in BrowserUI.ViewerManager.getViewers())
+                BrowserUI.ViewerManager.closeViewer(viewer);
+            foreach (var d in Browser.DocumentHandler.getOpenDocuments())
+                Browser.DocumentHandler.closeDocument(d);
+            m_mainWindow.Dispose();
+            m_launcher.Shutdown();
+            File.Delete(m_preferencesFile);
+            File.Delete(m_file);
+            File.Delete(Path.ChangeExtension(m_file, ".objects"));
+        }
+
+        private ViewerContext OpenViewer(int frames)
+        {
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt16, 1, frames, new Rectangle(0, 0, 32, 32));
+            Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+            m_factory = new TestViewerFactory();
+            BrowserUI.ViewerManager.ViewerFactoryRegistry.registerViewerFactory(m_factory);
+            ViewerContext viewer = BrowserUI.ViewerManager.openViewer(document);
+            BrowserUI.ViewerManager.getViewer(viewer).getViewerControl();
+            return viewer;
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition() && watch.ElapsedMilliseconds < 20000)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            }
+            Application.DoEvents();
+        }
+
+        private static TrackToolModel ActivateTrackTool(ViewerContext viewer)
+        {
+            ToolInfo info = BrowserUI.ToolManager.getTool("calnera.objecttrackeditor.tools.TrackTool");
+            Assert.NotNull(info);
+            Assert.True(BrowserUI.ToolManager.activateTool(info, viewer, null));
+            var bar = BrowserUI.ToolManager.getActiveTool().OptionsBar.Container.Controls.OfType<TrackToolOptionsBar>().Single();
+            return bar.Model;
+        }
+
+        [Fact]
+        public void TrackEditorActionOfTheObjectsMenuOpensTheEditor()
+        {
+            ViewerContext viewer = OpenViewer(3);
+            UIContributionInfo action = BrowserUI.ActionManager.getAction("objecttrackeditor.actions.ShowTrackEditor");
+            Assert.NotNull(action);
+            Assert.StartsWith("Objects", action.menubarPath);
+            Assert.True(BrowserUI.ActionManager.isEnabled(action, viewer));
+
+            Assert.True(BrowserUI.ActionManager.runAction(action.id, viewer));
+            WaitFor(() => Application.OpenForms.OfType<ObjectTrackEditorDialog>().Any(f => f.Visible));
+            Assert.Single(Application.OpenForms.OfType<ObjectTrackEditorDialog>());
+        }
+
+        [Fact]
+        public void TrackToolIsOfferedOnlyForTimeSeries()
+        {
+            ViewerContext viewer = OpenViewer(1);
+            ToolInfo info = BrowserUI.ToolManager.getTool("calnera.objecttrackeditor.tools.TrackTool");
+            Assert.NotNull(info);
+            Assert.False(BrowserUI.ToolManager.getEnabler(info).isEnabled(viewer));
+            Assert.False(BrowserUI.ToolManager.activateTool(info, viewer, null));
+        }
+
+        [Fact]
+        public void ClicksOfTheTrackToolInTwoFramesMakeATrackOfTwoMarkerSpots()
+        {
+            ViewerContext viewer = OpenViewer(3);
+            TrackToolModel model = ActivateTrackTool(viewer);
+            model.SpotMode = SpotMode.Marker;
+
+            m_factory.Control.Click(10, 12);
+            // A new spot moves the view on to the next frame, where the second click extends it.
+            WaitFor(() => viewer.getStackViewModel().getTick() == 1);
+            Assert.Equal(1, viewer.getStackViewModel().getTick());
+            m_factory.Control.Click(14, 16);
+
+            Document document = viewer.getDocument();
+            using (var commands = document.GetObjectStoreFactory(false).CreateCommands())
+            {
+                var track = commands.GetObjects().Single(o => o is TrackObject);
+                var spots = commands.GetTrackLayout(track.Id).Sections.SelectMany(s => s.Spots).OrderBy(s => s.T).ToArray();
+                Assert.Equal(new[] { 0, 1 }, spots.Select(s => s.T).ToArray());
+            }
+
+            // The track is one undoable edit on top of the first spot.
+            Assert.True(document.getCommandStack().undo());
+            using (var commands = document.GetObjectStoreFactory(false).CreateCommands())
+                Assert.DoesNotContain(commands.GetObjects(), o => o is TrackObject);
+        }
+    }
+}
