@@ -87,7 +87,7 @@ namespace ObjectStore.Tests
 
         private ViewerContext OpenViewer(int frames)
         {
-            var scope = new ScopeDescription("scope1", 1, PixelType.UInt16, 1, frames, new Rectangle(0, 0, 32, 32));
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt16, frames, 1, new Rectangle(0, 0, 32, 32));
             Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
             m_factory = new TestViewerFactory();
             BrowserUI.ViewerManager.ViewerFactoryRegistry.registerViewerFactory(m_factory);
@@ -149,8 +149,8 @@ namespace ObjectStore.Tests
 
             m_factory.Control.Click(10, 12);
             // A new spot moves the view on to the next frame, where the second click extends it.
-            WaitFor(() => viewer.getStackViewModel().getTick() == 1);
-            Assert.Equal(1, viewer.getStackViewModel().getTick());
+            WaitFor(() => viewer.getStackViewModel().getTick() == 1u);
+            Assert.Equal(1u, viewer.getStackViewModel().getTick());
             m_factory.Control.Click(14, 16);
 
             Document document = viewer.getDocument();

@@ -43,7 +43,7 @@ namespace calnera.browser
 
         public ViewModelFeatures SupportedFeatures { get; set; } = ViewModelFeatures.All;
 
-        private calnera.visionui.ObjectViewSettings m_objectSettings = new calnera.visionui.ObjectViewSettings { ShowObjects = true };
+        private calnera.visionui.ObjectViewSettings m_objectSettings = new calnera.visionui.ObjectViewSettings { ShowObjects = true, Primary = new calnera.visionui.ObjectFilterSettings() }; // all objects: an empty filter (the tools read its tags)
 
         /// <summary>Which objects the view shows and how they are filtered; a change is told to the viewer context.</summary>
         public calnera.visionui.ObjectViewSettings ObjectSettings
