@@ -166,5 +166,34 @@ namespace ObjectStore.Tests
             using (var commands = document.GetObjectStoreFactory(false).CreateCommands())
                 Assert.DoesNotContain(commands.GetObjects(), o => o is TrackObject);
         }
+
+        [Fact]
+        public void MagicWandSpotOfTheTrackToolGrowsOverTheBrightSquareUnderTheClick()
+        {
+            ViewerContext viewer = OpenViewer(3);
+            // A bright 5 x 5 square at (8,8) on a dark frame 0.
+            ushort[] pixels = new ushort[32 * 32];
+            for (int y = 8; y <= 12; y++)
+                for (int x = 8; x <= 12; x++)
+                    pixels[y * 32 + x] = 40000;
+            IPixelWriter2D writer = viewer.getDocument().ImageContainer.DefaultImage.GetWriter2D();
+            Assert.True(writer.WriteArray(new Rectangle(0, 0, 32, 32), pixels, 0, 0, 0, 0));
+
+            TrackToolModel model = ActivateTrackTool(viewer);
+            model.SpotMode = SpotMode.MagicWand;
+            m_factory.Control.Click(10, 11);
+
+            // The region grows in a job; the spot is made when it finishes.
+            Document document = viewer.getDocument();
+            StorageObject spot = null;
+            WaitFor(() =>
+            {
+                using (var commands = document.GetObjectStoreFactory(false).CreateCommands())
+                    spot = commands.GetObjects().FirstOrDefault();
+                return spot != null;
+            });
+            Assert.NotNull(spot);
+            Assert.Equal(new[] { 8, 12, 8, 12, 0 }, new[] { spot.Bounds.X1, spot.Bounds.X2, spot.Bounds.Y1, spot.Bounds.Y2, spot.Bounds.T1 });
+        }
     }
 }
