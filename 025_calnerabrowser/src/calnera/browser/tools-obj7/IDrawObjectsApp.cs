@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Drawing;
 using calnera.objectstore;
 
@@ -8,7 +9,7 @@ namespace calnera.browser
     /// An application (e.g. a trainer) that lets the draw tool paint objects of its own classes:
     /// the tool then draws into the active class instead of the shared object settings.
     /// </summary>
-    public interface IDrawObjectsApp
+    public interface IDrawObjectsApp : INotifyPropertyChanged
     {
         string Name { get; }
 
