@@ -160,5 +160,32 @@ namespace ObjectStore.Tests
                 Assert.Equal(new[] { onPlane2 }, table.Rows);
             }
         }
+
+        [Fact]
+        public void SelectingARowSelectsTheObjectInTheViewer_AndTheViewersSelectionSelectsItsRow()
+        {
+            long a = CreateRegion(new Rectangle(10, 10, 6, 6), 0, "cell A");
+            long b = CreateRegion(new Rectangle(20, 2, 4, 4), 0, "cell B");
+            ViewerContext viewer = BrowserUI.ViewerManager.openViewer(m_document);
+            using (var table = new Table(viewer))
+            using (var bottom = new ObjectGridView { Model = table.Model.ViewModel2 })
+            {
+                WaitFor(() => table.Rows.Length == 2);
+                // As the dialog links its two tables with the viewer.
+                var link = new ObjectGridViewSelectionAdapter(table.Model, table.Grid, bottom) { ViewerContext = viewer };
+                ViewSelection viewSelection = viewer.getStackViewModel().getViewSelection();
+
+                // A click on B's row makes B the viewer's selection (what the view highlights).
+                Assert.True(table.Grid.Selection.Set(Array.IndexOf(table.Rows, b)));
+                table.Grid.Selection.NotifyChanged();
+                Assert.Equal(new[] { b }, viewSelection.ToArray());
+
+                // Selecting A in the viewer selects A's row in the table.
+                viewSelection.Set(a);
+                WaitFor(() => table.Grid.Selection.GetObjectIds().SequenceEqual(new[] { a }));
+                Assert.Equal(new[] { a }, table.Grid.Selection.GetObjectIds());
+                link.ViewerContext = null;
+            }
+        }
     }
 }
