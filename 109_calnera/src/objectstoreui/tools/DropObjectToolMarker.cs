@@ -84,7 +84,7 @@ namespace calnera.objectstoreui.tools
       // The tool is only told about the new object when the command succeeds.
       if (Browser.ExecuteCommand(cmd))
       {
-        int objectID = cmd.CreatedObjectId;
+        long objectID = cmd.CreatedObjectId;
         this.OnObjectCreated(objectID, 10);
       }
     }

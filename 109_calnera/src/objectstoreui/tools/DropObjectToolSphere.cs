@@ -1,3 +1,4 @@
+using calnera.objectstore;
 using calnera.objectstore.commands;
 using calnera.objectstore.geometry;
 using calnera.objectstore.regionmask;

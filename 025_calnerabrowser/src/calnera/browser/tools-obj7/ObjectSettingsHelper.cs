@@ -23,7 +23,7 @@ namespace calnera.visionui
         /// Switches the objects of the view on and adds the object type to the primary filter
         /// when the filter names types and this one is not among them.
         /// </summary>
-        public static void UpdateObjectSettings(StackViewModel stackViewModel, int objectType)
+        public static void UpdateObjectSettings(this StackViewModel stackViewModel, int objectType)
         {
             if (stackViewModel == null)
                 return;
