@@ -64,7 +64,7 @@ namespace calnera.browser.drawing
     /// A line through points, closed to a polygon when Closed is set (and then fillable); the
     /// first and last point can be marked. Its bounds are the box around the points.
     /// </summary>
-    public class PolylineAnnotationFigure : ObjectFigure
+    public partial class PolylineAnnotationFigure : ObjectFigure
     {
         /// <summary>Half the size of the square marking the first and last point.</summary>
         public const int EndPointMarkerSize = 3;
@@ -152,6 +152,7 @@ namespace calnera.browser.drawing
                         graphics.FillRectangle(brush, p.X - EndPointMarkerSize, p.Y - EndPointMarkerSize, 2 * EndPointMarkerSize + 1, 2 * EndPointMarkerSize + 1);
                 }
             }
+            DrawForcedPoints(graphics);
             DrawText(graphics);
         }
 
