@@ -64,6 +64,12 @@ namespace calnera.objectstoreui
         internal static string magicwand_isUseHoles_tooltip => (string)GetObject(nameof(magicwand_isUseHoles_tooltip));
         internal static string magicwand_tolerance_tooltip => (string)GetObject(nameof(magicwand_tolerance_tooltip));
         internal static byte[] marker_tool_cursor => (byte[])GetObject(nameof(marker_tool_cursor));
+        internal static byte[] magic_tool_cursor => (byte[])GetObject(nameof(magic_tool_cursor));
+        internal static byte[] magic_tool_icon_svg => (byte[])GetObject(nameof(magic_tool_icon_svg));
+        internal static System.Drawing.Bitmap magic_tool_icon_16 => (System.Drawing.Bitmap)GetObject(nameof(magic_tool_icon_16));
+        internal static System.Drawing.Bitmap magic_tool_icon_24 => (System.Drawing.Bitmap)GetObject(nameof(magic_tool_icon_24));
+        internal static System.Drawing.Bitmap magic_tool_icon_32 => (System.Drawing.Bitmap)GetObject(nameof(magic_tool_icon_32));
+        internal static System.Drawing.Bitmap magic_tool_icon_48 => (System.Drawing.Bitmap)GetObject(nameof(magic_tool_icon_48));
         internal static System.Drawing.Bitmap measure_distance => (System.Drawing.Bitmap)GetObject(nameof(measure_distance));
         internal static System.Drawing.Bitmap measure_polygone => (System.Drawing.Bitmap)GetObject(nameof(measure_polygone));
         internal static System.Drawing.Bitmap measure_rectangle => (System.Drawing.Bitmap)GetObject(nameof(measure_rectangle));

@@ -76,7 +76,7 @@ namespace calnera.objectstoreui.tools
 
         private void m_toleranceLimitsSelectedValueChanged(object sender, EventArgs e)
         {
-            Segment seg = m_toleranceLimits.SelectedItem;
+            Segment seg = m_toleranceLimits.SelectedSegment;
 
             if(seg != null)
             m_toolTip.SetToolTip(m_toleranceLimits, seg.ToolTip);

@@ -42,7 +42,7 @@ namespace calnera.objectstoreui.tools
     private Layer m_feedbackLayer;
 
     private ViewerContextAdapter m_viewerContextAdapter = new ViewerContextAdapter();
-    private Cursor m_addCursor = calnera.browser.util.CursorFactory.LoadCursor(Properties.Resources.marker_tool_cursor);
+    private Cursor m_addCursor = calnera.browser.util.CursorFactory.LoadCursor(Resources.marker_tool_cursor);
 
     /*
      * 0 - Default
@@ -789,14 +789,14 @@ namespace calnera.objectstoreui.tools
       label = "Magic Wand";
       toolbarPath = "Tools:Objects";
       sortLabel = "040_MagicWandTool";
-      image = new BrowserControls.MultiresolutionImage(Properties.Resources.magic_tool_icon_svg, new[]
+      image = new BrowserControls.MultiresolutionImage(Resources.magic_tool_icon_svg, new[]
       {
-        Properties.Resources.magic_tool_icon_16,
-        Properties.Resources.magic_tool_icon_24,
-        Properties.Resources.magic_tool_icon_32,
-        Properties.Resources.magic_tool_icon_48
+        Resources.magic_tool_icon_16,
+        Resources.magic_tool_icon_24,
+        Resources.magic_tool_icon_32,
+        Resources.magic_tool_icon_48
       });
-      toolDefaultCursor = calnera.browser.util.CursorFactory.LoadCursor(Properties.Resources.magic_tool_cursor);
+      toolDefaultCursor = calnera.browser.util.CursorFactory.LoadCursor(Resources.magic_tool_cursor);
     }
   }
 }
