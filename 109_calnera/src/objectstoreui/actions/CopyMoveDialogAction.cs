@@ -95,7 +95,7 @@ namespace calnera.objectstoreui.actions
                     translation = dialog.CreateObjectTranslation(objectStore, document.ImageContainer);
 
                 long[] ignoredIds = null;
-                if (dialog.Mode == CopyMoveMode.Copy)
+                if (dialog.Mode == CopyMoveDialog.EditMode.Copy)
                 {
                     var job = new CopyObjectsCommand(document, translation)
                     {
@@ -121,7 +121,7 @@ namespace calnera.objectstoreui.actions
                 if (ignoredIds != null && ignoredIds.Length > 0)
                 {
                     // The word in the warning follows the mode the dialog used.
-                    var action = dialog.Mode == CopyMoveMode.Copy ? "copied" : "moved";
+                    var action = dialog.Mode == CopyMoveDialog.EditMode.Copy ? "copied" : "moved";
                     MessageBox.Show($"{ignoredIds.Length} objects were not {action}.", 
                         Browser.Product.GetApplicationName(), MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }

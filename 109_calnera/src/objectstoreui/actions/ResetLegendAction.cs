@@ -29,7 +29,7 @@ namespace calnera.objectstoreui.actions
                 return;
             }
 
-            LegendsManager.ActivateLegend(viewerContext, LegendsManager.TrackLegend);
+            BrowserUI.LegendsManager.ActivateLegend(viewerContext, BrowserUI.LegendsManager.TrackLegend);
         }
     }
 
@@ -59,7 +59,7 @@ namespace calnera.objectstoreui.actions
 
             // Enabled only while another legend is active, so it has no effect to offer when the
             // track legend is already showing.
-            return !ReferenceEquals(LegendsManager.GetActiveLegend(viewerContext), LegendsManager.TrackLegend);
+            return !ReferenceEquals(BrowserUI.LegendsManager.GetActiveLegend(viewerContext), BrowserUI.LegendsManager.TrackLegend);
         }
     }
 }
