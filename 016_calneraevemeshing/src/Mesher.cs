@@ -16,7 +16,7 @@ namespace calnera.eve.meshing
         public static MesherResult Run(MesherSettings settings, IProgress<double> progress, CancellationToken cancellationToken)
         {
             if (settings == null) throw new ArgumentNullException(nameof(settings));
-            IRasterModel model = settings.Model;
+            IImplicitModel model = settings.Model;
             Int3 resolution = settings.SamplingResolution;
 
             // The octree needs a power-of-two number of cells per side; the grid starts at the
@@ -29,7 +29,8 @@ namespace calnera.eve.meshing
             Int3 offset = new Int3((int)Math.Floor(min.X / voxel.X), (int)Math.Floor(min.Y / voxel.Y), (int)Math.Floor(min.Z / voxel.Z));
 
             var field = new ScalarField(min, new Int3(0, 0, 0), cells + 1, voxel);
-            model.PrepareSampling(model.Bounds, resolution, cancellationToken);
+            // A raster model reads its data for the region first; a plain implicit model samples directly.
+            (model as IRasterModel)?.PrepareSampling(model.Bounds, resolution, cancellationToken);
             model.Sample(field);
             cancellationToken.ThrowIfCancellationRequested();
             progress?.Report(0.3);

@@ -9,7 +9,7 @@ namespace calnera.eve.meshing
     /// </summary>
     public class MesherSettings
     {
-        public MesherSettings(IRasterModel model, Int3 samplingResolution)
+        public MesherSettings(IImplicitModel model, Int3 samplingResolution)
         {
             Model = model ?? throw new ArgumentNullException(nameof(model));
             if (samplingResolution.X < 2 || samplingResolution.Y < 2 || samplingResolution.Z < 2)
@@ -21,7 +21,7 @@ namespace calnera.eve.meshing
             VoxelSize = new Vector3(extent.X / samplingResolution.X, extent.Y / samplingResolution.Y, extent.Z / samplingResolution.Z);
         }
 
-        public IRasterModel Model { get; }
+        public IImplicitModel Model { get; }
         public Int3 SamplingResolution { get; }
         public Vector3 VoxelSize { get; }
 

@@ -9,6 +9,7 @@ namespace calnera.eve.meshing
   public enum SmoothType
   {
     Uniform,
-    Cotan
+    Cotan,
+    Laplacian = Uniform // the 4D viewer's name: Laplacian smoothing with uniform weights
   }
 }

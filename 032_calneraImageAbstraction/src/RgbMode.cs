@@ -34,5 +34,6 @@ namespace calnera.ImageAbstraction
 		/// Maximum alpha/B/G/R from all 4 channels.
 		/// </summary>
 		ALPHA_MAX_INTENSITY = 1 << 10,
+		Mip = ALPHA_MAX_INTENSITY, // the 4D viewer's (144) name: alpha is the maximum intensity
 	}
 }

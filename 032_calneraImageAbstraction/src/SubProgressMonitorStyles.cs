@@ -37,6 +37,7 @@ namespace calnera.ImageAbstraction
 		/// <summary>
 		/// The sub monitor calls <see cref="ProgressMonitor.Done"/> itself once its work reaches its total.
 		/// </summary>
-		AutoDone = 1 << 5
+		AutoDone = 1 << 5,
+		SUPPRESS_BEGIN_DONE_CALLS = 1 << 6 // the parent's BeginTask/Done are not called (a sub monitor never calls them)
 	}
 }

@@ -13,6 +13,7 @@ namespace calnera.objectstore.meshing
         Medium,
         High,
         VeryHigh,
-        Native
+        Native,
+        Ultra = VeryHigh // the 4D viewer's (144) name for the level above High
     }
 }

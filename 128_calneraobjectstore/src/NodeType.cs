@@ -19,5 +19,6 @@ public enum NodeType : Byte
     Normal = Support,
     NORMAL = Support,
     Unknown = Undefined,
-    Intermediate = Support, Path = Support, RootNodeWithConnectionToSomaObject = Root // the names the trace edit actions (023) give nodes made on an edge
+    Intermediate = Support, Path = Support, RootNodeWithConnectionToSomaObject = Root, // the names the trace edit actions (023) give nodes made on an edge
+    SpineHolder = 5, StartPoint = Root, BranchPoint = Branch, EndPoint = Leaf, eNodeUnknown = Undefined // the names of the 4D viewer's trace drawing (144); a spine holder is the node a spine starts from
 }

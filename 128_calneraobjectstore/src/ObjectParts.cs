@@ -80,6 +80,7 @@ namespace calnera.objectstore
         MEASUREMENTS     = Features,
         WorldChain       = Scope, // the name the object classification rules (071) use: the scope's world chain (pixel size)
         RelatedObjects   = Children, MetaData = Scope | Name | Color | Attributes, Outlines = Geometry, Regions = Geometry, AllGeometries = Geometry, ObjectType = Scope, CORE = Core, // the names the object table (109) loads with
+        Collections = All, Relations = Children, // the names the 4D viewer's object loading (144) uses for all parts and the relations
         All              = Scope | Geometry | Tags | TrackLayout | Children | Bounds | Color | Name | Attributes | Features,
     }
 }

@@ -18,5 +18,6 @@ namespace calnera.objectstore
         Line3DGeometry = ObjectTypes.Line3D,
         Distribution = 35, // a segment-like type the object figure source (026) loads; this store version writes none
         BranchPoint = 100, SubSetGroup = 110, GroupGroup = 120, // no stored object has these types (not in ObjectTypes.GetAll)
+        Reference = 130, Bud = 140, ProvenanceLink = 150, Spot = 160, // the 4D viewer's (144) drawn kinds and track spots; this store version writes none
     }
 }

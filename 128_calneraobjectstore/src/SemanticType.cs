@@ -21,5 +21,6 @@ public enum SemanticType : byte
     // The name a new trace component gets its type by.
     DEFAULT = Undefined,
     Default = Undefined,
-    Neurite = Undefined, NeuriteExtension = Spine // the names the neuron editing (023) uses; Neurite is the plain type 1
+    Neurite = Undefined, NeuriteExtension = Spine, // the names the neuron editing (023) uses; Neurite is the plain type 1
+    CellBody = Soma // the name of the 4D viewer's trace drawing (144)
 }

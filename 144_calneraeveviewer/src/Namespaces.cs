@@ -106,3 +106,11 @@ namespace calnera.eviewer.commands.visualization3d { }
 namespace calnera.eveviewer.commands.visualization3d { }
 namespace calnera.eveviewer.comparer { }
 namespace module_3d { }
+
+// Types the clipping panel controller names in using aliases but never uses (their libraries are not in this
+// tree): declared here, internal and empty, so the aliases resolve.
+namespace calnera.imagecore.content { internal class ImageContent { } }
+namespace calnera.browser.shareds { internal class TimeCodeInfo { } }
+namespace calnera.browser { internal interface ViewSelectionChangedListener { } internal interface ViewModelChangedListener { } internal interface SceneActionListener { } }
+namespace calnera.browser.interop { internal enum RenderFlags { } }
+namespace calnera.eveviewer.Model { internal enum ROI3DType { } }

@@ -209,6 +209,8 @@ namespace calnera.eve
     /// <summary>A clipping plane through the volume: position, two rotation angles and how it clips and shows.</summary>
     public partial class DataSlice
     {
+        /// <summary>The plane's name as the clipping panel shows it ("Plane XY", "Plane XZ", "Plane YZ").</summary>
+        public string Name { get; set; }
         public Vector3 Position { get; set; }
         public float FirstRotationAngle { get; set; }
         public float SecondRotationAngle { get; set; }
@@ -314,9 +316,9 @@ namespace calnera.eve
         public DataSettings DataSettings { get; } = new DataSettings();
         public DebugSettings DebugSettings { get; } = new DebugSettings();
         public CustomClippingBox CustomClippingBox { get; } = new CustomClippingBox();
-        public DataSlice Slice1 { get; } = new DataSlice();
-        public DataSlice Slice2 { get; } = new DataSlice();
-        public DataSlice Slice3 { get; } = new DataSlice();
+        public DataSlice Slice1 { get; } = new DataSlice { Name = "Plane XY" };
+        public DataSlice Slice2 { get; } = new DataSlice { Name = "Plane XZ" };
+        public DataSlice Slice3 { get; } = new DataSlice { Name = "Plane YZ" };
         public IEnumerable<(DataSlice Slice, int Index)> Slices => new[] { (Slice1, 0), (Slice2, 1), (Slice3, 2) };
         public RenderMode RenderMode { get; set; } = RenderMode.Volumetric;
         public VolumetricEnhancementMode VolumetricEnhancementMode { get; set; }
@@ -330,7 +332,8 @@ namespace calnera.eve
         public int MaxAccumulationCount { get; set; }
         public bool PauseLiveAccumulation { get; set; }
         public bool HasData { get; set; }
-        public int SelectedSlice { get; private set; } = -1;
+        /// <summary>The clipping plane selected in the scene, or null.</summary>
+        public DataSlice SelectedSlice { get; private set; }
         public BoundingBox? SceneSubregion { get; set; }
         public RenderPath RenderPath { get; set; }
         public bool UseInterleavedRaycasting { get; set; }
@@ -352,7 +355,7 @@ namespace calnera.eve
 
         public void resetMomentum() => MomentumModeActive = false;
 
-        public void selectSlice(int index) => SelectedSlice = index;
+        public void selectSlice(int index) => SelectedSlice = index == 0 ? Slice1 : index == 1 ? Slice2 : index == 2 ? Slice3 : null;
     }
 
     public enum ScissoringEnablement { Off, LodSlicesOnly, Legend, Always }
@@ -577,6 +580,9 @@ namespace calnera.eve
     public class SceneBitmapResult
     {
         public SceneBuffer SceneBuffer { get; set; } = SceneBuffer.Empty;
+
+        /// <summary>Per channel, the depth of the first hit of each pixel of the scene (0: no hit), row by row.</summary>
+        public byte[][] DropBuffer { get; set; } = new byte[0][];
     }
 
     public enum RenderPath { TIMESERIES, SERVER_PATHTRACING_RENDERPATH }

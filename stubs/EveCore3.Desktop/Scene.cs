@@ -10,8 +10,6 @@ namespace calnera.eve
 {
     public enum StylizeMode { None, Off, Full, FullSilhouette, HighlightWithBase, Hovered }
 
-    public enum LegendTheme { DarkTheme, MultiTheme }
-
     public enum TrackColorMode { FixedColor, Classification, Cycles }
 
     /// <summary>On which of the three clipping planes a geometry is clipped.</summary>

@@ -237,6 +237,9 @@ public partial class FMWrapper
 
 public partial class VideoRenderer
 {
+    /// <summary>Spherical (360°) metadata goes into an MP4 container; the encoder here writes AVI files, which carry none.</summary>
+    public static void InjectSphericalVideoData(string fileName, string applicationName) { }
+
     /// <summary>
     /// Starts rendering to settings.Filename: PNG sequences are written by renderBitmap itself,
     /// everything else through the encoder, which refuses what it can't write (H264 needs Media

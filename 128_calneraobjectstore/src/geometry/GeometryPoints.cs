@@ -17,6 +17,8 @@ namespace calnera.objectstore.geometry
             Y = y;
         }
 
+        public Point2D(double x, double y) : this((int)System.Math.Round(x), (int)System.Math.Round(y)) { } // the 4D viewer's (144) drop tool gives sub-pixel contours
+
         public static bool operator ==(Point2D left, Point2D right) => left.X == right.X && left.Y == right.Y;
 
         public static bool operator !=(Point2D left, Point2D right) => !(left == right);

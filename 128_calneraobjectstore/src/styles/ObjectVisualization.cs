@@ -15,5 +15,6 @@ public enum ObjectVisualization
     Contour, Image = Filled, // the display styles of the analysis preview
     // The names the surface preview rule and the style preferences use.
     Volume = Surface,
-    Default = Undefined
+    Default = Undefined,
+    Line = 8, Cone = 9, Centriod = CentroidFixed, BoundingBox = CentroidApproximated, Area = Surface, Faces = Surface, SURFACE = Surface, Surface3D = Surface, Mesh = Surface, SimpleHead = Cone // the 3D modes of the 4D viewer (144): traces as lines or cones, objects as centroid, approximating box or surface
 }

@@ -6,5 +6,6 @@ namespace calnera.objectstore.styles;
 public enum TransparencyMode
 {
     Simple,
-    Glass
+    Glass,
+    Off = 2, Constant = Off // no transparency: the 4D viewer's (144) default and constant mode
 }

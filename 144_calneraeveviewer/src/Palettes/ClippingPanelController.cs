@@ -313,7 +313,7 @@ namespace calnera.eveviewer.Palettes
                 }
                 foreach(var obj in viewSelection)
                 {
-                    var objectType = commands.GetObjectType(obj);
+                    var objectType = (ObjectType)commands.GetObjectType(obj);
                     // One spot or track in the selection is enough to allow object clipping.
                     if ((objectType == ObjectType.Spot || objectType == ObjectType.Track))
 					{

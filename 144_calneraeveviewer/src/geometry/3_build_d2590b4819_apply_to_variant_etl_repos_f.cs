@@ -43,6 +43,7 @@ using Microsoft.Extensions.Logging.Abstractions;
 using FolderBrowserDialog = System.Windows.Forms.FolderBrowserDialog;
 using Vector3 = SharpDX.Vector3;
 using Color = System.Drawing.Color;
+using TrackSection = calnera.eve.TrackSection;
 using calnera.browser.prefs;
 
 

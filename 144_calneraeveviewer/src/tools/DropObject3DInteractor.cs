@@ -51,6 +51,11 @@ namespace calnera.eveviewer.tools
         /// </summary>
         Nullable<PickingSample> m_sphereSeedLocation;
 
+        public DropObject3DInteractor(EveViewerModel viewerModel, DropObject3DModel model, calnera.browser.Tool tool) : base(viewerModel, tool, InteractionProfile.Tool)
+        {
+            m_model = model;
+        }
+
         DropObject3DModel m_model = null;
         public DropObject3DModel Model
         {
@@ -270,7 +275,7 @@ namespace calnera.eveviewer.tools
                 if (segmentRadiusX == 0)
                 {
                     poly.Contour.Add(new Point2D(x + oX, y + oY));
-                    geoSet.Add(new OrthogonalPolygonGeometry(poly, curZ));
+                    geoSet.Add(new PolygonGeometry(poly, curZ));
                 }
                 else
                 {
@@ -281,7 +286,7 @@ namespace calnera.eveviewer.tools
                         float yo = (float)Math.Cos(angleX) * segmentRadiusX;
                         poly.Contour.Add(new Point2D(x + xo + oX, (y - yo * sphereRadiusDiff + oY)));
                     }
-                    geoSet.Add(new OrthogonalPolygonGeometry(poly, curZ));
+                    geoSet.Add(new PolygonGeometry(poly, curZ));
                 }
             }
 

@@ -45,6 +45,11 @@ namespace calnera.eveviewer.tools
 
 		EveGeometryObject m_currentDynamicSphere;
 
+        public DropObject3dInteractorLegacy(EveViewerModel viewerModel, DropObject3DModel model, calnera.browser.Tool tool) : base(viewerModel, tool, InteractionProfile.Tool)
+        {
+            m_model = model;
+        }
+
         DropObject3DModel m_model = null;
         public DropObject3DModel Model
         {
@@ -274,7 +279,7 @@ namespace calnera.eveviewer.tools
                 if (segmentRadiusX == 0)
                 {
                     poly.Contour.Add(new Point2D(x + oX, y + oY));
-                    geoSet.Add(new OrthogonalPolygonGeometry(poly, curZ));
+                    geoSet.Add(new PolygonGeometry(poly, curZ));
                 }
                 else
                 {
@@ -286,7 +291,7 @@ namespace calnera.eveviewer.tools
                         float yo = (float)Math.Cos(angleX) * segmentRadiusX;
                         poly.Contour.Add(new Point2D(x + xo + oX, (y - yo * sphereRadiusDiff + oY)));
                     }
-                    geoSet.Add(new OrthogonalPolygonGeometry(poly, curZ));
+                    geoSet.Add(new PolygonGeometry(poly, curZ));
                 }
             }
 

@@ -494,7 +494,7 @@ namespace calnera.eveviewer.tools {
         private void GetObjectBoundsWorld(long objectId, float margin, out Vector3? lower, out Vector3? upper) {
             ObjectBounds objBounds;
             using (var cmds = m_viewerModel.ObjectHandler.ObjectProvider.GetObjectStoreFactory().CreateCommands()) {
-                ISegment anno = cmds.GetObject<ISegment>(objectId);
+                StorageObject anno = cmds.GetObject(objectId);
                 objBounds = anno?.Bounds;
             }
 

@@ -162,7 +162,7 @@ namespace calnera.eveviewer.geometry.Objects
             // segments are not requested again.
             var objsToMesh = m_objectStorage.FindSegments(x =>
                     x.Surface == null &&
-                    x.ObjectType == NodeType.eNodeRegion3D &&
+                    x.ObjectType == (byte)ObjectType.Segment &&
                     x.Style.Visualization3D == ObjectVisualization.Mesh)
                 .Select(x => new ScheduledObject { Id = x.ObjectId, T = x.T1 })
                 .ToList();

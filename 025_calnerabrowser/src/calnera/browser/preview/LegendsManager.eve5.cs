@@ -7,7 +7,7 @@ using calnera.ImageAbstraction;
 namespace calnera.browser.legends
 {
     /// <summary>A legend a viewer can show over its content.</summary>
-    public abstract class LegendDescriptor
+    public abstract partial class LegendDescriptor
     {
     }
 }
@@ -51,7 +51,7 @@ namespace calnera.browser
         private readonly ConditionalWeakTable<ViewerContext, LegendState> m_legendStates = new ConditionalWeakTable<ViewerContext, LegendState>();
         private readonly ConditionalWeakTable<Document, Dictionary<IImage5D, bool>> m_storedVisibility = new ConditionalWeakTable<Document, Dictionary<IImage5D, bool>>();
 
-        public partial class Legend : LegendDescriptor
+        public partial class Legend : GradientLegend
         {
         }
 

@@ -89,7 +89,7 @@ internal class ProgressiveStrategy : IObjectDisplayStrategy
             // that large objects will probably be more interesting than small objects;
             // exclude auto-exclusions as they will never be displayed.
             var allObjects = currentState
-                .FindSegments(x => x.ObjectType == ObjectType.Segment /* Will remain 3D Faces*/ && x.Visualization3D == ObjectVisualization.Faces && x.T1 <= currentTimepoint && x.T2 >= currentTimepoint)
+                .FindSegments(x => x.ObjectType == (byte)calnera.objectstore.ObjectType.Segment /* Will remain 3D Faces*/ && x.Visualization3D == ObjectVisualization.Faces && x.T1 <= currentTimepoint && x.T2 >= currentTimepoint)
                 .OrderByDescending(x => x.VoxelCount)
                 .ToList();
 
