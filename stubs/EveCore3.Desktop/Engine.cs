@@ -647,6 +647,11 @@ namespace calnera.eve
         {
         }
 
+        /// <summary>The engine picks the scene under the screen location for the new centre; the stand-in, which draws nothing, picks nothing.</summary>
+        public void UpdateCenterOfRotation(System.Drawing.Point location)
+        {
+        }
+
         public void UpdateFocusMarkerFromCor()
         {
         }
@@ -668,7 +673,7 @@ namespace calnera.eve
 
     public partial class DataLocationService
     {
-        public ExtendedPickingSample? FindMaximumValue(VolumeInstance volume, Point location, float radius) => null;
+        public ExtendedPickingSample? FindMaximumValue(VolumeInstance volume, Point location, float radius = 0) => null;
 
         public ExtendedPickingSample? FindClosestValue(VolumeInstance volume, Point location, float radius) => null;
     }

@@ -251,10 +251,6 @@ namespace calnera.eve
     {
     }
 
-    public class ViewModelInfo
-    {
-    }
-
     public interface IViewerObjectSupport
     {
     }

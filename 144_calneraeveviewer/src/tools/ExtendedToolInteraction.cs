@@ -39,7 +39,7 @@ namespace calnera.eveviewer.tools
             m_transformationInteractor?.SetParent(tool);
         }
 
-        public void UpdateCursor(bool forceUpdate)
+        public void UpdateCursor(bool forceUpdate = false)
         {
             m_transformationInteractor?.UpdateCursor(forceUpdate);
         }

@@ -19,6 +19,7 @@ using calnera.objectstore.geometry;
 using calnera.objectstore.regionmask;
 using calnera.visionui;
 using Vector3 = SharpDX.Vector3;
+using ChannelSettings = calnera.eve.ChannelSettings;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -619,7 +620,7 @@ namespace calnera.eveviewer.tools.Interactors
             RegionMask mask = geometries[0].GetRegionMask();
             byte[] buffer = new byte[mask.Bounds.SizeX * mask.Bounds.SizeY];
             int[] colorBuffer = new int[mask.Bounds.SizeX * mask.Bounds.SizeY];
-            RegionMaskOperations.FillInBuffer(mask, mask.Bounds, buffer, 0, 255);
+            RegionMaskOperations.FillInBuffer<byte>(mask, mask.Bounds, buffer, 0, 255);
 
             for (int i = 0; i < buffer.Length; i++)
             {
