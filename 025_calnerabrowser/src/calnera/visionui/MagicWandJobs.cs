@@ -124,7 +124,7 @@ namespace calnera.visionui
                 inside[i] = new bool[size];
                 foreach (var channel in m_info.Minimums)
                 {
-                    if (!reader.Read<float>(scaled, view, new Span<float>(values), m_info.Frame, first + i, (int)channel.Key))
+                    if (!Read(reader, scaled, view, values, first + i, (int)channel.Key))
                         continue;
                     for (int p = 0; p < size; p++)
                         inside[i][p] |= values[p] >= channel.Value;
@@ -135,6 +135,34 @@ namespace calnera.visionui
                 return JobResult.Failed;
             m_geometries = RegionGrowing.ToGeometries(planes, view, first);
             return JobResult.Success;
+        }
+
+        /// <summary>Reads a channel's plane of the region in the image's own pixel type (gray types only) as floats.</summary>
+        private bool Read(IPixelReader2D reader, Rectangle scaled, Rectangle view, float[] values, int z, int channel)
+        {
+            int size = values.Length;
+            switch (m_scope.PixelType)
+            {
+                case PixelType.UInt8:
+                    var bytes = new byte[size];
+                    if (!reader.Read<byte>(scaled, view, new Span<byte>(bytes), m_info.Frame, z, channel)) return false;
+                    for (int p = 0; p < size; p++) values[p] = bytes[p];
+                    return true;
+                case PixelType.UInt16:
+                    var shorts = new ushort[size];
+                    if (!reader.Read<ushort>(scaled, view, new Span<ushort>(shorts), m_info.Frame, z, channel)) return false;
+                    for (int p = 0; p < size; p++) values[p] = shorts[p];
+                    return true;
+                case PixelType.UInt32:
+                    var ints = new uint[size];
+                    if (!reader.Read<uint>(scaled, view, new Span<uint>(ints), m_info.Frame, z, channel)) return false;
+                    for (int p = 0; p < size; p++) values[p] = ints[p];
+                    return true;
+                case PixelType.Float32:
+                    return reader.Read<float>(scaled, view, new Span<float>(values), m_info.Frame, z, channel);
+                default:
+                    return false;
+            }
         }
     }
 
