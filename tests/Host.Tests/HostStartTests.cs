@@ -45,7 +45,7 @@ namespace Host.Tests
         public void ScalebarPageAppliesIntoThePreferencesFile()
         {
             StartHost();
-            PreferencePage page = BrowserUI.PreferencePageRegistry.findPreferencePage("Viewers");
+            PreferencePage page = BrowserUI.PreferencePageRegistry.findPreferencePage("Viewers/Scalebar");
             Assert.Equal("Viewers/Scalebar", page.getPreferencePagePath());
 
             page.getPreferencePageControl();
