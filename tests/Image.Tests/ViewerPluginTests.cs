@@ -214,7 +214,7 @@ namespace Image.Tests
                 scalebar.Draw(pixelSize.X, 800);
                 Assert.Equal(ScalebarPosition.BOTTOM_RIGHT, scalebar.Position);
 
-                PreferencePage page = BrowserUI.PreferencePageRegistry.findPreferencePage("Viewers");
+                PreferencePage page = BrowserUI.PreferencePageRegistry.findPreferencePage("Viewers/Scalebar");
                 Control options = page.getPreferencePageControl();
                 ComboBox position = AllControls(options).OfType<ComboBox>().First();
                 position.SelectedItem = position.Items.Cast<object>().Single(i => i.ToString() == ScalebarPosition.TOP_LEFT.GetDescription());
