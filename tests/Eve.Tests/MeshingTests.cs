@@ -21,6 +21,14 @@ namespace Eve.Tests
             public void PrepareSampling(BoundingBox region, Int3 samplingResolution, CancellationToken cancellationToken) { }
         }
 
+        /// <summary>A plain implicit model, as the isosurface extraction's data provider is: no raster to prepare.</summary>
+        private sealed class Threshold : IImplicitModel
+        {
+            public BoundingBox Bounds => new BoundingBox(new Vector3(-1), new Vector3(1));
+            public void Sample(ScalarField scalarField) => scalarField.Fill(p => 0.6f - Math.Max(Math.Abs(p.X), Math.Max(Math.Abs(p.Y), Math.Abs(p.Z))));
+            public bool HasZeroCrossing(BoundingBox region) => true;
+        }
+
         private static (int edges, bool closed) Edges(Face[] faces)
         {
             var count = new Dictionary<(int, int), int>();
@@ -70,6 +78,18 @@ namespace Eve.Tests
             // Normals from the face winding point away from the centre (or all towards it).
             var outward = mesh.Vertices.Count(v => Vector3.Dot(v.Normal, v.Position) > 0);
             Assert.True(outward == mesh.Vertices.Length || outward == 0, $"{outward} of {mesh.Vertices.Length} normals point outwards");
+        }
+    
+
+        [Fact]
+        public void IsosurfaceOfAnImplicitFieldIsClosedAndKeptInPlaceByLaplacianSmoothing()
+        {
+            var mesh = Mesher.Run(new MesherSettings(new Threshold(), new Int3(24, 24, 24)) { OptimizeVertices = true }, null, CancellationToken.None);
+
+            Assert.False(mesh.IsEmpty);
+            Assert.True(Edges(mesh.Faces).closed);
+            mesh.HighOrderSmooth(SmoothType.Laplacian, 3, 0.4f, 1.0f);
+            Assert.All(mesh.Vertices, v => Assert.InRange(Math.Max(Math.Abs(v.Position.X), Math.Max(Math.Abs(v.Position.Y), Math.Abs(v.Position.Z))), 0.45f, 0.7f));
         }
     }
 }
