@@ -17,9 +17,9 @@ namespace calnera.eveviewer.actions
     {
         private readonly NumericUpDown[] m_values = new NumericUpDown[9];
 
-        private SurfaceTransformationDialog(Transformation transformation)
+        internal SurfaceTransformationDialog(Transformation transformation, string title = "Transform Surface")
         {
-            Text = "Transform Surface";
+            Text = title;
             FormBorderStyle = FormBorderStyle.FixedDialog;
             MaximizeBox = MinimizeBox = false;
             StartPosition = FormStartPosition.CenterParent;
@@ -49,7 +49,7 @@ namespace calnera.eveviewer.actions
             CancelButton = cancel;
         }
 
-        private Transformation Transformation => new Transformation
+        internal Transformation Transformation => new Transformation
         {
             Translate = new Vector3((float)m_values[0].Value, (float)m_values[1].Value, (float)m_values[2].Value),
             EulerAngles = new Vector3((float)m_values[3].Value, (float)m_values[4].Value, (float)m_values[5].Value),
@@ -81,19 +81,25 @@ namespace calnera.eveviewer.actions
             {
                 if (dialog.ShowDialog() != DialogResult.OK)
                     return;
-                Transformation changed = dialog.Transformation;
-                Vector3 shift = changed.Translate - old.Translate;
-                var newBounds = new ObjectBounds(bounds.X1 + (int)Math.Round(shift.X), bounds.X2 + (int)Math.Round(shift.X),
-                    bounds.Y1 + (int)Math.Round(shift.Y), bounds.Y2 + (int)Math.Round(shift.Y),
-                    bounds.Z1 + (int)Math.Round(shift.Z), bounds.Z2 + (int)Math.Round(shift.Z), bounds.T1, bounds.T2);
-                var newMesh = new Mesh
-                {
-                    Id = mesh.Id, Data = mesh.Data, Materials = mesh.Materials, Metadata = mesh.Metadata, Flags = mesh.Flags,
-                    Transformation = TriangleMeshIO.SerializeTransformToBytes(changed),
-                };
-                var command = new UpdateSurfaceCommand(document, id, mesh, bounds, newMesh, newBounds) { UseAnalysisStore = useAnalysis, PutIntoHistory = true };
-                document.executeCommand(command);
+                Update(document, useAnalysis, id, mesh, bounds, dialog.Transformation);
             }
+        }
+
+        /// <summary>Stores the surface's new transformation with its mesh, the bounds moved with the translation, as an undoable command.</summary>
+        internal static void Update(Document document, bool useAnalysis, long id, Mesh mesh, ObjectBounds bounds, Transformation changed)
+        {
+            Transformation old = TriangleMeshIO.DeserializeTransformFromBytes(mesh.Transformation);
+            Vector3 shift = changed.Translate - old.Translate;
+            var newBounds = new ObjectBounds(bounds.X1 + (int)Math.Round(shift.X), bounds.X2 + (int)Math.Round(shift.X),
+                bounds.Y1 + (int)Math.Round(shift.Y), bounds.Y2 + (int)Math.Round(shift.Y),
+                bounds.Z1 + (int)Math.Round(shift.Z), bounds.Z2 + (int)Math.Round(shift.Z), bounds.T1, bounds.T2);
+            var newMesh = new Mesh
+            {
+                Id = mesh.Id, Data = mesh.Data, Materials = mesh.Materials, Metadata = mesh.Metadata, Flags = mesh.Flags,
+                Transformation = TriangleMeshIO.SerializeTransformToBytes(changed),
+            };
+            var command = new UpdateSurfaceCommand(document, id, mesh, bounds, newMesh, newBounds) { UseAnalysisStore = useAnalysis, PutIntoHistory = true };
+            document.executeCommand(command);
         }
     }
 }
