@@ -18,5 +18,6 @@ public enum ObjectVisualization
     Geometry = Outline, // the ML palette's class styles: drawn from the object's geometries, as Outline is
     Default = Undefined,
     // The object style dialog's (082) choices: segmented voxels, contours, bounding boxes, or none stored.
-    SegmentedVoxel = Surface, Contours = Contour, BoundingBoxes = CentroidApproximated, None = Undefined
+    SegmentedVoxel = Surface, Contours = Contour, BoundingBoxes = CentroidApproximated, None = Undefined,
+    Line = 8, Cone = 9, Centriod = CentroidFixed, BoundingBox = CentroidApproximated, Area = Surface, Faces = Surface, SURFACE = Surface, Surface3D = Surface, Mesh = Surface, SimpleHead = Cone // the 3D modes of the 4D viewer (144): traces as lines or cones, objects as centroid, approximating box or surface
 }
