@@ -450,17 +450,6 @@ namespace calnera.eve
         public double Z { get; set; }
     }
 
-    public partial class DataPosition
-    {
-        public static readonly DataPosition Invalid = new DataPosition { Frame = -1, Plane = -1, X = -1, Y = -1 };
-
-        public object Image { get; set; }
-        public int Frame { get; set; }
-        public int Plane { get; set; }
-        public int X { get; set; }
-        public int Y { get; set; }
-    }
-
     public partial class ProgressChangedEventArgs
     {
         public ProgressChangeType ChangeType { get; set; }

@@ -204,10 +204,6 @@ namespace calnera.eve
     {
     }
 
-    public partial class DataPosition
-    {
-    }
-
     public partial class PerformanceSettings
     {
     }

@@ -47,7 +47,7 @@ namespace Eve.Tests
             var info = new ViewModelInfo
             {
                 Minimums = new Dictionary<uint, float> { { 0, 100 } },
-                CurrentView = bounds, Location = new Point(4, 6), Plane = 3, FirstPlane = 0, LastPlane = 7, Is3D = true,
+                CurrentView = bounds, ScopeView = bounds, Location = new Point(4, 6), Plane = 3, FirstPlane = 0, LastPlane = 7, Is3D = true,
             };
             var job = new ObjectCreationJob(document.ImageContainer.DefaultImage, info, document);
 

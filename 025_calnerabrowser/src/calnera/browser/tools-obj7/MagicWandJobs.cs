@@ -83,7 +83,7 @@ namespace calnera.visionui
     public abstract class MagicWandJob : Job
     {
         private readonly IImage5D m_scope;
-        private List<Geometry> m_polylines;
+        protected List<Geometry> m_polylines;
 
         protected MagicWandJob(IImage5D scope, ViewModelInfo info)
         {
@@ -120,6 +120,8 @@ namespace calnera.visionui
             }
 
             double seedValue = values[Info.Plane - first][(seed.Y - view.Y) * w + seed.X - view.X];
+            if (!Accepts(seedValue, seedValue))
+                return JobResult.Error;
             bool[][] region = Grow(values, w, h, (seed.X - view.X, seed.Y - view.Y, Info.Plane - first), v => Accepts(v, seedValue));
             m_polylines = new List<Geometry>();
             for (int p = 0; p < planes; p++)
@@ -135,7 +137,12 @@ namespace calnera.visionui
 
         private bool Accepts(double value, double seedValue)
         {
+            // a pixel no channel lifts to its minimum is never in; without a tolerance, every other one is
             double tolerance = Info.ToleranceThreshold;
+            if (value < 0)
+                return false;
+            if (tolerance <= 0)
+                return true;
             switch (Info.ThresholdLimits)
             {
                 case AbstractSpotCreationTool.ThresholdLimit.ShowLowerLimit:
@@ -252,7 +259,7 @@ namespace calnera.visionui
     }
 
     /// <summary>The magic wand's preview of the region under the mouse (on the current plane).</summary>
-    public class PreviewCreationJob : MagicWandJob
+    public partial class PreviewCreationJob : MagicWandJob
     {
         public static readonly object Family = new object();
 
