@@ -9,22 +9,12 @@ namespace calnera.browser.drawing
     {
         protected override void fillShape(Graphics graphics, Rectangle clipRectangle)
         {
-            Rectangle r = Bounds;
-            if (r.Width > 0 && r.Height > 0)
-            {
-                using (Brush brush = createBrush())
-                    graphics.FillEllipse(brush, r);
-            }
+            fillBounds((brush, r) => graphics.FillEllipse(brush, r));
         }
 
         protected override void outlineShape(Graphics graphics, Rectangle clipRectangle)
         {
-            Rectangle r = Bounds;
-            if (r.Width > 0 && r.Height > 0)
-            {
-                using (Pen pen = createPen())
-                    graphics.DrawEllipse(pen, r);
-            }
+            outlineBounds((pen, r) => graphics.DrawEllipse(pen, r));
         }
     }
 
@@ -41,22 +31,12 @@ namespace calnera.browser.drawing
 
         protected override void fillShape(Graphics graphics, Rectangle clipRectangle)
         {
-            Rectangle r = Bounds;
-            if (r.Width > 0 && r.Height > 0)
-            {
-                using (Brush brush = createBrush())
-                    graphics.FillEllipse(brush, r);
-            }
+            fillBounds((brush, r) => graphics.FillEllipse(brush, r));
         }
 
         protected override void outlineShape(Graphics graphics, Rectangle clipRectangle)
         {
-            Rectangle r = Bounds;
-            if (r.Width > 0 && r.Height > 0)
-            {
-                using (Pen pen = createPen())
-                    graphics.DrawEllipse(pen, r);
-            }
+            outlineBounds((pen, r) => graphics.DrawEllipse(pen, r));
         }
     }
 

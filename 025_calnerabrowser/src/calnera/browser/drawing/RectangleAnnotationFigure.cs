@@ -61,22 +61,12 @@ namespace calnera.browser.drawing
 
         protected override void fillShape(Graphics graphics, Rectangle clipRectangle)
         {
-            Rectangle r = Bounds;
-            if (r.Width > 0 && r.Height > 0)
-            {
-                using (Brush brush = createBrush())
-                    graphics.FillRectangle(brush, r);
-            }
+            fillBounds((brush, r) => graphics.FillRectangle(brush, r));
         }
 
         protected override void outlineShape(Graphics graphics, Rectangle clipRectangle)
         {
-            Rectangle r = Bounds;
-            if (r.Width > 0 && r.Height > 0)
-            {
-                using (Pen pen = createPen())
-                    graphics.DrawRectangle(pen, r.X, r.Y, r.Width - 1, r.Height - 1);
-            }
+            outlineBounds((pen, r) => graphics.DrawRectangle(pen, r.X, r.Y, r.Width - 1, r.Height - 1));
             DrawText(graphics);
         }
     }

@@ -163,6 +163,28 @@ namespace calnera.browser.drawing
                 outlineShape(graphics, clipRectangle);
         }
 
+        /// <summary>Hands the shape's brush and its bounds to the fill call (nothing for empty bounds).</summary>
+        protected void fillBounds(System.Action<Brush, Rectangle> fill)
+        {
+            Rectangle r = Bounds;
+            if (r.Width > 0 && r.Height > 0)
+            {
+                using (Brush brush = createBrush())
+                    fill(brush, r);
+            }
+        }
+
+        /// <summary>Hands the shape's pen and its bounds to the drawing call (nothing for empty bounds).</summary>
+        protected void outlineBounds(System.Action<Pen, Rectangle> draw)
+        {
+            Rectangle r = Bounds;
+            if (r.Width > 0 && r.Height > 0)
+            {
+                using (Pen pen = createPen())
+                    draw(pen, r);
+            }
+        }
+
         protected abstract void fillShape(Graphics graphics, Rectangle clipRectangle);
 
         protected abstract void outlineShape(Graphics graphics, Rectangle clipRectangle);
