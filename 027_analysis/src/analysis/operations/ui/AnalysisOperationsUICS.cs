@@ -55,7 +55,7 @@ namespace analysis.operations.ui
 
             // The aggregation panel is registered only when the license validates that feature;
             // otherwise the operation has no settings UI.
-            if (LicenseHelper.TryValidateFeature(Feature.Aggregation))
+            if (LicenseHelper.TryValidateFeature(FeatureIdentifiers.ObjectAggregation))
             {
                 registry.registerOperationSettings(new AggregateFeaturesDescriptor());
             }

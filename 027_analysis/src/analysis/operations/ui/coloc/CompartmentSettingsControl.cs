@@ -340,7 +340,7 @@ namespace analysis.operations.ui.coloc
         void ISettingsControl.InitializeOperation()
         {
             // Each entry is a group of object tags, and only the first tag of a group is used.
-            var objectTags = m_operation.GetPrimaryInputPort().FindOperationObjectTags().ToArray();
+            var objectTags = StorageFactory.FindOperationObjectTags(m_operation.GetPrimaryInputPort()).ToArray();
             if (!objectTags.Any())
                 return;
 
@@ -364,8 +364,8 @@ namespace analysis.operations.ui.coloc
         {
         }
 
-        public OutputVisualization OutputControlVisualization => OutputVisualization.Dialog;
-        public OutputVisualization OutputDialogVisualization => OutputVisualization.Dislpay;
+        public OutputVisualization OutputControlVisualization => OutputVisualization.ActiveOnly;
+        public OutputVisualization OutputDialogVisualization => OutputVisualization.All;
         public string AdditionalInformationAboutOutputs => "Additional outputs can be defined separately for each input.";
 
         #endregion

@@ -92,6 +92,17 @@ namespace analysis.operations.ui.coloc {
             ActionManager.runActionWithLogging("objectstoreui.actions.CreateCountFeature", ViewerManager.getActiveViewerContext(), featureParameter, "analysis_ui");
         }
 
+        private void NewStatisticsFeature_Execute(object parameter) {
+            if (m_experiment == null) {
+                return;
+            }
+
+            // As the count feature: a group statistics feature over the objects with the output's
+            // tag; the feature itself is chosen in the feature editor the action opens.
+            var featureParameter = new GroupStatisticsFeatureParameter() { Subgroups = true, Tag = this.OutputName };
+            ActionManager.runActionWithLogging("objectstoreui.actions.CreateGroupFeature", ViewerManager.getActiveViewerContext(), featureParameter, "analysis_ui");
+        }
+
         private void Reset_Execute(object parameter) {
             OutputName = OriginalOutputName;
         }

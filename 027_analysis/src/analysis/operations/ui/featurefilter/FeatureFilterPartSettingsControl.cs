@@ -297,6 +297,26 @@ namespace analysis.operations.ui.featurefilter
             InvokeEvent(RemoveClicked);
         }
 
+        /// <summary>
+        /// Lets the user pick the numeric feature value of the first operand, or of the
+        /// denominator in ratio mode.
+        /// </summary>
+        private void SelectFeature(bool firstOperand)
+        {
+            if (m_filterPart == null) return;
+            using var dialog = new calnera.objectstoreui.features.SingleFeatureSelectionDialog();
+            dialog.StartPosition = FormStartPosition.CenterParent;
+            dialog.FeatureTreeView.Initialize(null, (descr, index) => descr.GetValueType(index).IsNumeric());
+            if (dialog.ShowDialog(this) != DialogResult.OK || !(dialog.FeatureTreeView.GetSelectedItem() is { } item)) return;
+
+            var operand = new FeatureFilterOperand(item.Feature, item.ValueIndex);
+            if (firstOperand) m_filterPart.Feature1 = operand; else m_filterPart.Feature2 = operand;
+            m_initializing = true;
+            UpdateTextBoxesAfterFeatureChanged();
+            m_initializing = false;
+            InvokeEvent(FilterPartChanged);
+        }
+
         private void m_featureComboBox_Clicked(object sender, EventArgs e)
         {
             SelectFeature(true);

@@ -77,7 +77,7 @@ namespace analysis.operations.ui.generic
         public override void InitializeOperation()
         {
             SettingsControlGeneralInitializations.ConnectInputPort(base.Operation.InputPorts[0], 1, 0);
-            SettingsControlGeneralInitializations.UpdateObjectColorSettings(base.Operation.Adapter, ColorMode.Object);
+            SettingsControlGeneralInitializations.UpdateObjectColorSettings(base.Operation.Adapter, ColorMode.ORIGINAL);
         }
 
         private static readonly OptionItem<int>[] TypeItems = new[]
@@ -238,6 +238,20 @@ namespace analysis.operations.ui.generic
             }
         }
 
+        /// <summary>
+        /// Lets the user pick the numeric feature value the objects are grouped by.
+        /// </summary>
+        private void OpenSelectFeaturesDialog()
+        {
+            using var dialog = new calnera.objectstoreui.features.SingleFeatureSelectionDialog();
+            dialog.StartPosition = FormStartPosition.CenterParent;
+            dialog.FeatureTreeView.Initialize(null, (descr, index) => descr.GetValueType(index).IsNumeric());
+            if (dialog.ShowDialog() == DialogResult.OK && dialog.FeatureTreeView.GetSelectedItem() is { } item)
+            {
+                base.Operation.Feature = new FeatureValueReference(item.Feature.Id, item.ValueIndex);
+            }
+        }
+
         public int ContextHelpId => base.Operation?.Descriptor.HelpId ?? 0;
 
         private void CreateGroups_Click()
@@ -279,7 +293,7 @@ namespace analysis.operations.ui.generic
             }
             catch (Exception e)
             {
-                Microsoft.Extensions.Logging.Log4NetCompatibility.Error(Microsoft.Extensions.Logging.LogManager.GetLogger(typeof(GroupByFeatureControl)), "Error initializing groups", e);
+                Microsoft.Extensions.Logging.Log4NetCompatibility.Error(Microsoft.Extensions.Logging.LogManager.GetLogger(typeof(GroupByFeatureViewModel)), "Error initializing groups", e);
             }
         }
 

@@ -69,7 +69,7 @@ namespace analysis.operations.ui.segment
 				// Writes only when the value actually differs, so pushing the same value back from
 				// OperationChanged does not write the operation again.
 				if (MaxDistanceAsUnitSetting != value)
-					Operation.MaxDistance = calnera.units.Length.Meters(value.ToType(UnitType.Micrometers).AsUnitValue().NumericBaseValue);
+					Operation.MaxDistance = calnera.units.Length.Meters(value.ToType(UnitType.Diameter).AsUnitValue().NumericBaseValue);
 			}
 		}
 
@@ -110,8 +110,8 @@ namespace analysis.operations.ui.segment
 		public override void InitializeOperation()
 		{
 			var input = Operation.InputPorts[0];
-			input.ConnectInputPort(1, 0);
-			Operation.Adapter.UpdateObjectColorSettings(ColorMode.ChannelColor);
+			SettingsControlGeneralInitializations.ConnectInputPort(input, 1, 0);
+			SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.CUSTOM);
 
 			if (Experiment.SourceScope != null)
 			{
@@ -433,8 +433,7 @@ namespace analysis.operations.ui.segment
 				{
 					ActionBasedToolModelFactory.CreateOpenDialogTool(
 						OpenSimilarityFeaturesDialog,
-						Tracking_Weighting_Description,
-						isActionActive: true)
+						Tracking_Weighting_Description)
 				}
 			};
 
@@ -621,12 +620,12 @@ namespace analysis.operations.ui.segment
 				new()
 				{
 					Name = ResolveCentroidName(CentroidFeatureIds[0], Tracking_Centroid_BoundingBox),
-					Value = CentroidStyle.BoundingBox,
+					Value = CentroidStyle.Bounds,
 				},
 				new()
 				{
 					Name = ResolveCentroidName(CentroidFeatureIds[1], Tracking_Centroid_Geometry),
-					Value = CentroidStyle.Geometry,
+					Value = CentroidStyle.Geometric,
 				}
 			};
 
@@ -653,8 +652,8 @@ namespace analysis.operations.ui.segment
 			// channels gives min(3, 7) = 3.
 			var selectedIndex = Operation.Centroid switch
 			{
-				CentroidStyle.BoundingBox => 0,
-				CentroidStyle.Geometry => 1,
+				CentroidStyle.Bounds => 0,
+				CentroidStyle.Geometric => 1,
 				_ => System.Math.Min(m_centroidOptions.Length - 1, 2 + Operation.Channel)
 			};
 

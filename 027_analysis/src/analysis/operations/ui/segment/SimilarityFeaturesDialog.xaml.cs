@@ -84,11 +84,11 @@ partial class SimilarityFeaturesDialogModel : INotifyPropertyChanged
         m_features = new StringPropertyModel
         {
             Id = "Features",
-            Name = ResourceStrings.Tracking_Features_Name,
-            Description = ResourceStrings.Tracking_Features_Description,
+            Name = ResourceStrings.Tracking_Weighting_Name,
+            Description = ResourceStrings.Tracking_Weighting_Description,
             IsReadOnly = true,
             ValueAsString = GetSelectedFeaturesText(SimilarityFeatures),
-            Tools = [ActionBasedToolModelFactory.CreateOpenDialogTool(OpenSelectFeaturesDialog, ResourceStrings.Tracking_Features_Description)]
+            Tools = [ActionBasedToolModelFactory.CreateOpenDialogTool(OpenSelectFeaturesDialog, ResourceStrings.Tracking_Weighting_Description)]
         };
     }
 
@@ -112,6 +112,25 @@ partial class SimilarityFeaturesDialogModel : INotifyPropertyChanged
         // single-entry branch above dereferences features[0] directly.
         var missing = features.Count(f => FeatureRegistry.Instance.GetFeatureDescriptor(f?.FeatureId) is null);
         return missing > 0 ? string.Format(ResourceStrings.Tracking_Weighting_MultipleFeaturesWithMissing, missing) : ResourceStrings.Tracking_Weighting_MultipleFeatures;
+    }
+
+    /// <summary>
+    /// Lets the user choose the features objects are compared by. Features kept keep their
+    /// deviation and weight; new ones start with 100 % relative deviation and weight 1.
+    /// </summary>
+    private void OpenSelectFeaturesDialog()
+    {
+        using var dialog = new calnera.objectstoreui.features.MultiFeatureSelectionDialog();
+        dialog.FeatureTreeView.Initialize(new calnera.objectstoreui.features.FeatureTreeViewFilter() { ScopeDescription = m_experiment?.GetResultStorageScopeDescription() });
+        dialog.FeatureTreeView.AddSelection(SimilarityFeatures);
+        if (calnera.BrowserUI.WindowManager.showDialog(dialog) != System.Windows.Forms.DialogResult.OK)
+            return;
+
+        SimilarityFeatures = dialog.FeatureTreeView.GetSelection()
+            .Select(s => SimilarityFeatures.FirstOrDefault(f => f.FeatureId == s.FeatureId && f.ValueIndex == s.ValueIndex)
+                ?? new SimilarityFeatureReference(s.FeatureId, s.ValueIndex, 100, true, 1))
+            .ToList();
+        SimilarityFeaturesChanged();
     }
 
     private void SimilarityFeaturesChanged()
