@@ -17,6 +17,7 @@ using calnera.machinelearning.core.oc;
 // using imagecore.utilities;
 using TeltaTec.Resources;
 using BrowserControls;
+using MessageBox = System.Windows.Forms.MessageBox;
 
 namespace calnera.analysis.ui.classifier
 {

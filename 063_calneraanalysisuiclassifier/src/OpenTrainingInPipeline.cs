@@ -133,7 +133,7 @@ namespace calnera.analysis.ui.classifier
 
         private OperationAdapter GetOperation(string id)
         {
-            return new OperationAdapter(AnalysisExtensionRegistry.GetOperationDescriptor(id) );
+            return new OperationAdapter(AnalysisCore.AnalysisExtensionRegistry.GetOperationDescriptor(id) );
         }
 
         private void PreparePipeline(OperationAdapter[] operationAdapters)

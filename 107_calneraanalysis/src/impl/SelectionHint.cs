@@ -15,6 +15,10 @@ namespace calnera.analysis.impl
 
         CurrentImageSet = 3,
 
-        Custom = 5
+        Custom = 5,
+
+        Slice = CurrentPlane, // alias
+
+        Volume = CurrentTimePoint // alias: the whole z-stack of the current time point
     }
 }

@@ -12,6 +12,10 @@ namespace imagecore.metadata
 		Value = 1,
 		Tags = 2,
 		Region = 4,
-		All = 7
+		All = 7,
+		/// <summary>
+		/// Parts of an entry without its region (value and tags).
+		/// </summary>
+		Global = Value | Tags
 	}
 }

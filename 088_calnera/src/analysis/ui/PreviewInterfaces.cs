@@ -108,6 +108,7 @@ namespace calnera.analysis.ui
         Inactive,
         Active,
         Standby,
+        None = Inactive, // alias used by controls without a preview
     }
 
     // Determines if there is an output to be previewed
@@ -117,6 +118,7 @@ namespace calnera.analysis.ui
         PrimaryOnly, // Output of the primary port can be previewed
         ActiveOnly, // Output of the settings output control can be previewed
         All, // All outputs can be previewed
+        Hidden = None, // alias: output cannot be previewed
     }
 
     /// <summary>
