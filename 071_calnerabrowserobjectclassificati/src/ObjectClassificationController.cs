@@ -35,6 +35,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Vision.Wpf.Controls;
 using BrowserControls;
+using MessageBox = System.Windows.MessageBox;
 
 namespace calnera.browser.objectclassification
 {

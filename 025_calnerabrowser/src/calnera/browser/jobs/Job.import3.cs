@@ -3,7 +3,7 @@ namespace calnera.browser.jobs
     public abstract partial class Job
     {
         /// <summary>Releases the document locks the job took, before it has ended.</summary>
-        protected void ReleaseDocumentLocks()
+        public void ReleaseDocumentLocks()
         {
             ReleaseDocumentLocks(this);
         }
