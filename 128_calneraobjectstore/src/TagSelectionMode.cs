@@ -16,5 +16,6 @@ public enum TagSelectionMode
     AndTag = AllTags,
     NoTag = ObjectsWithoutTag,
     NoTags = ObjectsWithoutTag,
-    MatchAny = AnyTag, MatchAll = AllTags // the names of the object style filters (082)
+    MatchAny = AnyTag, MatchAll = AllTags, // the names of the object style filters (082)
+    Single = AnyTag, // objects carrying one of the given tags (the training export of 006)
 }
