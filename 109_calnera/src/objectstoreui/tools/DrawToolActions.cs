@@ -7,7 +7,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using static ObjectStore.Features.Export.AlgorithmSettingsTransferClasses;
+// using static ObjectStore.Features.Export.AlgorithmSettingsTransferClasses; // a class this code base lacks; nothing of it is used
 using Point = System.Drawing.Point;
 using Rectangle = System.Drawing.Rectangle;
 using Size = System.Drawing.Size;

@@ -11,7 +11,7 @@ using calnera.objectstore.figures;
 using calnera.objectstore.regionmask;
 using calnera.objectstoreui.preferences;
 
-using static calnera.objectstore.geometry.FigureObjectsExtensions;
+// using static calnera.objectstore.geometry.FigureObjectsExtensions; // a class this code base lacks; nothing of it is used
 using static calnera.objectstore.regionmask.RegionMaskOperations;
 
 namespace calnera.objectstoreui.tools {

@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using calnera.objectstore;
 using calnera.shareui.tools.actions;
 using BrowserControls;
-using static calnera.objectstore.geometry.GeometryObjectsExtensions;
+// using static calnera.objectstore.geometry.GeometryObjectsExtensions; // a class this code base lacks; nothing of it is used
 
 namespace calnera.objectstoreui.tools {
     /// <summary>
