@@ -8,5 +8,7 @@ public enum AdvancedObjectModification
     Erosion = 3,
     Closing = 4,
     Opening = 5,
-    Skeleton = 6
+    Skeleton = 6,
+    // The names of the Advanced Object Modification dialog's choices.
+    DilateObjects = Dilation, ErodeObjects = Erosion, CloseObjects = Closing, OpenObjects = Opening, ExtractSkeleton = Skeleton
 }

@@ -513,7 +513,7 @@ namespace calnera.objectstore.regionmask
 			return Union(mask, what);
 		}
 
-		public static RegionMask[] GetInclusions(RegionMask mask, long? minimumInclusionSize = null, long? maximumInclusionSize = null)
+		public static RegionMask[] GetInclusions(this RegionMask mask, long? minimumInclusionSize = null, long? maximumInclusionSize = null)
 		{
 			RegionMask[] array = ExtractConnectedComponents(Invert(mask, new Bounds2D(mask.Bounds.X1 - 1, mask.Bounds.Y1 - 1, mask.Bounds.X2 + 1, mask.Bounds.Y2 + 1)), false);
 			if (minimumInclusionSize.HasValue || maximumInclusionSize.HasValue)

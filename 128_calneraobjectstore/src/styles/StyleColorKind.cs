@@ -25,6 +25,6 @@ public enum StyleColorKind
     TraceComponentBased = TraceComponent,
     TraceStructureBased = TraceStrucutre,
     SegmentBased = Child, TimeBased = TrackTime, FromSegmentationTimeTrack = TrackTime, RandomEachObject = Random, Distributed = Random, // the names of the object table and its plots (109)
-    Absolute = Simple,
+    Absolute = Simple, Static = Simple, // the draw tool: a class style with one set ARGB colour
     ConditionOnSelection = 11, ConditionOnSelectionAndPrimaryIntensity, ConditionSurface, ConditionSurfaceAndPrimaryIntensity // the conditional kinds the 4D viewer (144) draws with a bright box
 }

@@ -144,8 +144,8 @@ namespace calnera.objectstoreui.tools
                 var stackView = ViewerContext?.getStackViewModel();
                 // With no stack view the working plane and frame become 0 and the scope id becomes
                 // null.
-                m_model.WorkingPlane = stackView?.getPlane() ?? 0;
-                m_model.WorkingFrame = stackView?.getTick() ?? 0;
+                m_model.WorkingPlane = (int)(stackView?.getPlane() ?? 0);
+                m_model.WorkingFrame = (int)(stackView?.getTick() ?? 0);
                 m_model.WorkingScopeId = stackView?.getScope()?.Id;
             }
         }
@@ -879,7 +879,7 @@ namespace calnera.objectstoreui.tools
                 case ViewerContextChange.Document:
                     // Try save own changes
                     EditFinished();
-                    m_model.WorkingPlane = stackView?.getPlane() ?? 0;
+                    m_model.WorkingPlane = (int)(stackView?.getPlane() ?? 0);
                     break;
                 case ViewerContextChange.ViewPort:
                 case ViewerContextChange.PixelSize:
@@ -926,8 +926,8 @@ namespace calnera.objectstoreui.tools
                 case ViewerContextChange.Frame:
                 case ViewerContextChange.Scope:
                     m_model.WorkingScopeId = stackView?.getScope()?.Id;
-                    m_model.WorkingPlane = stackView?.getPlane() ?? 0;
-                    m_model.WorkingFrame = stackView?.getTick() ?? 0;
+                    m_model.WorkingPlane = (int)(stackView?.getPlane() ?? 0);
+                    m_model.WorkingFrame = (int)(stackView?.getTick() ?? 0);
                     break;
             }
 

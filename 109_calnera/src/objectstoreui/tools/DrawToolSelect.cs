@@ -76,7 +76,7 @@ namespace calnera.objectstoreui.tools
 
 			if (!m_selectModeEnabled) return;
 
-			if ((m_model.Function != DrawToolModel.Functions.None) && (e.Button == MouseButtons.None))
+			if ((m_model.Function != FunctionStyle.None) && (e.Button == MouseButtons.None))
 			{
 				if (FindFigure(e.Location) != null)
 				{
@@ -141,7 +141,7 @@ namespace calnera.objectstoreui.tools
 					{
 						m_feedbackLayer?.update();
 					}
-					else if ((m_model.Function == DrawToolModel.Functions.None) || (!m_model.IsDirty))
+					else if ((m_model.Function == FunctionStyle.None) || (!m_model.IsDirty))
 					{
 						ObjectFigure? objectFigure = FindObjectFigure(e.Location);
 						if (objectFigure != null)

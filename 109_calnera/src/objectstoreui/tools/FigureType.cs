@@ -18,6 +18,10 @@ namespace calnera.objectstoreui.tools
         /// <summary>
         /// Result, not editable
         /// </summary>
-        Calculated
+        Calculated,
+        /// <summary>
+        /// Image template drawn under the figures, never edited
+        /// </summary>
+        BufferImage
     }
 }

@@ -23,6 +23,8 @@ namespace calnera.objectstoreui.tools
         /// <summary>
         /// Edit multiple objects
         /// </summary>
-        EditMultiple
+        EditMultiple,
+        // The draw tool's names: Edit is editing one object without an active app, ErrorUnset no function chosen yet.
+        Edit = EditSingle, ErrorUnset = None
     }
 }

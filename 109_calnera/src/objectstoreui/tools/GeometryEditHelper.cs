@@ -165,7 +165,7 @@ namespace calnera.objectstoreui.tools
 				});
 
 				// Holes are filled unless allowHoles is set.
-				var interpolator = new GeometriesInterpolator(interpolationInput, fillHoles: !allowHoles);
+				var interpolator = new GeometriesInterpolator(interpolationInput, fillInclusions: !allowHoles);
 				var interpolated = interpolator.InterpolatePlane(plane, CancellationToken.None);
 
 				// Interpolated outlines carry the new-object id instead of a real one. ToArray

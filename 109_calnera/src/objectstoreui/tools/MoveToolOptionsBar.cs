@@ -53,11 +53,11 @@ namespace calnera.objectstoreui.tools
             InitializeComponent();
 
             m_pickButton.Image = new BrowserControls.MultiresolutionImage(
-                Images.copy_icon_16).GetImageScaled(m_toolStrip.ImageScalingSize);
+                Images.copy_icon_16).GetImage(m_toolStrip.ImageScalingSize);
             m_dropButton.Image = new BrowserControls.MultiresolutionImage(
-                Images.move_icon_16).GetImageScaled(m_toolStrip.ImageScalingSize);
+                Images.move_icon_16).GetImage(m_toolStrip.ImageScalingSize);
             m_dropCopyButton.Image = new BrowserControls.MultiresolutionImage(
-                Images.paste_icon_16).GetImageScaled(m_toolStrip.ImageScalingSize);
+                Images.paste_icon_16).GetImage(m_toolStrip.ImageScalingSize);
         }
 
         public MoveToolModel Model

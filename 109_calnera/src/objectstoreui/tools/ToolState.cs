@@ -36,6 +36,8 @@ namespace calnera.objectstoreui.tools
         /// <summary>
         /// Tool is in error state, typically cancel is the best option
         /// </summary>
-        Error
+        Error,
+        // The SAM draw mode's name for "setup needed again" (set up first, reset, or after a failed encoder run).
+        ErrorUnset = SetupNeeded
     }
 }

@@ -21,7 +21,7 @@ namespace calnera.browser.drawing
     /// Figures drawn one above the other, in the order they were added. The layer gathers the
     /// areas its figures invalidate; update() raises one Repaint for all of them and clears them.
     /// </summary>
-    public class Layer : CompoundFigure
+    public partial class Layer : CompoundFigure
     {
         private readonly object m_sync = new object();
         private readonly List<Figure> m_figures = new List<Figure>();

@@ -1,0 +1,17 @@
+using System.Windows.Forms;
+
+namespace calnera.objectstoreui.tools
+{
+    /// <summary>The modifier keys that change what the draw tools do, and whether they are held now.</summary>
+    internal static class ModifierKeys
+    {
+        /// <summary>Held while the mouse wheel turns: the brush grows or shrinks instead of the view zooming.</summary>
+        public const Keys BrushSize = Keys.Control;
+
+        /// <summary>True while all the given modifiers are held.</summary>
+        public static bool IsKeyPressed(Keys modifiers)
+        {
+            return (Control.ModifierKeys & modifiers) == modifiers;
+        }
+    }
+}
