@@ -24,6 +24,7 @@ namespace calnera.objectstore
         // The names the feature descriptors use for the parts above.
         Nothing          = None,
         Geometries       = Geometry,
+        Geometric        = Geometry, // the draw tool (109): the parts its region masks are read from
         RegionMask       = Geometry,
         Shape            = Geometry,
         Volume           = Geometry,

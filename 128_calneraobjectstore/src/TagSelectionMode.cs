@@ -16,5 +16,7 @@ public enum TagSelectionMode
     AndTag = AllTags,
     NoTag = ObjectsWithoutTag,
     NoTags = ObjectsWithoutTag,
-    MatchAny = AnyTag, MatchAll = AllTags // the names of the object style filters (082)
+    MatchAny = AnyTag, MatchAll = AllTags, // the names of the object style filters (082)
+    AndTags = AllTags, // the draw tool (109)
+    ObjectContainsAllSelectedTags = AllTags, ObjectContainsAnyOfTheSelectedTags = AnyTag // the trace tool (086)
 }
