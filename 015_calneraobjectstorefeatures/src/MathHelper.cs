@@ -296,7 +296,7 @@ public static class MathHelper
     /// Caller dimensions are merged with built-in constants; ToDictionary throws on a duplicate
     /// key, so a caller dimension named PI, e or g is rejected.
     /// </summary>
-    public static Dimensions? GetDimensions(Expression expression, Dictionary<string, Dimensions>? parameterDimensions = null)
+    public static Dimensions? GetDimensions(this Expression expression, Dictionary<string, Dimensions>? parameterDimensions = null)
     {
         var expressionUnitVisitor = new ExpressionUnitVisitor
         {

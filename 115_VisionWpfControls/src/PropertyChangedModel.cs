@@ -47,5 +47,6 @@ namespace Vision.Wpf.Controls {
 			}
 			return result;
 		}
+		protected bool SetProperty<T> (ref T backingField, T value, System.Action onChanged, [CallerMemberName] string propertyName = "") { if (!SetProperty(ref backingField, value, propertyName)) return false; onChanged?.Invoke(); return true; } // as above, then runs onChanged (e.g. validation) after a change
 	}
 }
