@@ -5,6 +5,7 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
+using Vision.Wpf.Controls; // RelayCommand
 
 namespace calnera.objectstoreui.palette
 {
