@@ -18,4 +18,6 @@ public enum TagSelectionMode
     NoTags = ObjectsWithoutTag,
     MatchAny = AnyTag, MatchAll = AllTags, // the names of the object style filters (082)
     Single = AnyTag, // objects carrying one of the given tags (the training export of 006)
+    AndTags = AllTags, // the draw tool (109)
+    ObjectContainsAllSelectedTags = AllTags, ObjectContainsAnyOfTheSelectedTags = AnyTag // the trace tool (086)
 }
