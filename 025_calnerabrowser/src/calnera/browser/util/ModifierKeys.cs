@@ -1,9 +1,9 @@
 using System.Windows.Forms;
 
-namespace calnera.objectstoreui.tools
+namespace calnera.browser.util
 {
-    /// <summary>The modifier keys that change what the draw tools do, and whether they are held now.</summary>
-    internal static class ModifierKeys
+    /// <summary>The modifier keys that change what a viewer's tools do (2D draw tools, 4D selection), and whether they are held now.</summary>
+    public static class ModifierKeys
     {
         /// <summary>Held while the mouse wheel turns: the brush grows or shrinks instead of the view zooming.</summary>
         public const Keys BrushSize = Keys.Control;
