@@ -12,7 +12,7 @@ using Xunit;
 
 namespace MachineLearning.Tests
 {
-    // The classifier analysis UI plug-in (063) as the program loads it: its action that opens a
+    // The classifier analysis UI plug-in (063) as the program loads it (beside 071's training panel action): its action that opens a
     // training in a pipeline, and the settings control it registers for the object classification
     // operation.
     [Collection("Browser")]
@@ -43,6 +43,10 @@ namespace MachineLearning.Tests
             UIContributionInfo open = BrowserUI.ActionManager.getAction("analysisImageFilterUi.OpenTrainingInPipeline");
             Assert.NotNull(open);
             Assert.False(BrowserUI.ActionManager.isEnabled(open, null));
+            // The object classification plug-in (071) offers its training panel only where objects can be written.
+            UIContributionInfo panel = BrowserUI.ActionManager.getAction("ml.oc.actions.ShowTrainingPanel");
+            Assert.NotNull(panel);
+            Assert.False(BrowserUI.ActionManager.isEnabled(panel, null));
 
             var scope = new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 32, 32));
             Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
