@@ -64,17 +64,29 @@ namespace Eve.Tests
             var first = new Keyframe { Bookmark = At(0, 1), DurationSeconds = 1 };
             var second = new Keyframe { Bookmark = At(1, 4), DurationSeconds = 1, StartTime = TimeSpan.FromSeconds(1) };
             var settings = new MovieExportSettings { Filename = movie, Framerate = 5 };
+            // The job runs inside the program: it reads the 4D viewer's preferences of the started host.
+            string preferences = Path.Combine(Path.GetTempPath(), "eve-movie-" + Guid.NewGuid().ToString("N") + ".xml");
+            var launcher = new calneraPro.CalneraLauncher();
+            launcher.StartHost(new calnera.vision.launcher.StartupEventArgs { CanStart = true, Settings = preferences, DisabledPlugins = new[] { "Eve.Tests" } },
+                AppDomain.CurrentDomain.BaseDirectory);
+            try
+            {
+                var job = new MovieExportJob();
+                job.InitKeyframes(new[] { first }, settings, null, false);
+                Assert.Equal(JobResult.Failed, job.run(new NullProgressMonitor()));
 
-            var job = new MovieExportJob();
-            job.InitKeyframes(new[] { first }, settings, null, false);
-            Assert.Equal(JobResult.Failed, job.run(new NullProgressMonitor()));
-
-            job = new MovieExportJob();
-            job.InitEveCore(new calnera.eve.model.EveModel(), null);
-            job.InitKeyframes(new[] { first, second }, settings, null, false);
-            // H.264 needs Windows Media Foundation: the encoder refuses before a frame is rendered.
-            Assert.Equal(JobResult.Failed, job.run(new NullProgressMonitor()));
-            Assert.False(File.Exists(movie));
+                job = new MovieExportJob();
+                job.InitEveCore(new calnera.eve.model.EveModel(), null);
+                job.InitKeyframes(new[] { first, second }, settings, null, false);
+                // H.264 needs Windows Media Foundation: the encoder refuses before a frame is rendered.
+                Assert.Equal(JobResult.Failed, job.run(new NullProgressMonitor()));
+                Assert.False(File.Exists(movie));
+            }
+            finally
+            {
+                launcher.Shutdown();
+                File.Delete(preferences);
+            }
         }
     }
 }
