@@ -11,6 +11,7 @@ namespace calnera.ImageAbstraction
 		Bilinear = 1,
 		Bicubic = 2,
 		Lanczos = 4,
+		Lanczos3 = Lanczos, // the SAM draw tool's (109) name: Lanczos of three lobes, the one there is
 		/// <summary>
 		/// Downsampling levels are separate bits from the interpolation methods at the low values.
 		/// </summary>

@@ -35,5 +35,6 @@ namespace calnera.ImageAbstraction
 		/// </summary>
 		ALPHA_MAX_INTENSITY = 1 << 10,
 		Mip = ALPHA_MAX_INTENSITY, // the 4D viewer's (144) name: alpha is the maximum intensity
+		Gray = BGRA, // the SAM draw tool's (109) name: the visible channels composed into BGRA pixels, whose third byte its encoder reads as red (SamUtil)
 	}
 }

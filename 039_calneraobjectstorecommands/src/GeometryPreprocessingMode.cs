@@ -12,6 +12,7 @@ namespace calnera.objectstore.commands
     {
         None = 0,
         Merge = 1,
-        MergeAndInterpolate = 2
+        MergeAndInterpolate = 2,
+        SharpOutlines = Merge, PreventSelfIntersections = MergeAndInterpolate, // the draw tool's (109) names: with interpolation prevented a plane's outlines are only merged, else also interpolated between the drawn planes
     }
 }

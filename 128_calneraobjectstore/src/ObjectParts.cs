@@ -59,6 +59,7 @@ namespace calnera.objectstore
         NativeData       = Scope,
         OpsLayers        = Scope,
         Info             = Scope | Bounds, // an object's info: its scope and its box
+        Glimpse          = Info, // the draw tool's (109) name for the quick look it lists a class's objects with (their ids) before it adds the geometry
         Primary          = Bounds,
         Object           = Bounds,
         Header           = Bounds,

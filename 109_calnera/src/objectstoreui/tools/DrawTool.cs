@@ -25,6 +25,7 @@ using calnera.visionui.tools;
 using calnera.objectstore.styles;
 using calnera.objectstore.styles.commands;
 using calnera.visionui;
+using Trace = System.Diagnostics.Trace;
 
 namespace calnera.objectstoreui.tools {
 
@@ -196,7 +197,7 @@ namespace calnera.objectstoreui.tools {
       // Refreshes the store selection from the view. CreateGeometryEditSupport and
       // GetObjectIdsForClass rely on this value being current.
       m_model.UseAnalysisStore = sview.ObjectSettings.UseAnalysis;
-      using (var cmd = m_viewerContext.getDocument().GetStore(m_model.UseAnalysisStore).CreateCommands())
+      using (var cmd = m_viewerContext.getDocument().GetObjectStoreFactory(m_model.UseAnalysisStore).CreateCommands())
       {
         var obj = cmd.GetObject(objectId) as SegmentObject;
         if (obj != null)
@@ -220,11 +221,11 @@ namespace calnera.objectstoreui.tools {
 
       var parts = ObjectParts.Glimpse;
       using (var store =
-        m_viewerContext.getDocument().GetStore(m_model.UseAnalysisStore).CreateStore())
+        m_viewerContext.getDocument().GetObjectStoreFactory(m_model.UseAnalysisStore).CreateStore())
       {
         // Restricted to the working frame only (T1 == T2), so an edit never loads geometry from
         // other time points.
-        var objects = GetSegments(store, image.GetScopeID(store), null, tags, parts,
+        var objects = GetSegments(store, store.GetScopeID(image), null, tags, parts,
                                   new SelectionBounds
                                   {
                                     T1 = m_model.WorkingFrame,
@@ -257,9 +258,9 @@ namespace calnera.objectstoreui.tools {
       // Geometric parts are required because the region masks are read from the geometries below.
       var parts = ObjectParts.Glimpse | ObjectParts.Geometric;
       using (var store =
-        m_viewerContext.getDocument().GetStore(m_model.UseAnalysisStore).CreateStore())
+        m_viewerContext.getDocument().GetObjectStoreFactory(m_model.UseAnalysisStore).CreateStore())
       {
-        var objects = GetSegments(store, image.GetScopeID(store), objectIds, null, parts,
+        var objects = GetSegments(store, store.GetScopeID(image), objectIds, null, parts,
           new SelectionBounds
           {
             T1 = m_model.WorkingFrame,
@@ -274,7 +275,7 @@ namespace calnera.objectstoreui.tools {
             // Every geometry is split into its connected components so that each component can be
             // edited as its own figure. Whether diagonal neighbours count as connected follows a
             // user preference.
-            var components = g.GetRegionMask().ExtractConnectedComponents(ObjectPreferences.DrawToolUseFullConnectivity);
+            var components = RegionMaskOperations.ExtractConnectedComponents(g.GetRegionMask(), ObjectPreferences.DrawToolUseFullConnectivity);
             foreach (var mask in components)
             {
               geomHelper.Add(obj.Id, plane, new RegionMaskGeometry(mask, plane));
@@ -900,12 +901,12 @@ namespace calnera.objectstoreui.tools {
       bool fallbackAvailable = false;
       try
       {
-        SamUtil.ResolveEncoderModelPath(SamModelType.VitB);
+        SamUtil.ResolveEncoderModelPath(SamModelType.VIT_B);
         fallbackAvailable = true;
       }
       catch (Exception)
       {
-        Trace.WriteLine($"SAM model {SamModelType.VitB} not found");
+        Trace.WriteLine($"SAM model {SamModelType.VIT_B} not found");
       }
 
       if (!available && !fallbackAvailable)
@@ -962,7 +963,7 @@ namespace calnera.objectstoreui.tools {
       {
         if (this.OptionsBar == null)
           return;
-        this.OptionsBar.RefreshActionItems();
+        this.OptionsBar.RefreshItems();
         if (m_model.Function == FunctionStyle.EditSingle)
         {
           var editTargetText = m_model.EditObjectName;

@@ -25,6 +25,7 @@ namespace calnera.objectstoreui.tools
         /// </summary>
         EditMultiple,
         // The draw tool's names: Edit is editing one object without an active app, ErrorUnset no function chosen yet.
-        Edit = EditSingle, ErrorUnset = None
+        Edit = EditSingle, ErrorUnset = None,
+        Shared = None, // the draw tool's name without an active app: nothing in edit, the next drawing makes a new object (Create)
     }
 }

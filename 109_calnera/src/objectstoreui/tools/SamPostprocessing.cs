@@ -19,5 +19,6 @@ namespace calnera.objectstoreui.tools
         /// Keep the largest part only
         /// </summary>
         LargestOnly,
+        Nothing = None, // the SAM draw tool's name for no postprocessing
     }
 }

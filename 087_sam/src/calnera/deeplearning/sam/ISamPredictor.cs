@@ -59,6 +59,7 @@ namespace calnera.deeplearning.sam
         /// The preferences' default model, the middle-sized VIT_L; declared after it so that the
         /// value still names the VIT_L model files.
         /// </summary>
-        Balanced = VIT_L
+        Balanced = VIT_L,
+        Lite = VIT_B, Normal = VIT_L, VitH = VIT_L, // the draw tool's (109) names: Lite the small model it falls back to, Normal (VitH in its model check) the large one it tries first; declared last so the values still name the VIT_B/VIT_L files
     }
 }
