@@ -1,0 +1,189 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using calnera;
+using calnera.browser;
+using calnera.browser.drawing;
+using calnera.deeplearning.sam;
+using calnera.ImageAbstraction;
+using calnera.ImageAbstraction.Sis;
+using calnera.objectstore;
+using calnera.objectstore.features;
+using calnera.objectstoreui.tools;
+using calnera.vision.launcher;
+using calneraPro;
+using Xunit;
+
+namespace ObjectStore.Tests
+{
+    /// <summary>Draw objects tool of the 2D viewer: shapes drawn in its modes become objects of the open document when applied.</summary>
+    [Collection("Documents")]
+    public class DrawToolTests : IDisposable
+    {
+        private readonly string m_file = Path.Combine(Path.GetTempPath(), "drawtool-" + Guid.NewGuid().ToString("N") + ".sis");
+        private readonly string m_preferencesFile = Path.Combine(Path.GetTempPath(), "drawtoolhost-" + Guid.NewGuid().ToString("N") + ".xml");
+        private readonly CalneraLauncher m_launcher = new CalneraLauncher();
+        private readonly Form m_mainWindow = new Form();
+        private TestViewerControl m_control;
+
+        /// <summary>A 2D viewer whose control passes the test's mouse and key input on.</summary>
+        private class TestViewerControl : Panel, ViewerControl
+        {
+            private readonly LayeredPane m_pane;
+            public TestViewerControl() { m_pane = new LayeredPane(this); }
+            public Control getControl() => this;
+            public Control getKeyControl() => this;
+            public Control getMouseControl() => this;
+            public object GetViewerSettings() => null;
+            public LayeredPane getLayeredPane() => m_pane;
+            public void Move(int x, int y, MouseButtons buttons) => OnMouseMove(new MouseEventArgs(buttons, 0, x, y, 0));
+            public void Down(int x, int y) => OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+            public void Up(int x, int y) => OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+            public void Key(Keys key)
+            {
+                OnKeyDown(new KeyEventArgs(key));
+                OnKeyUp(new KeyEventArgs(key));
+            }
+        }
+
+        private class TestViewerFactory : ViewerFactory
+        {
+            private readonly DrawToolTests m_test;
+            public TestViewerFactory(DrawToolTests test) { m_test = test; Id = ViewerManager.DefaultViewerId; }
+            public override ViewModel createViewModel(ViewModelEventHandler handler) => new StackViewModel(handler);
+            public override ViewerControl createViewerControl(ViewerContext viewerContext) => m_test.m_control = new TestViewerControl();
+        }
+
+        public DrawToolTests()
+        {
+            FeatureRegistry.Stop();
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile, EnabledPlugins = new[] { "calnera.objectstore.integration" } },
+                AppDomain.CurrentDomain.BaseDirectory);
+            Browser.DocumentHandler.ImageContainerFactory = stack => new SisImageContainer(stack);
+            m_mainWindow.CreateControl();
+            IntPtr handle = m_mainWindow.Handle;
+            BrowserUI.SetMainWindow(m_mainWindow);
+        }
+
+        public void Dispose()
+        {
+            BrowserUI.ToolManager.deactivateTool();
+            foreach (Viewer viewer in BrowserUI.ViewerManager.getViewers())
+                BrowserUI.ViewerManager.closeViewer(viewer);
+            foreach (var d in Browser.DocumentHandler.getOpenDocuments())
+                Browser.DocumentHandler.closeDocument(d);
+            m_mainWindow.Dispose();
+            m_launcher.Shutdown();
+            File.Delete(m_preferencesFile);
+            File.Delete(m_file);
+            File.Delete(Path.ChangeExtension(m_file, ".objects"));
+        }
+
+        private ViewerContext OpenViewer()
+        {
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt16, 1, 1, new Rectangle(0, 0, 64, 64));
+            Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+            BrowserUI.ViewerManager.ViewerFactoryRegistry.registerViewerFactory(new TestViewerFactory(this));
+            ViewerContext viewer = BrowserUI.ViewerManager.openViewer(document);
+            BrowserUI.ViewerManager.getViewer(viewer).getViewerControl();
+            viewer.setViewerBounds(new Rectangle(0, 0, 64, 64));
+            return viewer;
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition() && watch.ElapsedMilliseconds < 20000)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            }
+            Application.DoEvents();
+        }
+
+        private static StorageObject[] Objects(Document document)
+        {
+            using (var commands = document.GetObjectStoreFactory(false).CreateCommands())
+                return commands.GetObjects().ToArray();
+        }
+
+        [Fact]
+        public void PolygonDrawnAndAppliedBecomesAnObject_AndUndoRemovesIt()
+        {
+            ViewerContext viewer = OpenViewer();
+            Document document = viewer.getDocument();
+            var info = new DrawToolInfo();
+            var tool = new Tool(info, viewer);
+            Assert.True(info.onActivateTool(tool, false, null));
+            DrawTool drawTool = info.Find(viewer);
+
+            // P is the polygon mode's shortcut.
+            m_control.Key(Keys.P);
+            Assert.Equal(DrawToolMode.Polygon, drawTool.Model.Mode);
+
+            // A rectangular polygon dragged from (10,10) over (30,10) and (30,20) to (10,20).
+            m_control.Down(10, 10);
+            m_control.Move(30, 10, MouseButtons.Left);
+            m_control.Move(30, 20, MouseButtons.Left);
+            m_control.Move(10, 20, MouseButtons.Left);
+            m_control.Up(10, 20);
+            // A click beside the finished polygon hands it to the object being drawn.
+            m_control.Move(50, 50, MouseButtons.None);
+            m_control.Down(50, 50);
+            m_control.Up(50, 50);
+            Assert.True(drawTool.Model.IsDirty);
+            Assert.Empty(Objects(document));
+
+            ToolStripItem apply = drawTool.OptionsBar.ToolStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "Apply Changes");
+            WaitFor(() => apply.Enabled);
+            apply.PerformClick();
+
+            // The new object is made by a job.
+            WaitFor(() => Objects(document).Length > 0 && document.getCommandStack().canUndo());
+            StorageObject drawn = Assert.Single(Objects(document));
+            Assert.Equal(new[] { 10, 30, 10, 20 }, new[] { drawn.Bounds.X1, drawn.Bounds.X2, drawn.Bounds.Y1, drawn.Bounds.Y2 });
+            Assert.False(drawTool.Model.IsDirty);
+
+            Assert.True(document.getCommandStack().undo());
+            Assert.Empty(Objects(document));
+            info.onDeactivateTool(tool, false);
+        }
+
+        [Fact]
+        public void AiModeWithoutSamModelsSaysSoAndStaysWithTheBrush()
+        {
+            Assert.False(File.Exists(Path.Combine(SamUtil.ModelDirectory, "VIT_B_encoder.onnx")));
+            Assert.False(File.Exists(Path.Combine(SamUtil.ModelDirectory, "VIT_L_encoder.onnx")));
+            ViewerContext viewer = OpenViewer();
+            var info = new DrawToolInfo();
+            var tool = new Tool(info, viewer);
+            Assert.True(info.onActivateTool(tool, false, null));
+            DrawTool drawTool = info.Find(viewer);
+            m_control.Key(Keys.P);
+
+            // The missing models are reported in a message box, which the timer closes.
+            string message = null;
+            using (var timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != m_mainWindow && f.Modal);
+                    if (box == null)
+                        return;
+                    message = string.Join(" ", box.Controls.Cast<Control>().Select(c => c.Text).Concat(new[] { box.Text }));
+                    box.Close();
+                };
+                timer.Start();
+                // A is the AI-assisted (SAM) mode's shortcut.
+                m_control.Key(Keys.A);
+            }
+
+            Assert.Contains("Required models missing", message);
+            Assert.Equal(DrawToolMode.Brush, drawTool.Model.Mode);
+            info.onDeactivateTool(tool, false);
+        }
+    }
+}
