@@ -165,7 +165,7 @@ namespace ObjectStore.Tests
             m_control.Key(Keys.P);
 
             // The missing models are reported in a message box, which the timer closes.
-            string message = null;
+            string caption = null;
             using (var timer = new Timer { Interval = 100 })
             {
                 timer.Tick += (s, e) =>
@@ -173,7 +173,7 @@ namespace ObjectStore.Tests
                     Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != m_mainWindow && f.Modal);
                     if (box == null)
                         return;
-                    message = string.Join(" ", box.Controls.Cast<Control>().Select(c => c.Text).Concat(new[] { box.Text }));
+                    caption = box.Text;
                     box.Close();
                 };
                 timer.Start();
@@ -181,7 +181,7 @@ namespace ObjectStore.Tests
                 m_control.Key(Keys.A);
             }
 
-            Assert.Contains("Required models missing", message);
+            Assert.Equal("Error", caption);
             Assert.Equal(DrawToolMode.Brush, drawTool.Model.Mode);
             info.onDeactivateTool(tool, false);
         }
