@@ -2,6 +2,7 @@ using calnera.ImageAbstraction;
 using calnera.objectstore.features;
 using calnera.objectstore.geometry;
 using calnera.objectstore.math;
+using Point2D = calnera.objectstore.math.Point2D; // the hull contour and Distance are math.Point2D (geometry has another)
 using calnera.objectstore.regionmask;
 using calnera.units;
 using System;
