@@ -38,6 +38,11 @@ namespace calnera.objectstore.featureprovider
                 var magnitude = radialDependency == 0 ? 1.0 : Math.Pow(r, radialDependency);
                 var phase = angularDependency * Math.Atan2(dy, dx);
 
+                // The pixel on the centroid has no direction: with an angular dependency it adds
+                // its weight but no value.
+                if (angularDependency != 0 && dx == 0 && dy == 0)
+                    magnitude = 0;
+
                 var real = magnitude * Math.Cos(phase);
                 var imaginary = magnitude * Math.Sin(phase);
 

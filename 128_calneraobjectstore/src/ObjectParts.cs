@@ -49,7 +49,7 @@ namespace calnera.objectstore
         Sizes            = Bounds,
         Min              = Bounds,
         Max              = Bounds,
-        BoundingBoxShape = Bounds,
+        BoundingBoxShape = Geometry | Bounds, // the symmetry feature (104) reads the object's mask (its shape) in its box
         ImageInformation = Scope,
         PixelSize        = Scope,
         Metadata         = Scope,
