@@ -91,6 +91,7 @@ namespace calnera.ImageAbstraction
 		Bounds = PixelSize, PixelUnit = PixelSize, Scaling = PixelSize, ImageSets = SizeS, AnnotationsModification = Objects, ClassesModification = Objects, RegionsModification = Objects, Location = OffsetXY, ImageProcessing = ImageData, ImageOperation = SizeS, // the names the data transformation (007) and volume fusion (131) use
 		ObjectTrackLayoutState = Objects, ObjectFeatureState = Objects, // the object store states the track editor (077) covers
 		ObjectOverride = Objects, ObjectModification = Objects, // the object changes the AI trainings (006) ask for
+		Scribble = Objects, WriteDefaultZStack = Objects, Modification = Objects, // the training annotations and object edits the machine-learning palette (091) asks for
 
 	}
 }

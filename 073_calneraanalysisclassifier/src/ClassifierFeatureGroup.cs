@@ -30,6 +30,12 @@ namespace calnera.analysis.classifier
         GaussianSmoothing,
         HessianOfGaussianEigenvalues,
         GaussianGradientMagnitude,
-        DifferenceOfGaussian
+        DifferenceOfGaussian,
+        /// <summary>
+        /// The names 091 gives the same four groups for a new training's custom set: seven scales
+        /// each, in the order of its "Automatic" template (smoothed intensity, Hessian eigenvalues,
+        /// gradient magnitude, difference of Gaussians).
+        /// </summary>
+        GaussBlurIntensity = GaussianSmoothing, GaussBlurStructure = HessianOfGaussianEigenvalues, GaussBlurGradient = GaussianGradientMagnitude, GaussBlurGrayScale = DifferenceOfGaussian
     }
 }

@@ -12,7 +12,8 @@ namespace calnera.cudaManagement
         public enum VerificationResult
         {
             Ok,
-            NoMatchingGPU
+            NoMatchingGPU,
+            Success = Ok // the name the machine-learning preference page (091) gives Ok
         }
 
         /// <summary>

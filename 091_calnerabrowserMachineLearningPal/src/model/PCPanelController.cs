@@ -15,6 +15,7 @@ using calnera.browser.MachineLearningPalette.usercontrols;
 using calnera.browser.MachineLearningPalette.viewmodels;
 using calnera.browser.util;
 using calnera.ImageAbstraction;
+using calnera.shareui.controls;
 using calnera.objectstore;
 using calnera.objectstore.commands;
 using calnera.objectstore.features;

@@ -77,7 +77,7 @@ namespace calnera.browser.MachineLearningPalette.palettes {
 		}
 
 		private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e) {
-			if(e.PropertyName == nameof(calnera.browser.MachineLearningPalette.model.PCPanelViewModel.HeaderEnabled) ) {
+			if(e.PropertyName == nameof(calnera.browser.MachineLearningPalette.viewmodels.PCPanelViewModel.HeaderEnabled) ) {
 				m_header.ContentEnabled = m_controller.ViewModel.HeaderEnabled;
 			}
 		}

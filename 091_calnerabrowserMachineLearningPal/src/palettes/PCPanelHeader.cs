@@ -310,7 +310,7 @@ namespace calnera.browser.MachineLearningPalette.palettes
                         {
                             // At least 1 channel is assumed, so a scope reporting 0 channels still
                             // yields a usable fallback.
-                            uint imageSetChannels = Math.Max(1, controller.ViewerContext.getStackViewModel().getChannelNumber());
+                            uint imageSetChannels = (uint)Math.Max(1, controller.ViewerContext.getStackViewModel().getChannelNumber());
                             PixelSize pixelSize = controller.ViewerContext.getStackViewModel().getScope().PixelSize;
                             fallBackValues.ImageSetChannels = (int)imageSetChannels;
                             fallBackValues.PixelSize = pixelSize;
@@ -436,7 +436,7 @@ namespace calnera.browser.MachineLearningPalette.palettes
         /// </summary>
         private static bool CheckPixelTypeAndChannelCompatibility(MLPixelTrainerConfig config, IImage5D image)
         {
-            bool samePixelType = config.PixelType == image.PixelType || config.PixelType == PixelTypes.Unknown;
+            bool samePixelType = config.PixelType == image.PixelType || config.PixelType == PixelType.Unknown;
             bool sameNumberInChannels = config.ImageSetChannels == image.Bounds.SizeC;
             if (!samePixelType || !sameNumberInChannels)
             {
@@ -680,7 +680,7 @@ namespace calnera.browser.MachineLearningPalette.palettes
             exportEntry.Enabled = trainingPossible | alreadyTrained;
             // Training requires the preview to be off and either no trained classifier or unsaved
             // changes.
-            trainEntry.Enabled = trainingPossible && controller.ViewModel.SelectedPreviewMode.Mode == PCPanelController.PreviewMode.Off && (!alreadyTrained || controller.ViewModel.IsDirty);
+            trainEntry.Enabled = trainingPossible && controller.ViewModel.SelectedPreviewMode.Mode == model.preview.PreviewMode.Off && (!alreadyTrained || controller.ViewModel.IsDirty);
             openInPipelineEntry.Enabled = controller.ViewModel.SendTrainingToPipeline.CanExecute(null) && controller.ViewModel.PanelEnabled;
             duplicateTrainingEntry.Enabled = true;
             importEntry.Enabled = true;

@@ -16,7 +16,9 @@ namespace calnera.browser.MachineLearningPalette.tool
     {
         None,
         Create,
-        Edit
+        Edit,
+        /// <summary>The name the draw tools give None: no function chosen.</summary>
+        Off = None
     }
     /// <summary>
     /// Normal figures are user drawn; the others mark proposed or computed shapes.

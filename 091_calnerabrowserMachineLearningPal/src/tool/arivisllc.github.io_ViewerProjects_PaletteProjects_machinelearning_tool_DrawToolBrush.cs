@@ -450,7 +450,7 @@ internal class DrawToolBrush : DrawToolSelect
 			SaveTrainingMetadataCommand saveTrainingMetadataCommand = null;
 			if (randomForestClassifierDescriptor != null)
 			{
-				saveTrainingMetadataCommand = new SaveTrainingMetadataCommand(m_viewerContext.getDocument(), randomForestClassifierDescriptor, silent: false);
+				saveTrainingMetadataCommand = new SaveTrainingMetadataCommand(m_viewerContext.getDocument(), randomForestClassifierDescriptor, false);
 				saveTrainingMetadataCommand.PutIntoHistory = false;
 			}
 			CombinedUndoableCommand combinedUndoableCommand2 = new CombinedUndoableCommand(m_viewerContext.getDocument());
@@ -507,7 +507,7 @@ internal class DrawToolBrush : DrawToolSelect
 						FeatureZoom = mLPixelTrainerConfig.FeatureZoom
 					};
 					descriptor.SaveClassifier(mLPixelTrainerConfig2);
-					saveTrainingMetadataCommand = new SaveTrainingMetadataCommand(m_viewerContext.getDocument(), descriptor, silent: false);
+					saveTrainingMetadataCommand = new SaveTrainingMetadataCommand(m_viewerContext.getDocument(), descriptor, false);
 					saveTrainingMetadataCommand.PutIntoHistory = false;
 				}
 				CombinedUndoableCommand combinedUndoableCommand3 = new CombinedUndoableCommand(m_viewerContext.getDocument());
@@ -529,7 +529,7 @@ internal class DrawToolBrush : DrawToolSelect
 		if (machineLearningData == null)
 		{
 			// Without training data the brush has nothing to edit, so the default tool takes over.
-			ToolManager.activateDefaultTool();
+			BrowserUI.ToolManager.activateDefaultTool();
 		}
 		else if (!machineLearningData.IsVisible)
 		{
@@ -578,7 +578,7 @@ internal class DrawToolBrush : DrawToolSelect
 						},
 						Holes = new List<List<Point2D>>()
 					};
-					ICoordinateTransform transform = Transform;
+					TransformationHelper transform = Transform;
 					if (transform != null)
 					{
 						// The contour is built in screen coordinates and must be mapped into stack

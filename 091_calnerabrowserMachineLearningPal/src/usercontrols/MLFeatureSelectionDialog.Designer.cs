@@ -23,6 +23,7 @@ using BrowserControls;
 
 namespace calnera.browser.MachineLearningPalette.usercontrols
 {
+    using Resources = calnera.browser.MachineLearningPalette.Properties.Resources;
     public partial class MLFeatureSelectionDialog
     {
         #region Windows Form Designer generated code

@@ -26,6 +26,7 @@ using BrowserControls;
 
 namespace calnera.browser.MachineLearningPalette.usercontrols
 {
+    using Resources = calnera.browser.MachineLearningPalette.Properties.Resources;
     public partial class MLFeatureSelectionDialog : Form
     {
         #region Private Variables
@@ -1338,7 +1339,7 @@ namespace calnera.browser.MachineLearningPalette.usercontrols
             };
 
             // Show the dialog
-            WindowManagerExtensions.ShowDialog(autoFeatureOptionsDialog, this, false);
+            WindowDialogExtensions.ShowDialog(autoFeatureOptionsDialog, this, false);
 
             // Update preferences and re-train if the user pressed OK.
             if (autoFeatureOptionsViewModel.Result == AutoFeatureOptionsResult.Apply)

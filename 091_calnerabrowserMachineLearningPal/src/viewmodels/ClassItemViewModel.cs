@@ -31,7 +31,7 @@ namespace calnera.browser.MachineLearningPalette.viewmodels
         /// classColor is a packed int converted to a WPF Color; the background flag is fixed for
         /// the instance's lifetime.
         /// </summary>
-        public ClassItemViewModel(string className, int classColor, ICommandSite site, bool isBackgroundClass)
+        public ClassItemViewModel(string className, int classColor, ICommandSite site, bool isBackgroundClass = false)
         {
             m_site = site;
             m_name = className;

@@ -9,5 +9,7 @@ namespace calnera.browser.MachineLearningPalette.model.preview
         Result,
         Probability,
         Uncertainty,
+        /// <summary>The name the segmentation preview gives Off.</summary>
+        Disabled = Off,
     }
 }

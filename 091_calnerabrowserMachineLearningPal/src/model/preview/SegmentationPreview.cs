@@ -2,6 +2,7 @@ using calnera.analysis.classifier;
 using calnera.analysis.classifier.classifier.model;
 using calnera.analysis.core;
 using static calnera.BrowserUI;
+using static calnera.Browser;
 using calnera.browser.drawing;
 using calnera.browser.image;
 using calnera.browser.jobs;
@@ -509,7 +510,7 @@ namespace calnera.browser.MachineLearningPalette.model.preview
 				// then calls CreatePreview again to do the actual preview.
 				if (controller.ViewModel.Classifier == null || controller.ViewModel.IsDirty || !controller.ViewModel.Classifier.IsTrained)
 				{
-					controller.ExecuteTraining.Invoke((classifier) => ActionAfterTrain(classifier));
+					controller.ExecuteTraining.Invoke((classifier) => ActionAfterTrain(classifier), JobSchedulingFlags.None, true);
 				}
 				else
 				{
@@ -759,9 +760,9 @@ namespace calnera.browser.MachineLearningPalette.model.preview
 		{
 			// In same cases we could get more than one notification
 			// So remove progress figure at start
-			if (ProgressFigure.Parent != null)
+			if (ProgressFigure.Layer != null)
 			{
-				ProgressFigure.Parent.remove(ProgressFigure);
+				ProgressFigure.Layer.remove(ProgressFigure);
 			}
 			m_stackViewModel = m_viewerContext?.getStackViewModel();
 
@@ -820,7 +821,7 @@ namespace calnera.browser.MachineLearningPalette.model.preview
 				case ProgressMonitorChanges.Task:
 					ProgressFigure.Text = sender.Task;
 					break;
-				case ProgressMonitorChanges.Percentage:
+				case ProgressMonitorChanges.Progress:
 					ProgressFigure.PercentComplete = sender.Percentage;
 					break;
 			}

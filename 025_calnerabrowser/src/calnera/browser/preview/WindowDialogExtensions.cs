@@ -3,7 +3,7 @@ namespace calnera.browser
     /// <summary>
     /// Opening WPF dialogs from the program.
     /// </summary>
-    public static class WindowDialogExtensions
+    public static partial class WindowDialogExtensions
     {
         /// <summary>
         /// Shows the window modally. With overMainWindow it is owned by the main window (through
