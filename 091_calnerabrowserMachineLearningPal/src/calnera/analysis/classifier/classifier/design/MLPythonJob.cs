@@ -127,7 +127,8 @@ namespace calnera.analysis.classifier.classifier.design
 
 			var processParam = new ProcessStartInfo
 			{
-				FileName = "\"" + pythonPath + "\"",
+				// Process.Start quotes the file name itself on .NET; Mono takes the quotes as part of the name.
+				FileName = pythonPath,
 				Arguments = arguments,
 				UseShellExecute = false,
 				RedirectStandardOutput = true,
