@@ -133,7 +133,7 @@ namespace calnera.browser.MachineLearningPalette.tool
 
             {
               ICollection<Geometry> newGeometries = new List<Geometry>();
-              foreach (var regionMask in geometry.GetRegionMask().ExtractConnectedComponents(true))
+              foreach (var regionMask in RegionMaskOperations.ExtractConnectedComponents(geometry.GetRegionMask(), true))
               {
                 newGeometries.Add(new RegionMaskGeometry(regionMask, geoplane));
               }
@@ -189,7 +189,7 @@ namespace calnera.browser.MachineLearningPalette.tool
 
             {
               ICollection<Geometry> newGeometries = new List<Geometry>();
-              foreach (var regionMask in geometry.GetRegionMask().ExtractConnectedComponents(true))
+              foreach (var regionMask in RegionMaskOperations.ExtractConnectedComponents(geometry.GetRegionMask(), true))
               {
                 newGeometries.Add(new RegionMaskGeometry(regionMask, geoplane));
               }

@@ -869,7 +869,7 @@ namespace calnera.objectstore.regionmask
 			return true;
 		}
 
-		public static RegionMask[] ExtractConnectedComponents(this RegionMask mask, bool useFullConnectivity)
+		public static RegionMask[] ExtractConnectedComponents(RegionMask mask, bool useFullConnectivity)
 		{
 			return ExtractConnectedComponents(mask, useFullConnectivity, true);
 		}
