@@ -126,6 +126,24 @@ namespace MachineLearning.Tests
             Assert.True(result[1 * size * size + 50 * size + 20] < 0.5f);
         }
 
+        [Fact]
+        public void TrainingWithLabelsOfOneClassFailsAndLeavesTheClassifierUntrained()
+        {
+            var classifier = new MLOnnxInMemoryClassifier(1);
+            classifier.FeatureSet.Assign(FeatureSetHelper.GetBuiltInFeatureTemplates().Single(t => t.ID == "Fast").FeatureSet);
+            var job = new LabelledPixelsTrainingJob(classifier);
+            using var featureBuffer = new FeatureMultiBuffer(16, 16, 1, classifier.FeatureSet.Select(f => f.SampleCount).ToList(), 1);
+            TrainingSet trainingSet = classifier.CreateTrainingSet();
+            Assert.True(trainingSet.Add(featureBuffer, 0, 0, RectangleRegionMaskBuilder.GetRegionMask(new Bounds2D(2, 2, 6, 6)), 0));
+            trainingSet.WriteFeaturesToFile(job.FeatureDataPath, job.LabelDataPath);
+
+            // The script reports that it needs two classes; the job fails on that error line.
+            MLPythonJob python = MLPythonJob.CreateTrainingJob(job, "/usr/bin/python3", AppDomain.CurrentDomain.BaseDirectory);
+            Assert.Equal(JobResult.Failed, JobRunner.RunJob(python, new NullProgressMonitor()));
+            Assert.Equal(0, new FileInfo(job.ModelPath).Length);
+            Assert.False(classifier.IsTrained);
+        }
+
         // The training job whose files the Python job reads and writes; its training set is filled
         // by the test, as the palette's job fills it from the drawn objects.
         private class LabelledPixelsTrainingJob : AbstractTrainClassiferJob
