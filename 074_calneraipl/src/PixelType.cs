@@ -18,4 +18,7 @@ public enum PixelType
 
     /// <summary>32 bit floating point value as per IEEE 754.</summary>
     Float = 4,
+
+    /// <summary>The names the spine tracer (092) uses: 32 bit float (single), 32 bit integer labels.</summary>
+    FLT32 = Float, Sgl = Float, INT32 = UInt,
 }

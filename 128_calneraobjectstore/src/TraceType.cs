@@ -9,5 +9,6 @@ public enum TraceType : byte
     Neuron,
     Skeleton,
     Vessels,
-    Generic = Undefined // the trace type of the plain trace edit support (023)
+    Generic = Undefined, // the trace type of the plain trace edit support (023)
+    Branch = Undefined // the spine tracer's (092) preview copy: loose spine branches, no neuron
 }

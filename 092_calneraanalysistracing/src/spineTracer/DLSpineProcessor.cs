@@ -55,7 +55,7 @@ class DLSpineProcessor : SpineProcessorBase
 
     public override OperationResult Init(Extent extent, IProgressMonitor monitor)
     {
-        var logger = DLBaseRunner.LoggerFactory.CreateLogger<DLSpineProcessor>();
+        var logger = AnalysisCore.LoggerFactory.CreateLogger<DLSpineProcessor>();
 
         // Init returns an error before any inference session is created when the model metadata
         // cannot be loaded.
@@ -111,7 +111,7 @@ class DLSpineProcessor : SpineProcessorBase
             Block = block,
             RegionWithBorder = regionWithBorder,
             BoundsWithBorder = boundsWithBorder,
-            IntensityImage = new Image(m_deviceWrapper.DeviceInstance, m_input.InputVoxelStorage.Extent.PixelType.Info().ComponentType.PixelTypeConversion(),
+            IntensityImage = new Image(m_deviceWrapper.DeviceInstance, IplUtil.PixelTypeConversion(m_input.InputVoxelStorage.Extent.PixelType.Info().ComponentType),
                 regionWithBorder.Width, regionWithBorder.Height, regionWithBorder.Depth),
             ProbabilityImage = new Image(m_deviceWrapper.DeviceInstance, ipl.PixelType.Sgl, regionWithBorder.Width, regionWithBorder.Height, regionWithBorder.Depth),
             Monitor = new SubProgressMonitor(monitor, 3.0)

@@ -69,7 +69,7 @@ class ExternalSpineProcessor : SpineProcessorBase
             var properties = new Selection();
             properties.SetTags(m_input.InputSpinesObjectTags);
             properties.SetParts(ObjectParts.Envelope);
-            properties.ObjectTypes = new int[] { (int)TypeCodes.Spine };
+            properties.ObjectTypes = new int[] { ObjectTypes.Segment, ObjectTypes.Marker }; // the object types the spines port takes (SpineTracer)
             properties.SetBounds(new SelectionBounds
             {
                 // Take boundaries from initial block instead of extended one.
@@ -86,7 +86,7 @@ class ExternalSpineProcessor : SpineProcessorBase
             try
             {
                 // CompleteAdding is also called on failure, so the filter loop can finish.
-                m_input.InputSpinesObjectStorage.PerformActionOnObjects(cancelMonitor, properties, obj => loadedObjects.Add(obj), "Extracting Spines");
+                m_input.InputSpinesObjectStorage.PerformActionOnObjects(cancelMonitor, properties, obj => loadedObjects.Add(obj), "Extracting Spines", 1);
             }
             finally
             {
@@ -150,7 +150,7 @@ class ExternalSpineProcessor : SpineProcessorBase
             }
         });
 
-        Task.WaitAll([loaderTask, filterTask]);
+        Task.WaitAll(new[] { loaderTask, filterTask });
 
         block.Monitor.Worked();
 

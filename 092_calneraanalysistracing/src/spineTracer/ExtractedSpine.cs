@@ -2,7 +2,7 @@ using calnera.analysis.core;
 using calnera.objectstore;
 using calnera.objectstore.edit.trace;
 
-using TeltaTec.CS;
+// using TeltaTec.CS; // a namespace this code base lacks; nothing of it is used
 
 namespace calnera.analysis.tracing.spineTracer;
 

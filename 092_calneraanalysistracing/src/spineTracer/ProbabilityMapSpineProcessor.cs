@@ -79,7 +79,7 @@ internal class ProbabilityMapSpineProcessor : SpineProcessorBase
             ProcessingProperties.Kernel.RadiusZ);
 
         // make sure not to access data outside the valid region
-        if (!regionOverlap.Intersects(VoxelStorageUtil.GetUsableDataBoundsForChannels(m_input.InputVoxelStorage, m_input.InputVoxelStorage.Extent.Channels).ToImageRegion(), ref regionOverlap))
+        if (!regionOverlap.Intersects(VoxelStorageUtil.GetUsableDataBoundsForChannels(m_input.InputVoxelStorage, m_input.InputVoxelStorage.Extent.Channels).ToImageRegion(), out regionOverlap))
         {
             // Blocks fully outside the usable data still finish their progress so the overall
             // monitor reaches its end.

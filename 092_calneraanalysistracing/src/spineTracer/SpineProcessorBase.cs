@@ -124,7 +124,7 @@ namespace calnera.analysis.tracing.spineTracer
         {
             m_deviceWrapper = calnera.cudaManagement.CudaManagement.IplWrapperFactory.CreateIplDeviceWrapper(new IplDeviceWrapperOptions(null, false));
             m_spineFinder = new SpineFinder(m_deviceWrapper.DeviceInstance, m_settings.MaxSpineLength, m_settings.HeadThreshold,
-                new PixelSize(extent.PixelSize.X, extent.PixelSize.Y, extent.PixelSize.Z));
+                new calnera.ipl.PixelSize(extent.PixelSize.X, extent.PixelSize.Y, extent.PixelSize.Z));
             // The worker polls with TryTake until adding is completed and the queue is empty.
             // Blocks taken after cancellation are skipped but still disposed.
             m_extractionTask = Task.Factory.StartNew(() =>
@@ -165,7 +165,7 @@ namespace calnera.analysis.tracing.spineTracer
                 ProcessingProperties.Kernel.RadiusZ);
 
             // make sure not to access data outside the valid region
-            if (!regionOverlap.Intersects(VoxelStorageUtil.GetUsableDataBoundsForChannels(m_input.InputVoxelStorage, m_input.InputVoxelStorage.Extent.Channels).ToImageRegion(), ref regionOverlap))
+            if (!regionOverlap.Intersects(VoxelStorageUtil.GetUsableDataBoundsForChannels(m_input.InputVoxelStorage, m_input.InputVoxelStorage.Extent.Channels).ToImageRegion(), out regionOverlap))
             {
                 monitor.Done();
                 return OperationResult.Ok();

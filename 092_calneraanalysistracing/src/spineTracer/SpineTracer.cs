@@ -331,7 +331,7 @@ namespace calnera.analysis.tracing.spineTracer
                 else
                     PreviewUtils.CreatePreviewInput(previewVoxelStorage, previewRequest, out zoomedPreviewVoxelStorage, out extent);
 
-				var previewResult = new PreviewResult(PreviewLayers(), extent);
+				var previewResult = new PreviewResult(PreviewLayers(), extent, PreviewType.ImageToObject, !previewRequest.Provide3DPreview);
 
 				var sourceTraces = GetInputStorage<ObjectStorage>(0);
                 if (sourceTraces == null)
@@ -416,8 +416,8 @@ namespace calnera.analysis.tracing.spineTracer
                 }
 
                 var toPreview = PreviewUtils.GetBoundsToPreview(zoomedPreviewVoxelStorage, channels);
-                Bounds4D intersection = null;
-				if (Bounds4D.Intersects(toPreview, dataBounds, ref intersection))
+                Bounds4D intersection;
+				if (Bounds4D.Intersects(toPreview, dataBounds, out intersection))
 				{
                     //Used for the progress monitor
                     var workingExtent = extent.Clone();
@@ -638,7 +638,7 @@ namespace calnera.analysis.tracing.spineTracer
 
             var inputExtent = InputPorts[1].Extent;
             var minPixelSize = inputExtent.PixelSize.Minimum;
-            var maxPixelSize = inputExtent.PixelSize.Maximum;
+            var maxPixelSize = Math.Max(Math.Max(inputExtent.PixelSize.X, inputExtent.PixelSize.Y), inputExtent.PixelSize.Z);
 
             var minLength = MaxSpineLength;
             // The upper limit scales with the finest pixel size. Example: 128 voxels at 0.1 µm
@@ -871,9 +871,9 @@ namespace calnera.analysis.tracing.spineTracer
             for (int t = input.WorkingObjectExtent.CroppedBounds.T1; t <= input.WorkingObjectExtent.CroppedBounds.T2; ++t)
 			{
 				// Make a single call for each time frame for better resource utilization.
-				using (var a = new TraceEditSession("Analysis"))
+				var a = new TraceEditSession("Analysis"); // the edit session holds nothing to dispose
 				{
-					a.Open(input.InputTracesObjectStorage.Document, DocumentStorageType.Measurement, input.InputTracesObjectStorage.Scope);
+					a.Open((calnera.browser.Document)input.InputTracesObjectStorage.Document, calnera.browser.image.DocumentStorageType.Analysis, input.InputTracesObjectStorage.Scope);
 					a.DisableHistory();
 
 					var neurons = new List<NeuronEditSupport>();

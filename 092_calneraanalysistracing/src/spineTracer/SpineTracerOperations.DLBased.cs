@@ -24,8 +24,8 @@ using calnera.analysis.utils;
 
 using static calnera.analysis.preview.PreviewLayerDescription;
 using static calnera.objectstore.SemanticType;
-using static calnera.objectstore.operations.MemoryUtils;
-using static calnera.analysis.imageProcessing.utils.BlockingUtils;
+// using static calnera.objectstore.operations.MemoryUtils; // a class this code base lacks; nothing of it is used
+// using static calnera.analysis.imageProcessing.utils.BlockingUtils; // a class this code base lacks; nothing of it is used
 using PixelSize = calnera.ImageAbstraction.PixelSize;
 
 namespace calnera.analysis.tracing.spineTracer {
@@ -276,7 +276,7 @@ namespace calnera.analysis.tracing.spineTracer {
             double coordinate = 0;
             distance = (double)0;
             projection = default;
-            TraceNumerics.DistanceToLine(pixelSize, p1, p2, target, ref distance, ref coordinate, ref projection);
+            TraceNumerics.DistanceToLine(pixelSize, p1, p2, target, out distance, out coordinate, out projection);
 
             // coordinate is the position along p1→p2 as a fraction; 0 or 1 means the foot falls on
             // an endpoint.

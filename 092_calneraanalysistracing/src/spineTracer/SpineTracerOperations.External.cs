@@ -22,8 +22,8 @@ using calnera.analysis.utils;
 
 using static calnera.analysis.preview.PreviewLayerDescription;
 using static calnera.objectstore.SemanticType;
-using static calnera.objectstore.operations.MemoryUtils;
-using static calnera.analysis.imageProcessing.utils.BlockingUtils;
+// using static calnera.objectstore.operations.MemoryUtils; // a class this code base lacks; nothing of it is used
+// using static calnera.analysis.imageProcessing.utils.BlockingUtils; // a class this code base lacks; nothing of it is used
 
 namespace calnera.analysis.tracing.spineTracer {
     /// <summary>

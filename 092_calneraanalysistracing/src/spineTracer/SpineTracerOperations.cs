@@ -19,8 +19,8 @@ using calnera.objectstore.edit.trace;
 
 using static calnera.analysis.preview.PreviewLayerDescription;
 using static calnera.objectstore.SemanticType;
-using static calnera.objectstore.operations.MemoryUtils;
-using static calnera.analysis.imageProcessing.utils.BlockingUtils;
+// using static calnera.objectstore.operations.MemoryUtils; // a class this code base lacks; nothing of it is used
+// using static calnera.analysis.imageProcessing.utils.BlockingUtils; // a class this code base lacks; nothing of it is used
 // using calnera.analysis.operations.classifierCS.gpu; // a namespace this code base lacks; nothing of it is used
 using calnera.analysis.utils;
 
@@ -68,7 +68,7 @@ namespace calnera.analysis.tracing.spineTracer {
             result += processor.Init(subset, new SubProgressMonitor(monitor, 0));
 
             try {
-                result += strategy.Run(processor, subset, ProcessingFlags.DEFAULT, monitor);
+                result += strategy.Run(processor, subset, ProcessingFlags.None, monitor);
             } catch (Exception e) {
                 result = OperationResult.Error(e.Message);
                 throw;

@@ -2,7 +2,7 @@ using Newtonsoft.Json.Converters;
 using System.Text.Json.Serialization;
 using calnera.analysis.utils;
 
-using static calnera.analysis.preferences.AnalysisPreferences.categories.operation;
+// using static calnera.analysis.preferences.AnalysisPreferences.categories.operation; // a class this code base lacks; nothing of it is used
 
 namespace calnera.analysis.tracing.spineTracer {
     public class SpineTracerSettings {

@@ -95,7 +95,7 @@ public class TraceToSegmentOperation : ObjectModificationOperation<TraceToSegmen
     /// </summary>
     public TraceToSegmentOperation(OperationDescriptor descriptor) : base(descriptor)
     {
-        InputPorts[0].SupportedObjectTypes = [(int)SemanticType.Trace];
+        InputPorts[0].SupportedObjectTypes = [ObjectTypes.Trace];
         Modifier = new TraceToSegmentModifier();
         ObjectNamePattern = Modifier.Settings.ObjectNamePattern;
     }
@@ -185,7 +185,7 @@ public class TraceToSegmentOperation : ObjectModificationOperation<TraceToSegmen
         selection.SetParts(ObjectParts.Geometries | ObjectParts.Statistics | ObjectParts.TagIds);
         selection.ObjectTypes =
         [
-            (int)SemanticType.Trace
+            ObjectTypes.Trace
         ];
         selection.SetScope(inputStorage.ScopeID);
         selection.SetTags(InputPorts[0].GetObjectTags());

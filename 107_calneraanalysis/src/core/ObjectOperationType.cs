@@ -8,6 +8,7 @@ namespace calnera.analysis.core
     {
         ObjectSource,
         ObjectModification,
+        Modify = ObjectModification, // the name the trace-to-segment conversion (092) uses
         PythonScript,
         Custom
     };

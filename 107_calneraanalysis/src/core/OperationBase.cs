@@ -22,7 +22,7 @@ namespace calnera.analysis.core
 	/// <summary>
 	/// ORIGINAL is 0 and so the default value.
 	/// </summary>
-	public enum ColorMode { ORIGINAL, RANDOM, CUSTOM, MULTICLASS, NONE, TRACK, BYCOMPONENT }
+	public enum ColorMode { ORIGINAL, RANDOM, CUSTOM, MULTICLASS, NONE, TRACK, BYCOMPONENT, PerTag = CUSTOM /* the spine tracer (092): one colour for its output tag */ }
 
 	public interface IBatchAnalysisItem
 	{

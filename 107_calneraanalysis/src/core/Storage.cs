@@ -11,6 +11,7 @@ namespace calnera.analysis.core
     {
         Voxel, Object,
         Memory = Voxel,
+        Voxels = Voxel, // the name the spine tracer (092) gives its image ports
         Objects = Object,
         ObjectStorage = Object,
         Segmentation = Object,

@@ -74,7 +74,8 @@ namespace calnera.analysis.preview
         /// <summary>
         /// A filtered channel shown in place of the input channel.
         /// </summary>
-        Channel
+        Channel,
+        Blob = Spines, Trace = Traces // the spine tracer's (092) names for its spine and trace layers
     }
 
     /// <summary>

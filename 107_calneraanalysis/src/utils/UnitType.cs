@@ -8,6 +8,7 @@ namespace calnera.analysis.utils
         Diameter,
         Area,
         Volume,
-        Pixel
+        Pixel,
+        Geometric = Diameter, BIOMEDICAL = Diameter // the spine tracer's (092) head size filter: diameters in micrometres
     }
 }
