@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using calnera;
+using calnera.analysis;
+using calnera.analysis.core;
+using calnera.analysis.impl;
+using calnera.analysis.tracing.neuronTracer;
+using calnera.browser;
+using calnera.ImageAbstraction;
+using calneraPro;
+using Xunit;
+
+namespace Analysis.Tests
+{
+    // The neuron tracing plug-in (092) in the started program: its operations in the analysis
+    // registry, and the Neurite Tracer run on a small image through a pipeline file job.
+    [Collection("AnalysisCore")]
+    public class NeuronTracingTests : IDisposable
+    {
+        private readonly string m_preferencesFile = Path.Combine(Path.GetTempPath(), "anatrace-" + Guid.NewGuid().ToString("N") + ".xml");
+        private readonly string m_file = Path.Combine(Path.GetTempPath(), "anatrace-" + Guid.NewGuid().ToString("N") + ".sis");
+        private readonly CalneraLauncher m_launcher = new CalneraLauncher();
+        private readonly List<string> m_errors = new List<string>();
+
+        public NeuronTracingTests()
+        {
+            AnalysisCore.Reset();
+            m_launcher.StartHost(new calnera.vision.launcher.StartupEventArgs { CanStart = true, Settings = m_preferencesFile, EnabledPlugins = new[] { "calnera.objectstore.integration", "calnera.analysis.integration", "calnera.analysis.tracing" } },
+                AppDomain.CurrentDomain.BaseDirectory);
+        }
+
+        public void Dispose()
+        {
+            foreach (var d in Browser.DocumentHandler.getOpenDocuments())
+                Browser.DocumentHandler.closeDocument(d);
+            m_launcher.Shutdown();
+            AnalysisCore.Reset();
+            File.Delete(m_preferencesFile);
+            foreach (var part in new[] { m_file, Path.ChangeExtension(m_file, ".objects"), Path.ChangeExtension(m_file, ".cache") })
+                File.Delete(part);
+        }
+
+        [Fact]
+        public void StartedProgramRegistersTheTracingOperations()
+        {
+            var registry = AnalysisCore.AnalysisExtensionRegistry;
+            Assert.Equal("Neurite Tracer", registry.GetOperationDescriptor("calnera.analysis.segmentation.NeuronTracer").Name);
+            Assert.Equal("Neuron Tracer", registry.GetOperationDescriptor("calnera.analysis.volume.NeuronTracerFromCellBody").Name);
+            Assert.Equal("Spine Tracer", registry.GetOperationDescriptor("calnera.analysis.volume.SpineTracer").Name);
+            Assert.Equal("Convert Traces to Segments", registry.GetOperationDescriptor("calnera.analysis.volume.TraceToSegmentOperation").Name);
+        }
+
+        [Fact]
+        public void NeuriteTracerStopsAtTheMissingComputeDevice()
+        {
+            // A bright cross-shaped neurite on a dark background.
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 32, 32));
+            var document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+            var pixels = new byte[32 * 32];
+            for (int i = 0; i < pixels.Length; i++)
+                pixels[i] = 10;
+            for (int x = 4; x < 28; x++)
+                pixels[16 * 32 + x] = 220;
+            for (int y = 4; y < 28; y++)
+                pixels[y * 32 + 16] = 220;
+            Assert.True(document.TryGetImageStack().DefaultScope.WriteChannelData(pixels, new Rectangle(0, 0, 32, 32), 0, 0, 0));
+
+            var pipeline = new Pipeline(new ErrorHandler(m_errors));
+            var input = Add(pipeline, "calnera.analysis.selection");
+            var selection = (SelectionOperation)input.Operation;
+            var image = document.ImageContainer.DefaultImage;
+            var settings = SelectionOperationSettings.CreateDefault();
+            settings.FilePath = document.FilePath;
+            settings.ImageSetId = image.Id;
+            settings.Channels = new[] { 0 };
+            settings.UpdateFromScope(image);
+            selection.Settings = settings;
+            Assert.False(input.Configure().IsError);
+            var tracerAdapter = Add(pipeline, TracingSegmenter.Id);
+            var tracer = (TracingSegmenter)tracerAdapter.Operation;
+            tracer.Channel = selection.OutputChannels[0];
+            tracer.TracingMethod = TracingMethods.App2;
+            tracer.LowerThreshold = 100;
+            var configured = tracerAdapter.Configure();
+            Assert.False(configured.IsError, configured.Message);
+
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pipeline.xml");
+            var xml = new System.Xml.XmlDocument();
+            new PipelineXml().Save(pipeline, xml, new ErrorHandler(m_errors));
+            xml.Save(file);
+            try
+            {
+                var job = new AnalysisPipelineFileJob { PipelineFile = file, DocumentFile = document.FilePath, ReconfigureSelection = true, ErrorHandler = new ErrorHandler(m_errors) };
+                // Both tracing methods run on an IPL device (CPU or CUDA); the native stand-in has
+                // none, so the tracer's run stops with its own error for the failed device creation.
+                Assert.Equal(AnalysisJobResult.Failed, job.Run(new NullProgressMonitor()));
+                Assert.Equal("Unexpected error: ipl-capi stand-in: no compute device", Assert.Single(m_errors));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        private static OperationAdapter Add(Pipeline pipeline, string operationId)
+        {
+            var adapter = new OperationAdapter(AnalysisCore.AnalysisExtensionRegistry.GetOperationDescriptor(operationId));
+            pipeline.Add(adapter);
+            return adapter;
+        }
+
+        private sealed class ErrorHandler : IErrorHandler
+        {
+            private readonly List<string> m_errors;
+
+            public ErrorHandler(List<string> errors) => m_errors = errors;
+
+            public void HandleWarning(string warning) { }
+
+            public ErrorSolution HandleError(ErrorDescription error)
+            {
+                m_errors.Add(error.Message);
+                return null;
+            }
+        }
+    }
+}
