@@ -28,6 +28,21 @@ namespace calnera.cudaManagement
         {
         }
 
+        /// <summary>
+        /// Options for a short evaluation (the auto-calculate jobs of the tracing settings, 100):
+        /// a CPU device, as with the default options.
+        /// </summary>
+        public IplDeviceWrapperOptions(bool evaluationMode)
+            : this(null, false)
+        {
+            this.EvaluationMode = evaluationMode;
+        }
+
+        /// <summary>
+        /// flag indicating that the device serves a short evaluation rather than an operation run
+        /// </summary>
+        public bool EvaluationMode { get; }
+
         public IplDeviceWrapperOptions(int? cudaDeviceID, bool useGPU)
         {
             // A GPU is used only when this flag is true and the device id is not null; otherwise

@@ -17,12 +17,12 @@ namespace calnera.analysis.core
 	/// </summary>
 	public enum AnalysisExceptionType { unknown, filePathTooLong }
 
-	public enum BorderHandlingMode { None, Zero, Nearest }
+	public enum BorderHandlingMode { None, Zero, Nearest, ZERO = Zero /* the tracing settings' jobs (100) */ }
 
 	/// <summary>
 	/// ORIGINAL is 0 and so the default value.
 	/// </summary>
-	public enum ColorMode { ORIGINAL, RANDOM, CUSTOM, MULTICLASS, NONE, TRACK, BYCOMPONENT, PerTag = CUSTOM /* the spine tracer (092): one colour for its output tag */ }
+	public enum ColorMode { ORIGINAL, RANDOM, CUSTOM, MULTICLASS, NONE, TRACK, BYCOMPONENT, PerTag = CUSTOM /* the spine tracer (092): one colour for its output tag */, ColorInColor = ORIGINAL, Indexed = BYCOMPONENT /* the tracing settings (100): segments in their traces' colours; spines by trace component */ }
 
 	public interface IBatchAnalysisItem
 	{

@@ -33,6 +33,7 @@ public enum ObjectColoringMode
     InterObjects = Parent,
     ParentLabels = Parent,
     ByComponent = TraceComponent,
+    ConnectedComponentIndex = TraceComponent, // the spine tracer's settings (100): its preview coloured by trace component
     FeatureValue = Feature,
     Gradient = Feature,
     TraceLevelBased = TraceLevel,

@@ -103,10 +103,11 @@ namespace calnera.analysis.ui.tracing.neuronTracer
                     CudaManagement.IplWrapperFactory.CreateIplDeviceWrapper(
                         new IplDeviceWrapperOptions(evaluationMode: true)))
                 {
+                    // Sized for the channel read and the float tubularity; plane by plane, as the
+                    // images below are made of single planes (TracingPreferences has no thread counts).
                     ProcessingProperties processingProperties = new ProcessingProperties(
-                        TracingPreferences.NumberOfThreadsPerDevice_Processing,
-                        TracingPreferences.NumberOfThreadsHost_Processing);
-                    var splitter = new RegionSplitter(toPreviewBounds.ToImageRegion(), processingProperties);
+                        previewChannel.Channel.PixelType, calnera.ImageAbstraction.PixelType.Float32);
+                    var splitter = new RegionSplitter(toPreviewBounds.ToImageRegion(), processingProperties, 1, true);
 
                     monitor.BeginTask(splitter.SplitCount * 4);
 
@@ -213,7 +214,7 @@ namespace calnera.analysis.ui.tracing.neuronTracer
                     return;
 
                 var region = splitter.GetSplit(i);
-                var region5 = region.Expand(4);
+                var region5 = ImageRegion.Expand(region, 4);
                 if (region5.Intersects(splitter.Region, out var currentOperationRegion))
                 {
                     var rect = new Rectangle(currentOperationRegion.Left, currentOperationRegion.Top, currentOperationRegion.Width, region.Height);
@@ -233,7 +234,7 @@ namespace calnera.analysis.ui.tracing.neuronTracer
                                    true))
                         {
                             // Read data
-                            var data = tubularity.Read<float>(components: 0);
+                            var data = tubularity.Read<float>(0);
                             processData(data);
                         }
 

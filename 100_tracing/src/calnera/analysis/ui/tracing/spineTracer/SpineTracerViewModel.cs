@@ -162,10 +162,10 @@ namespace calnera.analysis.ui.tracing.spineTracer
         /// </summary>
         public override void InitializeOperation()
         {
-            Operation.InputPorts[0].ConnectInputPort(1, 0);
-            Operation.InputPorts[1].ConnectInputPort(1, 0);
+            SettingsControlGeneralInitializations.ConnectInputPort(Operation.InputPorts[0], 1, 0);
+            SettingsControlGeneralInitializations.ConnectInputPort(Operation.InputPorts[1], 1, 0);
 
-            Operation.Adapter.UpdateObjectColorSettings(ColorMode.Indexed);
+            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.Indexed);
 
             // Only the parameters are reset here. The method and port connections stay as the
             // calls above set them.
@@ -199,10 +199,10 @@ namespace calnera.analysis.ui.tracing.spineTracer
                 // left with an empty required input. A port that is already connected is left as
                 // it is.
                 if (Operation.InputPorts[2].MustBeConnected && !Operation.InputPorts[2].IsConnected)
-                    Operation.InputPorts[2].ConnectInputPort(1, 0);
+                    SettingsControlGeneralInitializations.ConnectInputPort(Operation.InputPorts[2], 1, 0);
 
                 if (Operation.InputPorts[3].MustBeConnected && !Operation.InputPorts[3].IsConnected)
-                    Operation.InputPorts[3].ConnectInputPort(1, 0);
+                    SettingsControlGeneralInitializations.ConnectInputPort(Operation.InputPorts[3], 1, 0);
 
                 // Refreshes every control, because the method change alters the channel label,
                 // which inputs are visible and which parameters are visible.
@@ -273,7 +273,7 @@ namespace calnera.analysis.ui.tracing.spineTracer
         {
             m_traces = new MultipleOptionsPropertyModel<InputIdentifier>
             {
-                Id = nameof(SpineTracer.Traces),
+                Id = "Traces",
                 Name = "Traces",
                 Description = TracingUtil.ApplyTextWrapping(
                     "Select neuron or neurite traces of a preceding operation, e.g. \"Neuron Tracer\" or \"Import Document Objects\" to be associated with spines."),
@@ -285,7 +285,7 @@ namespace calnera.analysis.ui.tracing.spineTracer
                 SelectedInputs = Operation.InputPorts[0].ObjectTags
             };
 
-            m_traces.PropertyChanged += Update(nameof(MultipleOptionsPropertyModel.SelectedTypedOptions), e =>
+            m_traces.PropertyChanged += Update(nameof(MultipleOptionsPropertyModel<InputIdentifier>.SelectedTypedOptions), e =>
             {
                 // The second argument to SetConnection is passed as true for all four inputs. Keep
                 // it the same when adding another input.
@@ -307,14 +307,14 @@ namespace calnera.analysis.ui.tracing.spineTracer
                 SelectedInputs = Operation.InputPorts[1].Channels
             };
 
-            m_spineChannel.PropertyChanged += Update(nameof(MultipleOptionsPropertyModel.SelectedTypedOptions), e =>
+            m_spineChannel.PropertyChanged += Update(nameof(MultipleOptionsPropertyModel<InputIdentifier>.SelectedTypedOptions), e =>
             {
                 Operation.InputPorts[1].SetConnection(m_spineChannelAdapter.SelectedInputs, true);
             });
 
             m_spines = new MultipleOptionsPropertyModel<InputIdentifier>
             {
-                Id = nameof(SpineTracer.Spines),
+                Id = "Spines",
                 Name = "Spine segments",
                 Description = TracingUtil.ApplyTextWrapping(
                     "Select spines of a preceding operation, e.g. \"Blob Finder\" or \"Import Document Objects\" to be associated with traces."),
@@ -327,7 +327,7 @@ namespace calnera.analysis.ui.tracing.spineTracer
                 SelectedInputs = Operation.InputPorts[2].ObjectTags
             };
 
-            m_spines.PropertyChanged += Update(nameof(MultipleOptionsPropertyModel.SelectedTypedOptions), e =>
+            m_spines.PropertyChanged += Update(nameof(MultipleOptionsPropertyModel<InputIdentifier>.SelectedTypedOptions), e =>
             {
                 Operation.InputPorts[2].SetConnection(m_spinesAdapter.SelectedInputs, true);
             });
@@ -347,7 +347,7 @@ namespace calnera.analysis.ui.tracing.spineTracer
                 SelectedInputs = Operation.InputPorts[3].Channels
             };
 
-            m_probabilityChannel.PropertyChanged += Update(nameof(MultipleOptionsPropertyModel.SelectedTypedOptions), e =>
+            m_probabilityChannel.PropertyChanged += Update(nameof(MultipleOptionsPropertyModel<InputIdentifier>.SelectedTypedOptions), e =>
             {
                 Operation.InputPorts[3].SetConnection(m_probabilityChannelAdapter.SelectedInputs, true);
             });
