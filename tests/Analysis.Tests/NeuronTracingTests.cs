@@ -7,8 +7,15 @@ using calnera.analysis;
 using calnera.analysis.core;
 using calnera.analysis.impl;
 using calnera.analysis.tracing.neuronTracer;
+using calnera.analysis.tracing.traceToSegment;
+using calnera.analysisoperations.import;
 using calnera.browser;
+using calnera.browser.image;
 using calnera.ImageAbstraction;
+using calnera.objectstore;
+using calnera.objectstore.edit;
+using calnera.objectstore.edit.trace;
+using System.Linq;
 using calneraPro;
 using Xunit;
 
@@ -27,7 +34,7 @@ namespace Analysis.Tests
         public NeuronTracingTests()
         {
             AnalysisCore.Reset();
-            m_launcher.StartHost(new calnera.vision.launcher.StartupEventArgs { CanStart = true, Settings = m_preferencesFile, EnabledPlugins = new[] { "calnera.objectstore.integration", "calnera.analysis.integration", "calnera.analysis.tracing" } },
+            m_launcher.StartHost(new calnera.vision.launcher.StartupEventArgs { CanStart = true, Settings = m_preferencesFile, EnabledPlugins = new[] { "calnera.objectstore.integration", "calnera.analysis.integration", "calnera.analysis.tracing", "calnera.analysisoperations" } },
                 AppDomain.CurrentDomain.BaseDirectory);
         }
 
@@ -101,6 +108,66 @@ namespace Analysis.Tests
             finally
             {
                 File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void TraceToSegmentConvertsAnImportedTraceIntoOneSegment()
+        {
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 32, 32));
+            var document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+            // One straight trace of radius 1 from (4, 16) to (24, 16) among the document's objects.
+            var session = new TraceEditSession("Edit Trace");
+            session.Open(document, DocumentStorageType.Objects, document.ImageContainer.DefaultImage);
+            var component = session.GetTraceEditSupport(0).AddComponent();
+            TraceEditSupport.AddConnection(TraceEditSupport.AddNode(component, new TracePoint(4, 16, 0, 1)), TraceEditSupport.AddNode(component, new TracePoint(24, 16, 0, 1)));
+            Assert.True(session.SaveChanges(out _, out _, out long[] created));
+            long traceId = Assert.Single(created);
+
+            var pipeline = new Pipeline(new ErrorHandler(m_errors));
+            var input = Add(pipeline, "calnera.analysis.selection");
+            var selection = (SelectionOperation)input.Operation;
+            var settings = SelectionOperationSettings.CreateDefault();
+            settings.FilePath = document.FilePath;
+            settings.ImageSetId = document.ImageContainer.DefaultImage.Id;
+            settings.Channels = new[] { 0 };
+            settings.UpdateFromScope(document.ImageContainer.DefaultImage);
+            selection.Settings = settings;
+            var selected = input.Configure();
+            Assert.False(selected.IsError, selected.Message);
+            var importAdapter = Add(pipeline, ImportObjectOperation.Id);
+            var imported = importAdapter.Configure();
+            Assert.False(imported.IsError, imported.Message);
+            var convertAdapter = Add(pipeline, "calnera.analysis.volume.TraceToSegmentOperation");
+            var convert = (TraceToSegmentOperation)convertAdapter.Operation;
+            convert.InputPorts[0].SetConnection(importAdapter.Operation.OutputPorts[0].Extent.ObjectTags[0]);
+            var configured = convertAdapter.Configure();
+            Assert.False(configured.IsError, configured.Message);
+            string segments = convert.OutputPorts[0].Extent.ObjectTags[0].Name;
+
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pipeline.xml");
+            var xml = new System.Xml.XmlDocument();
+            new PipelineXml().Save(pipeline, xml, new ErrorHandler(m_errors));
+            xml.Save(file);
+            try
+            {
+                var job = new AnalysisPipelineFileJob { PipelineFile = file, DocumentFile = document.FilePath, ReconfigureSelection = true, ErrorHandler = new ErrorHandler(m_errors) };
+                Assert.True(job.Run(new NullProgressMonitor()) == AnalysisJobResult.Successful, string.Join("; ", m_errors));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+            using (var commands = document.GetObjectStoreFactory(true).CreateCommands())
+            {
+                var ids = commands.GetTagsForName(segments).SelectMany(tag => commands.GetObjectIdsByTagId(tag.Id)).Distinct().ToList();
+                var segment = commands.GetObjects().Single(o => o.Id == Assert.Single(ids));
+                Assert.IsType<SegmentObject>(segment);
+                Assert.InRange(segment.Bounds.X1, 3, 4);
+                Assert.InRange(segment.Bounds.X2, 24, 25);
+                // The segment records the trace it was made from in the "Original Trace" feature.
+                var traceIdValue = Assert.Single(commands.GetStoredFeature("calnera.analysis.features.tracing.original-trace").Values);
+                Assert.Equal(traceId, commands.LoadFeatureInt64(segment.Id, traceIdValue.Id));
             }
         }
 
