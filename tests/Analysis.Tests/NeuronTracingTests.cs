@@ -7,6 +7,7 @@ using calnera.analysis;
 using calnera.analysis.core;
 using calnera.analysis.impl;
 using calnera.analysis.tracing.neuronTracer;
+using calnera.analysis.tracing.spineTracer;
 using calnera.analysis.tracing.traceToSegment;
 using calnera.analysisoperations.import;
 using calnera.browser;
@@ -22,7 +23,7 @@ using Xunit;
 namespace Analysis.Tests
 {
     // The neuron tracing plug-in (092) in the started program: its operations in the analysis
-    // registry, and the Neurite Tracer run on a small image through a pipeline file job.
+    // registry, and its operations run on a small image through pipeline file jobs.
     [Collection("AnalysisCore")]
     public class NeuronTracingTests : IDisposable
     {
@@ -63,8 +64,7 @@ namespace Analysis.Tests
         public void NeuriteTracerStopsAtTheMissingComputeDevice()
         {
             // A bright cross-shaped neurite on a dark background.
-            var scope = new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 32, 32));
-            var document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+            var document = CreateDocument();
             var pixels = new byte[32 * 32];
             for (int i = 0; i < pixels.Length; i++)
                 pixels[i] = 10;
@@ -75,16 +75,7 @@ namespace Analysis.Tests
             Assert.True(document.TryGetImageStack().DefaultScope.WriteChannelData(pixels, new Rectangle(0, 0, 32, 32), 0, 0, 0));
 
             var pipeline = new Pipeline(new ErrorHandler(m_errors));
-            var input = Add(pipeline, "calnera.analysis.selection");
-            var selection = (SelectionOperation)input.Operation;
-            var image = document.ImageContainer.DefaultImage;
-            var settings = SelectionOperationSettings.CreateDefault();
-            settings.FilePath = document.FilePath;
-            settings.ImageSetId = image.Id;
-            settings.Channels = new[] { 0 };
-            settings.UpdateFromScope(image);
-            selection.Settings = settings;
-            Assert.False(input.Configure().IsError);
+            var selection = AddSelection(pipeline, document);
             var tracerAdapter = Add(pipeline, TracingSegmenter.Id);
             var tracer = (TracingSegmenter)tracerAdapter.Operation;
             tracer.Channel = selection.OutputChannels[0];
@@ -93,71 +84,27 @@ namespace Analysis.Tests
             var configured = tracerAdapter.Configure();
             Assert.False(configured.IsError, configured.Message);
 
-            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pipeline.xml");
-            var xml = new System.Xml.XmlDocument();
-            new PipelineXml().Save(pipeline, xml, new ErrorHandler(m_errors));
-            xml.Save(file);
-            try
-            {
-                var job = new AnalysisPipelineFileJob { PipelineFile = file, DocumentFile = document.FilePath, ReconfigureSelection = true, ErrorHandler = new ErrorHandler(m_errors) };
-                // Both tracing methods run on an IPL device (CPU or CUDA); the native stand-in has
-                // none, so the tracer's run stops with its own error for the failed device creation.
-                Assert.Equal(AnalysisJobResult.Failed, job.Run(new NullProgressMonitor()));
-                Assert.Equal("Unexpected error: ipl-capi stand-in: no compute device", Assert.Single(m_errors));
-            }
-            finally
-            {
-                File.Delete(file);
-            }
+            // Both tracing methods run on an IPL device (CPU or CUDA); the native stand-in has
+            // none, so the tracer's run stops with its own error for the failed device creation.
+            Assert.Equal(AnalysisJobResult.Failed, RunAsFile(pipeline, document));
+            Assert.Equal("Unexpected error: ipl-capi stand-in: no compute device", Assert.Single(m_errors));
         }
 
         [Fact]
         public void TraceToSegmentConvertsAnImportedTraceIntoOneSegment()
         {
-            var scope = new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 32, 32));
-            var document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
-            // One straight trace of radius 1 from (4, 16) to (24, 16) among the document's objects.
-            var session = new TraceEditSession("Edit Trace");
-            session.Open(document, DocumentStorageType.Objects, document.ImageContainer.DefaultImage);
-            var component = session.GetTraceEditSupport(0).AddComponent();
-            TraceEditSupport.AddConnection(TraceEditSupport.AddNode(component, new TracePoint(4, 16, 0, 1)), TraceEditSupport.AddNode(component, new TracePoint(24, 16, 0, 1)));
-            Assert.True(session.SaveChanges(out _, out _, out long[] created));
-            long traceId = Assert.Single(created);
-
+            var document = CreateDocumentWithTrace(out long traceId);
             var pipeline = new Pipeline(new ErrorHandler(m_errors));
-            var input = Add(pipeline, "calnera.analysis.selection");
-            var selection = (SelectionOperation)input.Operation;
-            var settings = SelectionOperationSettings.CreateDefault();
-            settings.FilePath = document.FilePath;
-            settings.ImageSetId = document.ImageContainer.DefaultImage.Id;
-            settings.Channels = new[] { 0 };
-            settings.UpdateFromScope(document.ImageContainer.DefaultImage);
-            selection.Settings = settings;
-            var selected = input.Configure();
-            Assert.False(selected.IsError, selected.Message);
-            var importAdapter = Add(pipeline, ImportObjectOperation.Id);
-            var imported = importAdapter.Configure();
-            Assert.False(imported.IsError, imported.Message);
+            AddSelection(pipeline, document);
+            var import = AddImport(pipeline);
             var convertAdapter = Add(pipeline, "calnera.analysis.volume.TraceToSegmentOperation");
             var convert = (TraceToSegmentOperation)convertAdapter.Operation;
-            convert.InputPorts[0].SetConnection(importAdapter.Operation.OutputPorts[0].Extent.ObjectTags[0]);
+            convert.InputPorts[0].SetConnection(import.OutputPorts[0].Extent.ObjectTags[0]);
             var configured = convertAdapter.Configure();
             Assert.False(configured.IsError, configured.Message);
             string segments = convert.OutputPorts[0].Extent.ObjectTags[0].Name;
 
-            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pipeline.xml");
-            var xml = new System.Xml.XmlDocument();
-            new PipelineXml().Save(pipeline, xml, new ErrorHandler(m_errors));
-            xml.Save(file);
-            try
-            {
-                var job = new AnalysisPipelineFileJob { PipelineFile = file, DocumentFile = document.FilePath, ReconfigureSelection = true, ErrorHandler = new ErrorHandler(m_errors) };
-                Assert.True(job.Run(new NullProgressMonitor()) == AnalysisJobResult.Successful, string.Join("; ", m_errors));
-            }
-            finally
-            {
-                File.Delete(file);
-            }
+            Assert.True(RunAsFile(pipeline, document) == AnalysisJobResult.Successful, string.Join("; ", m_errors));
             using (var commands = document.GetObjectStoreFactory(true).CreateCommands())
             {
                 var ids = commands.GetTagsForName(segments).SelectMany(tag => commands.GetObjectIdsByTagId(tag.Id)).Distinct().ToList();
@@ -168,6 +115,97 @@ namespace Analysis.Tests
                 // The segment records the trace it was made from in the "Original Trace" feature.
                 var traceIdValue = Assert.Single(commands.GetStoredFeature("calnera.analysis.features.tracing.original-trace").Values);
                 Assert.Equal(traceId, commands.LoadFeatureInt64(segment.Id, traceIdValue.Id));
+            }
+        }
+
+        [Fact]
+        public void SpineTracerNeedsTheDeepD3ModelOrElseAComputeDevice()
+        {
+            // Spine segments made from the imported trace by the trace-to-segment conversion.
+            var document = CreateDocumentWithTrace(out _);
+            var pipeline = new Pipeline(new ErrorHandler(m_errors));
+            var selection = AddSelection(pipeline, document);
+            var import = AddImport(pipeline);
+            var convertAdapter = Add(pipeline, "calnera.analysis.volume.TraceToSegmentOperation");
+            convertAdapter.Operation.InputPorts[0].SetConnection(import.OutputPorts[0].Extent.ObjectTags[0]);
+            Assert.False(convertAdapter.Configure().IsError);
+            var tracerAdapter = Add(pipeline, SpineTracer.Id);
+            var tracer = (SpineTracer)tracerAdapter.Operation;
+            tracer.InputPorts[0].SetConnection(import.OutputPorts[0].Extent.ObjectTags[0]);
+            tracer.InputPorts[1].SetConnection(selection.OutputChannels[0]);
+
+            // The default, AI-assisted method needs the DeepD3 model, which is not shipped.
+            Assert.Equal(SpineTracingMethods.AIAssisted, tracer.SpineTracingMethod);
+            Assert.Equal("The deepD3 model used by AI-assisted method is missing.", tracerAdapter.Configure().Message);
+
+            // With given spine segments the spine finder needs an IPL device; its failed creation
+            // ends the run with the adapter's message.
+            tracer.SpineTracingMethod = SpineTracingMethods.UseSpineSegments;
+            tracer.InputPorts[2].SetConnection(convertAdapter.Operation.OutputPorts[0].Extent.ObjectTags[0]);
+            var configured = tracerAdapter.Configure();
+            Assert.False(configured.IsError, configured.Message);
+            Assert.Equal(AnalysisJobResult.Failed, RunAsFile(pipeline, document));
+            Assert.Equal("Internal Error occurred. See error.log", Assert.Single(m_errors));
+        }
+
+        private Document CreateDocument()
+        {
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 32, 32));
+            return Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+        }
+
+        // One straight trace of radius 1 from (4, 16) to (24, 16) among the document's objects.
+        private Document CreateDocumentWithTrace(out long traceId)
+        {
+            var document = CreateDocument();
+            var session = new TraceEditSession("Edit Trace");
+            session.Open(document, DocumentStorageType.Objects, document.ImageContainer.DefaultImage);
+            var component = session.GetTraceEditSupport(0).AddComponent();
+            TraceEditSupport.AddConnection(TraceEditSupport.AddNode(component, new TracePoint(4, 16, 0, 1)), TraceEditSupport.AddNode(component, new TracePoint(24, 16, 0, 1)));
+            Assert.True(session.SaveChanges(out _, out _, out long[] created));
+            traceId = Assert.Single(created);
+            return document;
+        }
+
+        private static SelectionOperation AddSelection(Pipeline pipeline, Document document)
+        {
+            var input = Add(pipeline, "calnera.analysis.selection");
+            var selection = (SelectionOperation)input.Operation;
+            var image = document.ImageContainer.DefaultImage;
+            var settings = SelectionOperationSettings.CreateDefault();
+            settings.FilePath = document.FilePath;
+            settings.ImageSetId = image.Id;
+            settings.Channels = new[] { 0 };
+            settings.UpdateFromScope(image);
+            selection.Settings = settings;
+            var configured = input.Configure();
+            Assert.False(configured.IsError, configured.Message);
+            return selection;
+        }
+
+        // "Import Document Objects" (072): all of the document's objects.
+        private static Operation AddImport(Pipeline pipeline)
+        {
+            var import = Add(pipeline, ImportObjectOperation.Id);
+            var configured = import.Configure();
+            Assert.False(configured.IsError, configured.Message);
+            return import.Operation;
+        }
+
+        private AnalysisJobResult RunAsFile(Pipeline pipeline, Document document)
+        {
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pipeline.xml");
+            var xml = new System.Xml.XmlDocument();
+            new PipelineXml().Save(pipeline, xml, new ErrorHandler(m_errors));
+            xml.Save(file);
+            try
+            {
+                var job = new AnalysisPipelineFileJob { PipelineFile = file, DocumentFile = document.FilePath, ReconfigureSelection = true, ErrorHandler = new ErrorHandler(m_errors) };
+                return job.Run(new NullProgressMonitor());
+            }
+            finally
+            {
+                File.Delete(file);
             }
         }
 
