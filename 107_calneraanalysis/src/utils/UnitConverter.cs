@@ -12,7 +12,7 @@ public static class UnitConverter
     /// </summary>
     public static UnitValue AsUnitValue(this UnitSetting setting) => AsUnitValue(setting.Type, setting.Value);
 
-    public static UnitValue AsUnitValue(UnitType type, double value)
+    public static UnitValue AsUnitValue(this UnitType type, double value)
     {
         switch (type)
         {
@@ -58,7 +58,7 @@ public static class UnitConverter
     /// <summary>
     /// Only minValue decides the type, so maxValue is assumed to have the same measure.
     /// </summary>
-    public static UnitRangeSetting AsUnitRangeSetting(UnitValue minValue, UnitValue maxValue)
+    public static UnitRangeSetting AsUnitRangeSetting(this UnitValue minValue, UnitValue maxValue)
     {
         if (minValue.MeasureInfo == KnownMeasureInfos.Length)
             return new UnitRangeSetting

@@ -4,7 +4,7 @@
 // lookups return null (the tool buttons show no image, the tools fall back to the default cursor).
 namespace calnera.analysis.ui.Resources
 {
-    internal class PropertyUIResources
+    public class PropertyUIResources
     {
         private static global::System.Resources.ResourceManager resourceMan;
 
@@ -20,7 +20,7 @@ namespace calnera.analysis.ui.Resources
 
         internal static global::System.Globalization.CultureInfo Culture { get; set; }
 
-        internal static byte[] ColorPicker => (byte[])ResourceManager.GetObject("ColorPicker", Culture);
+        public static byte[] ColorPicker => (byte[])ResourceManager.GetObject("ColorPicker", Culture);
 
         internal static byte[] measure_tool_cursor => (byte[])ResourceManager.GetObject("measure_tool_cursor", Culture);
     }

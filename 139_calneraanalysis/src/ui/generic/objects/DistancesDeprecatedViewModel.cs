@@ -46,13 +46,13 @@ namespace calnera.analysis.ui.generic.objects
         [
             new OptionItem<ComparisonMode>
             {
-                Name = ComparisonModeConverter.ConvertToString(ComparisonMode.Touching),
-                Value = ComparisonMode.Touching,
+                Name = ComparisonModeConverter.ConvertToString(ComparisonMode.EqualTo),
+                Value = ComparisonMode.EqualTo,
             },
             new OptionItem<ComparisonMode>
             {
-                Name = ComparisonModeConverter.ConvertToString(ComparisonMode.GreaterThan),
-                Value = ComparisonMode.GreaterThan,
+                Name = ComparisonModeConverter.ConvertToString(ComparisonMode.GreatherThan),
+                Value = ComparisonMode.GreatherThan,
             },
             new OptionItem<ComparisonMode>
             {
@@ -61,28 +61,28 @@ namespace calnera.analysis.ui.generic.objects
             },
             new OptionItem<ComparisonMode>
             {
-                Name = ComparisonModeConverter.ConvertToString(ComparisonMode.AnyTouching),
-                Value = ComparisonMode.AnyTouching,
+                Name = ComparisonModeConverter.ConvertToString(ComparisonMode.LessEqualThan),
+                Value = ComparisonMode.LessEqualThan,
             },
             new OptionItem<ComparisonMode>
             {
-                Name = ComparisonModeConverter.ConvertToString(ComparisonMode.Top),
-                Value = ComparisonMode.Top,
+                Name = ComparisonModeConverter.ConvertToString(ComparisonMode.GreaterEqualThan),
+                Value = ComparisonMode.GreaterEqualThan,
             },
             new OptionItem<ComparisonMode>
             {
-                Name = ComparisonModeConverter.ConvertToString(ComparisonMode.Bottom),
-                Value = ComparisonMode.Bottom,
+                Name = ComparisonModeConverter.ConvertToString(ComparisonMode.None),
+                Value = ComparisonMode.None,
             },
             new OptionItem<ComparisonMode>
             {
-                Name = ComparisonModeConverter.ConvertToString(ComparisonMode.Inside),
-                Value = ComparisonMode.Inside,
+                Name = ComparisonModeConverter.ConvertToString(ComparisonMode.InRange),
+                Value = ComparisonMode.InRange,
             },
             new OptionItem<ComparisonMode>
             {
-                Name = ComparisonModeConverter.ConvertToString(ComparisonMode.Outside),
-                Value = ComparisonMode.Outside,
+                Name = ComparisonModeConverter.ConvertToString(ComparisonMode.NotInRange),
+                Value = ComparisonMode.NotInRange,
             },
         ];
 
@@ -147,7 +147,7 @@ namespace calnera.analysis.ui.generic.objects
                 {
                     // The operation stores lengths in meters. The setting is converted to meters
                     // first, whatever unit it was entered in.
-                    Operation.MaxDistance = units.Length.Meters(value.ToType(UnitType.Meter).AsUnitValue().NumericBaseValue);
+                    Operation.MaxDistance = units.Length.Meters(value.ToType(UnitType.Diameter).AsUnitValue().NumericBaseValue);
                 }
             }
         }
@@ -164,7 +164,7 @@ namespace calnera.analysis.ui.generic.objects
                 {
                     // The whole range is converted to meters before both bounds are read, so lower
                     // and upper always share one unit.
-                    value = value.ToType(UnitType.Meter);
+                    value = value.ToType(UnitType.Diameter);
                     var min = units.Length.Meters(value.Type.AsUnitValue(value.LowerValue).NumericBaseValue);
                     var max = units.Length.Meters(value.Type.AsUnitValue(value.UpperValue).NumericBaseValue);
                     // Both bounds are applied in one call rather than through separate setters.
@@ -184,8 +184,8 @@ namespace calnera.analysis.ui.generic.objects
             {
                 return Operation.DistanceFilterMode switch
                 {
-                    ComparisonMode.LessThan or ComparisonMode.GreaterThan or ComparisonMode.AnyTouching or ComparisonMode.Top or ComparisonMode.Bottom => 1,
-                    ComparisonMode.Inside or ComparisonMode.Outside => 2,
+                    ComparisonMode.LessThan or ComparisonMode.GreatherThan or ComparisonMode.LessEqualThan or ComparisonMode.GreaterEqualThan or ComparisonMode.None => 1,
+                    ComparisonMode.InRange or ComparisonMode.NotInRange => 2,
                     _ => 0,
                 };
             }
@@ -237,9 +237,9 @@ namespace calnera.analysis.ui.generic.objects
         {
             // Both input ports take their data from the same upstream connection, on outputs 0 and
             // 1.
-            Operation.InputPorts[0].ConnectInputPort(1, 0);
-            Operation.InputPorts[1].ConnectInputPort(1, 1);
-            Operation.Adapter.UpdateObjectColorSettings(ColorMode.Operation);
+            SettingsControlGeneralInitializations.ConnectInputPort(Operation.InputPorts[0], 1, 0);
+            SettingsControlGeneralInitializations.ConnectInputPort(Operation.InputPorts[1], 1, 1);
+            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.CUSTOM);
         }
 
         private void InitializeProperties()
@@ -528,7 +528,7 @@ namespace calnera.analysis.ui.generic.objects
             // pipeline changes never overwrite the user's selection.
             if (Operation.Subjects == null || Operation.References == null)
             {
-                var objectTags = Operation.GetPrimaryInputPort().FindObjectTags().ToArray();
+                var objectTags = StorageFactory.FindObjectTags(Operation.GetPrimaryInputPort()).ToArray();
                 // With no object tags upstream there is nothing to default to, so the operation is
                 // left as it is.
                 if (objectTags.Length == 0)

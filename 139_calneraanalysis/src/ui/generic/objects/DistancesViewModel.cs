@@ -1,5 +1,5 @@
 using calnera.analysis.core;
-using calnera.analysis.ui.generic.Properties;
+// using calnera.analysis.ui.generic.Properties; (no such namespace; nothing of it is used here)
 using calnera.analysis.ui.wpf;
 using calnera.analysis.ui.wpf.adapters;
 using calnera.analysis.ui.wpf.deprecated;
@@ -9,7 +9,7 @@ using calnera.analysisoperations.distance;
 using calnera.analysisoperations.filter;
 using calnera.browser;
 using calnera.units;
-using ShareUI;
+// using ShareUI; (no such namespace; nothing of it is used here)
 using System;
 using System.ComponentModel;
 using System.Linq;
@@ -28,13 +28,13 @@ namespace calnera.analysis.ui.generic.objects
         private static readonly OptionItem<ComparisonMode>[] DistanceFilterModes =
         [
             new() { Name = ComparisonModeConverter.ConvertToString(ComparisonMode.None), Value = ComparisonMode.None },
-            new() { Name = ComparisonModeConverter.ConvertToString(ComparisonMode.Equal), Value = ComparisonMode.Equal },
-            new() { Name = ComparisonModeConverter.ConvertToString(ComparisonMode.GreaterThanOrEqual), Value = ComparisonMode.GreaterThanOrEqual },
-            new() { Name = ComparisonModeConverter.ConvertToString(ComparisonMode.GreaterThan), Value = ComparisonMode.GreaterThan },
-            new() { Name = ComparisonModeConverter.ConvertToString(ComparisonMode.LessThanOrEqual), Value = ComparisonMode.LessThanOrEqual },
+            new() { Name = ComparisonModeConverter.ConvertToString(ComparisonMode.EqualTo), Value = ComparisonMode.EqualTo },
+            new() { Name = ComparisonModeConverter.ConvertToString(ComparisonMode.GreaterEqualThan), Value = ComparisonMode.GreaterEqualThan },
+            new() { Name = ComparisonModeConverter.ConvertToString(ComparisonMode.GreatherThan), Value = ComparisonMode.GreatherThan },
+            new() { Name = ComparisonModeConverter.ConvertToString(ComparisonMode.LessEqualThan), Value = ComparisonMode.LessEqualThan },
             new() { Name = ComparisonModeConverter.ConvertToString(ComparisonMode.LessThan), Value = ComparisonMode.LessThan },
-            new() { Name = ComparisonModeConverter.ConvertToString(ComparisonMode.Range), Value = ComparisonMode.Range },
-            new() { Name = ComparisonModeConverter.ConvertToString(ComparisonMode.OutsideOfRange), Value = ComparisonMode.OutsideOfRange }
+            new() { Name = ComparisonModeConverter.ConvertToString(ComparisonMode.InRange), Value = ComparisonMode.InRange },
+            new() { Name = ComparisonModeConverter.ConvertToString(ComparisonMode.NotInRange), Value = ComparisonMode.NotInRange }
         ];
         private static readonly OptionItem<string>[] ShapeOptions =
         [
@@ -84,7 +84,7 @@ namespace calnera.analysis.ui.generic.objects
                 {
                     // The value is converted to the length type, and its numeric base value is
                     // stored as meters. For example, 5 µm becomes Length.Meters(0.000005).
-                    Operation.MaxDistance = Length.Meters(value.ToType(UnitType.Length).AsUnitValue().NumericBaseValue);
+                    Operation.MaxDistance = Length.Meters(value.ToType(UnitType.Diameter).AsUnitValue().NumericBaseValue);
                 }
             }
         }
@@ -102,7 +102,7 @@ namespace calnera.analysis.ui.generic.objects
                 {
                     // The range is converted to length first, so both bounds are read as base
                     // values of the same unit type.
-                    value = value.ToType(UnitType.Length);
+                    value = value.ToType(UnitType.Diameter);
                     var minDistance = Length.Meters(value.Type.AsUnitValue(value.LowerValue).NumericBaseValue);
                     var maxDistance = Length.Meters(value.Type.AsUnitValue(value.UpperValue).NumericBaseValue);
                     Operation.SetMinMaxDistance(minDistance, maxDistance);
@@ -122,8 +122,8 @@ namespace calnera.analysis.ui.generic.objects
                 var filterMode = Operation.DistanceFilterMode;
                 return filterMode switch
                 {
-                    ComparisonMode.LessThanOrEqual or ComparisonMode.LessThan or ComparisonMode.GreaterThanOrEqual or ComparisonMode.GreaterThan or ComparisonMode.Equal => 1,
-                    ComparisonMode.Range or ComparisonMode.OutsideOfRange => 2,
+                    ComparisonMode.LessEqualThan or ComparisonMode.LessThan or ComparisonMode.GreaterEqualThan or ComparisonMode.GreatherThan or ComparisonMode.EqualTo => 1,
+                    ComparisonMode.InRange or ComparisonMode.NotInRange => 2,
                     _ => 0,
                 };
             }
@@ -167,7 +167,7 @@ namespace calnera.analysis.ui.generic.objects
         {
             SettingsControlGeneralInitializations.ConnectInputPort(Operation.InputPorts[0], 1, 0);
             SettingsControlGeneralInitializations.ConnectInputPort(Operation.InputPorts[1], 1, 1);
-            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.Label);
+            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.RANDOM);
         }
 
         /// <summary>
@@ -551,7 +551,7 @@ namespace calnera.analysis.ui.generic.objects
         private void Pipeline_Changed(object sender, ListChangedEventArgs e)
         {
             var adapter = Operation?.Adapter;
-            if (adapter is null || adapter.State == OperationState.InitializeInput)
+            if (adapter is null || adapter.State == OperationState.Configuring)
             {
                 return;
             }

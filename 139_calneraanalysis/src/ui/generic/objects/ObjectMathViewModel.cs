@@ -74,10 +74,10 @@ namespace calnera.analysis.ui.generic.objects
         {
             // Each port accepts at most one input. Port 0 feeds input index 0, and port 1 feeds
             // index 1.
-            SettingsControlGeneralInitializations.ConnectInputPort(Operation.InputPorts[0], maximumNumberOfInputs: 1, inputIndex: 0);
-            SettingsControlGeneralInitializations.ConnectInputPort(Operation.InputPorts[1], maximumNumberOfInputs: 1, inputIndex: 1);
+            SettingsControlGeneralInitializations.ConnectInputPort(Operation.InputPorts[0], 1, 0);
+            SettingsControlGeneralInitializations.ConnectInputPort(Operation.InputPorts[1], 1, 1);
 
-            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.Default);
+            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.CUSTOM);
         }
 
         private void InitializeProperties()
@@ -101,7 +101,7 @@ namespace calnera.analysis.ui.generic.objects
                 {
                     // Searches port 1's tags from last to first, preferring one that differs from
                     // Objects A. If every tag equals A, the last tag is used instead.
-                    var inputTags = Operation.InputPorts[1].FindPrimaryObjectTags().Reverse();
+                    var inputTags = StorageFactory.FindPrimaryObjectTags(Operation.InputPorts[1]).Reverse();
                     var input2Tag = inputTags?.FirstOrDefault(tag => tag.Id != Operation.Input1.Id);
                     input2Tag = input2Tag ?? inputTags?.FirstOrDefault();
                     Operation.Input2 = input2Tag;
@@ -117,13 +117,13 @@ namespace calnera.analysis.ui.generic.objects
                 Id = "Input1",
                 Name = "Objects A",
                 MaximumNumberOfOptions = 1,
-                OptionType = nameof(InputType.Input),
+                OptionType = "Input",
             };
             m_firstInputAdapter = new InputAdapter(Operation.InputPorts[0], input1)
             {
                 SelectedInputs = new[] { Operation.Input1 },
             };
-            input1.PropertyChanged += Update(nameof(MultipleOptionsPropertyModel.SelectedTypedOptions), e =>
+            input1.PropertyChanged += Update(nameof(MultipleOptionsPropertyModel<InputIdentifier>.SelectedTypedOptions), e =>
             {
                 // Takes the single allowed selection, or null when nothing is selected.
                 Operation.Input1 = m_firstInputAdapter.SelectedInputs.FirstOrDefault();
@@ -134,14 +134,14 @@ namespace calnera.analysis.ui.generic.objects
                 Id = "Input2",
                 Name = "Objects B",
                 MaximumNumberOfOptions = 1,
-                OptionType = nameof(InputType.Input),
+                OptionType = "Input",
                 IsVisible = Operation.ModificationType != ObjectMathModification.Merge,
             };
             m_secondInputAdapter = new InputAdapter(Operation.InputPorts[1], input2)
             {
                 SelectedInputs = new[] { Operation.Input2 },
             };
-            input2.PropertyChanged += Update(nameof(MultipleOptionsPropertyModel.SelectedTypedOptions), e =>
+            input2.PropertyChanged += Update(nameof(MultipleOptionsPropertyModel<InputIdentifier>.SelectedTypedOptions), e =>
             {
                 Operation.Input2 = m_secondInputAdapter.SelectedInputs.FirstOrDefault();
             });
@@ -224,7 +224,7 @@ namespace calnera.analysis.ui.generic.objects
             }
             if (Operation.Input1 is null || (Operation.NeedsSecondInput && (Operation.Input2 is null || Operation.Input2 == Operation.Input1)))
             {
-                var inputTags = Operation.GetPrimaryInputPort().FindObjectTags().ToArray();
+                var inputTags = StorageFactory.FindObjectTags(Operation.GetPrimaryInputPort()).ToArray();
                 // With no object tags on the primary port there is nothing to choose, and the
                 // current inputs stay as they are.
                 if (inputTags.Length == 0)

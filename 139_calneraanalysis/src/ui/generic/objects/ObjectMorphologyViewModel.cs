@@ -20,23 +20,23 @@ namespace calnera.analysis.ui.generic.objects
         [
             new () {Value = AdvancedObjectModification.FillInclusions,    Name = "Fill inclusions"},
             new () {Value = AdvancedObjectModification.ExtractInclusions, Name = "Extract inclusions"},
-            new () {Value = AdvancedObjectModification.Dilate,            Name = "Dilate objects"},
-            new () {Value = AdvancedObjectModification.Erode,             Name = "Erode objects"},
-            new () {Value = AdvancedObjectModification.Close,             Name = "Close objects"},
-            new () {Value = AdvancedObjectModification.Open,              Name = "Open object"},
+            new () {Value = AdvancedObjectModification.DilateObjects,            Name = "Dilate objects"},
+            new () {Value = AdvancedObjectModification.ErodeObjects,             Name = "Erode objects"},
+            new () {Value = AdvancedObjectModification.CloseObjects,             Name = "Close objects"},
+            new () {Value = AdvancedObjectModification.OpenObjects,              Name = "Open object"},
             new () {Value = AdvancedObjectModification.ExtractSkeleton,   Name = "Extract skeletons"},
         ];
 
         private static readonly OptionItem<InclusionSizeFilter>[] InclusionFilters =
         [
             new () {Value = InclusionSizeFilter.All,          Name = "All"},
-            new () {Value = InclusionSizeFilter.LessOrEquals, Name = "<="},
-            new () {Value = InclusionSizeFilter.MoreOrEquals, Name = ">="},
+            new () {Value = InclusionSizeFilter.Below, Name = "<="},
+            new () {Value = InclusionSizeFilter.Above, Name = ">="},
         ];
 
         private static readonly OptionItem<StructuringElement>[] Shapes =
         [
-            new () {Value = StructuringElement.Sphere,  Name = "Sphere"},
+            new () {Value = StructuringElement.Ball,  Name = "Sphere"},
             new () {Value = StructuringElement.Octagon, Name = "Octagon"},
             new () {Value = StructuringElement.Box,     Name = "Box"},
         ];
@@ -91,8 +91,8 @@ namespace calnera.analysis.ui.generic.objects
         {
             // The input port is connected before the extent is read below, so the default
             // inclusion size is derived from the selected input's pixel size.
-            Operation.InputPorts[0].ConnectInputPort();
-            Operation.Adapter.UpdateObjectColorSettings(ColorMode.RandomGroup);
+            SettingsControlGeneralInitializations.ConnectInputPort(Operation.InputPorts[0]);
+            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.RANDOM);
 
             // Without a known extent the inclusion size keeps whatever value the operation already
             // holds.

@@ -1,14 +1,14 @@
 using System.Linq;
-using calnera.Image.Image.Metadata.Extarct;
-using calnera.AnalysisOperations.Objects.BrightSpotTracking.ui;
+// using calnera.Image.Image.Metadata.Extarct; (no such namespace; nothing of it is used here)
+// using calnera.AnalysisOperations.Objects.BrightSpotTracking.ui; (no such namespace; nothing of it is used here)
 using calnera.analysis.core;
 using calnera.analysis.preview;
-using calnera.analysis.profiling;
+// using calnera.analysis.profiling; (no such namespace; nothing of it is used here)
 using calnera.analysis.seededsegmentation.operations;
 using calnera.analysis.ui.preview;
 using calnera.analysis.ui.wpf;
 using calnera.analysis.ui.wpf.adapters;
-using ShareUI.CS.Utils;
+// using ShareUI.CS.Utils; (no such namespace; nothing of it is used here)
 
 namespace calnera.analysis.ui.generic.objects
 {
@@ -55,7 +55,7 @@ namespace calnera.analysis.ui.generic.objects
             SettingsControlGeneralInitializations.ConnectInputPort(Operation.InputPorts[0], 1, 0);
             SettingsControlGeneralInitializations.ConnectInputPort(Operation.InputPorts[1], 1, 0);
 
-            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.Input);
+            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.ORIGINAL);
 
             // Defaults scale with the image; with no extent yet, the distance and threshold stay
             // as they are.
@@ -93,10 +93,10 @@ namespace calnera.analysis.ui.generic.objects
             // are returned.
             Items = new[] { inputProperty }.Concat(
                 m_regionGrowingViewModel.InitializeProperties(
-                    Operation: Operation,
-                    PreviewRequester: m_preview,
+                    Operation,
+                    m_preview,
                     PropertyViewLayoutContainer,
-                    PropertyChangedUpdate: Update
+                    Update
                     )).ToArray();
 
             // Tools are taken from the finished list, so this must follow the assignment of Items.

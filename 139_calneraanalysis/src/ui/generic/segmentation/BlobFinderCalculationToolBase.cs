@@ -35,10 +35,10 @@ namespace calnera.analysis.ui.generic.segmentation
         /// </summary>
         protected override void Activate()
         {
-            if(m_context?.getViewerContext()?.getDocument() == null)
+            if(m_context?.getDocument() == null)
                 return;
 
-            var job = new BlobFinderRangeCalculationJob(m_context?.getViewerContext(), Operation, SinglePlane, RangeOnly);
+            var job = new BlobFinderRangeCalculationJob(m_context, Operation, SinglePlane, RangeOnly);
             job.Name = JobDescription;
             job.JobFinished += OnJobFinished;
             JobManager.schedule(job, JobSchedulingFlags.HighPriority);

@@ -52,7 +52,7 @@ namespace calnera.analysis.ui.generic.segmentation
 
             // The storage is closed in the finally block, so early returns inside the try still
             // release it.
-            var storage = StorageFactory.GetOrCreatePreviewVoxelStorage(m_operation.GetPrimaryInputPort(), new[] { channel }, preserveProcessingOutputValues: false);
+            var storage = StorageFactory.GetOrCreatePreviewVoxelStorage(m_operation.GetPrimaryInputPort(), new[] { channel }, removeOffset: false);
             try
             {
                 // Moves the viewer's plane and time point from the pipeline's cropped bounds into

@@ -1,6 +1,6 @@
 using calnera.analysis.core;
 using calnera.analysis.segmentation.operations;
-using calnera.analysis.ui.viewport.controls;
+// using calnera.analysis.ui.viewport.controls; (no such namespace; nothing of it is used here)
 using calnera.analysis.ui.wpf;
 using calnera.processing.data;
 using calnera.processing.settings;

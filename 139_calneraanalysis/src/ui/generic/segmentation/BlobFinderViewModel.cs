@@ -21,11 +21,11 @@ namespace calnera.analysis.ui.generic.segmentation
         {
             new OptionItem<BlobFinderNormalization>
             {
-                Name = "First time point", Value = BlobFinderNormalization.FirstTimePoint
+                Name = "First time point", Value = BlobFinderNormalization.FirstTimePointGlobal
             },
             new OptionItem<BlobFinderNormalization>
             {
-                Name = "Per time point", Value = BlobFinderNormalization.PerFrame
+                Name = "Per time point", Value = BlobFinderNormalization.PerTimePoint
             },
             new OptionItem<BlobFinderNormalization>
             {
@@ -37,11 +37,11 @@ namespace calnera.analysis.ui.generic.segmentation
         {
             new OptionItem<BlobFinderNormalization>
             {
-                Name = "First time point", Value = BlobFinderNormalization.FirstTimePoint
+                Name = "First time point", Value = BlobFinderNormalization.FirstTimePointGlobal
             },
             new OptionItem<BlobFinderNormalization>
             {
-                Name = "Per time point", Value = BlobFinderNormalization.PerFrame
+                Name = "Per time point", Value = BlobFinderNormalization.PerTimePoint
             },
             new OptionItem<BlobFinderNormalization>
             {
@@ -49,7 +49,7 @@ namespace calnera.analysis.ui.generic.segmentation
             },
             new OptionItem<BlobFinderNormalization>
             {
-                Name = "First time point (legacy)", Value = BlobFinderNormalization.FirstTimePointLegacy
+                Name = "First time point (legacy)", Value = BlobFinderNormalization.FirstTimePointLocal
             }
         };
 
@@ -119,7 +119,7 @@ namespace calnera.analysis.ui.generic.segmentation
         public override void InitializeOperation()
         {
             SettingsControlGeneralInitializations.ConnectInputPort(Operation.InputPorts[0]);
-            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.OBJECT_MODE_SOLID_COLOR);
+            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.CUSTOM);
 
             // Defaults are set only when the input extent is known; otherwise the operation keeps
             // its current values.
@@ -134,9 +134,9 @@ namespace calnera.analysis.ui.generic.segmentation
                 // 0..65535 for 16-bit data; other pixel types get 0..1.
                 switch (extent.PixelType)
                 {
-                    case PixelType.UnsignedInteger8Bit: maxIntensityValue = 255; break;
-                    case PixelType.UnsignedInteger16Bit: maxIntensityValue = 65535; break;
-                    case PixelType.UnsignedInteger32Bit: maxIntensityValue = 4294967295; break;
+                    case calnera.ImageAbstraction.PixelType.UInt8: maxIntensityValue = 255; break;
+                    case calnera.ImageAbstraction.PixelType.UInt16: maxIntensityValue = 65535; break;
+                    case calnera.ImageAbstraction.PixelType.UInt32: maxIntensityValue = 4294967295; break;
                 }
                 Operation.Diameter = 8 * pixelSize;
                 Operation.NormalizationMinimum = 0.0;
@@ -187,7 +187,7 @@ namespace calnera.analysis.ui.generic.segmentation
                     "This map is thresholded to detect the individual objects.\n" +
                     "0% means that all potential objects are considered." +
                     "100% means no or only the most probable objects are considered.",
-                SelectionRange = SelectionRange.PartialRange,
+                SelectionRange = SelectionRange.Inside,
                 PercentageValue = Operation.Threshold,
             };
             // The preview tool reports a value in percent, which is scaled to 0..1 and clamped, so
@@ -251,8 +251,8 @@ namespace calnera.analysis.ui.generic.segmentation
                     // Only the first-time-point modes invalidate the cache on any input RoI
                     // change; per-frame and manual normalization leave that to the validator's
                     // default rules.
-                    m_cacheValidator.AlwaysInvalidateOnInputRoIChanges = Operation.Normalization == BlobFinderNormalization.FirstTimePointLegacy || 
-                                                                         Operation.Normalization == BlobFinderNormalization.FirstTimePoint;
+                    m_cacheValidator.AlwaysInvalidateOnInputRoIChanges = Operation.Normalization == BlobFinderNormalization.FirstTimePointLocal || 
+                                                                         Operation.Normalization == BlobFinderNormalization.FirstTimePointGlobal;
                 }
                 // The range row is shown only for Manual, so it follows the mode on every
                 // selection change rather than only at construction.

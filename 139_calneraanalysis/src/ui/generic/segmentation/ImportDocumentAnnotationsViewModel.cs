@@ -82,7 +82,7 @@ namespace calnera.analysis.ui.generic.segmentation
                 Description = "Add document objects that are marked by one of these tags to the available analysis objects.\nSeparate tags with a comma.\nYou can also use wildcards to load objects in a fuzzier way.\nAt the moment, we support * for any arbitrary string.",
             };
 
-            _tagsForInputAdapter = new TagsAdapter(Experiment, _tagsForInput, allowAddTags: false)
+            _tagsForInputAdapter = new TagsAdapter(Experiment, _tagsForInput, false)
             {
                 SelectedTags = Operation.TagsForInput
             };
@@ -149,7 +149,7 @@ namespace calnera.analysis.ui.generic.segmentation
                 IsEnabled = Operation.CopyTags,
             };
             
-            _tagsToRemoveAdapter = new TagsAdapter(Experiment, _tagsToRemove, allowAddTags: false)
+            _tagsToRemoveAdapter = new TagsAdapter(Experiment, _tagsToRemove, false)
             {
                 SelectedTags = Operation.TagsToRemove
             };

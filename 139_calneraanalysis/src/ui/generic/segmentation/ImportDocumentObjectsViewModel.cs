@@ -79,7 +79,7 @@ namespace calnera.analysis.ui.generic.segmentation
                 Description = "Add document objects that are marked by one of these tags to the available analysis objects.\nSeparate tags with a comma.\nYou can also use wildcards to load objects in a fuzzier way.\nAt the moment, we support * for any arbitrary string.",
             };
 
-            _tagsForInputAdapter = new TagsAdapter(Experiment, _tagsForInput, allowAddTags: false)
+            _tagsForInputAdapter = new TagsAdapter(Experiment, _tagsForInput, false)
             {
                 SelectedTags = Operation.TagsForInput
             };
@@ -145,7 +145,7 @@ namespace calnera.analysis.ui.generic.segmentation
             
             // allowAddTags: false limits the choice to tags the adapter offers from the
             // experiment.
-            _tagsForOutputAdapter = new TagsAdapter(Experiment, _tagsForOutput, allowAddTags: false)
+            _tagsForOutputAdapter = new TagsAdapter(Experiment, _tagsForOutput, false)
             {
                 SelectedTags = Operation.TagsForOutput
             };

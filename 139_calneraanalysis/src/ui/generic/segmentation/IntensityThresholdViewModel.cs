@@ -16,11 +16,11 @@ using calnera.analysis.imageProcessing.processing;
 using calnera.ImageAbstraction;
 using calnera.processing.data;
 using calnera.analysis.ui.generic.voxel;
-using calnera.analysis.ui.imageViewers.viewerControl;
-using calnera.analysis.ui.preview.layout;
+// using calnera.analysis.ui.imageViewers.viewerControl; (no such namespace; nothing of it is used here)
+// using calnera.analysis.ui.preview.layout; (no such namespace; nothing of it is used here)
 using calnera.browser.runtime;
 using calnera.objectstore.regionmask;
-using calnera.Shared;
+// using calnera.Shared; (no such namespace; nothing of it is used here)
 
 namespace calnera.analysis.ui.generic.segmentation
 {
@@ -68,7 +68,7 @@ namespace calnera.analysis.ui.generic.segmentation
             new OptionItem<HistogramThresholdType> { Name = "Iso Data", Value = HistogramThresholdType.IsoData },
             new OptionItem<HistogramThresholdType>
             {
-                Name = "Three Sigma", Value = HistogramThresholdType.NSigmaThresholder
+                Name = "Three Sigma", Value = HistogramThresholdType.ThreeSigma
             },
             new OptionItem<HistogramThresholdType> { Name = "Triangle", Value = HistogramThresholdType.Triangle }
         };
@@ -93,7 +93,7 @@ namespace calnera.analysis.ui.generic.segmentation
         {
             new OptionItem<StructuringElement> { Name = "Box", Value = StructuringElement.Box },
             new OptionItem<StructuringElement> { Name = "Octagon", Value = StructuringElement.Octagon },
-            new OptionItem<StructuringElement> { Name = "Sphere", Value = StructuringElement.Sphere }
+            new OptionItem<StructuringElement> { Name = "Sphere", Value = StructuringElement.Ball }
         };
 
         private static readonly OptionItem<InclusionFillingMode>[] InclusionHandlings =
@@ -185,7 +185,7 @@ namespace calnera.analysis.ui.generic.segmentation
         public override void InitializeOperation()
         {
             SettingsControlGeneralInitializations.ConnectInputPort(Operation.InputPorts[0], 1, 0);
-            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.ObjectColor);
+            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.CUSTOM);
 
             var extent = Operation.GetPrimaryInputPort().Extent;
 
@@ -226,8 +226,8 @@ namespace calnera.analysis.ui.generic.segmentation
                 : "This method uses two thresholds to define the range of intensities to segment.\nEverything outside of this range is neglected.";
 
         private SelectionRange GetSelectionRange() => Operation.InvertedThresholds.Contains(CurrentComponent)
-            ? SelectionRange.Beyond
-            : SelectionRange.Between;
+            ? SelectionRange.Outside
+            : SelectionRange.Inside;
 
         /// <summary>
         /// The detail controls appear only when the advanced parameter set is enabled and the step
@@ -351,7 +351,7 @@ namespace calnera.analysis.ui.generic.segmentation
                 Id = "Channel",
                 Name = "Channel",
 
-                OptionType = InputIdentifier.Channel,
+                OptionType = "Channel",
                 Description = "Select the channel that will be used for analysis.",
                 MaximumNumberOfOptions = 1
             };
@@ -370,7 +370,7 @@ namespace calnera.analysis.ui.generic.segmentation
                 Id = "Parents",
                 Name = "Parents",
 
-                OptionType = InputIdentifier.Input,
+                OptionType = "Input",
                 Description = "Assign parents to detect only segments within the shapes of the parents.",
                 IsAdvanced = true,
                 IsVisible = m_accessToZENParameters,
@@ -1247,9 +1247,9 @@ namespace calnera.analysis.ui.generic.segmentation
             extent?.PixelType switch
             {
                 PixelType.uint8 => 255.0 / 20.0,
-                PixelType.uint16 => 65535.0 / 20.0,
-                PixelType.uint32 => 4294967295.0 / 20.0,
-                PixelType.floatingpoint32 => 0.05,
+                PixelType.UInt16 => 65535.0 / 20.0,
+                PixelType.UInt32 => 4294967295.0 / 20.0,
+                PixelType.Float32 => 0.05,
                 _ => 10.0
             };
 

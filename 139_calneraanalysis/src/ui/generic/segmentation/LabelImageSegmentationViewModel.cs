@@ -46,7 +46,7 @@ namespace calnera.analysis.ui.generic.segmentation
             // The following control initializations have to be done explicitly as the related controls are not part
             // of the Items collection.
             SettingsControlGeneralInitializations.ConnectInputPort(Operation.InputPorts[0]);
-            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.Measurements);
+            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.RANDOM);
         }
 
         private void InitializeProperties()
@@ -54,9 +54,9 @@ namespace calnera.analysis.ui.generic.segmentation
             var channelModel = new MultipleOptionsPropertyModel<ChannelIdentifierWithComponent>()
             {
                 Id = "Channel",  // do not change!
-                Name = Resources.p_Channel_Name,
+                Name = "Channel",
                 OptionType = "Channel", // do not change!
-                Description = Resources.p_Channel_Desc,
+                Description = "Select the channel that holds the label image.",
                 MaximumNumberOfOptions = 1,
             };
             // The adapter is built with the operation's current channel, so the picker opens
@@ -75,9 +75,9 @@ namespace calnera.analysis.ui.generic.segmentation
 
             m_useIntersectionRatioBasedMergingForPlaneWise = new BooleanPropertyModel
             {
-                Id = Operation.S_UseIntersectionRatioBasedMergingForPlaneWise,
-                Name = Resources.p_AdvancedMerging_Name,
-                Description = Resources.p_AdvancedMerging_Desc,
+                Id = nameof(Operation.UseIntersectionRatioBasedMergingForPlaneWise),
+                Name = "Advanced Merging",
+                Description = "Merge the labels of neighbouring planes by the ratio of their intersection (plane-wise only).",
                 IsAdvanced = true,
                 IsVisible = Operation.PerformPlaneWise,
                 Value = Operation.UseIntersectionRatioBasedMergingForPlaneWise,

@@ -88,7 +88,7 @@ namespace calnera.analysis.ui.generic.segmentation
             // The following control initializations have to be done explicitly as the related controls are not part
             // of the Items collection.
             SettingsControlGeneralInitializations.ConnectInputPort(Operation.InputPorts[0]);
-            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.Measurements);
+            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.RANDOM);
 
             // Defaults can only be derived once the input port knows its extent. Without an
             // extent, the operation keeps its current settings.
@@ -106,9 +106,9 @@ namespace calnera.analysis.ui.generic.segmentation
             var channelModel = new MultipleOptionsPropertyModel<ChannelIdentifierWithComponent>()
             {
                 Id = "Channel",  // do not change!
-                Name = Resources.p_Channel_Name,
+                Name = "Channel",
                 OptionType = "Channel", // do not change!
-                Description = Resources.p_Channel_Desc,
+                Description = "Select the channel that shows the membranes.",
                 MaximumNumberOfOptions = 1,
             };
             m_channelsAdapter = new ChannelWithComponentAdapter(Operation.GetPrimaryInputPort(), channelModel)
@@ -123,10 +123,10 @@ namespace calnera.analysis.ui.generic.segmentation
 
             m_threshold = new IntensityPropertyModel
             {
-                Id = Operation.S_Threshold,
-                Name = Resources.p_ObjectMembraneThreshold_Name,
-                Description = Resources.p_ObjectMembraneThreshold_Desc,
-                SelectionRange = SelectionRange.CurrentThickPlane,
+                Id = nameof(Operation.Threshold),
+                Name = "Membrane Threshold",
+                Description = "Intensities above the threshold count as membrane.",
+                SelectionRange = SelectionRange.Above,
                 Value = Operation.Threshold,
             };
             // The intensity tool needs the channel adapter so it measures on the channel currently
@@ -138,16 +138,16 @@ namespace calnera.analysis.ui.generic.segmentation
             });
             // Connects the threshold to the preview viewer so that intensities can be picked from
             // the image. It is disposed in DisposeManaged.
-            m_thresholdAdapter = new IntensityAdapter(PreviewViewerContext,
+            m_thresholdAdapter = new IntensityAdapter(m_preview.ViewerContext,
                                                 m_threshold, m_channelsAdapter,
                                                 PropertyViewLayoutContainer);
 
 
             m_sensitivity = new PercentagePropertyModel()
             {
-                Id = Operation.S_SplitSensitivity,
-                Name = Resources.p_SplitSensitivity_Name,
-                Description = Resources.p_SplitSensitivity_Desc,
+                Id = nameof(Operation.SplitSensitivity),
+                Name = "Split Sensitivity",
+                Description = "A higher sensitivity splits touching objects more often.",
                 PercentageValue = Operation.SplitSensitivity,
             };
             // Unlike the threshold, this handler has no property-name filter. Any property change
@@ -160,12 +160,12 @@ namespace calnera.analysis.ui.generic.segmentation
 
             m_maximumObjectSize = new UnitSettingPropertyModel()
             {
-                Id = Operation.S_MaximumObjectSize,
-                Name = Resources.p_ObjectMaximumObjectSize_Name,
-                Description = Resources.p_ObjectMaximumObjectSize_Desc,
-                DiameterString = Resources.res.GetString("p_MaxObjectSize_Diameter_Name"),
-                AreaString = Resources.res.GetString("p_MaxObjectSize_Area_Name"),
-                VolumeString = Resources.res.GetString("p_MaxObjectSize_Volume_Name"),
+                Id = nameof(Operation.MaximumObjectSize),
+                Name = "Maximum Object Size",
+                Description = "Objects larger than this size are not kept.",
+                DiameterString = "Diameter",
+                AreaString = "Area",
+                VolumeString = "Volume",
                 Value = Operation.MaximumObjectSize,
             };
             m_maximumObjectSize.Tools = new[]

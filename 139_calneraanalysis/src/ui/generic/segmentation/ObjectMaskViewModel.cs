@@ -63,7 +63,7 @@ namespace calnera.analysis.ui.generic.segmentation
             };
             // With map set to false the tag model is not mapped; the starting selection is taken
             // from the operation's tags.
-            m_tagsAdapter = new TagsAdapter(Experiment, tags, map: false) { SelectedTags = Operation.Tags };
+            m_tagsAdapter = new TagsAdapter(Experiment, tags, false) { SelectedTags = Operation.Tags };
             // Only a change of the selected tags is written back; tags may contain * wildcards.
             tags.PropertyChanged += Update<TagsPropertyModel>(nameof(TagsPropertyModel.SelectedTags), e =>
             {

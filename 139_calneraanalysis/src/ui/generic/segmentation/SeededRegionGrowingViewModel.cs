@@ -6,12 +6,12 @@ using System.Linq;
 using calnera.analysis.core;
 using calnera.analysis.seededsegmentation;
 using calnera.analysis.seededsegmentation.operations;
-using calnera.analysis.ui.extensions;
+// using calnera.analysis.ui.extensions; (no such namespace; nothing of it is used here)
 using calnera.analysis.ui.generic.objects;
 using calnera.analysis.ui.preview;
 using calnera.analysis.ui.wpf;
 using calnera.analysis.ui.wpf.adapters;
-using calnera.analysis.ui.wpf.layout;
+// using calnera.analysis.ui.wpf.layout; (no such namespace; nothing of it is used here)
 using calnera.analysis.ui.wpf.tools;
 using calnera.analysis.utils;
 
@@ -21,8 +21,8 @@ internal class SeededRegionGrowingViewModel : GenericViewModelBase<SeededSegment
 {
 	private static readonly OptionItem<SeedingType>[] Seedings = new[]
 	{
-		new OptionItem<SeedingType> { Name = "Nucleus-based", Value = SeedingType.Nucleus },
-		new OptionItem<SeedingType> { Name = "Membrane-based", Value = SeedingType.Membrane }
+		new OptionItem<SeedingType> { Name = "Nucleus-based", Value = SeedingType.NucleusBased },
+		new OptionItem<SeedingType> { Name = "Membrane-based", Value = SeedingType.MembraneBased }
 	};
 
 	public const int DefaultDistance = 127;
@@ -45,11 +45,11 @@ internal class SeededRegionGrowingViewModel : GenericViewModelBase<SeededSegment
 		var maxArea = extent.CompleteBounds.SizeX * extent.CompleteBounds.SizeY * extent.PixelSize.X * extent.PixelSize.Y;
 		// The default range keeps seeds between 0.1% and 5% of the image area, so for 200000 that
 		// is 200 to 10000.
-		return new UnitRangeSetting { Type = UnitType.Micron, LowerValue = 0.001 * maxArea, UpperValue = 0.05 * maxArea };
+		return new UnitRangeSetting { Type = UnitType.Area, LowerValue = 0.001 * maxArea, UpperValue = 0.05 * maxArea };
 	}
 	private static string GetSeedingChannelName(SeedingType seeding)
 	{
-		return seeding == SeedingType.Membrane ? "Membrane channel" : "Channel";
+		return seeding == SeedingType.MembraneBased ? "Membrane channel" : "Channel";
 	}
 
 	public override IPreviewViewModel PreviewModel => m_preview;
@@ -79,7 +79,7 @@ internal class SeededRegionGrowingViewModel : GenericViewModelBase<SeededSegment
 	{
 		SettingsControlGeneralInitializations.ConnectInputPort(Operation.InputPorts[0], 1);
 		SettingsControlGeneralInitializations.ConnectInputPort(Operation.InputPorts[1], 1);
-		SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.ClassificationProvider);
+		SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.MULTICLASS);
 
 		var extent = Operation.GetPrimaryInputPort().Extent;
 		// Without an extent the operation keeps its current distance, threshold and size filter.

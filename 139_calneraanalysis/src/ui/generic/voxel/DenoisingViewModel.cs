@@ -3,22 +3,22 @@ using System.ComponentModel;
 
 using calnera.analysis.core;
 using calnera.analysis.imageProcessing;
-using calnera.analysis.imageSegmentations;
+// using calnera.analysis.imageSegmentations; (no such namespace; nothing of it is used here)
 using calnera.analysis.imageToImage;
 using calnera.analysis.imageToImage.operations;
-using calnera.analysis.ui.generic.wpf.properties;
+// using calnera.analysis.ui.generic.wpf.properties; (no such namespace; nothing of it is used here)
 using calnera.analysis.ui.preview;
 using calnera.analysis.ui.wpf;
 using calnera.analysis.ui.wpf.adapters;
-using calnera.analysis.ui.wpf.GenericOperationViews.AdvancedParametersView;
-using calnera.analysis.ui.wpf.GenericOperationViews.GeneralParametersView;
-using calnera.analysis.ui.wpf.Renderings;
+// using calnera.analysis.ui.wpf.GenericOperationViews.AdvancedParametersView; (no such namespace; nothing of it is used here)
+// using calnera.analysis.ui.wpf.GenericOperationViews.GeneralParametersView; (no such namespace; nothing of it is used here)
+// using calnera.analysis.ui.wpf.Renderings; (no such namespace; nothing of it is used here)
 using calnera.analysis.ui.wpf.tools;
-using calnera.analysis.ui.wpf.utils;
+// using calnera.analysis.ui.wpf.utils; (no such namespace; nothing of it is used here)
 using calnera.analysis.utils;
 using calnera.ImageAbstraction;
 
-using ObjectStore;
+// using ObjectStore; (no such namespace; nothing of it is used here)
 
 namespace calnera.analysis.ui.generic.voxel
 {
@@ -53,11 +53,11 @@ namespace calnera.analysis.ui.generic.voxel
 
             switch (extent.PixelType)
             {
-                case PixelType.Gray8_unsigned:
+                case PixelType.UInt8:
                     return 51.0;
-                case PixelType.Gray16_unsigned:
+                case PixelType.UInt16:
                     return 13107.0;
-                case PixelType.Gray32_unsigned:
+                case PixelType.UInt32:
                     return 858993459.0;
                 default:
                     return 0.2;
@@ -153,7 +153,7 @@ namespace calnera.analysis.ui.generic.voxel
         public override void InitializeOperation()
         {
             SettingsControlGeneralInitializations.ConnectInputPort(Operation.InputPorts[0], 1, 0);
-            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.Stripe);
+            SettingsControlGeneralInitializations.UpdateObjectColorSettings(Operation.Adapter, ColorMode.CUSTOM);
 
             var extent = Operation.GetPrimaryInputPort().Extent;
 
@@ -282,7 +282,7 @@ namespace calnera.analysis.ui.generic.voxel
                 Id = "IntensityRange",
                 Name = "Sensitivity",
                 Description = "The similarity (how close pixels are) in the intensity range.\nA high value may also remove structures within the signal you want to preserve and a far too high value can remove edges.",
-                SelectionRange = SelectionRange.UpperValue,
+                SelectionRange = SelectionRange.Above,
                 IsVisible = Operation.Method == "Bilateral",
                 Value = Operation.IntensityRange
             };
