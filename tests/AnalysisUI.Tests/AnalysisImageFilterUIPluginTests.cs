@@ -1,0 +1,229 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using calnera;
+using calnera.analysis;
+using calnera.analysis.core;
+using calnera.analysisui.commands;
+using calnera.analysisui.documents;
+using calnera.analysis.imagefilter.ui.background;
+using calnera.analysis.objectmodification.operations;
+using calnera.analysis.ui;
+using calnera.analysis.ui.generic.objects;
+using calnera.analysis.ui.wpf;
+using calnera.browser;
+using calnera.browser.runtime;
+using calnera.ImageAbstraction;
+using calnera.objectstore.regionmask;
+using calnera.vision.launcher;
+using calneraPro;
+using Xunit;
+using Document = calnera.browser.Document;
+using Timer = System.Windows.Forms.Timer;
+
+namespace AnalysisUI.Tests
+{
+    /// <summary>
+    /// The image filter UI plug-in (139) as the started program loads it: its background correction
+    /// action in the Data/Transform menu, run through its dialog on an open two-channel image, and
+    /// one of its operation editors (object morphology) following the chosen method.
+    /// </summary>
+    [Collection("Host")]
+    public class AnalysisImageFilterUIPluginTests : IDisposable
+    {
+        private const string BackgroundCorrectionAction = "AnalysisImageFilterUI.ShowBackgroundCorrection";
+
+        private readonly string m_file = Path.Combine(Path.GetTempPath(), "imgfilterui-" + Guid.NewGuid().ToString("N") + ".sis");
+        private readonly string m_preferencesFile = Path.Combine(Path.GetTempPath(), "imgfilterui-tests-" + Guid.NewGuid() + ".xml");
+        private readonly CalneraLauncher m_launcher = new CalneraLauncher();
+
+        public void Dispose()
+        {
+            foreach (Viewer viewer in BrowserUI.ViewerManager.getViewers())
+                BrowserUI.ViewerManager.closeViewer(viewer);
+            foreach (Document document in Browser.DocumentHandler.getOpenDocuments().Cast<Document>().ToArray())
+                Browser.DocumentHandler.closeDocument(document);
+            m_launcher.Shutdown();
+            AnalysisCore.Reset();
+            foreach (var file in new[] { m_file, Path.ChangeExtension(m_file, ".objects"), m_preferencesFile })
+                File.Delete(file);
+        }
+
+        private void StartHost()
+        {
+            AnalysisCore.Reset();
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile, DisabledPlugins = new[] { "AnalysisUI.Tests" } }, AppDomain.CurrentDomain.BaseDirectory);
+        }
+
+        [Fact]
+        public void TheProgramOffersThePluginsEditorsAndItsBackgroundCorrectionAction()
+        {
+            StartHost();
+
+            // The analysis UI registry hands its extension point to the plug-in for registering the
+            // operation editors. (The registration itself builds WPF editor descriptors, which Mono
+            // cannot load: no PresentationFramework.)
+            var providers = new List<IAnalysisUIExtension>();
+            ExtensionHelper.InitExtensions<IAnalysisUIExtension>(AnalysisUIRegistry.ExtensionPointID, providers.Add);
+            Assert.Single(providers, p => p is AnalysisImageFilterUIPlugin);
+
+            UIContributionInfo action = BrowserUI.ActionManager.getAction(BackgroundCorrectionAction);
+            Assert.Equal("Background Correction...", action.label);
+            Assert.Equal("Data/Transform", action.menubarPath);
+            // Without an open document there is nothing to correct.
+            Assert.False(BrowserUI.ActionManager.isEnabled(action, null));
+        }
+
+        [Fact]
+        public void BackgroundCorrectionDialogCorrectsTheOpenImageIntoANewImageSet()
+        {
+            StartHost();
+            var bounds = new Rectangle(0, 0, 16, 16);
+            Document created = Browser.DocumentHandler.createDocument(m_file, new StackDescription(new ScopeDescription("scope1", 2, PixelType.UInt8, 1, 1, bounds)));
+            var ch0 = new byte[16 * 16];
+            var ch1 = new byte[16 * 16];
+            for (int i = 0; i < ch0.Length; i++)
+            {
+                ch0[i] = (byte)(i % 16 < 8 ? 50 : 200);
+                ch1[i] = (byte)(i % 7 * 30);
+            }
+            Assert.True(created.TryGetImageStack().DefaultScope.WriteChannelData(ch0, bounds, 0, 0, 0));
+            Assert.True(created.TryGetImageStack().DefaultScope.WriteChannelData(ch1, bounds, 0, 0, 1));
+            created.Save();
+            Assert.True(Browser.DocumentHandler.closeDocument(created));
+            Assert.True(BrowserUI.ActionManager.runAction(OpenFileAction.ID, null, m_file));
+            ViewerContext context = BrowserUI.ViewerManager.getActiveViewerContext();
+            Document document = context.getDocument();
+            UIContributionInfo action = BrowserUI.ActionManager.getAction(BackgroundCorrectionAction);
+            Assert.True(BrowserUI.ActionManager.isEnabled(action, context));
+
+            // The user corrects the first channel by a constant background of 50, keeps the
+            // second, waits for the preview and runs (the dialog offers a new image set first).
+            bool ran = false;
+            int ticks = 0;
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                BackgroundSubtractionDialog dialog = Application.OpenForms.OfType<BackgroundSubtractionDialog>().FirstOrDefault();
+                if (dialog == null || !dialog.Visible)
+                    return;
+                BackgroundSubtractionModel model = dialog.Model;
+                if (model.MethodSettings.Threshold != 50)
+                {
+                    var settings = calnera.analysis.binaryImageToImage.operations.BackgroundCorrectionSettings.CreateDefault();
+                    settings.CorrectionMethod = calnera.analysis.binaryImageToImage.operations.ImageCorrectionMethod.Manual;
+                    settings.ConstantInput = true;
+                    settings.Threshold = 50;
+                    settings.SubtractionMethod = calnera.processing.settings.SubtractionType.PreserveBright;
+                    settings.MaintainColorRange = true;
+                    model.MethodSettings = settings;
+                    model.Channels[0].Action = calnera.analysis.binaryImageToImage.operations.ChannelAction.Correct;
+                    model.Channels[1].Action = calnera.analysis.binaryImageToImage.operations.ChannelAction.Keep;
+                    model.NotifyActionChanged();
+                    return;
+                }
+                Button run = Find<Button>(dialog, b => b.Text == "Run");
+                if (run.Enabled)
+                {
+                    timer.Stop();
+                    ran = true;
+                    run.PerformClick();
+                }
+                else if (++ticks > 300)
+                {
+                    timer.Stop();
+                    dialog.Close();
+                }
+            };
+            timer.Start();
+            Assert.True(BrowserUI.ActionManager.runAction(BackgroundCorrectionAction, context, null));
+            timer.Dispose();
+            Assert.True(ran, "the dialog's preview never enabled Run");
+
+            // The command runs in the background and adds the corrected image set to the document.
+            var until = DateTime.Now.AddSeconds(60);
+            while (document.TryGetImageStack().ScopeCount < 2 || document.getCommandStack().isLocked())
+            {
+                Assert.True(DateTime.Now < until, "the background correction did not finish");
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(50);
+            }
+            var result = document.TryGetImageStack().GetScopeAt(1);
+            var read0 = new byte[16 * 16];
+            var read1 = new byte[16 * 16];
+            Assert.True(result.ReadChannelData(bounds, bounds, read0, 0, 0, 0));
+            Assert.True(result.ReadChannelData(bounds, bounds, read1, 0, 0, 1));
+            Assert.Equal(0, read0[3]);
+            Assert.Equal(150, read0[12]);
+            Assert.Equal(ch1, read1);
+        }
+
+        private sealed class MorphologyDescriptor : OperationDescriptor
+        {
+            public MorphologyDescriptor() : base("calnera.analysis.volume.Morphology")
+            {
+                m_name = "Object Morphology";
+                m_category = OperationCategory.ObjectOperations;
+            }
+
+            public override Operation CreateInstance() => new ObjectMorphologyOperation(this);
+        }
+
+        [Fact]
+        public void ObjectMorphologyEditorShowsTheSettingsOfTheChosenMethod()
+        {
+            StartHost();
+            var experiment = new Experiment(new PipelineDescriptor("test"), new NullErrorHandler());
+            AnalysisCommands.AddOperation(experiment, new MorphologyDescriptor());
+            var operation = (ObjectMorphologyOperation)experiment.Pipeline.Items[0].Operation;
+
+            using (var editor = new ObjectMorphologyViewModel(experiment, operation))
+            {
+                var method = (OptionsPropertyModel<AdvancedObjectModification>)editor.Items.Single(p => p.Id == "Method");
+                var steps = editor.Items.Single(p => p.Id == "Steps");
+                var shape = editor.Items.Single(p => p.Id == "Shape");
+                var filter = (OptionsPropertyModel<InclusionSizeFilter>)editor.Items.Single(p => p.Id == "InclusionSizeFilter");
+                var size = editor.Items.Single(p => p.Id == "InclusionSize");
+                var skeleton = editor.Items.Single(p => p.Id == "SkeletonType");
+                var planeWise = editor.Items.Single(p => p.Id == "PerformPlaneWise");
+
+                // Dilating grows by pixels in a shape: no inclusion filter.
+                method.SelectedTypedOption = method.AvailableTypedOptions.Single(o => o.Name == "Dilate objects");
+                Assert.Equal(AdvancedObjectModification.Dilation, operation.Method);
+                Assert.True(steps.IsVisible && shape.IsVisible);
+                Assert.False(filter.IsVisible || size.IsVisible || skeleton.IsVisible);
+
+                // Filling inclusions asks which inclusions: their size counts only with a bound.
+                method.SelectedTypedOption = method.AvailableTypedOptions.Single(o => o.Name == "Fill inclusions");
+                Assert.False(steps.IsVisible || shape.IsVisible);
+                Assert.True(filter.IsVisible && size.IsVisible);
+                filter.SelectedTypedOption = filter.AvailableTypedOptions.Single(o => o.Name == "All");
+                Assert.False(size.IsEnabled);
+                filter.SelectedTypedOption = filter.AvailableTypedOptions.Single(o => o.Name == "<=");
+                Assert.Equal(InclusionSizeFilter.Below, operation.InclusionSizeFilter);
+                Assert.True(size.IsEnabled);
+
+                // Skeletons are always taken in 3D: the plane-wise choice goes away.
+                method.SelectedTypedOption = method.AvailableTypedOptions.Single(o => o.Name == "Extract skeletons");
+                Assert.True(skeleton.IsVisible);
+                Assert.False(planeWise.IsVisible);
+            }
+        }
+
+        private static T Find<T>(Control parent, Func<T, bool> match) where T : Control
+        {
+            foreach (Control child in parent.Controls)
+            {
+                if (child is T found && match(found))
+                    return found;
+                T inner = Find(child, match);
+                if (inner != null)
+                    return inner;
+            }
+            return null;
+        }
+    }
+}
