@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using calnera;
 using calnera.analysis;
 using calnera.analysis.core;
+using calnera.analysis.impl;
 using calnera.analysisui.commands;
 using calnera.analysisui.documents;
 using calnera.analysis.imagefilter.ui.background;
@@ -161,24 +162,50 @@ namespace AnalysisUI.Tests
             Assert.Equal(ch1, read1);
         }
 
-        private sealed class MorphologyDescriptor : OperationDescriptor
+        /// <summary>
+        /// The document's analysis as the editors find it (in the program the analysis panel, which
+        /// needs WPF): the experiment, no viewer yet.
+        /// </summary>
+        private sealed class DocumentAnalysis : IExperimentAdapter
         {
-            public MorphologyDescriptor() : base("calnera.analysis.volume.Morphology")
-            {
-                m_name = "Object Morphology";
-                m_category = OperationCategory.ObjectOperations;
-            }
-
-            public override Operation CreateInstance() => new ObjectMorphologyOperation(this);
+            public DocumentAnalysis(Experiment experiment) { Experiment = experiment; }
+            public event EventHandler ExperimentChanged { add { } remove { } }
+            public event EventHandler ExperimentViewerContextChanged { add { } remove { } }
+            public Experiment Experiment { get; }
+            public Document MainDocument => Experiment.SourceDocument;
+            public ViewerContext ExperimentViewerContext => null;
+            public IOperationViewPart GetViewPart(OperationAdapter operationAdapter) => null;
+            public void SetActivePreviewControl(OperationAdapter operationAdapter) { }
+            public void ShowVoxelOutput(OperationAdapter operationAdapter) { }
+            public void NewPipeline() => throw new NotSupportedException();
+            public System.Threading.Tasks.Task OpenPipelineAsync(PipelineDescriptor pipelineDescriptor, bool suppressWarnings) => throw new NotSupportedException();
+            public void OpenPipeline(PipelineDescriptor pipelineDescriptor) => throw new NotSupportedException();
+            public bool CloseExperiment() => true;
+            public bool CloseExperiment(out PipelineDescriptor savedPipelineDescriptor) { savedPipelineDescriptor = null; return true; }
+            public bool CloseAnalysisUI(AnalysisCloseReason closeReason) => true;
+            public bool CloseAnalysisUI(AnalysisCloseReason closeReason, out PipelineDescriptor savedPipelineDescriptor) { savedPipelineDescriptor = null; return true; }
+            public void DisablePreview() { }
+            public void SetCollapsed(bool isCollapsed) { }
+            public void ShowAddOperation() { }
         }
 
         [Fact]
         public void ObjectMorphologyEditorShowsTheSettingsOfTheChosenMethod()
         {
             StartHost();
-            var experiment = new Experiment(new PipelineDescriptor("test"), new NullErrorHandler());
-            AnalysisCommands.AddOperation(experiment, new MorphologyDescriptor());
-            var operation = (ObjectMorphologyOperation)experiment.Pipeline.Items[0].Operation;
+            Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 16, 16))));
+            var experiment = new Experiment(new PipelineDescriptor("test"), new NullErrorHandler()) { SourceDocument = document };
+            Assert.True(calnera.analysisui.PipelineService.SetExperimentAdapter(document, new DocumentAnalysis(experiment)));
+            // The pipeline starts with the document's image, as the analysis panel sets it up.
+            AnalysisCommands.AddOperation(experiment, AnalysisCore.AnalysisExtensionRegistry.GetOperationDescriptor("calnera.analysis.selection"));
+            var settings = SelectionOperationSettings.CreateDefault();
+            settings.FilePath = document.FilePath;
+            settings.ImageSetId = document.ImageContainer.DefaultImage.Id;
+            settings.Channels = new[] { 0 };
+            settings.UpdateFromScope(document.ImageContainer.DefaultImage);
+            ((SelectionOperation)experiment.Pipeline.Items[0].Operation).Settings = settings;
+            AnalysisCommands.AddOperation(experiment, AnalysisCore.AnalysisExtensionRegistry.GetOperationDescriptor("calnera.analysis.volume.Morphology"));
+            var operation = (ObjectMorphologyOperation)experiment.Pipeline.Items[1].Operation;
 
             using (var editor = new ObjectMorphologyViewModel(experiment, operation))
             {
