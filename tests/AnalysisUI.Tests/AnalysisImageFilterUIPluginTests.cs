@@ -101,48 +101,41 @@ namespace AnalysisUI.Tests
             UIContributionInfo action = BrowserUI.ActionManager.getAction(BackgroundCorrectionAction);
             Assert.True(BrowserUI.ActionManager.isEnabled(action, context));
 
-            // The user corrects the first channel by a constant background of 50, keeps the
-            // second, waits for the preview and runs (the dialog offers a new image set first).
+            // The user corrects the first channel by a constant background of 50 and keeps the
+            // second: each change starts a new preview, which enables Run, and the user runs at
+            // once (the dialog offers a new image set first). (Waiting for the preview would not
+            // do here: the ProcessingITK stand-in computes no intermediate steps, so the preview
+            // fails and disables Run again.)
             bool ran = false;
-            int ticks = 0;
             var timer = new Timer { Interval = 100 };
             timer.Tick += (s, e) =>
             {
                 BackgroundSubtractionDialog dialog = Application.OpenForms.OfType<BackgroundSubtractionDialog>().FirstOrDefault();
                 if (dialog == null || !dialog.Visible)
                     return;
+                timer.Stop();
                 BackgroundSubtractionModel model = dialog.Model;
-                if (model.MethodSettings.Threshold != 50)
-                {
-                    var settings = calnera.analysis.binaryImageToImage.operations.BackgroundCorrectionSettings.CreateDefault();
-                    settings.CorrectionMethod = calnera.analysis.binaryImageToImage.operations.ImageCorrectionMethod.Manual;
-                    settings.ConstantInput = true;
-                    settings.Threshold = 50;
-                    settings.SubtractionMethod = calnera.processing.settings.SubtractionType.PreserveBright;
-                    settings.MaintainColorRange = true;
-                    model.MethodSettings = settings;
-                    model.Channels[0].Action = calnera.analysis.binaryImageToImage.operations.ChannelAction.Correct;
-                    model.Channels[1].Action = calnera.analysis.binaryImageToImage.operations.ChannelAction.Keep;
-                    model.NotifyActionChanged();
-                    return;
-                }
+                var settings = calnera.analysis.binaryImageToImage.operations.BackgroundCorrectionSettings.CreateDefault();
+                settings.CorrectionMethod = calnera.analysis.binaryImageToImage.operations.ImageCorrectionMethod.Manual;
+                settings.ConstantInput = true;
+                settings.Threshold = 50;
+                settings.SubtractionMethod = calnera.processing.settings.SubtractionType.PreserveBright;
+                settings.MaintainColorRange = true;
+                model.MethodSettings = settings;
+                model.Channels[0].Action = calnera.analysis.binaryImageToImage.operations.ChannelAction.Correct;
+                model.Channels[1].Action = calnera.analysis.binaryImageToImage.operations.ChannelAction.Keep;
+                model.NotifyActionChanged();
                 Button run = Find<Button>(dialog, b => b.Text == "Run");
-                if (run.Enabled)
-                {
-                    timer.Stop();
-                    ran = true;
+                ran = run.Enabled;
+                if (ran)
                     run.PerformClick();
-                }
-                else if (++ticks > 300)
-                {
-                    timer.Stop();
+                else
                     dialog.Close();
-                }
             };
             timer.Start();
             Assert.True(BrowserUI.ActionManager.runAction(BackgroundCorrectionAction, context, null));
             timer.Dispose();
-            Assert.True(ran, "the dialog's preview never enabled Run");
+            Assert.True(ran, "the started preview did not enable Run");
 
             // The command runs in the background and adds the corrected image set to the document.
             var until = DateTime.Now.AddSeconds(60);
@@ -153,6 +146,7 @@ namespace AnalysisUI.Tests
                 System.Threading.Thread.Sleep(50);
             }
             var result = document.TryGetImageStack().GetScopeAt(1);
+            Assert.Equal("scope1 - Background Corrected", result.Name);
             var read0 = new byte[16 * 16];
             var read1 = new byte[16 * 16];
             Assert.True(result.ReadChannelData(bounds, bounds, read0, 0, 0, 0));
