@@ -54,9 +54,9 @@ namespace calnera.analysis.ui.generic.segmentation
             var channelModel = new MultipleOptionsPropertyModel<ChannelIdentifierWithComponent>()
             {
                 Id = "Channel",  // do not change!
-                Name = "Channel",
+                Name = Resources.p_Channel_Name,
                 OptionType = "Channel", // do not change!
-                Description = "Select the channel that holds the label image.",
+                Description = Resources.p_Channel_Desc,
                 MaximumNumberOfOptions = 1,
             };
             // The adapter is built with the operation's current channel, so the picker opens
@@ -76,8 +76,8 @@ namespace calnera.analysis.ui.generic.segmentation
             m_useIntersectionRatioBasedMergingForPlaneWise = new BooleanPropertyModel
             {
                 Id = nameof(Operation.UseIntersectionRatioBasedMergingForPlaneWise),
-                Name = "Advanced Merging",
-                Description = "Merge the labels of neighbouring planes by the ratio of their intersection (plane-wise only).",
+                Name = Resources.p_AdvancedMerging_Name,
+                Description = Resources.p_AdvancedMerging_Desc,
                 IsAdvanced = true,
                 IsVisible = Operation.PerformPlaneWise,
                 Value = Operation.UseIntersectionRatioBasedMergingForPlaneWise,

@@ -106,9 +106,9 @@ namespace calnera.analysis.ui.generic.segmentation
             var channelModel = new MultipleOptionsPropertyModel<ChannelIdentifierWithComponent>()
             {
                 Id = "Channel",  // do not change!
-                Name = "Channel",
+                Name = Resources.p_Channel_Name,
                 OptionType = "Channel", // do not change!
-                Description = "Select the channel that shows the membranes.",
+                Description = Resources.p_Channel_Desc,
                 MaximumNumberOfOptions = 1,
             };
             m_channelsAdapter = new ChannelWithComponentAdapter(Operation.GetPrimaryInputPort(), channelModel)
@@ -124,8 +124,8 @@ namespace calnera.analysis.ui.generic.segmentation
             m_threshold = new IntensityPropertyModel
             {
                 Id = nameof(Operation.Threshold),
-                Name = "Membrane Threshold",
-                Description = "Intensities above the threshold count as membrane.",
+                Name = Resources.p_ObjectMembraneThreshold_Name,
+                Description = Resources.p_ObjectMembraneThreshold_Desc,
                 SelectionRange = SelectionRange.Above,
                 Value = Operation.Threshold,
             };
@@ -146,8 +146,8 @@ namespace calnera.analysis.ui.generic.segmentation
             m_sensitivity = new PercentagePropertyModel()
             {
                 Id = nameof(Operation.SplitSensitivity),
-                Name = "Split Sensitivity",
-                Description = "A higher sensitivity splits touching objects more often.",
+                Name = Resources.p_SplitSensitivity_Name,
+                Description = Resources.p_SplitSensitivity_Desc,
                 PercentageValue = Operation.SplitSensitivity,
             };
             // Unlike the threshold, this handler has no property-name filter. Any property change
@@ -161,11 +161,11 @@ namespace calnera.analysis.ui.generic.segmentation
             m_maximumObjectSize = new UnitSettingPropertyModel()
             {
                 Id = nameof(Operation.MaximumObjectSize),
-                Name = "Maximum Object Size",
-                Description = "Objects larger than this size are not kept.",
-                DiameterString = "Diameter",
-                AreaString = "Area",
-                VolumeString = "Volume",
+                Name = Resources.p_ObjectMaximumObjectSize_Name,
+                Description = Resources.p_ObjectMaximumObjectSize_Desc,
+                DiameterString = Resources.res.GetString("p_MaxObjectSize_Diameter_Name"),
+                AreaString = Resources.res.GetString("p_MaxObjectSize_Area_Name"),
+                VolumeString = Resources.res.GetString("p_MaxObjectSize_Volume_Name"),
                 Value = Operation.MaximumObjectSize,
             };
             m_maximumObjectSize.Tools = new[]
