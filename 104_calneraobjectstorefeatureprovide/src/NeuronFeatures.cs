@@ -7,6 +7,9 @@ using calnera.analysis.features.neuron;
 
 namespace calnera.objectstore.featureprovider
 {
+    // RegisterAll stays out with the neuron feature descriptors it registers (left out: stored type values known
+    // nowhere in the tree); its only caller, ObjectStoreFeatureProvider, is left out too.
+#if NEURON_FEATURE_DESCRIPTORS
     internal static class NeuronFeatures
     {
         public static void RegisterAll( FeatureRegistry featureRegistry )
@@ -28,6 +31,7 @@ namespace calnera.objectstore.featureprovider
         }
 
     }
+#endif
 
     public static class OriginalTraceFeature
     {

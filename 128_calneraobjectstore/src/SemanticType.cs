@@ -23,5 +23,6 @@ public enum SemanticType : byte
     Default = Undefined,
     Neurite = Undefined, NeuriteExtension = Spine, // the names the neuron editing (023) uses; Neurite is the plain type 1
     CellBody = Soma, // the name of the 4D viewer's trace drawing (144)
-    Body = Soma, Unknown = None // the trace tool (086): the cell body component; no common type of several points
+    Body = Soma, Unknown = None, // the trace tool (086): the cell body component; no common type of several points
+    Segment = Undefined // the trace tool (086): the plain type a point gets back when it stops being a cell body
 }

@@ -17,6 +17,9 @@ namespace calnera.objectstore.edit.trace
         ConnectionUnsupported,
         UnsupportedTraceType,
         IncompatibleGeometry,
+        // The names the trace tool (086) reports the reasons by.
+        Can = Possible, NoCir = Circle, NoSpe = IncompatibleType, NoOth = AlreadyHaveType, Seg = MissingInput, Left = EdgeUnsupported,
+        Sup = ConnectionUnsupported, Neu = UnsupportedTraceType, Ske = IncompatibleGeometry
     }
 
     /// <summary>
@@ -29,7 +32,8 @@ namespace calnera.objectstore.edit.trace
         DoubleChilds,
         IncompatibleType,
         DoubleParents,
-        OutOfMemory
+        OutOfMemory,
+        Can = Possible, NoCir = Circle, Two = DoubleParents, Type = IncompatibleType // the names the trace tool (086) reports the reasons by
     }
 
     /// <summary>
@@ -39,7 +43,10 @@ namespace calnera.objectstore.edit.trace
     {
         None,
         DanglingNodes,
-        DanglingComponents
+        DanglingComponents,
+        // As DanglingNodes, and a node left with just one incoming and one outgoing edge (a former
+        // branch point) is joined into a single edge; the trace tool (086) removes with it.
+        CollapseBranch
     }
 
     public enum ExtractionConnectionType

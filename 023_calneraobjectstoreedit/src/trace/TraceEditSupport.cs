@@ -285,6 +285,21 @@ namespace calnera.objectstore.edit.trace
                     }
                     break;
 
+                case RemovalCleanupMode.CollapseBranch:
+                    if (!Trace.HasEdgesOrConnections(node))
+                    {
+                        RemoveNode(node);
+                        return true;
+                    }
+                    if (CanCollapseNode(node))
+                    {
+                        // the node is no longer a branch point: it becomes a supporting point of
+                        // the joined edge, so as a node it is gone
+                        CollapseNode(node);
+                        return true;
+                    }
+                    break;
+
                 case RemovalCleanupMode.DanglingComponents:
                     if (checkOnlyForDanglingComponent)
                     {

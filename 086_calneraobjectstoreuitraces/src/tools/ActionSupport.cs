@@ -298,7 +298,7 @@ namespace calnera.objectstoreui.traces.tools
 				threshold *= Math.Min(pixelSize.Value.X, Math.Min(pixelSize.Value.Y, pixelSize.Value.Z));
 			}
 
-			var points = ipoints.Simplify(threshold, pixelSize);
+			var points = TraceHelper.Simplify(ipoints, threshold, pixelSize);
 
 			if (points != null)
 			{

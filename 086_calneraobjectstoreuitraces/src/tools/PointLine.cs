@@ -10,7 +10,9 @@ namespace calnera.objectstoreui.traces.tools
 		PrimarySelection,
 		Proposal,
 		NoProposal,
-		Waiting
+		Waiting,
+		// The line being drawn: while the smart tracer works, a straight preview, a free line.
+		FreeLineSmart = Waiting, FreeLineStraight = NoProposal, FreeLine = Proposal
 	}
 
 	public enum PointMarkerType
@@ -22,5 +24,6 @@ namespace calnera.objectstoreui.traces.tools
 		EndNode,
 		New,
 		Region,
+		ActiveNode = Node, ActiveEdge = Point, // the pointer and selection markers: on a node, on a point of an edge
 	}
 }

@@ -15,5 +15,8 @@ namespace calnera.objectstoreui.traces.tools
 		[Description("Apical Dendrite")]
 		ApicalDendrite = 13,
 		Spine = 14,
+		// The choices offered without ShowAllSemanticTypes: no common type of the selected points
+		// (SemanticType.Unknown), and the plain type (SemanticType.Segment).
+		Unknown = 0, Normal = Neurite,
 	}
 }

@@ -250,7 +250,7 @@ namespace calnera.objectstoreui.traces.tools {
             Model.WorkingFrame = (int)StackViewModel.getTick();
             Model.WorkingChannel = (int)StackViewModel.getVisibleChannels().FirstOrDefault();
 
-            var type = StackViewModel.ObjectSettings.UseAnalysis ? DocumentStorageType.Analysis : DocumentStorageType.Range;
+            var type = StackViewModel.ObjectSettings.UseAnalysis ? DocumentStorageType.Analysis : DocumentStorageType.Objects;
             var tags = StackViewModel.ObjectSettings.Primary.Tags ?? new string[0];
 
             m_editSession = new TraceEditSession("Edit Traces");
@@ -465,9 +465,9 @@ namespace calnera.objectstoreui.traces.tools {
             }
 
             var dataLocations = Model.SelectedPoints.Select(p => new ImageDataCoordinates {
-                X = p.PositionInStackSpace.X,
-                Y = p.PositionInStackSpace.Y,
-                Z = p.PositionInStackSpace.Z,
+                X = (int)Math.Round(p.PositionInStackSpace.X),
+                Y = (int)Math.Round(p.PositionInStackSpace.Y),
+                Z = (int)Math.Round(p.PositionInStackSpace.Z),
                 T = Model.WorkingFrame,
                 Image = Model.WorkingScope
             });
@@ -578,7 +578,7 @@ namespace calnera.objectstoreui.traces.tools {
         }
 
         private void RefreshToolbarActionItems() {
-            BrowserUI.RunUI(OptionsBar.RefreshActionItems);
+            BrowserUI.RunUI(OptionsBar.RefreshItems);
         }
 
         public bool CommitChanges() {
@@ -679,7 +679,7 @@ namespace calnera.objectstoreui.traces.tools {
         }
 
         protected override void ViewerContext_ViewPortChanged(object sender, ViewPortChangedEventArgs e) {
-            if (e.Change != ViewPortChange.Zoom) {
+            if (e.Change != ViewPortChange.ZoomFactor) {
                 return;
             }
             CalculateAutoPickProximityValue();
@@ -804,7 +804,7 @@ namespace calnera.objectstoreui.traces.tools {
         private bool CheckViewSelectionForSegment(ViewSelection selection) {
             var last = m_segmentInViewSelection;
             if (selection.Count == 1) {
-                var firstId = selection.GetFirst().GetValueOrDefault(-1);
+                var firstId = selection.GetFirst();
                 var doc = ViewerContext.getDocument();
                 var settings = StackViewModel.ObjectSettings;
                 using (var commands = DocumentObjectStore.GetStore(doc, settings.UseAnalysis).CreateCommands()) {
@@ -899,9 +899,9 @@ namespace calnera.objectstoreui.traces.tools {
 
         public TracePointReference FindPointNextTo(double x, double y, double z) {
             var dataLocation = new ImageDataCoordinates() {
-                X = x,
-                Y = y,
-                Z = z,
+                X = (int)Math.Round(x),
+                Y = (int)Math.Round(y),
+                Z = (int)Math.Round(z),
                 T = Model.WorkingFrame,
                 Image = Model.WorkingScope
             };
@@ -1758,9 +1758,9 @@ namespace calnera.objectstoreui.traces.tools {
             }
 
             var dataLocation = new ImageDataCoordinates() {
-                X = pointRef.PositionInStackSpace.X,
-                Y = pointRef.PositionInStackSpace.Y,
-                Z = pointRef.PositionInStackSpace.Z,
+                X = (int)Math.Round(pointRef.PositionInStackSpace.X),
+                Y = (int)Math.Round(pointRef.PositionInStackSpace.Y),
+                Z = (int)Math.Round(pointRef.PositionInStackSpace.Z),
                 T = Model.WorkingFrame,
                 Image = Model.WorkingScope
             };

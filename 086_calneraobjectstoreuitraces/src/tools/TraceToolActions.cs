@@ -735,7 +735,7 @@ namespace calnera.objectstoreui.traces.tools
         /// The nameof expression evaluates to the literal "AutoCommitOption", so the model property
         /// must carry that name.
         /// </summary>
-        public AutoCommitOption(TraceTool tool) : base(tool, nameof(tool.AutoCommitOption))
+        public AutoCommitOption(TraceTool tool) : base(tool, nameof(tool.Model.AutoCommitOption))
         {
         }
 
@@ -752,7 +752,7 @@ namespace calnera.objectstoreui.traces.tools
         /// The nameof expression evaluates to the literal "SmartDrawOption", which must name a
         /// property of the model.
         /// </summary>
-        public SmartDrawOption(TraceTool tool) : base(tool, nameof(tool.SmartDrawOption))
+        public SmartDrawOption(TraceTool tool) : base(tool, nameof(tool.Model.SmartDrawOption))
         {
         }
 

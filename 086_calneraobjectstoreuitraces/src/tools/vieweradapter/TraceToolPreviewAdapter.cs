@@ -199,7 +199,7 @@ namespace calnera.objectstoreui.traces.tools.vieweradapter
 			var isPointSelected = m_selectionPoints != null && m_selectionPoints.Contains(point);
 			// A null style leaves the marker to use its default look for its type.
 			MarkerStyle style = TracePreferences.ColorSelectionByPointType ? PointMarkerStyles.GetStyle(markerType, isPointSelected, true, GetTypeBasedColor(point)) : null;
-			ShowPointerMarker(new ImageDataCoordinates { X = p.X, Y = p.Y, Z = p.Z }, markerType, style);
+			ShowPointerMarker(new ImageDataCoordinates { X = (int)Math.Round(p.X), Y = (int)Math.Round(p.Y), Z = (int)Math.Round(p.Z) }, markerType, style);
 		}
 
 		internal void ShowPointerMarker(ImageDataCoordinates location, PointMarkerType markerType)
@@ -331,10 +331,10 @@ namespace calnera.objectstoreui.traces.tools.vieweradapter
 			if (pointRef == null)
 				return null;
 			var p = pointRef.PositionInStackSpace;
-			return GetViewerLocation(new ImageDataCoordinates { X = p.X, Y = p.Y, Z = p.Z });
+			return GetViewerLocation(new ImageDataCoordinates { X = (int)Math.Round(p.X), Y = (int)Math.Round(p.Y), Z = (int)Math.Round(p.Z) });
 		}
 
-		private System.Drawing.Point? GetViewerLocation(TracePoint point) => GetViewerLocation(new ImageDataCoordinates { X = point.X, Y = point.Y, Z = point.Z });
+		private System.Drawing.Point? GetViewerLocation(TracePoint point) => GetViewerLocation(new ImageDataCoordinates { X = (int)Math.Round(point.X), Y = (int)Math.Round(point.Y), Z = (int)Math.Round(point.Z) });
 
 		/// <summary>
 		/// Reuses one marker figure for the pointer. It is created and added to the compound figure

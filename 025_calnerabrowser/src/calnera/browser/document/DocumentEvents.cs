@@ -119,7 +119,8 @@ namespace calnera.browser
     {
         ZoomFactor = 1,
         Offset = 2,
-        Bounds = 4
+        Bounds = 4,
+        SceneUnloaded = 8 // the trace tool's preview (086) drops its pointer marker on it; no viewer of the tree raises it
     }
 
     /// <summary>Zoom, offset or bounds of a viewer changed.</summary>

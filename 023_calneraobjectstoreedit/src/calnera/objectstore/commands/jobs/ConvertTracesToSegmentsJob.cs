@@ -87,7 +87,7 @@ namespace calnera.objectstore.commands.jobs
             modifiedIdList = new List<long>();
             createdIdList = new List<long>();
             StoredFeatureDescriptor featureDescriptor = OriginalTraceFeature.CreateFeature();
-            CommandBase commandBase = new AddFeatureCommand(base.Document)
+            Command commandBase = new AddFeatureCommand(base.Document)
             {
                 DbFeature = featureDescriptor.AsDbFeature(),
                 UseAnalysisStore = m_useAnalysis
@@ -154,7 +154,7 @@ namespace calnera.objectstore.commands.jobs
             });
             RegionMask3D regionMask = builder.GetRegionMask(traceObject.Layout.Trace);
             monitor.Worked(5.0);
-            RegionMask3D[] array = RegionMaskOperations3D.ExtractConnectedComponents(regionMask, keepChildren: true, monitor.Token);
+            RegionMask3D[] array = RegionMaskOperations3D.ExtractConnectedComponents(regionMask, true, monitor.Token);
             monitor.Worked(2.0);
             if (monitor.IsCanceled)
             {

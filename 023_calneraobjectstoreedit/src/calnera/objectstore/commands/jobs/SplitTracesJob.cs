@@ -87,7 +87,7 @@ namespace calnera.objectstore.commands.jobs
             modifiedIdList = new List<long>();
             createdIdList = new List<long>();
             StoredFeatureDescriptor featureDescriptor = OriginalTraceFeature.CreateFeature();
-            CommandBase commandBase = new AddFeatureCommand(base.Document)
+            Command commandBase = new AddFeatureCommand(base.Document)
             {
                 DbFeature = featureDescriptor.AsDbFeature(),
                 UseAnalysisStore = m_useAnalysis

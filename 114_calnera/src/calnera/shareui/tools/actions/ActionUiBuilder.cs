@@ -22,6 +22,15 @@ namespace calnera.shareui.tools.actions
 
         internal List<IToolAction> Actions { get; } = new List<IToolAction>();
 
+        /// <summary>The label in front of the actions naming what the tool works on (the trace tool, 086).</summary>
+        public string EditTargetText
+        {
+            get => m_editTarget.Text;
+            set { m_editTarget.Text = value; if (!ToolStrip.Items.Contains(m_editTarget)) ToolStrip.Items.Insert(0, m_editTarget); }
+        }
+
+        private readonly ToolStripLabel m_editTarget = new ToolStripLabel();
+
         /// <summary>Brings the state, checks and values of the items up to date with their actions.</summary>
         public void RefreshItems()
         {
