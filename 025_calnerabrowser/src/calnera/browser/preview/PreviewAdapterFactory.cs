@@ -7,7 +7,7 @@ namespace calnera.browser.preview
     /// registering a creator; a context whose viewer has none gets no adapter, and previews and
     /// analysis tools stay off for it.
     /// </summary>
-    public static class PreviewAdapterFactory
+    public static partial class PreviewAdapterFactory
     {
         /// <summary>Creates the adapter for a viewer context, or null when its viewer can't preview.</summary>
         public static Func<ViewerContext, ViewerLayer, Action, IPreviewAdapter> Creator { get; set; }
