@@ -17,6 +17,6 @@ namespace calnera.objectstoreui.traces.tools
 		Spine = 14,
 		// The choices offered without ShowAllSemanticTypes: no common type of the selected points
 		// (SemanticType.Unknown), and the plain type (SemanticType.Segment).
-		Unknown = 0, Normal = Neurite,
+		Unknown = (byte)calnera.objectstore.SemanticType.Unknown, Normal = (byte)calnera.objectstore.SemanticType.Segment,
 	}
 }
