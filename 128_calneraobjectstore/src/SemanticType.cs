@@ -24,5 +24,7 @@ public enum SemanticType : byte
     Neurite = Undefined, NeuriteExtension = Spine, // the names the neuron editing (023) uses; Neurite is the plain type 1
     CellBody = Soma, // the name of the 4D viewer's trace drawing (144)
     Body = Soma, Unknown = None, // the trace tool (086): the cell body component; no common type of several points
-    TracingComponent = Spine // the spine tracer (092): the type of the spine components it adds
+    TracingComponent = Spine, // the spine tracer (092): the type of the spine components it adds
+    Segment = Undefined, // the trace tool (086): the plain type a point gets back when it stops being a cell body
+    GROUP = 0x20, // split traces (023): components that travel with the component they connect to; this store version writes none
 }
