@@ -30,11 +30,7 @@ namespace calnera.objectstoreui.traces
             // The same enabler instance is shared, so both entries are enabled only while a
             // selection is available.
             AddEntry(menuToolbarRegistry, new ConvertTracesToSegmentAction(), "edit", enabler, null);
-            // Split traces stays out with its job (023 SplitTracesJob: the stored component type
-            // SemanticType.GROUP is known nowhere in the tree, not guessed).
-#if SPLIT_TRACES_JOB
             AddEntry(menuToolbarRegistry, new SplitTracesAction(), "edit", enabler, null);
-#endif
         }
 
         void IActionProvider.registerActions(ActionManager actionManager)
@@ -42,9 +38,7 @@ namespace calnera.objectstoreui.traces
             var enabler = new SelectionAvailableActionEnabler();
 
             actionManager.addAction(new ConvertTracesToSegmentAction(), enabler);
-#if SPLIT_TRACES_JOB
             actionManager.addAction(new SplitTracesAction(), enabler);
-#endif
         }
 
         void IToolProvider.registerTools(ToolManager toolManager)

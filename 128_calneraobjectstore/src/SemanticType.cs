@@ -26,5 +26,6 @@ public enum SemanticType : byte
     Body = Soma, Unknown = None, // the trace tool (086): the cell body component; no common type of several points
     TracingComponent = Spine, // the spine tracer (092): the type of the spine components it adds
     Segment = Undefined, // the trace tool (086): the plain type a point gets back when it stops being a cell body
+    NEURITE = Undefined, MAIN_NEURITE = Soma, APICAL_DENDRITE = ApicalDendrite, // split traces (023) names the plain neurite, the cell body (shown as "Cell Body") and the apical dendrite so
     GROUP = 0x20, // split traces (023): components that travel with the component they connect to; this store version writes none
 }

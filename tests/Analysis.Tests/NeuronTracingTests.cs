@@ -113,7 +113,7 @@ namespace Analysis.Tests
                 Assert.InRange(segment.Bounds.X1, 3, 4);
                 Assert.InRange(segment.Bounds.X2, 24, 25);
                 // The segment records the trace it was made from in the "Original Trace" feature.
-                var traceIdValue = Assert.Single(commands.GetStoredFeature("calnera.analysis.features.tracing.original-trace").Values);
+                var traceIdValue = Assert.Single(commands.GetStoredFeature(calnera.objectstore.featureprovider.OriginalTraceFeature.FeatureID).Values);
                 Assert.Equal(traceId, commands.LoadFeatureInt64(segment.Id, traceIdValue.Id));
             }
         }

@@ -37,20 +37,6 @@ namespace calnera.shareui.tools.actions
             foreach (ToolStripItem item in ToolStrip.Items)
                 ActionUiBuilder.RefreshItem(item);
         }
-
-        /// <summary>The text before the actions naming what the tool works on (e.g. "New:", "Edit "cell 1":"); null or empty shows none.</summary>
-        public string EditTargetText
-        {
-            get { return Controls.OfType<Label>().FirstOrDefault()?.Text; }
-            set
-            {
-                Label label = Controls.OfType<Label>().FirstOrDefault();
-                if (label == null)
-                    Controls.Add(label = new Label { Dock = DockStyle.Left, AutoSize = true, TextAlign = System.Drawing.ContentAlignment.MiddleLeft });
-                label.Text = value;
-                label.Visible = !string.IsNullOrEmpty(value);
-            }
-        }
     }
 
     /// <summary>
