@@ -12,7 +12,7 @@ using calnera.objectstore.features;
 using calnera.objectstore.geometry;
 using calnera.objectstore.regionmask;
 
-// using DeepLearningTrainer.util;
+using DeepLearningTrainer.util;
 // using DeepLearningTrainer.DLTraining;
 using DeepLearningTrainer.preferences;
 using static DeepLearningTrainer.util.ObjectClusterFitter;
@@ -120,7 +120,7 @@ namespace DeepLearningTrainer.data
                 }
                 else
                 {
-                    var clusterMethod = UseSimpleSampling ? ObjectClusterMethod.Simple : ObjectClusterMethod.Stable;
+                    var clusterMethod = UseSimpleSampling ? ObjectClusterMethod.Simple : ObjectClusterMethod.BVH;
                     clusters = ObjectClusterFitter.Fit(planeMasks, monitor, clusterMethod);
                 }
 

@@ -6,7 +6,7 @@ namespace DeepLearningTrainer.views
 
     using Microsoft.Extensions.Logging;
 
-    using ObjectStore;
+    using calnera.objectstore;
     // using ObjectStore.Commands;
     // using ObjectStore.Features;
     // using ObjectStore.Styles;
