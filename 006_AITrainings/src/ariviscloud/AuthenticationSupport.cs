@@ -215,7 +215,7 @@ internal class AuthenticationSupport : PropertyChangedModel, IAuthenticationSupp
                 return false;
             }
 
-            string? tokenData = encryptedTokenData.DecryptString();
+            string? tokenData = Protection.DecryptString(encryptedTokenData);
             // CancellationToken.None: the restore started from the constructor cannot be
             // cancelled.
             bool success = await m_authService.RestoreSessionAsync(tokenData, CancellationToken.None);
@@ -244,7 +244,7 @@ internal class AuthenticationSupport : PropertyChangedModel, IAuthenticationSupp
         string? tokenData = m_authService.GetTokenDataString();
         // When signed out the data is null, and that encrypted null is stored over any earlier
         // session.
-        string? encryptedTokenData = tokenData.EncryptString();
+        string? encryptedTokenData = Protection.EncryptString(tokenData);
         m_preferences.setString("calnera_cloud_data_token", encryptedTokenData);
     }
 

@@ -51,7 +51,7 @@ class SystemBrowser(string redirectUri) : IBrowser
             {
                 return new BrowserResult
                 {
-                    ResultType = BrowserResultType.ProviderError,
+                    ResultType = BrowserResultType.UnknownError,
                     Error = error
                 };
             }
@@ -60,7 +60,7 @@ class SystemBrowser(string redirectUri) : IBrowser
             {
                 return new BrowserResult
                 {
-                    ResultType = BrowserResultType.ProviderError,
+                    ResultType = BrowserResultType.UnknownError,
                     Error = "No authorization code received."
                 };
             }
@@ -82,7 +82,7 @@ class SystemBrowser(string redirectUri) : IBrowser
         {
             return new BrowserResult
             {
-                ResultType = BrowserResultType.HttpServerError,
+                ResultType = BrowserResultType.HttpError,
                 Error = ex.Message
             };
         }
