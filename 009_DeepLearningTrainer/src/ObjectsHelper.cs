@@ -36,8 +36,8 @@ internal static class ObjectsHelper
         selection.SetParts(parts);
         selection.SetBounds(bounds);
         // Only manual objects that carry both the "DL Trainer" tag and the class tag are selected.
-        selection.TagMode = TagSelectionMode.OnlyTaggedObjects;
-        selection.ObjectTypes = [(int)ObjectType._Manual];
+        selection.TagMode = TagSelectionMode.AllTags;
+        selection.ObjectTypes = [(int)ObjectType.Region];
         selection.SetTags([Tag_DLTrainer, classTag]);
 
         return store.LoadObjects(selection);
@@ -48,8 +48,8 @@ internal static class ObjectsHelper
         Selection selection = new Selection();
         selection.SetScope(scopeID);
         selection.SetBounds(bounds);
-        selection.TagMode = TagSelectionMode.OnlyTaggedObjects;
-        selection.ObjectTypes = [(int)ObjectType._Manual];
+        selection.TagMode = TagSelectionMode.AllTags;
+        selection.ObjectTypes = [(int)ObjectType.Region];
         selection.SetTags([Tag_DLTrainer, classTag]);
 
         return store.GetObjectCount(selection);

@@ -128,7 +128,7 @@ namespace DeepLearningTrainer
 				if (!IsPixelTypeCompatibleForCloud(viewModel.PixelType))
 				{
 					string error =
-						$"calnera Cloud training supports {PixelType.UInt8.Info().Name}, {PixelType.Int16.Info().Name}, {PixelType.Real32.Info().Name} or {PixelType.Real64.Info().Name} image data.";
+						$"calnera Cloud training supports {PixelType.UInt8.Info().Name}, {PixelType.Int16.Info().Name}, {PixelType.Float32.Info().Name} or {PixelType.Float64.Info().Name} image data.";
 
 					errors.Add(ValidationMessage.Error("Incompatible training setup", error));
 					viewModelIsCompatible = false;
@@ -167,7 +167,7 @@ namespace DeepLearningTrainer
 		{
 			return trainingPixelType == PixelType.UInt8 ||
 				trainingPixelType == PixelType.Int16 ||
-				trainingPixelType == PixelType.Real32 || trainingPixelType == PixelType.Real64;
+				trainingPixelType == PixelType.Float32 || trainingPixelType == PixelType.Float64;
 		}
 
 		private static bool IsImagesetCompatibleWithCurrentTraining(IImage5D image, int minSizeC, PixelType pixelType)

@@ -66,7 +66,7 @@ internal class DebugSamplingAction : UIContributionInfo
             // EndObjectUpdate runs.
             samplingJob.Document.BeginObjectUpdate(false);
 
-            var factory = calnera.objectstore.commands.DocumentObjectStore.GetStore(samplingJob.Document, DocumentStorageType.PERSISTENT);
+            var factory = calnera.objectstore.commands.DocumentObjectStore.GetStore(samplingJob.Document, DocumentStorageType.Objects);
 
             foreach (data.SamplingRegion r in samplingJob.Regions)
             { 

@@ -33,9 +33,9 @@ internal class RemoveTrainingTagsCommand : AbstractObjectStoreCommand
 
             var select = new Selection();
             select.SetScope(m_scopeId);
-            select.SetParts(ObjectParts.NONE);
-            select.TagMode = TagSelectionMode.WithAllTags;
-            select.ObjectTypes = new int[] { (int)ObjectType.REGION };
+            select.SetParts(ObjectParts.None);
+            select.TagMode = TagSelectionMode.AllTags;
+            select.ObjectTypes = new int[] { (int)ObjectType.Region };
             // There is one slot per class tag. A slot stays null when its tag does not exist in
             // the scope, and every loop below skips null slots.
             m_unfoInfo = new UndoInfo[m_classTags.Length];

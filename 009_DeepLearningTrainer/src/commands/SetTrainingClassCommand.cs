@@ -50,7 +50,7 @@ internal class SetTrainingClassCommand : AbstractMultiObjectCommand
             types = commands.GetObjectTypes(m_instanceIds);
             // Non-region objects are dropped for good, which keeps m_instanceIds aligned index by
             // index with the two recorded lists.
-            m_instanceIds = m_instanceIds.Where((id, i) => types[i] == (int)ObjectType.REGION).ToArray();
+            m_instanceIds = m_instanceIds.Where((id, i) => types[i] == (int)ObjectType.Region).ToArray();
 
             m_removedTags = new List<long[]>(m_instanceIds.Length);
             m_addedTags = new List<long[]>(m_instanceIds.Length);

@@ -51,7 +51,7 @@ namespace DeepLearningTrainer.data
             m_image = image;
             m_classTags = classTags;
             m_regionSize = regionSize;
-            ObjectStoreFactory = DocumentObjectStore.GetStore(document, DocumentStorageType.Temporary);
+            ObjectStoreFactory = DocumentObjectStore.GetStore(document, DocumentStorageType.Analysis);
             ObjectStore = ObjectStoreFactory.CreateStore();
             // Scope id is taken once so each region produced for this image carries it.
             m_scopeID = ObjectStore.GetScopeID(image);
@@ -91,7 +91,7 @@ namespace DeepLearningTrainer.data
                 Z2 = plane
             };
             {
-                var parts = ObjectParts.Label;
+                var parts = ObjectParts.Geometry;
 
                 var scopeId = ObjectStore.GetScopeID(m_image);
 

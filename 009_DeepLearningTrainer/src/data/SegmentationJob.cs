@@ -277,7 +277,7 @@ namespace DeepLearningTrainer.data
 
 
                 // Run the segmentation
-                var result = strategy.Run(segReq, ProcessingFlags.Preview, new SubProgressMonitor(monitor, 9, SubProgressMonitorStyles.CancelWithParent));
+                var result = strategy.Run(segReq, ProcessingFlags.Preview, new SubProgressMonitor(monitor, 9, SubProgressMonitorStyles.None));
                 if (result.IsError)
                 {
                     m_errors.Add(result.Message);

@@ -119,7 +119,7 @@ namespace DeepLearningTrainer.data
             var subMonitor1 = new SubProgressMonitor(monitor, 1);
             // Only the training step is cancelled with the parent; the sampling sub-monitor is
             // created without that style.
-            var subMonitor2 = new SubProgressMonitor(monitor, 1, SubProgressMonitorStyles.CancelWithParent);
+            var subMonitor2 = new SubProgressMonitor(monitor, 1, SubProgressMonitorStyles.None);
 
             // Each run writes one log entry; every exit path sets its result state before the
             // entry is disposed.

@@ -180,7 +180,7 @@ internal class TrainingSetSampler
 
           // Each tile gets its own tileIndex slot, and channel i is the position within the
           // channels array, not the source channel number.
-          bufferWriter.Write(outputBounds, outputBuffer, 0, tileIndex, channel: i);
+          bufferWriter.Write<float>(outputBounds, outputBuffer, 0, tileIndex, c: i);
         }
         monitor.Worked();
         // The index grows once per tile across all image sets, so output slots follow the order of
@@ -204,7 +204,7 @@ internal class TrainingSetSampler
 
     var objectParts = ObjectParts.Contour | ObjectParts.RegionMask;
     var outputBounds = labels.Bounds.Bounds2D;
-    var documentObjectStore = DocumentObjectStore.GetStore(sourceDocument);
+    var documentObjectStore = DocumentObjectStore.GetStore(sourceDocument, calnera.browser.image.DocumentStorageType.Analysis);
     var bufferWriter = labels.GetWriter2D();
 
     using var outputBuffer = ImageBuffer.CreateManaged(labels.PixelType, outputBounds.Width, outputBounds.Height);
@@ -250,7 +250,7 @@ internal class TrainingSetSampler
         };
 
         // Initialize with ignore label
-        Array.Fill((outputBuffer.Data as uint[])!, (uint)ignoreLabel);
+        new Span<uint>((outputBuffer.Data as uint[])!).Fill((uint)ignoreLabel);
 
         // The class label is the index in classTags. Classes later in the array are filled after
         // earlier ones, so where objects overlap their label wins.
@@ -278,7 +278,7 @@ internal class TrainingSetSampler
           });
         }
 
-        bufferWriter.WriteImage(outputBounds, outputBuffer, 0, tileIndex);
+        bufferWriter.WriteImage(outputBounds, outputBuffer, 0, tileIndex, 0);
 
         monitor.Worked();
         tileIndex++;

@@ -24,7 +24,7 @@ namespace DeepLearningTrainer.util
         /// Simple: one cluster per mask. BVH: clusters whose bounds overlap are merged (bottom-up,
         /// until no two clusters overlap), so each region sees all objects it touches.
         /// </summary>
-        public static ObjectCluster[] Fit(RegionMask[] masks, IProgressMonitor monitor, ObjectClusterMethod method)
+        public static ObjectCluster[] Fit(RegionMask[] masks, ICancelMonitor monitor, ObjectClusterMethod method)
         {
             var clusters = masks.Where(m => m != null && !m.IsEmpty)
                 .Select(m => new ObjectCluster { Masks = new[] { m }, Bounds = m.Bounds })
