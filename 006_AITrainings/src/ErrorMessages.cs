@@ -17,6 +17,10 @@ namespace AITrainings
     {
         SemanticLocal = 0,
         SemanticCloud = 1,
-        InstanceCloud = 2
+        InstanceCloud = 2,
+        // The trainer's (009) names: instance (panoptic, object) training runs in the cloud; its
+        // segmentation training and the local core training are the semantic local one.
+        PanopticLocal = InstanceCloud, Instance = InstanceCloud, ObjectTraining = InstanceCloud,
+        SegmentationTraining = SemanticLocal, CoreTraining = SemanticLocal
     }
 }

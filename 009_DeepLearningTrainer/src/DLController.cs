@@ -593,7 +593,7 @@ namespace DeepLearningTrainer
         #endregion
 
         #region presets and channel changed
-        internal void OpenNewTraining(DLTrainingOption? trainingOption)
+        internal void OpenNewTraining(DLTrainingOption? trainingOption = null)
 		{
 			if (m_document == null)
 				return;

@@ -36,7 +36,7 @@ namespace DeepLearningTrainer.statistics
             m_entry = new UsageLogEntry(log) { ComponentId = tariningId, EventName = "dl_trainer_run", EventSource = "dl_trainer" };
 
             // GPU stays null when no device id is given or no matching device is found.
-            m_entry.SetData(new TrainingStatisticsData
+            m_entry.AddData(new TrainingStatisticsData
             { 
                 Type     = trainingType,
                 Summary  = trainingSummary,

@@ -136,7 +136,7 @@ namespace calnera.browser
 
             foreach (IDocumentPart part in document.GetDocumentParts())
             {
-                part.OnClose(document, document.IsTemporary, null);
+                part.OnClose(document, DeletesOnClose(document), null);
             }
             ImageStackPtr stack = document.TryGetImageStack();
             document.IsClosed = true;
@@ -148,7 +148,7 @@ namespace calnera.browser
             {
                 DataCore.Close(stack);
             }
-            if (document.IsTemporary)
+            if (DeletesOnClose(document))
             {
                 File.Delete(document.FilePath);
             }
