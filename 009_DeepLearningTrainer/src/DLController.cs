@@ -172,7 +172,7 @@ namespace DeepLearningTrainer
 				// attached again.
 				if (m_viewModel?.IsDrawToolActive ?? false)
 				{
-					ToolManager.activateTool("calnera.objectstoreui.tools.DrawTool");
+					calnera.BrowserUI.ToolManager.activateTool("calnera.objectstoreui.tools.DrawTool");
 				}
 			}
 		}
@@ -313,10 +313,10 @@ namespace DeepLearningTrainer
 
 			var viewModel = new TrainerViewModel(this, AuthViewModel);
 			var scope = m_viewerContext.getStackViewModel().getScope();
-			DLTrainerSetupConverter.Load(trainerSetup, viewModel, m_document, scope);
+			DLTrainerSetupConverter.Load(trainerSetup, viewModel, m_document, scope, m_viewerContext.getStackViewModel().ObjectSettings.UseAnalysis);
 
 			var channels = viewModel.TrainingSetup.Channels ?? Array.Empty<int>();
-			m_compatibleImagesets = ValidationHelper.GetCompatibleImagesets(viewModel.PixelType, m_document, channels);
+			m_compatibleImagesets = ValidationHelper.GetCompatibleImagesets(viewModel.PixelType, m_document, channels, m_viewerContext.getStackViewModel().ObjectSettings.UseAnalysis);
 
 			var isPreviewOn = false;
 			string selectedPreviewClassName = null;
@@ -404,7 +404,7 @@ namespace DeepLearningTrainer
 				{
 				};
 				descriptor.SaveTrainerSetup(trainerSetup);
-				TrainerCommands.SaveTraining(m_document, descriptor, commandDescription, styles, createTrainingFolder: true);
+				TrainerCommands.SaveTraining(m_document, descriptor, commandDescription, styles, setActive: true);
 				m_descriptor = descriptor;
 			}
 			else
@@ -412,7 +412,7 @@ namespace DeepLearningTrainer
 				m_descriptor.SaveTrainerSetup(trainerSetup);
 				if (m_descriptor.IsDirty)
 				{
-					TrainerCommands.SaveTraining(m_document, m_descriptor, commandDescription, styles, createTrainingFolder: false);
+					TrainerCommands.SaveTraining(m_document, m_descriptor, commandDescription, styles, setActive: false);
 				}
 			}
 		}
@@ -504,7 +504,7 @@ namespace DeepLearningTrainer
 				return;
 
             var commandName = modelFormat == ModelFormats.ONNX ? ExportONNXModelId : ExportCZANNModelId;
-            using UsageLogEntry usageLogEntry = new UsageLogEntry(product: null);
+            using UsageLogEntry usageLogEntry = new UsageLogEntry(log: null);
             usageLogEntry.ComponentId = commandName;
             usageLogEntry.EventName = "action_run";
             usageLogEntry.EventSource = "dl_trainer";
@@ -540,7 +540,7 @@ namespace DeepLearningTrainer
 
 					calnera.Browser.JobManager.schedule(
                         copyOnnxJob,
-						PreventActions.Document);
+						calnera.browser.jobs.JobSchedulingFlags.None);
 					return;
 				}
 
@@ -560,7 +560,7 @@ namespace DeepLearningTrainer
 				job.Task = string.Empty;
 				job.Name = $"Export {modelFormat} model";
 				job.JobFinished += Job_ExportModelJobFinished;
-				calnera.Browser.JobManager.schedule(job, PreventActions.Document);
+				calnera.Browser.JobManager.schedule(job, calnera.browser.jobs.JobSchedulingFlags.None);
 			}
 			catch (Exception ex)
 			{
@@ -1007,7 +1007,7 @@ namespace DeepLearningTrainer
 			bool setHasObjectModifications = true;
 			// Only object-level changes are reloaded incrementally. Other change kinds reload
 			// every image set.
-			if (e.Change == ObjectChangeType.Objects)
+			if (e.Change == ObjectChangeType.Created || e.Change == ObjectChangeType.Added || e.Change == ObjectChangeType.Modified || e.Change == ObjectChangeType.Removed)
 				objectIds = e.ObjectIds;
 			// Feature, selection and appearance edits do not change training data, so they do not
 			// mark a trained model as outdated.
@@ -1074,7 +1074,7 @@ namespace DeepLearningTrainer
 				{
 					var channels = m_viewModel.TrainingSetup.Channels ?? Array.Empty<int>();
 					if (m_compatibleImagesets == null)
-						m_compatibleImagesets = ValidationHelper.GetCompatibleImagesets(m_viewModel.PixelType, m_document, channels);
+						m_compatibleImagesets = ValidationHelper.GetCompatibleImagesets(m_viewModel.PixelType, m_document, channels, m_viewerContext.getStackViewModel().ObjectSettings.UseAnalysis);
 
 					bool reloadAll = true;
 					var modifiedImagesets = new List<string>();
@@ -1394,7 +1394,7 @@ namespace DeepLearningTrainer
 				// If the selection node is missing, parsing an empty string throws and the catch
 				// below clears the node. In practice this is a no-op, because the node is null.
 				var analysisSettings = JObject.Parse(xmlChannelSelectionSettings?.InnerText ?? string.Empty);
-				analysisSettings["SelectionHint"] = calnera.analysis.impl.SelectionHint.DeepLearningSegmentation.ToString();
+				analysisSettings["SelectionHint"] = calnera.analysis.impl.SelectionHint.Custom.ToString();
 				analysisSettings["ImageSetId"] = currentImage.Id;
 				analysisSettings["Channels"] = RangeConverter.ToString(new calnera.browser.filter.Range(m_viewModel.Channels.Select(ch => ch.Id).Distinct().OrderBy(ch => ch)), false);
 				analysisSettings["FilePath"] = m_document.getFilePath();
@@ -1494,7 +1494,7 @@ namespace DeepLearningTrainer
         private void OnViewerContext_ToolChanged(string id)
         {
 			// The draw-tool flag is only updated while some tool is active.
-			if(m_viewModel != null && ToolManager.getActiveTool() != null)
+			if(m_viewModel != null && calnera.BrowserUI.ToolManager.getActiveTool() != null)
 				m_viewModel.IsDrawToolActive = id == "calnera.objectstoreui.tools.DrawTool";
         }
 
@@ -1503,7 +1503,7 @@ namespace DeepLearningTrainer
 			if (m_viewModel == null)
 				return;
 
-            bool drawToolAvailable = ToolManager.existsTool("calnera.objectstoreui.tools.DrawTool");
+            bool drawToolAvailable = calnera.BrowserUI.ToolManager.existsTool("calnera.objectstoreui.tools.DrawTool");
             var viewerId = m_viewerContext?.getViewerFactoryId();
 			bool isSliceViewer = "stackviewmodule.viewer.2D".Equals(viewerId);
             // Drawing is possible only in the 2D slice viewer with a compatible training.
@@ -1513,14 +1513,14 @@ namespace DeepLearningTrainer
                 if (TrainerViewModel?.IsCompatible ?? false)
 				{
                     m_viewModel.DrawToolPossible = true;
-                    m_viewModel.IsDrawToolActive = ToolManager.getActiveTool()?.getId() == "calnera.objectstoreui.tools.DrawTool";
+                    m_viewModel.IsDrawToolActive = calnera.BrowserUI.ToolManager.getActiveTool()?.getId() == "calnera.objectstoreui.tools.DrawTool";
                     return;
                 }
             }
 
-            if (ToolManager.getActiveTool()?.getId() == "calnera.objectstoreui.tools.DrawTool")
+            if (calnera.BrowserUI.ToolManager.getActiveTool()?.getId() == "calnera.objectstoreui.tools.DrawTool")
             {
-                ToolManager.activateDefaultTool();
+                calnera.BrowserUI.ToolManager.activateDefaultTool();
             }
             m_viewModel.DrawToolPossible = false;
 			m_viewModel.IsDrawToolActive = false;
@@ -1534,14 +1534,14 @@ namespace DeepLearningTrainer
 			{
 				case nameof(m_viewModel.IsDrawToolActive):
 					var isDrawToolActive = m_viewModel.IsDrawToolActive;
-					var activeTool = ToolManager.getActiveTool()?.getId();
+					var activeTool = calnera.BrowserUI.ToolManager.getActiveTool()?.getId();
 					if (isDrawToolActive && activeTool != "calnera.objectstoreui.tools.DrawTool")
 					{
-						ToolManager.activateTool("calnera.objectstoreui.tools.DrawTool");
+						calnera.BrowserUI.ToolManager.activateTool("calnera.objectstoreui.tools.DrawTool");
 					}
 					else if (!isDrawToolActive && activeTool == "calnera.objectstoreui.tools.DrawTool")
 					{
-						ToolManager.activateDefaultTool();
+						calnera.BrowserUI.ToolManager.activateDefaultTool();
 					}
 					if (isDrawToolActive && !m_viewModel.DontShowAgainDrawingTip && !m_silenceDrawToolTip)
 					{
@@ -1555,7 +1555,7 @@ namespace DeepLearningTrainer
 				case nameof(m_viewModel.DontShowAgainDrawingTip):
 					DLTrainerPreferences.DontShowAgainDrawingTip = m_viewModel.DontShowAgainDrawingTip;
 					break;
-				case nameof(m_viewModel.Color):
+				case "Color":
 					DLSegmentationPreview?.UpdatePreviewStyles();
 					break;
 				case nameof(m_viewModel.IsCompatible):
@@ -2135,7 +2135,7 @@ namespace DeepLearningTrainer
 			if (m_viewModel == null)
 				return;
 
-			using UsageLogEntry usageLogEntry = new UsageLogEntry(product: null);
+			using UsageLogEntry usageLogEntry = new UsageLogEntry(log: null);
 			usageLogEntry.ComponentId = OpenInPipelineId;
 			usageLogEntry.EventName = "action_run";
 			usageLogEntry.EventSource = "dl_trainer";

@@ -59,7 +59,7 @@ namespace DeepLearningTrainer
                     // PreviewResult.LayerObjects; otherwise no objects are ever shown.
                     Id = "Result",
                     Name = "Result",
-                    Type = PreviewLayerType.Labels
+                    Type = PreviewLayerType.Segments
                 }
             };
 

@@ -7,6 +7,7 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using calnera.objectstore.features;
 
 namespace DeepLearningTrainer;
 
@@ -152,8 +153,8 @@ internal class DLTrainerSetupDescriptor
         if (setup["Version"] is null)
         {
             setup["Version"] ??= "1.2.0";
-            ResourceIdLink? link = doc.ImageContainer.GetImage((string)setup["CheckpointScopeId"]);
-            long[] numericScopeId = link?.NumericId is null ? [] : [link.NumericId.Value];
+            IImage5D? link = doc.ImageContainer.GetImage((string)setup["CheckpointScopeId"]);
+            long[] numericScopeId = link is null ? [] : [doc.GetObjectStoreFactory().GetScopeID(link).Value];
             // Note: it doesn't matter that FromObject uses the setter. We changed the JSON here and the setter is using another property.
             setup["ScopeNumericIds"] = JArray.FromObject(numericScopeId);
         }

@@ -25,7 +25,7 @@ namespace DeepLearningTrainer
         {
             // Both trainer actions share one enabler, so they enable under the same document and
             // data conditions.
-            UIContributionEnabler enabler = new WritableDocumentAndDataAvailableActionEnabler(AnalysisModifications.DXP);
+            UIContributionEnabler enabler = new WritableDocumentAndDataAvailableActionEnabler(Modifications.Objects);
             actionManager.addAction(new OpenSemanticTrainerAction(), enabler);
             actionManager.addAction(new OpenInstanceTrainerAction(), enabler);
         }

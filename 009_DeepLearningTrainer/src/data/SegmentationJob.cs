@@ -73,7 +73,7 @@ namespace DeepLearningTrainer.data
             m_family = previewFamily;
             // Takes a write lock on the source document in the constructor, which runs on the WPF
             // thread, so the lock is held before the job starts in the background.
-            AcquireDocumentLock(settings.Document, forWrite: true);    // WPF thread
+            AcquireDocumentLock(settings.Document, writeAccess: true);    // WPF thread
         }
 
         /// <summary>
@@ -156,7 +156,7 @@ namespace DeepLearningTrainer.data
                 if (monitor.IsCanceled)
                     return JobResult.CANCELED;
 
-                m_previewResult = new(m_settings.PreviewLayers, workingExtent, PreviewType.MaskTransparentObjectsOnOriginalImage);
+                m_previewResult = new(m_settings.PreviewLayers, workingExtent, PreviewType.ImageToObject, true);
 
                 // creating voxel storage for segmentation results
                 outputObjectStorage = StorageFactory.CreateObjectStorage(inputVoxelStorage, ext, false);
@@ -188,7 +188,7 @@ namespace DeepLearningTrainer.data
                 // to both labeler and object creator so labels map to the same classes.
                 foreach (var clazz in m_settings.Classes)
                 {
-                    tags.Add(new ObjectTagIdentifier(clazz.Name, ColorMode.UseObjectColorIfNotScaleBar, System.Drawing.Color.FromArgb(clazz.Color.A, clazz.Color.R, clazz.Color.G, clazz.Color.B)));
+                    tags.Add(new ObjectTagIdentifier(clazz.Name, ColorMode.CUSTOM, System.Drawing.Color.FromArgb(clazz.Color.A, clazz.Color.R, clazz.Color.G, clazz.Color.B)));
                 }
 
                 if (monitor.IsCanceled)
@@ -309,8 +309,8 @@ namespace DeepLearningTrainer.data
             {
                 // A null error handler is passed so failures while closing do not replace the
                 // job's actual result.
-                inputVoxelStorage?.Close(new NullErrorHandler());
-                outputObjectStorage?.Close(new NullErrorHandler());
+                inputVoxelStorage?.Close(new NullErrorHandler(), false, false, null);
+                outputObjectStorage?.Close(new NullErrorHandler(), false, false, null);
             }
 
             // Cancellation can arrive after the last check inside the try, so it is tested once

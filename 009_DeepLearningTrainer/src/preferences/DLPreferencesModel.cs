@@ -106,7 +106,7 @@ namespace DeepLearningTrainer.preferences
         /// requirements. It is computed after LoadSettings and raises no change notification of its
         /// own.
         /// </summary>
-        public bool HasCudaSupport => m_cudaVerificationResult == CudaSupport.VerificationResult.Pass && !m_hasNoCompatibleDevice;
+        public bool HasCudaSupport => m_cudaVerificationResult == CudaSupport.VerificationResult.Ok && !m_hasNoCompatibleDevice;
 
         public bool CudaEnabled
         {
@@ -406,7 +406,7 @@ namespace DeepLearningTrainer.preferences
             // used.
             CudaEnabled = DLTrainerPreferences.CudaEnabled;
 
-            if (m_cudaVerificationResult == CudaSupport.VerificationResult.Pass)
+            if (m_cudaVerificationResult == CudaSupport.VerificationResult.Ok)
             {
                 // Only devices that meet both the compute capability and the memory requirement
                 // are offered.
@@ -457,9 +457,17 @@ namespace DeepLearningTrainer.preferences
             else
             {
                 CudaVerificationMessage =
-                    CudaSupport.GetVerificationMessage(m_cudaVerificationResult,
+                    GetVerificationMessage(m_cudaVerificationResult,
                         CudaSupport.RequiredDLLocalTrainingComputeCapabilities);
             }
+        }
+
+        /// <summary>What the CUDA check found, for the page.</summary>
+        private static string GetVerificationMessage(CudaSupport.VerificationResult result, Version requiredComputeCapability)
+        {
+            return result == CudaSupport.VerificationResult.Ok
+                ? $"A CUDA device is available (training requires compute capability {requiredComputeCapability})."
+                : $"No CUDA device with compute capability {requiredComputeCapability} was found.";
         }
     }
 }
