@@ -46,8 +46,11 @@ namespace DeepLearningTrainer.data
         /// <summary>The task label shown by the progress monitor.</summary>
         public string Task { get; set; }
 
-        /// <summary>The Python interpreter that runs the script.</summary>
-        public string PythonPath { get; set; } = "python3";
+        /// <summary>
+        /// The Python interpreter that runs the script: the one the trainer's preferences name,
+        /// else python3 from the path.
+        /// </summary>
+        public string PythonPath { get; set; } = (calnera.Browser.PreferencesService != null ? preferences.DLTrainerPreferences.GetEffectivePythonPath() : null) ?? "python3";
 
         /// <summary>The script that runs the operation.</summary>
         public string ScriptPath { get; set; }

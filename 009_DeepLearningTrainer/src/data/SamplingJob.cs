@@ -194,7 +194,7 @@ namespace DeepLearningTrainer.data
                 Name = "Labels",
                 Id = "Labels",
                 PixelSize = m_averagePixelSize,
-                PixelType = PixelType.UnsignedInt16,
+                PixelType = PixelType.UnsignedInt32,
                 Planes = planeCount
             });
             var stackDescription = new StackDescription() { Scopes = scopeDescriptions };

@@ -91,7 +91,7 @@ namespace DeepLearningTrainer.data
                 Z2 = plane
             };
             {
-                var parts = ObjectParts.Geometry;
+                var parts = ObjectParts.Contour | ObjectParts.RegionMask;
 
                 var scopeId = ObjectStore.GetScopeID(m_image);
 

@@ -250,7 +250,7 @@ internal class TrainingSetSampler
         };
 
         // Initialize with ignore label
-        new Span<uint>((outputBuffer.Data as uint[])!).Fill((uint)ignoreLabel);
+        new Span<uint>((uint[])outputBuffer.Data).Fill((uint)ignoreLabel);
 
         // The class label is the index in classTags. Classes later in the array are filled after
         // earlier ones, so where objects overlap their label wins.
