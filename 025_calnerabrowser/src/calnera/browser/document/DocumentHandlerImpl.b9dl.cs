@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace calnera.browser
 {
@@ -23,6 +24,9 @@ namespace calnera.browser
         {
             lock (m_sync)
             {
+                // Documents closed since are forgotten.
+                foreach (Document closed in m_deleteAfterClose.Keys.Where(d => d.IsClosed).ToList())
+                    m_deleteAfterClose.Remove(closed);
                 if (mode == DeleteDocumentMode.ADelete_Never)
                     m_deleteAfterClose.Remove(document);
                 else
