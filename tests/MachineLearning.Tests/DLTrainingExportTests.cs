@@ -1,8 +1,3 @@
-// The trainer's sampling (009 SamplingJob and the files it needs) is left out of the build while
-// 009's DLController waits on the cloud upload's TrainingType codes (006 UploadDataSetsJob), which
-// are in no file. This test ran green with those files built; define DL_TRAINER_BUILT in this
-// project once they build to run it.
-#if DL_TRAINER_BUILT
 using System;
 using System.Drawing;
 using System.IO;
@@ -107,4 +102,3 @@ namespace MachineLearning.Tests
         }
     }
 }
-#endif
