@@ -12,7 +12,7 @@ using calnera.objectstore.features;
 using calnera.objectstore.geometry;
 using calnera.objectstore.regionmask;
 
-// using DeepLearningTrainer.util;
+using DeepLearningTrainer.util;
 // using DeepLearningTrainer.DLTraining;
 using DeepLearningTrainer.preferences;
 using static DeepLearningTrainer.util.ObjectClusterFitter;
@@ -51,7 +51,7 @@ namespace DeepLearningTrainer.data
             m_image = image;
             m_classTags = classTags;
             m_regionSize = regionSize;
-            ObjectStoreFactory = DocumentObjectStore.GetStore(document, DocumentStorageType.Temporary);
+            ObjectStoreFactory = DocumentObjectStore.GetStore(document, DocumentStorageType.Analysis);
             ObjectStore = ObjectStoreFactory.CreateStore();
             // Scope id is taken once so each region produced for this image carries it.
             m_scopeID = ObjectStore.GetScopeID(image);
@@ -91,7 +91,7 @@ namespace DeepLearningTrainer.data
                 Z2 = plane
             };
             {
-                var parts = ObjectParts.Label;
+                var parts = ObjectParts.Contour | ObjectParts.RegionMask;
 
                 var scopeId = ObjectStore.GetScopeID(m_image);
 
@@ -120,7 +120,7 @@ namespace DeepLearningTrainer.data
                 }
                 else
                 {
-                    var clusterMethod = UseSimpleSampling ? ObjectClusterMethod.Simple : ObjectClusterMethod.Stable;
+                    var clusterMethod = UseSimpleSampling ? ObjectClusterMethod.Simple : ObjectClusterMethod.BVH;
                     clusters = ObjectClusterFitter.Fit(planeMasks, monitor, clusterMethod);
                 }
 
