@@ -5,17 +5,21 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using AITrainings;
 using AITrainings.ariviscloud;
 using calnera.browser.cloud;
+using calnera.browser.jobs;
+using calnera.ImageAbstraction;
+using Newtonsoft.Json.Linq;
 using Remote.Servers.StandIn;
 using Xunit;
 
 namespace MachineLearning.Tests
 {
     /// <summary>
-    /// The upload of DL training data to the calnera cloud (006's cloud client, the steps of its
-    /// upload job) against the cloud stand-in on loopback: a dataset, a registered file, the file's
-    /// content sent to blob storage by its SAS address, and the processing status.
+    /// The upload of DL training data to the calnera cloud (006's upload job with its cloud client)
+    /// against the cloud stand-in on loopback: a dataset, a registered file, the file's content sent
+    /// to blob storage by its SAS address, and the wait for the processing status.
     /// </summary>
     public class CloudUploadTests : IDisposable
     {
@@ -37,45 +41,52 @@ namespace MachineLearning.Tests
             public Task<bool> LogoutAsync() => Task.FromResult(true);
         }
 
-        private sealed class Bytes : IProgress<long>
-        {
-            public long Last;
-            public void Report(long value) => Last = value;
-        }
+        private UploadDataSetsJob UploadJob(CalneraCloudStandIn cloud, string token) =>
+            new UploadDataSetsJob(new CalneraCloudService(new SignedIn(cloud.BaseAddress, token)),
+                new UploadToCloudSettings { Document = null, DatasetName = "Nuclei", ImageSets = new string[0], Channels = new int[0] })
+            {
+                TempFileInfos = new[] { new ImageSetUploadInfo(m_file) }
+            };
 
         [Fact]
-        public void UploadedImageReachesTheDatasetAndCountsAsProcessed()
+        public void UploadJobCreatesTheDatasetAndSendsTheImage()
         {
             byte[] content = Encoding.ASCII.GetBytes(string.Concat(Enumerable.Repeat("ZISRAWFILE", 100)));
             File.WriteAllBytes(m_file, content);
             using (var cloud = new CalneraCloudStandIn("token-1"))
             {
-                var service = new CalneraCloudService(new SignedIn(cloud.BaseAddress, "token-1"));
+                UploadDataSetsJob job = UploadJob(cloud, "token-1");
 
-                DatasetResponse dataset = service.CreateDatasetAsync(new CreateDatasetRequest { Name = "Nuclei" }).Result;
-                Assert.Equal("Nuclei", dataset.Name);
-                SasTokenResponse sas = service.AddFileToDatasetAsync(new CreateDatasetFileRequest { DatasetId = dataset.DatasetId, FileName = "image.czi" }).Result;
-                Assert.False(service.AreFilesProcessedAsync(new[] { sas.FileId }).Result);
+                Assert.Equal(JobResult.Finished, JobRunner.RunJob(job, new NullProgressMonitor()));
 
-                var progress = new Bytes();
-                Assert.True(service.UploadFileToAzureBlobAsync(sas.SasTokenUri + sas.SasToken, m_file, progress).Result);
-
-                Assert.Equal(content, cloud.Blobs[sas.BlobFileName]);
-                Assert.Equal(content.Length, progress.Last);
-                Assert.True(service.AreFilesProcessedAsync(new[] { sas.FileId }).Result);
-                Assert.Equal(dataset.DatasetId.ToString(), (string)Assert.Single(cloud.Files)["datasetId"]);
+                JObject dataset = Assert.Single(cloud.Datasets);
+                Assert.Equal("Nuclei", (string)dataset["name"]);
+                Assert.Equal(TrainingType.InstanceSegmentation, (int)dataset["trainingType"]);
+                JObject file = Assert.Single(cloud.Files);
+                Assert.Equal(Path.GetFileName(m_file), (string)file["fileName"]);
+                Assert.Equal(content, Assert.Single(cloud.Blobs).Value);
+                Assert.Equal(cloud.BaseAddress + "/datasets/" + (string)file["datasetId"], job.LinkToData);
+                Assert.Null(job.Error);
+                UploadEntry image = Assert.Single(job.TempFileInfos).ImageFile;
+                Assert.Equal(FileUploadState.Completed, image.State);
+                Assert.Equal(1.0, image.Progress);
             }
         }
 
         [Fact]
-        public void DatasetIsRefusedWithoutTheUsersToken()
+        public void UploadJobFailsWhenTheDatasetIsRefused()
         {
+            File.WriteAllBytes(m_file, new byte[] { 1, 2, 3 });
             using (var cloud = new CalneraCloudStandIn("token-1"))
             {
-                var service = new CalneraCloudService(new SignedIn(cloud.BaseAddress, "expired"));
-                var refused = Assert.Throws<AggregateException>(() => service.CreateDatasetAsync(new CreateDatasetRequest { Name = "Nuclei" }).Result);
-                Assert.Contains("Unauthorized", refused.InnerException.Message);
+                UploadDataSetsJob job = UploadJob(cloud, "expired");
+
+                Assert.Equal(JobResult.Failed, JobRunner.RunJob(job, new NullProgressMonitor()));
+
+                Assert.Equal("Failed to create dataset.", job.Error);
+                Assert.Null(job.LinkToData);
                 Assert.Empty(cloud.Datasets);
+                Assert.Empty(cloud.Files);
             }
         }
     }
