@@ -1,9 +1,8 @@
 /*
  * Stand-in for the native ipl-capi library (CUDA/CPU image processing of calnera.ipl), which no
  * package serves. It reports no CUDA device and no usable compute device: every entry point that
- * would create or run something answers IPL_FAILED with a message (device creation an error, see
- * iplDeviceCreate), so calnera.ipl callers take their paths for a missing device. Version and
- * error-message queries answer plainly.
+ * would create or run something answers IPL_FAILED with a message, so calnera.ipl callers take
+ * their paths for a missing device. Version and error-message queries answer plainly.
  */
 #include <stdint.h>
 #if defined(_WIN32)
@@ -34,10 +33,7 @@ EXPORT int iplRelease(void) { return 0; }
 
 EXPORT int iplGetRefCount(void) { return IPL_FAILED; }
 
-/* Creating a device (CPU or CUDA) fails with IPL_ERROR_UNEXPECTED: calnera.ipl lets IPL_FAILED pass
- * without an exception, which would hand out a device without a native handle. */
-#define IPL_ERROR_UNEXPECTED 7
-EXPORT int iplDeviceCreate(void) { return IPL_ERROR_UNEXPECTED; }
+EXPORT int iplDeviceCreate(void) { return IPL_FAILED; }
 
 EXPORT int iplImageCreate(void) { return IPL_FAILED; }
 

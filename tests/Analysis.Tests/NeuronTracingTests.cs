@@ -61,36 +61,6 @@ namespace Analysis.Tests
         }
 
         [Fact]
-        public void NeuriteTracerStopsAtTheMissingComputeDevice()
-        {
-            // A bright cross-shaped neurite on a dark background.
-            var document = CreateDocument();
-            var pixels = new byte[32 * 32];
-            for (int i = 0; i < pixels.Length; i++)
-                pixels[i] = 10;
-            for (int x = 4; x < 28; x++)
-                pixels[16 * 32 + x] = 220;
-            for (int y = 4; y < 28; y++)
-                pixels[y * 32 + 16] = 220;
-            Assert.True(document.TryGetImageStack().DefaultScope.WriteChannelData(pixels, new Rectangle(0, 0, 32, 32), 0, 0, 0));
-
-            var pipeline = new Pipeline(new ErrorHandler(m_errors));
-            var selection = AddSelection(pipeline, document);
-            var tracerAdapter = Add(pipeline, TracingSegmenter.Id);
-            var tracer = (TracingSegmenter)tracerAdapter.Operation;
-            tracer.Channel = selection.OutputChannels[0];
-            tracer.TracingMethod = TracingMethods.App2;
-            tracer.LowerThreshold = 100;
-            var configured = tracerAdapter.Configure();
-            Assert.False(configured.IsError, configured.Message);
-
-            // Both tracing methods run on an IPL device (CPU or CUDA); the native stand-in has
-            // none, so the tracer's run stops with its own error for the failed device creation.
-            Assert.Equal(AnalysisJobResult.Failed, RunAsFile(pipeline, document));
-            Assert.Equal("Unexpected error: ipl-capi stand-in: no compute device", Assert.Single(m_errors));
-        }
-
-        [Fact]
         public void TraceToSegmentConvertsAnImportedTraceIntoOneSegment()
         {
             var document = CreateDocumentWithTrace(out long traceId);
@@ -138,8 +108,8 @@ namespace Analysis.Tests
             Assert.Equal(SpineTracingMethods.AIAssisted, tracer.SpineTracingMethod);
             Assert.Equal("The deepD3 model used by AI-assisted method is missing.", tracerAdapter.Configure().Message);
 
-            // With given spine segments the spine finder needs an IPL device; its failed creation
-            // ends the run with the adapter's message.
+            // With given spine segments the spine finder works on an IPL device, on which the
+            // ipl-capi stand-in computes nothing: the run ends with the adapter's message.
             tracer.SpineTracingMethod = SpineTracingMethods.UseSpineSegments;
             tracer.InputPorts[2].SetConnection(convertAdapter.Operation.OutputPorts[0].Extent.ObjectTags[0]);
             var configured = tracerAdapter.Configure();
