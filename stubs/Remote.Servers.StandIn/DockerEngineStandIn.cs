@@ -73,6 +73,7 @@ namespace Remote.Servers.StandIn
                     call.Query[Uri.UnescapeDataString(kv[0])] = kv.Length > 1 ? Uri.UnescapeDataString(kv[1].Replace('+', ' ')) : "";
                 }
                 StandInAnswer answer = Handle(call);
+                LoopbackJsonServer.Show(BaseAddress, call, answer);
                 byte[] body = Encoding.UTF8.GetBytes(answer.Json ?? "");
                 byte[] head = Encoding.ASCII.GetBytes($"HTTP/1.1 {answer.Status} {(HttpStatusCode)answer.Status}\r\nContent-Type: application/json\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n");
                 stream.Write(head, 0, head.Length);

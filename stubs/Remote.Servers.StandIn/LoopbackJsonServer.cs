@@ -70,6 +70,12 @@ namespace Remote.Servers.StandIn
         /// <summary>The server's address, without a trailing slash.</summary>
         public string BaseAddress { get; }
 
+        /// <summary>Where each call is written (server, method, path, status, JSON body), or null: the start sets the console.</summary>
+        public static TextWriter Log { get; set; }
+
+        internal static void Show(string server, StandInCall call, StandInAnswer answer)
+            => Log?.WriteLine($"{server} {call.Method} {call.Path} -> {answer.Status} {(call.Body.StartsWith("{") || call.Body.StartsWith("[") ? call.Body : call.Body.Length + " bytes")}");
+
         public void Dispose()
         {
             try { listener.Stop(); listener.Close(); } catch (ObjectDisposedException) { }
@@ -89,6 +95,7 @@ namespace Remote.Servers.StandIn
         private void Serve(HttpListenerContext context)
         {
             StandInAnswer answer;
+            var call = new StandInCall { Method = context.Request.HttpMethod, Path = context.Request.Url.AbsolutePath, Query = context.Request.QueryString, Headers = context.Request.Headers };
             try
             {
                 byte[] raw;
@@ -97,21 +104,15 @@ namespace Remote.Servers.StandIn
                     context.Request.InputStream.CopyTo(buffer);
                     raw = buffer.ToArray();
                 }
-                string body = Encoding.UTF8.GetString(raw);
-                answer = handler(new StandInCall
-                {
-                    Method = context.Request.HttpMethod,
-                    Path = context.Request.Url.AbsolutePath,
-                    Query = context.Request.QueryString,
-                    Headers = context.Request.Headers,
-                    Body = body,
-                    RawBody = raw,
-                });
+                call.Body = Encoding.UTF8.GetString(raw);
+                call.RawBody = raw;
+                answer = handler(call);
             }
             catch (Exception e)
             {
                 answer = StandInAnswer.Of(500, Newtonsoft.Json.JsonConvert.SerializeObject(new { error = new { statusCode = 500, message = e.Message } }));
             }
+            Show(BaseAddress, call, answer);
             var bytes = answer.File ?? Encoding.UTF8.GetBytes(answer.Json ?? "");
             context.Response.StatusCode = answer.Status;
             context.Response.ContentType = answer.File != null ? "application/octet-stream" : "application/json";

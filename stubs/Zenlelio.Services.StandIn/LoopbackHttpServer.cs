@@ -86,6 +86,9 @@ namespace Zenlelio.Services.StandIn
         /// <summary>The server's address, without a trailing slash.</summary>
         public string BaseAddress { get; }
 
+        /// <summary>Where each request is written (server, method, path, status), or null: the start sets the console.</summary>
+        public static TextWriter? Log { get; set; }
+
         public void Dispose()
         {
             stopped = true;
@@ -142,6 +145,7 @@ namespace Zenlelio.Services.StandIn
                     {
                         response = StandInResponse.Text(500, ex.Message);
                     }
+                    Log?.WriteLine($"{BaseAddress} {request.Method} {request.Path} -> {response.StatusCode}");
                     WriteResponse(stream, response, request.Method == "HEAD");
                     stream.Flush();
                 }
