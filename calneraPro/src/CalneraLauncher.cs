@@ -21,13 +21,24 @@ namespace calneraPro
         private PluginHost m_host;
 
         /// <summary>
-        /// The folders searched for plug-ins: the program's folder and the "plugins" folder beside
-        /// it.
+        /// The folders searched for plug-ins: the program's folder, the "plugins" folder beside
+        /// it, and the folder under "plugins" of each module and fragment that the plug-in
+        /// installer lists in "installindex.xml" beside the program (its "installlocation").
         /// </summary>
         public static IEnumerable<string> PluginDirectories(string programDirectory)
         {
             yield return programDirectory;
-            yield return Path.Combine(programDirectory, "plugins");
+            string plugins = Path.Combine(programDirectory, "plugins");
+            yield return plugins;
+            string index = Path.Combine(programDirectory, "installindex.xml");
+            if (!File.Exists(index))
+                yield break;
+            foreach (System.Xml.Linq.XElement installed in System.Xml.Linq.XDocument.Load(index).Root.Elements())
+            {
+                string location = (string)installed.Attribute("installlocation");
+                if (!string.IsNullOrEmpty(location))
+                    yield return Path.Combine(plugins, location);
+            }
         }
 
         /// <summary>
