@@ -15,7 +15,7 @@ namespace Zenlelio.PA.TWX.Shared.FileUploadQueueModule
     {
         private static readonly ILogger Log = LogManager.GetLogger("FileUploadQueue");
         internal static string DefaultStorageFilePath = Path.Combine(
-            @"C:\ProgramData\CalraLin\Predictive Service Agent",
+            Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "CalraLin", "Predictive Service Agent",
             "ZenlelioLogs");
 
         private IApplicationQueue<ICensoredJob> _applicationQueues;
