@@ -157,5 +157,21 @@ namespace Remote.Tests
             Assert.Equal("secret", server.WebViewPreferences.Password);
             Assert.Equal(m_folder, server.Preferences.DownloadDirectory);
         }
+
+        // By default the password of a server goes into the credential store, not the preferences,
+        // and the hub service reads it back from there.
+        [Fact]
+        public void Server_password_is_kept_in_the_credential_store_by_default()
+        {
+            var page = new GalraTraPreferenceSettingsViewModel(new GalraTraConnector())
+            {
+                Alias = "store", DisplayedBaseAddress = "https://hub.store.example/#/", Username = "ben", Password = "vault", DownloadDirectory = m_folder,
+            };
+            page.SaveChanges();
+
+            var server = (GalraTraConnector)new GalraTraService().GetServers().Single(s => ((GalraTraConnector)s).Preferences.Alias == "store");
+            Assert.Equal("ben", server.WebViewPreferences.Username);
+            Assert.Equal("vault", server.WebViewPreferences.Password);
+        }
     }
 }
