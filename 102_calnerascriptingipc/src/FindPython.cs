@@ -12,8 +12,8 @@ internal class FindPython
 
     /// <summary>
     /// Returns every python.exe path found under Python\PythonCore in the registry. The list may
-    /// hold duplicates and paths that do not exist, and it is empty if nothing is found or the
-    /// registry cannot be read.
+    /// hold duplicates and paths that do not exist. Where the registry lists none on a machine
+    /// without Windows' registry (Linux), it holds the system's python3 and those on the PATH.
     /// </summary>
     public static IEnumerable<string> FindPathExePaths(Func<string, bool> acceptVersionNumber = null)
     {
@@ -93,6 +93,19 @@ internal class FindPython
             // Any failure outside a version key stops the scan, and the paths found so far are
             // still returned.
             Log.Warn("Problem occured when enumerating python paths", ex);
+        }
+
+        if (paths.Count == 0 && Path.DirectorySeparatorChar == '/')
+        {
+            // The system's python3 first, then those on the PATH.
+            var folders = new List<string> { "/usr/bin" };
+            folders.AddRange((Environment.GetEnvironmentVariable("PATH") ?? string.Empty).Split(Path.PathSeparator));
+            foreach (var folder in folders)
+            {
+                var exePath = string.IsNullOrEmpty(folder) ? null : Path.Combine(folder, "python3");
+                if (exePath is not null && File.Exists(exePath) && !paths.Contains(exePath))
+                    paths.Add(exePath);
+            }
         }
 
         return paths;

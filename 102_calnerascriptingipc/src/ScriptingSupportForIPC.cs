@@ -594,6 +594,8 @@ namespace calnera.scripting.ipc
         #region IService
         public void startService()
         {
+            // The script output log goes to its file while the program runs.
+            ScriptLogFile.AddToLogging();
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using calnera;
 using calnera.browser;
@@ -62,6 +63,10 @@ namespace calneraPro
             {
                 BrowserUI.SetMainWindow(window);
                 window.Shown += (sender, args) => ScriptingSupport.StartInstance();
+                // A Python script named on the command line runs once the main window is up.
+                string script = Environment.GetCommandLineArgs().Skip(1).FirstOrDefault(a => a.EndsWith(".py", StringComparison.OrdinalIgnoreCase));
+                if (script != null)
+                    window.Shown += (sender, args) => ScriptingSupport.ScriptRunner?.runScriptFile(Path.GetFullPath(script), ScriptStartedFrom.CommandLine);
                 window.FormClosed += (sender, args) => ScriptingSupport.StopInstance();
                 Application.Run(window);
             }

@@ -55,8 +55,8 @@ namespace Scripting.Tests
         static PythonScriptTests()
         {
             // The program's plug-in host creates the scripting plug-in, which registers the
-            // scripting support as a service; the Python interpreter and the path of the program's
-            // Python package are scripting preferences.
+            // scripting support as a service; it finds the machine's python3 itself, and the path of
+            // the program's Python package is a scripting preference.
             var host = new PluginHost(new calneraPro.CalneraProduct(), Path.Combine(Path.GetTempPath(), "scripting-prefs-" + Guid.NewGuid() + ".xml"))
             {
                 EnabledPlugins = new[] { nameof(ScriptingIPCPlugin), nameof(SampleScriptingPlugin), "PythonColourManipulationPlugin",
@@ -66,8 +66,6 @@ namespace Scripting.Tests
             Support = Browser.GetApplicationService<IScriptingSupport>();
             // Documents hold their image sets as the program's start makes them.
             Browser.DocumentHandler.ImageContainerFactory = stack => new SisImageContainer(stack);
-            IPCPreferences.PythonEnvironmentType = "external";
-            IPCPreferences.PythonExePath = "/usr/bin/python3";
             IPCPreferences.AdvancedExtendPythonPath = Package;
             Support.GenerateCode(Package, true);
             // As the program's start does: the parts reach the scripting support through ScriptingSupport.

@@ -40,7 +40,13 @@ namespace calnera.scripting.ipc.pythonenvironment
                 // upgrade setting that did not existed before
                 var pathOfExe = IPCPreferences.PythonExePath;
                 if (string.IsNullOrWhiteSpace(pathOfExe))
+                {
+                    // Nothing chosen yet: the built-in Python where it is installed, else the
+                    // first Python found on the machine.
+                    if (!System.IO.File.Exists(StartBuiltInPython.Instance.Path) && new PythonEnvironmentFactoryImpl().FindPythonExePaths().FirstOrDefault() is string found)
+                        return new StartExternalPython(found);
                     return StartBuiltInPython.Instance;
+                }
 
                 if (pathOfExe == StartBuiltInPython.Instance.Path)
                     return StartBuiltInPython.Instance;

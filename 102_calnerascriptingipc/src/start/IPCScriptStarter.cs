@@ -575,16 +575,24 @@ namespace calnera.scripting.ipc.start
              * If we start Python via an executable, we need to make sure that our location where we put the
              * "pyvision4d" package has precedence over the system packages.
              */
-            if (!string.IsNullOrWhiteSpace(ipcStartInfo.ExtendPYTHONPATH))
+            string? extendPath = ipcStartInfo.ExtendPYTHONPATH;
+            // A developer build writes the API package into the built-in site-packages before
+            // each start (GenerateCodeLocallyForDevelopers); another Python finds it there
+            // through PYTHONPATH.
+            if (ipcStartInfo.PythonEnvironmentToUse.Type != TeltaTec.Scripting.PythonEnvironment.PythonEnvironmentType.BuiltIn && DeveloperBuild.IsDeveloperBuild)
             {
-                string pathExtension = ipcStartInfo.ExtendPYTHONPATH;
+                extendPath = string.IsNullOrWhiteSpace(extendPath) ? BuiltInPythonLocations.PathToSitePackages : extendPath + Path.PathSeparator + BuiltInPythonLocations.PathToSitePackages;
+            }
+            if (!string.IsNullOrWhiteSpace(extendPath))
+            {
+                string pathExtension = extendPath!;
                 // This reads the host process's PYTHONPATH, not startInfo's copy, so a value
                 // removed above for the built-in environment is added back here. The new entry
-                // goes after the existing path, joined with ';'.
+                // goes after the existing path, joined with the platform's path separator.
                 var currentPath = Environment.GetEnvironmentVariable(PYTHONPATH);
                 if (!string.IsNullOrEmpty(currentPath))
                 {
-                    pathExtension = currentPath + ";" + pathExtension;
+                    pathExtension = currentPath + Path.PathSeparator + pathExtension;
                 }
 
                 startInfo.EnvironmentVariables[PYTHONPATH] = pathExtension;

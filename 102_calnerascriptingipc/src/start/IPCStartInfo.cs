@@ -76,6 +76,8 @@ namespace calnera.scripting.ipc.start
         {
             ReceivedOnStdOut += log4netSession.AddStdOut;
             ReceivedOnStdErr += log4netSession.AddStdErr;
+            ReceivedHintForStdOut += log4netSession.AddStdOut;
+            ReceivedHintForStdErr += log4netSession.AddStdErr;
             ScriptCompleted += log4netSession.ScriptDone;
         }
 

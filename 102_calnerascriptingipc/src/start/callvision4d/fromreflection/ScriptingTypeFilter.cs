@@ -18,14 +18,14 @@ namespace calnera.scripting.ipc.start.callvision4d.fromreflection
         public static FilterResult AcceptAll(Type scriptingType) => FilterResult.Include;
 
         /// <summary>
-        /// A type with no scope attribute at all counts as full API and is included; only types
-        /// whose scopes all differ from Api are excluded.
+        /// A type with no API scope (FullAPI or OperationAPI; other scopes don't select) counts as
+        /// full API and is included; only types whose API scopes all differ from FullAPI are excluded.
         /// </summary>
         public static FilterResult AcceptOnlyFullAPI(Type scriptingType)
         {
             var scopeAttributes = GetScriptingTypeScopeAttributes(scriptingType);
 
-            if (!scopeAttributes.Any())
+            if (!scopeAttributes.Any(s => s.TypeScope == ScriptingTypeScope.FullAPI || s.TypeScope == ScriptingTypeScope.OperationAPI))
                 return FilterResult.Include;
 
             return scopeAttributes.Any(s => s.TypeScope == ScriptingTypeScope.FullAPI)
