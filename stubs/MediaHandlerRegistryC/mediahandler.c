@@ -94,7 +94,7 @@ EXPORT void MediaHandlerRegistry_GetLastError(const char **error, int32_t *size)
 
 typedef struct reader reader;
 typedef struct {
-    const char *id, *name, *contentType, *contentName, *extensions; /* extensions: "tif;tiff" */
+    const char *id, *name, *contentType, *contentName, *extensions; /* extensions: "*.tif;*.tiff", as file dialogs filter */
     int enabled;
     reader *(*open)(const char *fileName);
 } factory;
@@ -117,6 +117,7 @@ static int has_extension(const char *fileName, const char *extensions)
     while (*p) {
         const char *end = strchr(p, ';');
         size_t len = end ? (size_t)(end - p) : strlen(p);
+        if (len >= 2 && p[0] == '*' && p[1] == '.') { p += 2; len -= 2; }
         if (len == n && strncasecmp(p, dot, n) == 0) return 1;
         if (!end) break;
         p = end + 1;
@@ -128,8 +129,8 @@ EXPORT registry *MediaHandlerRegistry_Create(const char *mediaHandlerFolder)
 {
     (void)mediaHandlerFolder;
     registry *r = calloc(1, sizeof *r);
-    r->factories[0] = (factory){ "TiffReader", "TIFF reader", "TIFF", "Tagged Image File Format", "tif;tiff", 1, open_tiff };
-    r->factories[1] = (factory){ "PngReader", "PNG reader", "PNG", "Portable Network Graphics", "png", 1, open_png };
+    r->factories[0] = (factory){ "TiffReader", "TIFF reader", "TIFF", "Tagged Image File Format", "*.tif;*.tiff", 1, open_tiff };
+    r->factories[1] = (factory){ "PngReader", "PNG reader", "PNG", "Portable Network Graphics", "*.png", 1, open_png };
     return r;
 }
 
