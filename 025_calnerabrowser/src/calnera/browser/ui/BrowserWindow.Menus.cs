@@ -15,19 +15,29 @@ namespace calnera.browser
 
         public Form GetForm() => this;
 
+        private ViewerContext m_noViewerContext;
+
+        /// <summary>
+        /// The context the menu and tool bar entries act on: the active viewer's, or while no
+        /// viewer is open one that shows no document (as a drop onto the window gets).
+        /// </summary>
+        private ViewerContext ActiveViewerContext => BrowserUI.ViewerManager.getActiveViewerContext() ?? (m_noViewerContext ?? (m_noViewerContext = new ViewerContext()));
+
         /// <summary>The main window's bars as the contributed entries see them.</summary>
         private class Bar : IMenuToolBar
         {
-            public Bar(string id, MenuToolBarKind kind, IBrowserWindow window)
+            private readonly BrowserWindow m_window;
+
+            public Bar(string id, MenuToolBarKind kind, BrowserWindow window)
             {
                 Id = id;
                 Kind = kind;
-                Window = window;
+                m_window = window;
             }
 
             public string Id { get; }
-            public ViewerContext ViewerContext => BrowserUI.ViewerManager.getActiveViewerContext();
-            public IBrowserWindow Window { get; }
+            public ViewerContext ViewerContext => m_window.ActiveViewerContext;
+            public IBrowserWindow Window => m_window;
             public object Selection => null;
             public MenuToolBarKind Kind { get; }
             public Size IconSize => new Size(16, 16);
@@ -68,7 +78,7 @@ namespace calnera.browser
                 foreach (Exporter exporter in BrowserUI.ExporterRegistry.getExporters())
                 {
                     Exporter chosen = exporter;
-                    export.DropDownItems.Add(new ToolStripMenuItem(exporter.ToString(), null, (s, e) => chosen.run(null)) { ToolTipText = exporter.Description });
+                    export.DropDownItems.Add(new ToolStripMenuItem(exporter.ToString(), null, (s, e) => RunExporter(chosen)) { ToolTipText = exporter.Description });
                 }
                 if (file.DropDownItems.Count > 0)
                     file.DropDownItems.Add(new ToolStripSeparator());
@@ -90,6 +100,20 @@ namespace calnera.browser
             Bar toolBar = new Bar(BrowserUI.MainToolbarId, MenuToolBarKind.primary, this);
             BrowserUI.Menus.GetMenuToolbarManager(BrowserUI.MainToolbarId).FillMenubar(toolBar, m_toolStrip.Items);
             m_toolStrip.Visible = m_toolStrip.Items.Count > 0;
+        }
+
+        /// <summary>Runs the exporter on the active viewer (null when none is open); its failure is reported.</summary>
+        private void RunExporter(Exporter exporter)
+        {
+            try
+            {
+                exporter.run(BrowserUI.ViewerManager.getActiveViewerContext());
+            }
+            catch (Exception ex)
+            {
+                Log.Error("Export failed: " + exporter, ex);
+                MessageBox.Show(this, "The export \"" + exporter + "\" failed:\n" + ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
         }
 
         /// <summary>Shows the palette in a tool window beside the main window.</summary>
