@@ -48,6 +48,7 @@ namespace calnera.browser
             ToolStripMenuItem file = new ToolStripMenuItem("File");
             m_menuStrip.Items.Add(file);
             BuildContributedMenus();
+            BuildEditMenus(file);
 
             ToolStripMenuItem preferences = new ToolStripMenuItem("Preferences...");
             preferences.Click += (s, e) => BrowserUI.PreferencePageRegistry.ShowPreferencesDialog();
