@@ -101,7 +101,22 @@ namespace calnera.browser
             CurrentPage = page;
             if (page == null)
                 return;
-            Control control = page.getPreferencePageControl();
+            Control control;
+            try
+            {
+                control = page.getPreferencePageControl();
+            }
+            catch (Exception ex)
+            {
+                // A page hosting WPF fails here where its WPF assemblies can't be loaded (Mono):
+                // it says so, and the other pages stay usable.
+                m_pagePanel.Controls.Add(new Label
+                {
+                    Dock = DockStyle.Fill,
+                    Text = "This page can't be shown here.\n\n" + ex.Message,
+                });
+                return;
+            }
             if (!m_shownPages.Contains(page))
                 m_shownPages.Add(page);
             if (control == null)
