@@ -1,0 +1,133 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using calnera;
+using calnera.browser;
+using calnera.browser.commands;
+using calnera.browser.runtime;
+using calnera.ImageAbstraction;
+using Xunit;
+
+namespace Host.Tests
+{
+    /// <summary>The main window's File/Save, Edit/Undo and Redo on the active document, and the context its entries get.</summary>
+    [Collection("Host")]
+    public class FileEditMenuTests : IDisposable
+    {
+        private readonly string m_file = Path.Combine(Path.GetTempPath(), "edit-" + Guid.NewGuid().ToString("N") + ".sis");
+
+        public void Dispose()
+        {
+            foreach (Viewer viewer in BrowserUI.ViewerManager.getViewers())
+                BrowserUI.ViewerManager.closeViewer(viewer);
+            foreach (Document d in Browser.DocumentHandler.getOpenDocuments())
+                Browser.DocumentHandler.closeDocument(d);
+            File.Delete(m_file);
+        }
+
+        private static ToolStripMenuItem Item(ToolStripItemCollection items, string text)
+        {
+            return items.OfType<ToolStripMenuItem>().Single(i => i.Text.StartsWith(text, StringComparison.Ordinal));
+        }
+
+        [Fact]
+        public void UndoRedoFollowTheActiveDocumentsStack_SaveWritesIt()
+        {
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 4, 3));
+            Document created = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+            created.Save();
+            Assert.True(Browser.DocumentHandler.closeDocument(created));
+            Browser.ExtensionRegistry = new ExtensionRegistry(new IPlugin[0]);
+            BrowserUI.InitContributions();
+
+            using (var window = new BrowserWindow())
+            {
+                ToolStripMenuItem save = Item(Item(window.MenuBar.Items, "File").DropDownItems, "Save");
+                ToolStripItemCollection edit = Item(window.MenuBar.Items, "Edit").DropDownItems;
+                Application.RaiseIdle(EventArgs.Empty);
+                Assert.False(save.Enabled || Item(edit, "Undo").Enabled || Item(edit, "Redo").Enabled);
+
+                Assert.True(Browser.ExecuteCommand(Browser.CommandFactory.getOpenFileCommand(m_file, new ViewerContextReference())));
+                Document document = BrowserUI.ViewerManager.getActiveViewerContext().getDocument();
+                Assert.True(Browser.ExecuteCommand(new AddScopeCommand(document, new ScopeBasePtrReference(), "added", PixelType.UInt8, 2)));
+                Application.RaiseIdle(EventArgs.Empty);
+                Assert.True(save.Enabled);
+                Assert.False(Item(edit, "Redo").Enabled);
+
+                Item(edit, "Undo").PerformClick();
+                Assert.Equal(1, document.TryGetImageStack().ScopeCount);
+                Assert.True(Item(edit, "Redo").Enabled);
+                Assert.False(Item(edit, "Undo").Enabled);
+                Item(edit, "Redo").PerformClick();
+                Assert.Equal(2, document.TryGetImageStack().ScopeCount);
+
+                save.PerformClick();
+                Assert.True(BrowserUI.ViewerManager.closeViewer(BrowserUI.ViewerManager.getActiveViewer()));
+                Assert.True(Browser.DocumentHandler.closeDocument(document));
+            }
+            Document reopened = Browser.DocumentHandler.getDocumentForFile(m_file, true);
+            Assert.Equal(2, reopened.TryGetImageStack().ScopeCount);
+        }
+
+        [Fact]
+        public void WithNoViewerOpen_MenuActionsGetAContextWithoutDocument()
+        {
+            var action = new RecordingAction();
+            Browser.ExtensionRegistry = new ExtensionRegistry(new IPlugin[] { new RecordingPlugin(action) });
+            BrowserUI.InitContributions();
+
+            using (var window = new BrowserWindow())
+            {
+                Item(Item(window.MenuBar.Items, "File").DropDownItems, "Import...").PerformClick();
+            }
+
+            Assert.NotNull(action.Context);
+            Assert.False(action.Context.hasDocument());
+        }
+
+        private class RecordingAction : UIContributionInfo
+        {
+            public ViewerContext Context;
+            public RecordingAction() { id = "test.import"; label = "Import..."; menubarPath = "File/ImportExport"; }
+            public override void Run(ViewerContext viewerContext, object userData) { Context = viewerContext; }
+        }
+
+        private class RecordingPlugin : IPlugin, IActionProvider
+        {
+            private readonly RecordingAction m_action;
+            public RecordingPlugin(RecordingAction action) { m_action = action; }
+            public object getExtensionObject(string extensionPointId) { return this; }
+            public void registerActions(ActionManager actionManager) { actionManager.addAction(m_action); }
+        }
+
+        private class UnloadablePage : PreferencePage
+        {
+            public int Applied;
+            public Control getPreferencePageControl() { throw new FileNotFoundException("Could not load file or assembly 'WindowsFormsIntegration'"); }
+            public string getPreferencePagePath() { return "Analysis"; }
+            public void onPreferencePageApply() { Applied++; }
+            public void onPreferencePageClose() { }
+        }
+
+        [Fact]
+        public void PreferencesPageThatCantLoad_SaysSo_AndTheDialogKeepsItsButtons()
+        {
+            var wpf = new UnloadablePage();
+            using (var dialog = new PreferencesDialog(new PreferencePage[] { wpf }, wpf))
+            {
+                Button ok = dialog.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().Single(b => b.Text == "OK");
+                string shown = null;
+                dialog.Shown += (s, e) =>
+                {
+                    shown = string.Concat(dialog.Controls.OfType<Panel>().Where(p => !(p is FlowLayoutPanel)).SelectMany(p => p.Controls.OfType<Label>()).Select(l => l.Text));
+                    ok.PerformClick();
+                };
+                Assert.Equal(DialogResult.OK, dialog.ShowDialog());
+                Assert.StartsWith("This page can't be shown here.", shown);
+            }
+            Assert.Equal(0, wpf.Applied);
+        }
+    }
+}
