@@ -56,7 +56,8 @@ namespace calnera.browser
             Document document = ActiveDocument;
             ICommandStack stack = document != null && !document.IsClosed ? document.getCommandStack() : null;
             m_save.Enabled = stack != null;
-            m_undo.Enabled = stack != null && stack.canUndo();
+            // Not the stack's canUndo: a command's canUndo may ask the user (an import still running).
+            m_undo.Enabled = stack != null && !stack.isLocked() && stack.getNumberOfUndos() > 0;
             m_redo.Enabled = stack != null && stack.canRedo();
             m_undo.Text = m_undo.Enabled ? "Undo " + stack.getUndoCommand(0)?.getDescription() : "Undo";
             m_redo.Text = m_redo.Enabled ? "Redo " + stack.getRedoCommand(0)?.getDescription() : "Redo";
