@@ -38,39 +38,8 @@ abstract class BatchAnalysisAction : UIContributionInfo
         // This prompt only appears in the viewer that owns the open experiment.
         if (experimentAdapter?.Experiment is not null && experimentAdapter.ExperimentViewerContext == viewerContext)
         {
-            // current document uses AnalysisUI in tab view,
-            // ask user if current document should be used for batch analysis
-
-            var dialog = new UseForBatchAnalysisDialog();
-
-            // set owner of wpf dialog
-            var interopHelper = new WindowInteropHelper(dialog);
-            // Sets the native owner handle so the WPF dialog stays modal above the WinForms main
-            // window.
-            var mainWindow = (Form)((calnera.browser.ui.IBrowserWindow)BrowserUI.WindowManager.GetActiveBrowserWindow()).GetForm();
-            interopHelper.Owner = mainWindow.Handle;
-
-            var result = dialog.ShowDialog();
-            // see https://learn.microsoft.com/en-us/dotnet/api/system.windows.window.showdialog?view=net-8.0
-            // last comment: value == default when closed with 'X'
-            if (result is null or false)
+            if (!AskUseForBatchAnalysis(experimentAdapter, ref document, ref pipeline, ref scope))
                 return;
-
-            if (dialog.UseForBatchAnalysis is true)
-            {
-                // store pipeline and scope info and close
-                var doc = experimentAdapter.Experiment.SourceDocument;
-                string? scopeId = experimentAdapter.Experiment.SourceScopeId;
-                var pipl = experimentAdapter.Experiment.PipelineDescriptor;
-
-                // If closing is refused, the whole batch run is cancelled.
-                if (!experimentAdapter.CloseAnalysisUI(AnalysisCloseReason.AnalysisUI))
-                    return;
-
-                document = doc;
-                scope = scopeId;
-                pipeline = pipl;
-            }
         }
 
         BatchAnalysisSettings? settings = null;
@@ -92,6 +61,48 @@ abstract class BatchAnalysisAction : UIContributionInfo
             dialog.Settings = settings;
             BrowserUI.WindowManager.showDialog(dialog);
         }
+    }
+
+    /// <summary>
+    /// The WPF prompt of the open experiment; kept out of Run so that Run compiles where WPF is
+    /// missing. Returns false when the batch run is cancelled.
+    /// </summary>
+    static bool AskUseForBatchAnalysis(IExperimentAdapter experimentAdapter, ref Document? document, ref PipelineDescriptor? pipeline, ref string? scope)
+    {
+        // current document uses AnalysisUI in tab view,
+        // ask user if current document should be used for batch analysis
+
+        var dialog = new UseForBatchAnalysisDialog();
+
+        // set owner of wpf dialog
+        var interopHelper = new WindowInteropHelper(dialog);
+        // Sets the native owner handle so the WPF dialog stays modal above the WinForms main
+        // window.
+        var mainWindow = (Form)((calnera.browser.ui.IBrowserWindow)BrowserUI.WindowManager.GetActiveBrowserWindow()).GetForm();
+        interopHelper.Owner = mainWindow.Handle;
+
+        var result = dialog.ShowDialog();
+        // see https://learn.microsoft.com/en-us/dotnet/api/system.windows.window.showdialog?view=net-8.0
+        // last comment: value == default when closed with 'X'
+        if (result is null or false)
+            return false;
+
+        if (dialog.UseForBatchAnalysis is true)
+        {
+            // store pipeline and scope info and close
+            var doc = experimentAdapter.Experiment.SourceDocument;
+            string? scopeId = experimentAdapter.Experiment.SourceScopeId;
+            var pipl = experimentAdapter.Experiment.PipelineDescriptor;
+
+            // If closing is refused, the whole batch run is cancelled.
+            if (!experimentAdapter.CloseAnalysisUI(AnalysisCloseReason.AnalysisUI))
+                return false;
+
+            document = doc;
+            scope = scopeId;
+            pipeline = pipl;
+        }
+        return true;
     }
 }
 
