@@ -152,9 +152,17 @@ namespace calnera.objectstoreui.dialog
             m_showObjectColorSettings.Image = Images.color_wheel_16;
             m_showObjectColorSettings.TextImageRelation = TextImageRelation.ImageBeforeText;
 
-            m_statisticsPage = new StatisticsPage();
-            m_statisticsPage.Dock = DockStyle.Fill;
-            m_statisticsPage.VisualizationTypeChanged += OnStatisticsVisualizationTypeChanged;
+            try
+            {
+                m_statisticsPage = new StatisticsPage();
+                m_statisticsPage.Dock = DockStyle.Fill;
+                m_statisticsPage.VisualizationTypeChanged += OnStatisticsVisualizationTypeChanged;
+            }
+            catch (NotImplementedException)
+            {
+                // No chart control on this platform: the dialog opens without its statistics page.
+                m_showStatistics.Visible = false;
+            }
 
             bool pinned = DialogSettings.Instance.IsPinned;
             m_pinWindowButton.IsPinned = pinned;
@@ -180,7 +188,7 @@ namespace calnera.objectstoreui.dialog
 
             m_bottomGridView.Model = m_dialogModel.ViewModel2;
             m_bottomTags.Model = m_dialogModel.Controller2.FilterModel;
-            m_statisticsPage.Model = m_dialogModel;
+            m_statisticsPage?.Model = m_dialogModel;
 
             // enable caching
             m_topGridView.EnableCaching(m_dialogModel.Data1.FeatureLoader, Cache_MaxPageCount, Cache_PageSize);
@@ -227,7 +235,7 @@ namespace calnera.objectstoreui.dialog
             }
 
             m_dialogModel.ShowTags = settings.ShowTags;
-            m_dialogModel.ShowStatistics = settings.ShowStatistics;
+            m_dialogModel.ShowStatistics = settings.ShowStatistics && m_statisticsPage != null;
             // Saved widths are applied only when the panel is visible and the width is positive;
             // otherwise the designer splits stay.
             if (m_dialogModel.ShowTags &&  settings.WidthTags > 0)
@@ -305,7 +313,7 @@ namespace calnera.objectstoreui.dialog
                     m_topTags.ViewerContext = value;
                     m_bottomTags.ViewerContext = value;
                     m_selectionAdapter.ViewerContext = value;
-                    m_statisticsPage.ViewerContext = value;
+                    m_statisticsPage?.ViewerContext = value;
 
                     // A new context needs the viewer's filter and the storage buttons brought back
                     // in line with the model.
@@ -368,8 +376,8 @@ namespace calnera.objectstoreui.dialog
 
             // cleanup right panel with charts first
             m_rightPanel.Controls.Clear();
-            m_statisticsPage.Close();
-            m_statisticsPage.Dispose();
+            m_statisticsPage?.Close();
+            m_statisticsPage?.Dispose();
 
             // save dialog settings
             DialogSettings settings = DialogSettings.Instance;
@@ -469,7 +477,7 @@ namespace calnera.objectstoreui.dialog
                     case "ShowStatistics":
                         m_showStatistics.SelectedIndex = m_dialogModel.ShowStatistics == true ? 0 : -1;
                         UpdateRightPanel(true);
-                        m_statisticsPage.IsActive = m_dialogModel.ShowStatistics;
+                        m_statisticsPage?.IsActive = m_dialogModel.ShowStatistics;
                         break;
                 }
             });
