@@ -11,7 +11,8 @@
  * evaluations, channel math and subtraction, and the channel display mapping. Filters it does not
  * compute (membrane enhancement, objectness, texture, anisotropic diffusion, watershed variants …)
  * copy the input through (image filters) or label its connected non-zero voxels (segmenters), and
- * say so once through the logger. The intermediate-steps entry points return an error.
+ * say so once through the logger. The intermediate-steps entry points of image filters give
+ * their single "Result" layer; those of segmenters return an error.
  */
 #include <stdlib.h>
 #include <string.h>
@@ -614,16 +615,55 @@ EXPORT int ITKProcessImageToImage(int id, void *settings, ProcessingBlock *input
     return 0;
 }
 
+EXPORT int ITKProcessBinaryImageToImage(int id, void *settings, ProcessingBlock *input1, ProcessingBlock *input2, ProcessingBlock *output, progress_t progress, cancel_t cancel);
+
+/* A filter whose preview has a single layer ("Result"): that layer is the filter's output, in the
+   input's pixel type, cropped to the preview block's bounds. Filters with more layers are not
+   computed. */
+static int result_layer(int id, const ProcessingBlock *input, const ProcessingBlock *result, IntermediateBlock *output)
+{
+    if (output->layerCount != 1) {
+        log_msg("ProcessingITK stand-in: intermediate steps of filter %d are not computed", id);
+        return 1;
+    }
+    const BlockBounds *ib = &input->bounds, *ob = &output->bounds;
+    for (int z = 0; z < ob->sizeZ; z++)
+        for (int y = 0; y < ob->sizeY; y++)
+            for (int x = 0; x < ob->sizeX; x++) {
+                int ix = ob->x + x - ib->x, iy = ob->y + y - ib->y, iz = ob->z + z - ib->z;
+                long o = ((long)z * ob->sizeY + y) * ob->sizeX + x;
+                if (o >= output->layerSize) continue;
+                output->data[o] = ix < 0 || iy < 0 || iz < 0 || ix >= ib->sizeX || iy >= ib->sizeY || iz >= ib->sizeZ ? 0
+                    : (float)get(result, ((long)iz * ib->sizeY + iy) * ib->sizeX + ix);
+            }
+    return 0;
+}
+
+static ProcessingBlock like(const ProcessingBlock *input)
+{
+    static const int bytes[] = { 1, 2, 4, 4 };
+    ProcessingBlock b = *input;
+    long n = volume(&input->bounds);
+    b.buffer = malloc((size_t)bytes[input->pixelType & 3] * (n ? n : 1));
+    return b;
+}
+
 EXPORT int ITKProcessImageToImageWithIntermediateSteps(int id, void *settings, ProcessingBlock *input, IntermediateBlock *output, progress_t progress, cancel_t cancel)
 {
-    log_msg("ProcessingITK stand-in: intermediate steps of filter %d are not computed", id);
-    return 1;
+    ProcessingBlock result = like(input);
+    int rc = ITKProcessImageToImage(id, settings, input, &result, progress, cancel);
+    if (rc == 0) rc = result_layer(id, input, &result, output);
+    free(result.buffer);
+    return rc;
 }
 
 EXPORT int ITKProcessBinaryImageToImageWithIntermediateSteps(int id, void *settings, ProcessingBlock *input1, ProcessingBlock *input2, IntermediateBlock *output, progress_t progress, cancel_t cancel)
 {
-    log_msg("ProcessingITK stand-in: intermediate steps of binary filter %d are not computed", id);
-    return 1;
+    ProcessingBlock result = like(input1);
+    int rc = ITKProcessBinaryImageToImage(id, settings, input1, input2, &result, progress, cancel);
+    if (rc == 0) rc = result_layer(id, input1, &result, output);
+    free(result.buffer);
+    return rc;
 }
 
 EXPORT int ITKProcessImageToLabelWithIntermediateSteps(int id, void *settings, ProcessingBlock *input, IntermediateBlock *output, int64_t *count, progress_t progress, cancel_t cancel)

@@ -102,9 +102,7 @@ namespace AnalysisUI.Tests
             Assert.True(BrowserUI.ActionManager.isEnabled(action, context));
 
             // The dialog comes up on the open image with a row for each of its channels; the user
-            // cancels. (Running from it waits on a successful preview, which the ProcessingITK
-            // stand-in can't give: it computes no intermediate steps. BackgroundCorrectionJobTests
-            // runs the correction itself.)
+            // cancels. (BackgroundCorrectionDialogTests runs it.)
             int channels = -1;
             var timer = new Timer { Interval = 100 };
             timer.Tick += (s, e) =>
