@@ -115,8 +115,7 @@ namespace calnera.datatransformation.bleachcorrection
             monitor.Done();
 
             GC.KeepAlive(this);
-            // A completed preview also returns JobResult.Canceled.
-            return JobResult.Canceled;
+            return monitor.IsCanceled ? JobResult.Canceled : JobResult.Succeeded;
         }
 
         protected void RunPreview(int sisFrame, double ratio, IProgressMonitor monitor)
