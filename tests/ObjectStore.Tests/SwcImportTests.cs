@@ -1,0 +1,61 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using calnera;
+using calnera.browser;
+using calnera.browser.jobs;
+using calnera.ImageAbstraction;
+using calnera.ImageAbstraction.Sis;
+using calnera.objectstore;
+using calnera.objectstore.commands;
+using calnera.objectstore.features;
+using calnera.objectstore.commands.jobs;
+using Xunit;
+
+namespace ObjectStore.Tests
+{
+    /// <summary>"Import Objects..." of an SWC file: its nodes become one trace object of the image, undoable.</summary>
+    [Collection("Documents")]
+    public class SwcImportTests : IDisposable
+    {
+        private readonly string m_document = Path.Combine(Path.GetTempPath(), "swcdoc-" + Guid.NewGuid().ToString("N") + ".sis");
+        private readonly string m_file = Path.Combine(Path.GetTempPath(), "trace-" + Guid.NewGuid().ToString("N") + ".swc");
+
+        public SwcImportTests()
+        {
+            Browser.DocumentHandler.ImageContainerFactory = stack => new SisImageContainer(stack);
+        }
+
+        public void Dispose()
+        {
+            foreach (var d in Browser.DocumentHandler.getOpenDocuments())
+                Browser.DocumentHandler.closeDocument(d);
+            foreach (var file in new[] { m_document, m_file, Path.ChangeExtension(m_document, ".objects") })
+                File.Delete(file);
+        }
+
+        [Fact]
+        public void SwcTraceIsImportedAsOneTraceObject_AndUndoRemovesIt()
+        {
+            File.WriteAllText(m_file, "# a soma and a branch\n1 1 6 6 0 2 -1\n2 3 8 7 0 1 1\n3 3 10 9 0 1 2\n4 3 12 12 0 1 3\n5 3 11 6 0 1 2\n");
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 16, 16));
+            Document document = Browser.DocumentHandler.createDocument(m_document, new StackDescription(scope));
+            ScopeID target = document.GetObjectStoreFactory(false).GetScopeID(document.ImageContainer.DefaultImage);
+
+            Assert.Equal(JobResult.OK, new ObjectImportExportJob(m_file, document, target, false).run(new NullProgressMonitor()));
+
+            using (var commands = document.GetObjectStoreFactory(false).CreateCommands())
+            {
+                var trace = Assert.Single(commands.GetObjects());
+                Assert.Equal(ObjectTypes.Trace, commands.GetObjectType(trace.Id));
+                // Root, branch point and the two leaves are nodes; node 3 lies on the edge between 2 and 4.
+                var nodes = commands.GetTraceLayout(trace.Id).Trace.Components.SelectMany(c => c.Nodes).Select(n => (n.Position.X, n.Position.Y)).ToArray();
+                Assert.Equal(new[] { (6.0, 6.0), (8.0, 7.0), (11.0, 6.0), (12.0, 12.0) }, nodes.Distinct().OrderBy(n => n.X));
+            }
+            Assert.True(document.getCommandStack().undo());
+            using (var commands = document.GetObjectStoreFactory(false).CreateCommands())
+                Assert.Empty(commands.GetObjects());
+        }
+    }
+}
