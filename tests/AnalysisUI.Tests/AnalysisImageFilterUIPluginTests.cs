@@ -117,6 +117,10 @@ namespace AnalysisUI.Tests
             timer.Start();
             Assert.True(BrowserUI.ActionManager.runAction(BackgroundCorrectionAction, context, null));
             timer.Dispose();
+            // The preview job it started hands its storages back on the UI thread.
+            for (DateTime end = DateTime.Now.AddSeconds(60); Browser.JobManager.getAllJobs().Any() && DateTime.Now < end; )
+                Application.DoEvents();
+            Application.DoEvents();
             Assert.Equal(2, channels);
             Assert.Equal(1, document.TryGetImageStack().ScopeCount);
         }

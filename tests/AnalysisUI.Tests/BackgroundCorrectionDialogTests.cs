@@ -78,13 +78,21 @@ namespace AnalysisUI.Tests
             Assert.NotNull(corrected);
             Assert.NotNull(background);
 
+            WaitForJobs();
+            Assert.Equal(2, document.TryGetImageStack().ScopeCount);
+        }
+
+        // Jobs the dialog started (previews, the correction) hand their storages back on the UI
+        // thread: they end before the document closes.
+        private static void WaitForJobs()
+        {
             var watch = Stopwatch.StartNew();
-            while (document.TryGetImageStack().ScopeCount < 2 && watch.ElapsedMilliseconds < 20000)
+            while (Browser.JobManager.getAllJobs().Any() && watch.ElapsedMilliseconds < 60000)
             {
                 Application.DoEvents();
                 System.Threading.Thread.Sleep(20);
             }
-            Assert.Equal(2, document.TryGetImageStack().ScopeCount);
+            Application.DoEvents();
         }
 
         private static T Find<T>(Control parent, Func<T, bool> match) where T : Control

@@ -58,7 +58,7 @@ namespace AnalysisUI.Tests
                 Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Bleach Correction" && f.Visible);
                 PictureBox picture = dialog?.Controls.Find("m_correctedImage", true).OfType<PictureBox>().FirstOrDefault();
                 corrected = picture?.Image;
-                if (dialog == null || (corrected == null && watch.ElapsedMilliseconds < 20000))
+                if (dialog == null || (corrected == null && watch.ElapsedMilliseconds < 60000))
                     return;
                 timer.Stop();
                 dialog.DialogResult = DialogResult.Cancel;
@@ -66,7 +66,21 @@ namespace AnalysisUI.Tests
             timer.Start();
             Assert.True(BrowserUI.ActionManager.runAction("DataTransformationUI.ShowBleachCorrection", context, null));
             timer.Dispose();
+            WaitForJobs();
             Assert.NotNull(corrected);
+        }
+
+        // Jobs the dialog started (previews, the correction) hand their storages back on the UI
+        // thread: they end before the document closes.
+        private static void WaitForJobs()
+        {
+            var watch = Stopwatch.StartNew();
+            while (Browser.JobManager.getAllJobs().Any() && watch.ElapsedMilliseconds < 60000)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+            Application.DoEvents();
         }
     }
 }
