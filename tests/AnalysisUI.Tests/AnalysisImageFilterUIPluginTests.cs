@@ -102,9 +102,7 @@ namespace AnalysisUI.Tests
             Assert.True(BrowserUI.ActionManager.isEnabled(action, context));
 
             // The dialog comes up on the open image with a row for each of its channels; the user
-            // cancels. (Running from it waits on a successful preview, which the ProcessingITK
-            // stand-in can't give: it computes no intermediate steps. BackgroundCorrectionJobTests
-            // runs the correction itself.)
+            // cancels. (BackgroundCorrectionDialogTests runs it.)
             int channels = -1;
             var timer = new Timer { Interval = 100 };
             timer.Tick += (s, e) =>
@@ -119,6 +117,10 @@ namespace AnalysisUI.Tests
             timer.Start();
             Assert.True(BrowserUI.ActionManager.runAction(BackgroundCorrectionAction, context, null));
             timer.Dispose();
+            // The preview job it started hands its storages back on the UI thread.
+            for (DateTime end = DateTime.Now.AddSeconds(60); Browser.JobManager.getAllJobs().Any() && DateTime.Now < end; )
+                Application.DoEvents();
+            Application.DoEvents();
             Assert.Equal(2, channels);
             Assert.Equal(1, document.TryGetImageStack().ScopeCount);
         }
