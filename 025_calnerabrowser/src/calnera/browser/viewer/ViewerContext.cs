@@ -81,6 +81,8 @@ namespace calnera.browser
             {
                 return;
             }
+            // A viewer type that can't make its view model (e.g. refused by its licence) leaves the viewer as it was.
+            ViewModel created = factory != null ? factory.createViewModel(this) : new StackViewModel(this);
             ViewerTypeChanging?.Invoke(this, EventArgs.Empty);
             ViewModel old = m_viewModel;
             if (m_viewerFactory != null)
@@ -92,7 +94,7 @@ namespace calnera.browser
                 old.Free();
             }
             m_viewerFactory = factory;
-            m_viewModel = factory != null ? factory.createViewModel(this) : new StackViewModel(this);
+            m_viewModel = created;
             getStackViewModel()?.setScope(m_document?.ImageContainer?.DefaultImage);
             ViewerTypeChanged?.Invoke(this, EventArgs.Empty);
             ViewerInitialized?.Invoke(this, EventArgs.Empty);

@@ -71,6 +71,12 @@ namespace calnera.browser
         private readonly ViewerFactoryRegistry m_viewerFactoryRegistry = new ViewerFactoryRegistry();
         private object m_loadedFrom;
 
+        public ViewerManager()
+        {
+            // The host's own viewer type, beside those of the plug-ins.
+            m_viewerFactoryRegistry.registerViewerFactory(new StackViewerFactory());
+        }
+
         /// <summary>
         /// The viewer types the plug-ins contribute, asked from them once the plug-in runtime has
         /// started (and again after it started anew).
