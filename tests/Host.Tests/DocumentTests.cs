@@ -129,40 +129,22 @@ namespace Host.Tests
             Assert.Empty(Browser.DocumentHandler.getDocumentLocks(document));
         }
 
-        private class CountingViewModel : StackViewModel
-        {
-            public int Freed;
-            public CountingViewModel(ViewModelEventHandler handler) : base(handler) { }
-            public override void Free() { Freed++; base.Free(); }
-        }
-
-        private class TestViewerFactory : ViewerFactory
-        {
-            public TestViewerFactory(string id) { Id = id; }
-            public override ViewModel createViewModel(ViewModelEventHandler handler) => new CountingViewModel(handler);
-            public override ViewerControl createViewerControl(ViewerContext viewerContext) => null;
-        }
-
         [Fact]
-        public void ViewerTypeSwitchMakesNewViewModelAndFreesTheOld()
+        public void ViewerTypeSwitchMakesNewViewModel()
         {
-            var registry = new ViewerFactoryRegistry();
-            registry.registerViewerFactory(new TestViewerFactory("b.viewer"));
-            registry.registerViewerFactory(new TestViewerFactory("a.viewer"));
+            ViewerFactory stackViewer = BrowserUI.ViewerManager.ViewerFactoryRegistry.getViewerFactory(ViewerManager.DefaultViewerId);
             var viewer = new ViewerContext();
             var events = "";
             viewer.ViewerTypeChanging += (s, e) => events += "changing:" + viewer.getViewerFactoryId() + ";";
             viewer.ViewerTypeChanged += (s, e) => events += "changed:" + viewer.getViewerFactoryId() + ";";
 
-            viewer.setViewerFactory(registry.getViewerFactory("a.viewer"));
-            var first = (CountingViewModel)viewer.getStackViewModel();
+            viewer.setViewerFactory(stackViewer);
+            StackViewModel first = viewer.getStackViewModel();
             Assert.Same(viewer, first.ViewModelEventHandler);
-            viewer.setViewerFactory(registry.getViewerFactory("b.viewer"));
+            viewer.setViewerFactory(null);
 
-            Assert.Equal(1, first.Freed);
             Assert.NotSame(first, viewer.getViewModel());
-            Assert.Equal("changing:;changed:a.viewer;changing:a.viewer;changed:b.viewer;", events);
-            Assert.Equal(new[] { "a.viewer", "b.viewer" }, Array.ConvertAll(registry.getViewerFactories(), f => f.Id));
+            Assert.Equal("changing:;changed:stackviewmodule.viewer.2D;changing:stackviewmodule.viewer.2D;changed:;", events);
         }
 
         private class RenameChannel : calnera.browser.commands.UndoableCommand

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.IO;
 using calnera;
 using calnera.browser;
-using calnera.browser.runtime;
 using calnera.ImageAbstraction;
 using calnera.vision.launcher;
 using calneraPro;
@@ -11,27 +10,6 @@ using Xunit;
 
 namespace Image.Tests
 {
-    /// <summary>A plug-in of this test assembly that contributes the 2D viewer type.</summary>
-    public class TestViewerPlugin : IPlugin, IViewerProvider
-    {
-        public object getExtensionObject(string extensionPointId) => this;
-
-        public void registerViewerFactories(ViewerFactoryRegistry registry) => registry.registerViewerFactory(new TestViewerFactory());
-
-        private class TestViewerFactory : ViewerFactory
-        {
-            public TestViewerFactory()
-            {
-                Id = ViewerManager.DefaultViewerId;
-                Label = "2D";
-            }
-
-            public override ViewModel createViewModel(ViewModelEventHandler handler) => new StackViewModel(handler);
-
-            public override ViewerControl createViewerControl(ViewerContext viewerContext) => null;
-        }
-    }
-
     [Collection("Host")]
     public class ViewerTypeTests : IDisposable
     {
@@ -51,7 +29,7 @@ namespace Image.Tests
         }
 
         [Fact]
-        public void OpenedDocument_ShowsInThePluginsDefaultViewerType_AndUnknownTypesAreRefused()
+        public void OpenedDocument_ShowsInTheHostsStackViewer_AndUnknownTypesAreRefused()
         {
             m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);
             Document created = Browser.DocumentHandler.createDocument(m_file, new StackDescription(new ScopeDescription("a", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 2, 2))));

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using calnera;
 using calnera.browser;
@@ -27,35 +28,6 @@ namespace ObjectStore.Tests
         private readonly string m_preferencesFile = Path.Combine(Path.GetTempPath(), "drawtoolhost-" + Guid.NewGuid().ToString("N") + ".xml");
         private readonly CalneraLauncher m_launcher = new CalneraLauncher();
         private readonly Form m_mainWindow = new Form();
-        private TestViewerControl m_control;
-
-        /// <summary>A 2D viewer whose control passes the test's mouse and key input on.</summary>
-        private class TestViewerControl : Panel, ViewerControl
-        {
-            private readonly LayeredPane m_pane;
-            public TestViewerControl() { m_pane = new LayeredPane(this); }
-            public Control getControl() => this;
-            public Control getKeyControl() => this;
-            public Control getMouseControl() => this;
-            public object GetViewerSettings() => null;
-            public LayeredPane getLayeredPane() => m_pane;
-            public void Move(int x, int y, MouseButtons buttons) => OnMouseMove(new MouseEventArgs(buttons, 0, x, y, 0));
-            public void Down(int x, int y) => OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
-            public void Up(int x, int y) => OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
-            public void Key(Keys key)
-            {
-                OnKeyDown(new KeyEventArgs(key));
-                OnKeyUp(new KeyEventArgs(key));
-            }
-        }
-
-        private class TestViewerFactory : ViewerFactory
-        {
-            private readonly DrawToolTests m_test;
-            public TestViewerFactory(DrawToolTests test) { m_test = test; Id = ViewerManager.DefaultViewerId; }
-            public override ViewModel createViewModel(ViewModelEventHandler handler) => new StackViewModel(handler);
-            public override ViewerControl createViewerControl(ViewerContext viewerContext) => m_test.m_control = new TestViewerControl();
-        }
 
         public DrawToolTests()
         {
@@ -86,9 +58,7 @@ namespace ObjectStore.Tests
         {
             var scope = new ScopeDescription("scope1", 1, PixelType.UInt16, 1, 1, new Rectangle(0, 0, 64, 64));
             Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
-            BrowserUI.ViewerManager.ViewerFactoryRegistry.registerViewerFactory(new TestViewerFactory(this));
             ViewerContext viewer = BrowserUI.ViewerManager.openViewer(document);
-            BrowserUI.ViewerManager.getViewer(viewer).getViewerControl();
             viewer.setViewerBounds(new Rectangle(0, 0, 64, 64));
             return viewer;
         }
@@ -121,19 +91,19 @@ namespace ObjectStore.Tests
             DrawTool drawTool = info.Find(viewer);
 
             // P is the polygon mode's shortcut.
-            m_control.Key(Keys.P);
+            ViewerInput.Key(viewer, Keys.P);
             Assert.Equal(DrawToolMode.Polygon, drawTool.Model.Mode);
 
             // A rectangular polygon dragged from (10,10) over (30,10) and (30,20) to (10,20).
-            m_control.Down(10, 10);
-            m_control.Move(30, 10, MouseButtons.Left);
-            m_control.Move(30, 20, MouseButtons.Left);
-            m_control.Move(10, 20, MouseButtons.Left);
-            m_control.Up(10, 20);
+            ViewerInput.Down(viewer, 10, 10);
+            ViewerInput.Move(viewer, 30, 10, MouseButtons.Left);
+            ViewerInput.Move(viewer, 30, 20, MouseButtons.Left);
+            ViewerInput.Move(viewer, 10, 20, MouseButtons.Left);
+            ViewerInput.Up(viewer, 10, 20);
             // A click beside the finished polygon hands it to the object being drawn.
-            m_control.Move(50, 50, MouseButtons.None);
-            m_control.Down(50, 50);
-            m_control.Up(50, 50);
+            ViewerInput.Move(viewer, 50, 50, MouseButtons.None);
+            ViewerInput.Down(viewer, 50, 50);
+            ViewerInput.Up(viewer, 50, 50);
             Assert.True(drawTool.Model.IsDirty);
             Assert.Empty(Objects(document));
 
@@ -162,7 +132,7 @@ namespace ObjectStore.Tests
             var tool = new Tool(info, viewer);
             Assert.True(info.onActivateTool(tool, false, null));
             DrawTool drawTool = info.Find(viewer);
-            m_control.Key(Keys.P);
+            ViewerInput.Key(viewer, Keys.P);
 
             // The missing models are reported in a message box, which the timer closes.
             string caption = null;
@@ -178,12 +148,51 @@ namespace ObjectStore.Tests
                 };
                 timer.Start();
                 // A is the AI-assisted (SAM) mode's shortcut.
-                m_control.Key(Keys.A);
+                ViewerInput.Key(viewer, Keys.A);
             }
 
             Assert.Equal("Error", caption);
             Assert.Equal(DrawToolMode.Brush, drawTool.Model.Mode);
             info.onDeactivateTool(tool, false);
+        }
+    }
+
+    /// <summary>
+    /// Mouse and key input to the program's 2D viewer, raised on its mouse and key control as the
+    /// window system raises it.
+    /// </summary>
+    internal static class ViewerInput
+    {
+        private static void Raise(Control control, string method, EventArgs e)
+        {
+            typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { e.GetType() }, null).Invoke(control, new object[] { e });
+        }
+
+        private static Control MouseControl(ViewerContext viewer) => BrowserUI.ViewerManager.getViewer(viewer).getMouseControl();
+
+        public static void Move(ViewerContext viewer, int x, int y, MouseButtons buttons = MouseButtons.None) => Raise(MouseControl(viewer), "OnMouseMove", new MouseEventArgs(buttons, 0, x, y, 0));
+
+        public static void Down(ViewerContext viewer, int x, int y) => Raise(MouseControl(viewer), "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+
+        public static void Up(ViewerContext viewer, int x, int y) => Raise(MouseControl(viewer), "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+
+        public static void Click(ViewerContext viewer, int x, int y)
+        {
+            Down(viewer, x, y);
+            Up(viewer, x, y);
+        }
+
+        public static void MoveAndClick(ViewerContext viewer, int x, int y)
+        {
+            Move(viewer, x, y);
+            Click(viewer, x, y);
+        }
+
+        public static void Key(ViewerContext viewer, Keys key)
+        {
+            Control control = BrowserUI.ViewerManager.getViewer(viewer).getViewerControl().getKeyControl();
+            Raise(control, "OnKeyDown", new KeyEventArgs(key));
+            Raise(control, "OnKeyUp", new KeyEventArgs(key));
         }
     }
 }

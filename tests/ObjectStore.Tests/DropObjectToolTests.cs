@@ -21,30 +21,6 @@ namespace ObjectStore.Tests
         private readonly string m_file = Path.Combine(Path.GetTempPath(), "dropdoc-" + Guid.NewGuid().ToString("N") + ".sis");
         private readonly Document m_document;
 
-        private class TestViewerControl : Panel, ViewerControl
-        {
-            private readonly LayeredPane m_pane;
-            public TestViewerControl() { m_pane = new LayeredPane(this); }
-            public Control getControl() => this;
-            public Control getKeyControl() => this;
-            public Control getMouseControl() => this;
-            public object GetViewerSettings() => null;
-            public LayeredPane getLayeredPane() => m_pane;
-            public void Click(int x, int y)
-            {
-                OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
-                OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
-            }
-        }
-
-        private class TestViewerFactory : ViewerFactory
-        {
-            public TestViewerControl Control;
-            public TestViewerFactory() { Id = ViewerManager.DefaultViewerId; }
-            public override ViewModel createViewModel(ViewModelEventHandler handler) => new StackViewModel(handler);
-            public override ViewerControl createViewerControl(ViewerContext viewerContext) => Control = new TestViewerControl();
-        }
-
         public DropObjectToolTests()
         {
             Browser.DocumentHandler.ImageContainerFactory = stack => new SisImageContainer(stack);
@@ -65,18 +41,15 @@ namespace ObjectStore.Tests
         [Fact]
         public void ClickDropsAMarkerWhereItLands_AndAClickBesideTheImageDropsNothing()
         {
-            var factory = new TestViewerFactory();
-            BrowserUI.ViewerManager.ViewerFactoryRegistry.registerViewerFactory(factory);
             ViewerContext viewer = BrowserUI.ViewerManager.openViewer(m_document);
-            BrowserUI.ViewerManager.getViewer(viewer).getViewerControl();
 
             var info = new DropObjectToolInfo();
             var tool = new Tool(info, viewer);
             Assert.True(info.onActivateTool(tool, false, null));
             tool.OptionsBar.Container.Controls.OfType<DropObjectOptionsBar>().Single().Model.Mode = DropObjectMode.Marker;
 
-            factory.Control.Click(5, 6);
-            factory.Control.Click(100, 100);
+            ViewerInput.Click(viewer, 5, 6);
+            ViewerInput.Click(viewer, 100, 100);
 
             using (var commands = m_document.GetObjectStoreFactory(false).CreateCommands())
             {

@@ -26,33 +26,6 @@ namespace ObjectStore.Tests
         private readonly string m_preferencesFile = Path.Combine(Path.GetTempPath(), "magicwandhost-" + Guid.NewGuid().ToString("N") + ".xml");
         private readonly CalneraLauncher m_launcher = new CalneraLauncher();
         private readonly Form m_mainWindow = new Form();
-        private TestViewerFactory m_factory;
-
-        /// <summary>A 2D viewer whose control passes the test's mouse input on.</summary>
-        private class TestViewerControl : Panel, ViewerControl
-        {
-            private readonly LayeredPane m_pane;
-            public TestViewerControl() { m_pane = new LayeredPane(this); }
-            public Control getControl() => this;
-            public Control getKeyControl() => this;
-            public Control getMouseControl() => this;
-            public object GetViewerSettings() => null;
-            public LayeredPane getLayeredPane() => m_pane;
-            public void Click(int x, int y)
-            {
-                OnMouseMove(new MouseEventArgs(MouseButtons.None, 0, x, y, 0));
-                OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
-                OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
-            }
-        }
-
-        private class TestViewerFactory : ViewerFactory
-        {
-            public TestViewerControl Control;
-            public TestViewerFactory() { Id = ViewerManager.DefaultViewerId; }
-            public override ViewModel createViewModel(ViewModelEventHandler handler) => new StackViewModel(handler);
-            public override ViewerControl createViewerControl(ViewerContext viewerContext) => Control = new TestViewerControl();
-        }
 
         public MagicWandToolTests()
         {
@@ -83,11 +56,7 @@ namespace ObjectStore.Tests
         {
             var scope = new ScopeDescription("scope1", 1, PixelType.UInt16, frames, 1, new Rectangle(0, 0, 32, 32));
             Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
-            m_factory = new TestViewerFactory();
-            BrowserUI.ViewerManager.ViewerFactoryRegistry.registerViewerFactory(m_factory);
-            ViewerContext viewer = BrowserUI.ViewerManager.openViewer(document);
-            BrowserUI.ViewerManager.getViewer(viewer).getViewerControl();
-            return viewer;
+            return BrowserUI.ViewerManager.openViewer(document);
         }
 
         private static void WaitFor(Func<bool> condition)
@@ -120,7 +89,7 @@ namespace ObjectStore.Tests
             Assert.True(info.onActivateTool(tool, false, null));
             Document document = viewer.getDocument();
 
-            m_factory.Control.Click(10, 11);
+            ViewerInput.MoveAndClick(viewer, 10, 11);
 
             // The region grows in a job; the segment is made when it finishes.
             StorageObject segment = null;

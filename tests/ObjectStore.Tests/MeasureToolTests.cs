@@ -20,33 +20,6 @@ namespace ObjectStore.Tests
         private readonly string m_file = Path.Combine(Path.GetTempPath(), "measuredoc-" + Guid.NewGuid().ToString("N") + ".sis");
         private readonly Document m_document;
 
-        /// <summary>A 2D viewer whose control passes the test's mouse input on.</summary>
-        private class TestViewerControl : Panel, ViewerControl
-        {
-            private readonly LayeredPane m_pane;
-            public TestViewerControl() { m_pane = new LayeredPane(this); }
-            public Control getControl() => this;
-            public Control getKeyControl() => this;
-            public Control getMouseControl() => this;
-            public object GetViewerSettings() => null;
-            public LayeredPane getLayeredPane() => m_pane;
-            public void Mouse(string what, MouseButtons button, int x, int y)
-            {
-                var e = new MouseEventArgs(button, 1, x, y, 0);
-                if (what == "down") OnMouseDown(e);
-                else if (what == "move") OnMouseMove(e);
-                else OnMouseUp(e);
-            }
-        }
-
-        private class TestViewerFactory : ViewerFactory
-        {
-            public TestViewerControl Control;
-            public TestViewerFactory() { Id = ViewerManager.DefaultViewerId; }
-            public override ViewModel createViewModel(ViewModelEventHandler handler) => new StackViewModel(handler);
-            public override ViewerControl createViewerControl(ViewerContext viewerContext) => Control = new TestViewerControl();
-        }
-
         public MeasureToolTests()
         {
             Browser.DocumentHandler.ImageContainerFactory = stack => new SisImageContainer(stack);
@@ -68,44 +41,38 @@ namespace ObjectStore.Tests
         [Fact]
         public void DraggingALineShowsItsLengthScaledByThePixelSize()
         {
-            var factory = new TestViewerFactory();
-            BrowserUI.ViewerManager.ViewerFactoryRegistry.registerViewerFactory(factory);
             ViewerContext viewer = BrowserUI.ViewerManager.openViewer(m_document);
-            BrowserUI.ViewerManager.getViewer(viewer).getViewerControl();
 
             var tool = new MeasureToolLine(new MeasureToolModel());
             tool.SetViewerContext(viewer);
-            var line = factory.Control.getLayeredPane().getFeedbackLayer().getFigures().OfType<PolylineAnnotationFigure>().Single();
+            var line = BrowserUI.ViewerManager.getLayeredPane(viewer).getFeedbackLayer().getFigures().OfType<PolylineAnnotationFigure>().Single();
 
             // From (10,10) to (13,14): 3 by 4 pixels, 5 pixels long, 2.5 µm at 0.5 µm per pixel.
-            factory.Control.Mouse("down", MouseButtons.Left, 10, 10);
-            factory.Control.Mouse("move", MouseButtons.Left, 13, 14);
-            factory.Control.Mouse("up", MouseButtons.Left, 13, 14);
+            ViewerInput.Down(viewer, 10, 10);
+            ViewerInput.Move(viewer, 13, 14, MouseButtons.Left);
+            ViewerInput.Up(viewer, 13, 14);
             Assert.True(line.Visible);
             Assert.Equal("2.5 µm", line.Text);
 
             // Once the tool leaves the viewer, the viewer's mouse input no longer reaches it.
             tool.SetViewerContext(null);
-            factory.Control.Mouse("down", MouseButtons.Left, 20, 20);
+            ViewerInput.Down(viewer, 20, 20);
             Assert.Equal("2.5 µm", line.Text);
         }
 
         [Fact]
         public void DraggingARectangleShowsItsAreaScaledByThePixelSize()
         {
-            var factory = new TestViewerFactory();
-            BrowserUI.ViewerManager.ViewerFactoryRegistry.registerViewerFactory(factory);
             ViewerContext viewer = BrowserUI.ViewerManager.openViewer(m_document);
-            BrowserUI.ViewerManager.getViewer(viewer).getViewerControl();
 
             var tool = new MeasureToolRectangle(new MeasureToolModel());
             tool.SetViewerContext(viewer);
-            var rectangle = factory.Control.getLayeredPane().getFeedbackLayer().getFigures().OfType<RectangleAnnotationFigure>().Single();
+            var rectangle = BrowserUI.ViewerManager.getLayeredPane(viewer).getFeedbackLayer().getFigures().OfType<RectangleAnnotationFigure>().Single();
 
             // Dragged up and left from (20,14) to (10,10): 10 by 4 pixels, 5 by 2 µm, 10 µm².
-            factory.Control.Mouse("down", MouseButtons.Left, 20, 14);
-            factory.Control.Mouse("move", MouseButtons.Left, 10, 10);
-            factory.Control.Mouse("up", MouseButtons.Left, 10, 10);
+            ViewerInput.Down(viewer, 20, 14);
+            ViewerInput.Move(viewer, 10, 10, MouseButtons.Left);
+            ViewerInput.Up(viewer, 10, 10);
             Assert.Equal(new Rectangle(10, 10, 10, 4), rectangle.RectangleRegion);
             Assert.Equal("10 µm²", rectangle.Text);
         }

@@ -34,34 +34,7 @@ namespace ObjectStore.Tests
         private readonly string m_preferencesFile = Path.Combine(Path.GetTempPath(), "tracetoolhost-" + Guid.NewGuid().ToString("N") + ".xml");
         private readonly CalneraLauncher m_launcher = new CalneraLauncher();
         private readonly Form m_mainWindow = new Form();
-        private TestViewerFactory m_factory;
         private Document m_document;
-
-        /// <summary>A 2D viewer whose control passes the test's mouse input on.</summary>
-        private class TestViewerControl : Panel, ViewerControl
-        {
-            private readonly LayeredPane m_pane;
-            public TestViewerControl() { m_pane = new LayeredPane(this); }
-            public Control getControl() => this;
-            public Control getKeyControl() => this;
-            public Control getMouseControl() => this;
-            public object GetViewerSettings() => null;
-            public LayeredPane getLayeredPane() => m_pane;
-            public void MoveAndClick(int x, int y)
-            {
-                OnMouseMove(new MouseEventArgs(MouseButtons.None, 0, x, y, 0));
-                OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
-                OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
-            }
-        }
-
-        private class TestViewerFactory : ViewerFactory
-        {
-            public TestViewerControl Control;
-            public TestViewerFactory() { Id = ViewerManager.DefaultViewerId; }
-            public override ViewModel createViewModel(ViewModelEventHandler handler) => new StackViewModel(handler);
-            public override ViewerControl createViewerControl(ViewerContext viewerContext) => Control = new TestViewerControl();
-        }
 
         public TraceToolTests()
         {
@@ -97,11 +70,7 @@ namespace ObjectStore.Tests
             var channel = image.GetChannelSettings(0) ?? new ChannelSettings();
             channel.Gradient = new ColorGradient { ControlPoints = new[] { new GradientPoint(Color.Black, 0), new GradientPoint(Color.White, 1) } };
             image.SetChannelSettings(0, channel);
-            m_factory = new TestViewerFactory();
-            BrowserUI.ViewerManager.ViewerFactoryRegistry.registerViewerFactory(m_factory);
-            ViewerContext viewer = BrowserUI.ViewerManager.openViewer(m_document);
-            BrowserUI.ViewerManager.getViewer(viewer).getViewerControl();
-            return viewer;
+            return BrowserUI.ViewerManager.openViewer(m_document);
         }
 
         private static void WaitFor(Func<bool> condition)
@@ -136,8 +105,8 @@ namespace ObjectStore.Tests
 
             // The first click starts a trace, the second, beyond the pick distance of the first
             // point, adds a node joined to it by a straight line.
-            m_factory.Control.MoveAndClick(20, 20);
-            m_factory.Control.MoveAndClick(120, 20);
+            ViewerInput.MoveAndClick(viewer, 20, 20);
+            ViewerInput.MoveAndClick(viewer, 120, 20);
             Assert.True(tool.IsDirty);
             Assert.Empty(Traces());
 

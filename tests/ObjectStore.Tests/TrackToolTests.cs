@@ -31,32 +31,6 @@ namespace ObjectStore.Tests
         private readonly string m_preferencesFile = Path.Combine(Path.GetTempPath(), "tracktoolhost-" + Guid.NewGuid().ToString("N") + ".xml");
         private readonly CalneraLauncher m_launcher = new CalneraLauncher();
         private readonly Form m_mainWindow = new Form();
-        private TestViewerFactory m_factory;
-
-        /// <summary>A 2D viewer whose control passes the test's mouse input on.</summary>
-        private class TestViewerControl : Panel, ViewerControl
-        {
-            private readonly LayeredPane m_pane;
-            public TestViewerControl() { m_pane = new LayeredPane(this); }
-            public Control getControl() => this;
-            public Control getKeyControl() => this;
-            public Control getMouseControl() => this;
-            public object GetViewerSettings() => null;
-            public LayeredPane getLayeredPane() => m_pane;
-            public void Click(int x, int y)
-            {
-                OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
-                OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
-            }
-        }
-
-        private class TestViewerFactory : ViewerFactory
-        {
-            public TestViewerControl Control;
-            public TestViewerFactory() { Id = ViewerManager.DefaultViewerId; }
-            public override ViewModel createViewModel(ViewModelEventHandler handler) => new StackViewModel(handler);
-            public override ViewerControl createViewerControl(ViewerContext viewerContext) => Control = new TestViewerControl();
-        }
 
         public TrackToolTests()
         {
@@ -89,11 +63,7 @@ namespace ObjectStore.Tests
         {
             var scope = new ScopeDescription("scope1", 1, PixelType.UInt16, frames, 1, new Rectangle(0, 0, 32, 32));
             Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
-            m_factory = new TestViewerFactory();
-            BrowserUI.ViewerManager.ViewerFactoryRegistry.registerViewerFactory(m_factory);
-            ViewerContext viewer = BrowserUI.ViewerManager.openViewer(document);
-            BrowserUI.ViewerManager.getViewer(viewer).getViewerControl();
-            return viewer;
+            return BrowserUI.ViewerManager.openViewer(document);
         }
 
         private static void WaitFor(Func<bool> condition)
@@ -147,11 +117,11 @@ namespace ObjectStore.Tests
             TrackToolModel model = ActivateTrackTool(viewer);
             model.SpotMode = SpotMode.Marker;
 
-            m_factory.Control.Click(10, 12);
+            ViewerInput.Click(viewer, 10, 12);
             // A new spot moves the view on to the next frame, where the second click extends it.
             WaitFor(() => viewer.getStackViewModel().getTick() == 1u);
             Assert.Equal(1u, viewer.getStackViewModel().getTick());
-            m_factory.Control.Click(14, 16);
+            ViewerInput.Click(viewer, 14, 16);
 
             Document document = viewer.getDocument();
             using (var commands = document.GetObjectStoreFactory(false).CreateCommands())
@@ -181,7 +151,7 @@ namespace ObjectStore.Tests
 
             TrackToolModel model = ActivateTrackTool(viewer);
             model.SpotMode = SpotMode.MagicWand;
-            m_factory.Control.Click(10, 11);
+            ViewerInput.Click(viewer, 10, 11);
 
             // The region grows in a job; the spot is made when it finishes.
             Document document = viewer.getDocument();
