@@ -172,6 +172,7 @@ namespace calnera.browser
             if (!info.onActivateTool(tool, false, userState))
                 return false;
             m_activeTool = tool;
+            viewerContext?.fireToolChanged(info.id);
             return true;
         }
 
@@ -181,6 +182,7 @@ namespace calnera.browser
             Tool active = m_activeTool;
             m_activeTool = null;
             active?.Info.onDeactivateTool(active, false);
+            active?.getViewerContext()?.fireToolChanged(null);
         }
 
         /// <summary>

@@ -43,19 +43,23 @@ namespace calnera.browser
         /// <summary>The part that asked for the command; viewers tell their own changes apart by it.</summary>
         public object SourceComponent { get; set; }
 
+        /// <summary>On the UI thread, which shows the viewers, also for a command a job runs (e.g. an import).</summary>
         protected void Show(Document document)
         {
-            ViewerContext viewerContext = m_viewerContextReference?.ViewerContext;
-            if (viewerContext != null)
+            BrowserUI.RunUI(() =>
             {
-                viewerContext.setDocument(document);
-                return;
-            }
-            viewerContext = BrowserUI.ViewerManager.openViewer(document);
-            if (m_viewerContextReference != null)
-            {
-                m_viewerContextReference.ViewerContext = viewerContext;
-            }
+                ViewerContext viewerContext = m_viewerContextReference?.ViewerContext;
+                if (viewerContext != null)
+                {
+                    viewerContext.setDocument(document);
+                    return;
+                }
+                viewerContext = BrowserUI.ViewerManager.openViewer(document);
+                if (m_viewerContextReference != null)
+                {
+                    m_viewerContextReference.ViewerContext = viewerContext;
+                }
+            });
         }
     }
 

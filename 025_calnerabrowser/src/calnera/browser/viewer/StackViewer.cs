@@ -49,7 +49,8 @@ namespace calnera.browser
     /// The control of the 2D viewer: the canvas showing the current plane of the view model's
     /// scope (each visible channel in its colour and display range, as the image core renders
     /// it) at the view model's zoom and offset, with the layers the tools draw on; below it the
-    /// plane and time point sliders. The tools take their mouse and key input from the canvas.
+    /// plane and time point sliders, above it the active tool's options. The tools take their
+    /// mouse and key input from the canvas.
     /// </summary>
     public partial class StackViewerControl : Panel, ViewerControl
     {
@@ -62,6 +63,7 @@ namespace calnera.browser
         private readonly Label m_timeLabel = new Label { Dock = DockStyle.Left, Width = 110, TextAlign = ContentAlignment.MiddleLeft };
         private readonly Panel m_planeBar = new Panel { Dock = DockStyle.Bottom, Height = 30 };
         private readonly Panel m_timeBar = new Panel { Dock = DockStyle.Bottom, Height = 30 };
+        private readonly Panel m_toolOptions = new Panel { Dock = DockStyle.Top, Height = 30, Visible = false };
         private Document m_document;
         private bool m_updatingSliders;
 
@@ -77,6 +79,7 @@ namespace calnera.browser
             Controls.Add(m_canvas);
             Controls.Add(m_planeBar);
             Controls.Add(m_timeBar);
+            Controls.Add(m_toolOptions);
             m_planeSlider.ValueChanged += (s, e) =>
             {
                 if (!m_updatingSliders)
@@ -94,6 +97,7 @@ namespace calnera.browser
             m_viewerContext.PlaneChanged += onViewChanged;
             m_viewerContext.ViewPortChanged += onViewChanged;
             m_viewerContext.ChannelVisibilityChanged += onChannelVisibilityChanged;
+            m_viewerContext.ToolChanged += onToolChanged;
             setDocument(m_viewerContext.getDocument());
             updateSliders();
         }
@@ -132,6 +136,7 @@ namespace calnera.browser
             m_viewerContext.PlaneChanged -= onViewChanged;
             m_viewerContext.ViewPortChanged -= onViewChanged;
             m_viewerContext.ChannelVisibilityChanged -= onChannelVisibilityChanged;
+            m_viewerContext.ToolChanged -= onToolChanged;
             setDocument(null);
             m_layeredPane.dispose();
         }
@@ -189,6 +194,20 @@ namespace calnera.browser
         private void onObjectChanged(object sender, ObjectEventArgs e)
         {
             refreshView();
+        }
+
+        /// <summary>Above the canvas the options bar of the tool active in this viewer, while there is one.</summary>
+        private void onToolChanged(string toolId)
+        {
+            BrowserUI.RunUI(() =>
+            {
+                m_toolOptions.Controls.Clear();
+                Tool tool = BrowserUI.ToolManager.getActiveTool();
+                bool shown = tool != null && ReferenceEquals(tool.getViewerContext(), m_viewerContext) && tool.OptionsBar.Container.Controls.Count > 0;
+                if (shown)
+                    m_toolOptions.Controls.Add(tool.OptionsBar.Container);
+                m_toolOptions.Visible = shown;
+            });
         }
 
         /// <summary>Draws the plane anew and brings the sliders to the view model, from any thread.</summary>
