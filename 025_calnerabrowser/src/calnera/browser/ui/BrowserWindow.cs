@@ -32,6 +32,7 @@ namespace calnera.browser
             m_statusStrip.Items.Add(new calnera.browser.jobs.JobProgressStatus(calnera.Browser.JobManager));
 
             BuildMenus();
+            BuildViewerEntries();
         }
 
         /// <summary>The menu bar, as built from the contributions.</summary>
