@@ -103,5 +103,30 @@ namespace Image.Tests
             Assert.Equal(plane0[0].ToArgb(), zoomed[0].ToArgb());
             Assert.Equal(Color.Lime.ToArgb(), zoomed[1].ToArgb());
         }
+    
+        [Fact]
+        public void MainWindowToolBar_FollowsTheOpenedDocument_AndItsGalleryButtonSwitchesTheViewer()
+        {
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);
+            Document created = Browser.DocumentHandler.createDocument(m_file,
+                new StackDescription(new ScopeDescription("planes", 1, PixelType.UInt8, 1, 3, new Rectangle(0, 0, 8, 8))));
+            created.Save();
+            Browser.DocumentHandler.closeDocument(created);
+            using (var window = new BrowserWindow())
+            {
+                window.Show();
+                ToolStripItem Entry(string text) => window.ToolBar.Items.Cast<ToolStripItem>().Single(i => i.Text == text);
+                Assert.False(Entry("Filter Gallery...").Enabled);
+
+                Assert.True(BrowserUI.ActionManager.runAction(OpenFileAction.ID, null, m_file));
+                Assert.True(Entry("Filter Gallery...").Enabled);
+                Assert.True(((ToolStripButton)Entry("2D")).Checked);
+
+                Entry("Gallery").PerformClick();
+                Assert.Equal("galleryviewplugin.viewer.gallery", BrowserUI.ViewerManager.getActiveViewerContext().getViewerFactoryId());
+                Assert.True(((ToolStripButton)Entry("Gallery")).Checked);
+                Assert.False(((ToolStripButton)Entry("2D")).Checked);
+            }
+        }
     }
 }
