@@ -98,6 +98,7 @@ namespace calnera.browser
             m_viewerContext.ViewPortChanged += onViewChanged;
             m_viewerContext.ChannelVisibilityChanged += onChannelVisibilityChanged;
             m_viewerContext.ToolChanged += onToolChanged;
+            Browser.JobManager.JobChanged += onJobChanged;
             setDocument(m_viewerContext.getDocument());
             updateSliders();
         }
@@ -137,6 +138,7 @@ namespace calnera.browser
             m_viewerContext.ViewPortChanged -= onViewChanged;
             m_viewerContext.ChannelVisibilityChanged -= onChannelVisibilityChanged;
             m_viewerContext.ToolChanged -= onToolChanged;
+            Browser.JobManager.JobChanged -= onJobChanged;
             setDocument(null);
             m_layeredPane.dispose();
         }
@@ -194,6 +196,13 @@ namespace calnera.browser
         private void onObjectChanged(object sender, ObjectEventArgs e)
         {
             refreshView();
+        }
+
+        /// <summary>A job that wrote pixels without telling of them (e.g. an import) has finished.</summary>
+        private void onJobChanged(calnera.browser.jobs.JobChangedEventArgs args)
+        {
+            if (args.State == calnera.browser.jobs.JobState.Completed)
+                refreshView();
         }
 
         /// <summary>Above the canvas the options bar of the tool active in this viewer, while there is one.</summary>
