@@ -93,6 +93,7 @@ namespace calnera.browser
             ViewerContext active = BrowserUI.ViewerManager.getActiveViewerContext();
             if (active == null)
                 return;
+            ViewerFactory previous = active.getViewerFactory();
             try
             {
                 Browser.ExecuteCommand(BrowserUI.CommandFactory.getChangeViewerTypeCommand(factory.Id, active));
@@ -101,6 +102,9 @@ namespace calnera.browser
             {
                 Log.Error("Could not show the viewer " + factory.Id, ex);
                 MessageBox.Show(this, "The " + (factory.Label ?? factory.Id) + " could not be shown:\n\n" + ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                // A type whose control could not be made gives the viewer back to the type it had.
+                if (!ReferenceEquals(active.getViewerFactory(), previous))
+                    active.setViewerFactory(previous);
             }
             RefreshToolBar();
         }

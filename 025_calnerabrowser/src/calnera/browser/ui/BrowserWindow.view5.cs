@@ -95,33 +95,40 @@ namespace calnera.browser
                 shown.getViewerContext().ViewerTypeChanged += OnViewerTypeChanged;
             }
             ViewerArea.SuspendLayout();
-            foreach (Control control in ViewerArea.Controls.Cast<Control>().ToArray())
+            // A viewer control that can't be made leaves the area laid out.
+            try
             {
-                if (control is TableLayoutPanel table)
+                foreach (Control control in ViewerArea.Controls.Cast<Control>().ToArray())
                 {
-                    table.Controls.Clear();
-                    table.Dispose();
-                }
-            }
-            var cells = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = grid.GetLength(0), RowCount = grid.GetLength(1) };
-            for (int column = 0; column < cells.ColumnCount; column++)
-                cells.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100f / cells.ColumnCount));
-            for (int row = 0; row < cells.RowCount; row++)
-                cells.RowStyles.Add(new RowStyle(SizeType.Percent, 100f / cells.RowCount));
-            for (int row = 0; row < cells.RowCount; row++)
-            {
-                for (int column = 0; column < cells.ColumnCount; column++)
-                {
-                    Control control = grid[column, row]?.getViewerControl()?.getControl();
-                    if (control != null)
+                    if (control is TableLayoutPanel table)
                     {
-                        control.Dock = DockStyle.Fill;
-                        cells.Controls.Add(control, column, row);
+                        table.Controls.Clear();
+                        table.Dispose();
                     }
                 }
+                var cells = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = grid.GetLength(0), RowCount = grid.GetLength(1) };
+                for (int column = 0; column < cells.ColumnCount; column++)
+                    cells.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100f / cells.ColumnCount));
+                for (int row = 0; row < cells.RowCount; row++)
+                    cells.RowStyles.Add(new RowStyle(SizeType.Percent, 100f / cells.RowCount));
+                for (int row = 0; row < cells.RowCount; row++)
+                {
+                    for (int column = 0; column < cells.ColumnCount; column++)
+                    {
+                        Control control = grid[column, row]?.getViewerControl()?.getControl();
+                        if (control != null)
+                        {
+                            control.Dock = DockStyle.Fill;
+                            cells.Controls.Add(control, column, row);
+                        }
+                    }
+                }
+                ViewerArea.Controls.Add(cells);
             }
-            ViewerArea.Controls.Add(cells);
-            ViewerArea.ResumeLayout();
+            finally
+            {
+                ViewerArea.ResumeLayout();
+            }
         }
 
         /// <summary>The control of the old viewer type goes before the viewer's type changes.</summary>
