@@ -104,7 +104,16 @@ namespace calnera.browser
                 MessageBox.Show(this, "The " + (factory.Label ?? factory.Id) + " could not be shown:\n\n" + ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 // A type whose control could not be made gives the viewer back to the type it had.
                 if (!ReferenceEquals(active.getViewerFactory(), previous))
-                    active.setViewerFactory(previous);
+                {
+                    try
+                    {
+                        active.setViewerFactory(previous);
+                    }
+                    catch (Exception back)
+                    {
+                        Log.Error("Could not show the viewer " + previous?.Id + " again", back);
+                    }
+                }
             }
             RefreshToolBar();
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using calnera.ImageAbstraction;
+using Microsoft.Extensions.Logging;
 
 namespace calnera.browser
 {
@@ -85,13 +86,21 @@ namespace calnera.browser
             ViewModel created = factory != null ? factory.createViewModel(this) : new StackViewModel(this);
             ViewerTypeChanging?.Invoke(this, EventArgs.Empty);
             ViewModel old = m_viewModel;
-            if (m_viewerFactory != null)
+            try
             {
-                m_viewerFactory.disposeViewModel(old);
+                if (m_viewerFactory != null)
+                {
+                    m_viewerFactory.disposeViewModel(old);
+                }
+                else
+                {
+                    old.Free();
+                }
             }
-            else
+            catch (Exception ex)
             {
-                old.Free();
+                // The model of a viewer whose control failed half-made may fail to let go; the switch goes on.
+                LogManager.GetLogger(typeof(ViewerContext)).Error("Could not free the view model of " + getViewerFactoryId(), ex);
             }
             m_viewerFactory = factory;
             m_viewModel = created;
