@@ -1,7 +1,9 @@
 using System;
 using System.Reflection;
 using System.Windows.Forms;
+using calnera.browser.runtime;
 using calnera.vision.launcher;
+using Microsoft.Extensions.Logging;
 
 [assembly: LauncherType(typeof(calneraPro.CalneraLauncher))]
 
@@ -18,6 +20,12 @@ namespace calneraPro
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+            // What fails in the windows is reported and the program goes on; what fails on another
+            // thread is logged before the runtime ends the program.
+            Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
+            Application.ThreadException += (sender, e) => MessageBoxErrorHandler.ReportFailure(null, e.Exception);
+            AppDomain.CurrentDomain.UnhandledException += (sender, e) =>
+                LogManager.GetLogger(typeof(Program)).Error("Unhandled exception; the program ends.", e.ExceptionObject as Exception);
 
             LauncherTypeAttribute attribute = (LauncherTypeAttribute)Attribute.GetCustomAttribute(
                 typeof(Program).Assembly, typeof(LauncherTypeAttribute));

@@ -64,7 +64,15 @@ namespace calnera.browser.menus
         {
             base.OnClick(e);
             ProductUsage.LogEvent("action_run", Info.id, m_menubar.Kind == MenuToolBarKind.Menu ? "menu" : m_menubar.Kind.ToString());
-            Info.Run(m_menubar.ViewerContext, null);
+            try
+            {
+                Info.Run(m_menubar.ViewerContext, null);
+            }
+            catch (Exception ex)
+            {
+                // A failing action is reported and the program goes on.
+                runtime.MessageBoxErrorHandler.ReportFailure(Info.label, ex);
+            }
         }
     }
 }
