@@ -106,7 +106,7 @@ namespace calnera.browser
             {
                 adapter = panel.CreatePanelAdapter();
                 adapter.SetViewerContext(null);
-                ElementHost host = new ElementHost { Dock = DockStyle.Fill, Child = adapter.GetControl() };
+                Control host = HostPaletteControl(adapter);
                 Form palette = new Form
                 {
                     Text = panel.label,
@@ -124,9 +124,17 @@ namespace calnera.browser
             catch (Exception ex)
             {
                 adapter?.Dispose();
-                Log.Error("Could not show palette " + panel.id, ex);
-                MessageBox.Show(this, "The palette \"" + panel.label + "\" could not be shown.", Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                runtime.MessageBoxErrorHandler.ReportFailure(panel.label ?? panel.id, ex);
             }
+        }
+
+        /// <summary>
+        /// The palette's (WPF) control in a WinForms host. A method of its own, so that where WPF is
+        /// missing only this call fails and OnPaletteRequested reports it.
+        /// </summary>
+        private static Control HostPaletteControl(PanelAdapter adapter)
+        {
+            return new ElementHost { Dock = DockStyle.Fill, Child = adapter.GetControl() };
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)
