@@ -49,7 +49,7 @@ namespace Microsoft.Extensions.Logging
 
         private static string Format(object message, Exception exception)
         {
-            return exception == null ? Convert.ToString(message) : message + Environment.NewLine + exception;
+            return Convert.ToString(message);
         }
     }
 }

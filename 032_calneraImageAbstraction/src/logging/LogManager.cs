@@ -7,7 +7,8 @@ namespace Microsoft.Extensions.Logging
     /// </summary>
     public static class LogManager
     {
-        private static ILoggerFactory s_loggerFactory = new LoggerFactory();
+        // One output from the start: the console, a line per entry (an exception on the lines after).
+        private static ILoggerFactory s_loggerFactory = LoggerFactory.Create(builder => builder.AddSimpleConsole(options => options.SingleLine = true));
 
         public static ILogger GetLogger(Type type)
         {
