@@ -7,8 +7,8 @@ namespace Microsoft.Extensions.Logging
     /// </summary>
     public static class LogManager
     {
-        // One output from the start: the console, a line per entry (an exception on the lines after).
-        private static ILoggerFactory s_loggerFactory = LoggerFactory.Create(builder => builder.AddSimpleConsole(options => options.SingleLine = true));
+        // One output from the start: the console.
+        private static ILoggerFactory s_loggerFactory = LoggerFactory.Create(builder => builder.AddConsole());
 
         public static ILogger GetLogger(Type type)
         {
