@@ -7,8 +7,9 @@ namespace Microsoft.Extensions.Logging
     /// </summary>
     public static class LogManager
     {
-        // One output from the start: the console.
-        private static ILoggerFactory s_loggerFactory = LoggerFactory.Create(builder => builder.AddConsole());
+        // One output from the start: warnings and errors on the console (Information stays off, as
+        // the pipeline runner measures its operations only when it is on).
+        private static ILoggerFactory s_loggerFactory = LoggerFactory.Create(builder => builder.AddConsole().SetMinimumLevel(LogLevel.Warning));
 
         public static ILogger GetLogger(Type type)
         {
