@@ -75,8 +75,7 @@ namespace calnera.browser
             }
             catch (Exception ex)
             {
-                Log.Error("Could not " + what + " " + document.getFileName(), ex);
-                MessageBox.Show(this, "Could not " + what + " " + document.getFileName() + ":\n" + ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                runtime.MessageBoxErrorHandler.ReportFailure(what + " " + document.getFileName(), ex);
             }
             UpdateEditEntries();
         }

@@ -111,8 +111,7 @@ namespace calnera.browser
             }
             catch (Exception ex)
             {
-                Log.Error("Export failed: " + exporter, ex);
-                MessageBox.Show(this, "The export \"" + exporter + "\" failed:\n" + ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                runtime.MessageBoxErrorHandler.ReportFailure(exporter.ToString(), ex);
             }
         }
 
