@@ -4,14 +4,20 @@ using System.Reflection;
 using System.Windows;
 using Autofac;
 using NLog;
+using Zenlelio.PA.App.UI.Dependencies;
 using Zenlelio.PA.App.UI.ViewModels;
+using Zenlelio.PA.App.UI.ViewModels.Dependencies;
+using Zenlelio.PA.App.UI.ViewModels.Features.Legal;
+using Zenlelio.PA.App.UI.ViewModels.Features.Settings;
 using Zenlelio.PA.App.UI.ViewModels.Shared;
 using Zenlelio.PA.App.UI.ViewModels.Shared.Injection;
+using Zenlelio.PA.App.UI.ViewModels.Shared.Navigation;
 using Zenlelio.PA.Infrastructure.SignalR.Client;
 using Zenlelio.PA.Infrastructure.SignalR.Client.Abstraction;
 using Zenlelio.PA.Infrastructure.SignalR.Client.Core;
 using Zenlelio.PA.Infrastructure.SignalR.Client.Environment;
 using Zenlelio.PA.Infrastructure.SignalR.Client.Extensions;
+using Zenlelio.PA.Shared.Resources;
 using Zenlelio.PA.Toolkit.Common.Registry;
 
 namespace Zenlelio.PA.App.UI
@@ -77,11 +83,26 @@ namespace Zenlelio.PA.App.UI
             }
 
             builder.RegisterType<RegistryManager>().As<IRegistryManager>().SingleInstance();
+            builder.Register(c => (IServiceProvider)c.Resolve<ILifetimeScope>()).As<IServiceProvider>();
+
+            // The services of the view models whose classes carry no [RegisterAs].
+            builder.RegisterType<Loader>().As<ILoader>().SingleInstance();
+            builder.RegisterType<AgentController>().As<IAgentController>().SingleInstance();
+            builder.RegisterType<LegalPermissionManager>().As<ILegalPermissionManager>().SingleInstance();
+            builder.RegisterType<TimeoutTimerFactory>().As<ITimeoutTimerFactory>().SingleInstance();
+            builder.RegisterType<WindowService>().As<IWindowService>().SingleInstance();
+            builder.RegisterType<WindowComposer>().As<IWindowComposer>().SingleInstance();
+            builder.RegisterType<ViewModelMappings>().As<IViewModelMappingProvider>().SingleInstance();
+            builder.RegisterType<DialogService>().As<IDialogService>().SingleInstance();
+            builder.RegisterType<FileDialogService>().As<IFileDialogService>().SingleInstance();
+            builder.RegisterType<UserInterfaceSettings>().As<IUserInterfaceSettings>().SingleInstance();
+            builder.RegisterType<UserChoiceManager>().As<IUserChoiceManager>().SingleInstance();
 
             // The agent's tray API: https on 127.0.0.1, port published by the agent in the registry.
             builder.RegisterInstance(new HubConnectionSettings { Scheme = Uri.UriSchemeHttps, Host = "127.0.0.1" }).As<IHubConnectionSettings>();
             builder.RegisterInstance(new ServerPortListener(TimeSpan.FromSeconds(1))).As<IServerPortListener>();
             builder.RegisterInstance(new LogBinder(Infrastructure.SignalR.Client.Core.TraceLevel.All)).As<IHubConnectionBinder>();
+            builder.RegisterInstance(new CertificateBinder(Constants.Communication.ClientThumbPrint)).As<IHubConnectionBinder>();
             builder.RegisterType<HubConnectionReceivedMediator>().As<IHubConnectionReceivedBroadcaster>().As<IHubConnectionReceivedListener>().SingleInstance();
             builder.RegisterType<HubConnectionHubMessageListener>().As<IHubConnectionHubMessageListener>().SingleInstance();
             builder.RegisterType<HubConnectionMessageBaseListener>().As<IHubConnectionMessageBaseListener>().SingleInstance();
