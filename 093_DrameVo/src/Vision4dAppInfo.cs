@@ -32,7 +32,7 @@ internal class Vision4dAppInfo {
   private static object m_internalSyncObject = new object();
   private static string m_assemblyProductName = null;
 
-  private const string const_ExeName = "calneraPro.dll";
+  private const string const_ExeName = "calneraPro.exe";
   private const string const_ProductName = "calnera Pro";
   private const string const_DataFolder = "Vision4D";
 

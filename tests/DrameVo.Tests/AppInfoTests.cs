@@ -10,8 +10,8 @@ namespace DrameVo.Tests
         public void DataFolderAndBrandingComeFromTheProgramsConfig()
         {
             string dir = Packages.TempDir();
-            File.WriteAllText(Path.Combine(dir, "calneraPro.dll"), "");
-            File.WriteAllText(Path.Combine(dir, "calneraPro.dll.config"),
+            File.WriteAllText(Path.Combine(dir, "calneraPro.exe"), "");
+            File.WriteAllText(Path.Combine(dir, "calneraPro.exe.config"),
                 "<configuration><appSettings><add key=\"NoAppData\" value=\"0\"/><add key=\"SingleUserMode\" value=\"1\"/>" +
                 "<add key=\"Branding\" value=\"LAB\"/></appSettings></configuration>");
 

@@ -13,11 +13,11 @@ namespace DrameVo.Tests
 {
     /// <summary>
     /// The jobs that work in the updater's own folder (Application.StartupPath): the patch and
-    /// calneraPro.dll.config. Kept in one class so they never run side by side.
+    /// calneraPro.exe.config. Kept in one class so they never run side by side.
     /// </summary>
     public class StartupFolderTests : IDisposable
     {
-        readonly string config = Path.Combine(Application.StartupPath, "calneraPro.dll.config");
+        readonly string config = Path.Combine(Application.StartupPath, "calneraPro.exe.config");
 
         public void Dispose()
         {
@@ -48,6 +48,17 @@ namespace DrameVo.Tests
             Assert.Equal("0", Setting("SingleUserMode"));
             Assert.Equal("0", Setting("InstallPlugins"));
             Assert.Equal("1", Setting("EnableWhatsNew"));
+        }
+
+        [Fact]
+        public void SilentInstallWritesIntoTheBuiltProgramsConfig()
+        {
+            // as the build writes calneraPro.exe.config: no appSettings section
+            File.WriteAllText(config, "<configuration><startup><supportedRuntime version=\"v4.0\"/></startup></configuration>");
+            typeof(UpdateDialog).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "-install", "-source", Packages.TempDir(), "-appdata", "single" } });
+
+            Assert.Equal("1", Setting("SingleUserMode"));
+            Assert.Equal("0", Setting("NoAppData"));
         }
 
         [Fact]

@@ -34,7 +34,7 @@ namespace DrameVo.Installer
         masterDoc.Load(masterConfigPath);
 
         // Select appSettings node from master configuration file
-        var appSettingsNode = masterDoc.SelectSingleNode("/configuration/appSettings") as XmlElement;
+        var appSettingsNode = GetAppSettings(masterDoc);
 
         foreach (XmlNode slaveNode in slaveKeyNodes)
         {
@@ -54,8 +54,6 @@ namespace DrameVo.Installer
 
             // Import node from slave configuration file
             var masterNode = masterDoc.ImportNode(slaveNode, true);
-            // This throws when the master config has no appSettings section, because
-            // appSettingsNode is then null.
             appSettingsNode.AppendChild(masterNode);
           }
         }
@@ -81,7 +79,7 @@ namespace DrameVo.Installer
         doc.Load(masterConfigPath);
 
         // Select appSettings node from master configuration file
-        var appSettingsNode = doc.SelectSingleNode("/configuration/appSettings") as XmlElement;
+        var appSettingsNode = GetAppSettings(doc);
 
         foreach (var pair in parameter)
         {
@@ -101,6 +99,15 @@ namespace DrameVo.Installer
         // Save updated configuration
         doc.Save(masterConfigPath);
       }
+    }
+
+    /// <summary>
+    /// The program's built config has no appSettings section until a key is written: it is added then.
+    /// </summary>
+    private static XmlElement GetAppSettings(XmlDocument doc)
+    {
+      var appSettingsNode = doc.SelectSingleNode("/configuration/appSettings") as XmlElement;
+      return appSettingsNode ?? (XmlElement)doc.DocumentElement.AppendChild(doc.CreateElement("appSettings"));
     }
 
     private static XmlElement FindEntry(XmlElement appSettingsNode, string key)
