@@ -35,7 +35,7 @@ namespace ObjectStore.Tests
         public TrackToolTests()
         {
             FeatureRegistry.Stop();
-            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile, EnabledPlugins = new[] { "calnera.objectstore.integration", "calnera.objecttrackeditor" } },
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile, EnabledPlugins = new[] { "calnera.objectstore.integration", "calnera.objecttrackeditor", "ObjectStoreFeatureProviderPlugin" } },
                 AppDomain.CurrentDomain.BaseDirectory);
             Browser.DocumentHandler.ImageContainerFactory = stack => new SisImageContainer(stack);
             m_mainWindow.CreateControl();
@@ -135,6 +135,38 @@ namespace ObjectStore.Tests
             Assert.True(document.getCommandStack().undo());
             using (var commands = document.GetObjectStoreFactory(false).CreateCommands())
                 Assert.DoesNotContain(commands.GetObjects(), o => o is TrackObject);
+        }
+
+        [Fact]
+        public void SpotsOfATrackGetTheCentresOfTheirShapesFromTheProgramsFeatures()
+        {
+            ViewerContext viewer = OpenViewer(3);
+            // A bright L in frames 0 and 1 (row y 8 and column x 8, from 8 to 16): its geometric
+            // centre lies near (10,10), its box centre at (12,12); each is clicked on its column.
+            ushort[] pixels = new ushort[32 * 32];
+            for (int i = 8; i <= 16; i++)
+                pixels[8 * 32 + i] = pixels[i * 32 + 8] = 40000;
+            IPixelWriter2D writer = viewer.getDocument().ImageContainer.DefaultImage.GetWriter2D();
+            Assert.True(writer.WriteArray(new Rectangle(0, 0, 32, 32), pixels, 0, 0, 0, 0) && writer.WriteArray(new Rectangle(0, 0, 32, 32), pixels, 0, 1, 0, 0));
+            TrackToolModel model = ActivateTrackTool(viewer);
+            model.SpotMode = SpotMode.MagicWand;
+
+            Document document = viewer.getDocument();
+            ViewerInput.Click(viewer, 8, 14);
+            WaitFor(() => viewer.getStackViewModel().getTick() == 1u);
+            ViewerInput.Click(viewer, 8, 14);
+            TrackSpot[] spots = null;
+            WaitFor(() =>
+            {
+                using (var commands = document.GetObjectStoreFactory(false).CreateCommands())
+                {
+                    var track = commands.GetObjects().FirstOrDefault(o => o is TrackObject);
+                    spots = track == null ? null : commands.GetTrackLayout(track.Id).Sections.SelectMany(s => s.Spots).ToArray();
+                }
+                return spots?.Length == 2;
+            });
+            Assert.Equal(2, spots?.Length);
+            Assert.All(spots, spot => { Assert.InRange(spot.X, 9.5, 11); Assert.InRange(spot.Y, 9.5, 11); });
         }
 
         [Fact]
