@@ -36,7 +36,7 @@ namespace MachineLearning.Tests
             AnalysisCore.UseConfiguration(builder =>
             {
                 builder.UseAnalysisHost(new AnalysisSiteImpl(new Vision.ProductUsage.DefaultProductUsageLog()));
-                builder.UseOperationProviders(new AnalysisExtensionProvider[] { new AnalysisCorePlugin(), new DLOperations() });
+                builder.UseOperationProviders(new AnalysisExtensionProvider[] { new AnalysisCorePlugin(), new calnera.analysis.operations.AnalysisDLOperationProvider() });
                 builder.UseLoggerFactory(NullLoggerFactory.Instance);
                 builder.UsePreferences(m_preferences);
             });
@@ -88,14 +88,6 @@ namespace MachineLearning.Tests
             var adapter = new OperationAdapter(AnalysisCore.AnalysisExtensionRegistry.GetOperationDescriptor(operationId));
             pipeline.Add(adapter);
             return adapter;
-        }
-
-        private sealed class DLOperations : AnalysisExtensionProvider
-        {
-            public void RegisterAnalysisExtensions(AnalysisExtensionRegistry registry)
-            {
-                registry.RegisterOperation(typeof(DLSegmentationOperation));
-            }
         }
     }
 }
