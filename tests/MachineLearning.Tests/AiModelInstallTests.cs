@@ -47,7 +47,11 @@ namespace MachineLearning.Tests
                 IAiModelRepository installed = RepositoryFactory.CreateFileRepository(() => docker.ImageManager, fileSystem, fileSystem.DirectoryInfo.New(m_folder), ".aimodel");
 
                 Assert.False(docker.ImageManager.DoesImageExistAsync("models/nuclei", "1.0", CancellationToken.None).Result);
-                installed.CommitAsync(offered, "key-1", _ => { }, CancellationToken.None).Wait();
+                var messages = new System.Collections.Concurrent.ConcurrentQueue<string>();
+                installed.CommitAsync(offered, "key-1", progress => messages.Enqueue(progress.Message), CancellationToken.None).Wait();
+                // The engine's pull reports two layers, neither complete; progress arrives on the thread pool.
+                SpinWait.SpinUntil(() => messages.Count == 4, 5000);
+                Assert.Contains("Pulling container image: 0 of 2 layers complete.", messages);
 
                 Assert.Equal("key-1", engine.Images["models/nuclei:1.0"]);
                 AiModelVersion local = Assert.Single(installed.GetAllAsync().Result);
