@@ -183,7 +183,7 @@ namespace ContainerApps.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Pulling container image {0} - {1:0.00} % ({2} downloaded)..
+        ///   Looks up a localized string similar to Pulling container image: {0} of {1} layers complete..
         /// </summary>
         internal static string ImageOperationProgressMessage {
             get {
