@@ -1,10 +1,13 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using calnera;
 using calnera.browser;
 using calnera.browser.preferences;
 using calnera.browser.runtime;
+using calnera.ImageAbstraction;
 using calnera.vision.launcher;
 using calneraPro;
 using Xunit;
@@ -39,6 +42,34 @@ namespace Host.Tests
 
             Assert.Contains(extensions, e => e.GetType().FullName == "calnera.browser.scalebar.Plugin");
             Assert.Contains(BrowserUI.PreferencePageRegistry.getPreferencePages(), p => p.getPreferencePagePath() == "Viewers/Scalebar");
+        }
+
+        [Fact]
+        public void ExportSegmentsToLabeledImages_OnAFreshPreferencesFile_OpensItsDialog()
+        {
+            StartHost();
+            string file = Path.ChangeExtension(m_preferencesFile, ".sis");
+            Document created = Browser.DocumentHandler.createDocument(file, new StackDescription(new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 4, 3))));
+            created.Save();
+            Browser.DocumentHandler.closeDocument(created);
+            Assert.True(BrowserUI.ActionManager.runAction(OpenFileAction.ID, null, file));
+            ViewerContext context = BrowserUI.ViewerManager.getActiveViewerContext();
+            string shown = null;
+            EventHandler close = (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList().ForEach(f => { shown = f.Text; f.Close(); });
+            Application.Idle += close;
+            try
+            {
+                Assert.True(BrowserUI.ActionManager.runAction("objectstoreui.actions.ExportObjectsToLabeledImage", context));
+            }
+            finally
+            {
+                Application.Idle -= close;
+            }
+            Assert.Equal("Export Segments to Labeled Images", shown);
+            BrowserUI.ViewerManager.closeViewer(BrowserUI.ViewerManager.getActiveViewer());
+            foreach (Document open in Browser.DocumentHandler.getOpenDocuments())
+                Browser.DocumentHandler.closeDocument(open);
+            File.Delete(file);
         }
 
         [Fact]

@@ -49,7 +49,6 @@ namespace Host.Tests
             IPreferencesNode reread = new FilePreferencesService(m_file).getPreferencesRootNode("hub");
             Assert.Equal(new[] { "1", "2" }, reread.GetChildren("Server").Select(n => n.getString("Guid")));
             Assert.Equal("1", reread.GetFirstChild("Server").getString("Guid"));
-            Assert.Null(reread.GetFirstChild("Missing"));
             Assert.Null(reread.GetFirstChild("Other").getString("Guid"));
 
             reread.RemoveChild(reread.GetChildren("Server").Single(n => n.getString("Guid") == "1"));

@@ -290,7 +290,7 @@ namespace calnera.browser.preferences
 
             public IPreferencesNode GetFirstChild(string name)
             {
-                return GetChildren(name).FirstOrDefault();
+                return GetChildren(name).FirstOrDefault() ?? AddChild(name);
             }
 
             public void RemoveChild(IPreferencesNode child)

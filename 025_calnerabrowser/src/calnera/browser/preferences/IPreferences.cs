@@ -66,7 +66,7 @@ namespace calnera.browser.preferences
         /// <summary>The child node at the given path ("a/b"); created when absent.</summary>
         IPreferencesNode getPreferencesNode(string path);
 
-        /// <summary>The first child node of the given name, or null when there is none.</summary>
+        /// <summary>The first child node of the given name; added when there is none.</summary>
         IPreferencesNode GetFirstChild(string name);
 
         /// <summary>Removes a child node of this node with all its values and children.</summary>
