@@ -47,9 +47,36 @@ namespace Host.Tests
         public Task StopAsync() { Events.Add("stop"); return Task.CompletedTask; }
     }
 
+    public class DataFolderPlugin : IPlugin
+    {
+        public DataFolderPlugin() { File.WriteAllText(Browser.LocationService.ResolveDataPath("bundles.xml"), "<bundles/>"); }
+        public object getExtensionObject(string extensionPointId) { return null; }
+    }
+
     [Collection("Host")]
     public class PluginHostTests
     {
+        [Fact]
+        public void OnAFirstStart_PluginsCanWriteIntoTheDataFolder()
+        {
+            string config = Path.Combine(Path.GetTempPath(), "host-config-" + Guid.NewGuid());
+            string before = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+            PluginHost host = new PluginHost(new CalneraProduct(), Path.Combine(config, "prefs.xml")) { EnabledPlugins = new[] { nameof(DataFolderPlugin) } };
+            try
+            {
+                host.Start(new[] { AppDomain.CurrentDomain.BaseDirectory }, new NullProgressMonitor());
+                host.Stop();
+                Assert.True(File.Exists(Path.Combine(config, "calnera", "bundles.xml")));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", before);
+                if (Directory.Exists(config))
+                    Directory.Delete(config, true);
+            }
+        }
+
         [Fact]
         public void HostCreatesPluginsInFeatureOrderAndStartsAndStopsTheirServices()
         {

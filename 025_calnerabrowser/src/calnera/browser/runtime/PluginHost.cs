@@ -55,6 +55,8 @@ namespace calnera.browser.runtime
             Browser.LocationService = new UserLocationService(Browser.PreferencesService, AppDomain.CurrentDomain.BaseDirectory,
                 Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "calnera"),
                 Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "calnera"));
+            // The plug-ins keep their files in the data folder from their creation on (a first start has none).
+            Directory.CreateDirectory(Browser.LocationService.DataPath);
 
             List<Assembly> assemblies = LoadAssemblies(m_pluginDirectories);
             Plugins = CreatePlugins(assemblies);
