@@ -87,6 +87,28 @@ namespace Host.Tests
             Assert.False(action.Context.hasDocument());
         }
 
+        [Fact]
+        public void FileMenuContributions_AreRefilledOnOpening_SoTheirEnablersSeeTheOpenDocument()
+        {
+            Document created = Browser.DocumentHandler.createDocument(m_file, new StackDescription(new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 4, 3))));
+            created.Save();
+            Assert.True(Browser.DocumentHandler.closeDocument(created));
+            Browser.ExtensionRegistry = new ExtensionRegistry(new IPlugin[] { new RecordingPlugin(new RecordingAction(), new DocumentAvailableActionEnabler()) });
+            BrowserUI.InitContributions();
+
+            using (var window = new BrowserWindow())
+            {
+                ToolStripMenuItem file = Item(window.MenuBar.Items, "File");
+                Assert.False(Item(file.DropDownItems, "Import...").Enabled);
+                Assert.True(Browser.ExecuteCommand(Browser.CommandFactory.getOpenFileCommand(m_file, new ViewerContextReference())));
+                window.Show();
+                file.ShowDropDown();
+                Assert.True(Item(file.DropDownItems, "Import...").Enabled);
+                Assert.Equal(new[] { "Save", "Import..." }, file.DropDownItems.Cast<ToolStripItem>().Take(2).Select(i => i.Text));
+                file.HideDropDown();
+            }
+        }
+
         private class RecordingAction : UIContributionInfo
         {
             public ViewerContext Context;
@@ -97,9 +119,10 @@ namespace Host.Tests
         private class RecordingPlugin : IPlugin, IActionProvider
         {
             private readonly RecordingAction m_action;
-            public RecordingPlugin(RecordingAction action) { m_action = action; }
+            private readonly UIContributionEnabler m_enabler;
+            public RecordingPlugin(RecordingAction action, UIContributionEnabler enabler = null) { m_action = action; m_enabler = enabler; }
             public object getExtensionObject(string extensionPointId) { return this; }
-            public void registerActions(ActionManager actionManager) { actionManager.addAction(m_action); }
+            public void registerActions(ActionManager actionManager) { actionManager.addAction(m_action, m_enabler); }
         }
 
         private class UnloadablePage : PreferencePage

@@ -23,14 +23,7 @@ namespace calnera.browser
             {
                 ShortcutKeys = Keys.Control | Keys.S,
             };
-            // After Open..., where the contributions put it; else first.
-            int open = -1;
-            for (int i = 0; i < file.DropDownItems.Count && open < 0; i++)
-            {
-                if (file.DropDownItems[i].Text == "Open...")
-                    open = i;
-            }
-            file.DropDownItems.Insert(open + 1, m_save);
+            InsertSave(file);
 
             ToolStripMenuItem edit = new ToolStripMenuItem("Edit");
             m_undo = new ToolStripMenuItem("Undo", null, (s, e) => RunOnActiveDocument("undo", d => d.getCommandStack().undo())) { ShortcutKeys = Keys.Control | Keys.Z };
@@ -43,6 +36,18 @@ namespace calnera.browser
             // The entries follow the active document and its stack; their shortcuts work only while enabled.
             Application.Idle += OnIdleUpdateEditEntries;
             FormClosed += (s, e) => Application.Idle -= OnIdleUpdateEditEntries;
+        }
+
+        /// <summary>Puts Save after Open..., where the contributions put it; else first.</summary>
+        private void InsertSave(ToolStripMenuItem file)
+        {
+            int open = -1;
+            for (int i = 0; i < file.DropDownItems.Count && open < 0; i++)
+            {
+                if (file.DropDownItems[i].Text == "Open...")
+                    open = i;
+            }
+            file.DropDownItems.Insert(open + 1, m_save);
         }
 
         private void OnIdleUpdateEditEntries(object sender, EventArgs e)

@@ -59,6 +59,23 @@ namespace calnera.browser
                 if (menu.Id == file.Text)
                 {
                     menu.FillMenubar(menuBar, file.DropDownItems);
+                    // The contributions come first; refilled on each opening as the other menus
+                    // are, the host's own entries staying and Save going back after Open....
+                    int filled = file.DropDownItems.Count;
+                    file.DropDownOpening += (s, e) =>
+                    {
+                        file.DropDownItems.Remove(m_save);
+                        for (; filled > 0; filled--)
+                            file.DropDownItems.RemoveAt(0);
+                        ToolStripItemCollection fresh = new ToolStripMenuItem().DropDownItems;
+                        menu.FillMenubar(menuBar, fresh);
+                        foreach (ToolStripItem entry in fresh.Cast<ToolStripItem>().ToList())
+                        {
+                            fresh.Remove(entry);
+                            file.DropDownItems.Insert(filled++, entry);
+                        }
+                        InsertSave(file);
+                    };
                     continue;
                 }
                 ToolStripMenuItem item = new ToolStripMenuItem(menu.Id);
