@@ -114,6 +114,18 @@ namespace Image.Tests
         }
 
         [Fact]
+        public void DoubleClickingTheThirdPlanesThumbnail_ShowsPlane3InThe2DViewer()
+        {
+            GalleryViewerControl gallery = ShowGallery(1, 3, out ViewerContext viewerContext);
+            GalleryItemGroup planes = gallery.ItemProvider.ItemGroups.Single();
+            gallery.setSelection(planes.createReference(2));
+
+            gallery.onSelectionDoubleClicked(planes.createReference(2));
+            Assert.Equal("stackviewmodule.viewer.2D", viewerContext.getViewerFactoryId());
+            Assert.Equal(2u, viewerContext.getStackViewModel().getPlane());
+        }
+
+        [Fact]
         public void ClosingTheGalleryViewer_DisposesItsGroupsAfterTheContext()
         {
             ShowGallery(1, 3, out ViewerContext viewerContext);

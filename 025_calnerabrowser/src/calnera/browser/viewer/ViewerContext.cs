@@ -74,7 +74,8 @@ namespace calnera.browser
 
         /// <summary>
         /// Switches the viewer type: the old type's view model is disposed, the new type makes a
-        /// view model that shows the current document's default scope.
+        /// view model that shows the scope, time point and plane the old one showed (else the
+        /// current document's default scope).
         /// </summary>
         public void setViewerFactory(ViewerFactory factory)
         {
@@ -86,6 +87,9 @@ namespace calnera.browser
             ViewModel created = factory != null ? factory.createViewModel(this) : new StackViewModel(this);
             ViewerTypeChanging?.Invoke(this, EventArgs.Empty);
             ViewModel old = m_viewModel;
+            StackViewModel shown = old as StackViewModel;
+            IImage5D scope = shown?.getScope();
+            uint tick = shown?.getTick() ?? 0, plane = shown?.getPlane() ?? 0;
             try
             {
                 if (m_viewerFactory != null)
@@ -104,7 +108,15 @@ namespace calnera.browser
             }
             m_viewerFactory = factory;
             m_viewModel = created;
-            getStackViewModel()?.setScope(m_document?.ImageContainer?.DefaultImage);
+            StackViewModel stack = getStackViewModel();
+            stack?.setScope(scope ?? m_document?.ImageContainer?.DefaultImage);
+            // The new type goes on at the scope, time point and plane the old one showed.
+            if (stack != null && scope != null && tick < stack.getTickCount())
+            {
+                stack.setTick(tick);
+                if (plane < stack.getPlaneCount())
+                    stack.setPlane(plane);
+            }
             ViewerTypeChanged?.Invoke(this, EventArgs.Empty);
             ViewerInitialized?.Invoke(this, EventArgs.Empty);
         }
