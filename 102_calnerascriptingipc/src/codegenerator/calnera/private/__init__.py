@@ -11,7 +11,7 @@ import tempfile
 import threading
 import time
 
-__all__ = ["CallRemote", "report_instance_gone", "RemoteCallError", "create_instance_for"]
+__all__ = ["CallRemote", "report_instance_created", "report_instance_gone", "RemoteCallError", "create_instance_for"]
 
 _MSG_REQUEST = 10
 _MSG_RESPONSE = 11
@@ -171,7 +171,20 @@ class CallRemote:
         return _checked(_connected().call(_CMD_OBJECT_CALL, type_name, member_name, instance_id, args, raw_data, raw_output_data_destination), check_return_type)
 
 
+# The program keeps one id per object, however many Python objects stand for it: the id is
+# reported gone when the last of those made here goes.
+_holders = {}
+
+
+def report_instance_created(instance_id):
+    _holders[instance_id] = _holders.get(instance_id, 0) + 1
+
+
 def report_instance_gone(instance_id):
+    left = _holders.pop(instance_id, 1) - 1
+    if left > 0:
+        _holders[instance_id] = left
+        return
     if _connection is not None:
         try:
             _connection.drop([instance_id])
@@ -186,4 +199,6 @@ def create_instance_for(reference):
     type_name, instance_id = reference
     module_name, _, class_name = type_name.rpartition(".")
     module = importlib.import_module(module_name)
-    return getattr(module, class_name)(instance_id)
+    instance = getattr(module, class_name)(instance_id)
+    report_instance_created(instance_id)
+    return instance
