@@ -97,17 +97,25 @@ namespace MachineLearning.Tests
             var classifier = new MLOnnxInMemoryClassifier(1);
             classifier.FeatureSet.Assign(features);
             classifier.Classes = new[] { new MLTrainingClass { Name = "Background" }, new MLTrainingClass { Name = "Bright" } };
-            var job = new LabelledPixelsTrainingJob(classifier);
             // Labels drawn as two strokes, one in each half.
-            TrainingSet trainingSet = classifier.CreateTrainingSet();
-            Assert.True(trainingSet.Add(featureBuffer, 0, 0, RectangleRegionMaskBuilder.GetRegionMask(new Bounds2D(4, 8, 12, 40)), 0));
-            Assert.True(trainingSet.Add(featureBuffer, 0, 0, RectangleRegionMaskBuilder.GetRegionMask(new Bounds2D(44, 20, 58, 30)), 1));
-            trainingSet.WriteFeaturesToFile(job.FeatureDataPath, job.LabelDataPath);
+            var job = new LabelledPixelsTrainingJob(classifier, trainingSet =>
+            {
+                Assert.True(trainingSet.Add(featureBuffer, 0, 0, RectangleRegionMaskBuilder.GetRegionMask(new Bounds2D(4, 8, 12, 40)), 0));
+                Assert.True(trainingSet.Add(featureBuffer, 0, 0, RectangleRegionMaskBuilder.GetRegionMask(new Bounds2D(44, 20, 58, 30)), 1));
+            });
 
-            // The built-in Python lies beside the program only on Windows: the machine's one runs the script.
-            MLPythonJob python = MLPythonJob.CreateTrainingJob(job, "/usr/bin/python3", AppDomain.CurrentDomain.BaseDirectory);
-            Assert.Equal(JobResult.Successful, JobRunner.RunJob(python, new NullProgressMonitor()));
-            classifier.InferenceFile = File.ReadAllBytes(job.ModelPath);
+            // As the palette schedules it: the job runs the training script with the program's
+            // built-in Python (Python3/python.exe beside the program, put there by its build).
+            ScriptingSupport.Init(Browser.GetApplicationService<IScriptingSupport>());
+            try
+            {
+                Browser.JobManager.schedule(job, JobSchedulingFlags.RunSynchronously);
+            }
+            finally
+            {
+                ScriptingSupport.StopInstance();
+            }
+            Assert.Equal(JobResult.Successful, job.Result);
             Assert.True(classifier.IsTrained);
 
             // Applying: 073's prediction over every pixel's features.
@@ -148,9 +156,18 @@ namespace MachineLearning.Tests
         // by the test, as the palette's job fills it from the drawn objects.
         private class LabelledPixelsTrainingJob : AbstractTrainClassiferJob
         {
-            public LabelledPixelsTrainingJob(MLOnnxInMemoryClassifier classifier) : base(classifier, MLSciKitModel.RandomForest) { }
+            private readonly Action<TrainingSet> m_label;
 
-            protected override void PrepareTrainingSet(TrainingSet trainingSet, IProgressMonitor monitor) { }
+            public LabelledPixelsTrainingJob(MLOnnxInMemoryClassifier classifier, Action<TrainingSet> label = null) : base(classifier, MLSciKitModel.RandomForest) => m_label = label;
+
+            // As the palette's job: the labelled pixels into the set, the set into the script's files.
+            protected override void PrepareTrainingSet(TrainingSet trainingSet, IProgressMonitor monitor)
+            {
+                if (m_label == null)
+                    return;
+                m_label(trainingSet);
+                trainingSet.WriteFeaturesToFile(FeatureDataPath, LabelDataPath);
+            }
         }
     }
 }

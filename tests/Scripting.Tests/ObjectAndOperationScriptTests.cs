@@ -61,6 +61,53 @@ namespace Scripting.Tests
             }
         }
 
+        // Objects a script makes (the generated constructors): a region goes into the document's
+        // store, a gradient from black to red onto the image's channel. The document, answered
+        // twice with the same id, stays usable after the second Python object of it has gone.
+        [Fact]
+        public void ScriptMakesARegionAndAGradientAndUsesThem()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "made-" + Guid.NewGuid().ToString("N") + ".sis");
+            Document created = Browser.DocumentHandler.createDocument(file, new StackDescription(new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 16, 16))));
+            created.Save();
+            Browser.DocumentHandler.closeDocument(created);
+            ViewerContext viewer = BrowserUI.ViewerManager.openViewer(Browser.DocumentHandler.getDocumentForFile(file, false));
+            try
+            {
+                var output = new List<string>();
+                var errors = new List<string>();
+                string script = WriteScript("import calnera, calnera_objects, calnera_color\n" +
+                    "document = calnera.App.get_active_viewer().get_document()\n" +
+                    "again = calnera.App.get_active_viewer().get_document()\n" +
+                    "print(again.instance_id == document.instance_id)\n" +
+                    "del again\n" +
+                    "image = document.get_default_imageset()\n" +
+                    "store = document.get_store(image, calnera_objects.Store.DOCUMENT_STORE)\n" +
+                    "region = calnera_objects.Region()\n" +
+                    "region.set_name('drawn')\n" +
+                    "store.add_object(region)\n" +
+                    "print([store.get_object(i, False).get_name() for i in store.get_object_ids('')])\n" +
+                    "gradient = calnera_color.ColorGradient()\n" +
+                    "gradient.set_control_points([0.0, 1.0], [-16777216, -65536])\n" +
+                    "image.get_color_settings(0).set_gradient(gradient)\n");
+
+                ScriptRunResult result = Support.ScriptRunner.runScriptFile(script, ScriptingTypeScope.FullAPI, new NullProgressMonitor(),
+                    ScriptStartedFrom.ScriptEditor, null, output.Add, errors.Add);
+
+                Assert.True(result.Result == ScriptRunResult.RunResult.Success, result.Message + "\n" + string.Join("\n", errors));
+                Assert.Equal(2, output.Count);
+                Assert.Equal("True", output[0]);
+                Assert.StartsWith("['drawn", output[1]);
+                Assert.Equal(Color.Red.ToArgb(), viewer.getDocument().ImageContainer.DefaultImage.GetChannelSettings(0).Gradient.GetRgbValue(1f).ToArgb());
+            }
+            finally
+            {
+                BrowserUI.ViewerManager.closeViewer(BrowserUI.ViewerManager.getViewer(viewer));
+                foreach (var part in new[] { file, Path.ChangeExtension(file, ".objects"), Path.ChangeExtension(file, ".cache") })
+                    File.Delete(part);
+            }
+        }
+
         // The analysis module (calnera_analysis, 061): a script asks the operation registry of the
         // program's analysis core for the operations of a category (the Python image filter is an
         // image operation, no segmentation) and for a descriptor by its id.
