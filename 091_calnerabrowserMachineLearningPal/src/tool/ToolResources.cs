@@ -1,6 +1,5 @@
 // The images and cursor of the machine-learning draw tool, looked up by name in the assembly's
-// embedded resources "calnera.browser.MachineLearningPalette.drawTool.ToolResources". The resource
-// file itself is absent from the tree, so a lookup finds nothing and gives null.
+// embedded resources "calnera.browser.MachineLearningPalette.drawTool.ToolResources" (ToolResources.resx).
 namespace calnera.browser.MachineLearningPalette.drawTool
 {
     internal static class ToolResources
@@ -10,17 +9,7 @@ namespace calnera.browser.MachineLearningPalette.drawTool
         internal static System.Resources.ResourceManager ResourceManager =>
             s_resourceManager ??= new System.Resources.ResourceManager("calnera.browser.MachineLearningPalette.drawTool.ToolResources", typeof(ToolResources).Assembly);
 
-        private static object GetObject(string name)
-        {
-            try
-            {
-                return ResourceManager.GetObject(name);
-            }
-            catch (System.Resources.MissingManifestResourceException)
-            {
-                return null;
-            }
-        }
+        private static object GetObject(string name) => ResourceManager.GetObject(name);
 
         internal static byte[] draw_object_tool_icon_svg => (byte[])GetObject(nameof(draw_object_tool_icon_svg));
         internal static System.Drawing.Bitmap draw_object_tool_icon_16 => (System.Drawing.Bitmap)GetObject(nameof(draw_object_tool_icon_16));

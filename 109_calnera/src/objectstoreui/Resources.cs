@@ -1,6 +1,5 @@
 // The images, cursors and texts of calnera.objectstoreui, looked up by name in the assembly's
-// embedded resources "calnera.objectstoreui.Resources". The resource file itself is absent from the
-// tree, so a lookup finds nothing and gives null.
+// embedded resources "calnera.objectstoreui.Resources" (Resources.resx).
 namespace calnera.objectstoreui
 {
     internal static class Resources
@@ -10,17 +9,7 @@ namespace calnera.objectstoreui
         internal static System.Resources.ResourceManager ResourceManager =>
             s_resourceManager ??= new System.Resources.ResourceManager("calnera.objectstoreui.Resources", typeof(Resources).Assembly);
 
-        private static object GetObject(string name)
-        {
-            try
-            {
-                return ResourceManager.GetObject(name);
-            }
-            catch (System.Resources.MissingManifestResourceException)
-            {
-                return null;
-            }
-        }
+        private static object GetObject(string name) => ResourceManager.GetObject(name);
 
         internal static byte[] AI_mode_cursor => (byte[])GetObject(nameof(AI_mode_cursor));
         internal static System.Drawing.Bitmap AI_mode_icon_16 => (System.Drawing.Bitmap)GetObject(nameof(AI_mode_icon_16));

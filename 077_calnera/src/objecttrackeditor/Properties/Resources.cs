@@ -1,6 +1,5 @@
-// The images and cursors of calnera.objecttrackeditor, looked up by name in the assembly's embedded
-// resources "calnera.objecttrackeditor.Properties.Resources". The resource file itself is absent from
-// the tree, so a lookup finds nothing and gives null.
+// The images, cursors and texts of calnera.objecttrackeditor, looked up by name in the assembly's
+// embedded resources "calnera.objecttrackeditor.Properties.Resources" (Resources.resx).
 namespace calnera.objecttrackeditor.Properties
 {
     internal static class Resources
@@ -10,17 +9,7 @@ namespace calnera.objecttrackeditor.Properties
         internal static System.Resources.ResourceManager ResourceManager =>
             s_resourceManager ??= new System.Resources.ResourceManager("calnera.objecttrackeditor.Properties.Resources", typeof(Resources).Assembly);
 
-        private static object GetObject(string name)
-        {
-            try
-            {
-                return ResourceManager.GetObject(name);
-            }
-            catch (System.Resources.MissingManifestResourceException)
-            {
-                return null;
-            }
-        }
+        private static object GetObject(string name) => ResourceManager.GetObject(name);
 
         internal static System.Drawing.Bitmap FlatList_16x => (System.Drawing.Bitmap)GetObject(nameof(FlatList_16x));
         internal static System.Drawing.Bitmap GotoRow_16x => (System.Drawing.Bitmap)GetObject(nameof(GotoRow_16x));
@@ -65,7 +54,7 @@ namespace calnera.objecttrackeditor.Properties
         internal static System.Drawing.Bitmap trackeditor_icon_32 => (System.Drawing.Bitmap)GetObject(nameof(trackeditor_icon_32));
         internal static System.Drawing.Bitmap trackeditor_icon_48 => (System.Drawing.Bitmap)GetObject(nameof(trackeditor_icon_48));
         internal static byte[] trackeditor_icon_svg => (byte[])GetObject(nameof(trackeditor_icon_svg));
-        internal static string JobName_ChangeCenterType => (string)GetObject(nameof(JobName_ChangeCenterType)) ?? "Change track center type";
-        internal static string JobName_UnifyCenterType => (string)GetObject(nameof(JobName_UnifyCenterType)) ?? "Unify track center types";
+        internal static string JobName_ChangeCenterType => (string)GetObject(nameof(JobName_ChangeCenterType));
+        internal static string JobName_UnifyCenterType => (string)GetObject(nameof(JobName_UnifyCenterType));
     }
 }
