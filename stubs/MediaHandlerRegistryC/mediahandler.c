@@ -5,9 +5,10 @@
  * pages are its planes and its samples its channels (8, 16, 32 bit unsigned or 32 bit float); a
  * PNG is read as 8 bit grey or 8 bit R, G, B channels. Regions are handed out channel after
  * channel (planar), in the buffer the caller passes when it fits, else in a new one the caller
- * frees with ImageReader_FreeBuffer. No multi-file, tiled, sparse, pyramid, well-plate or metadata
- * reading: those calls answer "none" or fail with a message. Native reader plug-ins in a folder,
- * Azure access and reader options are not supported; options are accepted and ignored.
+ * frees with ImageReader_FreeBuffer. Each channel carries its colour as a gradient from black (red,
+ * green, blue for an RGB image, else grey). No multi-file, tiled, sparse, pyramid, well-plate or
+ * metadata reading: those calls answer "none" or fail with a message. Native reader plug-ins in a
+ * folder, Azure access and reader options are not supported; options are accepted and ignored.
  */
 #define _GNU_SOURCE
 #include <stdint.h>
@@ -71,6 +72,9 @@ typedef struct { int32_t x, y, width, height; } mh_rect_t;
 typedef struct { int32_t width, height, channelCount, pixelType; void *buffer; } mh_buffer_t;
 typedef struct { char *id; char *name; char *extensions; uint8_t hasReader; } mh_content_type_t;
 typedef struct { mh_rect_t bounds; double zoom; } mh_pyramid_layer_t;
+#pragma pack(pop)
+#pragma pack(push, 1)
+typedef struct { uint8_t r, g, b; float pos, midpoint; } mh_gradient_point_t;
 #pragma pack(pop)
 
 typedef void (*progress_cb)(int64_t totalSteps, int64_t stepsDone);
@@ -437,6 +441,7 @@ EXPORT mh_rc_t ImageReader_GetScopeInfo(reader *rd, int32_t scope, mh_scope_info
     info->planeCount = rd->planes;
     info->frameCount = 1;
     info->pixelType = rd->pixelType;
+    info->hasColorSettings = 1;
     return RC_SUCCESS;
 }
 
@@ -509,12 +514,19 @@ EXPORT mh_rc_t ImageReader_GetChannelInfo(reader *rd, int32_t scope, int32_t cha
 {
     static const char *rgb[] = { "Red", "Green", "Blue" };
     static __thread char name[32];
+    static __thread mh_gradient_point_t gradient[2];
     mh_rc_t rc = check_scope(rd, scope);
     if (rc) return rc;
     if (channel < 0 || channel >= rd->channels) return fail(RC_INVALID_ARGUMENT, "No such channel.", NULL);
     if (rd->channels == 3) snprintf(name, sizeof name, "%s", rgb[channel]);
     else snprintf(name, sizeof name, "Channel %d", channel + 1);
     settings->name = name;
+    /* the channel's colour as a gradient from black: red, green, blue for RGB, else grey */
+    int c = rd->channels == 3 ? channel : -1;
+    gradient[0] = (mh_gradient_point_t){ 0, 0, 0, 0.0f, 0.5f };
+    gradient[1] = (mh_gradient_point_t){ c < 0 || c == 0 ? 255 : 0, c < 0 || c == 1 ? 255 : 0, c < 0 || c == 2 ? 255 : 0, 1.0f, 0.5f };
+    settings->gradientLength = 2;
+    settings->gradient = gradient;
     return RC_SUCCESS;
 }
 
