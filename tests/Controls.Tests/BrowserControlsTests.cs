@@ -176,5 +176,14 @@ namespace Controls.Tests
             Assert.Same(split.Panels[0], split.SelectedPanel);
             Assert.True(split.Panels[0].Selected);
         }
+
+        [Fact]
+        public void InfoPanelDrawsItsMessageWithTheStylesIcon()
+        {
+            foreach (InfoPanelMessageStyle style in new[] { InfoPanelMessageStyle.Error, InfoPanelMessageStyle.Warning, InfoPanelMessageStyle.Info })
+                using (var panel = new InfoPanel { Size = new Size(300, 60), HeaderText = "Import", MessageText = "The folder does not exist.", MessageStyle = style })
+                using (var bitmap = new Bitmap(300, 60))
+                    panel.DrawToBitmap(bitmap, new Rectangle(0, 0, 300, 60));
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using BitMiracle.LibTiff.Classic;
 using calnera;
 using calnera.browser;
@@ -96,6 +97,30 @@ namespace ImportExport.Tests
                 var read = new ushort[6];
                 Assert.True(image.Get2D().ReadArray(new Rectangle(0, 0, 3, 2), new Rectangle(0, 0, 3, 2), read, 0, 0, 0));
                 Assert.Equal(new ushort[] { 1000, 1001, 1002, 1003, 1004, 1005 }, read);
+            }
+            finally
+            {
+                Browser.DocumentHandler.closeDocument(document);
+            }
+        }
+
+        [Fact]
+        public void ImportJob_GivesTheChannelsOfAnRgbPngTheirColours()
+        {
+            string png = Path.Combine(m_folder, "rgb.png");
+            using (var bitmap = new Bitmap(2, 2, System.Drawing.Imaging.PixelFormat.Format24bppRgb))
+                bitmap.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+            string target = Path.Combine(m_folder, "rgb.sis");
+            ImportProblem problem = Analyze(png, target);
+            Assert.True(SimpleImportScenarios.Default.Run(problem));
+            Assert.Equal(JobResult.DONE, new ImportExportJob(problem.ImportDefinition).run(new NullProgressMonitor()));
+
+            Document document = Browser.DocumentHandler.getDocumentForFile(target, false);
+            try
+            {
+                IImage5D image = document.ImageContainer.DefaultImage;
+                var colours = new[] { 0, 1, 2 }.Select(c => image.GetChannelSettings(c).Gradient.ControlPoints.Last().Color.ToArgb());
+                Assert.Equal(new[] { Color.Red.ToArgb(), Color.Lime.ToArgb(), Color.Blue.ToArgb() }, colours);
             }
             finally
             {

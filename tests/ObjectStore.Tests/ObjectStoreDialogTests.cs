@@ -85,5 +85,30 @@ namespace ObjectStore.Tests
             table.Selection.NotifyChanged();
             Assert.Equal(new[] { ids[1] }, viewer.getStackViewModel().getViewSelection().ToArray());
         }
+
+        [Fact]
+        public void CustomFeaturesOpensTheFeaturesDialog()
+        {
+            Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 32, 32))));
+            ViewerContext viewer = BrowserUI.ViewerManager.openViewer(document);
+            ListView list = null;
+            EventHandler close = null;
+            close = (s, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Name == "CustomizeFeaturesDialog");
+                if (dialog == null)
+                    return;
+                Application.Idle -= close;
+                list = (ListView)dialog.Controls.Find("m_featuresListView", true).Single();
+                dialog.Close();
+            };
+            Application.Idle += close;
+
+            Assert.True(BrowserUI.ActionManager.runAction("objectstoreui.actions.CustomFeatures", viewer, null));
+
+            Application.Idle -= close;
+            Assert.NotNull(list);
+            Assert.Equal(2, list.SmallImageList.Images.Count);
+        }
     }
 }
