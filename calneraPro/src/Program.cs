@@ -23,7 +23,18 @@ namespace calneraPro
             // What fails in the windows is reported and the program goes on; what fails on another
             // thread is logged before the runtime ends the program.
             Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
-            Application.ThreadException += (sender, e) => MessageBoxErrorHandler.ReportFailure(null, e.Exception);
+            Application.ThreadException += (sender, e) =>
+            {
+                try
+                {
+                    MessageBoxErrorHandler.ReportFailure(null, e.Exception);
+                }
+                catch (Exception failed)
+                {
+                    // The report's own message box failed (Mono's throws on some keys): logged, the program goes on.
+                    LogManager.GetLogger(typeof(Program)).Error("A failure could not be reported.", failed);
+                }
+            };
             AppDomain.CurrentDomain.UnhandledException += (sender, e) =>
                 LogManager.GetLogger(typeof(Program)).Error("Unhandled exception; the program ends.", e.ExceptionObject as Exception);
 
