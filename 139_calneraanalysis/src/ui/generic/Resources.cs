@@ -1,6 +1,6 @@
 // The texts of the segmentation editors' properties (calnera.analysis.ui.generic.Resources), as
-// the view models name them. The texts themselves are not in this code base: the lookups go to the
-// empty Properties/Resources.resx, so each name returns null.
+// the view models name them. The texts themselves are not in this code base: the lookups go to
+// Properties/Resources.resx, which holds only the dialog images, so each name returns null.
 namespace calnera.analysis.ui.generic
 {
     internal static class Resources
