@@ -128,5 +128,49 @@ namespace ImportExport.Tests
                 Browser.DocumentHandler.closeDocument(document);
             }
         }
+
+        private static System.Collections.Generic.IEnumerable<ToolStripItem> MenuItems(Control c)
+        {
+            return (c.ContextMenuStrip?.Items.Cast<ToolStripItem>() ?? Enumerable.Empty<ToolStripItem>()).Concat(c.Controls.Cast<Control>().SelectMany(MenuItems));
+        }
+
+        [Fact]
+        public void ImportDialog_ShowsTheFileInformation()
+        {
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = Path.Combine(m_folder, "preferences.xml"), EnabledPlugins = new[] { "importhandler" } },
+                AppDomain.CurrentDomain.BaseDirectory);
+            Browser.LocationService.SetKnownPath(calnera.browser.runtime.KnownPaths.ImportTargetPath, m_folder);
+
+            // The user picks "more options" / "show file information..." in the import dialog, closes
+            // the file list, then cancels the import.
+            var shown = new System.Collections.Generic.List<string>();
+            var user = new System.Threading.Timer(_ =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (dialog == null || dialog.Tag as string == "seen")
+                    return;
+                dialog.Tag = "seen";
+                lock (shown)
+                    shown.Add(dialog.GetType().Name);
+                dialog.BeginInvoke(new Action(() =>
+                {
+                    MenuItems(dialog).FirstOrDefault(i => i.Text == "show file information...")?.PerformClick();
+                    dialog.DialogResult = DialogResult.Cancel;
+                }));
+            }, null, 200, 200);
+            try
+            {
+                BrowserUI.ExtensionRegistry.FileDragDropRegistry.HandleFileDropRequest(null, new[] { WriteTiff("info.tif") });
+                DateTime end = DateTime.Now.AddSeconds(30);
+                while (DateTime.Now < end && (shown.Count < 2 || Application.OpenForms.Cast<Form>().Any(f => f.Modal && f.Visible)))
+                    Thread.Sleep(100);
+            }
+            finally
+            {
+                user.Dispose();
+            }
+
+            Assert.Equal(new[] { "ConfirmationDialog", "DetailedFileInformations" }, shown);
+        }
     }
 }
