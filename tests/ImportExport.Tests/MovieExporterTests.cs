@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using calnera;
@@ -99,19 +98,19 @@ namespace ImportExport.Tests
         }
 
         [Fact]
-        public void MovieExporter_WritesEveryTimePointIntoTheAviFile()
+        public void MovieExporter_WritesEveryTimePointAsMpeg4Video()
         {
-            string target = Path.Combine(m_folder, "movie.avi");
+            string target = Path.Combine(m_folder, "movie.mp4");
 
-            List<string> dialogs = Export("AVI (MPEG4)", target);
+            List<string> dialogs = Export("MPEG4", target);
 
             Assert.True(dialogs.Count == 1 && dialogs[0].StartsWith("AviExporterDialog"), string.Join("\n", dialogs));
             Assert.True(File.Exists(target), string.Join(", ", Directory.GetFiles(m_folder).Select(Path.GetFileName)));
-            byte[] avi = File.ReadAllBytes(target);
-            Assert.Equal("RIFF", Encoding.ASCII.GetString(avi, 0, 4));
-            Assert.Equal("AVI ", Encoding.ASCII.GetString(avi, 8, 4));
-            Assert.Equal(3, BitConverter.ToInt32(avi, 48)); // avih: total frames, one a time point
-            Assert.Equal(4, BitConverter.ToInt32(avi, 64)); // avih: width of the image set ("Auto" resolution)
+            var ffprobe = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ffprobe",
+                "-v error -count_frames -show_entries stream=codec_name,width,height,nb_read_frames -of csv=p=0 \"" + target + "\"")
+                { UseShellExecute = false, RedirectStandardOutput = true });
+            // codec, size of the image set ("Auto" resolution), one frame a time point
+            Assert.Equal("mpeg4,4,2,3", ffprobe.StandardOutput.ReadToEnd().Trim());
         }
 
         [Fact]

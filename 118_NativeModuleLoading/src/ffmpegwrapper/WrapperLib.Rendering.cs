@@ -1,13 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Text;
 
 // The native halves of the wrapper, whose C++ code is absent: the format list the native shims
-// built, the rendering entry points, and a plain stand-in for the statically linked FFmpeg encoder
-// (VideoEncoder) that writes uncompressed AVI files; Media Foundation (H264) is not available.
+// built, the rendering entry points, and a stand-in for the statically linked FFmpeg encoder
+// (VideoEncoder) that hands the frames to the ffmpeg program; Media Foundation (H264) is not available.
 
 namespace ffmpegwrapper;
 
@@ -41,55 +42,43 @@ internal static class Module1
     internal static VideoFormat FFmpegWrapper_H264() => Create("H264", "mp4", "Needs Windows Media Foundation.", "mp4", true, CodecIdH264, true);
 }
 
-/// <summary>Stand-in for the native FFmpeg encoder: the frames as an uncompressed 24 bit AVI.</summary>
+/// <summary>Stand-in for the native FFmpeg encoder: the frames go to the ffmpeg program (Debian's ffmpeg).</summary>
 internal struct VideoEncoder
 {
 }
 
-internal sealed class AviStandInWriter : IDisposable
+internal sealed class FFmpegStandInWriter : IDisposable
 {
-    private readonly BinaryWriter m_out;
+    private readonly Process m_ffmpeg;
+    private readonly Stream m_in;
+    private readonly StringBuilder m_errors = new StringBuilder();
     private readonly int m_width;
     private readonly int m_height;
-    private readonly int m_rowBytes;
-    private readonly List<long> m_frameOffsets = new List<long>();
-    private readonly long m_moviStart;
-    private readonly long m_riffSizeAt, m_totalFramesAt, m_lengthAt, m_moviSizeAt;
 
-    public AviStandInWriter(string fileName, int width, int height, uint frameRate)
+    /// <summary>Starts ffmpeg reading raw 24 bit frames of width x height from its input and writing the format's container and codec to fileName.</summary>
+    public FFmpegStandInWriter(string fileName, int width, int height, VideoFormat format)
     {
         m_width = width;
         m_height = height;
-        m_rowBytes = (width * 3 + 3) & ~3;
-        m_out = new BinaryWriter(File.Create(fileName));
-        uint frame = (uint)(m_rowBytes * height);
-        Fourcc("RIFF"); m_riffSizeAt = m_out.BaseStream.Position; m_out.Write(0u); Fourcc("AVI ");
-        Fourcc("LIST"); m_out.Write(4u + 64 + 12 + 64 + 48); Fourcc("hdrl");
-        Fourcc("avih"); m_out.Write(56u);
-        m_out.Write(1000000u / Math.Max(1u, frameRate)); m_out.Write(frame * Math.Max(1u, frameRate)); m_out.Write(0u); m_out.Write(0x10u);
-        m_totalFramesAt = m_out.BaseStream.Position; m_out.Write(0u); m_out.Write(0u); m_out.Write(1u); m_out.Write(frame);
-        m_out.Write((uint)width); m_out.Write((uint)height); m_out.Write(new byte[16]);
-        Fourcc("LIST"); m_out.Write(4u + 64 + 48); Fourcc("strl");
-        Fourcc("strh"); m_out.Write(56u); Fourcc("vids"); Fourcc("DIB "); m_out.Write(0u); m_out.Write(0u); m_out.Write(0u);
-        m_out.Write(1u); m_out.Write(Math.Max(1u, frameRate)); m_out.Write(0u);
-        m_lengthAt = m_out.BaseStream.Position; m_out.Write(0u); m_out.Write(frame); m_out.Write(uint.MaxValue); m_out.Write(0u);
-        m_out.Write((short)0); m_out.Write((short)0); m_out.Write((short)width); m_out.Write((short)height);
-        Fourcc("strf"); m_out.Write(40u);
-        m_out.Write(40u); m_out.Write(width); m_out.Write(height); m_out.Write((short)1); m_out.Write((short)24); m_out.Write(0u); m_out.Write(frame);
-        m_out.Write(0); m_out.Write(0); m_out.Write(0u); m_out.Write(0u);
-        Fourcc("LIST"); m_moviSizeAt = m_out.BaseStream.Position; m_out.Write(0u); m_moviStart = m_out.BaseStream.Position; Fourcc("movi");
+        string bitrate = format.Resolution != null && format.Resolution.UseBitrate ? " -b:v " + format.Resolution.Bitrate + "M" : "";
+        var info = new ProcessStartInfo("ffmpeg", "-y -loglevel error -f rawvideo -pix_fmt bgr24 -s " + width + "x" + height + " -r " + format.FrameRate
+            + " -i - -c:v mpeg4" + bitrate + " -f " + format.Codec.FFmpegContainerName + " \"" + fileName + "\"")
+        {
+            UseShellExecute = false,
+            RedirectStandardInput = true,
+            RedirectStandardError = true,
+        };
+        m_ffmpeg = Process.Start(info);
+        m_ffmpeg.ErrorDataReceived += (sender, e) => { lock (m_errors) m_errors.AppendLine(e.Data); };
+        m_ffmpeg.BeginErrorReadLine();
+        m_in = m_ffmpeg.StandardInput.BaseStream;
     }
 
     public int Width => m_width;
 
     public int Height => m_height;
 
-    private void Fourcc(string code)
-    {
-        m_out.Write(Encoding.ASCII.GetBytes(code));
-    }
-
-    /// <summary>Appends a frame of the writer's size; its rows go bottom-up as DIBs store them, or top-down with flipY.</summary>
+    /// <summary>Sends a frame of the writer's size, its rows top-down, or bottom-up with flipY.</summary>
     public void WriteFrame(Bitmap bitmap, bool flipY)
     {
         if (bitmap.Width != m_width || bitmap.Height != m_height)
@@ -97,16 +86,18 @@ internal sealed class AviStandInWriter : IDisposable
         BitmapData data = bitmap.LockBits(new Rectangle(0, 0, m_width, m_height), ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
         try
         {
-            m_frameOffsets.Add(m_out.BaseStream.Position - m_moviStart);
-            Fourcc("00db");
-            m_out.Write((uint)(m_rowBytes * m_height));
-            byte[] row = new byte[m_rowBytes];
+            byte[] row = new byte[m_width * 3];
             for (int i = 0; i < m_height; i++)
             {
-                int y = flipY ? i : m_height - 1 - i;
-                System.Runtime.InteropServices.Marshal.Copy(data.Scan0 + y * data.Stride, row, 0, m_width * 3);
-                m_out.Write(row);
+                int y = flipY ? m_height - 1 - i : i;
+                System.Runtime.InteropServices.Marshal.Copy(data.Scan0 + y * data.Stride, row, 0, row.Length);
+                m_in.Write(row, 0, row.Length);
             }
+        }
+        catch (IOException)
+        {
+            m_ffmpeg.WaitForExit();
+            throw Failure();
         }
         finally
         {
@@ -114,38 +105,37 @@ internal sealed class AviStandInWriter : IDisposable
         }
     }
 
+    /// <summary>ffmpeg's messages, as the error of a failed run.</summary>
+    private IOException Failure()
+    {
+        lock (m_errors)
+            return new IOException("ffmpeg could not write the video: " + m_errors.ToString().Trim());
+    }
+
+    /// <summary>Ends the input and waits for ffmpeg; a failed run throws its messages.</summary>
     public void Dispose()
     {
-        long moviEnd = m_out.BaseStream.Position;
-        Fourcc("idx1");
-        m_out.Write((uint)(16 * m_frameOffsets.Count));
-        foreach (long offset in m_frameOffsets)
-        {
-            Fourcc("00db"); m_out.Write(0x10u); m_out.Write((uint)offset); m_out.Write((uint)(m_rowBytes * m_height));
-        }
-        long end = m_out.BaseStream.Position;
-        m_out.Seek((int)m_riffSizeAt, SeekOrigin.Begin); m_out.Write((uint)(end - 8));
-        m_out.Seek((int)m_totalFramesAt, SeekOrigin.Begin); m_out.Write((uint)m_frameOffsets.Count);
-        m_out.Seek((int)m_lengthAt, SeekOrigin.Begin); m_out.Write((uint)m_frameOffsets.Count);
-        m_out.Seek((int)m_moviSizeAt, SeekOrigin.Begin); m_out.Write((uint)(moviEnd - m_moviStart));
-        m_out.Close();
+        try { m_in.Close(); } catch (IOException) { }
+        m_ffmpeg.WaitForExit();
+        if (m_ffmpeg.ExitCode != 0)
+            throw Failure();
     }
 }
 
 internal partial class Helpers
 {
-    private AviStandInWriter m_writer;
+    private FFmpegStandInWriter m_writer;
 
     /// <summary>
-    /// Readies the encoder for settings: the stand-in writes the AVI container only (any codec of
-    /// it, stored uncompressed); other containers are refused.
+    /// Readies the encoder for settings: the stand-in writes MPEG-4 video only, in the format's
+    /// container; other codecs are refused.
     /// </summary>
     public void initializeRendering(Settings settings)
     {
         if (settings?.CodecSettings == null || string.IsNullOrEmpty(settings.Filename))
             throw new ArgumentException("No video format or file name.");
-        if (settings.CodecSettings.Codec.FFmpegContainerName != "avi")
-            throw new NotSupportedException("The encoder writes AVI files only; " + settings.CodecSettings.Codec.Name + " is not available.");
+        if (settings.CodecSettings.Codec.FFmpegCodecId != Module1.CodecIdMpeg4)
+            throw new NotSupportedException("The encoder writes MPEG-4 video only; " + settings.CodecSettings.Codec.Name + " is not available.");
         if (settings.CodecSettings.FrameRate == 0)
             throw new ArgumentException("The frame rate must be above zero.");
     }
@@ -157,7 +147,7 @@ internal partial class Helpers
         {
             VideoResolution resolution = settings.CodecSettings.Resolution;
             bool auto = resolution == null || resolution.Width <= 0 || resolution.Height <= 0;
-            m_writer = new AviStandInWriter(settings.Filename, auto ? bitmap.Width : resolution.Width, auto ? bitmap.Height : resolution.Height, settings.CodecSettings.FrameRate);
+            m_writer = new FFmpegStandInWriter(settings.Filename, auto ? bitmap.Width : resolution.Width, auto ? bitmap.Height : resolution.Height, settings.CodecSettings);
         }
         m_writer.WriteFrame(bitmap, flipY);
         return true;
@@ -165,8 +155,9 @@ internal partial class Helpers
 
     public bool finalizeRendering()
     {
-        m_writer?.Dispose();
+        FFmpegStandInWriter writer = m_writer;
         m_writer = null;
+        writer?.Dispose();
         return true;
     }
 
@@ -237,7 +228,7 @@ public partial class FMWrapper
 
 public partial class VideoRenderer
 {
-    /// <summary>Spherical (360°) metadata goes into an MP4 container; the encoder here writes AVI files, which carry none.</summary>
+    /// <summary>Spherical (360°) metadata goes into an MP4 container; the encoder stand-in adds none.</summary>
     public static void InjectSphericalVideoData(string fileName, string applicationName) { }
 
     /// <summary>
