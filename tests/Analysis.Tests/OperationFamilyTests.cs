@@ -145,6 +145,47 @@ namespace Analysis.Tests
             }
         }
 
+        // Skeleton thins each segment with the lookup table its type names (128's resources).
+        [Theory]
+        [InlineData(SkeletonLUT.Simple)]
+        [InlineData(SkeletonLUT.MedialAxis)]
+        public void SegmentMorphologySkeletonThinsABarToALineAlongItsMiddle(SkeletonLUT type)
+        {
+            // A bar 9 pixels wide, rows 10-18: its middle row is 14.
+            var document = CreateDocument(ground: 0, squares: 200, new Rectangle(2, 10, 28, 9));
+
+            var line = Skeleton(document, type).GetRegionMask(0).Points().OrderBy(p => p.Item1).ToList();
+
+            // One pixel per column, each touching the next: a connected line one pixel wide.
+            Assert.Equal(line.Count, line.Select(p => p.Item1).Distinct().Count());
+            Assert.All(line.Zip(line.Skip(1), (a, b) => (b.Item1 - a.Item1, Math.Abs(b.Item2 - a.Item2))), step => Assert.True(step.Item1 == 1 && step.Item2 <= 1));
+            Assert.True(line.Count(p => p.Item2 == 14) > 2 * line.Count / 3);
+        }
+
+        [Fact]
+        public void SegmentMorphologyMedialSurfaceThinsASlabToASheetInItsMiddlePlane()
+        {
+            // A slab of 24 x 16 pixels through all 5 planes.
+            var file = Path.Combine(Path.GetTempPath(), "anafam-" + Guid.NewGuid().ToString("N") + ".sis");
+            m_files.Add(file);
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 5, new Rectangle(0, 0, 32, 32)) { PixelSize = new PixelSize(1, 1, 1) };
+            var document = Browser.DocumentHandler.createDocument(file, new StackDescription(scope));
+            var pixels = new byte[32 * 32];
+            for (int y = 8; y < 24; y++)
+                for (int x = 4; x < 28; x++)
+                    pixels[y * 32 + x] = 200;
+            for (int z = 0; z < 5; z++)
+                Assert.True(document.TryGetImageStack().DefaultScope.WriteChannelData(pixels, new Rectangle(0, 0, 32, 32), 0, z, 0));
+
+            var sheet = Skeleton(document, SkeletonLUT.MedialSurface);
+
+            // One plane thick, and in it a whole rectangle: a connected sheet with no holes.
+            Assert.Equal(2, sheet.Z1);
+            Assert.Equal(2, sheet.Z2);
+            Assert.Equal((sheet.X2 - sheet.X1 + 1) * (sheet.Y2 - sheet.Y1 + 1), sheet.GetVoxelCount());
+            Assert.True(sheet.X2 - sheet.X1 + 1 >= 20 && sheet.Y2 - sheet.Y1 + 1 >= 12);
+        }
+
         // The Distances output tags the sources it keeps with a tag of its own (Configure gave the
         // output none, and adding the kept sources to it failed); sources (box centres) and targets
         // (outlines) of one set are measured each with their own shape.
@@ -262,6 +303,27 @@ namespace Analysis.Tests
             Assert.All(filters, f => Assert.Equal(calnera.browser.filter.PixelTypeSupportLevel.Unsupported, f.getPixelTypeSupport().Float32));
 
             Assert.DoesNotContain(AnalysisCore.AnalysisExtensionRegistry.Operations, d => d.Identifier.StartsWith("calnera.analysis.filter."));
+        }
+
+        // Thresholds the document, skeletonizes the one segment and returns the skeleton's mask.
+        private RegionMask3D Skeleton(Document document, SkeletonLUT type)
+        {
+            var pipeline = NewPipeline(document, out var selection);
+            var segmenter = AddThresholdSegmenter(pipeline, selection.OutputChannels[0]);
+            var morphology = (ObjectMorphologyOperation)Add(pipeline, "calnera.analysis.volume.Morphology").Operation;
+            morphology.InputPorts[0].SetConnection(segmenter.OutputPorts[0].Extent.ObjectTags[0]);
+            morphology.Method = AdvancedObjectModification.Skeleton;
+            morphology.SkeletonType = type;
+            var configured = morphology.Adapter.Configure();
+            Assert.False(configured.IsError, configured.Message);
+
+            Run(pipeline, document);
+
+            using (var commands = document.GetObjectStoreFactory(true).CreateCommands())
+            {
+                var skeleton = commands.GetObject(Assert.Single(ObjectsTagged(document, morphology.OutputPorts[0].Extent.ObjectTags[0].Name)));
+                return skeleton.Bounds.GetRegionMask(commands.GetGeometry(skeleton.Id));
+            }
         }
 
         private Document CreateDocument(byte ground, byte squares, params Rectangle[] rectangles)
