@@ -21,8 +21,8 @@ namespace ObjectStore.Tests
 {
     /// <summary>
     /// The track editor plug-in as the program loads it: Objects → Start → "Track Editor..." and
-    /// the track tool of the 2D viewer (clicks create spots and tracks; the magic wand spot mode
-    /// grows the spot from the image).
+    /// the track tool of the 2D viewer (clicks create spots and tracks, which the viewer draws; the
+    /// magic wand spot mode grows the spot from the image).
     /// </summary>
     [Collection("Documents")]
     public class TrackToolTests : IDisposable
@@ -35,7 +35,7 @@ namespace ObjectStore.Tests
         public TrackToolTests()
         {
             FeatureRegistry.Stop();
-            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile, EnabledPlugins = new[] { "calnera.objectstore.integration", "calnera.objecttrackeditor", "ObjectStoreFeatureProviderPlugin" } },
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile, EnabledPlugins = new[] { "calnera.objectstore.integration", "calnera.objecttrackeditor", "ObjectStoreFeatureProviderPlugin", "calnera.objectstore.figures" } },
                 AppDomain.CurrentDomain.BaseDirectory);
             Browser.DocumentHandler.ImageContainerFactory = stack => new SisImageContainer(stack);
             m_mainWindow.CreateControl();
@@ -111,7 +111,7 @@ namespace ObjectStore.Tests
         }
 
         [Fact]
-        public void ClicksOfTheTrackToolInTwoFramesMakeATrackOfTwoMarkerSpots()
+        public void ClicksOfTheTrackToolInTwoFramesMakeATrackOfTwoMarkerSpots_ThatTheViewerDraws()
         {
             ViewerContext viewer = OpenViewer(3);
             TrackToolModel model = ActivateTrackTool(viewer);
@@ -129,6 +129,9 @@ namespace ObjectStore.Tests
                 var track = commands.GetObjects().Single(o => o is TrackObject);
                 var spots = commands.GetTrackLayout(track.Id).Sections.SelectMany(s => s.Spots).OrderBy(s => s.T).ToArray();
                 Assert.Equal(new[] { 0, 1 }, spots.Select(s => s.T).ToArray());
+                // The viewer's object layer holds the track's figure, over both spots.
+                ObjectLayer layer = BrowserUI.ViewerManager.getLayeredPane(viewer).getObjectLayer();
+                Assert.Contains(layer.FindAll(f => f.ObjectId == track.Id), f => f.ObjectBounds.Contains(10, 12) && f.ObjectBounds.Contains(14, 16));
             }
 
             // The track is one undoable edit on top of the first spot.

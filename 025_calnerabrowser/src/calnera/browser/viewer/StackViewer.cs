@@ -98,6 +98,7 @@ namespace calnera.browser
             m_viewerContext.ViewPortChanged += onViewChanged;
             m_viewerContext.ChannelVisibilityChanged += onChannelVisibilityChanged;
             m_viewerContext.ToolChanged += onToolChanged;
+            m_viewerContext.ObjectSettingsChanged += onViewChanged;
             Browser.JobManager.JobChanged += onJobChanged;
             setDocument(m_viewerContext.getDocument());
             updateSliders();
@@ -138,8 +139,10 @@ namespace calnera.browser
             m_viewerContext.ViewPortChanged -= onViewChanged;
             m_viewerContext.ChannelVisibilityChanged -= onChannelVisibilityChanged;
             m_viewerContext.ToolChanged -= onToolChanged;
+            m_viewerContext.ObjectSettingsChanged -= onViewChanged;
             Browser.JobManager.JobChanged -= onJobChanged;
             setDocument(null);
+            watchSelection(null);
             m_layeredPane.dispose();
         }
 
@@ -219,7 +222,7 @@ namespace calnera.browser
             });
         }
 
-        /// <summary>Draws the plane anew and brings the sliders to the view model, from any thread.</summary>
+        /// <summary>Draws the plane and its objects anew and brings the sliders to the view model, from any thread.</summary>
         private void refreshView()
         {
             if (IsDisposed)
@@ -232,6 +235,7 @@ namespace calnera.browser
             }
             updateSliders();
             updateBounds();
+            updateObjectLayer();
             m_canvas.InvalidatePlane();
         }
 
@@ -303,7 +307,7 @@ namespace calnera.browser
             return bitmap;
         }
 
-        /// <summary>The canvas: the plane, its objects, then the layers; it takes the focus when clicked, so the tools get the keys.</summary>
+        /// <summary>The canvas: the plane, then the layers (the objects' layer at the bottom); it takes the focus when clicked, so the tools get the keys.</summary>
         private class Canvas : Control
         {
             private readonly StackViewerControl m_viewer;
@@ -329,6 +333,7 @@ namespace calnera.browser
                 base.OnResize(e);
                 m_planeValid = false;
                 m_viewer.updateBounds();
+                m_viewer.updateObjectLayer();
             }
 
             protected override void Dispose(bool disposing)
@@ -365,8 +370,7 @@ namespace calnera.browser
                     e.Graphics.DrawImageUnscaled(m_plane, 0, 0);
                 else
                     e.Graphics.Clear(SystemColors.AppWorkspace);
-                m_viewer.paintObjects(e.Graphics);
-                // The Paint event draws the layers over the plane.
+                // The Paint event draws the layers over the plane: the objects' figures first.
                 base.OnPaint(e);
             }
         }
