@@ -544,8 +544,6 @@ namespace calnera.objectstore.figures
             var query = BuildSelectionFromRequest(store, request, filter, origin);
             query.ObjectTypes = s_trackObjectTypes;
             query.SetParts(query.Parts | ObjectParts.ChildIds | ObjectParts.State);
-            // The track figures are made from the tracks' layouts (their sections and spots).
-            query.SetParts(query.Parts | ObjectParts.TrackLayout);
 
             // Without a current-T restriction, tracks from all time points are requested.
             foreach (var info in ObjectStoreHelper.LoadTracks(store, query, !filter.CurrentT))

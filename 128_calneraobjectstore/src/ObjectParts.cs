@@ -40,7 +40,7 @@ namespace calnera.objectstore
         Layout           = TrackLayout,
         TraceLayout      = TrackLayout,
         Bounds2D = Bounds, Bounds_bf = Bounds, Geometry_bf = Geometry, Event = TrackLayout, // the names the track tool (077) uses
-        ChildIds = Children, State = Bounds, // the names the object figure source (026) uses; what it reads of an object besides geometry is its bounds
+        ChildIds = Children, State = Bounds | TrackLayout, // the names the object figure source (026) uses; what it reads of an object besides geometry is its bounds, of a track its layout
         Spots            = TrackLayout,
         Envelope = Geometry, Statistics = Bounds, TagIds = Tags, // the spine tracer and trace-to-segment conversion (092): the region mask; statistics as Statistic; the tags
         Points           = Geometry,
