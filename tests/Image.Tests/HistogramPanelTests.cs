@@ -1,9 +1,12 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using calnera;
 using calnera.browser;
 using calnera.ImageAbstraction;
+using calnera.shareui.controls.histogram;
 using calnera.vision.launcher;
 using calneraPro;
 using imagecore.interop;
@@ -12,7 +15,10 @@ using Document = calnera.browser.Document;
 
 namespace Image.Tests
 {
-    /// <summary>The histogram panel plug-in as the host loads it: its action is offered for 8 and 16 bit images only.</summary>
+    /// <summary>
+    /// The histogram panel plug-in as the host loads it: its action is offered for 8 and 16 bit images only;
+    /// the histogram's auto range.
+    /// </summary>
     [Collection("Host")]
     public class HistogramPanelTests : IDisposable
     {
@@ -59,6 +65,25 @@ namespace Image.Tests
 
             ViewerContext float32 = Open(m_floatFile, PixelType.Float32);
             Assert.False(BrowserUI.ActionManager.isEnabled(action, float32));
+        }
+
+        [Fact]
+        public void AutoColorRange_SetsTheImagesRangeAndTellsTheDocument()
+        {
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile, DisabledPlugins = new[] { "Image.Tests" } },
+                AppDomain.CurrentDomain.BaseDirectory);
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 10, 10));
+            Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+            Assert.True(document.TryGetImageStack().DefaultScope.WriteChannelData(Enumerable.Range(100, 100).Select(v => (byte)v).ToArray(), new Rectangle(0, 0, 10, 10), 0, 0, 0));
+            IImage5D image = document.ImageContainer.DefaultImage;
+            var changed = new ManualResetEventSlim();
+            document.ColorSettingsChanged += (s, e) => changed.Set();
+
+            new AutoColorRange(document, image, new Roi(image, 0, 0), new[] { 0 }).Run();
+
+            Assert.True(changed.Wait(10000));
+            ChannelSettings settings = image.GetChannelSettings(0);
+            Assert.Equal(new[] { 100.0, 199.0 }, new[] { settings.RangeMin, settings.RangeMax });
         }
     }
 }

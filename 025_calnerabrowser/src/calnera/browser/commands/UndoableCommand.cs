@@ -14,7 +14,7 @@ namespace calnera.browser.commands
         {
             Document = document;
             ChangeType = changeType;
-            ExecutionContext = new DocumentContext(document);
+            ExecutionContext = document;
         }
 
         public Document Document { get; }
@@ -31,22 +31,6 @@ namespace calnera.browser.commands
         public override bool canUndo()
         {
             return true;
-        }
-    }
-
-    /// <summary>The document as the context of the commands on it.</summary>
-    internal class DocumentContext : IContext
-    {
-        private readonly Document m_document;
-
-        public DocumentContext(Document document)
-        {
-            m_document = document;
-        }
-
-        public Document getDocument()
-        {
-            return m_document;
         }
     }
 }

@@ -10,9 +10,9 @@ namespace calnera.browser
     /// <summary>
     /// An open image document: its image stack and image container, the values other parts keep
     /// with it, and the events that tell viewers and tools what changed. Documents are opened and
-    /// closed through the DocumentHandler.
+    /// closed through the DocumentHandler. The document is the context of the commands on it.
     /// </summary>
-    public partial class Document : IDocument, IAdaptable
+    public partial class Document : IDocument, IAdaptable, IContext
     {
         private readonly ImageStackPtr m_imageStack;
         private readonly string m_filePath;
@@ -110,6 +110,11 @@ namespace calnera.browser
         }
 
         #region Commands
+
+        public Document getDocument()
+        {
+            return this;
+        }
 
         /// <summary>The undo history of the document's commands.</summary>
         public virtual ICommandStack getCommandStack()
