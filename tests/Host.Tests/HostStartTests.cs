@@ -73,6 +73,14 @@ namespace Host.Tests
         }
 
         [Fact]
+        public void TheGradientRegistryIsAnApplicationService()
+        {
+            StartHost();
+
+            Assert.Same(Browser.GradientRegistry, Browser.GetApplicationService<calnera.browser.gradients.IGradientRegistry>());
+        }
+
+        [Fact]
         public void ScalebarPageAppliesIntoThePreferencesFile()
         {
             StartHost();

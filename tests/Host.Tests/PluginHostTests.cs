@@ -78,6 +78,34 @@ namespace Host.Tests
         }
 
         [Fact]
+        public void OnAFirstStart_TheWorkingFolderIsMade()
+        {
+            // The working folder is under the user's documents folder, which Mono reads once: one
+            // there already is put aside for the test.
+            string working = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "calnera");
+            string aside = working + "-" + Guid.NewGuid().ToString("N");
+            bool existed = Directory.Exists(working);
+            if (existed)
+                Directory.Move(working, aside);
+            string file = Path.Combine(Path.GetTempPath(), "host-working-" + Guid.NewGuid() + ".xml");
+            PluginHost host = new PluginHost(new CalneraProduct(), file) { EnabledPlugins = new[] { nameof(LatePlugin) } };
+            try
+            {
+                host.Start(new[] { AppDomain.CurrentDomain.BaseDirectory }, new NullProgressMonitor());
+                host.Stop();
+                Assert.True(Directory.Exists(working));
+            }
+            finally
+            {
+                if (Directory.Exists(working))
+                    Directory.Delete(working);
+                if (existed)
+                    Directory.Move(aside, working);
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void HostCreatesPluginsInFeatureOrderAndStartsAndStopsTheirServices()
         {
             string file = Path.Combine(Path.GetTempPath(), "host-plugins-" + Guid.NewGuid() + ".xml");

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using calnera.browser.gradients;
 using calnera.browser.preferences;
 using calnera.ImageAbstraction;
 using Microsoft.Extensions.DependencyInjection;
@@ -55,8 +56,10 @@ namespace calnera.browser.runtime
             Browser.LocationService = new UserLocationService(Browser.PreferencesService, AppDomain.CurrentDomain.BaseDirectory,
                 Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "calnera"),
                 Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "calnera"));
-            // The plug-ins keep their files in the data folder from their creation on (a first start has none).
+            // The plug-ins keep their files in the data folder from their creation on, and File/Import
+            // offers the working folder as its destination (a first start has neither).
             Directory.CreateDirectory(Browser.LocationService.DataPath);
+            Directory.CreateDirectory(Browser.LocationService.WorkingPath);
 
             List<Assembly> assemblies = LoadAssemblies(m_pluginDirectories);
             Plugins = CreatePlugins(assemblies);
@@ -73,6 +76,7 @@ namespace calnera.browser.runtime
             services.AddSingleton<IFeatureToggleService>(new PreferencesFeatureToggleService(Browser.PreferencesService));
             services.AddSingleton<IApplicationLifetime>(new ApplicationLifetime());
             services.AddSingleton<IImageFormatService>(new ImageFormatService());
+            services.AddSingleton<IGradientRegistry>(Browser.GradientRegistry);
             foreach (IServiceProviderPlugin plugin in Plugins.OfType<IServiceProviderPlugin>())
             {
                 try
