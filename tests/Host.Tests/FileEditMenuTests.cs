@@ -12,7 +12,10 @@ using Xunit;
 
 namespace Host.Tests
 {
-    /// <summary>The main window's File/Save, Edit/Undo and Redo on the active document, and the context its entries get.</summary>
+    /// <summary>
+    /// The main window's File/Save, Edit/Undo and Redo on the active document, and the context its entries get;
+    /// File/Exit closing the open documents.
+    /// </summary>
     [Collection("Host")]
     public class FileEditMenuTests : IDisposable
     {
@@ -107,6 +110,45 @@ namespace Host.Tests
                 Assert.Equal(new[] { "Save", "Import..." }, file.DropDownItems.Cast<ToolStripItem>().Take(2).Select(i => i.Text));
                 file.HideDropDown();
             }
+        }
+
+        [Fact]
+        public void Exit_AsksOnlyForTheNeverSavedDocument_CancelKeepsAllOpen_SaveWritesItAndClosesAll()
+        {
+            string saved = Path.ChangeExtension(m_file, ".saved.sis");
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 4, 3));
+            Document unchanged = Browser.DocumentHandler.createDocument(saved, new StackDescription(scope));
+            unchanged.Save();
+            Document imported = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+            Browser.ExtensionRegistry = new ExtensionRegistry(new IPlugin[0]);
+            BrowserUI.InitContributions();
+            var asked = new System.Collections.Generic.List<string>();
+            DialogResult answer = DialogResult.Cancel;
+            EventHandler reply = (s, e) => Application.OpenForms.OfType<BrowserControls.CloseFileDialog>().ToList().ForEach(d => { asked.Add(d.MainInstruction); d.DialogResult = answer; });
+            Application.Idle += reply;
+            try
+            {
+                using (var window = new BrowserWindow())
+                {
+                    window.Show();
+                    Item(Item(window.MenuBar.Items, "File").DropDownItems, "Exit").PerformClick();
+                    Assert.True(window.Visible);
+                    Assert.Equal(2, Browser.DocumentHandler.getOpenDocuments().Length);
+
+                    answer = DialogResult.Yes;
+                    Item(Item(window.MenuBar.Items, "File").DropDownItems, "Exit").PerformClick();
+                    Assert.Empty(Browser.DocumentHandler.getOpenDocuments());
+                }
+            }
+            finally
+            {
+                Application.Idle -= reply;
+                File.Delete(saved);
+                File.Delete(Path.ChangeExtension(saved, ".objects"));
+            }
+            string question = "Do you want to keep " + Path.GetFileName(m_file) + "?";
+            Assert.Equal(new[] { question, question }, asked);
+            Assert.Equal(1, Browser.DocumentHandler.getDocumentForFile(m_file, true).TryGetImageStack().ScopeCount);
         }
 
         private class RecordingAction : UIContributionInfo

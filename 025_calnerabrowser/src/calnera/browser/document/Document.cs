@@ -35,6 +35,9 @@ namespace calnera.browser
 
         public bool IsClosed { get; internal set; }
 
+        /// <summary>Made by the DocumentHandler's createDocument and not saved since.</summary>
+        public bool IsNew { get; internal set; }
+
         public virtual UserDataStore UserData { get; } = new UserDataStore();
 
         public virtual string getFilePath()
@@ -74,6 +77,8 @@ namespace calnera.browser
             {
                 part.OnSave(this);
             }
+            IsNew = false;
+            getCommandStack().markSaved();
         }
 
         #region Document parts

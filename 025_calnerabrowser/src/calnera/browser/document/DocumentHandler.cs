@@ -79,7 +79,7 @@ namespace calnera.browser
                 throw new InvalidOperationException("The document " + filename + " is open.");
             }
             ImageStackPtr stack = DataCore.Create(Path.GetFullPath(filename), stackDescription);
-            return Add(new Document(stack.Filename, stack, ImageContainerFactory?.Invoke(stack)));
+            return Add(new Document(stack.Filename, stack, ImageContainerFactory?.Invoke(stack)) { IsNew = true });
         }
 
         public Document createTemporaryDocument(StackDescription stackDescription)
