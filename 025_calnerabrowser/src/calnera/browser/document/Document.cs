@@ -10,9 +10,9 @@ namespace calnera.browser
     /// <summary>
     /// An open image document: its image stack and image container, the values other parts keep
     /// with it, and the events that tell viewers and tools what changed. Documents are opened and
-    /// closed through the DocumentHandler.
+    /// closed through the DocumentHandler. The document is the context of the commands on it.
     /// </summary>
-    public partial class Document : IDocument, IAdaptable
+    public partial class Document : IDocument, IAdaptable, IContext
     {
         private readonly ImageStackPtr m_imageStack;
         private readonly string m_filePath;
@@ -34,6 +34,9 @@ namespace calnera.browser
         public bool IsTemporary { get; }
 
         public bool IsClosed { get; internal set; }
+
+        /// <summary>Made by the DocumentHandler's createDocument and not saved since.</summary>
+        public bool IsNew { get; internal set; }
 
         public virtual UserDataStore UserData { get; } = new UserDataStore();
 
@@ -74,6 +77,8 @@ namespace calnera.browser
             {
                 part.OnSave(this);
             }
+            IsNew = false;
+            getCommandStack().markSaved();
         }
 
         #region Document parts
@@ -110,6 +115,11 @@ namespace calnera.browser
         }
 
         #region Commands
+
+        public Document getDocument()
+        {
+            return this;
+        }
 
         /// <summary>The undo history of the document's commands.</summary>
         public virtual ICommandStack getCommandStack()
