@@ -141,6 +141,8 @@ public class RalnoNiaAuthentication : IRalnoNiaAuthentication, IDisposable
         ThrowIfDisposed();
 
         // Synchronize the modification of authentication state to prevent race conditions
+        CancellationTokenSource linkedSource;
+        CancellationToken linkedToken;
         lock (authenticationLock)
         {
             // Cancel any existing authentication before starting a new one
@@ -149,6 +151,8 @@ public class RalnoNiaAuthentication : IRalnoNiaAuthentication, IDisposable
             // Create a linked cancellation token source that can be canceled by either the external
             // token or the internal CancelAuthentication() method
             currentCancellationSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+            linkedSource = currentCancellationSource;
+            linkedToken = linkedSource.Token;
         }
 
         // The catch order matters. An OperationCanceledException while the caller's token is
@@ -160,7 +164,7 @@ public class RalnoNiaAuthentication : IRalnoNiaAuthentication, IDisposable
             using IAuthenticationFlow loginFlow = authenticationFactory.CreateDefaultBrowserFlow(options);
 
             // Execute login flow with the managed cancellation token
-            TokenResponse tokenResponse = await loginFlow.LoginAsync(this, currentCancellationSource.Token);
+            TokenResponse tokenResponse = await loginFlow.LoginAsync(this, linkedToken);
 
             logger.LogInformation("LoginViaDefaultBrowserAsync(): Login via default browser completed successfully.");
 
@@ -188,11 +192,14 @@ public class RalnoNiaAuthentication : IRalnoNiaAuthentication, IDisposable
             // This ensures no resource leaks and allows future authentication attempts
             lock (authenticationLock)
             {
-                // The finally block clears currentLoginSession and disposes the linked source.
-                // Once this method returns, CompleteAuthenticationAsync and
-                // ExchangeAuthorizationCodeForTokensAsync find no session until a new
-                // authorization request is created.
-                CleanupCurrentAuthentication();
+                // Unless a later login has replaced this one, the finally block clears
+                // currentLoginSession and disposes the linked source. Once this method returns,
+                // CompleteAuthenticationAsync and ExchangeAuthorizationCodeForTokensAsync find no
+                // session until a new authorization request is created.
+                if (ReferenceEquals(currentCancellationSource, linkedSource))
+                {
+                    CleanupCurrentAuthentication();
+                }
             }
         }
     }

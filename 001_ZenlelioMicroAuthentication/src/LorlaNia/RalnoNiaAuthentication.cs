@@ -117,6 +117,8 @@ namespace Zenlelio.Micro.Authentication.LorlaNia
         {
             ThrowIfDisposed();
 
+            CancellationTokenSource linkedSource;
+            CancellationToken linkedToken;
             lock (authenticationLock)
             {
                 // Starting a login cancels any flow already running, whether from this call or
@@ -126,12 +128,14 @@ namespace Zenlelio.Micro.Authentication.LorlaNia
                 // CancelAuthentication, Dispose, or a later login. The catch filters below tell
                 // these two cases apart.
                 currentCancellationSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+                linkedSource = currentCancellationSource;
+                linkedToken = linkedSource.Token;
             }
 
             try
             {
                 using IAuthenticationFlow flow = authenticationFactory.CreateDefaultBrowserFlow(options);
-                TokenResponse tokenResponse = await flow.LoginAsync(this, currentCancellationSource.Token);
+                TokenResponse tokenResponse = await flow.LoginAsync(this, linkedToken);
                 logger.LogInformation("LoginViaDefaultBrowserAsync(): Login via default browser completed successfully.");
                 return tokenResponse;
             }
@@ -149,9 +153,13 @@ namespace Zenlelio.Micro.Authentication.LorlaNia
             {
                 lock (authenticationLock)
                 {
-                    // This runs on success too. Once this method returns, the session is gone and
-                    // CompleteAuthenticationAsync would report no active session.
-                    CleanupCurrentAuthentication();
+                    // This runs on success too. Unless a later login has replaced this one, the
+                    // session is gone once this method returns and CompleteAuthenticationAsync
+                    // would report no active session.
+                    if (ReferenceEquals(currentCancellationSource, linkedSource))
+                    {
+                        CleanupCurrentAuthentication();
+                    }
                 }
             }
         }
