@@ -227,14 +227,14 @@ namespace BrowserControls
       ColorDialog colorDlg = new ColorDialog();
       if (this.CustomColors != null)
       {
-        // ColorDialog keeps custom colors as ints, so they are converted to ARGB here and back to
-        // Color after OK.
-        colorDlg.CustomColors = this.CustomColors.Select(color => color.ToArgb()).ToArray();
+        // ColorDialog keeps custom colors as ints, so they are converted to Win32 color values here
+        // and back to Color after OK.
+        colorDlg.CustomColors = this.CustomColors.Select(color => ColorTranslator.ToWin32(color)).ToArray();
       }
       if (colorDlg.ShowDialog() == DialogResult.OK)
       {
         this.m_customColor.BackColor = colorDlg.Color;
-        this.CustomColors = colorDlg.CustomColors.Select(argb => Color.FromArgb(argb)).ToArray<Color>();
+        this.CustomColors = colorDlg.CustomColors.Select(argb => ColorTranslator.FromWin32(argb)).ToArray<Color>();
         this.SetSelectedColor(this.m_customColor);
       }
     }
@@ -253,7 +253,7 @@ namespace BrowserControls
       // Checking the fixed option with nothing selected picks the first palette swatch. With an
       // empty palette this selects null.
       if (sender == m_useCustom && m_selectedColor == null)
-        SetSelectedColor(m_knownColorPanel.Controls[0] as ColorButton);
+        SetSelectedColor(m_knownColorPanel.Controls.Count > 0 ? m_knownColorPanel.Controls[0] as ColorButton : null);
     }
 
     protected override void Dispose(bool disposing)

@@ -71,7 +71,7 @@ namespace calnera.shareui.controls
             if (!string.IsNullOrEmpty(CustomColorPreset))
             {
                 recentColorSetup = new RecentColorSetup(CustomColorPreset, 16);
-                dialog.CustomColors = recentColorSetup.RecentColors.Select(c => c.ToArgb()).ToArray();
+                dialog.CustomColors = recentColorSetup.RecentColors.Select(c => System.Drawing.ColorTranslator.ToWin32(c)).ToArray();
             }
 
             if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
@@ -85,7 +85,7 @@ namespace calnera.shareui.controls
 
                 if (recentColorSetup != null)
                 {
-                    recentColorSetup.RecentColors = dialog.CustomColors.Select(c => System.Drawing.Color.FromArgb(c));
+                    recentColorSetup.RecentColors = dialog.CustomColors.Select(c => System.Drawing.ColorTranslator.FromWin32(c));
                 }
             }
         }
