@@ -104,6 +104,7 @@ namespace BrowserControls
 
     protected override void OnMouseEnter(EventArgs e)
     {
+      base.OnMouseEnter(e);
       if (ButtonState == ComboBoxButton.ButtonStates.Disabled)
         return;
       ButtonState = ButtonStates.Hot;
@@ -111,6 +112,7 @@ namespace BrowserControls
 
     protected override void OnMouseLeave(EventArgs e)
     {
+      base.OnMouseLeave(e);
       if (ButtonState == ComboBoxButton.ButtonStates.Disabled)
         return;
       ButtonState = ComboBoxButton.ButtonStates.Normal;
@@ -118,6 +120,7 @@ namespace BrowserControls
 
     protected override void OnMouseDown(MouseEventArgs e)
     {
+      base.OnMouseDown(e);
       if (ButtonState == ComboBoxButton.ButtonStates.Disabled)
         return;
       // Only the left button presses the control, and it also takes focus.
@@ -130,6 +133,7 @@ namespace BrowserControls
 
     protected override void OnMouseUp(MouseEventArgs e)
     {
+      base.OnMouseUp(e);
       if (ButtonState == ComboBoxButton.ButtonStates.Disabled)
         return;
       // Releasing over the control shows it as hot. Releasing outside, after a press that was
