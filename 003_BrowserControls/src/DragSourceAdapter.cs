@@ -108,6 +108,7 @@ namespace BrowserControls
 		// to do this ourselves.
 		private void handleMouseDown(object sender, MouseEventArgs args)
 		{
+			m_active = false;
 			// make sure the region contains this click point
 			if (m_dragSourceRegion != Rectangle.Empty &&
 				!m_dragSourceRegion.Contains(args.Location))
