@@ -239,7 +239,15 @@ namespace BrowserControls
                 if (TargetControl.ClientRectangle.Contains(
                       TargetControl.PointToClient(Control.MousePosition)))
                 {
-                    TargetControl.RaiseClick();
+                    if (m.HWnd == TargetControl.Handle)
+                    {
+                        // The panel's own mouse-up handling raises Click for its own window.
+                        TargetControl.Clicked = false;
+                    }
+                    else
+                    {
+                        TargetControl.RaiseClick();
+                    }
                     TargetControl.Hovered = true;
                 }
                 else
