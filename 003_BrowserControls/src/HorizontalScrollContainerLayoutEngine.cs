@@ -71,7 +71,7 @@ namespace BrowserControls
       }
 
       // Next, arrange the children, adjusting them to fit our maximum height.
-      position = Point.Empty;
+      position = new Point(parent.AutoScrollPosition.X, 0);
       foreach (Control child in parent.Controls)
       {
         if (child.Visible)
