@@ -64,8 +64,8 @@ namespace BrowserControls
             set
             {
                 // When OwnsImages is set, the old image is disposed on replace. Assigning the same
-                // instance again disposes the image that then stays in use.
-                if (this.OwnsImages && m_primaryImageSet.Normal != null)
+                // instance again keeps it undisposed.
+                if (this.OwnsImages && m_primaryImageSet.Normal != null && m_primaryImageSet.Normal != value)
                 {
                     m_primaryImageSet.Normal.Dispose();
                 }
@@ -85,7 +85,7 @@ namespace BrowserControls
             }
             set
             {
-                if (this.OwnsImages && m_primaryImageSet.Hot != null)
+                if (this.OwnsImages && m_primaryImageSet.Hot != null && m_primaryImageSet.Hot != value)
                 {
                     m_primaryImageSet.Hot.Dispose();
                 }
@@ -105,7 +105,7 @@ namespace BrowserControls
             }
             set
             {
-                if (this.OwnsImages && m_primaryImageSet.Pushed != null)
+                if (this.OwnsImages && m_primaryImageSet.Pushed != null && m_primaryImageSet.Pushed != value)
                 {
                     m_primaryImageSet.Pushed.Dispose();
                 }
@@ -125,7 +125,7 @@ namespace BrowserControls
             }
             set
             {
-                if (this.OwnsImages && m_primaryImageSet.Disabled != null)
+                if (this.OwnsImages && m_primaryImageSet.Disabled != null && m_primaryImageSet.Disabled != value)
                 {
                     m_primaryImageSet.Disabled.Dispose();
                 }

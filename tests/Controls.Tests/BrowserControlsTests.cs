@@ -185,5 +185,19 @@ namespace Controls.Tests
                 using (var bitmap = new Bitmap(300, 60))
                     panel.DrawToBitmap(bitmap, new Rectangle(0, 0, 300, 60));
         }
+
+        [Fact]
+        public void ImageButtonKeepsAnOwnedImageThatIsAssignedAgain()
+        {
+            using (var image = new Bitmap(16, 16))
+            using (var button = new ImageButton { OwnsImages = true, Size = new Size(20, 20) })
+            using (var bitmap = new Bitmap(20, 20))
+            {
+                button.ImageNormal = image;
+                button.ImageNormal = image;
+                button.DrawToBitmap(bitmap, new Rectangle(0, 0, 20, 20));
+                Assert.Equal(16, image.Width);
+            }
+        }
     }
 }
