@@ -42,9 +42,10 @@ namespace BrowserControls
 					int leftPadding=5;
 					// Centres the text on the image: a 16-pixel image with 13-pixel text gives (16
 					// - 13) / 2 = 1.
-					int textYOverImage=(itm.Image.Height-((int)szf.Height))/2;
-					e.Graphics.DrawImage(itm.Image,e.Bounds.Left+leftPadding,e.Bounds.Top);
-					e.Graphics.DrawString(itm.Text, e.Font, new SolidBrush(e.ForeColor), e.Bounds.Left+leftPadding+itm.Image.Width+leftPadding, e.Bounds.Top+textYOverImage);
+					int textYOverImage=itm.Image==null?0:(itm.Image.Height-((int)szf.Height))/2;
+					if(itm.Image!=null)
+						e.Graphics.DrawImage(itm.Image,e.Bounds.Left+leftPadding,e.Bounds.Top);
+					e.Graphics.DrawString(itm.Text, e.Font, new SolidBrush(e.ForeColor), e.Bounds.Left+leftPadding+(itm.Image==null?0:itm.Image.Width+leftPadding), e.Bounds.Top+textYOverImage);
 				}
 
 			}
