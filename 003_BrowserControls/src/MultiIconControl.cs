@@ -185,11 +185,11 @@ namespace BrowserControls
                 m_updatingToolStrip = true;
                 ToolStripButton button = (ToolStripButton)sender;
                 IEnumerable<ToolStripButton> otherButtons = m_toolStrip.Items.OfType<ToolStripButton>().Except(Enumerable.Repeat(button, 1));
-                // A plain click, or any modifier other than Ctrl alone, selects only the clicked
-                // button, and clicking a checked button leaves it checked. A Ctrl-click toggles,
-                // but the last checked button cannot be cleared, so at least one item stays
-                // selected.
-                if (ModifierKeys != Keys.Control)
+                // A plain click, any modifier other than Ctrl alone, or any click while MultiSelect
+                // is off, selects only the clicked button, and clicking a checked button leaves it
+                // checked. A Ctrl-click toggles, but the last checked button cannot be cleared, so
+                // at least one item stays selected.
+                if (ModifierKeys != Keys.Control || !m_allowMultiSelection)
                 {
                     foreach (ToolStripButton bt in otherButtons)
                     {
@@ -309,7 +309,10 @@ namespace BrowserControls
                 item.Dispose();
             }
             cms.Items.Clear();
-            this.ItemProvider.FillItemContextMenu(m_contextMenuTarget, cms.Items);
+            if (this.ItemProvider != null)
+            {
+                this.ItemProvider.FillItemContextMenu(m_contextMenuTarget, cms.Items);
+            }
             // Reset so a menu opened without a right-click on a button passes null to the
             // provider.
             m_contextMenuTarget = null;
