@@ -81,8 +81,7 @@ namespace BrowserControls.SegmentedControl
 					if (m_owner != null)
 						m_owner.Segments.Remove(this);
 
-					if (value != null)
-						m_owner = value;
+					m_owner = value;
 				}
 			}
 		}

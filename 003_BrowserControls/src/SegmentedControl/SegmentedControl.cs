@@ -173,6 +173,7 @@ namespace BrowserControls.SegmentedControl
 			int oldSelection = m_selectedIndex;
 			if (segment == m_hotSegment) m_hotSegment = null;
 			if (segment == m_pressedSegment) m_pressedSegment = null;
+			if (segment.Owner == this && !m_segments.Contains(segment)) segment.Owner = null;
 			PerformSegmentLayout();
 			m_selectedIndex = m_segments.IndexOf(SelectedFromSegments());
 			if (oldSelection != m_selectedIndex && segment.Selected)
