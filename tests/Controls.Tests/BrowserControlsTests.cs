@@ -199,5 +199,19 @@ namespace Controls.Tests
                 Assert.Equal(16, image.Width);
             }
         }
+
+        [Fact]
+        public void ClearingTheSegmentsClearsTheSelection()
+        {
+            var control = new SegmentedControl { Size = new Size(120, 20) };
+            control.Segments.Add(new Segment { Label = "A", Width = 40 });
+            control.Segments.Add(new Segment { Label = "B", Width = 40 });
+            control.SelectedIndex = 1;
+
+            control.Segments.Clear();
+
+            Assert.Equal(-1, control.SelectedIndex);
+            Assert.Null(control.SelectedSegment);
+        }
     }
 }

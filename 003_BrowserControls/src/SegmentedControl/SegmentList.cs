@@ -60,5 +60,18 @@ namespace BrowserControls.SegmentedControl
 			m_parent.OnSegmentRemoved(oldItem);
 			m_parent.OnSegmentAdded(item);
 		}
+
+		/// <summary>
+		/// Removes all elements from the Collection&lt;T&gt;.
+		/// </summary>
+		protected override void ClearItems()
+		{
+			Segment[] items = new Segment[Count];
+			CopyTo(items, 0);
+			base.ClearItems();
+
+			foreach (Segment item in items)
+				m_parent.OnSegmentRemoved(item);
+		}
 	}
 }
