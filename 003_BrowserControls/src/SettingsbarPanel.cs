@@ -21,6 +21,8 @@ namespace BrowserControls
             // The control is always docked to Fill, replacing any dock it had.
             control.Dock = DockStyle.Fill;
             m_settingsbarArea.Controls.Add(control);
+            // In front of the bar's own Fill-docked scroll container, which would otherwise cover it.
+            control.BringToFront();
         }
 
         [Description("The main settings panel to add your controls to.")]
@@ -401,6 +403,17 @@ namespace BrowserControls
             // 
             // m_settingsbarArea
             // 
+            System.Windows.Forms.Panel leftSettingsPanel = new System.Windows.Forms.Panel();
+            leftSettingsPanel.Controls.Add(this.m_leftSettingsContentPanel);
+            leftSettingsPanel.Controls.Add(leftSettingsSeparator);
+            leftSettingsPanel.Dock = DockStyle.Left;
+            leftSettingsPanel.Name = "leftSettingsPanel";
+            leftSettingsPanel.Size = new System.Drawing.Size(100, 37);
+            this.m_settingsbarArea.Controls.Add(this.m_mainSettingsScrollContainer);
+            this.m_settingsbarArea.Controls.Add(this.m_leftScrollButton);
+            this.m_settingsbarArea.Controls.Add(this.m_rightScrollButton);
+            this.m_settingsbarArea.Controls.Add(this.m_closeButton);
+            this.m_settingsbarArea.Controls.Add(leftSettingsPanel);
             this.m_settingsbarArea.BackColor = System.Drawing.Color.FromArgb(168, 179, 197);
             this.m_settingsbarArea.Dock = DockStyle.Bottom;
             this.m_settingsbarArea.Location = new System.Drawing.Point(0, 299);
