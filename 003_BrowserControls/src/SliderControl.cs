@@ -2137,7 +2137,7 @@ namespace BrowserControls {
 		protected virtual Blend createGradientBlend() {
 			if (this.m_gradientZeroBased && this.m_minimum < 0 && this.m_maximum > 0) {
 				Blend ret = new Blend(3);
-				float f = (float)(valueToPos(0) - this.m_trackOffsetX) / (float)this.m_trackLength;
+				float f = (float)(valueToPos(0) - (this.m_orientation == Orientation.Horizontal ? this.m_trackOffsetX : this.m_trackOffsetY)) / (float)this.m_trackLength;
 				ret.Positions = new float[] { 0.0f, f, 1.0f };
 				ret.Factors = new float[] { 1.0f, 0.0f, 1.0f };
 				return ret;
