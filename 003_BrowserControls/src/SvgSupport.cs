@@ -52,7 +52,7 @@ internal class SvgSupport
         {
             svg.Width = (int)((double)(float)svg.Width / (float)svg.Height * size.Height);
         }
-        else
+        else if (!preserverAspectRatio)
         {
             svg.Width = size.Width;
         }

@@ -213,5 +213,14 @@ namespace Controls.Tests
             Assert.Equal(-1, control.SelectedIndex);
             Assert.Null(control.SelectedSegment);
         }
+
+        [Fact]
+        public void SvgDrawnAtItsOwnHeightKeepsItsWidth()
+        {
+            var svg = SvgSupport.CreateSvgDocument(System.Text.Encoding.UTF8.GetBytes(
+                "<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"10\" height=\"20\"><rect width=\"10\" height=\"20\"/></svg>"));
+            using (Bitmap bitmap = SvgSupport.GetBitmapFromSVG(svg, new Size(40, 20)))
+                Assert.Equal(new Size(10, 20), bitmap.Size);
+        }
     }
 }
