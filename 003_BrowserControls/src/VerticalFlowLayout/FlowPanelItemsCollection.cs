@@ -69,7 +69,7 @@ namespace BrowserControls.VerticalFlowLayout
 
         public int IndexOf(Control control)
         {
-            int index = m_parent.Controls.GetChildIndex(control);
+            int index = m_parent.Controls.GetChildIndex(control, false);
             // The reserved children and controls not in the panel map to -1.
             if (index < 2) return -1;
             else return (index - 2);
