@@ -249,6 +249,7 @@ namespace BrowserControls
         /// <remarks>This is analagous to calling ListView.Clear</remarks>
         protected void NotifyModelChanged()
         {
+            ClearItemCache();
             // Force ListView to update properly.
             m_parent.VirtualListSize = 0;
             // Going through 0 makes the list view drop and re-request every row even when the
