@@ -60,9 +60,14 @@ namespace BrowserControls.WindowsFileDialogs
     {
       get
       {
+        if ( ClassicDialog != null )
+        {
+          return true;
+        }
+
         FOS dlgOptions;
         Dialog.GetOptions( out dlgOptions );
-        return ( dlgOptions & FOS.FOS_SHAREAWARE ) == FOS.FOS_SHAREAWARE;
+        return ( dlgOptions & FOS.FOS_NOVALIDATE ) != FOS.FOS_NOVALIDATE;
       }
 
       set
