@@ -93,6 +93,7 @@ namespace BrowserControls
     {
       // Children are repositioned on every size change; there is no OnLayout override.
       layout();
+      base.OnSizeChanged(e);
     }
 
     private void layout()
