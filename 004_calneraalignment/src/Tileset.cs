@@ -56,6 +56,9 @@ namespace calnera.alignment {
         }
 
         internal static StackInputRegion Tileset_CreateInput(XmlElement tileElement, XmlElement inputElement) {
+            if(inputElement == null) {
+                return null;
+            }
             StackInputRegion input = new StackInputRegion();
             string stackPath = inputElement.GetAttribute("stack");
             browser.Document document = calnera.Browser.DocumentHandler.getDocumentForFile(stackPath, false);

@@ -33,6 +33,21 @@ namespace Image.Tests
         }
 
         [Fact]
+        public void Tileset_GivesATileWithAnUnknownInputNoInput_AndLoadsTheRest()
+        {
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);
+            File.WriteAllText(m_tileset,
+                "<tileset><tile input='missing' x='0' y='0' width='4' height='2'/>" +
+                "<tile input='missing' x='4' y='0' width='4' height='2'/></tileset>");
+            var tileset = new Tileset();
+            tileset.Load(m_tileset);
+
+            Assert.Equal(2, tileset.Tiles.Length);
+            Assert.Null(tileset.Tiles[0].Input);
+            Assert.Equal(new Rectangle(4, 0, 4, 2), tileset.Tiles[1].Bounds);
+        }
+
+        [Fact]
         public void Tileset_LoadsTilesOfTheOpenImage_AndReadsEachTilesPixels()
         {
             m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);
