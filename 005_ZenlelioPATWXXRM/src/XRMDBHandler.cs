@@ -37,8 +37,7 @@ namespace Zenlelio.PA.TWX.XRM
             List<PropertyUpdate> result = new List<PropertyUpdate>();
             try
             {
-                // Used later to mark rows as "read"
-                int lastReadRowIdBeforeRead = _lastReadRowId;
+                List<long> readIds = new List<long>();
 
                 // Prepare DB connection
                 using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + _dbPath + ";Version=3;"))
@@ -62,6 +61,7 @@ namespace Zenlelio.PA.TWX.XRM
                         {
                             try
                             {
+                                readIds.Add(Convert.ToInt64(r["id"]));
                                 PropertyUpdate result_item = new PropertyUpdate();
                                 result_item.Name = Convert.ToString(r["name"]);
                                 result_item.Value = r["value"];
@@ -84,17 +84,10 @@ namespace Zenlelio.PA.TWX.XRM
                     // Set the read flag for the queried rows
                     using (SQLiteCommand cmd = conn.CreateCommand())
                     {
-                        if (ignoreReadFlag)
-                        {
-                            // Set rows to read even if we ignore the read flag, so we don't retransmit things
-                            cmd.CommandText = "UPDATE parameters SET read = 'true' WHERE id IN (SELECT id FROM parameters LIMIT " + _resultsPerQuery.ToString() + " OFFSET " + lastReadRowIdBeforeRead.ToString() + ")";
-                        }
-                        else
-                        {
-                            // Reselects the unread rows rather than using ids already read, so
-                            // rows inserted meanwhile can be marked read without being returned.
-                            cmd.CommandText = "UPDATE parameters SET read = 'true' WHERE id IN (SELECT id FROM parameters WHERE read == 'false' LIMIT " + _resultsPerQuery.ToString() + ")";
-                        }
+                        // Set rows to read even if we ignore the read flag, so we don't retransmit things.
+                        // Marks only the ids that were read above, so rows inserted meanwhile
+                        // stay unread.
+                        cmd.CommandText = "UPDATE parameters SET read = 'true' WHERE id IN (" + string.Join(",", readIds) + ")";
 
                         bool writeSucceeded = false;
                         // Up to four attempts with 100 ms between them; any error other than busy
