@@ -97,6 +97,9 @@ namespace AITrainings
             set
             {
                 SetProperty(ref _isCustomModeSelected, value);
+                OnPropertyChanged(nameof(UploadPossible));
+                OnPropertyChanged(nameof(FileToBeUploadedString));
+                OnPropertyChanged(nameof(AnnotationString));
             }
         }
 
