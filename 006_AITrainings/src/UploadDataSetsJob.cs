@@ -172,9 +172,12 @@ namespace AITrainings
                             imageProgress,
                             cancellationToken);
 
-                        // The file ID is recorded before the upload result is checked, so a file
-                        // whose upload returned false is still included in the processing wait.
-                        uploadedFileIds.Add(cziSasResponse.FileId);
+                        // The file ID is recorded only when the upload succeeded, so the processing
+                        // wait covers only files that were actually uploaded.
+                        if (imageFileUploadTask)
+                        {
+                            uploadedFileIds.Add(cziSasResponse.FileId);
+                        }
                     }
                     catch (Exception)
                     {
