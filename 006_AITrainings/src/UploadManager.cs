@@ -123,8 +123,11 @@ namespace AITrainings
 
                     if (ShowUIFeedback)
                     {
-                        var errorMessage = new BrowserControls.MessageBox(ResourceStrings.AITrainingsUploadDialog_CopyingFailed_Title, string.Format(ResourceStrings.AITrainingsUploadDialog_CopyingFailed_Message, duplicateJob.Settings.DatasetName), ResourceStrings.AITrainingsUploadDialog_CopyingFailed_Caption, "", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Hand);
-                        calnera.BrowserUI.WindowManager.showDialog(errorMessage);
+                        calnera.BrowserUI.RunUI(() =>
+                        {
+                            var errorMessage = new BrowserControls.MessageBox(ResourceStrings.AITrainingsUploadDialog_CopyingFailed_Title, string.Format(ResourceStrings.AITrainingsUploadDialog_CopyingFailed_Message, duplicateJob.Settings.DatasetName), ResourceStrings.AITrainingsUploadDialog_CopyingFailed_Caption, "", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Hand);
+                            calnera.BrowserUI.WindowManager.showDialog(errorMessage);
+                        });
                     }
                     break;
                 case JobResult.Cancelled:
