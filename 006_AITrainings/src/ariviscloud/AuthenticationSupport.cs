@@ -138,13 +138,11 @@ internal class AuthenticationSupport : PropertyChangedModel, IAuthenticationSupp
     /// <summary>
     /// Attempts to refresh the access token using the stored refresh token.
     /// </summary>
-    public async Task RefreshTokenAsync(CancellationToken token = default)
+    public async Task<bool> RefreshTokenAsync(CancellationToken token = default)
     {
         try
         {
-            // Its false result is ignored; a failed refresh shows only as a cleared session in the
-            // properties set below.
-            await m_authService.RefreshTokenAsync(token);
+            return await m_authService.RefreshTokenAsync(token);
         }
         finally
         {
@@ -168,10 +166,8 @@ internal class AuthenticationSupport : PropertyChangedModel, IAuthenticationSupp
             {
                 try
                 {
-                    // A refresh that returns false still counts as success here, so the request
-                    // goes on with a null token.
-                    await RefreshTokenAsync(token);
-                    success = true;
+                    // A refresh that returns false falls back to a browser login.
+                    success = await RefreshTokenAsync(token) ? true : await LoginAsync(token);
                 }
                 catch (OperationCanceledException)
                 {
