@@ -89,7 +89,7 @@ public class DataTransformationRange
     
     public DataTransformationRange()
     {
-        // Document is left null here, so comparing the document dereferences null.
+        // Document is left null here, and comparisons treat it as a null value.
         Document = null!;
         Image = null;
     }
@@ -135,11 +135,11 @@ public static class DataTransformationRangeExtensions
         {
             return false;
         }
-        if (! range1.Document.Equals(range2.Document))
+        if (! Equals(range1.Document, range2.Document))
         {
             return false;
         }
-        if (! range1.Image.Equals(range2.Image))
+        if (! Equals(range1.Image, range2.Image))
         {
             return false;
         }
