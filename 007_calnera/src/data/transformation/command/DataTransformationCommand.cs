@@ -200,8 +200,9 @@ internal class DataTransformationCommand : AsynchronousCommand
             // The job runs on a separate thread, so returning true here only means it was
             // scheduled. m_executed and the final revision are set in OnJobFinished.
             executeCommand();
+            return true;
         }
-        return true;
+        return false;
     }
 
     public override bool canExecute()
@@ -291,6 +292,7 @@ internal class DataTransformationCommand : AsynchronousCommand
         m_addScopeCommand = new AddScopeCommand(TargetDocument, scopeRef, description);
         if (!m_addScopeCommand.canExecute() || !m_addScopeCommand.execute())
         {
+            m_deleteScopeCommand?.undo();
             return false;
         }
         // scopeRef is filled by AddScopeCommand. TargetScope must be taken from it only after a
@@ -300,7 +302,14 @@ internal class DataTransformationCommand : AsynchronousCommand
         // Listeners hear about the scope before settings are copied and the job writes data.
         TargetDocument.fireScopeAdded(TargetScope);
 
-        return CopySettings(SourceRange, TargetDocument, TargetScope);
+        if (!CopySettings(SourceRange, TargetDocument, TargetScope))
+        {
+            // The added scope goes first, since the restored one may share its id.
+            m_addScopeCommand.undo();
+            m_deleteScopeCommand?.undo();
+            return false;
+        }
+        return true;
     }
 
     /// <summary>
