@@ -385,7 +385,7 @@ namespace calnera.data.transformation.control
         hasRangeChanged = true;
         hasTransformationChanged = true;
         // Reset zoom on new image.
-        if (!ReferenceEquals(range.Image, m_previewRange.OriginalRange.Image))
+        if (!ReferenceEquals(range.Image, m_previewRange.OriginalRange?.Image))
         {
           m_zoom = 1.0;
         }
@@ -744,7 +744,7 @@ namespace calnera.data.transformation.control
       else
       {
         // The original view shows at most seven channels; more than that triggers the warning.
-        if ((m_previewRange.OriginalRange.Image != null) && (m_previewRange.OriginalRange.Image.Bounds.SizeC > 7))
+        if ((m_previewRange.OriginalRange?.Image != null) && (m_previewRange.OriginalRange.Image.Bounds.SizeC > 7))
         {
           text = string.Format("{0}\n\n{1} of {2} Channels", text, 7, m_previewRange.OriginalRange.Image.Bounds.SizeC);
           style = InfoFigure.TextStyle.Warning;
