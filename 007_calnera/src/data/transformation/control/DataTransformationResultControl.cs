@@ -143,11 +143,11 @@ internal class DataTransformationResultControl : UserControl
         // which matches no format and so reports an error.
         if (PixelTypeExtensions.Info(m_targetPixelType).IsCompound || !string.IsNullOrEmpty(TargetDocumentName))
         {
-            System.IO.FileInfo fileInfo = new System.IO.FileInfo(TargetDocumentName);
+            string extension = System.IO.Path.GetExtension(TargetDocumentName ?? string.Empty) ?? string.Empty;
 
             var formats = DetermineCompatibleImageFormats(m_targetPixelType);
             
-            if (!formats.Any(f => fileInfo.Extension.Equals("." + f, StringComparison.OrdinalIgnoreCase)))
+            if (!formats.Any(f => extension.Equals("." + f, StringComparison.OrdinalIgnoreCase)))
             {
                 // The first entry of the compatible formats is the preferred one and is the same
                 // extension used for the suggested file name.
@@ -355,9 +355,8 @@ internal class DataTransformationResultControl : UserControl
         if (m_toolTip == null)
             return;
 
-        // The message is cleared without raising the event; the call to invokeResultModified at
-        // the end compares against this empty value and notifies only if a new error is found.
-        ErrorMessage = string.Empty;
+        // The previous message is kept; the call to invokeResultModified at the end compares
+        // against it and notifies whenever the error changes.
         if (scope == null)
         {
             this.m_boundsTextBox.Text = "";
