@@ -110,6 +110,7 @@ namespace calnera.data.transformation.control {
 
             m_sortableListView.Sort();
             m_sortableListView.EndUpdate();
+            m_previousIndex = initialDescriptor != null ? initialDescriptor.Index : -1;
             m_sortableListView.ItemSelectionChanged += handleOnSelectedItemChanged;
 
 
