@@ -623,10 +623,14 @@ namespace calnera.data.transformation.control
         }
 
         /// <summary>
-        /// Draw handler for an owner-drawn ComboBox; e.Index is assumed to be a valid item index.
+        /// Draw handler for an owner-drawn ComboBox; a negative e.Index draws only the background.
         /// </summary>
         public static void OnDrawPresetItem(object sender, DrawItemEventArgs e)
         {
+            if (e.Index < 0) {
+                e.DrawBackground();
+                return;
+            }
             PresetItem item = (PresetItem)((ComboBox)sender).Items[e.Index];
             e.DrawBackground();
             TextRenderer.DrawText(e.Graphics, item.toLongString(), e.Font, e.Bounds, e.ForeColor, TextFormatFlags.VerticalCenter);

@@ -338,6 +338,11 @@ namespace calnera.analysis.ui.settings
         /// </summary>
         private void OnDrawPresetItem(object sender, DrawItemEventArgs e)
         {
+            if (e.Index < 0)
+            {
+                e.DrawBackground();
+                return;
+            }
             PresetItem presetItem = (PresetItem)((ComboBox)sender).Items[e.Index];
 
             e.DrawBackground();
