@@ -255,10 +255,12 @@ public partial class CompactResizeControl : UserControl
 
   private void m_sizeUnitTextBox_Leave(object sender, EventArgs e)
   {
-    // On leaving, the box is rewritten with the active target, or the original size when none is
-    // set.
-    double size = double.IsNaN(m_customFileSize) ? m_originalFileSize : m_customFileSize;
+    // On leaving, the box is rewritten with the active target, or the size from the percentages
+    // when none is set.
+    double size = double.IsNaN(m_customFileSize) ? m_originalFileSize * XPercentage * YPercentage * PlanesPercentage : m_customFileSize;
+    m_isUpdating = true;
     m_sizeUnitTextBox.UnitValue = new UnitValue(size, FileSizeUnit.FileSizeMeasureInfo);
+    m_isUpdating = false;
   }
 
   private void m_sizeUnitTextBox_UnitValuePropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
