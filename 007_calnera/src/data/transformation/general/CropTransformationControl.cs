@@ -538,8 +538,8 @@ namespace calnera.data.transformation.general
             m_rangeBoundsInImageSpace = transformFromData(m_rangeBoundsInDataSpace);
 
             setBounds(m_scopeBoundsInImageSpace);
-            drawRect(graphics, clipRectangle, m_scopeBoundsInImageSpace, createBackgroundShadowPen());
-            drawRect(graphics, clipRectangle, m_scopeBoundsInImageSpace, createBackgroundPen());
+            using (Pen pen = createBackgroundShadowPen()) drawRect(graphics, clipRectangle, m_scopeBoundsInImageSpace, pen);
+            using (Pen pen = createBackgroundPen()) drawRect(graphics, clipRectangle, m_scopeBoundsInImageSpace, pen);
 
             drawRectWithHandles(graphics, clipRectangle, m_rangeBoundsInImageSpace);
         }

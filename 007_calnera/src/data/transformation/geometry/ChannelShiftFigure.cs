@@ -58,24 +58,24 @@ namespace calnera.data.transformation.geometry
             m_channelBoundsInImageSpace = transformFromData(ChannelBoundsInDataSpace);
             setBounds(ExpandBoundsInImageSpace);
 
-            drawRect(graphics, clipRectangle, ExpandBoundsInImageSpace, createBackgroundShadowPen());
+            using (Pen pen = createBackgroundShadowPen()) drawRect(graphics, clipRectangle, ExpandBoundsInImageSpace, pen);
             // The intersection is drawn only when it is non-empty; the shifts may leave no common
             // area.
             if (RestrictBoundsInDataSpace.Width > 0 && RestrictBoundsInDataSpace.Height > 0)
             {
-                drawRect(graphics, clipRectangle, RestrictBoundsInImageSpace, createBackgroundShadowPen());             
+                using (Pen pen = createBackgroundShadowPen()) drawRect(graphics, clipRectangle, RestrictBoundsInImageSpace, pen);
             }
-            drawRect(graphics, clipRectangle, RangeBoundsInImageSpace, createBackgroundShadowPen());
-            drawRect(graphics, clipRectangle, RangeBoundsInImageSpace, createBackgroundPen());
+            using (Pen pen = createBackgroundShadowPen()) drawRect(graphics, clipRectangle, RangeBoundsInImageSpace, pen);
+            using (Pen pen = createBackgroundPen()) drawRect(graphics, clipRectangle, RangeBoundsInImageSpace, pen);
             drawRect(graphics, clipRectangle, ChannelBoundsInImageSpace);
             // Expanded outline in green, intersection in red, drawn after the range and channel so
             // they stay on top.
-            drawRect(graphics, clipRectangle, ExpandBoundsInImageSpace, createBackgroundPen(Color.Green));
+            using (Pen pen = createBackgroundPen(Color.Green)) drawRect(graphics, clipRectangle, ExpandBoundsInImageSpace, pen);
             if (RestrictBoundsInDataSpace.Width > 0 && RestrictBoundsInDataSpace.Height > 0)
             {
-                drawRect(graphics, clipRectangle, RestrictBoundsInImageSpace, createBackgroundPen(Color.Red));             
+                using (Pen pen = createBackgroundPen(Color.Red)) drawRect(graphics, clipRectangle, RestrictBoundsInImageSpace, pen);
             }
-            drawRect(graphics, clipRectangle, RestrictBoundsInImageSpace, createBackgroundPen());
+            using (Pen pen = createBackgroundPen()) drawRect(graphics, clipRectangle, RestrictBoundsInImageSpace, pen);
         }
     }
 }

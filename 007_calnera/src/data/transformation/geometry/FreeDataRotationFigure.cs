@@ -204,8 +204,8 @@ namespace calnera.data.transformation.geometry
 
 
             // The shadow pass is drawn first so the foreground pens are painted on top of it.
-            paintRotationTool(graphics, clipRectangle, createShadowPen(), createBackgroundShadowPen());
-            paintRotationTool(graphics, clipRectangle, createPen(), createBackgroundPen());
+            using (Pen foreground = createShadowPen(), background = createBackgroundShadowPen()) paintRotationTool(graphics, clipRectangle, foreground, background);
+            using (Pen foreground = createPen(), background = createBackgroundPen()) paintRotationTool(graphics, clipRectangle, foreground, background);
         }
 
         protected void paintRotationTool(Graphics graphics, Rectangle clipRectangle, Pen foregroundPen, Pen backgroundPen)

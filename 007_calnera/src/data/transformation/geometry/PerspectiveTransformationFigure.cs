@@ -97,20 +97,20 @@ namespace calnera.data.transformation.geometry
             setBounds(m_scopeBoundsInImageSpace);
 
 
-            drawRect(graphics, clipRectangle, m_scopeBoundsInImageSpace, createBackgroundShadowPen());
-            drawRect(graphics, clipRectangle, m_scopeBoundsInImageSpace, createBackgroundPen());
+            using (Pen pen = createBackgroundShadowPen()) drawRect(graphics, clipRectangle, m_scopeBoundsInImageSpace, pen);
+            using (Pen pen = createBackgroundPen()) drawRect(graphics, clipRectangle, m_scopeBoundsInImageSpace, pen);
 
             // Preview planes are drawn only in the Z view; in side views they would be lines
             // within the plane stack.
             if (m_previewRange.ProjectionAxis == projection.ProjectionAxis.PROJ_AXIS_Z)
             {
-                drawRect(graphics, clipRectangle, frontPreviewRect, createBackgroundShadowPen());
-                drawRect(graphics, clipRectangle, frontPreviewRect, createBackgroundPen());
+                using (Pen pen = createBackgroundShadowPen()) drawRect(graphics, clipRectangle, frontPreviewRect, pen);
+                using (Pen pen = createBackgroundPen()) drawRect(graphics, clipRectangle, frontPreviewRect, pen);
                 // With a single preview plane both outlines coincide, so the second is skipped.
                 if (!FrontPreviewBoundsInDataSpace.Equals(BackPreviewBoundsInDataSpace))
                 {
-                    drawRect(graphics, clipRectangle, backPreviewRect, createBackgroundShadowPen());
-                    drawRect(graphics, clipRectangle, backPreviewRect, createBackgroundPen());
+                    using (Pen pen = createBackgroundShadowPen()) drawRect(graphics, clipRectangle, backPreviewRect, pen);
+                    using (Pen pen = createBackgroundPen()) drawRect(graphics, clipRectangle, backPreviewRect, pen);
                 }
             }
 
@@ -132,11 +132,13 @@ namespace calnera.data.transformation.geometry
             graphics.DrawLine(pen, rect1.Left, rect1.Bottom, rect2.Left, rect2.Bottom);
             graphics.DrawLine(pen, rect1.Right, rect1.Top, rect2.Right, rect2.Top);
             graphics.DrawLine(pen, rect1.Right, rect1.Bottom, rect2.Right, rect2.Bottom);
+            pen.Dispose();
             pen = createBackgroundPen();
             graphics.DrawLine(pen, rect1.Left, rect1.Top, rect2.Left, rect2.Top);
             graphics.DrawLine(pen, rect1.Left, rect1.Bottom, rect2.Left, rect2.Bottom);
             graphics.DrawLine(pen, rect1.Right, rect1.Top, rect2.Right, rect2.Top);
             graphics.DrawLine(pen, rect1.Right, rect1.Bottom, rect2.Right, rect2.Bottom);
+            pen.Dispose();
         }
 
         private void drawPlaneName(Graphics graphics, Rectangle clipRectangle, Rectangle rect, bool frontPlane)

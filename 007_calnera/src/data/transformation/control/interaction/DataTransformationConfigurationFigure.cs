@@ -194,7 +194,7 @@ namespace calnera.data.transformation.control.interaction
 
 		protected void drawText( Graphics graphics, Rectangle clipRectangle, Point point, string text )
 		{
-			Brush shadow = createShadowBrush();
+			using( Brush shadow = createShadowBrush() )
 			// Draws the text shifted by one pixel in all nine directions in the shadow colour to
 			// outline it before the foreground pass.
 			for( int i = -1; i <= 1; ++i )
@@ -204,7 +204,7 @@ namespace calnera.data.transformation.control.interaction
 					graphics.DrawString( text, SystemFonts.DefaultFont, shadow, point.X + j, point.Y + i );
 				}
 			}
-			Brush foreground = new SolidBrush( ForegroundColor );
+			using( Brush foreground = new SolidBrush( ForegroundColor ) )
 			graphics.DrawString( text, SystemFonts.DefaultFont, foreground, point );
 		}
 
@@ -217,15 +217,15 @@ namespace calnera.data.transformation.control.interaction
 
 		protected void drawRect( Graphics graphics, Rectangle clipRectangle, Rectangle rect )
 		{
-			Pen shadow = createShadowPen();
+			using( Pen shadow = createShadowPen() )
 			drawRect( graphics, clipRectangle, rect, shadow );
-			Pen foreground = createPen();
+			using( Pen foreground = createPen() )
 			drawRect( graphics, clipRectangle, rect, foreground );
 		}
 
 		protected void drawRect( Graphics graphics, Rectangle clipRectangle, Rectangle rect, Pen pen )
 		{
-			// Only the part inside the clip rectangle is drawn as a rectangle; a zero width or
+			// Nothing is drawn when the rectangle lies outside the clip rectangle; a zero width or
 			// height rectangle is drawn as a line instead, since it would have no area.
 			Rectangle intersection = Rectangle.Intersect( clipRectangle, rect );
 			if( intersection.IsEmpty ) return;
@@ -234,7 +234,7 @@ namespace calnera.data.transformation.control.interaction
 				graphics.DrawLine( pen, rect.Left, rect.Top, rect.Right, rect.Bottom );
 				return;
 			}
-			graphics.DrawRectangle( pen, intersection );
+			graphics.DrawRectangle( pen, rect );
 		}
 
 		protected void drawRectWithHandles( Graphics graphics, Rectangle clipRectangle, Rectangle rect )
@@ -249,17 +249,17 @@ namespace calnera.data.transformation.control.interaction
 
 		protected void drawLine( Graphics graphics, Rectangle clipRectangle, Point startPoint, Point endPoint )
 		{
-			Pen shadow = createShadowPen();
+			using( Pen shadow = createShadowPen() )
 			graphics.DrawLine( shadow, startPoint, endPoint );
-			Pen foreground = createPen();
+			using( Pen foreground = createPen() )
 			graphics.DrawLine( foreground, startPoint, endPoint );
 		}
 
 		protected void drawCircle( Graphics graphics, Rectangle clipRectangle, Rectangle boundingRectangle )
 		{
-			Pen shadow = createShadowPen();
+			using( Pen shadow = createShadowPen() )
 			graphics.DrawEllipse( shadow, boundingRectangle );
-			Pen foreground = createPen();
+			using( Pen foreground = createPen() )
 			graphics.DrawEllipse( foreground, boundingRectangle );
 		}
 

@@ -112,7 +112,7 @@ namespace calnera.data.transformation.control.interaction
         /// </summary>
         protected void drawText(Graphics graphics, Rectangle clipRectangle, Point point, string text)
         {
-            Brush shadow = createShadowBrush();
+            using Brush shadow = createShadowBrush();
             for (int x = -1; x <= 1; x++)
             {
                 for (int y = -1; y <= 1; y++)
@@ -121,7 +121,7 @@ namespace calnera.data.transformation.control.interaction
                 }
             }
 
-            Brush brush = new SolidBrush(ForegroundColor);
+            using Brush brush = new SolidBrush(ForegroundColor);
             graphics.DrawString(text, SystemFonts.DefaultFont, brush, point);
         }
         
@@ -132,19 +132,19 @@ namespace calnera.data.transformation.control.interaction
         /// </summary>
         protected void drawRect(Graphics graphics, Rectangle clipRectangle, Rectangle rect)
         {
-            Pen shadow = createShadowPen();
+            using Pen shadow = createShadowPen();
             graphics.DrawRectangle(shadow, rect);
 
-            Pen pen = createPen();
+            using Pen pen = createPen();
             graphics.DrawRectangle(pen, rect);
         }
 
         protected void drawLine(Graphics graphics, Rectangle clipRectangle, Point startPoint, Point endPoint)
         {
-            Pen shadow = createShadowPen();
+            using Pen shadow = createShadowPen();
             graphics.DrawLine(shadow, startPoint, endPoint);
 
-            Pen pen = createPen();
+            using Pen pen = createPen();
             graphics.DrawLine(pen, startPoint, endPoint);
         }
 
