@@ -61,6 +61,7 @@ namespace calnera.data.transformation.control.interaction
 			else
 			{
 				// Transformations without a custom tool leave no tool active.
+				m_activeTool = null;
 				if( transformation.hasCustomTool() )
 				{
 					m_activeTool = transformation.getConfigurationTool();
