@@ -412,6 +412,15 @@ namespace calnera.data.transformation.control.interaction
             double right;
             if (tryParse(m_textBox.Text, out left, out right))
             {
+                if (left > right)
+                {
+                    double swap = left;
+                    left = right;
+                    right = swap;
+                }
+                left = Math.Max(m_minimum, Math.Min(m_maximum, left));
+                right = Math.Max(m_minimum, Math.Min(m_maximum, right));
+
                 m_leftValue = left;
                 m_rightValue = right;
 
@@ -435,6 +444,7 @@ namespace calnera.data.transformation.control.interaction
                 m_isUpdating = true;
                 m_sliderControl.LeftValue = leftValue;
                 m_sliderControl.RightValue = rightValue;
+                updateTextBox();
                 m_isUpdating = false;
 
                 invokeRangeChanged(leftChanged, rightChanged);
