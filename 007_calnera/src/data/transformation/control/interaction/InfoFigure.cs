@@ -136,6 +136,9 @@ namespace calnera.data.transformation.control.interaction
             graphics.FillRectangle(filling, bounds.X + 1, bounds.Y + 1, bounds.Width - 2, bounds.Height - 2);
             graphics.DrawRectangle(border, bounds.X, bounds.Y, bounds.Width - 1, bounds.Height - 1);
             TextRenderer.DrawText(graphics, m_text, m_font, textbounds, ForegroundColor, m_formatflags);
+            filling.Dispose();
+            if (!ReferenceEquals(border, Pens.LightGray))
+                border.Dispose();
         }
 
         /// <summary>
