@@ -223,8 +223,8 @@ namespace calnera.data.transformation.general
             // only xy-plane is kept
 
             var min = 0;
-            // Channels and components keep the default range of 0 to 1, since that mode leaves
-            // frames and planes where they are.
+            // Channels and components take the plane range, since that mode leaves frames and
+            // planes where they are.
             var max = 1;
 
             switch (ExchangeMode)
@@ -242,6 +242,11 @@ namespace calnera.data.transformation.general
                 case ExchangeMode.FRAMESPLANES:
                     min = m_resultSubSet.Frames.Min();
                     max = m_resultSubSet.Frames.Max();
+                    break;
+
+                case ExchangeMode.CHANNELSCOMPONENTS:
+                    min = m_resultSubSet.Planes.Min();
+                    max = m_resultSubSet.Planes.Max();
                     break;
             }
 
