@@ -216,7 +216,7 @@ namespace calnera.data.transformation.general
         /// </summary>
         private void m_sizeUnitTextBox_UnitValuePropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (m_isUpdating || !m_properties.PropertiesAvailable)
+            if (m_isUpdating || m_properties.Range == null || !m_properties.PropertiesAvailable)
             {
                 return;
             }
@@ -229,7 +229,7 @@ namespace calnera.data.transformation.general
         /// </summary>
         private void m_sizeUnitTextBox_Leave(object sender, EventArgs e)
         {
-            if (m_isUpdating || !m_properties.PropertiesAvailable)
+            if (m_isUpdating || m_properties.Range == null || !m_properties.PropertiesAvailable)
             {
                 return;
             }
