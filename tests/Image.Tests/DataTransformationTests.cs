@@ -151,6 +151,20 @@ namespace Image.Tests
             Assert.Equal(new ushort[] { 10, 20, 30 }, second);
         }
         [Fact]
+        public void ChannelShift_AuditTrailListsTheShiftOfEveryChannel()
+        {
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);
+            var scope = new ScopeDescription("scope1", 2, PixelType.UInt16, 1, 1, new Rectangle(0, 0, 4, 1));
+            Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+            var shift = new ChannelShift { ChannelShifts = new[] { new TripletInt(0, 0, 0), new TripletInt(1, 0, 0) } };
+            shift.setTransformationRange(new DataTransformationRange(document, document.ImageContainer.DefaultImage));
+            var entry = new imagecore.interop.AuditTrailEntry();
+
+            shift.fillAuditTrailEntry(entry);
+
+            Assert.Equal(new[] { "Channel 1 shift", "Channel 2 shift" }, entry.Properties.Select(p => p.Key).Where(k => k.StartsWith("Channel ")).ToArray());
+        }
+        [Fact]
         public void ChangePixelType_MapsTheChannelsIntensityRangeOntoTheNewType()
         {
             m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);

@@ -53,7 +53,7 @@ namespace calnera.data.transformation.geometry
     public override void fillAuditTrailEntry(imagecore.interop.AuditTrailEntry entry)
     {
       entry.AddProperty("Boundary handling", new ShiftBoundaryHandlingEnumConverter().ConvertToInvariantString(BoundaryHandling));
-      for (int i = 0; i < m_sourceRange.Channels.Count; i++, i++)
+      for (int i = 0; i < m_sourceRange.Channels.Count; i++)
         entry.AddProperty(string.Format("Channel {0} shift", i + 1),  ChannelShifts[i].ToString());
     }
     
