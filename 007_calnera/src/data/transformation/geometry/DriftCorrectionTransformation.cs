@@ -215,8 +215,8 @@ namespace calnera.data.transformation.geometry
 					track.Layout = commands.GetTrackLayout(trackId);
 				}
 
-				// The scope id is fetched but not used in this check.
-				if (track == null || track.Layout == null || track.Layout.Sections.Count != 1)
+				// The track must also lie within the image's scope.
+				if (track == null || track.Layout == null || track.Layout.Sections.Count != 1 || track.ScopeID != scopeId)
 				{
 					return false;
 				}
