@@ -254,10 +254,9 @@ namespace calnera.data.transformation.geometry
 
             var array = m_sourceRange.Image.PixelType.Info().CreateArray(targetBounds.Width * targetBounds.Height);
 
-            // The fraction is divided by the plane count, not count minus one, so the last plane
-            // stops just short of Zoom2; with 4 planes from offset 0, plane 3 uses 75 percent of
-            // the way.
-            double planeZoom = Zoom1 + (Zoom2 - Zoom1) * ((sourcePlane - m_planeOffset) / (double)m_planeCount);
+            // The fraction is divided by the plane count minus one, so the last plane reaches
+            // Zoom2; with 4 planes from offset 0, plane 3 uses the whole way.
+            double planeZoom = Zoom1 + (Zoom2 - Zoom1) * ((sourcePlane - m_planeOffset) / (double)(m_planeCount - 1));
 
             var sourceRectangle = transformBounds(targetBounds, 1 / planeZoom);
             var scopeRect = m_input.ZoomedScopeBounds;
