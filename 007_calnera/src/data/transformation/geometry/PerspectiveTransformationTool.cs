@@ -115,10 +115,10 @@ namespace calnera.data.transformation.geometry
             double planeZoom;
             // Interpolates linearly between front and back zoom over the plane indices. Example:
             // planes 0 to 10 (Count 11) and Lower.Z 6 give a fraction of (6 - 0 - 1) / 10 = 0.5.
-            // Count 1 divides by zero.
-            planeZoom = frontZoom + ((backZoom - frontZoom) * (m_previewRange.PreviewBounds.Lower.Z - m_previewRange.OriginalRange.Planes.First() - 1) / (m_previewRange.OriginalRange.Planes.Count - 1));
+            // A single plane (Count 1) uses the front zoom.
+            planeZoom = m_previewRange.OriginalRange.Planes.Count < 2 ? frontZoom : frontZoom + ((backZoom - frontZoom) * (m_previewRange.PreviewBounds.Lower.Z - m_previewRange.OriginalRange.Planes.First() - 1) / (m_previewRange.OriginalRange.Planes.Count - 1));
             m_perspectiveFigure.FrontPreviewBoundsInDataSpace = getRectangle(rect, center, planeZoom, m_previewRange.PreviewBounds.Lower.Z);
-            planeZoom = frontZoom + ((backZoom - frontZoom) * (m_previewRange.PreviewBounds.Upper.Z - m_previewRange.OriginalRange.Planes.First() - 2) / (m_previewRange.OriginalRange.Planes.Count - 1));
+            planeZoom = m_previewRange.OriginalRange.Planes.Count < 2 ? frontZoom : frontZoom + ((backZoom - frontZoom) * (m_previewRange.PreviewBounds.Upper.Z - m_previewRange.OriginalRange.Planes.First() - 2) / (m_previewRange.OriginalRange.Planes.Count - 1));
             m_perspectiveFigure.BackPreviewBoundsInDataSpace = getRectangle(rect, center, planeZoom, m_previewRange.PreviewBounds.Upper.Z - 1);
 
             m_perspectiveFigure.Invalidate();
