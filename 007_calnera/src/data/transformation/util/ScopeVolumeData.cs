@@ -404,8 +404,8 @@ namespace calnera.data.transformation.util
       {
         return plane;
       }
-      // Clamps the mapped plane into 0..GetSizeZ(frame) for that frame.
-      return Math.Max(0, Math.Min(m_image.GetSizeZ(frame), ConvertPlaneZoomedToOriginal(plane)));
+      // Clamps the mapped plane into 0..GetSizeZ(frame) - 1 for that frame.
+      return Math.Max(0, Math.Min(m_image.GetSizeZ(frame) - 1, ConvertPlaneZoomedToOriginal(plane)));
     }
 
   }
