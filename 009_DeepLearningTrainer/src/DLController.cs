@@ -1648,12 +1648,13 @@ namespace DeepLearningTrainer
 			ObjectFilterSettings primaryFilter = ObjectFilterSettings.CopyOrDefault(objectViewSettings.Primary);
 
 			// The primary filter's object types are copied unless type 30 is present. The tags are
-			// set on the live Primary settings, not on the copy.
-			if (!objectViewSettings.Primary.HasObjectType(30))
+			// set on the copy, which then replaces the Primary settings.
+			if (!primaryFilter.HasObjectType(30))
                 primaryFilter.ObjectTypes = null;
 
-            objectViewSettings.Primary.AllTags = false;
-            objectViewSettings.Primary.Tags = m_viewModel.Classes.Select(clazz => ObjectsHelper.GetClassTagName(m_viewModel.Title, clazz.Name)).ToArray();
+            primaryFilter.AllTags = false;
+            primaryFilter.Tags = m_viewModel.Classes.Select(clazz => ObjectsHelper.GetClassTagName(m_viewModel.Title, clazz.Name)).ToArray();
+            objectViewSettings.Primary = primaryFilter;
 
             stackViewModel.ObjectSettings = objectViewSettings;
 		}
