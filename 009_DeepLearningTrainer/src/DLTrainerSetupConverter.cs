@@ -250,7 +250,10 @@ internal static partial class DLTrainerSetupConverter
         if (string.IsNullOrEmpty(baseFolder) || baseFolder is null)
             return targetFileFolder!;
 
-        if (targetFileFolder.StartsWith(baseFolder, StringComparison.OrdinalIgnoreCase))
+        if (targetFileFolder.StartsWith(baseFolder, StringComparison.OrdinalIgnoreCase)
+            && (targetFileFolder.Length == baseFolder.Length
+                || baseFolder[baseFolder.Length - 1] == Path.DirectorySeparatorChar
+                || targetFileFolder[baseFolder.Length] == Path.DirectorySeparatorChar))
             return targetFileFolder.Substring(baseFolder.Length).TrimStart(Path.DirectorySeparatorChar);
 
         return targetFileFolder!;
