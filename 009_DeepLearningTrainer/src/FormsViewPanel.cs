@@ -532,6 +532,11 @@ namespace DeepLearningTrainer
             // context before the controller is disposed.
             SubViewChanged(null);
 
+            if (m_authSupport != null)
+            {
+                m_authSupport.PropertyChanged -= Authentication_Changed;
+            }
+
             if (m_controller != null)
             {
                 m_controller.ViewModelChanged -= OnController_ViewModelChanged;
