@@ -201,8 +201,8 @@ namespace Zenlelio.Micro.Native.Implementation
             double minScale = Math.Max(scaleX, scaleY);
             info.DestWidth = (int)(minScale * info.SrcWidth);
             info.DestHeight = (int)(minScale * info.SrcHeight);
-            info.DestX = 0;
-            info.DestY = 0;
+            info.DestX = (scaleInfo.DestWidth - info.DestWidth) / 2;
+            info.DestY = (scaleInfo.DestHeight - info.DestHeight) / 2;
             info.DestSizeX = scaleInfo.DestWidth;
             info.DestSizeY = scaleInfo.DestHeight;
             info.UpsideDown = true;
