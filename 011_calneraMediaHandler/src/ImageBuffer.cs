@@ -90,7 +90,7 @@ public class ImageBuffer : IDisposable
             PixelType = PixelType,
             SizeX = SizeX,
             SizeY = SizeY,
-            SizeC = SizeC,
+            SizeC = 1,
 
             m_buffer = new IntPtr((m_buffer.ToInt64() + ChannelSize * channel))
         };
@@ -121,9 +121,9 @@ public class ImageBuffer : IDisposable
         if (m_pixelType != pixelType || SizeX != x || SizeY != y || SizeC != c)
         {
             Free();
-            // Writes the field directly, so SampleSize and SamplesPerPixel are not updated for the
+            // Goes through the property, so SampleSize and SamplesPerPixel are updated for the
             // new pixel type.
-            m_pixelType = pixelType;
+            PixelType = pixelType;
 
             SizeX = x;
             SizeY = y;

@@ -116,6 +116,19 @@ namespace ImportExport.Tests
         }
 
         [Fact]
+        public void Buffer_ShapedByResetHoldsEveryChannelAndItsViewsOneEach()
+        {
+            using (var buffer = new ImageBuffer())
+            {
+                buffer.Reset(PixelType.UInt16, 3, 2, 2);
+                buffer.Allocate();
+
+                Assert.Equal(24, buffer.BufferSize);
+                Assert.Equal(12, buffer.CreateChannelView(1).BufferSize);
+            }
+        }
+
+        [Fact]
         public void Registry_RefusesAFormatNoReaderSupports()
         {
             string file = Path.Combine(m_folder, "notes.xyz");
