@@ -72,7 +72,11 @@ namespace calnera.MediaHandler
             Handle = NativeMethods.MediaHandlerRegistry_Create(m_folder ?? string.Empty);
             // The no-op callbacks stand in for null ones, so the native side always receives a
             // callable delegate.
-            NativeMethods.Check(NativeMethods.MediaHandlerRegistry_Initialize(Handle, progressCallback ?? DismissProgress, logCallback ?? DismissLog));
+            Callbacks.Progress progress = progressCallback ?? DismissProgress;
+            Callbacks.Log log = logCallback ?? DismissLog;
+            CallbackHolder.ProgressCallback = progress;
+            CallbackHolder.LogCallback = log;
+            NativeMethods.Check(NativeMethods.MediaHandlerRegistry_Initialize(Handle, progress, log));
         }
 
         public nint Handle { get; private set; }
