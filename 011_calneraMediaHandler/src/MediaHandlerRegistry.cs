@@ -766,7 +766,7 @@ namespace calnera.MediaHandler
 
         /// <summary>
         /// Copies references for Regions, dimensionId and timeStamps, so copies share those
-        /// objects; isSparseFile, backgroundColor and IsOnWellPlate are left at their defaults.
+        /// objects; backgroundColor and IsOnWellPlate are left at their defaults.
         /// </summary>
         public ImportScopeInfo CreateCopy()
         {
@@ -794,6 +794,7 @@ namespace calnera.MediaHandler
                 pixelType = pixelType,
                 factory = factory,
                 multiscope = multiscope,
+                isSparseFile = isSparseFile,
                 Regions = Regions,
                 dimensionId = dimensionId,
                 timeStamps = timeStamps
