@@ -126,11 +126,12 @@ namespace calnera.browser.importexport
 
             sisReader.SetReleaseCallback((string filename) =>
             {
-                // This lookup runs outside the lock. First throws if no lock is held for the
+                // This lookup runs under the lock. First throws if no lock is held for the
                 // filename, and with two opens of the same file it picks the earliest one.
-                DocumentLock docLock = m_documentLocks.First(l => l.Document.getFilePath() == filename);
+                DocumentLock docLock;
                 lock (docLocksAccessObj)
                 {
+                    docLock = m_documentLocks.First(l => l.Document.getFilePath() == filename);
                     m_documentLocks.Remove(docLock);
                 }
 
