@@ -51,7 +51,7 @@ namespace calnera.browser.importexport
         }
         
         /// <summary>
-        /// Close errors are swallowed, so the result is always true. The writer reference is kept
+        /// Returns false when closing the writer fails. The writer reference is kept
         /// after closing.
         /// </summary>
         internal bool CloseWriter(IProgressMonitor monitor)
@@ -63,7 +63,7 @@ namespace calnera.browser.importexport
             {
                 m_writer.Close(monitor);
             }
-            catch { }
+            catch { return false; }
 
             return true;
         }
