@@ -202,14 +202,16 @@ namespace importcore.intern
         }
         finally
         {
-          // Errors from closing a writer are swallowed, so one failed close cannot stop the
-          // remaining outputs from closing.
+          // Errors from closing a writer are reported but not rethrown, so one failed close cannot
+          // stop the remaining outputs from closing.
           try
           {
-            runnerOut.Locator.CloseWriter((IProgressMonitor) new SubProgressMonitor(monitor, 1.0, SubProgressMonitorStyles.None));
+            if (!runnerOut.Locator.CloseWriter((IProgressMonitor) new SubProgressMonitor(monitor, 1.0, SubProgressMonitorStyles.None)))
+              HandleError("Unable to write data to " + runnerOut.Locator.ResourcePath, "The output document could not be closed.");
           }
-          catch (Exception)
+          catch (Exception ex)
           {
+            HandleError(ex.Message, ex.StackTrace);
           }
         }
       }
