@@ -316,11 +316,11 @@ namespace importcore.intern
                 throw new Exception("An error occurred, while writing to a SIS file: Pixeltype of document and WriteRegionParams Databuffer are not equal.");
             if (writeParams.dataBuffer.DataPtr == IntPtr.Zero)
                 return false; // Dataptr is zero, so we move on to the next region
-            if (scope.Bounds.SizeC < writeParams.channel)
+            if (scope.Bounds.SizeC <= writeParams.channel)
                 throw new Exception("An error occurred, while writing to a SIS file: Can not write to a channel larger than Stack channel count.");
-            if (scope.GetSizeZ(writeParams.tick) < writeParams.plane)
+            if (scope.GetSizeZ(writeParams.tick) <= writeParams.plane)
                 throw new Exception("An error occurred, while writing to a SIS file: Can not write to a plane larger than Stack plane count.");
-            if (scope.Bounds.SizeT < writeParams.tick)
+            if (scope.Bounds.SizeT <= writeParams.tick)
                 throw new Exception("An error occurred, while writing to a SIS file: Can not write to a frame larger than Stack frame count.");
             if (writeParams.region.Width <= 0)
                 throw new Exception("An error occurred, while writing to a SIS file: Can not write an empty region.");
