@@ -727,7 +727,7 @@ namespace importcore.intern
 			try
 			{
 				Metadata metadata = reader.GetMetadata();
-				ScopeMetadata scopeMetadata = reader.GetScopeMetadata(mapping.Output.Scope);
+				ScopeMetadata scopeMetadata = reader.GetScopeMetadata(mapping.Input.Scope);
 				Metadata metadata2 = metadata;
 				MetadataField[] fields = metadata.Fields;
 				MetadataField[] fields2 = scopeMetadata.Fields;
