@@ -214,7 +214,8 @@ namespace importcore.xml
             while ( xmlReader.ReadToNextSibling("Operator") )
             {
                 IOperator newOp = LoadOperator(xmlReader);
-                pixelMapping.Operators.Add(newOp);
+                if ( newOp != null )
+                    pixelMapping.Operators.Add(newOp);
             };
         }
 
