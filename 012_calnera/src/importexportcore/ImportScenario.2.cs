@@ -99,8 +99,8 @@ namespace importexportcore
         /// <summary>
         /// Mirrors Run, but starts a new scope from a cleared scope list, taking index, identifier
         /// and name from the target scope info. The outputs are cleared afterwards so the preview
-        /// leaves nothing in the definition. FindScope must return a scope for the default index
-        /// here, or line 246 throws.
+        /// leaves nothing in the definition. When FindScope returns no scope for the default index,
+        /// the default index is used as in Run.
         /// </summary>
         public override ImportScopeInfo DryRun(importexportcore.util.ImportProblem importProblem)
         {
@@ -125,9 +125,17 @@ namespace importexportcore
 
                 scope = new IEDScope(importProblem.ImportDefinition);
                 scope.CopyAttributes(importInfo);
-                scope.IEDIndex = targetScopeInfo.Index;
-                scope.Identifier = targetScopeInfo.Identifier;
-                scope.Name = targetScopeInfo.Name;
+                if (targetScopeInfo != null)
+                {
+                    scope.IEDIndex = targetScopeInfo.Index;
+                    scope.Identifier = targetScopeInfo.Identifier;
+                    scope.Name = targetScopeInfo.Name;
+                }
+                else
+                {
+                    scope.IEDIndex = importProblem.TargetFile.DefaultTargetScope;
+                    scope.Identifier = importProblem.TargetFile.DefaultTargetScope.ToString();
+                }
                 importexportcore.util.SingleFileImport.SetOutputScopeName(scope, importInfo, new HashSet<string>());
 
                 oil.AllScopes.Add(scope);
