@@ -81,7 +81,7 @@ namespace importexportcore.util
                 if (file == null)
                     continue;
 
-                if (monitor.IsCanceled)
+                if (rootMonitor.IsCanceled)
                     break;
 
                 try
@@ -277,7 +277,7 @@ namespace importexportcore.util
                 }
                 else
                 {
-                    if (string.Compare(str1, str2) < 0)
+                    if (str1 == null || LogicalStringCompare.Instance.Compare(str1, str2) < 0)
                         ptr1++; // Move ptr1 forward
                     else
                         ptr2++; // Move ptr2 forward
