@@ -70,8 +70,8 @@ namespace importexportcore.util
         }
 
         /// <summary>
-        /// Predicts the target shape without building mappings: planes is the sum of frames times
-        /// planes over all inputs, with one frame. x, y, width and height are each the separate
+        /// Predicts the target shape without building mappings: planes is the sum of planes over
+        /// all inputs, frames the maximum of input frames. x, y, width and height are each the separate
         /// maximum, not a bounding box.
         /// </summary>
         public static ImportScopeInfo importAsFileToPlaneStackDryRun(ImportProblem importProblem)
@@ -87,13 +87,8 @@ namespace importexportcore.util
                 result.width = Math.Max(result.width, info.width);
                 result.height = Math.Max(result.height, info.height);
                 result.channels = Math.Max(result.channels, info.channels);
-                for (int t = 0; t < info.frames; ++t)
-                {
-                    for (int p = 0; p < info.planes; ++p)
-                    {
-                        result.planes++;
-                    }
-                }
+                result.frames = Math.Max(result.frames, info.frames);
+                result.planes += info.planes;
             }
             return result;
         }
