@@ -409,7 +409,7 @@ namespace importexportcore.util
                     targetZ = z % targetPlaneCount;
                     // Planes are grouped into slices of tileCountX * targetPlaneCount, and the
                     // slice number sets the tile column. For z = 0 this gives slice 0.
-                    int sliceNumber = (int)Math.Ceiling(((double)z) / ((double)(tileCountX * targetPlaneCount)));
+                    int sliceNumber = (int)Math.Floor(((double)z) / ((double)(tileCountX * targetPlaneCount)));
                     x = sliceNumber * tileWidth;
                     // Columns run like a serpentine. Even slices fill tile rows top to bottom and
                     // odd slices fill them bottom to top. For example, with tileCountY = 3 and
