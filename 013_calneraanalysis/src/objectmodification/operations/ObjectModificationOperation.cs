@@ -159,9 +159,9 @@ public abstract class ObjectModificationOperation<ModifierType> : ObjectSourceOp
 
         try
         {
-            // One processor is left for the loader task. On a single-core machine this is 0,
-            // numberOfThreads becomes 0 and the division below throws.
-            int processors = Memory.AvailableProcessors() - 1; 
+            // One processor is left for the loader task, but at least one is kept for the
+            // modifier so the division below stays valid on a single-core machine.
+            int processors = Math.Max(1, Memory.AvailableProcessors() - 1); 
             
             int numberOfThreads = Math.Min(processors, Modifier.AllowedNumberOfThreads);
             // Per-thread share of processors, for example 7 processors with 2 allowed threads
@@ -190,7 +190,15 @@ public abstract class ObjectModificationOperation<ModifierType> : ObjectSourceOp
                     for (var c = 0; c < synthTasks.Length; c++)
                     {
                         synthTasks[c] = Task.Factory.StartNew(()=> {
-                            ModifySegments(outputCollection, parallelMonitor);
+                            try
+                            {
+                                ModifySegments(outputCollection, parallelMonitor);
+                            }
+                            catch
+                            {
+                                outputCollection.CompleteAdding();
+                                throw;
+                            }
                         });
                     }
                 

@@ -673,7 +673,7 @@ namespace calnera.analysis.operations.cellpose
         private static DenseTensor<float> CombineTransposedOutputs(DenseTensor<float> outputXY, DenseTensor<float> outputZX, DenseTensor<float> outputYZ)
         {
             DenseTensor<float> output = new DenseTensor<float>(new[] { 4, outputXY.Dimensions[1], outputXY.Dimensions[2], outputXY.Dimensions[3] });
-            var parallelOptions = new ParallelOptions() { MaxDegreeOfParallelism = Environment.ProcessorCount - 1 };
+            var parallelOptions = new ParallelOptions() { MaxDegreeOfParallelism = Math.Max(1, Environment.ProcessorCount - 1) };
             Parallel.For(0, output.Dimensions[1], parallelOptions, z =>
             {
                 Span<float> xySpan = outputXY.Buffer.Slice(z * outputXY.Strides[1]).Span;
