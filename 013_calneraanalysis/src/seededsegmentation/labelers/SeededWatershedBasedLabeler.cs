@@ -53,8 +53,8 @@ namespace calnera.analysis.seededsegmentation.labelers
             get => (m_settings as SeededWatershedBasedSegmentationSettings).MaskSeeds;
             set
             {
-                // PrepareRegionGrowing turns this off after its threshold pass, so the flag does
-                // not stay set once growing has run.
+                // PrepareRegionGrowing turns this off after its threshold pass for the growing
+                // run; the region growing sets it back once that run is over.
                 if (MaskSeeds != value)
                 {
                     (m_settings as SeededWatershedBasedSegmentationSettings).MaskSeeds = value;

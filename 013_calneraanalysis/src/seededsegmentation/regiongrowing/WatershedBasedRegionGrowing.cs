@@ -120,9 +120,12 @@ namespace calnera.analysis.seededsegmentation.regiongrowing
                         new ChannelIdentifierWithComponent(
                             input.InputVoxelStorage.Extent.Channels.First(ch => ch.Id == chId.Id), chId.Component)).ToArray();
 
+            var watershedLabeler = Labeler as SeededWatershedBasedLabeler;
+            var maskSeeds = watershedLabeler.MaskSeeds;
             OperationResult res = PrepareRegionGrowing(input, seedingResult, new SubProgressMonitor(monitor, 1.0));
             if (!res.IsOk)
             {
+                watershedLabeler.MaskSeeds = maskSeeds;
                 return res;
             }
  
@@ -154,6 +157,7 @@ namespace calnera.analysis.seededsegmentation.regiongrowing
             }
             //release Seeds:
             Labeler.Seeds = null;
+            watershedLabeler.MaskSeeds = maskSeeds;
             
             return res;
         }
