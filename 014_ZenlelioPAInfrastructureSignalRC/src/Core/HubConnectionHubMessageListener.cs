@@ -21,14 +21,22 @@ namespace Zenlelio.PA.Infrastructure.SignalR.Client.Core
         }
 
         /// <summary>
-        /// Async void: a deserialization failure is not caught here and is not delivered to
+        /// A payload that cannot be decoded is skipped and is not delivered to
         /// subscribers as OnError.
         /// </summary>
-        private async void WhenContentReceived(string content)
+        private void WhenContentReceived(string content)
         {
-            // Decoding runs on the thread pool, so results may be published in a different order
-            // than payloads arrived.
-            HubMessage message = await Task.Run(() => JsonConvert.DeserializeObject<HubMessage>(content));
+            // Decoding runs on the receiving thread, so results are published in the order
+            // payloads arrived.
+            HubMessage message;
+            try
+            {
+                message = JsonConvert.DeserializeObject<HubMessage>(content);
+            }
+            catch (JsonException)
+            {
+                return;
+            }
             _whenReceived.OnNext(message);
         }
 
