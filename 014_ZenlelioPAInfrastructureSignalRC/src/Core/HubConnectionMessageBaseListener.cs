@@ -22,18 +22,29 @@ namespace Zenlelio.PA.Infrastructure.SignalR.Client.Core
             _hubMessageListener.WhenReceived.Subscribe(WhenMessageReceived);
         }
 
-        private async void WhenMessageReceived(HubMessage obj)
+        private void WhenMessageReceived(HubMessage obj)
         {
-            // Messages with zero or several arguments are dropped silently; a null argument array
-            // throws inside this async void handler.
-            if (obj.Arguments.Length == 1)
+            // Messages with zero or several arguments, or none at all, are dropped silently.
+            if (obj?.Arguments?.Length == 1)
             {
                 object arg = obj.Arguments[0];
 
                 // The argument is turned back into text with ToString, then parsed again as
                 // MessageBase.
-                MessageBase message =
-                    await Task.Run(() => JsonConvert.DeserializeObject<MessageBase>(arg.ToString()));
+                if (arg == null)
+                {
+                    return;
+                }
+
+                MessageBase message;
+                try
+                {
+                    message = JsonConvert.DeserializeObject<MessageBase>(arg.ToString());
+                }
+                catch (JsonException)
+                {
+                    return;
+                }
                 _whenReceived.OnNext(message);
             }
         }
