@@ -69,6 +69,7 @@ namespace Zenlelio.PA.Infrastructure.SignalR.Client.Core
 
             // Set even when disposing is false, so a later Dispose(true) does nothing.
             _disposed = true;
+            base.Dispose(disposing);
         }
     }
 }
