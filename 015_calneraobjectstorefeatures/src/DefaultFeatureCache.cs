@@ -138,11 +138,14 @@ public class DefaultFeatureCache : IFeatureCache
     }
 
     /// <summary>
-    /// This runs outside the lock, unlike the other accesses to m_featureIds.
+    /// This takes the same lock as the other accesses to m_featureIds.
     /// </summary>
     public virtual void FeatureStoreClosing(IFeatureStore featureStore)
     {
-        m_featureIds.Remove(featureStore);
+        lock (m_calculationList)
+        {
+            m_featureIds.Remove(featureStore);
+        }
     }
 
     public virtual void Stop()
