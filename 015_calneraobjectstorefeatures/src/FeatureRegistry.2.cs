@@ -26,6 +26,7 @@ namespace calnera.objectstore.features
     /// </summary>
     private static readonly object m_syncRoot = new object();
     private static FeatureRegistry m_instance = null;
+    private static FeatureRegistry m_starting = null;
     /// <summary>
     /// Held only until the first Instance access runs it, then cleared so it cannot run twice.
     /// </summary>
@@ -84,6 +85,12 @@ namespace calnera.objectstore.features
         {
           lock (m_syncRoot)
           {
+            // Start may ask for the instance on this thread; it gets the one being built.
+            if (m_starting is not null)
+            {
+              return m_starting;
+            }
+
             if (m_instance is null)
             {
               var builder = new FeatureRegistryBuilder();
@@ -97,8 +104,17 @@ namespace calnera.objectstore.features
               // Cleared before Start so a later UseConfiguration after Stop is accepted.
               m_configure = null;
 
-              m_instance = new FeatureRegistry();
-              m_instance.Start(builder);
+              var instance = new FeatureRegistry();
+              m_starting = instance;
+              try
+              {
+                instance.Start(builder);
+              }
+              finally
+              {
+                m_starting = null;
+              }
+              m_instance = instance;
             }
           }
         }

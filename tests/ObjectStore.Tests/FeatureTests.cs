@@ -26,6 +26,18 @@ namespace ObjectStore.Tests
         public IFeatureStoreFactory GetFeatureStoreFactory(IDocument document, bool useAnalysis) => null;
     }
 
+    /// <summary>A stored compute feature, rebuilt while the registry starts.</summary>
+    internal class StoredComputeFeature : ICustomFeatureStorage
+    {
+        public System.Collections.Generic.IEnumerable<CustomFeatureDefinition> GetCustomFeatures() => new[]
+        {
+            new CustomFeatureDefinition { FactoryId = calnera.objectstore.features.impl.ComputeFeatureDescriptorFactory.ID, FeatureId = "stored.compute", Name = "Ratio",
+                Parameter = "{\"FeatureA\":\"id\",\"ValueA\":0,\"FeatureB\":\"id\",\"ValueB\":0}", Version = "3.1" }
+        };
+
+        public void SetCustomFeatures(System.Collections.Generic.IEnumerable<CustomFeatureDefinition> customFeatures) { }
+    }
+
     public class FeatureTests : IDisposable
     {
         private static readonly object s_sync = new object();
@@ -49,6 +61,18 @@ namespace ObjectStore.Tests
         {
             if (File.Exists(m_file))
                 File.Delete(m_file);
+        }
+
+        [Fact]
+        public void RegistryStartsWithAStoredFeatureWhoseFactoryAsksForTheRegistry()
+        {
+            lock (s_sync)
+            {
+                FeatureRegistry.Stop();
+                FeatureRegistry.UseConfiguration(builder => builder.UseStorageProvider(new TestDocumentStorage()).UseCustomFeatureStorage(new StoredComputeFeature()));
+                Assert.NotNull(FeatureRegistry.Instance.GetFeatureDescriptor(IdFeatureDescriptor.ID));
+            }
+            Registry();
         }
 
         [Fact]
