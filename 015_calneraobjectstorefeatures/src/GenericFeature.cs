@@ -157,7 +157,7 @@ namespace calnera.objectstore.features
     }
 
     /// <summary>
-    /// A null value stored for Boolean becomes true because null != 0 holds; Int32 accepts only
+    /// A null value stored for Boolean stays null; Int32 accepts only
     /// values in int range.
     /// </summary>
     public void SetValue(int index, long? value)
@@ -174,7 +174,7 @@ namespace calnera.objectstore.features
           return;
 
         case ValueDataType.Boolean:
-          m_values[index] = value != 0;
+          m_values[index] = value.HasValue ? (object)(value.Value != 0) : null;
           return;
 
         case ValueDataType.Int32:

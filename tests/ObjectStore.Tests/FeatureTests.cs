@@ -76,6 +76,14 @@ namespace ObjectStore.Tests
         }
 
         [Fact]
+        public void UnsetBooleanValueStaysUnsetWhenStoredAndRead()
+        {
+            var types = new[] { ValueDataType.Boolean };
+            var stored = GenericFeature.FromBytes(types, new GenericFeature(types).ToBytes());
+            Assert.Null(stored.TryGetBool(0));
+        }
+
+        [Fact]
         public void BuiltInFeaturesOfStoredObjectsAreComputedThroughTheRegistry()
         {
             var registry = Registry();
