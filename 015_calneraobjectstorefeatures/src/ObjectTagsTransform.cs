@@ -19,6 +19,7 @@ public class ObjectTagsTransform : IObjectTransform
 	public string[] TagsToRemove;
 
     private ObjectTag[] m_tagsToAdd;
+    private object m_tagsToAddScopeID;
 
 	void IObjectTransform.Apply(ObjectStoreUpdater objectStoreUpdater, StorageObject storageObject)
 	{
@@ -28,11 +29,12 @@ public class ObjectTagsTransform : IObjectTransform
 		}
 		if (TagsToAdd != null && TagsToAdd.Length > 0)
 		{
-            if (m_tagsToAdd == null)
+            if (m_tagsToAdd == null || !Equals(m_tagsToAddScopeID, storageObject.ScopeID))
             {
-                // Tags are resolved once, in the scope of the first object applied, and reused for
-                // every later object.
+                // Tags are resolved in the scope of the object applied, and reused for later
+                // objects in the same scope.
                 m_tagsToAdd = TagsToAdd.Select(tag => ObjectStoreCommandsExtensions.FindCreateTag(objectStoreUpdater.Commands, tag, storageObject.ScopeID)).ToArray();
+                m_tagsToAddScopeID = storageObject.ScopeID;
             }
     		AddTags(storageObject, m_tagsToAdd);
 		}

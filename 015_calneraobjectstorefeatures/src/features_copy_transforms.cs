@@ -15,6 +15,7 @@ public class ObjectTranslationWithTagTransform : IObjectTransform
     public ObjectTranslation? Translation;
     public string? Tag;
     private ObjectTag? m_copyTag;
+    private ScopeID m_copyTagScopeID;
 
     void IObjectTransform.Apply(ObjectStoreUpdater objectStoreUpdater, StorageObject storageObject)
     {
@@ -22,9 +23,13 @@ public class ObjectTranslationWithTagTransform : IObjectTransform
         
         if (!string.IsNullOrEmpty(Tag))
         {
-            // Looked up or created once, at the scope of the first object, then reused for all
-            // later objects.
-            m_copyTag ??= objectStoreUpdater.Commands.FindCreateTag(Tag, storageObject.ScopeID);
+            // Looked up or created in the scope of the object, then reused for later objects in
+            // the same scope.
+            if (m_copyTag == null || m_copyTagScopeID != storageObject.ScopeID)
+            {
+                m_copyTag = objectStoreUpdater.Commands.FindCreateTag(Tag, storageObject.ScopeID);
+                m_copyTagScopeID = storageObject.ScopeID;
+            }
             ObjectTagsTransform.AddTag(storageObject, m_copyTag);
         }
     }
