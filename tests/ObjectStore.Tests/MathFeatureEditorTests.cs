@@ -27,6 +27,18 @@ namespace ObjectStore.Tests
         }
 
         [Fact]
+        public void TruncateTakesOneNumberAndInGivesACondition()
+        {
+            var model = new MathFeatureEditorDialogModel();
+
+            model.Formula = "Truncate(A / 2)";
+            Assert.False(model.HasFormulaError);
+
+            model.Formula = "if(in(A, 1, 2), 1, 0)";
+            Assert.False(model.HasFormulaError);
+        }
+
+        [Fact]
         public void UnknownFunctionIsNamedAndUnparsableTextIsInvalid()
         {
             var model = new MathFeatureEditorDialogModel();

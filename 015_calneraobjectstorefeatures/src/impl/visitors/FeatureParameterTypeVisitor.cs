@@ -241,6 +241,7 @@ public sealed class FeatureParameterTypeVisitor : ILogicalExpressionVisitor<Para
             case "Acosh":
             case "Radians":
             case "Degrees":
+            case "Truncate":
                 if (function.Parameters.Count != 1)
                 {
                     throw new NCalcEvaluationException($"Function {function.Identifier.Name} requires one parameter.");
@@ -265,7 +266,6 @@ public sealed class FeatureParameterTypeVisitor : ILogicalExpressionVisitor<Para
             case "Round":
             case "Atan2":
             case "IEEERemainder":
-            case "Truncate":
                 if (function.Parameters.Count != 2)
                 {
                     throw new NCalcEvaluationException($"Function {function.Identifier.Name} requires two parameters.");
@@ -355,9 +355,16 @@ public sealed class FeatureParameterTypeVisitor : ILogicalExpressionVisitor<Para
                 break;
 
             case "in":
-                // The whole list is checked against the current expected type, so all parameters
-                // of in must share it.
+                // The function returns a boolean and the whole list is checked as numeric, so all
+                // parameters of in must be numbers.
+                if (expected != ParameterType.Boolean)
+                {
+                    throw new NCalcEvaluationException($"Function {function.Identifier.Name} returns a boolean value.");
+                }
+
+                typeStack.Push(ParameterType.Numeric);
                 function.Parameters.Accept((ILogicalExpressionVisitor<ParameterType>)this);
+                typeStack.Pop();
                 break;
 
             case "Parent":
@@ -389,11 +396,14 @@ public sealed class FeatureParameterTypeVisitor : ILogicalExpressionVisitor<Para
                     }
 
                     typeStack.Pop();
+                    typeStack.Push(ParameterType.Numeric);
 
                     if (!recheck && function.Parameters[1].Accept((ILogicalExpressionVisitor<ParameterType>)this) != ParameterType.Numeric)
                     {
                         throw new NCalcEvaluationException($"Function {function.Identifier.Name} requires second a string or numeric parameter.");
                     }
+
+                    typeStack.Pop();
                 }
                 else if (function.Parameters.Count == 3)
                 {
@@ -405,11 +415,14 @@ public sealed class FeatureParameterTypeVisitor : ILogicalExpressionVisitor<Para
                     }
 
                     typeStack.Pop();
+                    typeStack.Push(ParameterType.Numeric);
 
                     if (function.Parameters[2].Accept((ILogicalExpressionVisitor<ParameterType>)this) != ParameterType.Numeric)
                     {
                         throw new NCalcEvaluationException($"Function {function.Identifier.Name} requires third a numeric parameter.");
                     }
+
+                    typeStack.Pop();
                 }
                 else if (function.Parameters.Count != 1)
                 {
