@@ -186,6 +186,7 @@ namespace calnera.eve.meshing
         {
             HasSolution = false;
             data.Clear();
+            count = 0;
         }
 
         public Data GetData()
