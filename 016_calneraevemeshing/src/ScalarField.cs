@@ -156,15 +156,15 @@ namespace calnera.eve.meshing
 
         public Vector3 Gradient(Vector3 p) => Gradient(p.X, p.Y, p.Z);
         /// <summary>
-        /// Per-axis central difference of Sample, then scaled component-wise by Spacing.
+        /// Per-axis central difference of Sample, then divided component-wise by Spacing.
         /// </summary>
         public Vector3 Gradient(float x, float y, float z)
         {
             float u = 1.0f;
             return new Vector3(
-                (Sample(x + GradientEpsilon, y, z) - Sample(x - GradientEpsilon, y, z)) * u,
-                (Sample(x, y + GradientEpsilon, z) - Sample(x, y - GradientEpsilon, z)) * u,
-                (Sample(x, y, z + GradientEpsilon) - Sample(x, y, z - GradientEpsilon)) * u) * Spacing;
+                (Sample(x + GradientEpsilon, y, z) - Sample(x - GradientEpsilon, y, z)) * u / Spacing.X,
+                (Sample(x, y + GradientEpsilon, z) - Sample(x, y - GradientEpsilon, z)) * u / Spacing.Y,
+                (Sample(x, y, z + GradientEpsilon) - Sample(x, y, z - GradientEpsilon)) * u / Spacing.Z);
         }
 
         public Vector3 Normal(Vector3 p) => Normal(p.X, p.Y, p.Z);
