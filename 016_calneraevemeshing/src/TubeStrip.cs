@@ -36,12 +36,12 @@ public static class TubeStrip
 
       direction = DirectionAtPoint(points, p);
       normal = FindNormal(points, p, zeroVector);
+      // The previous ring's normal is carried forward so the rings do not twist along the path.
+      zeroVector = normal;
       // Dividing by the scale before normalizing keeps the normal perpendicular to the surface
       // once radiusScale stretches the ring.
       normal /= radiusScale;
       normal.Normalize();
-      // The previous ring's normal is carried forward so the rings do not twist along the path.
-      zeroVector = normal;
 
       foreach (var vertex in VerticesForPosition(points[p], direction, normal, radiusScale, segments))
       {
@@ -80,7 +80,7 @@ public static class TubeStrip
     for (int i = 1; i < points.Count - 1; i++)
     {
       formerDir = lastDir;
-      lastDir = (Vector3)(points[i] - points[i - 1]);
+      lastDir = (Vector3)(points[i + 1] - points[i]);
       lastDir.Normalize();
 
       // Only bends of 90 degrees or more are rounded. The two points at radius W before and after
