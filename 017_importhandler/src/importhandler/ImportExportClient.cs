@@ -41,8 +41,8 @@ namespace importhandler
             //start with import definition file
             ImportProblem importResult = new ImportProblem();
             ImportProblemAnalyzer analyzer = new ImportProblemAnalyzer(calnera.browser.importexport.ImportExportCore.MediaHandlerRegistry);
-            // Analysis fills ImportInfoList; the code below reads element zero without checking,
-            // so a file that produces no entry fails there.
+            // Analysis fills ImportInfoList; the code below returns when the file produces no
+            // entry.
             analyzer.Analyze(importResult, strings, new NullProgressMonitor());
 
             importResult.TargetFile.Filename = targetFileName;
@@ -56,6 +56,9 @@ namespace importhandler
             OutputImageLocator outputImageLocator = SingleFileImport.CreateOutputImageLocator(importResult);
             importDef.Outputs.Add(outputImageLocator);
             MultiFileImport.initDefaultTargetScope(importResult);
+
+            if (importResult.ImportInfoList.Count == 0)
+                return;
 
             ImportScopeInfo importObj = importResult.ImportInfoList[0];
             Point translation = importResult.TargetFile.Translation;
@@ -192,9 +195,9 @@ namespace importhandler
             saveDialog.FileName = suggestedFilename;
             saveDialog.DefaultExt = ".sis";
             saveDialog.Filter = TeltaTec.Resources.Strings.sis_fileformat_filter + "|" + TeltaTec.Resources.Strings.all_fileformat_filter;
-            // The dialog result is not checked; on cancel FileName keeps the suggested name, so
-            // the import still runs with that target.
-            saveDialog.ShowDialog();
+            // Cancelling the save dialog ends here without importing.
+            if (saveDialog.ShowDialog() != DialogResult.OK)
+                return;
             string targetFileName = saveDialog.FileName;
 
             info.TargetFile = new TargetFileInfo();
