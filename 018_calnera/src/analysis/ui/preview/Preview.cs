@@ -1179,7 +1179,7 @@ namespace calnera.analysis.ui.preview
                     // viewer changes.
                     if (!m_layer3DInitialized)
                     {
-                        m_layer3D = PreviewAdapter.GetTemporaryObjectLayer() as ITemporaryObjectLayer3d;
+                        m_layer3D = PreviewAdapter?.GetTemporaryObjectLayer() as ITemporaryObjectLayer3d;
                         if (m_layer3D != null)
                         {
                             // Restores the box from the previous viewer context, so switching
@@ -1485,7 +1485,7 @@ namespace calnera.analysis.ui.preview
 
                         // Only this exact combination of state and result is treated as a usable
                         // preview; anything else leaves the display as it was.
-                        if (job.State == JobState.Canceled && job.Result == JobResult.Completed)
+                        if (job.State != JobState.Canceled && job.Result == JobResult.Completed)
                         {
                             PreviewData = prev.PreviewFigure.Data;
 
@@ -1500,7 +1500,7 @@ namespace calnera.analysis.ui.preview
 
                             if (layer != null)
                             {
-                                if (job.State == JobState.Canceled && job.Result == JobResult.Completed && prev == PreviewJob)
+                                if (job.State != JobState.Canceled && job.Result == JobResult.Completed && prev == PreviewJob)
                                 {
                                     // int.MaxValue in both coordinates is used when there was no
                                     // figure before; otherwise the mouse position carries over so
