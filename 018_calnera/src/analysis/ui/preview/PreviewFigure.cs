@@ -109,6 +109,7 @@ namespace calnera.analysis.ui.preview
 
         public void RefreshPreview()
         {
+            m_image?.Dispose();
             m_image = null;
             Invalidate();
             update();
@@ -262,8 +263,12 @@ namespace calnera.analysis.ui.preview
             // reused by later paints.
             if (m_image == null)
             {
-                m_image = ExtractImage();
-                m_image = UpscaleImage(m_image, m_figureBounds);
+                var extracted = ExtractImage();
+                m_image = UpscaleImage(extracted, m_figureBounds);
+                if (!ReferenceEquals(extracted, m_image))
+                {
+                    extracted?.Dispose();
+                }
             }
 
             if (m_image != null)
