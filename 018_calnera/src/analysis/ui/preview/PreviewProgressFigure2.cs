@@ -68,7 +68,7 @@ namespace calnera.analysis.ui.preview
 
         protected override void paintFigure(Graphics graphics, Rectangle clipRectangle)
         {
-            var text = Text;
+            var text = Text ?? string.Empty;
             var percentageComplete = m_percentageComplete;
 
             using (var backgroundBrush = new SolidBrush(BackgroundColor))
