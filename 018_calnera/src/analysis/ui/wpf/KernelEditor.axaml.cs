@@ -56,6 +56,17 @@ namespace calnera.analysis.ui.wpf
             }
         }
 
+        /// <summary>
+        /// Micrometres to pixels with Rounding; a length stored from a whole pixel count reads back
+        /// as that count, even when the division lands just above or below it.
+        /// </summary>
+        protected int ToPixels(double microMeters)
+        {
+            double pixels = microMeters / PixelSize;
+            double nearest = Math.Round(pixels);
+            return (int)(nearest * PixelSize == microMeters ? nearest : Rounding(pixels));
+        }
+
         public Func<double, double> Rounding
         {
             get { return m_rounding; }
@@ -195,6 +206,7 @@ namespace calnera.analysis.ui.wpf
             OnPropertyChanged(nameof(ValueAsString));
             OnPropertyChanged(nameof(MinimumAsString));
             OnPropertyChanged(nameof(MaximumAsString));
+            OnPropertyChanged(nameof(AccessibleMaximumAsString));
         }
 
         public string MinimumAsString
@@ -268,7 +280,7 @@ namespace calnera.analysis.ui.wpf
             // The value is stored in micrometres and turned into pixels on each read. Rounding
             // defaults to Math.Ceiling, so 2.1 px reads as 3. A PixelSize of 0 gives infinity or
             // NaN before the int cast.
-            get { return (int)Rounding(KernelSizeInMicroMeters / PixelSize); }
+            get { return ToPixels(KernelSizeInMicroMeters); }
             // Setting by pixels stores value * PixelSize. If PixelSize changes later, the stored
             // micrometres stay fixed and the pixel count changes.
             set { KernelSizeInMicroMeters = value * PixelSize; }
@@ -370,7 +382,7 @@ namespace calnera.analysis.ui.wpf
 
         public int LowerKernelSize
         {
-            get { return (int)Rounding(LowerKernelSizeInMicroMeters / PixelSize); }
+            get { return ToPixels(LowerKernelSizeInMicroMeters); }
             set { LowerKernelSizeInMicroMeters = value * PixelSize; }
         }
 
@@ -392,7 +404,7 @@ namespace calnera.analysis.ui.wpf
 
         public int UpperKernelSize
         {
-            get { return (int)Rounding(UpperKernelSizeInMicroMeters / PixelSize); }
+            get { return ToPixels(UpperKernelSizeInMicroMeters); }
             set { UpperKernelSizeInMicroMeters = value * PixelSize; }
         }
 
