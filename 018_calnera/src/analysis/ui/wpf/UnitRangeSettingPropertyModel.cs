@@ -70,6 +70,7 @@ namespace calnera.analysis.ui.wpf
                 OnPropertyChanged(nameof(SelectedDimensionality));
 
                 SelectedUnitIndex = selectedUnitIndex;
+                OnPropertyChanged(nameof(SelectedUnitIndex));
 
                 OnUnitSettingBasedPropertiesChanged();
             }

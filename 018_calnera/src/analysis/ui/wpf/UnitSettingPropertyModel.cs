@@ -71,6 +71,7 @@ namespace calnera.analysis.ui.wpf
                 OnPropertyChanged(nameof(UnitItems));
 
                 SelectedUnitIndex = selectedUnitIndex;
+                OnPropertyChanged(nameof(SelectedUnitIndex));
 
                 OnUnitSettingBasedPropertiesChanged();
             }
