@@ -144,7 +144,9 @@ namespace calnera.analysis.ui.wpf.adapters
     {
       if (e.PropertyName == nameof(OptionsPropertyModel<IPixelTypeComponent>.SelectedTypedOption))
       {
-        UpdateModel(double.NaN, double.NaN);
+        var component = m_componentModel.SelectedTypedOption?.Value;
+        var isFixedRange = component != null && (component.IsIntensity || component.IsHue || component.IsSaturation);
+        UpdateModel(isFixedRange ? double.NegativeInfinity : double.NaN, isFixedRange ? double.PositiveInfinity : double.NaN);
       }
     }
 
@@ -194,16 +196,10 @@ namespace calnera.analysis.ui.wpf.adapters
 
       if (isHue)
       {
-        visibleMinimum = 0;
-        visibleMaximum = 360;
-
         max = 360;
       }
       else if (isSaturation)
       {
-        visibleMinimum = 0;
-        visibleMaximum = 1;
-
         max = 1;
 
         isG3 = true;
@@ -231,9 +227,9 @@ namespace calnera.analysis.ui.wpf.adapters
       m_viewModel.Maximum = max;
       m_viewModel.UseG3Formatting = isG3;
 
-      // Runs on a pixel-type change or whenever the intensity component is selected, and resets
-      // the visible range to the type's limits. With no limits (Float) that reset is 0..1.
-      if (m_lastPixelType != pixelType || isIntensity)
+      // Runs on a pixel-type change and resets the visible range to the type's limits. With no
+      // limits (Float) that reset is 0..1.
+      if (m_lastPixelType != pixelType)
       {
         visibleMinimum = min ?? 0;
         visibleMaximum = max ?? 1;
