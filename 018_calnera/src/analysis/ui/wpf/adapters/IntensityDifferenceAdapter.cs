@@ -330,12 +330,12 @@ namespace calnera.analysis.ui.wpf.adapters
 
             #region Data range
 
-            rangeAvailable = m_context.GetDataRange(m_channelAdapter.SelectedInputs, out minimum, out maximum);
+            bool dataRangeAvailable = m_context.GetDataRange(m_channelAdapter.SelectedInputs, out double dataMinimum, out double dataMaximum);
 
-            yield return NamedCommands.Create(rangeAvailable ? "Data range" : "Data range (calculating)", () => {
-                UpdateModel(minimum, maximum);
+            yield return NamedCommands.Create(dataRangeAvailable ? "Data range" : "Data range (calculating)", () => {
+                UpdateModel(dataMinimum, dataMaximum);
 
-            }, () => rangeAvailable);
+            }, () => dataRangeAvailable);
 
             #endregion
 
