@@ -36,7 +36,7 @@ namespace calnera.analysis.ui.wpf.collections
 			base.OnCollectionChanged(e);
 
 			// Items added or replaced are subscribed and removed ones unsubscribed. A Reset has no
-			// OldItems, so after Clear the old items stay subscribed.
+			// OldItems, so items removed by Clear are unsubscribed in ClearItems.
 			if (e.NewItems != null)
 			{
 				foreach (T item in e.NewItems)
@@ -52,6 +52,17 @@ namespace calnera.analysis.ui.wpf.collections
 					UnsubscribeFromItemPropertyChanged(item);
 				}
 			}
+		}
+
+		protected override void ClearItems()
+		{
+			CheckReentrancy();
+			foreach (T item in Items)
+			{
+				UnsubscribeFromItemPropertyChanged(item);
+			}
+
+			base.ClearItems();
 		}
 
 		#endregion
