@@ -118,7 +118,7 @@ namespace calnera.analysis.ui.wpf.tools
             // gently remove old handler
             OnDeactivating();
 
-            if (m_viewerAdapter.Is2D)
+            if (m_viewerAdapter != null && m_viewerAdapter.Is2D)
             {
                 Control mc = MouseControl;
                 if (mc != null)
@@ -163,8 +163,8 @@ namespace calnera.analysis.ui.wpf.tools
 
         protected virtual void OnDeactivating()
         {
-            // Reads the adapter directly, so this requires the adapter to be non-null when called.
-            if (m_viewerAdapter.Is2D)
+            // Tolerates a missing adapter or context, so it is safe to call more than once.
+            if (m_viewerAdapter != null && m_viewerAdapter.Is2D)
             {
                 Control mc = MouseControl;
                 if (mc != null)
@@ -186,7 +186,7 @@ namespace calnera.analysis.ui.wpf.tools
                 m_toolAdapter3d = null;
             }
 
-            if (m_toolInstance != null)
+            if (m_toolInstance != null && m_viewerContext != null)
             {
                 IToolAware toolAware = m_viewerContext.getStackViewModel() as IToolAware;
                 if (toolAware != null)
