@@ -270,12 +270,12 @@ namespace calnera.analysis.ui.wpf.tools {
         }
 
         /// <summary>
-        /// Area of a polygon given in image coordinates. The count must exceed three, so a triangle
-        /// yields 0. In 3D the points are projected onto the polygon's own plane before
+        /// Area of a polygon given in image coordinates. The count must be at least three, so a
+        /// triangle is measured. In 3D the points are projected onto the polygon's own plane before
         /// rasterizing.
         /// </summary>
         public static double CalculateAreaInSquareMicroMeters(IPreviewAdapter viewerAdapter, IList<ImageDataCoordinates> positions) {
-            if (positions.Count <= 3) {
+            if (positions.Count < 3) {
                 return 0.0;
             }
             List<Point2D> points = null;
@@ -285,7 +285,7 @@ namespace calnera.analysis.ui.wpf.tools {
                 // Consecutive duplicates are removed first, because a zero-length edge has no unit
                 // direction and would spoil the normal sum.
                 positions = Trim(positions);
-                if (positions.Count <= 3) {
+                if (positions.Count < 3) {
                     return 0.0;
                 }
                 Vector3D normal = Vector3D.Zero;
