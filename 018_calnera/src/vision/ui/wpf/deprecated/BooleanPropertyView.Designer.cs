@@ -54,8 +54,8 @@ partial class BooleanPropertyView
         // 
         // m_layoutPanel
         // 
-        m_layoutPanel.Controls.Add(m_lockButton, 0, 0);
-        m_layoutPanel.Controls.Add(m_toolCheckBoxButton, 0, 0);
+        m_layoutPanel.Controls.Add(m_lockButton, 2, 0);
+        m_layoutPanel.Controls.Add(m_toolCheckBoxButton, 1, 0);
         m_layoutPanel.Controls.Add(m_propertyContent, 0, 0);
         m_layoutPanel.AutoSize = true;
         m_layoutPanel.AutoSizeMode = AutoSizeMode.GrowAndShrink;
