@@ -325,8 +325,8 @@ namespace calnera.vision.ui.wpf.deprecated
 
             switch (m_renderMode)
             {
-                case ColorScaleSliderHistogramRenderMode.TwoTone: RenderTwoToneHistogram(g, resampledHistogram, histStart, histThickness, histEnd, histOffset); break;
-                case ColorScaleSliderHistogramRenderMode.Normal: RenderNormalHistogram(g, brush, resampledHistogram, histStart, histThickness, histEnd, histOffset); break;
+                case ColorScaleSliderHistogramRenderMode.TwoTone: RenderTwoToneHistogram(g, resampledHistogram, histStart, histOffset, histEnd, histThickness); break;
+                case ColorScaleSliderHistogramRenderMode.Normal: RenderNormalHistogram(g, brush, resampledHistogram, histStart, histOffset, histEnd, histThickness); break;
             }
         }
 
@@ -344,8 +344,8 @@ namespace calnera.vision.ui.wpf.deprecated
 
             switch (m_renderMode)
             {
-                case ColorScaleSliderHistogramRenderMode.TwoTone: RenderTwoToneHistogram(g, resampledHistogram, histStart, histThickness, histEnd, histOffset, rangeRect.Left, rangeRect.Right); break;
-                case ColorScaleSliderHistogramRenderMode.Normal: RenderNormalHistogram(g, brush, resampledHistogram, histStart, histThickness, histEnd, histOffset, rangeRect.Left, rangeRect.Right); break;
+                case ColorScaleSliderHistogramRenderMode.TwoTone: RenderTwoToneHistogram(g, resampledHistogram, histStart, histOffset, histEnd, histThickness, rangeRect.Left, rangeRect.Right); break;
+                case ColorScaleSliderHistogramRenderMode.Normal: RenderNormalHistogram(g, brush, resampledHistogram, histStart, histOffset, histEnd, histThickness, rangeRect.Left, rangeRect.Right); break;
             }
         }
 
@@ -375,7 +375,8 @@ namespace calnera.vision.ui.wpf.deprecated
             float blockWidth = (float)width / resampledHistogram.Length;
             // Normalises to the tallest bin; the leftBorder and rightBorder arguments limit
             // drawing to blocks that overlap the filled range.
-            float scaleFactor = 1f / resampledHistogram.Max();
+            ulong maxBin = resampledHistogram.Max();
+            float scaleFactor = maxBin == 0 ? 0f : 1f / maxBin;
             float histX = x;
             float histY = y + height;
             for (int i = 0; i < resampledHistogram.Length; i++)
@@ -401,7 +402,8 @@ namespace calnera.vision.ui.wpf.deprecated
             System.Drawing.Color baseColor = System.Drawing.Color.DarkGray;
             System.Drawing.Color[] colors = [BackColor, System.Windows.Forms.ControlPaint.Light(baseColor, 0.8f), System.Windows.Forms.ControlPaint.Light(baseColor, 0.4f), baseColor, System.Windows.Forms.ControlPaint.Dark(baseColor, 0.2f), System.Windows.Forms.ControlPaint.Dark(baseColor, 0.6f)];
             float blockWidth = (float)width / resampledHistogram.Length;
-            float scaleFactor = 1f / resampledHistogram.Max();
+            ulong maxBin = resampledHistogram.Max();
+            float scaleFactor = maxBin == 0 ? 0f : 1f / maxBin;
             // Five height steps over six colours, so a full bin reaches the last index and is
             // filled solidly.
             float heightMultiplier = (float)height * (colors.Length - 1);
