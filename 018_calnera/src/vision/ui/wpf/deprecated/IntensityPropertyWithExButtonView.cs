@@ -523,13 +523,12 @@ namespace calnera.vision.ui.wpf.deprecated
 
             if (tool != null)
             {
-                // The checkbox state is mirrored from the second tool, although the calc button is
-                // what shows that tool.
-                this.ToolCheckBox.Enabled = ContentEnabled && tool.IsEnabled;
-                this.ToolCheckBox.Checked = tool.IsActive;
+                // The calc button's enabled state is mirrored from the second tool, which the
+                // calc button shows.
+                this.m_calcButton.Enabled = ContentEnabled && tool.IsEnabled;
             }
 
-            SetToolTip(this.ToolCheckBox, tool.Description);
+            SetToolTip(this.m_calcButton, tool.Description);
         }
 
         private void m_calcButton_Click(object sender, System.EventArgs e)
