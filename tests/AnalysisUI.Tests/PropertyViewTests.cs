@@ -37,6 +37,21 @@ namespace AnalysisUI.Tests
             }
         }
 
+        [Fact]
+        public void AnOptionsParameterWithoutOptionsOpensItsView()
+        {
+            var property = new OptionsPropertyModel<string> { Id = "mode", Name = "Mode" };
+            using (var form = new Form())
+            {
+                var view = new OptionsPropertyView<string>(property) { Dock = DockStyle.Fill };
+                form.Controls.Add(view);
+                view.Initialize(new ToolTip(), () => { });
+                form.Show();
+
+                Assert.Empty(AllControls(view).OfType<ComboBox>().Single().Items);
+            }
+        }
+
         private static System.Collections.Generic.IEnumerable<Control> AllControls(Control parent)
         {
             foreach (Control child in parent.Controls)

@@ -119,8 +119,8 @@ public partial class OptionsPropertyView<T> : PropertyView
 
     public static void SetComboBoxDropDownWidth(ComboBox comboBox)
     {
-        // Prepend(0) keeps Max from throwing when the list is empty; the width is then 0.
-        int width = comboBox.Items.OfType<object>().Select(obj => TextRenderer.MeasureText(comboBox.GetItemText(obj), comboBox.Font).Width).Prepend(0).Max();
+        // Prepend(1) keeps Max from throwing when the list is empty; the width is then 1, the smallest DropDownWidth accepts.
+        int width = comboBox.Items.OfType<object>().Select(obj => TextRenderer.MeasureText(comboBox.GetItemText(obj), comboBox.Font).Width).Prepend(1).Max();
         // Caps the drop-down at the primary screen's working width; a 2400-pixel item on a
         // 1920-pixel screen gives 1920.
         comboBox.DropDownWidth = Math.Min(Screen.PrimaryScreen!.WorkingArea.Width, width);
