@@ -189,6 +189,7 @@ namespace calnera.vision.ui.wpf.deprecated
             m_secondToolButton.Visible = true;
 
             SetToolTip(m_secondToolButton, model.Description);
+            HandleSecondToolStatusChanged(model, EventArgs.Empty);
         }
 
         protected override void HandleErrorsChangedCore(object? sender, DataErrorsChangedEventArgs e)
@@ -206,11 +207,12 @@ namespace calnera.vision.ui.wpf.deprecated
         /// </summary>
         public static void SetComboBoxDropDownWidth(ComboBox comboBox)
         {
-            // Prepend(0) makes Max work on an empty list and gives a width of 0. Otherwise the
-            // widest item text, measured in the combo's font, is used.
+            // Prepend(0) makes Max work on an empty list; the width is then raised to 1, the
+            // least the drop-down accepts. Otherwise the widest item text, measured in the combo's
+            // font, is used.
             var max = comboBox.Items.OfType<object>().Select(obj => TextRenderer.MeasureText(comboBox.GetItemText(obj), comboBox.Font).Width).Prepend(0).Max();
             // The drop-down is never wider than the primary screen's working area.
-            comboBox.DropDownWidth = Math.Min(Screen.PrimaryScreen!.WorkingArea.Width, max);
+            comboBox.DropDownWidth = Math.Max(1, Math.Min(Screen.PrimaryScreen!.WorkingArea.Width, max));
         }
 
         protected virtual void HandleSecondToolStatusChanged(object? sender, EventArgs args)
