@@ -283,6 +283,10 @@ public class PropertyView : UserControl
 
         BrowserUI.RunAsync(() =>
         {
+            // The view may have been disposed before this queued callback ran.
+            if (Property == null)
+                return;
+
             try
             {
                 m_updatingUI = true;
@@ -304,7 +308,7 @@ public class PropertyView : UserControl
                 m_updateVisibility?.Invoke();
                 break;
             case nameof(PropertyModelBase.IsActive):
-                if (ActiveStatusCheckBox != null)
+                if (ActiveStatusCheckBox != null && Property != null)
                 {
                     ActiveStatusCheckBox.Checked = Property.IsActive;
                 }     
