@@ -218,6 +218,7 @@ namespace calnera.vision.ui.wpf.deprecated
                 case "AreaString":
                 case "VolumeString":
                     UpdateTypeComboBox();
+                    m_typeComboBox.SelectedIndex = (int)UnitSettingProperty.SelectedDimensionality;
                     break;
                 case "SelectedDimensionality":
                     m_typeComboBox.SelectedIndex = (int)UnitSettingProperty.SelectedDimensionality;
