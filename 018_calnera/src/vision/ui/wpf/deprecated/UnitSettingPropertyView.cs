@@ -176,9 +176,9 @@ namespace calnera.vision.ui.wpf.deprecated
                 case "DiameterString":
                 case "AreaString":
                 case "VolumeString":
-                    // The entries are rebuilt but the selection is not restored here; the selected
-                    // index is only set again on "SelectedDimensionality" or at initialization.
+                    // The entries are rebuilt and the selection is restored from the model.
                     UpdateTypeComboBox();
+                    m_typeComboBox.SelectedIndex = (int)UnitSettingProperty.SelectedDimensionality;
                     break;
                 case "SelectedDimensionality":
                     m_typeComboBox.SelectedIndex = (int)UnitSettingProperty.SelectedDimensionality;
