@@ -203,7 +203,7 @@ namespace Zenlelio.PA.Infrastructure.DriveInfo {
                 // Only a "Primary-5" RAID level moves on to reading the status. Any other level
                 // returns to looking for the next virtual drive.
                 var raidTypeRegex  = new Regex(       "RAID Level\\s+:\\s+Primary-5" );
-                var raidStateRegex = new Regex(       "State\\s+:\\s*(\\S+)" );
+                var raidStateRegex = new Regex(       "State\\s+:\\s*(.*\\S)" );
                 var driveCountRegex = new Regex(      "Number Of Drives\\s+:\\s+(\\d+)" );
                 var slotNumberRegex = new Regex(      "Slot Number:\\s*(\\d+)" );
                 var firmwareStateRegex = new Regex(   "Firmware state:\\s*(\\S+)" );
