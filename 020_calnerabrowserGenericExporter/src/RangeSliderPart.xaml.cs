@@ -162,9 +162,8 @@ namespace calnera.browser.GenericExporter
                 // that case there is nothing to mark yet.
                 if (tb != null)
                 {
-                    // HasErrors is one flag shared by both boxes, and each call overwrites it. If
-                    // the lower box fails and then a valid upper value arrives, the flag goes back
-                    // to false while the lower box stays marked.
+                    // HasErrors is one flag shared by both boxes. A failing box always sets it, and
+                    // a passing box only clears it when the other box is not marked either.
                     HasErrors = true;
                     System.Windows.Controls.ValidationError val3 = new System.Windows.Controls.ValidationError((System.Windows.Controls.ValidationRule)(object)val, (object)tb.GetBindingExpression(System.Windows.Controls.TextBox.TextProperty));
                     val3.ErrorContent = (object)(string)val2.ErrorContent;
@@ -173,10 +172,10 @@ namespace calnera.browser.GenericExporter
             }
             else
             {
-                HasErrors = false;
                 // This branch has no null check on tb. A valid value that arrives before the boxes
                 // exist will reach GetBindingExpression on a null box.
                 System.Windows.Controls.Validation.ClearInvalid((System.Windows.Data.BindingExpressionBase)tb.GetBindingExpression(System.Windows.Controls.TextBox.TextProperty));
+                HasErrors = System.Windows.Controls.Validation.GetHasError(LowerValueTb) || System.Windows.Controls.Validation.GetHasError(UpperValueTb);
             }
         }
 
