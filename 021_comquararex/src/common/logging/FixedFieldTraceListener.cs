@@ -237,7 +237,7 @@ namespace com.quararex.common.logging
         /// <param name="data">The data.</param>
         public override void TraceData(TraceEventCache eventCache, string source, TraceEventType eventType, int id, object data)
         {
-            this.WriteLog(eventCache, source, eventType, id, data.ToString(), null);
+            this.WriteLog(eventCache, source, eventType, id, data != null ? data.ToString() : null, null);
         }
 
         /// <summary>
@@ -305,9 +305,12 @@ namespace com.quararex.common.logging
         /// <param name="message">The message.</param>
         public override void Write(string message)
         {
-            if (EnsureWriter())
+            lock (this._rolloverLock)
             {
-                this.Writer.Write(message);
+                if (EnsureWriter())
+                {
+                    this.Writer.Write(message);
+                }
             }
         }
 
@@ -398,34 +401,34 @@ namespace com.quararex.common.logging
         /// </summary>
         private void CheckForFileRollover()
         {
-            bool rollover = false;
-
-            // is rollover needed for current day?
-            if (_fileDate < DateTime.Now.Date)
+            // The lock covers the whole check, so only one thread decides to roll over and
+            // advances the file index.
+            lock (this._rolloverLock)
             {
-                // Daily rollover returns to the base name without an index; the name itself
-                // carries the new date.
-                rollover = true;
+                bool rollover = false;
 
-                GetFilePath(false, false);
-            }
-                // or file size reached a maximum?
-            else
-            {
-                FileInfo fi = new FileInfo(this._fileName);
-                // Only checked on days with no date change; the limit is 100000000 bytes.
-                if (fi.Exists && fi.Length > _maxFileSize)
+                // is rollover needed for current day?
+                if (_fileDate < DateTime.Now.Date)
                 {
-                    GetFilePath(false, true);
+                    // Daily rollover returns to the base name without an index; the name itself
+                    // carries the new date.
                     rollover = true;
-                }
-            }
 
-            if (rollover)
-            {
-                // The lock covers only the close, so two threads can both decide to roll over and
-                // each advance the file index.
-                lock (this._rolloverLock)
+                    GetFilePath(false, false);
+                }
+                    // or file size reached a maximum?
+                else
+                {
+                    FileInfo fi = new FileInfo(this._fileName);
+                    // Only checked on days with no date change; the limit is 100000000 bytes.
+                    if (fi.Exists && fi.Length > _maxFileSize)
+                    {
+                        GetFilePath(false, true);
+                        rollover = true;
+                    }
+                }
+
+                if (rollover)
                 {
                     if (this._writer != null)
                     {
