@@ -139,7 +139,8 @@ namespace com.quararex.common.processors
                     objParams[p] = null;
 
                     string parameterName = _parameterTypes[p].Name;
-                    object o = parameters.getValue(parameterName);
+                    QuararexServiceParameterAttribute[] attrs = (QuararexServiceParameterAttribute[])_parameterTypes[p].GetCustomAttributes(typeof(QuararexServiceParameterAttribute), false);
+                    object o = parameters.getValue(attrs.Length > 0 ? attrs[0].name : parameterName);
                     Type javaType = _parameterTypes[p].ParameterType;
 
                     try
