@@ -101,10 +101,10 @@ namespace com.quararex.common.utils
 
 		public static DateTime ToDateTime(long javaDateTime)
 		{
-			// The milliseconds are first turned into ticks from year 1, and then the epoch offset
-			// is added. Example: 0 gives 1970-01-01T00:00:00Z.
-			DateTime time = new DateTime(javaDateTime * (TimeSpan.TicksPerMillisecond), DateTimeKind.Utc);
-			time = time.AddMilliseconds(epochUtc.Ticks / TimeSpan.TicksPerMillisecond);
+			// The epoch is taken first, and then the milliseconds are added as ticks.
+			// Example: 0 gives 1970-01-01T00:00:00Z.
+			DateTime time = new DateTime(epochUtc.Ticks, DateTimeKind.Utc);
+			time = time.AddTicks(javaDateTime * TimeSpan.TicksPerMillisecond);
 			return time;
 		}
 	}
