@@ -577,7 +577,7 @@ namespace com.quararex.common.utils {
                 }
             }
             response.Close();
-            if (withCookies) {
+            if (withCookies && result != null) {
                 String cookies = cookiesToString(request.CookieContainer.GetCookies(new Uri(url)));
                 result.DocumentElement.SetAttribute(COOKIES_PROPERTY, cookies);
             }
@@ -770,7 +770,7 @@ namespace com.quararex.common.utils {
                 }
             }
             response.Close();
-            if (withCookies) {
+            if (withCookies && result != null) {
                 String cookies = cookiesToString(request.CookieContainer.GetCookies(new Uri(url)));
                 result.DocumentElement.SetAttribute(COOKIES_PROPERTY, cookies);
             }
