@@ -243,7 +243,7 @@ namespace com.quararex.common.utils
         }
 
         /// <summary>
-        /// Walks all fields in the DataShape recursively and returns a new, empty InfoTable.
+        /// Walks all fields in the DataShape recursively and returns a new InfoTable with those fields.
         /// </summary>
         public static InfoTable toInfoTableRecursive(IDataShapeDefinitionProvider dataShapeProvider, DataShapeDefinition entity, int depth)
         {
@@ -295,6 +295,7 @@ namespace com.quararex.common.utils
                     }
                 }
                 fields.Add(field.getName(), fieldJson);
+                result.addField(field);
                 // Restore the starting depth for the next sibling field.
                 depth = startingDepth;
             }
