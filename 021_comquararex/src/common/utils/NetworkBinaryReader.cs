@@ -254,18 +254,18 @@ namespace com.quararex.common.utils
 			int length = 0;
 			// The first byte's high bit selects the prefix form that NetworkBinaryWriter emits:
 			// clear means a one-byte length, set means a four-byte length.
-			byte[] lengthHeaderCheckBytes = BitConverter.GetBytes(PeekChar());
+			byte lengthHeaderCheckByte = ReadByte();
 			byte bitMask = 128;
-			if ((lengthHeaderCheckBytes[0] & bitMask) == 0)
+			if ((lengthHeaderCheckByte & bitMask) == 0)
 			{
 				// One-byte form: the byte itself is the length, 0 to 127.
-				length = ReadByte();
+				length = lengthHeaderCheckByte;
 			}
 			else
 			{
 				// Four-byte form: the high bit is only a flag and is masked off, leaving a 31-bit
 				// length. Example: 80 00 00 C8 gives 200.
-				length = ReadInt32();
+				length = (lengthHeaderCheckByte << 24) | (ReadByte() << 16) | (ReadByte() << 8) | ReadByte();
 				length &= Int32.MaxValue;
 			}
 
