@@ -309,8 +309,8 @@ namespace com.quararex.common.utils
             if (child != null)
             {
                 // A present but empty or non-numeric element throws FormatException; only an
-                // absent element yields 0. Parsing uses the current culture.
-                return double.Parse(getNodeValue(child));
+                // absent element yields 0. Parsing uses the invariant culture.
+                return double.Parse(getNodeValue(child), System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -489,7 +489,7 @@ namespace com.quararex.common.utils
             if (child != null)
             {
                 // Same throwing rules as the descendant version: only a missing child gives 0.
-                return double.Parse(getNodeValue(child));
+                return double.Parse(getNodeValue(child), System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
