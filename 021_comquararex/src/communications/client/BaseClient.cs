@@ -388,16 +388,24 @@ namespace com.quararex.communications.client
             if (_started)
             {
                 // _started is static, so this rejects a second start() from any instance until
-                // shutdown() resets it. ExternalException is the type callers must catch.
+                // shutdown() or a failed start() resets it. ExternalException is the type callers must catch.
                 throw new ExternalException("Only one instance of ConnectedThingClient can be Started at a time. Please shutdown any other instances before starting this one.");
             }
             _started = true;
 
             // This has no effect when the constructor already initialized. It matters after
             // shutdown() has cleared _initalized.
-            initialize();
+            try
+            {
+                initialize();
 
-            connect();
+                connect();
+            }
+            catch
+            {
+                _started = false;
+                throw;
+            }
         }
 
         /// <summary>
