@@ -110,9 +110,9 @@ namespace com.quararex.communications.client
                     port = ClientConfigurator.DefaultPort;
                 }
 
-                // Convert.ToInt16 throws OverflowException for ports above 32767; 40000, for
-                // example, fails here.
-                Int16 shortport = Convert.ToInt16(port);
+                // Ports above 32767 keep the same 16-bit pattern in the signed field; 40000, for
+                // example, is stored as its unsigned 16-bit value reinterpreted.
+                Int16 shortport = unchecked((Int16)port);
                 tunnelConfig = new TunnelManagerInfo()
                 {
                     Host = host,
