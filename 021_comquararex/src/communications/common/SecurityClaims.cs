@@ -19,7 +19,7 @@ namespace com.quararex.communications.common
         [UnmanagedFunctionPointer(CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
         public delegate void TwPasswordDelegate(IntPtr password, int maxLength);
         
-        [DllImport("kernel32.dll", EntryPoint = "CopyMemory")]
+        [DllImport("kernel32.dll", EntryPoint = "RtlMoveMemory")]
         static extern void CopyMemory(IntPtr destination, IntPtr source, uint length);
 
         private Dictionary<String, Object> _claims = new Dictionary<string, object>();
