@@ -40,9 +40,9 @@ namespace com.quararex.dotnet.common
             Boolean result = false;
             if (_thread != null)
             {
-               // This is true only in the Running state. A thread that is blocked, for example
-               // waiting on the shutdown event, is reported as not running.
-               result = (_thread.ThreadState == System.Threading.ThreadState.Running);
+               // This is true while the thread is alive, including when it is blocked, for example
+               // waiting on the shutdown event.
+               result = _thread.IsAlive;
             }
             return result;
         }
