@@ -30,11 +30,7 @@ namespace com.quararex.java
 			lock (_lockObject)
 			{ 
 				// If value = expect, change value to update
-				if (_value == expect)
-				{
-					Interlocked.Exchange(ref _value, update);
-					set = true;
-				}
+				set = Interlocked.CompareExchange(ref _value, update, expect) == expect;
 			}
 
 			return set;
