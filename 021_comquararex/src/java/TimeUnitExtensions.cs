@@ -23,8 +23,9 @@ namespace com.quararex.java
 					break;
 
 				case TimeUnit.MICROSECONDS:
-					// A tick is 100 ns, so sub-tick units are rejected rather than rounded.
-					throw new NotSupportedException();
+					// A tick is 100 ns, so a microsecond is exactly ten ticks.
+					multiplier = TimeSpan.TicksPerMillisecond / 1000;
+					break;
 
 				case TimeUnit.MILLISECONDS:
 					multiplier = TimeSpan.TicksPerMillisecond;
