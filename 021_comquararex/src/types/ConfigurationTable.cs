@@ -256,9 +256,9 @@ namespace com.quararex.types
 
             config.AppendChild(shapeElem);
 
-            // The rows are written against a new, empty shape rather than the table's own shape,
-            // while fromXML reads them back against the table's shape.
-            XmlElement table = getRows().toXMLTyped(doc, new DataShapeDefinition(), ROWS_ELEMENT_NAME);
+            // The rows are written against the table's own shape, the same shape fromXML reads
+            // them back against.
+            XmlElement table = getRows().toXMLTyped(doc, getDataShape(), ROWS_ELEMENT_NAME);
 
             config.AppendChild(table);
 

@@ -851,8 +851,8 @@ namespace com.quararex.types
             XmlElement shapeElem = getDataShape().toXML(doc, RelationshipTypes.QuararexRelationshipTypes.DataShape.name());
             table.AppendChild(shapeElem);
 
-            // As in ConfigurationTable.toXML, the rows are written against an empty shape.
-            XmlElement rows = getRows().toXMLTyped(doc, new DataShapeDefinition(), ROWS_ELEMENT_NAME);
+            // As in ConfigurationTable.toXML, the rows are written against the table's own shape.
+            XmlElement rows = getRows().toXMLTyped(doc, getDataShape(), ROWS_ELEMENT_NAME);
             table.AppendChild(rows);
 
             return table;
