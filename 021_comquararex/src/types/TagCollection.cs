@@ -340,11 +340,13 @@ namespace com.quararex.types
 		}
 
 		///
-		/// Returns this collection itself, no copy is made
+		/// Returns a new collection holding copies of the links
 		/// 
 		public Object Clone()
 		{
-			return this;
+			TagCollection copy = new TagCollection();
+			foreach (TagLink link in this) copy.Add(new TagLink(link.vocabulary, link.vocabularyTerm));
+			return copy;
 		}
 
 		///
