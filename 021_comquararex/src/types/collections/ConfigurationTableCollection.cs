@@ -32,10 +32,14 @@ namespace com.quararex.types.collections
                 return null;
             }
             // An empty table gives the field's default value, if it has one; with no rows and no
-            // default, the getRow(0) call below is reached.
+            // default, it gives null.
             if (t.getRowCount() <= 0 && t.getDataShape().getFieldDefinition(propertyName).getDefaultValue() != null)
             {
                 return t.getDataShape().getFieldDefinition(propertyName).getDefaultValue().getValue();
+            }
+            if (t.getRowCount() <= 0)
+            {
+                return null;
             }
 
             return t.getRow(0).getValue(propertyName);
@@ -59,6 +63,10 @@ namespace com.quararex.types.collections
             if (t.getRowCount() <= 0 && t.getDataShape().getFieldDefinition(propertyName).hasDefaultValue())
             {
                 return t.getDataShape().getFieldDefinition(propertyName).getDefaultValue().getValue();
+            }
+            if (t.getRowCount() <= 0)
+            {
+                return defaultValue;
             }
             Object v = t.getRow(0).getValue(propertyName);
             if (v == null)
