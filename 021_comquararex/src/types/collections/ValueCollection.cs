@@ -541,7 +541,7 @@ namespace com.quararex.types.collections
                     IPrimitiveType primitive = null;
                     try
                     {
-                        primitive = BaseTypes.ConvertToPrimitive(jsonValue.Value<String>(), fieldDefinition.getBaseType());
+                        primitive = BaseTypes.ConvertToPrimitive(jsonValue is JValue ? jsonValue.Value<String>() : (object)jsonValue, fieldDefinition.getBaseType());
                        
                         if (primitive != null)
                         {
@@ -654,6 +654,10 @@ namespace com.quararex.types.collections
 			foreach (String key in _col.Keys)
             {
                 IPrimitiveType value = _col[key];
+                if (value == null)
+                {
+                    continue;
+                }
                 it.addField(new FieldDefinition(key, value.getBaseType()));
 			}
 			// This collection object itself becomes the single row, so later changes to it show in
