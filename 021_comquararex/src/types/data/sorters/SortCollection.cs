@@ -41,8 +41,8 @@ namespace com.quararex.types.data.sorters
 
         public int Compare(ValueCollection row1, ValueCollection row2)
         {
-            // With no sorters the result stays 1, so every pair reports the first row as greater.
-            int compareResult = 1;
+            // With no sorters the result stays 0, so every pair compares as equal.
+            int compareResult = 0;
 
             foreach (ISort srt in this.sorters)
             {
