@@ -48,6 +48,7 @@ namespace com.quararex.types.primitives
             {
                 _content = new byte[0];
                 Console.WriteLine(e.StackTrace);
+                throw;
             }
         }
 

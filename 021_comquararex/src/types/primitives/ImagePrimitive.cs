@@ -105,8 +105,8 @@ namespace com.quararex.types.primitives
 		
         public ImagePrimitive(Stream byteStream)
 		{
-			// A read failure leaves the image empty and only prints the stack trace, so callers
-			// cannot tell a failed read from an empty stream.
+			// A read failure prints the stack trace and is passed on to the caller, so a failed
+			// read is not mistaken for an empty stream.
 			try
 			{
                  _content = StreamUtilities.readStreamToByteArray(byteStream);
@@ -115,6 +115,7 @@ namespace com.quararex.types.primitives
 			{
                  _content = new byte[0];
                  Console.WriteLine(e.StackTrace);
+                 throw;
 			}
 		}
 
