@@ -148,8 +148,8 @@ namespace com.quararex.types.primitives
 
 		public new IPrimitiveType Clone()
 		{
-            // Returns this same instance, so changes to the "clone" also change the original.
-            return this;
+            // Returns a new instance holding a deep copy of the JSON value.
+            return new JSONPrimitive(_values == null ? null : (JObject) _values.DeepClone());
 		}
 
 		public new static JSONPrimitive convertFromXML(XmlElement content)
