@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using com.quararex.common.utils;
+using com.quararex.types.primitives;
+using com.quararex.types.primitives.structs;
 using Xunit;
 
 namespace Agent.Tests
@@ -26,5 +28,18 @@ namespace Agent.Tests
             Assert.Equal("SystemRepository", reader.ReadString());
         }
 
+        [Fact]
+        public void TimespanKeepsItsDatesThroughTheStream()
+        {
+            var start = new DateTime(2024, 3, 1, 8, 0, 0, DateTimeKind.Utc);
+            var end = new DateTime(2024, 3, 2, 8, 0, 0, DateTimeKind.Utc);
+            var written = new MemoryStream();
+            new TimespanPrimitive(new Timespan(start, end, "D")).writeToStream(written);
+
+            var read = TimespanPrimitive.readFromStream(new MemoryStream(written.ToArray()));
+
+            Assert.Equal(start, read.getStart());
+            Assert.Equal(end, read.getEnd());
+        }
     }
 }

@@ -156,21 +156,24 @@ namespace com.quararex.types.primitives
 	    public static TimespanPrimitive readFromStream(Stream dis) {
             Timespan timespan = new Timespan();
             NetworkBinaryReader reader = new NetworkBinaryReader(dis);
-            // -1 marks an absent date. A present value is read as DateTime ticks, but
-            // writeToStream writes DateUtilities.ToJavaTime values, so the units differ between
-            // the two sides.
+            // -1 marks an absent date. A present value is read as milliseconds since the Unix
+            // epoch, matching the DateUtilities.ToJavaTime values written by writeToStream.
             long date = reader.ReadInt64();
             if (date != -1) {
-                timespan.setStart(new DateTime(date));
+                timespan.setStart(fromJavaMillis(date));
             }
             date = reader.ReadInt64();
             if (date != -1) {
-                timespan.setEnd(new DateTime(date));
+                timespan.setEnd(fromJavaMillis(date));
             }
             // Period comes last, after the two dates, matching writeToStream.
             timespan.setPeriod(reader.ReadString());
             return new TimespanPrimitive(timespan);
         }
+
+	    private static DateTime fromJavaMillis(long millis) {
+            return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(millis);
+	    }
 
 	    public void writeToStream(Stream dos){
             NetworkBinaryWriter writer = new NetworkBinaryWriter(dos);
