@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using com.quararex.common.utils;
 using Newtonsoft.Json.Linq;
 using System.IO;
+using System.Globalization;
 
 namespace com.quararex.types.primitives.structs
 {
@@ -155,15 +156,15 @@ namespace com.quararex.types.primitives.structs
 
 	    /// <summary>
 	    /// Text order is latitude,longitude,elevation, which fromString reads back; numbers use the
-	    /// current culture, so a comma decimal separator would break the round trip.
+	    /// invariant culture, so the round trip holds under any current culture.
 	    /// </summary>
 	    public override String ToString() {
 		    StringBuilder sb = new StringBuilder();
-		    sb.Append(latitude);
+		    sb.Append(latitude.ToString(CultureInfo.InvariantCulture));
 		    sb.Append(",");
-		    sb.Append(longitude);
+		    sb.Append(longitude.ToString(CultureInfo.InvariantCulture));
 		    sb.Append(",");
-		    sb.Append(elevation);
+		    sb.Append(elevation.ToString(CultureInfo.InvariantCulture));
 		    return sb.ToString();
 	    }
 
@@ -187,10 +188,10 @@ namespace com.quararex.types.primitives.structs
 		    Location location = new Location();
 		    if (value != null) {
 			    String[] elems = value.Split(",".ToCharArray());
-			    location.latitude = Double.Parse(elems[0]);
-			    location.longitude = Double.Parse(elems[1]);
+			    location.latitude = Double.Parse(elems[0], CultureInfo.InvariantCulture);
+			    location.longitude = Double.Parse(elems[1], CultureInfo.InvariantCulture);
 			    if (elems.Length > 2) {
-				    location.elevation = Double.Parse(elems[2]);
+				    location.elevation = Double.Parse(elems[2], CultureInfo.InvariantCulture);
 			    }
 		    }
 		    return location;
