@@ -192,21 +192,25 @@ namespace com.quararex.types.primitives.structs
 			return false;
 		}
 		
+		private static DateTime fromJavaTime(long value)
+		{
+			return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(value);
+		}
+		
 		public static Timespan fromMap(Dictionary<String, Object> props)
 		{
 			Timespan p = new Timespan();
 			Object start = props.ContainsKey(START) ? props[START] : null;
 			Object end = props.ContainsKey(END) ? props[END] : null;
 			
-			// A long here is read as DateTime ticks, not as the epoch milliseconds that toMap
-			// writes.
+			// A long here is read as the epoch milliseconds that toMap writes.
 			if(start is DateTime)
 			{
 				p.setStart((DateTime)start);
 			}
 			if(start is long)
 			{
-				p.setStart(new DateTime((long)start));
+				p.setStart(fromJavaTime((long)start));
 			}
 
 			if(end is DateTime)
@@ -215,7 +219,7 @@ namespace com.quararex.types.primitives.structs
 			}
 			if(end is long)
 			{
-				p.setEnd(new DateTime((long)end));
+				p.setEnd(fromJavaTime((long)end));
 			}
 
 			
@@ -242,7 +246,7 @@ namespace com.quararex.types.primitives.structs
 				}
 				if(start is long)
 				{
-					p.setStart(new DateTime((long)start));
+					p.setStart(fromJavaTime((long)start));
 				}
 			}
 			
@@ -254,7 +258,7 @@ namespace com.quararex.types.primitives.structs
 				}
 				if(end is long)
 				{				
-					p.setEnd(new DateTime((long)end));
+					p.setEnd(fromJavaTime((long)end));
 				}
 			}
 			
