@@ -182,7 +182,10 @@ namespace com.quararex.types.primitives.structs
 		public InfoTable toInfoTable()
 		{
 			InfoTable t = new InfoTable();
-			t.addField(new FieldDefinition(VALUE, _value.getBaseType()));
+			if(_value!=null)
+			{
+				t.addField(new FieldDefinition(VALUE, _value.getBaseType()));
+			}
 			t.addField(new FieldDefinition(QUALITY, BaseTypes.STRING));
 			t.addField(new FieldDefinition(TIME, BaseTypes.DATETIME));
 			t.addRow(toValueCollection());
@@ -231,11 +234,14 @@ namespace com.quararex.types.primitives.structs
 		public static VTQ fromMapTyped(BaseTypes baseType, Dictionary<String, Object> props)
 		{
 			VTQ v = new VTQ();
-			// The indexer throws when the value, time or quality key is absent instead of using
+			// An absent value key leaves the value unset; absent time or quality keys use
 			// the defaults below.
-			v.setValue(BaseTypes.ConvertToPrimitive(props[VTQ.VALUE], baseType));
+			if(props.ContainsKey(VTQ.VALUE))
+			{
+				v.setValue(BaseTypes.ConvertToPrimitive(props[VTQ.VALUE], baseType));
+			}
 
-			if(props[TIME] != null)
+			if(props.ContainsKey(TIME) && props[TIME] != null)
 			{
 				v.setTime(DateUtilities.ToDateTime((long)props[TIME]));
 			}
@@ -244,7 +250,7 @@ namespace com.quararex.types.primitives.structs
 				v.setTime(DateTime.UtcNow);
 			}
 			
-			if(props[QUALITY]!=null)
+			if(props.ContainsKey(QUALITY) && props[QUALITY]!=null)
 			{
 				try
 				{
