@@ -47,6 +47,7 @@ namespace Zenlelio.PA.TWX.Shared
             appSetting.LogScanTimeInterval = settings.LogScanTimeIntreval;
             appSetting.ScanRate = settings.ScanRate;
             appSetting.MaxAllowedEntriesInQueue = settings.MaxAllowedEntriesInQueue;
+            appSetting.PropertyDefinitionFile = settings.PropertyDefinitionFile;
 
             appSetting.AppKey = appKeySettings.AppKey;
             appSetting.Identifier = appKeySettings.Identifier;
@@ -186,7 +187,7 @@ namespace Zenlelio.PA.TWX.Shared
                     transformedProxySettings.Pwd = oldProxySettings.Pwd;
                     if (newProxySettings.Pwd.Equals(PASSWORD_NOT_CHANGED_HINT))
                     {
-                        transformedProxySettings.Pwd = null;
+                        transformedProxySettings.Pwd = oldProxySettings.Pwd;
                     }
                 }
                 else if (newProxySettings.Pwd == null)
