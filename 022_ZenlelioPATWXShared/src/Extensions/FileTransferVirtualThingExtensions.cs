@@ -25,9 +25,24 @@ namespace Zenlelio.PA.TWX.Shared.Extensions
             try
             {
                 string transferId = null;
-                // Subscribes before SendFile so an early final event is not missed. Until
-                // transferId is assigned, events with a non-null id do not match.
-                FileTransmissionBroadcaster.Instance.WhenNotified
+                // Buffers notifications from before SendFile so an early final event is not missed;
+                // they are matched once transferId is assigned.
+                var notifications = FileTransmissionBroadcaster.Instance.WhenNotified.Replay();
+                var connection = notifications.Connect();
+
+                Log.Debug("Transmitting file {Source} as {Destination} to repo : {Repo}", sourceFile, targetFile, targetRepository);
+                try
+                {
+                    transferId = source.SendFile(sourcePath, sourceFile, targetRepository, targetPath, targetFile, (uint)timeout.TotalMilliseconds, true);
+                }
+                catch
+                {
+                    connection.Dispose();
+                    throw;
+                }
+                Log.Trace("Transfer id {Id} was obtained.", transferId);
+
+                notifications
                     .FirstOrDefaultAsync(args =>
                     {
                         // Transfer ids are compared case-insensitively.
@@ -37,11 +52,11 @@ namespace Zenlelio.PA.TWX.Shared.Extensions
                         return isFinished;
                     })
                     .Take(1)
-                    .Subscribe(args => tcs.TrySetResult(args));
-
-                Log.Debug("Transmitting file {Source} as {Destination} to repo : {Repo}", sourceFile, targetFile, targetRepository);
-                transferId = source.SendFile(sourcePath, sourceFile, targetRepository, targetPath, targetFile, (uint)timeout.TotalMilliseconds, true);
-                Log.Trace("Transfer id {Id} was obtained.", transferId);
+                    .Subscribe(args =>
+                    {
+                        tcs.TrySetResult(args);
+                        connection.Dispose();
+                    });
             }
             catch (Exception e)
             {
