@@ -31,6 +31,7 @@ namespace Zenlelio.PA.TWX.Shared.FileUploadQueueModule
         private readonly IFileUploadQueue _queue;
         private ICensoredJob job;
         private string currentJobId;
+        private string _canceledTransferId;
         /// <summary>
         /// Set by ResultHandler when the current transfer ends. StartWorker waits on it for each
         /// job.
@@ -118,7 +119,7 @@ namespace Zenlelio.PA.TWX.Shared.FileUploadQueueModule
                 _queue.RemoveJob(job);
                 mre.Set();
             }
-            else if (e.State.Equals("CANCELED"))
+            else if (e.State.Equals("CANCELED") && !e.TransferId.Equals(_canceledTransferId))
             {
                 Log.Warn($"File transfer: {job.FilePath} was canceled remotely. Aborting retries.");
                 _postProcessor.Process(job,true);
@@ -142,6 +143,8 @@ namespace Zenlelio.PA.TWX.Shared.FileUploadQueueModule
         /// </summary>
         private void StartWorker()
         {
+            try
+            {
             _uploadThing.FileTransferStateChanged += ResultHandler;
             Log.Debug("Queue started");
             job = _queue.GetNextJob();
@@ -203,6 +206,7 @@ namespace Zenlelio.PA.TWX.Shared.FileUploadQueueModule
                     {
                         // The job stays queued, and the next GetNextJob retries it.
                         Log.Warn("reached timeout for file transfer " + currentJobId + " canceling transfer");
+                        _canceledTransferId = currentJobId;
                         CancelCurrentTransfer();
                     }
                 }
@@ -215,11 +219,18 @@ namespace Zenlelio.PA.TWX.Shared.FileUploadQueueModule
 
                 job = _queue.GetNextJob();
             }
-
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "Queue worker stopped unexpectedly: {Message}", ex.Message);
+            }
+            finally
+            {
             _uploadThing.FileTransferStateChanged -= ResultHandler;
             lock (_workerLog)
             {
                 _running = false;
+            }
             }
 
             Log.Debug("Queue finished");
