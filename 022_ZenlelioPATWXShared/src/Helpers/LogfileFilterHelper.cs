@@ -267,8 +267,8 @@ namespace Zenlelio.PA.TWX.Shared.Helpers
         }
 
         /// <summary>
-        /// Appends to tmpFile rather than overwriting it, and applies only the first two patterns,
-        /// so the log4net message user name line stays uncensored here.
+        /// Appends to tmpFile rather than overwriting it, and applies all three patterns,
+        /// so the log4net message user name line is censored here as well.
         /// </summary>
         public static async Task GenerateCensoredFileAsync(IFileInfo source, string tmpFile)
         {
@@ -287,6 +287,7 @@ namespace Zenlelio.PA.TWX.Shared.Helpers
 
                         line = ReplaceLine(line, regexForEM, 1);
                         line = ReplaceLine(line, regexForLM, 2);
+                        line = ReplaceLine(line, regexForLM2, 1);
 
                         await writer.WriteLineAsync(line);
                     }
