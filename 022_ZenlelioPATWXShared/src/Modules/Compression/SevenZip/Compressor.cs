@@ -22,8 +22,10 @@ namespace Zenlelio.PA.TWX.Shared.Modules.Compression.SevenZip
         {
             if (!directoryPath.EndsWith($"{Path.DirectorySeparatorChar}"))
             {
-                directoryPath += Path.DirectorySeparatorChar + "*";
+                directoryPath += Path.DirectorySeparatorChar;
             }
+
+            directoryPath += "*";
 
             // 7zip will append the extensions automatically
             // multipart gets str.001, str.002 etc.
