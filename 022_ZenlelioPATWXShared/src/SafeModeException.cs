@@ -15,10 +15,9 @@ namespace Zenlelio.PA.TWX.Shared
         {
         }
 
-        public SafeModeException(Exception e)
+        public SafeModeException(Exception e) : base(e?.Message, e)
         {
-            // The exception goes into a private field and not into InnerException, so it is not
-            // part of Message or ToString.
+            // The exception is passed on as InnerException and is also kept in a private field.
             this.e = e;
         }
 
