@@ -96,10 +96,18 @@ namespace Zenlelio.PA.TWX.Shared
 
         public SafeModeThing(string name, string description, string identifier, ConnectedThingClient client, Dictionary<string, string> virtualDirectories, TwxVirtualThing baseThing, string agentVersion)
         {
-            // This overload keeps only the supplied base thing. It adds no directories, defines no
-            // properties and leaves AgentVersion null.
+            // This overload uses the supplied base thing instead of creating one.
             _baseThing = baseThing;
+            foreach (KeyValuePair<String, String> entry in virtualDirectories)
+            {
+                _baseThing.AddVirtualDirectory(entry.Key, entry.Value);
+            }
             _baseThing.getMessageStoreConfiguration().StorageType = MessageStoreConfiguration.StoreType.VOLATILE;
+            _baseThing.AddVirtualDirectory(tempDirFolder, Path.Combine(Path.GetTempPath(), tempDirFolder));
+
+            _baseThing.defineProperty(new PropertyDefinition("SafeMode", "Safe Mode", BaseTypes.BOOLEAN));
+            _baseThing.defineProperty(new PropertyDefinition("AgentVersion", "Agent Version", BaseTypes.STRING));
+            AgentVersion = agentVersion;
         }
 
         public virtual void InitializeThing()
