@@ -188,8 +188,8 @@ namespace calnera.objectstore.edit
                         m_history.RemoveRange(m_index + 1, m_history.Count - (m_index + 1));
                         m_history.Add(m_compoundAction);
                         m_index++;
-                        UpdateUIState();
                     }
+                    UpdateUIState();
                 }
                 m_compoundAction = null;
             }
@@ -292,6 +292,7 @@ namespace calnera.objectstore.edit
                     foreach (var mo in stateChange.ModifiedObjects) {
                         m_modifiedObjects.Add(mo);
                     }
+                    UpdateUIState();
                 } else {
                     m_history.RemoveRange(m_index + 1, m_history.Count - (m_index + 1));
                     m_history.Add(action);
@@ -318,9 +319,9 @@ namespace calnera.objectstore.edit
             CanUndo = m_index >= 0;
             CanRedo = m_index < m_history.Count - 1;
 
-            // Storing needs at least one applied action as well as pending changes, so undoing
-            // back to the start disables it.
-            CanStore = m_index >= 0 && m_modifiedObjects.Any();
+            // Storing needs at least one applied action (or disabled history) as well as pending
+            // changes, so undoing back to the start disables it.
+            CanStore = (m_index >= 0 || m_historyDisabled) && m_modifiedObjects.Any();
         }
     }
 }
