@@ -24,20 +24,20 @@ namespace calnera.objectstore.commands
 
 		public override bool execute()
 		{
-			foreach(var c in m_commands)
+			for(int i = 0; i < m_commands.Length; i++)
 			{
-				// Stops at the first failure and does not roll back the commands that already
-				// succeeded.
-				if(!c.execute()) return false;
+				// Stops at the first failure and undoes the commands that already succeeded, last
+				// to first.
+				if(!m_commands[i].execute()) return UndoFirst(i);
 			}
 			return true;
 		}
 
 		public override bool redo()
 		{
-			foreach (var c in m_commands)
+			for (int i = 0; i < m_commands.Length; i++)
 			{
-				if (!c.redo()) return false;
+				if (!m_commands[i].redo()) return UndoFirst(i);
 			}
 			return true;
 		}
@@ -51,6 +51,15 @@ namespace calnera.objectstore.commands
 				if(!c.undo()) return false;
 			}
 			return true;
+		}
+
+		private bool UndoFirst(int count)
+		{
+			for(int i = count - 1; i >= 0; i--)
+			{
+				m_commands[i].undo();
+			}
+			return false;
 		}
 
 		public override string getDescription()

@@ -90,13 +90,22 @@ namespace calnera.objectstore.edit.intern
 
         private bool coreExecute()
         {
+            var executedCommands = new List<UndoableCommand>();
             foreach (var command in this.ObjectEditCommands)
             {
-                // Stops at the first failure without undoing commands that already ran.
+                // Stops at the first failure and undoes the commands that already ran, last to first.
                 if (!command.canExecute() || !command.execute())
                 {
+                    for (int i = executedCommands.Count - 1; i >= 0; i--)
+                    {
+                        if (executedCommands[i].canUndo())
+                        {
+                            executedCommands[i].undo();
+                        }
+                    }
                     return false;
                 }
+                executedCommands.Add(command);
             }
 
             return true;
@@ -104,12 +113,22 @@ namespace calnera.objectstore.edit.intern
 
         public override bool redo()
         {
+            var redoneCommands = new List<UndoableCommand>();
             foreach (var command in this.ObjectEditCommands)
             {
+                // Stops at the first failure and undoes the commands that were redone, last to first.
                 if (!command.redo())
                 {
+                    for (int i = redoneCommands.Count - 1; i >= 0; i--)
+                    {
+                        if (redoneCommands[i].canUndo())
+                        {
+                            redoneCommands[i].undo();
+                        }
+                    }
                     return false;
                 }
+                redoneCommands.Add(command);
             }
 
             return true;
