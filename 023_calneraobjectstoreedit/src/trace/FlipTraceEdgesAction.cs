@@ -41,10 +41,12 @@ namespace calnera.objectstore.edit.trace
             foreach (var edge in OldEdges)
             {
                 oldLevels[edge.EndNode] = edge.EndNode.BranchLevel;
+                oldLevels[edge.StartNode] = edge.StartNode.BranchLevel;
             }
             foreach (var conn in OldConnections)
             {
                 oldLevels[conn.EndNode] = conn.EndNode.BranchLevel;
+                oldLevels[conn.StartNode] = conn.StartNode.BranchLevel;
             }
             m_oldLevelNodes = oldLevels.Keys.ToArray();
             m_oldLevels = m_oldLevelNodes.Select(node => oldLevels[node]).ToArray();
