@@ -1130,7 +1130,7 @@ namespace calnera.objectstore.edit.trace
 
             // The quadratic is in p-q form: t² + 2(p·d/|d|²)t + (|p|²−r²)/|d|² = 0. middlePQ here
             // is 2p·d/|d|², so t = −middlePQ/2 ± √(middlePQ²/4 − endPQ).
-            double middlePQ = (p_x * d_x + p_y * d_y + p_z * d_z) / (d_x2 + d_y2 + d_z2);
+            double middlePQ = 2 * (p_x * d_x + p_y * d_y + p_z * d_z) / (d_x2 + d_y2 + d_z2);
             double endPQ = (p_x2 + p_y2 + p_z2 - r2) / (d_x2 + d_y2 + d_z2);
 
             double discriminant = middlePQ * middlePQ / 4 - endPQ;
