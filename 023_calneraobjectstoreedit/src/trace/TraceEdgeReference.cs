@@ -107,6 +107,7 @@ namespace calnera.objectstore.edit.trace
                             edge = conn;
                             startIndex = -1;
                             endIndex = conn.SupportingPoints.Length;
+                            switchedOrder = false;
                         }
                     }
                 }
