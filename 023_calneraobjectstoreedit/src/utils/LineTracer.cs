@@ -91,7 +91,7 @@ namespace calnera.objectstore.edit.utils
             // MaxNumberOfPoints of 0 would divide by zero.
             int numberOfPoints = Math.Min(MaxNumberOfPoints, (int)Math.Ceiling(pathLength / MinSubdivisionLength));
             float stepLength = pathLength / numberOfPoints;
-            float distance = stepLength;
+            float distance = detectStart ? 0.0f : stepLength;
             dir.Normalize();
 
             // construct local coordinate frame, represented by right and up vectors
