@@ -167,7 +167,7 @@ public partial class Canvas : Control
 		}
 		set
 		{
-			if (m_storage != null && m_storage.Document != null)
+			if (m_storage != null)
 			{
 				m_storage.ProgressChanged -= handleProgressChanged;
 			}
