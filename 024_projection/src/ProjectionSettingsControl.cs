@@ -392,6 +392,7 @@ namespace projection
                         m_fixed.Visible = has4D;
                         m_fixedValue.Visible = has4D;
                         m_fixedSlider.Visible = has4D;
+                        m_lastScope = scope;
                     }
 
                     m_suspendAutoUpdate = false;

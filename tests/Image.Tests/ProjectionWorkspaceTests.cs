@@ -110,6 +110,29 @@ namespace Image.Tests
         }
 
         [Fact]
+        public void ProjectionSettings_FrameChangeKeepsTheChosenXRange()
+        {
+            Document document = OpenImage().getDocument();
+            ViewerContext projectionViewer = BrowserUI.ViewerManager.openViewer(document, "projectionmodule.viewer.projection");
+            var model = Assert.IsType<ProjectionViewerModel>(projectionViewer.getViewModel());
+            var canvas = new Canvas { Storage = model.Info.TargetStorage, ClientSize = new Size(100, 100) };
+            var settings = new ProjectionSettingsControl();
+            m_controls.Add(settings);
+            m_controls.Add(canvas);
+            settings.Canvas = canvas;
+            model.setTick(0);
+            settings.Model = model;
+            Application.DoEvents();
+            var sliderX = AllControls(settings).OfType<BrowserControls.SliderControl>().Single(s => s.Name == "m_horizontalSlider");
+            sliderX.LeftValue = 1;
+
+            settings.handleProjectionModelChanged(ProjectionModelChanges.Frame);
+            Application.DoEvents();
+
+            Assert.Equal(1, sliderX.LeftValue);
+        }
+
+        [Fact]
         public void Workspace_ShowsItsGridOfViewersOnTheActiveDocument_AndANewViewerAlone()
         {
             ViewerContext opened = OpenImage();
