@@ -196,10 +196,12 @@ namespace projection
                 }
             }
 
-            // Unlike the other setters, this one does not suspend notification, so slider events
-            // may raise RangeChanged directly.
+            // Like the other setters, this one suspends notification, so slider events only
+            // record the change and EndUpdate sends at most one RangeChanged.
             set
             {
+                Interlocked.Increment(ref m_suspendRangeChanged);
+
                 if (SingleMode)
                 {
                     m_slider.Value = value.Start;
@@ -224,6 +226,7 @@ namespace projection
                 }
 
                 GC.KeepAlive(this);
+                EndUpdate();
             }
         }
 
