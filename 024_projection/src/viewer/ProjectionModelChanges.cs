@@ -3,14 +3,14 @@ namespace projection.viewer
     internal enum ProjectionModelChanges
     {
         /// <summary>
-        /// The kinds of model change the projection viewer reacts to; they are sequential values,
-        /// not bit flags.
+        /// The kinds of model change the projection viewer reacts to; each value is a distinct
+        /// bit flag.
         /// </summary>
-        Scope = 0,
-        Frame = 1,
-        Color = 2,
-        VisibleChannels = 3,
-        Region = 4,
-        PixelSize = 5
+        Scope = 1,
+        Frame = 2,
+        Color = 4,
+        VisibleChannels = 8,
+        Region = 16,
+        PixelSize = 32
     }
 }
