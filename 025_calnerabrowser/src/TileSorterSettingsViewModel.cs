@@ -140,9 +140,9 @@ namespace calnera.browser
 			if (m_scale != clamped)
 			{
 				m_scale = clamped;
-				// Handlers receive the requested value, not the clamped one that was stored, so
-				// with the limits above a request for 3.0 reports 3.0 while Scale reads 1.0.
-				ScaleChanged?.Invoke(this, value);
+				// Handlers receive the clamped value that was stored, so with the limits above a
+				// request for 3.0 reports 1.0, matching Scale.
+				ScaleChanged?.Invoke(this, clamped);
 				OnPropertyChanged(nameof(Scale));
 			}
 		}
