@@ -1126,7 +1126,7 @@ namespace calnera.objectstore.figures
                         {
                             // Earlier regions are subtracted, so overlapping branches are drawn
                             // only once.
-                            RegionMask zMask = RegionMaskOperations.Union(mask3D.GetRegionMask(z), skipMask);
+                            RegionMask zMask = RegionMaskOperations.Difference(mask3D.GetRegionMask(z), skipMask);
                             RegionMaskOperations3D.Union(zoomedMask3D, RegionMaskOperations.Difference(zMask, mask), z);
                         }
                         if (projectionMode != ProjectionMode.ZProjection)
