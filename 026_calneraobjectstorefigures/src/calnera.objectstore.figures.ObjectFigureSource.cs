@@ -267,9 +267,14 @@ namespace calnera.objectstore.figures
                                 break;
                         }
 
-                        // This runs for every segment visualization, after any centroid figure
-                        // above, and is given the geometries as they now stand.
-                        FigureFactory.CreateSegmentFigure(figRef, obj.Geometries, clippingBounds, zoom, ExtractOutline, cancellation);
+                        // Centroid visualizations keep their centroid figure, and hidden segments
+                        // are not drawn; every other visualization draws the segment figure.
+                        if (visualization != ObjectVisualization.CentroidApproximated &&
+                            visualization != ObjectVisualization.CentroidFixed &&
+                            visualization != ObjectVisualization.Hidden)
+                        {
+                            FigureFactory.CreateSegmentFigure(figRef, obj.Geometries, clippingBounds, zoom, ExtractOutline, cancellation);
+                        }
 
                         break;
 
