@@ -76,7 +76,7 @@ namespace analysis.operations.ui.aggregatefeatures
 
         private void OnOperationPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            BrowserUI.RunAsync(UpdateUI);
+            BrowserUI.RunAsync(() => { if (m_operation != null) UpdateUI(); });
         }
 
         private void OnFeaturesChanged(object sender, EventArgs e)
