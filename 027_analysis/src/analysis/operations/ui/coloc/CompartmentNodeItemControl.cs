@@ -383,9 +383,8 @@ namespace analysis.operations.ui.coloc
 
         private void m_modeButton_Click(object sender, EventArgs e)
         {
-            // Model.Input is dereferenced here, so this assumes an input has already been
-            // selected.
-            var model = new EditCompartmentModeModel(Model.Input.ShortName, Model.Settings);
+            // Without a selected input the dialog title shows no input name.
+            var model = new EditCompartmentModeModel(Model.Input?.ShortName, Model.Settings);
             var dialog = new EditCompartmentModeDialog { DataContext = model };
             var result = dialog.ShowDialog(true);
 
