@@ -87,7 +87,8 @@ namespace Zenlelio.PA.TWX.XRM
                         // Set rows to read even if we ignore the read flag, so we don't retransmit things.
                         // Marks only the ids that were read above, so rows inserted meanwhile
                         // stay unread.
-                        cmd.CommandText = "UPDATE parameters SET read = 'true' WHERE id IN (" + string.Join(",", readIds) + ")";
+                        cmd.CommandText = "UPDATE parameters SET read = 'true' WHERE id = @id";
+                        SQLiteParameter idParameter = cmd.Parameters.Add("@id", DbType.Int64);
 
                         bool writeSucceeded = false;
                         // Up to four attempts with 100 ms between them; any error other than busy
@@ -97,7 +98,16 @@ namespace Zenlelio.PA.TWX.XRM
                             // Try executing 4 times, DB might be locked by another writer at the same time
                             try
                             {
-                                cmd.ExecuteNonQuery();
+                                // One transaction, so a busy retry marks the rows again from the start.
+                                using (SQLiteTransaction transaction = conn.BeginTransaction())
+                                {
+                                    foreach (long id in readIds)
+                                    {
+                                        idParameter.Value = id;
+                                        cmd.ExecuteNonQuery();
+                                    }
+                                    transaction.Commit();
+                                }
                                 writeSucceeded = true;
                                 break;
                             }
