@@ -160,20 +160,16 @@ namespace com.quararex.types.primitives
             // epoch, matching the DateUtilities.ToJavaTime values written by writeToStream.
             long date = reader.ReadInt64();
             if (date != -1) {
-                timespan.setStart(fromJavaMillis(date));
+                timespan.setStart(DateUtilities.ToDateTime(date));
             }
             date = reader.ReadInt64();
             if (date != -1) {
-                timespan.setEnd(fromJavaMillis(date));
+                timespan.setEnd(DateUtilities.ToDateTime(date));
             }
             // Period comes last, after the two dates, matching writeToStream.
             timespan.setPeriod(reader.ReadString());
             return new TimespanPrimitive(timespan);
         }
-
-	    private static DateTime fromJavaMillis(long millis) {
-            return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(millis);
-	    }
 
 	    public void writeToStream(Stream dos){
             NetworkBinaryWriter writer = new NetworkBinaryWriter(dos);

@@ -192,11 +192,6 @@ namespace com.quararex.types.primitives.structs
 			return false;
 		}
 		
-		private static DateTime fromJavaTime(long value)
-		{
-			return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(value);
-		}
-		
 		public static Timespan fromMap(Dictionary<String, Object> props)
 		{
 			Timespan p = new Timespan();
@@ -210,7 +205,7 @@ namespace com.quararex.types.primitives.structs
 			}
 			if(start is long)
 			{
-				p.setStart(fromJavaTime((long)start));
+				p.setStart(DateUtilities.ToDateTime((long)start));
 			}
 
 			if(end is DateTime)
@@ -219,7 +214,7 @@ namespace com.quararex.types.primitives.structs
 			}
 			if(end is long)
 			{
-				p.setEnd(fromJavaTime((long)end));
+				p.setEnd(DateUtilities.ToDateTime((long)end));
 			}
 
 			
@@ -246,7 +241,7 @@ namespace com.quararex.types.primitives.structs
 				}
 				if(start is long)
 				{
-					p.setStart(fromJavaTime((long)start));
+					p.setStart(DateUtilities.ToDateTime((long)start));
 				}
 			}
 			
@@ -258,7 +253,7 @@ namespace com.quararex.types.primitives.structs
 				}
 				if(end is long)
 				{				
-					p.setEnd(fromJavaTime((long)end));
+					p.setEnd(DateUtilities.ToDateTime((long)end));
 				}
 			}
 			
