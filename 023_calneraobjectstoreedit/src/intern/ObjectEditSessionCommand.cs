@@ -90,22 +90,14 @@ namespace calnera.objectstore.edit.intern
 
         private bool coreExecute()
         {
-            var executedCommands = new List<UndoableCommand>();
-            foreach (var command in this.ObjectEditCommands)
+            for (int i = 0; i < this.ObjectEditCommands.Length; i++)
             {
                 // Stops at the first failure and undoes the commands that already ran, last to first.
+                var command = this.ObjectEditCommands[i];
                 if (!command.canExecute() || !command.execute())
                 {
-                    for (int i = executedCommands.Count - 1; i >= 0; i--)
-                    {
-                        if (executedCommands[i].canUndo())
-                        {
-                            executedCommands[i].undo();
-                        }
-                    }
-                    return false;
+                    return UndoFirst(i);
                 }
-                executedCommands.Add(command);
             }
 
             return true;
@@ -113,25 +105,28 @@ namespace calnera.objectstore.edit.intern
 
         public override bool redo()
         {
-            var redoneCommands = new List<UndoableCommand>();
-            foreach (var command in this.ObjectEditCommands)
+            for (int i = 0; i < this.ObjectEditCommands.Length; i++)
             {
                 // Stops at the first failure and undoes the commands that were redone, last to first.
-                if (!command.redo())
+                if (!this.ObjectEditCommands[i].redo())
                 {
-                    for (int i = redoneCommands.Count - 1; i >= 0; i--)
-                    {
-                        if (redoneCommands[i].canUndo())
-                        {
-                            redoneCommands[i].undo();
-                        }
-                    }
-                    return false;
+                    return UndoFirst(i);
                 }
-                redoneCommands.Add(command);
             }
 
             return true;
+        }
+
+        private bool UndoFirst(int count)
+        {
+            for (int i = count - 1; i >= 0; i--)
+            {
+                if (this.ObjectEditCommands[i].canUndo())
+                {
+                    this.ObjectEditCommands[i].undo();
+                }
+            }
+            return false;
         }
 
         public override bool undo()
