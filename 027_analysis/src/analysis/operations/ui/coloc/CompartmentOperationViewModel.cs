@@ -240,6 +240,7 @@ namespace analysis.operations.ui.coloc
 			nodeVM.PropertyChanged += NodeViewModelPropertyChanged;
 			Nodes.Add(nodeVM);
 			m_operation.SetCompartmentHierarchy(GetCompartmentHierarchy());
+			UpdateInputStates();
 			OnPropertyChanged("Nodes");
 		}
 
