@@ -74,7 +74,7 @@ namespace analysis.operations.ui.featurefilter
 		{
 			// Any change to the part list reruns the missing-feature check, which also rebuilds
 			// the rows.
-			if (e.PropertyName == nameof(FeatureFilterOperation.FilterParts))
+			if (m_updateOperation == 0 && e.PropertyName == nameof(FeatureFilterOperation.FilterParts))
 				OnFeaturesChanged(sender, EventArgs.Empty);
 		}
 
@@ -93,6 +93,9 @@ namespace analysis.operations.ui.featurefilter
 			}
 
 			FeatureRegistry.Instance.FeaturesChanged -= OnFeaturesChanged;
+
+			if (m_operation != null)
+				m_operation.PropertyChanged -= Operation_PropertyChanged;
 		}
 
 		protected override void OnBackColorChanged(EventArgs e)
@@ -124,8 +127,8 @@ namespace analysis.operations.ui.featurefilter
 			if (m_updateOperation > 0)
 				return;
 
-			// Assigning FilterParts below raises PropertyChanged, which queues this method again;
-			// the counter keeps that nested run from doing any work.
+			// Assigning FilterParts below raises PropertyChanged; while the counter is raised the
+			// handler does not queue this method again.
 			m_updateOperation++;
 
 			var parts = m_operation.FilterParts;
