@@ -118,6 +118,8 @@ namespace analysis.operations.ui.grouping
           Controls.Add( end );
         }
 
+        IsValid = Controls.OfType<SplitUnitField>().All( f => f.UnitValue.IsValid );
+
         Invalidate();
       }
       finally
