@@ -37,6 +37,7 @@ namespace analysis.operations.ui.segment
 		];
 
 		OptionItem<CentroidStyle>[] m_centroidOptions;
+		bool m_selectingCentroid;
 
 		InputAdapter? m_inputAdapter;
 		InputAdapter? m_continueTracksAdapter;
@@ -265,6 +266,10 @@ namespace analysis.operations.ui.segment
 			};
 			this.m_centroid.PropertyChanged += this.Update(nameof(OptionsPropertyModel<CentroidStyle>.SelectedTypedOption), e =>
 			{
+				if (this.m_selectingCentroid)
+				{
+					return;
+				}
 				Operation.Centroid = m_centroid.SelectedTypedOption.Value;
 				if (Operation.Centroid == CentroidStyle.Intensity)
 				{
@@ -278,8 +283,8 @@ namespace analysis.operations.ui.segment
 					}
 				}
 			});
-			// Must run after the handler is attached and the options are assigned. Firing the
-			// handler at this point writes the selection back to the operation.
+			// Must run after the handler is attached and the options are assigned. The handler
+			// does not write this selection back to the operation.
 			this.SelectCentroidOption();
 
 			var trackSeparator = new SeparatorModel
@@ -662,7 +667,15 @@ namespace analysis.operations.ui.segment
 			// result against an empty list.
 			if (selectedIndex >= 0 && selectedIndex < m_centroidOptions.Length)
 			{
-				this.m_centroid!.SelectedTypedOption = this.m_centroidOptions[selectedIndex];
+				this.m_selectingCentroid = true;
+				try
+				{
+					this.m_centroid!.SelectedTypedOption = this.m_centroidOptions[selectedIndex];
+				}
+				finally
+				{
+					this.m_selectingCentroid = false;
+				}
 			}
 		}
 
