@@ -377,7 +377,7 @@ namespace calnera.objectstoreui.actions
             }
             // A feature with no measure info is treated as unitless.
             var measureInfo = filterItem.Feature?.MeasureInfo ?? KnownMeasureInfos.Unitless;
-            m_groupDefinitionPanel.Init(GroupDefinitions, measureInfo);
+            m_groupDefinitionPanel.Init(m_groupDefinitions, measureInfo);
             // A valid value keeps its number and is only re-wrapped in the new feature's unit. An
             // invalid one falls back to the ends of the user-defined list.
             double minValue = m_minTextBox.UnitValue.IsValid ? m_minTextBox.UnitValue.NumericBaseValue : m_groupDefinitions.First().Start;
