@@ -519,7 +519,13 @@ namespace Zenlelio.PA.TWX.LM
             }
             // Detached so a later worker does not get a second handler for the same events.
             _baseThing.FileTransferStateChanged -= onFileTransferStateChanged;
-            queueWorking = false;
+            lock (workerLock)
+            {
+                queueWorking = false;
+            }
+            // A job posted while the flag was still set would otherwise stay queued.
+            if (applicationQueues.Count() > 0)
+                TryStartQueueWorker();
 
             // Removes stray exchange files once the queue is empty.
             CleanupStorage();
@@ -543,9 +549,9 @@ namespace Zenlelio.PA.TWX.LM
             // "...\ZDTExchange\App1\sub\f.txt" has DirectoryName "...\ZDTExchange\App1\sub", which
             // becomes "\App1\sub", then "App1\sub", then "/ZDTExchange\App1\sub", and finally
             // "\ZDTExchange\App1\sub".
-            var directory = new FileInfo(job.FilePath).DirectoryName.Replace("C:\\ProgramData\\Carl Zenlelio\\ZDTExchange", string.Empty);
-            // Removes only the first separator, the one left behind after stripping the base path.
-            directory = directory.Remove(directory.IndexOf("\\"), "\\".Length);
+            var directory = new FileInfo(job.FilePath).DirectoryName.Substring("C:\\ProgramData\\Carl Zenlelio\\ZDTExchange".Length);
+            // Removes the separator left behind after stripping the base path.
+            directory = directory.TrimStart('\\');
             directory = "/" + Path.Combine("ZDTExchange", directory);
             directory = directory.Replace("/", "\\");
             var fileName = Path.GetFileName(job.FilePath);
