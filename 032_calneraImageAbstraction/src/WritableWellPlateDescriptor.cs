@@ -125,9 +125,9 @@ namespace calnera.ImageAbstraction
 
         public override int GetHashCode()
         {
-            // Hashes the dictionary by reference, so two equal plates can have different hash
-            // codes.
-            return HashCode.Combine(m_wellDict, SampleCount, Size, FieldCount);
+            // Hashes only the members that Equals compares directly, so equal plates share a hash
+            // code.
+            return HashCode.Combine(SampleCount, Size, FieldCount);
         }
 
         #endregion
