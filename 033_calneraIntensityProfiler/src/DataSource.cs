@@ -75,9 +75,9 @@ namespace calnera.IntensityProfiler
 
         public int ColumnCount
         {
-            // Column count comes from the first series, so longer series are cut off and shorter
-            // ones padded by GetFloatValue.
-            get { return m_source.series[0].xValue.Count(); }
+            // Column count comes from the longest series; shorter ones are padded by
+            // GetFloatValue.
+            get { return m_source.series.Max(s => Math.Max(s.xValue.Count, s.yValue.Count)); }
         }
 
         public bool HasColumnHeaders

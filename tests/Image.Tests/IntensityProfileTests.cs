@@ -140,4 +140,39 @@ namespace Image.Tests
             }
         }
     }
+
+    /// <summary>
+    /// The profiler's export page alone, on hand-made profiles; it needs no host.
+    /// </summary>
+    public class IntensityProfileExportPageTests
+    {
+        [Fact]
+        public void ExcelExport_KeepsEverySample_WhenALaterProfileIsLonger()
+        {
+            var profiles = new ProfileExcelExport
+            {
+                series = new List<SeriesExcelExport>(),
+                numberOfChannels = 1,
+                numberOfGeometries = 2,
+                xDisplayed = true,
+                yDisplayed = true,
+                unitSymbol = "µm",
+            };
+            foreach (var (name, count) in new[] { ("Line 1", 2), ("Line 2", 4) })
+            {
+                var series = new SeriesExcelExport { name = name + " [;;;]\0 Green" };
+                for (int p = 0; p < count; p++)
+                {
+                    series.xValue.Add(p);
+                    series.yValue.Add(p * 10);
+                }
+                profiles.series.Add(series);
+            }
+
+            IDataPage page = new IntensityProfilerDataSource(profiles).GetPage(0);
+            Assert.Equal(4, page.ColumnCount);
+            // Row 3 holds the intensities of the second line.
+            Assert.Equal(30.0, page.GetFloatValue(3, 3).Value);
+        }
+    }
 }
