@@ -65,6 +65,7 @@ namespace calnera.IntensityProfiler
 
             m_sampleRateBox.Enabled = false;
             m_sampleRateBox.Text = currentSampleRate.ToString();
+            samplerate = currentSampleRate;
 
             m_filePart.ExportFormat = ExcelExport.ExportFormatTypes.ExcelXml;
 
