@@ -303,7 +303,7 @@ namespace calnera.IntensityProfiler
 
                 UpdateLegend(true);
 
-                newLegendPosition.Width = newLegendPosition.Width * newXFactor;
+                newLegendPosition.Width = Math.Min(newLegendPosition.Width * newXFactor, 98);
                 // The legend is right-aligned. The chart area fills the rest with a 1 % gap
                 // between them.
                 newLegendPosition.X = 100 - newLegendPosition.Width;
