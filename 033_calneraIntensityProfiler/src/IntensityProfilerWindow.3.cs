@@ -507,11 +507,11 @@ namespace calnera.IntensityProfiler
             {
                 // Takes the colour of the first point, so a series with no points throws here.
                 Color serieColor = serie.Points[0].Color;
-                // Finds the name separator built in UpdateProfileNames. IndexOfAny matches the
-                // first of its characters. Skipping 5 characters leaves out "[;;;]" plus the NUL
-                // and then keeps the channel text.
-                int junctorPos = serie.Name.IndexOfAny(("[;;;]" + '\0').ToArray());
-                string channelName = serie.Name.Substring(junctorPos + 5);
+                // Finds the name separator built in UpdateProfileNames as a whole sequence.
+                // Skipping 6 characters leaves out "[;;;]" plus the NUL and then keeps the
+                // channel text.
+                int junctorPos = serie.Name.IndexOf("[;;;]" + '\0', StringComparison.Ordinal);
+                string channelName = serie.Name.Substring(junctorPos + 6);
                 string objectName = serie.Name.Remove(junctorPos, serie.Name.Count() - junctorPos);
                 profileNames.Add(objectName + " " + channelName);
                 ProfileColorPrompt.profileColors.Add(serieColor);

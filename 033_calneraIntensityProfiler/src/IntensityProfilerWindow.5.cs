@@ -276,10 +276,10 @@ internal partial class IntensityProfilerWindow : Form
                 // or this throws.
                 legendItem.Color = m_profileChart.Series[i].Points[0].Color;
                 legendItem.Cells.Add(LegendCellType.SeriesSymbol, "", ContentAlignment.MiddleLeft);
-                // Locates the start of the separator; the object name is everything before it and
-                // the channel label follows the five separator characters.
-                int num2 = m_profileChart.Series[i].Name.IndexOfAny("[;;;]\0".ToArray());
-                string val = m_profileChart.Series[i].Name.Substring(num2 + 5);
+                // Locates the separator as a whole sequence; the object name is everything before
+                // it and the channel label follows the separator and its NUL.
+                int num2 = m_profileChart.Series[i].Name.IndexOf("[;;;]\0", StringComparison.Ordinal);
+                string val = m_profileChart.Series[i].Name.Substring(num2 + 6);
                 string text = m_profileChart.Series[i].Name.Remove(num2,
                     m_profileChart.Series[i].Name.Count() - num2);
                 legendItem.Cells.Add(LegendCellType.Text, text, ContentAlignment.MiddleLeft);
