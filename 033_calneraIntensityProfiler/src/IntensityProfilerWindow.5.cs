@@ -36,11 +36,11 @@ internal partial class IntensityProfilerWindow : Form
                 Line3DGeometry line3DGeometry = (Line3DGeometry)m_CurrentlyDisplayedGeometry[geometry][i];
                 list.AddRange(line3DGeometry.Line.ToList());
                 // The first line seeds the bounds and each later line widens them, so the result
-                // encloses all lines of this object. flag is never cleared, so every line takes
-                // the seeding branch.
+                // encloses all lines of this object.
                 if (flag)
                 {
-                    geometryBounds = line3DGeometry.Bounds;
+                    geometryBounds = line3DGeometry.Bounds.Copy();
+                    flag = false;
                 }
                 else
                 {
