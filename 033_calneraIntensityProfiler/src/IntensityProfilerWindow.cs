@@ -388,9 +388,8 @@ namespace calnera.IntensityProfiler
 
             string sampleComboBoxText = m_sampleComboBox.Text;
             long result;
-            // A failed parse leaves result at 0. Because 0 differs from the current rate, it would
-            // still be committed.
-            long.TryParse(sampleComboBoxText, NumberStyles.AllowDecimalPoint, ic, out result);
+            // A value that does not parse as a whole number is not committed.
+            if (!long.TryParse(sampleComboBoxText, NumberStyles.AllowDecimalPoint, ic, out result)) return;
 
             if (m_instance != null && result != m_SamplingRate)
             {
