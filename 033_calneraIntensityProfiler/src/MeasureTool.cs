@@ -412,7 +412,7 @@ namespace calnera.IntensityProfiler {
 
             // dx stays 0 when series 0 has two or fewer points. The early break below then never
             // fires, and the walk runs all maxChannels offsets.
-            if (m_chart.Series[0].Points.Count > 2)
+            if (m_chart.Series.Count > 0 && m_chart.Series[0].Points.Count > 2)
                 dx = m_chart.Series[0].Points[1].XValue - m_chart.Series[0].Points[0].XValue;
 
             // The factors are squared because they multiply squared differences inside the square
@@ -515,9 +515,9 @@ namespace calnera.IntensityProfiler {
                         }
                     }
                 }
-                // This ends the outward walk once numChannel times the first spacing of series 0
-                // exceeds the best distance so far.
-                if (numChannel * dx > distance) {
+                // This ends the outward walk once numChannel times the first spacing of series 0,
+                // in pixels, exceeds the best distance so far.
+                if (numChannel * dx * Math.Sqrt(pixelsPerXUnitOnCurrentScale) > distance) {
                     break;
                 }
             }
