@@ -68,7 +68,7 @@ namespace calnera.objectstore.styles
                 foreach (var style in styleLookup)
                     styles[style.Key] = style.Value;
             }
-            return openIds.Any();
+            return !openIds.Any();
         }
 
         /// <summary>
