@@ -147,14 +147,14 @@ namespace calnera.objectstore.styles {
         private void LoadColor(StorageObject obj) {
             // A color of zero is treated as "not loaded", so an object whose stored color is zero
             // is queried every time.
-            if (obj.Color != 0) {
+            if (obj.Color != 0 || Commands == null) {
                 return;
             }
             obj.Color = Commands.GetColor(obj.Id);
         }
 
         public void LoadGeometry(StorageObject obj) {
-            if (obj.Geometries != null) {
+            if (obj.Geometries != null || Commands == null) {
                 return;
             }
             obj.Geometries = Commands.GetGeometry(obj.Id).ToArray();
@@ -169,7 +169,7 @@ namespace calnera.objectstore.styles {
         private void LoadScope(StorageObject obj) {
             // Scope ids of zero or below count as not loaded; a null scope from the store leaves
             // the object unchanged.
-            if (obj.InternalScopeId > 0) {
+            if (obj.InternalScopeId > 0 || Commands == null) {
                 return;
             }
             var scopeId = Commands.GetScope(obj.Id);
@@ -179,7 +179,7 @@ namespace calnera.objectstore.styles {
         }
 
         public void LoadTags(StorageObject obj) {
-            if (obj.Tags != null) {
+            if (obj.Tags != null || Commands == null) {
                 return;
             }
             obj.Tags = Commands.GetTags(obj.Id).ToArray();
@@ -188,7 +188,7 @@ namespace calnera.objectstore.styles {
         private void LoadTrackLayout(StorageObject obj) {
             var track = obj as TrackObject;
             if (track != null) {
-                if (track.Layout != null) {
+                if (track.Layout != null || Commands == null) {
                     return;
                 }
                 track.Layout = Commands.GetTrackLayout(obj.Id);
