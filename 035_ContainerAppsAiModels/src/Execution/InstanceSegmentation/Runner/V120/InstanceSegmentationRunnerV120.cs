@@ -43,9 +43,12 @@ namespace ContainerApps.AiModels.Execution.InstanceSegmentation.Runner.V120
                 throw new InvalidOperationException("This runner does not support concurrent executions.");
             }
 
+            var succeeded = false;
             try
             {
-                return await ExecuteCoreAsync(input, formatExtension, roi, plane, scene, progressCallback, cancellationToken).ConfigureAwait(false);
+                var result = await ExecuteCoreAsync(input, formatExtension, roi, plane, scene, progressCallback, cancellationToken).ConfigureAwait(false);
+                succeeded = true;
+                return result;
             }
             finally
             {
@@ -53,8 +56,16 @@ namespace ContainerApps.AiModels.Execution.InstanceSegmentation.Runner.V120
                 // runs do not pile up there.
                 if (run is not null)
                 {
-                    await instanceSegmentationClient.Value.DeleteAsync(run.Id).ConfigureAwait(false);
+                    var runId = run.Id;
                     run = null;
+                    try
+                    {
+                        await instanceSegmentationClient.Value.DeleteAsync(runId).ConfigureAwait(false);
+                    }
+                    catch (Exception) when (!succeeded)
+                    {
+                        // The execution's own exception is the one that propagates.
+                    }
                 }
             }
         }
