@@ -50,6 +50,18 @@ namespace WellPicker.ViewModel
         public void Dispose()
         {
             WellPreferences.PropertyChanged -= WellPreferencesPropertyChanged;
+            m_viewModel.PropertyChanged -= On_ViewModel_PropertyChanged;
+            if (m_viewerContext != null)
+            {
+                m_viewerContext.DocumentChanged -= ViewerContext_DocumentChanged;
+                m_viewerContext.ScopeChanged -= ViewerContext_ScopeChanged;
+            }
+            if (m_document != null)
+            {
+                m_document.WellPlateChanged -= Document_WellPlateChanged;
+                m_document.ScopeRemoved -= Document_ScopeCountChanged;
+                m_document.ScopeAdded -= Document_ScopeCountChanged;
+            }
         }
 
         public calnera.browser.ViewerContext ViewerContext
