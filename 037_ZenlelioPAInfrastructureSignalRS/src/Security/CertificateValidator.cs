@@ -10,7 +10,7 @@ public static class CertificateValidator
     private static readonly ILogger Log = LogManager.GetLogger(nameof(CertificateValidator));
 
     /// <summary>
-    /// Tries the default chain policy first, then a chain without revocation checking, so
+    /// Tries the default chain policy first, then a chain that tolerates unknown revocation status, so
     /// certificates whose revocation status cannot be fetched can still pass.
     /// </summary>
     public static bool IsCertificateValid(X509Certificate2 certificate)
@@ -25,7 +25,10 @@ public static class CertificateValidator
             {
                 ChainPolicy =
                 {
-                    RevocationMode = X509RevocationMode.NoCheck                    
+                    RevocationMode = X509RevocationMode.Online,
+                    VerificationFlags = X509VerificationFlags.IgnoreEndRevocationUnknown
+                        | X509VerificationFlags.IgnoreCertificateAuthorityRevocationUnknown
+                        | X509VerificationFlags.IgnoreCtlSignerRevocationUnknown
                 }
             };
 
@@ -35,7 +38,8 @@ public static class CertificateValidator
                 return false;
             }
 
-            if (chain.ChainStatus.Length != 0)
+            var unknownRevocation = X509ChainStatusFlags.RevocationStatusUnknown | X509ChainStatusFlags.OfflineRevocation;
+            if (chain.ChainStatus.Any(item => (item.Status & ~unknownRevocation) != 0))
             {
                 // Joins every status message with newlines so one log entry lists all chain
                 // problems.

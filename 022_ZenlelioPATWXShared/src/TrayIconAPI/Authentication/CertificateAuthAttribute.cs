@@ -56,8 +56,8 @@ namespace Zenlelio.PA.TWX.Shared.TrayIconAPI.Authentication
         }
 
         /// <summary>
-        /// First tries the default verification, then rebuilds the chain with revocation checks
-        /// turned off. Any remaining chain status throws instead of returning false, so callers see
+        /// First tries the default verification, then rebuilds the chain tolerating unknown
+        /// revocation status. Any remaining chain status throws instead of returning false, so callers see
         /// an exception.
         /// </summary>
         private bool VerifyCertificate(X509Certificate2 clientCert)
@@ -66,9 +66,9 @@ namespace Zenlelio.PA.TWX.Shared.TrayIconAPI.Authentication
             if (!verificationResult)
             {
                 var chain = new X509Chain();
-                chain.ChainPolicy = new X509ChainPolicy(){RevocationMode = X509RevocationMode.NoCheck};
+                chain.ChainPolicy = new X509ChainPolicy(){RevocationMode = X509RevocationMode.Online, VerificationFlags = X509VerificationFlags.IgnoreEndRevocationUnknown | X509VerificationFlags.IgnoreCertificateAuthorityRevocationUnknown | X509VerificationFlags.IgnoreCtlSignerRevocationUnknown};
                 verificationResult = chain.Build(clientCert);
-                var chainStatus = chain.ChainStatus;
+                var chainStatus = chain.ChainStatus.Where(item => (item.Status & ~(X509ChainStatusFlags.RevocationStatusUnknown | X509ChainStatusFlags.OfflineRevocation)) != 0).ToArray();
                 if (0 != chainStatus.Length)
                 {
                     throw new ArgumentException(
