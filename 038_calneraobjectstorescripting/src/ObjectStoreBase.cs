@@ -247,7 +247,13 @@ namespace calnera.objectstore.scripting
             foreach (var feature in feature_names)
             {
                 int index;
-                switchToStore.Add(featureRegitry.FindFeatureByName(feature, out index));
+                var descriptor = featureRegitry.FindFeatureByName(feature, out index);
+                // An unknown feature name returns None instead of raising.
+                if (descriptor == null)
+                {
+                    return null;
+                }
+                switchToStore.Add(descriptor);
             }
 
             // One context is created for all requested descriptors, so they are evaluated together
