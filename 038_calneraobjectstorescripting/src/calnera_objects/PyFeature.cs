@@ -165,9 +165,8 @@ examples:
     [ScriptingHiddenAPI]
     public void __delitem__(string key)
     {
-        // Only the value is removed; the descriptor entry for the key stays and is still written
-        // by ToParameter. RemoveValue drops both.
-        m_values.Remove(key);
+        // Removes both the value and the descriptor entry for the key.
+        RemoveValue(key);
     }
 
     [ScriptingDoc(
@@ -243,9 +242,18 @@ examples:
 )]
     public void set_value(string name, object value)
     {
-        // Writes the value without touching the descriptor, so a name set only here is absent from
-        // ToParameter output.
+        // Writes the value and creates a descriptor when the name has none yet; an existing
+        // descriptor keeps its unit and type.
         m_values[name] = value;
+        if (!m_featureDescriptor.ContainsKey(name))
+        {
+            m_featureDescriptor[name] = new StoredFeatureParameterValue
+            {
+                Name = name,
+                Unit = "",
+                DataType = ValueDataType.Undefined
+            };
+        }
     }
 
     [ScriptingName("get_value")]
