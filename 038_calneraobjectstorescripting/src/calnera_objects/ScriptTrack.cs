@@ -173,7 +173,13 @@ namespace calnera.objectstore.scripting.calnera_objects
             var connection = new TrackConnection();
             connection.From = trackSectionA;
             connection.To = trackSectionB;
-            m_trackLayout.RemoveSection(trackSectionB.Id);
+            if (trackSectionA == null || trackSectionB == null) {
+                return;
+            }
+            foreach (var existing in m_trackLayout.Connections.Where(c => c.From.Id == trackSectionA.Id && c.To.Id == trackSectionB.Id).ToList()) {
+                m_trackLayout.Connections.Remove(existing);
+            }
+            m_trackLayout.Invalidate();
         }
         
         [ScriptingName("initialize_track")]
@@ -182,6 +188,10 @@ namespace calnera.objectstore.scripting.calnera_objects
 :param segment_ids: List of segments that will be used to initialize the track")]
         public void InitializeTrack(long[] segment_ids)
         {
+            foreach (var existing in m_trackLayout.Sections.ToList()) {
+                m_trackLayout.RemoveSection(existing.Id);
+            }
+            m_trackLayout.Connections.Clear();
             var section = m_trackLayout.AddSection(segment_ids.Select(id => new TrackSpot() {Id = id}).ToArray());
         }
         
