@@ -33,13 +33,13 @@ namespace calnera.objectstore.scripting.calnera_objects
         
         [ScriptingIgnore]
         public override bool Equals(object obj) {
-            // Equality compares ids only, while GetHashCode is the default reference hash.
+            // Equality compares ids only, and GetHashCode is derived from the id as well.
             return (obj is ScriptTrackSection section) ? this.id == section.id : false;
         }
 
         [ScriptingIgnore]
         public override int GetHashCode() {
-            return base.GetHashCode();
+            return this.id.GetHashCode();
         }
         
         [ScriptingName("add_segment")]
