@@ -90,6 +90,9 @@ namespace calnera.objectstore.commands
         /// </summary>
         public override bool redo()
         {
+            m_createdObjectIds.Clear();
+            m_deletedObjectIds.Clear();
+            m_modifiedObjectIds.Clear();
             bool changed = true;
             foreach (AbstractObjectCommand cmd in m_cmdList)
             {
