@@ -39,7 +39,7 @@ namespace calnera.objectstore.commands
                     return false;
                 }
 
-                m_tagId = commands.InsertTag(TagName, m_scopeId, null);
+                m_tagId = commands.InsertTag(TagName, m_scopeId, TagData);
                 commands.AddTag(m_instanceIds, m_tagId);
             }
 
