@@ -212,7 +212,7 @@ namespace calnera.objectstore.commands
                     var geometries = mask.RegionMasks.Select(entry => new RegionMaskGeometry(entry.Value, entry.Key)).ToList<Geometry>();
                     var command = new CreateSegmentCommand(m_document, geometries, timePoint)
                     {
-                        Name = customName + string.Format(NameSuffix, maxSuffix++),
+                        Name = customName + string.Format(NameSuffix, ++maxSuffix),
                         AddSuffix = false,
                         FilterTags = tags,
                         UseAnalysisStore = UseAnalysisStore,
