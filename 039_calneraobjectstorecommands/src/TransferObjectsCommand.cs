@@ -79,7 +79,8 @@ namespace calnera.objectstore.commands
 
             // Batch update notifications only when more than one object is copied; the end call is
             // guarded the same way.
-            if (m_instanceIds.Length > 1)
+            bool batched = m_instanceIds.Length > 1;
+            if (batched)
                 m_document.BeginObjectUpdate(UseAnalysisStore);
             try
             {
@@ -90,12 +91,12 @@ namespace calnera.objectstore.commands
                 // From here on the command refers to the created objects, which is what undo
                 // deletes.
                 m_instanceIds = helper.GetCreatedIds();
+                // Marked executed only once copying succeeds, so a later execute will not copy again.
+                m_executed = true;
             }
             finally
             {
-                // Marked executed even if copying throws, so a later execute will not try again.
-                m_executed = true;
-                if (m_instanceIds.Length > 1)
+                if (batched)
                     m_document.EndObjectUpdate(UseAnalysisStore);
             }
             RaiseTagsChanged(!string.IsNullOrEmpty(CopyTag));
