@@ -135,7 +135,11 @@ namespace calnera.objectstore.commands.convert
                 {
                     var image = m_commands.GetImage(m_document.ImageContainer, m_translation.ScopeId);
                     if (image != null)
+                    {
                         m_translation.LocationOffset = image.Bounds.Bounds2D.Location;
+                        foreach (var result in m_results)
+                            result.Translation.LocationOffset = image.Bounds.Bounds2D.Location;
+                    }
                 }
 
                 foreach (var id in objectIds)
