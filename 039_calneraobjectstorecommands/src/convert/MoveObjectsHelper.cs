@@ -285,11 +285,10 @@ namespace calnera.objectstore.commands.convert
                     for (var i = 0; i < section.Spots.Length; i++)
                     {
                         var spot = section.Spots[i];
-                        if (m_processed.Contains(spot.Id))
+                        if (m_undoInfo.TryGetValue(spot.Id, out var undoEntry))
                         {
                             // Processed spots that were skipped as unsupported have no undo entry,
-                            // so this lookup throws for them.
-                            var undoEntry = m_undoInfo[spot.Id];
+                            // so they keep their place.
                             spot.X += undoEntry.DeltaX;
                             spot.Y += undoEntry.DeltaY;
                             spot.Z += undoEntry.DeltaZ;
