@@ -671,7 +671,7 @@ namespace calnera.objectstore.commands.convert
         var z1 = Math.Max(objectA.Z1, objectB.Z1);
         var z2 = Math.Min(objectA.Z2, objectB.Z2);
 
-        for (int i = z1; z <= z2; ++z)
+        for (int i = z1; i <= z2; ++i)
         {
           mA = objectA.GetRegionMask(i);
           mB = objectB.GetRegionMask(i);
