@@ -346,6 +346,9 @@ namespace calnera.objectstore.commands.trace
                 TraceEdge incomingEdge = trace.GetIncomingEdges(falseBranchingNode).First();
                 TraceEdge outgoingEdge = trace.GetOutgoingEdges(falseBranchingNode).First();
 
+                // a node whose only edge loops back to itself is kept as it is
+                if (incomingEdge.StartNode == falseBranchingNode || outgoingEdge.EndNode == falseBranchingNode) continue;
+
                 // remove old edges
                 trace.RemoveEdges(incomingEdge, outgoingEdge);
 
