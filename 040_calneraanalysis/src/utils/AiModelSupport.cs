@@ -769,7 +769,7 @@ namespace calnera.analysis.utils
 
                 var containerToolClient = await DockerClientFactory.CreateAsync(containerToolConfiguration, UseGPU, default);
 
-                var shmSizePreference = AiModelPreferences.SharedMemorySizeDefault;
+                var shmSizePreference = m_aiModelPreferences.SharedMemorySize;
                 // The preference is in MiB and is converted to bytes here; the default of 1024
                 // would give 1024 * 1024 * 1024 = 1073741824. The cast to long comes before the
                 // multiplication so large values do not overflow int.
