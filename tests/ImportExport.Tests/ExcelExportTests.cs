@@ -74,6 +74,27 @@ namespace ImportExport.Tests
         }
 
         [Fact]
+        public void ExcelExport_OfPagesWhoseNamesDifferOnlyInCase_GivesDistinctSheetNames()
+        {
+            var source = ObjectTable();
+            var page = new DataPage(1, 1, true, false) { PageName = "objects" };
+            page.setColumnHeader("Name", 0);
+            page.setDataType(ExportDataTypes.String, 0);
+            page.setValue("cell 3", 0, 0);
+            source.Items.Add(page);
+            var job = new ExportJob(new ExportSettings { DataSource = source, Filename = m_file, Format = ExportFormatTypes.ExcelXml });
+
+            Assert.Equal(JobResult.Success, JobRunner.RunSafe(job));
+
+            using (SpreadsheetDocument document = SpreadsheetDocument.Open(m_file, false))
+            {
+                string[] names = document.WorkbookPart.Workbook.Sheets.Elements<Sheet>().Select(sheet => sheet.Name.Value).ToArray();
+                Assert.Equal(2, names.Length);
+                Assert.False(string.Equals(names[0], names[1], StringComparison.OrdinalIgnoreCase));
+            }
+        }
+
+        [Fact]
         public void ExportDialog_OfAnEmptyTable_AsksNothingAndExportsNothing()
         {
             Assert.Null(ExcelExportUI.ExcelExportDialog.ShowExportDialog(new DataSource(), "objects"));

@@ -130,10 +130,10 @@ namespace ExcelExport.Exporter
 
             // ensure name is unique
             int appendNumber = 1;
-            // Sheet names are compared case-sensitively here. Each retry trims the base so base
+            // Sheet names are compared case-insensitively here. Each retry trims the base so base
             // plus suffix stays within 31 characters. "Data" clashing becomes "Data_2", then
             // "Data_2_3", since the suffix is appended to the previous attempt.
-            while (m_sheets.Any(x => x.Name == pagename))
+            while (m_sheets.Any(x => string.Equals(x.Name?.Value, pagename, StringComparison.OrdinalIgnoreCase)))
             {
                 string append = "_" + (++appendNumber).ToString();
                 pagename = CheckLength(pagename, 31 - append.Length) + append;
