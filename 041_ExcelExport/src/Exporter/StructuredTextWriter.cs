@@ -263,9 +263,9 @@ namespace ExcelExport.Exporter
 
             m_usedPageFileNames.Add(uniqueTitle);
             // For example "out/res.csv" and the page "B" give "out/res_B.csv".
-            return Path.GetDirectoryName(m_filename) + Path.DirectorySeparatorChar +
+            return Path.Combine(Path.GetDirectoryName(m_filename),
                 Path.GetFileNameWithoutExtension(m_filename) + "_" + uniqueTitle +
-                Path.GetExtension(m_filename);
+                Path.GetExtension(m_filename));
         }
 
         void CloseWriter()
