@@ -74,6 +74,22 @@ namespace ImportExport.Tests
         }
 
         [Fact]
+        public void TextExport_OfATableWithRowHeaders_WritesAnEmptyCornerCell()
+        {
+            var page = new DataPage(1, 1, true, true) { PageName = "Objects" };
+            page.setColumnHeader("Name", 0);
+            page.setRowHeader("1", 0);
+            page.setDataType(ExportDataTypes.String, 0);
+            page.setValue("cell 1", 0, 0);
+            var source = new DataSource();
+            source.Items.Add(page);
+            var job = new ExportJob(new ExportSettings { DataSource = source, Filename = m_file, Format = ExportFormatTypes.TextTab });
+
+            Assert.Equal(JobResult.Success, JobRunner.RunSafe(job));
+            Assert.Equal(new[] { "\tName", "1\tcell 1" }, File.ReadAllLines(m_file));
+        }
+
+        [Fact]
         public void ExcelExport_OfPagesWhoseNamesDifferOnlyInCase_GivesDistinctSheetNames()
         {
             var source = ObjectTable();

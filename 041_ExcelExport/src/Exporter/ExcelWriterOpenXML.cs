@@ -141,9 +141,9 @@ internal class ExcelWriterOpenXML
         int num = Math.Min( dataPage.ColumnCount, m_columnLimit );
         m_writer.StartRow();
 
-        // As in text export, column header -1 is the corner cell above the row headers.
+        // As in text export, the corner cell above the row headers is left empty.
         if(dataPage.HasRowHeaders)
-            WriteHeaderCell( dataPage.GetColumnHeader( -1 ) );
+            WriteHeaderCell( string.Empty );
 
         for(int column = 0; column < num; column ++)
             WriteHeaderCell( dataPage.GetColumnHeader( column ) );

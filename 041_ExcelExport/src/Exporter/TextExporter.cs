@@ -63,9 +63,8 @@ namespace ExcelExport.Exporter
             {
                 if(hasRowHeader)
                 {
-                    // Column index -1 is read as the corner cell above the row headers. DataPage
-                    // would throw for -1, so a source with both header kinds must supply it.
-                    var header = AsText( dataPage.GetColumnHeader(-1) );
+                    // The corner cell above the row headers is left empty.
+                    var header = string.Empty;
                     writer.Write( header );
                     // The delimiter is only written between fields, so a line never ends with one.
                     if(dataPage.ColumnCount > 0)
