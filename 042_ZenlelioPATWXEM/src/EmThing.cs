@@ -332,10 +332,14 @@ namespace Zenlelio.PA.TWX.EM
                         Filter = "*.log*"
                     };
                     watcher_new_logX_files.Created += new FileSystemEventHandler((s, e) => {
+                        if (string.Equals(System.IO.Path.GetExtension(e.FullPath), ".log", StringComparison.OrdinalIgnoreCase))
+                            return;
                         QueueCensoredHistoryLogFile(e.FullPath, TimeSpan.FromMinutes(LogScanTimeInterval));
                     });
                     // A rename to a matching name queues the file under its new name.
                     watcher_new_logX_files.Renamed += new RenamedEventHandler((s,e) => {
+                        if (string.Equals(System.IO.Path.GetExtension(e.FullPath), ".log", StringComparison.OrdinalIgnoreCase))
+                            return;
                         QueueCensoredHistoryLogFile(e.FullPath, TimeSpan.FromMinutes(LogScanTimeInterval));
                     });
                     watcher_new_logX_files.EnableRaisingEvents = true;
