@@ -894,8 +894,15 @@ namespace Zenlelio.PA.TWX.LM
                     XmlReader reader = XmlReader.Create(streamReader, settings, context);
                     try
                     {
-                        while (reader.Read())
+                        reader.Read();
+                        while (!reader.EOF)
                         {
+                            if (reader.NodeType != XmlNodeType.Element)
+                            {
+                                reader.Read();
+                                continue;
+                            }
+
                             XElement el = XNode.ReadFrom(reader) as XElement;
                             // Updated after every element, so a later parse error still saves
                             // progress up to the last element read.

@@ -387,8 +387,15 @@ namespace Zenlelio.PA.TWX.ZO
 
 					try
 					{ //DTP 17403
-						while (xmlReader.Read())
+						xmlReader.Read();
+						while (!xmlReader.EOF)
 						{
+							if (xmlReader.NodeType != XmlNodeType.Element)
+							{
+								xmlReader.Read();
+								continue;
+							}
+
 							// XNode.ReadFrom consumes the whole element and leaves the reader on
 							// the next node. The position is taken right after that, so the next
 							// scan resumes behind the last complete element. A half-written
