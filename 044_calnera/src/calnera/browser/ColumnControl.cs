@@ -526,11 +526,19 @@ namespace calnera.browser
 							this.m_listView.EnsureVisible((int)indices[0]);
 					}
 					this.m_listView.EndUpdate();
-					this.m_doingSetSelection = false;
+					this.endSetSelection();
 				}
 				else
-					this.m_doingSetSelection = false;
+					this.endSetSelection();
 			}
+		}
+		// The flag is reset after the deferred selection handlers queued above have run.
+		private void endSetSelection()
+		{
+			if (this.IsHandleCreated)
+				this.BeginInvoke(new MethodInvoker(() => { this.m_doingSetSelection = false; }));
+			else
+				this.m_doingSetSelection = false;
 		}
 		protected void onRefreshColumnContent(object sender)
 		{
