@@ -44,7 +44,7 @@ namespace Zenlelio.Micro.Instrumentation.PerformanceCounters
 
                 var performanceCounterInfosForThisCategory = performanceCounterInfos.Where(c => c.Category == categoryInfo.Key);
                 // Registered counters come first in the union, so a counter that already exists is
-                // kept as registered and only new name/type/help combinations are added.
+                // kept as registered and only counters with new names are added.
                 var newCounters = MergeCounterCreationData(GetRegisteredPerformanceCounters(categoryInfo.Value), ToCounterCreationData(performanceCounterInfosForThisCategory));
                 ProgressChanged?.Invoke(this, ComputePercentage(1.0 / 3, i, counterCategoriesToRegister.Count));
 
@@ -101,15 +101,13 @@ namespace Zenlelio.Micro.Instrumentation.PerformanceCounters
         }
 
         /// <summary>
-        /// Two entries count as the same only when name, type and help all match ordinally. A
-        /// counter whose help or type changed therefore appears twice under one name.
+        /// Two entries count as the same when their names match ordinally, so each counter name
+        /// appears only once.
         /// </summary>
         private static CounterCreationDataCollection MergeCounterCreationData(IReadOnlyList<CounterCreationData> existingCounters, IReadOnlyList<CounterCreationData> newCounters)
         {
             var comparer = EqualityComparerBuilder.For<CounterCreationData>()
-                .EquateBy(x => x.CounterName, StringComparer.Ordinal)
-                .ThenEquateBy(x => x.CounterType)
-                .ThenEquateBy(x => x.CounterHelp, StringComparer.Ordinal);
+                .EquateBy(x => x.CounterName, StringComparer.Ordinal);
 
             var mergedCounterCreationData = existingCounters.Union(newCounters, comparer);
 
