@@ -55,10 +55,10 @@ namespace Zenlelio.Micro.Instrumentation.PerformanceCounters
             // interleave and a counter is never in both lists at once.
             lock (lockObject)
             {
-                // Reuse matches on the component name only, compared ordinally and
-                // case-sensitively; the requested type is ignored, so a freed counter created for
-                // another type can be handed back under the same name.
-                var freePerformanceCounter = freePerformanceCounters.FirstOrDefault(x => x.ComponentName.Equals(componentName, StringComparison.Ordinal));
+                // Reuse matches on the component name, compared ordinally and case-sensitively,
+                // and on the requested type, so a freed counter is only handed back for the type
+                // it was created for.
+                var freePerformanceCounter = freePerformanceCounters.FirstOrDefault(x => x.ComponentName.Equals(componentName, StringComparison.Ordinal) && x.CounterType == type);
                 if (freePerformanceCounter != null)
                 {
                     // Moving the entry to the used list is what later lets OnUsageFinished find it
@@ -75,7 +75,7 @@ namespace Zenlelio.Micro.Instrumentation.PerformanceCounters
                 // Only counters created here are subscribed, so the handler is attached once per
                 // counter however many times it is reused.
                 counter.UsageFinished += OnUsageFinished;
-                usedPerformanceCounters.Add(new PerformanceCounterComponent(componentName, counter));
+                usedPerformanceCounters.Add(new PerformanceCounterComponent(componentName, counter) { CounterType = type });
 
                 return counter;
             }
@@ -132,6 +132,7 @@ namespace Zenlelio.Micro.Instrumentation.PerformanceCounters
 
             public string ComponentName { get; }
             public IReusablePerformanceCounter PerformanceCounter { get; }
+            public Type CounterType { get; set; }
         }
 
         #endregion
