@@ -59,9 +59,9 @@ public class PlaneTileSourceAdapter : AdjustableTileSourceAdapter {
 
 		uint tpf = m_tilesPerFrame;
 		uint planes = m_planes;
-		m_tilesPerPlane = tpf / planes;
+		m_tilesPerPlane = planes == 0 ? 0 : tpf / planes;
 		// With 10 Z planes in 3 groups each group gets 3 tiles and 1 Z plane is not shown.
-		m_tilesLeft = tpf % planes;
+		m_tilesLeft = planes == 0 ? 0 : tpf % planes;
 
 		m_tileCount = m_frames * tpf;
 		onStructureChanged();
