@@ -84,8 +84,8 @@ namespace calnera.browser
                 srcDoc = DocumentHandler.getDocumentForFile(inputLocator.ResourcePath, false);
                 if (srcDoc != null)
                 {
-                    // A canceled job leaves the source document's auto-delete setting unchanged.
-                    if (importJob.Result != calnera.browser.jobs.JobResult.Canceled)
+                    // A canceled job keeps the source document by disabling its auto-delete setting.
+                    if (importJob.Result == calnera.browser.jobs.JobResult.Canceled)
                         DocumentHandler.SetAutoDeleteAfterClose(srcDoc, DeleteDocumentMode.ADelete_Never);
 
 
