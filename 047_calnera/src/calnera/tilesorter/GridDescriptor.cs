@@ -517,10 +517,10 @@ public partial class GridDescriptor
 	{
 		int num = m_itemSize.Width - m_overlapX;
 		int num2 = m_itemSize.Height - m_overlapY;
-		// Adding half a step rounds to the nearest grid cell; the displacement is ignored. This
-		// divides by zero when the overlap equals the tile size.
-		int val = (itemPosition.X + num / 2) / num;
-		int val2 = (itemPosition.Y + num2 / 2) / num2;
+		// Adding half a step rounds to the nearest grid cell; the displacement is ignored. When
+		// the overlap equals the tile size all cells share one position, so cell 0 is returned.
+		int val = (num == 0) ? 0 : (itemPosition.X + num / 2) / num;
+		int val2 = (num2 == 0) ? 0 : (itemPosition.Y + num2 / 2) / num2;
 		Point result = new Point(val, val2);
 		GC.KeepAlive(this);
 		return result;
