@@ -373,9 +373,9 @@ namespace calnera.ObjectLabelImageConversion
     public void AddRegion(uint label, RegionMaskBuilder regionMaskBuilder, ScopeID scopeId, int timePoint, int plane, int channel)
     {
       CacheEntry newEntry;
-      // Lookup matches plane but not scope, and is a linear scan over up to about 20000 entries
+      // Lookup matches plane and scope, and is a linear scan over up to about 20000 entries
       // per tile label.
-      var existingEntry = m_cache.Nodes().FirstOrDefault(n => n.Value.Label == label && n.Value.Plane == plane && n.Value.TimePoint == timePoint && n.Value.Channel == channel);
+      var existingEntry = m_cache.Nodes().FirstOrDefault(n => n.Value.Label == label && n.Value.Plane == plane && n.Value.TimePoint == timePoint && n.Value.Channel == channel && n.Value.ScopeId == scopeId);
 
       if (existingEntry == null)
       {
