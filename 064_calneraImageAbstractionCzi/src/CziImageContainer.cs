@@ -209,7 +209,7 @@ namespace calnera.ImageAbstraction.Czi {
             set {
                 // Assigning the stored reference again is a no-op. Any other value is cloned, so
                 // later changes by the caller do not reach this container.
-                if (!ReferenceEquals(value, m_wellPlate)) {
+                if (!m_isWellPlateLoaded || !ReferenceEquals(value, m_wellPlate)) {
                     m_wellPlate = value == null ? null : value.Clone();
                     m_isWellPlateLoaded = true;
                 }

@@ -242,7 +242,7 @@ namespace calnera.ImageAbstraction.Sis
       {
         // Compared by reference. The stored copy is a clone, so later edits to the caller's object
         // are not saved until it is assigned again.
-        if (this.m_wellPlate != value)
+        if (!this.m_isWellPlateLoaded || this.m_wellPlate != value)
         {
           this.m_wellPlate = value == null ? null : value.Clone();
           this.m_isWellPlateLoaded = true;
