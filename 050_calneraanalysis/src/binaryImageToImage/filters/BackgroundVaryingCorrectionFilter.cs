@@ -125,7 +125,7 @@ namespace calnera.analysis.binaryImageToImage.filters
             {
                 Kernel = KernelSize.FromDiameter(pixelSize, m_smoothingSettings.Diameter),
                 MaximumVoxelSizeDuringProcessing = properties.MaximumVoxelSizeDuringProcessing,
-                MinimumResolutionForDimension = properties.MaximumVoxelSizeDuringProcessing,
+                MinimumResolutionForDimension = properties.MinimumResolutionForDimension,
                 OverallVoxelSizeDuringProcessing = properties.OverallVoxelSizeDuringProcessing,
                 Supports3D = true,
             };

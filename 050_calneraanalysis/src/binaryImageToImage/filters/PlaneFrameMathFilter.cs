@@ -185,7 +185,7 @@ namespace calnera.analysis.binaryImageToImage.filters
             {
                 Kernel = binaryProperties.Kernel,
                 MaximumVoxelSizeDuringProcessing = Math.Max(binaryProperties.MaximumVoxelSizeDuringProcessing, multaryProperties.MaximumVoxelSizeDuringProcessing),
-                MinimumResolutionForDimension = Math.Max(binaryProperties.MaximumVoxelSizeDuringProcessing, multaryProperties.MaximumVoxelSizeDuringProcessing),
+                MinimumResolutionForDimension = Math.Max(binaryProperties.MinimumResolutionForDimension, multaryProperties.MinimumResolutionForDimension),
                 OverallVoxelSizeDuringProcessing = binaryProperties.OverallVoxelSizeDuringProcessing + multaryProperties.OverallVoxelSizeDuringProcessing,
                 Supports3D = false
             };
