@@ -6,6 +6,7 @@ using System.Linq;
 using System.Xml;
 using calnera;
 using calnera.analysis;
+using calnera.analysis.binaryImageToImage.operations;
 using calnera.analysis.core;
 using calnera.analysis.impl;
 using calnera.analysis.imageToImage.operations;
@@ -70,6 +71,21 @@ namespace Analysis.Tests
             Run(pipeline, document);
 
             Assert.Equal(2, ObjectsTagged(document, segmenter.Adapter.Name).Count);
+        }
+
+        // The default averaging mode is single plane: neither averaging flag reads as set, and
+        // setting one sets that one only.
+        [Fact]
+        public void BackgroundCorrectionAveragingFlagsFollowTheAveragingMode()
+        {
+            var correction = (BackgroundCorrectionOperation)Add(new Pipeline(new ErrorHandler(m_errors)), BackgroundCorrectionOperation.Id).Operation;
+            Assert.False(correction.MeanOverPlanes);
+            Assert.False(correction.MeanOverTimepoints);
+
+            correction.MeanOverPlanes = true;
+
+            Assert.True(correction.MeanOverPlanes);
+            Assert.False(correction.MeanOverTimepoints);
         }
 
         [Fact]

@@ -154,17 +154,17 @@ namespace calnera.analysis.binaryImageToImage.operations
         {
             get
             {
-                // The getter is true for SinglePlane and MeanOverPlanes and false for the two
-                // frame-averaging modes. It reads only one axis of the four-valued mode.
+                // The getter is true for MeanOverPlanes and MeanOverPlanesAndFrames and false for
+                // SinglePlane and MeanOverFrames. It reads only one axis of the four-valued mode.
                 switch (m_settings.BackgroundCorrectionAveragingMode)
                 {
-                    case BackgroundCorrectionAveragingMode.SinglePlane:
                     case BackgroundCorrectionAveragingMode.MeanOverPlanes:
+                    case BackgroundCorrectionAveragingMode.MeanOverPlanesAndFrames:
                     {
                         return true;
                     }
+                    case BackgroundCorrectionAveragingMode.SinglePlane:
                     case BackgroundCorrectionAveragingMode.MeanOverFrames:
-                    case BackgroundCorrectionAveragingMode.MeanOverPlanesAndFrames:
                     default:
                     {
                         return false;
@@ -214,17 +214,17 @@ namespace calnera.analysis.binaryImageToImage.operations
         {
             get
             {
-                // This is the frame counterpart of MeanOverPlanes. It is true for SinglePlane and
-                // MeanOverFrames, and false otherwise.
+                // This is the frame counterpart of MeanOverPlanes. It is true for MeanOverFrames and
+                // MeanOverPlanesAndFrames, and false otherwise.
                 switch (m_settings.BackgroundCorrectionAveragingMode)
                 {
-                    case BackgroundCorrectionAveragingMode.SinglePlane:
                     case BackgroundCorrectionAveragingMode.MeanOverFrames:
+                    case BackgroundCorrectionAveragingMode.MeanOverPlanesAndFrames:
                     {
                         return true;
                     }
+                    case BackgroundCorrectionAveragingMode.SinglePlane:
                     case BackgroundCorrectionAveragingMode.MeanOverPlanes:
-                    case BackgroundCorrectionAveragingMode.MeanOverPlanesAndFrames:
                     default:
                     {
                         return false;
@@ -546,7 +546,7 @@ namespace calnera.analysis.binaryImageToImage.operations
             // The crop setting of the selection operation decides whether cropped or complete
             // bounds count. More than one z plane means 3D.
             var inputRoiOperation = Compatibility.GetSelectionOperation(this.Pipeline);
-            if (inputRoiOperation.CropToBounds)
+            if (inputRoiOperation != null && inputRoiOperation.CropToBounds)
             {
                 return (extent.CroppedBounds.SizeZ > 1);
             }
