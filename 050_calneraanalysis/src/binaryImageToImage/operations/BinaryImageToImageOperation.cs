@@ -78,7 +78,7 @@ namespace calnera.analysis.binaryImageToImage.operations
                 Filter = Filter,
                 InputStorage = inputStorage,
                 OutputStorage = outputStorage,
-                Input2Channel = ((Storage)inputStorage).Extent.Channels.FirstOrDefault(ch => ch.Id == SecondaryChannel.Id)
+                Input2Channel = ((Storage)inputStorage).Extent.Channels.FirstOrDefault(ch => ch.Id == SecondaryChannel?.Id)
             };
             return processor;
         }
@@ -89,7 +89,7 @@ namespace calnera.analysis.binaryImageToImage.operations
             {
                 Filter = Filter,
                 InputStorage = inputStorage,
-                Input2Channel = ((Storage)inputStorage).Extent.Channels.FirstOrDefault(ch => ch.Id == SecondaryChannel.Id),
+                Input2Channel = ((Storage)inputStorage).Extent.Channels.FirstOrDefault(ch => ch.Id == SecondaryChannel?.Id),
                 CalculatePreview = true,
                 PreviewResult = previewResult
             };
