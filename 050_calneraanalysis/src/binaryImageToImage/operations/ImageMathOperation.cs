@@ -763,11 +763,11 @@ namespace calnera.analysis.binaryImageToImage.operations
 					if (CalculationMode == CalculationMode.TimePoint)
 					{
 						// Limits preview work to the first time point of the overlap.
-						workingBounds.SetT(workingBounds.T1);
+						workingBounds = workingBounds.SetT(workingBounds.T1);
 					}
 					else
 					{
-						workingBounds.SetZ(workingBounds.Z1);
+						workingBounds = workingBounds.SetZ(workingBounds.Z1);
 					}
 					return true;
 
