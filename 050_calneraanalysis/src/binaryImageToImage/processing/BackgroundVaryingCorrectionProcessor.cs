@@ -377,8 +377,8 @@ namespace calnera.analysis.binaryImageToImage.processing
                 throw new Exception("Could not read secondary image set");
 
             monitor.BeginTask(1);
-            bool takeFirstFrame = (m_averagingMode == BackgroundCorrectionAveragingMode.SinglePlane || m_averagingMode == BackgroundCorrectionAveragingMode.MeanOverFrames);
-            bool takeFirstPlane = (m_averagingMode == BackgroundCorrectionAveragingMode.SinglePlane || m_averagingMode == BackgroundCorrectionAveragingMode.MeanOverPlanes);
+            bool takeFirstFrame = (m_averagingMode == BackgroundCorrectionAveragingMode.MeanOverPlanesAndFrames || m_averagingMode == BackgroundCorrectionAveragingMode.MeanOverFrames);
+            bool takeFirstPlane = (m_averagingMode == BackgroundCorrectionAveragingMode.MeanOverPlanesAndFrames || m_averagingMode == BackgroundCorrectionAveragingMode.MeanOverPlanes);
 
             ProcessingBlock input = VoxelDataLoader.InitInputBlock(TempVoxelStorage, bounds4D, block, channel, properties);
 
@@ -394,8 +394,8 @@ namespace calnera.analysis.binaryImageToImage.processing
             int position = 0;
             for (int z = input.Bounds.Z1; z <= input.Bounds.Z2; z++)
             {
-                // The temp storage holds a single frame when averaging over frames or in
-                // single-plane mode, so frame index 0 is read there; otherwise the frame is made
+                // The temp storage holds a single frame when averaging over frames, so frame
+                // index 0 is read there; otherwise the frame is made
                 // relative to the temp bounds' first frame.
                 int frame = (takeFirstFrame ? 0 : block.Frame - bounds4D.T1);
                 // Averaging over planes collapses Z to one plane at index 0, so every input plane
