@@ -493,7 +493,7 @@ namespace calnera.analysis.binaryImageToImage.processing
                     // Only planes whose intensity class is within the allowed LowIntensityMode
                     // count toward the required volume.
                     if(LowIntensityMode >= mode)
-                        m_evaluatedVolume += block.Volume;
+                        m_evaluatedVolume += input.Volume;
                 }
             }
             finally
