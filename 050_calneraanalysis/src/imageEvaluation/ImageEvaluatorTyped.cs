@@ -195,13 +195,18 @@ namespace calnera.analysis.imageEvaluation
                         output.Add(item, token);
                     }
                 }
-                catch (InvalidOperationException)
+                catch (InvalidOperationException) when (output.IsAddingCompleted)
                 {
                     // cancel or complete was called on thebounded collection
                 }
                 catch (OperationCanceledException)
                 {
                     // cancel or complete was called on the cancellation token
+                }
+                catch (Exception)
+                {
+                    input.CompleteAdding();
+                    throw;
                 }
             }
         }
@@ -211,7 +216,14 @@ namespace calnera.analysis.imageEvaluation
             // Each evaluation task builds its own filter instance, so handlers are never shared
             // between threads; Finish runs when the task exits.
             var handler = m_evaluationHandler!.CreateInstance(m_request.Settings) as ImageEvaluationFilter;
-            handler!.Initialize(m_request.Storage.Extent.PixelSize, m_request.Storage.Extent.PixelType);
+            if (m_request.Component != null)
+            {
+                handler!.Initialize(m_request.Storage.Extent.PixelSize, m_request.Storage.Extent.PixelType.Info().ComponentType);
+            }
+            else
+            {
+                handler!.Initialize(m_request.Storage.Extent.PixelSize, m_request.Storage.Extent.PixelType);
+            }
             try
             {
                 while (!token.IsCancellationRequested && !input.IsCompleted)
@@ -260,13 +272,18 @@ namespace calnera.analysis.imageEvaluation
                             output.Add(item, token);
                         }
                     }
-                    catch (InvalidOperationException)
+                    catch (InvalidOperationException) when (output.IsAddingCompleted)
                     {
                         // cancel or complete was called on thebounded collection
                     }
                     catch (OperationCanceledException)
                     {
                         // cancel or complete was called on the cancellation token
+                    }
+                    catch (Exception)
+                    {
+                        input.CompleteAdding();
+                        throw;
                     }
                 }
             }
