@@ -57,8 +57,8 @@ namespace calnera.analysis.imageEvaluation
                     // If T is not the extrema result type, the cast yields null and the call below
                     // fails on the null aggregator.
                     aggregator = new ExtremaAggregator() as IImageEvaluationAggregator<T>;
-                    // The bool result is ignored. When tiling is not required, nothing is
-                    // aggregated and the aggregator returns whatever it holds when empty.
+                    // The bool result is ignored. When tiling is not required, the whole cropped
+                    // volume is evaluated as one block.
                     Evaluate(legacyRequest, aggregator, monitor);
                     break;
                 case LegacyEvaluator.Mean:
@@ -84,8 +84,9 @@ namespace calnera.analysis.imageEvaluation
 
         /// <summary>
         /// Samples about one percent of the tiles, and at least one, starting from the center of
-        /// the volume outward. Only tiles with enough variance count toward that number. Returns
-        /// false on cancel or when tiling is not required.
+        /// the volume outward. Only tiles with enough variance count toward that number. When
+        /// tiling is not required, the whole cropped volume is processed as one block. Returns
+        /// false on cancel.
         /// </summary>
         private static bool Evaluate(LegacyEvaluationRequest request, IImageEvaluationAggregator<T> aggregator, IProgressMonitor monitor)
         {
@@ -103,7 +104,28 @@ namespace calnera.analysis.imageEvaluation
             // The filter is created before this check, so a missing evaluator throws even when no
             // tiling happens.
             if (!IsTilingRequired(request))
-                return false;
+            {
+                ImageRegion wholeRegion = request.Extent.ToImageRegion();
+                monitor.BeginTask(5);
+                try
+                {
+                    imageEvaulationFilter.Initialize(size, type);
+                    ProcessingBlock wholeBlock = ReadBlock(request, wholeRegion, new SubProgressMonitor(monitor, 1));
+                    if (monitor.IsCanceled)
+                        return false;
+                    T[] wholeResults = imageEvaulationFilter
+                        .ProcessBlock(wholeBlock, wholeBlock.Bounds, new SubProgressMonitor(monitor, 4))
+                        ?.OfType<T>().ToArray();
+                    if (monitor.IsCanceled)
+                        return false;
+                    aggregator.Aggregate(wholeResults, 1);
+                    return true;
+                }
+                finally
+                {
+                    imageEvaulationFilter.Finish();
+                }
+            }
 
             // Only one splitter is ever produced, so this picks that one.
             var selectedSplitter = SplitFrame(request).OrderBy(splitter => splitter.Region.Volume).First();
