@@ -16,8 +16,8 @@ namespace calnera.analysis.imageProcessing.utils
     public int MaxBufferCount
     {
       get { return m_maxBufferCount; }
-      // Capacity is clamped to 1..50. Lowering it does not evict entries at once; Add evicts only
-      // when the count equals the capacity, so a buffer above the new limit never shrinks.
+      // Capacity is clamped to 1..50. Lowering it does not evict entries at once; the next Add of
+      // a new key trims the buffer to the new limit.
       set { m_maxBufferCount = Math.Max(1, Math.Min(50, value)); }
     }
 
@@ -54,9 +54,10 @@ namespace calnera.analysis.imageProcessing.utils
       // ... it is not yet buffered
       // ... first alterant to buffered block as blocks are frquently altered but the same block. So process in background can read out the youngest on
       var bufferedBlock = BufferedBlocks.FindIndex(t => t.Item1.Equals(key));
-      // A key already at the front keeps its old block; the new block for that key is not stored.
+      // A key already at the front has its block replaced in place.
       if (bufferedBlock == 0)
       {
+        BufferedBlocks[0] = new Tuple<Key, ProcessingBlock>(key, block);
         return;
       }
       
@@ -66,7 +67,7 @@ namespace calnera.analysis.imageProcessing.utils
       {// remove in any case (append at the front below)
         BufferedBlocks.RemoveAt(bufferedBlock);
       }
-      else  if (BufferedBlocks.Count == MaxBufferCount)
+      else  while (BufferedBlocks.Count >= MaxBufferCount)
       {// remove last one
         BufferedBlocks.RemoveAt(BufferedBlocks.Count -1);
       }
