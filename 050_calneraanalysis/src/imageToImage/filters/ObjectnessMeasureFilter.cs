@@ -240,6 +240,7 @@ public class ObjectnessMeasureFilter :
         {
             (m_settings as ObjectnessMeasureSettings)!.GlobalMinimum = double.NaN;
             (m_settings as ObjectnessMeasureSettings)!.GlobalMaximum = double.NaN;
+            m_extrema = null;
             monitor.Done();
             return OperationResult.Ok();
         }
