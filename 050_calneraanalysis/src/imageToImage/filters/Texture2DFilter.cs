@@ -51,8 +51,8 @@ public class Texture2DFilter :
     }
 
     /// <summary>
-    /// Unlike the other setters, a Threshold change does not clear the processing buffer, so cached
-    /// results stay in use.
+    /// Like the other setters, a Threshold change clears the processing buffer, so cached
+    /// results are recomputed.
     /// </summary>
     public double Threshold
     {
@@ -62,6 +62,7 @@ public class Texture2DFilter :
             if (Threshold != value)
             {
                 (m_settings as Texture2DSettings)!.Threshold = value;
+                CleanProcessingPropertiesBuffer();
             }
         }
     }
