@@ -143,6 +143,7 @@ namespace calnera.analysis.imageToImage.filters.edgeDetection
             {
                 (m_settings as CannyEdgeDetectionSettings).Minimum = double.NaN;
                 (m_settings as CannyEdgeDetectionSettings).Maximum = double.NaN;
+                m_extrema = null;
                 monitor.Done();
                 return OperationResult.Ok();
             }
@@ -166,7 +167,7 @@ namespace calnera.analysis.imageToImage.filters.edgeDetection
                 return OperationResult.Error("Could not prepare frame.");
             }
 
-            // Kept for GetProcessingSettings; on the preview path this field is not updated.
+            // Kept for GetProcessingSettings; the preview path clears this field.
             m_extrema = extrema;
 
             return MonitorUtils.Result(monitor);

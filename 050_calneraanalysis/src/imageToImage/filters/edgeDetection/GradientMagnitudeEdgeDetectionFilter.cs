@@ -101,6 +101,7 @@ namespace calnera.analysis.imageToImage.filters.edgeDetection
             {
                 (m_settings as DiameterMinMaxProcessingSettings).Minimum = double.NaN;
                 (m_settings as DiameterMinMaxProcessingSettings).Maximum = double.NaN;
+                m_extrema = null;
                 monitor.Done();
                 return OperationResult.Ok();
             }
