@@ -205,6 +205,9 @@ public class PreviewResultObjectPublisher
     {
         // Lower bounds round down and upper bounds round up, so the scaled box always covers the
         // scaled area.
+        var sourceX1 = marker.Bounds.X1;
+        var sourceY1 = marker.Bounds.Y1;
+        var sourceZ1 = marker.Bounds.Z1;
         marker.Bounds.X1 = (int)Math.Floor((marker.Bounds.X1 - m_source.CroppedBounds.X1) * m_zoom.X + m_target.CroppedBounds.X1);
         marker.Bounds.X2 = (int)Math.Ceiling((marker.Bounds.X2 - m_source.CroppedBounds.X1) * m_zoom.X + m_target.CroppedBounds.X1);
         marker.Bounds.Y1 = (int)Math.Floor((marker.Bounds.Y1 - m_source.CroppedBounds.Y1) * m_zoom.Y + m_target.CroppedBounds.Y1);
@@ -218,11 +221,11 @@ public class PreviewResultObjectPublisher
         var geom = marker.Geometries.OfType<PointFGeometry>().First();
         Point3D lowPart = default;
         calnera.objectstore.geometry.Point3DF floatPart = default;
-        // The point location is relative to the marker's box, so the bounds after the box scaling
-        // above are added before zooming.
-        var x = (marker.Bounds.X1 + geom.Location.X - m_source.CroppedBounds.X1) * m_zoom.X + m_target.CroppedBounds.X1;
-        var y = (marker.Bounds.Y1 + geom.Location.Y - m_source.CroppedBounds.Y1) * m_zoom.Y + m_target.CroppedBounds.Y1;
-        var z = (marker.Bounds.Z1 + geom.Location.Z - m_source.CroppedBounds.Z1) * m_zoom.Z + m_target.CroppedBounds.Z1;
+        // The point location is relative to the marker's box, so the bounds from before the box
+        // scaling above are added before zooming.
+        var x = (sourceX1 + geom.Location.X - m_source.CroppedBounds.X1) * m_zoom.X + m_target.CroppedBounds.X1;
+        var y = (sourceY1 + geom.Location.Y - m_source.CroppedBounds.Y1) * m_zoom.Y + m_target.CroppedBounds.Y1;
+        var z = (sourceZ1 + geom.Location.Z - m_source.CroppedBounds.Z1) * m_zoom.Z + m_target.CroppedBounds.Z1;
         // Splits the position into an integer voxel, stored in both sets of bounds, and a
         // fractional location kept on the geometry.
         PointFGeometry.SplitMarkerLocation(x, y, z, ref lowPart, ref floatPart);
