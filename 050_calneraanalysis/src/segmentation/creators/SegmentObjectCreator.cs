@@ -127,6 +127,7 @@ namespace calnera.analysis.segmentation.creators
             // Labels is a row-major buffer of the region alone, so row y starts at y*Width.
             // Coordinates are shifted by Left/Top/Front to get absolute positions.
             int offset = y * request.Region.Width;
+            int maxIndex = masks.Length - 1;
             long prevIndex = -1;
             int x1 = 0, x2 = 0;
             int z = request.Region.Front;
@@ -144,7 +145,7 @@ namespace calnera.analysis.segmentation.creators
                     if (index == prevIndex)
                         //active pixel block, extend width
                         x2 = X;
-                    else
+                    else if (prevIndex <= maxIndex)
                         //active pixel block ended, store it
                         masks[prevIndex].AddScanlineItem(Y, z, new ScanlineItem
                         {
@@ -165,7 +166,7 @@ namespace calnera.analysis.segmentation.creators
             }
             // A run that reaches the right edge is flushed here, because the loop only stores a
             // run when the label changes.
-            if (prevIndex >= 0)
+            if (prevIndex >= 0 && prevIndex <= maxIndex)
                 masks[prevIndex].AddScanlineItem(Y, z, new ScanlineItem
                 {
                     X1 = x1,
@@ -180,7 +181,7 @@ namespace calnera.analysis.segmentation.creators
             IProgressMonitor monitor)
         {
             // Labels above masks.Length are still scanned but never stored. The linewise version
-            // has no such guard and would index out of range.
+            // applies the same guard.
             int maxIndex = masks.Length - 1;
             // Each plane holds Height*Width labels. For example, with Width 100 and Height 50,
             // plane z=2 starts at 10000.
