@@ -84,7 +84,8 @@ namespace calnera.analysis.segmentation.creators
 
 		public void UpdateRange(PixelType pixelType, NullableExtrema extrema, IntensityThresholdInversion invertedComponents = null, bool useHSI = false)
 		{
-			extrema = extrema.ClampExtrema(pixelType);
+			if (!useHSI)
+				extrema = extrema.ClampExtrema(pixelType);
 			// Clamping happens first, so a threshold given only with out-of-range values still
 			// counts as set.
 			if (extrema.LowerThreshold is null && extrema.UpperThreshold is null)
