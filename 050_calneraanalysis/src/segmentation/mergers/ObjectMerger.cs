@@ -133,13 +133,15 @@ namespace calnera.analysis.segmentation.mergers
                 var options = new System.Threading.Tasks.ParallelOptions();
                 options.CancellationToken = monitor.Token;
                 options.MaxDegreeOfParallelism = GetAvailableNumberOfThreads();
+                var mergeSafe = Validator.IsMultiThreadingSafe && OverlapCalculator.IsMultiThreadingSafe && (TouchingCalculator == null || TouchingCalculator.IsMultiThreadingSafe);
+                var rowOptions = new System.Threading.Tasks.ParallelOptions { CancellationToken = monitor.Token, MaxDegreeOfParallelism = mergeSafe ? options.MaxDegreeOfParallelism : 1 };
                 // Rows are independent, so they merge in parallel; each index maps to a (y, z)
                 // pair.
-                System.Threading.Tasks.Parallel.For(0, m_dimY * m_dimZ, options, MergeColumns);
+                System.Threading.Tasks.Parallel.For(0, m_dimY * m_dimZ, rowOptions, MergeColumns);
                 if (monitor.IsCanceled) return OperationResult.Canceled();
                 // Starts only after all X-merges end, because it reads the X-merged block at x = 0
                 // of each row.
-                System.Threading.Tasks.Parallel.For(0, m_dimZ, options, MergeRows);
+                System.Threading.Tasks.Parallel.For(0, m_dimZ, rowOptions, MergeRows);
                 if (monitor.IsCanceled) return OperationResult.Canceled();
                 // Runs after the Y-merges, since each plane is then held in its block at 0,0,z.
                 MergeSlices(options);
