@@ -12,9 +12,9 @@ namespace calnera.analysis.segmentation.mergers.validators
 
         public override bool MergeAllowed(RegionMask3D maskA, RegionMask3D maskB)
         {
-            // Tags are compared as objects, so two tags only match if they are the same reference
-            // or equal boxed values.
-            return (maskA.Tag == maskB.Tag);
+            // Tags are compared with object.Equals, so two tags match if they are the same reference
+            // or equal values.
+            return object.Equals(maskA.Tag, maskB.Tag);
         }
     }
 }
