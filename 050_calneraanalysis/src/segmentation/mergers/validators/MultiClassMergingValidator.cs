@@ -15,7 +15,7 @@ namespace calnera.analysis.segmentation.mergers.validators
 
             // Empty class lists never merge; otherwise both lists must hold the same classes in
             // the same order.
-            if ((classListA != null && !classListA.Any()) || (classListB != null && !classListB.Any()) || !classListA.SequenceEqual(classListB))
+            if (classListA == null || classListB == null || !classListA.Any() || !classListB.Any() || !classListA.SequenceEqual(classListB))
                 return false;
 
             return true;
