@@ -583,8 +583,10 @@ namespace calnera.analysis.segmentation.strategies
 				if (!result.IsOk)
 					return result;
 
-				// The result of publishing is not added to the returned result here.
-				this.PublishObjects(request, workingExtent, frame, block.Objects, new SubProgressMonitor(monitor, publishAmount));
+				// The result of publishing is added to the returned result here.
+				result += this.PublishObjects(request, workingExtent, frame, block.Objects, new SubProgressMonitor(monitor, publishAmount));
+				if (!result.IsOk)
+					return result;
 			}
 			finally
 			{
