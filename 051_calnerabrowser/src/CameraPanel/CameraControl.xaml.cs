@@ -300,18 +300,18 @@ namespace calnera.browser.CameraPanel
                         camera.ModelTransform = MatrixOperations.ConvertToInteropMatrix(System.Numerics.Matrix4x4.Identity);
 
                         var cameraOrientation = RotateCamera(CameraInputViewModel.CameraOrientation, camera);
-                        var cameraPosition = TranslateCameraTo(CameraInputViewModel.CameraPosition, camera);
+                        var cameraPosition = TranslateCameraTo(CameraInputViewModel.CameraPosition, cameraOrientation);
                         var modelOrientation = RotateModel(CameraInputViewModel.ModelRotation, camera);
 
-                        // Each part comes from its own helper, all started from the reset camera,
-                        // so no one change overrides another.
+                        // Each part comes from its own helper; the position is placed on the oriented
+                        // camera so LookAt matches both, and no one change overrides another.
                         var newCamera = new CameraProperties
                         {
                             FOV = camera.FOV,
                             Front = cameraOrientation.Front,
                             Up = cameraOrientation.Up,
                             Right = cameraOrientation.Right,
-                            LookAt = cameraOrientation.LookAt,
+                            LookAt = cameraPosition.LookAt,
                             ModelCenter = modelOrientation.ModelCenter,
                             ModelTransform = modelOrientation.ModelTransform,
                             Position = cameraPosition.Position
