@@ -50,6 +50,7 @@ namespace calnera.browser.CameraXYZ
 			CultureInfo invariantCulture = CultureInfo.InvariantCulture;
 			List<Obj> list = new List<Obj>();
 			Obj item = null;
+			int vertexOffset = 0;
 			foreach (string text in lines)
 			{
 				if (!text.StartsWith("#") && !text.StartsWith("mtllib"))
@@ -58,6 +59,7 @@ namespace calnera.browser.CameraXYZ
 					{
 						if (item != null)
 						{
+							vertexOffset += item.ParsedVertices.Count;
 							list.Add(item);
 						}
 						// Words after "o" are joined with underscores, so "o Camera Body" gives
@@ -85,16 +87,17 @@ namespace calnera.browser.CameraXYZ
                         int double_vertex_index = item.RedundantVertices.Count - 1;
 						foreach (Face face in list2)
 						{
-							item.ParsedTriangleIndices.Add(face.FacePart1.Vertex);
-							item.ParsedTriangleIndices.Add(face.FacePart2.Vertex);
-							item.ParsedTriangleIndices.Add(face.FacePart3.Vertex);
-                            // Face indices are already zero-based and point into this object's
-                            // ParsedVertices, so they must refer to vertices already read.
-                            item.RedundantVertices.Add(item.ParsedVertices[face.FacePart1.Vertex]);
+							item.ParsedTriangleIndices.Add(face.FacePart1.Vertex - vertexOffset);
+							item.ParsedTriangleIndices.Add(face.FacePart2.Vertex - vertexOffset);
+							item.ParsedTriangleIndices.Add(face.FacePart3.Vertex - vertexOffset);
+                            // Face indices are zero-based and count vertices across the whole file,
+                            // so the vertices of earlier objects are subtracted to index this object's
+                            // ParsedVertices; they must refer to vertices already read.
+                            item.RedundantVertices.Add(item.ParsedVertices[face.FacePart1.Vertex - vertexOffset]);
                             item.RedundantTriangleIndices.Add(double_vertex_index + 1);
-                            item.RedundantVertices.Add(item.ParsedVertices[face.FacePart2.Vertex]);
+                            item.RedundantVertices.Add(item.ParsedVertices[face.FacePart2.Vertex - vertexOffset]);
                             item.RedundantTriangleIndices.Add(double_vertex_index + 2);
-                            item.RedundantVertices.Add(item.ParsedVertices[face.FacePart3.Vertex]);
+                            item.RedundantVertices.Add(item.ParsedVertices[face.FacePart3.Vertex - vertexOffset]);
                             item.RedundantTriangleIndices.Add(double_vertex_index + 3);
                             double_vertex_index += 3;
 						}
