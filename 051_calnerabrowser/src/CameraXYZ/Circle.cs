@@ -175,6 +175,14 @@ namespace calnera.browser.CameraXYZ
             geometry.TriangleIndices.Add(last6_index);
             geometry.TriangleIndices.Add(last6_index + 2);
             geometry.TriangleIndices.Add(2);
+
+            // Radial inner surface:
+            geometry.TriangleIndices.Add(last6_index + 2);
+            geometry.TriangleIndices.Add(2);
+            geometry.TriangleIndices.Add(3);
+            geometry.TriangleIndices.Add(last6_index + 2);
+            geometry.TriangleIndices.Add(3);
+            geometry.TriangleIndices.Add(last6_index + 3);
             return geometry;
         }
 
