@@ -190,9 +190,10 @@ namespace calnera.browser.CameraXYZ
             // adds onto it.
             m_totalXRotation = Arc1Rotation.Angle;
             m_dragXRotation = 0;
-            // Commits the last drag step into the base cube rotation. A click with no mouse move
-            // commits whatever m_lastRotationInput held from the previous drag again.
+            // Commits the last drag step into the base cube rotation. The step is then cleared so
+            // a click with no mouse move commits nothing.
             m_cubeRotation = m_lastRotationInput * m_cubeRotation;
+            m_lastRotationInput = Quaternion.Identity;
             RotationEnded?.Invoke(this, new EventArgs()); // go into rest mode    
             Cursor = Cursors.Arrow;
             Mouse.Capture(null);
@@ -281,6 +282,7 @@ namespace calnera.browser.CameraXYZ
             m_totalYRotation = Arc2Rotation.Angle;
             m_dragYRotation = 0;
             m_cubeRotation = m_lastRotationInput * m_cubeRotation;
+            m_lastRotationInput = Quaternion.Identity;
             RotationEnded?.Invoke(this, new EventArgs()); // go into rest mode  
             Cursor = Cursors.Arrow;
             Mouse.Capture(null);
@@ -368,6 +370,7 @@ namespace calnera.browser.CameraXYZ
             m_dragZRotation = 0;
             Cursor = Cursors.Arrow;
             m_cubeRotation = m_lastRotationInput * m_cubeRotation;
+            m_lastRotationInput = Quaternion.Identity;
             RotationEnded?.Invoke(this, new EventArgs()); // go into rest mode  
             Mouse.Capture(null);
             StartZOverlayAnimation();
