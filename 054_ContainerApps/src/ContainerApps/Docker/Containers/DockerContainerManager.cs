@@ -104,13 +104,14 @@ namespace ContainerApps.Docker.Containers
                 using (response)
                 {
                     var logDataStream = new MemoryStream();
+                    using var stdoutBuffer = new MemoryStream();
 
                     // Stderr is copied first, so the returned log holds all stderr followed by all
                     // stdout rather than an interleaved record.
                     using (var errorStream = await ProcessResponseFromActionAsync(
                         dataStream => response.CopyOutputToAsync(
                                               null,
-                                              null,
+                                              stdoutBuffer,
                                               dataStream,
                                               cancellationToken),
                         string.Format(ContainerDoesNotHaveStdErrLogs, id)))
@@ -121,11 +122,11 @@ namespace ContainerApps.Docker.Containers
                         await errorStream.CopyToAsync(logDataStream);
 
                         using (var stdoutStream = await ProcessResponseFromActionAsync(
-                            dataStream => response.CopyOutputToAsync(
-                                                  null,
-                                                  dataStream,
-                                                  null,
-                                                  cancellationToken),
+                            dataStream =>
+                            {
+                                stdoutBuffer.Seek(0, SeekOrigin.Begin);
+                                return stdoutBuffer.CopyToAsync(dataStream);
+                            },
                             string.Format(ContainerDoesNotHaveStdOutLogs, id)))
                         {
                             stdoutStream.Seek(0, SeekOrigin.Begin);
