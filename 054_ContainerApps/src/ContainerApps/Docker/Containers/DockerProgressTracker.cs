@@ -43,9 +43,9 @@ namespace ContainerApps.Docker.Containers
             }
             else
             {
-                // Not atomic with the lookup, so two concurrent first updates for one layer make
-                // Add throw.
-                layersStatus.Add(layerId, pullStatus);
+                // Not atomic with the lookup, so the indexer is used to add or overwrite safely
+                // when two first updates for one layer arrive together.
+                layersStatus[layerId] = pullStatus;
             }
         }
 
