@@ -106,6 +106,7 @@ def at_timepoint(self, timepoint) -> None:",
                 // The time point is kept so that blocks created afterwards and the final publish
                 // use the same frame.
                 m_timepoint = timepoint;
+                m_outputBlocks.Clear();
                 m_objectPublisher.BeginFrame(m_input.OutputObjectStorage, m_timepoint, new NullProgressMonitor());
             }
             else
