@@ -152,8 +152,7 @@ namespace calnera.units
                     return;
                 }
 
-                // Unlike StringValue, this path does not raise a StringValue change; the cached
-                // text is refreshed silently.
+                // The cached text is refreshed and a StringValue change is raised when it differs.
                 InternalSetNumericValue(value);
 
                 // Update the other properties
@@ -257,12 +256,20 @@ namespace calnera.units
         private void UpdateStringValue()
         {
             // No trailing space when there is no symbol.
+            string newStringValue;
             if (string.IsNullOrEmpty(m_symbol))
             {
-                m_stringValue = FormatedNumericValue;
-                return;
+                newStringValue = FormatedNumericValue;
             }
-            m_stringValue = FormatedNumericValue + " " + m_symbol;
+            else
+            {
+                newStringValue = FormatedNumericValue + " " + m_symbol;
+            }
+            if (m_stringValue != newStringValue)
+            {
+                m_stringValue = newStringValue;
+                OnPropertyChanged("StringValue");
+            }
         }
 
         private void OnPropertyChanged([CallerMemberName] string propertyName = "")
