@@ -17,6 +17,12 @@ namespace Units.Tests
         }
 
         [Fact]
+        public void NegativeLengthIsShownInTheUnitOfItsMagnitude()
+        {
+            Assert.Equal("-1.2 mm", Length.Meters(-0.0012).ToString(CultureInfo.InvariantCulture));
+        }
+
+        [Fact]
         public void ParsedTextGivesBaseValue()
         {
             // "mm" must not be read as "m" with a trailing "m" in the number.

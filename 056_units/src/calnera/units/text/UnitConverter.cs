@@ -46,18 +46,18 @@ namespace calnera.units.text
             }
 
             double value = baseValue;
+            double absBaseValue = Math.Abs(baseValue);
             int baseIndex = measureInfo.BaseUnitIndex;
 
-            // Negative values are not made absolute here, so every negative value falls into this
-            // branch and walks down to the smallest unit; findBestUnitItem below uses the
-            // magnitude instead.
-            if (value < 1)
+            // The unit is chosen by magnitude, as in findBestUnitItem below, so negative values
+            // pick the same unit as their positive counterparts.
+            if (absBaseValue < 1)
             {
                 // Steps down to the first unit where the value is at least 1, e.g. 0.0012345 with
                 // factors 1E-3 and 1E-6 stops at 1E-3 giving 1.2345.
                 while (baseIndex > 0)
                 {
-                    value = baseValue / measureInfo.Items[baseIndex - 1].Factor;
+                    value = absBaseValue / measureInfo.Items[baseIndex - 1].Factor;
                     baseIndex--;
                     if (value >= 1)
                     {
@@ -69,7 +69,7 @@ namespace calnera.units.text
             // gives 12.345 in that unit.
             while (baseIndex < measureInfo.ItemCount - 1)
             {
-                if (baseValue >= measureInfo.Items[baseIndex + 1].Factor)
+                if (absBaseValue >= measureInfo.Items[baseIndex + 1].Factor)
                 {
                     baseIndex++;
                 }
