@@ -50,10 +50,10 @@ namespace Zenlelio.PA.App.UI.Views.Features.Legal
             // the shown PDF.
             if (this.DataContext is PdfConfirmWindowViewModel model)
             {
-                // AbsolutePath takes only the path part of the Uri; the file name shown as the
+                // LocalPath takes the unescaped path part of the Uri; the file name shown as the
                 // title is taken from the same path.
-                this.PdfView.SourcePath = model.CurrentPdfPath.AbsolutePath;
-                this.PdfView.PdfTitle = Path.GetFileName(model.CurrentPdfPath.AbsolutePath);
+                this.PdfView.SourcePath = model.CurrentPdfPath.LocalPath;
+                this.PdfView.PdfTitle = Path.GetFileName(model.CurrentPdfPath.LocalPath);
             }
             else
             {
