@@ -177,19 +177,20 @@ internal class CellposeViewModel : GenericViewModelBase<CellposeSegmentationOper
 		m_model.Tools = [
 			refreshTool = ActionBasedToolModelFactory.CreateRefreshTool(() => RefreshModelList(refreshTool), "Refresh to see all the available cellpose models in the models folder.", useFlatDesign: false)
 		];
-		m_model.PropertyChanged += Update(nameof(m_model.SelectedTypedOption), args =>
+		m_model.PropertyChanged += Update(nameof(m_model.SelectedTypedOption), async args =>
 		{
 			var model = m_model.SelectedTypedOption;
 			// A folder option uses its own path. Otherwise an external path is kept only when it
 			// lies outside the models folder, so switching to "Load from file" does not keep a
 			// folder model; with no such path, null is loaded.
 			var file = model.Group == cellposeModelFolderGroup ? model.Value : Operation.ModelFilePath is not null && !IsInTheSameDir(Operation.ModelFilePath, CellposePreferences.CellposeModelDirectoryPath) ? Operation.ModelFilePath : null;
-			AsyncLoadModel(file);
+			var loadTask = AsyncLoadModel(file);
 			if (m_externalModelFilePath is not null)
 			{
 				// The file field is visible only when the selection is not a models folder entry.
 				m_externalModelFilePath.IsVisible = model.Group != cellposeModelFolderGroup;
 			}
+			await loadTask;
 		});
 		m_externalModelFilePath = new FilePropertyModel()
 		{
@@ -204,9 +205,9 @@ internal class CellposeViewModel : GenericViewModelBase<CellposeSegmentationOper
 			IsVisible = m_model.SelectedTypedOption.Group != cellposeModelFolderGroup,
 			ValueAsString = Operation.ModelFilePath
 		};
-		m_externalModelFilePath.PropertyChanged += Update(nameof(m_externalModelFilePath.ValueAsString), args =>
+		m_externalModelFilePath.PropertyChanged += Update(nameof(m_externalModelFilePath.ValueAsString), async args =>
 		{
-			AsyncLoadModel(m_externalModelFilePath.ValueAsString);
+			await AsyncLoadModel(m_externalModelFilePath.ValueAsString);
 		});
 
 
@@ -610,7 +611,7 @@ Decrease the threshold to remove lower quality masks (ill-shaped masks).",
 		});
 		if (ex is not null)
 		{
-			// Callers do not await this task, so the rethrown exception surfaces only on the
+			// Callers that do not await this task leave the rethrown exception only on the
 			// unobserved task.
 			ExceptionDispatchInfo.Capture(ex).Throw();
 		}
