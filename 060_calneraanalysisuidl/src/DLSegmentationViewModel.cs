@@ -1128,12 +1128,15 @@ namespace calnera.analysis.ui.dl
 				{
 					var options = GetModelOptions();
 
-					if (m_modelId != null)
+					await calnera.BrowserUI.RunAsync(() =>
 					{
-						m_modelId.AvailableTypedOptions = options;
-						m_modelId.SelectedTypedOption = 
-							options.FindMatchingOrFirst(Operation.ModelId ?? Guid.Empty);
-					}
+						if (m_modelId != null)
+						{
+							m_modelId.AvailableTypedOptions = options;
+							m_modelId.SelectedTypedOption = 
+								options.FindMatchingOrFirst(Operation.ModelId ?? Guid.Empty);
+						}
+					});
 				}
 				catch
 				{
@@ -1142,7 +1145,10 @@ namespace calnera.analysis.ui.dl
 				finally
 				{
 					if (tool != null)
-						tool.IsEnabled = true;
+						await calnera.BrowserUI.RunAsync(() =>
+						{
+							tool.IsEnabled = true;
+						});
 				}
 			});
 		}
