@@ -370,8 +370,8 @@ It provides access to an operation descriptor, id, name, and properties.")]
 :return: any;Value of the property. Can be None if the property does not exist or cannot be read. The type of the value depends on the property that is queried. It can be a string, int, float or a list of these.")]
         public object get_property_value(string property_name)
         {
-            // Unlike get_property_names, this assumes ScriptingSupport is present.
-            if (!operation.ScriptingSupport.CanReadProperty(operation.Operation,property_name))
+            // Like get_property_names, this returns None when ScriptingSupport is absent.
+            if (operation.ScriptingSupport == null || !operation.ScriptingSupport.CanReadProperty(operation.Operation,property_name))
                 return null;
             object prpValue = operation.ScriptingSupport.GetPropertyValue(operation.Operation, property_name);
             // The .NET value is converted into a Python-compatible value before being returned.
@@ -387,7 +387,7 @@ It provides access to an operation descriptor, id, name, and properties.")]
         {
             // Writes are silently skipped while the operation runs or when the property is not
             // writable, as the documentation promises; nothing is reported back to the script.
-            if (operation.IsExecuted || !operation.ScriptingSupport.CanWritePropeprty(operation.Operation, property_name))
+            if (operation.IsExecuted || operation.ScriptingSupport == null || !operation.ScriptingSupport.CanWritePropeprty(operation.Operation, property_name))
                 return;
             
             var propType = operation.ScriptingSupport.GetPropertyType(operation.Operation,property_name);
