@@ -59,8 +59,8 @@ namespace Zenlelio.PA.App.Service.Dependencies.SignalR
                 _server.Start();
 
                 // The certificate is bound to the same loopback address and port as the server,
-                // and only after the server has started. If any step fails, the catch only logs
-                // it, so the host can be left partly started.
+                // and only after the server has started. If any step fails, the catch logs
+                // it and rethrows it to the caller.
                 _certBinder = new CertificateBinder(
                     new CertificateBinderSettings(
                         "af241d4dc34b66aaf5e52b3d3ffdd5104fb0fe53", // trayhost cert thumbprint as constant
@@ -73,6 +73,7 @@ namespace Zenlelio.PA.App.Service.Dependencies.SignalR
             catch (Exception ex)
             {
                 Log.Error(ex, "An erroc occured while starting the host.");
+                throw;
             }
         }
 
