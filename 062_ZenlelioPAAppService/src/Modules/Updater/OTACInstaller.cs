@@ -29,7 +29,7 @@ namespace Zenlelio.PA.App.Service.Modules.Updater
             {
                 InstallFiles(sourceFiles);
             }
-            catch (OTACInstallException e)
+            catch (Exception e)
             {
                 Log.Warn("Installation of config update failed loading backup", e);
                 _backupManager.LoadBackup(filesToBackup);
