@@ -467,10 +467,9 @@ namespace calnera.analysis.ui.classifier
                     {
                         var xDoc = new XmlDocument();
                         xDoc.LoadXml(item.StringValue);
-                        // A null result overwrites config, so if the last entry fails to
-                        // deserialize the method can return null; an exception instead keeps the
-                        // previous value.
-                        config = ObjectClassificationSerializer.DeserializeConfiguration(xDoc);
+                        // A null result keeps the previous value, as an exception does, so the
+                        // method never returns null.
+                        config = ObjectClassificationSerializer.DeserializeConfiguration(xDoc) ?? config;
                         if(config != null && config.IsTrained)
                         {
                             return config;
