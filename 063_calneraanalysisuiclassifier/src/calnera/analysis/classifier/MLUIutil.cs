@@ -117,8 +117,10 @@ namespace calnera.analysis.classifier
                 return false;
             }
 
-            // GetConfig can return null, and trainingsInfo is dereferenced without a check.
+            // GetConfig can return null.
             var trainingsInfo = GetConfig(metaHelper.SourceDocument, image.MetadataId);
+            if (trainingsInfo == null)
+                return false;
             var machLearning = trainingsInfo.Classifier as MLOnnxInMemoryClassifier;
             if (machLearning == null)
                 return false;
