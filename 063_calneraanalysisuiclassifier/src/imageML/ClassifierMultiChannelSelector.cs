@@ -383,7 +383,7 @@ namespace calnera.analysis.ui.classifier.imageML
             if (availableChannels.Length == 0)
                 return;
             string[] mlChannels = m_mlOperation.Configuration.ChannelInfos.Select(info => info.Name).ToArray();
-            ChannelIdentifier[] preSelection = m_mlOperation.Channels.Select(chRef => availableChannels.FirstOrDefault(ch => ch.Id == chRef.Id)).ToArray();  
+            ChannelIdentifier[] preSelection = m_mlOperation.Channels?.Select(chRef => availableChannels.FirstOrDefault(ch => ch.Id == chRef.Id)).ToArray() ?? new ChannelIdentifier[mlChannels.Length];  
 
             imageML_deprecated.IlastikChannelMatchingForm channelSelection = new imageML_deprecated.IlastikChannelMatchingForm(m_operation, mlChannels, preSelection, availableChannels, m_operation.GetPrimaryInputPort());
             channelSelection.StartPosition = FormStartPosition.CenterScreen;
@@ -538,6 +538,10 @@ namespace calnera.analysis.ui.classifier.imageML
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing && (m_experiment != null) && (m_experiment.Pipeline != null))
+            {
+                m_experiment.Pipeline.Changed -= OnPipelineChanged;
+            }
             if (disposing && (components != null))
             {
                 components.Dispose();
