@@ -356,12 +356,14 @@ namespace calnera.analysis.ui.classifier.imageML
 
         /// <summary>
         /// Re-reads the training with the same name as the current configuration, so changes saved
-        /// to it since loading are picked up. Throws if no configuration is set; does nothing if no
+        /// to it since loading are picked up. Does nothing if no configuration is set or no
         /// valid training has that name.
         /// </summary>
         protected void RefreshButton_Click(object sender, EventArgs e)
         {
             MLPixelOperationConfig oldConfiguration = m_MLoperation.Configuration;
+            if (oldConfiguration == null)
+                return;
             var selectedTraining = MLUIutil.GetAllValidImageMLTrainings(m_metaInfoHelper, m_operation).Find(t => t.TrainingName == oldConfiguration.Name);
             if (selectedTraining == null)
             {

@@ -363,6 +363,8 @@ namespace calnera.analysis.ui.classifier.imageML_deprecated
         protected void RefreshButton_Click(object sender, EventArgs e)
         {
             VigraConfiguration oldConfiguration = m_MLoperation.Configuration;
+            if (oldConfiguration == null)
+                return;
             // Looks the current training up again by name and reloads it; if no training matches,
             // nothing changes.
             ImageTrainingBasicInfo training = IlastikMLUtil.GetAllValidImageMLVigraTrainings(m_metaInfoHelper, m_operation).Find(t => t.TrainingName == oldConfiguration.Name);
