@@ -127,7 +127,8 @@ namespace calnera.analysis.ui.classifier.imageML
 
             // The list is rebuilt from the current classifier each time so its entries always line
             // up with the configuration's class order; rebuilding resets the selection, which is
-            // restored below.
+            // restored below. The handler is detached meanwhile so ExportClass keeps its value.
+            m_resultComboBox.SelectedIndexChanged -= ExportComboBox_SelectedIndexChanged;
             m_resultComboBox.Items.Clear();
             m_resultComboBox.Items.Add("Labeled Image");
 
@@ -139,6 +140,7 @@ namespace calnera.analysis.ui.classifier.imageML
                     classes.Select(cls => "Probability Image (" + cls.Name + ")").ToArray()
                 );
             }
+            m_resultComboBox.SelectedIndexChanged += ExportComboBox_SelectedIndexChanged;
 
             var so = (calnera.analysis.classifier.operation.scikit.ClassifierFilterOperation)m_operation;
             if (so != null)

@@ -153,9 +153,10 @@ namespace calnera.analysis.ui.classifier.imageML_deprecated
             if (vc == null) 
                 return;
                         
-            // Rebuilding the items clears the selection and raises SelectedIndexChanged, which
-            // writes ExportClass; the selection restored below has to come after the items are
-            // filled.
+            // Rebuilding the items clears the selection; the handler is detached meanwhile so
+            // ExportClass keeps its value, and the selection restored below has to come after the
+            // items are filled.
+            m_resultComboBox.SelectedIndexChanged -= ExportComboBox_SelectedIndexChanged;
             m_resultComboBox.Items.Clear();
             m_resultComboBox.Items.Add("Labeled Image");
 
@@ -166,6 +167,7 @@ namespace calnera.analysis.ui.classifier.imageML_deprecated
                 var resultClasses = classes.Select(cls => $"Probability Image ({cls.Name})").ToArray();
                 m_resultComboBox.Items.AddRange(resultClasses);
             }
+            m_resultComboBox.SelectedIndexChanged += ExportComboBox_SelectedIndexChanged;
             IlastikFilterOperation op = m_operation as IlastikFilterOperation;
 
             if (op != null)
