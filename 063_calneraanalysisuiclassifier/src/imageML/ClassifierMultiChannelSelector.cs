@@ -469,6 +469,12 @@ namespace calnera.analysis.ui.classifier.imageML
             if (m_suppressUpdateAdapter)
                 return;
 
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action(() => OnPipelineChanged(sender, e)));
+                return;
+            }
+
             if (m_adapterList.Count > 0)
             {
                 var availableChannels = StorageFactory.FindLatestChannels(m_operation.GetPrimaryInputPort()).ToArray();

@@ -416,7 +416,7 @@ namespace calnera.analysis.ui.classifier.imageML_deprecated
             var form = new IlastikChannelMatchingForm(
                 m_operation,
                 m_mlOperation.Configuration.ChannelNames,
-                m_mlOperation.Channels.Select(chRef => availableChannels.FirstOrDefault(ch => ch.Id == chRef.Id)).ToArray(),
+                (m_mlOperation.Channels ?? new InputId[0]).Select(chRef => availableChannels.FirstOrDefault(ch => ch.Id == chRef.Id)).ToArray(),
                 availableChannels,
                 m_operation.GetPrimaryInputPort());
 
@@ -504,6 +504,12 @@ namespace calnera.analysis.ui.classifier.imageML_deprecated
         {
             if (m_suppressUpdateAdapter)
             {
+                return;
+            }
+
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action(() => OnPipelineChanged(sender, e)));
                 return;
             }
 
@@ -608,6 +614,10 @@ namespace calnera.analysis.ui.classifier.imageML_deprecated
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing && m_experiment?.Pipeline != null)
+            {
+                m_experiment.Pipeline.Changed -= OnPipelineChanged;
             }
             base.Dispose(disposing);
         }
