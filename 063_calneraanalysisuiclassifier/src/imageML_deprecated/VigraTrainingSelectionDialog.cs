@@ -200,7 +200,7 @@ namespace calnera.analysis.ui.classifier.imageML_deprecated
 			if(IsOCSelection() == false)
 			{
 				m_trainings.Columns.AddRange(new ColumnHeader[] {
-                         Status, Training, Classes, Feature, Channel, Scaling });
+                         Status, Training, Classes, Feature, Scaling, Channel });
 			}
 			else
 			{
@@ -278,6 +278,10 @@ namespace calnera.analysis.ui.classifier.imageML_deprecated
 					{
 						ButtonPanel.FinishButton.Enabled = 
 							bSelected && m_metaDataInfos[selIndex].IsTrained;
+					}
+					else
+					{
+						ButtonPanel.FinishButton.Enabled = false;
 					}
 				}
 					 
