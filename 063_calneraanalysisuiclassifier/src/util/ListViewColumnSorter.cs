@@ -52,7 +52,7 @@ namespace calnera.analysis.ui.classifier.util
       listviewY = (ListViewItem)y;
 
       // Compare the two items
-      compareResult = ObjectCompare.Compare(listviewX.SubItems[ColumnToSort].Text, listviewY.SubItems[ColumnToSort].Text);
+      compareResult = ObjectCompare.Compare(ColumnToSort < listviewX.SubItems.Count ? listviewX.SubItems[ColumnToSort].Text : string.Empty, ColumnToSort < listviewY.SubItems.Count ? listviewY.SubItems[ColumnToSort].Text : string.Empty);
 
       // Calculate correct return value based on object comparison
       if (OrderOfSort == SortOrder.Ascending)
