@@ -326,8 +326,7 @@ namespace calnera.analysis.ui.classifier.util
         {
           (control as Button).Enabled = enable;
           var configIndex = FindConfigIndex();
-          if (configIndex != -1)
-            this.ButtonPanel.FinishButton.Enabled = enable && m_metaDataInfos[configIndex].IsTrained;
+          this.ButtonPanel.FinishButton.Enabled = configIndex != -1 && enable && m_metaDataInfos[configIndex].IsTrained;
         }
       }
     }
