@@ -83,7 +83,7 @@ internal partial class CziPixelReader2D : IPixelReader2D, IPixelAccessor, IPixel
             // output row 4 maps to source row 16.
             double scalingFactor = (double)scaledBounds.Height / (double)m_accessor.Bounds.SizeY;
 
-            for (int row = 0; row < subsetBounds.SizeY; row += maxRows)
+            for (int row = 0; row < region.Height; row += maxRows)
             {
                 // The final band can be shorter than maxRows.
                 var height = Math.Min(region.Height - row, maxRows);
