@@ -51,11 +51,12 @@ internal partial class CziPixelWriter2D : IPixelWriter2D, IPixelAccessor
 
     public bool Write64(Rectangle region, nint data, long dataSize, int t, int z, int c)
     {
-        // Checked against the document pixel type, which can differ from the channel type used for
-        // the copy.
-        if ((dataSize % PixelType.Info().SizeInBytes) != 0)
+        // Checked against the channel pixel type, which is the type used for the copy.
+        var channelPixelType = Accessor.GetChannelPixelType(c, bp.UsesChannelSpecificPixelType);
+        var channelBytesPerPixel = Zenlelio.Micro.Imaging.PixelHelper.GetBytesPerPixel(channelPixelType);
+        if ((dataSize % channelBytesPerPixel) != 0)
         {
-            throw new ArgumentException($"Data size ({dataSize} bytes) is not a multiple of the pixel size ({PixelType.Info().SizeInBytes} bytes) for pixel type {PixelType}.", nameof(dataSize));
+            throw new ArgumentException($"Data size ({dataSize} bytes) is not a multiple of the pixel size ({channelBytesPerPixel} bytes) for pixel type {channelPixelType}.", nameof(dataSize));
         }
 
         SubsetBounds subsetBounds = GetSubregionBounds(region, t, z);
