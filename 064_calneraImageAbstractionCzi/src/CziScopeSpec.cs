@@ -201,8 +201,8 @@ internal readonly ref struct CziTimeInfo(ImageMetadataStore Metadata, int T, int
         var startTime = timepointInfo.GetTimestamp(0);
         // Average spacing between the first and last timestamp. Math.Max keeps SizeT = 1 from
         // dividing by zero; for example stamps 0 and 10 with SizeT=6 give 2 s.
-        return TimeSpan.FromSeconds((timepointInfo.GetTimestamp(SizeT - 1) - startTime) /
-                                    Math.Max(1, SizeT - 1));
+        var seconds = (timepointInfo.GetTimestamp(SizeT - 1) - startTime) / Math.Max(1, SizeT - 1);
+        return double.IsNaN(seconds) ? TimeSpan.FromSeconds(1) : TimeSpan.FromSeconds(seconds);
     }
 
     public void SetEquidistantTime(TimeSpan duration)
@@ -235,7 +235,7 @@ internal readonly ref struct CziTimeInfo(ImageMetadataStore Metadata, int T, int
     private double[] BuildNewTimePointList(int t, TimeSpan timespan,
         DimensionsTMetadata timepointInfo)
     {
-        var timepoints = new double[SizeT];
+        var timepoints = new double[MaxT + 1];
         var start = timepointInfo.GetTimestamp(0);
 
         for (var j = 0; j < t; j++)
@@ -246,7 +246,7 @@ internal readonly ref struct CziTimeInfo(ImageMetadataStore Metadata, int T, int
         // The new value is stored relative to timestamp 0, not relative to the old value at t.
         timepoints[t] = start + timespan.TotalSeconds;
 
-        for (var j = t + 1; j < SizeT; j++)
+        for (var j = t + 1; j <= MaxT; j++)
         {
             timepoints[j] = timepointInfo.GetTimestamp(j);
         }
