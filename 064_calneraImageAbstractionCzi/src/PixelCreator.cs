@@ -34,11 +34,9 @@ public static class PixelCreator
             {
                 foreach (var channel in imageMetaData.Information.Image.Dimensions.Channels)
                 {
-                    // Every channel must use the Brightfield contrast method and must not be in
-                    // TransmittedBrightField acquisition mode; one mismatch returns false.
-                    if (channel.ContrastMethod != "Brightfield" ||
-                        channel.AcquisitionMode ==
-                        DimensionChannelMetadata.AcquisitionModes.TransmittedBrightField)
+                    // Every channel must use the Brightfield contrast method, in any acquisition
+                    // mode; one mismatch returns false.
+                    if (channel.ContrastMethod != "Brightfield")
                     {
                         return false;
                     }
