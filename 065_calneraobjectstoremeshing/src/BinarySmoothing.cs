@@ -246,16 +246,13 @@ public static class BinarySmoothing
             start = Math.Max(0, i - kernelDim);
             end = Math.Min(size - 1, i + kernelDim);
 
-            if (start == 0) //Add pixel on the right side
+            if (i + kernelDim < size) //Add pixel on the right side
             {
-                sum += data[end];
+                sum += data[i + kernelDim];
             }
-            else
+            if (start > 0) //Subtract pixel on the left side
             {
-                if (end == size - 1) //Subtract pixel on the left side
-                    sum -= data[start - 1];
-                else //Subtract pixel on the left side and add pixel on the right side
-                    sum += data[end] - data[start - 1];
+                sum -= data[start - 1];
             }
 
             //Calculate the average of the sum
