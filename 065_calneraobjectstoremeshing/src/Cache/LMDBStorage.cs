@@ -71,9 +71,9 @@ internal class LMDBStorage {
         using (var db = tx.OpenDatabase()) {
           (MDBResultCode, MDBValue, MDBValue) result =
             tx.Get(db, Encoding.UTF8.GetBytes(key));
-          // The span points into memory owned by the read transaction, which is disposed before
-          // the caller reads it.
-          return result.Item3.AsSpan();
+          // The value is copied because the span points into memory owned by the read transaction,
+          // which is disposed before the caller reads it.
+          return result.Item3.AsSpan().ToArray();
         }
       }
     } finally {
@@ -94,8 +94,9 @@ internal class LMDBStorage {
       return;
     }
 
+    LightningTransaction writeTransaction = null;
     try {
-      var writeTransaction = tx ?? environment.BeginTransaction();
+      writeTransaction = tx ?? environment.BeginTransaction();
       using (var database = writeTransaction.OpenDatabase()) {
         writeTransaction.Put(database, Encoding.UTF8.GetBytes(key), data);
         if (tx != null) {
@@ -106,6 +107,9 @@ internal class LMDBStorage {
         writeTransaction.Dispose();
       }
     } finally {
+      if (tx == null) {
+        writeTransaction?.Dispose();
+      }
       concurrentAccessLimit.Release();
     }
   }
