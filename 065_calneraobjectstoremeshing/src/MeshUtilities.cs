@@ -148,6 +148,23 @@ public static class MeshUtilities
         var maxVector = new Vector3(float.MinValue);
         long count = 0;
 
+        // Bounds are taken over the world-space positions of all triangle instances.
+        foreach (var boundsGeoInst in geometryList)
+        {
+            if (boundsGeoInst.GeometryReference.GeometryType == GeometryType.Triangles)
+            {
+                var boundsVertices = boundsGeoInst.GeometryReference._Vertices;
+                for (var i = 0; i < boundsVertices.Count; ++i)
+                {
+                    var worldPosition = (Vector3)boundsVertices[i] + boundsGeoInst.Position;
+                    minVector = Vector3.Min(worldPosition, minVector);
+                    maxVector = Vector3.Max(worldPosition, maxVector);
+                }
+            }
+        }
+
+        var center = (minVector + maxVector) / 2;
+
         foreach (var meshGeoInst in geometryList)
         {
             if (meshGeoInst.GeometryReference.GeometryType == GeometryType.Triangles)
@@ -173,16 +190,11 @@ public static class MeshUtilities
                 var vertexOffset = mesh.VertexCount;
                 for (var i = 0; i < vertices.Count; ++i)
                 {
-                    // Vertices are written in world space by adding the instance Position, so the
-                    // combined mesh needs no per-part offset.
+                    // Vertices are moved to world space by adding the instance Position and stored
+                    // relative to the combined centre, which goes into OriginalPosition.
                     mesh.AddVertex(
-                        new Vector3(vertices[i].X, vertices[i].Y, vertices[i].Z) + meshGeoInst.Position,
+                        new Vector3(vertices[i].X, vertices[i].Y, vertices[i].Z) + meshGeoInst.Position - center,
                         new Vector3(normals[i].X, normals[i].Y, normals[i].Z));
-
-                    // Bounds use the unshifted local vertices, unlike the positions stored above,
-                    // so OriginalPosition ignores instance Position.
-                    minVector = Vector3.Min((Vector3)vertices[i], minVector);
-                    maxVector = Vector3.Max((Vector3)vertices[i], maxVector);
                 }
 
                 foreach (var face in faces)
@@ -192,7 +204,7 @@ public static class MeshUtilities
             }
         }
 
-        mesh.OriginalPosition = (minVector + maxVector) / 2;
+        mesh.OriginalPosition = center;
 
         return mesh;
     }

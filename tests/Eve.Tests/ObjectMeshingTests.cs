@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using calnera;
 using calnera.browser.preferences;
+using calnera.eve;
 using calnera.eve.Rendering.Geometry;
 using calnera.objectstore;
 using calnera.objectstore.geometry;
@@ -101,6 +102,45 @@ namespace Eve.Tests
             Directory.Delete(folder, true);
             // The material file's name is joined with a backslash; without path mapping it lands beside the folder.
             File.Delete(folder + "\\objects.mtl");
+        }
+
+        [Fact]
+        public void ObjFileWithTwoObjectsReadsBothWithFileWideIndices()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "eve-two-objects-" + Guid.NewGuid() + ".obj");
+            File.WriteAllLines(file, new[]
+            {
+                "o first", "v 0 0 0", "v 1 0 0", "v 0 1 0", "f 1 2 3",
+                "o second", "v 0 0 1", "v 1 0 1", "v 0 1 1", "f 4 5 6",
+            });
+
+            var read = ObjFileReader.LoadTriangleMeshes(file, new calnera.ImageAbstraction.NullProgressMonitor());
+            File.Delete(file);
+
+            Assert.Equal(2, read.Count);
+            Assert.All(read, mesh => Assert.Equal(1, mesh.FaceCount));
+            // The second object's face uses its own vertices, which lie at z = 1.
+            Assert.All(Enumerable.Range(0, read[1].VertexCount), i => Assert.Equal(1f, read[1].GetPosition(i).Z));
+        }
+
+        [Fact]
+        public void CombinedTraceSurfaceIsPlacedWhereItsPartsLie()
+        {
+            var part = new GeometricObject { GeometryType = GeometryType.Triangles };
+            part.addVertex(new Vertex(0, 0, 0));
+            part.addVertex(new Vertex(2, 0, 0));
+            part.addVertex(new Vertex(0, 2, 0));
+            for (var i = 0; i < 3; i++)
+                part.addNormal(new Normal(0, 0, 1));
+            part.AddFace(new FaceLightweight(0, 1, 2));
+            var placed = new GeometryInstance(part, calnera.eve.UsageHint.Read) { Position = new Vector3(10, 20, 30) };
+
+            var surface = MeshUtilities.SealedInstanceFromTriangleMesh(MeshUtilities.ConvertToTriangleMesh(new List<GeometryInstance> { placed }));
+
+            var world = surface.GeometryReference._Vertices.Select(v => (Vector3)v + surface.Position).ToList();
+            Assert.Equal(new Vector3(10, 20, 30), world[0]);
+            Assert.Equal(new Vector3(12, 20, 30), world[1]);
+            Assert.Equal(new Vector3(10, 22, 30), world[2]);
         }
     }
 }
