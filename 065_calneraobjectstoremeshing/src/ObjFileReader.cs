@@ -495,6 +495,14 @@ namespace calnera.objectstore.meshing
             return fullPath.StartsWith(fullBase, StringComparison.OrdinalIgnoreCase);
         }
 
+        private static int ToObjectIndex(string value, int count, int offset)
+        {
+            // Gives a 1-based index into the current object's lists. Negative values count back
+            // from the items read so far; positive values are file-wide.
+            int index = Convert.ToInt32(value);
+            return Math.Max(0, index < 0 ? count + index + 1 : index - offset);
+        }
+
         private static int CombineHashCodes(int h1, int h2)
         {
             // Rotates h1 left by 5 bits, adds h1, then XORs with h2, so that (V, N, T) triples
@@ -538,6 +546,7 @@ namespace calnera.objectstore.meshing
             MeshObject mesh = null;
             List<Material> materials = null;
             FaceGroup faceGroup = null;
+            int vertexOffset = 0, normalOffset = 0, texCoordOffset = 0;
 
             // One progress unit per 100 lines, matching the i % 100 check below. The integer
             // division gives 0 units for files under 100 lines.
@@ -710,10 +719,17 @@ namespace calnera.objectstore.meshing
                             // lists.
                             case "o":
                                 mesh?.ResolveIndices();
+                                if (mesh != null)
+                                {
+                                    vertexOffset += mesh.Vertices.Count;
+                                    normalOffset += mesh.Normals.Count;
+                                    texCoordOffset += mesh.TexCoords.Count;
+                                }
 
                                 mesh = new MeshObject();
                                 mesh.Materials = materials;
                                 meshList.Add(mesh);
+                                faceGroup = null;
                                 break;
                             case "g":
                                 if (mesh == null)
@@ -757,9 +773,9 @@ namespace calnera.objectstore.meshing
                                         Face face = new Face();
                                         // In "v//n" form the texture index is -1, which marks it
                                         // as absent.
-                                        face.V0 = new Index(Convert.ToInt32(splitData14[0]), Convert.ToInt32(splitData14[1]), -1);
-                                        face.V1 = new Index(Convert.ToInt32(splitData25[0]), Convert.ToInt32(splitData25[1]), -1);
-                                        face.V2 = new Index(Convert.ToInt32(splitData36[0]), Convert.ToInt32(splitData36[1]), -1);
+                                        face.V0 = new Index(ToObjectIndex(splitData14[0], mesh.Vertices.Count, vertexOffset), ToObjectIndex(splitData14[1], mesh.Normals.Count, normalOffset), -1);
+                                        face.V1 = new Index(ToObjectIndex(splitData25[0], mesh.Vertices.Count, vertexOffset), ToObjectIndex(splitData25[1], mesh.Normals.Count, normalOffset), -1);
+                                        face.V2 = new Index(ToObjectIndex(splitData36[0], mesh.Vertices.Count, vertexOffset), ToObjectIndex(splitData36[1], mesh.Normals.Count, normalOffset), -1);
 
                                         mesh.HasNormals |= hasNormals;
 
@@ -783,16 +799,16 @@ namespace calnera.objectstore.meshing
                                         // texture index; in "v/t" form there is no normal.
                                         if (array3.Length > 2)
                                         {
-                                            face.V0 = new Index(Convert.ToInt32(array3[0]), Convert.ToInt32(array3[2]), Convert.ToInt32(array3[1]));
-                                            face.V1 = new Index(Convert.ToInt32(array4[0]), Convert.ToInt32(array4[2]), Convert.ToInt32(array4[1]));
-                                            face.V2 = new Index(Convert.ToInt32(array5[0]), Convert.ToInt32(array5[2]), Convert.ToInt32(array5[1]));
+                                            face.V0 = new Index(ToObjectIndex(array3[0], mesh.Vertices.Count, vertexOffset), ToObjectIndex(array3[2], mesh.Normals.Count, normalOffset), ToObjectIndex(array3[1], mesh.TexCoords.Count, texCoordOffset));
+                                            face.V1 = new Index(ToObjectIndex(array4[0], mesh.Vertices.Count, vertexOffset), ToObjectIndex(array4[2], mesh.Normals.Count, normalOffset), ToObjectIndex(array4[1], mesh.TexCoords.Count, texCoordOffset));
+                                            face.V2 = new Index(ToObjectIndex(array5[0], mesh.Vertices.Count, vertexOffset), ToObjectIndex(array5[2], mesh.Normals.Count, normalOffset), ToObjectIndex(array5[1], mesh.TexCoords.Count, texCoordOffset));
                                             mesh.HasNormals |= hasNormals;
                                         }
                                         else
                                         {
-                                            face.V0 = new Index(Convert.ToInt32(array3[0]), -1, Convert.ToInt32(array3[1]));
-                                            face.V1 = new Index(Convert.ToInt32(array4[0]), -1, Convert.ToInt32(array4[1]));
-                                            face.V2 = new Index(Convert.ToInt32(array5[0]), -1, Convert.ToInt32(array5[1]));
+                                            face.V0 = new Index(ToObjectIndex(array3[0], mesh.Vertices.Count, vertexOffset), -1, ToObjectIndex(array3[1], mesh.TexCoords.Count, texCoordOffset));
+                                            face.V1 = new Index(ToObjectIndex(array4[0], mesh.Vertices.Count, vertexOffset), -1, ToObjectIndex(array4[1], mesh.TexCoords.Count, texCoordOffset));
+                                            face.V2 = new Index(ToObjectIndex(array5[0], mesh.Vertices.Count, vertexOffset), -1, ToObjectIndex(array5[1], mesh.TexCoords.Count, texCoordOffset));
                                         }
                                         // Every slash form sets the texture flag, including
                                         // "v/t/n" and "v/t".
@@ -810,9 +826,9 @@ namespace calnera.objectstore.meshing
                                     try
                                     {
                                         Face face = new Face();
-                                        face.V0 = new Index(Convert.ToInt32(array2[1]), -1, -1);
-                                        face.V1 = new Index(Convert.ToInt32(array2[2]), -1, -1);
-                                        face.V2 = new Index(Convert.ToInt32(array2[3]), -1, -1);
+                                        face.V0 = new Index(ToObjectIndex(array2[1], mesh.Vertices.Count, vertexOffset), -1, -1);
+                                        face.V1 = new Index(ToObjectIndex(array2[2], mesh.Vertices.Count, vertexOffset), -1, -1);
+                                        face.V2 = new Index(ToObjectIndex(array2[3], mesh.Vertices.Count, vertexOffset), -1, -1);
                                         faceGroup.Faces.Add(face);
                                     }
                                     catch (Exception exception8)
@@ -1045,8 +1061,7 @@ namespace calnera.objectstore.meshing
             }
 
             /// <summary>
-            /// Call once per object, after all its lines are read. Until then, negative indices
-            /// cannot be resolved against the final list lengths.
+            /// Call once per object, after all its lines are read.
             /// </summary>
             public void ResolveIndices()
             {
