@@ -362,9 +362,13 @@ internal class MeshService : IMeshService
     private void TraceMesher_TraceMeshEvent(object sender, TraceMeshResult traceGeo)
     {
         var mesh = MeshUtilities.ConvertToTriangleMesh(traceGeo.Surfaces);
-        // Trace geometry that cannot be converted is dropped without an event. A blocking Request
-        // then waits until its token is cancelled.
-        if (mesh == null) return;
+        // Trace geometry that cannot be converted is not cached. It is still reported, as a
+        // failure: face count -1 and no mesh.
+        if (mesh == null)
+        {
+            MeshEvent?.Invoke(this, new MeshEventArgs(new MeshEntry(traceGeo.SegmentId, traceGeo.Quality, -1, null)));
+            return;
+        }
         var meshEntry = new MeshEntry(traceGeo.SegmentId, traceGeo.Quality, mesh.FaceCount, mesh);
         cache.Put(meshEntry);
         MeshEvent?.Invoke(this, new MeshEventArgs(meshEntry));
@@ -417,9 +421,8 @@ internal class MeshService : IMeshService
             var traceId = rawFeatures[i]?.GetInt64Value(0);
             if (traceId.HasValue && traceId.Value > 0)
             {
-                // Add throws on a duplicate key, so two requests for the same segment that are
-                // both traced throw here.
-                segmentIdToTraceId.Add(segmentIDs[i], traceId.Value);
+                // Two requests for the same segment map to the same trace id.
+                segmentIdToTraceId[segmentIDs[i]] = traceId.Value;
             }
         }
 
