@@ -102,14 +102,13 @@ namespace calnera.objectstore.meshing
         /// </summary>
         public float[] Vertices
         {
-            // Walks the whole capacity rather than vertexCount, so the result includes unused
-            // trailing slots as zeros. With capacity 256 and 10 vertices it has 768 floats, not
-            // 30.
+            // Walks only the live vertices up to vertexCount, ignoring unused trailing slots. With
+            // capacity 256 and 10 vertices it has 30 floats.
             get
             {
-                var array = new float[vertices.Length * 3];
+                var array = new float[vertexCount * 3];
 
-                for (var i = 0; i < vertices.Length; i++)
+                for (var i = 0; i < vertexCount; i++)
                 {
                     array[i * 3] = vertices[i].X;
                     array[i * 3 + 1] = vertices[i].Y;
@@ -126,12 +125,12 @@ namespace calnera.objectstore.meshing
         public float[] Normals
         {
             // Throws when HasNormals is false, because normals is then unallocated. Like Vertices,
-            // it covers the full capacity rather than vertexCount.
+            // it covers vertexCount rather than the full capacity.
             get
             {
-                var array = new float[normals.Length * 3];
+                var array = new float[vertexCount * 3];
 
-                for (var i = 0; i < normals.Length; i++)
+                for (var i = 0; i < vertexCount; i++)
                 {
                     array[i * 3] = normals[i].X;
                     array[i * 3 + 1] = normals[i].Y;
@@ -147,8 +146,8 @@ namespace calnera.objectstore.meshing
         /// </summary>
         public int[] Faces
         {
-            // Flattens the faces into three indices per triangle, in face order. Unlike Vertices,
-            // this is sized by the face count and not by a capacity.
+            // Flattens the faces into three indices per triangle, in face order. Like Vertices,
+            // this is sized by the live count and not by a capacity.
             get
             {
                 var array = new int[faces.Count * 3];
@@ -411,8 +410,7 @@ namespace calnera.objectstore.meshing
         /// <returns>Vertex array</returns>
         public Vector3[] PositionsToArray()
         {
-            // Copies only the live vertices, unlike the Vertices property which covers the whole
-            // capacity.
+            // Copies only the live vertices, like the Vertices property.
             var array = new Vector3[vertexCount];
             Array.Copy(vertices, array, vertexCount);
             return array;
@@ -500,10 +498,11 @@ namespace calnera.objectstore.meshing
         /// <param name="normal">Normal</param>
         public void AddVertex(Vector3 vertex, Vector3 normal)
         {
-            // Capture the index before AddVertex increments vertexCount. SetNormal throws unless
-            // RequestNormals has been called, but the vertex has already been added by then.
+            // Capture the index before AddVertex increments vertexCount. Normals are requested
+            // first so that SetNormal has a channel to write to.
             var index = vertexCount;
 
+            RequestNormals();
             AddVertex(vertex);
             SetNormal(index, normal);
         }
@@ -518,6 +517,8 @@ namespace calnera.objectstore.meshing
         {
             var index = vertexCount;
 
+            RequestNormals();
+            RequestTexCoords();
             AddVertex(vertex);
             SetNormal(index, normal);
             SetTexCoord(index, texCoord);
