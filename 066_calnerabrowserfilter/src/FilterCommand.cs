@@ -50,14 +50,17 @@
 
 
       /// <summary>
-      /// The revision before is read even when the command cannot run. The job runs blocking and
+      /// The revision before is read whenever a document is set, even when the command cannot run. The job runs blocking and
       /// finishes through OnJobFinished, where the revision after is taken.
       /// </summary>
       [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.I1)]
          public override bool execute()
          {
-            ImageStackPtr imagestack = m_document.TryGetImageStack();
-            m_revisionBefore = imagestack.GetCurrentRevision();
+            if (m_document != null)
+            {
+               ImageStackPtr imagestack = m_document.TryGetImageStack();
+               m_revisionBefore = imagestack.GetCurrentRevision();
+            }
             if (canExecute())
             {
                // A new revision is made only when the document has an image stack to undo against.
