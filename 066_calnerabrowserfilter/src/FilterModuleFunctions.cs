@@ -53,9 +53,9 @@
          RectUtil.Zoom(ref regionBounds, zoom, zoom);
          RectUtil.Zoom(ref frameBounds, zoom, zoom);
          // The read origin is the region offset inside the frame, both scaled by the same zoom,
-         // while the size is always the requested w by h.
+         // while the size is the zoomed region size.
          top = frameBounds.Y + regionBounds.Y;
-         readRect = new Rectangle(frameBounds.X + regionBounds.X, top, w, h);
+         readRect = new Rectangle(frameBounds.X + regionBounds.X, top, regionBounds.Width, regionBounds.Height);
          if (readRect.IsEmpty)
             return null;
          bitmap = new Bitmap(readRect.Width, readRect.Height, PixelFormat.Format32bppArgb);
