@@ -172,7 +172,7 @@ namespace calnera.browser.filter
                 case ImageViewMode.Split_Horizontal:
                     {
                         Rectangle upper = new Rectangle(rectangle9.Left, rectangle9.Top, rectangle9.Width, SplitAxisY);
-                        Rectangle lower = new Rectangle(rectangle9.Left, SplitAxisY + rectangle9.Top, rectangle9.Width, SplitAxisY);
+                        Rectangle lower = new Rectangle(rectangle9.Left, SplitAxisY + rectangle9.Top, rectangle9.Width, rectangle9.Height - SplitAxisY);
                         global::FilterModuleFunctions.DrawImageOrBlack(args.Graphics, m_backBuffer, ref upper);
                         global::FilterModuleFunctions.DrawImageOrBlack(args.Graphics, OrginalImage, ref lower);
                         args.Graphics.DrawLine(Pens.White, rectangle9.Left, SplitAxisY - 1, rectangle9.Right, SplitAxisY - 1);
@@ -183,7 +183,7 @@ namespace calnera.browser.filter
                 case ImageViewMode.Split_Vertical:
                     {
                         Rectangle left = new Rectangle(rectangle9.Left, rectangle9.Top, SplitAxisX, rectangle9.Height);
-                        Rectangle right = new Rectangle(SplitAxisX + rectangle9.Left, rectangle9.Top, SplitAxisX, rectangle9.Height);
+                        Rectangle right = new Rectangle(SplitAxisX + rectangle9.Left, rectangle9.Top, rectangle9.Width - SplitAxisX, rectangle9.Height);
                         global::FilterModuleFunctions.DrawImageOrBlack(args.Graphics, m_backBuffer, ref left);
                         global::FilterModuleFunctions.DrawImageOrBlack(args.Graphics, OrginalImage, ref right);
                         args.Graphics.DrawLine(Pens.White, SplitAxisX - 1, rectangle9.Top, SplitAxisX - 1, rectangle9.Bottom);
