@@ -17,6 +17,7 @@ internal class DocumentEventNotifier : IDisposable
     private bool disposed;
     private readonly List<DocumentEventStream> documentEventStreams = [];
     private readonly object streamLock = new();
+    private readonly object writeLock = new();
 
     public DocumentEventNotifier()
     {
@@ -131,7 +132,10 @@ internal class DocumentEventNotifier : IDisposable
             {
                 // Blocks the raising event thread until each client write finishes, so a slow
                 // client delays the others.
-                currentClient.ClientStream.WriteAsync(docEvent).GetAwaiter().GetResult();
+                lock (writeLock)
+                {
+                    currentClient.ClientStream.WriteAsync(docEvent).GetAwaiter().GetResult();
+                }
             }
             catch (InvalidOperationException) // Happens if client closes connection or shuts down
             {
