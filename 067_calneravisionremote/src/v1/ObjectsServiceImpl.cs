@@ -21,6 +21,8 @@ namespace calnera.vision.remote.v1
 		public override async Task<Empty> LoadObjectsFromFile(LoadObjectsRequest request, ServerCallContext context)
 		{
 			var vc = await ServiceHelper.GetViewerContext(request.TargetDocument);
+			if (vc == null)
+				throw new RpcException(new Status(StatusCode.NotFound, "Document not found."));
 			return await ServiceHelper.RunAsyncUI(() =>
 			{
 				var doc = vc.getDocument(); 
