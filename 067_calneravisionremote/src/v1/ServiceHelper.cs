@@ -25,7 +25,7 @@ namespace calnera.vision.remote.v1
 				}
 				await Task.Delay(500);
 			}
-			return null;
+			throw new RpcException(new Status(StatusCode.NotFound, "Document is not open."));
 		}
 
 		public static async Task<IViewModel3d> GetViewer(DocumentReference documentReference)
@@ -40,7 +40,7 @@ namespace calnera.vision.remote.v1
 				}
 				await Task.Delay(500);
 			}
-			return null;
+			throw new RpcException(new Status(StatusCode.NotFound, "No open 3D-viewer found!"));
 		}
 
 		public static Task<TResult> RunAsyncUI<TResult>(Func<TResult> func)

@@ -22,6 +22,10 @@ namespace calnera.vision.remote.v1
 		public override async Task<Empty> SetActive(DocumentReference request, ServerCallContext context)
 		{
 			var vc = await ServiceHelper.GetViewerContext(request);
+			if (vc == null)
+			{
+				throw new RpcException(new Status(StatusCode.NotFound, "Document is not open."));
+			}
 			return await ServiceHelper.RunAsyncUI(() =>
 			{
 				if (BrowserUI.ExtensionRegistry.ViewerFactories.getViewerFactory(ViewerType) == null)
