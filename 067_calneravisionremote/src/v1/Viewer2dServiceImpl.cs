@@ -35,7 +35,7 @@ namespace calnera.vision.remote.v1
 				}
 				if (vc.getViewerFactoryId() == ViewerType)
 				{
-					throw new RpcException(new Status(StatusCode.OK, "2D Viewer is already selected."));
+					return new Empty();
 				}
 				Browser.ExecuteCommand(BrowserUI.CommandFactory.getChangeViewerTypeCommand(ViewerType, vc));
 

@@ -57,10 +57,9 @@ namespace calnera.vision.remote.v1
 
                 if (viewerContext.getViewerFactoryId() == ViewerType)
                 {
-                    // Selecting the viewer that is already active ends the call with status OK
-                    // carried by an exception, so the client sees success while the command below
-                    // is never run.
-                    throw new RpcException(new Grpc.Core.Status(StatusCode.OK, "3D Viewer is already selected."));
+                    // Selecting the viewer that is already active returns success, and the
+                    // command below is never run.
+                    return new Empty();
                 }
 
                 Browser.ExecuteCommand(BrowserUI.CommandFactory.getChangeViewerTypeCommand(ViewerType, viewerContext));
