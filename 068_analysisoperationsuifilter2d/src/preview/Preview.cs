@@ -415,7 +415,9 @@ public abstract class Preview
 		{
 			if (m_viewerContext != null)
 			{
-				OnDocumentChanged(m_viewerContext.getViewModel(), new DocumentChangedEventArgs(m_viewerContext.getDocument(), null));
+				var oldDocument = m_viewerContext.getDocument();
+				if (oldDocument != null)
+					oldDocument.ColorSettingsChanged -= OnColorSettingsChanged;
 			}
 
 			if (m_subRegionState == null)
