@@ -121,7 +121,7 @@ public class PreviewProgressFigure : Figure, IProgressControl, ITextControl
 				Size textSize = TextRenderer.MeasureText(graphics, text, SystemFonts.DefaultFont, Size, flags);
 				// The caption is centred horizontally and placed 5 pixels above the bar or the
 				// bottom edge.
-				Rectangle textBounds = new Rectangle((bounds.Width - textSize.Width) / 2, baseline - textSize.Height - 5, textSize.Width, textSize.Height);
+				Rectangle textBounds = new Rectangle(bounds.X + (bounds.Width - textSize.Width) / 2, baseline - textSize.Height - 5, textSize.Width, textSize.Height);
 				graphics.FillRectangle(backgroundColorBrush, Rectangle.Inflate(textBounds, 5, 5));
 				TextRenderer.DrawText(graphics, text, SystemFonts.DefaultFont, textBounds, ForegroundColor, flags);
 			}
