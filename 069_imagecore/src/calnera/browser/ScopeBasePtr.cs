@@ -429,7 +429,13 @@ namespace calnera.browser
 				System.Drawing.Imaging.BitmapData bitmapdata = image.LockBits(new Rectangle(0, 0, region.Width, region.Height), System.Drawing.Imaging.ImageLockMode.WriteOnly, image.PixelFormat);
 				try
 				{
-					return readRegion(zoomedBoundingRect, region, bitmapdata.Scan0, frame, plane, RgbMode.RGB, interpolation, 1f, channels);
+					int[] pixels = new int[region.Width * region.Height];
+					bool result = ReadRegion(zoomedBoundingRect, region, pixels, 0, frame, plane, RgbMode.RGB, interpolation, 1f, channels);
+					for (int y = 0; y < region.Height; y++)
+					{
+						Marshal.Copy(pixels, y * region.Width, bitmapdata.Scan0 + y * bitmapdata.Stride, region.Width);
+					}
+					return result;
 				}
 				finally
 				{
