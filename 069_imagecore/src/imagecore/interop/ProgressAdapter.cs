@@ -4,6 +4,7 @@ namespace imagecore.interop
     {
         IProgressProvider m_progressProvider;
         long m_totalSteps;
+        long m_stepsDone;
 
         public ProgressAdapter(IProgressProvider progressProvider)
         {
@@ -16,16 +17,16 @@ namespace imagecore.interop
             // native progress callback.
             try
             {
-                // m_totalSteps serves two purposes here: it tracks the total and also the last
-                // reported done count. This controls when setTotalSteps and setStepDone fire.
+                // m_totalSteps tracks the total and m_stepsDone the last reported done count.
+                // This controls when setTotalSteps and setStepDone fire.
                 if (m_totalSteps != totalSteps)
                 {
                     m_totalSteps = totalSteps;
                     m_progressProvider.setTotalSteps((int)totalSteps);
                 }
-                if (m_totalSteps != stepsDone)
+                if (m_stepsDone != stepsDone)
                 {
-                    m_totalSteps = stepsDone;
+                    m_stepsDone = stepsDone;
                     m_progressProvider.setStepDone();
                 }
             }
