@@ -149,7 +149,7 @@ namespace imagecore.interop
         /// <summary>
         /// srcBuffer may be longer than width times height. The extra elements still pass to the
         /// engine, because the generic Apply uses the full array length, which is why destBuffer is
-        /// sized from width times height only when the lengths are equal.
+        /// sized from the source length and only width times height pixels are copied.
         /// </summary>
         public static unsafe System.Drawing.Bitmap Apply<T>(this ChannelSettings cs, T[] srcBuffer, int width, int height, float opacity)
         {
@@ -165,7 +165,7 @@ namespace imagecore.interop
 
             // Each int holds one BGRA pixel. In little-endian memory this matches Format32bppArgb,
             // so the bytes can be copied without reordering.
-            int[] destBuffer = new int[width * height];
+            int[] destBuffer = new int[srcBuffer.Length];
             cs.Apply(srcBuffer, destBuffer, RgbMode.BGRA, opacity);
 
             // Create Argb source bitmap:
@@ -180,7 +180,7 @@ namespace imagecore.interop
             {
                 // The copy is a single block and assumes the stride equals width times four. That
                 // holds for 32bpp, where rows need no padding.
-                Buffer.MemoryCopy(destPointer, bmpData.Scan0.ToPointer(), destBuffer.Length * 4, destBuffer.Length * 4);
+                Buffer.MemoryCopy(destPointer, bmpData.Scan0.ToPointer(), width * height * 4, width * height * 4);
             }
             result.UnlockBits(bmpData);
             return result;
