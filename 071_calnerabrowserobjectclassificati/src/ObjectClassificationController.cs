@@ -218,6 +218,8 @@ namespace calnera.browser.objectclassification
             if (model.CurrentConfiguration == null)
             {
                 CreateAndSaveNewTraining();
+                // CreateTraining inserts the new training at the front of the list.
+                model.LoadTraining(model.Trainings[0]);
             }
             LoadTrainingClasses();
             ValidateClasses();
