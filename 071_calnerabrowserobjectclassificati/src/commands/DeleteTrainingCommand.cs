@@ -33,7 +33,8 @@ namespace calnera.browser.objectclassification.commands
                 newChangedMetadata = new MetadataEntry();
                 // Reusing the existing entry's Id makes redo an update of the same record, not a
                 // second active entry.
-                newChangedMetadata.Id = oldChangedMetadata.Id;
+                if (oldChangedMetadata != null)
+                    newChangedMetadata.Id = oldChangedMetadata.Id;
                 newChangedMetadata.Name = "Active Object Classification Training";
                 newChangedMetadata.StringValue = this.newMetadata.Id.ToString();
                 newChangedMetadata.Tags = new string[] {ObjectClassificationSerializer.METADATA_ACTIVE_TAG};
@@ -60,7 +61,10 @@ namespace calnera.browser.objectclassification.commands
                 metadataStore.RemoveMetadata(oldMetadata.Id);
                 Document.fireMetadataChanged(oldMetadata.Id, MetadataEventArgs.ChangeType.Removed);
 
-                metadataStore.UpdateMetadata(newChangedMetadata);
+                if (oldChangedMetadata != null)
+                    metadataStore.UpdateMetadata(newChangedMetadata);
+                else
+                    metadataStore.AddMetadata(newChangedMetadata);
                 Document.fireMetadataChanged(newChangedMetadata.Id, MetadataEventArgs.ChangeType.Changed);
 
                 return true;
@@ -74,7 +78,10 @@ namespace calnera.browser.objectclassification.commands
                 metadataStore.AddMetadata(oldMetadata);
                 // Undo restores both the deleted training and the previous active pointer captured
                 // at construction.
-                metadataStore.UpdateMetadata(oldChangedMetadata);
+                if (oldChangedMetadata != null)
+                    metadataStore.UpdateMetadata(oldChangedMetadata);
+                else
+                    metadataStore.RemoveMetadata(newChangedMetadata.Id);
                 Document.fireMetadataChanged(oldMetadata.Id, MetadataEventArgs.ChangeType.Added);
                 return true;
             }
