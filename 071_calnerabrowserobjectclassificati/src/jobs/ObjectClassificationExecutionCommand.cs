@@ -51,7 +51,7 @@ namespace calnera.browser.objectclassification.jobs
                     }
                     // If another rule already uses this Id, the insert is skipped and only a
                     // warning is logged.
-                    if (rule.Id != existingStyle?.Id && existingStyles.Any(sr => sr.Id == rule.Id))
+                    if (rule.Id != existingStyle?.Id && existingStyles != null && existingStyles.Any(sr => sr.Id == rule.Id))
                     {
                         LogManager.GetLogger(typeof(ObjectClassificationExecutionCommand)).LogWarning("Cannot add style rule. A rule with the same ID already exists.");
                     }
