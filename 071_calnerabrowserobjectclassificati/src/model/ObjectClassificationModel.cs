@@ -161,9 +161,9 @@ namespace calnera.browser.objectclassification.model
                 }
 
                 // With no bundle, a class that is not trainable turns the null into false;
-                // otherwise .Value throws on the null. An empty class list leaves the bundle's
+                // otherwise the null is reported as false. An empty class list leaves the bundle's
                 // answer unchanged.
-                return isTrainable.Value;
+                return isTrainable ?? false;
             }
         }
 
