@@ -35,7 +35,7 @@ namespace calnera.browser.objectclassification.model
             {
                 // Only a real change clears the trained state and saves, so rebinding the same
                 // bundle does not discard a training.
-                if (value?.Bundle != controller.Model.CurrentBundle)
+                if (value != null && value.Bundle != controller.Model.CurrentBundle)
                 {
                     controller.Model.CurrentBundle = value?.Bundle;
                     controller.Model.IsTrained = false;
