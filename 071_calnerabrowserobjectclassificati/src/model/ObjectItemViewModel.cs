@@ -29,6 +29,8 @@ namespace calnera.browser.objectclassification.model
             this.model = model;
             this.controller = controller;
             this.model.PropertyChanged += OnModelPropertyChanged;
+            OnModelPropertyChanged(this.model, new System.ComponentModel.PropertyChangedEventArgs("IsMissing"));
+            OnModelPropertyChanged(this.model, new System.ComponentModel.PropertyChangedEventArgs("IsTrainable"));
             this.RemoveCommand = new RelayCommand(RemoveObject);
             this.FocusCommand = new RelayCommand(FocusObject);
         }
