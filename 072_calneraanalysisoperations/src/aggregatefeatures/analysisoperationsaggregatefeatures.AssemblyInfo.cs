@@ -288,7 +288,7 @@ namespace calnera.analysisoperations.aggregatefeatures {
                     return tag;
                 });
             IEnumerable<ObjectTagInfo> enumerable = (from f in Features ?? Array.Empty<AggregateFeatureInfo>()
-                select f.Tag).Distinct();
+                select f?.Tag).Distinct();
             Inputs = (from tag in enumerable
                 where tag != null && availableInputsByTag.ContainsKey(tag.Id)
                 select (InputId)availableInputsByTag[tag.Id]).ToArray();
