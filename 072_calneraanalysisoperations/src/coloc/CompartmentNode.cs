@@ -40,9 +40,10 @@ namespace calnera.analysisoperations.coloc
     /// </summary>
     public void AddRange(IEnumerable<CompartmentNode> range)
     {
-      m_children.AddRange(range);
+      var children = range.ToList();
+      m_children.AddRange(children);
 
-      foreach (var child in range)
+      foreach (var child in children)
       {
         child.Parent = this;
       }
