@@ -140,9 +140,9 @@ internal class DistanceContour
             var nodes = edgesOctree.GetNodesInRange(query, double.PositiveInfinity, true);
             foreach (var node in nodes)
             {
-                // Node distances are compared against the squared best, which assumes the nodes
-                // come nearest first, so the loop can stop early.
-                if (node.Distance > distance * distance)
+                // Squared node distances are compared against the squared best, which assumes the
+                // nodes come nearest first, so the loop can stop early.
+                if (node.Distance * node.Distance > distance)
                 {
                     break;
                 }
