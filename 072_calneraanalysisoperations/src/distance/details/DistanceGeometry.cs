@@ -31,7 +31,7 @@ class DistanceGeometry
     public int GetIndex(double z)
     {
         // IMPORTANT Z coordinates can be between Z1 and Z2 values!
-        if (z < Z1 || Z2 < z)
+        if (z < Z1 || Z2 < z || Polygons.Length == 0)
         {
             return -1;
         }
