@@ -77,6 +77,7 @@ namespace calnera.analysisoperations.filter
                 return other?.Descriptor == null;
 
             return other != null
+                && other.Descriptor != null
                 && other.Descriptor.Id == Descriptor.Id
                 && other.ValueIndex == ValueIndex;
         }
