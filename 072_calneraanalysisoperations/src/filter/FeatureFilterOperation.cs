@@ -265,8 +265,8 @@ namespace calnera.analysisoperations.filter
         public string GetFeatureTagValue(int featureIndex)
         {
             int partIndex = featureIndex / 2;
-            // This throws if Feature1 or its descriptor is null.
-            if (m_filterParts[partIndex].Feature1.Descriptor.Id == "calnera.analysis.features.tags")
+            // A part without Feature1 or its descriptor gives null.
+            if (m_filterParts[partIndex].Feature1?.Descriptor?.Id == "calnera.analysis.features.tags")
             {
                 return m_filterParts[partIndex].CompareString;
             }
