@@ -90,6 +90,9 @@ namespace calnera.analysisoperations.grouping
                 // ChildIds.
                 AssignObjectsToGroupDefinitions(context, findGroup, monitor);
 
+                if (monitor.IsCanceled)
+                    return;
+
                 if (m_settings.CreateGroups)
                     CreateGroupsInObjectStore(factory);
                 
