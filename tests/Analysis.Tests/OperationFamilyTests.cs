@@ -287,6 +287,42 @@ namespace Analysis.Tests
             }
         }
 
+        // Meshing goes into a document only: storing a stack's segments into a separate object file
+        // with meshing on stores them without meshes.
+        [Fact]
+        public void StoreObjectsWithMeshingWritesTheSegmentsOfAStackToAnObjectFile()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "anafam-" + Guid.NewGuid().ToString("N") + ".sis");
+            m_files.Add(file);
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 3, new Rectangle(0, 0, 32, 32)) { PixelSize = new PixelSize(1, 1, 1) };
+            var document = Browser.DocumentHandler.createDocument(file, new StackDescription(scope));
+            var pixels = new byte[32 * 32];
+            for (int y = 8; y < 16; y++)
+                for (int x = 4; x < 12; x++)
+                    pixels[y * 32 + x] = 200;
+            for (int z = 0; z < 3; z++)
+                Assert.True(document.TryGetImageStack().DefaultScope.WriteChannelData(pixels, new Rectangle(0, 0, 32, 32), 0, z, 0));
+            var pipeline = NewPipeline(document, out var selection);
+            var segmenter = AddThresholdSegmenter(pipeline, selection.OutputChannels[0]);
+            var store = (StoreObjectOperation)Add(pipeline, "calnera.analysis.store.StoreObjects").Operation;
+            store.Inputs = new InputId[] { segmenter.OutputPorts[0].Extent.ObjectTags[0] };
+            var objectFile = Path.Combine(Path.GetTempPath(), "anafam-" + Guid.NewGuid().ToString("N") + ".db");
+            m_files.Add(objectFile);
+            store.ObjectFilePath = objectFile;
+            store.MeshSegments = true;
+            var configured = store.Adapter.Configure();
+            Assert.False(configured.IsError, configured.Message);
+
+            Run(pipeline, document);
+
+            using (var factory = calnera.objectstore.sqlite.ObjectStoreFactory.FromSQLiteFile(objectFile))
+            using (var commands = factory.CreateCommands())
+            {
+                var tag = Assert.Single(commands.GetTagsForName(segmenter.Adapter.Name));
+                Assert.NotEmpty(commands.GetObjectIdsByTagId(tag.Id));
+            }
+        }
+
         [Fact]
         public void ExportObjectFeaturesWritesOneRowPerSegmentedObject()
         {

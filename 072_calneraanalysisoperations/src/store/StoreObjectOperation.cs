@@ -425,7 +425,7 @@ namespace calnera.analysisoperations.store {
                         var input = GetInputStorage<ObjectStorage>(0);
                         // Meshing is skipped for single-slice data; it needs more than one Z slice
                         // and an available meshing service.
-                        bool shouldMeshSegments = m_settings.MeshSegments && m_meshing != null && input.Extent.CroppedBounds.SizeZ > 1;
+                        bool shouldMeshSegments = m_settings.MeshSegments && m_meshing != null && targetDocument != null && input.Extent.CroppedBounds.SizeZ > 1;
                         // The progress total must match the number of sub-monitors started below,
                         // one unit per optional step.
                         int numberOfSteps = 2; // Copy + Mark
@@ -457,7 +457,7 @@ namespace calnera.analysisoperations.store {
                         {
                             monitor.Task = "Mesh Segments";
                             var createdIds = objectCopyHelper.GetCreatedIds();
-                            // Meshing goes into targetDocument, which is null when storing to a
+                            // Meshing goes into targetDocument, so it is skipped when storing to a
                             // file.
                             m_meshing.Publish(targetDocument, false, createdIds, AnalysisMeshQuality.Medium, new SubProgressMonitor(monitor, 1.9));
                         }
