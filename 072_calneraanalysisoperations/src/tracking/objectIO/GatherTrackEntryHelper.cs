@@ -200,7 +200,7 @@ namespace calnera.analysisoperations.tracking.objectIO
 					{
 						var entry = LoadSegmentInternal(child, false);
 						if(entry == null)
-							return;
+							continue;
 
 						Entries[entry.Id] = entry;
 					}
@@ -231,7 +231,7 @@ namespace calnera.analysisoperations.tracking.objectIO
 								X = spot.X,
 								Y = spot.Y,
 								Z = spot.Z,
-								FeatureValues = [.. Enumerable.Range(0, Features!.Length).Select(i => double.NaN)]
+								FeatureValues = Features == null ? null : Enumerable.Range(0, Features.Length).Select(i => double.NaN).ToArray()
 							}
 						};
 
