@@ -90,7 +90,7 @@ namespace calnera.analysis.classifier
         /// <returns>Feature scale.</returns>
         public static double MaxPixelToScale(int pixel)
         {
-            return ((pixel - 1) / 4.0);
+            return ((pixel - 1) / 4.75);
         }
 
         #endregion

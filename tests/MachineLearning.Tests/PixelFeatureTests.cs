@@ -51,5 +51,31 @@ namespace MachineLearning.Tests
             using var features = ImageBuffer.CreateManaged(PixelType.Float32, 8, 8, 1, 1);
             Assert.Throws<ArgumentException>(() => feature.Compute(image, features));
         }
+
+        [Fact]
+        public void AssignedFeatureSetKeepsTheIplAndIlastikFlags()
+        {
+            var descriptor = ClassifierRegistry.Instance.GetClassifierFeatureDescriptor("calnera.analysis.classifier.GaussianSmoothing");
+            var source = new FeatureSet(1);
+            var withoutIpl = descriptor.CreateInstance(1.0, false);
+            withoutIpl.AllowIPLCalculations = false;
+            source.Add(withoutIpl);
+            var ilastik = descriptor.CreateInstance(2.0, false);
+            ilastik.IsIlastikFeature = true;
+            source.Add(ilastik);
+
+            var assigned = new FeatureSet(1);
+            assigned.Assign(source);
+            Assert.False(assigned[0].AllowIPLCalculations);
+            Assert.True(assigned[1].IsIlastikFeature);
+        }
+
+        [Fact]
+        public void MaxPixelToScaleGivesBackTheScaleOfScaleToMaxPixel()
+        {
+            // Scale 4 reaches ceil(4.75 * 4) + 1 = 20 pixels.
+            Assert.Equal(20, ClassifierFeature.ScaleToMaxPixel(4.0));
+            Assert.Equal(4.0, ClassifierFeature.MaxPixelToScale(20));
+        }
     }
 }
