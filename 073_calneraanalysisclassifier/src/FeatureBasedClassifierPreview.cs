@@ -540,7 +540,7 @@ public class FeatureBasedClassifierPreview
             if ((zCount = Math.Min(featureBorder.Z * 2 + 1, (int)(m_storage.Extent.CroppedBounds.SizeZ - zSlice))) < featureBorder.Z * 2 + 1 || zSlice < 0 ||
                 zSlice + (featureBorder.Z * 2 + 1) >= (m_storage.Extent.CroppedBounds.SizeZ + m_storage.Extent.CroppedBounds.Z1))
             {
-                zCount = Math.Min(featureBorder.Z * 2 + 1, (int)(m_storage.Extent.CroppedBounds.SizeZ * details.FeatureZoom));
+                zCount = Math.Min(featureBorder.Z * 2 + 1, (int)m_storage.Extent.CroppedBounds.SizeZ);
                 if (zSlice < 0)
                     zSlice = 0;
                 if (zSlice + zCount >= m_storage.Extent.CroppedBounds.SizeZ + m_storage.Extent.CroppedBounds.Z1)
