@@ -41,8 +41,8 @@ namespace calnera.analysis.classifier
 
             totalSamples = 0;
             // Byte size of one float sample plane, e.g. 100x100x10 gives 400000 bytes; this int
-            // product overflows for very large volumes.
-            var pixelCount = width * height * depth * (int)IplUtil.BytesPerPixel(PixelType.FGray32);
+            // product is computed in 64 bits to hold very large volumes.
+            var pixelCount = (long)width * height * depth * (int)IplUtil.BytesPerPixel(PixelType.FGray32);
             for (int i = 0; i < this.sampleCounts.Count; ++i)
             {
                 // Block size is plane bytes times the feature's sample count, e.g. a Hessian with
