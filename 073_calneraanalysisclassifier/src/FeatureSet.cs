@@ -273,9 +273,12 @@ namespace calnera.analysis.classifier
 
             foreach (var feature in featureSet)
             {
-                // Features are recreated from their descriptors rather than shared, so only scale
-                // and 3D flag carry over; IPL and Ilastik flags are reset.
-                Add(feature.Descriptor.CreateInstance(feature.Scale, feature.Is3DFeature));
+                // Features are recreated from their descriptors rather than shared; scale, 3D flag,
+                // IPL and Ilastik flags carry over.
+                var f = feature.Descriptor.CreateInstance(feature.Scale, feature.Is3DFeature);
+                f.AllowIPLCalculations = feature.AllowIPLCalculations;
+                f.IsIlastikFeature = feature.IsIlastikFeature;
+                Add(f);
             }
 
             // The zoom must be set before the pixel size, because SetPixelSize multiplies by it.
