@@ -60,9 +60,10 @@ namespace calnera.analysis.classifier
                     foreach (MetadataEntry entry in store.Query(query))
                     {
                         IConfiguration cfg = GetConfiguration(entry.Id);
-                        if (cfg != null)
+                        ITrainingBasicInfo info = ConfigToTrainingMetaInfo(cfg, entry.Id);
+                        if (info != null)
                         {
-                            trainingList.Add(ConfigToTrainingMetaInfo(cfg, entry.Id));
+                            trainingList.Add(info);
                         }
                     }
                 }
@@ -96,8 +97,10 @@ namespace calnera.analysis.classifier
                     // The refreshed entry goes to the end of the list, so list order does not
                     // follow metadata order.
                     trainingList.Remove(info);
-                    // If the configuration no longer parses, a null entry is added under this id.
-                    trainingList.Add(ConfigToTrainingMetaInfo(config, metaDataId));
+                    // If the configuration no longer parses, no entry is kept under this id.
+                    ITrainingBasicInfo refreshed = ConfigToTrainingMetaInfo(config, metaDataId);
+                    if (refreshed != null)
+                        trainingList.Add(refreshed);
                 }
             }
         }
@@ -207,7 +210,7 @@ namespace calnera.analysis.classifier
 
 
         /// <summary>
-        /// Unknown configuration types give null, which the callers then add to the list.
+        /// Unknown configuration types give null, which the callers leave out of the list.
         /// </summary>
         private ITrainingBasicInfo ConfigToTrainingMetaInfo(IConfiguration config, long id)
         {
