@@ -106,7 +106,7 @@ namespace calnera.analysis.classifier
 
             if (other.Classifier?.Classes != null)
             {
-                if (this.Classifier.Classes.Count() != other.Classifier.Classes.Count())
+                if (this.Classifier.Classes == null || this.Classifier.Classes.Count() != other.Classifier.Classes.Count())
                     return false;
 
                 for (int i = 0; i < other.Classifier.Classes.Count(); i++)
