@@ -116,8 +116,8 @@ namespace calnera.analysis.classifier
         }
 
         /// <summary>
-        /// The plane bounds check assumes consecutive planes; with planesToSkip above 1 the last
-        /// storage plane read lies beyond startPlane + Planes - 1 and is not checked.
+        /// The plane bounds check takes planesToSkip into account, so the last storage plane read,
+        /// startPlane + (Planes - 1) * planesToSkip, must lie within the usable bounds.
         /// </summary>
         public static void Read3DZoom(VoxelStorage storage, ImageBuffer voxelBuffer, Rectangle region, Rectangle boundsMax, int startFrame, int startPlane, int planesToSkip, ChannelIdentifierWithComponent channel)
         {
@@ -142,7 +142,7 @@ namespace calnera.analysis.classifier
                 return;
 
             // planes within bounds
-            if (bounds.Z1 > startPlane || bounds.Z2 < startPlane + voxelBuffer.Planes - 1)
+            if (bounds.Z1 > startPlane || bounds.Z2 < startPlane + (voxelBuffer.Planes - 1) * planesToSkip)
                 return;
 
 
