@@ -375,17 +375,17 @@ namespace calnera.analysis.classifier
                 }
                 if (region2D.Right > usableBoundsMaskBigger.Bounds.X2)
                 {
-                    int off = usableBoundsMaskBigger.Bounds.X2 - region2D.Right;
+                    int off = region2D.Right - usableBoundsMaskBigger.Bounds.X2;
                     region2D = new Rectangle(region2D.Left, region2D.Top, region2D.Width - off, region2D.Height);
                 }
                 if (region2D.Top < usableBoundsMaskBigger.Bounds.Y1)
                 {
                     int off = usableBoundsMaskBigger.Bounds.Y1 - region2D.Top;
-                    region2D = new Rectangle(region2D.Left, region2D.Top - off, region2D.Width, region2D.Height - off);
+                    region2D = new Rectangle(region2D.Left, region2D.Top + off, region2D.Width, region2D.Height - off);
                 }
                 if (region2D.Bottom > usableBoundsMaskBigger.Bounds.Y2)
                 {
-                    int off = usableBoundsMaskBigger.Bounds.Y1 - region2D.Top;
+                    int off = region2D.Bottom - usableBoundsMaskBigger.Bounds.Y2;
                     region2D = new Rectangle(region2D.Left, region2D.Top, region2D.Width, region2D.Height - off);
                 }
 
