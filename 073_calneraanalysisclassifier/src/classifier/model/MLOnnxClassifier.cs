@@ -95,13 +95,17 @@ namespace calnera.analysis.classifier.classifier.model
                     if (feature.Descriptor.Group != ClassifierFeatureGroup.Others &&
                         featureImportances.Count >= i)
                     {
-                        // Features in the Others group do not advance currentIndex, so the
-                        // importance list holds no entries for them.
+                        // Features in the Others group are skipped below by advancing currentIndex
+                        // past their stored entries.
                         for (int j = 0; j < feature.SampleCount; j++)
                         {
                             FeatureGiniImportance.AddFeatureImportanceToList(giniValues, featureImportances[currentIndex], feature);
                             currentIndex++;
                         }
+                    }
+                    else if (feature.Descriptor.Group == ClassifierFeatureGroup.Others)
+                    {
+                        currentIndex += feature.SampleCount;
                     }
                 }
             }
