@@ -575,7 +575,7 @@ namespace calnera.analysis.classifier.classifier.model
                 {
                     //3D-mode: we switch to next layer (if the sizeZ is too small) and there we start reading because of the
                     //problem that the readBounds are broken when planes > sizeZ
-                    planes = Math.Min(borderSize.Z*2 + 1, (int)(m_storage.Extent.CroppedBounds.SizeZ * details.FeatureZoom));
+                    planes = Math.Min(borderSize.Z*2 + 1, m_storage.Extent.CroppedBounds.SizeZ);
 
                     if (plane < 0)
                         plane = 0;
