@@ -10,6 +10,7 @@ namespace calnera.analysis.classifier.classifier.serialization
     public class FeatureJsonSettings
     {
         [System.Text.Json.Serialization.JsonConstructor]
+        [Newtonsoft.Json.JsonConstructor]
         private FeatureJsonSettings()
         {
             // used for json deserialization only
