@@ -183,9 +183,8 @@ namespace calnera.analysis.classifier.operation
                 //convert Float --> uint32
                 float* sourcePtr = (float*)source.DataPtr.ToPointer();
                 uint* destPtr = (uint*)dest.DataPtr.ToPointer();
-                // 2^32-1 rounds to 4294967296 as a float, so a source of exactly 1 scales past the
-                // uint range.
-                float fac = (float)(Math.Pow(2, 32) - 1);
+                // 2^32-1 is kept as a double, so a source of exactly 1 scales to the uint maximum.
+                double fac = Math.Pow(2, 32) - 1;
                 for (long i = 0; i < sizePixelBuffer; i++)
                 {
                     if (*((float*)sourcePtr + i) <= 1 && *((float*)sourcePtr + i) >= 0)
