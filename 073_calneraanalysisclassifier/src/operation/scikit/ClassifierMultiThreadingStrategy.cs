@@ -57,7 +57,7 @@ namespace calnera.analysis.classifier.operation.scikit
 
 			MaximumNumberOfThreads = gpuUsed ? 1 : 2;
 
-			return ClassifierOperationsHelper.GetSplitter(region, props, MaximumNumberOfThreads);
+			return ClassifierOperationsHelper.GetSplitter(region, overlapProps, MaximumNumberOfThreads);
 		}
 
 		protected override OperationResult LabelBlocks(SegmentationBlock[,,] blocks, Extent workingExtent, IProgressMonitor monitor)
