@@ -449,15 +449,19 @@ public class ClassifierSegmentationOperation : SegmentationOperation, IImageMLOp
         try
         {
             //update class colors
+            int tagIndex = 0;
             for (int i = 0; i < Configuration.Classifier.Classes.Length; i++)
             {
                 if (!Configuration.Classifier.Classes[i].IsBackgroundClass)
                 {
-                    // This tests tag i - 1 but reads tag i, because tag 0 is the operation tag and
-                    // classes start at tag 1.
-                    if (!(OutputPorts[0]?.ObjectTags[i - 1] is null))
+                    // Tag 0 is the operation tag, and each non-background class has the next tag
+                    // in order, starting at tag 1.
+                    tagIndex++;
+                    var tags = OutputPorts[0]?.ObjectTags;
+                    var tag = tags != null && tagIndex < tags.Length ? tags[tagIndex] : null;
+                    if (!(tag is null))
                     {
-                        Configuration.Classifier.Classes[i].Color = OutputPorts[0].ObjectTags[i].CustomColor.ToArgb();
+                        Configuration.Classifier.Classes[i].Color = tag.CustomColor.ToArgb();
                     }
                 }
             }

@@ -357,8 +357,9 @@ namespace calnera.analysis.classifier.operation.vigra
                     //Update Colors
                     for (int i = 1; i < Configuration.Classifier.Classes.Length; i++)
                     {
-                        if (OutputPorts[0]?.ObjectTags[i - 1] != null)
-                            Configuration.Classifier.Classes[i].Color = OutputPorts[0].ObjectTags[i].CustomColor.ToArgb();
+                        var tags = OutputPorts[0]?.ObjectTags;
+                        if (tags != null && i < tags.Length && tags[i] != null)
+                            Configuration.Classifier.Classes[i].Color = tags[i].CustomColor.ToArgb();
                     }
 
                     ws = StorageFactory.GetOrCreatePreviewVoxelStorage(InputPorts[0], inputChannels);
