@@ -335,10 +335,21 @@ namespace calnera.analysis.classifier.operation
             offset.X = labelRegion.Left - sourceRegion.Left;
             offset.Y = labelRegion.Top - sourceRegion.Top;
             offset.Z = labelRegion.Front - sourceRegion.Front;
-            MachineLearningRunner.Classify(
-                Configuration, sourceImage, labels, offset, MaximumNumberOfThreads, ComputationDevices, monitor);
+            try
+            {
+                MachineLearningRunner.Classify(
+                    Configuration, sourceImage, labels, offset, MaximumNumberOfThreads, ComputationDevices, monitor);
+            }
+            catch
+            {
+                labels.Dispose();
+                throw;
+            }
             if (monitor.IsCanceled)
+            {
+                labels.Dispose();
                 return null;
+            }
 
             monitor.Done();
             

@@ -306,10 +306,21 @@ namespace calnera.analysis.classifier.operation.vigra
             offset.X = labelRegion.Left - sourceRegion.Left;
             offset.Y = labelRegion.Top - sourceRegion.Top;
             offset.Z = labelRegion.Front - sourceRegion.Front;
-            VigraRunner.Classify(
-                Configuration, sourceImage, labels, offset, MaximumNumberOfThreads, computationDevices, monitor);
+            try
+            {
+                VigraRunner.Classify(
+                    Configuration, sourceImage, labels, offset, MaximumNumberOfThreads, computationDevices, monitor);
+            }
+            catch
+            {
+                labels.Dispose();
+                throw;
+            }
             if (monitor.IsCanceled)
+            {
+                labels.Dispose();
                 return null;
+            }
 
             monitor.Done();
             
