@@ -109,7 +109,7 @@ namespace calnera.analysis.classifier.operation.vigra
             
             propsWithOverlapAdded.Kernel = new KernelSize(2 * mergeOverlap);
 
-            var splitter = IlastikOperationsHelper.GetSplitter(region, planeWise, props);
+            var splitter = IlastikOperationsHelper.GetSplitter(region, planeWise, propsWithOverlapAdded);
 
             var cpusPerSplit = Memory.AvailableProcessors();
             base.MaximumNumberOfThreads = splitter.MaximumParallelProcessorCount;
