@@ -407,7 +407,7 @@ namespace calnera.analysis.classifier.operation.vigra
                     };
 
                     // classify the raw data
-                    var mlComputationDevice = new MLComputationDevices();
+                    using var mlComputationDevice = new MLComputationDevices();
 
                     if (ExportClass < 0)
                     {
