@@ -66,7 +66,7 @@ namespace calnera.analysis.classifier.runner
                 }
 
                 int border = ThresholdRunner.GetSmoothingBorderSize((float)configuration.SmoothingSigma);
-                Point smoothingOffset = new Point { X = border, Y = border, Z = 0 };
+                Point smoothingOffset = new Point { X = Math.Min(offset.X, border), Y = Math.Min(offset.Y, border), Z = 0 };
 
                 ThresholdRunner.ThresholdProbabilityMap(probabilityMapBuffer, result, (float)configuration.SmoothingSigma, (float)configuration.SegmentationThreshold, smoothingOffset, classToThreshold, devices.IplDevice);
             }
@@ -86,7 +86,7 @@ namespace calnera.analysis.classifier.runner
                 List<bool> classActivation = configuration.Classifier.Classes.Select(c => c.IsActive).ToList();
 
                 int border = ThresholdRunner.GetSmoothingBorderSize((float)configuration.SmoothingSigma);
-                Point smoothingOffset = new Point { X = border, Y = border, Z = 0 };
+                Point smoothingOffset = new Point { X = Math.Min(offset.X, border), Y = Math.Min(offset.Y, border), Z = 0 };
 
                 ThresholdRunner.MaximumResponse(probabilities, result, (float)configuration.SmoothingSigma, (float)configuration.SegmentationThreshold, smoothingOffset, classActivation, devices.IplDevice);
             }
@@ -116,10 +116,10 @@ namespace calnera.analysis.classifier.runner
             readOffset.Z = offset.Z;
 
             // read size
-            int regionIoWidth = Math.Min(result.Width + border, image.Width - readOffset.X);
-            // The width and height are extended by one border only, on the far side, and are
-            // clamped to the image.
-            int regionIoHeight = Math.Min(result.Height + border, image.Height - readOffset.Y);
+            int regionIoWidth = Math.Min(offset.X - readOffset.X + result.Width + border, image.Width - readOffset.X);
+            // The width and height cover the leading border, the tile and one border on the far
+            // side, and are clamped to the image.
+            int regionIoHeight = Math.Min(offset.Y - readOffset.Y + result.Height + border, image.Height - readOffset.Y);
 
             // rio offset
             rio.X = offset.X - readOffset.X;

@@ -140,16 +140,16 @@ namespace calnera.analysis.classifier.classifier.model
                 var featureOffset = new Point();
                 var resultOffset = new Point();
 
-                // Only the smoothing border is added here, and only on the top and left; the right
-                // and bottom are limited by result size plus border and clamped to the image edge.
+                // Only the smoothing border is added here, on every side of the tile, and clamped to
+                // the image edge.
                 var borderSize = configuration.Thresholder.GetBorderSize();
                 // Clamping at 0 makes the border narrower at the image edge. Example: offset.X 3
                 // with border 6 gives featureOffset.X 0 and resultOffset.X 3.
                 featureOffset.X = Math.Max(offset.X - borderSize, 0);
                 featureOffset.Y = Math.Max(offset.Y - borderSize, 0);
                 featureOffset.Z = offset.Z;
-                var featureWidth = Math.Min(result.Width + borderSize, image.Width - featureOffset.X);
-                var featureHeight = Math.Min(result.Height + borderSize, image.Height - featureOffset.Y);
+                var featureWidth = Math.Min(offset.X - featureOffset.X + result.Width + borderSize, image.Width - featureOffset.X);
+                var featureHeight = Math.Min(offset.Y - featureOffset.Y + result.Height + borderSize, image.Height - featureOffset.Y);
 
                 // Position of the tile inside the feature region, so the thresholder can crop the
                 // smoothed map back to result's size.
@@ -215,8 +215,8 @@ namespace calnera.analysis.classifier.classifier.model
             featureOffset.X = Math.Max(offset.X - borderSize, 0);
             featureOffset.Y = Math.Max(offset.Y - borderSize, 0);
             featureOffset.Z = offset.Z;
-            var featureWidth = Math.Min(result.Width + borderSize, image.Width - featureOffset.X);
-            var featureHeight = Math.Min(result.Height + borderSize, image.Height - featureOffset.Y);
+            var featureWidth = Math.Min(offset.X - featureOffset.X + result.Width + borderSize, image.Width - featureOffset.X);
+            var featureHeight = Math.Min(offset.Y - featureOffset.Y + result.Height + borderSize, image.Height - featureOffset.Y);
 
             resultOffset.X = offset.X - featureOffset.X;
             resultOffset.Y = offset.Y - featureOffset.Y;
