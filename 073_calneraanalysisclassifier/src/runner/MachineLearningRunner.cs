@@ -76,10 +76,10 @@ internal class MachineLearningRunner
 			return;
 		}
 
-		// The probability buffer carries a smoothing border on the left and top, and offsetBorder
+		// The probability buffer carries a smoothing border around result's region, and offsetBorder
 		// tells the thresholder where result's region starts inside it.
 		var border = ThresholdRunner.GetSmoothingBorderSize((float)configuration.SmoothingSigma);
-		var offsetBorder = new Point { X = border, Y = border, Z = 0 };
+		var offsetBorder = new Point { X = Math.Min(offset.X, border), Y = Math.Min(offset.Y, border), Z = 0 };
 		ThresholdRunner.ThresholdProbabilityMap(probabilityBuffer, result, (float)configuration.SmoothingSigma,
 			(float)configuration.SegmentationThreshold, offsetBorder, classToThreshold, devices.IplDevice);
 	}
@@ -98,7 +98,7 @@ internal class MachineLearningRunner
 		// response.
 		var classActivation = configuration.Classifier.Classes.Select(c => c.IsActive).ToList();
 		var border = ThresholdRunner.GetSmoothingBorderSize((float)configuration.SmoothingSigma);
-		var offsetBorder = new Point { X = border, Y = border, Z = 0 };
+		var offsetBorder = new Point { X = Math.Min(offset.X, border), Y = Math.Min(offset.Y, border), Z = 0 };
 		ThresholdRunner.MaximumResponse(probabilityBuffer, result, (float)configuration.SmoothingSigma,
 			(float)configuration.SegmentationThreshold, offsetBorder, classActivation, devices.IplDevice);
 	}
@@ -124,8 +124,8 @@ internal class MachineLearningRunner
 		requestedOffset.Y = Math.Max(offset.Y - border, 0);
 		requestedOffset.Z = offset.Z;
 
-		var (widthBorder, heightBorder) = (Math.Min(result.Width + border, image.Width - requestedOffset.X),
-			Math.Min(result.Height + border, image.Height - requestedOffset.Y));
+		var (widthBorder, heightBorder) = (Math.Min(offset.X - requestedOffset.X + result.Width + border, image.Width - requestedOffset.X),
+			Math.Min(offset.Y - requestedOffset.Y + result.Height + border, image.Height - requestedOffset.Y));
 
 		computationOffset.X = offset.X - requestedOffset.X;
 		computationOffset.Y = offset.Y - requestedOffset.Y;
