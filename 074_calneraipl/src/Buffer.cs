@@ -13,7 +13,7 @@ public class Buffer<T> : NativeObject where T : unmanaged
     /// Wraps an existing native handle and reads its element count, stride and staging flag from
     /// native code.
     /// </summary>
-    internal Buffer(Device device, nint handle)
+    internal unsafe Buffer(Device device, nint handle)
     {
         if (device == null)
         {
@@ -33,14 +33,14 @@ public class Buffer<T> : NativeObject where T : unmanaged
 
         // Guards against wrapping a buffer whose element size differs from T; for example, an
         // 8-byte T over a 4-byte-stride buffer is rejected.
-        if (Marshal.SizeOf<T>() != this.Stride)
+        if (sizeof(T) != this.Stride)
         {
             throw new ArgumentException(
                 "Invalid buffer type. The size of the type does not match the element size of the native buffer.");
         }
     }
 
-    public Buffer(Device device, int size, bool staging = false)
+    public unsafe Buffer(Device device, int size, bool staging = false)
     {
         if (device == null)
         {
@@ -54,12 +54,13 @@ public class Buffer<T> : NativeObject where T : unmanaged
         }
 
         this.Size = size;
-        this.Stride = Marshal.SizeOf<T>();
+        this.Stride = sizeof(T);
+        this.IsStaging = staging;
 
         var info = new Interop.IplBufferCreateInfo
         {
             Count = size,
-            Stride = Marshal.SizeOf<T>(),
+            Stride = sizeof(T),
             Staging = staging
         };
         Interop.HandleResult(Interop.iplBufferCreate(device.NativePtr, ref info, out var handle));
@@ -120,8 +121,8 @@ public class Buffer<T> : NativeObject where T : unmanaged
         {
             // Element counts are turned into bytes for the native call; for example, offset 3 with
             // a 4-byte T is byte offset 12.
-            Interop.HandleResult(Interop.iplBufferRead(NativePtr, offset * Marshal.SizeOf<T>(),
-                buf.Length * Marshal.SizeOf<T>(), p));
+            Interop.HandleResult(Interop.iplBufferRead(NativePtr, offset * sizeof(T),
+                buf.Length * sizeof(T), p));
         }
     }
 
@@ -146,8 +147,8 @@ public class Buffer<T> : NativeObject where T : unmanaged
         // copies from it.
         fixed (void* p = &buf.GetPinnableReference())
         {
-            Interop.HandleResult(Interop.iplBufferWrite(NativePtr, offset * Marshal.SizeOf<T>(),
-                buf.Length * Marshal.SizeOf<T>(), p));
+            Interop.HandleResult(Interop.iplBufferWrite(NativePtr, offset * sizeof(T),
+                buf.Length * sizeof(T), p));
         }
     }
 }
