@@ -465,7 +465,7 @@ namespace calnera.ipl
             if (gammas.Length != sigmas.Length)
                 throw new ArgumentException("Number of gammas and sigmas must be equal.");
 
-            VesselnessMeasure(false, src, channel, dst, 0.5, 0.5, gammas, sigmas, pixelSize, planeWise);
+            VesselnessMeasure(false, src, channel, dst, alpha, beta, gammas, sigmas, pixelSize, planeWise);
         }
 
         public void Vesselness(Image src, int channel, Image dst, double alpha, double beta, double c, double[] sigmas, PixelSize pixelSize = null, bool planeWise = false)
@@ -473,7 +473,7 @@ namespace calnera.ipl
             // Gammas are estimated from c and the sigmas, so the caller supplies one constant
             // instead of a per-scale array.
             var gammas = VesselnessHelper.EstimateGammas(c, sigmas, pixelSize, planeWise);
-            VesselnessMeasure(false, src, channel, dst, 0.5, 0.5, gammas, sigmas, pixelSize, planeWise);
+            VesselnessMeasure(false, src, channel, dst, alpha, beta, gammas, sigmas, pixelSize, planeWise);
         }
 
         public Image Vesselness(Image src, int channel, double alpha, double beta, double c, double[] sigmas, PixelSize pixelSize = null, bool planeWise = false)
@@ -506,13 +506,13 @@ namespace calnera.ipl
             if (gammas.Length != sigmas.Length)
                 throw new ArgumentException("Number of gammas and sigmas must be equal.");
 
-            VesselnessMeasure(true, src, channel, dst, 0.5, 0.5, gammas, sigmas, pixelSize, planeWise);
+            VesselnessMeasure(true, src, channel, dst, alpha, beta, gammas, sigmas, pixelSize, planeWise);
         }
 
         public void VesselnessAndDirection(Image src, int channel, Image dst, double alpha, double beta, double c, double[] sigmas, PixelSize pixelSize = null, bool planeWise = false)
         {
             var gammas = VesselnessHelper.EstimateGammas(c, sigmas, pixelSize, planeWise);
-            VesselnessAndDirection(src, channel, dst, 0.5, 0.5, gammas, sigmas, pixelSize, planeWise);
+            VesselnessAndDirection(src, channel, dst, alpha, beta, gammas, sigmas, pixelSize, planeWise);
         }
 
         public Image VesselnessAndDirection(Image src, int channel, double alpha, double beta, double c, double[] sigmas, PixelSize pixelSize = null, bool planeWise = false)
@@ -1032,9 +1032,17 @@ namespace calnera.ipl
 
             Interop.IplVoxelScoopingOptions ipl_options = options.ToNativeOptions();
 
-            Interop.iplVoxelScoopingCaat(NativePtr, labelImage.NativePtr, ref ipl_options, probabilityMap.NativePtr, distance, out voxelScopingTrace);
+            try
+            {
+                Interop.HandleResult(Interop.iplVoxelScoopingCaat(NativePtr, labelImage.NativePtr, ref ipl_options, probabilityMap.NativePtr, distance, out voxelScopingTrace));
 
-            return TraceModel.CreateFromNativeTraceList(voxelScopingTrace);
+                return TraceModel.CreateFromNativeTraceList(voxelScopingTrace);
+            }
+            finally
+            {
+                if (voxelScopingTrace != IntPtr.Zero)
+                    Interop.iplRelease(voxelScopingTrace);
+            }
         }
 
 
@@ -1050,9 +1058,17 @@ namespace calnera.ipl
 
             Interop.IplVoxelScoopingOptions ipl_options = options.ToNativeOptions();
 
-            Interop.HandleResult(Interop.iplVoxelScooping(NativePtr, labelImage.NativePtr, ref ipl_options, out voxelScopingTrace));
+            try
+            {
+                Interop.HandleResult(Interop.iplVoxelScooping(NativePtr, labelImage.NativePtr, ref ipl_options, out voxelScopingTrace));
 
-            return TraceModel.CreateFromNativeTraceList(voxelScopingTrace);
+                return TraceModel.CreateFromNativeTraceList(voxelScopingTrace);
+            }
+            finally
+            {
+                if (voxelScopingTrace != IntPtr.Zero)
+                    Interop.iplRelease(voxelScopingTrace);
+            }
         }
 
 
