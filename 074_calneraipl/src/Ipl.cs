@@ -96,10 +96,9 @@ namespace calnera.ipl
         {
             var labels = new int[w * h * d];
             bool result = Instance.GetLabels(new Int3(x, y, z), new Int3(w, h, d), labels);
-            if (result)
+            // An empty block, when any dimension is zero, copies nothing.
+            if (result && labels.Length > 0)
             {
-                // Taking &labels[0] throws when any dimension is zero, because the array is then
-                // empty.
                 fixed (void* pSrcLabels = &labels[0])
                     Buffer.MemoryCopy(pSrcLabels, pDstLabels, labels.Length * 4, labels.Length * 4);
             }
@@ -108,8 +107,10 @@ namespace calnera.ipl
         unsafe void GetCentroids(float* pDstCentroids)
         {
             // Each centroid is three 4-byte floats, so the copy is Length*12 bytes; an empty
-            // result throws at &centroids[0].
+            // result copies nothing.
             var centroids = Instance.GetCentroids();
+            if (centroids.Length == 0)
+                return;
             var size = centroids.Length * 4 * 3;
             fixed(void* pSrcCentroids = &centroids[0])
                 Buffer.MemoryCopy(pSrcCentroids, pDstCentroids, size, size);
