@@ -88,9 +88,16 @@ public class SpineFinder : NativeObject
             out var spineListPtr, out var spineHeadsSize, progressHandler, IntPtr.Zero));
         // The head count comes from the first call; the second call fills a buffer of exactly that
         // size.
-        var result = new SpinePoint[spineHeadsSize];
-        HandleResult(iplSpineFinderGetSpineHeads(NativePtr, spineListPtr, result));
-        return result;
+        try
+        {
+            var result = new SpinePoint[spineHeadsSize];
+            HandleResult(iplSpineFinderGetSpineHeads(NativePtr, spineListPtr, result));
+            return result;
+        }
+        finally
+        {
+            iplRelease(spineListPtr);
+        }
     }
 
     public Image SegmentSpines(Image probability, Image traceLabels)
