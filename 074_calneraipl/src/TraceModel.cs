@@ -396,13 +396,20 @@ namespace calnera.ipl
                     var parent = subpath.Parent;
                     NodeType foundType = NodeType.BasalDendrite;
 
-                    while(subpath.Parent != null)
+                    while(subpath != null)
                     {
                         if (pathTypes.TryGetValue(subpath, out foundType))
                         {
                             break;
                         }
                         foundType = NodeType.BasalDendrite;
+                        // A path that hangs from a soma node starts a neurite of its own, so it
+                        // does not take the type of the path running through that soma.
+                        if (subpath.Root.Parent?.Type == NodeType.Soma)
+                        {
+                            parent = subpath.Parent;
+                            break;
+                        }
                         subpath = subpath.Parent;
                         parent = subpath;
                     }
