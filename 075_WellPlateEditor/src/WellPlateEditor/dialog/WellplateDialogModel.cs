@@ -55,10 +55,10 @@ namespace WellPlateEditor.dialog
 
             SetCurrentItem(imagesetId);
 
-            // Flags are computed by the Items setter before validation runs, so the
-            // collection-level error flag reflects the new validation only after a later
-            // UpdateWarningOrError, for example when LastModifiedItem is set.
+            // Flags are computed by the Items setter before validation runs, so they are
+            // computed again once validation has finished.
             ValidateAll();
+            UpdateWarningOrError();
         }
 
         public void InitializeWellplateType(int count)
