@@ -42,6 +42,10 @@ namespace WellPlateEditor.dialog
             {
                 // A null context leaves no instance, so the next Open tries again.
                 m_instance = viewerContext is not null ? new WellplateEditor(viewerContext) : null;
+                if (m_instance?.Dialog == null)
+                {
+                    m_instance = null;
+                }
             }
         }
 
@@ -65,8 +69,8 @@ namespace WellPlateEditor.dialog
 
         /// <summary>
         /// If the context, stack model or document is missing, the constructor returns early and no
-        /// dialog is shown, but Open still stores the half-built object in m_instance, so later
-        /// Open calls only activate its null Dialog.
+        /// dialog is shown; Open then does not keep the half-built object in m_instance, so later
+        /// Open calls try again.
         /// </summary>
         private WellplateEditor(ViewerContext viewerContext)
         {
@@ -478,11 +482,13 @@ namespace WellPlateEditor.dialog
 
             if (entry.WellDescriptor == null || !entry.WellDescriptor.IsValid)
             {
+                entry.ClearWarning();
                 return true;
             }
             WellPos pos = entry.WellDescriptor.Position;
             if (pos.IsUndefined())
             {
+                entry.ClearWarning();
                 return true;
             }
 
