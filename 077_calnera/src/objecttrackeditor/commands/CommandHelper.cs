@@ -44,8 +44,11 @@ namespace calnera.objecttrackeditor.commands
                 // The layout is stored only after InsertObject, since it is keyed by the id the
                 // store just assigned.
                 track.Layout = TrackLayoutFactory.Empty();
-                track.Layout.CenterType = trackInfo.CenterType;
-                track.Layout.CenterChannel = trackInfo.CenterChannel;
+                if (trackInfo != null)
+                {
+                    track.Layout.CenterType = trackInfo.CenterType;
+                    track.Layout.CenterChannel = trackInfo.CenterChannel;
+                }
                 commands.InsertTrackLayout(track.Id, track.Layout);
 
                 ObjectBounds layoutBounds = track.Layout.GetBounds();
