@@ -26,17 +26,21 @@ namespace calnera.objecttrackeditor.commands
 
         /// <summary>
         /// "New Track" is used when there is no info or no name. CenterType and CenterChannel are
-        /// still read from m_trackInfo without a null check.
+        /// only read from m_trackInfo when it is set.
         /// </summary>
         public calnera.trackeditor.Track CreatedTrack
         {
             get
             {
-                return new calnera.trackeditor.Track(m_createdTrackId) { 
-                    Text = m_trackInfo != null && m_trackInfo.Name != null ? m_trackInfo.Name : "New Track",
-                    CenterType = m_trackInfo.CenterType,
-                    CenterChannel = m_trackInfo.CenterChannel
+                var track = new calnera.trackeditor.Track(m_createdTrackId) { 
+                    Text = m_trackInfo != null && m_trackInfo.Name != null ? m_trackInfo.Name : "New Track"
                 };
+                if (m_trackInfo != null)
+                {
+                    track.CenterType = m_trackInfo.CenterType;
+                    track.CenterChannel = m_trackInfo.CenterChannel;
+                }
+                return track;
             }
         }
     }
