@@ -65,7 +65,7 @@ namespace calnera.objecttrackeditor.dialog
 				{
 					m_model.ItemsChanged += OnItemsChanged;
 					m_model.SelectionChanged += OnItemsChanged;
-					UpdateUI();
+					OnItemsChanged(this, EventArgs.Empty);
 				}
 			}
 		}
@@ -173,7 +173,7 @@ namespace calnera.objecttrackeditor.dialog
 				ListViewItem[] items = m_visibleTagList.Select((TagReference x) => new ListViewItem
 				{
 					Text = x.TagName,
-					Selected = x.Selected
+					Checked = x.Selected
 				}).ToArray();
 				m_listview.BeginUpdate();
 				m_listview.Items.Clear();

@@ -235,7 +235,7 @@ namespace calnera.objectstoreui.dialog
                     new ListViewItem()
                     {
                         Text = x.TagName,
-                        Selected = x.Selected,
+                        Checked = x.Selected,
                     })
                     .ToArray();
 
