@@ -796,7 +796,7 @@ namespace calnera.objecttrackeditor.dialog
                     }
                     else
                     {
-                        if (m_connectController.CanConnect(m_model.ActiveSpot, itemAsTrackPosition))
+                        if (m_connectController.CanConnect(m_model.ActiveSpot, itemAsTrackPosition) || m_connectController.CanSplitAndConnect(m_model.ActiveSpot, itemAsTrackPosition))
                         {
                             bool canConnect = m_connectController.CanConnect(m_model.ActiveSpot, itemAsTrackPosition);
                             bool canSplitAndConnect = m_connectController.CanSplitAndConnect(m_model.ActiveSpot, itemAsTrackPosition);
