@@ -75,9 +75,13 @@ namespace calnera.objecttrackeditor.tools
 
         internal void Activate(ViewerContext context)
         {
+            if (context != ViewerContext)
+            {
+                Active = false;
+            }
             SetViewerContext(context);
-            // A null context leaves the tool inactive, which in turn runs the deactivation path if
-            // it was active.
+            // A null context leaves the tool inactive; any deactivation has already run against
+            // the previous context.
             Active = ViewerContext != null;
         }
 
