@@ -45,9 +45,11 @@ namespace calnera.objecttrackeditor.tools
 
             m_model.ToolInstance = tool;
             m_viewerContext = tool.getViewerContext();
-            // m_activeTool is used here without a null check, so this relies on the constructor
-            // having chosen a tool for the initial mode.
-            m_activeTool.Activate(m_viewerContext);
+            // m_activeTool is null in modes that have no sub-tool, such as Edit and Delete.
+            if (m_activeTool != null)
+            {
+                m_activeTool.Activate(m_viewerContext);
+            }
 
             m_optionsbar = new TrackToolOptionsBar();
             m_optionsbar.Dock = DockStyle.Bottom;
