@@ -149,9 +149,8 @@ namespace calnera.objecttrackeditor.tools
 
             // track name
             m_trackTextBox.Text = m_model.TrackName;
-            // The box is disabled whenever the model supplies a null or empty name, so it cannot
-            // be edited in that state.
-            m_trackTextBox.Enabled = !string.IsNullOrEmpty(m_trackTextBox.Text);
+            // The box is editable while a track is selected, also after the user cleared its name.
+            m_trackTextBox.Enabled = m_model.SelectedTrack != null;
             // Setting Text resets the selection, so the caret is put back at the end with nothing
             // selected.
             m_trackTextBox.SelectionStart = m_trackTextBox.Text.Length;
