@@ -62,6 +62,8 @@ namespace calnera.objecttrackeditor.trackeditormodel
 		public void Dispose()
 		{
 			m_disposed = true;
+			attachToDocument(null);
+			attachToObjectStyles(null);
 		}
 
 		#region Data access
