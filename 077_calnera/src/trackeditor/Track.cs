@@ -53,7 +53,7 @@ namespace calnera.trackeditor
         /// Finds the (first) section containing the specified spot.
         /// </summary>
         public Section FindSection(Spot spot) {
-            return m_sections.FirstOrDefault((x) => x.Spots.Contains(spot));
+            return m_sections.FirstOrDefault((x) => x.Spots != null && x.Spots.Contains(spot));
         }
 
         /// <summary>
