@@ -132,6 +132,7 @@ namespace calnera.trackeditor
                 // replaced directly rather than sorted.
                 Array.Sort(targetSection.Spots, Spot.CompareByFrame);
             }
+            targetTrack.Sections = targetTrack.Sections.ToArray();
             // Except is set-based, so duplicate entries would also be collapsed here.
             freeSpotEntry.Section.Spots = freeSpotEntry.Section.Spots.Except(new[] { freeSpotEntry.Spot }).ToArray();
             freeSpotEntry.Track.Sections = freeSpotEntry.Track.Sections.Except(new[] { freeSpotEntry.Section }).ToArray();
