@@ -325,12 +325,13 @@ namespace calnera.trackeditor
             int firstTrackId = (int)FirstTrack;
             int remainingHeight = VerticalSplitPos - TimelineHeight;
             int trackId = (int)lastTrack;
+            int topLayoutCount = TrackLayouts.Count(layout => layout.TopView);
             // When the target lies past the built layouts, heights of the missing tracks are
             // estimated as two rows plus two paddings each and the last built track is used
             // instead.
-            if(TrackLayouts.Length <= trackId - firstTrackId)
+            if(topLayoutCount <= trackId - firstTrackId)
             {
-                int visibleTrackId = TrackLayouts.Length - 1 + firstTrackId;
+                int visibleTrackId = topLayoutCount - 1 + firstTrackId;
                 remainingHeight -= 20 + (trackId - visibleTrackId) * (2 * TrackPadding + 2 * SectionHeight);
                 trackId = visibleTrackId;
                 lastTrack = trackId + 1;
@@ -425,10 +426,10 @@ namespace calnera.trackeditor
                 // no frames.
                 model.CurrentFrame = Math.Max(0, Math.Min(model.CurrentFrame, model.FrameCount - 1));
 
-                // The first frame is kept at least a page below the last scrollable frame and
+                // The first frame is kept at or below the last scrollable frame and
                 // never below zero.
-                properties.FirstFrame = Math.Max(0, Math.Min(properties.FirstFrame, maxFrame - hScrollbar.LargeChange));
-                hScrollbar.Maximum = maxFrame;
+                properties.FirstFrame = Math.Max(0, Math.Min(properties.FirstFrame, maxFrame));
+                hScrollbar.Maximum = maxFrame + hScrollbar.LargeChange - 1;
                 hScrollbar.Value = properties.FirstFrame;
                 // The scrollbar is hidden when every frame fits.
                 hScrollbar.Visible = maxFrame > 0;
