@@ -27,9 +27,9 @@ public class TrackSectionLayouter
 
       PerformLayout(sections, track.LayoutData);
 
-      // The array is written back because the free layout sorts it in place, so the track keeps
-      // the new order.
-      track.Sections = sections;
+      // The track's own array is set again, so it recomputes its rows and frames from the new
+      // layout (the free layout sorts that array in place); a subset passed in does not replace it.
+      track.Sections = track.Sections;
    }
 
    /// <summary>
