@@ -1076,8 +1076,8 @@ namespace calnera.trackeditor.controller
                 TrackEditorPosition afterPos = fromPosition.Frame > toPosition.Frame ? fromPosition : toPosition;
                 if (beforePos.Spot == beforePos.Section.Spots[beforePos.Section.Spots.Length - 1] &&
                     afterPos.Spot == afterPos.Section.Spots[0] &&
-                    beforePos.Section.Branches.Contains(afterPos.Section) &&
-                    afterPos.Section.Merges.Contains(beforePos.Section))
+                    beforePos.Section.Branches != null && beforePos.Section.Branches.Contains(afterPos.Section) &&
+                    afterPos.Section.Merges != null && afterPos.Section.Merges.Contains(beforePos.Section))
                 {
                     return true;
                 }
@@ -1192,7 +1192,7 @@ namespace calnera.trackeditor.controller
                     spots.AddRange(Editor.GetEditorPositions(first.Track, first.Section, first.Section.Spots.First(spot => spot.Frame > first.Spot.Frame)));
                 }
             }
-            else if (first.Section.Branches.Length >= max)
+            else if (first.Section.Branches != null && first.Section.Branches.Length >= max)
             {
                 spots.AddRange(first.Section.Branches.SelectMany(branch => Editor.GetEditorPositions(first.Track, branch, branch.Spots[0])));
             }
@@ -1202,7 +1202,7 @@ namespace calnera.trackeditor.controller
             {
                 spots.AddRange(Editor.GetEditorPositions(last.Track, last.Section, last.Section.Spots.Last(spot => spot.Frame < last.Spot.Frame)));
             }
-            else if (last.Section.Merges.Length > 0)
+            else if (last.Section.Merges != null && last.Section.Merges.Length > 0)
             {
                 spots.AddRange(last.Section.Merges.SelectMany(merge => Editor.GetEditorPositions(last.Track, merge, merge.Spots[merge.Spots.Length - 1])));
             }
