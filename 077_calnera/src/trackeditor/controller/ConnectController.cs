@@ -62,7 +62,7 @@ namespace calnera.trackeditor.controller
 
         public ConnectController()
         {
-            CanvasEvents = CanvasEvent.Paint;
+            CanvasEvents = CanvasEvent.MouseDown | CanvasEvent.MouseDownUp | CanvasEvent.MouseMove | CanvasEvent.MouseClick | CanvasEvent.MouseDoubleClick | CanvasEvent.MouseEnter | CanvasEvent.MouseLeave | CanvasEvent.Paint;
 
             m_cursorDefault = CursorFactory.LoadCursor(Resources.cursorDefault);
             m_cursorConnect = CursorFactory.LoadCursor(Resources.cursorConnect);

@@ -37,7 +37,7 @@ namespace calnera.trackeditor.controller
 
 		public SelectionController()
 		{
-			this.CanvasEvents = CanvasEvent.Paint;		
+			this.CanvasEvents = CanvasEvent.MouseDown | CanvasEvent.MouseDownUp | CanvasEvent.MouseMove | CanvasEvent.MouseClick | CanvasEvent.MouseDoubleClick | CanvasEvent.MouseEnter | CanvasEvent.MouseLeave | CanvasEvent.Paint;
 		}
 
 		protected override void handlePaint(object sender, PaintEventArgs e)

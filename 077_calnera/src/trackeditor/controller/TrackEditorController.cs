@@ -33,7 +33,7 @@ namespace calnera.trackeditor.controller
 		[Flags]
 		protected enum CanvasEvent
 		{
-			MouseDown, MouseDownUp, MouseMove, MouseClick, MouseDoubleClick, MouseEnter, MouseLeave, Paint
+			MouseDown = 1, MouseDownUp = 2, MouseMove = 4, MouseClick = 8, MouseDoubleClick = 16, MouseEnter = 32, MouseLeave = 64, Paint = 128
 		}
 
 		/// <summary>
