@@ -77,13 +77,11 @@ internal class LayeredGraphLayout
     public static void Layout(Section[] sections)
     {
         var changed = false;
-        // The min of LastFrame and the max of FirstFrame make the window where layers are built.
+        // The min of FirstFrame and the max of LastFrame make the window where layers are built.
         // Sections only partly inside it are clipped. An empty array throws here, because there is
         // no catch in this method.
-        var minFrame = sections.Min(section => section.LastFrame);
-        var maxFrame = sections.Max(section => section.FirstFrame);
-        // An empty window, where the min is above the max, gives a negative count and the array
-        // allocation throws.
+        var minFrame = sections.Min(section => section.FirstFrame);
+        var maxFrame = sections.Max(section => section.LastFrame);
         var numberOfFrames = maxFrame - minFrame + 1;
         var layers = new List<Section>[numberOfFrames];
         for (var a = 0; a < numberOfFrames; ++a)
