@@ -346,6 +346,7 @@ namespace calnera.browser.gallery
             // top `size` rows, which mirror the image's bottom edge.
             templateImg.RotateFlip(RotateFlipType.RotateNoneFlipY);
             g.DrawImage(templateImg, 0, img.Height);
+            templateImg.Dispose();
             Rectangle rect = new Rectangle(0, img.Height, img.Width, size);
             Color blendCol = Color.Transparent;
 
