@@ -766,6 +766,7 @@ public partial class FreePositionLayouter : GalleryLayouter, ScalableLayouter {
     GalleryItemReference m_current;
     int m_count;
     Rectangle m_layoutArea;
+    Rectangle m_searchArea;
 
     protected override GalleryItemReference getCurrent() {
       return m_current;
@@ -787,7 +788,7 @@ public partial class FreePositionLayouter : GalleryLayouter, ScalableLayouter {
 
           return false;
         } else {
-          GalleryItemReference next = m_layouter.getNextItemIn(m_layoutArea, m_current);
+          GalleryItemReference next = m_layouter.getNextItemIn(m_searchArea, m_current);
           m_current = next;
           bool result = next != null;
 
@@ -820,6 +821,7 @@ public partial class FreePositionLayouter : GalleryLayouter, ScalableLayouter {
       m_count = 0;
 
       Rectangle searchArea = m_layoutArea;
+      m_searchArea = searchArea;
       m_start = m_layouter.getFirstItemIn(searchArea);
 
       if (m_start != null) {
