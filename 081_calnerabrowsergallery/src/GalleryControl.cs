@@ -222,6 +222,12 @@ namespace calnera.browser.gallery
 
             stopBackgroundWorkers();
 
+            // wake the workers waiting on empty queues, so they see the flag and end
+            lock (m_thumbnailToProgressLockObject)
+                Monitor.PulseAll(m_thumbnailToProgressLockObject);
+            lock (m_prefetchQueueLockObject)
+                Monitor.PulseAll(m_prefetchQueueLockObject);
+
             // for the code below we need real locking, as reading might be done by others which may lead to a crash!
             lock (m_itemCacheLockObject)
             {
@@ -743,8 +749,8 @@ namespace calnera.browser.gallery
                         // The item is larger than the view, so the view is centred on the item's
                         // centre. Integer halving can shift it by one pixel.
                         Point newTopLeft = new Point(
-                            layoutArea.Left + itemBounds.Location.X + (itemBounds.Size.Width / 2 - visibleArea.Size.Width / 2),
-                            layoutArea.Top + itemBounds.Location.Y + (itemBounds.Size.Height / 2 - visibleArea.Size.Height / 2));
+                            itemBounds.Location.X + (itemBounds.Size.Width / 2 - visibleArea.Size.Width / 2),
+                            itemBounds.Location.Y + (itemBounds.Size.Height / 2 - visibleArea.Size.Height / 2));
                         doScrollTo(newTopLeft);
                     }
                 }
@@ -2361,8 +2367,12 @@ namespace calnera.browser.gallery
 
             if (itemCache != null)
             {
-                // The old dictionary is dropped. Its items are not unlinked from the thumbnail
-                // queue, which is why the workers are stopped before this method is called.
+                // The old items release their thumbnail images through the thumbnailer before
+                // the old dictionary is dropped.
+                if (m_itemThumbnailer != null)
+                    foreach (CacheItem oldCacheItem in itemCache.Values)
+                        disposeRemovedCacheItem(oldCacheItem);
+
                 if (itemCache is IDisposable)
                     ((IDisposable)itemCache).Dispose();
             }
@@ -2621,12 +2631,14 @@ namespace calnera.browser.gallery
                     // returning. The inner loop handles wake-ups that find the queue still empty.
                     lock (m_prefetchQueueLockObject)
                     {
-                        if (m_prefetchQueue.Count == 0)
-                            do
-                            {
-                                Monitor.Wait(m_prefetchQueueLockObject);
+                        while (m_prefetchQueue.Count == 0 && !m_isDisposed)
+                            Monitor.Wait(m_prefetchQueueLockObject);
 
-                            } while (m_prefetchQueue.Count == 0);
+                        if (m_isDisposed)
+                        {
+                            e.Cancel = true;
+                            return;
+                        }
 
                         iref = m_prefetchQueue.Dequeue();
                     }
@@ -2634,10 +2646,15 @@ namespace calnera.browser.gallery
                     if (iref != null)
                     {
                         CacheItem cacheitem = null;
+                        bool isCached;
+                        lock (m_itemCacheLockObject)
+                        {
+                            isCached = m_itemCache.TryGetValue(iref, out cacheitem);
+                        }
                         // References not yet cached are loaded through getItem, which also queues
                         // a low-priority thumbnail. Cached items are only loaded again when their
                         // image is invalid.
-                        if (!m_itemCache.TryGetValue(iref, out cacheitem))
+                        if (!isCached)
                         {
                             getItem(iref);
                             continue;
@@ -3217,11 +3234,14 @@ namespace calnera.browser.gallery
 
                     lock (m_thumbnailToProgressLockObject)
                     {
-                        if (m_thumbnailsToProgressList.Count == 0)
-                            do
-                            {
-                                Monitor.Wait(m_thumbnailToProgressLockObject);
-                            } while (m_thumbnailsToProgressList.Count == 0);
+                        while (m_thumbnailsToProgressList.Count == 0 && !m_isDisposed)
+                            Monitor.Wait(m_thumbnailToProgressLockObject);
+
+                        if (m_isDisposed)
+                        {
+                            e.Cancel = true;
+                            return;
+                        }
 
                         // Jobs are taken from the front, which is where high-priority requests
                         // were inserted.
