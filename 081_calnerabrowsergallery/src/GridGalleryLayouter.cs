@@ -326,7 +326,7 @@ namespace calnera.browser.gallery
             GalleryItemReference galleryItemReference = null;
             // Walks down the area's left edge one row at a time, and returns null if no item is
             // hit.
-            while (galleryItemReference == null && layoutArea.Contains(pp))
+            while (galleryItemReference == null && this.m_rowHeight > 0 && layoutArea.Contains(pp))
             {
                 galleryItemReference = this.getItemAt(pp);
                 pp.Y += this.m_rowHeight;
@@ -347,7 +347,7 @@ namespace calnera.browser.gallery
 			int bottom = layoutArea.Bottom + (-1 - spacing.Y);
 			System.Drawing.Point pp = new Point(layoutArea.Right + (-1 - spacing2.X), bottom);
 			GalleryItemReference galleryItemReference = null;
-			while (galleryItemReference == null && layoutArea.Contains(pp))
+			while (galleryItemReference == null && this.m_rowHeight > 0 && layoutArea.Contains(pp))
 			{
 				galleryItemReference = this.getItemAt(pp);
 				pp.X -= this.m_columnWidth;
@@ -529,6 +529,12 @@ namespace calnera.browser.gallery
 			protected override void reset()
 			{
 				m_current = null;
+				// An area without items (as after a reset to a zero row height) has no rows or
+				// columns to work out.
+				if (m_start == null || m_stop == null)
+				{
+					return;
+				}
 				int rowHeight = m_layouter.m_rowHeight;
 				// Rows and columns are in layout coordinates across all groups.
 				m_startRow = m_layoutArea.Top / rowHeight;
