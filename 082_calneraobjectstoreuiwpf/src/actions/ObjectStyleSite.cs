@@ -285,7 +285,8 @@ namespace calnera.objectstoreui.wpf.actions
                 match.Order = maxOrder = Math.Max( originalRule?.Order ?? 0, maxOrder + 1 );
                 // An unchanged rule at its original order is only remembered by id, so it is
                 // neither rewritten nor removed below.
-                if (originalRule is null || originalRule.Order != match.Order || originalRule.Style != match.Style)
+                if (originalRule is null || originalRule.Order != match.Order || originalRule.Style != match.Style
+                    || originalRule.Tag?.Name != match.Tag?.Name)
                 {
                     newStyleRules.Add( match );
                 }
