@@ -54,7 +54,7 @@ namespace calnera.objectstoreui.wpf.dialogs
       // Both drop handlers expect the DropTargetInfo put in by drag_MouseMove.
       var data = e.Data.GetData("DropTargetInfo") as DropTargetInfo;
       var target = (sender as FrameworkElement);
-      if (target != null)
+      if (target != null && data != null)
       {
         data.TargetItem = target.DataContext;
         PerformDragDrop(data);
@@ -77,7 +77,7 @@ namespace calnera.objectstoreui.wpf.dialogs
     {
       var data = e.Data.GetData("DropTargetInfo") as DropTargetInfo;
       var target = (sender as FrameworkElement);
-      if (target != null)
+      if (target != null && data != null)
       {
         // Here the target is the list's DataContext, not a rule, so PerformDragDrop treats it as
         // "end of list".
