@@ -351,6 +351,7 @@ namespace calnera.objectstoreui.wpf.dialogs
         private void OnTagModel_ErrorsChanged(object sender, System.ComponentModel.DataErrorsChangedEventArgs e)
         {
             InternalUpdateHasError();
+            InternalUpdateEffectiveStyle();
         }
 
         private void OnTagModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
@@ -464,9 +465,9 @@ namespace calnera.objectstoreui.wpf.dialogs
             {
                 if (m_colorMode.IsTrackOnlyColorMode())
                 {
-                    // For traces this assigns the field directly, so no change notification is
-                    // raised and the child model is not told about the new mode.
-                    m_colorMode = ObjectColoringMode.None;
+                    // For traces the mode is also reset through the ColorMode setter, so the
+                    // change is raised and the child model is told about the new mode.
+                    ColorMode = ObjectColoringMode.None;
                 }
             }
         }
