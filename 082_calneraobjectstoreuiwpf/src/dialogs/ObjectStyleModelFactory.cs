@@ -151,6 +151,9 @@ internal static class ObjectStyleModelFactory
         target.FixedColor = source.FixedColor;
         target.ColorMode = source.ColorMode;
         target.DynamicColor.CopyFrom(source.DynamicColor);
+        target.Separate2D3D = source.Separate2D3D;
+        target.Opacity.CopyFrom(source.Opacity);
+        target.Visualization = source.Visualization;
         target.Opacity2D.CopyFrom(source.Opacity2D);
         target.Visualization2D = source.Visualization2D;
         target.Opacity3D.CopyFrom(source.Opacity3D);
@@ -355,7 +358,7 @@ internal static class ObjectStyleModelFactory
                                 viewModel.ParentTypeList.FirstOrDefault();
 
             // Stored tags are joined with ", " for editing; the reverse conversion splits on ','
-            // only.
+            // and trims each tag.
             viewModel.ParentTags = string.Join(", ", dataModel.ParentTags ?? new string[0]);
         }
 
@@ -402,9 +405,10 @@ internal static class ObjectStyleModelFactory
                 }
                 if (!string.IsNullOrWhiteSpace(viewModel.ParentTags))
                 {
-                    // Only empty entries are dropped, so the spaces added by the ", " join stay on
-                    // each tag after splitting, e.g. "a, b" gives "a" and " b".
-                    dataModel.ParentTags = viewModel.ParentTags.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                    // Each entry is trimmed, so the spaces added by the ", " join are removed after
+                    // splitting, e.g. "a, b" gives "a" and "b"; empty entries are dropped.
+                    dataModel.ParentTags = viewModel.ParentTags.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
+                        .Select(t => t.Trim()).Where(t => t.Length > 0).ToArray();
                 }
                 break;
         }
