@@ -304,8 +304,9 @@ namespace calnera.objectstoreui.wpf.dialogs
 				orderby x.Order
 				select x;
 			Items = new ObservableCollection<ObjectStyleModel>(collection);
-			// The Items setter does not clear m_currentItem, so this restore only runs when
-			// nothing was selected before.
+			CurrentItem = null;
+			// The old selection is not in the rebuilt list, so it is cleared before this restore
+			// runs.
 			if (m_currentItem == null && selectionName != null && selectionProperties != null)
 			{
 				CurrentItem = m_items.FirstOrDefault(delegate(ObjectStyleModel x)
