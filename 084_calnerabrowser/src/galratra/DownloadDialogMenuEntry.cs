@@ -298,10 +298,10 @@ namespace calnera.browser.galratra
 
 			if (filepath != string.Empty)
 			{
-				// Imports into the document of the active viewer. This is null-checked only
-				// through the service call.
+				// Imports into the document of the active viewer. Without a viewer, a null
+				// document is passed to the service call.
 				calnera.BrowserUI.RunAsync(() => PipelineActions.ImportPipelineFile(
-					   PipelineService.GetExperimentAdapter(calnera.BrowserUI.ViewerManager.getActiveViewerContext().getDocument()),
+					   PipelineService.GetExperimentAdapter(calnera.BrowserUI.ViewerManager.getActiveViewerContext()?.getDocument()),
 					   filepath, null));
 			}
 		}
@@ -516,7 +516,7 @@ namespace calnera.browser.galratra
 						vc = calnera.BrowserUI.ViewerManager.getActiveViewerContext();
 					}
 
-					Document doc = vc.getDocument();
+					Document doc = vc?.getDocument();
 
 					// show panel
 					calnera.BrowserUI.ActionManager.runActionWithLogging("analysisui.showAnalysisPanel", vc, null, "galraTraIntegration");
