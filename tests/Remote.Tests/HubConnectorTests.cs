@@ -65,6 +65,17 @@ namespace Remote.Tests
             Assert.Equal(ConnectorState.CredentialsRequired, Connector("").CheckConnectionState());
         }
 
+        // The preference page only checks the credentials entered there; the live login stays.
+        [Fact]
+        public void Checking_a_wrong_password_keeps_the_live_login()
+        {
+            var connector = Connector();
+            Assert.Equal(ConnectorState.Connected, connector.CheckConnectionState());
+
+            Assert.NotEqual(200, connector.Login(connector.WebViewPreferences.ApiBaseAddress, "anna", "wrong", checkOnly: true));
+            Assert.NotNull(connector.Configuration);
+        }
+
         [Fact]
         public void Image_download_puts_the_image_and_its_metadata_into_the_download_folder()
         {

@@ -214,8 +214,9 @@ public class GalraTraConnector : IGalraTraConnector
 		catch (Exception ex)
 		{
 			Logger.Error(ex.Message);
-			// A failed login always clears the configuration, even with checkOnly.
-			Configuration = null;
+			// A failed login clears the configuration unless only the credentials are checked.
+			if (!checkOnly)
+				Configuration = null;
 		}
 
 		return status;
