@@ -80,9 +80,9 @@ namespace calnera.browser.galratra
                         case AssetType.Objects:
                             resultInfo = this.ExecuteObjectsDownload(monitor, info);
                             break;
-                        // An analysis run is fetched like objects, through its asset download URL.
+                        // An analysis run is fetched like an image, through its dataset.
                         case AssetType.AnalysisRun:
-                            resultInfo = this.ExecuteObjectsDownload(monitor, info);
+                            resultInfo = this.ExecuteImageDownload(monitor, info);
                             break;
                     }
                 }
