@@ -33,8 +33,8 @@ public class GalraTraService : IGalraTraService
 	public void SetDefaultServer(IGalraTraConnector connector)
 	{
 		defaultServer = connector;
-		// Throws if the connector has no preferences node with that Guid, for example one added
-		// without persisting.
+		// Leaves no node flagged if the connector has no preferences node with that Guid, for
+		// example one added without persisting.
 		SetAsDefault(defaultServer.Preferences?.Guid);
 	}
 
@@ -74,6 +74,7 @@ public class GalraTraService : IGalraTraService
 		}
 
 		servers.Remove(repository);
+		if (defaultServer == repository) defaultServer = null;
 		// Deletes the stored credential after the preferences node is gone.
 		repository.Preferences.Invalidate();
 	}
@@ -118,7 +119,7 @@ public class GalraTraService : IGalraTraService
 			}
 		}
 		var defaultPreferencesNode = GetPreferenceByGuid(guid);
-		defaultPreferencesNode.setBoolean("IsDefault", true);
+		defaultPreferencesNode?.setBoolean("IsDefault", true);
 	}
 
 	private IPreferencesNode GetPreferenceByGuid(string guid)
