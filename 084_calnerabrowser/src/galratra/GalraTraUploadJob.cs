@@ -102,25 +102,25 @@ namespace calnera.browser.galratra
             httpClient.Timeout = Timeout.InfiniteTimeSpan;
             httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Repository.Configuration.AccessToken);
 
-            // ProgressableStreamContent owns and disposes this FileStream. Disposing the multipart
-            // content disposes it too.
-            var fileContent = new ProgressableStreamContent(new FileStream(UploadInfo.FilePath, FileMode.Open), CreateProgressHandler(monitor));
-            var fileName = System.IO.Path.GetFileName(UploadInfo.FilePath);
-
-            // The part name is quoted by hand so the form field name is sent as "file".
-            content.Add(fileContent, "\"file\"", $"{fileName}");
-
-            if (!string.IsNullOrEmpty(UploadInfo.Description))
-            {
-                content.Add(new StringContent(UploadInfo.Description), "description");
-            }
-            // When no name is given, the file name without its directory is used, for example
-            // "cells.pipeline".
-            var name = string.IsNullOrEmpty(UploadInfo.Name) ? System.IO.Path.GetFileName(UploadInfo.FilePath) : UploadInfo.Name;
-            content.Add(new StringContent(name), "name");
-
             try
             {
+                // ProgressableStreamContent owns and disposes this FileStream. Disposing the multipart
+                // content disposes it too.
+                var fileContent = new ProgressableStreamContent(new FileStream(UploadInfo.FilePath, FileMode.Open), CreateProgressHandler(monitor));
+                var fileName = System.IO.Path.GetFileName(UploadInfo.FilePath);
+
+                // The part name is quoted by hand so the form field name is sent as "file".
+                content.Add(fileContent, "\"file\"", $"{fileName}");
+
+                if (!string.IsNullOrEmpty(UploadInfo.Description))
+                {
+                    content.Add(new StringContent(UploadInfo.Description), "description");
+                }
+                // When no name is given, the file name without its directory is used, for example
+                // "cells.pipeline".
+                var name = string.IsNullOrEmpty(UploadInfo.Name) ? System.IO.Path.GetFileName(UploadInfo.FilePath) : UploadInfo.Name;
+                content.Add(new StringContent(name), "name");
+
                 // Blocks the job thread until the upload finishes. A cancelled token surfaces as
                 // an exception, which is handled in the catch.
                 var response = httpClient.PostAsync(uploadUrl, content, monitor.Token).Result;
@@ -187,10 +187,10 @@ namespace calnera.browser.galratra
             var content = string.Empty;
 
             using var httpClient = new HttpClient();
-            using var uploadContent = GetFileContent(UploadInfo.FilePath, monitor);
 
             try
             {
+                using var uploadContent = GetFileContent(UploadInfo.FilePath, monitor);
                 httpClient.Timeout = Timeout.InfiniteTimeSpan;
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Repository.Configuration.AccessToken);
 
@@ -257,6 +257,10 @@ namespace calnera.browser.galratra
                         }
                         catch (Exception exceptionAux)
                         {
+                            if (monitor.IsCanceled)
+                            {
+                                throw;
+                            }
                             Log4NetCompatibility.Error(Logger, $"Could not upload {auxillaryFile.Key} file {pathAux} to calnera Hub: {url}", exceptionAux);
                             continue;
                         }
