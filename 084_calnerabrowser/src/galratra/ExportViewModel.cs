@@ -143,8 +143,8 @@ namespace calnera.browser.galratra
     }
 
     /// <summary>
-    /// This throws for Image, Pipeline and Analysis while SelectedRepository is null. It falls back
-    /// to plain "Upload" only for other asset types.
+    /// For Image, Pipeline and Analysis the alias is left empty while SelectedRepository is null.
+    /// It falls back to plain "Upload" only for other asset types.
     /// </summary>
     public string DialogTitle
     {
@@ -153,11 +153,11 @@ namespace calnera.browser.galratra
         switch (this.AssetType)
         {
           case AssetType.Image:
-            return "Upload Image to " + SelectedRepository.Preferences.Alias;
+            return "Upload Image to " + SelectedRepository?.Preferences.Alias;
           case AssetType.Pipeline:
-            return "Upload Pipeline to " + SelectedRepository.Preferences.Alias;
+            return "Upload Pipeline to " + SelectedRepository?.Preferences.Alias;
           case AssetType.Analysis:
-            return "Upload Objects to " + SelectedRepository.Preferences.Alias;
+            return "Upload Objects to " + SelectedRepository?.Preferences.Alias;
           default:
             return "Upload";
         }

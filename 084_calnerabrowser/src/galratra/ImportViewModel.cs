@@ -100,15 +100,15 @@ namespace calnera.browser.galratra
         switch (this.AssetType)
         {
           case AssetType.Image:
-            // Every named case reads SelectedRepository.Preferences.Alias, so a repository must be
-            // set before the title is bound.
-            return "Open Image from " + SelectedRepository.Preferences.Alias;
+            // Every named case reads SelectedRepository.Preferences.Alias; with no repository set
+            // the alias is left empty.
+            return "Open Image from " + SelectedRepository?.Preferences.Alias;
           case AssetType.Pipeline:
-            return "Import Pipeline from " + SelectedRepository.Preferences.Alias;
+            return "Import Pipeline from " + SelectedRepository?.Preferences.Alias;
           case AssetType.Analysis:
-            return "Open Analysis from " + SelectedRepository.Preferences.Alias;
+            return "Open Analysis from " + SelectedRepository?.Preferences.Alias;
           case AssetType.Objects:
-            return "Import Objects from " + SelectedRepository.Preferences.Alias;
+            return "Import Objects from " + SelectedRepository?.Preferences.Alias;
           default:
             return "Open";
         }

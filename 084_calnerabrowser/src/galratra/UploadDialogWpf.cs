@@ -38,7 +38,7 @@ namespace calnera.browser.galratra
       viewModel.OpenSettingsCommand = new RelayCommand(this.ExeCuteOpenSettings);
 
       // The repository must be set before InitializeComponent, since the bound DialogTitle reads
-      // SelectedRepository.Preferences.Alias and a null would throw.
+      // SelectedRepository.Preferences.Alias and leaves it empty without one.
       viewModel.SelectedRepository = repository;
 
       // The connection check starts before the window shows, so the bound state can update while
