@@ -17,8 +17,8 @@ namespace calnera.browser.galratra
         /// </summary>
         private CancellationTokenSource cancellationSource;
         /// <summary>
-        /// Set only by the constructor that takes an initial value. Nothing here stores a later
-        /// completed result into it.
+        /// Set by the constructor that takes an initial value, and by Update from a task that
+        /// ran to completion.
         /// </summary>
         private TResult cachedResult;
 
@@ -85,11 +85,15 @@ namespace calnera.browser.galratra
                 // observes its token, and it is not awaited here.
                 cancellationSource.Cancel();
             }
+            if (Task != null && Task.Status == TaskStatus.RanToCompletion)
+            {
+                cachedResult = Task.Result;
+            }
             cancellationSource = new CancellationTokenSource();
             
-            // The lambda reads the cancellationSource field when it runs, not when it is created.
-            // A quick second Update can therefore hand the first handler the newer token.
-            Task = System.Threading.Tasks.Task.Run(() => handler(cancellationSource.Token));
+            // The token is taken before the lambda is created, so each handler gets its own token.
+            var token = cancellationSource.Token;
+            Task = System.Threading.Tasks.Task.Run(() => handler(token));
 
             // A task that has already completed is not watched, so no change notifications are
             // raised for it.
