@@ -139,7 +139,7 @@ namespace calnera.browser.galratra
         {
             // The selected entry is saved first, so the new server's settings exist before the
             // connectors are rebuilt from them.
-            this.SelectedRepository.SaveChanges();
+            this.SelectedRepository?.SaveChanges();
 
             if (this.IsCreatingNew)
             {
@@ -234,6 +234,7 @@ namespace calnera.browser.galratra
             GalraTraPreferenceSettingsViewModel manageRepositoryviewModel = new GalraTraPreferenceSettingsViewModel(new GalraTraConnector(new VisiomHubPreferences()));
             this.Repositories.Add(manageRepositoryviewModel);
             this.SelectedRepository = manageRepositoryviewModel;
+            OnPropertyChanged(nameof(this.HasRepositories));
             // IsCreatingNew marks the selected entry as unsaved, so Apply reloads and Discard may
             // remove it.
             IsCreatingNew = true;
