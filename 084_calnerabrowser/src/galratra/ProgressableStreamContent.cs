@@ -79,7 +79,7 @@ namespace calnera.browser.galratra
                         catch (Exception e)
                         {
                             var webException = e as WebException;
-                            // Read and write errors end the copy quietly and are not rethrown. A
+                            // Read and write errors are logged and rethrown. A
                             // cancelled request returns without logging.
                             if(webException != null && webException.Status == WebExceptionStatus.RequestCanceled)
                             {
@@ -87,7 +87,7 @@ namespace calnera.browser.galratra
                             }
 
                             Log4NetCompatibility.Error(Logger, "Something went wrong while piping data to upstream.", e);
-                            return;
+                            throw;
                         }
                     }
                 }
