@@ -30,7 +30,7 @@ public static class HttpClientExtensions
 	{
 		// Blocks the caller until the download finishes; the task's exceptions surface wrapped in
 		// an AggregateException.
-		return DownloadAsync(httpClient, requestUri, destination, monitor, taskName).Result;
+		return Task.Run(() => DownloadAsync(httpClient, requestUri, destination, monitor, taskName)).Result;
 	}
 
 	/// <summary>
@@ -54,7 +54,14 @@ public static class HttpClientExtensions
 		// downloads midway. This changes the passed client for every later request too.
 		if (httpClient.Timeout != Timeout.InfiniteTimeSpan)
 		{
-			httpClient.Timeout = Timeout.InfiniteTimeSpan;
+			try
+			{
+				httpClient.Timeout = Timeout.InfiniteTimeSpan;
+			}
+			catch (InvalidOperationException)
+			{
+				// A client that has already sent a request keeps its timeout.
+			}
 		}
 
 		// ResponseHeadersRead returns once headers arrive, so the body is streamed to disk rather
