@@ -32,7 +32,7 @@ public class VisiomHubPreferences : RepositoryPreferences, IGalraTraRepositoryPr
 	public VisiomHubPreferences(IPreferencesNode node)
 		: this(GetGuid(node), GetBaseAddress(node), GetApiBaseAddress(node), GetAlias(node), GetDownloadDirectory(node), GetUsername(node), GetPassword(node))
 	{
-		// Only this constructor reads the flag; the other constructors and Clone leave it false,
+		// Only this constructor reads the flag; the other constructors leave it false, Clone copies it,
 		// and Persist writes that value back.
 		UsesCustomApiBaseAddress = node.getBoolean(UseCustomApiAddresskey, false);
 	}
@@ -51,7 +51,7 @@ public class VisiomHubPreferences : RepositoryPreferences, IGalraTraRepositoryPr
 
 	public string ApiBaseAddress { get; set; }
 
-	public bool UsesCustomApiBaseAddress { get; }
+	public bool UsesCustomApiBaseAddress { get; private set; }
 
 	public string Username { get; set; }
 
@@ -67,7 +67,7 @@ public class VisiomHubPreferences : RepositoryPreferences, IGalraTraRepositoryPr
 	public IGalraTraRepositoryPreferences Clone()
 	{
 		return new VisiomHubPreferences(Guid, BaseAddress, ApiBaseAddress, Alias, DownloadDirectory, Username,
-		                                Password);
+		                                Password) { UsesCustomApiBaseAddress = UsesCustomApiBaseAddress };
 	}
 
 	public override void Persist()
