@@ -295,6 +295,8 @@ namespace calnera.browser.galratra
 
         private async void WebViewDownloadControl_Loaded(object sender, RoutedEventArgs e)
         {
+            // The WebView core is created only once; later Loaded events keep the existing one.
+            Loaded -= WebViewDownloadControl_Loaded;
             WebviewControl.CoreWebView2InitializationCompleted += WebviewControl_CoreWebView2InitializationCompleted;
             var environment = await CoreWebView2Environment.CreateAsync(null, LocationService.DataPath);
             await WebviewControl.EnsureCoreWebView2Async(environment);

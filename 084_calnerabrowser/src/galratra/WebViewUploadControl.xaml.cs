@@ -345,6 +345,8 @@ public partial class WebViewUploadControl : UserControl
 
     private async void WebViewUploadControl_Loaded(object sender, RoutedEventArgs e)
     {
+        // The WebView core is created only once; later Loaded events keep the existing one.
+        Loaded -= WebViewUploadControl_Loaded;
         WebviewControl.CoreWebView2InitializationCompleted += WebBrowserControl_CoreWebView2InitializationCompleted;
 
         // Uses a shared user data folder so cookies and cache persist across instances of the
