@@ -261,8 +261,10 @@ namespace calnera.objectstoreui.traces
                 }
                 else
                 {
-                    // The synchronous branch replaces m_currentBuffer without disposing the old
-                    // buffer's finder.
+                    // The synchronous branch drops the pending buffer and disposes the old
+                    // current buffer's finder before replacing m_currentBuffer.
+                    StopCalculation();
+                    Browser.JobManager.schedule(new PathTracerDisposeJob(m_currentBuffer));
                     m_currentBuffer = new PathTracerBuffer();
                     m_currentBuffer.Finder = new PathFinder(m_deviceWrapper.DeviceInstance);
                     m_currentBuffer.ImageCenterInWorldSpace = sourceCenter;
