@@ -119,9 +119,8 @@ namespace calnera.objectstoreui.traces.preferences
 			SetDefault("ShowCategoryHeaderInContextMenu", false);
 			SetDefault("AdjustPlaneToSelectedPoint", true);
 			SetDefault("TraceToolDefaultZProjection", 0.2f);
-			// This seeds false while the getter's fallback DrawToolUseVesselnessDefault is true;
-			// once seeded, the stored false wins.
-			SetDefault("DrawToolUseVesselness", false);
+			// This seeds the same DrawToolUseVesselnessDefault that the getter falls back to.
+			SetDefault("DrawToolUseVesselness", DrawToolUseVesselnessDefault);
 		}
 
 		#region Default Preferences
