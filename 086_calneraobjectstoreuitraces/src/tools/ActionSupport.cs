@@ -446,8 +446,12 @@ namespace calnera.objectstoreui.traces.tools
 												.ToArray();
 
 			var edge = NeuronEditSupport.AddTraceTo(from, to, false, toSupporting);
-			// This return leaves the edit opened above without a ConfirmEdit.
-			if (edge == null) return false;
+			// When no edge is added, the edit opened above is confirmed with an empty selection.
+			if (edge == null)
+			{
+				ActionContext.ConfirmEdit(token, EmptySelection);
+				return false;
+			}
 
 			ActionContext.UpdateVisualization(new TracePointReference[] { edge.EndPoint });
 			ActionContext.ConfirmEdit(token, new[] { edge.EndPoint });
@@ -743,7 +747,7 @@ namespace calnera.objectstoreui.traces.tools
 		/// <summary>
 		/// When the trace already has a soma, the user must confirm, and the old soma nodes are
 		/// reset to Segment in a separate edit before the new link is made. Cancelling, or failing
-		/// the check below, leaves the later edit opened without a ConfirmEdit.
+		/// the check below, cancels the open edit, which has no change, before returning false.
 		/// </summary>
 		public bool ConnectToSegmentAsCellBody(TracePointReference pointRef, StorageObject segment, TracePoint[] supportingPoints,bool keepSelection=false)
 		{
@@ -759,6 +763,7 @@ namespace calnera.objectstoreui.traces.tools
 				mb.ButtonTextOK = "Replace";
 				if (BrowserUI.WindowManager.showDialog(mb) == DialogResult.Cancel)
 				{
+					ActionContext.CancelEdit(token);
 					return false;
 				}
 
@@ -794,6 +799,7 @@ namespace calnera.objectstoreui.traces.tools
 			if (!CanConnectSegmentAsCellBody(pointRef, segment, out string reasonIfNot))
 			{
 				System.Windows.Forms.MessageBox.Show(reasonIfNot, "Unable to assign segment as cell body", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				ActionContext.CancelEdit(token);
 				return false;
 			}
 
