@@ -345,7 +345,7 @@ namespace calnera.objectstoreui.traces.tools {
         }
 
         private bool HideTracePointMarker() {
-            m_viewerAdapter.HidePointerMarker();
+            m_viewerAdapter?.HidePointerMarker();
             return true;
         }
 
@@ -2060,7 +2060,7 @@ namespace calnera.objectstoreui.traces.tools {
             if (pointRef == null || (MultiSelect && IsSelected(pointRef))) {
                 pointRef = FindPoint(dataLocation.Value, PickProximity);
             }
-            if (CurrentTracePoint == null || pointRef != CurrentTracePoint) {
+            if (CurrentTracePoint == null || pointRef == CurrentTracePoint) {
                 CurrentTracePoint = pointRef;
                 return CurrentTracePoint != null;
             }
