@@ -114,12 +114,15 @@ namespace calnera.objectstoreui.traces.tools
 
                 m_points = value;
 
-                // Bounds span the extreme coordinates; an empty list makes Min throw here.
+                // Bounds span the extreme coordinates; an empty list gives empty bounds.
                 Rectangle bounds = new Rectangle();
-                bounds.X = m_points.Min(p => p.X);
-                bounds.Y = m_points.Min(p => p.Y);
-                bounds.Width = m_points.Max(p => p.X) - bounds.X;
-                bounds.Height = m_points.Max(p => p.Y) - bounds.Y;
+                if (m_points.Count > 0)
+                {
+                    bounds.X = m_points.Min(p => p.X);
+                    bounds.Y = m_points.Min(p => p.Y);
+                    bounds.Width = m_points.Max(p => p.X) - bounds.X;
+                    bounds.Height = m_points.Max(p => p.Y) - bounds.Y;
+                }
                 this.setBounds(bounds);
             }
         }
