@@ -147,11 +147,11 @@ namespace calnera.objectstoreui.traces.tools
         /// </summary>
         public void SetSelectedPoints(TracePointReference?[] points, bool addToHistory=true)
         {
-            var nnPoints = points.Where(p => p != null).Cast<TracePointReference>();
+            var nnPoints = points.Where(p => p != null).Cast<TracePointReference>().ToArray();
             m_selectedPoints.Clear();
             m_selectedPoints.AddRange(nnPoints);
             if (addToHistory) {
-                AddSelectionToHistory(points);
+                AddSelectionToHistory(nnPoints);
             }
             OnPropertyChanged("SelectedPoints");
         }
