@@ -106,8 +106,8 @@ namespace calnera.objectstoreui.traces.tools.vieweradapter
 
 		public void UpdateStyles(params IEngineRule[] styleRules)
 		{
-			styleRules = styleRules.Append(m_tracePreviewRule).ToArray();
-			m_previewAdapter.UpdateStyles(styleRules);
+			m_styleRules = styleRules.Append(m_tracePreviewRule).ToArray();
+			m_previewAdapter.UpdateStyles(m_styleRules);
 		}
 
 		public void ShowTextNotification(string text) => m_previewAdapter.ShowTextNotification(text);
