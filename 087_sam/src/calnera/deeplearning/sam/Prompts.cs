@@ -202,7 +202,7 @@ namespace calnera.deeplearning.sam
                 // If no enumerated device matches DeviceUuid, FirstOrDefault returns the default
                 // element, so the result depends on that default value.
                 return cudaManagement.CudaSupport.EnumerateDevices(cudaManagement.CudaSupport.RequiredONNXComputeCapabilities, m_logger)
-                                                 .Where(x => x.Uuid.Equals(DeviceUuid))
+                                                 .Where(x => !DeviceUuid.HasValue || x.Uuid.Equals(DeviceUuid))
                                                  .FirstOrDefault().GlobalMemory;
             }
         }
