@@ -63,7 +63,7 @@ namespace calnera.analysis.ui
             if (!(adapter.Operation is ObjectSourceOperation objSOp))
                 return;
 
-            var usedColors = adapter.Pipeline.Items
+            var usedColors = (adapter.Pipeline?.Items ?? Enumerable.Empty<OperationAdapter>())
                 .Where(ada => ada.Operation != adapter.Operation && (ada.Operation is ObjectSourceOperation))
                 .Select(ada => ada.Operation.GetPrimaryColor()).ToList();
 
