@@ -245,7 +245,7 @@ namespace calnera.analysis.ui.dialogs
 					// at index + 1 also colours overlapping hits, e.g. "aa" in "aaa" at 0 and 1.
 					// An empty keyword matches at every position.
 					var index = str.IndexOf(s);
-					while (index >= 0)
+					while (index >= 0 && index < str.Length)
 					{
 						Select(index, s.Length);
 						SelectionColor = m_highlight;
