@@ -99,7 +99,7 @@ namespace calnera.analysis.ui.settings
 
             // resolve channel names by applying the complete channel definition of the operation outputs
             return  // set 'invalid' flag for channel items that are not in the image bounds
-                ChannelIdentifierBuilder.FromImageSet(m_operation.GetPrimaryOutputPort(),
+                ChannelIdentifierBuilder.FromImageSet(m_operation?.GetPrimaryOutputPort(),
                 image, allChannels).Select(chId => new ChannelItem(chId) { Invalid = !availableChannels.Contains(chId.ChannelIndex) });
         }
 
