@@ -95,6 +95,7 @@ namespace calnera.analysisui.aggregation {
             // bound.
             if (e.To != -1 && e.To < minIdx) {
                 e.Cancel = true;
+                return;
             }
             if (e.Reason == QueryColumnDraggingReason.Dropped) {
                 // hard reorder columns
