@@ -541,8 +541,8 @@ internal class AggregationWindowController : IDispatcher, IAggregationWindowComm
         }
         else
         {
-            // With no viewer, only the data controller is cleared; m_document keeps its previous
-            // value.
+            // With no viewer, the data controller and m_document are both cleared.
+            m_document = null;
             m_dataController.SetDocument(null);
         }
     }
