@@ -523,6 +523,7 @@ namespace calnera.analysisui.aggregation
             {
                 // Dependent calculations are named after this column's name, so they are renamed
                 // only when this name actually changed.
+                ValidateOtherColumnNames();
                 UpdateDependentColumnNameIfNeeded();
             }
         }
@@ -662,6 +663,8 @@ namespace calnera.analysisui.aggregation
 
             if (SecondColumn != null && !ExistingColumns.Contains(SecondColumn))
                 SecondColumn = null;
+
+            ValidateName();
         }
 
         private void OnRequiredColumnPropertyChanged(object? sender, PropertyChangedEventArgs e)
@@ -766,6 +769,7 @@ namespace calnera.analysisui.aggregation
             {
                 case nameof(Name):
                     ValidateName();
+                    ValidateOtherColumnNames();
                     UpdateDependentColumnNameIfNeeded();
                     break;
                 case nameof(AutoGenerateName):
@@ -828,6 +832,12 @@ namespace calnera.analysisui.aggregation
                     column.UpdateModifiedState();
                 }
             }
+        }
+
+        private void ValidateOtherColumnNames()
+        {
+            foreach (ColumnViewModel column in ExistingColumns.Where(c => c != this))
+                column.ValidateName();
         }
 
         private void ValidateName()
