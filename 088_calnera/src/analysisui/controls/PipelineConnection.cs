@@ -60,6 +60,7 @@ namespace calnera.analysisui.controls
             int opCount = pipeline.Count;
 
             MaxLine = -1;
+            Connections = new List<PipelineConnection>();
 
             // For each operation
             for (int toIdx = 1; toIdx < opCount - 1; toIdx++)
