@@ -224,14 +224,16 @@ namespace calnera.analysisui.controls
         }
 
         /// <summary>
-        /// Only the descriptor handler is detached from the current experiment here, along with the
-        /// adapter subscription.
+        /// The descriptor, saving and voxel-output handlers are detached from the current experiment
+        /// here, along with the adapter subscription.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
             if (m_experiment != null)
             {
                 m_experiment.PipelineDescriptor.PropertyChanged -= OnPipelineDescriptor_NameChanged;
+                m_experiment.SavingPipeline -= OnExperiment_SavingPipeline;
+                m_experiment.VoxelOutputOperationChanged -= OnExperiment_VoxelOutputOperationChanged;
             }
             if (m_experimentAdapter != null)
             {
