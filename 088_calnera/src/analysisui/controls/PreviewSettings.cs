@@ -520,9 +520,9 @@ namespace calnera.analysisui.controls
 
         private void m_colorButton_Click(object sender, EventArgs e)
         {
-            // Requires HasOpacity, not HasOutputColor, so the color dialog opens only when the
-            // adapter also offers opacity.
-            if (!IsUpdatingUI && m_settingsAdapter != null && m_settingsAdapter.HasOpacity)
+            // Requires HasOutputColor, so the color dialog opens only when the adapter offers an
+            // output color.
+            if (!IsUpdatingUI && m_settingsAdapter != null && m_settingsAdapter.HasOutputColor)
             {
                 var dialog = new ColorChooserDialog(ExperimentObjectColors.GetDialogColors(30));
                 var recentSetup = new calnera.browser.util.RecentColorSetup("ObjectColors", 16);
