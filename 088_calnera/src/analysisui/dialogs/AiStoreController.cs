@@ -219,6 +219,7 @@ namespace calnera.analysisui.dialogs
                 else if (this.m_modelSource.ActiveDownload?.Item1.Id == version.Id)
                 {
                     item.Status = AiModelStatus.Downloading;
+                    item.CancellationTokenSource = this.m_modelSource.ActiveDownload?.Item2 ?? item.CancellationTokenSource;
                 }
                 
                 items.Add(item);
