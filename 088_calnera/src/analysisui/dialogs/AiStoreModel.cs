@@ -462,16 +462,33 @@ namespace calnera.analysisui.dialogs
                     
                 if (show && m_showLatestOnly)
                 {
-                    // Versions compare as strings, so "10" sorts before "9". For one ModelId with
-                    // versions "1.2" and "1.10", "1.2" counts as latest. This scans the whole list
-                    // for each row.
-                    show = StoreItems.Where(i => i.ModelId == entry.ModelId).OrderBy(i => i.Version).Last() == entry;
+                    // Versions compare part by part, numeric parts as numbers, so for one ModelId
+                    // with versions "1.2" and "1.10", "1.10" counts as latest. This scans the whole
+                    // list for each row.
+                    show = StoreItems.Where(i => i.ModelId == entry.ModelId).OrderBy(i => i.Version, Comparer<string>.Create(CompareVersionNames)).Last() == entry;
                 }
 
                 return show;
             }
 
             return false;
+        }
+
+        private static int CompareVersionNames(string a, string b)
+        {
+            var pa = (a ?? string.Empty).Split('.');
+            var pb = (b ?? string.Empty).Split('.');
+            for (int k = 0; k < Math.Min(pa.Length, pb.Length); k++)
+            {
+                int c = int.TryParse(pa[k], out var na) && int.TryParse(pb[k], out var nb)
+                    ? na.CompareTo(nb)
+                    : string.Compare(pa[k], pb[k]);
+                if (c != 0)
+                {
+                    return c;
+                }
+            }
+            return pa.Length.CompareTo(pb.Length);
         }
 
         #endregion methods
