@@ -83,6 +83,30 @@ namespace AnalysisUI.Tests
             }
         }
 
+        [Fact]
+        public void RunningAnEmptyPipelineCompletesAndLeavesTheRunnerFree()
+        {
+            calnera.analysis.AnalysisCore.Reset();
+            calnera.analysis.AnalysisCore.UseConfiguration(builder => builder.UseAnalysisHost(new calnera.analysis.integration.AnalysisSiteImpl(new Vision.ProductUsage.DefaultProductUsageLog())));
+            try
+            {
+                Browser.DocumentHandler.ImageContainerFactory = stack => new SisImageContainer(stack);
+                var scope = new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 4, 3));
+                Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+                var experiment = new Experiment(new PipelineDescriptor("empty"), new NullErrorHandler()) { SourceDocument = document };
+
+                OperationResult result = RunAndWait(experiment.PipelineRunner, () => experiment.PipelineRunner.RunAsync(AsyncPipelineRunner.RunAll));
+
+                // Nothing ran, but the run is reported as finished and a later run is accepted.
+                Assert.True(result.IsOk, result.Message);
+                Assert.False(experiment.PipelineRunner.IsBusy);
+            }
+            finally
+            {
+                calnera.analysis.AnalysisCore.Reset();
+            }
+        }
+
         private void RunPipeline()
         {
             Browser.DocumentHandler.ImageContainerFactory = stack => new SisImageContainer(stack);

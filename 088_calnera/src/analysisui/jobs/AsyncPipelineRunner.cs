@@ -152,13 +152,17 @@ namespace calnera.analysisui.jobs
 
 			using (var pipelineLock = new calnera.analysis.core.Lock(m_pipeline.SyncRoot))
 			{
-				// On a failed lock or empty pipeline, the method returns without clearing m_busy
-				// or raising RunAsyncCompleted.
-				if (pipelineLock.Failed)
+				// On a failed lock or empty pipeline, the method clears m_busy and raises
+				// RunAsyncCompleted without running any step.
+				if (pipelineLock.Failed || m_pipeline.Count == 0)
+				{
+					lock (this)
+					{
+						m_busy = false;
+					}
+					OnRunAsyncCompleted(false, OperationResult.Ok());
 					return;
-
-				if (m_pipeline.Count == 0)
-					return;
+				}
 
 				if (m_pipeline.ActiveOperation == null)
 					m_pipeline.ActivateFirstOperation();
@@ -230,14 +234,15 @@ namespace calnera.analysisui.jobs
 		{
 			using (var pipelineLock = new calnera.analysis.core.Lock(m_pipeline.SyncRoot))
 			{
-				if (pipelineLock.Failed)
+				if (pipelineLock.Failed || m_pipeline.Count == 0 || m_pipeline.ActiveOperation == null)
+				{
+					lock (this)
+					{
+						m_busy = false;
+					}
+					OnRunAsyncCompleted(true, OperationResult.Ok());
 					return;
-
-				if (m_pipeline.Count == 0)
-					return;
-
-				if (m_pipeline.ActiveOperation == null)
-					return;
+				}
 
 				try
 				{
@@ -269,11 +274,15 @@ namespace calnera.analysisui.jobs
 		{
 			using (var pipelineLock = new calnera.analysis.core.Lock(m_pipeline.SyncRoot))
 			{
-				if (pipelineLock.Failed)
+				if (pipelineLock.Failed || m_pipeline.Count == 0)
+				{
+					lock (this)
+					{
+						m_busy = false;
+					}
+					OnRunAsyncCompleted(true, OperationResult.Ok());
 					return;
-
-				if (m_pipeline.Count == 0)
-					return;
+				}
 
 				try
 				{
