@@ -42,9 +42,9 @@ namespace calnera.analysisui.multiRunPanel
                     StatusText = Resources.ResourceStrings.MultiRunPanel_Base_AggregationDataAlreadyPresent;
                     break;
                 case MultiRunItemState.Failed:
-                    // A failed plate shows the finished text when it has errors and the failed
-                    // text otherwise, which is the reverse of the check in WellViewModel.
-                    if (HasError)
+                    // A failed plate shows the failed text when it has errors and the finished
+                    // text otherwise, which matches the check in WellViewModel.
+                    if (!HasError)
                     {
                         StatusText = string.Format(Resources.ResourceStrings.MultiRunPanel_Base_FinishedLabel, RunTimeAsString());
                     }
