@@ -45,6 +45,7 @@ namespace calnera.analysisui.preferences
         private bool m_useSingleSignOn;
 
         private ConnectionTestResult m_connectionTestStatus;
+        private Task m_restartTask = Task.CompletedTask;
 
         public IRelayCommand LoginLogoutCommand { get; private set; }
         public ICommand SelectDestinationCommand { get; private set; }
@@ -70,7 +71,14 @@ namespace calnera.analysisui.preferences
         public bool UseSingleSignOn
         {
             get => m_useSingleSignOn;
-            set { SetProperty(ref m_useSingleSignOn, value, nameof(UseSingleSignOn)); }
+            set
+            {
+                if (SetProperty(ref m_useSingleSignOn, value, nameof(UseSingleSignOn)))
+                {
+                    CheckLoginStatus();
+                    ValidateSettings();
+                }
+            }
         }
 
         public string AccessToken
@@ -320,7 +328,8 @@ namespace calnera.analysisui.preferences
             // the page matches the service either way.
             IsLoggedIn = m_authSupport.IsAuthenticated;
             UserName = m_authSupport.Username;
-            AccessToken = m_authSupport.AccessToken;
+            if (UseSingleSignOn)
+                AccessToken = m_authSupport.AccessToken ?? string.Empty;
         }
 
         private void Authentication_Changed(object sender, PropertyChangedEventArgs e)
@@ -431,9 +440,9 @@ namespace calnera.analysisui.preferences
             settings.ContainerPort = RemoteDockerBasePort;
             settings.ContainerUseGPU = RemoteDockerHasGPU;
 
-            // The restart is not awaited, so this method returns true before the restart finishes
-            // and never reports a restart failure.
-            AiModelSupport.RestartAsync();
+            // The restart is not awaited here, as the page's apply blocks the UI thread on this
+            // method; TestConnection awaits it before checking initialization.
+            m_restartTask = AiModelSupport.RestartAsync();
 
             IsDirty = false;
 
@@ -538,6 +547,10 @@ namespace calnera.analysisui.preferences
 
             try
             {
+                // A restart begun by saving is awaited first, so a second restart does not overlap
+                // it and its failure is reported as a failed test.
+                await m_restartTask;
+
                 // Tries one restart if support isn't initialized. If it is still not initialized
                 // after that, the test fails without contacting the store.
                 if (!AiModelSupport.IsInitialized)
