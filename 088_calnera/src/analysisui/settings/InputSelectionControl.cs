@@ -210,7 +210,7 @@ namespace calnera.analysisui.settings
 			input ??= Model.AvailableInputs.Except(selectedInputs).FirstOrDefault();
 
 			var inputItem = new InputItemModel(input, latestVersions.IsLatest(input));
-			inputItem.Image = Model.InputImageResolver(input);
+			inputItem.Image = Model.InputImageResolver?.Invoke(input);
 			// The control is added before the model so the list change finds matching controls and
 			// skips the rebuild.
 			m_content.Controls.Add(CreateNewControl(inputItem) as Control);
