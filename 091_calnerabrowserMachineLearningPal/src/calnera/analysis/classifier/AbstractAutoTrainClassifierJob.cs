@@ -26,7 +26,7 @@ namespace calnera.analysis.classifier
 			// zero, i.e. no tree used any of its features.
 			EvaluateFeatureDeletion = (giniFeatures, index) =>
 			{
-				if (giniFeatures[index].MaxGiniImportance == 0)
+				if (giniFeatures[index].MaxGiniImportance != 0)
 				{
 					return false;
 				}
@@ -73,6 +73,7 @@ namespace calnera.analysis.classifier
                         denominator.ToString(),
                         GetUniqueFeatureGroupCount().ToString(CultureInfo.InvariantCulture));
 
+                    trainingSet?.Release();
                     trainingSet = Classifier.CreateTrainingSet();
 
                     PrepareTrainingSet(trainingSet, new SubProgressMonitor(monitor, 5));
@@ -178,7 +179,7 @@ namespace calnera.analysis.classifier
             {
                 monitor.Done();
                 // If CreateTrainingSet threw, trainingSet is still null at this point.
-                trainingSet.Release();
+                trainingSet?.Release();
             }
         }
 
