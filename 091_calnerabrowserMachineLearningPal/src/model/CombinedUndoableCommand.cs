@@ -26,8 +26,7 @@ namespace calnera.browser.MachineLearningPalette.model
         {
             // A null command array becomes an empty list.
             m_undoableCommands = new List<UndoableCommand>(commands ?? new UndoableCommand[0]);
-            // This constructor leaves the delayed list unset, so execute or undo fail on it unless
-            // it is set elsewhere.
+            // The delayed list starts empty.
             m_commandsToBeExecutedDelayed = new List<UndoableCommand>();
             m_hasExecuted = false;
             ReloadIds = false;
@@ -38,6 +37,7 @@ namespace calnera.browser.MachineLearningPalette.model
         public CombinedUndoableCommand(Document document, ChangeType change, params UndoableCommand[] commands) : base(document, change)
         {
             m_undoableCommands = new List<UndoableCommand>(commands ?? new UndoableCommand[0]);
+            m_commandsToBeExecutedDelayed = new List<UndoableCommand>();
             // The combined change type is the union of all child change types.
             m_hasExecuted = false;
             ReloadIds = false;
@@ -83,7 +83,7 @@ namespace calnera.browser.MachineLearningPalette.model
                     }
                 }
             }
-            success = success && UndoDelayedCommands();
+            success = UndoDelayedCommands() && success;
             m_hasExecuted = false;
 
             return success;
@@ -150,18 +150,20 @@ namespace calnera.browser.MachineLearningPalette.model
         private bool ExecuteDelayedCommands(bool redo)
         {
             bool success = true;
+            List<UndoableCommand> executed = new List<UndoableCommand>();
             foreach (UndoableCommand cmd in m_commandsToBeExecutedDelayed)
             {
                     // Once one delayed command fails, later ones are not run.
                     success = success && (redo ? cmd.redo() : cmd.execute());
+                    if (success) executed.Add(cmd);
             }
             if (!success)
             {
-                foreach (UndoableCommand cmd in m_commandsToBeExecutedDelayed.ToArray().Reverse())
+                foreach (UndoableCommand cmd in executed.ToArray().Reverse())
                 {
                     if (cmd != null && cmd.canUndo())
                     {
-                        success = success && cmd.undo();
+                        cmd.undo();
                     }
                 }
             }
@@ -185,8 +187,9 @@ namespace calnera.browser.MachineLearningPalette.model
         private bool execute(bool redo)
         {
             // If any child cannot execute, success is false from the start, so nothing runs and
-            // the rollback below undoes children that report canUndo.
+            // nothing is rolled back.
             bool success = canExecute();
+            List<UndoableCommand> executed = new List<UndoableCommand>();
             foreach (UndoableCommand cmd in m_undoableCommands)
             {
                 if (cmd != null && cmd.canExecute())
@@ -194,6 +197,7 @@ namespace calnera.browser.MachineLearningPalette.model
                     if (!ShouldBeExecutedDelayed(cmd))
                     {
                         success = success && (redo ? cmd.redo() : cmd.execute());
+                        if (success) executed.Add(cmd);
                     }
 
                 }
@@ -201,15 +205,16 @@ namespace calnera.browser.MachineLearningPalette.model
             success = success && ExecuteDelayedCommands(redo);
             if (!success)
             {
-                // On failure every undoable child is rolled back in reverse, and m_hasExecuted
-                // stays false.
-                foreach (UndoableCommand cmd in m_undoableCommands.ToArray().Reverse())
+                // On failure every child that has run is rolled back in reverse, and
+                // m_hasExecuted stays false. Delayed commands roll back their own.
+                foreach (UndoableCommand cmd in executed.ToArray().Reverse())
                 {
                     if (cmd != null && cmd.canUndo())
                     {
-                        success = success && cmd.undo();
+                        cmd.undo();
                     }
                 }
+                m_commandsToBeExecutedDelayed.Clear();
             }
             else
             {
