@@ -210,7 +210,7 @@ namespace calnera.browser.MachineLearningPalette.model
         /// </summary>
         public void DeleteTrainingFromList(string trainingName)
         {
-            string startString = CreateTag(trainingName, String.Empty);
+            string startString = CreateTag(String.Empty, trainingName);
             List<Tuple<String,  List<long>>> listToDelete = new List<Tuple<String, List<long>>> ();
 
             foreach (Tuple<String, List<long>> item in objectIdsPerClass)
@@ -365,8 +365,7 @@ namespace calnera.browser.MachineLearningPalette.model
         }
 
         /// <summary>
-        /// Limited to the image's scope. IncludeAnyOf also matches objects that carry only the
-        /// machine-learning tool tag, without the class tag.
+        /// Limited to the image's scope. Only objects that carry the class tag are returned.
         /// </summary>
         public List<long> GetAllIdsForTagFromStorage(ViewerContext viewerContext, IImage5D image, String tag)
         {
@@ -381,7 +380,7 @@ namespace calnera.browser.MachineLearningPalette.model
                     var findIDSelection = new FindObjectIdSelection
                     {
                         ScopeId = objectStore.GetScopeID(image),
-                        Tags = new String[] { tag, MachineLearningToolTag.Tag },
+                        Tags = new String[] { tag },
                         TagMode = TagSelectionMode.AnyTag,
                     };
 
@@ -482,7 +481,7 @@ namespace calnera.browser.MachineLearningPalette.model
                 {
                     var findIDSelection = new FindObjectIdSelection
                     {
-                        Tags = new String[] { tag, MachineLearningToolTag.Tag },
+                        Tags = new String[] { tag },
                         TagMode = TagSelectionMode.AnyTag,
                     };
 
