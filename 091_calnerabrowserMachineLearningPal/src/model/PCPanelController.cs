@@ -1992,10 +1992,11 @@ internal class PCPanelController : ICommandSite, IDisposable
             }
         }
         MachineLearningData.Clear(ViewerContext);
+        // The context is unsubscribed from the old viewer and document and dropped before the
+        // view model is released.
+        ConnectViewerContextEvents(ViewerContext, null);
+        viewerContext = null;
         ViewModel = null;
-        // Setting the context to null clears the tool model and unsubscribes from the old viewer
-        // and document.
-        ViewerContext = null;
         Preview?.Dispose();
     }
 
