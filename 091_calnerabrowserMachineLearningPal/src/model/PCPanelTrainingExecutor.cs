@@ -203,15 +203,14 @@ namespace calnera.browser.MachineLearningPalette.model
                     calnera.analysis.classifier.MLPixelTrainerConfig config = controller.CreateConfiguration();
                     if (!checkAllClasses)
                     {
-                        // Find returns the first element equal to zero, and that value is then
-                        // used as an index.
-                        int emptyIndex = emptyClasses.Find(value => value == 0);
-                        string emptyClassString = config.Classifier.Classes[emptyClasses[emptyIndex]].Name;
+                        // FindIndex returns the position of the first class with zero samples.
+                        int emptyIndex = emptyClasses.FindIndex(value => value == 0);
+                        string emptyClassString = config.Classifier.Classes[emptyIndex].Name;
                         for (int i = emptyIndex + 1; i < emptyClasses.Count; i++)
                         {
                             if (emptyClasses[i] == 0)
                             {
-                                emptyClassString += ", " + config.Classifier.Classes[emptyClasses[i]].Name;
+                                emptyClassString += ", " + config.Classifier.Classes[i].Name;
                             }
                         }
                         if (emptyClasses.Count == 1)
