@@ -199,6 +199,11 @@ namespace calnera.browser.MachineLearningPalette.model
 					return JobResult.CANCELLED;
 				}
 
+				if (array[cnt] == null)
+				{
+					continue;
+				}
+
 				if (use3DFeatures)
 				{
 					sampleCounts.Add(array[cnt].SampleCount3D);
@@ -283,6 +288,15 @@ namespace calnera.browser.MachineLearningPalette.model
 					rectangle2, new ChannelIdentifierWithComponent(voxelStorage.Extent.Channels[channel], null),
 					(int)stackViewModel.getPlane(), (int)stackViewModel.getTick(), m_featureZoom,
 					featureSet, sampleCounts, m_featureSizes, featureMode, computationDevices, monitor);
+
+				// Rows skipped for lack of a descriptor keep their place with empty previews.
+				for (int cnt = 0; cnt < array.Length && PreviewImages.Count > 0; cnt++)
+				{
+					if (array[cnt] == null)
+					{
+						PreviewImages.InsertRange(cnt * m_featureSizes.Count, new System.Drawing.Bitmap[m_featureSizes.Count]);
+					}
+				}
 
 				//increase image size with interpolation to 300x300 px, if the size is smaller
 				for (int i = 0; i < PreviewImages.Count; i++)
