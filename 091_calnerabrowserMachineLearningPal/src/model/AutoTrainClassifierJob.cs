@@ -123,7 +123,7 @@ namespace calnera.browser.MachineLearningPalette.model
                 const long MaxGPUFeatureBytes = 2147483648L;
                 // The feature count is taken before the cleanup below removes features, so the
                 // size check uses the original, larger count and is conservative.
-                int featureCount = Classifier.FeatureSet.SampleCount;
+                int featureCount = Classifier.FeatureSet.SampleCount * Classifier.FeatureSet.ChannelCount;
 
                 var classes = Classifier.Classes;
                 // This is checked again because the classes may have changed since the constructor

@@ -78,7 +78,7 @@ namespace calnera.browser.MachineLearningPalette.model
                 // The cap is 2^31 for samples times features. For example, 1,048,576 samples ×
                 // 2,048 features reaches it.
                 const long MaxGPUFeatureBytes = 2147483648L;
-                int featureCount = Classifier.FeatureSet.SampleCount;
+                int featureCount = Classifier.FeatureSet.SampleCount * Classifier.FeatureSet.ChannelCount;
 
                 var classes = Classifier.Classes;
                 if (classes == null || classes.Length < 2)
