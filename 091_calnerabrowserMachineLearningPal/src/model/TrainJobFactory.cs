@@ -71,7 +71,7 @@ namespace calnera.browser.MachineLearningPalette.model
 			MLPixelOperationConfig mLPixelOperationConfig = MLPixelOperationConfig.FromTrainerConfig(conf, null);
 			// Classes stored on the configured classifier win; the view model classes are
 			// converted only when there is no classifier or it has no classes.
-			MLTrainingClass[] classes = conf.Classifier?.Classes ?? controller.ViewModel.Classes
+			MLTrainingClass[] classes = conf.Classifier?.Classes is { Length: > 0 } storedClasses ? storedClasses : controller.ViewModel.Classes
 				.Select(c => new MLTrainingClass()
 				{
 					Name = c.Name,
