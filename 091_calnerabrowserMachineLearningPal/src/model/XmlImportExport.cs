@@ -47,7 +47,13 @@ namespace calnera.browser.MachineLearningPalette.model
                         break;
                     }
                 }
-                // If no stored training matches the name, index stays -1 and this indexing throws.
+                // If no stored training matches the name, index stays -1 and the export ends.
+                if (index < 0)
+                {
+                    MessageBox.Show("Training could not be exported. No stored training with this name was found.",
+                        "Unable to export Training");
+                    return;
+                }
                 config = trainings[index].GetTrainingAsXMLDoc();
             }
             else
