@@ -172,10 +172,15 @@ namespace calnera.browser.MachineLearningPalette.model.preview
                             // scaled to match.
                             double displayZoom = m_originalRequest.ViewerZoom / m_originalRequest.PreviewZoom;
 
+                            Image upscaled = UpscaleImage(result, displayZoom);
                             m_previewFigure.AddImageDataZoomed(
-                                UpscaleImage(result, displayZoom),
+                                upscaled,
                                 (int)((request.Region.X - m_originalRequest.ZoomedRegion.X) * displayZoom), 
                                 (int)((request.Region.Y - m_originalRequest.ZoomedRegion.Y) * displayZoom));
+                            if (!ReferenceEquals(upscaled, result))
+                            {
+                                upscaled.Dispose();
+                            }
                         }
                         else
                         {

@@ -194,7 +194,14 @@ namespace calnera.browser.MachineLearningPalette.model.preview {
                 g.Clear(Color.Transparent);
                 g.ResetClip();
 
-                g.DrawImage(this.UpscaleImage(image, zoom, bounds, pixelRatio, FeaturesIn3D, featureZoom), newBounds.X, newBounds.Y);
+                Image upscaled = this.UpscaleImage(image, zoom, bounds, pixelRatio, FeaturesIn3D, featureZoom);
+                try {
+                    g.DrawImage(upscaled, newBounds.X, newBounds.Y);
+                } finally {
+                    if (!ReferenceEquals(upscaled, image)) {
+                        upscaled.Dispose();
+                    }
+                }
             }
         }
 
