@@ -264,12 +264,12 @@ namespace calnera.browser.MachineLearningPalette.model.preview
 						{
 							// While one delay is pending, further requests are merged into it.
 							// CreatePreview resets runPreview to null, so the next request
-							// schedules again. The continuation runs on a pool thread, not through
-							// RunUI.
+							// schedules again. The continuation hands CreatePreview to the UI
+							// thread through RunUI.
 							runPreview = Task.Delay(10)
 								.ContinueWith(t =>
 								{
-									CreatePreview();
+									BrowserUI.RunUI(() => CreatePreview());
 								});
 						}
 					}
@@ -603,9 +603,9 @@ namespace calnera.browser.MachineLearningPalette.model.preview
 			// Check channel count
 			//
 			int channelCount = storage.Extent.Channels.Length;
-			// Skips the preview when a selected channel is not in the storage. The storage is
-			// closed here because no job exists yet that would close it.
-			if (request.Channels.Max() >= channelCount)
+			// Skips the preview when no channel is selected or a selected channel is not in the
+			// storage. The storage is closed here because no job exists yet that would close it.
+			if (!request.Channels.Any() || request.Channels.Max() >= channelCount)
 			{
 				storage.Close(new NullErrorHandler(), false, false, new NullProgressMonitor());
 				return;
