@@ -404,7 +404,7 @@ namespace calnera.browser.MachineLearningPalette.model.saveInMetaData
             m_document = document;
             m_newDescriptor = descriptor;
             // Holds the currently active training id, not necessarily the id of the saved
-            // training; undo compares the two to choose between delete and restore.
+            // training; its name and content receive the saved entry's previous values.
             m_oldDescriptor = new RandomForestClassifierDescriptor(RandomForestClassifierMetadata.GetActiveTrainingId(m_document), descriptor.Name);
             m_setActive = setActive;
             // Decided once at construction, so redo after undo creates the entry again instead of
@@ -423,9 +423,9 @@ namespace calnera.browser.MachineLearningPalette.model.saveInMetaData
         }
         public override bool undo()
         {
-            // Ids differ when the saved entry was not the active one, including a new entry; it is
-            // removed. Otherwise the previous content is written back.
-            if (m_oldDescriptor.MetaDataId != m_newDescriptor.MetaDataId)
+            // A newly created entry is removed. Otherwise the previous content is written back to
+            // the saved entry.
+            if (m_originalIdInvalid)
             {
                 var success = RandomForestClassifierMetadata.Delete(m_document, m_newDescriptor);
                 Raise(MetadataEventArgs.ChangeType.Removed);
@@ -433,7 +433,9 @@ namespace calnera.browser.MachineLearningPalette.model.saveInMetaData
             }
             else
             {
-                var success = RandomForestClassifierMetadata.Update(m_document, m_oldDescriptor, null);
+                var previous = new RandomForestClassifierDescriptor(m_newDescriptor.MetaDataId, m_oldDescriptor.Name);
+                previous.Restore(m_oldDescriptor.Name, m_oldDescriptor.SerializedClassifier);
+                var success = RandomForestClassifierMetadata.Update(m_document, previous, null);
                 Raise(MetadataEventArgs.ChangeType.Changed);
                 return success && SetActiveUndo();
             }
