@@ -68,6 +68,7 @@ namespace calnera.browser.MachineLearningPalette.palettes
         ToolStripMenuItem showMoreEntry;
         ToolStripMenuItem showHelpEntry;
         ToolStripMenuItem homeMenuEntry;
+        PCPanelViewModel subscribedViewModel;
 
         /// <summary>
         /// Target of a pending export. It is kept in a field because the export may only run after
@@ -172,6 +173,11 @@ namespace calnera.browser.MachineLearningPalette.palettes
 
         protected override void Dispose(bool disposing)
         {
+            if (subscribedViewModel != null)
+            {
+                subscribedViewModel.PropertyChanged -= ViewModel_PropertyChanged;
+                subscribedViewModel = null;
+            }
             controller = null;
             menu.DropDownItems.Clear();
             Items.Clear();
@@ -233,7 +239,8 @@ namespace calnera.browser.MachineLearningPalette.palettes
             menu.DropDownOpening += SettingsButton_DropDownOpening;
 
             // Keeps the train entry in step with IsDirty changes while the menu is closed.
-            controller.ViewModel.PropertyChanged += ViewModel_PropertyChanged;
+            subscribedViewModel = controller.ViewModel;
+            subscribedViewModel.PropertyChanged += ViewModel_PropertyChanged;
         }
 
         private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -683,6 +690,7 @@ namespace calnera.browser.MachineLearningPalette.palettes
             trainEntry.Enabled = trainingPossible && controller.ViewModel.SelectedPreviewMode.Mode == model.preview.PreviewMode.Off && (!alreadyTrained || controller.ViewModel.IsDirty);
             openInPipelineEntry.Enabled = controller.ViewModel.SendTrainingToPipeline.CanExecute(null) && controller.ViewModel.PanelEnabled;
             duplicateTrainingEntry.Enabled = true;
+            renameTrainingEntry.Enabled = true;
             importEntry.Enabled = true;
             newTrainingEntry.Enabled = true;
             deleteTrainingEntry.Enabled = savedTrainings.Count > 0;
@@ -1052,6 +1060,7 @@ namespace calnera.browser.MachineLearningPalette.palettes
 
                 if (allOldTrainingsProperties.Select(x => x.Name).Contains(newTrainingName))
                 {
+                    controller.PutChangesInHistory = true;
                     return;
                 }
 
@@ -1076,6 +1085,10 @@ namespace calnera.browser.MachineLearningPalette.palettes
                 controller.ToolModel.ReloadIdList();
                 controller.UpdateObjectCounts();
                 controller.Preview.UpdatePreview(false);
+            }
+            else
+            {
+                controller.PutChangesInHistory = true;
             }
         }
 
