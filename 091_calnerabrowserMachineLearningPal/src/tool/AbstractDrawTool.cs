@@ -383,8 +383,8 @@ namespace calnera.browser.MachineLearningPalette.tool
 						}
 					}
 
-					foreach (int i in toFill)
-					{ fillMasks.Add(RegionMaskOperations.FillInclusions(newMasks[i])); }
+					for (int i = 0; i < newMasks.Length; i++)
+					{ fillMasks.Add(toFill.Contains(i) ? RegionMaskOperations.FillInclusions(newMasks[i]) : newMasks[i]); }
 					mask = RegionMaskOperations.Union(fillMasks);
 				}
 
@@ -401,7 +401,9 @@ namespace calnera.browser.MachineLearningPalette.tool
 				// count rebuilds them all.
 				if (oldFigures.Length != newMasks.Length)
 				{
-					RemovePlaneFigures();
+					foreach (DrawToolFigure oldFigure in oldFigures)
+					{ m_model.PlaneFigures.Remove(oldFigure); m_feedbackLayer.remove(oldFigure); }
+					m_model.EditFigure = null;
 					foreach (RegionMask mask in newMasks)
 					{ AddFigure(CreateFigure(mask)); }
 				}
@@ -457,13 +459,13 @@ namespace calnera.browser.MachineLearningPalette.tool
 					if (m_viewerContext != null)
 					{
 						StackViewModel viewModel = m_viewerContext.getStackViewModel();
-						// Unlike the other cases this cast has no fallback, so a missing view
-						// model throws.
-						m_model.WorkingPlane = (int)(viewModel?.getPlane());
-						m_model.WorkingFrame = (int)(viewModel?.getTick());
+						// As in the other cases, a missing view model falls back to 0.
+						m_model.WorkingPlane = (int?)viewModel?.getPlane() ?? 0;
+						m_model.WorkingFrame = (int?)viewModel?.getTick() ?? 0;
 					} break;
 				case ViewerContextChange.Scope:
 					m_model.WorkingPlane = (int?)vm?.getPlane() ?? 0;
+					RemovePlaneFigures();
 					LoadPlaneFigures(m_model.WorkingPlane);
 					break;
 				case ViewerContextChange.Plane:
@@ -520,7 +522,7 @@ namespace calnera.browser.MachineLearningPalette.tool
 		#region figure store
 		protected virtual void RemovePlaneFigures()
 		{
-			if (m_model.PlaneFigures.Count == 0) { return; }
+			if (!(m_model.PlaneFigures?.Count > 0)) { return; }
 			if(m_feedbackLayer == null) { return; }
 			foreach (DrawToolFigure figure in m_model.PlaneFigures) { m_feedbackLayer.remove(figure); }
 			m_model.PlaneFigures.Clear();

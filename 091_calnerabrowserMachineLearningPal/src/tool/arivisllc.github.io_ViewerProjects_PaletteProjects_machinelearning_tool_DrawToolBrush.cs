@@ -725,16 +725,16 @@ internal class DrawToolBrush : DrawToolSelect
 				StackViewModel stackViewModel2 = m_viewerContext.getStackViewModel();
 				DrawToolModel drawToolModel = m_model;
 				uint? num = stackViewModel2?.getPlane();
-				// Throws if there is no stack view model, since the nullable plane and tick are
-				// unwrapped with Value.
-				drawToolModel.WorkingPlane = (int)num.Value;
+				// Without a stack view model the plane and tick fall back to 0.
+				drawToolModel.WorkingPlane = (int)(num ?? 0);
 				DrawToolModel drawToolModel2 = m_model;
 				num = stackViewModel2?.getTick();
-				drawToolModel2.WorkingFrame = (int)num.Value;
+				drawToolModel2.WorkingFrame = (int)(num ?? 0);
 			}
 			break;
 		case ViewerContextChange.Scope:
 			m_model.WorkingPlane = ((stackViewModel != null) ? ((int)stackViewModel.getPlane()) : 0);
+			RemovePlaneFigures();
 			LoadPlaneFigures(m_model.WorkingPlane);
 			break;
 		case ViewerContextChange.Plane:
