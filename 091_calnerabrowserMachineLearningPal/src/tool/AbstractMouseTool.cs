@@ -68,9 +68,9 @@ namespace calnera.browser.MachineLearningPalette.tool
 				oldViewerContext.MouseUp -= OnMouseUp;
 				oldViewerContext.MouseDown -= OnMouseDown;
 				oldViewerContext.KeyDown -= OnKeyDown;
-				// OnKeyUp is wired to KeyDown here and below; both subscriptions mirror each other
+				// OnKeyUp is wired to KeyUp here and below; both subscriptions mirror each other
 				// so removal stays balanced.
-				oldViewerContext.KeyDown -= OnKeyUp;
+				oldViewerContext.KeyUp -= OnKeyUp;
 				oldViewerContext.MouseLeave -= OnMouseLeave;
 				oldViewerContext.MouseEnter -= OnMouseEnter;
 			}
@@ -80,7 +80,7 @@ namespace calnera.browser.MachineLearningPalette.tool
 				newViewerContext.MouseUp += OnMouseUp;
 				newViewerContext.MouseDown += OnMouseDown;
 				newViewerContext.KeyDown += OnKeyDown;
-				newViewerContext.KeyDown += OnKeyUp;
+				newViewerContext.KeyUp += OnKeyUp;
 				newViewerContext.MouseLeave += OnMouseLeave;
 				newViewerContext.MouseEnter += OnMouseEnter;
 			}
