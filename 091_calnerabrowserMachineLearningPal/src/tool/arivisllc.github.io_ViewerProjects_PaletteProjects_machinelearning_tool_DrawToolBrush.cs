@@ -467,8 +467,8 @@ internal class DrawToolBrush : DrawToolSelect
 		{
 			List<RandomForestClassifierDescriptor> list = RandomForestClassifierMetadata.Load(m_viewerContext.getDocument());
 			long activeTrainingId = RandomForestClassifierMetadata.GetActiveTrainingId(m_viewerContext.getDocument());
-			// Id -1 marks that no stored descriptor matches the active training; then nothing is
-			// executed at all.
+			// Id -1 marks that no stored descriptor matches the active training; then only the
+			// object edits are executed.
 			RandomForestClassifierDescriptor descriptor = new RandomForestClassifierDescriptor(-1L, "");
 			for (int i = 0; i < list.Count; i++)
 			{
@@ -519,6 +519,10 @@ internal class DrawToolBrush : DrawToolSelect
 				combinedUndoableCommand3.AddUndoableCommand(compoundObjectCommand);
 				combinedUndoableCommand3.Description = compoundObjectCommand.getDescription();
 				machineLearningData.Controller?.ExecuteCommandThatChangesMetaData(combinedUndoableCommand3);
+			}
+			else
+			{
+				machineLearningData.Controller?.ExecuteCommandThatChangesMetaData(compoundObjectCommand);
 			}
 		}
 	}
@@ -665,10 +669,9 @@ internal class DrawToolBrush : DrawToolSelect
 		}
 		for (int i = 0; i < m_model.PlaneFigures.Count; i++)
 		{
-			// The first other-class collection contributes only its first geometry; later
-			// collections contribute all of theirs. Throws if the first collection is empty.
-			RegionMask regionMask = RegionMaskOperations.Difference(m_model.PlaneFigures.ElementAt(i).RegionMask, m_model.OtherClassesGeometries.Values.ElementAt(0).FirstOrDefault().GetRegionMask());
-			for (int j = 1; j < m_model.OtherClassesGeometries.Values.Count; j++)
+			// Every other-class collection contributes all of its geometries.
+			RegionMask regionMask = m_model.PlaneFigures.ElementAt(i).RegionMask;
+			for (int j = 0; j < m_model.OtherClassesGeometries.Values.Count; j++)
 			{
 				for (int k = 0; k < m_model.OtherClassesGeometries.Values.ElementAt(j).Count; k++)
 				{
