@@ -37,7 +37,7 @@ namespace calnera.browser.MachineLearningPalette.usercontrols
             { "0.3 nm", "0.7 nm", "1 nm", "1.6 nm", "3.5 nm", "5.0 nm", "10.0 nm" };
 
         List<string> FeatureNames = new List<string>
-            { "Intensity", "Edge", "Texture", "Orientation" };
+            { "Texture", "Edge", "Intensity", "Orientation" };
 
         PCPanelController m_pcPanelController;
         PCPanelViewModel m_pcPanelViewModel;
