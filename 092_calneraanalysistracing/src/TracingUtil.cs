@@ -412,6 +412,20 @@ public static class TracingUtil
             return false;
         }
 
+        // maximum angle cosine between spine direction and dendrite direction
+        double sx = (spineNode.Position.X - dendriteNode.Position.X) * pixelSize.X;
+        double sy = (spineNode.Position.Y - dendriteNode.Position.Y) * pixelSize.Y;
+        double sz = (spineNode.Position.Z - dendriteNode.Position.Z) * pixelSize.Z;
+        double dx = (dendriteNode.Position.X - trunkNode.Position.X) * pixelSize.X;
+        double dy = (dendriteNode.Position.Y - trunkNode.Position.Y) * pixelSize.Y;
+        double dz = (dendriteNode.Position.Z - trunkNode.Position.Z) * pixelSize.Z;
+        double cosAngle = Math.Abs(sx * dx + sy * dy + sz * dz) /
+                          (Math.Sqrt(sx * sx + sy * sy + sz * sz) * Math.Sqrt(dx * dx + dy * dy + dz * dz));
+        if (cosAngle > maxCosAngle)
+        {
+            return false;
+        }
+
         return true;
 
     }
