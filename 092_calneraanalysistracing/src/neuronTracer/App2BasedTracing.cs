@@ -223,15 +223,23 @@ namespace calnera.analysis.tracing.neuronTracer
                                 // preview writer uses it to skip the border.
                                 Point3DF borderOffset = new Point3DF(region.Left - roi.Left, region.Top - roi.Top, region.Front - roi.Front);
                                 var image = new Image(iplPackage.DeviceWrapper.DeviceInstance, iplPackage.PixelType, roi.Width, roi.Height, roi.Depth, 1, false);
-                                TracingUtil.LoadImagedata(input.InputVoxelStorage, roi, envPackage.Channel, envPackage.Timepoint, image);
-                                // Both tasks report to the same monitor, so progress updates are
-                                // serialized.
-                                lock (monitor)
+                                try
                                 {
-                                    monitor.Worked(1);
+                                    TracingUtil.LoadImagedata(input.InputVoxelStorage, roi, envPackage.Channel, envPackage.Timepoint, image);
+                                    // Both tasks report to the same monitor, so progress updates are
+                                    // serialized.
+                                    lock (monitor)
+                                    {
+                                        monitor.Worked(1);
+                                    }
+                                    Trace.WriteLine($"App2: adding image {i} tile to queue: {region}");
+                                    itemQueue.Add(new WorkItem { Index = i, Image = image, Region = region, RegionWithBorder = roi, BorderOffset = borderOffset }, monitor.Token);
                                 }
-                                Trace.WriteLine($"App2: adding image {i} tile to queue: {region}");
-                                itemQueue.Add(new WorkItem { Index = i, Image = image, Region = region, RegionWithBorder = roi, BorderOffset = borderOffset }, monitor.Token);
+                                catch
+                                {
+                                    image.Dispose();
+                                    throw;
+                                }
                             }
                         }
                     }
