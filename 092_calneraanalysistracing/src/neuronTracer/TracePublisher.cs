@@ -20,6 +20,7 @@ namespace calnera.analysis.tracing.neuronTracer
         public void BeginFrame(ObjectStorage storage, int frame, IProgressMonitor monitor)
         {
             LastManualStorage = storage.BeginManualEdit(true);
+            LastTransaction = null;
         }
 
         public OperationResult Process(IList<StorageObject> objects, IList<StorageObject> filteredObjects,
