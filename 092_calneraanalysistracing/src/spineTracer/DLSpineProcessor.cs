@@ -220,7 +220,7 @@ class DLSpineProcessor : SpineProcessorBase
         string label = m_settings.ONNXModelMetadata.InputName ?? m_dlSessionWrapper.Session.InputMetadata.Keys.First();
         Tensor<float> inputTensor4dIfNeeded = TensorArrayHelper.Reshape5DTensorTo4DIfNeeded(inputTensor, m_settings.ONNXModelMetadata.IsTensorFlow, m_settings.ONNXModelMetadata.Is3D);
 
-        var segResult = m_dlSessionWrapper.Session.Run(new NamedOnnxValue[] { NamedOnnxValue.CreateFromTensor(label, inputTensor4dIfNeeded) });
+        using var segResult = m_dlSessionWrapper.Session.Run(new NamedOnnxValue[] { NamedOnnxValue.CreateFromTensor(label, inputTensor4dIfNeeded) });
 
         monitor.Worked(4);
 
