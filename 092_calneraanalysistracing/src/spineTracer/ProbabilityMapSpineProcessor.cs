@@ -124,6 +124,7 @@ internal class ProbabilityMapSpineProcessor : SpineProcessorBase
 
         // The worker's finally only disposes the image assigned here, so the raw map is released
         // by its using when this method returns.
+        extractionBlock.ProbabilityImage.Dispose();
         extractionBlock.ProbabilityImage = m_deviceWrapper.DeviceInstance.Normalize(probabilityMap, m_probabilityExtrema.Minimum, m_probabilityExtrema.Maximum);
 
         // On cancel both images are disposed here because the block never reaches the worker,
