@@ -224,10 +224,12 @@ namespace calnera.analysis.tracing.spineTracer
             {
 
             }
-
-            // The finder and device are disposed only after the worker has stopped using them.
-            m_spineFinder.Dispose();
-            m_deviceWrapper.Dispose();
+            finally
+            {
+                // The finder and device are disposed only after the worker has stopped using them.
+                m_spineFinder.Dispose();
+                m_deviceWrapper.Dispose();
+            }
 
             // Combines the worker's block results with the base release result.
             return m_result + base.Release(extent, cleanUpOnly, monitor);
