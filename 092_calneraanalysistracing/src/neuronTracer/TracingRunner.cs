@@ -85,9 +85,9 @@ namespace calnera.analysis.tracing.neuronTracer
             envPackage.SourceOffset = new Point3DF(inputVoxelExtent.CroppedBounds.X1, inputVoxelExtent.CroppedBounds.Y1, inputVoxelExtent.CroppedBounds.Z1);
             // Per-axis ratio of output to input complete size, used to map traced coordinates into
             // the output storage grid.
-            envPackage.SourceToTargetScaling = new Point3DF(outputTraceExtent.CompleteBounds.SizeX / inputVoxelExtent.CompleteBounds.SizeX,
-                                                            outputTraceExtent.CompleteBounds.SizeY / inputVoxelExtent.CompleteBounds.SizeY,
-                                                            outputTraceExtent.CompleteBounds.SizeZ / inputVoxelExtent.CompleteBounds.SizeZ);
+            envPackage.SourceToTargetScaling = new Point3DF((double)outputTraceExtent.CompleteBounds.SizeX / inputVoxelExtent.CompleteBounds.SizeX,
+                                                            (double)outputTraceExtent.CompleteBounds.SizeY / inputVoxelExtent.CompleteBounds.SizeY,
+                                                            (double)outputTraceExtent.CompleteBounds.SizeZ / inputVoxelExtent.CompleteBounds.SizeZ);
             envPackage.TargetOffset = new Point3DF(outputTraceExtent.CroppedBounds.X1, outputTraceExtent.CroppedBounds.Y1, outputTraceExtent.CroppedBounds.Z1);
             // Offset of the input crop relative to the working crop, used to place seed
             // coordinates.

@@ -467,7 +467,7 @@ namespace calnera.analysis.tracing.spineTracer
 		}
 
 		/// <summary>
-		/// Builds a copy of the trace that holds only the neurite components reached by
+		/// Builds a copy of the trace that holds only the spine components reached by
 		/// connections, each extended by its connection path. This copy is used for the spine-only
 		/// preview layer.
 		/// </summary>
@@ -494,7 +494,7 @@ namespace calnera.analysis.tracing.spineTracer
             {
                 // in case of neurons the traces component is at endComponent
                 // in case of neurites the traces component is at startComponent
-                if (connection.EndComponent.Type == SemanticType.Neurite)
+                if (connection.EndComponent.Type == SemanticType.Spine)
                 {
                     var usedSpines = new TraceComponent(connection.EndComponent.Id, connection.EndComponent.Type, 0, 0)
                     {
@@ -532,9 +532,9 @@ namespace calnera.analysis.tracing.spineTracer
         private void ApplyROI(Extent source, Extent target)
         {
             // restrict deepD3 output image to preview roi on x, y
-            double sx = target.CompleteBounds.SizeX / source.CompleteBounds.SizeX;
-            double sy = target.CompleteBounds.SizeY / source.CompleteBounds.SizeY;
-            double sz = target.CompleteBounds.SizeZ / source.CompleteBounds.SizeZ;
+            double sx = (double)target.CompleteBounds.SizeX / source.CompleteBounds.SizeX;
+            double sy = (double)target.CompleteBounds.SizeY / source.CompleteBounds.SizeY;
+            double sz = (double)target.CompleteBounds.SizeZ / source.CompleteBounds.SizeZ;
             target.CroppedBounds = new Bounds4D
             {
                 X1 = RegionMaskOperations.Zoom(source.CroppedBounds.X1, source.CompleteBounds.X1, target.CompleteBounds.X1, sx, true),
