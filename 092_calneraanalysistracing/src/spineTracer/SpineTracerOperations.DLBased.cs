@@ -68,10 +68,10 @@ namespace calnera.analysis.tracing.spineTracer {
             PreviewLayerDescription[] previewLayers, IProgressMonitor monitor) {
             var nullMonitor = new NullProgressMonitor(monitor);
 
-            // Both queues are bounded to 1000 items, so a producer blocks once the consumer falls
-            // that far behind.
+            // The extraction queue is bounded to 1000 items, so a producer blocks once the consumer
+            // falls that far behind; the publish queue is unbounded.
             var extractedSpines = new BlockingCollection<ExtractedSpine>(1000);
-            var objectsToPublish = new BlockingCollection<StorageObject>(1000);
+            var objectsToPublish = new BlockingCollection<StorageObject>();
             var assigningTask = Task.Factory.StartNew(() => {
                 // TryTake without a timeout polls the queue; the loop ends when adding is complete
                 // and the queue is drained, or when the run is cancelled.
