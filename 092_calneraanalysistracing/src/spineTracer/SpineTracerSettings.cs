@@ -7,7 +7,7 @@ using calnera.analysis.utils;
 namespace calnera.analysis.tracing.spineTracer {
     public class SpineTracerSettings {
         public string ObjectNamePattern { get; set; }
-        [JsonConverter(typeof(StringEnumConverter))]
+        [JsonConverter(typeof(JsonStringEnumConverter))]
         public SpineTracingMethods SpineTracingMethod { get; set; }
         public double HeadThreshold { get; set; }
         public double MaxSpineLength { get; set; }
