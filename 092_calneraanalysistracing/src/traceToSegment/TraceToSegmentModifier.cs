@@ -148,13 +148,13 @@ public class TraceToSegmentModifier : ObjectModifier
 
             if (Settings.KeepLargestConnectedComponentOnly)
             {
-                // Only the piece with the most voxels is kept from each component mask. First
-                // throws if a mask has no connected piece at all.
-                masks.AddRange(exclusiveMasks.Values.Select(mask => RegionMaskOperations3D.ExtractConnectedComponents(mask, true, m_token)
+                // Only the piece with the most voxels is kept from each component mask. A mask
+                // with no connected piece at all contributes nothing.
+                masks.AddRange(exclusiveMasks.Values.SelectMany(mask => RegionMaskOperations3D.ExtractConnectedComponents(mask, true, m_token)
                     .Select(x => (Mask: x, VoxelCount: x.GetVoxelCount()))
                     .OrderByDescending(x => x.VoxelCount)
                     .Select(x => x.Mask)
-                    .First()));
+                    .Take(1)));
             }
             else
             {
