@@ -121,5 +121,19 @@ namespace DrameVo.Tests
             Assert.Contains("Unable to load file", File.ReadAllText(In("install.log")));
             Assert.False(File.Exists(In("installindex.xml")));
         }
+
+        [Fact]
+        public void DamagedPackageIsLoggedAndTheOtherPackagesStillInstall()
+        {
+            Directory.CreateDirectory(In("source"));
+            File.WriteAllText(In("source", "damaged.module"), "not a zip file");
+            File.WriteAllBytes(In("source", "foo.module"), Module("1"));
+
+            Run();
+
+            Assert.NotNull(Index().SelectSingleNode("/moduleindex/module[@id='calnera.foo' and @installlocation='foo']"));
+            Assert.Equal("foo 1", File.ReadAllText(In("plugins", "foo", "Foo.dll")));
+            Assert.Contains("error extracting file: " + In("source", "damaged.module"), File.ReadAllText(In("install.log")));
+        }
     }
 }

@@ -390,8 +390,8 @@ namespace DrameVo.Installer
         }
 
         /// <summary>
-        /// Errors are recorded on installEvent rather than thrown, except for the zip header check,
-        /// whose exception reaches the caller.
+        /// Errors are recorded on installEvent rather than thrown, including a failed zip header
+        /// check.
         /// </summary>
         void ExtractFile(InstallFileInfo fileInfo, InstallEvent installEvent)
         {
@@ -410,8 +410,16 @@ namespace DrameVo.Installer
             }
 
             // just to check if the package has at least a valid zip header
-            using (var stream = new FileStream(fileInfo.FileName, FileMode.Open))
-            using (new System.IO.Compression.ZipArchive(stream, System.IO.Compression.ZipArchiveMode.Read)) { }
+            try
+            {
+                using (var stream = new FileStream(fileInfo.FileName, FileMode.Open))
+                using (new System.IO.Compression.ZipArchive(stream, System.IO.Compression.ZipArchiveMode.Read)) { }
+            }
+            catch (Exception ex)
+            {
+                installEvent.AddError(ERROR_INSTALL_FILE + fileInfo.FileName, ex);
+                return;
+            }
 
             // extract
             var zipHelper = new ZipHelper();
