@@ -139,8 +139,11 @@ namespace DrameVo
           }
         }
 
-        Application.EnableVisualStyles();
-        Application.SetCompatibleTextRenderingDefault(false);
+        if (!patchFile.Exists)
+        {
+          Application.EnableVisualStyles();
+          Application.SetCompatibleTextRenderingDefault(false);
+        }
 
         var pluginDialog = new PluginUpdateDialog();
         pluginDialog.InstallPathInfo = pathInfo;
