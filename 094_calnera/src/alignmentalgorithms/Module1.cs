@@ -131,8 +131,8 @@ namespace calnera.alignment
                         {
                             System.Xml.XmlNode node = (System.Xml.XmlNode)iter.Current;
                             ManualAlignmentLine line = new ManualAlignmentLine();
-                            // Every attribute must be present. A missing one throws, and only
-                            // XmlException is caught below. XmlConvert parses with invariant
+                            // Every attribute must be present. A missing one throws, and the
+                            // error is reported below. XmlConvert parses with invariant
                             // culture, so decimals must use a dot.
                             line.tileIndexX = System.Xml.XmlConvert.ToInt32((node.Attributes["tileIndexX"]).Value);
                             line.tileIndexY = System.Xml.XmlConvert.ToInt32((node.Attributes["tileIndexY"]).Value);
@@ -159,6 +159,21 @@ namespace calnera.alignment
                     }
                 }
                 catch (System.Xml.XmlException e)
+                {
+                    System.Windows.Forms.MessageBox.Show(((System.Exception)e).Message);
+                    GC.KeepAlive((object)this);
+                }
+                catch (System.FormatException e)
+                {
+                    System.Windows.Forms.MessageBox.Show(((System.Exception)e).Message);
+                    GC.KeepAlive((object)this);
+                }
+                catch (System.OverflowException e)
+                {
+                    System.Windows.Forms.MessageBox.Show(((System.Exception)e).Message);
+                    GC.KeepAlive((object)this);
+                }
+                catch (System.NullReferenceException e)
                 {
                     System.Windows.Forms.MessageBox.Show(((System.Exception)e).Message);
                     GC.KeepAlive((object)this);
