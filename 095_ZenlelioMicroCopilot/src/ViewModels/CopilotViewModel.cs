@@ -886,7 +886,11 @@ namespace Zenlelio.Micro.Copilot.ViewModels
 
             if (this.PageSource!.AbsoluteUri.StartsWith(LogoutRedirectUrl, StringComparison.OrdinalIgnoreCase))
             {
-               this.CopilotViewType = CopilotViewType.Start;
+               if (this.CopilotViewType is not CopilotViewType.Blocked)
+               {
+                  this.CopilotViewType = CopilotViewType.Start;
+               }
+
                this.PageSource = new Uri(LogoutRedirectUrl);
                return;
             }
