@@ -40,6 +40,7 @@ namespace Zenlelio.Micro.Copilot.Views
             {
                 // Render barcode to the memory stream
                 renderer.Render(barcode, memoryStream);
+                memoryStream.Position = 0;
 
                 // Set up the BitmapImage to display in the UI
                 var bitmapImage = new BitmapImage();
