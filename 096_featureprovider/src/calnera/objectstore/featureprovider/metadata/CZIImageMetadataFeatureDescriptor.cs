@@ -42,7 +42,7 @@ namespace calnera.objectstore.featureprovider.metadata
                 return null;
 
             // Image is null when the container is not an ImageDocument. Naming falls back to the
-            // accessor, but the SaveTime line still dereferences it.
+            // accessor, and SaveTime falls back to zero.
             var image = accessor.Container as ImageDocument;
             var bounds = accessor.Bounds;
             string imageName = string.Empty;
@@ -91,7 +91,7 @@ namespace calnera.objectstore.featureprovider.metadata
                 RelativeTime2 = DataAccessor.Get<System.TimeSpan>(accessor, "ImageRelativeTime2").Ticks,
                 RelativeTime3 = DataAccessor.Get<System.TimeSpan>(accessor, "ImageRelativeTime3").Ticks,
                 RelativeTime4 = DataAccessor.Get<System.TimeSpan>(accessor, "ImageRelativeTime4").Ticks,
-                SaveTime = image!.FileInfo!.LastWriteTime.Ticks,
+                SaveTime = image?.FileInfo?.LastWriteTime.Ticks ?? 0,
                 SceneColumnIndex = DataAccessor.Get<int>(accessor, formatter.ImageSceneColumn),
                 SceneContainerName = DataAccessor.Get<string>(accessor, formatter.ImageSceneContainerName),
                 SceneName = DataAccessor.Get<string>(accessor, formatter.ImageSceneName),
