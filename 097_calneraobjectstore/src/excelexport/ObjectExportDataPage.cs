@@ -145,6 +145,10 @@ namespace calnera.objectstore.excelexport
             var exportFeature = m_exportFeatures[column];
             // A row fetched for an object with id 0 has null Values, so this indexing assumes the
             // row has values.
+            if(m_currentRow.Values[column] == null)
+            {
+                return string.Empty;
+            }
             return m_currentRow.Values[column].GetStringValue(exportFeature.Value, string.Empty, true);
         }
 
@@ -158,6 +162,10 @@ namespace calnera.objectstore.excelexport
             }
 
             var exportFeature = m_exportFeatures[column];
+            if(m_currentRow.Values[column] == null)
+            {
+                return 0;
+            }
             return m_currentRow.Values[column].GetInt64Value(exportFeature.Value, 0L);
         }
 
