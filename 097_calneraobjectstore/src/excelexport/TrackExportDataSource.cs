@@ -42,9 +42,9 @@ namespace calnera.objectstore.excelexport
             monitor.Task = "Loading track information";
             m_featureLoader.LoadTracks();
             m_frameTimes = new Dictionary<int, TimeSpan>();
-            // Frame times are read only when there is more than one time column. With one column
-            // the map stays empty, and a page that looks up its header in it finds no key.
-            if (m_image != null && m_featureLoader.ColumnCount > 1)
+            // Frame times are read only when there is at least one time column. With no column
+            // the map stays empty, as no page header looks up a key in it.
+            if (m_image != null && m_featureLoader.ColumnCount > 0)
             {
                 int lastFrame = m_featureLoader.LastFrame;
                 // Covers every frame from FirstFrame to LastFrame inclusive, so that each column
