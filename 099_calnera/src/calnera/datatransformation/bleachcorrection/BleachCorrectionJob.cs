@@ -104,10 +104,10 @@ namespace calnera.datatransformation.bleachcorrection
       {
         int outputFrame = output.StartFrame;
 
-        int lastInputFrame = Math.Min(m_input.StartFrame, outputFrame);
-        // For example, input.StartFrame 5 with output.StartFrame 2 gives lastInputFrame 2 and
-        // firstInputFrame 3. The range is then empty and nothing is copied.
-        int firstInputFrame = m_input.StartFrame - lastInputFrame;
+        int lastInputFrame = m_input.StartFrame;
+        // For example, input.StartFrame 5 with output.StartFrame 2 gives lastInputFrame 5 and
+        // firstInputFrame 3, which map onto output frames 0 to 2.
+        int firstInputFrame = lastInputFrame - Math.Min(m_input.StartFrame, outputFrame);
 
         BleachCorrectionOutput output2 = m_output;
         int subWork = (output2.CorrectChannels.Length + output2.CopyChannels.Length) * 2;
