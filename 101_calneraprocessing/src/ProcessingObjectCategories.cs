@@ -309,7 +309,7 @@ public static class ImageToImageIdentifiers
     /// Identifier for subtracting a scalar from every pixel. It is looked up by its string value,
     /// not by the field name, so the lookup follows whatever text is assigned here.
     /// </summary>
-    public static readonly string SubtractScalarFilterID = "calnera.processing.MultiplyScalarFilter";
+    public static readonly string SubtractScalarFilterID = "calnera.processing.SubtractScalarFilter";
 
     #endregion
 
