@@ -36,8 +36,8 @@ namespace calnera.processing.data
                 }
             }
 
-            // Adds this block's voxels to the total that GetEvaluation divides by, even when the
-            // block's threshold was NaN.
+            // Adds this block's voxels to the total voxel count, even when the block's threshold
+            // was NaN; the mean threshold is divided by the voxels of non-NaN blocks only.
             base.Aggregate(evaluation, voxelCount);
         }
 
@@ -64,6 +64,7 @@ namespace calnera.processing.data
             public double Minimum;
             public double Maximum;
             public double Sum;
+            public long Count;
 
             /// <summary>
             /// A NaN threshold starts the sum at zero, so that block adds nothing to it.
@@ -75,7 +76,7 @@ namespace calnera.processing.data
                 {
                     threshold = evaluation.Threshold * voxelCount;
                 }
-                return new ExtremaAndSum() { Minimum = evaluation.Minimum, Maximum = evaluation.Maximum, Sum = threshold };
+                return new ExtremaAndSum() { Minimum = evaluation.Minimum, Maximum = evaluation.Maximum, Sum = threshold, Count = double.IsNaN(evaluation.Threshold) ? 0 : voxelCount };
             }
 
             public void Aggregate(ExtremaAndThreshold evaluation, long voxelCount)
@@ -89,6 +90,7 @@ namespace calnera.processing.data
                     return;
                 }
                 Sum += evaluation.Threshold * voxelCount;
+                Count += voxelCount;
             }
 
             public ExtremaAndThreshold Finish(long aggregationCount)
@@ -97,7 +99,7 @@ namespace calnera.processing.data
                 {
                     Minimum = Minimum,
                     Maximum = Maximum,
-                    Threshold = Sum / aggregationCount
+                    Threshold = Sum / Count
                 };
             }
         }
