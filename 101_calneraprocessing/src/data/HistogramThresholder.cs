@@ -299,7 +299,7 @@ public static class HistogramThresholder
         do
         {
             oldThresh = newThresh;
-            // Bin "threshold" itself is counted in neither class below.
+            // Bin "threshold" itself is counted in the background class below.
             threshold = histogram.GetBin(newThresh + refGraylevel);
 
             // Calculate the means of background and object pixels
@@ -307,7 +307,7 @@ public static class HistogramThresholder
             long currPixelBg = 0;
             double currSumPixelBg = 0.0;
 
-            for (int graylevel = 0; graylevel < threshold; graylevel++)
+            for (int graylevel = 0; graylevel <= threshold; graylevel++)
             {
                 currPixelBg += histogram.Frequencies[graylevel];
                 currSumPixelBg += histogram.Frequencies[graylevel] * histogram.GetValue(graylevel);
@@ -375,15 +375,15 @@ public static class HistogramThresholder
 
         double[] leftProb = new double[histogram.NumberOfBins];
 
-        leftProb[0] = 0;
+        leftProb[0] = probHist[0];
 
         double[] squaredLeftProb = new double[histogram.NumberOfBins];
 
-        squaredLeftProb[0] = 0;
+        squaredLeftProb[0] = probHist[0] * probHist[0];
 
         for (int i = 1; i < histogram.NumberOfBins; i++)
         {
-            // These sums start from bin 1 and leave out probHist[0].
+            // These sums start from bin 0 and include probHist[0].
             leftProb[i] = leftProb[i - 1] + probHist[i];
             squaredLeftProb[i] = squaredLeftProb[i - 1] + probHist[i] * probHist[i];
         }
