@@ -1288,7 +1288,7 @@ this.Write(this.ToStringHelper.ToStringWithCulture(returnStatementSnippet));
                     if (KnownScriptingTypeMappings.ContainsKey(elementType)) {
                         // scraped type
                         if (isArrayOfArray) {
-                            return $"list(map(lambda lambda_paramlist: list(map(lambda lambda_param: {ExtractInstanceIdFromVariable("instance")}, lambda_paramlist)), {p.Name}))";
+                            return $"list(map(lambda lambda_paramlist: list(map(lambda lambda_param: {ExtractInstanceIdFromVariable("lambda_param")}, lambda_paramlist)), {p.Name}))";
                         } else {
                             return $"list(map(lambda instance: {ExtractInstanceIdFromVariable("instance")}, {p.Name}))";
                         }
