@@ -246,6 +246,8 @@ namespace calnera.scripting.ipc.jobs
 					}
 					else
 					{
+						// The parameterless wait also lets the asynchronous output readers finish.
+						process.WaitForExit();
 						exitCode = process.ExitCode;
 					}
 				}
