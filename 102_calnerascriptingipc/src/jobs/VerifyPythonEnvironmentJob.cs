@@ -602,6 +602,10 @@ namespace calnera.scripting.ipc.jobs
             // The process is killed only when cancel stopped the wait.
             process.Kill();
           }
+          else
+          {
+            process.WaitForExit();
+          }
         }
         stdOut = storeStdOut.ToString();
         stdErr = storeStdErr.ToString();
