@@ -209,6 +209,14 @@ namespace calnera.scripting.ipc.server.transport
             catch (Exception ex) // connection may get closed by client without warning, so simply catch all
             {
                 Log.Debug("Connection closed", ex);
+                try
+                {
+                    ConnectionError?.Invoke(connection, ex);
+                }
+                catch (Exception ex2)
+                {
+                    Log.Warn("ConnectionError subscriber failed", ex2);
+                }
             }
             try
             {
