@@ -271,7 +271,7 @@ namespace calnera.scripting.ipc.start.callvision4d.fromreflection
                     {
                         newDecodedArgs[i] = new ScriptingRawInputData() { Data = unencodedRawData };
                     }
-                    else
+                    else if(parameterInfos[i].ParameterType != typeof(ScriptingRawOutputData))
                     {
                         newDecodedArgs[i] = decodedArgs[from];
                         from++;
@@ -294,6 +294,7 @@ namespace calnera.scripting.ipc.start.callvision4d.fromreflection
                     {
                         unencodedRawOutput = new ScriptingRawOutputData();
                         newDecodedArgs[i] = unencodedRawOutput;
+                        from += decodedArgs.Length == parameterInfos.Length ? 1 : 0;
                     }
                     else
                     {
