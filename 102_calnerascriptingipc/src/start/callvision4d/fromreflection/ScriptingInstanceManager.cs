@@ -225,7 +225,7 @@ public class ScriptingInstanceManager
 		/// Allows us to lock all operations per dictionary allowing multiple threads to use
 		/// multiple wrappers without blocking each other.
 		/// </summary>
-		private readonly IDictionary<object, object> dict = new Dictionary<object, object>();
+		private readonly IDictionary<object, object> dict = new Dictionary<object, object>(ReferenceEqualsComparer.Instance);
 
         public object this[object key] { 
             get {
