@@ -119,7 +119,8 @@ namespace calnera.scripting.ipc.start.callvision4d.fromreflection
                 // Equals is registered separately because RegisterMethod normally drops everything
                 // declared by or overriding Object. The flag bypasses that filter and the Object
                 // parameter whitelist.
-                MethodInfo equalsMethod = type.GetMethod("Equals", BindingFlags.Public | BindingFlags.Instance);
+                MethodInfo equalsMethod = type.GetMethod("Equals", BindingFlags.Public | BindingFlags.Instance,
+                    null, new[] { typeof(Object) }, null);
                 if (equalsMethod.DeclaringType != typeof(Object))
                 {
                     // the type did define a proper Eq method that needs to be exposed.
