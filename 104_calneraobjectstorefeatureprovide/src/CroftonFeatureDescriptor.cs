@@ -61,7 +61,8 @@ public class CroftonFeatureDescriptor : FeatureDescriptor<CroftonFeature> {
 
                 if (!current.Contains(x - 1)) countVertical++;
                 if (!after.Contains(x)) countHorizontal++;
-                if (!before.Contains(x + 1) || after.Contains(x + 1)) countDiagonal++;
+                if (!before.Contains(x + 1)) countDiagonal++;
+                if (!after.Contains(x + 1)) countDiagonal++;
             }
             // Rows shift down so each row is fetched once.
             before = current;

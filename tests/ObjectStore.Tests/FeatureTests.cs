@@ -6,6 +6,8 @@ using calnera.ImageAbstraction;
 using calnera.objectstore;
 using calnera.objectstore.featureprovider;
 using calnera.objectstore.features;
+using calnera.objectstore.geometry;
+using calnera.objectstore.regionmask;
 using calnera.objectstore.sqlite;
 using Xunit;
 
@@ -148,6 +150,19 @@ namespace ObjectStore.Tests
                     Assert.Equal(2, children.GetInt64Value(0));
                 }
             }
+        }
+
+        [Fact]
+        public void CroftonCountsOnlyTheBorderPixelsOfAFilledSquareAsDiagonalCrossings()
+        {
+            // A filled 5 x 5 square: 9 pixels lack an upper-right and 9 a lower-right neighbour.
+            CroftonFeatureDescriptor.CalculateCroftonCircumference(RegionMask.Full(new Bounds2D(2, 2, 6, 6)),
+                out long area, out long horizontal, out long vertical, out long diagonal);
+
+            Assert.Equal(25L, area);
+            Assert.Equal(5L, horizontal);
+            Assert.Equal(5L, vertical);
+            Assert.Equal(18L, diagonal);
         }
     }
 }
