@@ -327,9 +327,8 @@ namespace calnera.objectstore.featureprovider
                 {
                     return null;
                 }
-                // Adds the erosion count in steps, not micrometers; this matches physical units
-                // only when the step is 1.
-                result.Radius += upperBoundOfRemainingRadii;
+                // Adds the eroded distance in micrometers, which matches physical units.
+                result.Radius += totalDistance;
                 return result;
             }
 
