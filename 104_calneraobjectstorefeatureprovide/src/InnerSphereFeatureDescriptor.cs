@@ -281,7 +281,7 @@ namespace calnera.objectstore.featureprovider
                 }
 
                 // The result is not optimal, since every pixel will also be a possible center
-                sphere.Radius += Progress;
+                sphere.Radius += residualD;
                 return sphere;
             }
             else
@@ -544,7 +544,7 @@ namespace calnera.objectstore.featureprovider
             var spheres = ProcessingExecutor.Evaluate<Sphere>(ImageEvaluationIdentifiers.InnerSphereEvaluatorId, [settings], block, block.Bounds, new NullProgressMonitor(token), 1);
 
             var sphere = spheres?.FirstOrDefault();
-            if (token.IsCancellationRequested)
+            if (token.IsCancellationRequested || sphere is null)
             {
                 return null;
             }
