@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using calnera.objectstore.features;
@@ -78,13 +79,12 @@ public class PointsForPolygonsFeatureDescriptor : FeatureDescriptor<PointsForPol
 
         for (var i = 0; i < line.Line.Count(); i++)
         {
-            // Coordinates are formatted with the current culture, unlike the numeric features that
-            // use invariant culture.
-            value += line.Line[i].X.ToString();
+            // Coordinates are formatted with invariant culture, like the numeric features.
+            value += line.Line[i].X.ToString(CultureInfo.InvariantCulture);
             value += " ";
-            value += line.Line[i].Y.ToString();
+            value += line.Line[i].Y.ToString(CultureInfo.InvariantCulture);
             value += " ";
-            value += line.Line[i].Z.ToString();
+            value += line.Line[i].Z.ToString(CultureInfo.InvariantCulture);
 
             if (i < line.Line.Count() - 1)
             {
