@@ -155,8 +155,8 @@ public class SpineGeometricHeadStatisticsFeatureDescriptor : FeatureDescriptor<S
                     Vector3D secondVector;
 
                     // A helper vector nearly parallel to the axis would give a near-zero cross
-                    // product, so Forward replaces Up once the cosine with Up reaches 0.8.
-                    if (Vector3D.ScalarProduct(distanceUnitVector, Vector3D.Up) < 0.8)
+                    // product, so Forward replaces Up once the absolute cosine with Up reaches 0.8.
+                    if (Math.Abs(Vector3D.ScalarProduct(distanceUnitVector, Vector3D.Up)) < 0.8)
                     {
                         secondVector = Vector3D.CrossProduct(distanceUnitVector, Vector3D.Up);
                     }
@@ -337,9 +337,9 @@ public class SpineGeometricHeadStatisticsFeatureDescriptor : FeatureDescriptor<S
         result = result.UnitVector;
 
         var vectorScalarProduct = Vector3D.ScalarProduct(result, Vector3D.Forward);
-        // Forward is swapped for Right once the direction is within a cosine of 0.8 of it, to
+        // Forward is swapped for Right once the absolute cosine with it reaches 0.8, to
         // avoid a degenerate cross product.
-        if (vectorScalarProduct < 0.8)
+        if (Math.Abs(vectorScalarProduct) < 0.8)
         {
             return Vector3D.CrossProduct(result, Vector3D.Forward).UnitVector;
         }
