@@ -78,7 +78,8 @@ namespace calnera.objectstore.featureprovider
 
         public override bool IsObjectSupported(byte objectTypeID)
         {
-            return objectTypeID == (byte)ObjectType.GeometricRegionMask || objectTypeID == (byte)ObjectType.Segment;
+            return objectTypeID == (byte)ObjectType.GeometricRegionMask || objectTypeID == (byte)ObjectType.Segment ||
+                objectTypeID == (byte)ObjectType.RegionMask || objectTypeID == (byte)ObjectType.CompositeRegionMask;
         }
 
         /// <summary>
