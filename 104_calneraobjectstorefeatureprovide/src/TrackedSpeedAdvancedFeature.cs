@@ -11,13 +11,13 @@ namespace calnera.objectstore.featureprovider
         /// The index arguments must stay unique and in order from 0 to 19, since they fix each
         /// member's position.
         /// </summary>
-        [LengthFeatureMember("Velocity X (Min)", 0)]
+        [SpeedFeatureMember("Velocity X (Min)", 0)]
         public double MinX { get; init; }
 
-        [LengthFeatureMember("Velocity Y (Min)", 1)]
+        [SpeedFeatureMember("Velocity Y (Min)", 1)]
         public double MinY { get; init; }
 
-        [LengthFeatureMember("Velocity Z (Min)", 2)]
+        [SpeedFeatureMember("Velocity Z (Min)", 2)]
         public double MinZ { get; init; }
 
         [SpeedFeatureMember("Speed (Min)", 3)]
@@ -26,13 +26,13 @@ namespace calnera.objectstore.featureprovider
         [AccelerationFeatureMember("Acceleration (Min)", 4)]
         public double MinAcceleration { get; init; }
 
-        [LengthFeatureMember("Velocity X (Max)", 5)]
+        [SpeedFeatureMember("Velocity X (Max)", 5)]
         public double MaxX { get; init; }
 
-        [LengthFeatureMember("Velocity Y (Max)", 6)]
+        [SpeedFeatureMember("Velocity Y (Max)", 6)]
         public double MaxY { get; init; }
 
-        [LengthFeatureMember("Velocity Z (Max)", 7)]
+        [SpeedFeatureMember("Velocity Z (Max)", 7)]
         public double MaxZ { get; init; }
 
         [SpeedFeatureMember("Speed (Max)", 8)]
@@ -41,13 +41,13 @@ namespace calnera.objectstore.featureprovider
         [AccelerationFeatureMember("Acceleration (Max)", 9)]
         public double MaxAcceleration { get; init; }
 
-        [LengthFeatureMember("Velocity X (Mean)", 10)]
+        [SpeedFeatureMember("Velocity X (Mean)", 10)]
         public double AvgX { get; init; }
 
-        [LengthFeatureMember("Velocity Y (Mean)", 11)]
+        [SpeedFeatureMember("Velocity Y (Mean)", 11)]
         public double AvgY { get; init; }
 
-        [LengthFeatureMember("Velocity Z (Mean)", 12)]
+        [SpeedFeatureMember("Velocity Z (Mean)", 12)]
         public double AvgZ { get; init; }
 
         [SpeedFeatureMember("Speed (Mean)", 13)]
@@ -56,13 +56,13 @@ namespace calnera.objectstore.featureprovider
         [AccelerationFeatureMember("Acceleration (Mean)", 14)]
         public double AvgAcceleration { get; init; }
 
-        [LengthFeatureMember("Velocity X (SD)", 15)]
+        [SpeedFeatureMember("Velocity X (SD)", 15)]
         public double SDX { get; init; }
 
-        [LengthFeatureMember("Velocity Y (SD)", 16)]
+        [SpeedFeatureMember("Velocity Y (SD)", 16)]
         public double SDY { get; init; }
 
-        [LengthFeatureMember("Velocity Z (SD)", 17)]
+        [SpeedFeatureMember("Velocity Z (SD)", 17)]
         public double SDZ { get; init; }
 
         [SpeedFeatureMember("Speed (SD)", 18)]

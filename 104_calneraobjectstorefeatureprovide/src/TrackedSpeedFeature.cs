@@ -11,13 +11,13 @@ namespace calnera.objectstore.featureprovider
         /// <summary>
         /// The member indexes must stay unique and in order from 0 to 4.
         /// </summary>
-        [LengthFeatureMember("Velocity X", 0)]
+        [SpeedFeatureMember("Velocity X", 0)]
         public double X { get; init; }
 
-        [LengthFeatureMember("Velocity Y", 1)]
+        [SpeedFeatureMember("Velocity Y", 1)]
         public double Y { get; init; }
 
-        [LengthFeatureMember("Velocity Z", 2)]
+        [SpeedFeatureMember("Velocity Z", 2)]
         public double Z { get; init; }
 
         [SpeedFeatureMember("Speed", 3)]
