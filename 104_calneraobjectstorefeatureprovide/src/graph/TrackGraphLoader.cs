@@ -238,10 +238,11 @@ namespace calnera.objectstore.featureprovider.graph
                     }
                 }
             }
+            monitor.Done();
         }
 
         /// <summary>
-        /// Splits the nodes into connected components, reached by following edges to children, and
+        /// Splits the nodes into connected components, reached by following edges to children and parents, and
         /// yields one track per component. Cancellation stops the output at any stage.
         /// </summary>
         public static IEnumerable<TrackObject> Convert<NodeData>(
