@@ -84,7 +84,7 @@ public class PolylineAnglesFeatureDescriptor : FeatureDescriptor<PolylineAnglesF
             var length = v0.Length * v1.Length;
             // Acos of the normalised dot product gives 0 to 180 degrees; for a right-angle corner
             // the product is 0 and the angle is 90.
-            var angleDegree = (float)(Math.Acos(scalarProduct / length) * radianToDegree);
+            var angleDegree = (float)(Math.Acos(Math.Clamp(scalarProduct / length, -1.0, 1.0)) * radianToDegree);
 
             angles.Add(angleDegree);
         }
