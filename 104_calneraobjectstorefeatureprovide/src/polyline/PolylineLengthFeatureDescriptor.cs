@@ -49,6 +49,15 @@ namespace calnera.objectstore.featureprovider.polyline
             // measured correctly.
             var pixelSize = context.GetPixelSize(storageObject);
             var line = geometry.Line;
+
+            if (line.Count == 0)
+            {
+                return new PolylineLengthFeature()
+                {
+                    Length = Length.Micrometers(0.0).Value
+                };
+            }
+
             var last = line[0];
             var length = 0.0;
 
