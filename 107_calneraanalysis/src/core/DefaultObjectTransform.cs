@@ -106,15 +106,15 @@ namespace calnera.analysis.core
                 namePattern = namePattern.Replace(@"$I", "{1:D3}");
                 namePattern = namePattern.Replace(@"$o", "{2}");
                 namePattern = namePattern.Replace(@"$n", "{3}");
-                // Inserted values are not brace-escaped, so a brace in a date, id, name or path
-                // would break string.Format later.
-                namePattern = namePattern.Replace(@"$d", string.Format("{0:d}", now));
-                namePattern = namePattern.Replace(@"$D", string.Format("{0:D}", now));
-                namePattern = namePattern.Replace(@"$T", string.Format("{0:T}", now));
-                namePattern = namePattern.Replace(@"$s", sourceImageId);
-                namePattern = namePattern.Replace(@"$S", sourceImageName);
-                namePattern = namePattern.Replace(@"$f", sourceFileName);
-                namePattern = namePattern.Replace(@"$F", sourceFilePath);
+                // Inserted values are brace-escaped, so a brace in a date, id, name or path
+                // stays literal when string.Format runs later.
+                namePattern = namePattern.Replace(@"$d", EscapeBraces(string.Format("{0:d}", now)));
+                namePattern = namePattern.Replace(@"$D", EscapeBraces(string.Format("{0:D}", now)));
+                namePattern = namePattern.Replace(@"$T", EscapeBraces(string.Format("{0:T}", now)));
+                namePattern = namePattern.Replace(@"$s", EscapeBraces(sourceImageId));
+                namePattern = namePattern.Replace(@"$S", EscapeBraces(sourceImageName));
+                namePattern = namePattern.Replace(@"$f", EscapeBraces(sourceFileName));
+                namePattern = namePattern.Replace(@"$F", EscapeBraces(sourceFilePath));
                 m_namePattern = namePattern;
             }
         }
@@ -142,6 +142,11 @@ namespace calnera.analysis.core
                 }
                 storageObject.Tags.Add(objectTag);
             }
+        }
+
+        private static string EscapeBraces(string value)
+        {
+            return value?.Replace("{", "{{").Replace("}", "}}");
         }
 
         public DefaultObjectTransform(ObjectSourceOperation operation)
