@@ -156,7 +156,7 @@ namespace calnera.analysis.core
         // When the removed step was active, the step that moved into its slot becomes active. If
         // the removed step was last, no step is active. The setter also resets the states of all
         // steps.
-        if (currentActiveIndex == oldIndex)
+        if (oldIndex != -1 && currentActiveIndex == oldIndex)
         {
           if (oldIndex >= this.Count)
             this.ActiveOperation = null;
@@ -219,6 +219,8 @@ namespace calnera.analysis.core
           first.Removed();
           m_operationList.Insert(oldIndex, second);
           second.Pipeline = this;
+          if (m_activeOperation == first)
+            this.ActiveOperation = second;
           changed = fireChangeEvent;
         }
       }
