@@ -199,9 +199,13 @@ namespace calnera.analysis.core
                 }
                 catch
                 {
-                    // Settings that are not valid JSON are cleared, and RelativePath is then not
-                    // set.
-                    settingsNode.InnerText = string.Empty;
+                    // Settings that are not valid JSON are replaced by an object holding only the
+                    // archive path, and RelativePath is set as well.
+                    JObject configurationFile = new JObject();
+                    configurationFile[operationExportInfo.PropertyName] = relativePath;
+                    settingsNode.InnerText = configurationFile.ToString();
+
+                    operationExportInfo.RelativePath = relativePath;
                 }
             }
         }
