@@ -20,9 +20,9 @@ namespace calnera.analysis.core
             pattern = pattern.Replace("$i", "{0}");
             pattern = pattern.Replace("$I", "{0:D3}");
             pattern = pattern.Replace("$n", "{1}");
-            // The operation name is substituted literally. Any braces in it are taken as format
-            // items by string.Format.
-            pattern = pattern.Replace("$o", operationName);
+            // The operation name is substituted literally. Any braces in it are doubled so that
+            // string.Format keeps them as text.
+            pattern = pattern.Replace("$o", operationName?.Replace("{", "{{").Replace("}", "}}"));
             this.Pattern = pattern;
         }
 
