@@ -201,8 +201,8 @@ namespace calnera.analysis.core
                 return portsForIds;
             }
 
-            foreach (var port in input.Owner.Pipeline.FindCompatibleOutputs(input, false)) {
-                // Unlike the queries above, ports are not filtered for null Extent or Channels
+            foreach (var port in input.Owner.Pipeline.FindCompatibleOutputs(input, false).Where(p => p.Extent?.Channels != null)) {
+                // As in the queries above, ports with a null Extent or Channels are skipped
                 // here.
                 foreach (var channel in port.Extent.Channels) {
                     // The id is removed from the remaining set when it resolves, so the first
@@ -231,7 +231,7 @@ namespace calnera.analysis.core
                 return portsForIds;
             }
 
-            foreach (var port in input.Owner.Pipeline.FindCompatibleOutputs(input, true)) {
+            foreach (var port in input.Owner.Pipeline.FindCompatibleOutputs(input, true).Where(p => p.Extent?.ObjectTags != null)) {
                 foreach (var tag in port.Extent.ObjectTags) {
                     // This matches by the InputId's equality rather than by Id, and the first port
                     // that supplies a tag wins.
@@ -565,7 +565,7 @@ namespace calnera.analysis.core
         }
 
         public static VoxelStorage FindPrimaryVoxelStorage(OperationAdapter operation) {
-            return Compatibility.GetSelectionOperation(operation.Pipeline).OutputPorts[0].Storage as VoxelStorage;
+            return Compatibility.GetSelectionOperation(operation.Pipeline)?.OutputPorts[0].Storage as VoxelStorage;
         }
 
         public static ObjectStorage FindPrimaryObjectStorage(OperationAdapter operation) {
