@@ -92,6 +92,7 @@ namespace calnera.analysis.impl
                 {
                     if (!int.TryParse(bounds[0], out int left)) return false;
                     if (!int.TryParse(bounds[1], out int right)) return false;
+                    if (left > right) return false;
                     intRanges[i] = (left - index, right - index);
                 }
                 else 
@@ -99,7 +100,7 @@ namespace calnera.analysis.impl
             }
 
             // Ranges are expanded in input order and duplicates are kept; a reversed range such as
-            // "5-3" gives a negative count, which makes Enumerable.Range throw.
+            // "5-3" was rejected above, so every count here is positive.
             channels = intRanges.SelectMany(x => System.Linq.Enumerable.Range(x.start, x.end - x.start + 1)).ToArray();
             return true;
         }
