@@ -348,6 +348,7 @@ namespace calnera.analysis.intern
             VoxelStorageChannelPair storageChannelPair;
             if (m_allStorages.TryGetValue(channel, out storageChannelPair))
             {
+                region = ApplyOffset(storageChannelPair, region, ref t, ref z);
                 var storage = storageChannelPair.Storage as IInternalVoxelStorage;
                 if (storage != null)
                     storage.ReadExtendedChannel(scaledExtendedBounds, dataBuffer, bufferSize, region, t, z, storageChannelPair.Channel, borderHandling, metricFactory ?? m_metricFactory);
