@@ -351,13 +351,17 @@ internal class ObjectStorageImpl : ObjectStorage, Storage
 
                                     tagList[tag.Name] = tagId.Value;
                                 }
-                                // A tag that already has a nonzero id and is not in the buffer is
-                                // dropped here. SetTags replaces the object's tag list with only
+                                // A tag that already has a nonzero id and is not in the buffer
+                                // keeps its own id. SetTags replaces the object's tag list with only
                                 // the collected ids.
                                 if (tag.Id == 0 ||
                                     tagList.ContainsKey(tag.Name))
                                 {
                                     newTags.Add(tagList[tag.Name]);
+                                }
+                                else
+                                {
+                                    newTags.Add(tag.Id);
                                 }
                             }
                             ctx.SetTags(updatedObject.Id, newTags.ToArray());
