@@ -82,12 +82,13 @@ namespace calnera.analysis.intern
         }
 
         /// <summary>
-        /// Unlike the base class, an already closed storage returns before calling monitor.Done.
+        /// Like the base class, an already closed storage still calls monitor.Done.
         /// </summary>
         public override void Close(IErrorHandler errorHandler, bool revertChanges, bool saveChanges, IProgressMonitor monitor)
         {
             if (IsClosed)
             {
+                monitor.Done();
                 return;
             }
 
