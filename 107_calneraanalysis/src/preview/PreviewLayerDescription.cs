@@ -47,7 +47,7 @@ namespace calnera.analysis.preview
                 lastLayerDescr.Id,
                 lastLayerDescr.Name,
                 lastLayerDescr.Description,
-                PreviewLayerType.Segments);
+                PreviewLayerType.Segments) { AdditionalInformation = lastLayerDescr.AdditionalInformation };
             return picNumLayerArray;
         }
     }
