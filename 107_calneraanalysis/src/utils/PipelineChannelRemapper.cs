@@ -71,7 +71,8 @@ namespace calnera.analysis.utils
 
             // When the voxel result adds new channels, those indices do not exist in the source
             // image, so they are left out of the result.
-            if (voxelResult is not null && !voxelResult.UseAsObjectTarget && voxelResult.Mode == VoxelResultMode.NewChannels)
+            if (voxelResult is not null && !voxelResult.UseAsObjectTarget && voxelResult.Mode == VoxelResultMode.NewChannels
+                && voxelResult.GetPrimaryOutputPort().Extent?.Channels is not null)
             {
                 foreach (var output in voxelResult.GetPrimaryOutputPort().Extent?.Channels)
                     operationsByChannel.Remove(output.SourceChannelIndex);
