@@ -182,16 +182,7 @@ namespace Analysis.Tests
         public void SegmentMorphologyMedialSurfaceThinsASlabToASheetInItsMiddlePlane()
         {
             // A slab of 24 x 16 pixels through all 5 planes.
-            var file = Path.Combine(Path.GetTempPath(), "anafam-" + Guid.NewGuid().ToString("N") + ".sis");
-            m_files.Add(file);
-            var scope = new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 5, new Rectangle(0, 0, 32, 32)) { PixelSize = new PixelSize(1, 1, 1) };
-            var document = Browser.DocumentHandler.createDocument(file, new StackDescription(scope));
-            var pixels = new byte[32 * 32];
-            for (int y = 8; y < 24; y++)
-                for (int x = 4; x < 28; x++)
-                    pixels[y * 32 + x] = 200;
-            for (int z = 0; z < 5; z++)
-                Assert.True(document.TryGetImageStack().DefaultScope.WriteChannelData(pixels, new Rectangle(0, 0, 32, 32), 0, z, 0));
+            var document = CreateStack(5, 0, 200, new Rectangle(4, 8, 24, 16));
 
             var sheet = Skeleton(document, SkeletonLUT.MedialSurface);
 
@@ -292,16 +283,7 @@ namespace Analysis.Tests
         [Fact]
         public void StoreObjectsWithMeshingWritesTheSegmentsOfAStackToAnObjectFile()
         {
-            var file = Path.Combine(Path.GetTempPath(), "anafam-" + Guid.NewGuid().ToString("N") + ".sis");
-            m_files.Add(file);
-            var scope = new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 3, new Rectangle(0, 0, 32, 32)) { PixelSize = new PixelSize(1, 1, 1) };
-            var document = Browser.DocumentHandler.createDocument(file, new StackDescription(scope));
-            var pixels = new byte[32 * 32];
-            for (int y = 8; y < 16; y++)
-                for (int x = 4; x < 12; x++)
-                    pixels[y * 32 + x] = 200;
-            for (int z = 0; z < 3; z++)
-                Assert.True(document.TryGetImageStack().DefaultScope.WriteChannelData(pixels, new Rectangle(0, 0, 32, 32), 0, z, 0));
+            var document = CreateStack(3, 0, 200, new Rectangle(4, 8, 8, 8));
             var pipeline = NewPipeline(document, out var selection);
             var segmenter = AddThresholdSegmenter(pipeline, selection.OutputChannels[0]);
             var store = (StoreObjectOperation)Add(pipeline, "calnera.analysis.store.StoreObjects").Operation;
@@ -380,16 +362,23 @@ namespace Analysis.Tests
 
         private Document CreateDocument(byte ground, byte squares, params Rectangle[] rectangles)
         {
+            return CreateStack(1, ground, squares, rectangles);
+        }
+
+        // The same squares on every plane of a stack.
+        private Document CreateStack(int planes, byte ground, byte squares, params Rectangle[] rectangles)
+        {
             var file = Path.Combine(Path.GetTempPath(), "anafam-" + Guid.NewGuid().ToString("N") + ".sis");
             m_files.Add(file);
-            var scope = new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 32, 32)) { PixelSize = new PixelSize(1, 1, 1) };
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt8, 1, planes, new Rectangle(0, 0, 32, 32)) { PixelSize = new PixelSize(1, 1, 1) };
             var document = Browser.DocumentHandler.createDocument(file, new StackDescription(scope));
             var pixels = Enumerable.Repeat(ground, 32 * 32).ToArray();
             foreach (var square in rectangles)
                 for (int y = square.Top; y < square.Bottom; y++)
                     for (int x = square.Left; x < square.Right; x++)
                         pixels[y * 32 + x] = squares;
-            Assert.True(document.TryGetImageStack().DefaultScope.WriteChannelData(pixels, new Rectangle(0, 0, 32, 32), 0, 0, 0));
+            for (int z = 0; z < planes; z++)
+                Assert.True(document.TryGetImageStack().DefaultScope.WriteChannelData(pixels, new Rectangle(0, 0, 32, 32), 0, z, 0));
             return document;
         }
 
