@@ -118,7 +118,7 @@ namespace calnera.analysis.utils
                     case IExternalObjectsOperation exOperation:
                     {
                         if (exOperation.Tags != null)
-                            exOperation.Tags = exOperation.Tags.Select(tag => tagMapping[tag]).ToArray();
+                            exOperation.Tags = exOperation.Tags.Select(tag => tagMapping.TryGetValue(tag, out var mappedTag) ? mappedTag : tag).ToArray();
                         break;
                     }
                     default:
