@@ -679,7 +679,7 @@ namespace calnera.analysis.xml
                                 // Enhancement filters stored with the unsharp masking id are
                                 // switched to the adaptive histogram equalization id.
                                 elem.InnerText = elem.InnerText.Replace(
-                                    "AdaptiveHistogramEqualizationFilter", "UnsharpMaskingFilter");
+                                    "UnsharpMaskingFilter", "AdaptiveHistogramEqualizationFilter");
                             }
                     }
                 }
