@@ -197,7 +197,7 @@ internal class InputMigration_34_35 : PipelineMigration
                builder.AddObjectTags(
                   context,
                   GetObjectTags(operation, 1),
-                  GetXpathJsonParameter(operation, "settings/modifier", "NeedsSecondInput") == "true");
+                  string.Equals(GetXpathJsonParameter(operation, "settings/modifier", "NeedsSecondInput"), "true", StringComparison.OrdinalIgnoreCase));
                break;
 
             case "calnera.analysis.volume.DistanceFilter":
@@ -520,23 +520,24 @@ internal class InputMigration_34_35 : PipelineMigration
                // The top-level name is used for both lists. Deeper names nest to the right, e.g.
                // parent "Cell" with child "Nucleus" gives output "Nucleus in Cell" and filtered
                // name "Cell with Nucleus".
+               string nodeName;
                if (string.IsNullOrEmpty(parentName))
                {
                   _outputNames.Add(name);
                   _filteredOutputNames.Add(name);
-                  // parentName is reassigned inside the loop, so a sibling sees the previous
-                  // sibling's composed name, not the one passed in.
-                  parentName = name;
+                  // Each node's composed name is passed only to its own children, so siblings all
+                  // see the parent name that was passed in.
+                  nodeName = name;
                }
                else
                {
                   _filteredOutputNames.Add(parentName + " with " + name);
-                  parentName = name + " in " + parentName;
-                  _outputNames.Add(parentName);
+                  nodeName = name + " in " + parentName;
+                  _outputNames.Add(nodeName);
                }
 
                if ((node.Property("Children")?.Value as JArray) is JArray children)
-                  RecursiveGatherNodes(children, parentName, _level + 1, _strings, _levels, _outputNames, _filteredOutputNames);
+                  RecursiveGatherNodes(children, nodeName, _level + 1, _strings, _levels, _outputNames, _filteredOutputNames);
             }
          }
       }
