@@ -236,7 +236,7 @@ namespace calnera.analysis.xml.migrations
                 }
                 catch
                 {
-                    settingsNode.InnerText = string.Empty;
+                    if( settingsNode != null ) settingsNode.InnerText = string.Empty;
                 }
             }
         }
@@ -341,7 +341,7 @@ namespace calnera.analysis.xml.migrations
                 }
                 catch
                 {
-                    settingsNode.InnerText = string.Empty;
+                    if( settingsNode != null ) settingsNode.InnerText = string.Empty;
                 }
             }
         }
