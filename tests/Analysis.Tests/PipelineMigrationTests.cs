@@ -81,6 +81,21 @@ namespace Analysis.Tests
             Assert.Single(context.Warnings["Spots"]);
         }
 
+        [Fact]
+        public void Version40MeshExportWithEmptySettingsFallsBackToDefaults()
+        {
+            var document = new XmlDocument();
+            document.LoadXml(@"<pipeline version='4.0'><operations>
+  <operation id='op1' name='Mesh' type-id='calnera.analysis.store.VolumeMeshExport'><inputs/><settings/></operation>
+</operations></pipeline>");
+            var context = new SerializationContext(SerializationContext.Version4_0, new RecordingErrorHandler());
+
+            new Migration_40_42().Run(document, context, out Version newVersion);
+
+            Assert.Equal(SerializationContext.Version4_2, newVersion);
+            Assert.Single(context.Errors["Mesh"]);
+        }
+
         private static string Inputs(XmlDocument document, string id) =>
             document.SelectSingleNode($"pipeline/operations/operation[@id='{id}']/inputs").InnerText;
 

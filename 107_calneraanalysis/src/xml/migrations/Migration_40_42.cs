@@ -312,8 +312,7 @@ namespace calnera.analysis.xml.migrations
     }
 
     /// <summary>
-    /// Unlike its siblings, this has no try/catch, so malformed JSON aborts the whole migration
-    /// run.
+    /// As in its siblings, settings that cannot be read are reset to defaults and reported.
     /// </summary>
     private void MigrateExportMesh(XmlDocument xmlDocument, SerializationContext serializationContext)
     {
@@ -321,28 +320,36 @@ namespace calnera.analysis.xml.migrations
       {
         if (operation.SelectSingleNode("settings") is XmlElement settingsNode)
         {
-          // The inner "Settings" object replaces the whole settings text below. Outer keys other
-          // than ObjectFile are dropped.
-          var jSettings = JObject.Parse(settingsNode.InnerText);
-
-          var jSubSettings = jSettings["Settings"];
-          // An absent or empty inner object is replaced with defaults: automatic tolerance 0.1, 4
-          // smoothing passes, and no split by time point.
-          if (jSubSettings == null || !jSubSettings.HasValues)
+          try
           {
-            jSubSettings = new JObject();
-            jSubSettings["UseCustomErrorTolerance"] = false;
-            jSubSettings["ErrorTolerance"] = 0.1f;
-            jSubSettings["SmoothingIterations"] = 4;
-            jSubSettings["SplitByTimepoint"] = false;
+            // The inner "Settings" object replaces the whole settings text below. Outer keys other
+            // than ObjectFile are dropped.
+            var jSettings = JObject.Parse(settingsNode.InnerText);
+
+            var jSubSettings = jSettings["Settings"];
+            // An absent or empty inner object is replaced with defaults: automatic tolerance 0.1, 4
+            // smoothing passes, and no split by time point.
+            if (jSubSettings == null || !jSubSettings.HasValues)
+            {
+              jSubSettings = new JObject();
+              jSubSettings["UseCustomErrorTolerance"] = false;
+              jSubSettings["ErrorTolerance"] = 0.1f;
+              jSubSettings["SmoothingIterations"] = 4;
+              jSubSettings["SplitByTimepoint"] = false;
+            }
+
+            // A missing quality defaults to 4, which is High.
+            jSubSettings["SurfaceQuality"] = TranslateSurfaceQuality(jSubSettings["SurfaceQuality"]?.ToObject<int>() ?? 4);
+
+            jSubSettings["FilePath"] = jSettings["ObjectFile"];
+
+            settingsNode.InnerText = jSubSettings.ToString();
           }
-
-          // A missing quality defaults to 4, which is High.
-          jSubSettings["SurfaceQuality"] = TranslateSurfaceQuality(jSubSettings["SurfaceQuality"]?.ToObject<int>() ?? 4);
-
-          jSubSettings["FilePath"] = jSettings["ObjectFile"];
-
-          settingsNode.InnerText = jSubSettings.ToString();
+          catch
+          {
+            settingsNode.InnerText = string.Empty;
+            MigrationUtils.OperationError(serializationContext, operation, "The settings could not be loaded, using defaults.");
+          }
         }
       }
     }
@@ -549,12 +556,11 @@ namespace calnera.analysis.xml.migrations
 
           if (filterNode != null)
           {
-            // This parse sits outside the try, so a malformed filter here throws out of Run
-            // instead of resetting the settings.
-            var jFilter = JObject.Parse(filterNode.InnerText);
-
+            // A malformed filter here resets the settings to defaults.
             try
             {
+              var jFilter = JObject.Parse(filterNode.InnerText);
+
               // Pixel size is extracted only on the first operation that needs it, then reused.
               if (!pixelSize.HasValue)
               {
@@ -653,11 +659,11 @@ namespace calnera.analysis.xml.migrations
 
           if (filterNode != null)
           {
-            // As with the previous pass, a parse failure here escapes the try and aborts the run.
-            var jFilter = JObject.Parse(filterNode.InnerText);
-
+            // As with the previous pass, a parse failure here resets the settings to defaults.
             try
             {
+              var jFilter = JObject.Parse(filterNode.InnerText);
+
               if (!pixelSize.HasValue)
               {
                 pixelSize = MigrationUtils.ExtractPixelSize(xmlDocument);
