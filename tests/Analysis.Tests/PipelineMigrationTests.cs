@@ -82,6 +82,20 @@ namespace Analysis.Tests
         }
 
         [Fact]
+        public void Version35CustomNameWithQuoteStaysValidJson()
+        {
+            var document = new XmlDocument();
+            document.LoadXml(@"<pipeline version='3.5'><operations>
+  <operation id='op1' name='Smooth' type-id='calnera.analysis.voxel.Denoising'><inputs/><settings CustomNames='{&quot;op1.0&quot;:&quot;DAPI \&quot;raw\&quot;&quot;}'/></operation>
+</operations></pipeline>");
+            var context = new SerializationContext(SerializationContext.Version3_5, new RecordingErrorHandler());
+
+            new OutputMigration_35_36().Run(document, context, out _);
+
+            Assert.Equal("DAPI \"raw\"", (string)Outputs(document, "op1")[0]["Channels"][0]["n"]);
+        }
+
+        [Fact]
         public void Version40MeshExportWithEmptySettingsFallsBackToDefaults()
         {
             var document = new XmlDocument();

@@ -299,10 +299,10 @@ internal class InputMigration_34_35 : PipelineMigration
          color = System.Drawing.ColorTranslator.ToHtml(System.Drawing.Color.Cyan);
 
       var outputs = document.CreateElement("outputs");
-      // Single output port "<id>.0.0". The name and color are inserted without JSON escaping, so a
-      // quote in the operation name would produce invalid JSON.
+      // Single output port "<id>.0.0". The name is inserted as a JSON string literal; the color is
+      // inserted without JSON escaping.
       outputs.InnerText =
-         $"[{{\"ObjectTags\":[{{\"v\":1,\"id\":\"{opName}.0.0\",\"p\":null,\"n\":\"{name}\",\"a\":true,\"cm\":{colorMode},\"c\":\"{color}\"}}]}}]";
+         $"[{{\"ObjectTags\":[{{\"v\":1,\"id\":\"{opName}.0.0\",\"p\":null,\"n\":{JsonConvert.ToString(name)},\"a\":true,\"cm\":{colorMode},\"c\":\"{color}\"}}]}}]";
       // Appended, not replaced, so running it on an operation that already has outputs adds a
       // second element.
       operation.AppendChild(outputs);
@@ -338,8 +338,8 @@ internal class InputMigration_34_35 : PipelineMigration
       var outputs = document.CreateElement("outputs");
       outputs.InnerText =
          $"[{{\"ObjectTags\":[" +
-         $"{{\"v\":1,\"id\":\"{opName}.0.0\",\"p\":null,\"n\":\"{name}\",\"a\":true,\"cm\":{colorMode},\"c\":\"{colorAccepted}\"}}," +
-         $"{{\"v\":1,\"id\":\"{opName}.0.1\",\"p\":null,\"n\":\"not {name}\",\"a\":{output2Active},\"cm\":0,\"c\":\"Cyan\"}}" +
+         $"{{\"v\":1,\"id\":\"{opName}.0.0\",\"p\":null,\"n\":{JsonConvert.ToString(name)},\"a\":true,\"cm\":{colorMode},\"c\":\"{colorAccepted}\"}}," +
+         $"{{\"v\":1,\"id\":\"{opName}.0.1\",\"p\":null,\"n\":{JsonConvert.ToString("not " + name)},\"a\":{output2Active},\"cm\":0,\"c\":\"Cyan\"}}" +
          $"]}}]";
       operation.AppendChild(outputs);
    }

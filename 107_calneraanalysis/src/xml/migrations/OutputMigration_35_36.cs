@@ -50,9 +50,9 @@ namespace calnera.analysis.xml.migrations
       }
 
       // Each CustomNames entry becomes one channel with v=1, p=key, n=value, a=true. Keys and
-      // values are inserted without JSON escaping.
+      // values are inserted as JSON string literals.
       outputsElement.InnerText = "[{\"Channels\":[" + string.Join(",", customNamesDictionary.Select(entry =>
-      $"{{\"v\":1,\"p\":\"{entry.Key}\",\"n\":\"{entry.Value}\",\"a\":true}}").ToArray()) + "]}]";
+      $"{{\"v\":1,\"p\":{JsonConvert.ToString(entry.Key)},\"n\":{JsonConvert.ToString(entry.Value)},\"a\":true}}").ToArray()) + "]}]";
     }
 
     private void UpdateBlobFinder(XmlDocument xmlDocument, SerializationContext context)
