@@ -385,7 +385,9 @@ namespace calnera.browser.avi_exporter
 			{
 				var selectedVideoFormat = this.getSelectedVideoFormat ();
 				decimal framesPerSecond = this.numericUpDownFramesPerSecond.Value;
-				selectedVideoFormat.FrameRate = Decimal.ToUInt32 (framesPerSecond);
+				if (null != selectedVideoFormat) {
+					selectedVideoFormat.FrameRate = Decimal.ToUInt32 (framesPerSecond);
+				}
 			}
 			System.GC.KeepAlive ( this );
 		}
@@ -396,7 +398,10 @@ namespace calnera.browser.avi_exporter
 		void handleVideoResolutionSelected (object sender, EventArgs e)
 		{
 			{
-				(this.getSelectedVideoFormat ()).Resolution = (this.m_videoResolutionCombobox).SelectedItem as ffmpegwrapper.VideoResolution;
+				var selectedResolution = (this.m_videoResolutionCombobox).SelectedItem as ffmpegwrapper.VideoResolution;
+				if (null != selectedResolution) {
+					(this.getSelectedVideoFormat ()).Resolution = selectedResolution;
+				}
 			}
 			System.GC.KeepAlive ( this );
 		}
