@@ -60,8 +60,7 @@ namespace calnera.browser.drawing
             if (basePath == null)
                 return;
             
-            if (_path != null)
-                _path.Dispose();
+            var oldPath = _path;
 
             int sourceX = box.X;
             int sourceY = box.Y;
@@ -77,6 +76,8 @@ namespace calnera.browser.drawing
             // Transform works in place, so a clone is scaled to keep the base path unchanged.
             _path = (GraphicsPath)basePath.Clone();
             _path.Transform(matrix);
+            if (oldPath != null)
+                oldPath.Dispose();
 
             ObjectBounds = targetBounds;
             Invalidate(ObjectBounds);
