@@ -58,8 +58,8 @@ namespace calnera.gridview
 				}
 				// Row counts come from the new model after the event handlers are moved from the
 				// old one.
-				m_rowCount = m_model.Items.Count;
-				m_summaryRowCount = m_model.SummaryItems.Count;
+				m_rowCount = (m_model != null) ? m_model.Items.Count : 0;
+				m_summaryRowCount = (m_model != null) ? m_model.SummaryItems.Count : 0;
 				this.UpdateLayoutData();
 			}
 		}

@@ -73,7 +73,7 @@ namespace calnera.gridview
             if (layoutData.LastPartialRow == -1)
             {
                 /* draw message */
-                var msg = model.NoContentMessage;
+                var msg = model?.NoContentMessage;
                 if (msg != null)
                 {
                     var flags = TextFormatFlags.VerticalCenter | TextFormatFlags.HorizontalCenter |
