@@ -53,9 +53,10 @@ namespace calnera.gridview.cache
                 page.RequestCancelation();
                 page = m_asyncLoadingPages.TryPop();
             }
-            if (m_currentPage != null)
+            GridViewPage current = m_currentPage;
+            if (current != null)
             {
-                m_currentPage.RequestCancelation();
+                current.RequestCancelation();
             }
         }
 
