@@ -43,15 +43,15 @@ namespace calnera.gridview.cache
         }
 
         /// <summary>
-        /// Moves the page only when it sits strictly between the bottom and the top; a page at
-        /// index 0 or already on top is left where it is.
+        /// Moves the page to the top when it is in the list below the top; a page already on
+        /// top is left where it is.
         /// </summary>
         public void MoveToTop(GridViewPage page)
         {
             lock (m_syncRoot)
             {
                 int index = m_list.IndexOf(page);
-                if ((index > 0) &&
+                if ((index >= 0) &&
                     (index < m_list.Count-1))
                 {
                     m_list.RemoveAt(index);
