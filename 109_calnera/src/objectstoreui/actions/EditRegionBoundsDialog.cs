@@ -61,10 +61,10 @@ namespace calnera.objectstoreui.actions
             int slicesZ = image.Bounds.SizeZ;
             int slicesT = image.Bounds.SizeT;
 
-            // The X range runs to imageBounds2D.Right, one past the last pixel column, as the
-            // exporter's Right - 1 suggests; Y is handled the same way.
-            m_partX.SetSliderRange(imageBounds2D.X, imageBounds2D.Right, bounds.X1, bounds.X2);
-            m_partY.SetSliderRange(imageBounds2D.Y, imageBounds2D.Bottom, bounds.Y1, bounds.Y2);
+            // The X range runs to imageBounds2D.Right - 1, the last pixel column, matching the
+            // exporter's Right - 1; Y is handled the same way.
+            m_partX.SetSliderRange(imageBounds2D.X, imageBounds2D.Right - 1, bounds.X1, bounds.X2);
+            m_partY.SetSliderRange(imageBounds2D.Y, imageBounds2D.Bottom - 1, bounds.Y1, bounds.Y2);
             m_partZ.SetSliderRange(1, slicesZ, bounds.Z1 + 1, bounds.Z2 + 1);
             m_partT.SetSliderRange(1, slicesT, bounds.T1 + 1, bounds.T2 + 1);
         }
