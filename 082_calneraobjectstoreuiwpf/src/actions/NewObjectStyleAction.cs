@@ -51,7 +51,7 @@ namespace calnera.objectstoreui.wpf.actions
 				tagModel.SetTagModes(true, true, false);
 			}
 			string userTagName = userData as string;
-			string primaryTagName = viewerContext.getStackViewModel().ObjectSettings.Primary.Tags?.FirstOrDefault();
+			string primaryTagName = viewerContext.getStackViewModel().ObjectSettings.Primary?.Tags?.FirstOrDefault();
 			// Tag preference: user data, then the first primary tag, then the first available tag.
 			tagModel.ExistingTagName = userTagName ?? primaryTagName ?? viewModel.Site.AvailableTags.FirstOrDefault();
 			// Without user data or a primary tag the style becomes global.

@@ -251,7 +251,7 @@ namespace calnera.objectstoreui.traces.tools {
             Model.WorkingChannel = (int)StackViewModel.getVisibleChannels().FirstOrDefault();
 
             var type = StackViewModel.ObjectSettings.UseAnalysis ? DocumentStorageType.Analysis : DocumentStorageType.Objects;
-            var tags = StackViewModel.ObjectSettings.Primary.Tags ?? new string[0];
+            var tags = StackViewModel.ObjectSettings.Primary?.Tags ?? new string[0];
 
             m_editSession = new TraceEditSession("Edit Traces");
             // Editing is limited to the working scope and the primary tags; new traces get these

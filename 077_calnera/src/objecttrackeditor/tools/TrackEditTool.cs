@@ -348,7 +348,7 @@ namespace calnera.objecttrackeditor.tools
         protected string[] getFilterTags()
         {
             var tagnames = new List<string>();
-            if (((StackViewModelEventHandler)base.ViewerContext).getStackViewModel().ObjectSettings.Primary.Tags != null)
+            if (((StackViewModelEventHandler)base.ViewerContext).getStackViewModel().ObjectSettings.Primary?.Tags != null)
             {
                 tagnames.AddRange(((StackViewModelEventHandler)base.ViewerContext).getStackViewModel().ObjectSettings.Primary.Tags);
             }

@@ -53,8 +53,8 @@ namespace calnera.objectstoreui.actions
                 return true;
             }
             var viewState = track.ObjectSettings;
-            // Primary is read here without a null check.
-            var tags = viewState.Primary.Tags;
+            // Primary may be unset, in which case there are no tags.
+            var tags = viewState.Primary?.Tags;
             GroupObjectsDialog dialog = new()
             {
                 HasActiveTags = tags != null && tags.Length > 0,

@@ -99,7 +99,7 @@ namespace calnera.objectstoreui.actions
 			merger.MergeOverlapping = MergeOverlapping;
 			// A null primary tag list becomes an empty array so Union below always has a source;
 			// Union also drops a tag already in the list.
-			merger.FilterTags = settings.Primary.Tags ?? new string[0];
+			merger.FilterTags = settings.Primary?.Tags ?? new string[0];
 			if (!string.IsNullOrWhiteSpace(tagName))
 			{
 				merger.FilterTags = merger.FilterTags.Union(new string[] { tagName }).ToArray();

@@ -53,7 +53,7 @@ namespace calnera.objectstoreui.tools
 		{
 			List<string> tags = new List<string>();
 
-			if (m_viewerContext.getStackViewModel().ObjectSettings.Primary.Tags != null) 
+			if (m_viewerContext.getStackViewModel().ObjectSettings.Primary?.Tags != null) 
 			{
 				tags.AddRange(m_viewerContext.getStackViewModel().ObjectSettings.Primary.Tags);
 			}

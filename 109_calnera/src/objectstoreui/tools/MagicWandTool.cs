@@ -703,7 +703,7 @@ namespace calnera.objectstoreui.tools
       cmdCSP.SetScope(scopeID);
       cmdCSP.Name = "Magic Wand Segment";
       List<String> tags = new List<string>();
-      if (m_viewModel.ObjectSettings.Primary.Tags != null)
+      if (m_viewModel.ObjectSettings.Primary?.Tags != null)
       {
         tags.AddRange(m_viewModel.ObjectSettings.Primary.Tags);
       }

@@ -570,7 +570,7 @@ namespace calnera.eveviewer.tools.Interactors
 
             // ensure Manual tag gets set on new object
             List<string> tags = new List<string>();
-            if (null != m_viewerModel.ObjectSettings.Primary.Tags)
+            if (null != m_viewerModel.ObjectSettings.Primary?.Tags)
             {
                 tags.AddRange(m_viewerModel.ObjectSettings.Primary.Tags);
             }

@@ -65,7 +65,7 @@ namespace calnera.objectstoreui.actions
 
                 // Tags must be set before scheduling; the runner reads them while the job runs.
                 if (groupByFeatureForm.AddActiveFilterTags)
-                    groupByFeatureJob.Runner.Tags = viewSettings.Primary.Tags;
+                    groupByFeatureJob.Runner.Tags = viewSettings.Primary?.Tags;
 
                 // Created group ids are read only when the job finishes, so the command is
                 // notified with the final list.

@@ -106,7 +106,7 @@ namespace calnera.analysis.imagefilter.ui.actions
             job.RemoveOriginals =  removeOriginal;
             // A null set of primary tags becomes an empty array so that Union works. Union also
             // drops the typed tag if it is already in the list.
-            job.TagsToAdd = settings.Primary.Tags ?? new string[0];
+            job.TagsToAdd = settings.Primary?.Tags ?? new string[0];
             if (!string.IsNullOrWhiteSpace(tagName))
                 job.TagsToAdd = job.TagsToAdd.Union(new string[] { tagName }).ToArray();
 

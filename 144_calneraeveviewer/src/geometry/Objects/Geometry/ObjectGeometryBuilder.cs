@@ -39,7 +39,7 @@ namespace calnera.eveviewer.geometry.Objects.Geometry
         public static string[] GetFilterTags(EveViewerModel model, string[] tagsToAdd)
         {
             var tags = new List<string>();
-            if (model.ObjectSettings.Primary.Tags != null)
+            if (model.ObjectSettings.Primary?.Tags != null)
             {
                 tags.AddRange(model.ObjectSettings.Primary.Tags);
             }
