@@ -17,6 +17,7 @@ internal class ObjectPageLoader : AsyncPageLoader
 {
   private readonly ObjectSource m_objectSource;
   private ObjectPageLoaderDocumentLock? m_documentLock;
+  private readonly object m_documentLockSync = new object();
 
   public ObjectPageLoader(ObjectSource objectSource)
   {
@@ -70,23 +71,32 @@ internal class ObjectPageLoader : AsyncPageLoader
       : null;
     // Interlocked.Exchange hands the old lock to exactly one caller, so RequestRelease runs only
     // once per lock.
-    Interlocked.Exchange(ref m_documentLock, newPageLoader)?.RequestRelease();
+    ObjectPageLoaderDocumentLock? oldLock;
+    lock (m_documentLockSync)
+    {
+      oldLock = Interlocked.Exchange(ref m_documentLock, newPageLoader);
+    }
+    oldLock?.RequestRelease();
   }
 
   protected override void LoadPage(GridViewPage page)
   {
     // Read the field once, because a source change can replace it while this page is loading; the
     // same instance must get both IncrementRef and DecrementRef.
-    var documentLock = m_documentLock;
-    if (documentLock == null)
+    ObjectPageLoaderDocumentLock? documentLock;
+    lock (m_documentLockSync)
     {
-      return;
-    }
-    try
-    {
+      documentLock = m_documentLock;
+      if (documentLock == null)
+      {
+        return;
+      }
       // Held until the finally block, so a RequestRelease made meanwhile stays pending and the
       // document stays locked for the whole page.
       documentLock.IncrementRef();
+    }
+    try
+    {
       if (documentLock.Factory == null)
       {
         return;
