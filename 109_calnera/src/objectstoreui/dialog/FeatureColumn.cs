@@ -419,17 +419,18 @@ namespace calnera.objectstoreui.dialog {
 
         protected string GetDoubleText(object content, string format) {
             var unitItem = m_unitItem;
-            if (unitItem != null) {
+            {
                 var value = content as double?;
                 if (value.HasValue) {
                     double v = value.Value;
-                    // NaN, a null or a non-double value, and a column with no unit all show "-"
-                    // rather than a number.
+                    // NaN and a null or non-double value show "-" rather than a number.
                     if (!double.IsNaN(v)) {
                         // Values are stored in the measure's base unit; dividing by the factor
                         // shows them in the chosen unit. Example: 2500 with a factor of 1000 shows
                         // as 2.5.
-                        v = v / unitItem.Factor;
+                        if (unitItem != null) {
+                            v = v / unitItem.Factor;
+                        }
                         return v.ToString(format);
                     }
                 }
