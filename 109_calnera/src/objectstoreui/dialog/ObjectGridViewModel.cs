@@ -156,9 +156,24 @@ namespace calnera.objectstoreui.dialog
         /// <returns>An array of object ids.</returns>
         public long[] GetObjectIds(bool includeChildren)
         {
-            // Returns the ids of the top-level loaded objects only; includeChildren is not
-            // evaluated.
-            return m_objects.Select(x => x.Id).ToArray();
+            // Returns the ids of the top-level loaded objects, plus all nested children when
+            // includeChildren is set.
+            return includeChildren ? CollectIds(m_objects).ToArray() : m_objects.Select(x => x.Id).ToArray();
+        }
+
+        private static IEnumerable<long> CollectIds(IEnumerable<ObjectReference> items)
+        {
+            foreach (var item in items)
+            {
+                yield return item.Id;
+                if (item is ParentObjectReference parent)
+                {
+                    foreach (var id in CollectIds(parent.Children))
+                    {
+                        yield return id;
+                    }
+                }
+            }
         }
 
         /// <summary>
@@ -267,9 +282,9 @@ namespace calnera.objectstoreui.dialog
                 newValues = Array.Empty<string>();
             }
 
-            // Only the number of values is compared, so a change to different names of the same
-            // count does not refresh the rows.
-            if (newValues.Length != m_summaryItems.Count)
+            // The count and the names are compared, so any change of the active values refreshes
+            // the rows.
+            if (newValues.Length != m_summaryItems.Count || !newValues.SequenceEqual(m_summaryItems.Values ?? Array.Empty<string>()))
             {
                 m_summaryItems.SetValues(newValues);
                 OnSummaryItemsChanged(EventArgs.Empty);
