@@ -49,7 +49,7 @@ namespace calnera.objectstoreui.statistics
                 H[k++] = points[i];
             }
 
-            if (close)
+            if (close && n > 0)
             {
                 // Writes the start point into the slot after the last vertex; H has 2n slots, so
                 // this stays in range for n of 2 or more.
