@@ -191,6 +191,7 @@ namespace calnera.objectstoreui.statistics
                     m_viewerContext.PlaneChanged -= OnFramePlaneChanged;
                     m_viewerContext.FrameChanged -= OnFramePlaneChanged;
                     m_viewerContext.DocumentChanged -= OnDocumentChanged;
+                    OnViewerTypeChanging(m_viewerContext, EventArgs.Empty);
                     // Document events are attached to the document current at the time. Later
                     // document swaps are followed by OnDocumentChanged.
                     if (m_viewerContext.getDocument() != null)
@@ -1351,6 +1352,10 @@ namespace calnera.objectstoreui.statistics
         /// </summary>
         private void PreloadSelectedFinished(VisualizationData data, CancellationTokenSource token)
         {
+            if (token.IsCancellationRequested)
+            {
+                return;
+            }
             FinishLoading(token, all: false);
 
             var isUpdated = false;
@@ -1485,6 +1490,10 @@ namespace calnera.objectstoreui.statistics
         /// </summary>
         private void LoadAllFinished(VisualizationData data, CancellationTokenSource token)
         {
+            if (token.IsCancellationRequested)
+            {
+                return;
+            }
             FinishLoading(token, all: true);
 
             var isUpdated = false;
@@ -1677,6 +1686,10 @@ namespace calnera.objectstoreui.statistics
         /// </summary>
         private void LoadSelectedFinished(VisualizationData result, CancellationTokenSource token)
         {
+            if (token.IsCancellationRequested)
+            {
+                return;
+            }
             FinishLoading(token, all: false);
 
             m_progressPanel.StatisticsInformationText = string.Empty;
