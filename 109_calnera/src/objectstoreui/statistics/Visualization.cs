@@ -360,7 +360,7 @@ namespace calnera.objectstoreui.statistics
 				m_visualizationMode = value;
 				// A mode switch changes layout and histograms, so it needs a complete rebuild
 				// rather than a single flag.
-				m_necessaryUpdates = UpdateFlags.Complete;
+				m_necessaryUpdates |= UpdateFlags.Complete;
 			}
 		}
 
@@ -399,7 +399,7 @@ namespace calnera.objectstoreui.statistics
 				if (m_showComparison == value) return;
 
 				m_showComparison = value;
-				m_necessaryUpdates = UpdateFlags.Complete;
+				m_necessaryUpdates |= UpdateFlags.Complete;
 			}
 		}
 
@@ -1341,13 +1341,13 @@ namespace calnera.objectstoreui.statistics
 			// shared with the chart's own drawing.
 			e.ChartGraphics.Graphics.Clip = new Region(innerChartArea);
 
-			if (m_allGroupsBufferedImage != null && m_showBackground)
+			if (m_allGroupsBufferedImage != null && m_showBackground && m_showGroups)
 				e.ChartGraphics.Graphics.DrawImage(m_allGroupsBufferedImage, innerChartArea);
 
 			if (m_allItemsBufferedImage != null && m_showBackground)
 				e.ChartGraphics.Graphics.DrawImage(m_allItemsBufferedImage, innerChartArea);
 
-			if (m_selectedGroupsBufferedImage != null)
+			if (m_selectedGroupsBufferedImage != null && m_showGroups)
 				e.ChartGraphics.Graphics.DrawImage(m_selectedGroupsBufferedImage, innerChartArea);
 
 			if (m_selectedItemsBufferedImage != null)
