@@ -204,6 +204,7 @@ namespace calnera.objectstoreui.tools {
             set {
                 if (!m_ignoreOffset.Equals(value)) {
                     m_ignoreOffset = value;
+                    m_ignoreOffsetCheckBox.Checked = value;
                     UpdateUI();
                 }
             }
@@ -411,6 +412,7 @@ namespace calnera.objectstoreui.tools {
             }
 
             if (m_locationCheckBox.Checked) {
+                m_ignoreOffset = m_ignoreOffsetCheckBox.Checked;
                 if (!locationChanged) {
                     if (locationType == ChangeType.Absolute) {
                         // The source location is clamped into the current range, since assigning a
@@ -423,6 +425,8 @@ namespace calnera.objectstoreui.tools {
                     }
                 }
             } else {
+                m_xNumericUpDown.Minimum = 0;
+                m_yNumericUpDown.Minimum = 0;
                 m_xNumericUpDown.Value = 0;
                 m_yNumericUpDown.Value = 0;
                 m_locationChangeTypeSwitch.SelectedIndex = 1;
