@@ -332,6 +332,7 @@ namespace calnera.objectstoreui.tools {
           {
             var doc = m_viewerContext?.getDocument();
             var view = m_viewerContext?.getStackViewModel();
+            if (view != null) m_model.UseAnalysisStore = view.ObjectSettings.UseAnalysis;
             if (doc != null)
             {
               // Unsubscribed first so that handlers are never added twice. They are added again
@@ -359,8 +360,8 @@ namespace calnera.objectstoreui.tools {
               var helper = CreateGeometryEditSupport(m_model.EditObjectIds);
               m_model.Geometries = helper;
             }
-            // EditObjectIds is dereferenced here without a null check, yet the
-            // "ActiveSimpleDrawClass" case can assign it null.
+            // EditObjectIds is never null: the setter stores the null that the
+            // "ActiveSimpleDrawClass" case can assign as an empty list.
             if (doc != null && m_model.EditObjectIds.Count > 0)
             {
               doc.ObjectChanged += Document_OnObjectChanged;
