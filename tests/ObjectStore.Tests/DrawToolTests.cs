@@ -123,6 +123,36 @@ namespace ObjectStore.Tests
         }
 
         [Fact]
+        public void AfterDeletingAPolygonNotYetHandedOverANewOneCanBeDrawn()
+        {
+            ViewerContext viewer = OpenViewer();
+            var info = new DrawToolInfo();
+            var tool = new Tool(info, viewer);
+            Assert.True(info.onActivateTool(tool, false, null));
+            DrawTool drawTool = info.Find(viewer);
+            ViewerInput.Key(viewer, Keys.P);
+
+            // A polygon dragged from (10,10) to (10,20), deleted while the pointer rests on it.
+            ViewerInput.Down(viewer, 10, 10);
+            ViewerInput.Move(viewer, 30, 10, MouseButtons.Left);
+            ViewerInput.Move(viewer, 30, 20, MouseButtons.Left);
+            ViewerInput.Move(viewer, 10, 20, MouseButtons.Left);
+            ViewerInput.Up(viewer, 10, 20);
+            ViewerInput.Move(viewer, 20, 15);
+            drawTool.DeleteSelectedShape();
+
+            // A second polygon elsewhere, handed over by a click beside it.
+            ViewerInput.Down(viewer, 40, 40);
+            ViewerInput.Move(viewer, 60, 40, MouseButtons.Left);
+            ViewerInput.Move(viewer, 60, 50, MouseButtons.Left);
+            ViewerInput.Move(viewer, 40, 50, MouseButtons.Left);
+            ViewerInput.Up(viewer, 40, 50);
+            ViewerInput.MoveAndClick(viewer, 5, 60);
+            Assert.True(drawTool.Model.IsDirty);
+            info.onDeactivateTool(tool, false);
+        }
+
+        [Fact]
         public void AiModeWithoutSamModelsSaysSoAndStaysWithTheBrush()
         {
             Assert.False(File.Exists(Path.Combine(SamUtil.ModelDirectory, "VIT_B_encoder.onnx")));

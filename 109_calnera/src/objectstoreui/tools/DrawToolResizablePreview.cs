@@ -67,7 +67,7 @@ namespace calnera.objectstoreui.tools
                         }
                         else
                         {
-                            if (m_editMode == ObjectMouseCursor.Outside) // no edit mode
+                            if (m_editMode == ObjectMouseCursor.Outside || m_previewFigure == null) // no edit mode
                             {
                                 SubmitPreviewFigure();
                                 m_mode = ToolMode.None;
