@@ -286,7 +286,7 @@ namespace calnera.objectstoreui.tools
 
       // Centres the ROI on the cursor in viewer pixels.
       Point position = new Point(m_currentLocation.X - m_roi.Bounds.Width / 2, m_currentLocation.Y - m_roi.Bounds.Height / 2);
-      m_feedbackLayer.update();
+      m_feedbackLayer?.update();
 
       int deltaX = Math.Abs(m_roi.Location.X - position.X);
       int deltaY = Math.Abs(m_roi.Location.Y - position.Y);
@@ -739,12 +739,14 @@ namespace calnera.objectstoreui.tools
         case ViewerContextChange.Scope:
           m_scope = m_viewModel.getScope();
           ResetState();
+          m_lastCommand = null;
+          m_currentId = 0;
           break;
         case ViewerContextChange.ViewPort:
         case ViewerContextChange.PixelSize:
           InitROI();
           UpdatePreviewTransform();
-          m_feedbackLayer.update();
+          m_feedbackLayer?.update();
           break;
       }
     }
