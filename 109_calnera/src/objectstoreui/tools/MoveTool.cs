@@ -222,6 +222,7 @@ namespace calnera.objectstoreui.tools
 					{
 						ModifySelection(m_clickedObjects);
 
+						m_mouseDownPos = Point.Empty;
 						return;
 					}
 				}
