@@ -26,7 +26,7 @@ public readonly struct None {
     /// <summary>
     /// Every None is equal to every other, so all share one hash code.
     /// </summary>
-    public override int GetHashCode() => Default.GetHashCode();
+    public override int GetHashCode() => 0;
 
     public override string ToString() => nameof(None);
 }
