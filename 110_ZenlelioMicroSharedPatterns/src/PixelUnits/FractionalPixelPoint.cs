@@ -48,7 +48,7 @@ public readonly struct FractionalPixelPoint : IEquatable<FractionalPixelPoint>
             Y.Equals(other.Y);
 
     public override bool Equals(object? obj)
-        => obj is not null ? Equals((FractionalPixelPoint)obj) : throw new ArgumentNullException(nameof(obj));
+        => obj is FractionalPixelPoint other && Equals(other);
 
     public override int GetHashCode()
         => X.GetHashCode() ^
