@@ -47,7 +47,7 @@ public readonly struct FractionalPixelSize : IEquatable<FractionalPixelSize>
             Height.Equals(other.Height);
 
     public override bool Equals(object? obj)
-        => obj is not null ? Equals((FractionalPixelSize)obj) : throw new ArgumentNullException(nameof(obj));
+        => obj is FractionalPixelSize other && Equals(other);
 
     public override int GetHashCode()
         => Width.GetHashCode() ^
