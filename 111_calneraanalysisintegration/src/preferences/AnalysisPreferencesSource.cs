@@ -86,8 +86,7 @@ namespace calnera.analysis.integration.preferences
 			m_value.OpenErrorRetryInterval = OpenErrorRetryInterval;
 			m_value.NumberOfFreeThreadsDuringPreview = NumberOfFreeThreadsDuringPreview;
 			m_value.MaximumThreadsForFiltering = MaximumThreadsForFiltering;
-			// The two Distance values are loaded but not written back in Save, so edits to them on
-			// m_value do not reach the node.
+			// The two Distance values use their property names as keys in the node.
 			m_value.DistanceContourOctreeThreshold = DistanceContourOctreeThreshold;
 			m_value.DistancePreloadReferenceGeometry = DistancePreloadReferenceGeometry;
 			m_value.ApplyOldBehaviorOnMigration = ApplyOldBehaviorOnMigration;
@@ -117,6 +116,8 @@ namespace calnera.analysis.integration.preferences
 			OpenErrorRetryInterval = m_value.OpenErrorRetryInterval;
 			NumberOfFreeThreadsDuringPreview = m_value.NumberOfFreeThreadsDuringPreview;
 			MaximumThreadsForFiltering = m_value.MaximumThreadsForFiltering;
+			DistanceContourOctreeThreshold = m_value.DistanceContourOctreeThreshold;
+			DistancePreloadReferenceGeometry = m_value.DistancePreloadReferenceGeometry;
 			ApplyOldBehaviorOnMigration = m_value.ApplyOldBehaviorOnMigration;
 			PipelineRunnerApplyCompatibilitySettings = m_value.PipelineRunnerApplyCompatibilitySettings;
 		}
