@@ -50,6 +50,10 @@ namespace calnera.curvecontrol
             {
                 controller.Canvas = null;
                 m_items.RemoveAt(i);
+                if (m_focus == controller)
+                {
+                    m_focus = null;
+                }
             }
         }
 
@@ -60,6 +64,7 @@ namespace calnera.curvecontrol
                 m_items[i].Item.Canvas = null;
             }
             m_items.Clear();
+            m_focus = null;
         }
 
         /// <summary>
