@@ -73,7 +73,7 @@ namespace calnera.curvecontrol
         protected virtual void PaintPalette(PaintEventArgs e, Palette palette)
         {
             List<Point> drawingPoints = palette.GetDrawingPoints(Base.Viewport);
-            if (drawingPoints == null || drawingPoints.Count == 0)
+            if (drawingPoints == null || drawingPoints.Count < 2)
             {
                 return;
             }
