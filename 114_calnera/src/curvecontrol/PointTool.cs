@@ -474,6 +474,7 @@ namespace calnera.curvecontrol
             {
                 popup.Close();
                 this.m_model.RemovePointAt(this.m_model.SelectedCurve, this.m_model.SelectedPointIndex);
+                this.FireModelModified();
             });
             button.ToolTipText = "Deletes the selected point.";
 
@@ -521,6 +522,8 @@ namespace calnera.curvecontrol
                     case PointMode.Adding:
                     case PointMode.Removing:
                     case PointMode.Dragging:
+                    case PointMode.Selecting:
+                    case PointMode.Shifting:
                         this.UpdateCursor(mousePos, e);
                         break;
 
@@ -543,6 +546,8 @@ namespace calnera.curvecontrol
                     case PointMode.Adding:
                     case PointMode.Removing:
                     case PointMode.Dragging:
+                    case PointMode.Selecting:
+                    case PointMode.Shifting:
                         this.UpdateCursor(mousePos, e);
                         break;
 
@@ -603,7 +608,7 @@ namespace calnera.curvecontrol
                 // drag only y- oder x-values
 
                 if (dx > dy)
-                    newNativePos.Y = m_nativeStartPos.Y;
+                    newNativePos.Y = viewport.Size.Bottom - (m_nativeStartPos.Y - viewport.Size.Top);
                 else
                     newNativePos.X = m_nativeStartPos.X;
             }
