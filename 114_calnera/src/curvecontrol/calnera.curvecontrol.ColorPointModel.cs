@@ -28,6 +28,8 @@ namespace calnera.curvecontrol
             var drawingPoints = curve.GetDrawingPoints(Base.Viewport);
             if (drawingPoints == null || drawingPoints.Count == 0)
                 return;
+            if (drawingPoints[drawingPoints.Count - 1].X == drawingPoints[0].X)
+                return;
 
             var sm = g.SmoothingMode;
             g.SmoothingMode = SmoothingMode.AntiAlias;
