@@ -248,12 +248,12 @@ namespace calnera.curvecontrol
             }
 
             // ghost point
-            if (GhostPoint != null && m_curves.Any())
+            if (GhostPoint != null && m_curves.Any(c => c.Active))
             {
                 var viewport = Base.Viewport;
                 var point = Point.Round(viewport.NativeToView(GhostPoint.Value));
                 // The ghost point is painted only inside the view and in the colour of the last
-                // active curve; if no curve is active, Last throws.
+                // active curve; if no curve is active, it is not painted.
                 viewport = Base.Viewport;
                 var viewRect = Rectangle.Ceiling(viewport.ViewSize);
                 viewRect.X = 0;
@@ -426,7 +426,7 @@ namespace calnera.curvecontrol
             var dy = (double)p2.Y - p1.Y;
             var cube = (double)(dx * dx * dx);
 
-            if (dy < 0)
+            if (dy > 0)
             {
                 for (int i = 1; i < num - 1; ++i)
                 {
