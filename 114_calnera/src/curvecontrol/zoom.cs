@@ -430,7 +430,7 @@ namespace calnera.curvecontrol
         /// </summary>
         public void ZoomOut()
         {
-            var viewPoint = m_view.Location;
+            var viewPoint = new PointF(0, 0);
             viewPoint.X += m_view.Width / 2;
             ZoomOut(viewPoint);
         }
