@@ -258,6 +258,9 @@ namespace calnera.shareui.controls
                 var toggleAllChannels = ShowAllChannelsItem && value != null && m_visibleChannels != null &&
                     ((m_visibleChannels.Count() > 1 && value.Count() <= 1) || (m_visibleChannels.Count() <= 1 && value.Count() > 1));
 
+                // The current selection is read while the indices still refer to the old list.
+                var previousSelection = m_visibleChannels == null && ShowOnlyVisibleChannels ? null : SelectedChannels.ToArray();
+
                 // Channels beyond the image's channel count are dropped.
                 m_visibleChannels = value == null ? null : (from c in value where c < m_image.Bounds.SizeC select c).ToArray();
 
@@ -270,7 +273,7 @@ namespace calnera.shareui.controls
                 if (SelectedChannels != null && m_visibleChannels != null)
                 {
                     // The selection is trimmed to channels that are still visible.
-                    SelectedChannels = m_visibleChannels.Intersect(this.SelectedChannels);
+                    SelectedChannels = m_visibleChannels.Intersect(previousSelection ?? this.SelectedChannels);
                 }
 
                 if (toggleAllChannels)
