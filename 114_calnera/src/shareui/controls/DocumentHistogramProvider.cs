@@ -37,6 +37,7 @@ namespace calnera.shareui.controls
         private Dictionary<string, HistogramData> m_highResHistograms = new Dictionary<string, HistogramData>();
         private object m_lockObject = new object();
         private EventHandlingTimer m_dataChangeEventCollector = new EventHandlingTimer(1000 * 30);
+        private List<System.Action> m_pendingDataChanges = new List<System.Action>();
         private bool m_isStopped;
 
         private DocumentHistogramProvider(Document document)
@@ -144,7 +145,7 @@ namespace calnera.shareui.controls
 
             // Changes are batched through the timer, which runs at most once per 30 seconds or
             // when an operation ends, so a burst of region edits causes one recomputation.
-            m_dataChangeEventCollector.Do(() =>
+            System.Action change = () =>
             {
                 HistogramData lowResHistogram = null;
                 HistogramData highResHistogram = null;
@@ -171,6 +172,27 @@ namespace calnera.shareui.controls
                 // any callback it triggers cannot deadlock on m_lockObject.
                 lowResHistogram?.Invalidate();
                 highResHistogram?.Invalidate();
+            };
+
+            lock (m_lockObject)
+            {
+                m_pendingDataChanges.Add(change);
+            }
+
+            m_dataChangeEventCollector.Do(() =>
+            {
+                List<System.Action> changes;
+
+                lock (m_lockObject)
+                {
+                    changes = new List<System.Action>(m_pendingDataChanges);
+                    m_pendingDataChanges.Clear();
+                }
+
+                foreach (var pendingChange in changes)
+                {
+                    pendingChange();
+                }
             });
         }
 
