@@ -133,7 +133,7 @@ namespace calnera.shareui.controls
 
                 GetRenderTransform(histogram, intensityRange, ref rect2, out start, out end, out scaleX, out scaleY);
 
-                if (!rect2.Contains(p))
+                if (end <= start || !rect2.Contains(p))
                 {
                     continue;
                 }
@@ -292,8 +292,8 @@ namespace calnera.shareui.controls
                 end = data.Length;
             }
 
-            // When end equals start, this divides by zero and scaleX becomes infinity or NaN.
-            scaleX = rect.Width / (end - start);
+            // When no bin lies between start and end, scaleX is zero so nothing is drawn.
+            scaleX = end > start ? rect.Width / (end - start) : 0;
             scaleY = rect.Height;
         }
     }
