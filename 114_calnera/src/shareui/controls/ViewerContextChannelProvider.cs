@@ -196,7 +196,7 @@ namespace calnera.shareui.controls
 
             set
             {
-                if (SelectedChannels.Except(VisibleChannels).Any())
+                if (value != null && value.Except(VisibleChannels).Any())
                     throw new ArgumentException("At least one channel about to select is not visible.", "value");
 
                 if (value == null || !value.Any())
@@ -229,7 +229,7 @@ namespace calnera.shareui.controls
                 if (value == null && m_visibleChannels == null)
                     return;
 
-                if (m_image == null)
+                if (m_image == null && (m_visibleChannels == null || m_visibleChannels.Length == 0))
                     return;
 
                 // The old selection has to be captured before m_visibleChannels is replaced,
@@ -248,9 +248,8 @@ namespace calnera.shareui.controls
                     || m_visibleChannels.Count() <= 1 && value.Count() > 1);
 
                 // Channels at or beyond the image's SizeC are dropped, so a stale visibility list
-                // never yields an index the image lacks. The null check happens first, so m_image
-                // is non-null here.
-                m_visibleChannels = value?.Where(c => c < m_image.Bounds.SizeC).ToArray();
+                // never yields an index the image lacks. Without an image no channel is kept.
+                m_visibleChannels = value?.Where(c => m_image != null && c < m_image.Bounds.SizeC).ToArray();
 
                 if (visiblityChanged)
                     ItemsChanged?.Invoke(this, EventArgs.Empty);
