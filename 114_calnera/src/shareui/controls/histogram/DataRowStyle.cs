@@ -43,9 +43,11 @@ public struct DataRowStyle
     int hashValue = unchecked((int)2166136261);
     if (BinColors != null)
     {
-      // Hashes the array reference, but Equals compares the contents. Two equal styles with
-      // distinct arrays can therefore hash differently.
-      hashValue = (hashValue * 16777619) ^ BinColors.GetHashCode();
+      // Hashes each bin colour by value, so styles with equal contents hash alike.
+      foreach (Color binColor in BinColors)
+      {
+        hashValue = (hashValue * 16777619) ^ binColor.ToArgb();
+      }
     }
     hashValue = (hashValue * 16777619) ^ Color.ToArgb();
     hashValue = (hashValue * 16777619) ^ FillCurve.GetHashCode();
