@@ -160,6 +160,7 @@ namespace calnera.shareui.controls.histogram
           for (int x = firstStep; x < lastStep; x++)
           {
             var index = (int)(((left + x * zoom) - histogramData.RangeMin) / binWidth + 0.5);
+            index = Math.Min(histogramData.BinCount - 1, index);
             ulong value = histogramData.Values[index];
             paintRow[x] = value;
             if (!forceFullScale)
