@@ -19,6 +19,8 @@ namespace calnera.shareui.controls
 
         private Control m_currentBox;
 
+        private bool m_updatingText;
+
         public string NumberFormat { get; set; } = string.Empty;
 
         public UnitTextBox()
@@ -82,7 +84,7 @@ namespace calnera.shareui.controls
         /// </summary>
         protected void OnTextChanged(object sender, EventArgs e)
         {
-            if (m_unitValue != null)
+            if (m_unitValue != null && !m_updatingText)
             {
                 m_unitValue.StringValue = m_currentBox.Text;
             }
@@ -90,15 +92,23 @@ namespace calnera.shareui.controls
 
         private void UpdateText()
         {
-            if (m_unitValue != null)
+            m_updatingText = true;
+            try
             {
-                // An empty NumberFormat is passed through as it is, and GetFormatedStringValue
-                // decides what it means.
-                m_currentBox.Text = m_unitValue.GetFormatedStringValue(NumberFormat);
+                if (m_unitValue != null)
+                {
+                    // An empty NumberFormat is passed through as it is, and GetFormatedStringValue
+                    // decides what it means.
+                    m_currentBox.Text = m_unitValue.GetFormatedStringValue(NumberFormat);
+                }
+                else
+                {
+                    m_currentBox.Text = string.Empty;
+                }
             }
-            else
+            finally
             {
-                m_currentBox.Text = string.Empty;
+                m_updatingText = false;
             }
         }
 
