@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -106,6 +107,12 @@ namespace Vision.Wpf.Controls
             {
                 UpdateButtonVisibility();
             }
+        }
+
+        protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
+        {
+            base.OnItemsChanged(e);
+            UpdateButtonVisibility();
         }
 
         private void UpdateButtonVisibility()
