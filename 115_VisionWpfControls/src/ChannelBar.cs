@@ -677,7 +677,7 @@ namespace Vision.Wpf.Controls {
                         new ChannelBarThumbTooltip(thumb);
                     }
 
-                    ((ChannelBarThumbTooltip)thumb.ToolTip).Content = value.ToString(ToolTipStringFormat);
+                    ((ChannelBarThumbTooltip)thumb.ToolTip).Content = FormatValue(value);
                 }
                 catch
                 {
@@ -685,6 +685,13 @@ namespace Vision.Wpf.Controls {
                     thumb.ToolTip = value.ToString();
                 }
             }
+        }
+
+        internal string FormatValue(double value)
+        {
+            return (ToolTipStringFormat != null && ToolTipStringFormat.Contains("{"))
+                ? string.Format(ToolTipStringFormat, value)
+                : value.ToString(ToolTipStringFormat);
         }
 
         #endregion
@@ -711,14 +718,14 @@ namespace Vision.Wpf.Controls {
         {
             if (m_mouseManipulatingMin)
             {
-                var newValue = DragThumb(m_minThumb, 0, m_containerCanvas.ActualHeight, position);
+                var newValue = DragThumb(m_minThumb, 0, Canvas.GetTop(m_maxThumb), position);
                 //Validates that the minimum thumb is not below the control Minimum
                 if(newValue < Minimum) { RangeStart = Minimum; } 
                 else {  RangeStart = newValue; }
             }
             else if (m_mouseManipulatingMax)
             {
-                var newValue = DragThumb(m_maxThumb, 0, m_containerCanvas.ActualHeight, position);
+                var newValue = DragThumb(m_maxThumb, Canvas.GetTop(m_minThumb), m_containerCanvas.ActualHeight, position);
                 //Validates that the maximum thumb is not above the control Maximum
                 if (newValue > Maximum) { RangeEnd = Maximum; }
                 else { RangeEnd = newValue; }

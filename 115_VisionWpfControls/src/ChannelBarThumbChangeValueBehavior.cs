@@ -180,9 +180,9 @@ namespace Vision.Wpf.Controls
                     // Without a typed digit, the box shows the current range start or end in the
                     // bar's tooltip format. With no ChannelBar it is left empty.
                     if (m_thumbPosition == ChannelBarThumb.Min)
-                        text_box.Text = initValue is not null ? KeyToDigitString(initValue.Value) :  m_channelBar?.RangeStart.ToString(m_channelBar.ToolTipStringFormat);
+                        text_box.Text = initValue is not null ? KeyToDigitString(initValue.Value) :  m_channelBar?.FormatValue(m_channelBar.RangeStart);
                     else
-                        text_box.Text = initValue is not null ? KeyToDigitString(initValue.Value) :  m_channelBar?.RangeEnd.ToString(m_channelBar.ToolTipStringFormat);
+                        text_box.Text = initValue is not null ? KeyToDigitString(initValue.Value) :  m_channelBar?.FormatValue(m_channelBar.RangeEnd);
                     
                     // A typed digit keeps the caret after it so typing continues; otherwise the
                     // whole value is selected for replacement.
