@@ -163,9 +163,14 @@ namespace Vision.Wpf.Controls
             if (HasErrors)
             {
                 // remove all errors
+                List<string> clearedProperties = m_validationErrors.Keys.ToList();
                 m_validationErrors.Clear();
                 OnHasErrorsChanged();
                 OnPropertyChanged(nameof(FirstError));
+                foreach (string clearedProperty in clearedProperties)
+                {
+                    OnErrorsChanged(clearedProperty);
+                }
             }
         }
 
