@@ -443,6 +443,8 @@ namespace Vision.Wpf.Controls
                 foreach (var item in SelectedChannels)
                     listBox.SelectedItems.Add(item);
                 suppressUpdate = false;
+
+                UpdateSelectionConstraints();
             }
         }
     }
