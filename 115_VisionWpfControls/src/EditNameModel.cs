@@ -134,8 +134,8 @@ public class EditNameModel : DataErrorInfoModel
             // comparer, so case handling follows what the caller passes in.
             return (value) =>
             {
-                // With trimValue set, a null value throws here, since Trim is called on it.
-                value = trimValue ? value.Trim() : value;
+                // With trimValue set, a null value stays null and is reported as empty below.
+                value = trimValue ? value?.Trim() : value;
 
                 if (string.IsNullOrWhiteSpace(value))
                 {
