@@ -23,7 +23,7 @@ namespace Vision.Wpf.Controls
             AssociatedObject.KeyDown += HandleKeyDown;
             AssociatedObject.SelectionChanged += HandleSelectionChanged;
             AssociatedObject.LostKeyboardFocus += HandleLostKeyboardFocus;
-            // The Loaded handler is not removed in OnDetaching.
+            // The Loaded handler is removed in OnDetaching.
             AssociatedObject.Loaded += HandleComboBoxLoaded;
         }
 
@@ -32,6 +32,7 @@ namespace Vision.Wpf.Controls
             AssociatedObject.KeyDown -= HandleKeyDown;
             AssociatedObject.SelectionChanged -= HandleSelectionChanged;
             AssociatedObject.LostKeyboardFocus -= HandleLostKeyboardFocus;
+            AssociatedObject.Loaded -= HandleComboBoxLoaded;
             if (m_editableTextBox is not null)
                 m_editableTextBox.TextChanged -= HandleTextBoxTextChanged;
         }
