@@ -36,6 +36,8 @@ public class EnumBooleanConverter : MarkupExtension, IValueConverter
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
     {
+        if (value is not true)
+            return Binding.DoNothing;
         if (parameter?.ToString() is not {} parameterString)
             return DependencyProperty.UnsetValue;
         else

@@ -43,7 +43,12 @@ public class InverseEnumBooleanConverter : MarkupExtension, IValueConverter
 			return DependencyProperty.UnsetValue;
 		}
 
-		// ConvertBack returns the parameter's member whatever the incoming bool is.
+		// Only false means the parameter's member; true leaves the source unchanged.
+		if (value is not false)
+		{
+			return Binding.DoNothing;
+		}
+
 		return Enum.Parse(targetType, text);
 	}
 
