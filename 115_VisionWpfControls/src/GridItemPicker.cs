@@ -170,6 +170,11 @@ namespace Vision.Wpf.Controls
         {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(GridItemPicker), new FrameworkPropertyMetadata(typeof(GridItemPicker)));
         }
+
+        public GridItemPicker()
+        {
+            CanSelectMultipleItems = CanMultiselect;
+        }
         #endregion
 
         #region Events
@@ -522,6 +527,8 @@ namespace Vision.Wpf.Controls
             // Once the items change, the bound selection is reapplied, because it could not be
             // applied while Items was empty.
             OnBindableSelectedItemsChanged(); // will call  UpdateBindableSelectedItems();
+            emptyColumns = null;
+            emptyRows = null;
             ApplyFilter();
         }
 
@@ -586,6 +593,13 @@ namespace Vision.Wpf.Controls
 
                 var clampedPosition = ClampToGrid(e.GetPosition(this), true);
                 var endItem = TryFindItemAtPoint(clampedPosition);
+                if (endItem == null)
+                {
+                    EndSelection();
+                    startItem = null;
+                    e.Handled = true;
+                    return;
+                }
 
                 NotifyGridItemMouseUp(endItem!, MouseButton.Left, endItem?.Focusable ?? false);
                 e.Handled = true;
@@ -707,6 +721,12 @@ namespace Vision.Wpf.Controls
         /// </summary>
         private void EndSelection()
         {
+            foreach (var p in previewSelectedItems)
+            {
+                p.IsPreviewSelected = false;
+            }
+            previewSelectedItems.Clear();
+
             if (adorner != null)
             {
                 AdornerLayer.GetAdornerLayer(this).Remove(adorner);
