@@ -59,7 +59,7 @@ namespace Vision.Wpf.Controls
             // ContainerFromIndex returns null for an index with no generated container;
             // GetPeerForElement then yields null rather than throwing.
             var container = GetPeerForElement(picker.ItemContainerGenerator.ContainerFromIndex(index) as GridItemPickerItem);
-            return ProviderFromPeer(container);
+            return container != null ? ProviderFromPeer(container) : null;
         }
 
         public IRawElementProviderSimple[] GetSelection()
