@@ -55,8 +55,9 @@ namespace Vision.Wpf.Controls
 
         public override object GetPattern(PatternInterface patternInterface)
         {
-            // Table item is not returned here, so it is resolved through the base implementation.
-            if (patternInterface == PatternInterface.SelectionItem || patternInterface == PatternInterface.GridItem)
+            // Selection item, grid item and table item are all served by this peer.
+            if (patternInterface == PatternInterface.SelectionItem || patternInterface == PatternInterface.GridItem
+                || patternInterface == PatternInterface.TableItem)
             {
                 return this;
             }
