@@ -99,7 +99,7 @@ public class HintButton : ContentControl
                 {
                     // If the pointer is on the toggle, its own click will uncheck it; clearing it
                     // here too would make that click reopen the popup.
-                    if (toggler != Mouse.DirectlyOver)
+                    if (!toggler.IsMouseOver)
                     {
                         toggler.IsChecked = false;
                     }
