@@ -579,7 +579,7 @@ namespace Vision.Wpf.Controls
 
             // Clicking "all" when everything is selected falls back to just the first item instead
             // of an empty selection.
-            if (Items.Count == SelectedItems.Count)
+            if (Items.Count > 0 && Items.Count == SelectedItems.Count)
             {
                 BeginUpdateSelectedItems();
                 SelectedItems.Clear();
