@@ -7,14 +7,17 @@ namespace Vision.Wpf.Controls.Parts
 	public partial class SaveFilePart : UserControl
 	{
 		/// <summary>
-		/// The default instance in this metadata is one object shared by every SaveFilePart that
-		/// never sets the property.
+		/// Every SaveFilePart that never sets the property gets its own instance from the
+		/// constructor.
 		/// </summary>
-		public static readonly DependencyProperty SaveFileInfoProperty = DependencyProperty.Register("SaveFileInfo", typeof(SaveFileInfo), typeof(SaveFilePart), new FrameworkPropertyMetadata(new SaveFileInfo(), OnSaveFileInfoChanged));
+		public static readonly DependencyProperty SaveFileInfoProperty = DependencyProperty.Register("SaveFileInfo", typeof(SaveFileInfo), typeof(SaveFilePart), new FrameworkPropertyMetadata(null, OnSaveFileInfoChanged));
 
 		public SaveFilePart()
 		{
 			InitializeComponent();
+			SetCurrentValue(SaveFileInfoProperty, new SaveFileInfo());
+			// Without a set model the grid keeps the inherited DataContext, as callers rely on.
+			m_grid.ClearValue(DataContextProperty);
 		}
 
 		public SaveFileInfo SaveFileInfo
