@@ -374,7 +374,7 @@ namespace Vision.Wpf.Controls
                 var lowIndex = listBox.SelectedItems.Cast<Channel>().OrderBy(c => c.Id).ToList();
 
                 // Don't update if user selection was not changed
-                if (SelectedChannels.All(lowIndex.Contains) && SelectedChannels.Count == lowIndex.Count)
+                if (SelectedChannels != null && SelectedChannels.All(lowIndex.Contains) && SelectedChannels.Count == lowIndex.Count)
                 {
                     return;
                 }

@@ -204,14 +204,14 @@ public class QuickChannelPicker : Control
 
         channelPicker.CoerceValue(ChannelCountProperty);
 
+        channelPicker.AreAllChannelsSelected = channelPicker.SelectedChannels?.Count == channelPicker.Channels?.Count;
+
         // Skip re-syncing when the new value is the list just taken from the list box; this keeps
         // a feedback loop from rewriting the selection mid-click.
         if (e.OldValue == e.NewValue || e.NewValue == channelPicker.cachedSelectedChannels)
         {
             return;
         }
-
-        channelPicker.AreAllChannelsSelected = channelPicker.SelectedChannels?.Count == channelPicker.Channels?.Count;
 
         channelPicker.UpdateSelection();
     }
@@ -258,7 +258,7 @@ public class QuickChannelPicker : Control
 
             // Only act when the list box selection differs from SelectedChannels by count or by a
             // member, which filters out no-op events.
-            if (result.Count != SelectedChannels.Count || result.Except(SelectedChannels).Any())
+            if (SelectedChannels == null || result.Count != SelectedChannels.Count || result.Except(SelectedChannels).Any())
             {
                 if (ValidationFunc != null)
                 {
