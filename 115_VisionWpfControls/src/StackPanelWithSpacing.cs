@@ -46,7 +46,9 @@ namespace Vision.Wpf.Controls {
 						height += childSize.Height;
 						myWidth = Math.Max (myWidth, childSize.Width);
 					}
-					childCount++;
+					if (child.Visibility != Visibility.Collapsed) {
+						childCount++;
+					}
 				}
 			}
 
@@ -74,7 +76,7 @@ namespace Vision.Wpf.Controls {
 			double offset = 0;
 
 			foreach (UIElement child in InternalChildren) {
-				if (child is not null) {
+				if (child is not null && child.Visibility != Visibility.Collapsed) {
 					var childSize = child.DesiredSize;
 
 					Rect rect;
