@@ -396,7 +396,6 @@ namespace Vision.Wpf.Controls
             // This runs after the window has already closed, whether through its close button or
             // through the system menu.
             UndockedWindowGroups.Remove(GroupKey);
-            undockedWindow.Close();
 
             if (CloseCommand == null)
             {
