@@ -43,7 +43,8 @@ namespace Zenlelio.PA.App.UI.Controls.Behaviors
 
         private static void UpdateState(bool visible, VisibilityToggleBehavior behavior)
         {
-            behavior.AssociatedObject.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
+            if (behavior.AssociatedObject != null)
+                behavior.AssociatedObject.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
         }
 
         protected override void OnAttached()
