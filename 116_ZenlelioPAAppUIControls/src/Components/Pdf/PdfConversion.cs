@@ -54,8 +54,8 @@ namespace Zenlelio.PA.App.UI.Controls.Components.Pdf
 
                 GeneratedFiles = new List<string>();
 
-                var document = PdfDocument.Load(_path);
-
+                using (var document = PdfDocument.Load(_path))
+                {
                 for (var i = 0; i < document.PageCount; i++)
                 {
                     var width = document.PageSizes[i].Width;
@@ -86,6 +86,7 @@ namespace Zenlelio.PA.App.UI.Controls.Components.Pdf
                     }
 
                     GeneratedFiles.Add(tempFile);
+                }
                 }
 
                 // Set only after every page succeeds. On failure it stays null, while
