@@ -44,14 +44,13 @@ namespace Zenlelio.PA.App.UI.Controls
         }
 
         /// <summary>
-        /// Command is used without a null check, so a PART_Frame release with no Command set
-        /// throws.
+        /// A PART_Frame release with no Command set does nothing.
         /// </summary>
         private void UiElementOnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             var commandParameter = CommandParameter;
 
-            if (!Command.CanExecute(commandParameter))
+            if (Command == null || !Command.CanExecute(commandParameter))
                 return;
 
             Command.Execute(commandParameter);
