@@ -291,8 +291,8 @@ namespace Zenlelio.PA.App.UI.Controls
         private CancellationTokenSource _updateCts;
 
         /// <summary>
-        /// async void because it runs from a property-changed callback; exceptions other than those
-        /// in the finally are not caught here.
+        /// async void because it runs from a property-changed callback; exceptions from loading are
+        /// caught here and leave the view empty.
         /// </summary>
         private async void UpdateImage()
         {
@@ -302,19 +302,22 @@ namespace Zenlelio.PA.App.UI.Controls
 
             if (SourcePath == null) return;
 
+            CancellationTokenSource cts = null;
             try
             {
                 IsGeneratingPdf = true;
 
                 // Cancelling the previous source only signals its token; the conversion itself is
-                // not passed a token, so an older run can still finish and overwrite a newer one.
+                // not passed a token, so an older run still finishes and its result is discarded.
                 _updateCts?.Cancel();
-                _updateCts = new CancellationTokenSource();
+                cts = new CancellationTokenSource();
+                _updateCts = cts;
 
                 // The path is copied on the UI thread because dependency properties cannot be read
                 // from the Task.Run worker.
                 string path = SourcePath;
                 var latestConversion = await Task.Run(() => PdfConverter.ToPng(path));
+                if (cts.IsCancellationRequested) return;
                 _latestConversion = latestConversion;
 
                 // Runs after the await on the UI thread, so touching the panel's children here is
@@ -327,7 +330,17 @@ namespace Zenlelio.PA.App.UI.Controls
                 }
 
                 (_stackPanel.Parent as UIElement)?.Focus();
-                _updateCts?.Dispose();
+                _updateCts = null;
+                cts.Dispose();
+            }
+            catch (Exception)
+            {
+                // A failed load leaves the view empty unless a newer source has taken over.
+                if (cts != null && !cts.IsCancellationRequested)
+                {
+                    _latestConversion = null;
+                    _stackPanel.Children.Clear();
+                }
             }
             finally
             {
