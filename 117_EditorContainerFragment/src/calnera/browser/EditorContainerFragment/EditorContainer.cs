@@ -358,7 +358,7 @@ namespace calnera.browser.EditorContainerFragment
 
             if (editor.GetTextRange(wordStartPos - 1, 1) == ".")
             {
-                var wordStartPos2 = editor.WordStartPosition(wordStartPos - 2, false);
+                var wordStartPos2 = editor.WordStartPosition(wordStartPos - 1, false);
                 // For "obj.pa", parentText is "obj" and only words from the callback are offered,
                 // not words from the file.
                 parentText = editor.GetTextRange(wordStartPos2, wordStartPos - 1 - wordStartPos2);
