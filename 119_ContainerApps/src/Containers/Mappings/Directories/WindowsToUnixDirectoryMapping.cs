@@ -131,7 +131,9 @@ namespace ContainerApps.Containers.Mappings.Directories
                 throw new ArgumentException($"The path {pathToMap} is not mapped inside the container.");
             }
 
-            var mappedDirectoryUri = new Uri(mappedDirectory.FullName);
+            var mappedDirectoryUri = new Uri(
+                mappedDirectory.FullName.TrimEnd(Path.DirectorySeparatorChar)
+                + Path.DirectorySeparatorChar);
 
             // For mapped directory C:\data\ and path C:\data\a b.txt the relative Uri is
             // "a%20b.txt". It is unescaped before being appended.
@@ -145,9 +147,10 @@ namespace ContainerApps.Containers.Mappings.Directories
             }
             else
             {
-                // Plain concatenation assumes the mapped value ends with a slash and the mapped
-                // directory Uri ends with a separator.
-                return this.directoryMappings[mappedDirectory]
+                // The mapped value is joined to the relative path with exactly one slash; the
+                // mapped directory Uri ends with a separator.
+                return this.directoryMappings[mappedDirectory].TrimEnd(Path.AltDirectorySeparatorChar)
+                    + Path.AltDirectorySeparatorChar
                     + Uri.UnescapeDataString(relativeUri.ToString());
             }
         }
