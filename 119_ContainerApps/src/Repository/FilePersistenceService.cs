@@ -91,9 +91,9 @@ public sealed class FilePersistenceService<T> : IPersistenceService<T> where T :
             // in the map.
             if (currentModel != null)
             {
-                // Add throws if two files hold the same Id, which aborts enumeration at the second
-                // one.
-                loadedModelPaths.Add(currentModel.Id, currentFile.FullName);
+                // When two files hold the same Id, the first file enumerated stays recorded in the
+                // map.
+                _ = loadedModelPaths.TryAdd(currentModel.Id, currentFile.FullName);
                 yield return currentModel;
             }
         }
