@@ -95,5 +95,18 @@ namespace AnalysisUI.Tests
             Assert.Equal(200.0, colocalized.avgX, 3);
             Assert.Equal(180.0, colocalized.avgY, 3);
         }
+
+        [Fact]
+        public void PearsonUsesTheThresholdedIntensities()
+        {
+            // With the channel 1 threshold at 150 the dim half of channel 1 counts as 0, so the
+            // thresholded channel 1 (0 / 200) rises exactly with channel 2 (20 / 180).
+            var ch1 = Channel((x, y) => x < Width / 2 ? 100 : 200);
+            var ch2 = Channel((x, y) => x < Width / 2 ? 20 : 180);
+
+            Calculate(ch1, ch2, 150, 0, out var total, out _);
+
+            Assert.InRange(total.pearson, 0.99f, 1.0f);
+        }
     }
 }

@@ -216,11 +216,13 @@ namespace Colocalization.data
             {
                 for (int y = 0; y < 256; y++)
                 {
-                    // Pass (iii) weights by voxel count and uses the raw, unthresholded bin
-                    // coordinates.
+                    // Pass (iii) weights by voxel count and uses the thresholded intensities, as
+                    // the averages do.
+                    var thX = x > thresholdX ? x : 0;
+                    var thY = y > thresholdY ? y : 0;
                     long f = data[ x, y ];
-                    double deltaX = (x - total.avgX);
-                    double deltaY = (y - total.avgY);
+                    double deltaX = (thX - total.avgX);
+                    double deltaY = (thY - total.avgY);
 
                     // summarize up statistical components over whole image
                     total.pearson_sumXX += (long)( deltaX * deltaX * f );
@@ -232,9 +234,9 @@ namespace Colocalization.data
                     if (selection.Contains( x, y ))
                     {
                         // use updated average intensities 
-                        deltaX = (x - colocalized.avgX);
+                        deltaX = (thX - colocalized.avgX);
                         // The selected subset uses its own averages, not those of the whole image.
-                        deltaY = (y - colocalized.avgY);
+                        deltaY = (thY - colocalized.avgY);
 
                         colocalized.pearson_sumXX += (long)( deltaX * deltaX * f );
                         colocalized.pearson_sumXY += (long)( deltaX * deltaY * f );
