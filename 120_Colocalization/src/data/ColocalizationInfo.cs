@@ -62,6 +62,7 @@ internal class ColocalizationInfo : PropertyChangedModel
 
                 if (!m_selectionUpdating)
                 {
+                    RaiseDataAvailable();
                     SelectionChanged?.Invoke(this, EventArgs.Empty);
                 }
             }
