@@ -20,8 +20,8 @@ namespace Colocalization.data
 
             var sizeC = image != null ? image.Bounds.SizeC : 0;
             // Default channels: with 0 channels X=0 and Y=1, with 1 channel X=0 and Y=1, with 3
-            // channels X=2 and Y=2.
-            ChannelX = Math.Max( 0, sizeC - 1 );
+            // channels X=1 and Y=2.
+            ChannelX = Math.Max( 0, sizeC - 2 );
             ChannelY = Math.Max( 1, sizeC - 1 );
 
             // Called with the image even when it is null.
