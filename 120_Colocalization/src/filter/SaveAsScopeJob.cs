@@ -127,7 +127,7 @@ namespace Colocalization.filter
 
             var info = new ScopeDescription();
             info.Id = name;
-            info.Bounds = new Rectangle(0, 0, m_sourceRegion.Bounds.Width, m_sourceRegion.Bounds.Height);
+            info.Bounds = RemoveOffset ? new Rectangle(0, 0, m_sourceRegion.Bounds.Width, m_sourceRegion.Bounds.Height) : new Rectangle(0, 0, m_sourceRegion.Bounds.Right, m_sourceRegion.Bounds.Bottom);
             // Without RemoveOffset the target keeps the source indices, so it needs room for the
             // leading frames and planes, e.g. T1 3 and SizeT 5 give 8 frames.
             info.Frames = RemoveOffset ? m_sourceRegion.SizeT : m_sourceRegion.SizeT + m_sourceRegion.T1;
