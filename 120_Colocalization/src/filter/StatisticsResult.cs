@@ -73,9 +73,9 @@ internal class StatisticsResultDataPage : IDataPage
     public string GetStringValue(int column, int row)
     {
         var info = m_results[row];
-        // Only columns 0 and 1 use the integer path, so counts in columns 2 to 5 go through
-        // GetFloatValue, which returns null for them.
-        if (column == 0 || column == 1)
+        // Columns 0 to 5 hold integer counts and use the integer path; the rest go through
+        // GetFloatValue.
+        if (column >= 0 && column <= 5)
             return GetIntValue(column, row).ToString();
         else
             return GetFloatValue(column, row).ToString()!;
