@@ -27,6 +27,7 @@ namespace Colocalization.palette
 		private ColocalizationInfo m_info;
 		private Color m_overlayColor;
 		private bool m_visible;
+		private Bitmap? m_overlayBitmap;
 
 		public ColocOverlay(ColocalizationInfo info)
 		{
@@ -140,15 +141,19 @@ namespace Colocalization.palette
 				return;
 			}
 
+			Bitmap? previousBitmap = m_overlayBitmap;
 			if (m_visible)
 			{
 				Bitmap? bitmap = CalcOverlay();
+				m_overlayBitmap = bitmap;
 				m_overlayFigure.OverlayImage = bitmap;
 			}
 			else
 			{
+				m_overlayBitmap = null;
 				m_overlayFigure.OverlayImage = null;
 			}
+			previousBitmap?.Dispose();
 			m_overlayFigure.update();
 		}
 
