@@ -368,7 +368,7 @@ internal class RectangleEditTool : EditToolBase
             m_isEditing = true;
             // Remembered as the fixed corner of a new rectangle when the press is not on an
             // anchor.
-            m_mouseDownPos = GetScattergramPos(e);
+            m_mouseDownPos = GetScattergramPos(ClipToScattergram(e));
             // -1 means draw a new rectangle from the press point; otherwise drag that corner.
             m_anchorPointIndex = FindAnchorPoint(e);
             
