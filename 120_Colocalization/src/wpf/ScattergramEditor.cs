@@ -72,6 +72,7 @@ internal class ScattergramEditor : FrameworkElement
     {
         // A tool is made in the constructor because the default EditMode raises no change
         // callback; the mouse handlers assume m_editTool is set.
+        SetCurrentValue(SelectionProperty, new ColocSelection());
         UpdateEditTool(EditMode);
     }
     
@@ -116,9 +117,10 @@ internal class ScattergramEditor : FrameworkElement
     {
         // IsEditing shows whether the selection is a mid-drag preview or a committed value.
         IsEditing = preview;
-        // The same instance is set back, which WPF treats as no change, so raising no notification
-        // or repaint.
+        // The same instance may be set back, which WPF treats as no change, so the control is
+        // repainted explicitly.
         Selection = selection;
+        InvalidateVisual();
     }
     
     #region Mouse/Key Processing
