@@ -20,7 +20,7 @@ public static class MenuCategory
     {
         if (e.NewValue is null)
         {
-            d.ClearValue(IsCategoryProperty);
+            d.ClearValue(IsCategoryPropertyKey);
         }
         else
         {
