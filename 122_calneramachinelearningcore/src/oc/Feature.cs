@@ -19,11 +19,13 @@ namespace calnera.machinelearning.core.oc
         }
 
         /// <summary>
-        /// Uses the reference hash, so equal features can hash differently and hash-based lookups
-        /// will not match them by value.
+        /// Combines the value index with the descriptor hash, so equal features hash alike.
         /// </summary>
         public override int GetHashCode() {
-            return base.GetHashCode();
+            unchecked
+            {
+                return (ValueIndex * 397) ^ (FeatureDescriptor?.GetHashCode() ?? 0);
+            }
         }
 
         public override string ToString() {
