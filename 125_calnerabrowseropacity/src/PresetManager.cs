@@ -99,10 +99,17 @@ namespace calnera.browser.opacity
             selectedItem.Preset.Name = tbName.Text;
             m_presetProvider.AddCustomPreset(selectedItem.Preset);
 
-            // The old index is reapplied after the rebuild.
-            int oldidx = lbPresets.SelectedIndex;
+            // The same preset is reselected by Id after the rebuild, wherever it now sorts.
             PopulatePresetList();
-            lbPresets.SelectedIndex = oldidx;
+            for (int i = 0; i < lbPresets.Items.Count; i++)
+            {
+                ListBoxPresetItem item = lbPresets.Items[i] as ListBoxPresetItem;
+                if (item != null && Equals(item.Preset.Id, selectedItem.Preset.Id))
+                {
+                    lbPresets.SelectedIndex = i;
+                    break;
+                }
+            }
         }
 
         /// <summary>

@@ -85,5 +85,29 @@ namespace Image.Tests
                 Assert.Equal("Skeleton", list.SelectedItem.ToString());
             }
         }
+
+        [Fact]
+        public void ManagePresets_KeepsTheRenamedPresetSelected_WhenItsNameSortsElsewhere()
+        {
+            var presets = new Presets();
+            AtfPreset bones = Preset("Bones");
+            presets.Custom.Add(bones);
+            presets.Custom.Add(Preset("Vessels"));
+            using (var manager = new PresetManager(presets))
+            {
+                manager.Show();
+                ListBox list = Find<ListBox>(manager, "lbPresets");
+                TextBox name = Find<TextBox>(manager, "tbName");
+                Button save = Find<Button>(manager, "bSave");
+
+                list.SelectedIndex = 0;
+                name.Text = "Wrist";
+                save.PerformClick();
+
+                Assert.Equal(new[] { "Vessels", "Wrist" }, list.Items.Cast<object>().Select(i => i.ToString()));
+                Assert.Equal("Wrist", list.SelectedItem.ToString());
+                Assert.Equal("Wrist", name.Text);
+            }
+        }
     }
 }
