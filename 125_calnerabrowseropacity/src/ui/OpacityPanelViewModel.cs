@@ -457,7 +457,7 @@ namespace calnera.browser.opacity.ui
                 // Only channels visible in the stack view and within the image bounds are listed.
                 // With no viewer context the list is empty.
                 newChannels =
-                    (m_viewerContext?.getStackViewModel().getVisibleChannels() ?? Array.Empty<uint>())
+                    (m_viewerContext?.getStackViewModel()?.getVisibleChannels() ?? Array.Empty<uint>())
                     .Where(ch => ch >= 0 && ch <= maxChannel)
                     .Select(ch => new Vision.Wpf.Controls.Channel((int)ch))
                     .ToList();
@@ -547,12 +547,20 @@ namespace calnera.browser.opacity.ui
             if (m_image != null && m_selectedChannels.Count > 0)
             {
                 int channel = m_selectedChannels[0].Id;
-                // Unlike UpdateCurveRange, this call has no try block, so a throw from
-                // GetChannelSettings propagates to the caller.
-                ChannelSettings settings = m_image.GetChannelSettings(channel);
-                Brush fill = settings.Gradient.CreateBrush(false, 32);
-                fill.Opacity = 0.5;
-                CurveFill = fill;
+                // Like UpdateCurveRange, a throw from GetChannelSettings is logged here and the
+                // fill is cleared.
+                try
+                {
+                    ChannelSettings settings = m_image.GetChannelSettings(channel);
+                    Brush fill = settings.Gradient.CreateBrush(false, 32);
+                    fill.Opacity = 0.5;
+                    CurveFill = fill;
+                }
+                catch (Exception ex)
+                {
+                    Log4NetCompatibility.Error(LogManager.GetLogger(typeof(OpacityPanelViewModel)), "GetChannelSettings failed", ex);
+                    CurveFill = null;
+                }
             }
             else
             {
@@ -612,14 +620,20 @@ namespace calnera.browser.opacity.ui
                 return;
 
             ++m_suspendUpdate;
-            foreach (int channel in SelectedChannels.Select(ch => ch.Id))
+            try
             {
-                OpacityCurve curve = m_opacityProvider.GetOpacityCurve(channel);
-                // Each channel keeps its own samples; only the mapping mode is overwritten.
-                curve.CtfMapping = (CtfMapping)m_mappingIndex;
-                m_opacityProvider.SetOpacityCurve(channel, curve);
+                foreach (int channel in SelectedChannels.Select(ch => ch.Id))
+                {
+                    OpacityCurve curve = m_opacityProvider.GetOpacityCurve(channel);
+                    // Each channel keeps its own samples; only the mapping mode is overwritten.
+                    curve.CtfMapping = (CtfMapping)m_mappingIndex;
+                    m_opacityProvider.SetOpacityCurve(channel, curve);
+                }
             }
-            --m_suspendUpdate;
+            finally
+            {
+                --m_suspendUpdate;
+            }
         }
 
         private void ApplyInvertMapping()
@@ -628,13 +642,19 @@ namespace calnera.browser.opacity.ui
                 return;
 
             ++m_suspendUpdate;
-            foreach (int channel in SelectedChannels.Select(ch => ch.Id))
+            try
             {
-                OpacityCurve curve = m_opacityProvider.GetOpacityCurve(channel);
-                curve.InvertCtf = m_invertMapping;
-                m_opacityProvider.SetOpacityCurve(channel, curve);
+                foreach (int channel in SelectedChannels.Select(ch => ch.Id))
+                {
+                    OpacityCurve curve = m_opacityProvider.GetOpacityCurve(channel);
+                    curve.InvertCtf = m_invertMapping;
+                    m_opacityProvider.SetOpacityCurve(channel, curve);
+                }
             }
-            --m_suspendUpdate;
+            finally
+            {
+                --m_suspendUpdate;
+            }
         }
 
         private void ApplyCurvePoints()
@@ -643,14 +663,20 @@ namespace calnera.browser.opacity.ui
                 return;
 
             ++m_suspendUpdate;
-            if (m_curvePoints != null && m_curvePoints.Length != 0)
+            try
             {
-                // Keeps the max slider on the edited curve's peak. Under the suspend counter this
-                // does not trigger rescaling.
-                MaxValue = m_curvePoints.Max(p => p.Y);
-                ApplyCurvePointsCore();
+                if (m_curvePoints != null && m_curvePoints.Length != 0)
+                {
+                    // Keeps the max slider on the edited curve's peak. Under the suspend counter this
+                    // does not trigger rescaling.
+                    MaxValue = m_curvePoints.Max(p => p.Y);
+                    ApplyCurvePointsCore();
+                }
             }
-            --m_suspendUpdate;
+            finally
+            {
+                --m_suspendUpdate;
+            }
         }
 
         private void ApplyMaxValue()
@@ -659,36 +685,42 @@ namespace calnera.browser.opacity.ui
                 return;
 
             ++m_suspendUpdate;
-            if (m_curvePoints != null && m_curvePoints.Length != 0)
+            try
             {
-                double curveMaxValue = m_curvePoints.Max(p => p.Y);
-                double newMaxValue = m_maxValue;
-                Point[] newCurvePoints = new Point[m_curvePoints.Length];
-                // A flat zero curve cannot be scaled, so every point is set to the new maximum
-                // instead.
-                if (curveMaxValue == 0)
+                if (m_curvePoints != null && m_curvePoints.Length != 0)
                 {
-                    for (int i = 0; i < m_curvePoints.Length; i++)
+                    double curveMaxValue = m_curvePoints.Max(p => p.Y);
+                    double newMaxValue = m_maxValue;
+                    Point[] newCurvePoints = new Point[m_curvePoints.Length];
+                    // A flat zero curve cannot be scaled, so every point is set to the new maximum
+                    // instead.
+                    if (curveMaxValue == 0)
                     {
-                        newCurvePoints[i] = new Point(m_curvePoints[i].X, newMaxValue);
+                        for (int i = 0; i < m_curvePoints.Length; i++)
+                        {
+                            newCurvePoints[i] = new Point(m_curvePoints[i].X, newMaxValue);
+                        }
                     }
-                }
-                else
-                {
-                    // Example: with a peak of 0.5 and a new max of 0.8, the scale is 1.6, so a
-                    // point at 0.25 becomes 0.4.
-                    double scale = newMaxValue / curveMaxValue;
-                    for (int i = 0; i < m_curvePoints.Length; i++)
+                    else
                     {
-                        newCurvePoints[i] = new Point(m_curvePoints[i].X, m_curvePoints[i].Y * scale);
+                        // Example: with a peak of 0.5 and a new max of 0.8, the scale is 1.6, so a
+                        // point at 0.25 becomes 0.4.
+                        double scale = newMaxValue / curveMaxValue;
+                        for (int i = 0; i < m_curvePoints.Length; i++)
+                        {
+                            newCurvePoints[i] = new Point(m_curvePoints[i].X, m_curvePoints[i].Y * scale);
+                        }
                     }
+                    // Suspended here, so the setter does not re-enter ApplyCurvePoints. The write
+                    // happens once below.
+                    CurvePoints = newCurvePoints;
+                    ApplyCurvePointsCore();
                 }
-                // Suspended here, so the setter does not re-enter ApplyCurvePoints. The write
-                // happens once below.
-                CurvePoints = newCurvePoints;
-                ApplyCurvePointsCore();
             }
-            --m_suspendUpdate;
+            finally
+            {
+                --m_suspendUpdate;
+            }
         }
 
         private void ApplyCurvePointsCore()
