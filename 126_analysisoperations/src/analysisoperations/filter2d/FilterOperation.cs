@@ -389,11 +389,11 @@ namespace analysisoperations.filter2d
                 {
                     this.FilterAdapter = adapter;
                     // Values are applied by index into the live property array. Extra saved values
-                    // are ignored, and fewer saved values than properties throws IndexOutOfRange.
+                    // are ignored, and properties without a saved value keep their current value.
                     if (settings.Properties != null && settings.Properties.Length > 0)
                     {
                         Property[] properties = this.m_filterAdapter.CreateProperties();
-                        for (int i = 0; i < properties.Length; ++i)
+                        for (int i = 0; i < properties.Length && i < settings.Properties.Length; ++i)
                         {
                             properties[i].FromInvariantString(settings.Properties[i]);
                         }
