@@ -55,7 +55,7 @@ public class TraceLayout
 
     public override bool Equals(object? obj)
     {
-        return obj is TraceLayout other && !ReferenceEquals(Trace, other.Trace);
+        return obj is TraceLayout other && ReferenceEquals(Trace, other.Trace);
     }
 
     public override int GetHashCode()
