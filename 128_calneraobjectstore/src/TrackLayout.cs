@@ -163,6 +163,7 @@ namespace calnera.objectstore
 		{
 			// Copies the given sequences into new lists, so later changes to the caller's
 			// collections do not reach this layout.
+			CheckRead();
 			m_sections = sections != null ? new TrackSectionList(sections) : new TrackSectionList();
 			m_connections = connections != null ? new List<TrackConnection>(connections) : new List<TrackConnection>();
 			Invalidate();
