@@ -47,7 +47,7 @@ public struct TrackSpot
 
     public override int GetHashCode()
     {
-        return X.GetHashCode() ^ Y.GetHashCode() ^ Z.GetHashCode() ^ T.GetHashCode() ^ Id.GetHashCode();
+        return T.GetHashCode() ^ Id.GetHashCode();
     }
 }
 
