@@ -322,7 +322,8 @@ namespace calnera.objectstore.geometry
             // old files don't have version information, so nr of markers will be read
             if (version >= 32)
             {
-                return new List<Point3D>();
+                reader.BaseStream.Position -= 1;
+                return ReadLine3D(reader);
             }
 
             // We expect at least one count field for the point list, and then each point
