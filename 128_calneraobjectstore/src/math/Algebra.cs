@@ -146,6 +146,12 @@ namespace calnera.objectstore.math
             var B1 = B[1];
             var B2 = B[2];
 
+            if (A22 == 0)
+            {
+                SolveSquareAXEqualsB(new double[,] { { A00, A01, A02 }, { A01, A11, A12 }, { A02, A12, A22 } }, B, out X);
+                return;
+            }
+
             // A_B0, A_B1 and A_B2 are the coefficients left after eliminating the third unknown
             // using row 2 scaled by A22.
             var A_B0 = A00 * A22 - A02 * A02;
@@ -163,8 +169,7 @@ namespace calnera.objectstore.math
 
             var x1 = (nominatorx * A_B1 - nominatory * A_B2) / det;
             var x2 = (nominatory * A_B0 - nominatorx * A_B2) / det;
-            // This back-substitution divides by A22, so A22 == 0 gives NaN or infinity even when
-            // det is nonzero.
+            // This back-substitution divides by A22, which is nonzero at this point.
             var x0 = (B2 - A02 * x1 - A12 * x2 ) / A22;
 
             // The order is (x1, x2, x0), not (x0, x1, x2); callers depend on this layout.
