@@ -51,9 +51,21 @@ namespace calnera.objectstore.math
             var subjectIndices = values as IDictionary<int, ValueType>;
             if (subjectIndices != null)
             {
-                // Stores the caller's dictionary directly as the row, so later changes to it by
-                // the caller show through. Old column entries for this row are not cleared.
-                m_referenceToSubjectValues[referenceIndex] = subjectIndices;
+                // Stores a concurrent copy of the caller's dictionary as the row. Column entries
+                // the new row no longer holds are cleared.
+                IDictionary<int, ValueType> oldRow;
+                if (m_referenceToSubjectValues.TryGetValue(referenceIndex, out oldRow))
+                {
+                    foreach (var staleKey in oldRow.Keys.Where(k => !subjectIndices.ContainsKey(k)).ToList())
+                    {
+                        IDictionary<int, ValueType> column;
+                        if (m_subjectToReferenceValues.TryGetValue(staleKey, out column))
+                        {
+                            column.Remove(referenceIndex);
+                        }
+                    }
+                }
+                m_referenceToSubjectValues[referenceIndex] = new ConcurrentDictionary<int, ValueType>(subjectIndices);
                 foreach (var pair in values)
                 {
                     SetSubjectToReferenceValue(pair.Key, referenceIndex, pair.Value);
@@ -70,9 +82,21 @@ namespace calnera.objectstore.math
             var referenceIndices = values as IDictionary<int, ValueType>;
             if (referenceIndices != null)
             {
-                // Column counterpart of SetReferenceValues: stores the dictionary directly and
-                // does not remove old row-side entries.
-                m_subjectToReferenceValues[subjectIndex] = referenceIndices;
+                // Column counterpart of SetReferenceValues: stores a concurrent copy of the
+                // dictionary and clears row entries the new column no longer holds.
+                IDictionary<int, ValueType> oldColumn;
+                if (m_subjectToReferenceValues.TryGetValue(subjectIndex, out oldColumn))
+                {
+                    foreach (var staleKey in oldColumn.Keys.Where(k => !referenceIndices.ContainsKey(k)).ToList())
+                    {
+                        IDictionary<int, ValueType> row;
+                        if (m_referenceToSubjectValues.TryGetValue(staleKey, out row))
+                        {
+                            row.Remove(subjectIndex);
+                        }
+                    }
+                }
+                m_subjectToReferenceValues[subjectIndex] = new ConcurrentDictionary<int, ValueType>(referenceIndices);
                 foreach (var pair in values)
                 {
                     SetReferenceToSubjectValue(pair.Key, subjectIndex, pair.Value);
