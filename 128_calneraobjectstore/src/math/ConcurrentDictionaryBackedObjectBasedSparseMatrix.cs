@@ -45,15 +45,27 @@ namespace calnera.objectstore.math
 
         public override void SetReferenceValues(ReferenceType reference, IEnumerable<KeyValuePair<SubjectType, ValueType>> values)
         {
-            // Fast path: a dictionary argument is stored as the row itself, with no copy. Later
-            // changes to that dictionary by the caller change this row, and the caller's
-            // dictionary type decides whether the row is thread-safe.
+            // Fast path: a concurrent copy of a dictionary argument is stored as the row, so the
+            // caller's dictionary is never written to by this matrix.
             IDictionary<SubjectType, ValueType> subjectIndices = values as IDictionary<SubjectType, ValueType>;
             if (subjectIndices != null)
             {
-                // Replaces the whole row, but old entries in the subject-to-reference map stay.
-                // The reverse view can then hold pairs that the row no longer has.
-                m_referenceToSubjectValues[reference] = subjectIndices;
+                // Replaces the whole row, and removes old entries in the subject-to-reference map
+                // for subjects that the new row no longer has.
+                IDictionary<SubjectType, ValueType> previousSubjects;
+                m_referenceToSubjectValues.TryGetValue(reference, out previousSubjects);
+                m_referenceToSubjectValues[reference] = new ConcurrentDictionary<SubjectType, ValueType>(subjectIndices);
+                if (previousSubjects != null)
+                {
+                    foreach (SubjectType oldSubject in previousSubjects.Keys.ToList())
+                    {
+                        IDictionary<ReferenceType, ValueType> column;
+                        if (!subjectIndices.ContainsKey(oldSubject) && m_subjectToReferenceValues.TryGetValue(oldSubject, out column))
+                        {
+                            column.Remove(reference);
+                        }
+                    }
+                }
                 foreach (KeyValuePair<SubjectType, ValueType> pair in values)
                 {
                     SetSubjectToReferenceValue(pair.Key, reference, pair.Value);
@@ -67,12 +79,25 @@ namespace calnera.objectstore.math
 
         public override void SetSubjectValues(SubjectType subject, IEnumerable<KeyValuePair<ReferenceType, ValueType>> values)
         {
-            // Mirrors SetReferenceValues. The passed dictionary becomes the column without a copy,
-            // and stale reference-side entries are not removed.
+            // Mirrors SetReferenceValues. A concurrent copy of the passed dictionary becomes the
+            // column, and stale reference-side entries are removed.
             IDictionary<ReferenceType, ValueType> referenceIndices = values as IDictionary<ReferenceType, ValueType>;
             if (referenceIndices != null)
             {
-                m_subjectToReferenceValues[subject] = referenceIndices;
+                IDictionary<ReferenceType, ValueType> previousReferences;
+                m_subjectToReferenceValues.TryGetValue(subject, out previousReferences);
+                m_subjectToReferenceValues[subject] = new ConcurrentDictionary<ReferenceType, ValueType>(referenceIndices);
+                if (previousReferences != null)
+                {
+                    foreach (ReferenceType oldReference in previousReferences.Keys.ToList())
+                    {
+                        IDictionary<SubjectType, ValueType> row;
+                        if (!referenceIndices.ContainsKey(oldReference) && m_referenceToSubjectValues.TryGetValue(oldReference, out row))
+                        {
+                            row.Remove(subject);
+                        }
+                    }
+                }
                 foreach (KeyValuePair<ReferenceType, ValueType> pair in values)
                 {
                     SetReferenceToSubjectValue(pair.Key, subject, pair.Value);
