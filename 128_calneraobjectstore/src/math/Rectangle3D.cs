@@ -100,7 +100,7 @@ namespace calnera.objectstore.math
 				default:
 					Point3D p2 = S[0];
 					double d = 0;
-					foreach (Point3D q in S.Skip(1))
+					foreach (Point3D q in S.Skip(1).Take(count - 1))
 					{
 						double t = Point3D.SquaredDistance(S[0], q);
 						if (t > d) { d = t; p2 = q; }
