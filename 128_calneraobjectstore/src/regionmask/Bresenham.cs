@@ -106,7 +106,7 @@ namespace calnera.objectstore.regionmask
 
                 // Jumps over every X that stays on the current row in one step instead of testing
                 // pixel by pixel.
-                int count = (int)((error2 - error) / error1);
+                int count = error1 == 0 ? xMax - x : (int)((error2 - error) / error1);
 
                 if (count > 0)
                 {
