@@ -516,14 +516,14 @@ namespace calnera.objectstore.regionmask
 		/// </summary>
 		private static bool IntersectsZRange(Triangle3D triangle1, Triangle3DWithIndex triangle2)
 		{
+			double minZ = double.PositiveInfinity;
+			double maxZ = double.NegativeInfinity;
 			foreach (var point in triangle1.Points)
 			{
-				if (triangle2.MinZ <= point.Z && point.Z <= triangle2.MaxZ)
-				{
-					return true;
-				}
+				minZ = Math.Min(minZ, point.Z);
+				maxZ = Math.Max(maxZ, point.Z);
 			}
-			return false;
+			return minZ <= triangle2.MaxZ && triangle2.MinZ <= maxZ;
 		}
 
 		/// <summary>
