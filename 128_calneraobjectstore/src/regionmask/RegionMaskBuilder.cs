@@ -53,9 +53,6 @@ namespace calnera.objectstore.regionmask
                 {
                     m_scanlines.Add(Scanline.Empty);
                 }
-                // X1 is only widened on a new row, so a run added to an already open row that
-                // starts left of the current X1 does not widen it.
-                m_x1 = Math.Min(m_x1, x1);
                 m_y2 = y;
                 m_builder = new ScanlineBuilder();
             }
@@ -63,6 +60,7 @@ namespace calnera.objectstore.regionmask
                 throw new ArgumentOutOfRangeException("y","Items can only be added to or after the last scanline.");
             
             m_builder.Add(x1, x2);
+            m_x1 = Math.Min(m_x1, x1);
             m_x2 = Math.Max(m_x2, x2);
         }
 
