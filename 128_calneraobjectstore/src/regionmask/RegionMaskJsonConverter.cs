@@ -17,8 +17,10 @@ namespace calnera.objectstore.regionmask
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            // Any parse or format error yields null instead of an exception, so callers cannot
-            // tell a bad payload from a missing one.
+            // A JSON null yields null; any parse or format error is reported as a
+            // JsonSerializationException, so callers can tell a bad payload from a missing one.
+            if (reader.TokenType == JsonToken.Null)
+                return null;
             try
             {
                 JObject jObject = JObject.Load(reader);
@@ -41,9 +43,10 @@ namespace calnera.objectstore.regionmask
                     return regionMask3D;
                 }
             }
-            catch
-            { }
-            return null;
+            catch (Exception ex)
+            {
+                throw new JsonSerializationException("Invalid region mask data.", ex);
+            }
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
