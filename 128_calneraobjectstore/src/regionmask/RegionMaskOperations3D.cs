@@ -788,10 +788,10 @@ namespace calnera.objectstore.regionmask
                 return false;
             }
 
-            int startZ = Math.Max(maskA.Z1, maskB.Z1);
-            int endZ = Math.Min(maskA.Z2, maskB.Z2);
-            // Only the shared z range is walked. With full connectivity, maskB's planes z - 1 and
-            // z + 1 are also tested, and those can lie just outside that range.
+            int startZ = Math.Max(maskA.Z1, useFullConnectivity ? maskB.Z1 - 1 : maskB.Z1);
+            int endZ = Math.Min(maskA.Z2, useFullConnectivity ? maskB.Z2 + 1 : maskB.Z2);
+            // Only the shared z range is walked, widened by one plane of maskB on each side with
+            // full connectivity. Then maskB's planes z - 1 and z + 1 are also tested.
             for (int z = startZ; z <= endZ; z++)
             {
                 // test overlap of 2D masks if there is some intersection
