@@ -211,12 +211,12 @@ namespace calnera.objectstore.regionmask
             RegionMask3D regionMask = RegionMaskCreator.CreateEllipsoid(point.X * m_zoomX + m_offsetX, point.Y * m_zoomY + m_offsetY, point.Z * m_zoomZ + m_offsetZ,
                                                                         rx, ry, rz);
             // A sphere too small to cover any pixel centre still yields one voxel. That voxel is
-            // placed without the offsets, unlike the ellipsoid.
+            // placed with the same offsets as the ellipsoid.
             if (regionMask.IsEmpty)
             {
-                regionMask = new RegionMask3D((int)Math.Round(point.X * m_zoomX),
-                                              (int)Math.Round(point.Y * m_zoomY),
-                                              (int)Math.Round(point.Z * m_zoomZ));
+                regionMask = new RegionMask3D((int)Math.Round(point.X * m_zoomX + m_offsetX),
+                                              (int)Math.Round(point.Y * m_zoomY + m_offsetY),
+                                              (int)Math.Round(point.Z * m_zoomZ + m_offsetZ));
             }
             return regionMask;
         }
