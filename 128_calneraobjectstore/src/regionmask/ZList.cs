@@ -20,6 +20,7 @@ namespace calnera.objectstore.regionmask
 		public void Clear()
 		{
 			m_dictionary.Clear();
+			RevalidateBounds();
 		}
 
 		/// <summary>
