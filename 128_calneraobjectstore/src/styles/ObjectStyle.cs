@@ -14,10 +14,10 @@ namespace calnera.objectstore.styles
         { }
 
         /// <summary>
-        /// Wraps the other style's JObject directly, so both instances share one underlying object
-        /// and edits through either are visible in both.
+        /// Wraps a deep copy of the other style's JObject, so edits through either instance are
+        /// not visible in the other. A null style yields an empty style.
         /// </summary>
-        public ObjectStyle(ObjectStyle style) : base(style?.Data)
+        public ObjectStyle(ObjectStyle style) : base((JObject)style?.Data.DeepClone())
         { }
 
         /// <summary>
