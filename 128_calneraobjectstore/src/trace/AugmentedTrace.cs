@@ -103,7 +103,13 @@ namespace calnera.objectstore.trace
         /// </summary>
         private int GetNextId(int targetId)
         {
-            return targetId > 0 ? targetId : m_nextId++;
+            if (targetId > 0)
+            {
+                m_nextId = Math.Max(m_nextId, targetId + 1);
+                return targetId;
+            }
+
+            return m_nextId++;
         }
 
         #endregion CREATION
@@ -667,7 +673,7 @@ namespace calnera.objectstore.trace
 
         public void MoveToComponent(TraceComponent sourceComponent, TraceNode[] nodes, TraceEdge[] edges, TraceComponent targetComponent, bool skipSanityChecks = false)
         {
-            if (skipSanityChecks)
+            if (!skipSanityChecks)
             {
                 // Confirming all given nodes belong to the comp
                 if (nodes.Any(node => GetComponent(node) != sourceComponent) || edges.Any(edge => GetComponent(edge.StartNode) != sourceComponent))
