@@ -55,7 +55,7 @@ namespace calnera.objectstore.trace
             var supportingPoints = new List<TracePoint>();
             // Chains of single compatible children collapse into one edge; the points in between
             // become supporting points, not nodes.
-            while (child.Children != null && child.Children.Length == 1 && AreTypesCompatible(node.Type, child.Children[0].Type))
+            while (child.Children != null && child.Children.Length == 1 && AreTypesCompatible(node.Type, child.Type) && AreTypesCompatible(node.Type, child.Children[0].Type))
             {
                 if (node != child)
                 {
