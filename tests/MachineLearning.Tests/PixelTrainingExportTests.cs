@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using calnera.analysis.classifier;
 using calnera.analysis.classifier.classifier.model;
 using System.Reflection;
 using calnera.objectstore;
+using calnera.objectstore.geometry;
 using Xunit;
 
 namespace MachineLearning.Tests
@@ -52,6 +55,44 @@ namespace MachineLearning.Tests
                 Assert.Equal(new[] { "Background", "Cells" }, imported.Classes.Select(c => c.Name).ToArray());
             }
             finally { File.Delete(file); }
+        }
+
+        private static StorageObject[] ExportAndImportObjects(StorageObject storageObject)
+        {
+            string file = Path.GetTempFileName();
+            try
+            {
+                var training = Training();
+                training.Filename = "cells.sis";
+                Call("Export", file, training, new[] { storageObject }, false, null);
+
+                StorageObject[] imported = null;
+                Call("ImportOnlyObjects", file, (Action<IEnumerable<StorageObject>, string, string>)((objects, configName, name) => imported = objects.ToArray()), "Nuclei", "cells.sis");
+                return imported;
+            }
+            finally { File.Delete(file); }
+        }
+
+        [Fact]
+        public void ExportedObjectsImportWithAllTheirGeometries()
+        {
+            var markers = new MultiMarkerObject { Id = 7, Name = "spots", Geometries = new List<Geometry> { new PointGeometry(new Point3D(1, 2, 0)), new PointGeometry(new Point3D(3, 4, 0)) } };
+
+            var imported = ExportAndImportObjects(markers);
+
+            Assert.Equal(new[] { "spots" }, imported.Select(o => o.Name).ToArray());
+            Assert.Equal(new[] { 1, 3 }, imported[0].Geometries.Cast<PointGeometry>().Select(g => g.Location.X).ToArray());
+        }
+
+        [Fact]
+        public void ExportedObjectWithoutTagsImports()
+        {
+            var marker = new MultiMarkerObject { Id = 7, Name = "spot", Tags = new List<ObjectTag>(), Geometries = new List<Geometry> { new PointGeometry(new Point3D(1, 2, 0)) } };
+
+            var import = Task.Run(() => ExportAndImportObjects(marker));
+
+            Assert.True(import.Wait(10000));
+            Assert.Equal(new[] { "spot" }, import.Result.Select(o => o.Name).ToArray());
         }
 
         [Fact]

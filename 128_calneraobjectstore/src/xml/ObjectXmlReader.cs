@@ -112,9 +112,10 @@ namespace calnera.objectstore.xml
                 }
                 subReader.Close();
 
-                // Reading a child through a subtree can leave the reader on that child's end tag;
-                // stepping past it lets IsStartElement see the next sibling.
-                if (reader.NodeType == XmlNodeType.EndElement)
+                // Reading a child through a subtree can leave the reader on that child's end tag,
+                // or on the child itself when it is empty; stepping past it lets IsStartElement see
+                // the next sibling.
+                if (reader.NodeType == XmlNodeType.EndElement || reader.IsEmptyElement)
                     reader.Read();
             }
             return obj;
@@ -170,7 +171,7 @@ namespace calnera.objectstore.xml
                     geometries.Add(geometry);
                 }
 
-            } while (subReader.ReadToNextSibling(geometryElementName));
+            } while (subReader.IsStartElement(geometryElementName) || subReader.ReadToNextSibling(geometryElementName));
 
             storageObject.Geometries = geometries;
         }
