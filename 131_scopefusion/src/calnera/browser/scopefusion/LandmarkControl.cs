@@ -175,8 +175,8 @@ namespace calnera.browser.scopefusion
                 m_selectedAnnotation = AnnotationSelection.Empty;
             }
             string scopeId = m_selectedAnnotation.ScopeId;
-            bool baseSelected = m_model.BaseScopeDescriptor != null && scopeId == m_model.BaseScopeDescriptor.ScopeId;
-            bool movingSelected = m_model.MovingScopeDescriptor != null && scopeId == m_model.MovingScopeDescriptor.ScopeId;
+            bool baseSelected = m_model != null && m_model.BaseScopeDescriptor != null && scopeId == m_model.BaseScopeDescriptor.ScopeId;
+            bool movingSelected = m_model != null && m_model.MovingScopeDescriptor != null && scopeId == m_model.MovingScopeDescriptor.ScopeId;
 
             bool isAddPossible = m_selectedAnnotation.IsAddPossible;
             m_addBaseAnno.Enabled = isAddPossible & baseSelected;
@@ -216,7 +216,7 @@ namespace calnera.browser.scopefusion
         {
             // The image set is taken from the first selected object only. A null or empty array,
             // or an object with no image set, clears the selection.
-            var scope = annotationIds == null || annotationIds.Length == 0 ? null : getAnnotationScope(annotationIds[0]);
+            var scope = m_model == null || annotationIds == null || annotationIds.Length == 0 ? null : getAnnotationScope(annotationIds[0]);
             if (scope == null)
             {
                 m_selectedAnnotation = AnnotationSelection.Empty;
