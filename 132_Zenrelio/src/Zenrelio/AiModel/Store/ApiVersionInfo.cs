@@ -15,6 +15,6 @@ namespace Zenrelio.AiModel.Store
         /// <summary>
         ///     Time of end of life, if any, in UTC.
         /// </summary>
-        public DateTime? EndOfLife { get; }
+        public DateTime? EndOfLife { get; set; }
     }
 }
