@@ -150,9 +150,9 @@ namespace calnera.objectstore.sqlite.aggregation
             switch (commandId)
             {
                 case AggregationCommandId.Feature_GetAllForRun:
-                    // Left joins from regions mean a region without statistics yields a row with
-                    // NULL feature columns.
-                    return CreateDbCommand("SELECT DISTINCT [F].[Id],[F].[Identifier],[F].[VALUE] FROM [AggregationRegions] AS [R] LEFT JOIN [AggregationStatistics] AS [S] ON [R].[Id] = [S].[Region_Id] LEFT JOIN [AggregationFeatures] AS [F] ON [F].[Id] = [S].[Feature_Id] WHERE [R].[Run_Id]=@runId",
+                    // Inner joins from regions mean a region without statistics yields no
+                    // feature row.
+                    return CreateDbCommand("SELECT DISTINCT [F].[Id],[F].[Identifier],[F].[VALUE] FROM [AggregationRegions] AS [R] INNER JOIN [AggregationStatistics] AS [S] ON [R].[Id] = [S].[Region_Id] INNER JOIN [AggregationFeatures] AS [F] ON [F].[Id] = [S].[Feature_Id] WHERE [R].[Run_Id]=@runId",
                         ["@runId"], [DbType.Int64]);
                 case AggregationCommandId.Feature_GetOrCreate:
                     // Insert is ignored when the row already exists, so the following SELECT
