@@ -1053,9 +1053,9 @@ DELETE FROM [RestorePoint_Backup_Objects] WHERE ([BackupId] = @p0);";
 		{
 			DbCommand cmd = db.CreateCommand();
 			cmd.CommandType = CommandType.Text;
-			// AND binds tighter than OR here, so the Child_Id match applies across all restore
-			// points.
-			cmd.CommandText = @"DELETE FROM [RestorePoint_Backup_Parent2Children] WHERE ([RestorePointId] = @p0 AND ([Parent_Id] = @p1) OR ([Child_Id] = @p1));
+			// Both the Parent_Id and the Child_Id match are limited to the given restore
+			// point.
+			cmd.CommandText = @"DELETE FROM [RestorePoint_Backup_Parent2Children] WHERE ([RestorePointId] = @p0 AND ([Parent_Id] = @p1 OR [Child_Id] = @p1));
 DELETE FROM [RestorePoint_Backup_Objects2Tags] WHERE ([RestorePointId] = @p0 AND [Object_Id] = @p1);";
 
 			cmd.Prepare();
