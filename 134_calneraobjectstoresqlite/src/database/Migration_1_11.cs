@@ -149,6 +149,10 @@ ORDER BY [OBJ].[Scope_Id]
         {
           var backupId = record.GetInt64(0);
           var tagId = record.GetInt64(1);
+          if (record.IsDBNull(2))
+          {
+            continue;
+          }
           var scopeId = record.GetInt64(2);
           MigrateRestorePointTagBackup(db, backupId, tagId, scopeId);
         }
@@ -175,7 +179,7 @@ ORDER BY [OBJ].[Scope_Id]
       var sql = @"CREATE TEMP TABLE [ObjRpScope] AS  SELECT         [rbo].[Objects_Id] AS [ObjectId],         [rao].[RestorePointId],         COALESCE([rbo].[Scope_Id], [o].[Scope_Id]) AS [ScopeId]  FROM [RestorePoint_Backup_Objects] [rbo] JOIN [RestorePoint_Associations_Objects] [rao] ON [rbo].[BackupId]=[rao].[BackupId] LEFT JOIN [Objects] [o] ON [rbo].[Objects_Id] = [o].[Id];  CREATE INDEX [IDX_ObjRpScope] ON [ObjRpScope] ([ObjectId], [RestorePointId]);";
 
       // using normal UPDATE...FROM statement with multiple JOINs leads to insane SQLite memory consumption
-      sql += @" UPDATE OR IGNORE RestorePoint_Backup_Objects2Tags SET Tag_Id = (   SELECT tim.NewTagId    FROM RestorePoint_Backup_Objects2Tags o2t    JOIN ObjRpScope scopeLookup ON o2t.Object_Id = scopeLookup.ObjectId AND o2t.RestorePointId = scopeLookup.RestorePointId    JOIN TagIdMap tim ON o2t.Tag_Id = tim.OldTagId    WHERE tim.[ScopeId] = scopeLookup.ScopeId AND o2t.rowid = RestorePoint_Backup_Objects2Tags.rowid );";
+      sql += @" UPDATE OR IGNORE RestorePoint_Backup_Objects2Tags SET Tag_Id = COALESCE((   SELECT tim.NewTagId    FROM RestorePoint_Backup_Objects2Tags o2t    JOIN ObjRpScope scopeLookup ON o2t.Object_Id = scopeLookup.ObjectId AND o2t.RestorePointId = scopeLookup.RestorePointId    JOIN TagIdMap tim ON o2t.Tag_Id = tim.OldTagId    WHERE tim.[ScopeId] = scopeLookup.ScopeId AND o2t.rowid = RestorePoint_Backup_Objects2Tags.rowid ), Tag_Id);";
       db.ExecuteSqlCommand(sql);
     }
 
