@@ -7,7 +7,7 @@ namespace calnera.objectstore.sqlite.database
     {
         /// <summary>
         /// Runs as one script. Each MAX over an empty table is NULL, and COALESCE turns the overall
-        /// result into 0. Every table listed must already exist, or the statement fails.
+        /// result into 0. Only backup tables that exist are inserted at {0}.
         /// </summary>
         const string c_useDbRevisions = @"
 -- create settings table
@@ -19,17 +19,21 @@ CREATE TABLE IF NOT EXISTS [Settings](
 INSERT OR REPLACE INTO [Settings] ([Key], [IntValue]) VALUES (
     'MaxUsedRevision', 
     (SELECT COALESCE(MAX([Revision]), 0) FROM (
-        SELECT MAX([Revision]) AS [Revision] FROM [RestorePoint_Backup_Geometries] UNION ALL
-        SELECT MAX([Revision]) AS [Revision] FROM [RestorePoint_Backup_Meshes] UNION ALL
-        SELECT MAX([Revision]) AS [Revision] FROM [RestorePoint_Backup_Objects] UNION ALL
-        SELECT MAX([Revision]) AS [Revision] FROM [RestorePoint_Backup_ObjectStyles] UNION ALL
-        SELECT MAX([Revision]) AS [Revision] FROM [RestorePoint_Backup_StyleRules] UNION ALL
-        SELECT MAX([Revision]) AS [Revision] FROM [RestorePoint_Backup_Tags] UNION ALL
-        SELECT MAX([Revision]) AS [Revision] FROM [RestorePoint_Backup_TraceLayouts] UNION ALL
-        SELECT MAX([Revision]) AS [Revision] FROM [RestorePoint_Backup_TrackLayouts]
+{0}
     ))
 );
 ";
+
+        static readonly string[] c_backupTables = {
+            "RestorePoint_Backup_Geometries",
+            "RestorePoint_Backup_Meshes",
+            "RestorePoint_Backup_Objects",
+            "RestorePoint_Backup_ObjectStyles",
+            "RestorePoint_Backup_StyleRules",
+            "RestorePoint_Backup_Tags",
+            "RestorePoint_Backup_TraceLayouts",
+            "RestorePoint_Backup_TrackLayouts"
+        };
 
         public string Version => "2.1";
         public bool Required => false;
@@ -37,7 +41,9 @@ INSERT OR REPLACE INTO [Settings] ([Key], [IntValue]) VALUES (
         public void Execute(DbConnection db) {
             // 1.) Migrate to 2.1: setting MaxUsedRevision
             if (HasTable(db, "RestorePoint_Backup_Objects") && !HasTable(db, "Settings")) {
-                db.ExecuteSqlCommand(c_useDbRevisions);
+                var selects = c_backupTables.Where(t => HasTable(db, t))
+                    .Select(t => "        SELECT MAX([Revision]) AS [Revision] FROM [" + t + "]");
+                db.ExecuteSqlCommand(string.Format(c_useDbRevisions, string.Join(" UNION ALL\n", selects)));
             }
 
             // 2.) Migrate to 2.1: 
