@@ -79,7 +79,9 @@ namespace calnera.objectstore.sqlite.database
             }
 
             // Create an own connection
-            using (var connection = InternalCreateConnection())
+            using (var connection = HasFlag(CreateFactoryFlags.Create) && m_isFilename && m_filenameOrConnectionString != null
+                ? new SQLiteConnection(new SQLiteConnectionStringBuilder { DataSource = m_filenameOrConnectionString, ReadOnly = true }.ConnectionString, true)
+                : InternalCreateConnection())
             {
                 try
                 {
