@@ -3,6 +3,7 @@ using Microsoft.Extensions.Logging;
 using System;
 using System.Data;
 using System.Data.SQLite;
+using System.Threading;
 
 namespace calnera.objectstore.sqlite.features
 {
@@ -182,8 +183,8 @@ namespace calnera.objectstore.sqlite.features
           // The connection is published only after the transaction exists, so the fast-path check
           // never sees a connection without a transaction.
           m_transaction = connection.BeginTransaction();
-          m_connection = connection;
           m_featureStore = fs;
+          Volatile.Write(ref m_connection, connection);
         }
       }
     }
