@@ -42,7 +42,7 @@ namespace calnera.objectstore.sqlite.queries
 
             var sb = new StringBuilder();
 
-            sb.Append( "SELECT COUNT (*) \n" );
+            sb.Append( "SELECT COUNT (DISTINCT o.Id) \n" );
             sb.Append( "FROM Objects as o \n" );
 
             // In OrTags mode the join yields one row per matching tag, so an object with two of
