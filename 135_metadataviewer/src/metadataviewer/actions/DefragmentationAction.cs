@@ -60,8 +60,8 @@ namespace metadataviewer.actions
                 // they must stay in step.
                 dlg.SetHelpId("InfoView", 8005);
 
-                string fastMessage = string.Format("This mode will reduce the file size by approximately {0}.", GetFormattedBytes(fullDefragSize));
-                string fullMessage = string.Format("This mode will reduce the file size by approximately {0}. Depending on the internal structure and the file size it may take a very long time.", GetFormattedBytes(fastDefragSize));
+                string fastMessage = string.Format("This mode will reduce the file size by approximately {0}.", GetFormattedBytes(fastDefragSize));
+                string fullMessage = string.Format("This mode will reduce the file size by approximately {0}. Depending on the internal structure and the file size it may take a very long time.", GetFormattedBytes(fullDefragSize));
 
                 dlg.AddAction("Fast Defragmentation", fastMessage, 1);
                 dlg.AddAction("Full Defragmentation", fullMessage, 2);
