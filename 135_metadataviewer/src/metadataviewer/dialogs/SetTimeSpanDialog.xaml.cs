@@ -74,8 +74,8 @@ namespace metadataviewer.dialogs
 
     private void TextboxDay_TextChanged(object sender, TextChangedEventArgs e)
     {
-      // Each box adds only the difference to its current component, e.g. hours 2 changed to 5 adds
-      // 3 hours and leaves the rest.
+      // Each box change rebuilds the interval from the values shown in all boxes, e.g. hours 2
+      // changed to 5 adds 3 hours and leaves the rest.
       Adjust(m_days, x => System.TimeSpan.FromDays(x - m_timepointInterval.Days));
     }
 
@@ -110,8 +110,18 @@ namespace metadataviewer.dialogs
       if (int.TryParse(textbox.Text, out var value))
       {
         // The field is set directly, so the boxes are not rewritten while the user types.
-        m_timepointInterval += diff(value);
+        m_timepointInterval = new System.TimeSpan(
+          ValueOf(m_days, m_timepointInterval.Days),
+          ValueOf(m_hours, m_timepointInterval.Hours),
+          ValueOf(m_min, m_timepointInterval.Minutes),
+          ValueOf(m_sec, m_timepointInterval.Seconds),
+          ValueOf(m_milliSec, m_timepointInterval.Milliseconds));
       }
+    }
+
+    private static int ValueOf(TextBox box, int current)
+    {
+      return int.TryParse(box.Text, out var v) ? v : current;
     }
     private static bool IsValidInput(string text)
     {
