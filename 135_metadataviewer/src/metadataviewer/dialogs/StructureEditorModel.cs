@@ -471,12 +471,12 @@ namespace metadataviewer.dialogs
 
             // Clamps the selection to the new range through the field, so neither
             // OnSelectedTimepointChanged nor a notification runs. For example, with T=7 and 5
-            // frames left the selection becomes T=4. If no frames are left, t is 0 and the indexer
-            // throws.
+            // frames left the selection becomes T=4. If no frames are left, the selection becomes
+            // null.
             if (m_selectedTimepoint != null)
             {
                 var t = Math.Max(0, Math.Min(m_selectedTimepoint.T, count - 1));
-                m_selectedTimepoint = m_timepoints[t];
+                m_selectedTimepoint = count > 0 ? m_timepoints[t] : null;
             }
         }
 
