@@ -22,6 +22,8 @@ namespace metadataviewer.document
 {
     public class AuditTrailExport
     {
+        private static string writtenFileName;
+
         public static void Export(Document document)
         {
             using (var dialog = new AuditTrailExportDialog() { Document = document })
@@ -40,19 +42,19 @@ namespace metadataviewer.document
                 // Settings are saved only after RunExport returns, and RunExport handles its own
                 // errors, so the user's choices are kept even when the export failed or was
                 // cancelled in the retry prompt.
+                writtenFileName = null;
                 RunExport(document, dialog.Settings);
                 SaveSettings(dialog.Settings);
 
-                // The result is opened even if the export failed or was cancelled, so a stale or
-                // missing file may be launched; a failed launch is logged and reported but never
-                // thrown.
-                if (dialog.Settings.OpenResult)
+                // The result is opened only if the export wrote a file; a failed launch is logged
+                // and reported but never thrown.
+                if (dialog.Settings.OpenResult && writtenFileName != null)
                 {
                     try
                     {
-                        // TargetFileName is used as typed, while RunExportCore may have appended
-                        // ".docx", so the opened path can differ from the written one.
-                        Process.Start(new ProcessStartInfo() { FileName = dialog.Settings.TargetFileName, UseShellExecute = true });
+                        // The path actually written by RunExportCore is opened, including any
+                        // appended ".docx".
+                        Process.Start(new ProcessStartInfo() { FileName = writtenFileName, UseShellExecute = true });
                     }
                     catch (Exception ex)
                     {
@@ -184,6 +186,7 @@ namespace metadataviewer.document
             {
                 docx.Write(fileStream);
             }
+            writtenFileName = fileName;
         }
 
         private static void SetMetadata(XWPFDocument docx, Document document)
