@@ -121,15 +121,12 @@ namespace Zenlelio.Micro {
     }
 
     /// <summary>
-    /// Returns the length of the data. If no length has been set, the capacity is returned.
+    /// Returns the length of the data.
     /// </summary>
     public long Length {
       get {
-        // A length of 0 means "unset", so a deliberately empty payload reports the full capacity.
-        if (length != 0) {
-          return length;
-        }
-        return capacity;
+        // Length is set together with capacity, so a length of 0 means an empty payload.
+        return length;
       }
       set {
         // Length is clamped to capacity and can never exceed it.
@@ -288,10 +285,8 @@ namespace Zenlelio.Micro {
       }
       bool result = false;
       try {
-        // The result of WaitOne is ignored, so a timeout still returns true. An abandoned mutex
-        // returns false.
-        mutex.WaitOne(timeout, true);
-        result = true;
+        // A timeout returns false. An abandoned mutex returns false.
+        result = mutex.WaitOne(timeout, true);
       } catch (AbandonedMutexException) {
       }
 
@@ -525,11 +520,10 @@ namespace Zenlelio.Micro {
     }
 
     public void SetData(byte[] data, long offset, long count) {
-      // The stream always starts at index 0, so offset only shortens count and does not choose
-      // where the copy begins.
+      // The stream starts at offset, and count is clamped to the bytes available after it.
       count = Math.Min(data.Length - offset, count);
       MemoryStream stream = new MemoryStream(data);
-      stream.Seek(0, SeekOrigin.Begin);
+      stream.Seek(offset, SeekOrigin.Begin);
       SetData(stream, count);
     }
 
@@ -701,19 +695,23 @@ namespace Zenlelio.Micro {
     public bool DoMemoryOperation(MemoryOperation op, object parameter, long offset, long count, int chunkSize, MemoryAccessFlags access) {
       var returnValue = false;
 
+      IMemoryUnit unit;
       lock (syncObject) {
-        // A write on empty storage allocates exactly count bytes, ignoring the offset.
+        // A write on empty storage allocates enough bytes to cover offset plus count.
         if (memory == null && (access & MemoryAccessFlags.Write) != 0) {
-          this.capacity = count;
+          this.capacity = offset + count;
           EnsureMemoryUnit();
+        }
+        unit = memory;
+        if (unit != null) {
+          // accessCount blocks SafeDispose and MakeSpace for the duration of the operation.
+          Interlocked.Increment(ref accessCount);
         }
       }
 
-      if (memory != null) {
+      if (unit != null) {
         try {
-          // accessCount blocks SafeDispose and MakeSpace for the duration of the operation.
-          Interlocked.Increment(ref accessCount);
-          returnValue = memory.DoMemoryOperation(op, parameter, offset, count, chunkSize, access);
+          returnValue = unit.DoMemoryOperation(op, parameter, offset, count, chunkSize, access);
         } finally {
           Interlocked.Decrement(ref accessCount);
         }

@@ -33,6 +33,24 @@ namespace ZenlelioMicro.Tests
             }
         }
 
+        // Job: a write at an offset into empty binary data keeps the bytes at that offset.
+        [Fact]
+        public void BinaryDataWriteAtAnOffsetIntoEmptyStorageReadsBack()
+        {
+            var data = new BinaryData(MemoryKind.ArrayMemory);
+            try
+            {
+                var bytes = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 };
+                data.Write(20, bytes, 0, bytes.Length);
+
+                Assert.Equal(bytes, data.GetBytes(20, 8));
+            }
+            finally
+            {
+                data.SafeDispose();
+            }
+        }
+
         [Fact]
         public void CoverageCountsOverlappingTilesOnce()
         {
