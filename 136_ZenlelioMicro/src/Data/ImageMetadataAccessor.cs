@@ -370,8 +370,17 @@ namespace Zenlelio.Micro.Data
                     //get propert for path
                     string[] token = nextToken.Split(new char[] { '(', ')', ',' });
                     // GetMethod by name alone throws AmbiguousMatchException on overloaded names;
-                    // that exception is not inside the try below.
-                    var method = root.GetType().GetMethod(token[0]);
+                    // that case yields the exception text, like a failing call.
+                    MethodInfo? method;
+                    try
+                    {
+                        method = root.GetType().GetMethod(token[0]);
+                    }
+                    catch (AmbiguousMatchException e)
+                    {
+                        method = null;
+                        retValue = e.Message;
+                    }
                     if (method != null)
                     {
                         var parameterList = new List<string>();
@@ -4214,11 +4223,11 @@ namespace Zenlelio.Micro.Data
 
         /// <summary>
         /// Attached analysis values by id. Doubles get up to two decimals, for example 3.14159
-        /// becomes "3.14". Missing ids give an empty string, and image must be non-null.
+        /// becomes "3.14". Missing ids or a null image give an empty string.
         /// </summary>
         private static string? ResolveInclusionData(string metaDataId, ImageDocument image)
         {
-            if (image.AttachedMetadata.TryGetValue(metaDataId, out object data))
+            if (image != null && image.AttachedMetadata.TryGetValue(metaDataId, out object data))
             {
                 if (data is double)
                 {
