@@ -1251,10 +1251,9 @@ namespace Zenlelio.Micro.Document
 
             if (st.IsFullSave)
             {
-                // The creation time is written with the invariant culture, not in round-trip form,
-                // so the round-trip parser used on load may fall back to the current value.
+                // The creation time is written in round-trip form, matching the parser used on load.
                 aste.SetElementValue(
-                    "CreationDateTime", this.creationDateTime.ToString(CultureInfo.InvariantCulture));
+                    "CreationDateTime", this.creationDateTime.ToString("o", CultureInfo.InvariantCulture));
             }
 
             st.SaveElementData("Items", this.items);
