@@ -89,7 +89,7 @@ namespace Zenlelio.Micro.Graphics
 					data = value;
 					// Unhook the old collection before switching, so edits to a replaced
 					// collection no longer trigger redraws.
-					if (currentPoints != null)
+					if (currentPoints != null && !currentPoints.IsFrozen)
 					{
 						try
 						{
@@ -395,12 +395,12 @@ namespace Zenlelio.Micro.Graphics
 				var brushColor = this.GetFillBrush();
 				// X is first mapped from 0..1 into low..high, then placed within
 				// rangeLow..rangeHigh across the width. For example, X 0.5 with low 0 and high 10
-				// gives 5; with range 0..20 and width 200 that is 100.
+				// gives 5; with range 0..20 and width 200 that is 100 from Left.
 				double x = low + (points[i].X * (high - low));
-				x = width * (x - rangeLow) / (rangeHigh - rangeLow);
+				x = this.Left + (width * (x - rangeLow) / (rangeHigh - rangeLow));
 				// Y is flipped so that 0 is at the bottom and 1 at the top; for example, Y 0.25
-				// with height 128 gives 96.
-				double y = (1 - points[i].Y) * height;
+				// with height 128 gives 96 below Top.
+				double y = this.Top + ((1 - points[i].Y) * height);
 
 				var rectGeometry = new StreamGeometry();
 				using (var ctx = rectGeometry.Open())
