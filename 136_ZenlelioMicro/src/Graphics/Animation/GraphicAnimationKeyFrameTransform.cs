@@ -45,7 +45,7 @@ public class GraphicAnimationKeyFrameTransform : GraphicAnimationKeyFrameBase
         for (int i = 1; i < n - 1; ++i)
             rhs[i] = 4.0 * points[i].X + 2.0 * points[i + 1].X;
         rhs[0] = points[0].X + 2.0 * points[1].X;
-        rhs[n - 1]= 3.0 * points[n - 1].X;
+        rhs[n - 1]= (8.0 * points[n - 1].X + points[n].X) / 2.0;
         double[] x = GetFirstControlPoints(rhs);
 
         // The same system is solved again for Y, reusing rhs; all its entries are overwritten
@@ -53,7 +53,7 @@ public class GraphicAnimationKeyFrameTransform : GraphicAnimationKeyFrameBase
         for (int i = 1; i < n - 1; ++i)
             rhs[i]= 4.0 * points[i].Y + 2.0 * points[i + 1].Y;
         rhs[0] = points[0].Y + 2.0 * points[1].Y;
-        rhs[n - 1] = 3.0 * points[n - 1].Y;
+        rhs[n - 1] = (8.0 * points[n - 1].Y + points[n].Y) / 2.0;
         double[] y = GetFirstControlPoints(rhs);
 
         firstControlPoints = new Point[n];
@@ -210,8 +210,8 @@ public class GraphicAnimationKeyFrameTransform : GraphicAnimationKeyFrameBase
     }
 
     /// <summary>
-    /// Solves the tridiagonal system with the Thomas algorithm, with diagonal 2 in the first and
-    /// last rows and 4 elsewhere, and off-diagonals 1. rhs must not be empty.
+    /// Solves the tridiagonal system with the Thomas algorithm, with diagonal 2 in the first row,
+    /// 3.5 in the last row and 4 elsewhere, and off-diagonals 1. rhs must not be empty.
     /// </summary>
     private static double[] GetFirstControlPoints(double[] rhs)
     {
@@ -226,7 +226,7 @@ public class GraphicAnimationKeyFrameTransform : GraphicAnimationKeyFrameBase
         for (int i = 1; i < n; i++) // Decomposition and forward substitution.
         {
             tmp[i] = 1 / b;
-            b = (i < n - 1 ? 4.0 : 2.0) - tmp[i];
+            b = (i < n - 1 ? 4.0 : 3.5) - tmp[i];
             x[i] = (rhs[i] - x[i - 1]) / b;
         }
         for (int i = 1; i < n; i++)
