@@ -30,6 +30,8 @@ namespace Zenlelio.Micro.Graphics
 
         private List<Point> curvePoints;
 
+        private bool lastClosed;
+
         #endregion Fields
 
         #region Constructors
@@ -505,8 +507,9 @@ namespace Zenlelio.Micro.Graphics
             lock (SyncObject)
             {
                 // Store back Points if curvePoints is not already calculated or Points has been modified
-                if (ArePointsChanged())
+                if (ArePointsChanged() || lastClosed != Closed)
                 {
+                    lastClosed = Closed;
                     lastPoints = new List<Point>();
                     foreach (Point point in this.Points)
                     {
