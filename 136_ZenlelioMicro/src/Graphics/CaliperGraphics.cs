@@ -317,10 +317,13 @@ namespace Zenlelio.Micro.Graphics
 						normalLine.X2 = points[1].X;
 						normalLine.Y2 = points[1].Y;
 
-						baseline2.X1 = points[4].X;
-						baseline2.Y1 = points[4].Y;
-						baseline2.X2 = points[5].X;
-						baseline2.Y2 = points[5].Y;
+						if (points.Count >= 6)
+						{
+							baseline2.X1 = points[4].X;
+							baseline2.Y1 = points[4].Y;
+							baseline2.X2 = points[5].X;
+							baseline2.Y2 = points[5].Y;
+						}
 					}
 					OnPropertyChanged("Geometry");
 					OnVisualPropertyChanged("Points");
@@ -449,7 +452,7 @@ namespace Zenlelio.Micro.Graphics
 			base.LoadFromXmlCore(st);
 			if (baseline1 == null)
 			{
-				baseline1 = new LineGraphics();
+				BaseLine1 = new LineGraphics();
 			}
 			var geoStore = st.GetElement("Geometry");
 			// Without a Geometry element, only an empty reference line exists after loading and
