@@ -245,11 +245,21 @@ public class FixedOrientationLineGraphics : GraphicElement
     public override void ScaleImageTransform(double scale)
     {
         base.ScaleImageTransform(scale);
-        // X1 and Y1 go through their setters, which clamp against a bounding box that is not
-        // scaled here. The length field is scaled last and without clamping.
-        X1 *= scale;
-        Y1 *= scale;
+        // The start point, the length and a set bounding box are scaled together, then clamping
+        // runs once against the scaled box.
+        x1 *= scale;
+        y1 *= scale;
         lineLength *= scale;
+        if (isBoundingBoxSet)
+        {
+            boundingBox.Scale(scale, scale);
+        }
+        UpdateLinePosition();
+        OnPropertyChanged("Geometry");
+        OnVisualPropertyChanged("X1");
+        OnVisualPropertyChanged("Y1");
+        OnVisualPropertyChanged("LineLength");
+        OnVisualPropertyChanged("BoundingBox");
     }
     #endregion
     #region Protected methods
