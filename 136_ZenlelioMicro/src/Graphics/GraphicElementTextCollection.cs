@@ -45,7 +45,7 @@ namespace Zenlelio.Micro.Graphics {
 
     public void SaveToXml(IXStorage st) {
       foreach (GraphicElementText element in this) {
-        st.SaveAddElementData("TextElement", (IXPersistable)element);
+        st.SaveAddElementData(element.Name, (IXPersistable)element);
       }
     }
     #endregion
