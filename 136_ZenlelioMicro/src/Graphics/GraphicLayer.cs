@@ -274,11 +274,12 @@ namespace Zenlelio.Micro.Graphics {
 
     /// <summary>
     /// Values are read by name from the layer storage itself, so a repeated child is read again
-    /// with the same value; unknown children are copied into the side storage, which is never
-    /// cleared here, so loading twice keeps both copies.
+    /// with the same value; unknown children are copied into the side storage, which is reset
+    /// at the start of each load.
     /// </summary>
     public void LoadFromXml(IXStorage st) {
       if (st != null) {
+        this.storage = new XStorage("tmp");
         IXStorage[] elems = st.GetElements(null);
         foreach (IXStorage elem in elems) {
           switch (elem.Name) {
