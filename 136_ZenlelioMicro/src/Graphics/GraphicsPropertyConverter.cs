@@ -7,8 +7,8 @@ namespace Zenlelio.Micro.Graphics {
   public static class GraphicsPropertyConverter {
 
     /// <summary>
-    /// Empty, null or unparsable text gives the default value; only ArgumentException is caught, so
-    /// other converter exceptions still propagate.
+    /// Empty, null or unparsable text gives the default value; only ArgumentException and FormatException
+    /// are caught, so other converter exceptions still propagate.
     /// </summary>
     public static BorderEffect GetBorderEffectFromInvariantString(string value, BorderEffect defaultValue) {
       BorderEffect retVal = defaultValue;
@@ -17,6 +17,8 @@ namespace Zenlelio.Micro.Graphics {
           EnumConverter converter = new EnumConverter(typeof(BorderEffect));
           retVal = (BorderEffect)converter.ConvertFromInvariantString(value);
         } catch (ArgumentException) {
+          retVal = defaultValue;
+        } catch (FormatException) {
           retVal = defaultValue;
         }
       }
@@ -31,6 +33,8 @@ namespace Zenlelio.Micro.Graphics {
           retVal = (FillStyle)converter.ConvertFromInvariantString(value);
         } catch (ArgumentException) {
           retVal = defaultValue;
+        } catch (FormatException) {
+          retVal = defaultValue;
         }
       }
       return retVal;
@@ -44,6 +48,8 @@ namespace Zenlelio.Micro.Graphics {
           retVal = (LineDrawStyle)converter.ConvertFromInvariantString(value);
         } catch (ArgumentException) {
           retVal = defaultValue;
+        } catch (FormatException) {
+          retVal = defaultValue;
         }
       }
       return retVal;
@@ -56,6 +62,8 @@ namespace Zenlelio.Micro.Graphics {
           EnumConverter converter = new EnumConverter(typeof(LineEndingsStyle));
           retVal = (LineEndingsStyle)converter.ConvertFromInvariantString(value);
         } catch (ArgumentException) {
+          retVal = defaultValue;
+        } catch (FormatException) {
           retVal = defaultValue;
         }
       }
