@@ -578,6 +578,8 @@ namespace Zenlelio.Micro.Graphics
                 if (this.gridSize != value)
                 {
                     this.gridSize = value;
+                    this.OnGridWidthChanged();
+                    this.OnGridHeightChanged();
                     this.OnVisualPropertyChanged("GridSize");
                 }
             }
@@ -867,6 +869,15 @@ namespace Zenlelio.Micro.Graphics
         protected override bool IntersectsRectCore(Zenlelio.Micro.Utilities.RotatedRect rect)
         {
             RectangleGeometry rectangleGeometry = rect.ToGeometry();
+            if (rectangleGeometry != null)
+            {
+                rectangleGeometry = rectangleGeometry.CloneCurrentValue();
+                TransformGroup transformGroup = new TransformGroup();
+                transformGroup.Children.Add(rectangleGeometry.Transform ?? System.Windows.Media.Transform.Identity);
+                transformGroup.Children.Add(new TranslateTransform(-this.OffsetX, -this.OffsetY));
+                rectangleGeometry.Transform = transformGroup;
+            }
+
             Geometry horizontalLinesGeometry = this.GetHorizontalLinesGeometry();
             if (IntersectGeometry(rectangleGeometry, horizontalLinesGeometry))
             {
@@ -1278,8 +1289,8 @@ namespace Zenlelio.Micro.Graphics
 
         /// <summary>
         /// Starts with the centre line and steps outward. Upward, lines stop just before y = 0;
-        /// downward, they stop at the frame height. A cell height of zero or less would stop these
-        /// loops from ending.
+        /// downward, they stop at the frame height. A cell height of zero or less gives only the
+        /// centre line.
         /// </summary>
         private Geometry GetHorizontalLinesGeometryStartingFromCenter()
         {
@@ -1293,7 +1304,7 @@ namespace Zenlelio.Micro.Graphics
                 const double startY = 0d;
                 double startUpY = center.Y - this.GridSize.Height;
                 double currentY = startUpY;
-                while (currentY > startY)
+                while (this.GridSize.Height > 0 && currentY > startY)
                 {
                     geometryContext.BeginFigure(new Point(0, currentY), false, false);
                     geometryContext.LineTo(new Point(FrameSize.Width, currentY), true, true);
@@ -1302,7 +1313,7 @@ namespace Zenlelio.Micro.Graphics
 
                 double startDownY = center.Y + this.GridSize.Height;
                 currentY = startDownY;
-                while (currentY <= this.FrameSize.Height)
+                while (this.GridSize.Height > 0 && currentY <= this.FrameSize.Height)
                 {
                     geometryContext.BeginFigure(new Point(0, currentY), false, false);
                     geometryContext.LineTo(new Point(FrameSize.Width, currentY), true, true);
@@ -1326,7 +1337,7 @@ namespace Zenlelio.Micro.Graphics
                 const double startX = 0d;
                 double startLeftX = center.X - this.GridSize.Width;
                 double currentX = startLeftX;
-                while (currentX > startX)
+                while (this.GridSize.Width > 0 && currentX > startX)
                 {
                     geometryContext.BeginFigure(new Point(currentX, 0), false, false);
                     geometryContext.LineTo(new Point(currentX, FrameSize.Height), true, true);
@@ -1335,7 +1346,7 @@ namespace Zenlelio.Micro.Graphics
 
                 double startRightX = center.X + this.GridSize.Width;
                 currentX = startRightX;
-                while (currentX <= this.FrameSize.Width)
+                while (this.GridSize.Width > 0 && currentX <= this.FrameSize.Width)
                 {
                     geometryContext.BeginFigure(new Point(currentX, 0), false, false);
                     geometryContext.LineTo(new Point(currentX, FrameSize.Height), true, true);
