@@ -81,6 +81,12 @@ public class HamlPath : HamlBase, IPolygonShape, ILineShape
             }
         }
 
+        if (left > right)
+        {
+            boundingBox         = Rect.Empty;
+            return false;
+        }
+
         boundingBox             = new Rect(left, top, right - left, bottom - top);
 
         return true;
