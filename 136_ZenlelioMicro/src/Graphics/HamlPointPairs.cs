@@ -42,6 +42,11 @@ public class HamlPointPairs : HamlBase, IPolygonShape, ILineShape
 
     public bool GetBoundingBox(ref Rect boundingBox)
     {
+        if (Points.Length == 0)
+        {
+            return false;
+        }
+
         double right            = double.MinValue;
         double bottom           = double.MinValue;
         double left             = double.MaxValue;
