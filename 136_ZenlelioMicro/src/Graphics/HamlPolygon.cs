@@ -47,7 +47,7 @@ public class HamlPolygon : HamlBase, IPolygonShape
     public bool GetBoundingBox(ref Rect boundingBox)
     {
         // Starts from the extreme values so that the first point sets all four sides. With no
-        // points the box has a negative size from MaxValue and MinValue.
+        // points there is no box.
         double right            = double.MinValue;
         double bottom           = double.MinValue;
         double left             = double.MaxValue;
@@ -74,6 +74,11 @@ public class HamlPolygon : HamlBase, IPolygonShape
             {
                 top = p.Y;
             }
+        }
+
+        if (Points.Length == 0)
+        {
+            return false;
         }
 
         boundingBox             = new Rect(left, top, right - left, bottom - top);
