@@ -546,9 +546,8 @@ namespace Zenlelio.Micro.Graphics
 
             Point startPoint = new Point(X1, Y1);
             // The angle points from end to start, so the start marker gets angle + PI and the end
-            // marker gets angle itself. The custom offset is added to both, so it turns the start
-            // marker as well as the end marker.
-            double angle = Math.Atan2(Y1 - Y2, X1 - X2) + GetEndLineEndingAngleOffset();
+            // marker gets angle itself. The custom offset is added only to the end marker.
+            double angle = Math.Atan2(Y1 - Y2, X1 - X2);
 
             // CreateLineEndingGeometry may move startPoint by ref so the stroke stops at the
             // marker instead of running through it.
@@ -556,7 +555,7 @@ namespace Zenlelio.Micro.Graphics
 
             Point endLineEndingPosition = GetEndLineEndingPosition();
 
-            endLineEndingGeometry = CreateLineEndingGeometry(new Point(endLineEndingPosition.X, endLineEndingPosition.Y), angle, LineEndStyle, ref endLineEndingPosition, LastRenderScale);
+            endLineEndingGeometry = CreateLineEndingGeometry(new Point(endLineEndingPosition.X, endLineEndingPosition.Y), angle + GetEndLineEndingAngleOffset(), LineEndStyle, ref endLineEndingPosition, LastRenderScale);
 
             if (startLineEndingGeometry != null || endLineEndingGeometry != null)
             {
