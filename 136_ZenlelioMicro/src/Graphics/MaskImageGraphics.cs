@@ -103,7 +103,7 @@ namespace Zenlelio.Micro.Graphics
             {
                 var image = new Image();
                 image.Source = dataAsImageSource;//Data is of type ImageSource
-                image.Arrange(new Rect(Left, Top, dataAsImageSource.Width, dataAsImageSource.Height));
+                image.Arrange(new Rect(0, 0, dataAsImageSource.Width, dataAsImageSource.Height));
                 image.UpdateLayout();
                 // The ImageSource is rendered into a 96 dpi Pbgra32 bitmap so its pixels can be
                 // read; Width and Height are truncated to whole pixels.
@@ -159,7 +159,7 @@ namespace Zenlelio.Micro.Graphics
                     {
                         // For formats of 8 bits or more this is the byte index of the pixel;
                         // pixels 3 and 4 of a 24-bit source start at bytes 9 and 12.
-                        int pixelOffset_Src = (x * bitsPerPixel_Src + 7) / 8;
+                        int pixelOffset_Src = (x * bitsPerPixel_Src) / 8;
                         int pixelOffset = (x * pixelFormat.BitsPerPixel + 7) / 8;
                         int idx_Src = rowOffset_Src + pixelOffset_Src;
                         int idx = rowOffset + pixelOffset;
@@ -167,11 +167,16 @@ namespace Zenlelio.Micro.Graphics
                         // Read the original pixel value (assuming grayscale)
                         int value = 0;
                         // Sources of 24 bits or more are treated as non-zero if any of the first
-                        // three channel bytes is non-zero; smaller formats read only the first
-                        // byte.
+                        // three channel bytes is non-zero; 8 to 23 bit formats read only the first
+                        // byte, and formats below 8 bits read the pixel's own bits.
                         if (bitsPerPixel_Src >= 24)
                         {
                             value = pixels_Src[idx_Src] + pixels_Src[idx_Src + 1] + pixels_Src[idx_Src + 2];
+                        }
+                        else if (bitsPerPixel_Src < 8)
+                        {
+                            int shift_Src = 8 - bitsPerPixel_Src - (x * bitsPerPixel_Src) % 8;
+                            value = (pixels_Src[idx_Src] >> shift_Src) & ((1 << bitsPerPixel_Src) - 1);
                         }
                         else
                         {
