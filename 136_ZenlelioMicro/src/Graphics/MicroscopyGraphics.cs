@@ -1177,9 +1177,10 @@ namespace Zenlelio.Micro.Graphics
       {
         centerX = srcCircle.CenterX;
         centerY = srcCircle.CenterY;
-        // crossSize is not recomputed here, so it keeps its previous value until Radius or Ratio
-        // is next set.
+        // crossSize is recomputed here, so it stays equal to radius times ratio.
         radius = srcCircle.Radius;
+        ratio = srcCircle.Ratio;
+        crossSize = radius * ratio;
       }
     }
 
