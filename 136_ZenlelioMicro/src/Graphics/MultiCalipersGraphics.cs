@@ -118,6 +118,9 @@ namespace Zenlelio.Micro.Graphics
                             this.BaseLine.Y2 = this.points[count - 1].Y;
                         }
 
+                        this.NormalLines.Clear();
+                        this.BaseLines.Clear();
+
                         // With fewer than four points there is no caliper pair, so only the
                         // reference line is set.
                         if (count >= 4)
@@ -141,9 +144,8 @@ namespace Zenlelio.Micro.Graphics
                                 // CreateCalipers gives a caliper.
                                 normalLine.VisibleHandles.Remove(1);
                                 normalLine.VisibleHandles.Add(0);
-                                // New calipers are appended to the existing NormalLines and
-                                // BaseLines; nothing here clears earlier entries, so setting
-                                // Points twice accumulates lines.
+                                // New calipers are added to NormalLines and BaseLines, which
+                                // were emptied above.
                                 this.NormalLines.Add(normalLine);
 
                                 // find the parallel point to normal line from caliper
@@ -665,6 +667,16 @@ namespace Zenlelio.Micro.Graphics
         /// <param name="renderContext">The render context to render this object with.</param>
         protected override void RenderCore(DrawingContext drawingContext, RenderContext renderContext)
         {
+            if (this.BaselinesVisible)
+            {
+                foreach (LineGraphics line in this.BaseLines)
+                {
+                    line.CopyRenderPropertiesFrom(this, false);
+                    line.Rotation = 0;
+                    line.Render(drawingContext, renderContext);
+                }
+            }
+
             if (this.baseLine != null)
             {
                 this.baseLine.CopyRenderPropertiesFrom(this, false);
@@ -892,27 +904,21 @@ namespace Zenlelio.Micro.Graphics
             if (source != null)
             {
                 this.BaseLine.CopyRenderPropertiesFrom(source.BaseLine);
-                // Copying render properties also replaces all child lines with new ones that carry
-                // only render properties, not geometry.
-                this.BaseLines.Clear();
+                // Child lines keep their geometry and take the render properties of the source
+                // line at the same index.
                 if (source.BaseLines != null)
                 {
-                    foreach (LineGraphics one in source.BaseLines)
+                    for (int i = 0; i < this.BaseLines.Count && i < source.BaseLines.Count; i++)
                     {
-                        LineGraphics lineGraphics = new LineGraphics();
-                        lineGraphics.CopyRenderPropertiesFrom(one);
-                        this.BaseLines.Add(lineGraphics);
+                        ((LineGraphics)this.BaseLines[i]).CopyRenderPropertiesFrom(source.BaseLines[i]);
                     }
                 }
 
-                this.NormalLines.Clear();
                 if (source.NormalLines != null)
                 {
-                    foreach (LineGraphics one in source.NormalLines)
+                    for (int i = 0; i < this.NormalLines.Count && i < source.NormalLines.Count; i++)
                     {
-                        LineGraphics lineGraphics = new LineGraphics();
-                        lineGraphics.CopyRenderPropertiesFrom(one);
-                        this.NormalLines.Add(lineGraphics);
+                        ((LineGraphics)this.NormalLines[i]).CopyRenderPropertiesFrom(source.NormalLines[i]);
                     }
                 }
             }

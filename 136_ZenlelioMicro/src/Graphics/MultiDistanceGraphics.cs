@@ -30,25 +30,6 @@ namespace Zenlelio.Micro.Graphics
         }
 
         /// <summary>
-        /// Renders the specific part of this <see cref="MultiDistanceGraphics"/> in the overlay layer with the given <see cref="DrawingContext"/> and <see cref="RenderContext"/>.
-        /// </summary>
-        /// <param name="drawingContext">The drawing context to render this object in.</param>
-        /// <param name="renderContext">The render context to render this object with.</param>
-        protected override void RenderCore(DrawingContext drawingContext, RenderContext renderContext)
-        {
-            // The parallel lines are drawn under the reference line and calipers, which the base
-            // class renders afterwards.
-            foreach (LineGraphics line in this.BaseLines)
-            {
-                line.CopyRenderPropertiesFrom(this, false);
-                line.Rotation = 0;
-                line.Render(drawingContext, renderContext);
-            }
-
-            base.RenderCore(drawingContext, renderContext);
-        }
-
-        /// <summary>
         /// Gets the name of the icon for this graphics element.
         /// </summary>
         /// <returns>The name of the icon.</returns>
