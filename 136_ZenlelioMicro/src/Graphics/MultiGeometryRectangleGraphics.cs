@@ -102,9 +102,9 @@ namespace Zenlelio.Micro.Graphics
 
         protected override void RenderCore(DrawingContext drawingContext, RenderContext renderContext)
         {
-            // Reads the field directly, so RenderCore assumes Children was read or set before the
-            // first render.
-            if (this.children.Any())
+            // Reads through the property, so Children is created if it was not read or set before
+            // the first render.
+            if (this.Children.Any())
             {
                 var unselectedGroup = new GeometryGroup();
                 // Children whose bounds are not in the selected list, drawn with the ordinary line
