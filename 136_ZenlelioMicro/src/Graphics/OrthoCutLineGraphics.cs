@@ -105,8 +105,8 @@ namespace Zenlelio.Micro.Graphics
         }
 
 		/// <summary>
-		/// Width, orientation and opacity raise only their own change notification, not Geometry,
-		/// unlike the position and length setters.
+		/// Width and orientation also raise Geometry, like the position and length setters;
+		/// opacity raises only its own change notification.
 		/// </summary>
 		public double CutLineWidth
 		{
@@ -117,6 +117,7 @@ namespace Zenlelio.Micro.Graphics
 				{
 					this.cutLineWidth = value;
 
+					OnPropertyChanged("Geometry");
 					OnPropertyChanged("CutLineWidth");
 				}
 			}
@@ -132,6 +133,7 @@ namespace Zenlelio.Micro.Graphics
 				{
 					this.orientation = value;
 
+					OnPropertyChanged("Geometry");
 					OnPropertyChanged("Orientation");
 				}
 			 }
