@@ -183,7 +183,7 @@ namespace Zenlelio.Micro.Graphics
 			if (ownerViewModel == null)
 			{
 				// APP-2513 - color coded colors only supported when rgb dsiplay is off
-				if (this.isColorCoded && AreAllChannelsRGB(this.lastModifiedDisplaySetting))
+				if (this.isColorCoded && this.lastModifiedDisplaySetting != null && AreAllChannelsRGB(this.lastModifiedDisplaySetting))
 				{
 					this.RenderColorCodedProjection(drawingContext, renderContext, renderRect);
 					return;
