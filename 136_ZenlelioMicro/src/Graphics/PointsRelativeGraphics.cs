@@ -207,11 +207,11 @@ namespace Zenlelio.Micro.Graphics
                 IXStorage cs = gs.GetElement("LocalCoordinateSystem");
                 if (cs != null)
                 {
-                    // A new axis system created here is not subscribed to, so its later changes
-                    // raise no geometry notification on this element.
+                    // A new axis system is assigned through the setter, so its later changes
+                    // raise a geometry notification on this element.
                     if (localCoordinateSystem == null)
                     {
-                        localCoordinateSystem = new CoordinateSystemGraphics();
+                        LocalCoordinateSystem = new CoordinateSystemGraphics();
                     }
 
                     if (localCoordinateSystem.BaseLine1 == null)
@@ -232,10 +232,11 @@ namespace Zenlelio.Micro.Graphics
                 collection = PropertyConverter.GetPointCollectionFromInvariantString(gs.GetElementValue("Points", string.Empty), collection);
                 if (collection != null)
                 {
-                    // The field is set directly, bypassing the setter, so the new points child
-                    // gets no change handler and raises no property change.
-                    points = new EventsGraphics();
-                    points.Points = collection;
+                    // The new points child is assigned through the setter, so it gets the change
+                    // handler and the previous child is released.
+                    EventsGraphics loadedPoints = new EventsGraphics();
+                    loadedPoints.Points = collection;
+                    Points = loadedPoints;
                 }
 
                 IsSizeZoomable = gs.GetElementValue("IsSizeZoomable", IsSizeZoomable);
