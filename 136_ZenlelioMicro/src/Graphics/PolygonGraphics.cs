@@ -105,6 +105,7 @@ namespace Zenlelio.Micro.Graphics
           }
 
           points = value;
+          cachedGeometry = null;
 
           if (points != null)
           {
@@ -132,6 +133,7 @@ namespace Zenlelio.Micro.Graphics
       {
         // No change check, so assigning the same value still raises CanEnableAnalysis.
         closed = value;
+        cachedGeometry = null;
 
         OnPropertyChanged("CanEnableAnalysis");
       }
@@ -804,8 +806,7 @@ namespace Zenlelio.Micro.Graphics
     /// <returns>A geometry that specifies the shape of the graphic.</returns>
     protected override Geometry GetGeometryCore()
     {
-      // Open shapes are neither filled nor closed. Combined with the cache, the first variant
-      // built wins.
+      // Open shapes are neither filled nor closed.
       return GetGeometry(Closed, Closed);
     }
 
