@@ -780,9 +780,9 @@ namespace Zenlelio.Micro.Graphics
                 GetParallelLine(out parallelStart, out parallelEnd);
 
                 geometryContext.BeginFigure(start, true, true);
-                // Outline order is start, end, parallel start, parallel end, closed back to start;
+                // Outline order is start, end, parallel end, parallel start, closed back to start;
                 // the shape is filled for hit testing.
-                var outline = new List<Point> { start, end, parallelStart, parallelEnd };
+                var outline = new List<Point> { start, end, parallelEnd, parallelStart };
                 geometryContext.PolyLineTo(outline, true, true);
             }
             geometry.Freeze();
@@ -1130,6 +1130,7 @@ namespace Zenlelio.Micro.Graphics
                             // The rounded index can reach the last sample while the binned array
                             // is shorter, so it is clamped to the last bin to stay in range.
                             arrayPosition = arrayPosition >= binnedXCoordinates.Length ? binnedXCoordinates.Length - 1 : arrayPosition;
+                            arrayPosition = arrayPosition < 0 ? 0 : arrayPosition;
                             if (arrayPosition < firstPositionIndex || arrayPosition > lastPositionIndex)
                             {
                                 //the indicator is not in the current bounds
