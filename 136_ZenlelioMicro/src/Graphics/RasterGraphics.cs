@@ -230,16 +230,20 @@ namespace Zenlelio.Micro.Graphics
       // Need to ensure that the handle size is always fixed at 5 pixels on the screen.
       this.HandleSize = 5 / renderContext.Scale;
 
+      if ( this.RasterWidth <= 0 || this.RasterHeight <= 0 )
+      {
+        return;
+      }
+
       Pen linePen = new Pen( this.Stroke, 1 / renderContext.Scale );
       
       // The locking position sets the phase of the grid, and the Ceiling step moves xRef to the
       // first grid line at or right of Left.
       double xRef = this.LockingPosition.X + Math.Floor( this.LockingPosition.X / this.RasterWidth ) * this.RasterWidth;
       xRef += Math.Ceiling( ( this.Left - xRef ) / this.RasterWidth ) * this.RasterWidth;
-      // The casts to int truncate, so a fractional spacing is floored before dividing and a
-      // spacing below 1 divides by zero; for example width 10, offset 0 and spacing 3 give
-      // (10+3-1)/3 = 4 lines, at 0, 3, 6 and 9.
-      int lineCount = ( int )( this.Width - xRef + this.Left + this.RasterWidth - 1 ) / ( int )this.RasterWidth;
+      // The count is rounded up; for example width 10, offset 0 and spacing 3 give
+      // ceil(10/3) = 4 lines, at 0, 3, 6 and 9.
+      int lineCount = ( int )Math.Ceiling( ( this.Width - xRef + this.Left ) / this.RasterWidth );
 
       Point startPoint = new Point( xRef, this.Top );
       Point endPoint = new Point( xRef, this.Top + this.Height );
@@ -254,7 +258,7 @@ namespace Zenlelio.Micro.Graphics
       // or below Top.
       double yRef = this.LockingPosition.Y + Math.Floor( this.LockingPosition.Y / this.RasterHeight ) * this.RasterHeight;
       yRef += Math.Ceiling( ( this.Top - yRef ) / this.RasterHeight ) * this.RasterHeight;
-      lineCount = ( int )( this.Height - yRef + this.Top + this.RasterHeight - 1 ) / ( int )this.RasterHeight;
+      lineCount = ( int )Math.Ceiling( ( this.Height - yRef + this.Top ) / this.RasterHeight );
       
       startPoint = new Point( this.Left, yRef );
       endPoint = new Point( this.Left + this.Width, yRef );
