@@ -13,7 +13,7 @@ namespace Zenlelio.Micro.Graphics
     /// <summary>
     /// The rectangle profile graphic element type registration.
     /// </summary>
-    [GraphicElement("TiltRectangleGraphics", OverlayCategory, "Zenlelio.Micro.ResourcePool;Zenlelio.Micro.Resources.Icons.OverlayRectangle")]
+    [GraphicElement(RectangleProfileGraphicsName, OverlayCategory, "Zenlelio.Micro.ResourcePool;Zenlelio.Micro.Resources.Icons.OverlayRectangle")]
     public class RectangleProfileGraphics : TiltRectangleGraphics, IHasChannels, IRenderViewportDependent
     {
         /// <summary>
