@@ -878,8 +878,8 @@ namespace Zenlelio.Micro.Graphics
                             string[] msgLines = textShape.Text.Split('\n');
                             totalLines += msgLines.Length;
                             // The running height from earlier stack panel texts is added to the
-                            // same offset each time, so the shift accumulates.
-                            theOffset.Y += oneStackPanelNextTextPositionY;
+                            // collection offset.
+                            theOffset.Y = offset.Y + oneStackPanelNextTextPositionY;
                             GDIRenderText(polylinePainter, brush, font, renderScaleInfo, textShape, theOffset);
                             // Each stack panel text adds 1.5 line heights per line counted so far,
                             // converted from pixels back to source units; with size 12, scale 2
@@ -1165,9 +1165,9 @@ namespace Zenlelio.Micro.Graphics
         }
         internal void GDIRenderCircle(IPolylinePainter polylinePainter, object pen, object brush, RenderScaleInfo renderScaleInfo, ICircleShape shape, System.Windows.Point offset)
         {
-            // The offset is not passed, so the circle's visibility and size tests use its
-            // unshifted bounding box.
-            if (GDIRenderCircleBoundingBox(polylinePainter, pen, null, renderScaleInfo, shape))
+            // The offset is passed, so the circle's visibility and size tests use its
+            // shifted bounding box.
+            if (GDIRenderCircleBoundingBox(polylinePainter, pen, null, renderScaleInfo, shape, offset))
             {
                 return;
             }
@@ -1191,11 +1191,12 @@ namespace Zenlelio.Micro.Graphics
             }
         }
 
-        private bool GDIRenderCircleBoundingBox(IPolylinePainter polylinePainter, [AllowNull] object pen, [AllowNull] object brush, RenderScaleInfo renderScaleInfo, ICircleShape polyShape)
+        private bool GDIRenderCircleBoundingBox(IPolylinePainter polylinePainter, [AllowNull] object pen, [AllowNull] object brush, RenderScaleInfo renderScaleInfo, ICircleShape polyShape, System.Windows.Point offset)
         {
             Rect boundingBox = new Rect();
             if (polyShape.GetBoundingBox(ref boundingBox))
             {
+                boundingBox.Offset(offset.X, offset.Y);
                 if (!boundingBox.IntersectsWith(renderScaleInfo.ViewPort))
                 {
                     return true;
@@ -1215,7 +1216,7 @@ namespace Zenlelio.Micro.Graphics
         }
         internal void GDIRenderEllipse(IPolylinePainter polylinePainter, object pen, object brush, RenderScaleInfo renderScaleInfo, IEllipseShape shape, System.Windows.Point offset)
         {
-            if (GDIRenderEllipseBoundingBox(polylinePainter, pen, null, renderScaleInfo, shape))
+            if (GDIRenderEllipseBoundingBox(polylinePainter, pen, null, renderScaleInfo, shape, offset))
             {
                 return;
             }
@@ -1241,11 +1242,12 @@ namespace Zenlelio.Micro.Graphics
             }
         }
 
-        private bool GDIRenderEllipseBoundingBox(IPolylinePainter polylinePainter, [AllowNull] object pen, [AllowNull] object brush, RenderScaleInfo renderScaleInfo, IEllipseShape polyShape)
+        private bool GDIRenderEllipseBoundingBox(IPolylinePainter polylinePainter, [AllowNull] object pen, [AllowNull] object brush, RenderScaleInfo renderScaleInfo, IEllipseShape polyShape, System.Windows.Point offset)
         {
             Rect boundingBox = new Rect();
             if (polyShape.GetBoundingBox(ref boundingBox))
             {
+                boundingBox.Offset(offset.X, offset.Y);
                 if (!boundingBox.IntersectsWith(renderScaleInfo.ViewPort))
                 {
                     return true;
