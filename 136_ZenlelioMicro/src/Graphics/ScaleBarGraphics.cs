@@ -1338,7 +1338,7 @@ namespace Zenlelio.Micro.Graphics
                     this.SetDefaultPosition = setDefaultPosition;
                 }
             }
-            else if (oldBounds.SizeS != newBounds.SizeS)
+            else if (oldBounds.SizeX != newBounds.SizeX || oldBounds.SizeY != newBounds.SizeY || oldBounds.SizeS != newBounds.SizeS)
             {
                 RecalculateLengthAndPosition(newBounds);
             }
