@@ -158,7 +158,7 @@ namespace Zenlelio.Micro.Graphics
 
         /// <summary>
         /// Picks a label format, a major step rounded to a 1-2-5-10 value, the scale range 0 to the
-        /// ceiling of the length, and a minor step of a fifth of the major step.
+        /// length, and a minor step of a fifth of the major step.
         /// </summary>
         private void CalculateScaleData(double scaleLengthInUnits, double scaleLengthInPixels)
         {
@@ -191,16 +191,16 @@ namespace Zenlelio.Micro.Graphics
                 numberOfFields = 2;
 
             double majorTickStep = CalculateClosestNumber_1_2_5_10(scaleLengthInUnits / (numberOfFields - 1), true);
-            // Rounding to whole units means a step below 0.5 becomes 0, which would stall the
-            // major tick loop in RenderCore.
-            majorTickStep = Math.Round(majorTickStep, 0);
+            // Rounding to whole units keeps the step at 1 or more, so the major tick loop in
+            // RenderCore always advances.
+            majorTickStep = Math.Max(1, Math.Round(majorTickStep, 0));
             this.majorTickStep = majorTickStep;
 
             var rounding = Math.Pow(10.0, 0);
             double minScaleValue = Math.Floor(0 * rounding) / rounding;
-            // The range always starts at 0 and ends at the length rounded up to a whole unit; a
-            // length of 12.3 gives 0..13.
-            double maxScaleValue = (Math.Ceiling(scaleLengthInUnits * rounding) / rounding);
+            // The range always starts at 0 and ends at the length itself; a length of 12.3
+            // gives 0..12.3.
+            double maxScaleValue = scaleLengthInUnits;
 
             this.minScaleValue = minScaleValue;
             this.maxScaleValue = maxScaleValue;
