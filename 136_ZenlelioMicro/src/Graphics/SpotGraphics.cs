@@ -289,9 +289,9 @@ namespace Zenlelio.Micro.Graphics
 
         protected override void CopyGeometryFromCore(GraphicElement sourceElement)
         {
-            // Position is copied only from a MarkerGraphics source; other types leave the cross
+            // Position is copied only from a SpotGraphics source; other types leave the cross
             // unchanged, and no change events are raised.
-            var spotGraphics = sourceElement as MarkerGraphics;
+            var spotGraphics = sourceElement as SpotGraphics;
             if (spotGraphics != null)
             {
                 this.x = spotGraphics.X;
