@@ -95,11 +95,7 @@ namespace ObjectStore.Tests
             Assert.Equal(DrawToolMode.Polygon, drawTool.Model.Mode);
 
             // A rectangular polygon dragged from (10,10) over (30,10) and (30,20) to (10,20).
-            ViewerInput.Down(viewer, 10, 10);
-            ViewerInput.Move(viewer, 30, 10, MouseButtons.Left);
-            ViewerInput.Move(viewer, 30, 20, MouseButtons.Left);
-            ViewerInput.Move(viewer, 10, 20, MouseButtons.Left);
-            ViewerInput.Up(viewer, 10, 20);
+            ViewerInput.DragRectangle(viewer, 10, 10, 30, 20);
             // A click beside the finished polygon hands it to the object being drawn.
             ViewerInput.Move(viewer, 50, 50, MouseButtons.None);
             ViewerInput.Down(viewer, 50, 50);
@@ -133,20 +129,12 @@ namespace ObjectStore.Tests
             ViewerInput.Key(viewer, Keys.P);
 
             // A polygon dragged from (10,10) to (10,20), deleted while the pointer rests on it.
-            ViewerInput.Down(viewer, 10, 10);
-            ViewerInput.Move(viewer, 30, 10, MouseButtons.Left);
-            ViewerInput.Move(viewer, 30, 20, MouseButtons.Left);
-            ViewerInput.Move(viewer, 10, 20, MouseButtons.Left);
-            ViewerInput.Up(viewer, 10, 20);
+            ViewerInput.DragRectangle(viewer, 10, 10, 30, 20);
             ViewerInput.Move(viewer, 20, 15);
             drawTool.DeleteSelectedShape();
 
             // A second polygon elsewhere, handed over by a click beside it.
-            ViewerInput.Down(viewer, 40, 40);
-            ViewerInput.Move(viewer, 60, 40, MouseButtons.Left);
-            ViewerInput.Move(viewer, 60, 50, MouseButtons.Left);
-            ViewerInput.Move(viewer, 40, 50, MouseButtons.Left);
-            ViewerInput.Up(viewer, 40, 50);
+            ViewerInput.DragRectangle(viewer, 40, 40, 60, 50);
             ViewerInput.MoveAndClick(viewer, 5, 60);
             Assert.True(drawTool.Model.IsDirty);
             info.onDeactivateTool(tool, false);
@@ -216,6 +204,16 @@ namespace ObjectStore.Tests
         {
             Move(viewer, x, y);
             Click(viewer, x, y);
+        }
+
+        /// <summary>Drags from (x1,y1) over (x2,y1) and (x2,y2) to (x1,y2) with the left button.</summary>
+        public static void DragRectangle(ViewerContext viewer, int x1, int y1, int x2, int y2)
+        {
+            Down(viewer, x1, y1);
+            Move(viewer, x2, y1, MouseButtons.Left);
+            Move(viewer, x2, y2, MouseButtons.Left);
+            Move(viewer, x1, y2, MouseButtons.Left);
+            Up(viewer, x1, y2);
         }
 
         public static void Key(ViewerContext viewer, Keys key)
