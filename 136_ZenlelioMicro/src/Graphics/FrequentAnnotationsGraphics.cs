@@ -248,7 +248,9 @@ public class FrequentAnnotationsGraphics : TextBoxGraphics, IHasSubsetBounds, IH
             }
             else
             {
-                gText.TextFormat = Text;
+                gText.TextFormat = Text != null && Text.EndsWith("[a]", StringComparison.Ordinal)
+                    ? Text.Substring(0, Text.Length - 3)
+                    : Text;
             }
         }
     }

@@ -559,7 +559,9 @@ public class TextBoxGraphics : RectangleGraphics
         else
         {
             // Disabling writes the plain Text back, so the "[a]" marker goes away.
-            customText.TextFormat = this.text;
+            customText.TextFormat = this.text.EndsWith("[a]", StringComparison.Ordinal)
+                ? this.text.Substring(0, this.text.Length - 3)
+                : this.text;
         }
     }
 
