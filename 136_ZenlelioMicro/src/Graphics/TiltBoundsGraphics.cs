@@ -402,6 +402,7 @@ namespace Zenlelio.Micro.Graphics
                     {
                         LineGraphics line = new LineGraphics();
                         element.LoadElementData(line);
+                        line.PropertyChanged += this.OnElementPropertyChanged;
                         this.ReferenceLines.Add(line);
                     }
                     this.SetVisibleHandles();
