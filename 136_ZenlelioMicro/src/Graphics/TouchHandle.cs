@@ -99,8 +99,8 @@ namespace Zenlelio.Micro.Graphics
 			{
 				foreach (Path path in PathList)
 				{
-					// Unlike the other members, this does not skip paths whose Data is null.
-					if (path.Data.FillContains(hitPoint))
+					// Like the other members, this skips paths whose Data is null.
+					if (path.Data != null && path.Data.FillContains(hitPoint))
 					{
 						return true;
 					}
@@ -207,6 +207,11 @@ namespace Zenlelio.Micro.Graphics
 						// Frozen geometry cannot take a new Transform, so a modifiable copy is
 						// made first. The transform replaces any previous one; it is not combined
 						// with it.
+						if (pathList[index].Data == null)
+						{
+							continue;
+						}
+
 						Geometry geometry = pathList[index].Data.CloneCurrentValue();
 						geometry.Transform = transform;
 						pathList[index].Data = geometry;
@@ -216,7 +221,10 @@ namespace Zenlelio.Micro.Graphics
 					// geometry.
 					for (int index = 0; index < pathList.Count; index++)
 					{
-						pathList[index].Data.Freeze();
+						if (pathList[index].Data != null)
+						{
+							pathList[index].Data.Freeze();
+						}
 					}
 				}
 			}
