@@ -438,8 +438,10 @@ namespace Zenlelio.Micro.Imaging
         /// </summary>
         public void Clear()
         {
+            ActiveArrangedDocument = null;
             documentCollection.Clear();
             SetModified();
+            CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         /// <summary>
