@@ -19,6 +19,17 @@ namespace ZenlelioMicro.Tests
             Assert.Equal(new byte[] { 0x00, 0x01, 0x01, 0x02, 0x02, 0x03, 0x00, 0x01, 0x01, 0x02, 0x02, 0x03, 0, 0 }, buffer);
         }
 
+        // Grey display of a complex (FFT) pixel: a value beyond the display range shows white.
+        [Fact]
+        public void BrightComplexPixelShowsWhite()
+        {
+            // Each channel has log(1 + magnitude) = 0.1.
+            float magnitude = (float)(Math.Exp(0.1) - 1);
+            var pixel = new Bgr192ComplexFloatPixel(magnitude, magnitude, magnitude);
+
+            Assert.Equal(255, pixel.ToByte());
+        }
+
         // Job: metadata read and write by path (the accessor on an XML storage root).
         [Fact]
         public void AccessorWritesAndReadsStoragePaths()

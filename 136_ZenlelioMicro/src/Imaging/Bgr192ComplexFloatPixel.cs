@@ -473,10 +473,10 @@ public struct Bgr192ComplexFloatPixel : IPixel, IDeepCloneable
         // The log of 1 plus the magnitude compresses the large dynamic range of complex values
         // before they are scaled to a display range.
         var logAbs = LogAbs();
-        // The product is not clamped before the byte cast. For example, if each channel has
-        // log-magnitude 0.1, the sum of 0.3 times 255 times 8.3333 is about 637, which does not
-        // fit in a byte.
-        return (byte)(255F * (logAbs.Blue + logAbs.Green + logAbs.Red) * 8.3333F);
+        // The product is clamped to 255 before the byte cast. For example, if each channel has
+        // log-magnitude 0.1, the sum of 0.3 times 255 times 8.3333 is about 637, which saturates
+        // at 255.
+        return (byte)Math.Min(255F * (logAbs.Blue + logAbs.Green + logAbs.Red) * 8.3333F, 255F);
     }
 
     /// <summary>
@@ -495,7 +495,7 @@ public struct Bgr192ComplexFloatPixel : IPixel, IDeepCloneable
     public ushort ToUInt16()
     {
         var logAbs = LogAbs();
-        return (ushort)(65535F * (logAbs.Blue + logAbs.Green + logAbs.Red) * 8.3333F);
+        return (ushort)Math.Min(65535F * (logAbs.Blue + logAbs.Green + logAbs.Red) * 8.3333F, 65535F);
     }
 
     /// <summary>
