@@ -750,7 +750,7 @@ namespace Zenlelio.Micro.Imaging
                         intensity[i] = histogram0[i];
                     }
                 }
-                else if (this.componentData.Length == 1)
+                else
                 {
                     this.componentData = new float[1][];
                     this.componentData[0] = this.intensityData;
@@ -943,10 +943,12 @@ namespace Zenlelio.Micro.Imaging
                 this.isColor = isColor;
                 this.isFloat = isFloat;
 
+                PixelType accessorPixelType = pixelType;
                 if (pixelType == PixelType.Bgra32)
                 {
                     // alpha channel is not needed for histogramm calculation
                     pixelType = PixelType.Bgr24;
+                    originalBytesPerPixel = 3;
                 }
 
                 if (refillBins)
@@ -1017,7 +1019,7 @@ namespace Zenlelio.Micro.Imaging
                         break;
                     }
 
-                    if (imageAccessor.PixelType == pixelType)
+                    if (imageAccessor.PixelType == accessorPixelType)
                     {
                         int width = Math.Min(imageAccessor.Bounds.SizeX, this.SampleSize);
                         int height = Math.Min(imageAccessor.Bounds.SizeY, this.SampleSize);
