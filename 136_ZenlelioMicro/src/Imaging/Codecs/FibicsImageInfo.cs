@@ -92,9 +92,9 @@ internal sealed class FibicsImageInfo : MetadataStore
 
         if (store is FibicsImageInfo fibicsImageInfo)
         {
-            // This copies from the target store into this instance and re-parses it here, so the
-            // target keeps only its base items.
-            fibicsXml = fibicsImageInfo.fibicsXml;
+            // This copies the raw XML from this instance into the target store and re-parses it
+            // there.
+            fibicsImageInfo.fibicsXml = fibicsXml;
 
             XmlDocument fibicsDoc = new XmlDocument();
             MemoryStream stream = new MemoryStream();
@@ -123,7 +123,7 @@ internal sealed class FibicsImageInfo : MetadataStore
                 if (!fibicsNode.Name.Equals("Fibics"))
                     return;
 
-                LoadFromFibicsXmlNode(fibicsNode);
+                fibicsImageInfo.LoadFromFibicsXmlNode(fibicsNode);
             }
         }
     }
