@@ -253,7 +253,7 @@ internal class KappaRawFileCodec : ImageCodec
                         int sum = 0;
                         int count = 0;
 
-                        var bayerPattern = bayering[p][bayerPatternIndex];
+                        var bayerPattern = bayering[2 - p][bayerPatternIndex];
 
                         for (int j = 0; j < bayerPattern.Length; j++)
                         {
