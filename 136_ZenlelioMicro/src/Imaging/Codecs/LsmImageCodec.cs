@@ -171,6 +171,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
             {
                 throw new ApplicationException("LSMImporter cannot be created.");
             }
+            lsmReaderInitSubBlockInfo = new LsmImageCodec.InitializeSubBlockInfo(importer);
 
             // Throws ArgumentNullException if the importer returns no bounds.
             SubsetBounds bounds = ToSubsetBounds(importer.GetBounds());
@@ -276,7 +277,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
                 {
                     if (startX != 0 || startY != 0)
                     {
-                        SubsetBounds shiftedBounds = bounds.Clone();
+                        SubsetBounds shiftedBounds = boundsToShift.Clone();
                         shiftedBounds.StartX = shiftedBounds.StartX + startX;
                         shiftedBounds.StartY = shiftedBounds.StartY + startY;
                         return shiftedBounds;
