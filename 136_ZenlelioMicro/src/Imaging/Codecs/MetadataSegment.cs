@@ -64,6 +64,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
 				WriteHeader(stream);
 
 				var buffer = sharedArray.Rent(FixedSize);
+				Array.Clear(buffer, 0, FixedSize);
 
 				try
 				{
@@ -75,8 +76,8 @@ namespace Zenlelio.Micro.Imaging.Codecs
 						bw.Write(attachmentSize);
 					}
 
-					// The rented buffer may hold stale bytes from other users beyond the two
-					// sizes, and all 256 bytes are written.
+					// The rented buffer is cleared first, so the bytes beyond the two
+					// sizes are zero, and all 256 bytes are written.
 					stream.Write(buffer, 0, FixedSize);
 				}
 				finally
