@@ -299,7 +299,7 @@ internal class OmeTiffImageCodec : ImageCodec
         for (int y = 0; y < height; y++)
         {
             float* fPtr = (float*)(ptr + (y * stride));
-            uint* ulPtr = (uint*)(ptr + (y * stride));
+            int* ulPtr = (int*)(ptr + (y * stride));
             for (int x = 0; x < width; x++)
             {
                 *fPtr = *ulPtr;
@@ -955,7 +955,7 @@ internal class OmeTiffImageCodec : ImageCodec
             string objNomMagStr = this.omeMetadataParser.GetFromInstrumentsObjective(instrId, objSettingsIdStr, "NominalMagnification"); // zenlelio ObjectiveNominalMagnification
             string objWorkdistStr = this.omeMetadataParser.GetFromInstrumentsObjective(instrId, objSettingsIdStr, "WorkingDistance"); // zenlelio ObjectiveWorkingDistance
             string objLensNAStr = this.omeMetadataParser.GetFromInstrumentsObjective(instrId, objSettingsIdStr, "LensNA"); // zenlelio ObjectiveLensNA
-            string objMagStr = this.omeMetadataParser.GetFromInstrumentsObjective(instrId, objSettingsIdStr, "CalibratedMagnification"); // zenlelio ObjectiveNominalMagnification
+            string objMagStr = this.omeMetadataParser.GetFromInstrumentsObjective(instrId, objSettingsIdStr, "CalibratedMagnification"); // zenlelio ObjectiveCalibratedMagnification
             if (!string.IsNullOrEmpty(objSettingsModelStr) ||
                 !string.IsNullOrEmpty(objSettingsManStr) ||
                 !string.IsNullOrEmpty(objSettingsLotStr) ||
@@ -1039,7 +1039,7 @@ internal class OmeTiffImageCodec : ImageCodec
                     if (double.TryParse(objMagStr, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out double lensNA) &&
                         !double.IsNaN(lensNA) && !double.IsInfinity(lensNA))
                     {
-                        objective.LensNA = lensNA;
+                        objective.CalibratedMagnification = lensNA;
                     }
                 }
 
