@@ -163,6 +163,10 @@ namespace Zenlelio.Micro.Imaging.Codecs
 				}
 				if (!trySaveInplace)
 				{
+					if (imageMetadataStore == imageDocument.Metadata)
+					{
+						imageMetadataStore = imageMetadataStore.Clone();
+					}
 					ImageCodecHelper.AddScalingFactorInMetadata(imageMetadataStore, num);
 				}
 				imageMetadataStore.SaveToXmlFile("ImageMetadata", container.GetItem(nameWithoutExtension + fileExtension + "_metadata.xml"));
