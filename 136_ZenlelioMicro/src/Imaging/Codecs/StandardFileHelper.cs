@@ -34,7 +34,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
 			{
 				throw new ArgumentNullException("imageDocument");
 			}
-			string fileExtension = imageDocument.StorageItem?.Extension.Substring(1);
+			string fileExtension = imageDocument.StorageItem?.Extension.TrimStart('.');
 			return fileExtension.IsTiffExtension();
 		}
 
