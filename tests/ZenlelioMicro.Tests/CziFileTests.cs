@@ -57,5 +57,24 @@ namespace ZenlelioMicro.Tests
             var back = read.GetBounds();
             Assert.Equal((10, 20, 4, 3, 1, 1), (back.StartX, back.StartY, back.SizeX, back.SizeY, back.StartC, back.SizeC));
         }
+
+        // Job: reopen a CZI that is being written. The sub-block directory is read back over the
+        // entries it already holds, and each sub-block must be listed once.
+        [Fact]
+        public void SubBlockDirectoryReadOverItsOwnEntriesListsEachOnce()
+        {
+            var entry = new SubBlockDirectoryEntryDV();
+            entry.Initialize(new SubsetBounds(0, 0, 4, 3), new SubsetBounds(0, 0, 4, 3), PixelType.Gray8, PyramidType.None, 0);
+            entry.FilePosition = 4096;
+            var directory = new SubBlockDirectorySegment();
+            directory.Entries.Add(new SubBlockSegment { DirectoryEntry = entry });
+            var stream = new MemoryStream();
+            directory.WriteToStream(stream);
+
+            stream.Position = 0;
+            directory.ReadFromStream(stream);
+
+            Assert.Single(directory.Entries);
+        }
     }
 }

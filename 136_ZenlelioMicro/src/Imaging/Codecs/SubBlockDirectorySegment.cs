@@ -110,7 +110,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
             // anyway since entryCount == 0 and entryCount != count, which means Entries will be set to null.
             // In any case, we can only have entryCount < count if we are parsing an image with sequences where
             // currently no frames have been written and no Frapmask exists.
-            if(entries == null || entryCount < count)
+            if(entries == null || entryCount < count || lastOffsetInSegmentForIncrementalReopen == 0)
             {
                 entries = new SubBlockSegmentCollection();
                 count = 0;
@@ -308,7 +308,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
 
             this.lastUsedSizeForEntries += additionalEntrySize;
             // The next incremental call starts after the entries written here.
-            this.nextSubBlockIndexToWrite = entries.Count;
+            this.nextSubBlockIndexToWrite = entryCount;
 
             if(ZisRawHelpers.BytesWrittenCounter != null)
             {
