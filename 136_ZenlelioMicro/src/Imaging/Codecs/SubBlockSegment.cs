@@ -265,13 +265,17 @@ namespace Zenlelio.Micro.Imaging.Codecs
                 stream.Write(buffer2, 0, fill);
             }
 
+            long pos = stream.Position;
+
             // write metadata
             if (finalMetadataSize > 0 && metadataBuffer != null)
             {
                 stream.Write(metadataBuffer, 0, finalMetadataSize);
+                if (this.metadataSize > finalMetadataSize)
+                {
+                    stream.Write(new byte[this.metadataSize - finalMetadataSize], 0, this.metadataSize - finalMetadataSize);
+                }
             }
-
-            long pos = stream.Position;
 
             if (dataFileOffset + finalDataSize > this.DataSize)
             {
