@@ -330,13 +330,13 @@ namespace Zenlelio.Micro.Imaging.Codecs.Topo
             {
                 int read = tr.Read(chArr, 0, 1);
                 // If the stream ends right after the last token without a trailing whitespace
-                // character, that token is lost and null is returned.
+                // character, that token is still returned.
                 if (read < 1)
-                    return null;
+                    break;
 
-                // A token is made of letters, digits and punctuation. So '-', '.' and ',' stay in
-                // the token, while '+' (a math symbol) ends it.
-                if (!(char.IsLetterOrDigit(chArr[0]) || char.IsPunctuation(chArr[0])))
+                // A token is made of letters, digits and punctuation, plus '+'. So '-', '.', ','
+                // and '+' (as in an exponent) stay in the token.
+                if (!(char.IsLetterOrDigit(chArr[0]) || char.IsPunctuation(chArr[0]) || chArr[0] == '+'))
                     break;
 
                 sb.Append(chArr[0]);
