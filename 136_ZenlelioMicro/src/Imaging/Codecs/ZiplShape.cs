@@ -242,7 +242,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
 	  ushort version = (ushort)(cb & 0xFFFF);
 	  if (version < 8200)
 	  {
-		switch (ShapeSubType)
+		switch (Zv2ZiShapeType((ZvplShapeType)ShapeSubType))
 		{
 		  case ZiplShapeType.Rectangle:
 		  case ZiplShapeType.Ellipse:
@@ -274,7 +274,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
       }
 	  else if (version < 8201)
 	  {
-		switch (ShapeSubType)
+		switch (Zv2ZiShapeType((ZvplShapeType)ShapeSubType))
 		{
 		  case ZiplShapeType.Rectangle:
 		  case ZiplShapeType.Ellipse:
@@ -300,8 +300,8 @@ namespace Zenlelio.Micro.Imaging.Codecs
 
 	  Features = stream.ReadStringToken();
 
-	  // The attribute blob stores the sub type in the ZvplShapeType numbering. It is converted
-	  // only after the point repair, and ShapeType is then derived from the converted value, so
+	  // The attribute blob stores the sub type in the ZvplShapeType numbering. The field is converted
+	  // after the point repair, and ShapeType is then derived from the converted value, so
 	  // the stored ShapeType is overwritten.
 	  ShapeSubType = Zv2ZiShapeType((ZvplShapeType)ShapeSubType);
 	  ShapeType = GetShapeSubType(ShapeSubType);
@@ -507,6 +507,10 @@ namespace Zenlelio.Micro.Imaging.Codecs
 		size += stream.WriteBinaryToken(data, data.Length);
 		bw.Close();
 	  }
+	  else
+	  {
+		size += stream.WriteBinaryToken(new byte[0], 0);
+	  }
 
 	  size += stream.WriteStringToken(Features);
 	  return size;
@@ -514,7 +518,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
 
 	/// <summary>
 	/// Maps ZiplShapeType codes to ZvplShapeType codes. Several codes collapse into one, such as
-	/// Circle2 and Circle3 into Circle, or Caliper4 and Calipers4 into Caliper4, so a round trip
+	/// Circle2 and Circle3 into Circle, so a round trip
 	/// through Zv2ZiShapeType does not always give back the original code.
 	/// </summary>
 	public static ZvplShapeType Zi2ZvShapeType(ZiplShapeType ShapeType)
@@ -538,9 +542,9 @@ namespace Zenlelio.Micro.Imaging.Codecs
 		case ZiplShapeType.Calipers2:
 		  return ZvplShapeType.Caliper4;
 		case ZiplShapeType.Caliper4:
-		  return ZvplShapeType.Caliper4;
+		  return (ZvplShapeType)54; //Caliper4
 		case ZiplShapeType.Calipers4:
-		  return ZvplShapeType.Caliper4;
+		  return (ZvplShapeType)55; //Calipers4
 		case ZiplShapeType.Scalebar:
 		  return ZvplShapeType.Scalebar;
 		case ZiplShapeType.Angle3:
