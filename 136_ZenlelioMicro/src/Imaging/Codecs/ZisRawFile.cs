@@ -1308,8 +1308,11 @@ namespace Zenlelio.Micro.Imaging.Codecs
                 isAttachmentDirectoryModified = true;
             }
 
-            // This flush happens outside streamLock.
-            stream.Flush();
+            // This flush happens under streamLock.
+            lock (streamLock)
+            {
+                stream.Flush();
+            }
         }
 
         public void WriteThumbnail(BitmapSource bitmap)
@@ -1582,6 +1585,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
             if (creationFlags.HasFlag(ZisRawFileCreationFlags.UseFileMapping))
             {
                 MemoryCreationModes creationMode = MemoryCreationModes.SharedReadWrite;
+                bool mappingReused = false;
 
                 // Bei allen re-cration flags wollen wir normalerweise, dass die Datei erhalten bleibt
                 if (!creationFlags.HasFlag(ZisRawFileCreationFlags.IsIncrementalReopenMode) || mappedFile == null ||
@@ -1689,14 +1693,14 @@ namespace Zenlelio.Micro.Imaging.Codecs
                 else
                 {
                     mappedFile.Adjust();
+                    mappingReused = true;
                 }
 
                 if (streamToUse == null)
                 {
-                    // On a reopen the mapping object was already created by the earlier open, so
-                    // Create must not be called on it again.
-                    if (!creationFlags.HasFlag(ZisRawFileCreationFlags.IsReopenMode)
-                        && !creationFlags.HasFlag(ZisRawFileCreationFlags.IsIncrementalReopenMode))
+                    // A mapping object kept from the earlier open (incremental reopen) is already
+                    // created, so Create must not be called on it again.
+                    if (!mappingReused)
                     {
                         // nur dann ein neues Mapping erzeugen, wenn von woanders aus noch
                         // nicht danach gefragt wurde.
