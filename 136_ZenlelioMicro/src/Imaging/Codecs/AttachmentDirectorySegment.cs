@@ -30,7 +30,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
 
 			byte[] buffer = new byte[FixedPartSize];
 
-			stream.Read(buffer, 0, buffer.Length);
+			ZisRawHelpers.ReadFully(stream, buffer, buffer.Length);
 
 			int entryCount = BitConverter.ToInt32(buffer, 0);
 

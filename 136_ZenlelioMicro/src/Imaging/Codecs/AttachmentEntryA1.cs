@@ -58,7 +58,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
 		public void ReadFromStream(Stream stream)
 		{
 			byte[] buffer = new byte[FixedSize];
-			stream.Read(buffer, 0, FixedSize);
+			ZisRawHelpers.ReadFully(stream, buffer, FixedSize);
 			FilePosition = BitConverter.ToInt64(buffer, IndexFilePosition);
 			FilePart = BitConverter.ToInt32(buffer, IndexFilePart);
 			contentFileType = StringFromUTF8Bytes(buffer, IndexContentFileType, MaxContentFileTypeBytes);

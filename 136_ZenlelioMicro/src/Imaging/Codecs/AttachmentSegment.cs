@@ -29,7 +29,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
 		{
 			ReadHeader(stream);
 			byte[] buffer = new byte[16];
-			stream.Read(buffer, 0, buffer.Length);
+			ZisRawHelpers.ReadFully(stream, buffer, buffer.Length);
 			dataSize = BitConverter.ToInt64(buffer, 0);
 			directoryEntry.ReadFromStream(stream);
 		}

@@ -105,7 +105,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
 				throw new InvalidDataException("Invalid Format");
 
 			byte[] buffer = new byte[FixedSize];
-			stream.Read(buffer, 0, FixedSize);
+			ZisRawHelpers.ReadFully(stream, buffer, FixedSize);
 			majorVersion = BitConverter.ToInt32(buffer, IndexMajorVersion);
 			minorVersion = BitConverter.ToInt32(buffer, IndexMinorVersion);
 			int guidSize = 16;

@@ -108,7 +108,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
 
 			try
 			{
-				stream.Read(buffer, 0, FixedSize);
+				ZisRawHelpers.ReadFully(stream, buffer, FixedSize);
 				xmlSize = BitConverter.ToInt32(buffer, IndexXmlSize);
 				attachmentSize = BitConverter.ToInt32(buffer, IndexAttachmentSize);
 			}
@@ -128,7 +128,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
 
 				try
 				{
-					stream.Read(xmlBytes, 0, XmlSize);
+					ZisRawHelpers.ReadFully(stream, xmlBytes, XmlSize);
 					xml = Encoding.UTF8.GetString(xmlBytes, 0, XmlSize);
 
 					// A single trailing zero is dropped so a terminated XML string compares like
@@ -147,7 +147,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
 			if (AttachmentSize > 0)
 			{
 				byte[] attachments = new byte[AttachmentSize];
-				stream.Read(attachments, 0, attachments.Length);
+				ZisRawHelpers.ReadFully(stream, attachments, attachments.Length);
 				this.attachments = attachments;
 			}
 			else

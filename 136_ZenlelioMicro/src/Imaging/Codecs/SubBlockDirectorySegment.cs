@@ -96,7 +96,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
             }
 
             byte[] entryData = new byte[FixedPartSize];
-            stream.Read(entryData, 0, FixedPartSize);
+            ZisRawHelpers.ReadFully(stream, entryData, FixedPartSize);
 
             int entryCount = BitConverter.ToInt32(entryData, IndexEntryCount);
             int segmentStart = FixedPartSize;
@@ -137,7 +137,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
             }
 
             byte[] allEntryData = new byte[sizeToRead];
-            stream.Read(allEntryData, 0, (int)sizeToRead);
+            ZisRawHelpers.ReadFully(stream, allEntryData, (int)sizeToRead);
 
             int startOffset = 0;
             for(int i = 0; i < entryCount; i++)

@@ -132,7 +132,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
             byte[] buffer = new byte[512];
 
             // read basic information
-            stream.Read(buffer, 0, buffer.Length);
+            ReadFully(stream, buffer, buffer.Length);
             metadataSize = BitConverter.ToInt32(buffer, IndexMetadataSize);
             attachmentSize = BitConverter.ToInt32(buffer, IndexAttachmentSize);
             dataSize = BitConverter.ToInt64(buffer, IndexDataSize);
@@ -523,7 +523,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
                 // NOTE: avoid pooling to not produce memory resource leak
                 byte[] metadataBuffer = new byte[MetadataSize];
                 long pos = stream.Position;
-                stream.Read(metadataBuffer, 0, metadataBuffer.Length);
+                ReadFully(stream, metadataBuffer, metadataBuffer.Length);
                 if (BytesReadCounter != null)
                 {
                     BytesReadCounter.IncrementBy(stream.Position - pos);

@@ -73,14 +73,30 @@ namespace Zenlelio.Micro.Imaging.Codecs
 		}
 
 		/// <summary>
-		/// Reads once into a buffer of exactly length bytes; a short read leaves the tail as zeros.
+		/// Reads into a buffer of exactly length bytes until it is full; if the stream ends first, the tail stays zeros.
 		/// </summary>
 		public static MemoryStream CreateMemoryStream(Stream stream, int length)
 		{
 			byte[] buffer = new byte[length];
-			stream.Read(buffer, 0, length);
+			ReadFully(stream, buffer, length);
 			var memStream = new MemoryStream(buffer);
 			return memStream;
+		}
+
+		/// <summary>
+		/// Reads until count bytes are in the buffer or the stream ends; returns the number of bytes read.
+		/// </summary>
+		public static int ReadFully(Stream stream, byte[] buffer, int count)
+		{
+			int offset = 0;
+			while (offset < count)
+			{
+				int read = stream.Read(buffer, offset, count - offset);
+				if (read == 0)
+					break;
+				offset += read;
+			}
+			return offset;
 		}
 
 

@@ -172,9 +172,8 @@ namespace Zenlelio.Micro.Imaging.Codecs
         {
             this.filePosition = stream.Position;
             byte[] header = new byte[HeaderSize];
-            // A short read is not detected; a truncated header leaves trailing zeros in the
-            // buffer.
-            stream.Read(header, 0, HeaderSize);
+            // A header cut off by the end of the stream leaves trailing zeros in the buffer.
+            ZisRawHelpers.ReadFully(stream, header, HeaderSize);
             segmentId = new byte[16];
             Array.Copy(header, 0, segmentId, 0, 16);
 
