@@ -104,7 +104,7 @@ public record CompressionParameters(bool? Lossless, int Quality)
         {
             // Empty fields come from trailing or doubled commas, e.g. "Quality:50," and are
             // skipped rather than rejected.
-            if (pair == string.Empty)
+            if (string.IsNullOrWhiteSpace(pair))
             {
                 continue;
             }
