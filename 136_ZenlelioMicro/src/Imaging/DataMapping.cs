@@ -761,6 +761,15 @@ namespace Zenlelio.Micro.Imaging
                     var oldHigh = high;
                     SynchronizeLowAndHigh();
 
+                    if (isSplineMode)
+                    {
+                        CreateMappingTableForSplinePoints();
+                    }
+                    else
+                    {
+                        transformationTable = null;
+                    }
+
                     OnPropertyChanged("Brightness");
                     if (low != oldLow)
                     {
@@ -808,6 +817,15 @@ namespace Zenlelio.Micro.Imaging
                     var oldLow = low;
                     var oldHigh = high;
                     SynchronizeLowAndHigh();
+
+                    if (isSplineMode)
+                    {
+                        CreateMappingTableForSplinePoints();
+                    }
+                    else
+                    {
+                        transformationTable = null;
+                    }
 
                     OnPropertyChanged("Contrast");
                     if (low != oldLow)
@@ -1530,7 +1548,7 @@ namespace Zenlelio.Micro.Imaging
                 return 1.0;
             }
 
-            return (normalizedValue + Low) * (High - Low);
+            return (normalizedValue - Low) / (High - Low);
         }
 
         /// <summary>
@@ -2931,7 +2949,7 @@ namespace Zenlelio.Micro.Imaging
             if (this.High == this.Low)
             {
                 // Equal low and high would divide by zero, so the reciprocal is pinned to 1000,
-                // which yields a contrast of 10000.
+                // which yields a contrast of 9990.
                 pContrast = 1000d;
             }
             else
@@ -2942,9 +2960,9 @@ namespace Zenlelio.Micro.Imaging
             double newBrightness100 = 0 - (newBrightness * 100d);
             // Contrast is derived from the reciprocal of the low/high spread: a spread of 1 gives
             // 0, a wider spread gives a negative value down toward -100, and a narrower spread
-            // gives ten times the reciprocal. Example: low 0.25, high 0.75 gives a spread of 0.5,
-            // a reciprocal of 2 and a contrast of 20.
-            double newContrast100110 = pContrast == 1 ? 0 : pContrast < 1 ? 0 - ((1 - pContrast) * 100d) : pContrast * 10d;
+            // gives ten times the reciprocal less one. Example: low 0.25, high 0.75 gives a spread
+            // of 0.5, a reciprocal of 2 and a contrast of 10.
+            double newContrast100110 = pContrast == 1 ? 0 : pContrast < 1 ? 0 - ((1 - pContrast) * 100d) : (pContrast - 1) * 10d;
             this.brightness = newBrightness100;
             this.contrast = newContrast100110;
         }
