@@ -1072,12 +1072,12 @@ namespace Zenlelio.Micro.Imaging
                         // factor 255 / 8 = 31.875.
                         float offset = -min[0];
                         // A flat image would give a zero range and a division by zero. Range 2 and
-                        // offset 1 are used instead, so a constant 0 lands at (0 + 1) * 127.5 +
+                        // offset 1 - min are used instead, so a constant lands at (0 + 1) * 127.5 +
                         // 0.5, which is bin 128.
                         if (range == 0)
                         {
                             range = 2;
-                            offset = 1;
+                            offset = 1 - min[0];
                         }
                         float fac = (float)valueRange / range;
                         HistogramGray32Float(new System.IntPtr(pData), histogram, pixelData.Length, fac, offset, false);
@@ -1108,7 +1108,7 @@ namespace Zenlelio.Micro.Imaging
                         if (rangeComplex == 0)
                         {
                             rangeComplex = 2;
-                            offsetComplex = 1;
+                            offsetComplex = 1 - minComplex;
                         }
 
                         float facComplex = (float)valueRange / rangeComplex;
@@ -1209,7 +1209,7 @@ namespace Zenlelio.Micro.Imaging
                         if (range == 0)
                         {
                             range = 2;
-                            offset = 1;
+                            offset += 1;
                         }
 
                         float fac = (float)valueRange / range;
@@ -1258,7 +1258,7 @@ namespace Zenlelio.Micro.Imaging
                         if (range2 == 0)
                         {
                             range2 = 2;
-                            offset2 = 1;
+                            offset2 = 1 - min2;
                         }
                         float fac2 = (float)valueRange / range2;
 
@@ -1350,7 +1350,7 @@ namespace Zenlelio.Micro.Imaging
                         if (range == 0)
                         {
                             range = 2;
-                            offset = 1;
+                            offset += 1;
                         }
 
                         float fac = (float)valueRange / range;
@@ -1400,7 +1400,7 @@ namespace Zenlelio.Micro.Imaging
                         if (range2 == 0)
                         {
                             range2 = 2;
-                            offset2 = 1;
+                            offset2 = 1 - min2;
                         }
                         float fac2 = ((float)valueRange) / range2;
 
