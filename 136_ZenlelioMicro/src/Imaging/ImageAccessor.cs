@@ -1796,13 +1796,14 @@ namespace Zenlelio.Micro.Imaging
       var startS = bounds.StartS;
       var sizeS = bounds.SizeS;
 
-      // Bounds without S fall back to the local S size, but still start at bounds.StartS.
+      // Bounds without S fall back to the local S start and size.
       if (!bounds.ValidS)
       {
         //if s-contribution is missing in bounds, but coverd by local bounds
 
         if (this.localBounds.ValidS)
         {
+          startS = this.localBounds.StartS;
           sizeS = this.localBounds.SizeS;
         }
       }
@@ -3076,6 +3077,10 @@ namespace Zenlelio.Micro.Imaging
           }
 
           ++index;
+          if (index >= objectArray.Length)
+          {
+            Array.Resize(ref objectArray, index + 1);
+          }
 
           if (sb.Length > 0)
           {
@@ -3196,7 +3201,7 @@ namespace Zenlelio.Micro.Imaging
                     imageFocus = dimensions.Z.GetAbsolutePosition(subBlock.Bounds.StartZ);
                   }
                 }
-                var baseFocus = this.GetMeasurementBaseValueAndAddIfMissing<double>(imageFocus, id, this.InternalGetImageBaseFocus, "ImageBaseFocus", f => double.IsNaN(f), double.NaN);
+                var baseFocus = this.GetMeasurementBaseValueAndAddIfMissing<double>(imageFocus, id, this.InternalGetImageBaseFocus, "ImageBaseFocusPosition", f => double.IsNaN(f), double.NaN);
                 double valueToDisplay = imageFocus - baseFocus;
                 // Fix for 1886510 - Image Relative Focus Position displays -0 um (instead of 0).
                 if (Math.Abs(valueToDisplay) < double.Epsilon)
@@ -4174,8 +4179,8 @@ namespace Zenlelio.Micro.Imaging
       {
         return 0;
       }
-      // This key ("ImageBaseFocusPosition") differs from the one written by
-      // GetMeasurementBaseValueAndAddIfMissing ("ImageBaseFocus").
+      // This key ("ImageBaseFocusPosition") is the ZVI tag key the import stores and the one
+      // written by GetMeasurementBaseValueAndAddIfMissing.
       var focus = storage.GetElementValue("ImageBaseFocusPosition" + id.ToString());
       double result;
       if (focus is double)
