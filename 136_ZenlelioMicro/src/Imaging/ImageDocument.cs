@@ -1560,7 +1560,7 @@ namespace Zenlelio.Micro.Imaging
 
             if (options.ApplyDisplayMappings && this.Metadata != null && this.Metadata.DisplaySetting != null && this.Metadata.DisplaySetting.IsToneMappingActive)
             {
-                Log.DebugFormat("InternalSave - active tone mapping state ignored while saving file {0}", storageItem.UriString);
+                Log.DebugFormat("InternalSave - active tone mapping state ignored while saving file {0}", storageItem?.UriString);
             }
 
             CompressionMetadataHelper.HandleCompressionParameters(this, options);
@@ -1574,7 +1574,7 @@ namespace Zenlelio.Micro.Imaging
             var isSameStorage = false;
             // An empty URI saves to the document's own storage item. Only an existing target equal
             // to the current storage counts as the same storage.
-            if (string.IsNullOrEmpty(storageItem.UriString))
+            if (storageItem == null || string.IsNullOrEmpty(storageItem.UriString))
             {
                 storageItem = StorageItem;
             }
