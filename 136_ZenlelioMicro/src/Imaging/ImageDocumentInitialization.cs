@@ -321,9 +321,12 @@ namespace Zenlelio.Micro.Imaging
             var candidates = SubBlocks.GetSubset(referenceSubBlock.Bounds, subBlock => subBlock.HasSameScale(referenceSubBlock));
             // Only an exact bounds match counts; an overlapping block with the same scale is not
             // reused.
-            if (candidates.Count > 0 && candidates[0].Bounds.Matches(referenceSubBlock.Bounds))
+            for (var i = 0; i < candidates.Count; i++)
             {
-                return candidates[0];
+                if (candidates[i].Bounds.Matches(referenceSubBlock.Bounds))
+                {
+                    return candidates[i];
+                }
             }
 
             return null;
