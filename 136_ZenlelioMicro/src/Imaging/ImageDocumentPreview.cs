@@ -249,6 +249,8 @@ namespace Zenlelio.Micro.Imaging
                 {
                     DispatchedAction.Invoke(() =>
                     {
+                        Interlocked.Increment(ref this.reopenCounter);
+                        Interlocked.Increment(ref this.dataChangedEventLockCounter);
                         this.ReopenDone(this.StorageItem, true, previewImage.Bounds);
                     });
                 }
@@ -542,7 +544,7 @@ namespace Zenlelio.Micro.Imaging
                 // origin, and every preview block is shifted by it into main-image coordinates.
                 if (this.AlignmentOffsetBounds.IsEmpty && previewImage.SubBlocks.Count > 0)
                 {
-                    this.AlignmentOffsetBounds = new SubsetBounds(previewImage.SubBlocks.Bounds.StartX, previewImage.Bounds.StartY, 1, 1);
+                    this.AlignmentOffsetBounds = new SubsetBounds(previewImage.SubBlocks.Bounds.StartX, previewImage.SubBlocks.Bounds.StartY, 1, 1);
                 }
 
                 foreach (var subBlock in previewImage.SubBlocks)
