@@ -70,8 +70,10 @@ namespace Zenlelio.Micro.Imaging
             internal set
             {
                 this.items = value;
+                this.colorStrip = null;
                 this.isInitialized = true;
                 this.OnPropertyChanged(nameof(Items));
+                this.OnPropertyChanged(nameof(ColorStrip));
             }
         }
 
@@ -79,8 +81,8 @@ namespace Zenlelio.Micro.Imaging
         {
             get
             {
-                // Built once, on first read, as a horizontal strip 256 pixels wide and 10 pixels
-                // high.
+                // Built on first read after the entries change, as a horizontal strip 256 pixels
+                // wide and 10 pixels high.
                 if (this.colorStrip == null)
                 {
                     this.colorStrip = this.GetBitmapSource(10, false);
@@ -102,6 +104,7 @@ namespace Zenlelio.Micro.Imaging
                 this.items[i].Blue = (byte)i;
             }
 
+            this.colorStrip = null;
             this.isInitialized = true;
         }
 
@@ -124,6 +127,7 @@ namespace Zenlelio.Micro.Imaging
                 this.items[i].Blue = (byte)((i * blue) / 256);
             }
 
+            this.colorStrip = null;
             this.isInitialized = true;
         }
 
