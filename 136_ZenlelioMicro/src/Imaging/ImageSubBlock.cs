@@ -2178,6 +2178,7 @@ namespace Zenlelio.Micro.Imaging
 				IXStorage rawXDocument = newDecoderData as IXStorage;
 				this.Metadata.DataSchema.RawDecoderParameters = rawXDocument;
 
+				this.TryDisposeImageData();
 				this.isDataLoaded = false;
 				this.imageData = null;
 			}
@@ -2329,7 +2330,7 @@ namespace Zenlelio.Micro.Imaging
 				0,
 				this.GetStoredSizeInBytes(),
 				this.Stride * 1000,
-				MemoryAccessFlags.Write);
+				MemoryAccessFlags.Read);
 		}
 
 		public Mutex CreateAccessMutex()
