@@ -1150,7 +1150,7 @@ namespace Zenlelio.Micro.Imaging
                         var bounds2 = bounds.Clone();
                         bounds2.StartS = i;
                         bounds2.SizeS = 1;
-                        col = InternalGetSubset(bounds2);
+                        col = InternalGetSubset(bounds2, match);
                         if (col.Count == 0)
                         {
                             continue;
@@ -1448,7 +1448,7 @@ namespace Zenlelio.Micro.Imaging
         private void InternalFinishCaching()
         {
             // This check is made without a lock, so two threads can both rebuild the caches. The
-            // flag is set inside cacheLock before any work starts.
+            // flag is set inside cacheLock once the work is done.
             if (cachingDone)
             {
                 return;
@@ -1459,9 +1459,6 @@ namespace Zenlelio.Micro.Imaging
             {
                 lock (cacheLock)
                 {
-                    // Set before the values are computed. Another thread that skips the lock can
-                    // read bounds while they are still being built.
-                    cachingDone = true;
 
                     // A single tile takes its bounds as they are, without any union. The T cache
                     // is not built in that case.
@@ -1470,6 +1467,7 @@ namespace Zenlelio.Micro.Imaging
                         // Needed for immediate preview
                         bounds = base[0].Bounds.Clone();
                         totalMemorySize = base[0].GetStoredSizeInBytes();
+                        Volatile.Write(ref cachingDone, true);
                         return;
                     }
 
@@ -1557,6 +1555,8 @@ namespace Zenlelio.Micro.Imaging
                     {
                         subBlockCollectionCachingTicksCounter.IncrementBy(stopwatch.Elapsed.Ticks);
                     }
+
+                    Volatile.Write(ref cachingDone, true);
                 }
             }
             finally
