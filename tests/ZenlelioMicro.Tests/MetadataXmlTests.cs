@@ -43,6 +43,20 @@ namespace ZenlelioMicro.Tests
             Assert.Equal(2.0, loaded.PixelTime);
         }
 
+        // The data schema of a sub-block keeps its data format and valid bits across a save and load.
+        [Fact]
+        public void SubBlockDataSchemaSurvivesSaveAndLoad()
+        {
+            var st = new XStorage("DataSchema");
+            new Zenlelio.Micro.Imaging.ImageSubBlockDataSchema { DataFormat = "Gray16", ValidBitsPerPixel = 12 }.SaveToXml(st);
+
+            var loaded = new Zenlelio.Micro.Imaging.ImageSubBlockDataSchema();
+            loaded.LoadFromXml(XStorage.Parse(st.ToString()));
+
+            Assert.Equal("Gray16", loaded.DataFormat);
+            Assert.Equal(12, loaded.ValidBitsPerPixel);
+        }
+
         [Fact]
         public void CloneIsIndependent()
         {

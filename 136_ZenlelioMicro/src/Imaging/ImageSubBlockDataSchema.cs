@@ -105,14 +105,16 @@ namespace Zenlelio.Micro.Imaging
 		public void LoadFromXml(IXStorage st)
 		{
 			// Each child element is matched by name, and unknown names are ignored.
-			// ValidBitsPerPixel is written by SaveToXml but has no case here, so it is not
-			// restored on load.
+			// ValidBitsPerPixel is restored only when SaveToXml wrote it.
 			foreach (IXStorage element in st.GetElements(null))
 			{
 				switch (element.Name)
 				{
 					case "DataFormat":
-						this.DataFormat = element.GetElementValue(element.Name, string.Empty);
+						this.DataFormat = st.GetElementValue(element.Name, string.Empty);
+						break;
+					case "ValidBitsPerPixel":
+						this.ValidBitsPerPixel = (int)st.GetElementValue(element.Name, 0.0);
 						break;
 					case "Name":
 						this.Name = st.GetElementValue(element.Name, string.Empty);
