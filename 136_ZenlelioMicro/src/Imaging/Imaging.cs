@@ -1003,13 +1003,17 @@ namespace Zenlelio.Micro.Imaging
                     return 0;
                 }
                 int count = 0;
-                // Counts one index at a time across the range. The i <= end test never fails when
-                // end is int.MaxValue.
+                // Counts one index at a time across the range. The i <= end test alone never fails
+                // when end is int.MaxValue, so the loop stops after checking end.
                 for (int i = start; i <= end; i++)
                 {
                     if (IsValidIndex(i))
                     {
                         count++;
+                    }
+                    if (i == end)
+                    {
+                        break;
                     }
                 }
                 return count;
@@ -1025,14 +1029,18 @@ namespace Zenlelio.Micro.Imaging
                 int max = GetMaxValidIndex();
 
                 // Walks every index from min to max one at a time. The loop is unbounded in
-                // practice for open-ended intervals, and loops forever when max is int.MaxValue
-                // because index <= max always holds. The first value paired is the subset
+                // practice for open-ended intervals, and stops after max because index <= max
+                // alone always holds when max is int.MaxValue. The first value paired is the subset
                 // position, and it counts only valid indices.
                 for (int index = min; index <= max; index++)
                 {
                     if( IsValidIndex( index ) )
                     {
                         yield return Tuple.Create( subsetIndex++, index );  
+                    }
+                    if (index == max)
+                    {
+                        break;
                     }
                 }
             }
