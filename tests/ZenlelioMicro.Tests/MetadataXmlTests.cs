@@ -57,6 +57,19 @@ namespace ZenlelioMicro.Tests
             Assert.Equal(12, loaded.ValidBitsPerPixel);
         }
 
+        // Calibration values kept by the metadata store itself are saved with the markers.
+        [Fact]
+        public void ShuttleAndFindHolderSurvivesSaveAndLoad()
+        {
+            var st = new XStorage("ShuttleAndFindCalibration");
+            new Zenlelio.Micro.Imaging.Metadata.ShuttleAndFind.ShuttleAndFindCalibrationMetadata { Holder = "Slide" }.SaveToXml(st);
+
+            var loaded = new Zenlelio.Micro.Imaging.Metadata.ShuttleAndFind.ShuttleAndFindCalibrationMetadata();
+            loaded.LoadFromXml(XStorage.Parse(st.ToString()));
+
+            Assert.Equal("Slide", loaded.Holder);
+        }
+
         [Fact]
         public void CloneIsIndependent()
         {

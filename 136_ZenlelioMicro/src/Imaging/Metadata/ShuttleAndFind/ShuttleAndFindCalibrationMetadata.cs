@@ -287,6 +287,7 @@ namespace Zenlelio.Micro.Imaging.Metadata.ShuttleAndFind
         /// <param name="st">xml-storage element</param>
         protected override void SaveToXmlCore(IXStorage st)
         {
+            base.SaveToXmlCore(st);
             // Empty marker lists remove their element instead of writing an empty one, so a reload
             // sees no element and keeps an empty collection.
             XStorageExtensions.SaveElementDataOrRemoveElement(st, MarkerInMrcsName, this.markersInMrcs, this.HasMarkersInMrcs);
