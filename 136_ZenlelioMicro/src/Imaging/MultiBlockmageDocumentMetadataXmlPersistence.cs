@@ -110,7 +110,7 @@ namespace Zenlelio.Micro.Imaging
                         var groupingWithTSizes = new MultiBlockGroupingTotalT();
                         // Only single spaces separate the sizes here. That matches what
                         // ListOfIntsToXmlArray writes.
-                        string[] tSizes = elementTSizes.Value.Split(new char[] { ' ' });
+                        string[] tSizes = string.IsNullOrEmpty(elementTSizes.Value) ? Array.Empty<string>() : elementTSizes.Value.Split(new char[] { ' ' });
                         foreach (string tSize in tSizes)
                         {
                             // Unlike the block ids, any token that is not an integer throws,
