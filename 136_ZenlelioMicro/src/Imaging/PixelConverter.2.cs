@@ -91,7 +91,12 @@ public partial class PixelConverter
                             int size = sourceStride * sourceRect.Height;
                             // The source and destination are not checked for overlap here. Whether
                             // overlapping buffers behave correctly depends on CopyPrimitives.Copy.
-                            CopyPrimitives.Copy (sourceBuffer, destinationBuffer, size);
+                            CopyPrimitives.Copy (
+                                sourceBuffer + (nint)((long)sourceRect.Y * sourceStride
+                                    + (long)sourceRect.X * sourcePixelType.GetBytesPerPixel ()),
+                                destinationBuffer + (nint)((long)destinationRect.Y * destinationStride
+                                    + (long)destinationRect.X * destinationPixelType.GetBytesPerPixel ()),
+                                size);
                             // The stopwatch exists only when CopyPixels tracing is on, so timing
                             // adds no cost otherwise.
                             if (stopWatch != null)
