@@ -29,9 +29,8 @@ public partial class PixelConverter
 						ptr2[j].Red = (byte)(ptr[num].Red >> 8);
 						ptr2[j].Green = (byte)(ptr[num].Green >> 8);
 						ptr2[j].Blue = (byte)(ptr[num].Blue >> 8);
-						// In the linear path alpha is written as 0, while the mapped path below
-						// writes 255.
-						ptr2[j].Alpha = 0;
+						// In the linear path alpha is written as 255, as in the mapped path below.
+						ptr2[j].Alpha = byte.MaxValue;
 					}
 				}
 			}
