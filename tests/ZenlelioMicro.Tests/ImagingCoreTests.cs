@@ -30,6 +30,16 @@ namespace ZenlelioMicro.Tests
             Assert.Equal(255, pixel.ToByte());
         }
 
+        // Bitonal fill of a rectangle inside one byte: only its own bits are set.
+        [Fact]
+        public unsafe void FillBitonalInsideOneByteSetsOnlyTheRectangle()
+        {
+            byte mask = 0;
+            PixelConverter.FillBitonal((IntPtr)(&mask), 8, 1, 1, 3, 0, 2, 1, true);
+
+            Assert.Equal(0x18, mask);
+        }
+
         // Job: metadata read and write by path (the accessor on an XML storage root).
         [Fact]
         public void AccessorWritesAndReadsStoragePaths()

@@ -563,8 +563,8 @@ namespace Zenlelio.Micro.Imaging
             // Projects the source clip into destination coordinates. When both rectangles start at
             // 0 and scalex is 2, a clip at X 40 with width 60 becomes X 20 with width 30.
             // Convert.ToInt32 rounds to the nearest integer, with ties going to the even value.
-            Int32Rect filterRect = new Int32Rect(Convert.ToInt32((sourceClipRect.X + (destinationRect.X - sourceRect.X)) / scalex)
-                                                   , Convert.ToInt32((sourceClipRect.Y + (destinationRect.Y - sourceRect.Y)) / scaley)
+            Int32Rect filterRect = new Int32Rect(Convert.ToInt32(destinationRect.X + (sourceClipRect.X - sourceRect.X) / scalex)
+                                                   , Convert.ToInt32(destinationRect.Y + (sourceClipRect.Y - sourceRect.Y) / scaley)
                                                    , Convert.ToInt32(sourceClipRect.Width / scalex)
                                                    , Convert.ToInt32(sourceClipRect.Height / scaley));
 
@@ -635,9 +635,13 @@ namespace Zenlelio.Micro.Imaging
             int unaligned = xs % 8;
             if (unaligned != 0)
             {
-                // Covers the pixels from xs to the end of its byte. With xs 3 the mask is 0x1F,
-                // which selects pixels 3 to 7 of byte 0.
+                // Covers the pixels from xs to the end of its byte, or up to xe when xe lies in
+                // the same byte. With xs 3 the mask is 0x1F, which selects pixels 3 to 7 of byte 0.
                 Byte mask = (byte)(0xff >> unaligned);
+                if (xe < alignedxs)
+                {
+                    mask &= (byte)(0xff << (alignedxs - xe));
+                }
 
                 // This is the address of the byte that holds pixel xs in the first row being
                 // filled.
@@ -658,7 +662,7 @@ namespace Zenlelio.Micro.Imaging
             // The trailing partial byte begins at xe rounded down to a byte boundary, and its mask
             // selects the pixels before xe.
             unaligned = xe % 8;
-            if (unaligned != 0)
+            if (unaligned != 0 && xe >= alignedxs)
             {
                 // With xe 20, the remainder is 4 and the mask is 0xF0, which selects pixels 16 to
                 // 19 of byte 2.
