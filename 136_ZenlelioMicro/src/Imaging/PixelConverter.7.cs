@@ -144,9 +144,9 @@ public partial class PixelConverter
                         if (index >= xs0 && index < xs1)
                         {
                             // Only the high byte is kept, so 16-bit 0x1234 becomes 0x12 in every
-                            // channel. Alpha is not written in this branch, unlike the table
-                            // branch below.
+                            // channel. Alpha is forced opaque, as in the table branch below.
                             d[x].Red = d[x].Green = d[x].Blue = (byte)(s[index] >> 8);
+                            d[x].Alpha = byte.MaxValue;
                         }
                     }
                 }
@@ -702,8 +702,8 @@ public partial class PixelConverter
                             d[x].Red = val;
                             d[x].Green = val;
                             d[x].Blue = val;
-                            // The pixel is fully opaque here. This path writes alpha, while the
-                            // linear Gray16 path does not.
+                            // The pixel is fully opaque here. This path writes alpha, as the
+                            // linear Gray16 path does.
                             d[x].Alpha = byte.MaxValue;
                         }
                     }
