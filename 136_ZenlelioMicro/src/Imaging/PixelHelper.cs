@@ -103,17 +103,18 @@ namespace Zenlelio.Micro.Imaging
         }
 
         /// <summary>
-        /// When bitsPerPixel is positive, the maximum follows from the bits per component instead
-        /// of the storage type. For example, a 12-bit Gray16 image gives (1 &lt;&lt; 12) - 1 = 4095
-        /// rather than 65535.
+        /// When bitsPerPixel is positive and the type is not float, the maximum follows from the
+        /// bits per component instead of the storage type. For example, a 12-bit Gray16 image
+        /// gives (1 &lt;&lt; 12) - 1 = 4095 rather than 65535.
         /// </summary>
         public static double GetMaxValue(PixelType pixelType, int bitsPerPixel)
         {
-            if (bitsPerPixel > 0)
+            if (bitsPerPixel > 0 && !GetIsFloat(pixelType))
             {
                 int componentBitCount = GetComponentBitCount(pixelType, bitsPerPixel);
                 // The shift is done in int, so this is only meaningful for component widths below
-                // 31 bits. Float types at 32 bits per component would overflow the shift.
+                // 31 bits. Float types, whose 32 bits per component would overflow the shift,
+                // take the storage maximum below instead.
                 double result = (1 << componentBitCount) - 1;
                 return result;
             }
