@@ -490,11 +490,14 @@ namespace Zenlelio.Micro.Imaging.Primitives
 
             var totalRect = new Int32Rect(0, 0, imageAccessor.Bounds.SizeX, imageAccessor.Bounds.SizeY);
 
+            var requestedRect = sourceRect;
+            var requestedBorder = border;
+
             // expand image by border if it should not be fully copied
             for (int i = 0; i < images.Length; i++)
             {
                 var image = images[i];
-                image.Initialize(sourceRect, pixelType, border);
+                image.Initialize(requestedRect, pixelType, requestedBorder);
 
                 // store the size of the complete input image
                 image.WidthOrg = totalRect.Width;
@@ -510,12 +513,12 @@ namespace Zenlelio.Micro.Imaging.Primitives
                 if ((modes & Image2dInitializeModes.CopyContent) != 0)
                 {
                     // A filled border must not be larger than the source image
-                    if (!border.IsEmpty)
+                    if (!requestedBorder.IsEmpty)
                     {
-                        Image2dBorder originalBorder = border;
-                        border = FillBorders.StripBorder(border, sourceRect, totalRect);
-                        FillBorders.CheckBorder(border, sourceRect, totalRect);
-                        image.border = FillBorders.GetModifiedBorder(border, sourceRect, totalRect);
+                        Image2dBorder originalBorder = requestedBorder;
+                        border = FillBorders.StripBorder(requestedBorder, requestedRect, totalRect);
+                        FillBorders.CheckBorder(border, requestedRect, totalRect);
+                        image.border = FillBorders.GetModifiedBorder(border, requestedRect, totalRect);
                         if (image.border != originalBorder)
                         {
                             image.InvalidateDataBuffer();
@@ -525,7 +528,7 @@ namespace Zenlelio.Micro.Imaging.Primitives
                         // The read rectangle grows by the final border on each side, so real
                         // source pixels land in the border. For example, (10,10,100,100) with a
                         // border of 2 becomes (8,8,104,104).
-                        sourceRect = new Int32Rect(sourceRect.X - image.border.left, sourceRect.Y - image.border.top, sourceRect.Width + image.border.TotalWidth, sourceRect.Height + image.border.TotalHeight);
+                        sourceRect = new Int32Rect(requestedRect.X - image.border.left, requestedRect.Y - image.border.top, requestedRect.Width + image.border.TotalWidth, requestedRect.Height + image.border.TotalHeight);
                     }
 
                     if ((modes & Image2dInitializeModes.DataInit) != 0)
@@ -540,6 +543,7 @@ namespace Zenlelio.Micro.Imaging.Primitives
                 }
             }
 
+            int accessCount = 0;
             try
             {
                 SubsetBounds sourceBounds = new SubsetBounds(sourceRect);
@@ -553,6 +557,7 @@ namespace Zenlelio.Micro.Imaging.Primitives
                 {
                     var image = images[imageIndex];
                     image.BeginAccess();
+                    accessCount++;
                     dataBuffer[imageIndex] = image.GetDataBuffer();
 
                     // check if all images are consistent
@@ -599,9 +604,9 @@ namespace Zenlelio.Micro.Imaging.Primitives
             }
             finally
             {
-                // Every image is ended here, matching the BeginAccess calls in the validation
-                // loop.
-                for (int imageIndex = 0; imageIndex < images.Length; imageIndex++)
+                // Each image whose access began is ended here, matching the BeginAccess calls in
+                // the validation loop.
+                for (int imageIndex = 0; imageIndex < accessCount; imageIndex++)
                 {
                     var image = images[imageIndex];
                     image.EndAccess();
@@ -1649,7 +1654,8 @@ namespace Zenlelio.Micro.Imaging.Primitives
         public void InitializeFrom(ImageSubBlock subBlock, Int32Rect sourceRect, Image2dBorder border, bool copyData, PixelType pixelType, bool onlyArtificialBorder)
         {
             if (this.TotalWidth != sourceRect.Width + border.TotalWidth ||
-                this.TotalHeight != sourceRect.Height + border.TotalHeight)
+                this.TotalHeight != sourceRect.Height + border.TotalHeight ||
+                this.PixelType != pixelType)
             {
                 this.InvalidateDataBuffer();
             }
@@ -1764,7 +1770,7 @@ namespace Zenlelio.Micro.Imaging.Primitives
             }
             else
             {
-                sourceRect = new Int32Rect(0, 0, this.Width, this.Height);
+                sourceRect = new Int32Rect(0, 0, this.TotalWidth, this.TotalHeight);
             }
 
             SubsetBounds bounds = subBlock.Bounds.Clone();
@@ -1879,8 +1885,8 @@ namespace Zenlelio.Micro.Imaging.Primitives
                     System.IO.Directory.CreateDirectory(folder);
                 }
 
-                // This is Height rows of Stride bytes counted from the buffer start. With an empty
-                // border it is exactly the image.
+                // This is Height rows of Stride bytes. Each row holds the inner pixels of one image
+                // row, so the border is not written.
                 int nBufferSize = this.Height * this.Stride;
                 if (nBufferSize <= 0)
                 {
@@ -1930,9 +1936,13 @@ namespace Zenlelio.Micro.Imaging.Primitives
                     nBufferSize = this.Height * this.Stride;
                     byte[] dstArray = new byte[nBufferSize];
 
+                    int nLineBytes = this.GetBytesPerLine();
                     fixed (byte* pDstBuffer = (dstArray))
                     {
-                        NativeMethods.memcpy((IntPtr)pDstBuffer, this.dataBuffer, nBufferSize);
+                        for (int y = 0; y < this.Height; y++)
+                        {
+                            NativeMethods.memcpy((IntPtr)pDstBuffer + y * this.Stride, this.dataBuffer + this.OffsetInBytes + y * this.Stride, nLineBytes);
+                        }
                     }
 
                     fileWriter.Write(dstArray);
@@ -2007,6 +2017,7 @@ namespace Zenlelio.Micro.Imaging.Primitives
 
                 this.Initialize(width, height, pixelType);
 
+                this.EnsureDataBuffer();
                 this.LockDataBuffer();
 
                 // A stored stride smaller than the stride computed here would make each row copy
@@ -2418,12 +2429,13 @@ namespace Zenlelio.Micro.Imaging.Primitives
 
                                 // Starting at the component index and stepping 3 elements picks
                                 // one component of each 3-component pixel. For example, index 1
-                                // reads elements 1, 4, 7, and so on.
-                                int col = pixelComponentIndex;
+                                // reads elements 1, 4, 7, and so on. Index 3 gives the mean of the
+                                // three components, as in SplitComponents.
+                                int col = pixelComponentIndex == 3 ? 0 : pixelComponentIndex;
 
                                 for (int x = x0; x < x1; x++)
                                 {
-                                    pDstLine[x] = pSrcLine[col];
+                                    pDstLine[x] = pixelComponentIndex == 3 ? (byte)((pSrcLine[col] + pSrcLine[col + 1] + pSrcLine[col + 2]) / 3) : pSrcLine[col];
                                     col += 3;
                                 }
                             }
@@ -2440,11 +2452,11 @@ namespace Zenlelio.Micro.Imaging.Primitives
                                 ushort* pSrcLine = *(pSrcLines + y);
                                 ushort* pDstLine = *(pDstLines + y);
 
-                                int col = pixelComponentIndex;
+                                int col = pixelComponentIndex == 3 ? 0 : pixelComponentIndex;
 
                                 for (int x = x0; x < x1; x++)
                                 {
-                                    pDstLine[x] = pSrcLine[col];
+                                    pDstLine[x] = pixelComponentIndex == 3 ? (ushort)((pSrcLine[col] + pSrcLine[col + 1] + pSrcLine[col + 2]) / 3) : pSrcLine[col];
                                     col += 3;
                                 }
                             }
