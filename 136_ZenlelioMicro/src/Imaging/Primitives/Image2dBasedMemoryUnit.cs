@@ -82,17 +82,17 @@ namespace Zenlelio.Micro.Imaging.Primitives
                 IntPtr baseDataBuffer = this.image2d.GetDataBuffer();
                 while (count > 0)
                 {
-                    int curChunk = Math.Min(chunkSize, (int)count);
-                    curChunk = Math.Min(curChunk, (int)(this.image2d.BufferSize - offset));
+                    int curChunk = (int)Math.Min((long)chunkSize, count);
+                    curChunk = (int)Math.Min(curChunk, this.image2d.BufferSize - offset);
                     if (curChunk > 0)
                     {
-                        // On a 32-bit process the offset must fit the int cast below.
+                        // On a 32-bit process the offset must fit the Int32 range.
                         if (!Environment.Is64BitProcess && offset > Int32.MaxValue)
                         {
                             throw new ArgumentException("offset is expected to be in the" +
                                         "Int32 range");
                         }
-                        op(parameter, baseDataBuffer + (int)offset, curChunk);
+                        op(parameter, (IntPtr)((byte*)baseDataBuffer + offset), curChunk);
                         changed = true;
                     }
                     // Advances by the full chunkSize even after a clipped chunk.
