@@ -265,6 +265,8 @@ namespace Zenlelio.Micro.Imaging.Primitives
         {
             // Line length comes from outputData and line count from this instance. Border columns
             // are not copied.
+            if (outputData.width != this.width || outputData.height != this.height || outputData.pixelType != this.pixelType)
+                throw new ArgumentException("Size or pixel type of the output data does not match.", "outputData");
             int bytesPerLine = outputData.GetBytesPerLine();
             byte** dataLines = (byte**)this.dataLines;
             byte** outputDataLines = (byte**)outputData.dataLines;
@@ -306,13 +308,13 @@ namespace Zenlelio.Micro.Imaging.Primitives
                 tmpMem.AcquirePointer(ref lineReferences);
 
                 // The table holds every line, including the top and bottom border rows, with j
-                // starting at -border.top. The view's dataLines therefore begins at the topmost
-                // border line.
+                // starting at -border.top. The view's dataLines points at the first image line, so
+                // negative indices reach the top border lines.
                 for (int i = 0, j = -this.border.top; i < numberOfLines; i++, j++)
                 {
                     ((byte**)lineReferences)[i] = &((byte**)this.dataLines)[j][horizOffset];
                 }
-                requestedData.dataLines = (IntPtr)lineReferences;
+                requestedData.dataLines = (IntPtr)(((byte**)lineReferences) + this.border.top);
                 // The temporary table is released right after this call, so columnAction must not
                 // keep the view.
                 columnAction(requestedData);
