@@ -369,7 +369,7 @@ namespace Zenlelio.Micro.Imaging.Primitives
                     }
 
                     // The previous PreventSwapOut value is saved so the finally block can put it
-                    // back once the views are built.
+                    // back if building the views fails.
                     bool bValue = binaryData.PreventSwapOut;
                     try
                     {
@@ -415,8 +415,12 @@ namespace Zenlelio.Micro.Imaging.Primitives
                     }
                     finally
                     {
-                        subBlk.Unlock();
-                        binaryData.PreventSwapOut = bValue;
+                        // Once the image holds the sub-block, Dispose releases it instead.
+                        if (image.proxySubblock == null)
+                        {
+                            subBlk.Unlock();
+                            binaryData.PreventSwapOut = bValue;
+                        }
                     }
                     return image;
                 }
@@ -1050,6 +1054,7 @@ namespace Zenlelio.Micro.Imaging.Primitives
                         }
                         this.slices.RemoveRange(0, deltaFront);
                         this.data.border = borderOrg;
+                        InvalidateDataSlices();
                     }
                 }
             }
@@ -1411,6 +1416,7 @@ namespace Zenlelio.Micro.Imaging.Primitives
                 return 0;
 
             image.BeginAccess();
+            try
             {
                 // Index z is relative to the interior because GetDataSlices skips the front border
                 // entries.
@@ -1428,6 +1434,10 @@ namespace Zenlelio.Micro.Imaging.Primitives
                         float** ptrFloatLines = (float**)ptrslice;
                         return *((*(ptrFloatLines + y)) + x);
                 }
+            }
+            finally
+            {
+                image.EndAccess();
             }
             return 0;
         }
@@ -1456,6 +1466,7 @@ namespace Zenlelio.Micro.Imaging.Primitives
                 return;
 
             image.BeginAccess();
+            try
             {
                 void*** pptrslice = (void***)image.GetDataSlices();
                 void** ptrslice = (void**)*(pptrslice + z);
@@ -1474,6 +1485,10 @@ namespace Zenlelio.Micro.Imaging.Primitives
                         *((*(ptrFloatLines + y)) + x) = (float)value;
                         break;
                 }
+            }
+            finally
+            {
+                image.EndAccess();
             }
         }
 
@@ -1504,6 +1519,7 @@ namespace Zenlelio.Micro.Imaging.Primitives
                 return;
 
             image.BeginAccess();
+            try
             {
                 void*** pptrslice = (void***)image.GetDataSlices();
                 for (int i = 0; i < depth1; i++)
@@ -1548,6 +1564,10 @@ namespace Zenlelio.Micro.Imaging.Primitives
                             break;
                     }
                 }
+            }
+            finally
+            {
+                image.EndAccess();
             }
         }
 
@@ -1638,6 +1658,7 @@ namespace Zenlelio.Micro.Imaging.Primitives
                 return;
 
             image.BeginAccess();
+            try
             {
                 void*** pptrslice = (void***)image.GetDataSlices();
                 for (int i = 0; i < depth1; i++)
@@ -1681,6 +1702,10 @@ namespace Zenlelio.Micro.Imaging.Primitives
                     }
                 }
             }
+            finally
+            {
+                image.EndAccess();
+            }
         }
 
         public unsafe void SetArray(float[,,] array)
@@ -1701,6 +1726,7 @@ namespace Zenlelio.Micro.Imaging.Primitives
                 return;
 
             image.BeginAccess();
+            try
             {
                 void*** pptrslice = (void***)image.GetDataSlices();
                 for (int i = 0; i < depth1; i++)
@@ -1743,6 +1769,10 @@ namespace Zenlelio.Micro.Imaging.Primitives
                             break;
                     }
                 }
+            }
+            finally
+            {
+                image.EndAccess();
             }
         }
 
@@ -1833,6 +1863,7 @@ namespace Zenlelio.Micro.Imaging.Primitives
                 return;
 
             image.BeginAccess();
+            try
             {
                 void*** pptrslice = (void***)image.GetDataSlices();
                 for (int i = 0; i < depth1; i++)
@@ -1878,6 +1909,10 @@ namespace Zenlelio.Micro.Imaging.Primitives
                     }
                 }
             }
+            finally
+            {
+                image.EndAccess();
+            }
         }
 
         public unsafe void GetArray(ushort[,,] array)
@@ -1898,6 +1933,7 @@ namespace Zenlelio.Micro.Imaging.Primitives
                 return;
 
             image.BeginAccess();
+            try
             {
                 void*** pptrslice = (void***)image.GetDataSlices();
                 for (int i = 0; i < depth1; i++)
@@ -1941,6 +1977,10 @@ namespace Zenlelio.Micro.Imaging.Primitives
                     }
                 }
             }
+            finally
+            {
+                image.EndAccess();
+            }
         }
 
         public unsafe void GetArray(float[,,] array)
@@ -1961,6 +2001,7 @@ namespace Zenlelio.Micro.Imaging.Primitives
                 return;
 
             image.BeginAccess();
+            try
             {
                 void*** pptrslice = (void***)image.GetDataSlices();
                 for (int i = 0; i < depth1; i++)
@@ -2014,6 +2055,10 @@ namespace Zenlelio.Micro.Imaging.Primitives
                             break;
                     }
                 }
+            }
+            finally
+            {
+                image.EndAccess();
             }
         }
 
