@@ -51,8 +51,8 @@ namespace Zenlelio.Micro.Imaging.Primitives
 			RemoveImages();
 			ImageWidth = width;
 			ImageHeight = height;
-			ImageDepth = height;
-			BorderSize = depth;
+			ImageDepth = depth;
+			BorderSize = 0;
 		}
 
 		public void RemoveImages()
