@@ -215,19 +215,20 @@ namespace Zenlelio.Micro.Imaging.Primitives
 
 				// The new slice table lives in unmanaged memory freed when this block ends, so the
 				// copy passed to fcn must not be used after fcn returns.
-				using (var memory = new GlobalUnmanagedMemory(cz * IntPtr.Size))
+				int totalSlices = cz + border.front + border.back;
+				using (var memory = new GlobalUnmanagedMemory(totalSlices * IntPtr.Size))
 				{
 					byte* dataOfs = null;
 					memory.AcquirePointer(ref dataOfs);
 
-					var dataSlices = ((byte***)this.dataSlices) + ofsZ;
+					var dataSlices = ((byte***)this.dataSlices) + ofsZ - border.front;
 
-					for (int i = 0; i < cz; ++i)
+					for (int i = 0; i < totalSlices; ++i)
 					{
 						*(((byte***)dataOfs) + i) = ((byte**)(*(dataSlices + i))) + ofsY;
 					}
 
-					copy.dataSlices = new IntPtr(dataOfs);
+					copy.dataSlices = new IntPtr(((byte***)dataOfs) + border.front);
 
 					fcn(copy);
 
