@@ -3,6 +3,7 @@ using Xunit;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Data;
 using Zenlelio.Micro.Imaging;
+using Zenlelio.Micro.Imaging.Primitives;
 using Zenlelio.Micro.Metadata;
 
 namespace ZenlelioMicro.Tests
@@ -28,6 +29,20 @@ namespace ZenlelioMicro.Tests
             var pixel = new Bgr192ComplexFloatPixel(magnitude, magnitude, magnitude);
 
             Assert.Equal(255, pixel.ToByte());
+        }
+
+        // Fill through the accessor of a Bgr48 image larger than one chunk: every pixel gets the colour.
+        [Fact]
+        public void AccessorFillOfBgr48ImageColoursEveryPixel()
+        {
+            var accessor = new Image2d(100, 50, PixelType.Bgr48).CreateAccessor();
+            accessor.Fill(0x0302, 0x0201, 0x0100);
+
+            byte[] pixels = accessor.GetPixels();
+            for (int i = 0; i < pixels.Length; i += 6)
+            {
+                Assert.Equal(new byte[] { 0x00, 0x01, 0x01, 0x02, 0x02, 0x03 }, new ArraySegment<byte>(pixels, i, 6));
+            }
         }
 
         // Bitonal fill of a rectangle inside one byte: only its own bits are set.

@@ -126,11 +126,13 @@ namespace Zenlelio.Micro.Imaging.Primitives
 		public void Fill(float red, float green, float blue)
 		{
 			long byteLength = (long)ownerUnsafe.ByteLength;
+			int stride = owner.Stride;
+			int chunkSize = stride > 0 ? Math.Max(1, MaxChunkSize / stride) * stride : MaxChunkSize;
 
 			this.DoMemoryOperation(new MemoryOperation(delegate(object parameter, IntPtr buffer, int bufferSize)
 			{
 				PixelConverter.Fill(buffer, bufferSize, owner.PixelType, red, green, blue);
-			}), 0, 0, byteLength, MaxChunkSize, MemoryAccessFlags.Write);
+			}), 0, 0, byteLength, chunkSize, MemoryAccessFlags.Write);
 		}
 
 		public void ReadPixels(Array pixels)
