@@ -181,10 +181,10 @@ public class CommunicationChannel : IDisposable, IXPersistable, IXmlSerializable
         PreviewStructureChangedCounter = st.GetElementValue("PreviewStructureChangedCounter",
             PreviewStructureChangedCounter);
         MetadataChangedCounter = st.GetElementValue("MetadataChangedCounter", MetadataChangedCounter);
-        ActiveSubBlockMetadataChangedCounter = st.GetAttributeValue("ActiveSubBlockMetadataChangedCounter",
+        ActiveSubBlockMetadataChangedCounter = st.GetElementValue("ActiveSubBlockMetadataChangedCounter",
             ActiveSubBlockMetadataChangedCounter);
 
-        ActiveBoundsUpdateCounter = st.GetAttributeValue("ActiveBoundsUpdateCounter", ActiveBoundsUpdateCounter);
+        ActiveBoundsUpdateCounter = st.GetElementValue("ActiveBoundsUpdateCounter", ActiveBoundsUpdateCounter);
     }
 
     public void SaveToXml(IXStorage st)
