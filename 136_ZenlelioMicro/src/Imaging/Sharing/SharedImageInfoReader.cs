@@ -401,13 +401,18 @@ namespace Zenlelio.Micro.Imaging.Sharing
       // combined into the following pass instead of being lost; while suspended, nothing is raised
       // and the loop ends after one read.
       this.InternalRead();
+      if (this.isSuspended)
+      {
+        return;
+      }
+
       ImageDataChangeHints hints = this.FindOutWhatChanged(out isFullFrame);
 
       while (!this.isSuspended && hints != ImageDataChangeHints.None)
       {
         this.RaiseDataChangedEvent(hints, isFullFrame);
         this.InternalRead();
-        hints = this.FindOutWhatChanged(out isFullFrame);
+        hints = this.isSuspended ? ImageDataChangeHints.None : this.FindOutWhatChanged(out isFullFrame);
       }
     }
 
