@@ -100,10 +100,50 @@ public static class SimpleHistogrammer
                 }
 
                 break;
-            case PixelType.Bgr24:
-            // Bgr48 shares this branch and is read as 3-byte Bgr24 pixels with 8-bit channels, so
-            // the stretch factor is based on 256 values.
             case PixelType.Bgr48:
+                fixed (float* pCombinedBins = binsArray[0])
+                {
+                    fixed (float* pRedBins = binsArray[1])
+                    {
+                        fixed (float* pGreenBins = binsArray[2])
+                        {
+                            fixed (float* pBlueBins = binsArray[3])
+                            {
+                                long pixCount = bufferSize / 6; // count of BGR48 pixels
+                                ushort* pPixels = (ushort*)buffer;
+                                int templateSize = 65535 + 1;
+                                int stretchFactor = templateSize / binsArray[0].Length;
+                                for (int i = 0; i < pixCount; ++i)
+                                {
+                                    if (0 == (i & 0xFF) && cancel.IsCancellationRequested)
+                                    {
+                                        break;
+                                    }
+                                    ushort* pPixel = pPixels + (3L * i);
+                                    int blue = pPixel[0];
+                                    int green = pPixel[1];
+                                    int red = pPixel[2];
+                                    int value = (red + green + blue) / 3;
+                                    int index = value / stretchFactor;
+
+                                    pCombinedBins[index] += 1;
+
+                                    index = red / stretchFactor;
+                                    pRedBins[index] += 1;
+
+                                    index = green / stretchFactor;
+                                    pGreenBins[index] += 1;
+
+                                    index = blue / stretchFactor;
+                                    pBlueBins[index] += 1;
+                                }
+                            }
+                        }
+                    }
+                }
+
+                break;
+            case PixelType.Bgr24:
                 fixed (float* pCombinedBins = binsArray[0])
                 {
                     // The caller must pass four arrays of equal length: combined at index 0, then
