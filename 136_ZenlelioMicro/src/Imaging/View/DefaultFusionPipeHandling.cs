@@ -189,6 +189,7 @@ namespace Zenlelio.Micro.Imaging.View {
                 if (done != null) {
                     done(cancellationToken.IsCancellationRequested);
                 }
+                return null;
             }
 
             bitmapPixels = EnsureBuffer(bitmapRect, bitmapPixels);
@@ -212,6 +213,9 @@ namespace Zenlelio.Micro.Imaging.View {
                     DisplayPixelCreatorSettings.Instance,
                     cancellationToken))
                 {
+                    if (done != null) {
+                        done(cancellationToken.IsCancellationRequested);
+                    }
                     return null;
                 }
 
