@@ -71,8 +71,8 @@ namespace Zenlelio.Micro.Imaging.View
                                             BoundsOrigin.Absolute,
                                             cancellationToken
                                         );
-            // The lock protects the per-instance id queue, but the dictionary and statistics are
-            // static, so instances on different threads can still share them.
+            // The lock is static, like the dictionary and statistics, so instances on different
+            // threads access the shared state one at a time.
             lock (lockObj)
             {
                 CalculateRollingStatistics(bitmapPixelsBuffer, bitmapPixelsStride, first16BytesOfAllLines, bitmapRect.Width, bitmapRect.Height, startTimestamp);
@@ -251,7 +251,7 @@ namespace Zenlelio.Micro.Imaging.View
         /// </summary>
         private static Dictionary<long, Tuple<TimeSpan, TimeSpan>> idTimeLatencyDic = new();
 
-        private readonly object lockObj = new object();
+        private static readonly object lockObj = new object();
 
         private Queue<long> activeIds = new Queue<long>();
         #endregion
