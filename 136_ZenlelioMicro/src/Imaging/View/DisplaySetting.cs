@@ -826,11 +826,17 @@ namespace Zenlelio.Micro.Imaging.View
           }
         }
 
-        // Unlike the channel loop above, these lines do not check other for null.
-        this.MergeChannels = other.mergeChannels;
+        // Like the channel loop above, these lines skip a null other.
+        if(other != null)
+        {
+          this.MergeChannels = other.mergeChannels;
+        }
       }
 
-      this.ToneMappingSetting = other.toneMapping.Clone();
+      if(other != null)
+      {
+        this.ToneMappingSetting = other.toneMapping.Clone();
+      }
 
       return isModified;
     }
