@@ -194,8 +194,8 @@ namespace Zenlelio.Micro.Imaging.View
                 // carry over when an axis has no entry.
                 originX = originY = 0;
                 directionX = directionY = 1;
-                // The setter dereferences the new scaling at once, so assigning null throws here.
-                var x = scaling["X"];
+                // A null scaling keeps the reset origin and direction on both axes.
+                var x = scaling?["X"];
                 if (x != null)
                 {
                     originX = x.Origin;
@@ -207,7 +207,7 @@ namespace Zenlelio.Micro.Imaging.View
                     }
                 }
                 
-                var y = scaling["Y"];
+                var y = scaling?["Y"];
                 if (y != null)
                 {
                     originY = y.Origin;
