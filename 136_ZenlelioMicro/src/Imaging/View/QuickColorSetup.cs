@@ -189,7 +189,7 @@ public class QuickColorSetup : BindableObject
                         int channelCount = displaySetting.Channels.Count;
                         // Takes the midpoint of an equal palette slice for each channel. Example:
                         // 256 entries and 3 channels give step 85 and offsets 42, 127 and 212.
-                        int lutOffsetStep = imagePalette.Items.Length / channelCount;
+                        int lutOffsetStep = channelCount == 0 ? 0 : imagePalette.Items.Length / channelCount;
                         int lutOffset = lutOffsetStep / 2;
 
                         for (int i = 0; i < displaySetting.Channels.Count; i++)
