@@ -227,7 +227,7 @@ namespace Zenlelio.Micro.Metadata
             }
             else
             {
-                builder.AppendLine(string.Format("{0:hh:mm:ss.fff}-{1:hh:mm:ss.fff}", time, time.AddSeconds(duration)));
+                builder.AppendLine(string.Format("{0:HH:mm:ss.fff}-{1:HH:mm:ss.fff}", time, time.AddSeconds(duration)));
             }
 
             if (HasRegions)

@@ -74,7 +74,7 @@ namespace Zenlelio.Micro.Metadata
             }
             else
             {
-                builder.AppendLine(string.Format("{0}: {1:hh:mm:ss.fff}-{2:hh:mm:ss.fff}", Type, time, time.AddSeconds(duration)));
+                builder.AppendLine(string.Format("{0}: {1:HH:mm:ss.fff}-{2:HH:mm:ss.fff}", Type, time, time.AddSeconds(duration)));
             }
 
             if (HasLaserlines)
