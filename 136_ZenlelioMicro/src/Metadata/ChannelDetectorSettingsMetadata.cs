@@ -272,8 +272,8 @@ namespace Zenlelio.Micro.Metadata
         /// <param name="store">The cloned store.</param>
         protected override void AddClonedItems(MetadataStore store)
         {
-            // The base copies the keyed values. The reference and photon settings live in fields
-            // outside those values, so they are copied separately below.
+            // The base copies the keyed values. The reference, processing operations and photon
+            // settings live in fields outside those values, so they are copied separately below.
             base.AddClonedItems(store);
 
             if (store is ChannelDetectorSettingsMetadata clonedDetTypeMetadata)
@@ -284,6 +284,11 @@ namespace Zenlelio.Micro.Metadata
                     // The clone gets its own copy of the reference rather than this instance's
                     // object.
                     clonedDetTypeMetadata.detectorRef = detectorRef.Clone();
+                }
+
+                if (processingOperations is not null)
+                {
+                    clonedDetTypeMetadata.processingOperations = (ProcessingProcessingOperationMetaDataCollection)processingOperations.Clone();
                 }
 
                 if (photonConversionFactorSettings is not null)
