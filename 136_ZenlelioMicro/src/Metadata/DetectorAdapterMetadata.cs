@@ -175,9 +175,10 @@ public class DetectorAdapterMetadata : MetadataStore
     protected override void ClearCore()
     {
         base.ClearCore();
-        // Clearing drops the manufacturer, so HasManufacturer turns false. The micro lens array
-        // field is not touched here.
+        // Clearing drops the manufacturer and the micro lens array, so HasManufacturer and
+        // HasMicroLensArray turn false.
         manufacturer = null;
+        microLensArray = null;
     }
 
     private static class Keys
