@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Zenlelio.Micro.Utilities;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace Zenlelio.Micro.Metadata
 {
@@ -116,9 +117,9 @@ namespace Zenlelio.Micro.Metadata
       st.SetElementValue(CondenserNAKey, CondenserNA);
       st.SetElementValue(IlluminationWavelengthKey, IlluminationWavelength);
       // The tensors are stored as one comma-joined string; LoadFromXml splits on commas again, so
-      // the culture must not put commas inside numbers.
-      st.SetElementValue(IndexTensorsKey, string.Join(",", IndexTensors));
-      st.SetElementValue(AngleTensorsKey, string.Join(",", AngleTensors));
+      // the numbers are written with the invariant culture.
+      st.SetElementValue(IndexTensorsKey, string.Join(",", IndexTensors.Select(t => t.ToString(CultureInfo.InvariantCulture))));
+      st.SetElementValue(AngleTensorsKey, string.Join(",", AngleTensors.Select(t => t.ToString(CultureInfo.InvariantCulture))));
 
     }
 
@@ -135,10 +136,10 @@ namespace Zenlelio.Micro.Metadata
       // above.
       CondenserNA = st.GetElementValue(CondenserNAKey, 0.0);
       IlluminationWavelength = st.GetElementValue(IlluminationWavelengthKey, 0.0);
-      // A missing or empty element gives string.Empty, which splits into one empty token, and
-      // double.Parse then throws; double.Parse also uses the current culture.
-      IndexTensors = st.GetElementValue(IndexTensorsKey, string.Empty).Split(',').Select(double.Parse).ToList();
-      AngleTensors = st.GetElementValue(AngleTensorsKey, string.Empty).Split(',').Select(double.Parse).ToList();
+      // A missing or empty element gives string.Empty, which yields an empty list; the numbers
+      // are parsed with the invariant culture.
+      IndexTensors = st.GetElementValue(IndexTensorsKey, string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToList();
+      AngleTensors = st.GetElementValue(AngleTensorsKey, string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToList();
     }
     #endregion
     /// <summary>
