@@ -736,6 +736,9 @@ namespace Zenlelio.Micro.Metadata
 			this.latticeSimSettings = null;
 			this.polarizingSettings = null;
 			this.tieSettings = null;
+			this.emChannel = null;
+			this.objectiveSettings = null;
+			this.phaseMetadata = null;
 		}
 
 		/// <summary>
@@ -829,6 +832,16 @@ namespace Zenlelio.Micro.Metadata
 				if (tieSettings != null)
 				{
 					result.TIESettings = tieSettings.Clone();
+				}
+
+				if (objectiveSettings != null)
+				{
+					result.objectiveSettings = (InstrumentObjectiveSettingsMetadata)objectiveSettings.Clone();
+				}
+
+				if (phaseMetadata != null)
+				{
+					result.phaseMetadata = (DimensionsChannelHMetadata)phaseMetadata.Clone();
 				}
 
 				if (lookupTableRef != null)
