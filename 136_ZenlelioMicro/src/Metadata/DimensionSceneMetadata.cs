@@ -666,7 +666,8 @@ namespace Zenlelio.Micro.Metadata
             this.centerPosition = null;
             this.contourSize = null;
             this.contourType = TilesContourType.Rectangle;
-            // ArrayName is not reset here, so it keeps its value after a clear.
+            // ArrayName is reset here, so it does not keep its value after a clear.
+            this.arrayName = null;
             this.shape = null;
             this.positions = null;
             this.pyramidInfoMetadata = null;
