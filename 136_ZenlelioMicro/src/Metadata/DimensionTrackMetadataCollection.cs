@@ -71,6 +71,7 @@ namespace Zenlelio.Micro.Metadata
         public void LoadFromXml(IXStorage st)
         {
             Clear();
+            Storage.RemoveNodes();
             // A null name enumerates every child element; all of them except "Track" are kept for
             // later writing.
             foreach (var elt in st.GetElements(null))
