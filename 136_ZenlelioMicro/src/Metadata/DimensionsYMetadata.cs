@@ -52,10 +52,12 @@ namespace Zenlelio.Micro.Metadata
 
         protected override void SaveToXmlCore(IXStorage st)
         {
-            // With no valid orientation nothing is written at all, including the base-class
-            // values.
+            // With no valid orientation only the base-class values are written, without a kept
+            // orientation element.
             if (!HasValidAxisOrientation)
             {
+                base.SaveToXmlCore(st);
+                st.RemoveElement(AxisOrientationXmlElementName);
                 return;
             }
 
