@@ -100,7 +100,8 @@ public class FastAiryScanSettingsMetadata : MetadataStore
     var store = new FastAiryScanSettingsMetadata();
     AddClonedItems(store);
     // The vectors are copied here because the base clone only covers the key store. FiberMapping
-    // is not copied, so the clone has none.
+    // is copied through its setter, which stores a separate array.
+    store.FiberMapping = FiberMapping;
     if (IlluminationLinePixels.HasValue)
       store.IlluminationLinePixels = new Vector(IlluminationLinePixels.Value.X, IlluminationLinePixels.Value.Y);
     if (IlluminationLine.HasValue)
