@@ -281,7 +281,7 @@ namespace Zenlelio.Micro.Metadata
         {
             base.ClearCore();
 
-            SessionId = Guid.Empty;
+            SessionId = null;
             SessionName = string.Empty;
             SessionCreation = SessionCreationMode.Unknown;
             SessionMatrix = null;
