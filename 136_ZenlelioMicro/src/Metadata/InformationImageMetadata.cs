@@ -912,9 +912,10 @@ namespace Zenlelio.Micro.Metadata
         /// </summary>
         protected override void ClearCore()
         {
-            // Session is not reset here, so it survives Clear unlike the other sub-stores.
+            // Session is reset here like the other sub-stores.
             base.ClearCore();
             this.dimensions = null;
+            this.session = null;
             this.objectiveSettings = null;
             this.specimen = null;
             this.microscopeRef = null;
