@@ -117,6 +117,7 @@ namespace Zenlelio.Micro.Metadata
             // A null child stays null in the copy, so its Has flag matches the source.
             targetStore.vivaTomeSettings = vivaTomeSettings?.Clone();
             targetStore.dynamicsProfilerViewerSettings = (DynamicsProfilerViewerSettingsMetadata)dynamicsProfilerViewerSettings?.Clone();
+            targetStore.smlmViewerSettings = smlmViewerSettings?.GetClone();
         }
 
         /// <summary>
