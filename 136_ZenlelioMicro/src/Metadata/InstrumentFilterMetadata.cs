@@ -34,7 +34,7 @@ public class InstrumentFilterMetadata : InstrumentMetadataStore
         get
         {
             // Reading the property creates an empty range, so HasTransmittanceRange turns true as
-            // a side effect. The filter set's wavelength text reads it this way too.
+            // a side effect.
             if (transmittanceRange == null)
             {
                 transmittanceRange = new TransmittanceRangeMetadata();

@@ -365,14 +365,18 @@ public class InstrumentFilterSetMetadata : InstrumentMetadataStore
         {
             foreach (var filter in filters)
             {
+                if (!filter.HasTransmittanceRange)
+                {
+                    continue;
+                }
+
                 if (!string.IsNullOrEmpty(result))
                 {
                     result += ", ";
                 }
 
-                // Reading TransmittanceRange creates an empty range on a filter that had none,
-                // which changes that filter's HasTransmittanceRange. Numbers use the current
-                // culture.
+                // Filters without a range are skipped above, so reading TransmittanceRange here
+                // creates nothing. Numbers use the current culture.
                 result += filter.TransmittanceRange.CutIn + " - " + filter.TransmittanceRange.CutOut;
             }
         }
