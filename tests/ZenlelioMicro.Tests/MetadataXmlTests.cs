@@ -70,6 +70,22 @@ namespace ZenlelioMicro.Tests
             Assert.Equal("Slide", loaded.Holder);
         }
 
+        // The lenses are written as "CylindricalLeneses"; loading that XML gives them back.
+        [Fact]
+        public void InstrumentCylindricalLensesSurviveSaveAndLoad()
+        {
+            var source = new InstrumentMetadata();
+            source.CylindricalLenses.Open("CylindricalLens:1");
+            var st = new XStorage("Instrument");
+            source.SaveToXml(st);
+
+            var loaded = new InstrumentMetadata();
+            loaded.LoadFromXml(XStorage.Parse(st.ToString()));
+
+            Assert.True(loaded.HasCylindricalLenses);
+            Assert.Equal("CylindricalLens:1", loaded.CylindricalLenses[0].Id);
+        }
+
         [Fact]
         public void CloneIsIndependent()
         {

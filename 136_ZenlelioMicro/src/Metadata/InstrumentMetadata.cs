@@ -365,12 +365,16 @@ namespace Zenlelio.Micro.Metadata
 
         /// <summary>
         /// Drops every part collection so each one is created again on next access. The four Em
-        /// collections are not reset here.
+        /// collections are reset here as well.
         /// </summary>
         protected override void ClearCore()
         {
             base.ClearCore();
             this.microscopes = null;
+            this.emDetectors = null;
+            this.emColumns = null;
+            this.emStages = null;
+            this.emScanComponents = null;
             this.detectors = null;
             this.objectives = null;
             this.tubeLenses = null;
@@ -455,7 +459,7 @@ namespace Zenlelio.Micro.Metadata
 
             bool processed = true;
 
-            // "SLMDevices" has no case here, so SLM devices that are written out are not loaded
+            // "SLMDevices" is loaded here, so SLM devices that are written out are loaded
             // back.
             switch (st1.Name)
             {
@@ -489,6 +493,9 @@ namespace Zenlelio.Micro.Metadata
                 case "SIMDevices":
                     st1.LoadElementData(this.SIMDevices);
                     break;
+                case "SLMDevices":
+                    st1.LoadElementData(this.SLMDevices);
+                    break;
                 case "OTFs":
                     st1.LoadElementData(this.OTFs);
                     break;
@@ -508,6 +515,7 @@ namespace Zenlelio.Micro.Metadata
                     st1.LoadElementData(this.LightsheetCondensers);
                     break;
                 case "CylindricalLenses":
+                case "CylindricalLeneses":
                     st1.LoadElementData(this.CylindricalLenses);
                     break;
                 default:
@@ -557,8 +565,8 @@ namespace Zenlelio.Micro.Metadata
 
             st.SaveElementDataOrRemoveElement("LightsheetCondensers", this.lightsheetCondensers, HasLightsheetCondensers);
 
-            // The element is written as "CylindricalLeneses" but read as "CylindricalLenses", so
-            // these lenses are not read back from saved XML.
+            // The element is written as "CylindricalLeneses" and read under that name as well as
+            // "CylindricalLenses", so these lenses are read back from saved XML.
             st.SaveElementDataOrRemoveElement("CylindricalLeneses", this.cylindricalLenses, HasCylindricalLenses);
         }
 
