@@ -17,7 +17,7 @@ namespace Zenlelio.Micro.Metadata
     // Reference to the light source in the instrument metadata.
     private ObjectReference lightSourceRef;
     /// <summary>
-    /// Not stored in XML and not copied by Clone, so it must be set again after loading or cloning.
+    /// Not stored in XML, so it must be set again after loading; Clone copies it.
     /// </summary>
     private bool hasWrongAttenuationValue;
 
@@ -348,9 +348,10 @@ namespace Zenlelio.Micro.Metadata
       base.AddClonedItems(store);
       if (store is LightSourceSettingsMetadata target)
       {
-        // Only the reference needs copying by hand; hasWrongAttenuationValue is not carried over.
+        // The reference and hasWrongAttenuationValue need copying by hand.
         if (lightSourceRef != null)
           target.lightSourceRef = lightSourceRef.Clone();
+        target.hasWrongAttenuationValue = hasWrongAttenuationValue;
       }
     }
 
