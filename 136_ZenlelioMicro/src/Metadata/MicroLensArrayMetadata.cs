@@ -350,7 +350,7 @@ public class MicroLensArrayMetadata : MetadataStore
         public double ReferenceWavelength
         {
             // Unset reads as 0, so a dispersion model without a reference wavelength yields 0 nm.
-            get => GetValue(nameof(ReferenceWavelength), (int)0);
+            get => GetValue(nameof(ReferenceWavelength), 0d);
             set => SetValue(nameof(ReferenceWavelength), value);
         }
 
