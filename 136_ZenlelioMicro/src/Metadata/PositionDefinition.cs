@@ -134,8 +134,8 @@ namespace Zenlelio.Micro.Metadata
         }
 
         /// <summary>
-        /// A single value is stored as a list; values with a monotonic trend become an interval
-        /// from the linear-fit coefficients, and all others are stored as a list. Empty or null
+        /// A single value is stored as a list; values with a monotonic trend that the linear-fit
+        /// coefficients reproduce exactly become an interval, and all others are stored as a list. Empty or null
         /// input throws.
         /// </summary>
         public void SetListTryToCompact(IList<double> listPositions)
@@ -155,6 +155,14 @@ namespace Zenlelio.Micro.Metadata
             }
             // compact
             double[] coeff = listPositions.LinearTrendCoefficients();
+            for (int i = 0; i < listPositions.Count; i++)
+            {
+                if (coeff[1] + i * coeff[0] != listPositions[i])
+                {
+                    List.SetValues(listPositions);
+                    return;
+                }
+            }
             Interval.Increment = coeff[0];
             Interval.Start = coeff[1];
         }
