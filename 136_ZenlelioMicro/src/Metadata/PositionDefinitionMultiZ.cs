@@ -92,8 +92,8 @@ namespace Zenlelio.Micro.Metadata
         }
 
         /// <summary>
-        /// Each found per-view attachment, named like name + "_V2", is assigned to this object's
-        /// own binary list, so the last match found is the one kept.
+        /// Each found per-view attachment, named like name + "_V2", is assigned to the binary list
+        /// of the view with that index.
         /// </summary>
         public new void SynchronizeFrom(BinaryDataCollection attachments, string name)
         {
@@ -107,7 +107,7 @@ namespace Zenlelio.Micro.Metadata
                     var bd = attachments.Find(vname);
                     if (bd != null)
                     {
-                        BinaryList.Data = bd;
+                        view.BinaryList.Data = bd;
                     }
                 }
             }
