@@ -1198,10 +1198,29 @@ namespace Zenlelio.Micro.Metadata
         this.NativeAxialResolution = other.NativeAxialResolution;
       }
 
+      if (other.HasTransverseResolutionFittedValueX)
+      {
+        this.TransverseResolutionFittedValueX = other.TransverseResolutionFittedValueX;
+      }
+
+      if (other.HasTransverseResolutionFittedValueY)
+      {
+        this.TransverseResolutionFittedValueY = other.TransverseResolutionFittedValueY;
+      }
+
+      if (other.HasTransverseResolutionFittedValueXy)
+      {
+        this.TransverseResolutionFittedValueXy = other.TransverseResolutionFittedValueXy;
+      }
+
+      if (other.HasAxialResolutionFittedValue)
+      {
+        this.AxialResolutionFittedValue = other.AxialResolutionFittedValue;
+      }
+
       if (other.HasMultiviewParameter)
       {
-        // Merge copies only the elements listed here. The fitted resolution values are not copied
-        // by this method.
+        // Merge copies only the elements listed here, including the fitted resolution values.
         this.MultiviewParameter = other.MultiviewParameter;
       }
 
@@ -1224,9 +1243,10 @@ namespace Zenlelio.Micro.Metadata
     /// <returns>The cloned instance.</returns>
     public ProcessingPSFChannelMetadata Clone()
     {
-      // A new instance is filled through AddClonedItems, so the clone's id is not copied here.
+      // A new instance is filled through AddClonedItems, and the clone's id is copied here.
       ProcessingPSFChannelMetadata cln = new ProcessingPSFChannelMetadata();
       this.AddClonedItems(cln);
+      cln.id = this.id;
 
       return cln;
     }
