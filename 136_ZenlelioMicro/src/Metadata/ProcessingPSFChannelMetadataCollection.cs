@@ -139,10 +139,10 @@ namespace Zenlelio.Micro.Metadata
                     channel.LoadFromXml(channelStorage);
 
                     // backup: we assigned an explicit ID, we should restore it
-                    if (id >= 0)
+                    if (id >= 0 && string.IsNullOrEmpty(channel.Id))
                     {
-                        // The id parsed from the element name replaces the id loaded from the
-                        // content.
+                        // The id parsed from the element name is used only when the content
+                        // holds no id.
                         channel.AssignIdForIndex(id);
                     }
 
