@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
 
 namespace Zenlelio.Micro.Metadata;
 
@@ -492,7 +493,7 @@ public class ProcessingPSFMetadata : MetadataStore
 	{
 		// Default of 0 is returned if the stored element cannot be converted, which differs from
 		// the NaN default used by the optical values.
-		get { return HasReferenceSphereSize ? GetValue("ReferenceSphereSize", 0) : null; }
+		get { return HasReferenceSphereSize ? GetValue("ReferenceSphereSize", 0.0) : null; }
 		set
 		{
 			if (value == null)
@@ -541,7 +542,7 @@ public class ProcessingPSFMetadata : MetadataStore
 
 	public double? LorenzianSigma
 	{
-		get { return HasLorenzianSigma ? GetValue("LorenzianSigma", 0) : null; }
+		get { return HasLorenzianSigma ? GetValue("LorenzianSigma", 0.0) : null; }
 		set
 		{
 			if (value == null)
@@ -663,7 +664,7 @@ public class ProcessingPSFMetadata : MetadataStore
 			ProcessingPSFChannelMetadata processingPSFChannelMetadata = new ProcessingPSFChannelMetadata();
 			processingPSFChannelMetadata.AssignIdForIndex(i);
 			processingPSFChannelMetadata.InitializeFromAcquisitionData(imageDocument, skipMVPInit);
-			Channels.Add(processingPSFChannelMetadata);
+			psfChannels!.Add(processingPSFChannelMetadata);
 		}
 	}
 
@@ -690,11 +691,11 @@ public class ProcessingPSFMetadata : MetadataStore
 			{
 				List<double> phaseItems = new List<double>();
 				// Values may be separated by ';' or by spaces. An empty piece, such as one left by
-				// "0; 1", makes double.Parse throw. Parsing uses the current culture.
-				string[] array = phasesValue.Split(new char[] { ';', ' ' });
+				// "0; 1", is skipped. Parsing uses the invariant culture.
+				string[] array = phasesValue.Split(new char[] { ';', ' ' }, StringSplitOptions.RemoveEmptyEntries);
 				Array.ForEach(array, delegate (string x)
 				{
-					phaseItems.Add(double.Parse(x));
+					phaseItems.Add(double.Parse(x, CultureInfo.InvariantCulture));
 				});
 				// The dimension is cleared first so that the new positions replace the old ones
 				// instead of being added to them.
@@ -706,10 +707,10 @@ public class ProcessingPSFMetadata : MetadataStore
 			if (!string.IsNullOrEmpty(rotationsValue))
 			{
 				List<double> rotationItems = new List<double>();
-				string[] array2 = rotationsValue.Split(new char[] { ';', ' ' });
+				string[] array2 = rotationsValue.Split(new char[] { ';', ' ' }, StringSplitOptions.RemoveEmptyEntries);
 				Array.ForEach(array2, delegate (string x)
 				{
-					rotationItems.Add(double.Parse(x));
+					rotationItems.Add(double.Parse(x, CultureInfo.InvariantCulture));
 				});
 				information.Image!.Dimensions.ClearR();
 				information.Image!.Dimensions.R!.Positions.List.SetValues(rotationItems);
