@@ -191,7 +191,9 @@ public class RuntimeExtensibleMetadataStore : MetadataStore
 		{
 			// XStorage uses XML namespaces, but we remove child elements by name only (namespaces are NOT considered).
 			// This is required, e.g. when loading old XML data.
-			var elementsToDelete = xElement.Elements(elementName).ToList();
+			var elementsToDelete = xElement.Elements()
+				.Where(child => XStorageExtensions.NameComparer.Compare(child.Name.LocalName, elementName) == 0)
+				.ToList();
 			foreach (var elementToDelete in elementsToDelete)
 			{
 				elementToDelete.Remove();
