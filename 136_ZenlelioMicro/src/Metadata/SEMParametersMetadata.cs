@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace Zenlelio.Micro.Metadata;
@@ -271,10 +272,10 @@ public partial class SEMParametersMetadata : MetadataStore
             return double.NaN;
         }
 
-        // TryParse here uses the current culture, so the decimal separator expected depends on the
-        // machine settings.
+        // TryParse here uses the invariant culture, so a point is always the decimal separator,
+        // whatever the machine settings.
         if (string.IsNullOrWhiteSpace(numberText) ||
-            !double.TryParse(numberText, out var number))
+            !double.TryParse(numberText, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var number))
         {
             return double.NaN;
         }
