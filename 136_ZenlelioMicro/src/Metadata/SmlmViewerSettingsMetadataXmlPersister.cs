@@ -182,9 +182,9 @@ namespace Zenlelio.Micro.Metadata
             IXStorage? removeOutliersFilterXStorage = st.GetElement(RemoveOutliersKey);
             if (removeOutliersFilterXStorage is not null)
             {
-                // The integer fallback 50 is converted to the double RemoveOutliersRadius
+                // The fallback 50.0 is a double, matching the double RemoveOutliersRadius
                 // property.
-                smlmViewerSettingsMetadata.SmlmRemoveOutliersSettings.RemoveOutliersRadius = removeOutliersFilterXStorage.GetElementValue(RemoveOutliersRadius, 50);
+                smlmViewerSettingsMetadata.SmlmRemoveOutliersSettings.RemoveOutliersRadius = removeOutliersFilterXStorage.GetElementValue(RemoveOutliersRadius, 50.0);
                 smlmViewerSettingsMetadata.SmlmRemoveOutliersSettings.RemoveOutliersThreshold = removeOutliersFilterXStorage.GetElementValue(RemoveOutliersThreshold, 3);
                 smlmViewerSettingsMetadata.SmlmRemoveOutliersSettings.UseRemoveOutliers = removeOutliersFilterXStorage.GetElementValue(UseRemoveOutliersFilter, false);
             }
