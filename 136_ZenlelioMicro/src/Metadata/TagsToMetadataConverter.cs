@@ -1123,9 +1123,10 @@ namespace Zenlelio.Micro.Metadata
           {
             immersionString = objString;
             position = objString.IndexOf(' ');
-            if (position > 0)
+            if (position > 0 && char.IsDigit(objString[0]))
             {
-              objString = objString.Substring(position + 1);
+              objString = objString.Substring(position + 1).TrimStart();
+              immersionString = objString;
             }
           }
         }
@@ -2054,13 +2055,13 @@ namespace Zenlelio.Micro.Metadata
       {
         phaseString = phaseString.Trim();  // remove trailing whitespace, to avoid creation of zero entry
         // Split on single spaces, so two spaces in a row give an empty entry, which makes the
-        // parse throw. Parsing uses the current culture.
+        // parse throw. Parsing uses the invariant culture.
         string[] stringValues = phaseString.Split(' ');
         int size = stringValues.Length;
         double[] values = new double[size];
         for (int i = 0; i < size; ++i)
         {
-          values[i] = Double.Parse(stringValues[i]);
+          values[i] = Double.Parse(stringValues[i], System.Globalization.CultureInfo.InvariantCulture);
         }
         // Replaces the H-dimension positions with the parsed angles, in their order in the tag.
         imageMetadata.Information.Image.Dimensions.H.Positions.List.SetValues(values);
