@@ -177,9 +177,10 @@ namespace Zenlelio.Micro.Metadata
 		protected override void ClearCore()
 		{
 			base.ClearCore();
-			// Only event information is reset here; bounds, Id and IsEnabledForAnnotations keep
-			// their values.
+			// Only event information and bounds are reset here; Id and IsEnabledForAnnotations
+			// keep their values.
 			eventInformation = null;
+			bounds = null;
 		}
 
 
