@@ -340,7 +340,7 @@ namespace Zenlelio.Micro.Metadata
 										element.HasEventInformation )
 								{
 									var finalData = ImageMetadataAccessor.GetDataRecursively(element.EventInformation, thePath);
-									if ( ( finalData is double && double.IsNaN(( double ) finalData) ) || ( finalData is string && string.IsNullOrEmpty(( string ) finalData) ) )
+									if ( finalData == null || ( finalData is double && double.IsNaN(( double ) finalData) ) || ( finalData is string && string.IsNullOrEmpty(( string ) finalData) ) )
 									{
 										continue;
 									}
@@ -407,7 +407,7 @@ namespace Zenlelio.Micro.Metadata
 												// Both factors are negated, so the signs cancel.
 												// This is the same slope as a forward interpolation.
 												double fDataSubtract = ((double)zeroSecondData - (double)zeroFirstElementData) / (-spaceElementTime.TotalMilliseconds);  
-												double outputResult = (double)zeroFirstElementData - (fDataSubtract * (-spaceWantedTime.TotalMilliseconds));
+												double outputResult = (double)zeroFirstElementData + (fDataSubtract * (-spaceWantedTime.TotalMilliseconds));
 												outputResult = Math.Round(outputResult, 1);
 												return outputResult;
 											}
