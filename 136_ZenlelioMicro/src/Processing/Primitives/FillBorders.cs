@@ -101,9 +101,8 @@ namespace Zenlelio.Micro.Processing.Primitives
                         for (int i = 1; i <= borderSizeFront; i++)
                         {
                             Image2dData image2dSlice1 = image.GetImage2dDataSlice(-i - copiedZ);
-                            // Every front border slice gets a copy of the slice at index
-                            // border.front.
-                            Image2dData image2dSlice2 = image.GetImage2dDataSlice(image.border.front);
+                            // Every front border slice gets a copy of the first valid slice.
+                            Image2dData image2dSlice2 = image.GetImage2dDataSlice(-copiedZ);
                             CopyPrimitives.Copy(image2dSlice2.GetDataBuffer(), image2dSlice1.GetDataBuffer(), image2dSlice1.BufferSize);
                         }
 
@@ -114,7 +113,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                         while (index < image.Depth + borderSizeBack)
                         {
                             Image2dData image2dSlice1 = image.GetImage2dDataSlice(index + copiedBack);
-                            CopyPrimitives.Copy(image.GetImage2dDataSlice(image.Depth - image.border.Back).GetDataBuffer(), image2dSlice1.GetDataBuffer(), image2dSlice1.BufferSize);
+                            CopyPrimitives.Copy(image.GetImage2dDataSlice((image.Depth + copiedBack) - 1).GetDataBuffer(), image2dSlice1.GetDataBuffer(), image2dSlice1.BufferSize);
                             start++;
                             startSource--;
                             index++;
@@ -983,9 +982,12 @@ namespace Zenlelio.Micro.Processing.Primitives
             if (!onlyZ)
             {
                 Image2dBorder brdSlice = GetModifiedBorder(border.BorderSlice, copiedBox.BoxSlice, validBox.BoxSlice);
-                // The new border starts with zero front and back. Only the z excess computed below
-                // ends up in those fields.
-                modifiedBorder = new Image3dBorder(brdSlice.left, brdSlice.top, 0, brdSlice.right, brdSlice.bottom, 0);
+                // Only the side sizes are taken from the slice. Front, back and the other settings
+                // are kept, and the z excess computed below is added to front and back.
+                modifiedBorder.Left = brdSlice.left;
+                modifiedBorder.Top = brdSlice.top;
+                modifiedBorder.Right = brdSlice.right;
+                modifiedBorder.Bottom = brdSlice.bottom;
             }
 
             int brdFront = copiedBox.Z - border.front;
