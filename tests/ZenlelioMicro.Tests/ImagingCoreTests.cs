@@ -1,10 +1,12 @@
 using System;
+using System.Runtime.InteropServices;
 using Xunit;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Data;
 using Zenlelio.Micro.Imaging;
 using Zenlelio.Micro.Imaging.Primitives;
 using Zenlelio.Micro.Metadata;
+using Zenlelio.Micro.Processing.Primitives;
 
 namespace ZenlelioMicro.Tests
 {
@@ -53,6 +55,26 @@ namespace ZenlelioMicro.Tests
             PixelConverter.FillBitonal((IntPtr)(&mask), 8, 1, 1, 3, 0, 2, 1, true);
 
             Assert.Equal(0x18, mask);
+        }
+
+        // Statistics of float pixels: a NaN leaves out only the sample of its own channel.
+        [Fact]
+        public void NaNInOneChannelKeepsTheOtherChannelsCount()
+        {
+            var pixels = new float[] { 1, 2, 3, float.NaN, 4, 5 };
+            var handle = GCHandle.Alloc(pixels, GCHandleType.Pinned);
+            try
+            {
+                var stats = Statistics.CalculateFromImageData(handle.AddrOfPinnedObject(), pixels.Length * 4, PixelType.Bgr96Float, StatisticsEvaluationMode.ComponentWise);
+
+                Assert.Equal(1, stats[0].Count);
+                Assert.Equal(2, stats[1].Count);
+                Assert.Equal(3, stats[1].Mean);
+            }
+            finally
+            {
+                handle.Free();
+            }
         }
 
         // Job: metadata read and write by path (the accessor on an XML storage root).

@@ -144,9 +144,9 @@ namespace Zenlelio.Micro.Processing.Primitives
 				maxima[i] = double.MinValue;
 			}
 
-			// One counter is shared by all channels, so a NaN in any channel lowers the sample
-			// count of every channel.
-			int nanCount = 0;
+			// One counter per channel or component, so a NaN lowers only the sample count of the
+			// channel it occurs in.
+			int[] nanCount = new int[componentCount];
 			switch (pixelType)
 			{
 				case PixelType.Gray16:
@@ -229,7 +229,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 								// subtracted from the count afterwards.
 								if (float.IsNaN(value))
 								{
-									nanCount++;
+									nanCount[0]++;
 									continue;
 								}
 
@@ -260,7 +260,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 								float square = value * value;
 								if (float.IsNaN(value))
 								{
-									nanCount++;
+									nanCount[0]++;
 									continue;
 								}
 
@@ -299,7 +299,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 									float square = value * value;
 									if (float.IsNaN(value))
 									{
-										nanCount++;
+										nanCount[channel]++;
 										continue;
 									}
 
@@ -333,7 +333,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 									float square = value * value;
 									if (float.IsNaN(value))
 									{
-										nanCount++;
+										nanCount[channel]++;
 										continue;
 									}
 
@@ -377,7 +377,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 							float square = value * value;
 							if (float.IsNaN(value))
 							{
-								nanCount++;
+								nanCount[0]++;
 								continue;
 							}
 
@@ -410,7 +410,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 								float square = value * value;
 								if (float.IsNaN(value))
 								{
-									nanCount++;
+									nanCount[component]++;
 									continue;
 								}
 
@@ -452,7 +452,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 								float square = value * value;
 								if (float.IsNaN(value))
 								{
-									nanCount++;
+									nanCount[channel]++;
 									continue;
 								}
 
@@ -486,7 +486,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 								float square = value * value;
 								if (float.IsNaN(value))
 								{
-									nanCount++;
+									nanCount[component]++;
 									continue;
 								}
 
@@ -521,8 +521,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 				results[i].sum4 = sumsOfFourthPowers[i];
 				results[i].min = minima[i];
 				results[i].max = maxima[i];
-				// The pixel count minus every NaN counted in any channel; see nanCount.
-				results[i].size = (ulong)(size - nanCount);
+				// The pixel count minus the NaNs counted in this channel; see nanCount.
+				results[i].size = (ulong)(size - nanCount[i]);
 				results[i].CalculateStatistics();
 			}
 
