@@ -32,6 +32,7 @@ namespace Zenlelio.Micro.Utilities
             var bitmapImage = new BitmapImage();
 
             bitmapImage.BeginInit();
+            bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
             bitmapImage.StreamSource = stream;
             bitmapImage.EndInit();
 
@@ -128,7 +129,7 @@ namespace Zenlelio.Micro.Utilities
 
         public static Uri GetResourceUri(Assembly assembly, string key)
         {
-            var name = assembly.FullName;
+            var name = assembly.GetName().Name;
             var uriString = string.Format(
                 CultureInfo.InvariantCulture,
                 "{0};component/Resources/{1}",
