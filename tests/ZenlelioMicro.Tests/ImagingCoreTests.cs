@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Windows;
 using Xunit;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Data;
@@ -7,6 +8,7 @@ using Zenlelio.Micro.Imaging;
 using Zenlelio.Micro.Imaging.Primitives;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Processing.Primitives;
+using Zenlelio.Micro.Utilities;
 
 namespace ZenlelioMicro.Tests
 {
@@ -75,6 +77,16 @@ namespace ZenlelioMicro.Tests
             {
                 handle.Free();
             }
+        }
+
+        // Hit test of a turned rectangle: a box beside its slanted edge, inside its bounding box, is missed.
+        [Fact]
+        public void TurnedRectDoesNotHitABoxBesideItsSlantedEdge()
+        {
+            var diamond = new RotatedRect(new Rect(0, 0, 2, 2), 45);
+
+            Assert.False(diamond.IntersectsWith(new Rect(2.1, 2.1, 0.2, 0.2)));
+            Assert.True(diamond.IntersectsWith(new Rect(1.5, 1.5, 0.2, 0.2)));
         }
 
         // Job: metadata read and write by path (the accessor on an XML storage root).

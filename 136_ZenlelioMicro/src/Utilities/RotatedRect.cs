@@ -179,8 +179,8 @@ namespace Zenlelio.Micro.Utilities
       }
 
       /// <summary>
-      /// Only the four edges of the aligned rect are tried as separating axes, not the edges of
-      /// this rect.
+      /// The four edges of the aligned rect and the four edges of this rect are tried as
+      /// separating axes.
       /// </summary>
       public bool IntersectsWith(Rect alignedRect)
       {
@@ -200,7 +200,29 @@ namespace Zenlelio.Micro.Utilities
                return false;
          }
 
+         // Edges of this rect can separate too, with the aligned rect's corners tested against them.
+         Point[] qPoints = this.RotatedQuadPoints;
+         for (int i = 0; i < 4; i++)
+         {
+            if (IsSeparatedByEdge(qPoints[i], qPoints[(i + 1) % 4], qPoints[(i + 2) % 4], rPoints))
+               return false;
+         }
+
          // No axis found that separets the rect's. IntersectsWith return true!
+         return true;
+      }
+
+      private static bool IsSeparatedByEdge(Point x1, Point x2, Point refPoint, Point[] points)
+      {
+         Vector edge = x2 - x1;
+         Vector normal = new Vector(-edge.Y, edge.X);
+         bool refSide = normal.X * (refPoint.X - x1.X) + normal.Y * (refPoint.Y - x1.Y) >= 0;
+         foreach (Point pt in points)
+         {
+            bool side = normal.X * (pt.X - x1.X) + normal.Y * (pt.Y - x1.Y) >= 0;
+            if (side == refSide)
+               return false;
+         }
          return true;
       }
 
