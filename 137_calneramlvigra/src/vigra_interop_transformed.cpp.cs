@@ -692,7 +692,17 @@ namespace calnera.ml_vigra
 
     protected virtual void Dispose([global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
     {
-      // Only the reference is dropped here; the RandomForestPtr instances are not disposed.
+      // The RandomForestPtr instances are disposed before the reference is dropped.
+      if (randomForests != null)
+      {
+        foreach (global::calnera.ml_vigra.RandomForestPtr forest in randomForests)
+        {
+          if (forest != null)
+          {
+            forest.Dispose();
+          }
+        }
+      }
       randomForests = null;
     }
 
@@ -772,7 +782,12 @@ namespace vigraInterop
     {
       // The value is scaled linearly between min and max and clamped to 0..255. With min 10, max
       // 20 and value 15 the result is 127. When min equals max the division gives NaN or infinity.
-      return (int)(global::System.Math.Max(0d, global::System.Math.Min(1d, (value - min) / (max - min))) * 255d);
+      double ratio = (value - min) / (max - min);
+      if (double.IsNaN(ratio))
+      {
+        ratio = 0d;
+      }
+      return (int)(global::System.Math.Max(0d, global::System.Math.Min(1d, ratio)) * 255d);
     }
 
     public PreviewUtil()
