@@ -677,7 +677,7 @@ namespace calnera.analysis.operations.cellpose
             Parallel.For(0, output.Dimensions[1], parallelOptions, z =>
             {
                 Span<float> xySpan = outputXY.Buffer.Slice(z * outputXY.Strides[1]).Span;
-                Span<float> yzSpan = outputYZ.Buffer.Slice((z + 1) * outputYZ.Strides[1]).Span;
+                Span<float> yzSpan = outputYZ.Buffer.Slice(z * outputYZ.Strides[1]).Span;
                 Span<float> zxSpan = outputZX.Buffer.Slice(z * outputZX.Strides[1]).Span;
                 Span<float> destSpan0 = output.Buffer.Slice(z * output.Strides[1]).Span;
                 Span<float> destSpan1 = output.Buffer.Slice(1 * output.Strides[0] + z * output.Strides[1]).Span;
