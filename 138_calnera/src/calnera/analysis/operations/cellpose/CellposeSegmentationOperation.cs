@@ -605,6 +605,7 @@ namespace calnera.analysis.operations.cellpose
       ResetExtremaCache();
 
       Stopwatch sw = Stopwatch.StartNew();
+      VoxelStorage voxelStorage = null;
 
       try
       {
@@ -614,7 +615,7 @@ namespace calnera.analysis.operations.cellpose
           return OperationResult.Error($"Invalid channel selection.");
         }
 
-        VoxelStorage voxelStorage = StorageFactory.GetInputVoxelStorage(this.InputPorts[0], channels, true);
+        voxelStorage = StorageFactory.GetInputVoxelStorage(this.InputPorts[0], channels, true);
 
         SegmentationInput input = new SegmentationInput()
         {
@@ -649,6 +650,7 @@ namespace calnera.analysis.operations.cellpose
       }
       finally
       {
+        voxelStorage?.Close(new NullErrorHandler(), false, false, new NullProgressMonitor());
       }
     }
 
