@@ -127,6 +127,8 @@ namespace calnera.analysis.operations.dl
                 OperationResult labelResult = OperationResult.Ok();
                 var labelTask = Task.Factory.StartNew(() =>
                 {
+                    try
+                    {
                     while (batchesToLabel.Count > 0)
                     {
                         labelResult += LabelBatch(dLLabeler, batchesToLabel.Dequeue(), labeledBlocks, monitor.Token);
@@ -135,10 +137,13 @@ namespace calnera.analysis.operations.dl
                             break;
                         }
                     }
-
+                    }
+                    finally
+                    {
                     // Must run even when a batch fails, otherwise the creator loop never sees
                     // IsCompleted and WaitAll blocks forever.
                     labeledBlocks.CompleteAdding();
+                    }
                 });
                 OperationResult creatorResult = OperationResult.Ok();
 
