@@ -10,6 +10,7 @@ namespace calnera.analysis.operations.dl
     /// </summary>
     public class ObjectClass
     {
+        [JsonProperty]
         public Guid Id { get; private set; }
 
         public string Name { get; set; }
@@ -22,8 +23,8 @@ namespace calnera.analysis.operations.dl
         }
 
         /// <summary>
-        /// Newtonsoft.Json uses this constructor when deserializing. It leaves Id and Objects
-        /// unset.
+        /// Newtonsoft.Json uses this constructor when deserializing. It leaves Objects unset; Id is
+        /// restored afterwards through its private setter.
         /// </summary>
         [JsonConstructor]
         public ObjectClass(string name, int color)
