@@ -164,7 +164,7 @@ namespace calnera.analysis.binaryImageToImage.operations
                     // NewScope stores the before-revision before adding the scope, so undo can
                     // roll back to the state without the new scope.
                     m_revisionBefore = document.TryGetImageStack().GetCurrentRevision();
-                    m_revisionAfter  = document.TryGetImageStack().GetCurrentRevision();
+                    m_revisionAfter  = document.TryGetImageStack().CreateNewRevision();
 
                     var scopePtr = new ScopeBasePtrReference();
                     var scopeDescription = GetTargetScopeDescription(m_settings, m_settings.Input);
