@@ -197,9 +197,9 @@ namespace calnera.analysis.imagefilter.ui.background
 			Rectangle bounds2d = settings.Input.Extent.CroppedBounds.Bounds2D;
 			if (bounds2d.Width != 0 && bounds2d.Height != 0)
 			{
-				// Example: for a 2048x1024 image and a 256x256 preview the zoom is max(0.125,
-				// 0.25) = 0.25.
-				double zoom = Math.Min(1.0, Math.Max((double)previewSize.Width / (double)bounds2d.Width, (double)previewSize.Height / (double)bounds2d.Height));
+				// Example: for a 2048x1024 image and a 256x256 preview the zoom is min(0.125,
+				// 0.25) = 0.125.
+				double zoom = Math.Min(1.0, Math.Min((double)previewSize.Width / (double)bounds2d.Width, (double)previewSize.Height / (double)bounds2d.Height));
 				settings.ZoomedInput = StorageFactory.CreateZoomedVoxelStorage(settings.Input, settings.Input.Extent.Clone().Zoom(zoom, true)); ;
 				var kernel = KernelSize.FromDiameter(new PixelSize(Scope.PixelSize.X, Scope.PixelSize.Y, Scope.PixelSize.Z), PreviewChannel.Sigma);
 				if (kernel.MaxSize * zoom < 1.0)
