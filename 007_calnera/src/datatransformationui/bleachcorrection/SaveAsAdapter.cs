@@ -159,7 +159,8 @@ namespace calnera.datatransformationui.bleachcorrection
             {
                 m_existingScopePart.Enabled = false;
                 var optionIdx = Array.IndexOf(m_optionValues, SaveAsOption.ExistingScope);
-                m_optionsPart.Buttons[optionIdx].Enabled = false;
+                if (optionIdx != -1)
+                    m_optionsPart.Buttons[optionIdx].Enabled = false;
             }
             else
             {

@@ -160,7 +160,8 @@ namespace calnera.analysis.imagefilter.ui.background
             {
                 m_existingScopePart.Enabled = false;
                 var existingScopeOption = Array.IndexOf(m_optionValues, SaveAsOption.ExistingScope);
-                m_optionsPart.Buttons[existingScopeOption].Enabled = false;
+                if (existingScopeOption != -1)
+                    m_optionsPart.Buttons[existingScopeOption].Enabled = false;
             }
             else
             {
