@@ -70,7 +70,8 @@ namespace calnera.analysis.imagefilter.ui.background
 
             // The scope list is filled before UpdateSettings so that the existing ImageSetStrId
             // can be matched against its items.
-            InitExistingScopes(model.Document, model.Scope);
+            if (model.Scope != null)
+                InitExistingScopes(model.Document, model.Scope);
             UpdateSettings();
 
             // Register for notifications.
@@ -197,7 +198,7 @@ namespace calnera.analysis.imagefilter.ui.background
             m_sourceControl.SuspendLayout();
 
             // UI controls update.
-            Boolean isReference = m_sourceControl.BackgroundType.SelectedIndex == 1;
+            Boolean isReference = IsUniformExtraction();
             Boolean isMinimum = true;
             Boolean isBlur = false;
             Boolean isScale = false;
