@@ -102,7 +102,7 @@ namespace calnera.analysis.ui.generic.objects
                     // Searches port 1's tags from last to first, preferring one that differs from
                     // Objects A. If every tag equals A, the last tag is used instead.
                     var inputTags = StorageFactory.FindPrimaryObjectTags(Operation.InputPorts[1]).Reverse();
-                    var input2Tag = inputTags?.FirstOrDefault(tag => tag.Id != Operation.Input1.Id);
+                    var input2Tag = inputTags?.FirstOrDefault(tag => tag.Id != Operation.Input1?.Id);
                     input2Tag = input2Tag ?? inputTags?.FirstOrDefault();
                     Operation.Input2 = input2Tag;
                 }
