@@ -82,6 +82,8 @@ namespace calnera.analysis.ui.generic.segmentation
             m_toolsAdapter = new ToolsAdapter();
             m_cacheValidator = new OperationCacheStateValidator(operation);
             m_cacheValidator.CacheInvalidated += cacheValidator_Invalidated;
+            m_cacheValidator.AlwaysInvalidateOnInputRoIChanges = operation.Normalization == BlobFinderNormalization.FirstTimePointLocal ||
+                                                                 operation.Normalization == BlobFinderNormalization.FirstTimePointGlobal;
 
             InitializeProperties();
         }
