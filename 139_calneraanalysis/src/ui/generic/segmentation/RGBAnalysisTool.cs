@@ -137,13 +137,14 @@ namespace calnera.analysis.ui.generic.segmentation
 
       // A minimum value can only be set if the maximum value is greater.
       int minMin = value;
-      // Value at or above the current upper: upper 255 forces the lower to 254, otherwise upper
+      // Value at or above the current upper: a value of 255 gives 254–255, otherwise upper
       // moves to value + 1.
       if (minMin >= max)
       {
-        if (max == 255)
+        if (minMin == 255)
         {
           minMin = 254; 
+          max = 255;
         }
         else
         {
@@ -155,13 +156,14 @@ namespace calnera.analysis.ui.generic.segmentation
 
       // A maximum value can only be set if the minimum value is smaller.
       int maxMax = value;
-      // Value at or below the current lower: lower 0 forces the upper to 1, otherwise lower moves
+      // Value at or below the current lower: a value of 0 gives 0–1, otherwise lower moves
       // to value - 1.
       if (maxMax <= min)
       {
-        if (min == 0)
+        if (maxMax == 0)
         {
           maxMax = 1;
+          min = 0;
         }
         else
         {
