@@ -160,8 +160,8 @@ namespace calnera.analysis.ui.generic.segmentation
             {
                 Operation.Normalize = m_normalize.Value;
             });
-            // No handler is attached here, so toggling this box never writes MaintainColorRange
-            // back to the operation.
+            // The handler below writes MaintainColorRange back to the operation when this box is
+            // toggled.
             m_maintainColorRange = new BooleanPropertyModel
             {
                 Id = "MaintainColorRange",
@@ -171,6 +171,10 @@ namespace calnera.analysis.ui.generic.segmentation
                 IsAdvanced = true,
                 Value = Operation.MaintainColorRange
             };
+            m_maintainColorRange.PropertyChanged += Update(e =>
+            {
+                Operation.MaintainColorRange = m_maintainColorRange.Value;
+            });
 
             // The list order is the order the settings appear in the panel.
             Items = new List<PropertyModelBase>
