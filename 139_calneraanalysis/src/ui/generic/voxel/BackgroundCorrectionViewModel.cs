@@ -525,6 +525,8 @@ namespace calnera.analysis.ui.generic.voxel
             // The normalization kind and its diameter share one visibility rule. Contrast and
             // sharpness additionally require the non-advanced kind.
             m_normalization.IsVisible           = m_normalizationDiameter.IsVisible = HasNormalization();
+            m_normalizationDiameter.MinimumKernelSize = MinNormalizationDiameter();
+            m_normalizationDiameter.MaximumKernelSize = MaxNormalizationDiameter();
             m_normalizationDiameter.KernelSizeInMicroMeters = Operation.NormalizationDiameter;
             #endregion updateNormalization
 
@@ -588,8 +590,8 @@ namespace calnera.analysis.ui.generic.voxel
 
         /// <summary>
         /// The advanced normalization allows diameters of 1 to 160 pixels. The adaptive histogram
-        /// kind allows 2 to 255 pixels. These bounds are read once, when the diameter model is
-        /// built.
+        /// kind allows 2 to 255 pixels. These bounds are read when the diameter model is built
+        /// and again on every operation change.
         /// </summary>
         private int  MinNormalizationDiameter() => Operation.AdvancedNormalization ? 1 : 2;
         private int  MaxNormalizationDiameter() => Operation.AdvancedNormalization ? 160 : 255;
