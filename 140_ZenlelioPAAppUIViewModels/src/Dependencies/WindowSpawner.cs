@@ -68,16 +68,19 @@ namespace Zenlelio.PA.App.UI.ViewModels.Dependencies
                 // can open.
                 await _windowService.OpenAsync(new OpenConfiguration(true) { OpenOncePerInstance = false, ShowAsDialog = true }, vm);
 
-                // This await completes only when a decision is pushed. If the window closes
-                // without a decision, this call never returns.
+                // If the window closed without a decision, complete with null.
+                tcs.TrySetResult(null);
+
+                // This await completes with the pushed decision, or null if the window closed
+                // without one.
                 return await tcs.Task;
             }
             catch (Exception e)
             {
                 Log.Error(e, "An exception occured while trying to open the window.");
 
-                // Null means the window failed to open, which is separate from a decision the user
-                // made.
+                // Null means the window failed to open or closed without a choice, which is
+                // separate from a decision the user made.
                 return null;
             }
         }
