@@ -78,7 +78,10 @@ namespace Zenlelio.PA.App.UI.ViewModels.Features.Notification
         public void PushState(IAgentConnectionState state)
         {
             BindState(state);
-            _processingQueue.Enqueue(state);
+            lock (_processingQueue)
+            {
+                _processingQueue.Enqueue(state);
+            }
         }
 
         /// <summary>
@@ -175,9 +178,16 @@ namespace Zenlelio.PA.App.UI.ViewModels.Features.Notification
             while (true)
             {
                 await Task.Delay(100);
-                if (_processingQueue.Count != 0)
+                IAgentConnectionState state = null;
+                lock (_processingQueue)
                 {
-                    var state = _processingQueue.Dequeue();
+                    if (_processingQueue.Count != 0)
+                    {
+                        state = _processingQueue.Dequeue();
+                    }
+                }
+                if (state != null)
+                {
                     Log.Debug("Processing current state of type {Type}", state.GetType());
                     if (state is IDeferredComplete deferredComplete)
                     {
