@@ -44,7 +44,7 @@ namespace Zenlelio.PA.App.UI.ViewModels.Features.Notification
             {
                 using (var session = _registryManager.StartSession())
                 {
-                    return !session.Activated;
+                    return session.Activated;
                 }
             }
         }
