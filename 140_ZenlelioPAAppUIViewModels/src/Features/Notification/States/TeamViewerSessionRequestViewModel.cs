@@ -135,8 +135,9 @@ public class TeamViewerSessionRequestViewModel : InteractiveConnectionTextState,
         {
             Log.Error(ex, "An error occured while sending RemoteSession DECLINE response to platform.");
             // The flag is reset after a failed send so the user or the timeout can try again.
-            // Completion still follows, unlike in the accept path.
+            // As in the accept path, the notification stays open after a failed decline.
             Interlocked.Exchange(ref _decisionMade, 0);
+            return;
         }
 
         _whenCompleted.OnNext(this);
