@@ -59,7 +59,7 @@ namespace Zenlelio.PA.App.UI.ViewModels.Features.Settings
 			// clearing a field that was null in the agent's data counts as a change.
 			HasChanges =
 				!string.Equals(OperatorName, _latestInformation.OperatorName) ||
-				!string.Equals(Description, _latestInformation.Description) ||
+				!string.Equals(Description, !string.IsNullOrEmpty(_latestInformation.Description) ? _latestInformation.Description : DescriptionWatermark) ||
 				!string.Equals(Phone, _latestInformation.Phone) ||
 				!string.Equals(Customer, _latestInformation.Customer) ||
 				!string.Equals(Email, _latestInformation.Email);
