@@ -56,9 +56,8 @@ namespace Zenlelio.PA.App.UI.ViewModels.Shared
                     return false;
                 }
 
-                // Sleeps a fixed time instead of waiting for exit, so reading ExitCode throws if
-                // cmd is still running at that point.
-                Thread.Sleep(5000);
+                // Waits for cmd to exit before reading its output and ExitCode.
+                p.WaitForExit();
                 Log.Debug("Captured output from cmd: {Output}", File.ReadAllText(fileName));
                 Log.Debug("Process finished.");
                 Log.Info("Activation Process result code: {ExitCode}", p.ExitCode);
@@ -167,8 +166,8 @@ namespace Zenlelio.PA.App.UI.ViewModels.Shared
                 Log.Debug("Captured output from cmd: {Output}", File.ReadAllText(fileName));
                 Log.Debug("Process finished.");
                 Log.Info("Termination process result code: {ExitCode}", p.ExitCode);
-                // The exit code is logged but not checked, so any completed run counts as success.
-                return true;
+                // Only a zero exit code counts as success.
+                return p.ExitCode == 0;
             }
         }
     }
