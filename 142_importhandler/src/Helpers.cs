@@ -115,8 +115,8 @@ namespace importhandler
 
             // this stuff is dependend on the Global Prefs
             if (Preferences.UseSourceDirectory) {
-                // Path.GetDirectoryName can return null for a bare name; that case falls back to
-                // WorkingPath below.
+                // Path.GetDirectoryName can return an empty string for a bare name; that case falls
+                // back to WorkingPath below.
                 importDir = Path.GetDirectoryName(fileToImport);
             }
       
@@ -125,7 +125,7 @@ namespace importhandler
             }
           
 
-            if (importDir == null)
+            if (string.IsNullOrEmpty(importDir))
                 importDir = LocationService.WorkingPath;
 
             string filename = importDir + Path.DirectorySeparatorChar + targetFilename;

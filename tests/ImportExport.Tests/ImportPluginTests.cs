@@ -129,6 +129,20 @@ namespace ImportExport.Tests
             }
         }
 
+        [Fact]
+        public void TargetName_OfABareSourceName_LiesInTheWorkingFolder()
+        {
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = Path.Combine(m_folder, "preferences.xml"), EnabledPlugins = new[] { "importhandler" } },
+                AppDomain.CurrentDomain.BaseDirectory);
+            // The target goes beside the source, but a bare name has no folder: the working folder
+            // is taken instead of the drive root.
+            calnera.browser.importexport.Preferences.UseSourceDirectory = true;
+
+            string target = importhandler.Helpers.CreateTargetSisFilename("plate.tif");
+
+            Assert.Equal(Path.GetFullPath(Path.Combine(Browser.LocationService.WorkingPath, "plate.sis")), Path.GetFullPath(target));
+        }
+
         private static System.Collections.Generic.IEnumerable<ToolStripItem> MenuItems(Control c)
         {
             return (c.ContextMenuStrip?.Items.Cast<ToolStripItem>() ?? Enumerable.Empty<ToolStripItem>()).Concat(c.Controls.Cast<Control>().SelectMany(MenuItems));
