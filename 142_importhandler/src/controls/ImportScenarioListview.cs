@@ -59,6 +59,7 @@ namespace importhandler.controls
 
             hasCommonItems = false;
             hasAdancedItemds = false;
+            m_selectedItem = null;
             setGroupsVisible(false);
         }
 
