@@ -594,10 +594,10 @@ internal class ImportTargetControl : UserControl
             importProblem.TargetFile.Scopes.Clear();
 
             TargetScopeInfo information = new TargetScopeInfo();
-            information.Index = 0;
-            // The scope first points to image 0, and m_newChannel is only enabled when ImageCount
-            // > 0. Selecting another image set in the combo box then replaces this scope.
-            information.Identifier = container.GetImageAt(0).Id;
+            information.Index = Math.Max(0, GetImageSetIndex());
+            // The scope points to the image set selected in the combo box, and m_newChannel is only
+            // enabled when ImageCount > 0. Selecting another image set in the combo box then replaces this scope.
+            information.Identifier = container.GetImageAt(information.Index).Id;
             information.Name = information.Identifier;
 
             information.PixelType = importProblem.TargetFile.PixelType;
@@ -606,7 +606,7 @@ internal class ImportTargetControl : UserControl
             // importing as channel: import into an existing imageset.
             importProblem.TargetFile.WriteMode = WriteModes.WriteMode_Channels;
             importProblem.TargetFile.Filename = importProblem.ImportContext.GetDocument().getFilePath();
-            importProblem.TargetFile.DefaultTargetScope = 0;
+            importProblem.TargetFile.DefaultTargetScope = information.Index;
             m_importProblem.asOneChannel = true;
             
             ValidateImportAsChannelScenario();
