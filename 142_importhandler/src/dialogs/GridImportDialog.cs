@@ -238,8 +238,10 @@ namespace importhandler.dialogs
 				return;
 
 			// The destination is copied into both the target file and the first output before
-			// saving. This expects an output to exist at index 0, which handleOKClick creates.
+			// saving. The output at index 0 is created here if handleOKClick has not created it yet.
 			m_importProblem.TargetFile.Filename = m_targetEditor.GetFilename();
+			if (m_importProblem.ImportDefinition.Outputs.Count == 0)
+				m_importProblem.ImportDefinition.Outputs.Add(SingleFileImport.CreateOutputImageLocator(m_importProblem));
 			
 			((ImageLocator)m_importProblem.ImportDefinition.Outputs[0]).ResourcePath = m_targetEditor.GetFilename();
             
