@@ -110,8 +110,8 @@ namespace calnera.eveviewer.Model
         {
             lock (m_tempObjectLock)
             {
-                // Uses GetObject here while BeginEdit and EndEdit use GetTrace, so only trace
-                // objects are hidden and shown by those two methods.
+                // Uses GetObject here as BeginEdit and EndEdit do, so every object type is
+                // hidden and shown the same way.
                 foreach (long objId in m_temporaryObjectIds)
                 {
                     var objRep = m_viewerModel.ObjectHandler.ObjectStorage.GetObject(objId);
@@ -141,7 +141,7 @@ namespace calnera.eveviewer.Model
             {
                 foreach (long objId in objectIds)
                 {
-                    var traceObject = m_viewerModel.ObjectHandler.ObjectStorage.GetTrace(objId);
+                    var traceObject = m_viewerModel.ObjectHandler.ObjectStorage.GetObject(objId);
                     if (traceObject != null)
                         traceObject.Visible = false;
 
@@ -162,7 +162,7 @@ namespace calnera.eveviewer.Model
                 List<Track3D> tracks = new List<Track3D>();
                 foreach (long objId in objectIds)
                 {
-                    var objectRep = m_viewerModel.ObjectHandler.ObjectStorage.GetTrace(objId);
+                    var objectRep = m_viewerModel.ObjectHandler.ObjectStorage.GetObject(objId);
                     if (objectRep != null)
                         objectRep.Visible = true;
 
@@ -209,7 +209,8 @@ namespace calnera.eveviewer.Model
                     var style = objStyle ?? m_viewerModel.ObjectStyles.GetStyle(obj.Id, CancellationToken.None) ?? new ObjectStyle();
 
                     var objectRep = CreateObjectRepresetation(obj, style, CancellationToken.None, clipState, props);
-                    objectReps.Add(objectRep);
+                    if (objectRep != null)
+                        objectReps.Add(objectRep);
                 }
                 // All representations go up in one batch; UploadToGpu first removes whatever was
                 // previously synced for the same ids, so calling this again for an id replaces its
