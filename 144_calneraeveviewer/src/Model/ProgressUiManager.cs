@@ -95,7 +95,12 @@ internal class ProgressUiManager
 
     public void SetCurrentTheme(ProgressColorSet theme)
     {
-        currentTheme = theme;
+        lock (progressUiUpdateLock)
+        {
+            currentTheme = theme;
+            CleanupNativeResources();
+            CreateNativeResources();
+        }
         RefreshProgressesAsync();
     }
 
@@ -114,8 +119,14 @@ internal class ProgressUiManager
 
                 var key = progressUi.Id;
 
-                // This only queues the removal, which runs later on the UI dispatcher.
-                RemoveProgress(key);
+                // Any existing entry for this key is removed right away, before the new one is added.
+                if (activeProgressEntries.TryGetValue(key, out var existingEntry))
+                {
+                    existingEntry.ProgressChanged -= HandleProgressChanged;
+                    eveCore.OverlayManager.RemoveShape(existingEntry.OverlayUi);
+                    activeProgressEntries.Remove(key);
+                }
+                marqueeAnimationSteps.TryRemove(key, out var _);
 
 
                 activeProgressEntries[key] = progressUi;
