@@ -263,7 +263,7 @@ namespace calnera.eveviewer.Palettes.ClippingPalette {
         /// </summary>
         private void OnRoiClippingDialog_Closed(object sender, EventArgs e) {
             DeactivateRoiPreview();
-            if (m_dialog != null && m_roiClippingViewModel != null) {
+            if (m_dialog != null && m_roiClippingViewModel != null && EveViewModel != null) {
                 if (m_roiClippingViewModel.ApplyOnClose ?? false)
                     Apply_Execute();
             }
