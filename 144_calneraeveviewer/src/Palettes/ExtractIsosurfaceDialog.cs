@@ -409,7 +409,7 @@ namespace calnera.eveviewer.palettes {
 		/// Computes the opacity curve on the fly.
 		/// </summary>
 		private void thresholdValueChanged( object sender, EventArgs e ) {
-			if ( !IsPreviewEnabled ) {
+			if ( !IsPreviewEnabled || null == m_savedChannelOpacitySamples ) {
 				return;
 			}
 
@@ -418,7 +418,7 @@ namespace calnera.eveviewer.palettes {
 		}
 
 		private void thresholdValueChanging( object sender, EventArgs e ) {
-			if ( !IsPreviewEnabled ) {
+			if ( !IsPreviewEnabled || null == m_savedChannelOpacitySamples ) {
 				return;
 			}
 
@@ -461,6 +461,7 @@ namespace calnera.eveviewer.palettes {
 			itf.NormalizedOpacityPoints = m_savedChannelOpacitySamples;
 			// buildITF, and not buildATF as in the preview path, is used when restoring.
 			itf.buildITF();	// needed to update BLACKBOX!
+			m_savedChannelOpacitySamples = null;
 
 		}
 
