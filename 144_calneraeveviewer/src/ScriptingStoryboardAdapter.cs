@@ -62,9 +62,10 @@ public class ScriptingStoryboardAdapter
 
 	public void ModifyKeyframe(int position, float duration, int timepoint)
 	{
-		// Only Duration and Timepoint are set here; position is not passed to the action, so the
-		// index left on this shared action object by an earlier call is what applies.
+		// Index, Duration and Timepoint are all set here, so nothing left on this shared action
+		// object by an earlier call applies.
 		var action = StoryboardActionList.ModifyKeyFrame;
+		action.Index = position;
 		action.Duration = duration;
 		action.Timepoint = timepoint;
 		RunAction("eveviewer.storyboard." + action.Id);
