@@ -48,7 +48,7 @@ namespace calnera.eveviewer.Services
         /// <summary>
         /// Gets whether the render settings are properly initialized.
         /// </summary>
-        public bool HasActiveData => EveModel.RenderSettings.HasData;
+        public bool HasActiveData => EveModel?.RenderSettings?.HasData ?? false;
 
         #region Measurebox Operations
 
