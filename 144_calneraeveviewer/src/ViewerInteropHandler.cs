@@ -56,12 +56,11 @@ internal class ViewerInteropHandler : IViewModel3d
 			var pos = cam.Position;
 			var boundingBox = m_model.InternalModel.RenderSettings.Camera.CalculateVolumeOrigin();
 			var dir = SharpDX.Vector3.Normalize(pos - boundingBox);
-			var origDist = pos.Length();
-			// The shift is added along dir, a unit vector from the volume origin, while both
-			// distances are measured from the world origin; the two agree only when the volume
-			// origin is at the world origin.
+			var origDist = (pos - boundingBox).Length();
+			// The shift is added along dir, a unit vector from the volume origin, and both
+			// distances are measured from the volume origin as well.
 			var newDist = CalculateProjectionAdjustedDistance(cam.ProjectionFactor, CameraStates.DefaultProjectionFactor,
-			                                                  pos);
+			                                                  pos - boundingBox);
 			var distChange = newDist - origDist;
 			pos += dir * distChange;
 
@@ -88,9 +87,9 @@ internal class ViewerInteropHandler : IViewModel3d
 
 			var boundingBox = m_model.InternalModel.RenderSettings.Camera.CalculateVolumeOrigin();
 			var dir = SharpDX.Vector3.Normalize(pos - boundingBox);
-			var origDist = pos.Length();
+			var origDist = (pos - boundingBox).Length();
 			var newDist = CalculateProjectionAdjustedDistance(CameraStates.DefaultProjectionFactor, projFactor,
-			                                                  pos);
+			                                                  pos - boundingBox);
 			var distChange = newDist - origDist;
 			pos += dir * distChange;
 
