@@ -25,13 +25,14 @@ namespace calnera.eveviewer.actions
         }
 
         /// <summary>
-        /// Unlike the bookmark action, the result of getViewer is not null-checked here, so a
-        /// context without a viewer is not handled.
+        /// As in the bookmark action, a context without a viewer returns without doing anything.
         /// </summary>
         public override void Run(ViewerContext viewerContext, object userData)
         {
             // Get viewer
-            object viewer = BrowserUI.ViewerManager.getViewer(viewerContext).getViewerControl();
+            var viewerInstance = BrowserUI.ViewerManager.getViewer(viewerContext);
+            if (viewerInstance == null) return;
+            object viewer = viewerInstance.getViewerControl();
             EveViewer viewControl = viewer as EveViewer;
             if (viewControl == null) return;
 
@@ -125,7 +126,9 @@ namespace calnera.eveviewer.actions
         public override void Run(ViewerContext viewerContext, object userData)
         {
             // Get viewer
-            object viewer = BrowserUI.ViewerManager.getViewer(viewerContext).getViewerControl();
+            var viewerInstance = BrowserUI.ViewerManager.getViewer(viewerContext);
+            if (viewerInstance == null) return;
+            object viewer = viewerInstance.getViewerControl();
             EveViewer viewControl = viewer as EveViewer;
             if (viewControl == null) return;
 

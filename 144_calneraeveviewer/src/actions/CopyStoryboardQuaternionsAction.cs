@@ -24,7 +24,7 @@ namespace calnera.eveviewer.actions
         public override void Run(ViewerContext viewerContext, object userData)
         {
             // Get viewer
-            object viewer = BrowserUI.ViewerManager.getViewer(viewerContext).getViewerControl();
+            object viewer = BrowserUI.ViewerManager.getViewer(viewerContext)?.getViewerControl();
             EveViewer viewControl = viewer as EveViewer;
             if (viewControl == null) return;
 

@@ -30,7 +30,7 @@ namespace calnera.eveviewer.actions
 		public override void Run(ViewerContext viewerContext, object userData) {
 			// Viewers whose control is not an EveViewer give null here, and the action then does
 			// nothing.
-			var viewer = BrowserUI.ViewerManager.getViewer(viewerContext).getViewerControl() as EveViewer;
+			var viewer = BrowserUI.ViewerManager.getViewer(viewerContext)?.getViewerControl() as EveViewer;
 			if (viewer == null) return;
 			viewer.StoryboardVisible = !viewer.StoryboardVisible;
 		}
