@@ -103,7 +103,7 @@ class HighResolutionImageHeadlessAction : AbstractHighResolutionAction
 			if (string.IsNullOrEmpty(filename))
 			{
 				HighResolutionResult result = new HighResolutionResult();
-				result.SetRenderResult(viewmodel?.getDocument(), job.Settings.DataResolution, image);
+				result.SetRenderResult(viewmodel?.getDocument(), job.Settings.DataResolution, new Bitmap(image));
 				BrowserUI.WindowManager.openWindow(result);
 			}
 			else 
