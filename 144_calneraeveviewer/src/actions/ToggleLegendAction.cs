@@ -17,9 +17,8 @@ namespace calnera.eveviewer.actions
 		#region Overrides of UIContributionInfo
 		public override void Run(ViewerContext viewerContext, object userData)
 		{
-			// A null context yields null and ends the action, but any other stack view model type
-			// makes this direct cast throw.
-			var model = (EveViewerModel)viewerContext?.getStackViewModel();
+			// A null context or any other stack view model type yields null and ends the action.
+			var model = viewerContext?.getStackViewModel() as EveViewerModel;
 			if (model == null) return;
 			var settings = model.GetAdapter<RenderSettingsModel>();
 			// The new visibility is always the inverse of the current one, so repeated runs
@@ -37,7 +36,7 @@ namespace calnera.eveviewer.actions
 	{
 		public override bool isActive(ViewerContext viewerContext)
 		{
-			var model = (EveViewerModel)viewerContext?.getStackViewModel();
+			var model = viewerContext?.getStackViewModel() as EveViewerModel;
 			// Without an EveViewerModel the entry shows as unchecked instead of failing.
 			return model != null && model.GetAdapter<RenderSettingsModel>().IsLegendVisible;
 		}
