@@ -322,8 +322,11 @@ namespace calnera.eveviewer.bookmarks
             {
                 using (MemoryStream stream = new MemoryStream(ThumbnailData))
                 {
-                    Bitmap bmp = new Bitmap(stream);
-                    return bmp;
+                    using (Bitmap decoded = new Bitmap(stream))
+                    {
+                        Bitmap bmp = new Bitmap(decoded);
+                        return bmp;
+                    }
                 }
             }
             catch (Exception)
