@@ -50,9 +50,8 @@ namespace calnera.eveviewer.bookmarks
                 using (var store = Document.CreateMetadataStore())
                 {
                     store.UpdateMetadata(m_oldEntry);
-                    // The change event is raised on the execution context's document, not on the
-                    // command's own Document.
-                    ExecutionContext.getDocument().fireMetadataChanged(m_oldEntry.Id, MetadataEventArgs.ChangeType.Replaced);
+                    // The change event is raised on the command's own Document.
+                    Document.fireMetadataChanged(m_oldEntry.Id, MetadataEventArgs.ChangeType.Replaced);
                     m_oldEntry = null;
                     return true;
                 }
