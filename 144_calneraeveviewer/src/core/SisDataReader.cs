@@ -105,7 +105,7 @@ namespace calnera.eveviewer.core
             // in case roi is already defined in scope canvas coordinates 
             // otherwise this is just a workaround because we currently always expect the data source to deliver scaled data
             // which isn´t true anymore for the OME datasource because there we read lod independent unscaled data
-            m_roi = roi ?? new ClippingRegion(m_image);
+            m_roi = roi ?? (clipping != null ? m_roi : new ClippingRegion(m_image));
 
             // Eve channel c maps to the c-th entry of sisChannels, so the order of sisChannels
             // defines the render channel order.
