@@ -177,11 +177,11 @@ namespace calnera.eveviewer.geometry
                 // transform to data coordinates
                 var worldPositionZ = scalarField.RasterToWorld(new Vector3(0, 0, i)).Z;
                 // Converts the plane's world z to a source plane index; the comparison below
-                // includes the top edge, so the index equal to the scaled depth is still read.
+                // excludes the top edge, so the index equal to the scaled depth is not read.
                 var dataZ = (int)Math.Round((worldPositionZ - m_dataDimensions.Minimum.Z) * m_zScale);
                 // Planes outside the data range, such as those in the one voxel padding, are not
                 // read and become zeros.
-                if (dataZ >= 0 && dataZ <= (int)Math.Round(m_dataDimensions.Size.Z * m_zScale))
+                if (dataZ >= 0 && dataZ < (int)Math.Round(m_dataDimensions.Size.Z * m_zScale))
                 {
                     if (typeof(T) == typeof(byte))
                     {
