@@ -124,7 +124,7 @@ namespace calnera.eveviewer.geometry.Objects.Jobs
 
                     if (shouldLoad)
                     {
-                        var style = m_objectProvider?.Styles?.CreateContext().GetStyle(trace, monitor.Token);
+                        var style = m_ruleContext.GetStyle(trace, monitor.Token);
                         var colorSelector = TracePartColorSelector.GetColorSelector(trace.Layout.Trace, trace.Id, style);
 
                         var surfaces = TraceGeometryBuilder.BuildConeGeometry(toOrigin, m_props.VoxelScaling, trace.Layout.Trace, colorSelector);
