@@ -58,5 +58,24 @@ namespace Eve.Tests
             Assert.Single(planes.GetAll());
             Assert.Equal(2, changes);
         }
+
+        [Fact]
+        public void ObjectClippingMasksAPlaneReadAgainWithALargerRegion()
+        {
+            // Clipping to an empty object list blocks every pixel of the plane.
+            var mask = new calnera.eveviewer.geometry.Objects.ObjectClippingMask(null, null, new calnera.eveviewer.geometry.Objects.ObjectClippingInfo());
+            var transform = new calnera.eveviewer.geometry.Objects.ObjectClippingTransform { ScaleX = 1, ScaleY = 1 };
+            var full = new Rectangle(0, 0, 40, 30);
+            var small = new byte[] { 7, 7, 7, 7 };
+            mask.MaskPlane(PixelType.UInt8, small, new Rectangle(0, 0, 2, 2), full, 0, 0, transform);
+
+            // The same plane read as a 4x4 tile gets a mask of its own size.
+            var large = new byte[16];
+            for (int i = 0; i < large.Length; i++) large[i] = 7;
+            mask.MaskPlane(PixelType.UInt8, large, new Rectangle(0, 0, 4, 4), full, 0, 0, transform);
+
+            Assert.Equal(new byte[4], small);
+            Assert.Equal(new byte[16], large);
+        }
     }
 }

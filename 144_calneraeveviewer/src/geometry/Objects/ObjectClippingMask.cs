@@ -18,6 +18,7 @@ namespace calnera.eveviewer.geometry.Objects
         public int Frame = -1;
         public ObjectClippingTransform Transform;
         public byte[] MaskData;
+        public Rectangle Region;
     }
 
     class ObjectClippingTransform
@@ -242,12 +243,12 @@ namespace calnera.eveviewer.geometry.Objects
             Rectangle region, Rectangle fullDataRegion, int frame, int plane,
             ObjectClippingTransform transform)
         {
-            // The mask is rebuilt only when plane, frame or transform changes; the region is not
-            // compared, so a different region with the same key reuses the old mask.
+            // The mask is rebuilt only when plane, frame, transform or region changes.
             if (m_currentMask == null ||
                 m_currentMask.Plane != plane ||
                 m_currentMask.Frame != frame ||
-                m_currentMask.Transform != transform)
+                m_currentMask.Transform != transform ||
+                m_currentMask.Region != region)
             {
                 m_currentMask = CreatePlaneMask(region, fullDataRegion, frame, plane, transform);
             }
@@ -377,6 +378,7 @@ namespace calnera.eveviewer.geometry.Objects
                 Frame = frame,
                 Plane = plane,
                 Transform = transform,
+                Region = region,
             };
 
             // Fill array depending on invert state.
@@ -442,8 +444,8 @@ namespace calnera.eveviewer.geometry.Objects
                 {
                     // Ceiling and floor keep only pixels whose transformed position lies inside
                     // the span, so a span narrower than one pixel after scaling sets nothing.
-                    var startX = (int)Math.Ceiling(scanLineItem.X1 * transform.ScaleX);
-                    var endX = (int)Math.Floor(scanLineItem.X2 * transform.ScaleX);
+                    var startX = Math.Max(region.X, (int)Math.Ceiling(scanLineItem.X1 * transform.ScaleX));
+                    var endX = Math.Min(region.X + region.Width - 1, (int)Math.Floor(scanLineItem.X2 * transform.ScaleX));
                     for (int x = startX; x <= endX; x++)
                     {
                         // The buffer is indexed relative to the region's top-left corner, so x and
