@@ -1536,7 +1536,7 @@ namespace calnera.eveviewer.geometry.objects
         {
             // The surface faces of representations of object type 70 are summed and passed to the
             // strategy as the used face budget.
-            usedFacesSurfaces = ObjectStorage.Where(representation => representation.ObjectType == 70).Sum(rep => (int)rep.Surface.GeometryReference.FaceCount);
+            usedFacesSurfaces = ObjectStorage.Where(representation => representation.ObjectType == 70 && representation.Surface != null).Sum(rep => (int)rep.Surface.GeometryReference.FaceCount);
 	        m_strategy.SetFaceReduction(usedFacesSurfaces, ObjectStorage);
         }
 
@@ -1683,9 +1683,9 @@ namespace calnera.eveviewer.geometry.objects
                 resetSurfaceExtractionTaskCancellationTokenSource = cancellationTokenSource;
                 // Each reset is chained after the previous one, so resets never run at the same
                 // time. A continuation whose token is already canceled when it comes due completes
-                // as canceled without running. The next continuation still runs, because
-                // ContinueWith is used here without options and so runs whatever state the
-                // antecedent ended in.
+                // as canceled without running. Lazy cancellation keeps it from completing before
+                // its antecedent has finished. The next continuation still runs, because no
+                // OnlyOn/NotOn option is used, so it runs whatever state the antecedent ended in.
                 resetSurfaceExtractionTask = resetSurfaceExtractionTask.ContinueWith(_ =>
                 {
                     try
@@ -1699,7 +1699,7 @@ namespace calnera.eveviewer.geometry.objects
                     {
                         LogManager.GetLogger<ObjectHandler>().Error("Could not clear all object surfaces and trigger a new mesh extraction.", ex);
                     }
-                }, cancellationToken);
+                }, cancellationToken, TaskContinuationOptions.LazyCancellation, TaskScheduler.Current);
             }
 
             // The previous source is canceled only after the new continuation is chained. A reset
