@@ -88,7 +88,7 @@ namespace calnera.eveviewer.geometry.objects
             if (limit == NO_LIMIT)
             {
                 hasMore = false;
-                return new List<long>(input);
+                return new List<long>(input.Where(id => !ignore.Contains(id)));
             }
 
             var result = new List<long>();
