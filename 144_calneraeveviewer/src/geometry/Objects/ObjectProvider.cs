@@ -323,10 +323,11 @@ namespace calnera.eveviewer.geometry.objects
             result.Primary = primary.ToLimitedSet(monitor, limit, out result.HasMore);
 
             // The limit is reduced by the number of distinct primary ids. For example, a limit of
-            // 100 with 60 primary ids leaves 40 for the secondary ids. With NO_LIMIT (-1) this
-            // goes further negative, so the secondary ids are skipped.
-            limit -= result.Primary.Count;
-            if (m_secondary != null && limit > 0)
+            // 100 with 60 primary ids leaves 40 for the secondary ids. NO_LIMIT is kept as is,
+            // so the secondary ids are collected without a limit.
+            if (limit != ObjectIdCollector.NO_LIMIT)
+                limit -= result.Primary.Count;
+            if (m_secondary != null && (limit > 0 || limit == ObjectIdCollector.NO_LIMIT))
             {
                 IEnumerable<long> secondary = FindObjectIds(store, scopeID, roi, timePoint, m_secondary, requireChildren: false);
                 // The secondary ids leave out every primary id, so the two sets never overlap.
