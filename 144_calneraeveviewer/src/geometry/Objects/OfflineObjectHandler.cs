@@ -69,9 +69,9 @@ namespace calnera.eveviewer.geometry.Objects
             needsUpdate |= UpdateFilterSetting(tagSetCurrentKeyframe, currentKeyframeSetting);
             needsUpdate |= UpdateFilterSetting(tagSetNextKeyframe, nextKeyframeSetting);
 
-            // Assigned rather than or-ed, so a pending change is dropped if the same filters are
+            // Or-ed rather than assigned, so a pending change is kept if the same filters are
             // set again before LoadObjects runs.
-            objectFilterChanged = needsUpdate;
+            objectFilterChanged |= needsUpdate;
         }
 
         private static bool UpdateFilterSetting(ObjectVisibilitySettings setting, ObjectVisibilitySettings keyframeSetting)
