@@ -257,7 +257,7 @@ namespace calnera.eveviewer.geometry.Objects.Storage
         {
             lock (m_syncRoot)
             {
-                return m_objectRepresentations.Values.Where(predicate);
+                return m_objectRepresentations.Values.Where(predicate).ToList();
             }
         }
 
@@ -655,18 +655,24 @@ namespace calnera.eveviewer.geometry.Objects.Storage
 
         public TraceRepresentation GetTrace(long objId)
         {
-            m_objectRepresentations.TryGetValue(objId, out ObjectRepresentation objRep);
-            if (objRep is TraceRepresentation obj)
+            lock (m_syncRoot)
             {
-                return obj;
+                m_objectRepresentations.TryGetValue(objId, out ObjectRepresentation objRep);
+                if (objRep is TraceRepresentation obj)
+                {
+                    return obj;
+                }
+                return null;
             }
-            return null;
         }
 
         public ObjectRepresentation GetObject(long objectId)
         {
-            m_objectRepresentations.TryGetValue(objectId, out ObjectRepresentation result);
-            return result;
+            lock (m_syncRoot)
+            {
+                m_objectRepresentations.TryGetValue(objectId, out ObjectRepresentation result);
+                return result;
+            }
         }
 
         private Dictionary<long, ObjectRepresentation> m_objectRepresentations = new Dictionary<long, ObjectRepresentation>();
