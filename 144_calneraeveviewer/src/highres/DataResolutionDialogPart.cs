@@ -33,7 +33,7 @@ namespace calnera.eveviewer.highres
         public void SetItems(HighResDataSize[] items)
         {
             // With no items the slider gets the dummy range 0..1 and is disabled, and SelectedItem
-            // then throws because m_items is empty.
+            // then returns null because m_items is empty.
             if (items == null || items.Length == 0)
             {
                 m_items = new HighResDataSize[0];
@@ -149,7 +149,11 @@ namespace calnera.eveviewer.highres
 
         public HighResDataSize SelectedItem
         {
-            get { return m_items[m_slider.Value]; }
+            get
+            {
+                int i = m_slider.Value;
+                return (i >= 0 && i < m_items.Length) ? m_items[i] : null;
+            }
         }
 
         /// <summary>

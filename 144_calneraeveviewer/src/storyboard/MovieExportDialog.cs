@@ -463,8 +463,8 @@ namespace calnera.eveviewer.storyboard
       // FullHD.
       m_settings.VideoResolution = GetResolution(movieResolution.Width);
       m_settings.OverlayColor = m_overlayColorPart.Button.BackColor;
-      // Percent is a fraction, so 0.5 is stored as 50.
-      m_settings.DataResolution = (int)(m_dataResolutionPart.SelectedItem.Percent * 100.0);
+      // Percent is a fraction, so 0.5 is stored as 50; with no item selected 0 is stored.
+      m_settings.DataResolution = (int)((m_dataResolutionPart.SelectedItem?.Percent ?? 0) * 100.0);
 
       // The combo box index is stored as the VideoFormat enum, so the order of the formats from
       // the wrapper list must match the enum values.
