@@ -185,6 +185,7 @@ namespace calnera.eveviewer.preview {
             {
                 doc.PixelSizeChanged += this.PreviewBoxAdapter_PixelSizeChanged;
             }
+            UpdatePreviewBoxState();
         }
 
         /// <summary>
