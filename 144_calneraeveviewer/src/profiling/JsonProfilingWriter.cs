@@ -130,7 +130,9 @@ namespace calnera.eveviewer.profiling
         }
 
         private static string Quote(string s) => "\"" + s + "\"";
-        private static string StringField(string name, string value) => Quote(name) + ":" + Quote(value);
+        private static string StringField(string name, string value) => Quote(Escape(name)) + ":" + Quote(Escape(value));
+
+        private static string Escape(string s) => (s ?? string.Empty).Replace("\\", "\\\\").Replace("\"", "\\\"");
 
         private static string LongField(string name, long value) => Quote(name) + ":" + value
             .ToString(CultureInfo.InvariantCulture);
