@@ -138,7 +138,7 @@ namespace calnera.eveviewer.scripting
 		/// <param name="color">The optional overlay color as an HTML color string, e.g. 'Blue' or '#FFFFFF' for white. Defaults to White.</param>
 		[TeltaTec.Scripting.ScriptingName("set_overlay")]
         [TeltaTec.Scripting.ScriptingDoc("Sets the overlay's color and position with which to export this movie.\r\n\r\n:param position: The overlay position. Use one of the OVERLAY_? constants.\r\n:param color: The optional overlay color as an HTML color string, e.g. 'Blue' or '#FFFFFF' for white. Defaults to White.")]
-		public void set_overlay(int position, string color = "0xFFFFFF")
+		public void set_overlay(int position, string color = "#FFFFFF")
 		{
 			// The color is parsed first, so a string ColorTranslator cannot read throws before the
 			// position changes, and a failed call leaves both values as they were.
