@@ -58,14 +58,18 @@ namespace calnera.eveviewer.storyboard
                 }
             }
 
-            // An export failure is shown to the user as a message box rather than thrown, so
-            // callers never see the exception.
+            // In interactive mode an export failure is shown to the user as a message box rather
+            // than thrown; in headless mode the exception is passed on to the caller.
             try
             {
                 storyboard.KeyFrames.SaveAs(filename);
             }
             catch (Exception ex)
             {
+                if (isHeadless)
+                {
+                    throw;
+                }
                 System.Windows.Forms.MessageBox.Show("Error exporting storyboard: " + ex.Message, Browser.Product.GetApplicationName(), MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
