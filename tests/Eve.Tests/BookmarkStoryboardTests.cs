@@ -34,6 +34,19 @@ namespace Eve.Tests
             Assert.Equal(0f, partial.M44);
         }
 
+        [Fact]
+        public void KeyframeCameraKeepsItsModelPlacementOnTheFourPointPath()
+        {
+            // Stored with the translation in the fourth column, as FromEve reads it.
+            var model = Matrix.Transpose(Matrix.RotationY(0.5f) * Matrix.Translation(5.25f, -6f, 7f));
+            var camera = new CameraProperties0301 { Position = new Vector3(1, 2, -30), Front = Vector3.UnitZ, Up = Vector3.UnitY, Right = Vector3.UnitX, ModelTransformation = model };
+
+            Matrix played = CameraInterpolation.InterpolateCRS(camera, camera, camera, camera, 0.5f).ModelTransformation;
+
+            for (int i = 0; i < 16; i++)
+                Assert.Equal(model[i], played[i], 4);
+        }
+
         [Theory]
         [InlineData(0, 1, 0.01)]
         [InlineData(450, 3, 0.03)]

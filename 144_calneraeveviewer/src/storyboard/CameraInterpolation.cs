@@ -75,11 +75,12 @@ namespace calnera.eveviewer.storyboard
             target_position.Front = new SharpDX.Vector3((float)target_camera.ViewDirection.X, (float)target_camera.ViewDirection.Y, (float)target_camera.ViewDirection.Z);
             target_position.ProjectionFactor = (float)target_camera.ProjectionFactor;
             target_position.ModelCenter = new SharpDX.Vector3((float)target_camera.ModelCenter.X, (float)target_camera.ModelCenter.Y, (float)target_camera.ModelCenter.Z);
-            // The translation is multiplied before the rotation, the reverse of the order used in
-            // Interpolate, which transposes its result instead.
-            var _translation = MatrixGenerator.GenerateTranslationMatrix((float)target_camera.BaseModelTranslation.X, (float)target_camera.BaseModelTranslation.Y, (float)target_camera.BaseModelTranslation.Z);
-            var _rotation = SharpDX.Matrix.RotationQuaternion(target_camera.BaseModelRotation);
-            target_position.ModelRotation = _translation * _rotation;
+            // The matrix is built as rotation then translation and then transposed, the same
+            // order used in Interpolate.
+            var _translation = SharpDX.Matrix.Translation(target_camera.BaseModelTranslation.X, target_camera.BaseModelTranslation.Y, target_camera.BaseModelTranslation.Z);
+            var _rotation = SharpDX.Matrix.RotationQuaternion(target_camera.BaseModelRotation) * _translation;
+            _rotation.Transpose();
+            target_position.ModelRotation = _rotation;
 
             return new CameraProperties0301(target_position);
         }
