@@ -189,12 +189,19 @@ namespace calnera.eveviewer.storyboard
                 return;
             }
 
-            TimeSpan timePosition = this.GetSliderTime();
-            // Each tick moves forward by one timer interval, 50 ms, converted back to a slider
-            // value in SetSliderTime.
-            timePosition += TimeSpan.FromMilliseconds(m_timer.Interval);
+            calnera.BrowserUI.RunUI(() =>
+            {
+                if (m_timer == null || !m_timer.Enabled)
+                {
+                    return;
+                }
+                TimeSpan timePosition = this.GetSliderTime();
+                // Each tick moves forward by one timer interval, 50 ms, converted back to a slider
+                // value in SetSliderTime.
+                timePosition += TimeSpan.FromMilliseconds(m_timer.Interval);
 
-            SetSliderTime(timePosition);
+                SetSliderTime(timePosition);
+            });
         }
 
         /// <summary>
@@ -437,7 +444,7 @@ namespace calnera.eveviewer.storyboard
             double position = playTime.TotalSeconds;
 
             // Converts time to a slider value, e.g. 5 s of 20 s with maximum 1000 gives 250.
-            int newValue = (int)Math.Round((m_slider.Maximum * (position / duration)));
+            int newValue = (int)Math.Ceiling((m_slider.Maximum * (position / duration)));
 
             // Reaching either end stops the timer before the value is clamped, ending playback.
             if (newValue <= m_slider.Minimum || newValue >= m_slider.Maximum)
