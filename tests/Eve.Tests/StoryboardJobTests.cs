@@ -58,6 +58,28 @@ namespace Eve.Tests
         }
 
         [Fact]
+        public void CameraHeldOnEveryKeyframePlaysOnTheFourPointPathAsOnTheTwoPointPath()
+        {
+            var list = new KeyFrameList();
+            for (int i = 0; i < 3; i++)
+            {
+                Bookmark bookmark = At(i, i + 1);
+                bookmark.Channels = new ChannelProperties[0];
+                bookmark.Slice1 = new SliceProperties();
+                bookmark.Slice2 = new SliceProperties();
+                bookmark.Slice3 = new SliceProperties();
+                bookmark.Lighting = new LightingProperties();
+                bookmark.ObjectProperties = new ObjectProperties();
+                list.Add(new Keyframe { Bookmark = bookmark, DurationSeconds = 1, StartTime = TimeSpan.FromSeconds(i), CameraMode = InterpolationMode.Hold });
+            }
+            var interpolation = new KeyFrameInterpolation(list);
+
+            Keyframe frame = interpolation.GetFrame(TimeSpan.FromSeconds(1.5), true);
+
+            Assert.Equal(interpolation.GetFrame(TimeSpan.FromSeconds(1.5), false).Bookmark.Camera0301.Position, frame.Bookmark.Camera0301.Position);
+        }
+
+        [Fact]
         public void MovieExportNeedsTwoKeyframesAndStopsAtTheH264EncoderHere()
         {
             string movie = Path.Combine(Path.GetTempPath(), "eve-movie-" + Guid.NewGuid().ToString("N") + ".mp4");

@@ -181,7 +181,7 @@ namespace calnera.eveviewer.storyboard
 
         /// <summary>
         /// Missing neighbours at either end are filled from the first or last matching keyframe;
-        /// First and Last throw if no keyframe matches the predicate.
+        /// if no keyframe matches the predicate they fall back to the first keyframe.
         /// </summary>
         private Keyframe[] FindInterpolationEx(Func<Keyframe, bool> predicate)
         {
@@ -238,19 +238,19 @@ namespace calnera.eveviewer.storyboard
             {
                 // At the start of the path c0 repeats the first match, giving the curve an end
                 // tangent from duplicated points.
-                interpolation[0] = m_keyframes.First(predicate);
+                interpolation[0] = m_keyframes.FirstOrDefault(predicate) ?? m_keyframes[0];
             }
             if (interpolation[1] == null)
             {
-                interpolation[1] = m_keyframes.First(predicate);
+                interpolation[1] = m_keyframes.FirstOrDefault(predicate) ?? m_keyframes[0];
             }
             if (interpolation[2] == null)
             {
-                interpolation[2] = m_keyframes.Last(predicate);
+                interpolation[2] = m_keyframes.LastOrDefault(predicate) ?? m_keyframes[0];
             }
             if (interpolation[3] == null)
             {
-                interpolation[3] = m_keyframes.Last(predicate);
+                interpolation[3] = m_keyframes.LastOrDefault(predicate) ?? m_keyframes[0];
             }
 
             return interpolation;
