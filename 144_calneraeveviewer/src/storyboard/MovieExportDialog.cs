@@ -319,7 +319,7 @@ namespace calnera.eveviewer.storyboard
       if (m_formatPart.ComboBox.SelectedItem is ffmpegwrapper.VideoFormat)
       {
         // PNG, MP4
-        if (m_settings.VideoFormat == VideoFormat.PNG || m_settings.VideoFormat == VideoFormat.MP4_h264 || m_settings.VideoFormat == VideoFormat.MP4)
+        if (m_settings.VideoFormat == VideoFormat.PNG || m_settings.VideoFormat == VideoFormat.MP4_h264)
         {
           m_resolutionPart.ComboBox.Items.AddRange(MovieExportResolution.PNG);
           // The stored resolution enum is used as an index into the chosen resolution list, so its
