@@ -105,18 +105,18 @@ namespace calnera.eveviewer.storyboard
 
         /// <summary>
         /// Interpolates between q1 and q2, bent towards spline control points built from q0 and q3.
-        /// The neighbours are inverted when their dot product with the previous quaternion is
+        /// The neighbours are negated when their dot product with the previous quaternion is
         /// negative, so the dot signs are all non-negative.
         /// </summary>
         internal static QuatF SquadCustom1(QuatF q0, QuatF q1, QuatF q2, QuatF q3, float ratio)
         {
-            var qTemp = Dot(q0, q1) < 0.0 ? Invert(q0) : q0;
+            var qTemp = Dot(q0, q1) < 0.0 ? Multiply(q0, -1f) : q0;
             qTemp.Normalize();
 
-            var qB = Dot(q1, q2) < 0.0 ? Invert(q2) : q2;
+            var qB = Dot(q1, q2) < 0.0 ? Multiply(q2, -1f) : q2;
             qB.Normalize();
 
-            var qC = Dot(qB, q3) < 0.0 ? Invert(q3) : q3;
+            var qC = Dot(qB, q3) < 0.0 ? Multiply(q3, -1f) : q3;
             qC.Normalize();
 
             var s1 = Spline(qTemp, q1, qB);
