@@ -274,11 +274,11 @@ internal partial class Storyboard : UserControl
 
         var time = keyFrameView.Model.StartTime.TotalMilliseconds;
         var movieLength = GetMovieLength().TotalMilliseconds;
-        var scale = time / movieLength;
+        var scale = movieLength > 0 ? time / movieLength : 0;
 
         // The keyframe's start time is mapped onto the slider range proportionally and rounded up.
         // For example, 2500 ms of a 10000 ms movie on a 0..10000 slider gives 2500. If the movie
-        // length is zero, the scale becomes NaN or infinity.
+        // length is zero, the scale is zero.
         int sliderValue = (int)Math.Ceiling(m_slider.Minimum + ((m_slider.Maximum - m_slider.Minimum) * scale));
 
         // Setting the slider to its current value raises no change, so the player is forced to
