@@ -433,16 +433,11 @@ namespace calnera.eveviewer.storyboard
 
             // get information
             var targetFile = vm.SaveFileInfo.TargetFile;
-            // If the target file does not end with an extension of a file type in the list, the
-            // path is rewritten to a unique .mp4 name. The loop stops at the first mismatch, so
-            // one non-matching file type is enough to force the rename.
-            foreach (var fileType in vm.SaveFileInfo.FileTypes)
+            // If the target file does not end with an extension of any file type in the list, the
+            // path is rewritten to a unique .mp4 name.
+            if (!vm.SaveFileInfo.FileTypes.Any(fileType => fileType.Extensions.Any(ext => targetFile.EndsWith("." + ext, StringComparison.OrdinalIgnoreCase))))
             {
-                if (!fileType.Extensions.Any(ext => targetFile.EndsWith("." + ext, StringComparison.OrdinalIgnoreCase)))
-                {
-                    targetFile = Browser.LocationService.CreateUniqueFilename(Path.ChangeExtension(vm.SaveFileInfo.TargetFile, "mp4"));
-                    break;
-                }
+                targetFile = Browser.LocationService.CreateUniqueFilename(Path.ChangeExtension(vm.SaveFileInfo.TargetFile, "mp4"));
             }
 
             // VideoSettings
