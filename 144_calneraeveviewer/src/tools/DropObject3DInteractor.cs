@@ -119,7 +119,7 @@ namespace calnera.eveviewer.tools
                 m_sphereStartPickingResult = m_viewerModel.Controller.getPickingInfo(m_mouseDownLocation.X, m_mouseDownLocation.Y);
                 // The sphere is centred on the seed stored at the press; the release point does
                 // not move it.
-                m_currentDynamicSphere = CreateSphere(location, MinSphereSize, "Dynamic Sphere");
+                m_currentDynamicSphere = CreateSphere(location, 0f, "Dynamic Sphere");
                 if (m_currentDynamicSphere != null)
                 {
                     m_sphereSpanMode = true;
