@@ -60,5 +60,14 @@ namespace ObjectStore.Tests
             Assert.Equal(1, viewer.getStackViewModel().getViewSelection().ToArray().Length);
             info.onDeactivateTool(tool, false);
         }
+
+        // A blank entry between commas in the typed tag list gives no empty tag.
+        [Fact]
+        public void ABlankEntryInTheTagListAddsNoEmptyTag()
+        {
+            var model = new DropObjectModel { TagsToAddAsString = "a, ,b" };
+
+            Assert.Equal(new[] { "a", "b" }, model.TagsToAdd);
+        }
     }
 }

@@ -56,7 +56,7 @@ namespace calnera.analysisoperations.import
                     return;
                 }
                 TagsToRemove = value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
-                    .Select(str => str.Trim()).ToArray();
+                    .Select(str => str.Trim()).Where(str => str.Length > 0).ToArray();
             }
         }
 

@@ -32,10 +32,10 @@ namespace calnera.analysisoperations.import
                     TagsForOutput = null;
                     return;
                 }
-                // Empty entries are dropped before trimming, so an entry of only spaces still
-                // comes through as an empty tag.
+                // Empty entries are dropped before and after trimming, so an entry of only
+                // spaces gives no tag.
                 TagsForOutput = value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
-                    .Select(str => str.Trim()).ToArray();
+                    .Select(str => str.Trim()).Where(str => str.Length > 0).ToArray();
             }
         }
 

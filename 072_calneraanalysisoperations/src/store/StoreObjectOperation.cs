@@ -152,14 +152,14 @@ namespace calnera.analysisoperations.store {
                     return;
                 }
 
-                // A piece made only of spaces survives RemoveEmptyEntries and becomes an empty tag
-                // after Trim.
+                // A piece made only of spaces survives RemoveEmptyEntries and is dropped after
+                // Trim.
                 var tags = value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 for (int i = 0; i < tags.Length; i++) {
                     tags[i] = tags[i].Trim();
                 }
 
-                TagsToAdd = tags;
+                TagsToAdd = Array.FindAll(tags, t => t.Length > 0);
             }
         }
 
@@ -213,7 +213,7 @@ namespace calnera.analysisoperations.store {
                     tags[i] = tags[i].Trim();
                 }
 
-                TagsToDelete = tags;
+                TagsToDelete = Array.FindAll(tags, t => t.Length > 0);
             }
         }
         

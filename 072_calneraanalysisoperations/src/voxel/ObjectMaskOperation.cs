@@ -178,7 +178,7 @@ namespace calnera.analysisoperations.voxel
                     tags[i] = tags[i].Trim();
                 }
 
-                Tags = tags;
+                Tags = Array.FindAll(tags, t => t.Length > 0);
             }
             get
             {

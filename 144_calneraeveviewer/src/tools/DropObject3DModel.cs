@@ -163,14 +163,14 @@ namespace calnera.eveviewer.tools
                 }
                 else
                 {
-                    // Empty entries are dropped before trimming, so "a, ,b" still gives a
-                    // whitespace-only tag that is trimmed to "".
+                    // Empty entries are dropped before trimming, so entries that trim to ""
+                    // are removed afterwards.
                     string[] newTags = value.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                     for (int i = 0; i < newTags.Length; i++)
                     {
                         newTags[i] = newTags[i].Trim();
                     }
-                    TagsToAdd = newTags;
+                    TagsToAdd = Array.FindAll(newTags, t => t.Length > 0);
                 }
             }
         }

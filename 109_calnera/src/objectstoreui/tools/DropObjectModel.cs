@@ -145,8 +145,8 @@ namespace calnera.objectstoreui.tools
 				}
 				else
 				{
-					// Blank entries between commas survive the split and become empty tags after
-					// trimming, so "a, ,b" gives "a", "" and "b".
+					// Blank entries between commas survive the split and are dropped after
+					// trimming, so "a, ,b" gives "a" and "b".
 					var split = value.Split(',', System.StringSplitOptions.RemoveEmptyEntries);
 
 					for (int i = 0; i < split.Length; i++)
@@ -154,7 +154,7 @@ namespace calnera.objectstoreui.tools
 						split[i] = split[i].Trim();
 					}
 
-					TagsToAdd = split;
+					TagsToAdd = Array.FindAll(split, t => t.Length > 0);
 				}
 			}
 		}
