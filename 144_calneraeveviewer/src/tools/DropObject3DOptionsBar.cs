@@ -84,9 +84,12 @@ namespace calnera.eveviewer.tools
                 // Writing Text raises OnTagsTextChanged, which writes the same string back to the
                 // model. The caret is then moved to the end so typing can continue after the
                 // refresh.
-                m_tagTextBox.Text = m_model.TagsToAddAsString;
-                m_tagTextBox.SelectionStart = m_tagTextBox.Text.Length;
-                m_tagTextBox.SelectionLength = 0;
+                if( m_tagTextBox.Text != m_model.TagsToAddAsString )
+                {
+                    m_tagTextBox.Text = m_model.TagsToAddAsString;
+                    m_tagTextBox.SelectionStart = m_tagTextBox.Text.Length;
+                    m_tagTextBox.SelectionLength = 0;
+                }
                 // A null or empty TagsToAdd disables the clear button.
                 m_clearTagsButton.Enabled = m_model.TagsToAdd?.Length > 0;
             });

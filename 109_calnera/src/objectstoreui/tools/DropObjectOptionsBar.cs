@@ -98,9 +98,12 @@ namespace calnera.objectstoreui.tools
         m_tagsAutoCompleter.Items = m_model.TagsAvailable;
         // Writing Text raises OnTagsTextChanged, which writes the same string back to the model.
         // The caret is then moved to the end so typing carries on after a refresh.
-        m_tagTextBox.Text = m_model.TagsToAddAsString;
-        m_tagTextBox.SelectionStart = m_tagTextBox.Text.Length;
-        m_tagTextBox.SelectionLength = 0;
+        if (m_tagTextBox.Text != m_model.TagsToAddAsString)
+        {
+          m_tagTextBox.Text = m_model.TagsToAddAsString;
+          m_tagTextBox.SelectionStart = m_tagTextBox.Text.Length;
+          m_tagTextBox.SelectionLength = 0;
+        }
         // A null TagsToAdd gives null here, which compares as false and disables the button.
         m_clearTagsButton.Enabled = m_model.TagsToAdd?.Length > 0;
       });
