@@ -66,9 +66,10 @@ namespace calnera.eveviewer.tools
                 return false;
             var rs = m_viewerModel.InternalModel.RenderSettings;
 
-            // A new options bar is created on every activation. Deactivation does not remove it or
-            // detach it from the model.
-            m_optionsbar = new DropObject3DOptionsBar
+            // The options bar is created once and reused on every activation. Deactivation removes
+            // it from the container.
+            if( m_optionsbar == null )
+                m_optionsbar = new DropObject3DOptionsBar
             {
                 Dock = System.Windows.Forms.DockStyle.Fill,
                 Model = m_model
@@ -116,6 +117,7 @@ namespace calnera.eveviewer.tools
             if( document != null )
                 document.ObjectChanged -= OnObjectChanged;
             tool.setToolCursor( tool.getDefaultToolCursor() );
+            tool.OptionsBar.Container.Controls.Remove( m_optionsbar );
             m_toolInstance = null;
 
             m_dropInteractor = null;
