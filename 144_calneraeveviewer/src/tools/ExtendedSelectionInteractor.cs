@@ -340,6 +340,7 @@ namespace calnera.eveviewer.tools
                 if (selectionToolModel.SelectionMode == SelectionMode.Brush)
                 {
                     DrawBrushCircleOnBuffer(location.X, location.Y, selectionToolModel.BrushRadius);
+                    isSelectionUpToDate = false;
 
                     // Brush selects at once on press, so a click without movement still selects
                     // under the circle.
@@ -496,6 +497,7 @@ namespace calnera.eveviewer.tools
                     // brush mode, which already selected on press.
                     if (m_clickMove)
                     {
+                        isSelectionUpToDate = false;
                         UpdateSelection();
                     }
                     else if (selectionToolModel.SelectionMode != SelectionMode.Brush)
@@ -650,10 +652,9 @@ namespace calnera.eveviewer.tools
                 int height = m_viewerModel.InternalModel.RenderSettings.RenderHeight;
 
                 // Keeps the preview fully inside the render area, for example x in 0 to 760 for
-                // width 800 and radius 20. Math.Clamp throws when the brush is wider than the
-                // area.
-                rectX = Math.Clamp(rectX, 0, width - brushDiameter * 2);
-                rectY = Math.Clamp(rectY, 0, height- brushDiameter * 2);
+                // width 800 and radius 20. A brush wider than the area is placed at 0.
+                rectX = Math.Clamp(rectX, 0, Math.Max(0, width - brushDiameter * 2));
+                rectY = Math.Clamp(rectY, 0, Math.Max(0, height- brushDiameter * 2));
             }
 
             if (brushCircleOverlay == null)
@@ -721,6 +722,7 @@ namespace calnera.eveviewer.tools
 
             if (currentTicks - msLastLiveSelectionUpdate > updateCooldown)
             {
+                isSelectionUpToDate = false;
                 UpdateSelection();
                 msLastLiveSelectionUpdate = currentTicks;
             }
