@@ -128,10 +128,10 @@ namespace calnera.eveviewer.tools
         public static InteractionProfile Selection => new InteractionProfile()
         {
             ZoomButtons = MouseButtons.None,
-            RotationButtons = MouseButtons.Left | MouseButtons.Right,
+            RotationButtons = MouseButtons.Right,
             PanningButtons = MouseButtons.Middle,
             FlythroughButtons = MouseButtons.None,
-            AllowSelection = false,
+            AllowSelection = true,
             AllowAlternativeMode = true
         };
         public static InteractionProfile Tool => new InteractionProfile()
