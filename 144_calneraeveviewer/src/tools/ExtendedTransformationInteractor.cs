@@ -34,7 +34,7 @@ namespace calnera.eveviewer.tools
         private MouseButtons m_downedButton = MouseButtons.None;
         private Point m_mouseDownLocation;
         private bool m_clickMove;
-        private bool m_overviewMode = false;
+        private volatile bool m_overviewMode = false;
         private bool m_altMode = false;
         private float m_operationZoomDelta;
 
@@ -142,6 +142,7 @@ namespace calnera.eveviewer.tools
         {
             // Runs on a background task and polls m_overviewMode, which handleKeyUp clears when H
             // is released.
+            var uiContext = System.Threading.SynchronizationContext.Current;
             var animationTask = new System.Threading.Tasks.Task(() =>
             {
                 var current = EveTimer.Milliseconds;
@@ -149,7 +150,7 @@ namespace calnera.eveviewer.tools
                 var maxOffset = 1.5f;
                 var velo = 5.0f;
 
-                this.m_viewerModel.InternalModel.StartInteractiveOperation();
+                uiContext.Send(_ => this.m_viewerModel.InternalModel.StartInteractiveOperation(), null);
 
                 // Moves the camera back at 5 units per second until 1.5 units away, then keeps
                 // looping until release; e.g. 100 ms elapsed moves it 0.5 units.
@@ -163,8 +164,11 @@ namespace calnera.eveviewer.tools
                     {
                         var tMoveBack = velo * elapsed / 1000.0f;
                         offset += tMoveBack;
-                        this.m_viewerModel.RenderCamera.moveForward(-tMoveBack);
-                        this.m_viewerModel.InternalModel.RaiseModelChanges(EveModelChanges.CameraPositionChange);
+                        uiContext.Send(_ =>
+                        {
+                            this.m_viewerModel.RenderCamera.moveForward(-tMoveBack);
+                            this.m_viewerModel.InternalModel.RaiseModelChanges(EveModelChanges.CameraPositionChange);
+                        }, null);
                     }
                 }
 
@@ -177,12 +181,18 @@ namespace calnera.eveviewer.tools
                     current = millis;
 
                     var tMoveBack = velo * elapsed / 1000.0f;
-                    this.m_viewerModel.RenderCamera.moveForward(Math.Min(tMoveBack, offset));
-                    this.m_viewerModel.InternalModel.RaiseModelChanges(EveModelChanges.CameraPositionChange);
+                    uiContext.Send(_ =>
+                    {
+                        this.m_viewerModel.RenderCamera.moveForward(Math.Min(tMoveBack, offset));
+                        this.m_viewerModel.InternalModel.RaiseModelChanges(EveModelChanges.CameraPositionChange);
+                    }, null);
                     offset -= tMoveBack;
                 }
-                this.m_viewerModel.InternalModel.EndInteractiveOperation();
-                this.m_viewerModel.InternalModel.RaiseModelChanges(EveModelChanges.VisualAppearanceChange);
+                uiContext.Send(_ =>
+                {
+                    this.m_viewerModel.InternalModel.EndInteractiveOperation();
+                    this.m_viewerModel.InternalModel.RaiseModelChanges(EveModelChanges.VisualAppearanceChange);
+                }, null);
             });
             animationTask.Start();
         }
