@@ -351,16 +351,17 @@ namespace calnera.eveviewer.tools {
 
             ObjectSplit[] splits = new ObjectSplit[_currentSplitProps.SortedSplits.Count];
 
-            // Split windows are kept relative to the scope; the scope origin is added to X and Y
-            // only, so the job gets absolute coordinates. Z is passed as is.
+            // Split windows are kept relative to the scope; the scope origin is added to X, Y
+            // and Z, so the job gets absolute coordinates.
             int offsetX = m_viewerModel.getScope().Bounds.X;
             int offsetY = m_viewerModel.getScope().Bounds.Y;
+            int offsetZ = m_viewerModel.getScope().Bounds.Z;
 
             int splitConstructIndex = 0;
             foreach (var split in _currentSplitProps.SortedSplits) {
                 // The window is rebuilt as a corner plus two edge vectors, P1→P2 and P1→P4. P3 is
                 // not used, so the quad is taken to be a parallelogram.
-                var splitP1 = new Point3D(split.SplittingWindow.P1.X + offsetX, split.SplittingWindow.P1.Y + offsetY, split.SplittingWindow.P1.Z);
+                var splitP1 = new Point3D(split.SplittingWindow.P1.X + offsetX, split.SplittingWindow.P1.Y + offsetY, split.SplittingWindow.P1.Z + offsetZ);
                 var splitVecX = new Vector3D(split.SplittingWindow.P2.X - split.SplittingWindow.P1.X, split.SplittingWindow.P2.Y - split.SplittingWindow.P1.Y, split.SplittingWindow.P2.Z - split.SplittingWindow.P1.Z);
                 var splitVecY = new Vector3D(split.SplittingWindow.P4.X - split.SplittingWindow.P1.X, split.SplittingWindow.P4.Y - split.SplittingWindow.P1.Y, split.SplittingWindow.P4.Z - split.SplittingWindow.P1.Z);
                 splits[splitConstructIndex] = new ObjectSplit();
