@@ -232,6 +232,7 @@ internal class ScalebarHandler : IDisposable
 
         float num1;
         float num2;
+        double physicalExtent;
 
         float defaultValue = 0.0001f;
 
@@ -241,18 +242,20 @@ internal class ScalebarHandler : IDisposable
         {
             num1 = pixelsizeX_lower_X * (float)clientSize.Width;
             num2 = pixelsizeX_upper_X * (float)clientSize.Width;
+            physicalExtent = clippingSettings.ClippingRegion.SizeX;
         }
         else
         {
             num1 = pixelsizeY_lower_y * (float)clientSize.Width;
             num2 = pixelsizeY_upper_y * (float)clientSize.Width;
+            physicalExtent = clippingSettings.ClippingRegion.SizeY;
         }
 
         float imagePlaneX = ValidDistance(num1, num2, defaultValue);
 
-        // Physical width of the clipped region divided by its on-screen width gives physical size
-        // per screen pixel.
-        return clippingSettings.ClippingRegion.SizeX / imagePlaneX * dataService.PixelSizeX;
+        // Physical extent of the clipped region along the chosen axis divided by its on-screen width
+        // gives physical size per screen pixel.
+        return physicalExtent / imagePlaneX * dataService.PixelSizeX;
     }
 
     /// <summary>
