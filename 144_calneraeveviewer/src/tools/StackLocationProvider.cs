@@ -161,7 +161,7 @@ namespace calnera.eveviewer.tools
         {
             Vector4? dataFocus = GetDataFocusPointRenderspace(location, out bool isDataFocusFallback);
             Vector4? geoFocus = GetFocusPointRenderspaceFast(location, pr => pr.IsGeoDropValid, pr => pr.GeoPosInStack);
-            return ChooseValue(geoFocus, dataFocus, isDataFocusFallback, strategy);
+            return ChooseValue(dataFocus, geoFocus, isDataFocusFallback, strategy);
         }
 
         private Vector3? ChooseValue(Vector4? dataFocus, Vector4? geoFocus, bool isDataFocusFallback, ImageDataLocationStrategy strategy)
