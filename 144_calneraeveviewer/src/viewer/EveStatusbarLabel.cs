@@ -44,8 +44,7 @@ namespace calnera.eveviewer.viewer
             if (m_viewerModel != null)
             {
                 // Removing the label from its strip unhooks the document and status handlers, and
-                // the status handler is not hooked up again on re-parenting. The constructor is
-                // the only place that subscribes it.
+                // adding it to a strip hooks them up again.
                 if (newParent == null)
                 {
                     m_viewerContext.DocumentChanged -= OnDocumentChanged;
@@ -54,11 +53,13 @@ namespace calnera.eveviewer.viewer
                 else
                 {
                     m_viewerContext.DocumentChanged += OnDocumentChanged;
+                    m_viewerModel.ViewerStatus.ViewerStatusChanged -= ViewerStatus_ViewerStatusChanged;
+                    m_viewerModel.ViewerStatus.ViewerStatusChanged += ViewerStatus_ViewerStatusChanged;
                 }
 
-                // The preferences handler is hooked only while UseDynLod is off; if the setting
-                // flips while the label is attached, the unsubscribe is skipped.
-                if (newParent == null && !EvePreferences.UseDynLod)
+                // The preferences handler is hooked only while UseDynLod is off; it is always
+                // unhooked when the label is removed.
+                if (newParent == null)
                     EvePreferences.Changed -= EvePreferences_Changed;
                 else if (!EvePreferences.UseDynLod)
                     EvePreferences.Changed += EvePreferences_Changed;
