@@ -124,7 +124,7 @@ namespace calnera.eveviewer.viewer
                 // check.
                 BrowserUI.RunAsync(() =>
                 {
-                    if (ViewModel == null)
+                    if (m_canvas == null || ViewModel == null)
                         return;
                     FindForm().Activate();  // app is not focused and the modifier state is required later on
                     BrowserUI.ExtensionRegistry.FileDragDropRegistry.HandleFileDropRequest(ViewModel.ViewerContext, e);
