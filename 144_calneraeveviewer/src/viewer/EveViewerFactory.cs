@@ -73,7 +73,7 @@ namespace calnera.eveviewer.viewer
 
             // Name is lowercased before matching, so "NVIDIA" and "nvidia" are treated alike; any
             // other vendor gets the warning dialog.
-            if (!m_gpuProperties.Name.ToLowerInvariant().Contains("nvidia"))
+            if (!(m_gpuProperties.Name ?? string.Empty).ToLowerInvariant().Contains("nvidia"))
             {
                 BrowserControls.MessageBox dialog = new BrowserControls.MessageBox(
                     string.Empty,
