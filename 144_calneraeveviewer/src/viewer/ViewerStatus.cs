@@ -56,7 +56,7 @@ namespace calnera.eveviewer.viewer
                     return false;
 
                 var frames = CacheInfo.CachedFrames;
-                var loadedOrFallbackFrames = frames.Count(frame => frame.State.HasFlag(CachedFrameState.Loaded | CachedFrameState.Float));
+                var loadedOrFallbackFrames = frames.Count(frame => frame.State.HasFlag(CachedFrameState.Loaded) || frame.State.HasFlag(CachedFrameState.Float));
                 var framesWithMissingData = frames.Count(frame => !frame.IsOnlyFallback);
 
                 return loadedOrFallbackFrames < framesWithMissingData;
