@@ -72,8 +72,7 @@ namespace calnera.eveviewer.viewer.settings
         }
 
         /// <summary>
-        /// Detaches clipping-plane and panel handlers only; the render, scene and
-        /// ObjectSettingsChanged subscriptions stay attached.
+        /// Detaches the clipping-plane, panel, render, scene and ObjectSettingsChanged handlers.
         /// </summary>
         public void Cleanup()
         {
@@ -81,6 +80,9 @@ namespace calnera.eveviewer.viewer.settings
             m_clippingPlaneModelXZ.PropertyChanged -= clippingPlaneModelXZ_PropertyChanged;
             m_clippingPlaneModelYZ.PropertyChanged -= clippingPlaneModelYZ_PropertyChanged;
             m_settingsViewModel.PropertyChanged -= SettingsViewModelChanged;
+            m_renderSettingsModel.PropertyChanged -= RenderSettingsModel_PropertyChanged;
+            m_sceneSettingsModel.PropertyChanged -= SceneSettingsModel_PropertyChanged;
+            ((StackViewModelEventHandler)m_viewerModel.ViewerContext).ObjectSettingsChanged -= ViewerContext_ObjectSettingsChanged;
         }
 
         /// <summary>
