@@ -596,7 +596,7 @@ namespace sisstackexportercs
                 {
                     if (m_tileBuffers[c] == null)
                     {
-                        m_tileBuffers[c] = ImageBuffer.CreateNative(m_srcScope.PixelType, tileWidth, tileHeight);
+                        m_tileBuffers[c] = ImageBuffer.CreateNative(m_useRgb ? PixelType.UInt8 : m_srcScope.PixelType, tileWidth, tileHeight);
                     }
                     m_tileBuffers[c].Reset(m_tileBuffers[c].PixelType, tileWidth, tileHeight, 1, 1);
                     m_tileBuffers[c].Allocate();
