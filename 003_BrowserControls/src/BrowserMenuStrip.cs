@@ -39,8 +39,7 @@ namespace BrowserControls
             // opens on the first click into an inactive window.
             if (m.Msg == WM_MOUSEACTIVATE && m.Result == (IntPtr)MA_ACTIVATEANDEAT) {
                 // Modify return code for WM_MOUSEACTIVATE to work properly w/inactive parents
-                // This is a documented solution offered by Microsoft to problems related
-                // to bug #24073
+                // This is a documented solution offered by Microsoft.
                 m.Result = (IntPtr)MA_ACTIVATE;
             }
         }

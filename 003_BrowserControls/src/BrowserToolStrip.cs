@@ -45,8 +45,7 @@ namespace BrowserControls
             // activates it and still delivers the click, so an item works on the first click.
             if (m.Msg == WM_MOUSEACTIVATE && m.Result == (IntPtr)MA_ACTIVATEANDEAT) {
                 // Modify return code for WM_MOUSEACTIVATE to work properly w/inactive parents
-                // This is a documented solution offered by Microsoft to problems related
-                // to bug #24073
+                // This is a documented solution offered by Microsoft.
                 m.Result = (IntPtr)MA_ACTIVATE;
             }
         }

@@ -62,7 +62,7 @@ public static class PixelCreator
         CancellationToken cancel)
     {
         // CopyValidPixelsToBuffer used to be available as a public API.
-        // In recent versions of the Zenlelio.Micro SDK it became internal, see #62266.
+        // In recent versions of the Zenlelio.Micro SDK it became internal.
         // It should be restored to be public to allow for some optimizations.
         // This hack is required in the mean time.
         return (bool)typeof(ImageAccessor)

@@ -107,7 +107,7 @@ namespace calnera.scripting.ipc.server
                 bool disconnectReceivedBefore = false;
                 // After a rejected CONNECT, or after a DISCONNECT, the client may send CONNECT
                 // again on the same connection. Only an exception or a read failure ends the loop.
-                while (true) // can be multiple CONNECT, see bug #38004
+                while (true) // can be multiple CONNECT
                 {
                     byte[] receivedMessage;
                     try

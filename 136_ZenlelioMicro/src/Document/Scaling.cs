@@ -572,7 +572,6 @@ namespace Zenlelio.Micro.Document
                         // added, while the zero item stays in the collection.
                         if (item.Value == 0)
                         {
-                            // Issue 12155
                             // if no dimension scaling is set, return a default one
                             return new PixelUnitItem();
                         }

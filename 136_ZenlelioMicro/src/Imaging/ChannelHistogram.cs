@@ -14,7 +14,6 @@ namespace Zenlelio.Micro.Imaging
     {
         /// <summary>
         /// The maximum count allowed of <see cref="ImageAccessor"/> objects used as an input to the <see cref="Update"/> method.
-        /// Limitation according to ticket 5736.
         /// </summary>
         public const int MaxImageAccessorCount = 200;
 

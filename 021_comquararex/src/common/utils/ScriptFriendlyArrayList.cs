@@ -6,7 +6,7 @@ namespace com.quararex.common.utils
 	/// An ArrayList that has had a "length" method added
 	/// to it to make it more script-friendly.
 	/// 
-	/// Bug #15929 - This was mostly being done for JavaScript,
+	/// This was mostly being done for JavaScript,
 	/// but I added it for Python too.  It doesn't hurt.
 	/// </summary>
 	public class ScriptFriendlyArrayList<T> : List<T>

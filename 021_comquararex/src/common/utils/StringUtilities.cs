@@ -72,7 +72,7 @@ namespace com.quararex.common.utils
 		{
 			try
 			{
-				// Fix for SPR #31884 - the decoding logic was fine, but the byte array conversions
+				// The decoding logic was fine, but the byte array conversions
                 // were leading string segments off at bad places in some corner cases.  
                 // Original + signs are escaped before decoding so that they survive it.
                 string escapedSource = source.Replace("+", "%2B");
@@ -173,7 +173,7 @@ namespace com.quararex.common.utils
 
 
 		/// <summary>
-		/// SPR 8520: We need to handle this value by itself because the value
+		/// We need to handle this value by itself because the value
 		/// won't necessarily be coming through from a legal XML document.
 		/// </summary>
 		/// <param name="value"></param>

@@ -326,8 +326,8 @@ internal sealed class FibicsImageInfo : MetadataStore
         {
             // X and Y are stored with the sign flipped, while Z, tilt, rotation and M keep their
             // sign.
-            stagePosition.X = -GetNodeDoubleValue(node, "X"); // 20190915, Ticket #6667, flip X on image
-            stagePosition.Y = -GetNodeDoubleValue(node, "Y"); // 20190915, Ticket #6667, flip X on image
+            stagePosition.X = -GetNodeDoubleValue(node, "X"); // 20190915, flip X on image
+            stagePosition.Y = -GetNodeDoubleValue(node, "Y"); // 20190915, flip X on image
             stagePosition.Z = GetNodeDoubleValue(node, "Z");
             stagePosition.Tilt = GetNodeDoubleValue(node, "Tilt");
             stagePosition.Rot = GetNodeDoubleValue(node, "Rot");
@@ -337,8 +337,8 @@ internal sealed class FibicsImageInfo : MetadataStore
         node = xml.SelectSingleNode("RawStage");
         if (node != null)
         {
-            rawStagePosition.X = -GetNodeDoubleValue(node, "X"); // 20190915, Ticket #6667, flip X on image
-            rawStagePosition.Y = -GetNodeDoubleValue(node, "Y"); // 20190915, Ticket #6667, flip X on image
+            rawStagePosition.X = -GetNodeDoubleValue(node, "X"); // 20190915, flip X on image
+            rawStagePosition.Y = -GetNodeDoubleValue(node, "Y"); // 20190915, flip X on image
             rawStagePosition.Z = GetNodeDoubleValue(node, "Z");
             rawStagePosition.Tilt = GetNodeDoubleValue(node, "Tilt");
             rawStagePosition.Rot = GetNodeDoubleValue(node, "Rot");

@@ -446,7 +446,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
                 //Set raw tags to image document metadata
                 imageDocument.Metadata.RawCodecTags = rawCodecTags;
 
-                // TFS 32518, after closing and opening images from a multi-image (New convert pipe) we lose the 
+                // After closing and opening images from a multi-image (New convert pipe) we lose the 
                 // scale we should use for shift between satellite images				
                 if (string.IsNullOrEmpty(metadataFileName) && satelliteFileList.Count == 1)
                 {

@@ -228,7 +228,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
         {
             // Position 0 is treated as unset, so a segment is never repositioned to the start of
             // the stream; the header is then written at the current position.
-            if (filePosition != 0 /*This check is important because some stream don't support seeking, but have current position 0, see Issue #299*/)
+            if (filePosition != 0 /*This check is important because some stream don't support seeking, but have current position 0*/)
                 stream.Seek(filePosition, SeekOrigin.Begin);
             else
                 filePosition = stream.Position;
