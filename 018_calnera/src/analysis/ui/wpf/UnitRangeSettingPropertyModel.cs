@@ -214,10 +214,10 @@ namespace calnera.analysis.ui.wpf
             }
             set
             {
-                double temp1, temp2;
+                double lowerValue, upperValue;
                 // If the text is not a valid range, nothing changes and no error is set.
-                if(DoublePropertyModel.TryParseRange(value, out temp1, out temp2))
-                    Value = UnitConverter.AsUnitRangeSetting(new UnitValue(temp1, SelectedUnit.Symbol, MeasureInfo, null), new UnitValue(temp2, SelectedUnit.Symbol, MeasureInfo, null));
+                if(DoublePropertyModel.TryParseRange(value, out lowerValue, out upperValue))
+                    Value = UnitConverter.AsUnitRangeSetting(new UnitValue(lowerValue, SelectedUnit.Symbol, MeasureInfo, null), new UnitValue(upperValue, SelectedUnit.Symbol, MeasureInfo, null));
             }
         }
 
