@@ -271,9 +271,9 @@ namespace calnera.browser
             int index = item.Reference.Index;
             item.tick = index;
             string text = "Time Point " + (index + 1);
-            string text2 = ", Plane ";
+            string planePrefix = ", Plane ";
             int num = item.plane + 1;
-            item.Label = text + text2 + num;
+            item.Label = text + planePrefix + num;
             item.ToolTip = item.Label;
             GC.KeepAlive(this);
         }
