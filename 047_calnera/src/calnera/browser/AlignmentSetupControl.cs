@@ -462,11 +462,11 @@ namespace calnera.browser
 
         //# /Automatisch generierte Windows.Forms-Komponente
 
-        protected override void Dispose(bool A_0)
+        protected override void Dispose(bool disposing)
         {
             // Managed resources are released only on explicit disposal; base.Dispose runs even if
             // releasing the components throws.
-            if (A_0)
+            if (disposing)
             {
                 try
                 {
