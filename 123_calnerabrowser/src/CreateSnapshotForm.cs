@@ -189,9 +189,9 @@ namespace calnera.browser
 		/// With false only the base finalization path runs; with true the component container is
 		/// disposed first and the base is still disposed even if that throws.
 		/// </summary>
-		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			bool flag = A_0;
+			bool flag = disposing;
 			if (!flag)
 			{
 				base.Dispose(disposing: false);
