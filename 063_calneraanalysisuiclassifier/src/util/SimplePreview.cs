@@ -259,8 +259,8 @@ namespace calnera.analysis.ui.classifier.util
         bool flag = ShowProgress;
         // The bar and the "(n%)" suffix appear only while ShowProgress is on and progress is below
         // 100. When ShowProgress is off, the text is drawn without a percentage.
-        bool flag2 = (percentage < 100);
-        if (flag && flag2)
+        bool notFinished = (percentage < 100);
+        if (flag && notFinished)
         {
           // The 4-pixel bar sits at the bottom edge, and the text box is placed above it. For
           // example, with a width of 302 and 50 %, the filled part is 150 pixels wide, inset by 1
@@ -277,11 +277,11 @@ namespace calnera.analysis.ui.classifier.util
         //text
         string txt = Text;
 
-        if (flag && flag2)
+        if (flag && notFinished)
           txt += string.Format(" ({0}%)", percentage);
 
         // Empty text is never drawn. With ShowProgress on, the text also disappears at 100 %.
-        if (txt.Length > 0 && (!flag || flag2))
+        if (txt.Length > 0 && (!flag || notFinished))
         {
           TextFormatFlags flags = default(TextFormatFlags);
           Size dimensions = TextRenderer.MeasureText(graphics, txt, SystemFonts.DefaultFont, Size, flags);
