@@ -68,7 +68,7 @@ namespace calnera.browser.filter {
             return m_properties;
         }
     
-        public virtual void ReleaseProperties(Property[] A_0) {
+        public virtual void ReleaseProperties(Property[] properties) {
             //NOP
         }
     
