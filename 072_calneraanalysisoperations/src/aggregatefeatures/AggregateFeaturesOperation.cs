@@ -134,10 +134,10 @@ namespace calnera.analysisoperations.aggregatefeatures {
             if (text == null) {
                 return OperationResult.Error("Pipeline must have valid Id.");
             }
-            string text2 = (m_settings.RunConfiguration ?? PipelineConfigurationHash.Create(base.Pipeline, null));
+            string runConfiguration = (m_settings.RunConfiguration ?? PipelineConfigurationHash.Create(base.Pipeline, null));
             var aggregationRun = new AggregationRun {
                 Identifier = text,
-                Configuration = text2,
+                Configuration = runConfiguration,
                 Setup = base.Pipeline.HcaSetup
             };
 
