@@ -122,13 +122,13 @@ namespace calnera.analysisoperations.distance
 		{
 			bool flag = !(m_settings.MinDistance == minDistance.Value);
 			m_settings.MinDistance = minDistance.Value;
-			bool flag2 = !(m_settings.MaxDistance == maxDistance.Value);
+			bool maxDistanceChanged = !(m_settings.MaxDistance == maxDistance.Value);
 			m_settings.MaxDistance = maxDistance.Value;
 			if (flag)
 			{
 				this.OnPropertyChanged("MinDistance");
 			}
-			if (flag2)
+			if (maxDistanceChanged)
 			{
 				this.OnPropertyChanged("MaxDistance");
 			}
@@ -434,7 +434,7 @@ namespace calnera.analysisoperations.distance
 
 			Length lowerBound = Length.NegativeInfinity;
 			Length upperBound = Length.Infinity;
-			bool flag2 = true;
+			bool inRange = true;
 
 			// Every mode except InRange and NotInRange reads only MaxDistance, so MinDistance has
 			// no effect for them. A bound left unset stays infinite. Example: LessEqualThan with
@@ -470,19 +470,19 @@ namespace calnera.analysisoperations.distance
 				case ComparisonMode.NotInRange:
 					lowerBound = MinDistance - dim;
 					upperBound = MaxDistance + dim;
-					flag2 = false;
+					inRange = false;
 					break;
 			}
 
 			// The third argument is true for every mode except NotInRange.
-			MinimumHausdorffDistanceMeasure measure = new MinimumHausdorffDistanceMeasure(lowerBound, upperBound, flag2);
+			MinimumHausdorffDistanceMeasure measure = new MinimumHausdorffDistanceMeasure(lowerBound, upperBound, inRange);
 			// Export happens only when it is switched on and a file path is also set. Setting
 			// ExportMatrix with an empty path skips the export but still changes how the
 			// calculator is configured below.
-			bool flag3 = m_settings.ExportMatrix && !string.IsNullOrEmpty(m_settings.FilePath);
+			bool doExport = m_settings.ExportMatrix && !string.IsNullOrEmpty(m_settings.FilePath);
 			// Names are loaded only when export or grouping needs them, either for spreadsheet
 			// labels or for group names.
-			bool addNames = flag3 || IsGroupingEnabled;
+			bool addNames = doExport || IsGroupingEnabled;
 
 			m_distanceFeature = null;
 			m_distanceIds = new List<long>();
@@ -528,7 +528,7 @@ namespace calnera.analysisoperations.distance
 				distanceMatrixCalculator.LimitToClosestTarget = LimitToClosestReference || !IsGroupingEnabled;
 			}
 			DataSource dataSource = null;
-			if (flag3)
+			if (doExport)
 			{
 				dataSource = new DataSource();
 			}
@@ -545,7 +545,7 @@ namespace calnera.analysisoperations.distance
 				// The progress total is one unit per frame for calculation, plus one unit per
 				// frame again for the export when it runs. The inner sub-monitors split each frame
 				// as 0.1 for loading, 0.6 for calculation and 0.3 for storing.
-				int num = ((!flag3) ? 0 : extent.CroppedBounds.SizeT);
+				int num = ((!doExport) ? 0 : extent.CroppedBounds.SizeT);
 				monitor.BeginTask("Colocalize object sets", extent.CroppedBounds.SizeT + num);
 				try
 				{
@@ -593,7 +593,7 @@ namespace calnera.analysisoperations.distance
 							{
 								return OperationResult.Canceled();
 							}
-							if (flag3)
+							if (doExport)
 							{
 								dataSource.Items.Add(new CompactDistanceDataPage(i, Compact(colocMatrix)));
 							}
@@ -607,7 +607,7 @@ namespace calnera.analysisoperations.distance
 					{
 						return OperationResult.Canceled();
 					}
-					if (flag3)
+					if (doExport)
 					{
 						var settings = new ExportSettings();
 						settings.DataSource = dataSource;
