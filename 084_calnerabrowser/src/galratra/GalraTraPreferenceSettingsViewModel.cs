@@ -95,13 +95,13 @@ namespace calnera.browser.galratra
             {
                 if (Repository != null)
                 {
-                    bool flag3 = BaseAddress != Repository.WebViewPreferences.BaseAddress;
-                    bool flag4 = Alias != Repository.Preferences.Alias;
-                    bool flag5 = DownloadDirectory != Repository.Preferences.DownloadDirectory;
+                    bool baseAddressChanged = BaseAddress != Repository.WebViewPreferences.BaseAddress;
+                    bool aliasChanged = Alias != Repository.Preferences.Alias;
+                    bool downloadDirectoryChanged = DownloadDirectory != Repository.Preferences.DownloadDirectory;
                     bool flag = Username != Repository.WebViewPreferences.Username;
-                    bool flag6 = Password != Repository.WebViewPreferences.Password;
+                    bool passwordChanged = Password != Repository.WebViewPreferences.Password;
 
-                    return flag3 || flag4 || flag5 || flag || flag6;
+                    return baseAddressChanged || aliasChanged || downloadDirectoryChanged || flag || passwordChanged;
                 }
                 return false;
             }
