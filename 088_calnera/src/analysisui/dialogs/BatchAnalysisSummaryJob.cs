@@ -101,21 +101,21 @@ namespace calnera.analysisui.dialogs
                         {
                             using (StreamReader streamReader = File.OpenText(text))
                             {
-                                string text2 = streamReader.ReadLine();
+                                string line = streamReader.ReadLine();
                                 // An empty input adds nothing and leaves the header to the next
                                 // file.
-                                if (text2 != null)
+                                if (line != null)
                                 {
                                     if (flag)
                                     {
                                         streamWriter.Write(HeaderColumns);
-                                        streamWriter.WriteLine(text2);
+                                        streamWriter.WriteLine(line);
                                         flag = false;
                                     }
-                                    for (text2 = streamReader.ReadLine(); text2 != null; text2 = streamReader.ReadLine())
+                                    for (line = streamReader.ReadLine(); line != null; line = streamReader.ReadLine())
                                     {
                                         streamWriter.Write(arg);
-                                        streamWriter.WriteLine(text2);
+                                        streamWriter.WriteLine(line);
                                     }
                                 }
                             }
@@ -181,18 +181,18 @@ namespace calnera.analysisui.dialogs
         {
             char[] invalidFileNameChars = Path.GetInvalidFileNameChars();
             string text = string.Join("_", batchParameter.OperationName.Split(invalidFileNameChars));
-            string text2 = text;
+            string fileName = text;
             int i = 1;
-            while (usedFileNames.Contains(text2))
+            while (usedFileNames.Contains(fileName))
             {
-                text2 = $"{text}{i++}";
+                fileName = $"{text}{i++}";
             }
-            usedFileNames.Add(text2);
+            usedFileNames.Add(fileName);
             if (!string.IsNullOrWhiteSpace(settings.CSVFilename))
             {
-                text2 = Path.GetFileNameWithoutExtension(settings.CSVFilename) + "-" + text2;
+                fileName = Path.GetFileNameWithoutExtension(settings.CSVFilename) + "-" + fileName;
             }
-            return $"{settings.AnalysisFolder}{Path.DirectorySeparatorChar}{text2}.csv";
+            return $"{settings.AnalysisFolder}{Path.DirectorySeparatorChar}{fileName}.csv";
         }
 
         private static void SetSimpleOutputFilename(Summary summary, BatchAnalysisSettings settings)
