@@ -453,12 +453,12 @@ internal partial class Helpers
         {
             foreach (VideoResolution availableResolution in item.AvailableResolutions)
             {
-                string text2 = ".";
-                string text3 = " ";
-                string text4 = " ";
+                string extensionSeparator = ".";
+                string resolutionSeparator = " ";
+                string codecSeparator = " ";
                 // Builds "<path> <codec name> <resolution>.<extension>". For example, base "run",
                 // codec "X", 640x480 and "mp4" give "run X 640x480.mp4".
-                text = fileName + text4 + item.ToString() + text3 + availableResolution.ToString() + text2 + item.Codec.Extension;
+                text = fileName + codecSeparator + item.ToString() + resolutionSeparator + availableResolution.ToString() + extensionSeparator + item.Codec.Extension;
                 // Any existing file with that name is deleted before encoding.
                 if (File.Exists(text))
                 {
