@@ -59,10 +59,10 @@ namespace Zenlelio.Micro.Graphics {
       if (Items.Count != referenceCollection.Items.Count) {
         return false;
       }
-      foreach (GraphicElementText text1 in this) {
+      foreach (GraphicElementText text in this) {
         int count = 0;
-        foreach (GraphicElementText text2 in referenceCollection) {
-          if (text2.Name == text1.Name) {
+        foreach (GraphicElementText referenceText in referenceCollection) {
+          if (referenceText.Name == text.Name) {
             break;
           }
           count++;
@@ -71,7 +71,7 @@ namespace Zenlelio.Micro.Graphics {
         if (referenceCollection.Count == count) {
           return false;
         }
-        if (!text1.ContainsSameText(referenceCollection[count])) {
+        if (!text.ContainsSameText(referenceCollection[count])) {
           return false;
         }
       }
