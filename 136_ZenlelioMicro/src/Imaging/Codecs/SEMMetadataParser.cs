@@ -269,7 +269,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
 				}
 				string text = keys[i];
 				// Equals signs are stripped so values written as "= 5 kV" store as "5 kV".
-				string text2 = values[i].Replace("=", string.Empty).Trim();
+				string value = values[i].Replace("=", string.Empty).Trim();
 				if (text.Equals("PixelSize"))
 				{
 					string[] array = values[i].Split(' ');
@@ -283,23 +283,23 @@ namespace Zenlelio.Micro.Imaging.Codecs
 					{
 						pixelsizeµm = ConvertToµm(array[0], array[1]);
 					}
-					text2 = PropertyConverter.GetInvariantStringFromDouble(pixelsizeµm);
+					value = PropertyConverter.GetInvariantStringFromDouble(pixelsizeµm);
 				}
 				else
 				{
 					if (text.Equals("Date"))
 					{
-						dateString = text2;
+						dateString = value;
 					}
 					else if (text.Equals("Time"))
 					{
-						timeString = text2;
+						timeString = value;
 					}
 					if (text.Equals("ScanRotationEnabled"))
 					{
 						scanRotationString = values[i];
 					}
-					SetSEMParameter(metadata, semData, text, text2);
+					SetSEMParameter(metadata, semData, text, value);
 				}
 			}
 			// When scan rotation is reported as off, the rotation is stored as zero so the later
@@ -320,8 +320,8 @@ namespace Zenlelio.Micro.Imaging.Codecs
 			if (appliance.Data.HasSEMData && image.SubBlocks.Count > 0)
 			{
 				bool flag = false;
-				bool flag2 = false;
-				bool flag3 = false;
+				bool hasOffsetY = false;
+				bool hasRotation = false;
 				double num = 0.0;
 				double num2 = 0.0;
 				double num3 = 0.0;
@@ -342,7 +342,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
 						// Y is negated because the image Y axis points the other way (see
 						// AxisOrientation -1).
 						num2 = 0.0 - ConvertToµm(array2[0], array2[1]);
-						flag2 = true;
+						hasOffsetY = true;
 					}
 				}
 				if (appliance.Data?.SEMData?.Parameters?.ScanRotation != null)
@@ -350,11 +350,11 @@ namespace Zenlelio.Micro.Imaging.Codecs
 					string[] array3 = appliance?.Data?.SEMData?.Parameters.ScanRotation.Split(' ');
 					image.SubBlocks[0].Metadata.RoiRotation = PropertyConverter.GetDoubleFromInvariantString(array3[0], double.NaN);
 					num3 = image.SubBlocks[0].Metadata.RoiRotation;
-					flag3 = true;
+					hasRotation = true;
 				}
 				// The offset is rotated by the scan angle only when both offsets and a rotation
 				// are present. Example: offset (1, 0) µm at 90° becomes about (0, 1).
-				if (flag & flag2 & flag3)
+				if (flag & hasOffsetY & hasRotation)
 				{
 					double num4 = num3 / 180.0 * Math.PI;
 					double num5 = num * Math.Cos(num4) - num2 * Math.Sin(num4);
@@ -365,7 +365,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
 				{
 					image.SubBlocks[0].Metadata.RoiCenterOffsetX = num;
 				}
-				if (flag2)
+				if (hasOffsetY)
 				{
 					image.SubBlocks[0].Metadata.RoiCenterOffsetY = num2;
 				}
