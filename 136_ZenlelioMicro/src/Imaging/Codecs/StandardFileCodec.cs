@@ -119,7 +119,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
 			IStorageContainer container2 = container.GetContainer(nameWithoutExtension + fileExtension + "_files");
 			ImageAccessorCollection imageAccessorCollection = imageDocument.CreateAccessor().Split2dBySubBlocks();
 			bool flag = ImageCodecHelper.Supports16Bit(fileExtension);
-			bool flag2 = ImageCodecHelper.SupportsFloat(fileExtension);
+			bool supportsFloat = ImageCodecHelper.SupportsFloat(fileExtension);
 			double num = 1.0;
 			if (!trySaveInplace)
 			{
@@ -143,7 +143,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
 				ImageMetadataStore imageMetadataStore = imageDocument.Metadata;
 				// The metadata is cloned before display mapping is reset to 8-bit BGR, so the open
 				// document is not changed.
-				if ((!flag && !flag2) || imageAccessorCollection.Count == 1)
+				if ((!flag && !supportsFloat) || imageAccessorCollection.Count == 1)
 				{
 					imageMetadataStore = imageDocument.Metadata.Clone();
 					if (!trySaveInplace)
@@ -202,7 +202,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
 						num2++;
 						if (!trySaveInplace)
 						{
-							bitmapSource = ImageCodecHelper.GetBitmapSourceForImageAccessor(item, displaySetting, 1.0, flag, flag2);
+							bitmapSource = ImageCodecHelper.GetBitmapSourceForImageAccessor(item, displaySetting, 1.0, flag, supportsFloat);
 						}
 						IStorageItem item2 = container2.GetItem(nameWithoutExtension + "_" + item.Bounds.GetStorageSuffix(includeProperty: true) + fileExtension);
 						IStorageItem item3 = container2.GetItem(nameWithoutExtension + "_" + item.Bounds.GetStorageSuffix(includeProperty: true) + fileExtension + "_metadata.xml");
