@@ -128,15 +128,15 @@ namespace Zenlelio.Micro.Imaging
             const double loDiff = 0.000001;
             double a1 = param, a3 = param;
 
-            double temp2 = gamma * gamma;
-            double temp3 = 1.0 / (temp2 * temp2);
+            double gammaSquared = gamma * gamma;
+            double inverseGammaFourth = 1.0 / (gammaSquared * gammaSquared);
             // Fixed-point iteration a = (1/gamma⁴)((a + 1)^gamma - 1), starting at 224. It stops
             // when a step changes a by less than 1e-6, or after 200 steps, and then returns the
             // last estimate, whether or not it converged.
             for (int i = 0; i < 200; i++)
             {
                 a1 = a3;
-                a3 = temp3 * (Math.Pow(a1 + 1.0, gamma) - 1.0);
+                a3 = inverseGammaFourth * (Math.Pow(a1 + 1.0, gamma) - 1.0);
                 if (Math.Abs(a1 - a3) < loDiff)
                     break;
             }
