@@ -94,10 +94,10 @@ namespace importhandler.dialogs
 
 			for (int i = 0; i < selectedRowCount; i++)
 			{
-				DataGridViewRow temp2 = temp[i];
+				DataGridViewRow gridRow = temp[i];
 				// The grid index is a position in the DataView, which may be sorted differently
 				// from the table, so go through the view to reach the underlying DataRow.
-				rows[i] = dataView[temp2.Index].Row;
+				rows[i] = dataView[gridRow.Index].Row;
 			}
 
 			return rows;
