@@ -181,11 +181,11 @@ public class ProjectionStorage
 			scopeBasePtr2.InsertFrames(0, frames);
 			m_document.fireFramesInserted(m_scope, 0, frames);
 			int num = frames - 1;
-			for (int num2 = 0; num2 <= num; num2++)
+			for (int frame = 0; frame <= num; frame++)
 			{
 				scopeBasePtr2 = Image5DExtensions.TryGetScope(m_scope);
-				scopeBasePtr2.InsertPlanes(num2, 0, planes, planeRect);
-				m_document.firePlanesInserted(m_scope, num2, 0, planes);
+				scopeBasePtr2.InsertPlanes(frame, 0, planes, planeRect);
+				m_document.firePlanesInserted(m_scope, frame, 0, planes);
 			}
 			return true;
 		}
