@@ -75,11 +75,11 @@ internal class OfflineScalebar : IDisposable
         float lowerValue = renderSettings.Camera.ProjectToImageplane(new Vector3(-0.5f, 0.0f, 0.0f), renderSettings).X;
         float upperValue = renderSettings.Camera.ProjectToImageplane(new Vector3(0.5f, 0.0f, 0.0f), renderSettings).X;
 
-        float num1 = lowerValue * (float)targetImageSize.Width;
+        float lowerPixelX = lowerValue * (float)targetImageSize.Width;
 
         // ValidDistance substitutes 0.0001 for a zero, NaN or infinite span so the division below
         // cannot blow up.
-        float imagePlaneX = ScalebarHandler.ValidDistance(upperValue * targetImageSize.Width, num1, 0.0001f);
+        float imagePlaneX = ScalebarHandler.ValidDistance(upperValue * targetImageSize.Width, lowerPixelX, 0.0001f);
 
         // Example: scope width 1000, span 500 px, pixel size 0.2 gives 1000 / 500 * 0.2 = 0.4
         // physical units per screen pixel.
