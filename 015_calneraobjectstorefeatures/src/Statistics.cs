@@ -78,11 +78,11 @@ public record Statistics
             m_count++;
             // Welford update: the deviation from the old mean times the deviation from the new
             // mean is added to the squared-deviation sum. For example, adding 6 after 2 and 4
-            // (mean 3) gives num 3, num2 1, and adds 3*1*2 = 6, while the mean becomes 4.
+            // (mean 3) gives num 3, meanStep 1, and adds 3*1*2 = 6, while the mean becomes 4.
             double num = value - m_mean;
-            double num2 = num / m_count;
-            m_mean += num2;
-            m_sumVariance += num * num2 * count;
+            double meanStep = num / m_count;
+            m_mean += meanStep;
+            m_sumVariance += num * meanStep * count;
             m_sum += value;
             if ( m_min > value )
                 m_min = value;
