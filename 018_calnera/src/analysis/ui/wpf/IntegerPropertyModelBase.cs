@@ -23,10 +23,10 @@ public abstract class IntegerPropertyModelBase : PropertyModelBase
     set
     {
       int? num = value;
-      int? num2 = this.m_minimum;
+      int? oldMinimum = this.m_minimum;
       // Nullable comparison: the value counts as unchanged only when both are null or both hold
       // the same number.
-      if (!(num.GetValueOrDefault() == num2.GetValueOrDefault() & num.HasValue == num2.HasValue))
+      if (!(num.GetValueOrDefault() == oldMinimum.GetValueOrDefault() & num.HasValue == oldMinimum.HasValue))
       {
         this.m_minimum = value;
         this.ValidateValue();
@@ -43,8 +43,8 @@ public abstract class IntegerPropertyModelBase : PropertyModelBase
     set
     {
       int? num = value;
-      int? num2 = this.m_maximum;
-      if (!(num.GetValueOrDefault() == num2.GetValueOrDefault() & num.HasValue == num2.HasValue))
+      int? oldMaximum = this.m_maximum;
+      if (!(num.GetValueOrDefault() == oldMaximum.GetValueOrDefault() & num.HasValue == oldMaximum.HasValue))
       {
         this.m_maximum = value;
         this.ValidateValue();
