@@ -41,7 +41,7 @@ public partial class MeasureShape : Shape
         // stretched. Example: pixel size 2×1 at zoom 0.5 gives horizontal 2*0.5/1 = 1.0 and
         // vertical 0.5.
         double num = stackViewModel.getZoomFactor();
-        double num2 = stackViewModel.getZoomFactor();
+        double zoomY = stackViewModel.getZoomFactor();
         PixelSize pixelSize = stackViewModel.getScope().PixelSize;
         double x;
         double y;
@@ -56,13 +56,13 @@ public partial class MeasureShape : Shape
         {
             x = pixelSize.X;
             y = pixelSize.Y;
-            num2 = y * num2 / x;
+            zoomY = y * zoomY / x;
         }
         Rectangle stackBounds = stackViewModel.getStackBounds();
         // The bounds are scaled by the same per-axis factors passed to DrawShape, so the overlay
         // and the rectangle stay aligned.
-        RectUtil.Zoom(ref stackBounds, num, num2);
-        DrawShape(graphics, Context, stackBounds, clipRectangle, num, num2);
+        RectUtil.Zoom(ref stackBounds, num, zoomY);
+        DrawShape(graphics, Context, stackBounds, clipRectangle, num, zoomY);
     }
     /// <summary>
     /// Fills no shape content - measurement only.
