@@ -22,7 +22,7 @@ namespace calnera.browser
 			// The sequence is enumerated twice, once to count and once to delete, so a lazy source
 			// must yield the same items both times.
 			int num = m_snapshotIds.Count();
-			int num2 = 0;
+			int failedCount = 0;
 			monitor.BeginTask((num == 1) ? "Removing restore point" : ("Removing " + num + " restore points"), num);
 			using (IEnumerator<long> enumerator = m_snapshotIds.GetEnumerator())
 			{
@@ -42,7 +42,7 @@ namespace calnera.browser
 					catch (Exception ex)
 					{
 						Log4NetCompatibility.Error(LogManager.GetLogger(GetType()), "Error while deleting restore point with id " + current, ex);
-						num2++;
+						failedCount++;
 					}
 					// Progress advances for failed deletes too, so the monitor always reaches the
 					// count given to BeginTask.
@@ -52,9 +52,9 @@ namespace calnera.browser
 			monitor.Done();
 			// Failures outrank cancellation, e.g. 2 failures of 5 then cancel reports "2/5 ..."
 			// and Failed.
-			if (num2 > 0)
+			if (failedCount > 0)
 			{
-				ErrorMessage = string.Format("{0}/{1} restore points could not be deleted due to errors.", num2, num);
+				ErrorMessage = string.Format("{0}/{1} restore points could not be deleted due to errors.", failedCount, num);
 				GC.KeepAlive(this);
 				return calnera.browser.jobs.JobResult.Failed;
 			}
