@@ -432,10 +432,10 @@ namespace calnera.eveviewer.storyboard
       long num = GlobalVoxelCache.Instance.GetMaxCacheSize();
       // The render budget is the video memory scaled by the preference factor, capped at the voxel
       // cache size.
-      long num2 = (long)Math.Min(videoMemoryLimit * EvePreferences.VideoMemoryAdjustmentFactor, num);
-      long num3 = num;
-      m_dataResolutionPart.SetLimit(num2, num3);
-      m_dataResolutionPart.SelectItem(renderSize, num2, false);
+      long renderMemoryLimit = (long)Math.Min(videoMemoryLimit * EvePreferences.VideoMemoryAdjustmentFactor, num);
+      long cacheMemoryLimit = num;
+      m_dataResolutionPart.SetLimit(renderMemoryLimit, cacheMemoryLimit);
+      m_dataResolutionPart.SelectItem(renderSize, renderMemoryLimit, false);
     }
 
     public void SelectDataSize(long videoMemoryLimit)
