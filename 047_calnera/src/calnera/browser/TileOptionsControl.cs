@@ -169,11 +169,11 @@ internal class TileOptionsControl : UserControl
 		if (m_tileReference != null)
 		{
 			int num = decimal.ToInt32(m_rotationUpDown.Value);
-			int num2 = decimal.ToInt32((decimal)m_rotationSlider.Value);
+			int sliderValue = decimal.ToInt32((decimal)m_rotationSlider.Value);
 			// The up-down and the slider mirror each other. The first change updates the other
 			// control, and the rotation is stored only once both agree, so it is set once per user
 			// edit.
-			if (num2 != num)
+			if (sliderValue != num)
 			{
 				m_rotationSlider.Value = num;
 			}
@@ -189,16 +189,16 @@ internal class TileOptionsControl : UserControl
 		if (m_tileReference != null)
 		{
 			int num = decimal.ToInt32(m_rotationUpDown.Value);
-			int num2 = decimal.ToInt32((decimal)m_rotationSlider.Value);
+			int sliderValue = decimal.ToInt32((decimal)m_rotationSlider.Value);
 			// This handles both ValueChanging and ValueChanged, so dragging the slider updates the
 			// rotation live.
-			if (num2 != num)
+			if (sliderValue != num)
 			{
-				m_rotationUpDown.Value = (decimal)num2;
+				m_rotationUpDown.Value = (decimal)sliderValue;
 			}
 			else
 			{
-				m_tileSortHandler.setTileRotation(m_tileReference, num2);
+				m_tileSortHandler.setTileRotation(m_tileReference, sliderValue);
 			}
 		}
 	}
