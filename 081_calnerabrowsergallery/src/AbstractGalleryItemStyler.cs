@@ -212,10 +212,10 @@ namespace calnera.browser.gallery
             int imageHeight = itemRect.Height - pad - height;
             int padWidth = m_imageSpacing * 2;
             int imageWidth = itemRect.Width - padWidth;
-            int num1 = m_imageSpacing;
-            int num2 = itemRect.Y + num1;
-            int num3 = m_imageSpacing;
-            Rectangle rectangle = new Rectangle(itemRect.X + num3, num2, imageWidth, imageHeight);
+            int topSpacing = m_imageSpacing;
+            int imageTop = itemRect.Y + topSpacing;
+            int leftSpacing = m_imageSpacing;
+            Rectangle rectangle = new Rectangle(itemRect.X + leftSpacing, imageTop, imageWidth, imageHeight);
 	        return rectangle;
         }
 
@@ -242,8 +242,8 @@ namespace calnera.browser.gallery
             int imageY = imageArea.Height / 2 - imageHeight / 2;
 
             // move by area offset
-            int num1 = imageArea.Y + imageY;
-            Rectangle rectangle = new Rectangle(imageArea.X + imageX, num1, imageWidth, imageHeight);
+            int imageTop = imageArea.Y + imageY;
+            Rectangle rectangle = new Rectangle(imageArea.X + imageX, imageTop, imageWidth, imageHeight);
 	        return rectangle;					
         }            
 
