@@ -557,20 +557,20 @@ internal class DrawToolBrush : DrawToolSelect
 			RegionMask regionMask2 = null;
 			if (Mode != BrushMode.None)
 			{
-				int num2 = e.Location.X - m_lastBrushPos.X;
-				int num3 = e.Location.Y - m_lastBrushPos.Y;
+				int dx = e.Location.X - m_lastBrushPos.X;
+				int dy = e.Location.Y - m_lastBrushPos.Y;
 				int brushRadius = m_model.BrushRadius;
 				// The stroke is bridged only when the pointer moved more than one radius on either
 				// axis since the last event; smaller steps are covered by overlapping brush
 				// circles alone.
-				if (Math.Abs(num2) > brushRadius || Math.Abs(num3) > brushRadius)
+				if (Math.Abs(dx) > brushRadius || Math.Abs(dy) > brushRadius)
 				{
 					// (x, y) is the unit normal of the stroke scaled by the radius, so the four
 					// corners form a rectangle as wide as the brush. For a move of (30, 40) with
 					// radius 10, length is 50, x = 8 and y = 6.
-					double num4 = Math.Sqrt(num2 * num2 + num3 * num3);
-					double x = (double)brushRadius * (double)num3 / num4;
-					double y = (double)brushRadius * (double)num2 / num4;
+					double length = Math.Sqrt(dx * dx + dy * dy);
+					double x = (double)brushRadius * (double)dy / length;
+					double y = (double)brushRadius * (double)dx / length;
 					Polygon polygon = new Polygon
 					{
 						Contour = new List<Point2D>
