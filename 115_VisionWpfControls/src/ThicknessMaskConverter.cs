@@ -19,15 +19,15 @@ public class ThicknessMaskConverter : MarkupExtension, IValueConverter
 			// parameter converts to 0, which zeroes every side.
 			var flag = System.Convert.ToInt32(parameter as string, 2);
 			var num = ((flag & 8) != 0) ? 1 : 0;
-			var num2 = ((flag & 4) != 0) ? 1 : 0;
-			var num3 = ((flag & 2) != 0) ? 1 : 0;
-			var num4 = (((flag & 1) != 0) ? 1 : 0);
+			var topFactor = ((flag & 4) != 0) ? 1 : 0;
+			var rightFactor = ((flag & 2) != 0) ? 1 : 0;
+			var bottomFactor = (((flag & 1) != 0) ? 1 : 0);
 			return new Thickness
 			{
 				Left = thickness.Left * (double)num,
-				Top = thickness.Top * (double)num2,
-				Right = thickness.Right * (double)num3,
-				Bottom = thickness.Bottom * (double)num4,
+				Top = thickness.Top * (double)topFactor,
+				Right = thickness.Right * (double)rightFactor,
+				Bottom = thickness.Bottom * (double)bottomFactor,
 			};
 		}
 
