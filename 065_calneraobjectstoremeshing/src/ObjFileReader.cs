@@ -635,10 +635,10 @@ namespace calnera.objectstore.meshing
                                     break;
                                 }
 
-                                int num2 = mesh.Materials.FindIndex((Material x) => x.Name == materialName);
-                                if (num2 >= 0)
+                                int materialIndex = mesh.Materials.FindIndex((Material x) => x.Name == materialName);
+                                if (materialIndex >= 0)
                                 {
-                                    faceGroup.MaterialIndex = num2;
+                                    faceGroup.MaterialIndex = materialIndex;
                                     break;
                                 }
 
@@ -890,7 +890,7 @@ namespace calnera.objectstore.meshing
                     MaterialIndex = faces.MaterialIndex
                 };
                 triangleMesh.AddFaceGroup(facetGroup);
-                int num2 = 0;
+                int skippedFaceCount = 0;
                 foreach (Face face in faces.Faces)
                 { 
                     bool invalidRefsFound = false;                    
@@ -932,7 +932,7 @@ namespace calnera.objectstore.meshing
                     if(invalidRefsFound)
                     {
                         facetGroup.FaceCount--;
-                        num2++;
+                        skippedFaceCount++;
                     }
                     else
                     {
@@ -940,9 +940,9 @@ namespace calnera.objectstore.meshing
                     }
                 }
 
-                if(num2 > 0)
+                if(skippedFaceCount > 0)
                 {
-                    Logger.Warn("Invalid vertice references detected while resolving faces from obj file: Skipped " + num2 + " faces. Format of the given obj file is not fully supported");
+                    Logger.Warn("Invalid vertice references detected while resolving faces from obj file: Skipped " + skippedFaceCount + " faces. Format of the given obj file is not fully supported");
                 }
 
                 // Progress advances by the parsed face count of the group, skipped faces included,
