@@ -607,8 +607,8 @@ public class ProcessingPSFMetadata : MetadataStore
 			// Ratio of effective NA to objective NA. For example, 1.2 / 1.4 gives about 0.857,
 			// which is kept. A value of 0.05 / 1.4 gives about 0.036, which is dropped. Both
 			// values were just checked as present, so the null branch is not taken here.
-			double? num2 = ((!effectiveNA2.HasValue || !nAObjective.HasValue) ? ((double?)null) : new double?(effectiveNA2.GetValueOrDefault() / nAObjective.GetValueOrDefault()));
-			double valueOrDefault = num2.Value;
+			double? naRatio = ((!effectiveNA2.HasValue || !nAObjective.HasValue) ? ((double?)null) : new double?(effectiveNA2.GetValueOrDefault() / nAObjective.GetValueOrDefault()));
+			double valueOrDefault = naRatio.Value;
 			// An effective NA outside 10%–100% of the objective NA is treated as inconsistent and
 			// removed, and the objective NA is kept.
 			if (valueOrDefault < 0.1 || valueOrDefault > 1.0)
@@ -620,8 +620,8 @@ public class ProcessingPSFMetadata : MetadataStore
 		if (nAObjective2.HasValue)
 		{
 			nAObjective2 = NAObjective;
-			double num3 = nAObjective2.Value;
-			if (!double.IsNaN(num3))
+			double objectiveNA = nAObjective2.Value;
+			if (!double.IsNaN(objectiveNA))
 			{
 				// When no immersion index is known, or the NA is larger than that index, the
 				// immersion medium cannot have been the one reported. The NA itself, with a floor
@@ -629,13 +629,13 @@ public class ProcessingPSFMetadata : MetadataStore
 				// NA 1.4 with index 1.33 gives a collar index of 1.4.
 				if (double.IsNaN(num))
 				{
-					CollarImmersionIndex = Math.Max(1.0, num3);
+					CollarImmersionIndex = Math.Max(1.0, objectiveNA);
 					nAObjective2 = null;
 					DesignImmersionIndex = nAObjective2;
 				}
-				else if (num3 > num)
+				else if (objectiveNA > num)
 				{
-					CollarImmersionIndex = Math.Max(1.0, num3);
+					CollarImmersionIndex = Math.Max(1.0, objectiveNA);
 					nAObjective2 = null;
 					DesignImmersionIndex = nAObjective2;
 				}
