@@ -230,8 +230,8 @@ internal class ScalebarHandler : IDisposable
         var xDiff = Math.Abs(pixelsizeX_upper_X - pixelsizeX_lower_X);
         var yDiff = Math.Abs(pixelsizeY_upper_y - pixelsizeY_lower_y);
 
-        float num1;
-        float num2;
+        float lowerPixel;
+        float upperPixel;
         double physicalExtent;
 
         float defaultValue = 0.0001f;
@@ -240,18 +240,18 @@ internal class ScalebarHandler : IDisposable
         // axis is seen nearly edge-on.
         if (xDiff > yDiff)
         {
-            num1 = pixelsizeX_lower_X * (float)clientSize.Width;
-            num2 = pixelsizeX_upper_X * (float)clientSize.Width;
+            lowerPixel = pixelsizeX_lower_X * (float)clientSize.Width;
+            upperPixel = pixelsizeX_upper_X * (float)clientSize.Width;
             physicalExtent = clippingSettings.ClippingRegion.SizeX;
         }
         else
         {
-            num1 = pixelsizeY_lower_y * (float)clientSize.Width;
-            num2 = pixelsizeY_upper_y * (float)clientSize.Width;
+            lowerPixel = pixelsizeY_lower_y * (float)clientSize.Width;
+            upperPixel = pixelsizeY_upper_y * (float)clientSize.Width;
             physicalExtent = clippingSettings.ClippingRegion.SizeY;
         }
 
-        float imagePlaneX = ValidDistance(num1, num2, defaultValue);
+        float imagePlaneX = ValidDistance(lowerPixel, upperPixel, defaultValue);
 
         // Physical extent of the clipped region along the chosen axis divided by its on-screen width
         // gives physical size per screen pixel.
