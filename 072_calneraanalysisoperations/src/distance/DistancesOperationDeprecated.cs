@@ -912,20 +912,20 @@ namespace calnera.analysisoperations.distance
 					// winning when distances tie. num stays -1 only if every distance is NaN or
 					// infinite.
 					int num = -1;
-					double num2 = double.PositiveInfinity;
+					double closestDistance = double.PositiveInfinity;
 					foreach (KeyValuePair<int, DistanceInRange> item in subjectValues)
 					{
-						if (item.Value.Distance.Value < num2)
+						if (item.Value.Distance.Value < closestDistance)
 						{
 							num = item.Key;
-							num2 = item.Value.Distance.Value;
+							closestDistance = item.Value.Distance.Value;
 						}
 					}
 					if (num != -1)
 					{
 						DistanceObject subject = colocMatrix.GetSubject(i);
 						ReferenceObject reference = colocMatrix.GetReference(num);
-						storedFeatureHelper.SetFeatureValueDouble(0, subject.Id, num2);
+						storedFeatureHelper.SetFeatureValueDouble(0, subject.Id, closestDistance);
 						storedFeatureHelper.SetFeatureValueInt64(1, subject.Id, reference.Id);
 						list.Add(subject.Id);
 					}
@@ -950,14 +950,14 @@ namespace calnera.analysisoperations.distance
 					continue;
 				}
 				int num = -1;
-				double num2 = double.PositiveInfinity;
+				double closestDistance = double.PositiveInfinity;
 				DistanceInRange value = default(DistanceInRange);
 				foreach (KeyValuePair<int, DistanceInRange> item in subjectValues)
 				{
-					if (item.Value.Distance.Value < num2)
+					if (item.Value.Distance.Value < closestDistance)
 					{
 						num = item.Key;
-						num2 = item.Value.Distance.Value;
+						closestDistance = item.Value.Distance.Value;
 						value = item.Value;
 					}
 				}
