@@ -357,20 +357,20 @@ namespace calnera.browser
             }
             else
             {
-                double num1 = 1.0;
+                double scale = 1.0;
                 // The adjusted image is scaled by the same factor as the base image. For example,
                 // a 200-pixel-wide image shown 100 wide gives 0.5, so a 240x180 adjusted image
                 // becomes 120x90, centred on the base rectangle.
                 if (rectangle.Width != tileItem.ImageSize.Width)
-                    num1 = (double)rectangle.Width / (double)tileItem.ImageSize.Width;
-                int num2 = (int)Math.Floor((double)tileItem.AdjustedImageSize.Width * num1);
-                int num3 = (int)Math.Floor((double)tileItem.AdjustedImageSize.Height * num1);
+                    scale = (double)rectangle.Width / (double)tileItem.ImageSize.Width;
+                int width = (int)Math.Floor((double)tileItem.AdjustedImageSize.Width * scale);
+                int height = (int)Math.Floor((double)tileItem.AdjustedImageSize.Height * scale);
                 // When the adjusted image is larger than the base image, these offsets become
                 // negative and the image extends past the base rectangle on every side.
-                int num4 = rectangle.Width / 2 - num2 / 2;
-                int num5 = rectangle.Height / 2 - num3 / 2;
-                int y = rectangle.Y + num5;
-                Rectangle imageRect = new Rectangle(rectangle.X + num4, y, num2, num3);
+                int offsetX = rectangle.Width / 2 - width / 2;
+                int offsetY = rectangle.Height / 2 - height / 2;
+                int y = rectangle.Y + offsetY;
+                Rectangle imageRect = new Rectangle(rectangle.X + offsetX, y, width, height);
                 GC.KeepAlive(this);
                 return imageRect;
             }
