@@ -181,25 +181,25 @@ namespace Zenlelio.Micro.Imaging.Codecs
 						channel.ColorMode = ChannelColorModes.None;
 						channel.IsSelected = true;
 					}
-					int num2 = 0;
-					int num3 = 0;
-					int num4 = -1;
+					int itemIndex = 0;
+					int percentage = 0;
+					int lastPercentage = -1;
 					DateTime dateTime = DateTime.Now;
 					int count = imageAccessorCollection.Count;
 					TimeSpan timeSpan = TimeSpan.FromMilliseconds(200.0);
 					foreach (ImageAccessor item in imageAccessorCollection)
 					{
 						BitmapSource bitmapSource = null;
-						num3 = num2 * 100 / count;
+						percentage = itemIndex * 100 / count;
 						// Progress is reported at most about every 200 ms when the percentage
 						// changes, and always for the last item.
-						if (num2 == count - 1 || (num3 != num4 && DateTime.Now - dateTime > timeSpan))
+						if (itemIndex == count - 1 || (percentage != lastPercentage && DateTime.Now - dateTime > timeSpan))
 						{
-							SetProgressInfo(num3, $"Item {num2:0} of {count:N0}");
+							SetProgressInfo(percentage, $"Item {itemIndex:0} of {count:N0}");
 							dateTime = DateTime.Now;
-							num4 = num3;
+							lastPercentage = percentage;
 						}
-						num2++;
+						itemIndex++;
 						if (!trySaveInplace)
 						{
 							bitmapSource = ImageCodecHelper.GetBitmapSourceForImageAccessor(item, displaySetting, 1.0, flag, supportsFloat);
