@@ -35,13 +35,13 @@ namespace calnera.browser
                 double num = Math.Min((double)ThumbnailSize.Width / (double)visibleRect.Width, (double)ThumbnailSize.Height / (double)visibleRect.Height);
                 RectUtil.Zoom(ref visibleRect, num);
                 // Four bytes per pixel, matching the 32-bit ARGB output requested below.
-                int num2 = visibleRect.Width * visibleRect.Height * 4;
-                byte* ptr = (byte*)MemHelper.CoTaskMemAlloc((ulong)num2);
-                Span<byte> span = new Span<byte>(ptr, num2);
+                int bufferSize = visibleRect.Width * visibleRect.Height * 4;
+                byte* ptr = (byte*)MemHelper.CoTaskMemAlloc((ulong)bufferSize);
+                Span<byte> span = new Span<byte>(ptr, bufferSize);
                 uint[] visibleChannels = imageStackGalleryItem.visibleChannels;
-                int num3 = visibleChannels.Length;
-                int[] array = new int[num3];
-                for (int i = 0; i < num3; i++)
+                int channelCount = visibleChannels.Length;
+                int[] array = new int[channelCount];
+                for (int i = 0; i < channelCount; i++)
                 {
                     array[i] = (int)visibleChannels[i];
                 }
@@ -99,9 +99,9 @@ namespace calnera.browser
             // 100-pixel thumbnail gets 4.
             int num = ThumbnailSize.Height / 30;
             // The 1-pixel inset and size minus 2 keep the 2-pixel pen inside the bitmap.
-            int num2 = ThumbnailSize.Height - 2;
-            int num3 = ThumbnailSize.Width - 2;
-            SimpleDraw.Rectangle(graphics, pen, 1, 1, num3, num2, Math.Max(4, num));
+            int height = ThumbnailSize.Height - 2;
+            int width = ThumbnailSize.Width - 2;
+            SimpleDraw.Rectangle(graphics, pen, 1, 1, width, height, Math.Max(4, num));
             if (graphics != null)
             {
                 graphics.Dispose();
