@@ -358,8 +358,8 @@ internal partial class Helpers
         SizeF sizeF = val.MeasureString(text, font);
         // Half sizes use integer division, so a height of 101 centres on 50.
         float num = (float)((float)(height / 2) - sizeF.Height * 0.5);
-        float num2 = (float)((float)(width / 2) - sizeF.Width * 0.5);
-        val.DrawString(text, font, Brushes.Black, num2, num);
+        float textX = (float)((float)(width / 2) - sizeF.Width * 0.5);
+        val.DrawString(text, font, Brushes.Black, textX, num);
         GC.KeepAlive(this);
         return bitmap;
     }
@@ -563,8 +563,8 @@ public partial class FMWrapper
         int num = resolution.Width;
         if (bmp.Width == num)
         {
-            int num2 = resolution.Height;
-            if (bmp.Height == num2)
+            int height = resolution.Height;
+            if (bmp.Height == height)
             {
                 bmp.RotateFlip(RotateFlipType.RotateNoneFlipY);
                 Size size = bmp.Size;
@@ -575,8 +575,8 @@ public partial class FMWrapper
                 byte* buffer = (byte*)scan.ToPointer();
                 // A negative HRESULT is raised as Win32Exception, and the timestamp does not
                 // advance.
-                int num3 = WriteFrame(sinkWriter, stream, timeStamp, buffer);
-                if (num3 >= 0)
+                int hresult = WriteFrame(sinkWriter, stream, timeStamp, buffer);
+                if (hresult >= 0)
                 {
                     // Timestamps advance only after a successful write: 0, 333333, 666666 at 30
                     // fps.
@@ -585,7 +585,7 @@ public partial class FMWrapper
                     GC.KeepAlive(this);
                     return;
                 }
-                throw new Win32Exception(num3);
+                throw new Win32Exception(hresult);
             }
         }
         throw new ArgumentException("The given bitmap does not fit the video resolution");
@@ -746,8 +746,8 @@ public partial class VideoRenderer : IDisposable
                     return true;
                 }
                 // The next search starts past the end of this box, so each box is read only once.
-                long num2 = boxHeader.TotalBoxSize + num;
-                num = mp4File.Find((TagLib.ByteVector)"uuid", num2) - 4;
+                long nextSearchStart = boxHeader.TotalBoxSize + num;
+                num = mp4File.Find((TagLib.ByteVector)"uuid", nextSearchStart) - 4;
                 if (num <= 0)
                 {
                     break;
