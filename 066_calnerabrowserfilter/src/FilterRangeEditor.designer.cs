@@ -219,11 +219,11 @@ namespace calnera.browser.filter
         private void handlePlanesModified(object? sender, EventArgs e)
         {
             int num = 0;
-            int num2 = 0;
-            if (global::FilterModuleFunctions.FilterRangeEditor_ParseRange(m_planes.Text, ref num2, ref num))
+            int first = 0;
+            if (global::FilterModuleFunctions.FilterRangeEditor_ParseRange(m_planes.Text, ref first, ref num))
             {
                 ((Control)m_planes).ResetBackColor();
-                FilterRange.FirstPlane = checked(num2 - 1);
+                FilterRange.FirstPlane = checked(first - 1);
                 FilterRange.LastPlane = checked(num - 1);
                 raise_RangeModified(this, EventArgs.Empty);
             }
@@ -237,11 +237,11 @@ namespace calnera.browser.filter
         private void handleFramesModified(object? sender, EventArgs e)
         {
             int num = 0;
-            int num2 = 0;
-            if (global::FilterModuleFunctions.FilterRangeEditor_ParseRange(m_frames.Text, ref num2, ref num))
+            int first = 0;
+            if (global::FilterModuleFunctions.FilterRangeEditor_ParseRange(m_frames.Text, ref first, ref num))
             {
                 ((Control)m_frames).ResetBackColor();
-                FilterRange.FirstFrame = checked(num2 - 1);
+                FilterRange.FirstFrame = checked(first - 1);
                 FilterRange.LastFrame = checked(num - 1);
                 raise_RangeModified(this, EventArgs.Empty);
             }
@@ -255,11 +255,11 @@ namespace calnera.browser.filter
         private void handleChannelsModified(object? sender, EventArgs e)
         {
             int num = 0;
-            int num2 = 0;
-            if (global::FilterModuleFunctions.FilterRangeEditor_ParseRange(m_channels.Text, ref num2, ref num))
+            int first = 0;
+            if (global::FilterModuleFunctions.FilterRangeEditor_ParseRange(m_channels.Text, ref first, ref num))
             {
                 ((Control)m_channels).ResetBackColor();
-                FilterRange.FirstChannel = checked(num2 - 1);
+                FilterRange.FirstChannel = checked(first - 1);
                 FilterRange.LastChannel = checked(num - 1);
                 raise_RangeModified(this, EventArgs.Empty);
             }
