@@ -209,7 +209,7 @@ internal partial class TileCache
     /// by exactly one plane, the old upper plane becomes the lower one instead of being reloaded.
     /// The four variants differ only in the loader they call.
     /// </summary>
-    private void UpdateCachedPlanes1(float z)
+    private void UpdateCachedPlanesUInt8(float z)
     {
         int num = (int)Math.Floor(z);
         int num2 = num + 1;
@@ -226,17 +226,17 @@ internal partial class TileCache
             }
             else
             {
-                gu(cachedPlane, num);
+                LoadPlaneUInt8(cachedPlane, num);
             }
         }
         CachedPlane cachedPlane2 = m_upperPlane;
         if (cachedPlane2.Plane != num2)
         {
-            gu(cachedPlane2, num2);
+            LoadPlaneUInt8(cachedPlane2, num2);
         }
     }
 
-    private void UpdateCachedPlanes2(float z)
+    private void UpdateCachedPlanesUInt16(float z)
     {
         int num = (int)Math.Floor(z);
         int num2 = num + 1;
@@ -251,17 +251,17 @@ internal partial class TileCache
             }
             else
             {
-                gv(cachedPlane, num);
+                LoadPlaneUInt16(cachedPlane, num);
             }
         }
         CachedPlane cachedPlane2 = m_upperPlane;
         if (cachedPlane2.Plane != num2)
         {
-            gv(cachedPlane2, num2);
+            LoadPlaneUInt16(cachedPlane2, num2);
         }
     }
 
-    private void UpdateCachedPlanes3(float z)
+    private void UpdateCachedPlanesUInt32(float z)
     {
         int num = (int)Math.Floor(z);
         int num2 = num + 1;
@@ -276,17 +276,17 @@ internal partial class TileCache
             }
             else
             {
-                gw(cachedPlane, num);
+                LoadPlaneUInt32(cachedPlane, num);
             }
         }
         CachedPlane cachedPlane2 = m_upperPlane;
         if (cachedPlane2.Plane != num2)
         {
-            gw(cachedPlane2, num2);
+            LoadPlaneUInt32(cachedPlane2, num2);
         }
     }
 
-    private void UpdateCachedPlanes4(float z)
+    private void UpdateCachedPlanesFloat(float z)
     {
         int num = (int)Math.Floor(z);
         int num2 = num + 1;
@@ -301,13 +301,13 @@ internal partial class TileCache
             }
             else
             {
-                gx(cachedPlane, num);
+                LoadPlaneFloat(cachedPlane, num);
             }
         }
         CachedPlane cachedPlane2 = m_upperPlane;
         if (cachedPlane2.Plane != num2)
         {
-            gx(cachedPlane2, num2);
+            LoadPlaneFloat(cachedPlane2, num2);
         }
     }
 }

@@ -19,10 +19,10 @@ internal partial class TileCache
         float planeZ = (float)(z / m_scale);
         switch (m_scope.PixelType)
         {
-            case PixelType.UInt8: UpdateCachedPlanes1(planeZ); break;
-            case PixelType.UInt16: UpdateCachedPlanes2(planeZ); break;
-            case PixelType.UInt32: UpdateCachedPlanes3(planeZ); break;
-            default: UpdateCachedPlanes4(planeZ); break;
+            case PixelType.UInt8: UpdateCachedPlanesUInt8(planeZ); break;
+            case PixelType.UInt16: UpdateCachedPlanesUInt16(planeZ); break;
+            case PixelType.UInt32: UpdateCachedPlanesUInt32(planeZ); break;
+            default: UpdateCachedPlanesFloat(planeZ); break;
         }
         double fz = planeZ - Math.Floor(planeZ);
         double lower = GetPlaneValue(m_lowerPlane, x, y);
@@ -53,13 +53,13 @@ internal partial class TileCache
     }
 
     // The loaders for 8, 16 and 32 bit and float planes: the reading is the same for each type.
-    private void gu(CachedPlane cachedPlane, int plane) { LoadPlane(cachedPlane, plane); }
+    private void LoadPlaneUInt8(CachedPlane cachedPlane, int plane) { LoadPlane(cachedPlane, plane); }
 
-    private void gv(CachedPlane cachedPlane, int plane) { LoadPlane(cachedPlane, plane); }
+    private void LoadPlaneUInt16(CachedPlane cachedPlane, int plane) { LoadPlane(cachedPlane, plane); }
 
-    private void gw(CachedPlane cachedPlane, int plane) { LoadPlane(cachedPlane, plane); }
+    private void LoadPlaneUInt32(CachedPlane cachedPlane, int plane) { LoadPlane(cachedPlane, plane); }
 
-    private void gx(CachedPlane cachedPlane, int plane) { LoadPlane(cachedPlane, plane); }
+    private void LoadPlaneFloat(CachedPlane cachedPlane, int plane) { LoadPlane(cachedPlane, plane); }
 
     /// <summary>
     /// Reads the XY bounds of one plane of the cached channel and frame into the plane's native
