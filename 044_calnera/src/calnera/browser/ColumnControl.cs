@@ -21,7 +21,7 @@ namespace calnera.browser
 			{
 				try
 				{
-					this.dq();
+					this.DisposeManagedResources();
 				}
 				finally
 				{
@@ -783,7 +783,7 @@ namespace calnera.browser
 		#endregion
 
 		#region IDisposable Support
-		private void dq()
+		private void DisposeManagedResources()
 		{
 			if (this.m_columnAdapter is not null)
 			{

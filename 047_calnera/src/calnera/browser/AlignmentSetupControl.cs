@@ -320,7 +320,7 @@ namespace calnera.browser
         /// <summary>
         /// remove everything
         /// </summary>
-        void ez()
+        void DisposeComponents()
         {
             // The field is copied to a local before the null check so the check and the Dispose
             // call see the same object.
@@ -470,7 +470,7 @@ namespace calnera.browser
             {
                 try
                 {
-                    ez();
+                    DisposeComponents();
                 }
                 finally
                 {
