@@ -269,7 +269,7 @@ namespace calnera.browser.gallery
                         // The last argument is one thirtieth of the width, but at least 4. For
                         // example, a 300 px wide item gives 10.
                         int width = itemRect.Width / 30;
-                        global::Module1.dt(graphics, m_bgSelectedFocusBrush , itemRect, Math.Max(4,width));
+                        global::Module1.FillRoundedRectangle(graphics, m_bgSelectedFocusBrush , itemRect, Math.Max(4,width));
                     }
                 }
                 else
@@ -277,7 +277,7 @@ namespace calnera.browser.gallery
                     if (m_bgSelectedNoFocusBrush != null)
                     {
                         int width = itemRect.Width / 30;
-                        global::Module1.dt(graphics, m_bgSelectedNoFocusBrush , itemRect, Math.Max(4,width));
+                        global::Module1.FillRoundedRectangle(graphics, m_bgSelectedNoFocusBrush , itemRect, Math.Max(4,width));
                     }
                 }
             }

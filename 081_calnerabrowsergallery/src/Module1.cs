@@ -11,7 +11,7 @@ internal static class Module1
     /// Fills the rectangle with the brush, its corners rounded with the given radius (the
     /// selection background of a gallery item).
     /// </summary>
-    public static void dt(Graphics graphics, Brush brush, Rectangle rect, int radius)
+    public static void FillRoundedRectangle(Graphics graphics, Brush brush, Rectangle rect, int radius)
     {
         int diameter = Math.Max(1, Math.Min(2 * radius, Math.Min(rect.Width, rect.Height)));
         using (var path = new GraphicsPath())

@@ -719,7 +719,7 @@ namespace calnera.analysis.imageToImage.operations
         public const string DarkString = "Dark";
 
         #region property changed
-        private bool eq( OptionItem<string> x)
+        private bool IsCurrentMethod( OptionItem<string> x)
         {
             return x.Value == Method;
         }
