@@ -25,10 +25,11 @@ namespace calnera.data.transformation.geometry
         {
             InitializeComponent();
             // The control keeps a reference to the properties object and subscribes to its change
-            // event without unsubscribing; both handlers run on every change.
+            // event without unsubscribing; both handlers run on every change, Refresh first so the
+            // size is computed from the updated sliders.
             m_properties = properties;
-            m_properties.OnPropertiesChanged += handleRangeChanged;
             m_properties.OnPropertiesChanged += handlePropertiesChanged;
+            m_properties.OnPropertiesChanged += handleRangeChanged;
             // The resize control is built in code rather than by the designer, so it is docked and
             // raised here after the designer panels exist.
             m_resizeControl = new CompactResizeControl();
