@@ -150,15 +150,14 @@ namespace calnera.data.transformation.geometry
         }
 
         /// <summary>
-        /// Values outside [-180, 180] are changed by one step only. Note that arc &gt; 180 becomes
-        /// 360 - arc, which flips the sign: 190 gives 170.
+        /// Values outside [-180, 180] are changed by one step only: 190 gives -170.
         /// </summary>
         public static double trimArc(double arc)
         {
             if (arc < -180)
                 arc = 360 + arc;
             else if (arc > 180)
-                arc = 360 - arc;
+                arc = arc - 360;
             return arc;
         }
 
