@@ -77,7 +77,8 @@ internal class SetTrainingClassCommand : AbstractMultiObjectCommand
     public override bool undo() => RedoUndoCore(m_removedTags, m_addedTags);
 
     /// <summary>
-    /// add[i] and remove[i] belong to m_instanceIds[i]. Undo simply swaps the two lists.
+    /// add[i] and remove[i] belong to m_instanceIds[i]. Undo simply swaps the two lists. Tags are
+    /// removed before they are added, as in execute, so a tag in both lists stays on the object.
     /// </summary>
     bool RedoUndoCore(List<long[]> add, List<long[]> remove)
     {
@@ -86,8 +87,8 @@ internal class SetTrainingClassCommand : AbstractMultiObjectCommand
             for (int i = 0; i < m_instanceIds.Length; i++)
             {
                 long objectId = m_instanceIds[i];
-                commands.AddTags(objectId, add[i]);
                 commands.RemoveTags(objectId, remove[i]);
+                commands.AddTags(objectId, add[i]);
             }
         }
         RaiseObjectsChanged(ObjectModification.TAGS);
