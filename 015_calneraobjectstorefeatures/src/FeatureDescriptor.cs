@@ -113,6 +113,9 @@ namespace calnera.objectstore.features
                 case ValueDataType.Int64:
                 case ValueDataType.UInt64:
                 case ValueDataType.Id:
+                case ValueDataType.Int32:
+                case ValueDataType.DateTime:
+                case ValueDataType.TimeSpan:
                     return new Int64FeatureComparer(valueIndex);
                 default:
                     return new StringValueComparer(valueIndex);
