@@ -121,21 +121,21 @@ namespace calnera.vision.ui.wpf.deprecated
                 // Casting a double outside the decimal range to decimal throws OverflowException,
                 // so out-of-range bounds are pinned to the decimal limits first.
                 if (IntegerProperty.Minimum.Value <= (double)decimal.MinValue)
-                    m_propertyContent.Minimum = Decimal.MinValue;
+                    newMinimumValue = Decimal.MinValue;
                 else if (IntegerProperty.Minimum.Value >= (double)decimal.MaxValue)
-                    m_propertyContent.Minimum = Decimal.MaxValue;
+                    newMinimumValue = Decimal.MaxValue;
                 else
-                    m_propertyContent.Minimum = (decimal)IntegerProperty.Minimum.Value;
+                    newMinimumValue = (decimal)IntegerProperty.Minimum.Value;
             }
 
             if (IntegerProperty.Maximum != null)
             {
                 if (IntegerProperty.Maximum.Value <= (double)decimal.MinValue)
-                    m_propertyContent.Maximum = Decimal.MinValue;
+                    newMaximumValue = Decimal.MinValue;
                 else if (IntegerProperty.Maximum.Value >= (double)decimal.MaxValue)
-                    m_propertyContent.Maximum = Decimal.MaxValue;
+                    newMaximumValue = Decimal.MaxValue;
                 else
-                    m_propertyContent.Maximum = (decimal)IntegerProperty.Maximum.Value;
+                    newMaximumValue = (decimal)IntegerProperty.Maximum.Value;
             }
 
             // Keeps the minimum at or below the maximum before both are assigned to the control.
