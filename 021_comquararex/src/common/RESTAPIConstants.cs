@@ -734,7 +734,7 @@ namespace com.quararex.common
 			/// <summary>
 			/// This returns null when no status has this HTTP code.
 			/// </summary>
-			public static StatusCode fromHttpCode(byte code)
+			public static StatusCode fromHttpCode(short code)
 			{
 				foreach (var s in values)
 				{
