@@ -64,12 +64,11 @@ namespace com.quararex.types.primitives
         }
 
         /// <summary>
-        /// This is Ticks / 10000, meaning milliseconds since 0001-01-01 rather than the epoch-based
-        /// time used by writeToStream.
+        /// Milliseconds since the epoch, as writeToStream writes and the long constructor reads.
         /// </summary>
         public object getSerializedValue()
         {
-            return (long) _value.Ticks/10000;
+            return DateUtilities.ToJavaTime(_value);
         }
 
         public JToken getJSONSerializedValue()
