@@ -246,24 +246,24 @@ namespace calnera.objectstore.edit
             }
 
             var cmd = new ObjectEditSessionCommand(Document, StorageType, m_sessionName);
-            // ToArray forces the store commands to be built now, before m_modifiedObjects is
+            // ToArray forces the store commands to be built now, before m_modifiedObjects can be
             // cleared below.
             cmd.ObjectEditCommands = m_modifiedObjects.SelectMany(obj => obj.GetStoreCommands(usedNames)).ToArray();
 
-            // Changes will be saved, history can't be undone
-            m_history.Clear();
-            m_index = -1;
-            // Allow objects to be re-edited by loading from DB
-            m_loadedObjects.Clear();
-            // Changes are saved, nothing to store
-            m_modifiedObjects.Clear();
-
-            // Session state is reset before the command runs, so a failed command still leaves an
-            // empty history and no pending changes.
-            OnChangesSaved();
-            UpdateUIState();
-
+            // Session state is reset only when the command ran, so after a failed command the
+            // history and the pending changes stay and can be saved again.
             if (Browser.ExecuteCommand(cmd)) {
+                // Changes will be saved, history can't be undone
+                m_history.Clear();
+                m_index = -1;
+                // Allow objects to be re-edited by loading from DB
+                m_loadedObjects.Clear();
+                // Changes are saved, nothing to store
+                m_modifiedObjects.Clear();
+
+                OnChangesSaved();
+                UpdateUIState();
+
                 removedObjectIds = cmd.RemovedObjectIds;
                 modifiedObjectIds = cmd.ModifiedObjectIds;
                 createdObjectIds = cmd.CreatedObjectIds;
