@@ -84,7 +84,7 @@ namespace projection
 
 			// lock the document because we have to import
 			// the projection data and add metadata.
-			AcquireDocumentLock(document, false);
+			AcquireDocumentLock(document, true);
 
 			// Storage is created only now because it depends on which document was chosen;
 			// base.run then writes into it.

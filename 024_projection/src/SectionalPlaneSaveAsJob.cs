@@ -61,9 +61,9 @@ internal class SectionalPlaneSaveAsJob : SectionalPlaneCalculatorJob
         {
             return JobResult.Error;
         }
-        // The target document is locked too, since it can differ from the source locked in
-        // base.run.
-        AcquireDocumentLock(document, false);
+        // The target document is locked for writing too, since it can differ from the source
+        // locked in base.run.
+        AcquireDocumentLock(document, true);
         m_info.TargetStorage = ProjectionStorage.CreateStorage(document, m_targetScopeId, m_targetScopeName);
         JobResult result = base.run(progressMonitor);
         // Only a newly created file is saved here, and it is saved even when the run was canceled
