@@ -237,8 +237,12 @@ public class ObjectFigureFactory
 
         FigureFactory.CreateTraceFigure(figureReference, trace.Layout, style.Visualization2D, style, geometryBounds, pixelSize, zoom, extractOutline: false, numPlanes, cancellation);
 
-        // Only the envelope view is filled here, using white at the style opacity, and the fill is
-        // not guarded against a null figure or cancellation.
+        if (cancellation.IsCancellationRequested || (figureReference.Figure is null))
+        {
+            return;
+        }
+
+        // Only the envelope view is filled here, using white at the style opacity.
         if (style.Visualization2D == ObjectVisualization.Filled)
         {
             if (style.Opacity2D > 0)
@@ -251,9 +255,13 @@ public class ObjectFigureFactory
 
     private static void CreateTrackFigure(ObjectFigureReference figureReference, TrackObject track, ObjectStyle style, IImage5D image, int t, CancellationToken cancellation)
     {
-        // This path uses the image's time size directly and is not guarded against a null image or
-        // a null figure.
+        // This path uses the image's time size directly and is not guarded against a null image.
         FigureFactory.CreateTrackFigure(figureReference, track.Layout, style, t, image.Bounds.SizeT);
+
+        if (cancellation.IsCancellationRequested || (figureReference.Figure is null))
+        {
+            return;
+        }
 
         figureReference.Figure.ForegroundColor = GetAlphaColor(style.Color.ARGB, style.Opacity2D);
         figureReference.Figure.FigureType = ObjectFigureType.Annotation;
