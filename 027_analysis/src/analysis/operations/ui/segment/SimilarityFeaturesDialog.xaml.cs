@@ -240,8 +240,8 @@ partial class SimilarityFeaturesDialogModel : INotifyPropertyChanged
             Value = featureRef.Relative
         };
 
-        // Toggling the mode only swaps which of the two editors is visible. The stored
-        // MaxDeviation is not converted.
+        // Toggling the mode swaps which of the two editors is visible and shows the stored
+        // MaxDeviation in the one now visible. The stored value is not converted.
         isRelativeModel.PropertyChanged += (o, e) =>
         {
             if (e.PropertyName == "Value")
@@ -249,6 +249,8 @@ partial class SimilarityFeaturesDialogModel : INotifyPropertyChanged
                 featureRef.Relative = isRelativeModel.Value;
                 deviationModel.IsVisible = !featureRef.Relative;
                 percentModel.IsVisible = featureRef.Relative;
+                deviationModel.Value = featureRef.MaxDeviation;
+                percentModel.Value = featureRef.MaxDeviation;
             }
         };
         yield return isRelativeModel;
