@@ -289,11 +289,12 @@ namespace calnera.objectstore.scripting.calnera_objects
             Point3D currentLocation = new Point3D() { X = m_bounds.X1, Y = m_bounds.Y1, Z = m_bounds.Z1 };
 
             // The command is also emitted when only the bounds or the time point differ. In that
-            // case the command carries m_location, not the moved bounds corner.
+            // case the command carries the moved bounds corner, unless a location was set.
             if (m_isEdited || !markerLocation.Equals(currentLocation) || m_bounds.T1 != marker.Bounds.T1)
             {
+                Point3D location = m_isEdited ? m_location : currentLocation;
                 // update location in object store
-                EditMarkerCommand editMarkerCmd = new EditMarkerCommand(document, m_id, new geometry.Point3D(m_location.X, m_location.Y, m_location.Z));
+                EditMarkerCommand editMarkerCmd = new EditMarkerCommand(document, m_id, new geometry.Point3D(location.X, location.Y, location.Z));
                 // Without a sub-pixel offset, SubLocation is left unset on the command.
                 if (m_hasSubLocation)
                 {
