@@ -174,8 +174,7 @@ namespace calnera.objectstore.commands
             }
             else if (cmd is AbstractMultiObjectCommand multiCmd)
             {
-                // This unions the set with itself, so a multi object command adds no ids here.
-                m_modifiedObjectIds.UnionWith(m_modifiedObjectIds);
+                m_modifiedObjectIds.UnionWith(multiCmd.ObjectIds);
             }
         }
 
