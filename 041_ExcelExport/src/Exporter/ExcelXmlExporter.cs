@@ -1,3 +1,4 @@
+using System.IO;
 using calnera.ImageAbstraction;
 
 namespace ExcelExport.Exporter
@@ -34,12 +35,13 @@ namespace ExcelExport.Exporter
         }
 
         /// <summary>
-        /// Calls Close first, which saves and nulls m_writer, so the file is written even on cancel
-        /// and the check below then finds it already null.
+        /// Calls Close first, which saves and nulls m_writer, and then deletes the partial file,
+        /// so a cancelled export leaves no workbook behind.
         /// </summary>
         protected override void Cancel()
         {
             Close( null );
+            File.Delete( Settings.Filename );
             if(m_writer != null)
             {
                 m_writer.Close();
