@@ -71,7 +71,7 @@ namespace calnera.browser
 
             GC.KeepAlive(this);
 
-            return JobResult.Cancelled;
+            return State == JobState.Cancelled ? JobResult.Cancelled : JobResult.Succeeded;
         }
 
         public Size Overlap { get; set; }
