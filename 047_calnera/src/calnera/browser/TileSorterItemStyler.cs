@@ -238,9 +238,9 @@ namespace calnera.browser
                         graphics.DrawRectangle(this.m_borderPen, itemBounds);
                     else if (this.ShowSelection && isSelected)
                         graphics.DrawRectangle(this.m_selectionPen, itemBounds);
-                    graphics.Clip = clip;
                     GC.KeepAlive(this);
                 }
+                graphics.Clip = clip;
             }
         }
 
