@@ -1,8 +1,10 @@
 using System;
 using System.IO;
+using com.quararex.common;
 using com.quararex.common.utils;
 using com.quararex.types.primitives;
 using com.quararex.types.primitives.structs;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Agent.Tests
@@ -40,6 +42,25 @@ namespace Agent.Tests
 
             Assert.Equal(start, read.getStart());
             Assert.Equal(end, read.getEnd());
+        }
+
+        [Fact]
+        public void DatetimeKeepsItsDateThroughJson()
+        {
+            var date = new DateTime(2024, 3, 1, 8, 0, 0, DateTimeKind.Utc);
+            var json = new JObject { { "value", new DatetimePrimitive(date).getJSONSerializedValue() } }.ToString();
+
+            var read = DatetimePrimitive.convertFromObject(JObject.Parse(json).Value<long>("value"));
+
+            Assert.Equal(date, read.getTypedValue());
+        }
+
+        [Fact]
+        public void HttpCode404IsTheNotFoundStatus()
+        {
+            var status = RESTAPIConstants.StatusCode.fromHttpCode(404);
+
+            Assert.Equal("STATUS_NOT_FOUND", status.name());
         }
     }
 }

@@ -30,9 +30,10 @@ namespace AnalysisUI.Tests
                 Assert.Equal(7, property.Value);
                 Assert.False(property.HasErrors);
 
-                // Above the parameter's maximum: taken, but marked as an error.
-                box.Value = 12;
-                Assert.Equal(12, property.Value);
+                // The box offers the parameter's range; a value above it set on the parameter is
+                // marked as an error.
+                Assert.Equal(new decimal[] { 1, 10 }, new[] { box.Minimum, box.Maximum });
+                property.Value = 12;
                 Assert.True(property.HasErrors);
             }
         }

@@ -232,5 +232,32 @@ namespace Image.Tests
             Assert.Equal(new Size(4, 2), bounds.Size);
             Assert.Equal(new ushort[] { 1, 2, 0, 0, 0, 3, 4, 0 }, values);
         }
+
+        [Fact]
+        public void ShearingPanel_ShowsTheSizeOfTheShearedImageSet_WhenTheSharedPropertiesChange()
+        {
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt16, 1, 1, new Rectangle(0, 0, 2, 2));
+            Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+            document.TryGetImageStack().DefaultScope.SetPixelSize(1, 1, 1);
+            var range = new DataTransformationRange(document, document.ImageContainer.DefaultImage);
+            var descriptor = new FreeDataShearingDescriptor();
+            var properties = new calnera.data.transformation.control.interaction.DataTransformationConfigurationProperties();
+            properties.setProperties(range, descriptor.createProperties(range, null, null, null));
+
+            using (var panel = (FreeDataShearingUI)descriptor.createConfigurationControl(properties))
+            {
+                var size = (calnera.shareui.controls.UnitTextBox)panel.Controls.Find("m_sizeUnitTextBox", true).Single();
+                // 2x2 pixels of 2 bytes.
+                Assert.Equal(8.0, size.UnitValue.NumericBaseValue);
+
+                // A new shear on the shared properties, handed over again as the transformation does.
+                properties.setValue(FreeDataShearingDescriptor.XBYY, 1.0);
+                properties.setProperties(range, properties.Properties);
+
+                // The sheared image set is 4x2 pixels.
+                Assert.Equal(16.0, size.UnitValue.NumericBaseValue);
+            }
+        }
     }
 }

@@ -202,5 +202,17 @@ namespace Image.Tests
             }).OrderBy(s => s).ToArray();
             Assert.Equal(new[] { "1,2,5,6", "3,4,7,8" }, planes);
         }
+
+        [Fact]
+        public void RotateStack_NormalPointingToMinusXAndPlusY_TurnsBackwardsAboutZ()
+        {
+            // A plane normal in the xy plane, 45 degrees from +y towards -x: the z rotation of
+            // 180 + 45 = 225 degrees is given as the equivalent -135, not the mirrored 135.
+            TripletDouble rotations = VectorUtils.getRotationsFromProjectionViewer(-1, 1, 0);
+
+            Assert.Equal(90, rotations.X, 6);
+            Assert.Equal(180, rotations.Y, 6);
+            Assert.Equal(-135, rotations.Z, 6);
+        }
     }
 }

@@ -1,11 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using calnera.browser.jobs;
 using calnera.ImageAbstraction;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using ExcelExport;
+using ExcelExport.Exporter;
 using Xunit;
 
 namespace ImportExport.Tests
@@ -108,6 +110,26 @@ namespace ImportExport.Tests
                 Assert.Equal(2, names.Length);
                 Assert.False(string.Equals(names[0], names[1], StringComparison.OrdinalIgnoreCase));
             }
+        }
+
+        [Fact]
+        public void ExcelExport_CancelledDuringTheFirstPage_LeavesNoFile()
+        {
+            var source = ObjectTable();
+            var page = new DataPage(1, 1, true, false) { PageName = "Tracks" };
+            page.setColumnHeader("Name", 0);
+            page.setDataType(ExportDataTypes.String, 0);
+            page.setValue("track 1", 0, 0);
+            source.Items.Add(page);
+            var cancel = new CancellationTokenSource();
+            var monitor = new ProgressMonitor(cancel.Token);
+            // The user cancels as soon as the first page reports progress.
+            monitor.ProgressChanged += (sender, e) => { if (sender.WorkDone > 0) cancel.Cancel(); };
+
+            new ExcelXmlExporter().SaveDataSource(new ExportSettings { DataSource = source, Filename = m_file, Format = ExportFormatTypes.ExcelXml }, monitor);
+
+            Assert.True(monitor.IsCanceled);
+            Assert.False(File.Exists(m_file));
         }
 
         [Fact]

@@ -98,6 +98,24 @@ namespace ObjectStore.Tests
         }
 
         [Fact]
+        public void ObjectsRenamedInACompoundStepAreReportedAsModified()
+        {
+            var region = new CreateRegionCommand(m_document, new Rectangle(2, 3, 4, 5), 0, 0);
+            var marker = new CreateMarkerCommand(m_document, 1, 1, 0, 0);
+            Assert.True(m_document.executeCommand(region));
+            Assert.True(m_document.executeCommand(marker));
+
+            var rename = new RenameObjectsCommand(m_document) { ObjectName = "nucleus" };
+            rename.SetObjectIds(new[] { region.CreatedObjectId, marker.CreatedObjectId });
+            var compound = new CompoundObjectCommand(m_document);
+            compound.AddCommand(rename);
+            Assert.True(m_document.executeCommand(compound));
+
+            Assert.Equal("nucleus", ObjectOf(marker.CreatedObjectId).Name);
+            Assert.Equal(new[] { region.CreatedObjectId, marker.CreatedObjectId }.OrderBy(id => id), compound.ModifiedObjectIds.OrderBy(id => id));
+        }
+
+        [Fact]
         public void SavedObjectsAreThereWhenTheDocumentOpensAgainAndUnsavedOnesAreNot()
         {
             var saved = new CreateRegionCommand(m_document, new Rectangle(2, 3, 4, 5), 0, 0);

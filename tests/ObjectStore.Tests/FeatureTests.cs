@@ -153,6 +153,18 @@ namespace ObjectStore.Tests
         }
 
         [Fact]
+        public void TableSortsPlaneNumbersByValue()
+        {
+            var comparer = calnera.objectstoreui.data.ObjectReferenceFeatureLoader.FindComparer(new PlaneFeatureDescriptor(), 0);
+            var planes = new System.Collections.Generic.List<IFeature> { new PlaneFeature { Z1 = 10, Z2 = 10 }, new PlaneFeature { Z1 = 9, Z2 = 10 } };
+
+            planes.Sort(comparer);
+
+            Assert.Equal(9, planes[0].GetInt64Value(0));
+            Assert.Equal(10, planes[1].GetInt64Value(0));
+        }
+
+        [Fact]
         public void CroftonCountsOnlyTheBorderPixelsOfAFilledSquareAsDiagonalCrossings()
         {
             // A filled 5 x 5 square: 9 pixels lack an upper-right and 9 a lower-right neighbour.

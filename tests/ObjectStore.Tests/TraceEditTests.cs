@@ -74,5 +74,26 @@ namespace ObjectStore.Tests
                 Assert.Equal(1, layout.Trace.Components.Sum(c => c.Edges.Length));
             }
         }
+
+        [Fact]
+        public void TraceThatCouldNotBeSavedWhileAnotherObjectCommandRanStaysToBeSaved()
+        {
+            var session = new TraceEditSession("Edit Trace");
+            session.Open(m_document, DocumentStorageType.Objects, m_document.ImageContainer.DefaultImage);
+            var component = session.GetTraceEditSupport(0).AddComponent();
+            TraceEditSupport.AddConnection(TraceEditSupport.AddNode(component, new TracePoint(2, 2, 0, 1)), TraceEditSupport.AddNode(component, new TracePoint(10, 2, 0, 1)));
+            Assert.True(session.CanStore);
+
+            // Objects made in the background hold the document's commands until they are finished.
+            var background = new calnera.objectstore.commands.AsyncCreateMultipleObjectsCommand(m_document);
+            Assert.True(m_document.executeCommand(background));
+            Assert.False(session.SaveChanges(out _, out _, out _));
+            Assert.True(session.CanStore);
+            Assert.True(session.CanUndo);
+
+            background.Finish(new long[0]);
+            Assert.True(session.SaveChanges(out _, out _, out long[] created));
+            Assert.Single(created);
+        }
     }
 }

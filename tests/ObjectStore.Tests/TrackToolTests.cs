@@ -200,5 +200,21 @@ namespace ObjectStore.Tests
             Assert.NotNull(spot);
             Assert.Equal(new[] { 8, 12, 8, 12, 0 }, new[] { spot.Bounds.X1, spot.Bounds.X2, spot.Bounds.Y1, spot.Bounds.Y2, spot.Bounds.T1 });
         }
+
+        [Fact]
+        public void TrackWhoseSpotsAllLieBeyondTheDragonTailHasNoFigureAtTheShownFrame()
+        {
+            IImage5D image = OpenViewer(20).getDocument().ImageContainer.DefaultImage;
+            var layout = new TrackLayout();
+            layout.AddSection(new[] { new TrackSpot { Id = 1, X = 10, Y = 12, T = 0 }, new TrackSpot { Id = 2, X = 14, Y = 16, T = 1 } });
+            var track = new TrackObject { Id = 1, Layout = layout };
+            // A tail and look-ahead of 10 % reach two of the 20 frames, so frame 15 shows none of the spots.
+            var style = new calnera.objectstore.styles.ObjectStyle { ShowDragonTail = true, DragonTailLength = 10, LookAheadLength = 10 };
+
+            var figure = calnera.objectstore.figures.ObjectFigureFactory.CreateObjectFigure(track, style, image, new Rectangle(0, 0, 32, 32), 0, 15,
+                new calnera.objectstore.figures.Transform(), false, System.Threading.CancellationToken.None);
+
+            Assert.Null(figure);
+        }
     }
 }

@@ -61,6 +61,55 @@ namespace Scripting.Tests
             }
         }
 
+        // A script moves a marker of the document by setting its bounds and commits it: the store
+        // holds the marker at the moved corner.
+        [Fact]
+        public void ScriptMovesAMarkerThroughItsBoundsAndTheStoreKeepsTheMove()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "moved-" + Guid.NewGuid().ToString("N") + ".sis");
+            Document created = Browser.DocumentHandler.createDocument(file, new StackDescription(new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 16, 16))));
+            created.Save();
+            Browser.DocumentHandler.closeDocument(created);
+            ViewerContext viewer = BrowserUI.ViewerManager.openViewer(Browser.DocumentHandler.getDocumentForFile(file, false));
+            try
+            {
+                Document document = viewer.getDocument();
+                long spot;
+                using (IObjectStoreCommands commands = document.GetObjectStoreFactory(false).CreateCommands())
+                {
+                    var scope = new ScopeID(document.ImageContainer.DefaultImage.NumericId);
+                    spot = commands.InsertObject(new MarkerObject { ScopeID = scope, Name = "spot", Bounds = new ObjectBounds(9, 9, 8, 8, 0, 0, 0, 0) });
+                }
+
+                var errors = new List<string>();
+                string script = WriteScript("import calnera, calnera_objects\n" +
+                    "document = calnera.App.get_active_viewer().get_document()\n" +
+                    "store = document.get_store(document.get_default_imageset(), calnera_objects.Store.DOCUMENT_STORE)\n" +
+                    "marker = store.get_object(" + spot + ", False)\n" +
+                    "bounds = marker.get_bounds()\n" +
+                    "bounds.x1 = bounds.x2 = 3\n" +
+                    "bounds.y1 = bounds.y2 = 5\n" +
+                    "marker.set_bounds(bounds)\n" +
+                    "store.update_object(marker)\n");
+
+                ScriptRunResult result = Support.ScriptRunner.runScriptFile(script, ScriptingTypeScope.FullAPI, new NullProgressMonitor(),
+                    ScriptStartedFrom.ScriptEditor, null, null, errors.Add);
+
+                Assert.True(result.Result == ScriptRunResult.RunResult.Success, result.Message + "\n" + string.Join("\n", errors));
+                using (IObjectStoreCommands commands = document.GetObjectStoreFactory(false).CreateCommands())
+                {
+                    ObjectBounds bounds = commands.GetObject(spot).Bounds;
+                    Assert.Equal(new[] { 3, 3, 5, 5 }, new[] { bounds.X1, bounds.X2, bounds.Y1, bounds.Y2 });
+                }
+            }
+            finally
+            {
+                BrowserUI.ViewerManager.closeViewer(BrowserUI.ViewerManager.getViewer(viewer));
+                foreach (var part in new[] { file, Path.ChangeExtension(file, ".objects"), Path.ChangeExtension(file, ".cache") })
+                    File.Delete(part);
+            }
+        }
+
         // Objects a script makes (the generated constructors): a region goes into the document's
         // store, a gradient from black to red onto the image's channel. The document, answered
         // twice with the same id, stays usable after the second Python object of it has gone.
