@@ -141,6 +141,25 @@ namespace ObjectStore.Tests
         }
 
         [Fact]
+        public void NameTypedIntoTheClearedNameBoxOfANewTrackRenamesTheTrack()
+        {
+            ViewerContext viewer = OpenViewer(3);
+            TrackToolModel model = ActivateTrackTool(viewer);
+            model.SpotMode = SpotMode.Marker;
+            ViewerInput.Click(viewer, 10, 12);
+            WaitFor(() => viewer.getStackViewModel().getTick() == 1u);
+            ViewerInput.Click(viewer, 14, 16);
+            Assert.NotNull(model.SelectedTrack);
+
+            // The user empties the name box and leaves it, then types the new name and leaves it.
+            model.TrackName = "";
+            model.TrackName = "Cells";
+
+            using (var commands = viewer.getDocument().GetObjectStoreFactory(false).CreateCommands())
+                Assert.Equal("Cells", commands.GetObjects().Single(o => o is TrackObject).Name);
+        }
+
+        [Fact]
         public void SpotsOfATrackGetTheCentresOfTheirShapesFromTheProgramsFeatures()
         {
             ViewerContext viewer = OpenViewer(3);

@@ -306,12 +306,16 @@ namespace calnera.objecttrackeditor.tools
                         // is raised on track selection; listeners must react to SelectedTrack.
                         CenterType = m_selectedTrack.CenterType;
                         CenterChannel = m_selectedTrack.CenterChannel;
+                        // The new track's name is taken without a change of NewTrackName, so
+                        // selecting a track renames nothing.
+                        m_trackNewName = m_selectedTrack.Text;
                         TrackName = m_selectedTrack.Text;
                     }
                     else
                     {
                         // Clearing the selection resets the name but keeps the previous centre
                         // calculation values.
+                        m_trackNewName = String.Empty;
                         TrackName = String.Empty;
                     }
                 }
@@ -365,20 +369,13 @@ namespace calnera.objecttrackeditor.tools
             }
             set
             {
-                // Captured before the assignment: the first name given to an empty track name does
-                // not copy into NewTrackName, later changes do.
-                var wasEmpty = String.IsNullOrEmpty(m_trackName);
                 if (m_trackName != value)
                 {
                     m_trackName = value;
                     OnPropertyChanged("TrackName");
-                    // After a switch to a new track (going from one name to another), NewTrackName
-                    // follows the new name; going from a cleared name to a name leaves
-                    // NewTrackName as it was.
-                    if (!wasEmpty)
-                    {
-                        NewTrackName = m_trackName;
-                    }
+                    // NewTrackName follows every change of the name, also from a cleared name;
+                    // a change made by the user renames the selected track.
+                    NewTrackName = m_trackName;
                 }
             }
         }
