@@ -7,8 +7,8 @@ using calnera.processing.settings;
 namespace calnera.processing.execution
 {
     /// <summary>
-    /// Every entry point follows the same pattern: look up the descriptor, create an instance,
-    /// register the thread limit, run the filter, and release the limit in finally.
+    /// Every entry point follows the same pattern: look up the descriptor, register the thread
+    /// limit, create an instance, run the filter, and release the limit in finally.
     /// </summary>
     public static class ProcessingExecutor
     {
@@ -19,18 +19,17 @@ namespace calnera.processing.execution
             if (descriptor == null)
                 throw new Exception("Necessary processor could not be loaded");
 
-            // A descriptor that exists but has the wrong filter kind is reported with the same
-            // exception as a missing one.
-            var imageEvaluationFilter = descriptor.CreateInstance(settings) as ImageEvaluationFilter;
-            if (imageEvaluationFilter == null)
-                throw new Exception("Necessary processor could not be loaded");
-
-            // The instance was created before this limit was registered, so its thread count does
-            // not include the limit requested here; the limit only affects instances created while
-            // it is held.
+            // The limit is registered before the instance is created, so the instance takes it as
+            // its thread count.
             var limit = descriptor.LimitNumberOfThreads(numberOfThreads);
             try
             {
+                // A descriptor that exists but has the wrong filter kind is reported with the same
+                // exception as a missing one.
+                var imageEvaluationFilter = descriptor.CreateInstance(settings) as ImageEvaluationFilter;
+                if (imageEvaluationFilter == null)
+                    throw new Exception("Necessary processor could not be loaded");
+
                 imageEvaluationFilter.Initialize(new PixelSize(input.Bounds.PixelSizeX, input.Bounds.PixelSizeY, input.Bounds.PixelSizeZ), input.Type);
                 var result = imageEvaluationFilter.ProcessBlock(input, regionToEvaluate, monitor);
                 // Finish is skipped if processing throws; only the limit release is guaranteed.
@@ -56,13 +55,13 @@ namespace calnera.processing.execution
             if (descriptor == null)
                 throw new Exception("Necessary processor could not be loaded");
 
-            var imageEvaluationFilter = descriptor.CreateInstance(settings) as ImageEvaluationFilter;
-            if (imageEvaluationFilter == null)
-                throw new Exception("Necessary processor could not be loaded");
-
             var limit = descriptor.LimitNumberOfThreads(numberOfThreads);
             try
             {
+                var imageEvaluationFilter = descriptor.CreateInstance(settings) as ImageEvaluationFilter;
+                if (imageEvaluationFilter == null)
+                    throw new Exception("Necessary processor could not be loaded");
+
                 imageEvaluationFilter.Initialize(new PixelSize(input.Bounds.PixelSizeX, input.Bounds.PixelSizeY, input.Bounds.PixelSizeZ), input.Type);
                 var result = imageEvaluationFilter.ProcessBlock(input, regionToEvaluate, mask, monitor);
                 imageEvaluationFilter.Finish();
@@ -84,13 +83,13 @@ namespace calnera.processing.execution
             if (descriptor == null)
                 throw new Exception("Necessary processor could not be loaded");
 
-            var IImageToDistanceMapFilter = descriptor.CreateInstance(new[] { settings }) as ImageToDistanceMapFilter;
-            if (IImageToDistanceMapFilter == null)
-                throw new Exception("Necessary processor could not be loaded");
-
             var limit = descriptor.LimitNumberOfThreads(numberOfThreads);
             try
             {
+                var IImageToDistanceMapFilter = descriptor.CreateInstance(new[] { settings }) as ImageToDistanceMapFilter;
+                if (IImageToDistanceMapFilter == null)
+                    throw new Exception("Necessary processor could not be loaded");
+
                 IImageToDistanceMapFilter.Initialize(new PixelSize(input.Bounds.PixelSizeX, input.Bounds.PixelSizeY, input.Bounds.PixelSizeZ), input.Type);
                 IImageToDistanceMapFilter.ProcessBlock(input, output, monitor);
                 IImageToDistanceMapFilter.Finish();
@@ -107,13 +106,13 @@ namespace calnera.processing.execution
             if (descriptor == null)
                 throw new Exception("Necessary processor could not be loaded");
 
-            var imageToImageFilter = descriptor.CreateInstance(settings) as ImageToImageFilter;
-            if (imageToImageFilter == null)
-                throw new Exception("Necessary processor could not be loaded");
-
             var limit = descriptor.LimitNumberOfThreads(numberOfThreads);
             try
             {
+                var imageToImageFilter = descriptor.CreateInstance(settings) as ImageToImageFilter;
+                if (imageToImageFilter == null)
+                    throw new Exception("Necessary processor could not be loaded");
+
                 imageToImageFilter.Initialize(new PixelSize(input.Bounds.PixelSizeX, input.Bounds.PixelSizeY, input.Bounds.PixelSizeZ), input.Type);
                 imageToImageFilter.ProcessBlock(input, output, monitor);
                 imageToImageFilter.Finish();
@@ -130,13 +129,13 @@ namespace calnera.processing.execution
             if (descriptor == null)
                 throw new Exception("Necessary processor could not be loaded");
 
-            var IBinaryImageToImageFilter = descriptor.CreateInstance(settings) as BinaryImageToImageFilter;
-            if (IBinaryImageToImageFilter == null)
-                throw new Exception("Necessary processor could not be loaded");
-
             var limit = descriptor.LimitNumberOfThreads(numberOfThreads);
             try
             {
+                var IBinaryImageToImageFilter = descriptor.CreateInstance(settings) as BinaryImageToImageFilter;
+                if (IBinaryImageToImageFilter == null)
+                    throw new Exception("Necessary processor could not be loaded");
+
                 IBinaryImageToImageFilter.Initialize(new PixelSize(input1.Bounds.PixelSizeX, input1.Bounds.PixelSizeY, input1.Bounds.PixelSizeZ), input1.Type);
                 IBinaryImageToImageFilter.ProcessBlock(input1, input2, output, monitor);
                 IBinaryImageToImageFilter.Finish();
@@ -153,13 +152,13 @@ namespace calnera.processing.execution
             if (descriptor == null)
                 throw new Exception("Necessary processor could not be loaded");
 
-            var imageToLabelFilter = descriptor.CreateInstance(settings) as ImageToLabelFilter;
-            if (imageToLabelFilter == null)
-                throw new Exception("Necessary processor could not be loaded");
-
             var limit = descriptor.LimitNumberOfThreads(numberOfThreads);
             try
             {
+                var imageToLabelFilter = descriptor.CreateInstance(settings) as ImageToLabelFilter;
+                if (imageToLabelFilter == null)
+                    throw new Exception("Necessary processor could not be loaded");
+
                 imageToLabelFilter.Initialize(new PixelSize(input.Bounds.PixelSizeX, input.Bounds.PixelSizeY, input.Bounds.PixelSizeZ), input.Type);
                 imageToLabelFilter.ProcessBlock(input, output, out objectCount, monitor);
                 imageToLabelFilter.Finish();
@@ -176,13 +175,13 @@ namespace calnera.processing.execution
             if (descriptor == null)
                 throw new Exception("Necessary processor could not be loaded");
 
-            var imageToLabelFilter = descriptor.CreateInstance(settings) as RGBImageToLabelFilter;
-            if (imageToLabelFilter == null)
-                throw new Exception("Necessary processor could not be loaded");
-
             var limit = descriptor.LimitNumberOfThreads(numberOfThreads);
             try
             {
+                var imageToLabelFilter = descriptor.CreateInstance(settings) as RGBImageToLabelFilter;
+                if (imageToLabelFilter == null)
+                    throw new Exception("Necessary processor could not be loaded");
+
                 // The pixel type is fixed to RGB8 here rather than read from the input block.
                 imageToLabelFilter.Initialize(new PixelSize(input.Bounds.PixelSizeX, input.Bounds.PixelSizeY, input.Bounds.PixelSizeZ), PixelType.Bgr24);
                 imageToLabelFilter.ProcessBlock(input, output, out objectCount, monitor);
