@@ -178,8 +178,8 @@ public static class TriangleMeshIO
             foreach( var (key, value) in pairs ) {
                 writer.Write(key);
 
-                // Only these types have a tag; any other value type writes the key with no tag or
-                // value, and the reader then misreads everything after it.
+                // Only these types have their own tag; any other value type is written as its
+                // invariant text under the String tag, so it loads back as a string.
                 switch( value ) {
                     case Boolean b:
                         writer.Write(MetadataType.Bool.StringValue());
@@ -203,6 +203,10 @@ public static class TriangleMeshIO
                         break;
                     case null:
                         writer.Write(MetadataType.Null.StringValue());
+                        break;
+                    default:
+                        writer.Write(MetadataType.String.StringValue());
+                        writer.Write(Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
                         break;
                 }
             }

@@ -74,6 +74,21 @@ namespace Eve.Tests
             Assert.Equal(new Vector3(1, 1, 2.5f), loaded.Geometry.Scaling);
             Assert.Equal(before._Faces.Select(f => (f.V0, f.V1, f.V2)), after._Faces.Select(f => (f.V0, f.V1, f.V2)));
         }
+
+        [Fact]
+        public void MeshMetadataWithADecimalValueIsSavedAndLoadedBackWithTheOtherSettings()
+        {
+            var settings = new ObjectMeshingSettings { SurfaceQuality = SurfaceQuality.Medium, SmoothingIterations = 0 };
+            var mesherResult = ObjectMesher.GetMesh(Box(), settings, new MeshingProgressMonitor(CancellationToken.None));
+            var geometry = new CachedGeometry { Id = 7, Geometry = MeshUtilities.InstanceFromTriangleMesh(MeshUtilities.ConvertToTriangleMesh(mesherResult)) };
+            geometry.Metadata["Spacing"] = 0.5;
+            geometry.Quality = 80;
+
+            var loaded = MeshSerialization.DeserializeMesh(MeshSerialization.SerializeGeometry(geometry), null, Vector3.Zero);
+
+            Assert.Equal(80, loaded.Quality);
+            Assert.Equal("0.5", (string)loaded.Metadata["Spacing"]);
+        }
             [Fact]
         public void ObjectsExportedAsObjAreScaledByThePixelSizeAndReadBack()
         {

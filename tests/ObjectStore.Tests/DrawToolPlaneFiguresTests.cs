@@ -1,4 +1,7 @@
+using System.IO;
 using System.Linq;
+using calnera;
+using calnera.browser.preferences;
 using calnera.objectstore;
 using calnera.objectstore.geometry;
 using calnera.objectstore.regionmask;
@@ -43,6 +46,18 @@ namespace ObjectStore.Tests
             Assert.All(proposed, f => Assert.Equal(5L, f.Origin));
 
             Assert.Empty(helper.CreatePlaneFigures(9).ToList()); // without proposals an undrawn plane stays empty
+        }
+
+        [Fact]
+        public void ChangeMarkedOnTheWorkingPlaneStaysPendingWhenThePlaneFiguresAreFirstRead()
+        {
+            if (Browser.PreferencesService == null)
+                Browser.PreferencesService = new FilePreferencesService(Path.Combine(Path.GetTempPath(), "drawtool-tests-preferences.xml"));
+            var model = new DrawToolModel();
+            model.MarkAsDirty(5, model.WorkingPlane);
+
+            Assert.Empty(model.PlaneFigures);
+            Assert.True(model.IsPlaneDirty);
         }
     }
 }

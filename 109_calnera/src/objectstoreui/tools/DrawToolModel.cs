@@ -565,9 +565,9 @@ public class DrawToolModel : IToolModel, INotifyPropertyChanged
     }
 
     /// <summary>
-    /// Moves the CollectionChanged handler to the new collection. The plane counts as dirty if
-    /// figures were removed or added: empty to empty stays clean, while any non-empty old or new
-    /// set marks it dirty.
+    /// Moves the CollectionChanged handler to the new collection. The plane becomes dirty if
+    /// figures were removed or added: empty to empty leaves the flag as it was, while any non-empty
+    /// old or new set marks it dirty.
     /// </summary>
     private void setPlaneFigures(ObservableCollection<DrawToolFigure> figures)
     {
@@ -578,7 +578,8 @@ public class DrawToolModel : IToolModel, INotifyPropertyChanged
 
         m_planeFigures = figures;
 
-        IsPlaneDirty = hadFigures || (m_planeFigures != null && m_planeFigures.Any());
+        if (hadFigures || (m_planeFigures != null && m_planeFigures.Any()))
+            IsPlaneDirty = true;
 
         if (m_planeFigures != null)
             m_planeFigures.CollectionChanged += OnPlaneFiguresChanged;
