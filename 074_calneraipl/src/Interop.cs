@@ -608,11 +608,7 @@ namespace calnera.ipl
       IPL_APP2_OPTION_FLAG_NONE = 0,
       IPL_APP2_OPTION_FLAG_LEAF_NODE_PRUNING = 1 << 0,
       IPL_APP2_OPTION_FLAG_INTER_NODE_PRUNING = 1 << 1,
-      /// <summary>
-      /// Value 3 is the union of the two pruning bits, not its own bit, so testing
-      /// HasFlag(ACCEPT_BREAKS) is true only when both pruning flags are set.
-      /// </summary>
-      IPL_APP2_OPTION_FLAG_ACCEPT_BREAKS = 3
+      IPL_APP2_OPTION_FLAG_ACCEPT_BREAKS = 1 << 2
     }
 
     [DllImport(LibraryName, EntryPoint = "iplApp2", CharSet = CharSet.Ansi)]

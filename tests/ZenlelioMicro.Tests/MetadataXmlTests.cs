@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Xml.Linq;
 using Xunit;
 using Zenlelio.Micro;
+using Zenlelio.Micro.Graphics.Animation;
+using Zenlelio.Micro.Imaging;
 using Zenlelio.Micro.Metadata;
 
 namespace ZenlelioMicro.Tests
@@ -136,6 +138,18 @@ namespace ZenlelioMicro.Tests
             var st = XStorage.Parse("<A><Refs><DetectorRef Id=\"x\"/></Refs></A>");
             st.SaveElementDataOrRemoveElement("Refs", null);
             Assert.False(st.HasElement("Refs"));
+        }
+
+        // A key frame list saved along Z loads back along Z, not the default T.
+        [Fact]
+        public void KeyFrameListKeepsItsDimensionWhenSaved()
+        {
+            var st = new XStorage("KeyFrames");
+            new KeyFrameDictionary(ImageDimension.Z).SaveToXml(st);
+
+            var loaded = new KeyFrameDictionary(ImageDimension.T);
+            loaded.LoadFromXml(XStorage.Parse(st.ToString()));
+            Assert.Equal(ImageDimension.Z, loaded.AnimationDimension);
         }
     }
 }

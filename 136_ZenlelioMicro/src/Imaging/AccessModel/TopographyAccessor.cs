@@ -56,11 +56,17 @@ public class TopographyAccessor
             throw new ArgumentNullException(nameof(image));
         }
 
-        // Documents without a "Topography:1" appliance yield an empty sequence rather than null.
+        // Documents without a "Topography:1" appliance, or whose appliance holds no topography
+        // metadata, yield an empty sequence rather than null.
         var appliance = image.Metadata.Appliances.Find("Topography:1");
         if (appliance != null)
         {
             var metadata = appliance.Data.Content as AppliancesTopographyMetadata;
+            if (metadata == null)
+            {
+                yield break;
+            }
+
             // One weak reference is shared by all yielded items, so none of them keeps the image
             // alive.
             var imageReference = new WeakReference(image);
