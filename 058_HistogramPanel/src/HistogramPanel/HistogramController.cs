@@ -353,17 +353,17 @@ namespace HistogramPanel
                             }
                             break;
 
-                        // Check if the change appears on current time point
+                        // Check if the change appears on current plane
                         case PlaneOverTimePointsRegion:
                             {
-                                requiresUpdate = viewImage == e.Image && viewModel.getTick() == e.Frame;
+                                requiresUpdate = viewImage == e.Image && viewModel.getPlane() == e.Plane;
                             }
                             break;
 
-                        // Check if the change appears on current plane
+                        // Check if the change appears on current time point
                         case PlanesOfTimePointRegion:
                             {
-                                requiresUpdate = viewImage == e.Image && viewModel.getPlane() == e.Plane;
+                                requiresUpdate = viewImage == e.Image && viewModel.getTick() == e.Frame;
                             }
                             break;
 
