@@ -1,10 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using calnera;
 using calnera.browser;
+using calnera.browser.MachineLearningPalette.model;
 using calnera.browser.MachineLearningPalette.model.saveInMetaData;
 using calnera.ImageAbstraction;
 using calnera.ImageAbstraction.Sis;
+using calnera.objectstore.commands;
+using calnera.objectstore.features;
 using imagecore.metadata;
 using Xunit;
 
@@ -54,6 +59,25 @@ namespace MachineLearning.Tests
                 Assert.Equal("Cells", entry.Name);
                 Assert.Equal("<cells/>", entry.StringValue);
             }
+        }
+
+        [Fact]
+        public void UndoingTheDuplicationOfATrainingsObjectsRemovesTheCopiesLast()
+        {
+            var create = new CreateRegionCommand(m_document, new Rectangle(1, 1, 2, 2), 0, 0) { FilterTags = new[] { "Nuclei - Cells" } };
+            create.SetScope(m_document.GetObjectStoreFactory(false).GetScopeID(m_document.ImageContainer.DefaultImage));
+            Assert.True(m_document.executeCommand(create));
+
+            var duplicate = new DuplicateClassObjectsCommand(m_document);
+            duplicate.ClassDuplicationInfos.Add(new ClassDuplicationInfo("Copy - Cells", "Nuclei - Cells", new List<long> { create.CreatedObjectId }));
+            Assert.True(duplicate.execute());
+
+            var events = new List<ObjectEventArgs>();
+            m_document.ObjectChanged += (s, e) => events.Add(e);
+            Assert.True(duplicate.undo());
+
+            // The copies get their tags back before they are removed, so nothing acts on them after.
+            Assert.Equal(ObjectChangeType.Removed, events.Last().Change);
         }
     }
 }

@@ -15,8 +15,8 @@ namespace calnera.browser.MachineLearningPalette.model
     internal record ClassDuplicationInfo(string NewTag, string OldTag, List<long> ObjectIds);
 
     /// <summary>
-    /// Undo and redo replay the copy and tag-removal commands recorded during execute, in the same
-    /// order.
+    /// Redo replays the copy and tag-removal commands recorded during execute in the same order;
+    /// undo replays them in reverse order.
     /// </summary>
     class DuplicateClassObjectsCommand : AbstractObjectCommand
     {
@@ -97,8 +97,9 @@ namespace calnera.browser.MachineLearningPalette.model
                 return false;
 
             bool done = true;
-            // Commands are undone in the order they were added, not in reverse.
-            foreach (Command cmd in copyCommandList)
+            // Commands are undone in reverse order, so each tag removal is undone before its copies
+            // are deleted.
+            foreach (Command cmd in copyCommandList.ToArray().Reverse())
             {
                 done = done && cmd.canUndo();
                 if (done)
