@@ -177,6 +177,40 @@ namespace ObjectStore.Tests
             }
         }
 
+        [Fact]
+        public void ConvertTracesActionSelectsTheSegmentsItMade()
+        {
+            ViewerContext viewer = OpenViewer();
+            var session = new TraceEditSession("Edit Trace");
+            session.Open(m_document, DocumentStorageType.Objects, m_document.ImageContainer.DefaultImage);
+            var component = session.GetTraceEditSupport(0).AddComponent();
+            TraceEditSupport.AddConnection(TraceEditSupport.AddNode(component, new TracePoint(4, 4, 0, 1)), TraceEditSupport.AddNode(component, new TracePoint(12, 4, 0, 1)));
+            Assert.True(session.SaveChanges(out _, out _, out long[] traceIds));
+            viewer.getStackViewModel().getViewSelection().SetRange(traceIds);
+
+            // The user confirms the dialog the action opens.
+            var confirm = new System.Threading.Timer(_ =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible);
+                if (dialog == null || dialog.Tag as string == "confirmed")
+                    return;
+                dialog.Tag = "confirmed";
+                dialog.BeginInvoke(new Action(() => dialog.DialogResult = DialogResult.OK));
+            }, null, 200, 200);
+            try
+            {
+                Assert.True(BrowserUI.ActionManager.runAction("objectstoreui.actions.convertTracesToSegments", viewer));
+                WaitFor(() => !Browser.JobManager.getAllJobs().Any() && SegmentIds().Length > 0);
+            }
+            finally
+            {
+                confirm.Dispose();
+            }
+
+            Assert.NotEmpty(SegmentIds());
+            Assert.Equal(SegmentIds().OrderBy(x => x), viewer.getStackViewModel().getViewSelection().ToArray().OrderBy(x => x));
+        }
+
         private long[] SegmentIds()
         {
             using (var commands = m_document.GetObjectStoreFactory(false).CreateCommands())

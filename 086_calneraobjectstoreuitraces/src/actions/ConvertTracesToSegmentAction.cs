@@ -60,9 +60,8 @@ namespace calnera.objectstoreui.traces.actions
 
 			var job = new ConvertTracesToSegmentsJob(document, settings.UseAnalysis, objectIds);
 
-			// Scheduling does not wait for the job, so CreatedIds is read right after scheduling
-			// and may not yet hold the job's results.
-			Browser.JobManager.schedule(job, JobSchedulingFlags.CurrentDocument);
+			// Scheduling waits for the job, so CreatedIds holds the job's results.
+			Browser.JobManager.schedule(job, JobSchedulingFlags.CurrentDocument | JobSchedulingFlags.Wait);
 
 			return job.CreatedIds;
 		}
