@@ -42,11 +42,11 @@ namespace calnera.analysis.operations.python
             using (var objectStore = m_storage.Factory.CreateStore())
             {
                 var selection = new Selection();
-                // An empty or null tag string leaves the selection unfiltered and returns every
-                // object ID.
+                selection.SetScope(m_storage.ScopeID);
+                // An empty or null tag string leaves the tags unfiltered and returns every object
+                // ID of this storage's scope.
                 if (!string.IsNullOrEmpty(tags))
                 {
-                    selection.SetScope(m_storage.ScopeID);
                     // Tags are split on ',' with no trimming, so spaces around a comma become part
                     // of the tag name.
                     selection.SetTags(tags.Split(','));

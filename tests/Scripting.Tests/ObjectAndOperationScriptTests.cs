@@ -250,5 +250,72 @@ namespace Scripting.Tests
                 Directory.Delete(folder, true);
             }
         }
+
+        // A Python segmenter of a pipeline on the first image set asks its output storage for all
+        // object IDs (no tags): an object of the second image set in the analysis store is not
+        // among them.
+        [Fact]
+        public void PythonSegmenterListsOnlyTheObjectIdsOfItsImageSet()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "pysegment-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string counted = Path.Combine(folder, "count.txt");
+            string script = Path.Combine(folder, "count_ids.py");
+            File.WriteAllText(script, "from calnera_operation import Operation\n" +
+                "\n" +
+                "def main():\n" +
+                "    ids = Operation.get_context().get_output().get_object_ids('')\n" +
+                "    with open('" + counted.Replace("\\", "/") + "', 'w') as out:\n" +
+                "        out.write(str(len(ids)))\n");
+            string file = Path.Combine(Path.GetTempPath(), "pysegment-" + Guid.NewGuid().ToString("N") + ".sis");
+            IAnalysisSite site = AnalysisCore.Site;
+            AnalysisCore.Reset();
+            AnalysisCore.UseConfiguration(builder => builder.UseAnalysisHost(site)
+                .UseOperationProviders(new AnalysisExtensionProvider[] { new AnalysisCorePlugin(), new AnalysisOperationsPythonPlugin() }));
+            var stack = new StackDescription(new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 16, 16)));
+            stack.Scopes.Add(new ScopeDescription("scope2", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 16, 16)));
+            Document document = Browser.DocumentHandler.createDocument(file, stack);
+            Pipeline pipeline = null;
+            try
+            {
+                IImage5D image = document.ImageContainer.GetImage("scope1");
+                using (IObjectStoreCommands commands = document.GetObjectStoreFactory(true).CreateCommands())
+                    commands.InsertObject(new SegmentObject { ScopeID = new ScopeID(document.ImageContainer.GetImage("scope2").NumericId), Name = "other", Bounds = new ObjectBounds(0, 4, 0, 4, 0, 0, 0, 0) });
+
+                pipeline = new Pipeline(null);
+                var input = new OperationAdapter(AnalysisCore.AnalysisExtensionRegistry.GetOperationDescriptor("calnera.analysis.selection"));
+                pipeline.Add(input);
+                var settings = SelectionOperationSettings.CreateDefault();
+                settings.FilePath = document.FilePath;
+                settings.ImageSetId = image.Id;
+                settings.Channels = new[] { 0 };
+                settings.UpdateFromScope(image);
+                ((SelectionOperation)input.Operation).Settings = settings;
+                Assert.False(input.Configure().IsError);
+
+                var segmenterAdapter = new OperationAdapter(AnalysisCore.AnalysisExtensionRegistry.GetOperationDescriptor(PythonSegmentationScriptingOperation.ID));
+                pipeline.Add(segmenterAdapter);
+                var segmenter = (PythonSegmentationScriptingOperation)segmenterAdapter.Operation;
+                segmenter.ScriptFilePath = script;
+                segmenter.Parameters = new List<ParameterDefinition>();
+                OperationResult configured = segmenterAdapter.Configure();
+                Assert.False(configured.IsError, configured.Message);
+
+                for (OperationAdapter step = pipeline.ActivateFirstOperation(); step != null; step = pipeline.ActivateNextOperation())
+                {
+                    OperationResult result = step.Run(new NullProgressMonitor(), false);
+                    Assert.True(result.IsOk, step.Name + ": " + result.Message);
+                }
+
+                Assert.Equal("0", File.ReadAllText(counted));
+            }
+            finally
+            {
+                pipeline?.Reset(true, false, new NullProgressMonitor());
+                Browser.DocumentHandler.closeDocument(document);
+                File.Delete(file);
+                Directory.Delete(folder, true);
+            }
+        }
     }
 }

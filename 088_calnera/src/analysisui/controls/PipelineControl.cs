@@ -554,11 +554,8 @@ namespace calnera.analysisui.controls {
 			}
 			translated = Math.Max(translated, insertRange.First);
 			translated = Math.Min(translated, insertRange.Last);
-			// Converts the position back to a child index that accounts for the mark being removed
-			// and reinserted.
-			if (translated > currentIndex) {
-				++translated;
-			}
+			// SetChildIndex takes the mark out before it puts it at the new index, so the pipeline
+			// position is already the mark's child index.
 			Controls.SetChildIndex(m_insertMark, translated);
 		}
 

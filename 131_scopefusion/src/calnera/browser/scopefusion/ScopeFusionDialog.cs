@@ -459,12 +459,12 @@ namespace calnera.browser.scopefusion {
             double width = volume.Width, height = volume.Height, depth = volume.Depth;
             double newSizeZ = 1;
 
-            // Each new size is clamped to at least 1 and at most the original size, so a scale
-            // above 100% never enlarges a volume and a very small scale never reaches zero.
-            // Example: width 1000 at 0.25 gives 250; at 4.0 it stays at 1000.
-            int newWidth = (int)Math.Round(Math.Min(width, Math.Max(1, width * scalingFactor))),
-                newHeigh = (int)Math.Round(Math.Min(height, Math.Max(1, height * scalingFactor))),
-                newDepth = (int)Math.Round(Math.Min(depth, Math.Max(1, depth * scalingFactor)));
+            // Each new size is clamped to at least 1, so a scale above 100% enlarges a volume and
+            // a very small scale never reaches zero.
+            // Example: width 1000 at 0.25 gives 250; at 4.0 it gives 4000.
+            int newWidth = (int)Math.Round(Math.Max(1, width * scalingFactor)),
+                newHeigh = (int)Math.Round(Math.Max(1, height * scalingFactor)),
+                newDepth = (int)Math.Round(Math.Max(1, depth * scalingFactor));
 
             // The scaling is recomputed from the rounded sizes so that the pixel sizes and origin
             // match the exact pixel counts rather than the requested factor.
@@ -520,7 +520,7 @@ namespace calnera.browser.scopefusion {
                 ScopeVolumeData baseVolume = new ScopeVolumeData(descriptor.Document, descriptor.BaseScope);
                 ScopeVolumeData movingVolume = new ScopeVolumeData(descriptor.Document, descriptor.MovingScope);
 
-                // Both volumes are reduced by the same factor so that their physical alignment is
+                // Both volumes are scaled by the same factor so that their physical alignment is
                 // kept.
                 scaleVolume(baseVolume, newScalingFactor);
                 scaleVolume(movingVolume, newScalingFactor);
