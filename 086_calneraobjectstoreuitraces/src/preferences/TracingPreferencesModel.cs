@@ -198,8 +198,9 @@ namespace calnera.objectstoreui.traces.preferences
 
 			TracePreferences.ShowPointsOfSelectedTrace = ShowPointsForSelectedTrace;
 
-			// selectedGradient must index into gradients; -1 throws here.
-			ObjectStyleDefaults.ColorByBranchDepthGradient = gradients[selectedGradient].Id;
+			// With no gradient chosen (-1) the stored gradient is kept.
+			if (selectedGradient >= 0)
+				ObjectStyleDefaults.ColorByBranchDepthGradient = gradients[selectedGradient].Id;
 
 			ObjectStyleDefaults.RaiseChanged();
 		}
