@@ -13,6 +13,8 @@ using calnera.analysis.integration.preferences;
 using calnera.analysis.segmentation.operations;
 using calnera.analysisoperations;
 using calnera.analysisoperations.filter;
+using calnera.analysisoperations.import;
+using calnera.analysis.utils;
 using calnera.browser;
 using calnera.ImageAbstraction;
 using calneraPro;
@@ -113,6 +115,33 @@ namespace Analysis.Tests
                 var only = Assert.Single(ids);
                 Assert.Equal(18, commands.GetObjects().Single(o => o.Id == only).Bounds.X1);
             }
+        }
+
+        [Fact]
+        public void RenamingATagKeepsWorkingWhenItsImportOutputIsSwitchedOff()
+        {
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 32, 32));
+            var document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+            var pipeline = new Pipeline(new ErrorHandler(m_errors));
+            var input = Add(pipeline, "calnera.analysis.selection");
+            var image = document.ImageContainer.DefaultImage;
+            var settings = SelectionOperationSettings.CreateDefault();
+            settings.FilePath = document.FilePath;
+            settings.ImageSetId = image.Id;
+            settings.Channels = new[] { 0 };
+            settings.UpdateFromScope(image);
+            ((SelectionOperation)input.Operation).Settings = settings;
+            Assert.False(input.Configure().IsError);
+            var importAdapter = Add(pipeline, ImportObjectOperation.Id);
+            var import = (ImportObjectOperation)importAdapter.Operation;
+            import.TagsForInput = new[] { "cells" };
+            Assert.False(importAdapter.Configure().IsError);
+            import.OutputPorts[0].ObjectTags.Single(tag => tag.Name == "cells - Imported").IsActive = false;
+
+            PipelineTagRemapper.RemapTags(pipeline, new Dictionary<string, string> { { "cells", "nuclei" } });
+
+            Assert.Equal(new[] { "nuclei" }, import.TagsForInput);
+            Assert.Contains(import.OutputPorts[0].Extent.ObjectTags, tag => tag.SourceObjectTag == "nuclei");
         }
 
         private static OperationAdapter Add(Pipeline pipeline, string operationId)

@@ -147,6 +147,31 @@ namespace Analysis.Tests
             Assert.Contains(m_errors.Errors, e => e.Contains("invalid channel"));
         }
 
+        [Fact]
+        public void ImageSetOpenedForWritingOverACropReadsTheCroppedRegion()
+        {
+            var document = CreateDocumentWithTwoBlobs();
+            var image = document.ImageContainer.DefaultImage;
+            var extent = new Extent(image);
+            var cropped = extent.CroppedBounds;
+            cropped.X1 = 16;
+            extent.CroppedBounds = cropped;
+            var storage = StorageFactory.InternalCreateVoxelStorage(new VoxelStorageCreateParams { DocumentName = document.FilePath, SourceScopeID = image.Id, Mode = VoxelStorageCreateMode.OpenForWrite }, extent);
+            try
+            {
+                var read = new byte[16 * 32];
+                storage.ReadZoomedChannel(new Rectangle(0, 0, 16, 32), new Rectangle(0, 0, 16, 32), read, 0, 0, 0, extent.Channels[0]);
+
+                // Image x 18, y 16 lies in the second square; image x 20, y 4 is dark ground.
+                Assert.Equal(200, read[16 * 16 + 2]);
+                Assert.Equal(0, read[4 * 16 + 4]);
+            }
+            finally
+            {
+                storage.Close(m_errors, false, false, new NullProgressMonitor());
+            }
+        }
+
         // A one-channel 8-bit image (the input region must be larger than 16 pixels a side) with two
         // bright squares on a dark ground.
         private Document CreateDocumentWithTwoBlobs()

@@ -195,8 +195,9 @@ namespace calnera.analysisoperations.import {
             var mapping = new Dictionary<InputId, InputId>();
 
             foreach (var sourceIdentifier in sourceIdentifiers) {
-                if (tagMapping.TryGetValue(sourceIdentifier.Key, out var targetIdentifierKey) &&
-                    targetIdentifiers.TryGetValue(targetIdentifierKey, out var targetIdentifier)) {
+                // An output switched inactive has no identifier (null), so it has nothing to remap.
+                if (sourceIdentifier.Value != null && tagMapping.TryGetValue(sourceIdentifier.Key, out var targetIdentifierKey) &&
+                    targetIdentifiers.TryGetValue(targetIdentifierKey, out var targetIdentifier) && targetIdentifier != null) {
                     mapping[sourceIdentifier.Value] = targetIdentifier;
                 }
             }

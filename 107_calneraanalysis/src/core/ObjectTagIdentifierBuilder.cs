@@ -81,8 +81,8 @@ public class ObjectTagIdentifierBuilder
         // a tag is switched off.
         m_objectOutputTags.Add(outputTag);
 
-        // Only active tags become identifiers. The null return for inactive tags is why AddNew is
-        // nullable.
+        // Only active tags become identifiers. The null return for inactive tags is why AddNew and
+        // AddSource are nullable.
         if (outputTag.IsActive)
         {
             var outTag = ObjectTagIdentifier.New(id,
@@ -95,7 +95,7 @@ public class ObjectTagIdentifierBuilder
         return null;
     }
 
-    public ObjectTagIdentifier AddSource(
+    public ObjectTagIdentifier? AddSource(
         string name,
         int[] objectTypes,
         ColorMode[] supportedColorModes, 
@@ -107,9 +107,8 @@ public class ObjectTagIdentifierBuilder
         // Source ids use the source tag as the suffix, not a counter, so they do not change with
         // the order tags are added.
         var id = m_baseId + "." + sourceTag;
-        // The null-forgiving operator assumes the tag is active. If it is optional and stored as
-        // inactive, null comes back anyway.
-        return AddCore(id, name, objectTypes, supportedColorModes, colorMode, customColor, isOptional, isActive, id, sourceTag: sourceTag)!;
+        // An optional tag stored as inactive gives null, as with AddNew.
+        return AddCore(id, name, objectTypes, supportedColorModes, colorMode, customColor, isOptional, isActive, id, sourceTag: sourceTag);
     }
 
     public ObjectTagIdentifier? AddNew(string name, int[] objectTypes,

@@ -13,7 +13,7 @@ namespace calnera.analysis.intern
     internal partial class SelectionVoxelStorage : VoxelStorage, IInternalVoxelStorage
     {
 
-        private bool m_transformScaledBounds = false;
+        protected bool m_transformScaledBounds = false;
         protected VoxelStorageImpl m_impl = null;
 
         /// <summary>

@@ -53,8 +53,10 @@ namespace calnera.analysis.intern
                 throw new InvalidOperationException("Image stack is not writable.");
             }
 
-            // Unlike the base Open, m_transformScaledBounds is not recalculated here.
+            // As in the base Open, zoomed reads are transformed when the extent is cropped or
+            // offset against the image set.
             m_impl = new VoxelStorageImpl(Site, "Write Voxel Storage", document, scope, true);
+            m_transformScaledBounds = Extent.CroppedBounds.Bounds2D != m_impl.Image.Bounds.Bounds2D;
         }
 
         /// <summary>
@@ -79,6 +81,7 @@ namespace calnera.analysis.intern
             }
 
             m_impl = new VoxelStorageImpl(Site, "Write Voxel Storage", document, scope, true);
+            m_transformScaledBounds = Extent.CroppedBounds.Bounds2D != m_impl.Image.Bounds.Bounds2D;
         }
 
         /// <summary>
