@@ -327,6 +327,41 @@ namespace Analysis.Tests
             Assert.Equal(2, lines.Skip(1).Count(l => l.Contains(segmenter.Adapter.Name)));
         }
 
+        // Above 8M voxels the binary image evaluation (as channel math runs it) first asks for
+        // blocks of high variance; with too few it runs again at a lower demand, and only the
+        // blocks of that run are counted.
+        [Fact]
+        public void BinaryEvaluationRetriedAtALowerDemandCountsOnlyTheBlocksOfTheRetry()
+        {
+            const int width = 4096, height = 2100;
+            var file = Path.Combine(Path.GetTempPath(), "anafam-" + Guid.NewGuid().ToString("N") + ".sis");
+            m_files.Add(file);
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, width, height)) { PixelSize = new PixelSize(1, 1, 1) };
+            var document = Browser.DocumentHandler.createDocument(file, new StackDescription(scope));
+            // A ramp in the upper 1400 rows (about 5.7M voxels, short of the 8M asked for) and a
+            // faint 10/11 stripe pattern below.
+            var pixels = new byte[width * height];
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width; x++)
+                    pixels[y * width + x] = (byte)(y < 1400 ? x % 256 : 10 + x / 2 % 2);
+            Assert.True(document.TryGetImageStack().DefaultScope.WriteChannelData(pixels, new Rectangle(0, 0, width, height), 0, 0, 0));
+            var storage = StorageFactory.CreateReadonlyVoxelStorage(document, document.ImageContainer.DefaultImage);
+            var request = new calnera.analysis.binaryImageEvaluation.BinaryEvaluationRequest(storage, storage.Extent.Channels[0], null, 0)
+            {
+                EvaluationAmount = calnera.analysis.preferences.EvaluationScenario.Medium,
+                EvaluatorId = calnera.processing.BinaryImageEvaluationIdentifiers.ChannelMathEvaluatorID,
+                Settings = new calnera.processing.settings.IProcessingSettings[] { new calnera.processing.settings.ChannelMathSettings() },
+            };
+            var aggregator = new calnera.processing.data.ExtremaAggregator();
+
+            calnera.analysis.binaryImageEvaluation.BinaryImageEvaluatorUtil.Evaluate<calnera.processing.data.Extrema>(request, aggregator, new NullProgressMonitor());
+            storage.Close(null, false, false, new NullProgressMonitor());
+
+            // At least the 8M asked for, and no more than the image with the one-voxel margin each
+            // block is read with; the first run's 5.7M counted again would exceed that.
+            Assert.InRange(aggregator.GetVoxelCount(), 8L * 1024 * 1024, (long)width * height * 11 / 10);
+        }
+
         // The 2D filter plug-in wraps only filter categories whose filters take 8, 16, 32-bit and
         // float images; the program's filters (the ITK bridge's) take 8 and 16-bit images only.
         [Fact]

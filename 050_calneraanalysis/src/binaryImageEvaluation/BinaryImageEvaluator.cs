@@ -23,6 +23,7 @@ namespace calnera.analysis.binaryImageEvaluation
 
         private BinaryEvaluationRequest m_request;
         private IImageEvaluationAggregator<T> m_aggregator;
+        private IImageEvaluationAggregator<T> m_runAggregator;
 
         private long m_evaluatedVolume;
 
@@ -85,6 +86,9 @@ namespace calnera.analysis.binaryImageEvaluation
                 throw new Exception("Necessary evaluator could not be loaded");
             }
             m_evaluationFilter.Initialize(m_request.Extent.PixelSize, m_request.Extent.PixelType);
+            // Each run collects on its own, so a run retried at a lower demand leaves nothing
+            // behind.
+            m_runAggregator = ImageEvaluationAggregatorFactory.Create<T>();
 
             return OperationResult.Ok();
         }
@@ -143,7 +147,7 @@ namespace calnera.analysis.binaryImageEvaluation
                         {
                             return OperationResult.Canceled();
                         }
-                        m_aggregator.Aggregate(evaluations?.ToArray(), firstBlock.Volume);
+                        m_runAggregator.Aggregate(evaluations?.ToArray(), firstBlock.Volume);
                         m_evaluatedVolume += bounds.Volume;
                     }
                 }
@@ -172,6 +176,14 @@ namespace calnera.analysis.binaryImageEvaluation
 
         public override OperationResult Finish(Extent extent, bool cleanUpOnly, IProgressMonitor monitor)
         {
+            // Only a run whose frames all met RequiredVolume, or the last run at None, hands its
+            // evaluations on; a run that FinishFrame failed is retried and its results dropped.
+            if (!cleanUpOnly && (m_evaluatedVolume >= RequiredVolume || LowIntensityMode == EvaluationIntensityMode.None)
+                && m_runAggregator != null && m_runAggregator.GetVoxelCount() > 0)
+            {
+                m_aggregator.Aggregate(m_runAggregator.GetEvaluation(), m_runAggregator.GetVoxelCount());
+            }
+            m_runAggregator = null;
             if (m_evaluationFilter != null)
             {
                 m_evaluationFilter.Finish();
