@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Autofac;
 using Autofac.Integration.SignalR;
@@ -9,7 +11,9 @@ using Microsoft.AspNet.SignalR;
 using Zenlelio.PA.App.Service.Dependencies;
 using Zenlelio.PA.TWX.Shared;
 using Zenlelio.PA.TWX.Shared.FileUploadQueueModule;
+using Zenlelio.PA.TWX.Shared.Domain.Services.Quararex;
 using Zenlelio.PA.TWX.Shared.Domain.Thing;
+using Zenlelio.PA.TWX.Shared.Domain.ZDTModels;
 using Zenlelio.PA.TWX.Shared.Quararex;
 using Xunit;
 
@@ -151,6 +155,78 @@ namespace Agent.Tests
 
             Assert.True(thing.isInitialized());
             Assert.Equal("7.0.0", thing.getProperty("SW_Firmware_Version").getValue().getValue());
+        }
+
+        [Fact]
+        public void ClientFactoryFailureIsTheCauseOfTheFailedClientResolve()
+        {
+            var builder = new ContainerBuilder();
+            builder.RegisterModule(new ServiceInjectionModule());
+            builder.RegisterInstance(new UnavailableClientFactory()).As<IThingClientFactory>();
+            using (var container = builder.Build())
+            {
+                var e = Assert.ThrowsAny<Autofac.Core.DependencyResolutionException>(() => container.Resolve<IThingClient>());
+                Assert.IsType<InvalidOperationException>(e.GetBaseException());
+            }
+        }
+
+        /// <summary>A ZDT thing's upload worker dequeues while the hub queues a new job.</summary>
+        [Fact]
+        public void JobQueuedWhileAnotherIsDequeuedStaysSaved()
+        {
+            var store = new HeldJobStore();
+            var queue = new ApplicationQueue<ZDTSettings>(store);
+            queue.Enqueue(new ZDTSettings("app", "first.zip", Priority.High, 1));
+            store.Hold = true;
+
+            var dequeue = Task.Run(() => queue.Dequeue());
+            Assert.True(store.InSave.Wait(5000));
+            var enqueue = Task.Run(() => queue.Enqueue(new ZDTSettings("app", "second.zip", Priority.High, 1)));
+            Task.WaitAll(dequeue, enqueue);
+
+            Assert.Equal(new[] { "second.zip" }, store.Saved.Select(j => j.FilePath));
+        }
+
+        [Fact]
+        public void JobQueuedForAnEarlierApplicationLeavesThePeekedJobToDequeue()
+        {
+            var queue = new ApplicationQueue<ZDTSettings>(new HeldJobStore());
+            queue.Enqueue(new ZDTSettings("b-app", "b.zip", Priority.High, 1));
+            var peeked = queue.Peek();
+            queue.Enqueue(new ZDTSettings("a-app", "a.zip", Priority.High, 1));
+
+            Assert.Same(peeked, queue.Dequeue());
+        }
+
+        private class UnavailableClientFactory : IThingClientFactory
+        {
+            public IThingClient Create() => throw new InvalidOperationException("no client in this registry state");
+        }
+
+        /// <summary>Keeps the last saved job list; while held, the first save waits up to a second for another save.</summary>
+        private class HeldJobStore : IJobPersistenceManager<ZDTSettings>
+        {
+            public bool Hold;
+            public readonly System.Threading.ManualResetEventSlim InSave = new System.Threading.ManualResetEventSlim();
+            private readonly System.Threading.ManualResetEventSlim otherSaved = new System.Threading.ManualResetEventSlim();
+            public IList<ZDTSettings> Saved = new List<ZDTSettings>();
+
+            public IList<ZDTSettings> Load() => new List<ZDTSettings>();
+
+            public void Save(IList<ZDTSettings> jobs)
+            {
+                if (Hold && !InSave.IsSet)
+                {
+                    InSave.Set();
+                    otherSaved.Wait(1000);
+                    Saved = jobs;
+                }
+                else
+                {
+                    Saved = jobs;
+                    otherSaved.Set();
+                }
+            }
         }
     }
 }

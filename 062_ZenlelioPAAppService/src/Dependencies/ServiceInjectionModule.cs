@@ -100,9 +100,9 @@ namespace Zenlelio.PA.App.Service.Dependencies
             builder.RegisterType<AppSettingsIO>().As<IAppSettingsIO>().SingleInstance();
 
             // The client is built by the factory at resolve time. Any exception is logged as a
-            // warning and swallowed, so a null client is returned instead. Consumers of
-            // IThingClient must therefore handle null, for example when the registry state leaves
-            // no client available.
+            // warning and rethrown, since the container rejects a null result: resolving
+            // IThingClient then fails with the factory's exception as its cause, for example when
+            // the registry state leaves no client available.
             builder.Register(context =>
             {
                 try
@@ -115,7 +115,7 @@ namespace Zenlelio.PA.App.Service.Dependencies
                     Log.Warn(e,
                         "Failed to compose {Name}. This may be normal because of the client not beeing available depending on registry states.",
                         nameof(IThingClientFactory));
-                    return null;
+                    throw;
                 }
             }).As<IThingClient>().InstancePerLifetimeScope();
 

@@ -16,7 +16,8 @@ namespace Zenlelio.PA.TWX.Shared.Domain.ZDTModels
 
         /// <summary>
         /// Position of the application being served, counted in the sorted key order of
-        /// applicationQueues; adding a new application id shifts the keys that follow it.
+        /// applicationQueues; adding a new application id shifts the keys that follow it, and
+        /// Enqueue moves the index along with them.
         /// </summary>
         private int currentIndex = 0;
         private int currentPriorityCounter = 0;
@@ -39,6 +40,9 @@ namespace Zenlelio.PA.TWX.Shared.Domain.ZDTModels
                 if (!applicationQueues.ContainsKey(item.ApplicationId))
                 {
                     applicationQueues.Add(item.ApplicationId, new PriorityJobQueue<T>());
+                    // A new id sorted at or before the application being served shifts it one
+                    // place on, so the index follows it.
+                    if (applicationQueues.Count > 1 && applicationQueues.Keys.TakeWhile(k => k != item.ApplicationId).Count() <= currentIndex) { currentIndex++; }
                 }
                 // A job that equals one already queued for its application is ignored, and nothing
                 // is saved.
@@ -54,22 +58,25 @@ namespace Zenlelio.PA.TWX.Shared.Domain.ZDTModels
 
         public T Dequeue()
         {
-            if (Count() > 0)
+            lock (queueLock)
             {
-                // The priority and counter are passed by reference so the inner queue can step
-                // through priorities and keep its place between calls.
-                var result = GetApplicationQueue(currentIndex).Dequeue(ref currentPriority, ref currentPriorityCounter);
-                persistenceManager.Save(GetAllJobs());
-                // The next call moves on to the next application, and the priority counters start
-                // over at High.
-                currentIndex++;
-                ResetCounters();
-                // ApplicationsIdsAmount is the last valid index, so the index wraps to 0 after the
-                // last application.
-                if (currentIndex > ApplicationsIdsAmount()) { currentIndex = 0; }
-                return result;
+                if (Count() > 0)
+                {
+                    // The priority and counter are passed by reference so the inner queue can step
+                    // through priorities and keep its place between calls.
+                    var result = GetApplicationQueue(currentIndex).Dequeue(ref currentPriority, ref currentPriorityCounter);
+                    persistenceManager.Save(GetAllJobs());
+                    // The next call moves on to the next application, and the priority counters start
+                    // over at High.
+                    currentIndex++;
+                    ResetCounters();
+                    // ApplicationsIdsAmount is the last valid index, so the index wraps to 0 after the
+                    // last application.
+                    if (currentIndex > ApplicationsIdsAmount()) { currentIndex = 0; }
+                    return result;
+                }
+                return null;
             }
-            return null;
         }
         /// <summary>
         /// Removes a job from the queue.
@@ -108,23 +115,26 @@ namespace Zenlelio.PA.TWX.Shared.Domain.ZDTModels
         /// </summary>
         public T Peek()
         {
-            while (Count() > 0)
+            lock (queueLock)
             {
-                var result = GetApplicationQueue(currentIndex).Peek(ref currentPriority, ref currentPriorityCounter);
+                while (Count() > 0)
+                {
+                    var result = GetApplicationQueue(currentIndex).Peek(ref currentPriority, ref currentPriorityCounter);
 
-                if (result == null)
-                {
-                    currentIndex++;
-                    if(currentIndex > ApplicationsIdsAmount()) { currentIndex = 0; }
+                    if (result == null)
+                    {
+                        currentIndex++;
+                        if(currentIndex > ApplicationsIdsAmount()) { currentIndex = 0; }
+                    }
+                    else
+                    {
+                        persistenceManager.Save(GetAllJobs());
+                        return result;
+                    }
                 }
-                else
-                {
-                    persistenceManager.Save(GetAllJobs());
-                    return result;
-                }
+
+                return null;
             }
-
-            return null;
         }
 
         public int Count()
