@@ -272,8 +272,8 @@ namespace Scripting.Tests
             AnalysisCore.Reset();
             AnalysisCore.UseConfiguration(builder => builder.UseAnalysisHost(site)
                 .UseOperationProviders(new AnalysisExtensionProvider[] { new AnalysisCorePlugin(), new AnalysisOperationsPythonPlugin() }));
-            var stack = new StackDescription(new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 16, 16)));
-            stack.Scopes.Add(new ScopeDescription("scope2", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 16, 16)));
+            var stack = new StackDescription(new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 32, 32)));
+            stack.Scopes.Add(new ScopeDescription("scope2", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 32, 32)));
             Document document = Browser.DocumentHandler.createDocument(file, stack);
             Pipeline pipeline = null;
             try
