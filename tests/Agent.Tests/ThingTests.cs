@@ -203,7 +203,7 @@ namespace Agent.Tests
             public IThingClient Create() => throw new InvalidOperationException("no client in this registry state");
         }
 
-        /// <summary>Keeps the last saved job list; while held, the first save waits up to a second for another save.</summary>
+        /// <summary>Keeps the last saved job list; once held, the first save waits up to a second for a save made after it.</summary>
         private class HeldJobStore : IJobPersistenceManager<ZDTSettings>
         {
             public bool Hold;
@@ -224,7 +224,7 @@ namespace Agent.Tests
                 else
                 {
                     Saved = jobs;
-                    otherSaved.Set();
+                    if (Hold) otherSaved.Set();
                 }
             }
         }
