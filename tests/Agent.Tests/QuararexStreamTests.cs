@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using com.quararex.common;
 using com.quararex.common.utils;
+using com.quararex.metadata;
+using com.quararex.types;
+using com.quararex.types.collections;
 using com.quararex.types.primitives;
 using com.quararex.types.primitives.structs;
 using Newtonsoft.Json.Linq;
@@ -53,6 +56,41 @@ namespace Agent.Tests
             var read = DatetimePrimitive.convertFromObject(JObject.Parse(json).Value<long>("value"));
 
             Assert.Equal(date, read.getTypedValue());
+        }
+
+        [Fact]
+        public void TimespanKeepsItsDatesThroughJson()
+        {
+            var start = new DateTime(2024, 3, 1, 8, 0, 0, DateTimeKind.Utc);
+            var end = new DateTime(2024, 3, 2, 8, 0, 0, DateTimeKind.Utc);
+            var json = new JObject { { "value", new TimespanPrimitive(new Timespan(start, end, "D")).getJSONSerializedValue() } }.ToString();
+
+            var read = TimespanPrimitive.convertFromObject(JObject.Parse(json).Value<JObject>("value"));
+
+            Assert.Equal(start, read.getStart());
+            Assert.Equal(end, read.getEnd());
+        }
+
+        [Fact]
+        public void TimespanSerializedValueIsItsText()
+        {
+            var start = new DateTime(2024, 3, 1, 8, 0, 0, DateTimeKind.Utc);
+            var end = new DateTime(2024, 3, 2, 8, 0, 0, DateTimeKind.Utc);
+            var row = new ValueCollection { { "span", new TimespanPrimitive(new Timespan(start, end, "D")) } };
+
+            Assert.Equal("2024-03-01T08:00:00.0000000Z,2024-03-02T08:00:00.0000000Z,D", (string)row.getSerializedValue("span"));
+        }
+
+        [Fact]
+        public void EventRowBuiltThroughNamedObjectHasItsCategory()
+        {
+            var definition = new EventDefinition("DataChange", "");
+            definition.setCategory("Data");
+            NamedObject named = definition;
+
+            ValueCollection row = named.toValueCollection();
+
+            Assert.Equal("Data", row.getStringValue("category"));
         }
 
         [Fact]

@@ -214,10 +214,10 @@ namespace com.quararex.metadata
         }
 
         /// <summary>
-        /// Hides the base method rather than overriding it, so a caller holding a NamedObject
-        /// reference gets only the base columns.
+        /// Overrides the base method, so a caller holding a NamedObject reference gets the event
+        /// columns as well.
         /// </summary>
-        public new ValueCollection toValueCollection()
+        public override ValueCollection toValueCollection()
         {
             ValueCollection vc = base.toValueCollection();
             vc.Add("aspects", new InfoTablePrimitive(getAspects().toInfoTable()));

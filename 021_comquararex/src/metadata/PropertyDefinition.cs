@@ -272,10 +272,10 @@ namespace com.quararex.metadata
         }
 
         /// <summary>
-        /// Adds the property columns on top of the base NamedObject values. Because this hides
-        /// FieldDefinition's method, the field-level dataShape column is not included.
+        /// Adds the property columns on top of FieldDefinition's values. It overrides that method,
+        /// so a caller holding a NamedObject reference gets the property columns as well.
         /// </summary>
-        public new ValueCollection toValueCollection()
+        public override ValueCollection toValueCollection()
         {
             ValueCollection vc = base.toValueCollection();
             vc.Add("aspects", new InfoTablePrimitive(getAspects().toInfoTable()));

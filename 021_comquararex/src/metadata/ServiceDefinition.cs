@@ -431,7 +431,7 @@ namespace com.quararex.metadata
         /// <summary>
         /// Converts to a value collection.
         /// </summary>
-        public ValueCollection toValueCollection()
+        public override ValueCollection toValueCollection()
         {
             // The base collection supplies name and description; the keys added here must match
             // the columns of createInfoTable.

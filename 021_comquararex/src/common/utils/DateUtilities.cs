@@ -94,9 +94,9 @@ namespace com.quararex.common.utils
 
 		public static long ToJavaTime(DateTime dateTime)
 		{
-			// Milliseconds since the Unix epoch. The value's Kind is not checked, so a Local time
-			// is treated as if it were UTC. Fractional milliseconds are dropped.
-			return (long)(dateTime - epochUtc).TotalMilliseconds;
+			// Milliseconds since the Unix epoch. A Local time is converted to UTC first; an
+			// Unspecified one is taken as UTC. Fractional milliseconds are dropped.
+			return (long)((dateTime.Kind == DateTimeKind.Local ? dateTime.ToUniversalTime() : dateTime) - epochUtc).TotalMilliseconds;
 		}
 
 		public static DateTime ToDateTime(long javaDateTime)

@@ -52,12 +52,11 @@ namespace com.quararex.types.primitives
         }
 
 	   public Object getSerializedValue() {
-		    return this.ToString();
+		    return getStringValue();
 	   }
 
 	   public JToken getJSONSerializedValue() {
-		    // JValue is given a dictionary, which it does not accept as a primitive value.
-		    return new JValue(_timespan.toMap());
+		    return JObject.FromObject(_timespan.toMap());
 	   }
 
 	   public DateTime? getStart() {
