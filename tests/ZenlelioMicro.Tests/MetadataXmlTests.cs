@@ -99,6 +99,27 @@ namespace ZenlelioMicro.Tests
             Assert.Equal(5, clone.ZoomX);
         }
 
+        // A ZoomY stored without ZoomX gives the zoom text, as the laser zoom information asks for it.
+        [Fact]
+        public void ZoomStringTakesZoomYStoredAlone()
+        {
+            var info = new ChannelLaserScanInfoMetadata { ZoomY = 2.5 };
+
+            Assert.Equal(2.5.ToString("N1"), info.GetZoomString());
+        }
+
+        // A cloned EM channel keeps its micro-manipulator entry, as a copy of its own.
+        [Fact]
+        public void EmChannelCloneKeepsMicroManipulatorEntry()
+        {
+            var source = new EmChannelMetadata();
+            source.EmChannelMicroManipulators.EmChannelMicroManipulator = new EmChannelMicroManipulatorMetadata();
+            var clone = source.Clone();
+
+            Assert.NotNull(clone.EmChannelMicroManipulators.EmChannelMicroManipulator);
+            Assert.NotSame(source.EmChannelMicroManipulators.EmChannelMicroManipulator, clone.EmChannelMicroManipulators.EmChannelMicroManipulator);
+        }
+
         [Fact]
         public void ReferencesAndPositionsRoundTrip()
         {

@@ -86,9 +86,9 @@ namespace Zenlelio.Micro.Metadata
                 clone.Laserlines = new LaserlineMetadataCollection();
                 foreach(LaserlineMetadata laserline in this.Laserlines)
                 {
-                    // The laserline objects themselves are shared with the source; only the
-                    // collection is new.
-                    clone.Laserlines.Add(laserline);
+                    // Each laserline is cloned too, so the clone shares no laserline objects
+                    // with the source.
+                    clone.Laserlines.Add(laserline.Clone());
                 }
             }
             return clone;
@@ -151,8 +151,7 @@ namespace Zenlelio.Micro.Metadata
             BleachingRegionMetadataCollection clone = new BleachingRegionMetadataCollection();
             foreach (BleachingRegionMetadata item in this)
             {
-                // Each region is cloned, but as in the region clone, the laserline objects are
-                // still shared.
+                // Each region is cloned together with its laserlines.
                 clone.Add(item.Clone());
             }
 

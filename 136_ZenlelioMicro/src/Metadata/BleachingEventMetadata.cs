@@ -283,9 +283,9 @@ namespace Zenlelio.Micro.Metadata
                 clone.regions = new BleachingRegionMetadataCollection();
                 foreach (BleachingRegionMetadata item in this.regions)
                 {
-                    // The clone gets a new collection holding the same region instances, so
-                    // regions are shared with the original.
-                    clone.regions.Add(item);
+                    // Each region is cloned, so editing a region of the clone leaves the
+                    // original's regions unchanged.
+                    clone.regions.Add(item.Clone());
                 }
             }
         }

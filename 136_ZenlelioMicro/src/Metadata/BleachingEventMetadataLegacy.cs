@@ -108,7 +108,7 @@ namespace Zenlelio.Micro.Metadata
             var clone = store as BleachingEventMetadataLegacy;
             if (clone != null && laserlines != null && laserlines.Count > 0)
             {
-                // Unlike regions in the base class, the laser lines are cloned and not shared.
+                // As the regions in the base class, the laser lines are cloned and not shared.
                 clone.laserlines = laserlines.Clone();
             }
         }

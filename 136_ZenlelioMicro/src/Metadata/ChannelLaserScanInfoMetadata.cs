@@ -324,22 +324,24 @@ namespace Zenlelio.Micro.Metadata
         /// <returns>Zoom as string</returns>
         public string GetZoomString()
         {
-            // Starts at infinity so that any stored zoom becomes the minimum. ZoomY is only taken
-            // into account when ZoomX is also stored, while ZoomZ is considered on its own.
+            // Starts at infinity so that any stored zoom becomes the minimum. Each of ZoomX, ZoomY
+            // and ZoomZ is considered on its own.
             var zm = double.PositiveInfinity;
             if (HasZoomX)
-            {
                 zm = ZoomX;
-                if (HasZoomY)
-                    zm = zm < ZoomY ? zm : ZoomY;
-            }
+
+            if (HasZoomY)
+                zm = zm < ZoomY ? zm : ZoomY;
 
             if (HasZoomZ)
                 zm = zm < ZoomZ ? zm : ZoomZ;
 
+            // With no zoom stored, the 1.0 fallback of ZoomX is used.
+            if (double.IsPositiveInfinity(zm))
+                zm = ZoomX;
+
             // Uses one decimal from 1 up and two below, for example 2.5 gives "2.5" and 0.75 gives
-            // "0.75". The current culture sets the decimal separator. With no zoom stored,
-            // infinity is formatted.
+            // "0.75". The current culture sets the decimal separator.
             return string.Format(CultureInfo.CurrentCulture, zm >= 1 ? "{0:N1}" : "{0:N2}", zm);
         }
 

@@ -36,11 +36,23 @@ namespace Zenlelio.Micro.Metadata
         /// <returns>The copied clone</returns>
         public EmChannelMicroManipulatorsMetadata Clone()
         {
-            // AddClonedItems is not overridden in this class, so the clone copies only base store
-            // values.
+            // AddClonedItems copies the base store values and clones the entry.
             EmChannelMicroManipulatorsMetadata metadata = new EmChannelMicroManipulatorsMetadata();
             AddClonedItems(metadata);
             return metadata;
+        }
+
+        /// <summary>
+        /// Add all clones of sub items to the specified store.
+        /// </summary>
+        /// <param name="store"></param>
+        protected override void AddClonedItems(MetadataStore store)
+        {
+            base.AddClonedItems(store);
+
+            EmChannelMicroManipulatorsMetadata t = store as EmChannelMicroManipulatorsMetadata;
+            if (t != null && emChannelMicroManipulator != null)
+                t.emChannelMicroManipulator = emChannelMicroManipulator.Clone();
         }
 
         protected override string[] GetSchemaPath()

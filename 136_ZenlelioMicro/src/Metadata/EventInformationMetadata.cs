@@ -277,9 +277,9 @@ namespace Zenlelio.Micro.Metadata
 			{
 				foreach (var key in eventDataDictionary.Keys)
 				{
-					// The event objects themselves are shared with the clone, not copied, so
-					// changing an event on one instance changes it on the other.
-					clone.eventDataDictionary.Add(key, eventDataDictionary[key]);
+					// Each event is cloned as its own type, so changing an event on one instance
+					// leaves the other unchanged.
+					clone.eventDataDictionary.Add(key, (EventMetadataBase)eventDataDictionary[key].Clone());
 				}
 			}
 		}
