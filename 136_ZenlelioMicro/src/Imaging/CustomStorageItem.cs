@@ -48,12 +48,12 @@ public abstract class CustomStorageItem : IXPersistable, IPrepareSave
         if (storage != null)
         {
             LoadFromXml(storage);
+        }
 
-            var newItem = imageDocument.CustomStorage.StorageItems.Find(GetAttachmentName());
-            if (newItem != null)
-            {
-                imageDocument.CustomStorage.StorageItems.Remove(newItem);
-            }
+        var newItem = imageDocument.CustomStorage.StorageItems.Find(GetAttachmentName());
+        if (newItem != null)
+        {
+            imageDocument.CustomStorage.StorageItems.Remove(newItem);
         }
 
         // Added even when no attachment exists, so the item is saved with the document later.

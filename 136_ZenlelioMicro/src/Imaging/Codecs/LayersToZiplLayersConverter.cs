@@ -296,8 +296,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
                                 // A rotated rectangle becomes Rectangle2, and its corners are
                                 // rotated into four points. An unrotated rectangle becomes
                                 // Rectangle, a five-point closed outline. When measurement is
-                                // shown, both cases use MeasRectangle2, but the point layout still
-                                // follows the rotation.
+                                // shown, they become MeasRectangle2 and MeasRectangle.
                                 if (element.Rotation != 0.0)
                                 {
                                     ziplShape.ShapeSubType = (element.IsMeasurementVisible
@@ -308,7 +307,7 @@ namespace Zenlelio.Micro.Imaging.Codecs
                                 else
                                 {
                                     ziplShape.ShapeSubType = (element.IsMeasurementVisible
-                                        ? ZiplShape.ZiplShapeType.MeasRectangle2
+                                        ? ZiplShape.ZiplShapeType.MeasRectangle
                                         : ZiplShape.ZiplShapeType.Rectangle);
                                 }
                             }

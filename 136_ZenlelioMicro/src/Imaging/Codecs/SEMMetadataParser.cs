@@ -273,15 +273,14 @@ namespace Zenlelio.Micro.Imaging.Codecs
 				if (text.Equals("PixelSize"))
 				{
 					string[] array = values[i].Split(' ');
-					// A pixel size without a unit part would make array[1] throw, since only the
-					// number is checked.
+					// A pixel size without a unit part is taken as micrometres.
 					if (!double.TryParse(array[0], NumberStyles.Any, CultureInfo.InvariantCulture, out pixelsizeµm))
 					{
 						pixelsizeµm = double.NaN;
 					}
 					else
 					{
-						pixelsizeµm = ConvertToµm(array[0], array[1]);
+						pixelsizeµm = ConvertToµm(array[0], array.Length > 1 ? array[1] : string.Empty);
 					}
 					value = PropertyConverter.GetInvariantStringFromDouble(pixelsizeµm);
 				}

@@ -312,8 +312,9 @@ public sealed class MemoryMappedCommunicationChannel : CommunicationChannel
                 break;
             }
 
-            // The timeout only bounds how often closed handles are noticed, since a signal ends
-            // the wait at once. It is 100 ms until the first quiet period, then 1000 ms.
+            // A signal ends the wait at once; the timeout bounds how often closed handles are
+            // noticed and writes whose signal another watcher took are picked up. It is 100 ms
+            // until the first quiet period, then 1000 ms.
             int result = WaitHandle.WaitAny(
                 waitHandles,
                 waitForever ? 100 : 1000);
@@ -331,6 +332,10 @@ public sealed class MemoryMappedCommunicationChannel : CommunicationChannel
                     // starting up.
                     waitForever = false;
                 }
+
+                // One Set of the auto-reset event wakes only one watcher of all processes, so a
+                // quiet period raises DataChanged too; readers compare the counters.
+                RaiseDataChanged();
             }
             else
             {
