@@ -234,6 +234,43 @@ namespace Image.Tests
         }
 
         [Fact]
+        public void Shearing_XByYAndYByX_PreviewOfAPartShowsTheValuesOfTheWholeResult()
+        {
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);
+            var scope = new ScopeDescription("scope1", 1, PixelType.UInt16, 1, 1, new Rectangle(0, 0, 200, 200));
+            Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(scope));
+            ScopeBasePtr ptr = document.TryGetImageStack().DefaultScope;
+            Assert.True(ptr.WriteChannelData(Enumerable.Range(1, 200 * 200).Select(i => (ushort)i).ToArray(), new Rectangle(0, 0, 200, 200), 0, 0, 0));
+            ptr.SetPixelSize(1, 1, 1);
+            var range = new DataTransformationRange(document, document.ImageContainer.DefaultImage);
+            var whole = new FreeDataShearing { ShearXY = 0.8, ShearYX = 0.8, Interpolation = InterpolationMode.NEAREST_NEIGHBOUR };
+            RunAndWait(new DataTransformationCommand(range, false, document, "Sheared", null, whole, "Shearing"));
+
+            // A part far from the centre, computed as the preview does, from the source region the
+            // inverse shear asks for.
+            var part = new FreeDataShearing { ShearXY = 0.8, ShearYX = 0.8, Interpolation = InterpolationMode.NEAREST_NEIGHBOUR };
+            var command = new DataTransformationCommand(range, false, document, "ShearedPart", null, part, "Shearing");
+            var subset = new DataTransformationResultSubset
+            {
+                Bounds = new Rectangle(-40, -40, 10, 10),
+                Planes = new calnera.browser.filter.Range(0, 0),
+                Channels = new calnera.browser.filter.Range(0, 0),
+                Frames = new calnera.browser.filter.Range(0, 0)
+            };
+            subset.MaximumResolution = 1000;
+            part.setTransformationSubSet(subset);
+            RunAndWait(command);
+
+            ushort[] values = ReadAll(document.ImageContainer.GetImage("ShearedPart"), out Rectangle bounds);
+            Assert.Equal(new Rectangle(-40, -40, 10, 10), bounds);
+            ScopeBasePtr sheared = document.ImageContainer.GetImage("Sheared").TryGetScope();
+            var expected = new ushort[100];
+            Assert.True(sheared.ReadChannelData(sheared.GetPlaneRectangle(0, 0), bounds, expected, 0, 0, 0));
+            Assert.DoesNotContain((ushort)0, expected);
+            Assert.Equal(expected, values);
+        }
+
+        [Fact]
         public void ShearingPanel_ShowsTheSizeOfTheShearedImageSet_WhenTheSharedPropertiesChange()
         {
             m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile }, AppDomain.CurrentDomain.BaseDirectory);

@@ -33,13 +33,13 @@ namespace Zenlelio.PA.App.UI.ViewModels.Shared
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // An unchecked button returns null, so only the checked option writes its parameter
-            // back to the source.
+            // An unchecked button leaves the source unchanged, so only the checked option writes its
+            // parameter back to the source.
             if (value is bool selected)
             {
                 if (!selected)
                 {
-                    return null;
+                    return Binding.DoNothing;
                 }
 
                 return parameter;

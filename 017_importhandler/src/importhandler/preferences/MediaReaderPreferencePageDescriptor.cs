@@ -65,7 +65,8 @@ namespace importhandler.preferences
 
 		public void onPreferencePageApply()
 		{
-            if (m_viewModel == null)
+            // Until the registry job has filled the list there is no selection to store.
+            if (m_viewModel == null || m_viewModel.IsLoading)
                 return;
 
             // Only readers switched off are stored; readers not listed stay enabled, so an empty

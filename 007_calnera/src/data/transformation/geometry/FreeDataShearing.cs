@@ -114,15 +114,17 @@ namespace calnera.data.transformation.geometry
 				ShearYZ,
 				ShearZX,
 				ShearZY);
-			// The inverse is built by negating every factor. This undoes a shear along a single
-			// axis, but not in general when several factors are non-zero at once.
-			TransformationMatrix invRotate = TransformationMatrix.getShearingMatrix(
-				-ShearXY,
-				-ShearXZ,
-				-ShearYX,
-				-ShearYZ,
-				-ShearZX,
-				-ShearZY);
+			// The inverse is the adjugate of the shear divided by its determinant, so it also undoes
+			// several factors that are non-zero at once.
+			TransformationMatrix invRotate = TransformationMatrix.getIdentityMatrix();
+			for (int i = 0; i < 3; i++)
+				for (int j = 0; j < 3; j++)
+					invRotate[j, i] = rotate[(i + 1) % 3, (j + 1) % 3] * rotate[(i + 2) % 3, (j + 2) % 3]
+						- rotate[(i + 1) % 3, (j + 2) % 3] * rotate[(i + 2) % 3, (j + 1) % 3];
+			double determinant = rotate[0, 0] * invRotate[0, 0] + rotate[0, 1] * invRotate[1, 0] + rotate[0, 2] * invRotate[2, 0];
+			for (int i = 0; i < 3; i++)
+				for (int j = 0; j < 3; j++)
+					invRotate[i, j] /= determinant;
 
 			//combine
 			m_matrix = t1 * rotate * t2;
