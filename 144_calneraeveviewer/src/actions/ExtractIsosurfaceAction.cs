@@ -110,7 +110,7 @@ namespace calnera.eveviewer.actions
             extractionJob.JobFinished += extractionJob_JobFinished;
             // JobFinished is attached before scheduling so that a job which finishes at once still
             // raises the handler.
-            Browser.JobManager.schedule(extractionJob, calnera.browser.jobs.JobSchedulingFlags.Browser_KeyFrame);
+            Browser.JobManager.schedule(extractionJob, calnera.browser.jobs.JobSchedulingFlags.Immediately);
         }
 
         /// <summary>

@@ -44,24 +44,27 @@ namespace calnera.eveviewer.actions
 				RelativeToCenter = dlg.RelativeToCenter,
 				ScaleToDataset = dlg.ScaleToFitVolume,
 			};
-			// Factors are relative to millimetres, so 1 mm is 1 and 1 m is 1e6. An unknown unit
+			// Factors are relative to micrometres, so 1 um is 1 and 1 m is 1e6. An unknown unit
 			// falls back to micrometres.
 			switch (dlg.Unit)
 			{
-				case (int)ImportUnitOfMeasure.Nanometers:
-					settings.ConversionFactor = 1e-9f;
-					break;
-				case (int)ImportUnitOfMeasure.Micrometers:
+				case (int)ImportUnitOfMeasure.Picometers:
 					settings.ConversionFactor = 1e-6f;
 					break;
-				case (int)ImportUnitOfMeasure.Millimiter:
+				case (int)ImportUnitOfMeasure.Nanometers:
+					settings.ConversionFactor = 1e-3f;
+					break;
+				case (int)ImportUnitOfMeasure.Micrometers:
 					settings.ConversionFactor = 1;
 					break;
-				case (int)ImportUnitOfMeasure.Centimeters:
+				case (int)ImportUnitOfMeasure.Millimiter:
 					settings.ConversionFactor = 1e3f;
 					break;
-				case (int)ImportUnitOfMeasure.Decimeters:
+				case (int)ImportUnitOfMeasure.Centimeters:
 					settings.ConversionFactor = 1e4f;
+					break;
+				case (int)ImportUnitOfMeasure.Decimeters:
+					settings.ConversionFactor = 1e5f;
 					break;
 				case (int)ImportUnitOfMeasure.Meters:
 					settings.ConversionFactor = 1e6f;
@@ -70,7 +73,7 @@ namespace calnera.eveviewer.actions
 					settings.ConversionFactor = 1e9f;
 					break;
 				default:
-					settings.ConversionFactor = 1e-6f;
+					settings.ConversionFactor = 1;
 					break;
 			}
 

@@ -46,7 +46,7 @@ namespace calnera.eveviewer.viewer
 
         public bool IsLoadingCurrentTimepoint { get; private set; }
 
-        public LoadingStatus MeshLoadingStatus => m_strategy.GetLoadingStatus();
+        public LoadingStatus MeshLoadingStatus => m_strategy?.GetLoadingStatus() ?? default(LoadingStatus);
 
         public bool IsPrefetchingTimepoints
         {

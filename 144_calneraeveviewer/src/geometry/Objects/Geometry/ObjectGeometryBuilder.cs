@@ -104,15 +104,13 @@ namespace calnera.eveviewer.geometry.Objects.Geometry
             var track3D = new Track3D();
             Vector3 offset = new Vector3(props.ROI.X, props.ROI.Y, (float)props.ROI.Z);
 
-            // This reads track.Layout before the null fallback below, so a null Layout fails here
-            // rather than using the default.
-            var allSpotIds = track.Layout.Sections
+            var layout = track.Layout ?? TrackLayoutFactory.Default(track.Children); //safe guard for now
+            var allSpotIds = layout.Sections
                 .SelectMany(s => s.Spots)
                 .Select(sp => sp.Id);
 
             var styles = context?.GetStyles(allSpotIds, token) ?? ObjectStyleMapExtensions.Empty();
 
-            var layout = track.Layout ?? TrackLayoutFactory.Default(track.Children); //safe guard for now
             Dictionary<int, List<TrackSpot>> sections = new Dictionary<int, List<TrackSpot>>();
 
             IEnumerable<TrackSpot> ToTrackSpots(calnera.objectstore.TrackSection trackSection)
