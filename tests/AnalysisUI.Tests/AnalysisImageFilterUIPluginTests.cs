@@ -203,6 +203,63 @@ namespace AnalysisUI.Tests
             }
         }
 
+        [Fact]
+        public void ObjectMorphologyKeepsTheShownInclusionSizeWhenPlaneWiseIsSwitchedOff()
+        {
+            StartHost();
+            Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 16, 16))));
+            var experiment = new Experiment(new PipelineDescriptor("test"), new NullErrorHandler()) { SourceDocument = document };
+            Assert.True(calnera.analysisui.PipelineService.SetExperimentAdapter(document, new DocumentAnalysis(experiment)));
+            AnalysisCommands.AddOperation(experiment, AnalysisCore.AnalysisExtensionRegistry.GetOperationDescriptor("calnera.analysis.selection"));
+            var settings = SelectionOperationSettings.CreateDefault();
+            settings.FilePath = document.FilePath;
+            settings.ImageSetId = document.ImageContainer.DefaultImage.Id;
+            settings.Channels = new[] { 0 };
+            settings.UpdateFromScope(document.ImageContainer.DefaultImage);
+            ((SelectionOperation)experiment.Pipeline.Items[0].Operation).Settings = settings;
+            AnalysisCommands.AddOperation(experiment, AnalysisCore.AnalysisExtensionRegistry.GetOperationDescriptor("calnera.analysis.volume.Morphology"));
+            var operation = (ObjectMorphologyOperation)experiment.Pipeline.Items[1].Operation;
+            Assert.True(operation.PerformPlaneWise);
+
+            using (var editor = new ObjectMorphologyViewModel(experiment, operation))
+            {
+                var size = (UnitSettingPropertyModel)editor.Items.Single(p => p.Id == "InclusionSize");
+                var planeWise = (BooleanPropertyModel)editor.Items.Single(p => p.Id == "PerformPlaneWise");
+
+                // The area shown becomes a volume: the operation keeps that volume.
+                planeWise.Value = false;
+
+                Assert.False(operation.PerformPlaneWise);
+                Assert.Equal(size.Value.Value, operation.InclusionSize);
+            }
+        }
+
+        [Fact]
+        public void BackgroundCorrectionOnAFloatImageStartsWithAThresholdOfOne()
+        {
+            StartHost();
+            Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(new ScopeDescription("scope1", 1, PixelType.Float32, 1, 1, new Rectangle(0, 0, 32, 32))));
+            var experiment = new Experiment(new PipelineDescriptor("test"), new NullErrorHandler()) { SourceDocument = document };
+            Assert.True(calnera.analysisui.PipelineService.SetExperimentAdapter(document, new DocumentAnalysis(experiment)));
+            AnalysisCommands.AddOperation(experiment, AnalysisCore.AnalysisExtensionRegistry.GetOperationDescriptor("calnera.analysis.selection"));
+            var settings = SelectionOperationSettings.CreateDefault();
+            settings.FilePath = document.FilePath;
+            settings.ImageSetId = document.ImageContainer.DefaultImage.Id;
+            settings.Channels = new[] { 0 };
+            settings.UpdateFromScope(document.ImageContainer.DefaultImage);
+            ((SelectionOperation)experiment.Pipeline.Items[0].Operation).Settings = settings;
+            Assert.False(experiment.Pipeline.Items[0].Configure().IsError);
+            AnalysisCommands.AddOperation(experiment, AnalysisCore.AnalysisExtensionRegistry.GetOperationDescriptor("calnera.analysis.voxel.BackgroundCorrection"));
+            var operation = (calnera.analysis.binaryImageToImage.operations.BackgroundCorrectionOperation)experiment.Pipeline.Items[1].Operation;
+
+            using (var editor = new calnera.analysis.ui.generic.voxel.BackgroundCorrectionViewModel(experiment, operation))
+            {
+                editor.InitializeOperation();
+
+                Assert.Equal(1, operation.Threshold);
+            }
+        }
+
         private static T Find<T>(Control parent, Func<T, bool> match) where T : Control
         {
             foreach (Control child in parent.Controls)

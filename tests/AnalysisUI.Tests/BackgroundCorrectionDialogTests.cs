@@ -82,6 +82,24 @@ namespace AnalysisUI.Tests
             Assert.Equal(2, document.TryGetImageStack().ScopeCount);
         }
 
+        [Fact]
+        public void ChannelListShowsTheCustomThresholdOfACorrectedChannel()
+        {
+            AnalysisCore.Reset();
+            m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile, DisabledPlugins = new[] { "AnalysisUI.Tests" } }, AppDomain.CurrentDomain.BaseDirectory);
+            Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 8, 8))));
+            var model = new BackgroundSubtractionModel(document, document.ImageContainer.DefaultImage, new uint[] { 0 });
+            model.MethodSettings.CorrectionMethod = calnera.analysis.binaryImageToImage.operations.ImageCorrectionMethod.Manual;
+            model.Channels[0].CustomValue = 40;
+            var list = new ListView();
+            list.Columns.AddRange(new[] { new ColumnHeader(), new ColumnHeader(), new ColumnHeader() });
+
+            new ChannelSettingsAdapter(model, list, new ChannelSettingsControl());
+
+            Assert.Equal("Custom Threshold", list.Columns[2].Text);
+            Assert.Equal("40", list.Items[0].SubItems[2].Text);
+        }
+
         // Jobs the dialog started (previews, the correction) hand their storages back on the UI
         // thread: they end before the document closes.
         private static void WaitForJobs()

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using calnera.analysis.core;
 using calnera.analysis.operations.dl;
@@ -58,6 +59,40 @@ namespace MachineLearning.Tests
 
             Assert.True(model.ResultStatus.IsError);
             Assert.Contains("Only 2D", model.ResultStatus.Message);
+        }
+
+        /// <summary>
+        /// A package whose JSON has no MinOverlap gets the default overlap of a tenth of its tile.
+        /// </summary>
+        [Fact]
+        public void PackageWithoutMinOverlapGetsTheDefaultOverlap()
+        {
+            string onnxPath = Path.Combine(m_folder, "cells.onnx");
+            new TinyOnnxModel()
+                .Input("image", null, 256, 128, 1)
+                .Node("Neg", new[] { "image" }, "background")
+                .Node("Concat", new[] { "background", "image" }, "classes", ("axis", 3L))
+                .Output("classes", null, 256, 128, 2)
+                .Save(onnxPath);
+
+            string path = Path.Combine(m_folder, "cells.czann");
+            using (ZipArchive zip = new ZipArchive(File.Create(path), ZipArchiveMode.Create))
+            {
+                using (StreamWriter json = new StreamWriter(zip.CreateEntry("cells.json").Open()))
+                {
+                    json.Write("{\"ModelName\":\"cells\",\"Type\":\"Segmentation\",\"InputShape\":[256,128,1],\"OutputShape\":[256,128,2],\"Classes\":[\"background\",\"cells\"]}");
+                }
+                using (Stream model = zip.CreateEntry("cells.model").Open())
+                {
+                    byte[] onnx = File.ReadAllBytes(onnxPath);
+                    model.Write(onnx, 0, onnx.Length);
+                }
+            }
+
+            ModelMetaData metadata = ModelMetaData.Load(path);
+
+            Assert.True(metadata.ResultStatus.IsOk, metadata.ResultStatus.Message);
+            Assert.Equal((12, 25, 0), (metadata.MinOverlap.Value.X, metadata.MinOverlap.Value.Y, metadata.MinOverlap.Value.Z));
         }
     }
 }

@@ -172,6 +172,7 @@ namespace calnera.analysis.binaryImageToImage.operations
             finally
             {
                 processor.Release(inputExtent, !result.IsOk, monitor);
+                copyProcessor.Release(inputExtent, !result.IsOk, monitor);
             }
             
             if (monitor.IsCanceled) return JobResult.JOB_CANCELED;

@@ -258,11 +258,11 @@ namespace calnera.analysis.ui.generic.objects
             };
             m_performPlaneWise.PropertyChanged += Update(nameof(m_performPlaneWise.Value), _ =>
             {
-                // The displayed value is converted to the new unit type before the operation flag
-                // flips, so the Area/Volume type of the control always follows PerformPlaneWise
-                // and the inclusion size handler keeps using the matching converter.
-                m_inclusionSize.Value = UnitConverter.ToType(m_inclusionSize.Value, m_performPlaneWise.Value ? UnitType.Area : UnitType.Volume);
+                // The operation flag flips before the displayed value is converted to the new unit
+                // type, so the Area/Volume type of the control always follows PerformPlaneWise
+                // and the inclusion size handler it raises uses the matching converter.
                 Operation.PerformPlaneWise = m_performPlaneWise.Value;
+                m_inclusionSize.Value = UnitConverter.ToType(m_inclusionSize.Value, m_performPlaneWise.Value ? UnitType.Area : UnitType.Volume);
             });
 
             m_createGroups = new()

@@ -159,14 +159,14 @@ namespace calnera.analysis.ui.generic.voxel
 
         /// <summary>
         /// Default threshold is a quarter of each integer pixel type's full range (UChar8 max 255,
-        /// so 63.75; UInt16 max 65535, so 16383.75). Bit gives 0.25. Any other pixel type, or a
-        /// null extent, falls back to 1.
+        /// so 63.75; UInt16 max 65535, so 16383.75; UInt32 max 4294967295, so 1073741823.75). Bit
+        /// gives 0.25. Any other pixel type, or a null extent, falls back to 1.
         /// </summary>
         private static double DefaultThreshold(Extent extent) => extent?.PixelType switch
         {
             PixelType.UInt8   =>      63.75,
             PixelType.UInt16  =>   16383.75,
-            PixelType.Float32 => 1073741823.75,
+            PixelType.UInt32  => 1073741823.75,
             // PixelType.Bit     =>       0.25, (no bit pixel type in this code base)
             _                 =>          1
         };

@@ -311,13 +311,17 @@ namespace calnera.analysis.operations.dl
                     }
 
                     // The stored overlap is halved. For example, MinOverlap [64, 64] gives X=32,
-                    // Y=32. A 3D model needs at least 3 entries, and a missing array throws.
-                    modelMetadata.MinOverlap = new Point
+                    // Y=32. A 3D model needs at least 3 entries. A missing array leaves the
+                    // overlap unset, so the default is computed from the ONNX model below.
+                    if (czannProperties.MinOverlap != null)
                     {
-                        X = czannProperties.MinOverlap[0] / 2,
-                        Y = czannProperties.MinOverlap[1] / 2,
-                        Z = isCZAnn3D ? czannProperties.MinOverlap[2] / 2 : 0
-                    };
+                        modelMetadata.MinOverlap = new Point
+                        {
+                            X = czannProperties.MinOverlap[0] / 2,
+                            Y = czannProperties.MinOverlap[1] / 2,
+                            Z = isCZAnn3D ? czannProperties.MinOverlap[2] / 2 : 0
+                        };
+                    }
 
                     modelMetadata.ExpectedMinRange = 0f;
                     modelMetadata.ExpectedMaxRange = 1f;
