@@ -59,6 +59,24 @@ namespace AnalysisUI.Tests
             m_launcher.StartHost(new StartupEventArgs { CanStart = true, Settings = m_preferencesFile, DisabledPlugins = new[] { "AnalysisUI.Tests" } }, AppDomain.CurrentDomain.BaseDirectory);
         }
 
+        // A new document with one square image, and an experiment on it whose pipeline starts with
+        // the document's image, as the analysis panel sets it up.
+        private Experiment StartPipelineOn(PixelType pixelType, int size)
+        {
+            StartHost();
+            Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(new ScopeDescription("scope1", 1, pixelType, 1, 1, new Rectangle(0, 0, size, size))));
+            var experiment = new Experiment(new PipelineDescriptor("test"), new NullErrorHandler()) { SourceDocument = document };
+            Assert.True(calnera.analysisui.PipelineService.SetExperimentAdapter(document, new DocumentAnalysis(experiment)));
+            AnalysisCommands.AddOperation(experiment, AnalysisCore.AnalysisExtensionRegistry.GetOperationDescriptor("calnera.analysis.selection"));
+            var settings = SelectionOperationSettings.CreateDefault();
+            settings.FilePath = document.FilePath;
+            settings.ImageSetId = document.ImageContainer.DefaultImage.Id;
+            settings.Channels = new[] { 0 };
+            settings.UpdateFromScope(document.ImageContainer.DefaultImage);
+            ((SelectionOperation)experiment.Pipeline.Items[0].Operation).Settings = settings;
+            return experiment;
+        }
+
         [Fact]
         public void TheProgramOffersThePluginsEditorsAndItsBackgroundCorrectionAction()
         {
@@ -155,18 +173,7 @@ namespace AnalysisUI.Tests
         [Fact]
         public void ObjectMorphologyEditorShowsTheSettingsOfTheChosenMethod()
         {
-            StartHost();
-            Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 16, 16))));
-            var experiment = new Experiment(new PipelineDescriptor("test"), new NullErrorHandler()) { SourceDocument = document };
-            Assert.True(calnera.analysisui.PipelineService.SetExperimentAdapter(document, new DocumentAnalysis(experiment)));
-            // The pipeline starts with the document's image, as the analysis panel sets it up.
-            AnalysisCommands.AddOperation(experiment, AnalysisCore.AnalysisExtensionRegistry.GetOperationDescriptor("calnera.analysis.selection"));
-            var settings = SelectionOperationSettings.CreateDefault();
-            settings.FilePath = document.FilePath;
-            settings.ImageSetId = document.ImageContainer.DefaultImage.Id;
-            settings.Channels = new[] { 0 };
-            settings.UpdateFromScope(document.ImageContainer.DefaultImage);
-            ((SelectionOperation)experiment.Pipeline.Items[0].Operation).Settings = settings;
+            var experiment = StartPipelineOn(PixelType.UInt8, 16);
             AnalysisCommands.AddOperation(experiment, AnalysisCore.AnalysisExtensionRegistry.GetOperationDescriptor("calnera.analysis.volume.Morphology"));
             var operation = (ObjectMorphologyOperation)experiment.Pipeline.Items[1].Operation;
 
@@ -206,17 +213,7 @@ namespace AnalysisUI.Tests
         [Fact]
         public void ObjectMorphologyKeepsTheShownInclusionSizeWhenPlaneWiseIsSwitchedOff()
         {
-            StartHost();
-            Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(new ScopeDescription("scope1", 1, PixelType.UInt8, 1, 1, new Rectangle(0, 0, 16, 16))));
-            var experiment = new Experiment(new PipelineDescriptor("test"), new NullErrorHandler()) { SourceDocument = document };
-            Assert.True(calnera.analysisui.PipelineService.SetExperimentAdapter(document, new DocumentAnalysis(experiment)));
-            AnalysisCommands.AddOperation(experiment, AnalysisCore.AnalysisExtensionRegistry.GetOperationDescriptor("calnera.analysis.selection"));
-            var settings = SelectionOperationSettings.CreateDefault();
-            settings.FilePath = document.FilePath;
-            settings.ImageSetId = document.ImageContainer.DefaultImage.Id;
-            settings.Channels = new[] { 0 };
-            settings.UpdateFromScope(document.ImageContainer.DefaultImage);
-            ((SelectionOperation)experiment.Pipeline.Items[0].Operation).Settings = settings;
+            var experiment = StartPipelineOn(PixelType.UInt8, 16);
             AnalysisCommands.AddOperation(experiment, AnalysisCore.AnalysisExtensionRegistry.GetOperationDescriptor("calnera.analysis.volume.Morphology"));
             var operation = (ObjectMorphologyOperation)experiment.Pipeline.Items[1].Operation;
             Assert.True(operation.PerformPlaneWise);
@@ -237,17 +234,7 @@ namespace AnalysisUI.Tests
         [Fact]
         public void BackgroundCorrectionOnAFloatImageStartsWithAThresholdOfOne()
         {
-            StartHost();
-            Document document = Browser.DocumentHandler.createDocument(m_file, new StackDescription(new ScopeDescription("scope1", 1, PixelType.Float32, 1, 1, new Rectangle(0, 0, 32, 32))));
-            var experiment = new Experiment(new PipelineDescriptor("test"), new NullErrorHandler()) { SourceDocument = document };
-            Assert.True(calnera.analysisui.PipelineService.SetExperimentAdapter(document, new DocumentAnalysis(experiment)));
-            AnalysisCommands.AddOperation(experiment, AnalysisCore.AnalysisExtensionRegistry.GetOperationDescriptor("calnera.analysis.selection"));
-            var settings = SelectionOperationSettings.CreateDefault();
-            settings.FilePath = document.FilePath;
-            settings.ImageSetId = document.ImageContainer.DefaultImage.Id;
-            settings.Channels = new[] { 0 };
-            settings.UpdateFromScope(document.ImageContainer.DefaultImage);
-            ((SelectionOperation)experiment.Pipeline.Items[0].Operation).Settings = settings;
+            var experiment = StartPipelineOn(PixelType.Float32, 32);
             Assert.False(experiment.Pipeline.Items[0].Configure().IsError);
             AnalysisCommands.AddOperation(experiment, AnalysisCore.AnalysisExtensionRegistry.GetOperationDescriptor("calnera.analysis.voxel.BackgroundCorrection"));
             var operation = (calnera.analysis.binaryImageToImage.operations.BackgroundCorrectionOperation)experiment.Pipeline.Items[1].Operation;
