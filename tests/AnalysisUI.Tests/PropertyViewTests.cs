@@ -39,6 +39,24 @@ namespace AnalysisUI.Tests
         }
 
         [Fact]
+        public void AParameterWithoutBoundsOffersOnlyWhatAnIntHolds()
+        {
+            var property = new IntegerPropertyModel { Id = "count", Name = "Count", Value = 3 };
+            using (var form = new Form())
+            {
+                var view = new IntegerPropertyView(property) { Dock = DockStyle.Fill };
+                form.Controls.Add(view);
+                view.Initialize(new ToolTip(), () => { });
+                form.Show();
+
+                var box = AllControls(view).OfType<NumericUpDown>().Single();
+                Assert.Equal(new decimal[] { int.MinValue, int.MaxValue }, new[] { box.Minimum, box.Maximum });
+                box.Value = box.Maximum;
+                Assert.Equal(int.MaxValue, property.Value);
+            }
+        }
+
+        [Fact]
         public void AnOptionsParameterWithoutOptionsOpensItsView()
         {
             var property = new OptionsPropertyModel<string> { Id = "mode", Name = "Mode" };

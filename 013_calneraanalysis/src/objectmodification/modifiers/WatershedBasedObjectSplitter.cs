@@ -174,14 +174,14 @@ namespace calnera.analysis.objectmodification.modifiers
                 // in X and Y so their few planes are kept.
                 if (bounds3D.SizeZ * 10 < Math.Min(bounds3D.SizeX, bounds3D.SizeY))
                 {
-                    // The zoom is the voxel-count ratio applied per axis, so the shrunk mask ends
-                    // up with fewer voxels than strictly needed. Example: a ratio of 0.25 on all
-                    // three axes leaves about 1/64 of the voxels.
-                    zoomX = zoomY = (double) chunkSize/count;
+                    // The voxel-count ratio is spread over the shrunk axes: its square root on X
+                    // and Y here, its cube root on all three axes below. Example: a ratio of 0.25
+                    // gives 0.5 on X and Y.
+                    zoomX = zoomY = Math.Sqrt((double) chunkSize/count);
                 }
                 else
                 {
-                    var zoom = (double) chunkSize/count;
+                    var zoom = Math.Pow((double) chunkSize/count, 1.0/3);
                     zoomX = zoomY = zoomZ = zoom;
                 }
 
@@ -225,7 +225,7 @@ namespace calnera.analysis.objectmodification.modifiers
             };
 
             // render segment into channel
-            RegionMaskOperations3D.FillInBuffer(originalMask, bounds3D, (byte[])block.Buffer, 0, (byte)255, m_cancellationToken);
+            RegionMaskOperations3D.FillInBuffer(resultMask, bounds3D, (byte[])block.Buffer, 0, (byte)255, m_cancellationToken);
             if (m_cancellationToken.IsCancellationRequested)
                 return;
 

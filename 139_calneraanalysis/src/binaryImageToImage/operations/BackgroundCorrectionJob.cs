@@ -151,9 +151,6 @@ namespace calnera.analysis.binaryImageToImage.operations
                                         ColorMappingCommands.Add(colorCommand);
                                     }
                                 }
-
-                                if (!result.IsOk) return JobResult.JOB_FAILED;
-                                if (monitor.IsCanceled) return JobResult.JOB_CANCELED;
                             }
                         }
                         else
@@ -166,6 +163,9 @@ namespace calnera.analysis.binaryImageToImage.operations
                             result += strategy.Run(copyProcessor, inputExtent, ProcessingFlags.None,
                                 new SubProgressMonitor(monitor, 1));
                         }
+
+                        if (!result.IsOk) return JobResult.JOB_FAILED;
+                        if (monitor.IsCanceled) return JobResult.JOB_CANCELED;
                     }
                 }
             }

@@ -113,8 +113,9 @@ namespace calnera.vision.ui.wpf.deprecated
 
         private void UpdateValue()
         {
-            decimal newMaximumValue = Decimal.MaxValue;
-            decimal newMinimumValue = Decimal.MinValue;
+            // Without a bound the box offers the int range, which the value handler can hold.
+            decimal newMaximumValue = int.MaxValue;
+            decimal newMinimumValue = int.MinValue;
 
             if (IntegerProperty.Minimum != null)
             {

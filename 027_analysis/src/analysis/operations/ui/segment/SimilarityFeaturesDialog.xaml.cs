@@ -272,9 +272,11 @@ partial class SimilarityFeaturesDialogModel : INotifyPropertyChanged
             return [];
 
         // Weights are rescaled so the largest becomes 1, for example weights 2, 4 and 8 become
-        // 0.25, 0.5 and 1. If every weight is 0 the division yields NaN for each entry, and a mix
-        // of signs changes which entry ends up at 1.
+        // 0.25, 0.5 and 1. If every weight is 0 the weights are kept as they are, and a mix of
+        // signs changes which entry ends up at 1.
         var maxWeight = features.Max(f => f.Weight);
+        if (maxWeight == 0)
+            maxWeight = 1;
         // The references are rebuilt instead of shared, so edits made in the dialog only reach the
         // caller through SimilarityFeatures.
         return features.Select(f => new SimilarityFeatureReference(f.FeatureId, f.ValueIndex, f.MaxDeviation, f.Relative, f.Weight / maxWeight)).ToList();
