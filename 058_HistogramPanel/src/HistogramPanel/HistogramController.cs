@@ -378,12 +378,14 @@ namespace HistogramPanel
                         case CurrentViewRegion:
                             {
                                 Rectangle viewBounds = viewModel.getViewBounds();
+                                double zoom = viewModel.getZoomFactor();
+                                viewBounds = new Rectangle((int)(viewBounds.Left / zoom), (int)(viewBounds.Top / zoom),
+                                                           (int)(viewBounds.Width / zoom), (int)(viewBounds.Height / zoom));
                                 requiresUpdate = viewImage == e.Image &&
                                                  viewModel.getTick() == e.Frame &&
                                                  viewModel.getPlane() == e.Plane;
                                 // The view region also requires the edit to overlap the visible
-                                // rectangle. The rectangle from getViewBounds is compared
-                                // directly, without the zoom scaling used in GetRois.
+                                // rectangle, scaled to image pixels as in GetRois.
                                 if (!e.ModifiedRect.IntersectsWith(viewBounds))
                                 {
                                     requiresUpdate = false;
@@ -514,9 +516,9 @@ namespace HistogramPanel
         {
             BrowserUI.RunUI(() =>
             {
-                // Only moves and resizes change the visible rectangle. Other viewport changes
-                // leave the current-view histogram valid.
-                if (e.Contains(ViewPortChange.Offset) || e.Contains(ViewPortChange.Bounds))
+                // Moves, resizes and zooms change the visible image region. Other viewport
+                // changes leave the current-view histogram valid.
+                if (e.Contains(ViewPortChange.Offset) || e.Contains(ViewPortChange.Bounds) || e.Contains(ViewPortChange.ZoomFactor))
                 {
                     if (viewModel.SelectedRegion == CurrentViewRegion)
                     {
