@@ -93,6 +93,17 @@ namespace Remote.Tests
         }
 
         [Fact]
+        public void Error_answer_carries_the_server_message()
+        {
+            using (var server = NewServer())
+            {
+                var ex = Assert.Throws<ApiException>(() =>
+                    new UserControllerApi(server.BaseAddress).UserControllerLoginWithHttpInfo(new InlineObject("anna", "wrong")));
+                Assert.Contains("Invalid username or password.", (string)ex.ErrorContent);
+            }
+        }
+
+        [Fact]
         public void Unreachable_server_throws_ApiException_with_status_0()
         {
             var ex = Assert.Throws<ApiException>(() =>

@@ -14,7 +14,9 @@ using calnera.browser.runtime;
 using calnera.ImageAbstraction;
 using calnera.ImageAbstraction.Sis;
 using calnera.scripting.ipc;
+using calnera.scripting.ipc.jobs;
 using calnera.scripting.ipc.preferences;
+using calnera.scripting.ipc.start;
 using TeltaTec.Scripting;
 using TeltaTec.Scripting.PythonEnvironment;
 using Xunit;
@@ -313,6 +315,24 @@ namespace Scripting.Tests
             Assert.Contains("Success: Connect to calnera Pro with strict version check", result.Details);
             Assert.False(result.OverallSuccess);
             Assert.Equal("Failed: Required packages. Required packages missing.", result.Summary);
+        }
+
+        [Fact]
+        public void ExternalClientThatHangsUpBeforeConnectingFailsTheRun()
+        {
+            ScriptRunResult completed = null;
+            // The waiting external client opens the program's pipe and closes it without a greeting.
+            var info = new IPCStartInfo("client", (client, transport, pipe) =>
+            {
+                using (var io = new System.IO.Pipes.NamedPipeClientStream(".", pipe, System.IO.Pipes.PipeDirection.InOut))
+                    io.Connect(5000);
+                return true;
+            });
+            info.ScriptCompleted += r => completed = r;
+
+            new RunIPCScriptJob(DiscoverTypesToRun.ResolverOrThrowWhenMissing(), info).run(new NullProgressMonitor());
+
+            Assert.Equal(ScriptRunResult.RunResult.Failed, completed.Result);
         }
 
         [Fact]

@@ -395,9 +395,6 @@ namespace calnera.scripting.ipc.start
                 // difference exceeds 15000 and the wait stops.
                 var startTick = Environment.TickCount;
                 const int timeoutInSec = 15;
-                // This loop also ends without a timeout result when a transport error is set. The
-                // method then returns Success, because nothing assigns an error result on that
-                // path.
                 while (!monitor.IsCanceled && !IsAnySet(connected, transportSetupError, transportConnectionError))
                 {
                     connected.Wait(100);
@@ -433,6 +430,13 @@ namespace calnera.scripting.ipc.start
             else
             {
                 Log.InfoFormat("Not waiting for manual client connection anymore");
+            }
+
+            // A transport error before or during the connection fails the run, unless it was
+            // cancelled (as in ReportResult).
+            if (resultOrNullForNone == null && !monitor.IsCanceled && IsAnySet(transportSetupError, transportConnectionError))
+            {
+                resultOrNullForNone = new ScriptRunResult(ScriptRunResult.RunResult.Failed, "Script failed, a connection error was detected");
             }
 
             // Null means no error was recorded, so the run counts as a success, including when it

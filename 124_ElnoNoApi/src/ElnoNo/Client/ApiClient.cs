@@ -131,7 +131,7 @@ namespace ElnoNo.Client
             if (status >= 200 && status < 300 && !string.IsNullOrEmpty(response.Content))
                 data = Deserialize<T>(response);
 
-            var result = new ApiResponse<T>(response.StatusCode, headers, data)
+            var result = new ApiResponse<T>(response.StatusCode, headers, data, response.Content)
             {
                 ErrorText = status >= 200 && status < 300 ? response.ErrorMessage : (response.ErrorMessage ?? response.Content),
                 Cookies = new List<Cookie>()

@@ -80,8 +80,13 @@ namespace ElnoNo.Client
         /// <param name="statusCode">HTTP status code.</param>
         /// <param name="headers">HTTP headers.</param>
         /// <param name="data">Data (parsed HTTP body)</param>
-        public ApiResponse(HttpStatusCode statusCode, Multimap<string, string> headers, T data)
-            : this(statusCode, headers) => Data = data;
+        /// <param name="rawContent">Raw content of the HTTP body</param>
+        public ApiResponse(HttpStatusCode statusCode, Multimap<string, string> headers, T data, string? rawContent = null)
+            : this(statusCode, headers)
+        {
+            Data = data;
+            RawContent = rawContent;
+        }
 
 
         /// <summary>
@@ -92,8 +97,8 @@ namespace ElnoNo.Client
         public ApiResponse(HttpStatusCode statusCode, Multimap<string, string> headers)
         {
             // The headers instance is stored as passed, without a copy, so later changes by the
-            // caller show through this response. RawContent and ContentType are never set by
-            // either constructor and stay null.
+            // caller show through this response. ContentType is never set by either constructor
+            // and stays null.
             Headers = headers;
             StatusCode = statusCode;
         }
