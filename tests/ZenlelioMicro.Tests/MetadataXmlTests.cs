@@ -88,6 +88,25 @@ namespace ZenlelioMicro.Tests
             Assert.Equal("CylindricalLens:1", loaded.CylindricalLenses[0].Id);
         }
 
+        // The schema path of a marker in MRCS leads to the marker the calibration writes.
+        [Fact]
+        public void MarkerInMrcsSchemaPathFindsSavedMarker()
+        {
+            var calibration = new Zenlelio.Micro.Imaging.Metadata.ShuttleAndFind.ShuttleAndFindCalibrationMetadata();
+            calibration.MarkersInMrcs.Add(new Zenlelio.Micro.Imaging.Metadata.ShuttleAndFind.MarkerInMrcsMetadata { Id = "2" });
+            var st = new XStorage("ShuttleAndFindCalibration");
+            calibration.SaveToXml(st);
+
+            var path = new MarkerInMrcsPath().Path;
+            var marker = ((XElement)st.StorageElement).Element(path[1])?.Element(path[2]);
+            Assert.Equal("2", (string)marker?.Attribute("Id"));
+        }
+
+        private class MarkerInMrcsPath : Zenlelio.Micro.Imaging.Metadata.ShuttleAndFind.MarkerInMrcsMetadata
+        {
+            public string[] Path => this.GetSchemaPath();
+        }
+
         [Fact]
         public void CloneIsIndependent()
         {

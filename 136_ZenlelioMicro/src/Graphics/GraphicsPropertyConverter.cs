@@ -88,8 +88,8 @@ namespace Zenlelio.Micro.Graphics {
     }
 
     /// <summary>
-    /// The font stretch, style and weight readers share the same rule: empty text or an
-    /// ArgumentException returns the default.
+    /// The font stretch, style and weight readers share the same rule: empty text, an
+    /// ArgumentException or a FormatException (unknown name) returns the default.
     /// </summary>
     public static FontStretch GetFontStretchFromInvariantString(string value, FontStretch defaultValue) {
       FontStretch retVal = defaultValue;
@@ -98,6 +98,8 @@ namespace Zenlelio.Micro.Graphics {
           FontStretchConverter converter = new FontStretchConverter();
           retVal = (FontStretch)converter.ConvertFromInvariantString(value);
         } catch (ArgumentException) {
+          retVal = defaultValue;
+        } catch (FormatException) {
           retVal = defaultValue;
         }
       }
@@ -112,6 +114,8 @@ namespace Zenlelio.Micro.Graphics {
           retVal = (FontStyle)converter.ConvertFromInvariantString(value);
         } catch (ArgumentException) {
           retVal = defaultValue;
+        } catch (FormatException) {
+          retVal = defaultValue;
         }
       }
       return retVal;
@@ -124,6 +128,8 @@ namespace Zenlelio.Micro.Graphics {
           FontWeightConverter converter = new FontWeightConverter();
           retVal = (FontWeight)converter.ConvertFromInvariantString(value);
         } catch (ArgumentException) {
+          retVal = defaultValue;
+        } catch (FormatException) {
           retVal = defaultValue;
         }
       }

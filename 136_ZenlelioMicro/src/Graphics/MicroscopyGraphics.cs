@@ -837,9 +837,9 @@ namespace Zenlelio.Micro.Graphics
 
     protected override void CopyGeometryFromCore(GraphicElement sourceElement)
     {
-      // Geometry is copied only from a RectangleGraphics source; any other source leaves this
+      // Geometry is copied only from a CropGraphics source; any other source leaves this
       // frame unchanged.
-      RectangleGraphics srcRect = sourceElement as RectangleGraphics;
+      CropGraphics srcRect = sourceElement as CropGraphics;
       if (srcRect != null)
       {
         left = srcRect.Left;

@@ -31,9 +31,12 @@ public class MultiBlockGroupingMultiCarrierLoops : MultiBlockGrouping, IMultiBlo
     public MultiBlockGroupingMultiCarrierLoops(MultiBlockGroupingMultiCarrierLoops other, bool useForAcquisition = false)
         : this([], useForAcquisition)
     {
-        // Only the list is copied; the carrier objects are shared with the source, so AddSizeT on
-        // one instance shows up in both.
-        carriers.AddRange(other.carriers);
+        // Each carrier is copied with its own size list, so AddSizeT on one instance leaves the
+        // other unchanged.
+        foreach (IMultiBlockGroupingCarrier c in other.carriers)
+        {
+            carriers.Add(new MultiBlockGroupingCarrier(c.PositionName, new List<int>(c.SizeT)));
+        }
     }
 
     public MultiBlockGroupingMultiCarrierLoops(List<IMultiBlockGroupingCarrier> carriers, bool useForAcquisition)

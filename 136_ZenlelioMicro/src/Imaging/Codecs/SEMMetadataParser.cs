@@ -465,17 +465,16 @@ namespace Zenlelio.Micro.Imaging.Codecs
 			int num = parseString.IndexOf("DP_");
 			int num2 = parseString.IndexOf("AP_");
 			int num3 = -1;
-			// A marker at position 0 counts as not found, and nothing is removed then, which gives
-			// the same result.
-			if (num > 0 && num2 > 0)
+			// A marker at position 0 counts as found, and nothing is removed then.
+			if (num >= 0 && num2 >= 0)
 			{
 				num3 = Math.Min(num, num2);
 			}
-			else if (num > 0)
+			else if (num >= 0)
 			{
 				num3 = num;
 			}
-			else if (num2 > 0)
+			else if (num2 >= 0)
 			{
 				num3 = num2;
 			}

@@ -13,7 +13,7 @@ namespace Zenlelio.Micro.Imaging.Metadata.ShuttleAndFind
 
         private const string AttributeNameId = "Id";
         private const string ElementNameMarker = "Marker";
-        private const string ElementNameMarkerInMRCS = "MarkerInMRCS";
+        private const string ElementNameMarkerInMRCS = "MarkerInMrcs";
         private const string AttributeNamePositionXInMRCS = "PositionXInMRCS";
         private const string AttributeNamePositionYInMRCS = "PositionYInMRCS";
         private const string ElementNameShuttleAndFindCalibration = "ShuttleAndFindCalibration";
@@ -95,7 +95,7 @@ namespace Zenlelio.Micro.Imaging.Metadata.ShuttleAndFind
         /// </summary>
         protected override string[] GetSchemaPath()
         {
-            // Three-level path: calibration, then MarkerInMRCS list, then one Marker element.
+            // Three-level path: calibration, then MarkerInMrcs list, then one Marker element.
             return new[] { ElementNameShuttleAndFindCalibration, ElementNameMarkerInMRCS, ElementNameMarker };
         }
 
