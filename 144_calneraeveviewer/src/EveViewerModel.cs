@@ -1703,7 +1703,13 @@ namespace calnera.eveviewer
                 return;
 
             m_dataReloadTimer.Stop();
-            internalSetData(null);
+            // The timer fires on a pool thread; the merged reload info is combined, read and reset
+            // on the UI thread only, like every other reload request.
+            BrowserUI.RunUI(() =>
+            {
+                if (!m_isDisposed)
+                    internalSetData(null);
+            });
         }
 
         protected override void onTicksDeleted(DocumentStructureChangedEventArgs args)

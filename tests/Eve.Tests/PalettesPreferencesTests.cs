@@ -4,7 +4,9 @@ using System.Linq;
 using calnera;
 using calnera.browser;
 using calnera.browser.preferences;
+using calnera.eve.support;
 using calnera.eveviewer.preferences;
+using calnera.eveviewer.profiling;
 using calnera.vision.launcher;
 using calneraPro;
 using Xunit;
@@ -52,6 +54,20 @@ namespace Eve.Tests
             Assert.Equal(25, EvePreferences.MaxAccumulationCount);
             EvePreferences.MaxAccumulationCount = -3;
             Assert.Equal(0, EvePreferences.MaxAccumulationCount);
+        }
+
+        [Fact]
+        public void JsonTraceProfilingWritesItsTraceFileWhenTheLastViewerCloses()
+        {
+            EvePreferences.PerformaceProfiling = "jsontrace";
+            var manager = new ProfilingManager();
+            manager.ViewModelAdded();
+            EveProfiler.Instance.Step("load").Dispose();
+            var before = Directory.GetFiles(Path.GetTempPath(), "TRACE_*.json");
+
+            manager.ViewModelRemoved();
+
+            File.Delete(Assert.Single(Directory.GetFiles(Path.GetTempPath(), "TRACE_*.json").Except(before)));
         }
     }
 }

@@ -63,12 +63,9 @@ namespace calnera.eveviewer.profiling
 			JsonProfilingWriter oldInstance = Interlocked.Exchange(ref instance, newInstance) as JsonProfilingWriter;
 			if (null != oldInstance)
 			{
-				// The preference is read again at this point. Only plain "json" writes a file;
-				// "jsontrace" discards its queued entries.
-				if (PROFILER_JSON == EvePreferences.PerformaceProfiling)
-				{
-					oldInstance.FlushToTempFile();
-				}
+				// Every json writer ("json" and "jsontrace") writes its queued entries, whatever the
+				// preference says by now.
+				oldInstance.FlushToTempFile();
 			}
 		}
 	}
