@@ -255,8 +255,8 @@ public class ObjectFigureFactory
 
     private static void CreateTrackFigure(ObjectFigureReference figureReference, TrackObject track, ObjectStyle style, IImage5D image, int t, CancellationToken cancellation)
     {
-        // This path uses the image's time size directly and is not guarded against a null image.
-        FigureFactory.CreateTrackFigure(figureReference, track.Layout, style, t, image.Bounds.SizeT);
+        // The helper takes the last time index; without an image a single time point is assumed.
+        FigureFactory.CreateTrackFigure(figureReference, track.Layout, style, t, (image is null) ? 0 : image.Bounds.SizeT - 1);
 
         if (cancellation.IsCancellationRequested || (figureReference.Figure is null))
         {

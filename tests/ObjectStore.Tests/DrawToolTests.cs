@@ -173,6 +173,37 @@ namespace ObjectStore.Tests
             Assert.Equal(DrawToolMode.Brush, drawTool.Model.Mode);
             info.onDeactivateTool(tool, false);
         }
+
+        [Fact]
+        public void PickingAnotherClassInTheClassChoiceRaisesValueChanged()
+        {
+            ViewerContext viewer = OpenViewer();
+            var info = new DrawToolInfo();
+            var tool = new Tool(info, viewer);
+            Assert.True(info.onActivateTool(tool, false, null));
+            DrawTool drawTool = info.Find(viewer);
+            var classes = new IDrawObjectsClass[] { new DrawObjectsClass { Name = "Nuclei", Style = new StyleRule() }, new DrawObjectsClass { Name = "Cells", Style = new StyleRule() } };
+            drawTool.Model.ActiveDrawObjectsApp = new ClassesApp { Classes = classes, ActiveClass = classes[0] };
+            var choice = new ActiveDrawClassChoice(drawTool);
+            int raised = 0;
+            choice.ValueChanged += (s, e) => raised++;
+
+            choice.Value = 1;
+
+            Assert.Same(classes[1], drawTool.Model.ActiveSimpleDrawClass);
+            Assert.Equal(1, raised);
+            drawTool.Model.ActiveDrawObjectsApp = null;
+            info.onDeactivateTool(tool, false);
+        }
+
+        private class ClassesApp : IDrawObjectsApp
+        {
+            public string Name => "Classes";
+            public Image Icon => null;
+            public IDrawObjectsClass ActiveClass { get; set; }
+            public IDrawObjectsClass[] Classes { get; set; }
+            public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged { add { } remove { } }
+        }
     }
 
     /// <summary>

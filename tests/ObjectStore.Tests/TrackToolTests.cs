@@ -235,5 +235,19 @@ namespace ObjectStore.Tests
 
             Assert.Null(figure);
         }
+
+        [Fact]
+        public void TrackWithoutAnImageIsDrawnAsOfASingleTimePoint()
+        {
+            var layout = new TrackLayout();
+            layout.AddSection(new[] { new TrackSpot { Id = 1, X = 10, Y = 12, T = 0 }, new TrackSpot { Id = 2, X = 14, Y = 16, T = 1 } });
+            var track = new TrackObject { Id = 1, Layout = layout };
+            var style = new calnera.objectstore.styles.ObjectStyle { ShowDragonTail = false };
+
+            var figure = calnera.objectstore.figures.ObjectFigureFactory.CreateObjectFigure(track, style, null, new Rectangle(0, 0, 32, 32), 0, 0,
+                new calnera.objectstore.figures.Transform(), false, System.Threading.CancellationToken.None);
+
+            Assert.NotNull(figure);
+        }
     }
 }

@@ -119,10 +119,9 @@ namespace calnera.objectstoreui.actions
                 },
                 objectIds,
                 model.RemoveOriginalObjects);
-            Browser.JobManager.schedule (job, JobSchedulingFlags.ShowProgress);
+            Browser.JobManager.schedule (job, JobSchedulingFlags.ShowProgress | JobSchedulingFlags.Wait);
 
-            // The ids are read as soon as the job is scheduled, so the caller gets whatever the
-            // job has filled in by that point.
+            // The job is scheduled to wait for its end, so CreatedIds is complete here.
             return job.CreatedIds;
         }
     }

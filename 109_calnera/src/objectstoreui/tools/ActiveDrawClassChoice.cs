@@ -54,8 +54,10 @@ namespace calnera.objectstoreui.tools {
                 var choices = this.GetModel().ActiveDrawObjectsApp.Classes;
                 // Ignores indices at or past the end of the list and skips the assignment when the
                 // index is unchanged.
-                if (value != old && value < choices.Length)
+                if (value != old && value < choices.Length) {
                     this.GetModel().ActiveSimpleDrawClass = choices[value];
+                    ValueChanged?.Invoke(this, EventArgs.Empty);
+                }
             }
         }
 
